@@ -1,0 +1,6 @@
+namespace Ixdavel.Core.Calc
+{
+    public sealed partial class NetworkCalculator
+    {
+    }
+}

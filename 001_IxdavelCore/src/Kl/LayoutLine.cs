@@ -1,0 +1,17 @@
+using aea;
+namespace Ixdavel.Core.Kl;
+/// Входные данные раскладки — кабельная линия.
+public sealed class LayoutLine {
+	public string Id  { get; set; } = ahu.C();
+	public string Name { get; set; } = ahu.C();
+	/// <summary>
+	/// Cable count of the line; defaults to one.
+	/// </summary>
+	public int Cables { get; set; } = 1;
+    public bool CategoryI { get; set; }
+    /// <summary>
+    /// Id of a paired line.
+    /// </summary>
+    public string PartnerId { get; set; } = ahu.C();
+    public double LengthM { get; set; }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+namespace Ixdavel.Core.Kl;
+public sealed class LayoutResult {
+    /// <summary>
+    /// Slot index per line id, with case-sensitive keys.
+    /// </summary>
+    public Dictionary<string, int> Slot { get; } = new(StringComparer.Ordinal);
+    /// <summary>
+    /// Number of trenches; at least one by default.
+    /// </summary>
+    public int Count { get; set; } = 1;
+    public List<string> Warnings { get; } = new();
+}

@@ -1,0 +1,18 @@
+using Ixdavel.Core.CableTorsion;
+using Ixdavel.Core.Reference;
+
+namespace Ixdavel.Core.Spec;
+
+/// <summary>Один столб проекта и его сборки.</summary>
+public sealed class PoleEntry
+{
+    public bool Branch { get; set; }                 // отпаечный столб
+    public string Number { get; set; } = aea.ahu.C();
+    public string Mark { get; set; } = aea.ahu.C();  // марка опоры
+    public PoleOptions Options { get; set; } = new();
+    /// <summary>
+    /// Pairs of installation key and quantity; the list itself cannot be replaced.
+    /// </summary>
+    public List<(string Key, int Qty)> Installations { get; } = new();
+    public List<InstallationInfo> Assemblies { get; } = new();
+}

@@ -1,0 +1,21 @@
+namespace Ixdavel.Core.Spec;
+
+/// <summary>
+/// One specification line. Strings default to the empty-string value and never start as null.
+/// </summary>
+public sealed class SpecLine
+{
+    public string ItemKey { get; set; } = aea.ahu.C();
+    public string Name { get; set; } = aea.ahu.C();
+    public string Designation { get; set; } = aea.ahu.C();
+    public string Unit { get; set; } = aea.ahu.C();
+    public string Note { get; set; } = aea.ahu.C();
+    /// <summary>Источник (конструкторский документ).</summary>
+    public string Source { get; set; } = aea.ahu.C();
+    public double Qty { get; set; }
+    /// <summary>
+    /// Null means the mass is unknown, not zero.
+    /// </summary>
+    public double? MassKg { get; set; }
+    public string ClampNote { get; set; } = aea.ahu.C();
+}

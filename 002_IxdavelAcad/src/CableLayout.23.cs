@@ -1,0 +1,384 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
+
+using App.Text;
+using Ixdavel.Core;
+using Ixdavel.Core.Ksb;
+using Ixdavel.Core.Scheme;
+using static Ixdavel.Core.CoreLabels;
+
+namespace Ixdavel.Acad
+{
+    public static partial class CableLayout
+    {
+        public const double NodeTolM = 0.6;
+        public const double OverhangM = 0.2;
+        public const double SnapMergeM = 0.01;
+
+        static readonly System.Globalization.CultureInfo Inv =
+            System.Globalization.CultureInfo.InvariantCulture;
+        static readonly System.Text.RegularExpressions.Regex TRefRx =
+            new(@"^(?:Т|T)-?\s*0*(\d+)(?:\D.*)?$", System.Text.RegularExpressions.RegexOptions.None);
+
+        static Point2d ProjectToCurve(Point2d p, ref LineGeometry C) { var c = C.polyline.GetClosestPointTo(new Point3d(p.X, p.Y, C.polyline.Elevation), false); return new Point2d(c.X, c.Y); }
+        internal static double[] CumulativeLengths(List<RoutePoint> pts)
+        { var c = new double[pts.Count]; for (int i = 1; i < pts.Count; i++) { double dx = pts[i].X - pts[i - 1].X, dy = pts[i].Y - pts[i - 1].Y; c[i] = c[i - 1] + Math.Sqrt(dx * dx + dy * dy); } return c; }
+
+        internal static double[] CumulativeRouteLengths(List<RoutePoint> pts)
+        { var c = new double[pts.Count]; for (int i = 1; i < pts.Count; i++) { double dx = pts[i].X - pts[i - 1].X, dy = pts[i].Y - pts[i - 1].Y; c[i] = c[i - 1] + Math.Sqrt(dx * dx + dy * dy); } return c; }
+
+        /// <summary>
+        /// An end hit counts anywhere within the run widened by NodeTolM on both sides, e.g. from
+        /// 10, to 20 accepts 9.4..20.6; a mid-segment hit must lie strictly inside by more than
+        /// SnapMergeM, so 10.005 is rejected.
+        /// </summary>
+        internal static bool IsWithinNearRun((double d, bool end) h, (NearRun q, double from, double to, bool base_) tr)
+            => h.end ? h.d >= tr.from - NodeTolM && h.d <= tr.to + NodeTolM            // конец линии: допуск узла
+                     : h.d > tr.from + SnapMergeM && h.d < tr.to - SnapMergeM;         // на сегменте: строго внутри
+
+        static bool NodesCoincide(int oi, int ci, ref PointPairContext C)
+            => Math.Abs(C.old[oi].X - C.cur[ci].X) <= C.ToleranceMeters && Math.Abs(C.old[oi].Y - C.cur[ci].Y) <= C.ToleranceMeters;
+        static double? ParsePositiveDouble(string k, ref DictionaryState A) { return double.TryParse(A.Values.GetValueOrDefault(k), NumberStyles.Float, Inv, out var v) && v > 0 ? v : (double?)null; }
+        static string LookupSetting(string key, ref DictionaryState A) { return A.Values.GetValueOrDefault(key) ?? ""; }
+        static OneLineDevice ReadOneLineDevice(string p, string def, ref DictionaryState A)
+            => new() { Kind = LookupSetting(p + StringTable.Cwk(), ref A) is var k && k.Length > 0 ? k : def,
+                       Type = LookupSetting(p + StringTable.Bku(), ref A), NominalA = ParsePositiveDouble(p + StringTable.BAc(), ref A) };
+        static void WriteText(string k, string v, ref DictionaryHolder A)
+        { if (v.Length > 0) A.Values[k] = v; }
+        // Запись необязательного размера: null/0 ⇒ «не задан».
+        static void WriteNumber(string k, double? v, ref DictionaryHolder A)
+        { if (v is > 0) A.Values[k] = v.Value.ToString(Inv); }
+        /// <summary>
+        /// Kind is written only for a present device, while type and rating keep their own empty
+        /// and zero checks.
+        /// </summary>
+        static void WriteOneLineDevice(string p, OneLineDevice d, ref DictionaryHolder A)
+        { if (d.Present) A.Values[p + StringTable.Cwk()] = d.Kind; WriteText(p + StringTable.Bku(), d.Type, ref A); WriteNumber(p + StringTable.BAc(), d.NominalA, ref A); }
+        static Point3d GetPoint3dAt(int t, ref EndBinding C) { var q = C.polyline.GetPoint2dAt(t); return new Point3d(q.X, q.Y, 0); }
+        /// <summary>
+        /// The start and end ids are swapped together with the reversal so each binding stays with
+        /// its physical end.
+        /// </summary>
+        static void ReverseCurveEnds(ref EndBinding A)
+        { if (!A.polyline.IsWriteEnabled) A.polyline.UpgradeOpen(); A.polyline.ReverseCurve(); (A.StartId, A.EndId) = (A.EndId, A.StartId); }
+
+        /// <summary>
+        /// Returns the first free name from 1 up and reserves it in the set, e.g. prefix "K" with
+        /// K1 and K2 taken yields K3.
+        /// </summary>
+        internal static string UniqueName(HashSet<string> num, string prefix)
+        { for (int n = 1; ; n++) if (num.Add(prefix + n)) return prefix + n; }
+        /// <summary>
+        /// Samples 21 evenly spaced points including both ends; any point farther than U(2.5) from
+        /// the other polyline fails the match, so the test is one-directional.
+        /// </summary>
+        static bool PolylineWithinTolerance(Polyline a, Polyline b, ref RouteMatchContext C)
+        { for (int i = 0; i <= 20; i++) { var p = a.GetPointAtDist(a.Length * i / 20.0); if (b.GetClosestPointTo(p, false).DistanceTo(p) > C.settings.U(2.5)) return false; } return true; }
+
+        static double SnapToExact(double d, ref ExactValues C)
+        {
+            double e = d, g = 0.3;
+            // Picks the nearest exact value closer than 0.3; if none is that close the input is
+            // returned unchanged.
+            foreach (double f in C.exact) if (Math.Abs(f - d) < g) { g = Math.Abs(f - d); e = f; }
+            return e;
+        }
+
+        internal static CableOccupancy OccupancyOf(KlLineRecord line, double fromM, double toM, bool inPipe)
+            => MakeOccupancy(line, fromM, toM, inPipe);
+
+        internal static bool HasCablesOrReserve(TrenchSegment s) => s.CableCount > 0 || s.ReservePipes > 0;
+
+        internal static bool TableMatchesPattern(Table t)
+        {
+            for (int r = 0; r < t.Rows.Count; r++)
+                for (int c = 0; c < t.Columns.Count; c++)
+                {
+                    // Past the first four rows only the first column is searched.
+                    if (r > 3 && c > 0) break;
+                    // A cell that throws when read is skipped rather than aborting the search.
+                    try { if (System.Text.RegularExpressions.Regex.IsMatch(t.Cells[r, c].TextString ?? "", StringTable.CwL())) return true; }
+                    catch { }
+                }
+            return false;
+        }
+
+        /// <summary>
+        /// True when the shared stretch is at least half the shorter section, e.g. 0..10 and 6..20
+        /// share 4, below 5, so false; 1e-6 absorbs rounding at exactly half.
+        /// </summary>
+        internal static bool SectionsOverlapHalf(TkSection a, TkSection b)
+            => Math.Min(a.ToM, b.ToM) - Math.Max(a.FromM, b.FromM) >= 0.5 * Math.Min(a.LengthM, b.LengthM) - 1e-6;
+
+        internal static bool SectionsOverlapHalfAlt(TkSection a, TkSection b)
+            => Math.Min(a.ToM, b.ToM) - Math.Max(a.FromM, b.FromM) >= 0.5 * Math.Min(a.LengthM, b.LengthM) - 1e-6;
+
+        static HashSet<int> CrossingSegmentIndices(Polyline pl, double at, ref CrossingContext C)
+        {
+            var hits = new HashSet<int>();
+            var p3 = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, at)));
+            var p = new Point2d(p3.X, p3.Y);
+            Vector3d der;
+            try { der = pl.GetFirstDerivative(pl.GetParameterAtPoint(pl.GetClosestPointTo(p3, false))); }
+            catch { return hits; }
+            if (der.Length < 1e-12) return hits;
+            var dir = new Vector2d(der.X, der.Y).GetNormal();
+            for (int i = 0; i < C.segs.Count; i++)
+            {
+                var (owner, s0, s1) = C.segs[i];
+                var v = s1 - s0;
+                // Zero-length segments have no direction, so they are always counted as hits
+                // rather than tested.
+                if (v.Length < 1e-12) { hits.Add(i); continue; }
+                var u = v.GetNormal();
+                // Only segments whose direction is within a cross product of 0.2 of the route
+                // direction, about 11.5 degrees, count as running alongside; crossing segments are
+                // skipped here.
+                if (Math.Abs(dir.X * u.Y - dir.Y * u.X) >= 0.2) continue;
+                // A parallel segment is a hit when the point lies within U(0.3) of its infinite
+                // line, or when it is the route's own segment and the point sits on it.
+                if (Math.Abs(u.X * (p.Y - s0.Y) - u.Y * (p.X - s0.X)) <= C.s.U(0.3)
+                    || owner == pl && new LineSegment2d(s0, s1).GetDistanceTo(p) < 1e-6)
+                    hits.Add(i);
+            }
+            return hits;
+        }
+
+        static int CountCrossedPolylines(Point2d[] box, HashSet<int> skip, ref CrossingContext C)
+        {
+            double minX = box.Min(p => p.X), maxX = box.Max(p => p.X);
+            double minY = box.Min(p => p.Y), maxY = box.Max(p => p.Y);
+            var hit = new HashSet<Polyline>();
+            for (int i = 0; i < C.segs.Count; i++)
+            {
+                var (owner, s0, s1) = C.segs[i];
+                if (skip.Contains(i) || hit.Contains(owner)) continue;
+                if (Math.Max(s0.X, s1.X) < minX || Math.Min(s0.X, s1.X) > maxX
+                    || Math.Max(s0.Y, s1.Y) < minY || Math.Min(s0.Y, s1.Y) > maxY) continue;
+                if (BoxIntersectsSegment(box, s0, s1)) hit.Add(owner);
+            }
+            return hit.Count;
+        }
+
+        internal static bool BoxIntersectsSegment(Point2d[] box, Point2d a, Point2d b)
+        {
+            var axes = new List<Vector2d> { box[1] - box[0], box[3] - box[0] };
+            var s = b - a;
+            // The segment normal is added only for a non-degenerate segment; a point segment is
+            // tested on the box axes alone.
+            if (s.Length > 1e-12) axes.Add(new Vector2d(-s.Y, s.X));
+            foreach (var ax in axes)
+            {
+                double lo = box.Min(p => ax.DotProduct(p.GetAsVector()));
+                double hi = box.Max(p => ax.DotProduct(p.GetAsVector()));
+                double pa = ax.DotProduct(a.GetAsVector()), pb = ax.DotProduct(b.GetAsVector());
+                // Separating-axis test: touching projections count as apart, so a segment that
+                // only grazes the box edge is not a crossing.
+                if (Math.Max(pa, pb) <= lo || hi <= Math.Min(pa, pb)) return false;
+            }
+            return true;
+        }
+
+        static Point2d[] RouteBoxCorners(Polyline pl, double at, string text, [System.Runtime.InteropServices.Optional] Vector3d shift, ref CrossingContext C)
+        {
+            var p = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, at)));
+            double ang = TkAngle(pl, p, C.ThresholdValue, C.s);
+            var c = TkPlace(pl, p, text, C.ThresholdValue, C.s, C.Height, ang) + shift;
+            // Label box width assumes 0.75 of the text height per character plus 0.15 height
+            // padding per side, e.g. height 2 and 5 characters gives halfW 4.05 and halfH 1.2.
+            double halfW = 0.75 * C.Height * Math.Max(1, text.Length) / 2.0 + 0.15 * C.Height;
+            double halfH = 0.6 * C.Height;
+            var u = new Vector2d(Math.Cos(ang), Math.Sin(ang));
+            var n = new Vector2d(-u.Y, u.X);
+            var o = new Point2d(c.X, c.Y);
+            // Corners run counter-clockwise from bottom-left in the label's rotated frame, which
+            // BoxIntersectsSegment relies on by taking edges from corner 0 to 1 and 0 to 3.
+            return [o - u * halfW - n * halfH, o + u * halfW - n * halfH, o + u * halfW + n * halfH, o - u * halfW + n * halfH];
+        }
+
+        internal static bool BoxesOverlap(Point2d[] a, Point2d[] b)
+        {
+            foreach (var poly in new[] { a, b })
+                for (int i = 0; i < 4; i++)
+                {
+                    var e = poly[(i + 1) % 4] - poly[i];
+                    var ax = new Vector2d(-e.Y, e.X);
+                    double aMin = a.Min(p => ax.DotProduct(p.GetAsVector())), aMax = a.Max(p => ax.DotProduct(p.GetAsVector()));
+                    double bMin = b.Min(p => ax.DotProduct(p.GetAsVector())), bMax = b.Max(p => ax.DotProduct(p.GetAsVector()));
+                    // Boxes that only touch along an edge are treated as not overlapping.
+                    if (aMax <= bMin || bMax <= aMin) return false;
+                }
+            return true;
+        }
+
+        static double RouteDistanceToCurve(Polyline pl, IReadOnlyList<RoutePoint> route, double totalM, double atM, ref DistanceScale C)
+        {
+            // Route ends map straight to the curve ends so rounding near 0 or the total length
+            // cannot land a few millimetres off the polyline.
+            if (atM <= 1e-9) return 0;
+            if (atM >= totalM - 1e-9) return pl.Length;
+            var rp = RouteGeometry.PointAt(route, atM);
+            // Route coordinates are divided by Margin to bring them into drawing units before
+            // measuring along the polyline.
+            return DistAt(pl, new Point2d(rp.X / C.Margin, rp.Y / C.Margin));
+        }
+
+        static bool IsNearCurve(Point2d a, ref CurveProximity C)
+        {
+            var d = C.Target.GetClosestPointTo(new Point3d(a.X, a.Y, C.Target.Elevation), false);
+            return new Point2d(d.X, d.Y).GetDistanceTo(a) <= C.Tolerance;
+        }
+        static bool IsFreeNearbyPoint(Point2d c, Point2d p, ref CurveProximity C)
+        => !IsNearCurve(c, ref C) && IsNearCurve(p, ref C) && c.GetDistanceTo(p) <= C.max;
+
+        static string FormatMeters(double v, ref MarginHolder C)
+            => (v * C.Margin).ToString(StringTable.tl(), Inv);
+
+        static KlLineRecord ReadLineRecord(Transaction tr, ObjectId id, ref LineLookup C)
+            => C.plan?.Line(id) ?? ReadLine(tr, id);
+
+        /// <summary>
+        /// Adds the difference between the profile length and the plan span to the running extra,
+        /// falling back to the plan span when no profile length exists, then clears the open span.
+        /// </summary>
+        internal static void FlushSpanLength(ref ExtraLengthState C)
+        { if (C.cur != null) { double L = KlProfile.DocLength(C.plan, C.cur, C.to - C.from).Item1 is double d1 ? d1 : C.to - C.from; C.extra += L - (C.to - C.from); } C.cur = null; }
+        /// <summary>
+        /// Every row not yet ranked gets the same rank, and ranked advances so later calls do not
+        /// overwrite them.
+        /// </summary>
+        static void AssignRank(int runDays, ref InstallationRank C)
+        { while (C.ranked < C.inst.Rows.Count) C.inst.Rows[C.ranked++].Rank = runDays; }
+        internal static bool HasOpenFeeder(FeederCandidate C) => C.Open.Any(DelegateCache.Instance.ContainsAzdMarker);
+
+        internal static string FormatPairLabel(int cores, int section)
+            => $"{cores}{StringTable.GetString343()}{section}";
+
+        internal static string FormatMassPick(MassPickRow r)
+            => $"{r.Cores}{StringTable.GetString343()}{r.Section}" + (r.Parallel <= 1 ? "" : $"{StringTable.YV()}{r.Parallel}");
+
+        static KlLineRecord FollowLineChain(KlLineRecord l, ref ChainSearchState C, ref LinePlanContext T)
+        {
+            var c = new ChainFollower { Line2 = l };
+            // Walks back at most 20 links so a cyclic chain cannot loop forever; it stops early
+            // when no predecessor is found.
+            for (int i = 0; i < 20 && c.Line2.StartId != C.tpId; i++)
+            { var p = T.plan.Lines.FirstOrDefault(c.Filter ??= c.EndsAtLineStart);
+                if (p == null) break; c.Line2 = p; }
+            return c.Line2;
+        }
+
+        internal sealed class CopiedEntityMap
+        {
+            private readonly Database database;
+            public bool Copied { get; }
+            private readonly Dictionary<string, ObjectId> _moved = new(StringComparer.Ordinal);
+
+            public CopiedEntityMap(Transaction tr, DBObject owner, Dictionary<string, string> data)
+            {
+                database = owner.Database;
+                // The object counts as a copy only when its stored source handle is set and
+                // differs from its own handle.
+                Copied = data.TryGetValue(StringTable.ami(), out var src) && src.Length > 0 && src != owner.Handle.ToString();
+                if (!Copied) return;
+                var handles = (data.GetValueOrDefault(StringTable.CpO()) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+                var links = NzStore.ReadLinks(tr, owner);
+                // Stored handles and links are paired by position; surplus entries on either side
+                // are ignored.
+                for (int i = 0; i < handles.Length && i < links.Count; i++)
+                {
+                    var id = links[i];
+                    if (id.IsNull || id.IsErased || !id.IsValid || id.Database != database) continue;
+                    // A link is remapped when its target's handle changed or the target is itself
+                    // a copy, so copied groups resolve to their copies rather than the originals.
+                    if (HandleOf(id) != handles[i] || IsCopyMarked(tr, id)) _moved[handles[i]] = id;
+                }
+            }
+
+            private static bool IsCopyMarked(Transaction tr, ObjectId id)
+            {
+                var data = NzStore.Read(tr, tr.GetObject(id, OpenMode.ForRead));
+                return data != null && data.TryGetValue(StringTable.ami(), out var src) && src.Length > 0 && src != HandleOf(id);
+            }
+
+            public ObjectId ResolveHandle(string handle)
+            {
+                if (string.IsNullOrEmpty(handle)) return ObjectId.Null;
+                // For a copy, handles without a remapped link resolve to null instead of falling
+                // back to the original objects.
+                if (Copied) return _moved.TryGetValue(handle, out var id) ? id : ObjectId.Null;
+                return HandleToId(database, handle);
+            }
+        }
+
+        private static class OpenDatabases
+        {
+            internal static readonly HashSet<Database> Dbs = new();
+        }
+
+        private sealed class SessionScope : IDisposable
+        {
+            public void Dispose()
+            {
+                SessionPlan = null;
+                SessionDb = null;
+            }
+        }
+
+        public sealed class LabelItem { public bool Left; public string Top = "", Bottom = "", What = ""; public double Rise = 3.5; public bool Auto = true; public string Title = ""; public Point3d? Tip; }
+
+        public sealed class FeederCandidate
+        {
+            public List<string> Fails { get; } = [];
+            public List<string> Open { get; } = [];
+            public List<string> OwnOpen { get; } = [];
+            public FeederData Feeder { get; set; } = new();
+            public string Text { get; set; } = "";
+            public double BreakingKa { get; set; }
+            public bool Current { get; set; }
+            public bool Passes => Fails.Count == 0;
+            /// <summary>
+            /// Usable is stricter than Passes: it also needs no open items of the candidate's own.
+            /// </summary>
+            public bool Usable => Fails.Count == 0 && OwnOpen.Count == 0;
+        }
+        public sealed class SectionCandidate
+        {
+            public int Section { get; set; }
+            public bool Current { get; set; }
+            public string Cable { get; set; } = "";
+            public double CurrentA { get; set; }
+            public double? CurrentEmergencyA { get; set; }
+            public double? AllowableA { get; set; }
+            public double? DeltaUPercent { get; set; }
+            public double? DeltaUEmergencyPercent { get; set; }
+            public double? Ik1A { get; set; }
+            public List<string> Fails { get; } = [];
+            public List<string> Open { get; } = [];
+            public List<string> OwnOpen { get; } = [];
+            public bool Passes => Fails.Count == 0;
+            public bool Usable => Fails.Count == 0 && OwnOpen.Count == 0;
+        }
+
+        public sealed partial class PipeRun
+        {
+            public KlLineRecord Line { get; set; }
+            public double FromM { get; set; }
+            public double ToM { get; set; }
+            /// <summary>
+            /// Clamped to zero so a reversed run never reports a negative length.
+            /// </summary>
+            public double LengthM => Math.Max(0, ToM - FromM);
+            public double? ProfileLengthM { get; set; }
+        }
+    }
+}

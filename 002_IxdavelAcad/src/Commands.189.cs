@@ -1,0 +1,555 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Ixdavel.Core;
+
+
+namespace Ixdavel.Acad;
+
+public partial class Commands
+{
+    private sealed class TrenchObjectReader
+    {
+        public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
+
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject GetDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            // ActiveTransaction must be set before the call. The object is opened for read and
+            // stays usable only while that transaction is open.
+            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+        }
+
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+        }
+    }
+    private sealed class TrenchSegmentFilter2
+    {
+        public string TrenchKey;
+        public string[] mine;
+
+        internal bool MatchesTrench(CoreLabels.TrenchSegment my)
+        {
+            // Segments with no cables are excluded.
+            return my.TrenchId == TrenchKey && my.CableCount > 0;
+        }
+
+        internal bool IsMatchingRow(string[] my)
+        {
+            Commands.RowColumnFilter ep = new Commands.RowColumnFilter();
+            ep.Row2 = my;
+            // The row must have at least three columns. It matches when column 2 equals "В" and
+            // column 1 contains any of the suffixes in mine.
+            return ep.Row2[2] == "В" && Enumerable.Any(this.mine, new Func<string, bool>(ep.ColumnContains));
+        }
+
+        internal bool MatchesSection(CoreLabels.TkSection my)
+        {
+            return my.TrenchId == this.TrenchKey;
+        }
+    }
+    private sealed class RowColumnFilter
+    {
+        public string[] Row2;
+
+        internal bool ColumnContains(string my)
+        {
+            return Row2[1].Contains(my);
+        }
+    }
+    private sealed class RowValueSelector
+    {
+        public string[] ReferenceRow;
+
+        internal double RowLength(string[] my)
+        {
+            // This is a reference comparison, not a content comparison. Only the exact reference
+            // array counts as zero, so it drops out of a sum.
+            if (my != this.ReferenceRow)
+            {
+                return Commands.SumLineValues(my[10]);
+            }
+
+            return 0d;
+        }
+    }
+    private sealed class TransactionObjectReader
+    {
+        public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
+
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+        }
+    }
+
+    private sealed class ObjectLoader
+    {
+        public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
+
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+        }
+    }
+
+
+    private sealed partial class LabelFilter
+    {
+        public string TrenchKey;
+        public List<string> names5;
+        public ObjectLoader Owner;
+
+        internal bool MatchesTrench(CoreLabels.TkSection my)
+        {
+            return my.TrenchId == TrenchKey;
+        }
+    }
+
+    private sealed partial class LineLayingContext
+    {
+        /// <summary>
+        /// Returns the X range of the first laying mark accepted by f, projected onto the line.
+        /// Returns null when no mark matches.
+        /// </summary>
+        internal (double, double)? FindLayingRange(Autodesk.AutoCAD.DatabaseServices.ObjectId my, System.Func<LayingMark, bool> f)
+        {
+            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)ActiveTransaction.GetObject(my, OpenMode.ForRead);
+            LayingMark layingMark = Enumerable.FirstOrDefault<LayingMark>(CableLayout.ReadLine(ActiveTransaction, my).Laying, f);
+            if (layingMark == null)
+            {
+                return null;
+            }
+            Autodesk.AutoCAD.Geometry.Point3d point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
+            double item = point3d.X;
+            point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.End.X, layingMark.End.Y, 0.0), false);
+            double item2 = point3d.X;
+            point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
+            // The projection of Start must land on the polyline within 1e-6, or the result is
+            // null. The range is in drawing X, not in length along the line, and it is sorted so
+            // that a mark drawn end-to-start gives the same pair.
+            if (point3d.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0)) < 1E-06)
+            {
+                return (System.Math.Min(item, item2), System.Math.Max(item, item2));
+            }
+            return null;
+        }
+
+        internal string DescribeLine(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            // Unlike LineNameOf, there is no null check here, so the id must be a line known to
+            // plan.
+            return $"{plan.Line(my).Name}|{this.DescribePoleStation(my)}";
+        }
+    }
+
+    private sealed class StationFilter
+    {
+        public double StationValue;
+
+        internal bool IsWithinPiece(LinePiece my)
+        {
+            // Both bounds are inclusive with a 1e-6 tolerance, so a station on a shared boundary
+            // matches both neighbouring pieces.
+            if (my.FromM - 1E-06 <= StationValue)
+            {
+                return StationValue <= my.ToM + 1E-06;
+            }
+
+            return false;
+        }
+    }
+
+    private sealed class LineNameLookup2
+    {
+        public KlPlan plan;
+
+        internal string LineNameOf(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            // Returns null when plan has no line for this id.
+            return plan.Line(my)?.Name;
+        }
+    }
+
+    private sealed class DrawingContext2
+    {
+        public double BaseY;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId PolylineId;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId MainTrenchId;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId PairTrenchId;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId CableLineOne;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId CableLineTwo;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId CableLineThree;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId CableLineFour;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId SideTrenchId;
+        public double BaseElevation;
+        public Autodesk.AutoCAD.DatabaseServices.ObjectId axisT;
+        public double OffsetReference;
+        public Commands.CommandContext Owner;
+
+        /// <summary>
+        /// Draws a test cable polyline in model space and registers it as a four-core, 95 section
+        /// cable under the given name. Returns its id.
+        /// </summary>
+        internal Autodesk.AutoCAD.DatabaseServices.ObjectId CreateMarkerPolyline(string my, double mz, double na)
+        {
+            using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Owner.Parent.Context.Context.db), OpenMode.ForWrite);
+            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = new Autodesk.AutoCAD.DatabaseServices.Polyline
+            {
+                LayerId = Drawing.EnsureLayer(Owner.Parent.Context.Context.db, transaction, LayersF.CdL, 6)
+            };
+            // The marker runs horizontally at BaseY + mz to X = 60 + na, then turns to a fixed
+            // BaseY + 25. For example, mz = 10 and na = 5 give (0, BaseY+10), (65, BaseY+10), (65,
+            // BaseY+25).
+            polyline.AddVertexAt(0, new Autodesk.AutoCAD.Geometry.Point2d(0.0, BaseY + mz), 0.0, 0.0, 0.0);
+            polyline.AddVertexAt(1, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + na, BaseY + mz), 0.0, 0.0, 0.0);
+            polyline.AddVertexAt(2, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + na, BaseY + 25.0), 0.0, 0.0, 0.0);
+            Autodesk.AutoCAD.DatabaseServices.ObjectId result = blockTableRecord.AppendEntity(polyline);
+            transaction.AddNewlyCreatedDBObject(polyline, true);
+            // The cable record is written in the same transaction as the entity, so both commit
+            // together or not at all.
+            CableLayout.WriteLine(transaction, new KlLineRecord
+            {
+                Id = result,
+                Name = my,
+                Mark = LayersF.NE,
+                Cores = 4,
+                Section = 95
+            });
+            transaction.Commit();
+            return result;
+        }
+
+        /// <summary>
+        /// Outputs the cable length in metres, the number of check rows of type "В", and whether
+        /// the main and pair trenches share a trench. The returned text lists the trench members
+        /// and those rows.
+        /// </summary>
+        internal string BuildSummary(out double my, out int mz, out bool na)
+        {
+            using Autodesk.AutoCAD.DatabaseServices.Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            var plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings);
+            // The length is converted to metres. A missing MetersPerUnit is treated as 1.
+            my = ((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(PolylineId, OpenMode.ForRead)).Length * (Owner.Parent.Context.Settings.MetersPerUnit ?? 1.0);
+            TrenchRecord trenchRecord = Enumerable.FirstOrDefault<TrenchRecord>(plan.Trenches, ContainsMainTrench);
+            // This is true only when the trench holding the main trench also lists the pair
+            // trench.
+            na = trenchRecord != null && trenchRecord.Members.Contains(PairTrenchId);
+            List<string> list = Enumerable.ToList<string>(Enumerable.Select<string[], string>(Enumerable.Where(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings).Rows, (string[] row) => row[2] == "В" || row[2] == "В"), (string[] row) => row[0]));
+            mz = list.Count;
+            // "Т-" marks that no trench holds the main trench. Members unknown to the plan give a
+            // null name, which string.Join writes as empty.
+            string text = $"К={my:F}{Environment.NewLine}" + (trenchRecord == null ? "Т-" : string.Join("|", Enumerable.Select<Autodesk.AutoCAD.DatabaseServices.ObjectId, string>(trenchRecord.Members, (Autodesk.AutoCAD.DatabaseServices.ObjectId id) => plan.Line(id)?.Name))) + $"{Environment.NewLine}" + string.Join(Environment.NewLine, list);
+            transaction.Commit();
+            return text;
+        }
+
+        internal bool ContainsMainTrench(TrenchRecord my)
+        {
+            return my.Members.Contains(MainTrenchId);
+        }
+
+        /// <summary>
+        /// Reports, for the trench holding CableLineOne, the layout count, the distinct axis
+        /// fragments, the matching check rows, whether any paired line is a test cable, and the
+        /// segment at station 50.
+        /// </summary>
+        internal string BuildSectionReport(out int my, out int mz, out int na, out bool nb, out string nc)
+        {
+            Commands.TrenchSegmentFilter2 ep = new Commands.TrenchSegmentFilter2();
+            using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
+            {
+                ProjectSettings projectSettings = ProjectSettings.Load(Owner.Parent.Context.Context.db);
+                KlPlan plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, projectSettings);
+                // First throws if no trench contains CableLineOne.
+                TrenchRecord trenchRecord = Enumerable.First(plan.Trenches, HasLineOne);
+                ep.TrenchKey = CableLayout.HandleOf(trenchRecord.Id);
+                // Here too, a missing layout entry counts as one fragment.
+                my = (plan.Layouts.TryGetValue(ep.TrenchKey, out CoreLabels.LayoutResult value) ? value.Count : 1);
+                // Only segments of this trench that carry at least one cable count, and each axis
+                // index is counted once.
+                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (CoreLabels.TrenchSegment seg) => seg.AxisIndex)));
+                // mine must be assigned before IsMatchingRow runs on the next line. TrenchKey is
+                // already set above for MatchesTrench and MatchesSection.
+                ep.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
+                na = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, ep.IsMatchingRow);
+                nb = Enumerable.Any(Commands.CollectPairedLineIds(Owner.Parent.Context.Context.db, transaction, projectSettings), this.IsCableLine);
+                // The segment lookup is at station 50 on CableLineOne. Slot is shown one-based.
+                CoreLabels.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
+                nc = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
+                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (CoreLabels.TkSection sec) => sec.Title))}";
+                transaction.Commit();
+                return result;
+            }
+        }
+
+        internal bool HasLineOne(TrenchRecord my)
+        {
+            return my.Members.Contains(this.CableLineOne);
+        }
+
+        internal bool IsCableLine(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            // True for any of the four test cable lines.
+            if (!(my == this.CableLineOne) && !(my == this.CableLineTwo) && !(my == this.CableLineThree))
+            {
+                return my == this.CableLineFour;
+            }
+
+            return true;
+        }
+
+        internal bool IncludesLineOne(TrenchRecord my)
+        {
+            return my.Members.Contains(this.CableLineOne);
+        }
+
+        internal bool ListsLineOne(TrenchRecord my)
+        {
+            return my.Members.Contains(this.CableLineOne);
+        }
+
+        internal bool ContainsSideTrench(TrenchRecord my)
+        {
+            return my.Members.Contains(this.SideTrenchId);
+        }
+
+        internal bool ContainsLineOne(TrenchRecord my)
+        {
+            return my.Members.Contains(this.CableLineOne);
+        }
+
+        internal double MeasureOffset(Autodesk.AutoCAD.DatabaseServices.ObjectId my, double mz)
+        {
+            using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            // Projecting along Y from a point at X = mz reads the curve's height at that X. The
+            // result is that height minus BaseElevation.
+            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(my, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(mz, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            double result = point3d.Y - this.BaseElevation;
+            transaction.Commit();
+            return result;
+        }
+
+        internal void NudgeAxisVertices(double my)
+        {
+            using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(axisT, OpenMode.ForWrite);
+            for (int i = 0; i < polyline.NumberOfVertices; i++)
+            {
+                Autodesk.AutoCAD.Geometry.Point2d point2dAt = polyline.GetPoint2dAt(i);
+                // Only vertices whose X is within 0.5 of 50 are raised. If there are none, the
+                // axis is left unchanged.
+                if (Math.Abs(point2dAt.X - 50.0) < 0.5)
+                {
+                    polyline.SetPointAt(i, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + my));
+                }
+            }
+            transaction.Commit();
+        }
+
+        /// <summary>
+        /// Edits the axis, re-runs the layout following trench edits, then requires every cable to
+        /// follow the axis at each station in na.
+        /// </summary>
+        internal string CheckOffsets(string my, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> mz, double[] na)
+        {
+            using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
+            {
+                mz((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(axisT, OpenMode.ForWrite));
+                transaction.Commit();
+            }
+            // The flag is set only around the layout sync. The finally block clears it again, so a
+            // throwing sync does not leave it on for later runs.
+            CableLayout.FollowTrenchEdits = true;
+            try
+            {
+                Commands.SyncDrawingLayers(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            }
+            finally
+            {
+                CableLayout.FollowTrenchEdits = false;
+            }
+            List<string> list = new List<string>();
+            double num;
+            ObjectId item;
+            string item2;
+            foreach (double item3 in na)
+            {
+                num = this.MeasureOffset(axisT, item3);
+                string text = "Z-12аСтСвлой";
+                item = this.CableLineOne;
+                item2 = text;
+                // Each cable must sit at the axis height at every station, within 0.05 drawing
+                // units.
+                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                {
+                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                }
+                text = "Z-12аВнСн2";
+                item = this.CableLineTwo;
+                item2 = text;
+                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                {
+                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                }
+                text = "Z-12бСтСвлой";
+                item = this.CableLineThree;
+                item2 = text;
+                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                {
+                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                }
+                text = "Z-12бВнСн2";
+                item = this.CableLineFour;
+                item2 = text;
+                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                {
+                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                }
+            }
+            string text2 = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            int num2;
+            bool item4;
+            using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
+            {
+                KlPlan plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings);
+                // A trench with no layout entry counts as one fragment.
+                num2 = ((!plan.Layouts.TryGetValue(CableLayout.HandleOf(axisT), out CoreLabels.LayoutResult value)) ? 1 : value.Count);
+                item4 = plan.Warnings.Any((string w) => w.Contains("конфликт") && w.Contains("дальше"));
+                transaction.Commit();
+            }
+            string text3 = $"{my}: {((list.Count == 0) ? "OK" : string.Join("; ", list))} аналитика={text2} фрагментов={num2} (норма=2) осталось=не_вписывается_в_запас:{item4}";
+            // A clean run needs four things: no cable off the axis, an empty analytics text,
+            // exactly two layout fragments, and no warning containing both "конфликт" and
+            // "дальше".
+            Commands.Require(list.Count == 0 && text2.Length == 0 && num2 == 2 && !item4, "ждал чистый прогон: " + text3);
+            return text3;
+        }
+
+        internal void AddVertexAtOffset(Autodesk.AutoCAD.DatabaseServices.Polyline my, double mz, double na)
+        {
+            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)my).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(mz, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            // GetClosestPointTo with a Y direction finds the curve at drawing X = mz. Taking the
+            // floor of its parameter plus one inserts the vertex after the segment holding that
+            // point. For example, parameter 1.4 gives index 2, between vertices 1 and 2.
+            int num = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)my).GetParameterAtPoint(point3d)) + 1;
+            // The new vertex is shifted na in Y from the curve, so it puts a kink of that height
+            // into the polyline.
+            my.AddVertexAt(num, new Autodesk.AutoCAD.Geometry.Point2d(point3d.X, point3d.Y + na), 0.0, 0.0, 0.0);
+        }
+
+        internal void AddStandardVertex(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        {
+            AddVertexAtOffset(my, 75.0, 3.0);
+        }
+
+        internal void AddPairedVertices(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        {
+            AddVertexAtOffset(my, 88.0, -2.0);
+            AddVertexAtOffset(my, 25.0, 2.0);
+        }
+
+        /// <summary>
+        /// Edits CableLineFour rather than the axis, re-runs the layout, then checks the axis shift
+        /// at na and cable-to-axis alignment around it.
+        /// </summary>
+        internal string CheckSpacedOffsets(string my, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> mz, double na, double nb)
+        {
+            using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
+            {
+                mz((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(CableLineFour, OpenMode.ForWrite));
+                transaction.Commit();
+            }
+            // A fresh log collects entries during the sync. It is taken and reset to null
+            // afterwards, and only entries containing "инсты" reach the failure message.
+            CableLayout.FollowLog = new List<string>();
+            CableLayout.FollowTrenchEdits = true;
+            try
+            {
+                Commands.SyncDrawingLayers(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            }
+            finally
+            {
+                CableLayout.FollowTrenchEdits = false;
+            }
+            List<string> obj = CableLayout.FollowLog;
+            CableLayout.FollowLog = null;
+            List<string> list = new List<string>();
+            double num = MeasureOffset(axisT, na);
+            // The axis at station na must have moved by nb from OffsetReference, within 0.05.
+            if (Math.Abs(num - OffsetReference - nb) > 0.05)
+            {
+                list.Add($"осьНиз@{na}={num - OffsetReference:F1} (отдаю {nb:F1}");
+            }
+            // Every cable is compared with the axis 5 units before, at, and 5 units after the
+            // edited station.
+            double[] array = new[] { na - 5.0, na, na + 5.0 };
+            foreach (double num2 in array)
+            {
+                string text = "Z-12аСтСвлой";
+                ObjectId item = CableLineOne;
+                string item2 = text;
+                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                {
+                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                }
+                text = "Z-12аВнСн2";
+                item = CableLineTwo;
+                item2 = text;
+                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                {
+                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                }
+                text = "Z-12бСтСвлой";
+                item = CableLineThree;
+                item2 = text;
+                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                {
+                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                }
+                text = "Z-12бВнСн2";
+                item = CableLineFour;
+                item2 = text;
+                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                {
+                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                }
+            }
+            string text2 = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            string text3 = $"{my}: {((list.Count == 0) ? "полка=В_осемьИзмен /2" : string.Join("; ", list))} аналитика={text2}";
+            Commands.Require(list.Count == 0 && text2.Length == 0, "полка≈4 см ждалась при спуске конца осьНиз+5: " + text3 + $" журнал={this.DescribeVertices(CableLineFour)};{this.DescribeVertices(axisT)} журнал=" + string.Join("|", Enumerable.Where(obj, (string s) => s.Contains("инсты"))));
+            return text3;
+        }
+
+
+        internal string DescribeVertices(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        {
+            using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            Autodesk.AutoCAD.DatabaseServices.Polyline p = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(my, OpenMode.ForRead);
+            string result = string.Join(" ", Enumerable.Select(Enumerable.Range(0, p.NumberOfVertices), (int mz) => $"({p.GetPoint2dAt(mz).X:F1},{p.GetPoint2dAt(mz).Y:F1})"));
+            transaction.Commit();
+            return result;
+        }
+
+        internal void AddSixtyVertex(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        {
+            AddVertexAtOffset(my, 60.0, 1.5);
+        }
+
+        internal void OffsetLastVertex(double my)
+        {
+            using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
+            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(CableLineFour, OpenMode.ForWrite);
+            // The polyline must have at least one vertex. Only its last vertex moves, and only in
+            // Y.
+            int index = polyline.NumberOfVertices - 1;
+            Autodesk.AutoCAD.Geometry.Point2d point2dAt = polyline.GetPoint2dAt(index);
+            polyline.SetPointAt(index, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + my));
+            transaction.Commit();
+        }
+    }
+}

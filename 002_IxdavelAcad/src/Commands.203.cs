@@ -1,0 +1,528 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using App.Text;
+using Ixdavel.Acad.Ui;
+using Ixdavel.Core;
+using Ixdavel.Core.Calc;
+using Ixdavel.Core.Placement;
+using Ixdavel.Core.Reference;
+
+namespace Ixdavel.Acad;
+
+public partial class Commands
+{
+	private sealed partial class PlacementApplier
+	{
+		internal Ixdavel.Acad.Ui.PlacementWindow.Result PlaceRoute(Ixdavel.Acad.Ui.PlacementWindow.Option my, double mz)
+		{
+			// These three settings are changed by ApplySelection just below. They are saved here
+			// and restored in the finally block, so a preview never leaves the project settings
+			// changed, even when placement throws.
+			bool na = s.ManualStep;
+			double nb = s.ManualStepM;
+			int? nc = s.StepSection;
+			Commands.ApplySelection(s, my, mz);
+			try
+			{
+				List<string> nd = new List<string>();
+				List<string> ne = new List<string>();
+				List<string> nf = new List<string>();
+				List<Autodesk.AutoCAD.Geometry.Point3d> points;
+				PlacementResult nh;
+				List<string> ni;
+				using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
+				{
+					Commands.PoleToPointContext kY = new Commands.PoleToPointContext();
+					kY.context = this;
+					kY.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+					nh = Drawing.PlacePoles(db, tr, routeId, s, true, first, out Ixdavel.Core.Reference.SpanLookup _, out string _, false, CollectAllKeptIds(), nd, ne, nf, CollectKeptIds());
+					points = nh.Poles.Select(kY.ToPoint3d).ToList();
+					// The placement transaction is always aborted, so PlacePoles never leaves
+					// changes in the drawing. Only the computed points survive. They must be built
+					// before this line because ToPoint3d reads the polyline opened in this
+					// transaction.
+					tr.Abort();
+				}
+				// Removes the circles of the previous preview before the new ones are drawn, so a
+				// second call replaces the preview rather than adding to it.
+				EraseTemps();
+				using (Autodesk.AutoCAD.DatabaseServices.Transaction tr2 = db.TransactionManager.StartTransaction())
+				{
+					Autodesk.AutoCAD.DatabaseServices.ObjectId layerId = Drawing.EnsureLayer(db, tr2, StringTable.Dsq(), 2);
+					((Autodesk.AutoCAD.DatabaseServices.LayerTableRecord)tr2.GetObject(layerId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)1)).IsPlottable = false;
+					Autodesk.AutoCAD.DatabaseServices.LinetypeTable linetypeTable = (Autodesk.AutoCAD.DatabaseServices.LinetypeTable)tr2.GetObject(db.LinetypeTableId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+					if (!linetypeTable.Has(StringTable.Clo()))
+					{
+						// A failure to load the linetype is ignored. The check inside the loop
+						// then finds it missing and the circles keep the layer's linetype.
+						try
+						{
+							db.LoadLineTypeFile(StringTable.Clo(), StringTable.Clg());
+						}
+						catch
+						{
+						}
+					}
+					Autodesk.AutoCAD.DatabaseServices.BlockTableRecord blockTableRecord = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr2.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)1);
+					// The radius is the pole diameter in drawing units, scaled by CoaxialDupShare.
+					double radiusM = s.ToUnits(s.PoleDiameterM) * CoaxialDupShare;
+					foreach (Autodesk.AutoCAD.Geometry.Point3d item2 in points)
+					{
+						Autodesk.AutoCAD.DatabaseServices.Circle entity = new Autodesk.AutoCAD.DatabaseServices.Circle(item2, Autodesk.AutoCAD.Geometry.Vector3d.ZAxis, radiusM)
+						{
+							LayerId = layerId
+						};
+						if (linetypeTable.Has(StringTable.Clo()))
+						{
+							((Autodesk.AutoCAD.DatabaseServices.Entity)entity).Linetype = StringTable.Clo();
+							((Autodesk.AutoCAD.DatabaseServices.Entity)entity).LinetypeScale = radiusM / 2.0;
+						}
+						// The ids are kept so EraseTemps can remove exactly these circles later.
+						temps.Add(blockTableRecord.AppendEntity((Autodesk.AutoCAD.DatabaseServices.Entity)entity));
+						tr2.AddNewlyCreatedDBObject((Autodesk.AutoCAD.DatabaseServices.DBObject)entity, true);
+					}
+					tr2.Commit();
+				}
+				doc.Editor.UpdateScreen();
+				// Messages from nf come first. After them come one summary line for nd and one for
+				// ne, each added only when that list is not empty.
+				ni = new List<string>(nf);
+				if (nd.Count > 0)
+				{
+					ni.Add(StringTable.DsR() + string.Join(StringTable.Fc(), nd) + StringTable.GetString203());
+				}
+				if (ne.Count > 0)
+				{
+					ni.Add(StringTable.ul() + string.Join(StringTable.GetString63(), from v in ne
+						select DelegateCache.Instance.PrefixedText2(v)));
+				}
+				return new PlacementWindow.Result
+				{
+					Poles = nh.Poles.Count,
+					MaxSpanM = ((nh.Poles.Count > 1) ? nh.Poles.Max((PlacedPole v) => DelegateCache.Instance.SpanToNext(v)) : 0.0),
+					Text = string.Join(StringTable.GetString63(), ni)
+				};
+			}
+			catch (InvalidOperationException ex)
+			{
+				// A failed placement also clears the preview, so no circles from an earlier route
+				// stay on screen next to the error.
+				EraseTemps();
+				return new PlacementWindow.Result
+				{
+					Error = ex.Message
+				};
+			}
+			finally
+			{
+				s.ManualStep = na;
+				s.ManualStepM = nb;
+				s.StepSection = nc;
+			}
+		}
+	}
+
+	private sealed class PoleToPointContext
+	{
+		public Autodesk.AutoCAD.DatabaseServices.Polyline polyline;
+
+		public Commands.PlacementApplier context;
+
+		internal Autodesk.AutoCAD.Geometry.Point3d ToPoint3d(PlacedPole my)
+		{
+			// Pole coordinates are divided by context.mpu. For example, X = 12.5 with mpu 0.001
+			// gives 12500. Z is taken from the route's elevation, so the circles lie in the
+			// route's plane.
+			return new Autodesk.AutoCAD.Geometry.Point3d(my.Point.X / context.mpu, my.Point.Y / context.mpu, polyline.Elevation);
+		}
+	}
+
+	private sealed class PoleMatchContext
+	{
+		public PoleRecord targetPole;
+
+		public PoleRecord otherPole;
+
+		internal bool IsTargetPole((PoleRecord poly, double i) x)
+		{
+			return x.poly.Id == targetPole.Id;
+		}
+
+		internal bool IsOtherPole((PoleRecord poly, double i) x)
+		{
+			return x.poly.Id == otherPole.Id;
+		}
+	}
+
+	private sealed class PoleExclusion
+	{
+		public PoleRecord pole3;
+
+		internal bool IsDifferentPole(PoleRecord my)
+		{
+			return my.Id != pole3.Id;
+		}
+	}
+
+	private sealed class BoundaryFilter
+	{
+		public double lowerBound;
+
+		public double upperBound;
+
+		internal bool IsAtBoundary((PoleRecord poly, double i) x)
+		{
+			// The 1E-06 tolerance counts a position within rounding error of either bound as being
+			// at the boundary.
+			return x.i <= lowerBound + 1E-06 || x.i >= upperBound - 1E-06;
+		}
+	}
+
+	private sealed class NoteContext2
+	{
+		public Obvovio.Core.Sheets.NoteCatalog catalog;
+
+		public Obvovio.Core.Sheets.NoteFacts facts;
+
+		internal bool IsUnmatchedSub(string my)
+		{
+			Commands.KeyMatcher3 mz = new Commands.KeyMatcher3();
+			mz.key2 = my;
+			// A sub with no catalog key counts as unmatched, except the eB key, which is never
+			// reported.
+			if (!catalog.Subs.Keys.Any(mz.MatchesKey))
+			{
+				return mz.key2 != StringTable.eB();
+			}
+			return false;
+		}
+
+		internal bool IsUnflagged(string my)
+		{
+			return !catalog.Flags.ContainsKey(my);
+		}
+
+		internal bool HoldsFor(Obvovio.Core.Sheets.NotePhrase my)
+		{
+			return Obvovio.Core.Sheets.Notes.Holds(my.When, facts);
+		}
+
+		internal bool IsUnknownSub(string my)
+		{
+			return !facts.Subs.ContainsKey(my);
+		}
+	}
+
+	private sealed class KeyMatcher3
+	{
+		public string key2;
+
+		internal bool MatchesKey(string my)
+		{
+			// Braces at either end are stripped before comparing, so a catalog key written as
+			// "{x}" matches "x".
+			return my.Trim('{', '}') == key2;
+		}
+	}
+
+	private sealed class OwnerResolver
+	{
+		public Autodesk.AutoCAD.DatabaseServices.Transaction transaction;
+
+		internal Autodesk.AutoCAD.DatabaseServices.ObjectId ResolveOwner(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+		{
+			string kind = Props.KindOf(transaction, my);
+			// Objects of these two kinds are replaced by their owner. All other ids are returned
+			// unchanged.
+			if (kind != StringTable.Vo() && kind != StringTable.Text860())
+			{
+				return my;
+			}
+			return Props.Owner(transaction, my);
+		}
+
+		internal string KindOfObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+		{
+			return Props.KindOf(transaction, my);
+		}
+	}
+
+	private sealed partial class CommandRunner
+	{
+		public string report;
+
+		public StringBuilder log;
+
+		public int failed;
+
+		public Autodesk.AutoCAD.DatabaseServices.Database db;
+
+		public ProjectSettings s;
+
+		public Commands owner9;
+
+		public Autodesk.AutoCAD.ApplicationServices.Document doc;
+
+		internal void SaveReport()
+		{
+			try
+			{
+				// Write errors are swallowed, so a locked or missing report file never stops the
+				// batch. The encoding writes a UTF-8 byte order mark.
+				File.WriteAllText(report, log?.ToString() + StringTable.Dsr(), new UTF8Encoding(true));
+			}
+			catch
+			{
+			}
+		}
+
+		internal void RunStep(string my, Action mz)
+		{
+			Stopwatch na = Stopwatch.StartNew();
+			log.AppendLine(StringTable.afu() + my);
+			// The report is saved before the step runs as well as after it. If the step brings the
+			// host down, the file still names the step that was running.
+			SaveReport();
+			try
+			{
+				mz();
+				log.AppendLine(StringTable.DsS() + na.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + my + StringTable.DsT());
+			}
+			catch (System.Exception ex)
+			{
+				int num = failed;
+				failed = num + 1;
+				log.AppendLine(StringTable.DsS() + na.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + my + StringTable.Dst() + ex.GetType().Name + StringTable.mV() + ex.Message + StringTable.GetString63() + ex.StackTrace?.Split('\n').FirstOrDefault((string x) => DelegateCache.Instance.ContainsAnyMarker4(x))?.Trim());
+			}
+			SaveReport();
+		}
+
+		internal void WriteCounts()
+		{
+			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction = db.TransactionManager.StartOpenCloseTransaction();
+			Autodesk.AutoCAD.DatabaseServices.BlockTableRecord blockTableRecord = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+			int num = 0;
+			// Block names are counted case-insensitively, so names that differ only in case share
+			// one entry.
+			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+			foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId item in blockTableRecord)
+			{
+				num++;
+				if (item.ObjectClass.DxfName == StringTable.fn())
+				{
+					if (transaction.GetObject(item, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0) is Autodesk.AutoCAD.DatabaseServices.BlockReference b)
+					{
+						string key = global::Obvovio.Acad.Sheets.SheetDrawing.BlockName(transaction, b);
+						dictionary[key] = (dictionary.TryGetValue(key, out var value) ? (value + 1) : 1);
+					}
+				}
+			}
+			// The layout dictionary also holds the Model layout, so one is subtracted to count
+			// paper sheets only.
+			int num2 = ((Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Count - 1;
+			StringBuilder stringBuilder2 = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(52, 3, stringBuilder2);
+			handler.AppendLiteral(StringTable.DsU());
+			handler.AppendFormatted(num);
+			handler.AppendLiteral(StringTable.Dsu());
+			handler.AppendFormatted(num2);
+			handler.AppendLiteral(StringTable.DsV());
+			handler.AppendFormatted(string.Join(StringTable.GetString223(), dictionary.Where((KeyValuePair<string, int> x) => DelegateCache.Instance.GetPairKey(x)).Select((KeyValuePair<string, int> x) => DelegateCache.Instance.FormatKeyCount(x))));
+			stringBuilder2.AppendLine(ref handler);
+			stringBuilder2 = log;
+			handler = new StringBuilder.AppendInterpolatedStringHandler(106, 8, stringBuilder2);
+			handler.AppendLiteral(StringTable.Dsv());
+			handler.AppendFormatted(Drawing.AllRoutes(db, transaction).Count);
+			handler.AppendLiteral(StringTable.DsW());
+			handler.AppendFormatted(FeedChecks.All(db, transaction).Count);
+			handler.AppendLiteral(StringTable.Dsw());
+			handler.AppendFormatted(DistributionBoard.All(db, transaction).Count);
+			handler.AppendLiteral(StringTable.DsX());
+			handler.AppendFormatted(CableLayout.AllLines(db, transaction).Count);
+			handler.AppendLiteral(StringTable.Dsx());
+			handler.AppendFormatted(PoleLayout.AllLines(db, transaction).Count);
+			handler.AppendLiteral(StringTable.DsY());
+			handler.AppendFormatted(CableLayout.AllTrenches(db, transaction, s).Count);
+			handler.AppendLiteral(StringTable.Dsy());
+			handler.AppendFormatted(CrossingMarks.All(db, transaction).Count);
+			handler.AppendLiteral(StringTable.DsZ());
+			handler.AppendFormatted(PoleLayout.AllPoles(db, (Autodesk.AutoCAD.DatabaseServices.Transaction)transaction).Count);
+			stringBuilder2.AppendLine(ref handler);
+			log.AppendLine(StringTable.Dsz() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.TextStyleTableId)) + StringTable.DTA() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.DimStyleTableId)) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db)));
+			stringBuilder2 = log;
+			handler = new StringBuilder.AppendInterpolatedStringHandler(28, 2, stringBuilder2);
+			handler.AppendLiteral(StringTable.DTB());
+			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord)(Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Name);
+			handler.AppendLiteral(StringTable.bea());
+			handler.AppendFormatted(db.Cecolor.ColorNameForDisplay);
+			stringBuilder2.AppendLine(ref handler);
+			transaction.Commit();
+		}
+
+		internal void RunCommonReport()
+		{
+			owner9.RunLineTest(db, log);
+		}
+
+		internal void SyncTopology()
+		{
+			Commands.SanitizedWarnings kC = new Commands.SanitizedWarnings();
+			kC.warnings = new List<string>();
+			Topology.SyncAll(db, s, DelegateCache.Instance.AlwaysTrue, DelegateCache.Instance.DoNothing, kC.AddSanitizedWarning);
+			using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = db.TransactionManager.StartTransaction())
+			{
+				CableLayout.Sync(db, transaction, s);
+				Labels.Sync(db, transaction, s);
+				transaction.Commit();
+			}
+			StringBuilder stringBuilder = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(25, 2, stringBuilder);
+			handler.AppendLiteral(StringTable.DTb());
+			handler.AppendFormatted(kC.warnings.Count);
+			// At most the first three warnings are written. The full count is shown before them.
+			handler.AppendFormatted((kC.warnings.Count > 0) ? (StringTable.mV() + string.Join(StringTable.Nm(), kC.warnings.Take(3))) : StringTable.GetString30());
+			stringBuilder.AppendLine(ref handler);
+		}
+
+		internal void ScheduleSchemes()
+		{
+			using Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction();
+			// Extents are taken once before any scheme is drawn, so new schemes do not push the
+			// start point further out.
+			Extents3d ext = Commands.GetDrawingExtents(db);
+			int num = 0;
+			foreach (TpRecord item in FeedChecks.All(db, tr))
+			{
+				Ixdavel.Acad.Ui.OptimizeWindow.Setup setup = Commands.BuildOptimizeSetup(db, tr, s, item);
+				if (setup.Lines.Count == 0)
+				{
+					continue;
+				}
+				// The variants are used only for the count and first title in the log line below.
+				List<OptimizedVariant> list = new SectionOptimizer(new NetworkCalculator(NetCalc.Reference), NetCalc.Reference).Variants(setup.Lines, setup.Options);
+				NetCalc.CalculateAll(db, tr, s);
+				// Each scheme is placed 200 units to the right of the drawing, stacked 400 units
+				// apart, both scaled by the unit scale. With a scale of 1, the third drawn scheme
+				// sits at MinPoint.Y - 800. Boards with no lines are skipped and take no slot.
+				int num2 = Scheme.Draw(db, tr, s, item, Commands.BuildSchemeLines(db, tr, s, item), false, new Autodesk.AutoCAD.Geometry.Point3d(ext.MaxPoint.X + 200.0 * Commands.GetUnitScale(s), ext.MinPoint.Y - 400.0 * Commands.GetUnitScale(s) * (double)num++, 0.0), false, null, null, null, null, false, StringTable.GetString30(), s.SchemeCompact);
+				StringBuilder stringBuilder = log;
+				StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(85, 6, stringBuilder);
+				handler.AppendLiteral(StringTable.mu());
+				handler.AppendFormatted(item.Name);
+				handler.AppendLiteral(StringTable.DTC());
+				handler.AppendFormatted(setup.Lines.Count);
+				handler.AppendLiteral(StringTable.DTc());
+				handler.AppendFormatted(list.Count);
+				handler.AppendLiteral(StringTable.DTD());
+				handler.AppendFormatted(list.FirstOrDefault()?.Title ?? StringTable.XD());
+				handler.AppendLiteral(StringTable.DTd());
+				handler.AppendFormatted(num2);
+				handler.AppendLiteral(StringTable.DTE());
+				handler.AppendFormatted(Scheme.LastCrossings);
+				stringBuilder.AppendLine(ref handler);
+			}
+			// When no board had lines, an explicit line is logged so the step does not look
+			// silent.
+			if (num == 0)
+			{
+				log.AppendLine(StringTable.DTe());
+			}
+			tr.Commit();
+		}
+
+		internal void ExportXlsx()
+		{
+			List<Ixdavel.Core.Export.XlsxSheet2> list;
+			using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
+			{
+				list = Commands.BuildSheets(db, tr, s);
+				tr.Commit();
+			}
+			// The workbook is written next to the drawing, with the same name and a changed
+			// extension. The sheets are built and the transaction committed before the file is
+			// written.
+			string xlsx = Path.ChangeExtension(doc.Name, StringTable.aAx());
+			Ixdavel.Core.Export.XlsxWriter.Write(xlsx, list, Commands.CreateWorkbook(db, s));
+			// The file size is logged in whole kilobytes, rounded down by integer division.
+			log.AppendLine(StringTable.DTF() + list.Count + StringTable.mV() + string.Join(StringTable.GetString223(), list.Select((Ixdavel.Core.Export.XlsxSheet2 x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
+			List<string> list2 = (from x in list
+				where DelegateCache.Instance.IsSheetNearlyEmpty(x)
+				select DelegateCache.Instance.SheetName(x)).ToList();
+			if (list2.Count > 0)
+			{
+				log.AppendLine(StringTable.DTG() + string.Join(StringTable.GetString223(), list2));
+			}
+		}
+
+		internal void UnifyTextStyles()
+		{
+			int count;
+			int count2;
+			using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = db.TransactionManager.StartTransaction())
+			{
+				// Styles are surveyed before and after applying the change, so the log shows the
+				// state on both sides.
+				List<TextUnify.StyleUse> list = TextUnify.Survey(db, transaction);
+				log.AppendLine(StringTable.DTg() + string.Join(StringTable.GetString223(), from u in list
+					select DelegateCache.Instance.StyleUseSummary(u)));
+				count = TextUnify.Apply(db, transaction, (from x in list
+					where DelegateCache.Instance.IsNotTarget2(x)
+					select DelegateCache.Instance.StyleUseId(x)).ToList(), out count2);
+				db.Textstyle = Labels.EnsureTextStyle(transaction, db);
+				Labels.EnsureDimStyle(transaction, db, s);
+				transaction.Commit();
+			}
+			// This runs after the commit, and the second survey uses a separate transaction so it
+			// sees the committed styles.
+			OwnStyle.TableStyle(db);
+			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction2 = db.TransactionManager.StartOpenCloseTransaction();
+			log.AppendLine(StringTable.DTH() + count + StringTable.DTh() + count2 + StringTable.DTI() + string.Join(StringTable.GetString223(), TextUnify.Survey(db, transaction2).Select((TextUnify.StyleUse u) => DelegateCache.Instance.StyleUseDescription(u))) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction2, db)));
+			transaction2.Commit();
+		}
+
+		internal void ReportExtents()
+		{
+			// Entity extents are preferred. Drawing extents are used only when those are not
+			// available.
+			Extents3d extents = (Commands.GetEntityExtents(db) ?? Commands.GetDrawingExtents(db));
+			StringBuilder stringBuilder = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(27, 6, stringBuilder);
+			handler.AppendLiteral(StringTable.DTi());
+			handler.AppendFormatted(extents.MinPoint.X, StringTable.GetString342());
+			handler.AppendLiteral(StringTable.GetString149());
+			handler.AppendFormatted(extents.MinPoint.Y, StringTable.GetString342());
+			handler.AppendLiteral(StringTable.mW());
+			handler.AppendFormatted(extents.MaxPoint.X, StringTable.GetString342());
+			handler.AppendLiteral(StringTable.GetString149());
+			handler.AppendFormatted(extents.MaxPoint.Y, StringTable.GetString342());
+			handler.AppendLiteral(StringTable.Text710());
+			handler.AppendFormatted((extents.MaxPoint.X - extents.MinPoint.X) / Commands.GetUnitScale(s), StringTable.GetString342());
+			handler.AppendLiteral(StringTable.GetString343());
+			handler.AppendFormatted((extents.MaxPoint.Y - extents.MinPoint.Y) / Commands.GetUnitScale(s), StringTable.GetString342());
+			handler.AppendLiteral(StringTable.aWg());
+			stringBuilder.AppendLine(ref handler);
+			// Each scale is tried as a sheet layout. In the log, 0.5 is shown as 500 and 1.0 as
+			// 1000.
+			double[] array = new double[2] { 0.5, 1.0 };
+			foreach (double num in array)
+			{
+				global::Obvovio.Acad.Sheets.PlaceResult placeResult = global::Obvovio.Acad.Sheets.SheetLayouts.FromModel(db, extents.MinPoint, extents.MaxPoint, (num == 0.5) ? StringTable.DTj() : StringTable.DTJ(), num * Commands.GetUnitScale(s), 0.0);
+				stringBuilder = log;
+				handler = new StringBuilder.AppendInterpolatedStringHandler(6, 3, stringBuilder);
+				handler.AppendLiteral(StringTable.DTK());
+				handler.AppendFormatted(num * 1000.0, StringTable.GetString342());
+				handler.AppendLiteral(StringTable.mV());
+				handler.AppendFormatted(placeResult.Ok ? StringTable.GetString30() : StringTable.DTk());
+				handler.AppendFormatted(placeResult.Report);
+				stringBuilder.AppendLine(ref handler);
+			}
+		}
+	}
+}

@@ -1,0 +1,527 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using AcadTools;
+using App.Text;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+
+namespace Ixdavel.Acad;
+
+public partial class Commands
+{
+
+    // Поворачивает подписи, символы и тексты пространства модели под угол вида;
+    // chosen ограничивает набор объектов (null — весь чертёж).
+    internal static string RotateLabels(Database my, Transaction mz, ProjectSettings na,
+        System.Collections.Generic.ICollection<ObjectId> chosen, double nb)
+    {
+        // The target angle nb is kept in state and passed by ref to every IsAxisAligned check.
+        // Every rotation aims at state.thickness.
+        AngleState state;
+        state.thickness = nb;
+        // With no selection both sets stay null and the filter lets every object through. ni is
+        // only read when ne is not null.
+        var ne = chosen == null ? null : new System.Collections.Generic.HashSet<ObjectId>((System.Collections.Generic.IEnumerable<ObjectId>)chosen);
+        // Handles are held as text to match annotations that store the handle of a chosen object
+        // instead of a link.
+        var ni = ne == null ? null : new System.Collections.Generic.HashSet<string>(ne.Select<ObjectId, string>((Func<ObjectId, string>)((nh) => nh.Handle.ToString())));
+        var nj = 0;
+        var nk = 0;
+        var nl = 0;
+        var nm = 0;
+        // The ids are copied into a list first, so the loop walks a fixed set while entities are
+        // opened for write and transformed.
+        System.Collections.Generic.IEnumerator<ObjectId> enumerator1 = mz.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my), OpenMode.ForRead) is BlockTableRecord cast1
+            ? cast1.Cast<ObjectId>().ToList().GetEnumerator()
+            : null;
+        try {
+            while (enumerator1 != null && enumerator1.MoveNext())
+            {
+                var objectId = enumerator1.Current;
+                if (!objectId.IsErased && mz.GetObject(objectId, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                {
+                    var dictionary = NzStore.Read(mz, dbObject1);
+                    if (dictionary != null)
+                    {
+                        // A missing type reads as GetString30 instead of null, so the comparisons
+                        // below never meet null.
+                        var str1 = dictionary.GetValueOrDefault<string, string>(StringTable.Nw()) ?? StringTable.GetString30();
+                        // Objects tagged lI or aPg are never turned.
+                        if (!(str1 == StringTable.lI() || str1 == StringTable.aPg()))
+                        {
+                            var objectId1 = NzStore.ReadLink(mz, dbObject1);
+                            // An object passes when nothing was chosen, when it or its linked
+                            // object was chosen, or when it is tagged ph and its stored handle
+                            // text names a chosen object.
+                            if (ne == null || ne.Contains(objectId) || ne.Contains(objectId1) ||
+                                str1 == StringTable.ph() && ni.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30()))
+                            {
+                                switch (dbObject1)
+                                {
+                                    case BlockReference blockReference1:
+                                        // Leaders are handled whole by Labels.A and counted apart
+                                        // from other blocks. Only a true result counts.
+                                        if (Labels.IsLeader(mz, blockReference1))
+                                        {
+                                            if (Labels.A(mz, blockReference1, state.thickness))
+                                                ++nj;
+                                        }
+                                        else
+                                        {
+                                            var br = blockReference1;
+                                            if (str1 == StringTable.aiF())
+                                            {
+                                                if (!IsAxisAligned(br.Rotation, ref state))
+                                                {
+                                                    TpRecord tpRecord1;
+                                                    // The block is turned only when a feed record exists
+                                                    // and its rotation was not set by hand. The record
+                                                    // is written back after the turn.
+                                                    if ((tpRecord1 = FeedChecks.Read(mz, objectId)) != null && !tpRecord1.ManualRotation)
+                                                    {
+                                                        br.UpgradeOpen();
+                                                        // Rotating by the difference about the insertion
+                                                        // point leaves the block at the target angle without
+                                                        // moving it. Example: with rotation 0.3 and target
+                                                        // 1.0, the block turns by 0.7.
+                                                        br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
+                                                        FeedChecks.Write(my, mz, tpRecord1, na);
+                                                        ++nk;
+                                                    }
+                                                }
+                                            }
+                                            else if (str1 == StringTable.aif())
+                                            {
+                                                var vruRecord = DistributionBoard.Read(mz, objectId);
+                                                if (vruRecord != null)
+                                                {
+                                                    var viewAngle = vruRecord.ViewAngle;
+                                                    var nt = vruRecord.SymbolRotation ?? 0.0;
+                                                    // pg means the stored view angle already points the
+                                                    // same way as the target. Testing sin alone would
+                                                    // also accept the opposite direction, so cos must be
+                                                    // positive too.
+                                                    bool pg = Math.Abs(Math.Sin(viewAngle - state.thickness)) < 1e-09 && Math.Cos(viewAngle - state.thickness) > 0.0;
+                                                    // flag2 means the symbol follows its stored rotation
+                                                    // (parallel either way, not set by hand). flag3
+                                                    // means the symbol is already parallel to the
+                                                    // target, either way.
+                                                    var flag2 = !vruRecord.ManualRotation && Math.Abs(Math.Sin(br.Rotation - nt)) < 9.9999999999999995E-07;
+                                                    var flag3 = Math.Abs(Math.Sin(br.Rotation - state.thickness)) < 9.9999999999999995E-07;
+                                                    // Nothing is done when the view angle already
+                                                    // matches and the symbol is either parallel or not
+                                                    // following its stored rotation.
+                                                    if (!(pg && (flag3 || !flag2)))
+                                                    {
+                                                        // Only a following symbol that is off the target is
+                                                        // turned. A hand-set symbol keeps its rotation while
+                                                        // the view angle is still updated.
+                                                        if (flag2 && !flag3)
+                                                        {
+                                                            // A symbol flipped against its stored rotation stays
+                                                            // flipped. Example: with target 0.5 and a rotation
+                                                            // of SymbolRotation + π, the result is 0.5 + π,
+                                                            // normalized.
+                                                            var flag4 = Math.Cos(br.Rotation - nt) < 0.0;
+                                                            br.UpgradeOpen();
+                                                            br.Rotation = DrawingMath.NormalizeAngle(state.thickness + (flag4 ? Math.PI : 0.0));
+                                                            vruRecord.SymbolRotation = state.thickness;
+                                                        }
+                                                        // The record is written and counted even when only
+                                                        // the view angle changed.
+                                                        vruRecord.ViewAngle = state.thickness;
+                                                        DistributionBoard.Write(my, mz, vruRecord, na);
+                                                        ++nk;
+                                                    }
+                                                }
+                                            }
+                                            else if (str1 == StringTable.aPH() || str1 == StringTable.aPh() || str1 == StringTable.aPI())
+                                            {
+                                                if (!IsAxisAligned(br.Rotation, ref state))
+                                                {
+                                                    br.UpgradeOpen();
+                                                    ((Entity) br).TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
+                                                    ++nk;
+                                                }
+                                            }
+                                            else if ((str1 == StringTable.aoz() || str1 == StringTable.aPi()) && !IsAxisAligned(br.Rotation, ref state))
+                                            {
+                                                Point3d point3d;
+                                                // These labels turn about the position of their
+                                                // linked block reference. Without a live linked
+                                                // block, they turn about their own position.
+                                                switch (objectId1.IsNull || objectId1.IsErased ? (DBObject)null : mz.GetObject(objectId1, OpenMode.ForRead)) {
+                                                    case BlockReference linked:
+                                                        point3d = linked.Position;
+                                                        break;
+                                                    default:
+                                                        point3d = br.Position;
+                                                        break;
+                                                }
+                                                var position = point3d;
+                                                br.UpgradeOpen();
+                                                br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, position));
+                                                ++nk;
+                                            }
+                                        }
+                                        break;
+                                    case DBText dbText:
+                                        if (str1 == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, ref state))
+                                        {
+                                            dbText.UpgradeOpen();
+                                            // The text is turned about its alignment point, so
+                                            // that point stays put.
+                                            dbText.TransformBy(Matrix3d.Rotation(state.thickness - dbText.Rotation, Vector3d.ZAxis, dbText.AlignmentPoint));
+                                            ++nm;
+                                        }
+                                        break;
+                                    case MLeader mleader:
+                                        // Any tagged leader that passes the filter lands here,
+                                        // whatever its tag. The MText is disposed at the end of
+                                        // the block.
+                                        using (var mtext = mleader.MText)
+                                        {
+                                            if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext), ref state))
+                                            {
+                                                // The text location is saved before the angle type
+                                                // and MText change and is set back afterwards, so
+                                                // the text stays where it was.
+                                                var textLocation = mleader.TextLocation;
+                                                mleader.UpgradeOpen();
+                                                mleader.TextAngleType = TextAngleType.InsertAngle;
+                                                DrawingMath.SetTextAngle(mtext, state.thickness);
+                                                // The edited MText is assigned back so the leader
+                                                // takes the new angle.
+                                                mleader.MText = mtext;
+                                                mleader.TextLocation = textLocation;
+                                                ++nm;
+                                            }
+                                        }
+                                        break;
+                                    case MText mtext1:
+                                        if (str1 == StringTable.aPj())
+                                        {
+                                            // The cable polyline is the linked object. A missing,
+                                            // erased or non-polyline link gives null, and the text
+                                            // is then turned to the plain target.
+                                            var polyline = !objectId1.IsNull && !objectId1.IsErased ? mz.GetObject(objectId1, OpenMode.ForRead) as Polyline : null;
+                                            Point3d location;
+                                            // GeometricExtents can throw. The insertion point then
+                                            // stands in as the centre.
+                                            try
+                                            {
+                                                var extents3d = ((Entity) mtext1).GeometricExtents;
+                                                location = extents3d.MinPoint + (extents3d.MaxPoint - extents3d.MinPoint) / 2.0;
+                                            }
+                                            catch
+                                            {
+                                                location = mtext1.Location;
+                                            }
+                                            // The centre is projected onto the polyline at the
+                                            // polyline's own elevation, ignoring the text's Z.
+                                            var pt = polyline == null
+                                                ? location
+                                                : ((Curve) polyline).GetClosestPointTo(new Point3d(location.X, location.Y, polyline.Elevation), false);
+                                            var th1 = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, na) : state.thickness;
+                                            // Unlike IsAxisAligned, this test needs the same
+                                            // direction, so a text lying at th1 + π is still
+                                            // turned.
+                                            if (!(Math.Abs(Math.Sin(DrawingMath.GetTextAngle(mtext1) - th1)) < 9.9999999999999995E-07 && Math.Cos(DrawingMath.GetTextAngle(mtext1) - th1) > 0.0))
+                                            {
+                                                ((Entity) mtext1).UpgradeOpen();
+                                                if (polyline != null)
+                                                {
+                                                    // With a polyline, the text is anchored at its
+                                                    // middle and placed by TkPlace at angle th1.
+                                                    mtext1.Attachment = AttachmentPoint.MiddleCenter;
+                                                    mtext1.Location = CableLayout.TkPlace(polyline, pt, mtext1.Text, state.thickness, na, mtext1.TextHeight, th1);
+                                                }
+                                                DrawingMath.SetTextAngle(mtext1, th1);
+                                                // The record is rewritten with the same tag and
+                                                // link. It keeps the GetString191 value and stores
+                                                // th1 in invariant culture, so it reads back the
+                                                // same on any locale.
+                                                NzStore.Write(mz, (DBObject) mtext1, StringTable.aPj(),
+                                                    new System.Collections.Generic.Dictionary<string, string>
+                                                    {
+                                                        [StringTable.GetString191()] = dictionary.GetValueOrDefault<string, string>(StringTable.GetString191()) ?? StringTable.GetString30(),
+                                                        [StringTable.aPK()] = th1.ToString(StringTable.Qm(), (IFormatProvider) CultureInfo.InvariantCulture)
+                                                    }, objectId1);
+                                                ++nm;
+                                            }
+                                        }
+                                        else if (str1 == StringTable.ph())
+                                        {
+                                            // d is brought into (−π, π]. Example: 5.0 becomes 5.0
+                                            // − 2π ≈ −1.28.
+                                            var d = DrawingMath.GetTextAngle(mtext1) - state.thickness;
+                                            while (d > Math.PI)
+                                                d -= 2.0 * Math.PI;
+                                            while (d <= -Math.PI)
+                                                d += 2.0 * Math.PI;
+
+                                            // The bounds are π/2 + 1e-9 and −(π/2 − 1e-9). A text
+                                            // more than a quarter turn off the target is treated
+                                            // as upside down and turned by π about its centre, so
+                                            // it keeps its place. Exactly −π/2 flips and exactly
+                                            // +π/2 does not. These are counted separately as
+                                            // flipped.
+                                            if (d > 1.5707963277948966 || d <= -1.5707963257948965)
+                                            {
+                                                Point3d point3d;
+                                                try
+                                                {
+                                                    var extents3d = ((Entity) mtext1).GeometricExtents;
+                                                    point3d = extents3d.MinPoint + (extents3d.MaxPoint - extents3d.MinPoint) / 2.0;
+                                                }
+                                                catch
+                                                {
+                                                    point3d = mtext1.Location;
+                                                }
+                                                ((Entity) mtext1).UpgradeOpen();
+                                                ((Entity) mtext1).TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, point3d));
+                                                ++nl;
+                                            }
+                                        }
+                                        else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext1), ref state))
+                                        {
+                                            ((Entity) mtext1).UpgradeOpen();
+                                            // Any other tagged MText is set straight to the target
+                                            // angle.
+                                            DrawingMath.SetTextAngle(mtext1, state.thickness);
+                                            ++nm;
+                                        }
+                                        break;
+                                    case Dimension dimension:
+                                        // Only ph-tagged line angular dimensions are touched, and
+                                        // only their text rotation changes.
+                                        if (str1 == StringTable.ph() && dimension is LineAngularDimension2 && !IsAxisAligned(dimension.TextRotation, ref state))
+                                        {
+                                            dimension.UpgradeOpen();
+                                            dimension.TextRotation = state.thickness;
+                                            ++nm;
+                                        }
+                                        break;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        finally {
+            // The enumerator is disposed even when a transform throws.
+            if (enumerator1 != null)
+                enumerator1.Dispose();
+        }
+        // The empty message differs between a selection and the whole drawing.
+        if (nj + nk + nl + nm == 0)
+        {
+            if (chosen != null)
+                return StringTable.aPk();
+            return StringTable.aPL();
+        }
+        // Counts are listed as leaders, blocks, texts, then flipped texts. Zero counts are left
+        // out.
+        var list = new System.Collections.Generic.List<string>();
+        string str2;
+        if (nj > 0)
+            list.Add($"{StringTable.aPl()}{nj}");
+        if (nk > 0)
+            list.Add($"{StringTable.aPM()}{nk}");
+        if (nm > 0)
+            list.Add($"{StringTable.aPm()}{nm}");
+        if (nl > 0)
+            list.Add($"{StringTable.aPN()}{nl}");
+        str2 = StringTable.aPn() + string.Join(StringTable.GetString223(), (System.Collections.Generic.IEnumerable<string>)list) + StringTable.aPO();
+        return str2;
+    }
+
+    /// <summary>
+    /// UsePickSet lets the command take objects selected before it started.
+    /// </summary>
+    [CommandMethod("NZ_OTVYAZAT", CommandFlags.UsePickSet | CommandFlags.Redraw)]
+    public void UnlinkCommand()
+        => ErrorLog.Run(StringTable.aPo(), DelegateCache.Instance.ExportSelectedLabels);
+
+    // Удаляет запись данных у всех объектов листов (nb) или у выбранных объектов
+    // и у подписей, связанных с ними.
+    internal static string EraseLabelData(Database my, Transaction mz,
+        System.Collections.Generic.IEnumerable<ObjectId> na, bool nb)
+    {
+        // Erased ids are dropped, and duplicates collapse in the set.
+        var ne = new System.Collections.Generic.HashSet<ObjectId>(na.Where<ObjectId>((Func<ObjectId, bool>)((id) => !id.IsErased)));
+        var ni = new System.Collections.Generic.HashSet<string>(ne.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
+        var nj = 0;
+        var nk = 0;
+        var list = new System.Collections.Generic.List<ObjectId>();
+        // Only layout records (model space and sheets) are scanned, so entities inside block
+        // definitions keep their records.
+        foreach (
+            var objectId in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+        {
+            var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId, OpenMode.ForRead);
+            if (blockTableRecord.IsLayout)
+                list.Add(objectId);
+        }
+        using (SymbolEdits.Program()) {
+            foreach (var current1 in list)
+            {
+                foreach (ObjectId current2 in (BlockTableRecord) mz.GetObject(current1, OpenMode.ForRead))
+                {
+                    if (!current2.IsErased && mz.GetObject(current2, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                    {
+                        var dictionary1 = NzStore.Read(mz, dbObject1);
+                        if (dictionary1 != null)
+                        {
+                            // flag is set when the record goes for the object's own sake, either
+                            // because all were asked for or because it was chosen.
+                            var flag = nb || ne.Contains(current2);
+                            var linked = false;
+                            if (!flag)
+                            {
+                                // A linked object qualifies only when its type is in this list.
+                                // Other types keep their records even when their link target is
+                                // chosen.
+                                linked = ne.Contains(NzStore.ReadLink(mz, dbObject1));
+                                if (linked)
+                                {
+                                    var a = dictionary1.GetValueOrDefault<string, string>(StringTable.Nw());
+                                    linked = a != null &&
+                                             (a == StringTable.aoz() || a == StringTable.aoZ() || a == StringTable.GetString67() ||
+                                              a == StringTable.aPa() || a == StringTable.aPP() || a == StringTable.aPA() ||
+                                              a == StringTable.Wq() || a == StringTable.WQ());
+                                }
+                                // As in RotateLabels, a ph-tagged object also qualifies when its
+                                // stored handle text names a chosen object.
+                                linked = linked ||
+                                         dictionary1.GetValueOrDefault<string, string>(StringTable.Nw()) == StringTable.ph() &&
+                                         ni.Contains(dictionary1.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30());
+                            }
+                            if (flag || linked)
+                            {
+                                var str = (DBDictionary) mz.GetObject(dbObject1.ExtensionDictionary, OpenMode.ForWrite);
+                                if (str.Contains(StringTable.Qu()))
+                                {
+                                    // The stored object is erased before its entry is removed from
+                                    // the extension dictionary. An object with a record but no Qu
+                                    // entry is not counted.
+                                    mz.GetObject(str.GetAt(StringTable.Qu()), OpenMode.ForWrite).Erase();
+                                    str.Remove(StringTable.Qu());
+                                    // Direct and linked removals are counted separately for the
+                                    // message.
+                                    if (flag)
+                                        ++nj;
+                                    else
+                                        ++nk;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        if (nj + nk == 0)
+            return StringTable.aPp();
+        var str1 = $"{StringTable.aPQ()}{nj + nk}";
+        // The split is shown only when some linked records were removed.
+        var str3 = nk <= 0
+            ? StringTable.GetString30()
+            : $"{StringTable.aPq()}{nj}{StringTable.aPR()}{nk}{StringTable.dd()}";
+        return str1 + str3 + StringTable.aPr();
+    }
+
+    // Собирает тексты всех блоков чертежа: тексты, выноски, ячейки таблиц и атрибуты.
+    internal static System.Collections.Generic.List<string> CollectDrawingTexts(Database my, Transaction mz)
+    {
+        TextCollector na;
+        na.list = new System.Collections.Generic.List<string>();
+        foreach (var objectId1 in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+        {
+            var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId1, OpenMode.ForRead);
+            // Xref blocks and their dependent records are skipped. All other blocks, layouts
+            // included, are scanned, so text nested in a block definition is reached through the
+            // definition itself.
+            if (!blockTableRecord.IsFromExternalReference && !((SymbolTableRecord) blockTableRecord).IsDependent)
+            {
+                foreach (ObjectId objectId2 in blockTableRecord)
+                {
+                    if (!objectId2.IsErased)
+                    {
+                        // The location is the block name, a separator, then the entity handle.
+                        var str = $"{((SymbolTableRecord) blockTableRecord).Name}{StringTable.Text775()}{objectId2.Handle}";
+                        switch (mz.GetObject(objectId2, OpenMode.ForRead))
+                        {
+                            case MText mtext:
+                                AddUnsafeCharWarning(str, mtext.Text, ref na);
+                                continue;
+                            case DBText dbText:
+                                AddUnsafeCharWarning(str, dbText.TextString, ref na);
+                                continue;
+                            case MLeader mleader:
+                                // Leaders with block content are skipped. A null MText passes null
+                                // text to the check.
+                                if (mleader.ContentType != ContentType.MTextContent)
+                                    continue;
+                                using (var mtext = mleader.MText)
+                                {
+                                    AddUnsafeCharWarning(str, mtext?.Text, ref na);
+                                    continue;
+                                }
+                            case Table table:
+                                for (var row = 0; row < table.Rows.Count; ++row)
+                                {
+                                    for (var column = 0; column < table.Columns.Count; ++column)
+                                    {
+                                        // Each cell gets its own location with row and column,
+                                        // both counted from 0.
+                                        AddUnsafeCharWarning($"{str}{StringTable.aPS()}{row}{StringTable.GetString149()}{column}",
+                                            table.Cells[row, column].TextString, ref na);
+                                    }
+                                }
+                                continue;
+                            case BlockReference blockReference:
+                                foreach (ObjectId nh in blockReference.AttributeCollection)
+                                {
+                                    if (mz.GetObject(nh, OpenMode.ForRead) is AttributeReference attr0)
+                                    {
+                                        // All attributes of one block reference share one location
+                                        // string.
+                                        AddUnsafeCharWarning(str + StringTable.aPs(),
+                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, ref na);
+                                    }
+                                }
+                                continue;
+                        }
+                    }
+                }
+            }
+        }
+        // The list holds only what AddUnsafeCharWarning added to na.
+        return na.list;
+    }
+
+    /// <summary>
+    /// Hand-run diagnostics. Each runs its delegate through ErrorLog.Run under its own title.
+    /// </summary>
+    [CommandMethod("NZ_DIAG_P155")]
+    public void DiagP155() => ErrorLog.Run(StringTable.aPT(), DelegateCache.Instance.ExportAllLabels);
+
+    [CommandMethod("NZ_DIAG_P158")]
+    public void DiagP158() => ErrorLog.Run(StringTable.aPt(), DelegateCache.Instance.ExportLineReport);
+
+    [CommandMethod("NZ_DIAG_P159")]
+    public void DiagP159() => ErrorLog.Run(StringTable.aPU(), DelegateCache.Instance.ExportSpanReport);
+
+    [CommandMethod("NZ_DIAG_P160")]
+    public void DiagP160() => ErrorLog.Run(StringTable.aPu(), DelegateCache.Instance.ExportPlanReport);
+
+    [CommandMethod("NZ_DIAG_GLYPHS")]
+    public void DiagGlyphs() => ErrorLog.Run(StringTable.aPV(), DelegateCache.Instance.ExportNameList);
+
+    [CommandMethod("NZ_DIAG_P134")]
+    public void DiagP134() => ErrorLog.Run(StringTable.aPv(), DelegateCache.Instance.ExportCableReport);
+    
+}

@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Ixdavel.Core;
+using Ixdavel.Reference;
+using Db = Autodesk.AutoCAD.DatabaseServices;
+using Ixdavel.Core.Reference;
+using Ixdavel.Core.Tp;
+using Ixdavel.Tp;
+using StringTable = global::App.Text.StringTable;
+
+namespace Ixdavel.Acad;
+
+public partial class Commands
+{
+    private static string GroundDepthNote(double? my)
+    {
+        // A null depth falls back to the reference ground value when it is a positive integer,
+        // otherwise to 15; a negative value gets the empty-string prefix instead of the normal
+        // one.
+        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is > 0 and int na ? na : 15);
+        return (mz >= 0 ? StringTable.Text1012() : StringTable.GetString30()) + App.Num(mz, StringTable.UnitSuffix());
+    }
+
+    private static void SyncDrawingLayers(Db.Database my, ProjectSettings mz)
+    {
+        try
+        {
+            // The label block is ensured only when no transaction is open, before this method
+            // starts its own.
+            if (my.TransactionManager.NumberOfActiveTransactions == 0)
+            {
+                Labels.EnsureBlock(my);
+            }
+
+            using Transaction na = my.TransactionManager.StartTransaction();
+            // In console runs, the environment flag turns label masks on in the caller's settings
+            // object, not a copy, so the change outlives this call.
+            if (App.IsConsole && Environment.GetEnvironmentVariable(StringTable.ConsoleFlagVariable()) == StringTable.GetString13())
+            {
+                mz.LabelMasks = true;
+            }
+
+            // The sync steps share one transaction and commit together. Mask sync runs last, after
+            // the steps that place or fix labels.
+            CableLayout.Sync(my, na, mz);
+            GroundDevice.Sync(my, na, mz);
+            SignLabels.Fix(my, na, mz);
+            LabelMasks.Sync(my, na, mz);
+            na.Commit();
+        }
+        catch (System.Exception ex)
+        {
+            // Failures are logged and swallowed. The transaction is disposed without commit, so
+            // none of the sync steps is kept.
+            ErrorLog.Note(ex, StringTable.ErrorContext(), StringTable.ErrorDetail());
+        }
+    }
+
+    private static List<string> BindLineEnds(Db.Database my, Db.Transaction mz, Polyline na, KlLineRecord nb, ProjectSettings nc) => CableLayout.BindEnds(my, mz, na, nb, nc, false);
+
+    private static bool EditLineSettings(Db.Database my, Db.Transaction mz, KlLineRecord na, double nb,
+        ProjectSettings nc, KlPlan? plan)
+    {
+        // In console runs no dialog is shown and the edit counts as accepted.
+        if (App.IsConsole)
+        {
+            return true;
+        }
+
+        KlLineRecord line = na;
+        Polyline pl = (Polyline)mz.GetObject(line.Id, OpenMode.ForRead);
+        CableLayout.BindEnds(my, mz, pl, line, nc, true);
+        // Candidate peers exclude this line and any line whose Br sequence equals this line's.
+        List<KlLineRecord> others = CableLayout.AllLines(my, mz).Where(x => x.Id != line.Id && !x.Br.SequenceEqual(line.Br)).ToList();
+        List<(string name, string cable)> peers = others.Select(x => (x.Name, x.CableText(CableLayout.Reference))).ToList();
+        string place = StringTable.GetString30();
+        string nref = StringTable.GetString30();
+        if (plan != null && plan.Layout.TryGetValue(line.Id, out LineLayout? ll))
+        {
+            // Pieces with no tray are grouped under the ground label; each group lists its joined
+            // lengths.
+            place = string.Join(StringTable.ListSeparator(), from seg in ll.Pieces
+                                            group seg by seg.Tray ?? Labels.Ground into g
+                                            select g.Key + " " + JoinRanges(g.Select(s => s.Length)));
+            string noCalc = CableLayout.NoCalcReason(mz, plan, line);
+            // A no-calculation reason takes priority. Otherwise only the text after the first ':'
+            // of the wire is kept, so "A: B" gives "B". Without a ':' the whole string is kept.
+            nref = noCalc.Length > 0
+                ? StringTable.NoCalcPrefix() + noCalc + StringTable.NoCalcSuffix()
+                : CableLayout.WireFor(plan, line, nc, out string wire) is { } wn
+                    ? wire[(wire.IndexOf(':') + 1)..].Trim() : wire;
+        }
+
+        List<string> gaps = new();
+        double? gapA = CableLayout.EndGapM(my, mz, pl, line.StartId, true, nc);
+        if (gapA is { } ga)
+        {
+            gaps.Add(StringTable.StartGapPrefix() + App.Num(ga, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()));
+        }
+
+        double? gapB = CableLayout.EndGapM(my, mz, pl, line.EndId, false, nc);
+        if (gapB is { } gb)
+        {
+            gaps.Add(StringTable.EndGapPrefix() + App.Num(gb, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()));
+        }
+
+        Windows2.KlLineWindow wnd = new(
+            line,
+            CableLayout.Reference,
+            CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()),
+            CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()),
+            nb,
+            peers,
+            CableLayout.HandleOf(line.ReserveId),
+            place,
+            nref,
+            string.Join(StringTable.ListSeparator(), gaps));
+        if (plan != null)
+        {
+            VruRecord? v1 = DistributionBoard.Read(mz, line.EndId);
+            VruRecord? v2 = DistributionBoard.Read(mz, line.StartId);
+            int slots = v1 != null ? CableLayout.GetLinesAtVru(plan, v1.Id).Count : 0;
+            int auto = 0;
+            // The automatic slot matters only when two or more lines meet at the end board.
+            // VruInput is zeroed so the slot is computed as if unassigned, then restored.
+            if (slots >= 2)
+            {
+                int keep = line.VruInput;
+                line.VruInput = 0;
+                auto = CableLayout.GetLineSlot(plan, plan.Line(line.Id) ?? line);
+                line.VruInput = keep;
+            }
+
+            string other = v2 != null && CableLayout.GetLinesAtVru(plan, v2.Id).Count >= 2
+                ? CableLayout.DescribePhasing(plan, v2) : StringTable.GetString30();
+            wnd.AddVruRows(slots, auto, other, v1 != null ? DistributionBoard.Title(v1) : StringTable.GetString30(),
+                v2 != null ? DistributionBoard.Title(v2) : StringTable.GetString30());
+        }
+
+        // The window edits the record in place, so the old values are captured before it opens.
+        int oldVru = line.VruInput;
+        string oldFrom = line.VruFrom;
+        string oldCable = line.CableText(CableLayout.Reference);
+        if (!Modal.Show(wnd).GetValueOrDefault())
+        {
+            return false;
+        }
+
+        bool cableChanged = line.CableText(CableLayout.Reference) != oldCable;
+        if (line.VruInput != oldVru || line.VruFrom != oldFrom || cableChanged)
+        {
+            // Warnings are collected only when the board input, its source or the cable text
+            // changed.
+            string? vru = CollectWarnings(my, null, cableChanged);
+            if (vru != null)
+            {
+                App.Message(vru);
+            }
+        }
+
+        ObjectId oldReserve = line.ReserveId;
+        // The reserve is matched by name among the peers. No match clears the reserve link.
+        KlLineRecord? partner = others.FirstOrDefault(x => x.Name == wnd.Reserve);
+        line.ReserveId = partner?.Id ?? ObjectId.Null;
+        // The pair is resolved when the partner is new, or again for an unchanged partner when the
+        // pair is category I.
+        if (!line.ReserveId.IsNull && (line.ReserveId != oldReserve || CableLayout.PairCatI(line, partner)))
+        {
+            ResolveReservePair(my, mz, line, nc);
+        }
+
+        if (wnd.ClearLaying)
+        {
+            line.Laying.Clear();
+        }
+
+        if (wnd.Rebind)
+        {
+            List<string> rebound = CableLayout.BindEnds(my, mz, pl, line, nc, false);
+            App.Message(StringTable.RebindPrefix() + line.Name + StringTable.RebindAfterName()
+                + (line.StartId.IsNull ? StringTable.StartUnbound() : StringTable.StartBoundPrefix() + CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()))
+                + StringTable.GetString223()
+                + (line.EndId.IsNull ? StringTable.EndUnbound() : StringTable.EndBoundPrefix() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()))
+                + StringTable.GetString203()
+                + (rebound.Count > 0 ? StringTable.GetString53() + string.Join(StringTable.ListSeparator(), rebound) + StringTable.GetString203() : StringTable.GetString30()));
+        }
+
+        return true;
+    }
+
+    internal static void ReassignTrenchPins(Db.Database my, ProjectSettings mz, ObjectId na, ObjectId nb)
+    {
+        using Transaction tr = my.TransactionManager.StartTransaction();
+        KlPlan plan = CableLayout.Plan(my, tr, mz);
+        foreach (TrenchRecord n1 in CableLayout.AllTrenches(my, tr, mz).Where(t => t.Pins.ContainsKey(na)))
+        {
+            TrenchRecord? tp2 = CableLayout.ReadTrench(tr, n1.Id);
+            if (tp2 == null)
+            {
+                continue;
+            }
+
+            // The slot comes from the freshly read trench. If it no longer pins na, the plan's
+            // slot is used, and nb gets the same slot as na.
+            int slot = tp2.Pins.TryGetValue(na, out int s) ? s : plan.SlotOf(CableLayout.HandleOf(n1.Id), CableLayout.HandleOf(na));
+            tp2.Pins[na] = slot;
+            tp2.Pins[nb] = slot;
+            CableLayout.WriteTrench(tr, tp2, false);
+        }
+
+        tr.Commit();
+    }
+
+    internal static bool ResolveReservePair(Db.Database my, Db.Transaction mz, KlLineRecord na, ProjectSettings nb,
+        int? nc = null)
+    {
+        KlLineRecord line = na;
+        KlLineRecord? pair = CableLayout.ReadLine(mz, line.ReserveId);
+        if (pair == null
+            || mz.GetObject(line.Id, OpenMode.ForRead) is not Polyline pl
+            || mz.GetObject(pair.Id, OpenMode.ForRead) is not Polyline pp)
+        {
+            return false;
+        }
+
+        Ixdavel.Core.CoreLabels.KlNorms norms = CableLayout.Reference.Norms;
+        // Lengths in drawing units are multiplied by f to get metres; a missing factor means 1.
+        double f = nb.MetersPerUnit ?? 1;
+        // Norm distances that are unset or non-positive fall back to 1 m and 0.5 m for cramped
+        // conditions.
+        double hc = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
+        double hc2 = norms.ReserveBetweenTrenchesCrampedM > 0 ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
+        List<(double aLo, double aHi)> bespokeSegs = NearSamples(hc);
+        // Obstacles are trenches that pin neither the line nor its reserve.
+        List<TrenchRecord> obstacles = CableLayout.AllTrenches(my, mz, nb).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();
+        if (bespokeSegs.Count == 0 && obstacles.Count == 0)
+        {
+            return false;
+        }
+
+        bool fullStack = obstacles.Count == 0 && KlStack.Near(pl, pp, nb.ToUnits(0.1), nb.ToUnits(0.25), nb.ToUnits(5), nb.ToUnits(5)).Count > 0;
+        // With no preset choice, obstacles or a full stack skip the question. The pair is kept as
+        // is and only reported. The result is true only for a full stack with a non-empty lead
+        // description.
+        if (nc == null && (obstacles.Count > 0 || fullStack))
+        {
+            CableLayout.WriteLine(mz, line);
+            string fence = fullStack ? DescribeLeadRun(my, nb, new List<ObjectId> { pair.Id, line.Id }, pair.Id) : StringTable.GetString30();
+            if (fullStack)
+            {
+                SyncDrawingLayers(my, nb);
+            }
+
+            KlPlan p4 = CableLayout.Plan(my, mz, nb);
+            string nr = CableLayout.BuildPairLabel(p4, p4.Line(line.Id) ?? line, p4.Line(pair.Id) ?? pair, nb)
+                ?? line.Name + StringTable.PairSeparator() + pair.Name + StringTable.PairFallbackSuffix();
+            App.Message(StringTable.ReserveMessagePrefix()
+                + (fullStack ? line.Name + StringTable.StackBetween() + pair.Name + StringTable.StackSuffix() : StringTable.GetString30()) + nr);
+            LastReserveNote = nr;
+            return fullStack && fence.Length > 0;
+        }
+
+        // Required length in metres: ranges (0,10) and (20,25) with f = 1 give 15.
+        double need2 = bespokeSegs.Sum(s => s.aHi - s.aLo) * f;
+        double tightest = bespokeSegs.Count > 0
+            ? KlStack.MinDistance(pl, pp, bespokeSegs, nb.ToUnits(0.25)) * f : 0;
+        // Under 0.05 m the lines are reported as touching. A NaN distance fails the comparison and
+        // takes the first branch.
+        string ws = bespokeSegs.Count == 0
+            ? StringTable.GetString30()
+            : (!(tightest < 0.05)
+                ? StringTable.SegmentsPrefix() + App.Num(hc, StringTable.UnitSuffix()) + StringTable.SegmentsLength() + App.Num(need2, StringTable.GetString342())
+                  + StringTable.SegmentsTightest() + App.Num(tightest, StringTable.TightUnit()) + StringTable.SegmentsSuffix()
+                : StringTable.TouchPrefix() + line.Name + StringTable.TouchBetween() + pair.Name + StringTable.TouchLength()
+                  + App.Num(need2, StringTable.GetString342()) + StringTable.CloseSuffix());
+        string names = string.Join(StringTable.GetString223(), obstacles.Select(t => t.Name));
+        string crossing = obstacles.Count == 0
+            ? StringTable.GetString30()
+            : StringTable.CrossingPrefix() + names;
+        string question = StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name + StringTable.QuestionIntro()
+            + string.Join(StringTable.ListSeparator(), new[] { ws, crossing }.Where(x => x.Length > 0))
+            + StringTable.LineBreak()
+            + (CableLayout.PairCatI(line, pair) ? StringTable.CategoryOneNote() : StringTable.GetString30())
+            + CableLayout.ReserveBasis(CableLayout.PairCatI(line, pair))
+            + StringTable.LineBreak()
+            + StringTable.DistancePrefix() + line.Name + StringTable.DistanceBetween() + pair.Name + StringTable.DistanceRule()
+            + (nb.PairsCat2Apart ? StringTable.ApartRule() : StringTable.TogetherRule())
+            + StringTable.RuleEnd()
+            + StringTable.ChoicePrefix() + line.Name + StringTable.ChoiceBetween() + pair.Name + StringTable.ChoiceLine() + line.Name + StringTable.ChoiceEnd()
+            + StringTable.NoteSeparator()
+            + (CableLayout.PairCatI(line, pair)
+                ? Norms385.L(StringTable.Norms385Key())
+                : (obstacles.Count == 0
+                    ? StringTable.InputNote()
+                    : StringTable.GetString30()));
+        List<(double d, KlLineRecord? l)> results = new();
+        // The normal distance is tried first, then the cramped one; each found cable becomes its
+        // own option.
+        foreach (double d in new[] { hc, hc2 })
+        {
+            KlLineRecord? nearCable = FindBestMatchingLine(my, mz, line, pair, pl, pp,
+                bespokeSegs.Count > 0 ? bespokeSegs : NearSamples(hc + 0.5), d, nb);
+            if (nearCable != null)
+            {
+                results.Add((d, nearCable));
+            }
+        }
+
+        // Option codes: 0 cancel, 1 move by the norm, 2 cramped distance, 3 keep together, 5
+        // through the input, 10 + i the i-th found cable.
+        List<(string, int)> ms = new();
+        ms.Add((StringTable.KeepTogetherPrefix() + line.Name + StringTable.KeepTogetherBetween() + pair.Name + StringTable.KeepTogetherSuffix(), 3));
+        for (int i = 0; i < results.Count; i++)
+        {
+            ms.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveToCable() + results[i].l!.Name
+                + DescribeTrenchForLine(my, mz, nb, results[i].l!.Id) + StringTable.AtDistance()
+                + App.Num(results[i].d, StringTable.UnitSuffix()) + StringTable.PartSeparator() + pair.Name, 10 + i));
+        }
+
+        ms.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveApartBy() + App.Num(hc, StringTable.UnitSuffix())
+                + StringTable.PartSeparator() + pair.Name, 1));
+        ms.Add((StringTable.CrampedPrefix() + App.Num(hc2, StringTable.UnitSuffix()) + StringTable.CrampedSuffix(), 2));
+        bool throughInputOffer =
+            !CableLayout.PairCatI(line, pair) && obstacles.Count == 0;
+        if (throughInputOffer)
+        {
+            ms.Add((StringTable.ThroughInputPrefix() + pair.Name + StringTable.ThroughInputSuffix(), 5));
+        }
+
+        ms.Add((StringTable.CancelOption(), 0));
+        int? choice;
+        // A preset choice bypasses the dialog. Console runs pick 0, which cancels.
+        if (nc != null)
+        {
+            choice = nc.Value;
+        }
+        else if (App.IsConsole)
+        {
+            choice = 0;
+        }
+        else
+        {
+            choice = ChooseOption(StringTable.ReserveTitle(),
+                question, StringTable.CancelLabel(), ms, null);
+        }
+
+        if (choice == 3)
+        {
+            CableLayout.WriteLine(mz, line);
+            string fence = DescribeLeadRun(my, nb, new List<ObjectId> { pair.Id, line.Id }, pair.Id);
+            SyncDrawingLayers(my, nb);
+            KlPlan p5 = CableLayout.Plan(my, mz, nb);
+            string nr = CableLayout.BuildPairLabel(p5, p5.Line(line.Id) ?? line, p5.Line(pair.Id) ?? pair, nb) ?? fence;
+            App.Message(StringTable.ReserveMessagePrefix() + nr);
+            LastReserveNote = nr;
+            return true;
+        }
+
+        // Code 5 is honoured only when it was offered.
+        if (choice == 5 && throughInputOffer)
+        {
+            string line5 = DescribeLineConnection(my, nb, pair.Id, line.Id, true, 1);
+            ReassignTrenchPins(my, nb, line.Id, pair.Id);
+            App.Message(StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name +
+                        StringTable.ThroughInputDone() + line5);
+            return true;
+        }
+
+        // A null choice, such as a closed dialog, and any code not offered end here without
+        // changes.
+        if (choice is not (1 or 2) && !(choice >= 10 && choice - 10 < results.Count))
+        {
+            return false;
+        }
+
+        KlLineRecord? near = choice >= 10 ? results[choice.Value - 10].l : null;
+        double hcs = choice == 1 ? hc : choice == 2 ? hc2 : results[choice.Value - 10].d;
+        // The last argument shrinks as the distance grows but never drops below 0.5 m: 1 m gives
+        // 3.5 m, 4.5 m gives 0.5 m.
+        List<(double aLo, double aHi)> nearSegs = KlStack.Near(pl, pp,
+            nb.ToUnits(hcs - 0.01), nb.ToUnits(0.25), nb.ToUnits(0.5), nb.ToUnits(Math.Max(0.5, 5 - hcs - 0.5)));
+        Point3d? target = null;
+        if (near != null && mz.GetObject(near.Id, OpenMode.ForRead) is Polyline npl)
+        {
+            // The move is aimed at the point of the chosen cable closest to the middle of this
+            // line, measured along its length.
+            Point3d mid = pl.GetPointAtDist(pl.Length / 2);
+            target = npl.GetClosestPointTo(mid, false);
+        }
+
+        int moved = nearSegs.Count > 0
+            ? KlStack.MoveApart(my, mz, pl, pp, nearSegs, hcs, nb, out _, target)
+            : 0;
+        List<string> boundCat2 = new();
+        foreach (TrenchRecord t in obstacles)
+        {
+            // The line leaves every obstacle trench first. Messages from that step and from the
+            // rebuild are gathered into one report.
+            CableLayout.RemoveMembers(my, mz, t, new[] { line.Id }, boundCat2, null);
+        }
+
+        boundCat2.AddRange(CableLayout.RebuildTrenches(my, mz, nb, new HashSet<ObjectId> { line.Id, pair.Id }));
+        if (boundCat2.Count > 0)
+        {
+            App.Message(StringTable.ReserveMessagePrefix()
+                + string.Join(StringTable.ListSeparator(), boundCat2) + StringTable.GetString203());
+        }
+
+        if (near != null)
+        {
+            string fence = DescribeLineConnection(my, nb, near.Id, line.Id, false, SameAxisM);
+            App.Message(StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name +
+                        StringTable.MessageSeparator() + line.Name + StringTable.NearCableBetween() +
+                        near.Name + StringTable.LineBreak() + fence);
+            return true;
+        }
+
+        string reason = moved > 0
+            ? StringTable.MovedPrefix() + moved + StringTable.GetString223() + line.Name + StringTable.MovedSide()
+              + DescribeSide(pl, pp) + StringTable.MovedFrom() + pair.Name + StringTable.MovedBy()
+              + App.Num(hcs, StringTable.UnitSuffix()) + StringTable.CloseSuffix()
+            : StringTable.NotMovedPrefix() + App.Num(hcs, StringTable.UnitSuffix()) + StringTable.NotMovedSuffix();
+        string ans2 = StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name + StringTable.MessageSeparator() + reason;
+        string more2 = obstacles.Count > 0
+            ? StringTable.ListSeparator() + line.Name + StringTable.ObstaclesNote() + names + StringTable.GetString203()
+            : StringTable.GetString203();
+        App.Message(ans2 + more2);
+        // True when something was moved or when obstacle trenches were involved.
+        return moved > 0 || obstacles.Count > 0;
+    }
+}

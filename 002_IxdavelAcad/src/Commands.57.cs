@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Linq;
+using App.Text;
+using Autodesk.AutoCAD.DatabaseServices;
+using Ixdavel.Core;
+
+namespace Ixdavel.Acad
+{
+    public partial class Commands
+    {
+        /// <summary>
+        /// Gives one header line per trench, then its segment and twin lines, all prefixed; an
+        /// empty plan gives an empty list.
+        /// </summary>
+        internal static List<string> DescribeTrenches(KlPlan plan, string prefix, bool skipEmpty = false)
+        {
+            var trace = new List<string>();
+            foreach (var t in plan.Trenches)
+            {
+                var before = trace.Count;
+                trace.Add($"{prefix}{Localization.StringTable.TrenchIdLabel()}{CableLayout.HandleOf(t.Id)}{Localization.StringTable.TrenchNameLabel()}{t.Name}{Localization.StringTable.TrenchShownLabel()}{CableLayout.TrenchShown(plan, t)}{Localization.StringTable.GetString223()}{App.Num(t.LengthM, Localization.StringTable.LengthFormat())}{Localization.StringTable.MembersLabel()}{string.Join(Localization.StringTable.ListSeparator(), t.Members.Select(CableLayout.HandleOf))}");
+                foreach (var s in plan.Segments.Where(x => x.TrenchId == t.Id))
+                    trace.Add($"{prefix}{Localization.StringTable.SegmentLabel()}{s.Title}{Localization.StringTable.RangeFromLabel()}{App.Num(s.FromM, Localization.StringTable.LengthFormat())}{Localization.StringTable.RangeToLabel()}{App.Num(s.ToM, Localization.StringTable.LengthFormat())}");
+                // A missing line A leaves its name blank instead of failing.
+                foreach (var tw in plan.Twins.Where(x => x.Trench == t.Id))
+                    trace.Add($"{prefix}{Localization.StringTable.TwinLabel()}{plan.Line(tw.A)?.Name}{Localization.StringTable.RangeFromLabel()}{App.Num(tw.AFrom, Localization.StringTable.LengthFormat())}{Localization.StringTable.RangeToLabel()}{App.Num(tw.ATo, Localization.StringTable.LengthFormat())}{Localization.StringTable.TwinPartnerLabel()}{CableLayout.HandleOf(tw.B)}{Localization.StringTable.RangeFromLabel()}{App.Num(tw.BFrom, Localization.StringTable.LengthFormat())}{Localization.StringTable.RangeToLabel()}{App.Num(tw.BTo, Localization.StringTable.LengthFormat())}");
+                // The header sits at index before; if nothing followed it, the trench has no
+                // segments or twins, so only the header is dropped.
+                if (skipEmpty && trace.Count == before + 1)
+                    trace.RemoveAt(before);
+            }
+            return trace;
+        }
+
+        internal static List<string> ReadTrenchNames(Database db, ProjectSettings settings)
+        {
+            using var tr = db.TransactionManager.StartTransaction();
+            var plan = CableLayout.Plan(db, tr, settings);
+            // ToList runs the query while the transaction is still open, so the plan is not read
+            // after disposal.
+            var names = plan.Trenches.Where(t => HasMembersNotLaid(plan, t)).Select(t => DescribeTrench(plan, t)).ToList();
+            tr.Commit();
+            return names;
+        }
+    }
+}

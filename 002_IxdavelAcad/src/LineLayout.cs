@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Ixdavel.Acad;
+
+/// <summary>Раскладка одной линии: точки трассы, прокладка, общие с траншеями участки и куски.</summary>
+public sealed class LineLayout
+{
+    /// <summary>
+    /// Must be set before use; left null after construction.
+    /// </summary>
+    public KlLineRecord Line { get; set; } = null!;
+    public List<Ixdavel.Core.CoreLabels.RoutePoint> Points { get; } = new();
+    public List<Ixdavel.Core.CoreLabels.LayingSpan> Laying { get; set; } = new();
+
+    public List<SharedSpan> Shared { get; } = new();
+
+    public double LengthM { get; set; }
+
+    public List<LinePiece> Pieces { get; } = new();
+}

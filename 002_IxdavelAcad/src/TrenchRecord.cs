@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Autodesk.AutoCAD.DatabaseServices;
+using App.Text;
+
+namespace Ixdavel.Acad;
+
+/// <summary>Траншея на чертеже: её объекты и параметры.</summary>
+public sealed class TrenchRecord
+{
+    public string Name { get; set; } = StringTable.GetString30();
+    public ObjectId Id { get; set; }
+    public TrenchSettings Settings { get; set; } = new();
+    public List<ObjectId> Members { get; } = new();
+    /// <summary>
+    /// Maps drawing objects to integer values; each key appears at most once.
+    /// </summary>
+    public Dictionary<ObjectId, int> Pins { get; } = new();
+
+    /// <summary>
+    /// Trench length in metres.
+    /// </summary>
+    public double LengthM { get; set; }
+
+    public int Recorded { get; set; }
+
+    public bool Copied { get; set; }
+
+    public bool Drawn { get; set; }
+
+    public bool Work { get; set; }
+
+    public bool OneTrench { get; set; }
+}
