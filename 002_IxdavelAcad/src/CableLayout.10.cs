@@ -10,7 +10,7 @@ public static partial class CableLayout
 {
     internal static string TrenchLabelAt(KlPlan plan, string trenchId, double st)
     {
-        List<CoreLabels.TrenchSegment> recs = plan.Segments.Where(s => s.TrenchId == trenchId).ToList();
+        List<Ixdavel.Core.Kl.TrenchSegment> recs = plan.Segments.Where(s => s.TrenchId == trenchId).ToList();
         if (recs.Count == 0) return StringTable.GetString30();
         // Several segments can share the same closest midpoint; the 1e-9 slack keeps ties that
         // differ only by rounding.
@@ -106,7 +106,7 @@ public static partial class CableLayout
         {
             // The first segment with a matching trench id supplies the name; an id with no segment
             // becomes "?".
-            foreach (CoreLabels.TrenchSegment s in plan.Segments)
+            foreach (Ixdavel.Core.Kl.TrenchSegment s in plan.Segments)
                 if (s.TrenchId == m.Groups[1].Value)
                     return s.TrenchName;
             return "?";

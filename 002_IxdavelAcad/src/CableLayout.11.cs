@@ -52,12 +52,12 @@ public static partial class CableLayout {
             else exA[StringTable.OrphanKeyPrefix() + HandleOf(id)] = id;
         }
 
-        ctx.want = new Dictionary<string, (CoreLabels.TkSection Sec, Polyline Host, double MAlong, string TypeLabel)>(StringComparer.Ordinal);
+        ctx.want = new Dictionary<string, (Ixdavel.Core.Kl.TkSection Sec, Polyline Host, double MAlong, string TypeLabel)>(StringComparer.Ordinal);
         ctx.span = new Dictionary<string, (double A, double B)>(StringComparer.Ordinal);
         double step = s.TrenchLabelStepM > 0 ? s.TrenchLabelStepM : 50.0;
         // Окна подписей: при нескольких зонах в траншее - рез по всем границам сечений,
         // тип окна - объединение имён покрывающих сечений; соседние окна одного типа склеиваются.
-        var windows = new List<(CoreLabels.TkSection Sec, double FromM, double ToM, string TypeLabel)>();
+        var windows = new List<(Ixdavel.Core.Kl.TkSection Sec, double FromM, double ToM, string TypeLabel)>();
         foreach (var secGroup in plan.Sections.GroupBy(sec => sec.TrenchId)) {
             var members = secGroup.ToList();
             bool regions = members.Select(m => m.Slot).Distinct().Count() > 1;

@@ -329,14 +329,14 @@ public static partial class CableLayout
         {
             Id = feederId, Name = StringTable.CSP() + line.Name, ParentId = StringTable.aiF(),
             LengthM = line.Meter.HeadLengthM, Section = line.HeadSection,
-            Phases = Ixdavel.Core.CoreLabels.Ampacity1kV.ThreePhase(line.HeadCores) ? 3 : 1, WireText = alu,
+            Phases = Ixdavel.Core.Kl.Ampacity1kV.ThreePhase(line.HeadCores) ? 3 : 1, WireText = alu,
             Locked = true, Joint = JointKind.Kl, Tag = StringTable.CSp() + HandleOf(line.Id),
         };
         var cable = reference.Cable(line.HeadMark);
         if (cable != null && cable.HasElectrical && amp != null &&
             amp.R20(cable.Material, line.HeadSection) is { } r20)
         {
-            var request = new Ixdavel.Core.CoreLabels.AmpacityRequest { Material = cable.Material, Xlpe = cable.Xlpe,
+            var request = new Ixdavel.Core.Kl.AmpacityRequest { Material = cable.Material, Xlpe = cable.Xlpe,
                 Cores = line.HeadCores, SectionMm2 = line.HeadSection, Doc = s.AmpacityDoc,
                 Laying = StringTable.agv() };
             var ampacity = amp.Line(

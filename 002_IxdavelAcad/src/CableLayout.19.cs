@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using static App;
 using L = App.Text.StringTable;
 
@@ -12,7 +12,7 @@ namespace Ixdavel.Acad;
 /// <summary>Табличные построители раздела кабельных линий.</summary>
 public static partial class CableLayout
 {
-    public static CoreLabels.KlReference Reference => App.Reference.Kl;
+    public static Ixdavel.Core.Kl.KlReference Reference => App.Reference.Kl;
 
     /// <summary>Таблица земляных работ по участкам траншей: строка на участок, итоговая строка
     /// и примечания по нормам подсыпки и откосов.</summary>

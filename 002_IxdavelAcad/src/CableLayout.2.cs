@@ -6,7 +6,7 @@ using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
-using RoutePoint = Ixdavel.Core.CoreLabels.RoutePoint;
+using RoutePoint = Ixdavel.Core.Kl.RoutePoint;
 using AcadDb = Autodesk.AutoCAD.DatabaseServices;
 
 namespace Ixdavel.Acad;
@@ -70,7 +70,7 @@ public static partial class CableLayout
                 edit.axis = ToRoutePoints(state.polyline, edit.Parser.MetersPerUnit).ToList();
                 // Only stretches of the old line lying within AxisTolM of the centreline can be
                 // transferred. With none, the member is logged and left alone.
-                var runs = CoreLabels.RouteGeometry.RunsNear(edit.axis, edit.old, AxisTolM, 0.5, 0.25);
+                var runs = Ixdavel.Core.Kl.RouteGeometry.RunsNear(edit.axis, edit.old, AxisTolM, 0.5, 0.25);
                 if (runs.Count == 0)
                 {
                     FollowLog?.Add($"{trench.Name}{StringTable.Text775()}{HandleOf(member)}{StringTable.Text12474()}{edit.old.Count}{StringTable.Text1342()}{string.Join(StringTable.GetString53(), edit.old.Select(DelegateCache.Instance.DescribePoint))}{StringTable.Text12475()}{string.Join(StringTable.GetString53(), edit.axis.Take(8).Select(DelegateCache.Instance.DescribePointText))}{StringTable.Text371()}");
@@ -137,16 +137,16 @@ public static partial class CableLayout
                 }
                 var startOnCur = edit.MapOldToNew(start);
                 var endOnCur = edit.MapOldToNew(end);
-                var route = new List<RoutePoint> { CoreLabels.RouteGeometry.PointAt(edit.cur, startOnCur) };
+                var route = new List<RoutePoint> { Ixdavel.Core.Kl.RouteGeometry.PointAt(edit.cur, startOnCur) };
                 for (var k = 0; k < edit.cur.Count; k++)
                 {
                     if (edit.Cumulative[k] > startOnCur + 1e-6 && edit.Cumulative[k] < endOnCur - 1e-6) route.Add(edit.cur[k]);
                 }
-                route.Add(CoreLabels.RouteGeometry.PointAt(edit.cur, endOnCur));
+                route.Add(Ixdavel.Core.Kl.RouteGeometry.PointAt(edit.cur, endOnCur));
                 // The run follows the centreline in the opposite direction, so the route is
                 // reversed to match the trench's vertex order.
                 if (edit.hit.Item4) route.Reverse();
-                edit.scale = CoreLabels.RouteGeometry.Length(edit.axis) / Math.Max(1e-9, state.polyline.Length * edit.Parser.MetersPerUnit);
+                edit.scale = Ixdavel.Core.Kl.RouteGeometry.Length(edit.axis) / Math.Max(1e-9, state.polyline.Length * edit.Parser.MetersPerUnit);
                 var min = Math.Min(edit.hit.Item1.FromM, edit.hit.Item1.ToM);
                 var max = Math.Max(edit.hit.Item1.FromM, edit.hit.Item1.ToM);
                 edit.oldNodes = Enumerable.Range(0, edit.old.Count).Where(edit.CanMoveVertex).Select(edit.OldPointAt).ToList();

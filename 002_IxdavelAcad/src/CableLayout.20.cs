@@ -1,7 +1,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using App.Text;
 using Ixdavel.Core;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

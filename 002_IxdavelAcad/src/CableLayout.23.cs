@@ -14,7 +14,7 @@ using App.Text;
 using Ixdavel.Core;
 using Ixdavel.Core.Ksb;
 using Ixdavel.Core.Scheme;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad
 {

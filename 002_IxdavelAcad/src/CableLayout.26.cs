@@ -5,14 +5,14 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using StringTable = App.Text.StringTable;
-using RoutePoint = Ixdavel.Core.CoreLabels.RoutePoint;
-using NearRun = Ixdavel.Core.CoreLabels.NearRun;
-using RouteGeometry = Ixdavel.Core.CoreLabels.RouteGeometry;
-using RouteVertex = Ixdavel.Core.CoreLabels.RouteVertex;
-using CableMark = Ixdavel.Core.CoreLabels.CableMark;
-using BendIssue = Ixdavel.Core.CoreLabels.BendIssue;
-using CableLinePlanner = Ixdavel.Core.CoreLabels.CableLinePlanner;
-using LayingKinds = Ixdavel.Core.CoreLabels.LayingKinds;
+using RoutePoint = Ixdavel.Core.Kl.RoutePoint;
+using NearRun = Ixdavel.Core.Kl.NearRun;
+using RouteGeometry = Ixdavel.Core.Kl.RouteGeometry;
+using RouteVertex = Ixdavel.Core.Kl.RouteVertex;
+using CableMark = Ixdavel.Core.Kl.CableMark;
+using BendIssue = Ixdavel.Core.Kl.BendIssue;
+using CableLinePlanner = Ixdavel.Core.Kl.CableLinePlanner;
+using LayingKinds = Ixdavel.Core.Kl.LayingKinds;
 
 namespace Ixdavel.Acad;
 

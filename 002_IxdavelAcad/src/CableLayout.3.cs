@@ -101,8 +101,8 @@ public static partial class CableLayout
     /// Сопоставление вершин старого и нового маршрута: наибольшая общая подпоследовательность
     /// совпадающих точек, а между парами — вершины один к одному, если их поровну.
     /// </summary>
-    internal static List<(int, int)> MatchRoutePoints(IReadOnlyList<Ixdavel.Core.CoreLabels.RoutePoint> oldPoints,
-        IReadOnlyList<Ixdavel.Core.CoreLabels.RoutePoint> current, double toleranceM)
+    internal static List<(int, int)> MatchRoutePoints(IReadOnlyList<Ixdavel.Core.Kl.RoutePoint> oldPoints,
+        IReadOnlyList<Ixdavel.Core.Kl.RoutePoint> current, double toleranceM)
     {
         PointPairContext context = default;
         context.old = oldPoints;

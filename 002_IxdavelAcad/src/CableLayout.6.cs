@@ -49,7 +49,7 @@ public static partial class CableLayout
                 l.Laying.RemoveAll(layingFilter.IsUnresolvedCrossing);
                 foreach (var m in l.Laying.Where(DelegateCache.Instance.IsMarkKind))
                 {
-                    var cc = CoreLabels.ClosedCrossing.Parse(m.Closed);
+                    var cc = Ixdavel.Core.Kl.ClosedCrossing.Parse(m.Closed);
                     if (cc is null || string.IsNullOrEmpty(cc.ProfileId)) continue;
                     // Cached per source profile, so marks that share a profile in copied lines get
                     // one shared copy instead of one copy each.

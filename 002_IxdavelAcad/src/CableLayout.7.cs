@@ -5,7 +5,7 @@ using App.Text;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 
 namespace Ixdavel.Acad;

@@ -32,21 +32,21 @@ namespace Ixdavel.Acad
 				// Closed laying marks are kept apart as plain ranges: a shared trench span lying
 				// wholly inside one is dropped by AddSharedSpan, so a line in a closed passage
 				// never claims a trench there.
-				var closedRanges = line.Laying.Where(mk => mk.Kind == CoreLabels.LayingKinds.Closed)
+				var closedRanges = line.Laying.Where(mk => mk.Kind == Ixdavel.Core.Kl.LayingKinds.Closed)
 					.Select(mk => (Math.Min(DistAt(pl, mk.Start), DistAt(pl, mk.End)) * mpu, Math.Max(DistAt(pl, mk.Start), DistAt(pl, mk.End)) * mpu)).ToList();
 
 				// Marks may be drawn in either direction, so each span is ordered low to high
 				// before resolving; closed marks are left out here and only act through
 				// closedRanges.
-				lay.Laying = CoreLabels.LayingSpan.Resolve(lay.LengthM, line.Laying.Where(mk => mk.Kind != CoreLabels.LayingKinds.Closed)
-					.Select(mk => new CoreLabels.LayingSpan
+				lay.Laying = Ixdavel.Core.Kl.LayingSpan.Resolve(lay.LengthM, line.Laying.Where(mk => mk.Kind != Ixdavel.Core.Kl.LayingKinds.Closed)
+					.Select(mk => new Ixdavel.Core.Kl.LayingSpan
 					{
 						FromM = Math.Min(DistAt(pl, mk.Start), DistAt(pl, mk.End)) * mpu,
 						ToM = Math.Max(DistAt(pl, mk.Start), DistAt(pl, mk.End)) * mpu,
 						Kind = mk.Kind
 					}));
 
-				double routeLen = CoreLabels.RouteGeometry.Length(lay.Points);
+				double routeLen = Ixdavel.Core.Kl.RouteGeometry.Length(lay.Points);
 				// Route points can give a length that differs from the polyline length; positions
 				// found on the route are multiplied by this ratio to match LengthM. A zero-length
 				// route keeps a ratio of 1 instead of dividing by zero.
@@ -57,13 +57,13 @@ namespace Ixdavel.Acad
 					if (bt.NumberOfVertices < 2)
 						continue;
 					var tPts = ToRoutePoints(bt, mpu);
-					double tLen = CoreLabels.RouteGeometry.Length(tPts);
+					double tLen = Ixdavel.Core.Kl.RouteGeometry.Length(tPts);
 					if (tLen <= 0)
 						continue;
 					// Converts a position on the trench route into the trench's own recorded
 					// length, e.g. 40 m of route on a trench recorded as 42 m gives 1.05.
 					double mScale = tIds.LengthM / tLen;
-					var nears = CoreLabels.RouteGeometry.RunsNear(tPts, lay.Points, AxisTolM, 0.5, 0.25);
+					var nears = Ixdavel.Core.Kl.RouteGeometry.RunsNear(tPts, lay.Points, AxisTolM, 0.5, 0.25);
 					// No run of the trench lies on the line's axis: the whole trench is still
 					// taken as shared between the projections of its two ends, unless those land
 					// within SnapMergeM of each other, which is only warned about.
@@ -94,7 +94,7 @@ namespace Ixdavel.Acad
 							{
 								double at = tLenM * ik / nSamples;
 								var p = bt.GetPointAtDist(at);
-								double dev = CoreLabels.RouteGeometry.Closest(lay.Points, p.X * mpu, p.Y * mpu).Item1;
+								double dev = Ixdavel.Core.Kl.RouteGeometry.Closest(lay.Points, p.X * mpu, p.Y * mpu).Item1;
 								if (dev > worstD)
 								{
 									worstD = dev;
@@ -117,7 +117,7 @@ namespace Ixdavel.Acad
 					var exact = new List<double> { 0, tLen };
 					foreach (var mpnt in lay.Points)
 					{
-						var closestp = CoreLabels.RouteGeometry.Closest(tPts, mpnt.X, mpnt.Y);
+						var closestp = Ixdavel.Core.Kl.RouteGeometry.Closest(tPts, mpnt.X, mpnt.Y);
 						double overD = closestp.Item1;
 						double overM = closestp.Item2;
 						if (overD <= AxisTolM)
@@ -131,10 +131,10 @@ namespace Ixdavel.Acad
 						// give no shared span.
 						if (toM - fromM < 0.05)
 							continue;
-						var a = CoreLabels.RouteGeometry.PointAt(tPts, fromM);
-						var b = CoreLabels.RouteGeometry.PointAt(tPts, toM);
-						double onLayStart = CoreLabels.RouteGeometry.Closest(lay.Points, a.X, a.Y).Item2 * lenScale,
-							onLayEnd = CoreLabels.RouteGeometry.Closest(lay.Points, b.X, b.Y).Item2 * lenScale;
+						var a = Ixdavel.Core.Kl.RouteGeometry.PointAt(tPts, fromM);
+						var b = Ixdavel.Core.Kl.RouteGeometry.PointAt(tPts, toM);
+						double onLayStart = Ixdavel.Core.Kl.RouteGeometry.Closest(lay.Points, a.X, a.Y).Item2 * lenScale,
+							onLayEnd = Ixdavel.Core.Kl.RouteGeometry.Closest(lay.Points, b.X, b.Y).Item2 * lenScale;
 						if (Math.Abs(onLayEnd - onLayStart) < 0.05)
 							continue;
 						double lo = Math.Min(onLayStart, onLayEnd), hi = Math.Max(onLayStart, onLayEnd);
@@ -157,7 +157,7 @@ namespace Ixdavel.Acad
 					// A wider 2 m search joins neighbouring exact runs; a gap of 1 m or more
 					// between runs inside one wide run means the line leaves the trench axis
 					// there.
-					foreach (var near in CoreLabels.RouteGeometry.RunsNear(tPts, lay.Points, 2, 0.5, 0.25))
+					foreach (var near in Ixdavel.Core.Kl.RouteGeometry.RunsNear(tPts, lay.Points, 2, 0.5, 0.25))
 					{
 						var clonests = nears.Where(n => n.FromM < near.ToM && near.FromM < n.ToM)
 							.OrderBy(rn => rn.FromM)
@@ -233,10 +233,10 @@ namespace Ixdavel.Acad
 						continue;
 					// A piece outside every laying span gets an empty span covering just that
 					// piece.
-					var span = lay.Laying.FirstOrDefault(sp => sp.FromM <= mid && mid < sp.ToM) ?? new CoreLabels.LayingSpan { FromM = kns[i], ToM = kns[i + 1] };
+					var span = lay.Laying.FirstOrDefault(sp => sp.FromM <= mid && mid < sp.ToM) ?? new Ixdavel.Core.Kl.LayingSpan { FromM = kns[i], ToM = kns[i + 1] };
 					// Only pieces laid in earth are tied to a trench; others keep Shared null even
 					// inside a shared span.
-					var sh = CoreLabels.LayingKinds.InEarth(span.Kind) ? lay.Shared.FirstOrDefault(x => x.FromM <= mid && mid < x.ToM) : null;
+					var sh = Ixdavel.Core.Kl.LayingKinds.InEarth(span.Kind) ? lay.Shared.FirstOrDefault(x => x.FromM <= mid && mid < x.ToM) : null;
 					lay.Pieces.Add(new LinePiece { FromM = kns[i], ToM = kns[i + 1], Laying = span, Shared = sh });
 				}
 
@@ -247,11 +247,11 @@ namespace Ixdavel.Acad
 					// Only short earth pieces under 1 m, with no trench and with no earth piece on
 					// either side, are merged; the left neighbour's laying wins over the right
 					// one.
-					if (pc.Shared != null || !CoreLabels.LayingKinds.InEarth(pc.Laying.Kind) || pc.Length >= 1)
+					if (pc.Shared != null || !Ixdavel.Core.Kl.LayingKinds.InEarth(pc.Laying.Kind) || pc.Length >= 1)
 						continue;
 					var lf = i > 0 ? lay.Pieces[i - 1] : null;
 					var lt = i + 1 < lay.Pieces.Count ? lay.Pieces[i + 1] : null;
-					if (lf != null && CoreLabels.LayingKinds.InEarth(lf.Laying.Kind) || lt != null && CoreLabels.LayingKinds.InEarth(lt.Laying.Kind))
+					if (lf != null && Ixdavel.Core.Kl.LayingKinds.InEarth(lf.Laying.Kind) || lt != null && Ixdavel.Core.Kl.LayingKinds.InEarth(lt.Laying.Kind))
 						continue;
 					var mg = lf ?? lt;
 					if (mg != null)
@@ -358,7 +358,7 @@ namespace Ixdavel.Acad
 
 				if (nm.StreetDepthM > 0)
 				{
-					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Kind == CoreLabels.LayingKinds.Street))
+					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Kind == Ixdavel.Core.Kl.LayingKinds.Street))
 					{
 						double sa = DistAt(pl, isStreetSpan.Start) * mpu, sb = DistAt(pl, isStreetSpan.End) * mpu;
 						// The street depth is kept in metres and passed on as whole millimetres,
@@ -397,7 +397,7 @@ namespace Ixdavel.Acad
 						// Crossing zones go only onto earth pieces overlapping the mark by at
 						// least SnapMergeM; a piece in a trench is mapped onto trench positions,
 						// any other onto the line's own trench.
-						if (toMp - half < SnapMergeM || !CoreLabels.LayingKinds.InEarth(piece.Laying.Kind))
+						if (toMp - half < SnapMergeM || !Ixdavel.Core.Kl.LayingKinds.InEarth(piece.Laying.Kind))
 							continue;
 						if (piece.Shared is { } shared)
 						{
@@ -413,7 +413,7 @@ namespace Ixdavel.Acad
 			// Inputs of the drawn trenches.
 			foreach (var t in plan.Trenches)
 			{
-				var it = new CoreLabels.TrenchInput
+				var it = new Ixdavel.Core.Kl.TrenchInput
 				{
 					TrenchId = HandleOf(t.Id),
 					Name = t.Name,
@@ -431,7 +431,7 @@ namespace Ixdavel.Acad
 				// No digging where a line runs along this trench but is not laid in earth.
 				foreach (var jk in plan.Layout.Values)
 				{
-					foreach (var pc in jk.Pieces.Where(pc => !CoreLabels.LayingKinds.InEarth(pc.Laying.Kind)))
+					foreach (var pc in jk.Pieces.Where(pc => !Ixdavel.Core.Kl.LayingKinds.InEarth(pc.Laying.Kind)))
 					{
 						foreach (var r in jk.Shared.Where(x => x.Trench == t))
 						{
@@ -452,7 +452,7 @@ namespace Ixdavel.Acad
 			// Own trenches of the lines for the pieces in earth outside the drawn trenches.
 			foreach (var lay in plan.Lines.Select(line => plan.Layout[line.Id]))
 			{
-				var it = new CoreLabels.TrenchInput
+				var it = new Ixdavel.Core.Kl.TrenchInput
 				{
 					TrenchId = StringTable.Cfi() + HandleOf(lay.Line.Id),
 					Name = lay.Line.Name,
@@ -463,7 +463,7 @@ namespace Ixdavel.Acad
 				lay.Line.Own.Apply(it);
 				it.SlopeM = lay.Line.Own.SlopeFor(ps);
 				it.TapeEverywhere = ps.TapeEverywhere;
-				foreach (var pc in lay.Pieces.Where(pc => pc.Shared == null && CoreLabels.LayingKinds.InEarth(pc.Laying.Kind)))
+				foreach (var pc in lay.Pieces.Where(pc => pc.Shared == null && Ixdavel.Core.Kl.LayingKinds.InEarth(pc.Laying.Kind)))
 					it.Cables.Add(OccupancyOf(lay.Line, pc.FromM, pc.ToM, pc.Laying.Kind == StringTable.agV()));
 				ApplyZonesTo(it);
 				// A line's own trench becomes an input only when some earth piece lies outside
@@ -493,7 +493,7 @@ namespace Ixdavel.Acad
 					double od = ck.Runs.Max(rn => rn.OuterMm);
 					if (!plan.Layout.TryGetValue(run.Line.Id, out var lay))
 						continue;
-					foreach (var pc in lay.Pieces.Where(pc => CoreLabels.LayingKinds.InEarth(pc.Laying.Kind) && pc.FromM < run.ToM && run.FromM < pc.ToM))
+					foreach (var pc in lay.Pieces.Where(pc => Ixdavel.Core.Kl.LayingKinds.InEarth(pc.Laying.Kind) && pc.FromM < run.ToM && run.FromM < pc.ToM))
 					{
 						double lo = Math.Max(pc.FromM, run.FromM), hi = Math.Min(pc.ToM, run.ToM);
 						string hd = pc.Shared is { } x ? HandleOf(x.Trench.Id) : StringTable.Cfi() + HandleOf(run.Line.Id);
@@ -519,7 +519,7 @@ namespace Ixdavel.Acad
 
 			// Segments are built only after every input has all its zones.
 			foreach (var u in plan.Inputs)
-				plan.Segments.AddRange(CoreLabels.TrenchPlanner.Segments(u, reference.Norms));
+				plan.Segments.AddRange(Ixdavel.Core.Kl.TrenchPlanner.Segments(u, reference.Norms));
 			try
 			{
 				AssignSegmentOffsets(plan);
@@ -551,7 +551,7 @@ namespace Ixdavel.Acad
 				{
 					// Ranges shorter than SnapMergeM or on pieces not in earth yield nothing.
 					double lo = Math.Max(fromM, piece.FromM), hi = Math.Min(toM, piece.ToM);
-					if (hi - lo < SnapMergeM || !CoreLabels.LayingKinds.InEarth(piece.Laying.Kind))
+					if (hi - lo < SnapMergeM || !Ixdavel.Core.Kl.LayingKinds.InEarth(piece.Laying.Kind))
 						continue;
 					if (piece.Shared != null)
 					{
@@ -575,7 +575,7 @@ namespace Ixdavel.Acad
 					deep.Add((range.Item1, range.Item2, range.Item3, depthMm, why));
 			}
 
-			void ApplyZonesTo(CoreLabels.TrenchInput input)
+			void ApplyZonesTo(Ixdavel.Core.Kl.TrenchInput input)
 			{
 				foreach (var zone in zones.Where(z => z.Item1 == input.TrenchId))
 					input.NoTapeZones.Add((zone.Item2, zone.Item3, zone.Item4));

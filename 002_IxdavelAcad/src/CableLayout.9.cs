@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using App.Text;
 
 public static partial class CableLayout

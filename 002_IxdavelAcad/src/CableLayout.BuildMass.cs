@@ -6,7 +6,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using CalcInput = Ixdavel.Core.Calc.CalcInput;
-using CoreLabels = Ixdavel.Core.CoreLabels;
+using CoreLabels = Ixdavel.Core.Kl;
 using StringTable = global::App.Text.StringTable;
 
 public static partial class CableLayout

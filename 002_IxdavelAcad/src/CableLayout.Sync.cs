@@ -6,7 +6,7 @@ using Ixdavel.Core.Spec;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

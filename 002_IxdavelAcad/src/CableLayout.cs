@@ -4,7 +4,7 @@ using Ixdavel.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RoutePoint = Ixdavel.Core.CoreLabels.RoutePoint;
+using RoutePoint = Ixdavel.Core.Kl.RoutePoint;
 
 namespace Ixdavel.Acad;
 
@@ -147,18 +147,18 @@ public static partial class CableLayout
                 List<RoutePoint> bp = ToRoutePoints(fn, ctx.MetersPerUnit);
                 // Finds the stretches of the member line that ran close to the old axis within
                 // AxisTolM; only those stretches are moved.
-                var nearRuns = CoreLabels.RouteGeometry.RunsNear(fg, bp, AxisTolM, 0.5, 0.25);
+                var nearRuns = Ixdavel.Core.Kl.RouteGeometry.RunsNear(fg, bp, AxisTolM, 0.5, 0.25);
                 if (nearRuns.Count == 0) continue;
-                var lays = new List<CoreLabels.AxisLay>();
+                var lays = new List<Ixdavel.Core.Kl.AxisLay>();
                 foreach (var nr in nearRuns)
                 {
-                    var p1 = CoreLabels.RouteGeometry.PointAt(fg, nr.FromM);
-                    var p2 = CoreLabels.RouteGeometry.PointAt(fg, nr.ToM);
-                    double ta1 = CoreLabels.RouteGeometry.Closest(bp, p1.X, p1.Y).Item2;
-                    double ta2 = CoreLabels.RouteGeometry.Closest(bp, p2.X, p2.Y).Item2;
+                    var p1 = Ixdavel.Core.Kl.RouteGeometry.PointAt(fg, nr.FromM);
+                    var p2 = Ixdavel.Core.Kl.RouteGeometry.PointAt(fg, nr.ToM);
+                    double ta1 = Ixdavel.Core.Kl.RouteGeometry.Closest(bp, p1.X, p1.Y).Item2;
+                    double ta2 = Ixdavel.Core.Kl.RouteGeometry.Closest(bp, p2.X, p2.Y).Item2;
                     // Runs that cover less than 5 cm along the line are skipped.
                     if (Math.Abs(ta2 - ta1) < 0.05) continue;                    // почти точка
-                    lays.Add(new CoreLabels.AxisLay
+                    lays.Add(new Ixdavel.Core.Kl.AxisLay
                     {
                         LineFromM = Math.Min(ta1, ta2),
                         LineToM = Math.Max(ta1, ta2),

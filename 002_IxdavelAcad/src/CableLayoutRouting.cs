@@ -201,7 +201,7 @@ public static partial class CableLayout
     }
 
     /// <summary>Segmenty wykopów z planu rysunku.</summary>
-    public static List<CoreLabels.TrenchSegment> AllSegments(Database db, Transaction tr, ProjectSettings s)
+    public static List<Ixdavel.Core.Kl.TrenchSegment> AllSegments(Database db, Transaction tr, ProjectSettings s)
         => Plan(db, tr, s).Segments;
 
     /// <summary>
@@ -280,7 +280,7 @@ public static partial class CableLayout
         // With no MetersPerUnit set, drawing units are taken as metres.
         var mpu = s.MetersPerUnit ?? 1.0;
         var tp = ToRoutePoints(trench, mpu);
-        var lays = CoreLabels.RouteGeometry.AxisLays(tp, ToRoutePoints(line, mpu), gapM, AxisTolM, 1.0, alongAll);
+        var lays = Ixdavel.Core.Kl.RouteGeometry.AxisLays(tp, ToRoutePoints(line, mpu), gapM, AxisTolM, 1.0, alongAll);
         if (lays == null) return false;
         // od końca, żeby zmiana liczby wierzchołków nie przesunęła kolejnych odcinków
         foreach (var lay in lays.OrderByDescending(l => l.LineFromM))
@@ -293,7 +293,7 @@ public static partial class CableLayout
     /// <summary>
     /// Dociąga linię do przyłącza (RouteGeometry.SnapToLead) i zastępuje jej wierzchołki wynikiem.
     /// </summary>
-    public static CoreLabels.SnapResult? SnapToLead(Transaction tr, ObjectId lineId, ObjectId leadId, ProjectSettings s)
+    public static Ixdavel.Core.Kl.SnapResult? SnapToLead(Transaction tr, ObjectId lineId, ObjectId leadId, ProjectSettings s)
     {
         // Snapping a line to itself is refused.
         if (lineId == leadId) return null;
@@ -301,7 +301,7 @@ public static partial class CableLayout
             || tr.GetObject(leadId, OpenMode.ForRead) is not Polyline lead) return null;
         if (line.NumberOfVertices < 2 || lead.NumberOfVertices < 2) return null;
         var mpu = s.MetersPerUnit ?? 1.0;
-        var result = CoreLabels.RouteGeometry.SnapToLead(SampleVertices(lead, mpu), SampleVertices(line, mpu), AxisTolM, SnapMergeM);
+        var result = Ixdavel.Core.Kl.RouteGeometry.SnapToLead(SampleVertices(lead, mpu), SampleVertices(line, mpu), AxisTolM, SnapMergeM);
         if (result == null) return null;
         line.UpgradeOpen();
         double fs = 0;
@@ -319,15 +319,15 @@ public static partial class CableLayout
     }
 
     /// <summary>
-    /// Zastępuje fragment linii odcinkiem osi wykopu według jednego <see cref="CoreLabels.AxisLay"/>,
+    /// Zastępuje fragment linii odcinkiem osi wykopu według jednego <see cref="Ixdavel.Core.Kl.AxisLay"/>,
     /// zachowując szerokość stałą polilinii.
     /// </summary>
-    private static void ApplyAxisLay(Polyline line, Polyline trench, IReadOnlyList<CoreLabels.RoutePoint> tp,
-        CoreLabels.AxisLay lay, double mpu)
+    private static void ApplyAxisLay(Polyline line, Polyline trench, IReadOnlyList<Ixdavel.Core.Kl.RoutePoint> tp,
+        Ixdavel.Core.Kl.AxisLay lay, double mpu)
     {
         var lp = ToRoutePoints(line, mpu);
-        var llen = CoreLabels.RouteGeometry.Length(lp);
-        var tlen = CoreLabels.RouteGeometry.Length(tp);
+        var llen = Ixdavel.Core.Kl.RouteGeometry.Length(lp);
+        var tlen = Ixdavel.Core.Kl.RouteGeometry.Length(tp);
         var r1 = RouteDistanceToCurve(line, lp, llen, lay.LineFromM, mpu);
         var r2 = RouteDistanceToCurve(line, lp, llen, lay.LineToM, mpu);
         var t1 = RouteDistanceToCurve(trench, tp, tlen, lay.AxisFromM, mpu);

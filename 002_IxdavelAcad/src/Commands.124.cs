@@ -382,8 +382,8 @@ public partial class Commands
         if (!s.TrenchSections) { Report(LL.Get("tk.off")); return; }
 
         KlPlan plan;
-        List<(Ixdavel.Core.CoreLabels.TkSection, Polyline)> sections;
-        List<List<Ixdavel.Core.CoreLabels.TkSection>> picked;
+        List<(Ixdavel.Core.Kl.TkSection, Polyline)> sections;
+        List<List<Ixdavel.Core.Kl.TkSection>> picked;
         using (var tr = db.TransactionManager.StartTransaction())
         {
             plan = CableLayout.Plan(db, tr, s);
@@ -399,11 +399,11 @@ public partial class Commands
         Report(BuildNumberingReport(db, s, plan, picked));
     }
 
-    private static List<(Ixdavel.Core.CoreLabels.TkSection, Polyline)> CollectTrenchSections(Transaction tr, KlPlan plan, ProjectSettings s)
+    private static List<(Ixdavel.Core.Kl.TkSection, Polyline)> CollectTrenchSections(Transaction tr, KlPlan plan, ProjectSettings s)
     {
         // Without a set scale, one drawing unit is taken as one metre.
         double mpu = s.MetersPerUnit ?? 1.0;
-        var list = new List<(Ixdavel.Core.CoreLabels.TkSection, Polyline)>();
+        var list = new List<(Ixdavel.Core.Kl.TkSection, Polyline)>();
         // Sections are taken in number order. Those without an extractable polyline are skipped.
         foreach (var sec in plan.Sections.OrderBy(x => x.Number))
         {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.Text;
-using TkSection = Ixdavel.Core.CoreLabels.TkSection;
+using TkSection = Ixdavel.Core.Kl.TkSection;
 
 namespace Ixdavel.Acad
 {

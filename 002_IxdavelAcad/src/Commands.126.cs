@@ -14,11 +14,11 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
-        private static CoreLabels.TkSection FindNearestSection(Transaction t, KlPlan plan, ProjectSettings settings, Point3d point)
+        private static Ixdavel.Core.Kl.TkSection FindNearestSection(Transaction t, KlPlan plan, ProjectSettings settings, Point3d point)
         {
-            CoreLabels.TkSection nearest = null;
+            Ixdavel.Core.Kl.TkSection nearest = null;
             double best = double.MaxValue;
-            foreach (CoreLabels.TkSection section in plan.Sections)
+            foreach (Ixdavel.Core.Kl.TkSection section in plan.Sections)
             {
                 // Each extracted polyline is disposed at the end of its iteration, and sections
                 // without geometry are skipped.

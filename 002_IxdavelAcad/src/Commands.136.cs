@@ -305,10 +305,10 @@ namespace Ixdavel.Acad
         internal static (double, string) MeasurePairSpacing(PairSplit split, double gapM, ProjectSettings settings)
         {
             var context = new SplitContext2 { Settings = settings, split = split, Reference = CableLayout.Reference };
-            Ixdavel.Core.CoreLabels.TrenchSection leftSection = BuildTrenchSection(context.split.First,
-                Ixdavel.Core.CoreLabels.PairPlace.Left, out Ixdavel.Core.CoreLabels.TrenchSegment leftSegment, ref context);
-            Ixdavel.Core.CoreLabels.TrenchSection rightSection = BuildTrenchSection(context.split.Second,
-                Ixdavel.Core.CoreLabels.PairPlace.Right, out Ixdavel.Core.CoreLabels.TrenchSegment rightSegment, ref context);
+            Ixdavel.Core.Kl.TrenchSection leftSection = BuildTrenchSection(context.split.First,
+                Ixdavel.Core.Kl.PairPlace.Left, out Ixdavel.Core.Kl.TrenchSegment leftSegment, ref context);
+            Ixdavel.Core.Kl.TrenchSection rightSection = BuildTrenchSection(context.split.Second,
+                Ixdavel.Core.Kl.PairPlace.Right, out Ixdavel.Core.Kl.TrenchSegment rightSegment, ref context);
             // Without both sections and both segments the requested gap is returned unchanged.
             if (leftSection == null || rightSection == null || leftSegment == null || rightSegment == null)
             {
@@ -321,8 +321,8 @@ namespace Ixdavel.Acad
                 // Pairs each first-group line with its reserve in the second group; lines with no
                 // partner add no lane.
                 var secondMatch = new LineNameMatcher3 { TargetLine = context.split.Second.FirstOrDefault(firstMatch.MatchesReserve) };
-                Ixdavel.Core.CoreLabels.SectionCable leftCable = leftSection.Cables.FirstOrDefault(firstMatch.MatchesSectionName);
-                Ixdavel.Core.CoreLabels.SectionCable rightCable = secondMatch.TargetLine == null
+                Ixdavel.Core.Kl.SectionCable leftCable = leftSection.Cables.FirstOrDefault(firstMatch.MatchesSectionName);
+                Ixdavel.Core.Kl.SectionCable rightCable = secondMatch.TargetLine == null
                     ? null
                     : rightSection.Cables.FirstOrDefault(secondMatch.MatchesLineName);
                 if (leftCable != null && rightCable != null)
@@ -333,8 +333,8 @@ namespace Ixdavel.Acad
                     lanes.Add((leftSection.WidthMm / 2.0 - leftCable.XMm, rightCable.XMm - rightSection.WidthMm / 2.0));
                 }
             }
-            double axis = Ixdavel.Core.CoreLabels.PairSpacing.AxisM(gapM, BetweenParallelTrenchesOrDefault(), leftSegment.TopWidthMm, rightSegment.TopWidthMm, lanes);
-            double wall = Ixdavel.Core.CoreLabels.PairSpacing.WallGapM(axis, leftSegment.TopWidthMm, rightSegment.TopWidthMm);
+            double axis = Ixdavel.Core.Kl.PairSpacing.AxisM(gapM, BetweenParallelTrenchesOrDefault(), leftSegment.TopWidthMm, rightSegment.TopWidthMm, lanes);
+            double wall = Ixdavel.Core.Kl.PairSpacing.WallGapM(axis, leftSegment.TopWidthMm, rightSegment.TopWidthMm);
             string text = StringTable.GetString4753() + App.Num(axis, StringTable.GetString2051())
                 + StringTable.GetString11418() + App.Num(gapM, StringTable.GetString512())
                 + StringTable.GetString11419() + App.Num(wall, StringTable.GetString2051())

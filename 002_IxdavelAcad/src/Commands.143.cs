@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Acad;

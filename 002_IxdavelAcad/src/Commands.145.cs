@@ -354,16 +354,16 @@ namespace Ixdavel.Acad
                 return item.Key;
             }
 
-            internal bool IsSingleCoreCable(Ixdavel.Core.CoreLabels.CableMark mark)
+            internal bool IsSingleCoreCable(Ixdavel.Core.Kl.CableMark mark)
             {
                 // True only for marks rated at most 1 kV that are electrical and offer a 4-core
                 // option. All three conditions must hold.
                 return mark.VoltageKv <= 1 && mark.HasElectrical && mark.CoresOptions.Contains(4);
             }
 
-            internal ValueTuple<string, IReadOnlyList<int>> CableSeriesPair(Ixdavel.Core.CoreLabels.CableMark mark)
+            internal ValueTuple<string, IReadOnlyList<int>> CableSeriesPair(Ixdavel.Core.Kl.CableMark mark)
             {
-                return (mark.Mark, (IReadOnlyList<int>)Ixdavel.Core.CoreLabels.ExitCable.Series(mark));
+                return (mark.Mark, (IReadOnlyList<int>)Ixdavel.Core.Kl.ExitCable.Series(mark));
             }
 
             internal bool HasSpans(ValueTuple<string, IReadOnlyList<int>> series)
@@ -600,12 +600,12 @@ namespace Ixdavel.Acad
                 return text;
             }
 
-            internal string TkSectionName(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string TkSectionName(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
 
-            internal string TkSectionLabel(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string TkSectionLabel(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
@@ -631,7 +631,7 @@ namespace Ixdavel.Acad
                 return trench.Id;
             }
 
-            internal double NearRunLength(Ixdavel.Core.CoreLabels.NearRun run)
+            internal double NearRunLength(Ixdavel.Core.Kl.NearRun run)
             {
                 return run.Length;
             }
@@ -673,7 +673,7 @@ namespace Ixdavel.Acad
                 return id;
             }
 
-            internal double NearRunLengthAlt(Ixdavel.Core.CoreLabels.NearRun run)
+            internal double NearRunLengthAlt(Ixdavel.Core.Kl.NearRun run)
             {
                 return run.Length;
             }
@@ -706,7 +706,7 @@ namespace Ixdavel.Acad
                 return trench.LengthM;
             }
 
-            internal double NearRunFromM(Ixdavel.Core.CoreLabels.NearRun run)
+            internal double NearRunFromM(Ixdavel.Core.Kl.NearRun run)
             {
                 return run.FromM;
             }

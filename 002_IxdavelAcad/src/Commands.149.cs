@@ -176,7 +176,7 @@ public partial class Commands {
       File.WriteAllText(Path.Combine(string.IsNullOrEmpty(diag) ? Path.GetTempPath() : diag, Txt.LookupString16515()), sb.ToString(), new UTF8Encoding(true));
     }
 
-    internal double GetDigM3(Ixdavel.Core.CoreLabels.TrenchSegment my) => my.DigM3;
+    internal double GetDigM3(Ixdavel.Core.Kl.TrenchSegment my) => my.DigM3;
 
     internal bool HasMembers3(TrenchRecord my) => my.Members.Count > 0;
 

@@ -19,7 +19,7 @@ public partial class Commands
         /// Delegates are filled on first use with ??=, so the method groups are converted once
         /// instead of on every report.
         /// </summary>
-        public static Func<Ixdavel.Core.CoreLabels.CableOccupancy, string>? CableLabelSelector;
+        public static Func<Ixdavel.Core.Kl.CableOccupancy, string>? CableLabelSelector;
         public static Func<(double A, double B), double>? SegmentLengthSelector;
 
         /// <summary>
@@ -198,7 +198,7 @@ public partial class Commands
             }
             foreach (TrenchRecord rec in lookup.plan.Trenches)
                 sb.AppendLine($"Т {rec.Name}  id={rec.Id.Handle}  контура: {string.Join(", ", rec.Members.Select(lookup.HandleNameSelector ??= lookup.GetLineNameOrHandle))}");
-            foreach (Ixdavel.Core.CoreLabels.TrenchSegment seg in lookup.plan.Segments)
+            foreach (Ixdavel.Core.Kl.TrenchSegment seg in lookup.plan.Segments)
                 sb.AppendLine($"Сегмент {seg.Title}: траншея {seg.TrenchName}{(seg.Own ? " (своя)" : "")}  {seg.FromM:F1}–{seg.ToM:F1} м  кабели: {string.Join(", ", seg.Cables.Select(CableLabelSelector ??= Instance.FormatCableLabel))}  угольник: {seg.Type?.Name}");
 
             // орфаны: блоки бортика и угольники без записи в модели
@@ -240,7 +240,7 @@ public partial class Commands
         /// <summary>
         /// The count suffix appears only when there is more than one, e.g. "K1×2" but plain "K1".
         /// </summary>
-        internal string FormatCableLabel(Ixdavel.Core.CoreLabels.CableOccupancy my)
+        internal string FormatCableLabel(Ixdavel.Core.Kl.CableOccupancy my)
             => $"{my.LineName}{(my.Count > 1 ? "×" + my.Count : "")}";
 
         /// <summary>

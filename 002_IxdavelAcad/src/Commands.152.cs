@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.Geometry;
 using agg = Autodesk.AutoCAD.Geometry;
 using adb = Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core;
-using CoreLabels = Ixdavel.Core.CoreLabels;
+using CoreLabels = Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

@@ -6,7 +6,7 @@ using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using Ixdavel.Core.Spec;
 using StringTable = App.Text.StringTable;
 

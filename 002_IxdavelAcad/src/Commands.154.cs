@@ -76,7 +76,7 @@ public partial class Commands
                     // Falls back to the raw station when no parallel station is returned.
                     double parallel = KlSection.ParallelStation(linePl, pairPl, station, settings) ?? station;
                     Point3d at = linePl.GetPointAtDist(parallel);
-                    CoreLabels.TrenchSegment segment = KlSection.SegmentAt(
+                    Ixdavel.Core.Kl.TrenchSegment segment = KlSection.SegmentAt(
                         plan, line.Id, parallel * toMeters, out TrenchSettings trenchSettings, out string why);
                     if (segment == null)
                     {
@@ -84,7 +84,7 @@ public partial class Commands
                             (station * toMeters).ToString(StringTable.NumberFormat()) + StringTable.NameSeparator() + why);
                         continue;
                     }
-                    CoreLabels.TrenchSection section = KlSection.Build(
+                    Ixdavel.Core.Kl.TrenchSection section = KlSection.Build(
                         tr, plan, segment, trenchSettings, at, settings, default(ObjectId));
                     KlSection.Pair pair = KlSection.PairAt(
                         tr, plan, line.Id, at, segment, settings, 3d, out string pairWarning);

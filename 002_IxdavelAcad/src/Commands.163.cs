@@ -8,7 +8,7 @@ using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Tp;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 
@@ -132,7 +132,7 @@ public partial class Commands
             return piece.Laying.Kind != StringTable.GetString4877();
         }
 
-        internal bool HasSpans((KlLineRecord L, double At, Ixdavel.Core.CoreLabels.RoutePoint P, bool StraightAhead) x)
+        internal bool HasSpans((KlLineRecord L, double At, Ixdavel.Core.Kl.RoutePoint P, bool StraightAhead) x)
         {
             return x.StraightAhead;
         }
@@ -152,7 +152,7 @@ public partial class Commands
         {
             // An IGrouping always holds at least one element, so the summed length is never the
             // sum of an empty set. The title comes from the group key, which is the laying kind.
-            return Ixdavel.Core.CoreLabels.LayingKinds.Title(group.Key) + StringTable.GetString53() + App.Num(((IEnumerable<LinePiece>)group).Sum(LengthSelector ??= new Func<LinePiece, double>(Instance.PieceLength)), StringTable.GetString1718()) + StringTable.GetString1912();
+            return Ixdavel.Core.Kl.LayingKinds.Title(group.Key) + StringTable.GetString53() + App.Num(((IEnumerable<LinePiece>)group).Sum(LengthSelector ??= new Func<LinePiece, double>(Instance.PieceLength)), StringTable.GetString1718()) + StringTable.GetString1912();
         }
 
         internal double PieceLength(LinePiece piece)
@@ -190,7 +190,7 @@ public partial class Commands
             return text.Contains(StringTable.LoadString17099()) || text.Contains(StringTable.GetString5857());
         }
 
-        internal bool HasReserve(Ixdavel.Core.CoreLabels.CableOccupancy occupancy)
+        internal bool HasReserve(Ixdavel.Core.Kl.CableOccupancy occupancy)
         {
             // An empty ReserveOfLineId marks a cable that does not reserve any line.
             return occupancy.ReserveOfLineId.Length > 0;
@@ -493,7 +493,7 @@ public partial class Commands
             return trench.Members.Count;
         }
 
-        internal double SegmentLength(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLength(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
@@ -643,7 +643,7 @@ public partial class Commands
             return table.Widths.Sum();
         }
 
-        internal bool IsOriginFive(Ixdavel.Core.CoreLabels.RoutePoint point)
+        internal bool IsOriginFive(Ixdavel.Core.Kl.RoutePoint point)
         {
             // X is compared with 5 and Y with 0, each within 1e-6, so only a point within 1e-6 of
             // (5, 0) on both axes matches. Y is checked only after X.
@@ -654,7 +654,7 @@ public partial class Commands
             return false;
         }
 
-        internal bool IsOriginFortyFive(Ixdavel.Core.CoreLabels.RoutePoint point)
+        internal bool IsOriginFortyFive(Ixdavel.Core.Kl.RoutePoint point)
         {
             // This works the same way as IsOriginFive but tests for the point (45, 0).
             if (Math.Abs(point.X - 45.0) < 0.000001)
@@ -664,7 +664,7 @@ public partial class Commands
             return false;
         }
 
-        internal string RoutePointText(Ixdavel.Core.CoreLabels.RoutePoint point)
+        internal string RoutePointText(Ixdavel.Core.Kl.RoutePoint point)
         {
             // X and Y use the same format string, so both coordinates are printed with the same
             // precision.
@@ -681,55 +681,55 @@ public partial class Commands
             return trench.Name + StringTable.Text710() + trench.Members.Count + StringTable.GetString371();
         }
 
-        internal double SegmentLengthAlt(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLengthAlt(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
 
-        internal double SegmentDigVolume(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentDigVolume(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.DigM3;
         }
 
-        internal bool HasNonTwoCables(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool HasNonTwoCables(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Any count other than exactly two is flagged, including zero.
             return segment.CableCount != 2;
         }
 
-        internal bool HasNoPipe(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool HasNoPipe(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Negative lengths also count as no pipe. A NaN length makes both this check and
             // HasPipe false.
             return segment.PipeM <= 0.0;
         }
 
-        internal bool IsNotTypeNamed(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsNotTypeNamed(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // A segment with no Type yields null, and null never equals the name string, so
             // untyped segments count as not named.
             return segment.Type?.Name != StringTable.GetString3395();
         }
 
-        internal bool HasPipe(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool HasPipe(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.PipeM > 0.0;
         }
 
-        internal bool IsNarrow(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsNarrow(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // The limit is strict, so a width of exactly 320 mm is not narrow.
             return segment.WidthMm < 320;
         }
 
-        internal string SegmentTypeText(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal string SegmentTypeText(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // With no Type, string concatenation treats the null name as empty text. The pipe
             // suffix is added only for a positive pipe length.
             return segment.CableCount + StringTable.LoadString17101() + segment.Type?.Name + ((segment.PipeM > 0.0 ? StringTable.LoadString17102() : StringTable.GetString30()));
         }
 
-        internal double SegmentLengthV(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLengthV(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
@@ -828,7 +828,7 @@ public partial class Commands
             return false;
         }
 
-        internal bool IsNotStandardPipe(Ixdavel.Core.CoreLabels.SectionCable cable)
+        internal bool IsNotStandardPipe(Ixdavel.Core.Kl.SectionCable cable)
         {
             // The 110.0 comparison alone already fails for a null pipe, because GetValueOrDefault
             // returns 0 then. A missing pipe therefore always counts as non-standard. Only a 110
@@ -840,12 +840,12 @@ public partial class Commands
             return true;
         }
 
-        internal double? PipeOuterValue(Ixdavel.Core.CoreLabels.SectionCable cable)
+        internal double? PipeOuterValue(Ixdavel.Core.Kl.SectionCable cable)
         {
             return cable.PipeOuterMm;
         }
 
-        internal double DiameterValue(Ixdavel.Core.CoreLabels.SectionCable cable)
+        internal double DiameterValue(Ixdavel.Core.Kl.SectionCable cable)
         {
             return cable.DiameterMm;
         }
@@ -934,19 +934,19 @@ public partial class Commands
             return text.Contains(StringTable.LoadString17105());
         }
 
-        internal double SegmentLengthW(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLengthW(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
 
-        internal string SegmentDescription(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal string SegmentDescription(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Both ends of the segment use the same format, so From and To are printed with
             // matching precision.
             return segment.FromM.ToString(StringTable.GetString514()) + StringTable.GetString2035() + segment.ToM.ToString(StringTable.GetString514()) + StringTable.GetString53() + segment.Type?.Name + StringTable.GetString53() + segment.WidthMm + StringTable.LoadString17106() + segment.ReservePipes;
         }
 
-        internal string SegmentSectionText(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal string SegmentSectionText(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.FromM.ToString(StringTable.GetString514()) + StringTable.GetString2035() + segment.ToM.ToString(StringTable.GetString514()) + StringTable.GetString53() + segment.Section + ((segment.AtCrossing ? StringTable.LoadString17107() : StringTable.GetString30()));
         }
@@ -957,7 +957,7 @@ public partial class Commands
             return parts[^1].Contains(StringTable.LoadString17108());
         }
 
-        internal bool IsReserveCable(Ixdavel.Core.CoreLabels.SectionCable cable)
+        internal bool IsReserveCable(Ixdavel.Core.Kl.SectionCable cable)
         {
             return cable.Reserve;
         }
@@ -967,7 +967,7 @@ public partial class Commands
             return text.Contains(StringTable.LoadString17109());
         }
 
-        internal bool IsReserveCableAlt(Ixdavel.Core.CoreLabels.SectionCable cable)
+        internal bool IsReserveCableAlt(Ixdavel.Core.Kl.SectionCable cable)
         {
             return cable.Reserve;
         }
@@ -997,32 +997,32 @@ public partial class Commands
             return !id.IsErased;
         }
 
-        internal string SectionDescription(Ixdavel.Core.CoreLabels.TkSection section)
+        internal string SectionDescription(Ixdavel.Core.Kl.TkSection section)
         {
             return section.Name + StringTable.GetString53() + (section.Own ? StringTable.GetString2067() : StringTable.GetString30()) + section.TrenchName + StringTable.GetString53() + section.FromM.ToString(StringTable.GetString514()) + StringTable.GetString2035() + section.ToM.ToString(StringTable.GetString514());
         }
 
-        internal bool HasNoSection(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool HasNoSection(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.Section.Length == 0;
         }
 
-        internal int SectionNumber3(Ixdavel.Core.CoreLabels.TkSection section)
+        internal int SectionNumber3(Ixdavel.Core.Kl.TkSection section)
         {
             return section.Number;
         }
 
-        internal double SectionLength(Ixdavel.Core.CoreLabels.TkSection section)
+        internal double SectionLength(Ixdavel.Core.Kl.TkSection section)
         {
             return section.LengthM;
         }
 
-        internal double SegmentLengthY(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLengthY(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
 
-        internal double SectionFrom(Ixdavel.Core.CoreLabels.TkSection section)
+        internal double SectionFrom(Ixdavel.Core.Kl.TkSection section)
         {
             return section.FromM;
         }
@@ -1031,7 +1031,7 @@ public partial class Commands
         /// A crossing note counts only on segments at a crossing. Any note on other segments is
         /// ignored.
         /// </summary>
-        internal bool HasCrossingNote(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool HasCrossingNote(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             if (segment.AtCrossing)
             {
@@ -1040,17 +1040,17 @@ public partial class Commands
             return false;
         }
 
-        internal bool IsNotAtCrossing(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsNotAtCrossing(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return !segment.AtCrossing;
         }
 
-        internal bool IsAtCrossing(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsAtCrossing(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.AtCrossing;
         }
 
-        internal bool IsNotAtCrossingAlt(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsNotAtCrossingAlt(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return !segment.AtCrossing;
         }
@@ -1076,7 +1076,7 @@ public partial class Commands
             return text.StartsWith(StringTable.GetString2793(), StringComparison.Ordinal);
         }
 
-        internal int SectionSteps(Ixdavel.Core.CoreLabels.TkSection section)
+        internal int SectionSteps(Ixdavel.Core.Kl.TkSection section)
         {
             // Math.Round uses banker's rounding here, so midpoints go to the even step count: 125
             // m gives 2.5 and becomes 2, while 175 m gives 3.5 and becomes 4. Sections shorter
@@ -1189,17 +1189,17 @@ public partial class Commands
             return piece.Length;
         }
 
-        internal double SegmentLengthAa(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal double SegmentLengthAa(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.LengthM;
         }
 
-        internal bool IsNotTwoCables(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsNotTwoCables(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.CableCount != 2;
         }
 
-        internal string SegmentCableText(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal string SegmentCableText(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // The length uses the same format string as the lengths in GetGroupKey and WireText.
             return segment.LengthM.ToString(StringTable.GetString1718()) + StringTable.GetString5429() + segment.CableCount + StringTable.LoadString17112();

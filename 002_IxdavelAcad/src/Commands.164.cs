@@ -161,19 +161,19 @@ public partial class Commands
 		/// </summary>
 		internal string TextAfterColon(string text) => text.Substring(text.LastIndexOf(':') + 1);
 
-		internal double SegmentLength2(CoreLabels.TrenchSegment segment) => segment.LengthM;
+		internal double SegmentLength2(Ixdavel.Core.Kl.TrenchSegment segment) => segment.LengthM;
 
-		internal bool IsLayingRequest(CoreLabels.LayingCondition condition) => condition.Request.Laying == StringTable.GetString6016();
+		internal bool IsLayingRequest(Ixdavel.Core.Kl.LayingCondition condition) => condition.Request.Laying == StringTable.GetString6016();
 
-		internal double SectionFromM(CoreLabels.TkSection section) => section.FromM;
+		internal double SectionFromM(Ixdavel.Core.Kl.TkSection section) => section.FromM;
 
-		internal double SectionLength2(CoreLabels.TkSection section) => section.LengthM;
+		internal double SectionLength2(Ixdavel.Core.Kl.TkSection section) => section.LengthM;
 
-		internal string FormatSectionRange4(CoreLabels.TkSection section) =>
+		internal string FormatSectionRange4(Ixdavel.Core.Kl.TkSection section) =>
 			section.Name + StringTable.GetString53() + section.FromM.ToString(StringTable.GetString514())
 			+ StringTable.GetString2035() + section.ToM.ToString(StringTable.GetString514());
 
-		internal string DescribeSectionRange(CoreLabels.TkSection section) =>
+		internal string DescribeSectionRange(Ixdavel.Core.Kl.TkSection section) =>
 			section.Name + StringTable.GetString53() + section.FromM.ToString(StringTable.GetString514())
 			+ StringTable.GetString2035() + section.ToM.ToString(StringTable.GetString514());
 
@@ -245,13 +245,13 @@ public partial class Commands
 
 		internal bool IsStreetMark2(LayingMark mark) => mark.Street;
 
-		internal bool HasBaseType(CoreLabels.TrenchSegment segment) => segment.BaseType is not null;
+		internal bool HasBaseType(Ixdavel.Core.Kl.TrenchSegment segment) => segment.BaseType is not null;
 
-		internal double SegmentFromM(CoreLabels.TrenchSegment segment) => segment.FromM;
+		internal double SegmentFromM(Ixdavel.Core.Kl.TrenchSegment segment) => segment.FromM;
 
-		internal bool DeepWhyContains(CoreLabels.TrenchSegment segment) => segment.DeepWhy.Contains(StringTable.LoadString17137());
+		internal bool DeepWhyContains(Ixdavel.Core.Kl.TrenchSegment segment) => segment.DeepWhy.Contains(StringTable.LoadString17137());
 
-		internal double SegmentLengthValue(CoreLabels.TrenchSegment segment) => segment.LengthM;
+		internal double SegmentLengthValue(Ixdavel.Core.Kl.TrenchSegment segment) => segment.LengthM;
 
 		/// <summary>
 		/// Needs at least 14 fields whenever fields[5] ends with the suffix, because only then are
@@ -315,9 +315,9 @@ public partial class Commands
 		internal double ComputeQuantityInMm(InstallationRow row) =>
 			row.Qty.GetValueOrDefault() * (row.Unit == StringTable.GetString1573() ? 1000 : 1);
 
-		internal IEnumerable<CoreLabels.CableOccupancy> GetCableOccupancies(CoreLabels.TrenchSegment segment) => segment.Cables;
+		internal IEnumerable<Ixdavel.Core.Kl.CableOccupancy> GetCableOccupancies(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Cables;
 
-		internal int GetOccupancyCount(CoreLabels.CableOccupancy occupancy) => occupancy.Count;
+		internal int GetOccupancyCount(Ixdavel.Core.Kl.CableOccupancy occupancy) => occupancy.Count;
 
 		internal bool StartsWithDit(string text) => text.StartsWith(StringTable.LoadString17147(), StringComparison.Ordinal);
 
@@ -350,27 +350,27 @@ public partial class Commands
 
 		internal bool HasDbpName(InstallationRow row) => row.Name.StartsWith(StringTable.LookupString16359(), StringComparison.Ordinal);
 
-		internal string DescribeObstacle(CoreLabels.ProfileObstacle obstacle) =>
+		internal string DescribeObstacle(Ixdavel.Core.Kl.ProfileObstacle obstacle) =>
 			obstacle.Name + StringTable.GetString2726() + obstacle.Kind + StringTable.GetString2726()
 			+ obstacle.StationM.ToString(StringTable.GetString2051());
 
-		internal bool IsUnknownObstacle(CoreLabels.ProfileObstacle obstacle) => !obstacle.Known;
+		internal bool IsUnknownObstacle(Ixdavel.Core.Kl.ProfileObstacle obstacle) => !obstacle.Known;
 
-		internal bool IsSurfaceClearanceObstacle(CoreLabels.ProfileObstacle obstacle) =>
+		internal bool IsSurfaceClearanceObstacle(Ixdavel.Core.Kl.ProfileObstacle obstacle) =>
 			obstacle.Surface && obstacle.ClearanceSource.Contains(StringTable.LoadString17139());
 
 		/// <summary>
 		/// A null Ok counts as not passed.
 		/// </summary>
-		internal bool IsCheckOk(CoreLabels.ObstacleCheck check) => check.Ok.GetValueOrDefault();
+		internal bool IsCheckOk(Ixdavel.Core.Kl.ObstacleCheck check) => check.Ok.GetValueOrDefault();
 
-		internal bool HasNoClearance2(CoreLabels.ObstacleCheck check) => !check.ClearM.HasValue;
+		internal bool HasNoClearance2(Ixdavel.Core.Kl.ObstacleCheck check) => !check.ClearM.HasValue;
 
-		internal string CheckText(CoreLabels.ObstacleCheck check) => check.Text;
+		internal string CheckText(Ixdavel.Core.Kl.ObstacleCheck check) => check.Text;
 
 		internal bool ContainsDiV(string text) => text.Contains(StringTable.LoadString17150());
 
-		internal string GetCheckText(CoreLabels.ObstacleCheck check) => check.Text;
+		internal string GetCheckText(Ixdavel.Core.Kl.ObstacleCheck check) => check.Text;
 
 		internal string JoinStringFields(string[] fields) => string.Join(StringTable.GetString1377(), fields);
 
@@ -479,21 +479,21 @@ public partial class Commands
 
 		internal double LabelText((ObjectId, double, CrossingRecord) crossing) => crossing.Item2;
 
-		internal bool IsObstacleKindDiy(CoreLabels.ObstacleKind kind) => kind.Kind == StringTable.LoadString17157();
+		internal bool IsObstacleKindDiy(Ixdavel.Core.Kl.ObstacleKind kind) => kind.Kind == StringTable.LoadString17157();
 
 		/// <summary>
 		/// Unlike IsCheckOk, only an explicit false matches here. A null Ok is excluded.
 		/// </summary>
-		internal bool IsCheckNotOkExplicit(CoreLabels.ObstacleCheck check) => check.Ok == false;
+		internal bool IsCheckNotOkExplicit(Ixdavel.Core.Kl.ObstacleCheck check) => check.Ok == false;
 
-		internal bool LacksClearance(CoreLabels.ObstacleCheck check) => !check.ClearM.HasValue;
+		internal bool LacksClearance(Ixdavel.Core.Kl.ObstacleCheck check) => !check.ClearM.HasValue;
 
-		internal string CheckTextDescription(CoreLabels.ObstacleCheck check) => check.Text;
+		internal string CheckTextDescription(Ixdavel.Core.Kl.ObstacleCheck check) => check.Text;
 
 		internal bool HasHitLookup(KlAuto.LineHit hit) =>
 			Commands.ClassifyObstacle(hit.Layer + StringTable.GetString53() + hit.What) is not null;
 
-		internal double SegmentDigVolume2(CoreLabels.TrenchSegment segment) => segment.DigM3;
+		internal double SegmentDigVolume2(Ixdavel.Core.Kl.TrenchSegment segment) => segment.DigM3;
 
 		/// <summary>
 		/// Min and Max make the order of the trench ends irrelevant, so a span from 40 to 12 is
@@ -643,9 +643,9 @@ public partial class Commands
 
 		internal KlLineRecord KlLineIdentity(KlLineRecord line) => line;
 
-		internal int SegmentCableCount(CoreLabels.TrenchSegment segment) => segment.CableCount;
+		internal int SegmentCableCount(Ixdavel.Core.Kl.TrenchSegment segment) => segment.CableCount;
 
-		internal double SegmentRunLength(CoreLabels.TrenchSegment segment) => segment.LengthM;
+		internal double SegmentRunLength(Ixdavel.Core.Kl.TrenchSegment segment) => segment.LengthM;
 
 		/// <summary>
 		/// Rows whose Apply is null are skipped before any row flag is read.

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcApp = Autodesk.AutoCAD.ApplicationServices.Application;
-using CoreLabels = Ixdavel.Core.CoreLabels;
+using CoreLabels = Ixdavel.Core.Kl;
 #pragma warning disable CA1416
 
 namespace Ixdavel.Acad

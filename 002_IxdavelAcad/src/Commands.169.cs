@@ -139,7 +139,7 @@ namespace Ixdavel.Acad
             {
                 // Only pieces strictly longer than 8.0 m count. A piece of exactly 8.0 m is
                 // excluded. Length is ToM minus FromM.
-                return Ixdavel.Core.CoreLabels.LayingKinds.InEarth(piece.Laying.Kind) && piece.ToM - piece.FromM > 8.0;
+                return Ixdavel.Core.Kl.LayingKinds.InEarth(piece.Laying.Kind) && piece.ToM - piece.FromM > 8.0;
             }
 
             internal double HasSpans((string, double) pair)

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using AcDocument = Autodesk.AutoCAD.ApplicationServices.Document;
-using CoreLabels = Ixdavel.Core.CoreLabels;
+using CoreLabels = Ixdavel.Core.Kl;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;

@@ -962,7 +962,7 @@ namespace Ixdavel.Acad
         private sealed partial class PartnerPlacement
         {
             public HashSet<string> other;
-            public Ixdavel.Core.CoreLabels.PairPlace partnerSide;
+            public Ixdavel.Core.Kl.PairPlace partnerSide;
         }
     }
 }

@@ -13,13 +13,13 @@ namespace Ixdavel.Acad
     {
         sealed partial class PartnerPlacement
         {
-            internal (Ixdavel.Core.CoreLabels.PairPlace, string) ResolvePartner(Ixdavel.Core.CoreLabels.CableOccupancy occupancy)
+            internal (Ixdavel.Core.Kl.PairPlace, string) ResolvePartner(Ixdavel.Core.Kl.CableOccupancy occupancy)
             {
                 // When the reserve line is not among the other lines, the caller gets a default
                 // place and the GetString30 text instead of a partner.
                 if (!other.Contains(occupancy.ReserveOfLineId))
                 {
-                    return (default(Ixdavel.Core.CoreLabels.PairPlace), StringTable.GetString30());
+                    return (default(Ixdavel.Core.Kl.PairPlace), StringTable.GetString30());
                 }
 
                 return (partnerSide, occupancy.ReserveOfLineId);
@@ -30,13 +30,13 @@ namespace Ixdavel.Acad
         {
             public KlLineRecord TargetLine;
             internal bool MatchesReserve(KlLineRecord line) => line.Id == TargetLine.ReserveId;
-            internal bool MatchesSectionName(Ixdavel.Core.CoreLabels.SectionCable cable) => cable.LineName == TargetLine.Name;
+            internal bool MatchesSectionName(Ixdavel.Core.Kl.SectionCable cable) => cable.LineName == TargetLine.Name;
         }
 
         sealed class LineNameMatcher3
         {
             public KlLineRecord TargetLine;
-            internal bool MatchesLineName(Ixdavel.Core.CoreLabels.SectionCable cable) => cable.LineName == TargetLine.Name;
+            internal bool MatchesLineName(Ixdavel.Core.Kl.SectionCable cable) => cable.LineName == TargetLine.Name;
         }
 
         sealed class LabelPlacer

@@ -428,7 +428,7 @@ public partial class Commands
         /// A line's own trench is keyed by the prefix plus the line handle. Shared trenches such as
         /// tJoint use the bare handle, so the two never match each other.
         /// </summary>
-        internal bool IsInLine1Trench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
+        internal bool IsInLine1Trench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
 
         /// <summary>
         /// The separator after the name limits matches to results whose name continues with it, not
@@ -444,24 +444,24 @@ public partial class Commands
         /// <summary>
         /// Requires exactly two cables in the shared trench.
         /// </summary>
-        internal bool IsInJointTrenchWithTwoCables(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id) && segment.CableCount == 2;
-        internal bool IsInJointTrench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id);
+        internal bool IsInJointTrenchWithTwoCables(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id) && segment.CableCount == 2;
+        internal bool IsInJointTrench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id);
 
-        internal bool IsInLine1TrenchSegment(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
-        internal bool IsInLine2Trench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line2.Id);
-        internal bool IsInLine1TrenchAlt(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
+        internal bool IsInLine1TrenchSegment(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
+        internal bool IsInLine2Trench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line2.Id);
+        internal bool IsInLine1TrenchAlt(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line1.Id);
 
         /// <summary>
         /// Reads the line record again through Line3.Id, so the current stored name is used.
         /// </summary>
         internal bool TextContainsLine3Name(MText text) => text.Text.Contains(StringTable.LookupString16554() + CableLayout.ReadLine(FilterContext.OpenTransaction, Line3.Id).Name);
 
-        internal bool IsInOnlyTrench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tOnly.Id);
+        internal bool IsInOnlyTrench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tOnly.Id);
 
-        internal bool IsInNoneTrench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tNone.Id);
-        internal bool IsInJointTrenchAlt(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id);
+        internal bool IsInNoneTrench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tNone.Id);
+        internal bool IsInJointTrenchAlt(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == CableLayout.HandleOf(tJoint.Id);
 
-        internal bool IsInLine5Trench(Ixdavel.Core.CoreLabels.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line5.Id);
+        internal bool IsInLine5Trench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == StringTable.Cfi() + CableLayout.HandleOf(Line5.Id);
 
         /// <summary>
         /// Rows need at least two cells, or the index throws.
@@ -524,7 +524,7 @@ public partial class Commands
     private sealed class DimensionMatcher
     {
         public string cableText;
-        public Ixdavel.Core.CoreLabels.TrenchSection secR;
+        public Ixdavel.Core.Kl.TrenchSection secR;
         public KlSection.Pair pairR;
         public Polyline Trace;
         public KlLineRecord EndLine;

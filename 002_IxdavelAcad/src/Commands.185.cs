@@ -47,7 +47,7 @@ namespace Ixdavel.Acad
                             .Select(((string Name, List<SharedSpan> Spans) entry) => entry.Name);
                         Log.AppendLine($"  Канавка #{share.Trench3.Id.Handle} \"{share.Trench3.Name}\"  траса={CableLayout.TrenchShown(context.plan, share.Trench3)}  всего{share.Trench3.LengthM:F1}м  узлов={polyline.NumberOfVertices}{(share.Trench3.Work ? "  (черновой)" : "")}\r\n    записей={share.Trench3.Members.Count} : {string.Join(", ", share.Trench3.Members.Select(context.MemberNameSelector ??= context.GetMemberName))}\r\n    общий участок с: {string.Join(", ", sharedWith)}");
                         // Layout results are keyed by the trench handle string, not the ObjectId.
-                        if (context.plan.Layouts.TryGetValue(CableLayout.HandleOf(share.Trench3.Id), out CoreLabels.LayoutResult layout))
+                        if (context.plan.Layouts.TryGetValue(CableLayout.HandleOf(share.Trench3.Id), out Ixdavel.Core.Kl.LayoutResult layout))
                         {
                             // Slots are listed in position order and shown 1-based, so a stored
                             // value of 0 prints as #1.
@@ -57,18 +57,18 @@ namespace Ixdavel.Acad
                         }
                         // Only segments of this trench that need attention are listed, ordered by
                         // start distance and then by slot.
-                        foreach (CoreLabels.TrenchSegment segment in context.plan.Segments.Where(share.SegmentFilter ??= share.IsMultiCableSegment).OrderBy((CoreLabels.TrenchSegment s) => s.FromM).ThenBy((CoreLabels.TrenchSegment s) => s.Slot))
+                        foreach (Ixdavel.Core.Kl.TrenchSegment segment in context.plan.Segments.Where(share.SegmentFilter ??= share.IsMultiCableSegment).OrderBy((Ixdavel.Core.Kl.TrenchSegment s) => s.FromM).ThenBy((Ixdavel.Core.Kl.TrenchSegment s) => s.Slot))
                         {
                             // Slot is 0-based and printed 1-based. Line names are de-duplicated
                             // because one line can hold several cables in a segment.
-                            Log.AppendLine($"    !! участок {segment.Title} {segment.FromM:F1}-{segment.ToM:F1}м  положение {segment.Slot + 1} из {segment.Slots} сечения по {segment.AxisOffsetMm:0}  кабелей {segment.CableCount} : {string.Join(", ", segment.Cables.Select((CoreLabels.CableOccupancy cable) => cable.LineName).Distinct())}  моноблок {segment.TypeTitle} : {segment.WidthMm}х{segment.TrenchDepthMm} {segment.DigM3:F1}м³  {segment.OverfullNote}");
+                            Log.AppendLine($"    !! участок {segment.Title} {segment.FromM:F1}-{segment.ToM:F1}м  положение {segment.Slot + 1} из {segment.Slots} сечения по {segment.AxisOffsetMm:0}  кабелей {segment.CableCount} : {string.Join(", ", segment.Cables.Select((Ixdavel.Core.Kl.CableOccupancy cable) => cable.LineName).Distinct())}  моноблок {segment.TypeTitle} : {segment.WidthMm}х{segment.TrenchDepthMm} {segment.DigM3:F1}м³  {segment.OverfullNote}");
                         }
                     }
                     foreach (LineLayout lineLayout in context.plan.Layout.Values.Where(LayoutFilter ??= HasWatchedName))
                     {
                         Log.AppendLine("  шнур " + lineLayout.Line.Name + ": " + string.Join(" / ", lineLayout.Pieces.Select((LinePiece piece) => piece.NameSrc)));
                     }
-                    foreach (CoreLabels.TrenchSegment flat in context.plan.Segments.Where((CoreLabels.TrenchSegment s) => s.Flat))
+                    foreach (Ixdavel.Core.Kl.TrenchSegment flat in context.plan.Segments.Where((Ixdavel.Core.Kl.TrenchSegment s) => s.Flat))
                     {
                         Log.AppendLine($"  укладные—линия {flat.Title} {flat.FromM:F1}-{flat.ToM:F1}");
                     }
@@ -181,7 +181,7 @@ namespace Ixdavel.Acad
         {
             public MText Note;
             public string TrenchKey;
-            internal bool MatchesSection(CoreLabels.TkSection section)
+            internal bool MatchesSection(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.TrenchId == TrenchKey && Note.Text.Contains(section.Name);
             }
@@ -232,7 +232,7 @@ namespace Ixdavel.Acad
         {
             public TrenchRecord Trench3;
             public Func<SharedSpan, bool> SharedFilter;
-            public Func<CoreLabels.TrenchSegment, bool> SegmentFilter;
+            public Func<Ixdavel.Core.Kl.TrenchSegment, bool> SegmentFilter;
             internal (string, List<SharedSpan>) BuildSharedSpans(LineLayout layout)
             {
                 // The span predicate is cached on first use. Spans are kept only if they lie on
@@ -243,7 +243,7 @@ namespace Ixdavel.Acad
             {
                 return span.Trench.Id == Trench3.Id && span.OnAxis;
             }
-            internal bool IsMultiCableSegment(CoreLabels.TrenchSegment segment)
+            internal bool IsMultiCableSegment(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 // A segment counts as multi-cable if it has more than six cables, more than one
                 // slot, or sits in any slot but the first.
@@ -403,7 +403,7 @@ namespace Ixdavel.Acad
         private sealed class TrenchSegmentFilter
         {
             public TrenchRecord Trench2;
-            internal bool IsInTrench(CoreLabels.TrenchSegment segment)
+            internal bool IsInTrench(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 // The segment is matched to the trench by handle string.
                 return segment.TrenchId == CableLayout.HandleOf(Trench2.Id);
@@ -412,7 +412,7 @@ namespace Ixdavel.Acad
 
         private sealed class SegmentLineFilter
         {
-            public CoreLabels.TrenchSegment Segment;
+            public Ixdavel.Core.Kl.TrenchSegment Segment;
             internal bool HasCableOnLine(KlLineRecord line)
             {
                 CableLineMatcher matcher = new CableLineMatcher();
@@ -424,7 +424,7 @@ namespace Ixdavel.Acad
         private sealed class CableLineMatcher
         {
             public KlLineRecord Line14;
-            internal bool IsOnLine(CoreLabels.CableOccupancy cable)
+            internal bool IsOnLine(Ixdavel.Core.Kl.CableOccupancy cable)
             {
                 return cable.LineId == CableLayout.HandleOf(Line14.Id);
             }

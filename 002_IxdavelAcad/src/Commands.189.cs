@@ -31,7 +31,7 @@ public partial class Commands
         public string TrenchKey;
         public string[] mine;
 
-        internal bool MatchesTrench(CoreLabels.TrenchSegment my)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TrenchSegment my)
         {
             // Segments with no cables are excluded.
             return my.TrenchId == TrenchKey && my.CableCount > 0;
@@ -46,7 +46,7 @@ public partial class Commands
             return ep.Row2[2] == "В" && Enumerable.Any(this.mine, new Func<string, bool>(ep.ColumnContains));
         }
 
-        internal bool MatchesSection(CoreLabels.TkSection my)
+        internal bool MatchesSection(Ixdavel.Core.Kl.TkSection my)
         {
             return my.TrenchId == this.TrenchKey;
         }
@@ -103,7 +103,7 @@ public partial class Commands
         public List<string> names5;
         public ObjectLoader Owner;
 
-        internal bool MatchesTrench(CoreLabels.TkSection my)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TkSection my)
         {
             return my.TrenchId == TrenchKey;
         }
@@ -269,19 +269,19 @@ public partial class Commands
                 TrenchRecord trenchRecord = Enumerable.First(plan.Trenches, HasLineOne);
                 ep.TrenchKey = CableLayout.HandleOf(trenchRecord.Id);
                 // Here too, a missing layout entry counts as one fragment.
-                my = (plan.Layouts.TryGetValue(ep.TrenchKey, out CoreLabels.LayoutResult value) ? value.Count : 1);
+                my = (plan.Layouts.TryGetValue(ep.TrenchKey, out Ixdavel.Core.Kl.LayoutResult value) ? value.Count : 1);
                 // Only segments of this trench that carry at least one cable count, and each axis
                 // index is counted once.
-                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (CoreLabels.TrenchSegment seg) => seg.AxisIndex)));
+                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisIndex)));
                 // mine must be assigned before IsMatchingRow runs on the next line. TrenchKey is
                 // already set above for MatchesTrench and MatchesSection.
                 ep.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
                 na = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, ep.IsMatchingRow);
                 nb = Enumerable.Any(Commands.CollectPairedLineIds(Owner.Parent.Context.Context.db, transaction, projectSettings), this.IsCableLine);
                 // The segment lookup is at station 50 on CableLineOne. Slot is shown one-based.
-                CoreLabels.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
+                Ixdavel.Core.Kl.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
                 nc = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
-                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (CoreLabels.TkSection sec) => sec.Title))}";
+                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Title))}";
                 transaction.Commit();
                 return result;
             }
@@ -418,7 +418,7 @@ public partial class Commands
             {
                 KlPlan plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings);
                 // A trench with no layout entry counts as one fragment.
-                num2 = ((!plan.Layouts.TryGetValue(CableLayout.HandleOf(axisT), out CoreLabels.LayoutResult value)) ? 1 : value.Count);
+                num2 = ((!plan.Layouts.TryGetValue(CableLayout.HandleOf(axisT), out Ixdavel.Core.Kl.LayoutResult value)) ? 1 : value.Count);
                 item4 = plan.Warnings.Any((string w) => w.Contains("конфликт") && w.Contains("дальше"));
                 transaction.Commit();
             }

@@ -69,7 +69,7 @@ public partial class Commands
             {
                 // A layout whose handle is missing from the plan counts as one. The plan is
                 // rebuilt on every call.
-                int count = CableLayout.Plan(Context.Owner.Parent.Context.Context.db, tr, Context.Owner.Parent.Context.Settings).Layouts.TryGetValue(CableLayout.HandleOf(LayoutId), out CoreLabels.LayoutResult layout) ? layout.Count : 1;
+                int count = CableLayout.Plan(Context.Owner.Parent.Context.Context.db, tr, Context.Owner.Parent.Context.Settings).Layouts.TryGetValue(CableLayout.HandleOf(LayoutId), out Ixdavel.Core.Kl.LayoutResult layout) ? layout.Count : 1;
                 tr.Commit();
                 return count;
             }
@@ -126,7 +126,7 @@ public partial class Commands
         public double StationMeters;
         public Commands.TrenchLabelFinder Parent;
 
-        internal bool MatchesCorridorSegment(CoreLabels.TrenchSegment segment)
+        internal bool MatchesCorridorSegment(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Both ends are inclusive, so a station on a shared boundary matches both neighbouring
             // segments of the same trench.
@@ -145,7 +145,7 @@ public partial class Commands
     {
         public string TrenchId;
 
-        internal bool IsCabledAt47(CoreLabels.TrenchSegment segment)
+        internal bool IsCabledAt47(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Only segments that carry at least one cable and span station 47.5 inclusively match.
             // A segment ending exactly at 47.5 counts.
@@ -311,10 +311,10 @@ public partial class Commands
         {
             // Only spans of the requested kind are listed, after the line name and a separator.
             return plan.Line(id).Name + StringTable.GetString53() + string.Join(StringTable.GetString149(),
-                plan.Layout[id].Laying.Where(IsOfKind).Select(new Func<CoreLabels.LayingSpan, string>(Commands.DelegateCache.Instance.A)));
+                plan.Layout[id].Laying.Where(IsOfKind).Select(new Func<Ixdavel.Core.Kl.LayingSpan, string>(Commands.DelegateCache.Instance.A)));
         }
 
-        internal bool IsOfKind(CoreLabels.LayingSpan span)
+        internal bool IsOfKind(Ixdavel.Core.Kl.LayingSpan span)
         {
             return span.Kind == kind;
         }
@@ -578,7 +578,7 @@ public partial class Commands
         public ObjectId FirstTrenchId;
         public ObjectId SecondTrenchId;
 
-        internal bool HasOwnedOccupancy(CoreLabels.TrenchSegment segment)
+        internal bool HasOwnedOccupancy(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Only owned segments are considered; other segments never match, whatever cables they
             // carry.
@@ -589,7 +589,7 @@ public partial class Commands
             return false;
         }
 
-        internal bool MatchesEitherLine(CoreLabels.CableOccupancy cable)
+        internal bool MatchesEitherLine(Ixdavel.Core.Kl.CableOccupancy cable)
         {
             return cable.LineId == CableLayout.HandleOf(FirstLineId) || cable.LineId == CableLayout.HandleOf(SecondLineId);
         }
@@ -606,12 +606,12 @@ public partial class Commands
         public ObjectId SecondTrenchId;
         public ObjectId ThirdTrenchId;
 
-        internal bool MatchesTrench(CoreLabels.TkSection section)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TkSection section)
         {
             return section.TrenchId == CableLayout.HandleOf(TrenchId);
         }
 
-        internal bool MatchesEitherTrench(CoreLabels.TkSection section)
+        internal bool MatchesEitherTrench(Ixdavel.Core.Kl.TkSection section)
         {
             // SecondTrenchId is compared with the prefixed form of its handle, and ThirdTrenchId
             // with the bare handle.
@@ -655,7 +655,7 @@ public partial class Commands
     {
         public ObjectId LineId;
 
-        internal bool SectionHasOccupancy(CoreLabels.TkSection section)
+        internal bool SectionHasOccupancy(Ixdavel.Core.Kl.TkSection section)
         {
             // A section whose id is the prefixed handle of this line matches outright. Otherwise,
             // any segment carrying the line is enough.
@@ -666,12 +666,12 @@ public partial class Commands
             return true;
         }
 
-        internal bool SegmentHasOccupancy(CoreLabels.TrenchSegment segment)
+        internal bool SegmentHasOccupancy(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.Cables.Any(OccupancyMatchesLine);
         }
 
-        internal bool OccupancyMatchesLine(CoreLabels.CableOccupancy cable)
+        internal bool OccupancyMatchesLine(Ixdavel.Core.Kl.CableOccupancy cable)
         {
             return cable.LineId == CableLayout.HandleOf(LineId);
         }

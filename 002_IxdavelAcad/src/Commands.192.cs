@@ -467,7 +467,7 @@ public partial class Commands
             return t.Members.Contains(Id5);
         }
 
-        internal bool MatchesTrench(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             // Segment ids here carry the trench prefix in front of the handle.
             return segment.TrenchId == StringTable.TrenchIdPrefix() + CableLayout.HandleOf(Id5);
@@ -591,7 +591,7 @@ public partial class Commands
     {
         public PromptSelectionResult Selection;
         public KlPlan plan;
-        public Ixdavel.Core.CoreLabels.TrenchSegment Segment;
+        public Ixdavel.Core.Kl.TrenchSegment Segment;
 
         internal bool IsSelected(TrenchRecord t)
         {
@@ -600,7 +600,7 @@ public partial class Commands
             return t.Id == Selection.Value.GetObjectIds()[0];
         }
 
-        internal KlLineRecord LineForCable(Ixdavel.Core.CoreLabels.CableOccupancy cable)
+        internal KlLineRecord LineForCable(Ixdavel.Core.Kl.CableOccupancy cable)
         {
             var filter = new LineCableFilter { Cable5 = cable };
             return plan.Lines.FirstOrDefault(filter.MatchesCable);
@@ -621,7 +621,7 @@ public partial class Commands
     {
         public TrenchRecord empty;
 
-        internal bool IsInEmpty(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+        internal bool IsInEmpty(Ixdavel.Core.Kl.TrenchSegment segment)
         {
             return segment.TrenchId == CableLayout.HandleOf(empty.Id);
         }
@@ -629,7 +629,7 @@ public partial class Commands
 
     private sealed class LineCableFilter
     {
-        public Ixdavel.Core.CoreLabels.CableOccupancy Cable5;
+        public Ixdavel.Core.Kl.CableOccupancy Cable5;
 
         internal bool MatchesCable(KlLineRecord line)
         {

@@ -123,7 +123,7 @@ namespace Ixdavel.Acad
             /// Handles are compared as strings, and ProbeM may lie up to 0.01 outside the segment.
             /// For a segment 10..20, both 9.995 and 20.01 match.
             /// </summary>
-            internal bool MatchesSpan(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+            internal bool MatchesSpan(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 return segment.TrenchId == CableLayout.HandleOf(Span.Trench.Id)
                     && segment.FromM - 0.01 <= ProbeM && ProbeM <= segment.ToM + 0.01;
@@ -560,7 +560,7 @@ namespace Ixdavel.Acad
                 }
             }
 
-            internal bool ExceedsCableLimit(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+            internal bool ExceedsCableLimit(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 // The comparison is strict: a segment holding exactly max cables is not counted.
                 return segment.CableCount > max;
@@ -738,9 +738,9 @@ namespace Ixdavel.Acad
 
         private sealed class SectionMatcher
         {
-            public Ixdavel.Core.CoreLabels.TkSection Section;
+            public Ixdavel.Core.Kl.TkSection Section;
 
-            internal bool MatchesSection(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+            internal bool MatchesSection(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 return segment.Section == Section.Name;
             }
@@ -801,14 +801,14 @@ namespace Ixdavel.Acad
         {
             public TrenchRecord Trench6;
             public Func<SharedSpan, bool> SpanFilter;
-            public Func<Ixdavel.Core.CoreLabels.TrenchSegment, bool> SegmentFilter;
+            public Func<Ixdavel.Core.Kl.TrenchSegment, bool> SegmentFilter;
 
             internal bool MatchesTrench(SharedSpan span)
             {
                 return span.Trench.Id == Trench6.Id;
             }
 
-            internal bool MatchesTrenchId(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+            internal bool MatchesTrenchId(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 return segment.TrenchId == CableLayout.HandleOf(Trench6.Id);
             }

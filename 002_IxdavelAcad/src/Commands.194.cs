@@ -34,14 +34,14 @@ public partial class Commands {
     private sealed class FreeSegmentFilter {
         public KlPlan Plan;
 
-        internal bool IsFreeSegment(Ixdavel.Core.CoreLabels.TrenchSegment my) {
+        internal bool IsFreeSegment(Ixdavel.Core.Kl.TrenchSegment my) {
             var matcher = new SegmentTrenchMatcher { segment = my };
             // A segment is free only when it is not own, carries no cables or reserve pipes, and
             // an undrawn trench with members has its handle.
             return !my.Own && my.CableCount == 0 && my.ReservePipes == 0 && Plan.Trenches.Any(matcher.MatchesSegment);
         }
 
-        internal bool IsSectionClear(Ixdavel.Core.CoreLabels.TkSection my) {
+        internal bool IsSectionClear(Ixdavel.Core.Kl.TkSection my) {
             var matcher = new SectionMatcher { Section = my };
             return Plan.Segments.Where(matcher.MatchesSection).All(DelegateCache.Instance.HasNoCables)
                 && Plan.Trenches.Any(matcher.IsUndrawnInSection);
@@ -49,7 +49,7 @@ public partial class Commands {
     }
 
     private sealed class SegmentTrenchMatcher {
-        public Ixdavel.Core.CoreLabels.TrenchSegment segment;
+        public Ixdavel.Core.Kl.TrenchSegment segment;
 
         internal bool MatchesSegment(TrenchRecord my) {
             return CableLayout.HandleOf(my.Id) == segment.TrenchId && my.Members.Count > 0 && !my.Drawn;
@@ -456,7 +456,7 @@ public partial class Commands {
     }
 
     private sealed class LayoutLineMatcher {
-        public Ixdavel.Core.CoreLabels.LayoutLine Layout;
+        public Ixdavel.Core.Kl.LayoutLine Layout;
 
         internal bool MatchesLayoutLine(KlLineRecord my) {
             return CableLayout.HandleOf(my.Id) == Layout.Id;

@@ -139,9 +139,9 @@ namespace Ixdavel.Acad
 
         private sealed class ProtectionSectionMatcher
         {
-            public CoreLabels.TrenchSection sec;
+            public Ixdavel.Core.Kl.TrenchSection sec;
 
-            internal bool IsProtectionSection(CoreLabels.SectionDim dim)
+            internal bool IsProtectionSection(Ixdavel.Core.Kl.SectionDim dim)
             {
                 // A protection dimension is vertical, sits at a negative offset, and has Y1 within
                 // 1e-6 of the section's protection level.
@@ -481,7 +481,7 @@ namespace Ixdavel.Acad
                 return trench.Members.Contains(FirstLine.Id) && trench.Members.Contains(SecondLine.Id);
             }
 
-            internal bool IsTrenchSection(CoreLabels.TkSection section)
+            internal bool IsTrenchSection(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.TrenchId == CableLayout.HandleOf(Trench9.Id);
             }
@@ -555,7 +555,7 @@ namespace Ixdavel.Acad
                 return plan.SlotOf(TrenchId, CableLayout.HandleOf(line.Id));
             }
 
-            internal bool IsInTrench(CoreLabels.TkSection section)
+            internal bool IsInTrench(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.TrenchId == TrenchId;
             }

@@ -66,10 +66,10 @@ public partial class Commands
     {
         public HashSet<string> want;
         public KlPlan plan;
-        public Func<CoreLabels.TrenchSegment, bool> segmentFilter;
+        public Func<Ixdavel.Core.Kl.TrenchSegment, bool> segmentFilter;
         public Func<ObjectId, KlLineRecord> lineSelector;
 
-        internal bool IsWanted(CoreLabels.TrenchSegment segment) => want.Contains(segment.Section);
+        internal bool IsWanted(Ixdavel.Core.Kl.TrenchSegment segment) => want.Contains(segment.Section);
 
         /// <summary>
         /// Falls back to the object handle when the plan has no line record for the id.
@@ -82,9 +82,9 @@ public partial class Commands
     private sealed class GroupContext2
     {
         public string trenchId3;
-        public Func<CoreLabels.TrenchSegment, bool> trenchFilter;
+        public Func<Ixdavel.Core.Kl.TrenchSegment, bool> trenchFilter;
 
-        internal bool Matches(CoreLabels.TrenchSegment segment) => segment.TrenchId == trenchId3;
+        internal bool Matches(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == trenchId3;
     }
 
     private sealed class BlockNote
@@ -292,7 +292,7 @@ public partial class Commands
     {
         public string trenchId4;
 
-        internal bool IsInTrench(CoreLabels.TrenchSegment segment) => segment.TrenchId == trenchId4;
+        internal bool IsInTrench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.TrenchId == trenchId4;
     }
 
     private sealed class PieceDescriber
@@ -302,7 +302,7 @@ public partial class Commands
 
         internal string FormatPiece(LinePiece piece) =>
             $"{FormatNumberValue(piece.FromM)}{StringTable.RangeSeparatorText()}{FormatNumberValue(piece.ToM)}" +
-            $"{StringTable.GetString53()}{CoreLabels.LayingKinds.Title(piece.Laying.Kind)}" +
+            $"{StringTable.GetString53()}{Ixdavel.Core.Kl.LayingKinds.Title(piece.Laying.Kind)}" +
             $"{(piece.Laying.ManualA > 0d ? StringTable.GetString53() + App.Num(piece.Laying.ManualA, StringTable.ManualAmpacityFormat()) + StringTable.UnitSuffixText() : StringTable.GetString30())}" +
             $"{(piece.Shared != null ? StringTable.GetString53() + CableLayout.FindTrenchSection(planHolder.plan, line4.Id, (piece.FromM + piece.ToM) / 2d) : StringTable.GetString30())}";
     }

@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 
@@ -497,7 +497,7 @@ public partial class Commands
             return $"{Layout.Line.Name}{StringTable.GetString53()}"
                    + $"{App.Num(Math.Min(my.Shared.TrenchAt(my.FromM), my.Shared.TrenchAt(my.ToM)), StringTable.tl())}{StringTable.td()}"
                    + $"{App.Num(Math.Max(my.Shared.TrenchAt(my.FromM), my.Shared.TrenchAt(my.ToM)), StringTable.tl())}{StringTable.GetString53()}"
-                   + $"{Ixdavel.Core.CoreLabels.LayingKinds.Title(my.Laying.Kind)}";
+                   + $"{Ixdavel.Core.Kl.LayingKinds.Title(my.Laying.Kind)}";
         }
     }
 
@@ -537,12 +537,12 @@ public partial class Commands
 
         public string asked;
 
-        internal bool MatchesTrenchId(Ixdavel.Core.CoreLabels.TkSection my)
+        internal bool MatchesTrenchId(Ixdavel.Core.Kl.TkSection my)
         {
             return my.TrenchId == this.TrenchId;
         }
 
-        internal bool MatchesTrenchSlotAtMid(Ixdavel.Core.CoreLabels.TkSection my)
+        internal bool MatchesTrenchSlotAtMid(Ixdavel.Core.Kl.TkSection my)
         {
             // Both ends are inclusive, so a mid that falls exactly on a boundary matches the
             // sections on both sides of it.

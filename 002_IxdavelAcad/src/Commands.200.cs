@@ -102,7 +102,7 @@ public partial class Commands
             return result;
         }
 
-        internal bool MatchesSection(CoreLabels.TkSection section)
+        internal bool MatchesSection(Ixdavel.Core.Kl.TkSection section)
         {
             return section.Number == this.Count && section.TrenchId == this.TrenchId;
         }

@@ -317,8 +317,8 @@ namespace Ixdavel.Acad
         /// </summary>
         internal static void AddCableRows(Ixdavel.Core.Reference.InstallationInfo my, Transaction mz, KlLineRecord na, List<EnPoleRecord> nb, ProjectSettings nc)
         {
-            Ixdavel.Core.CoreLabels.KlReference nd = Ixdavel.Acad.CableLayout.Reference;
-            Ixdavel.Core.CoreLabels.CableMark ne = nd.Cable(na.Mark);
+            Ixdavel.Core.Kl.KlReference nd = Ixdavel.Acad.CableLayout.Reference;
+            Ixdavel.Core.Kl.CableMark ne = nd.Cable(na.Mark);
             List<Ixdavel.Acad.PoleLayout.Segment> nf = Ixdavel.Acad.PoleLayout.Segments(mz, na, nb, nc);
             // A line with no segments adds no rows at all, not even end terminations.
             if (nf.Count == 0)
@@ -327,16 +327,16 @@ namespace Ixdavel.Acad
             }
             // Slack percent is resolved from the norms and the line's own setting, then used for
             // every segment.
-            double ng = Ixdavel.Core.CoreLabels.CableLinePlanner.SlackPercent(nd.Norms, na.SlackPercent);
+            double ng = Ixdavel.Core.Kl.CableLinePlanner.SlackPercent(nd.Norms, na.SlackPercent);
             int nh = 0;
             double? ni = null;
             foreach (Ixdavel.Acad.PoleLayout.Segment item in nf)
             {
-                Ixdavel.Core.CoreLabels.CableSize ne2 = ne?.Size(item.Section, na.Cores);
+                Ixdavel.Core.Kl.CableSize ne2 = ne?.Size(item.Section, na.Cores);
                 // The construction length shown in the note comes from the first segment whose
                 // size is found. Later segments do not replace it.
                 ni ??= ne2?.ConstructionLengthM;
-                nh += Ixdavel.Core.CoreLabels.CableLinePlanner.Joints(item.PlanM, ng, ne2?.ConstructionLengthM, out string _).Count;
+                nh += Ixdavel.Core.Kl.CableLinePlanner.Joints(item.PlanM, ng, ne2?.ConstructionLengthM, out string _).Count;
             }
             // The row count before appending marks where the new rows start, so only they get
             // re-ranked.

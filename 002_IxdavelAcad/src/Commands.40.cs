@@ -228,7 +228,7 @@ public partial class Commands
             return false;
         }
 
-        Ixdavel.Core.CoreLabels.KlNorms norms = CableLayout.Reference.Norms;
+        Ixdavel.Core.Kl.KlNorms norms = CableLayout.Reference.Norms;
         // Lengths in drawing units are multiplied by f to get metres; a missing factor means 1.
         double f = nb.MetersPerUnit ?? 1;
         // Norm distances that are unset or non-positive fall back to 1 m and 0.5 m for cramped

@@ -62,7 +62,7 @@ namespace Ixdavel.Acad
             double section = lines.Sum(l => l.SectionM);
             ui.One = $"Итого: {cables} кабеля в одном траншее, тип траншеи — {FormatTrenchType(seg)}, грунт — {norms.Document}; линии: {names}.\n"
                      + $"Длина траншеи: {App.Num(lengthM, "м")}, объём земли (грунт I): {App.Num(seg?.DigM3 ?? 0, "м")}, "
-                     + $"длина кабелей: {App.Num(section, "м")}.\nТип работ — {Ixdavel.Core.CoreLabels.ProtectionKinds.Title(seg?.Protection ?? "же")}.\n"
+                     + $"длина кабелей: {App.Num(section, "м")}.\nТип работ — {Ixdavel.Core.Kl.ProtectionKinds.Title(seg?.Protection ?? "же")}.\n"
                      + "Зазор не задан.";
             var amp = reference.Ampacity;
             if (amp != null)

@@ -55,7 +55,7 @@ namespace Ixdavel.Acad
                     if (Math.Min(t2, Math.Max(s1, s2)) - Math.Max(t, Math.Min(s1, s2)) <= 0.1) continue;
                     // An overlap with a mark of the same kind and street flag is not reported.
                     if (x.Kind != mark.Kind || x.Street != mark.Street)
-                        overlaps.Add($"{rec.Name}{Text710()}{Ixdavel.Core.CoreLabels.LayingKinds.Title(x.Kind)}{(x.Street ? StreetMarkSuffix() : GetString30())}{OverlapFrom()}{App.Num(Math.Max(t, Math.Min(s1, s2)), NumberFormat())}{OverlapTo()}{App.Num(Math.Min(t2, Math.Max(s1, s2)), NumberFormat())}{ClosingBracket()}");
+                        overlaps.Add($"{rec.Name}{Text710()}{Ixdavel.Core.Kl.LayingKinds.Title(x.Kind)}{(x.Street ? StreetMarkSuffix() : GetString30())}{OverlapFrom()}{App.Num(Math.Max(t, Math.Min(s1, s2)), NumberFormat())}{OverlapTo()}{App.Num(Math.Min(t2, Math.Max(s1, s2)), NumberFormat())}{ClosingBracket()}");
                 }
                 // The mark is added after the inner loop, so it is never compared with itself and
                 // rec.Laying is not changed while it is being enumerated. Each line gets its own
@@ -71,11 +71,11 @@ namespace Ixdavel.Acad
                 CableLayout.WriteLine(tr, rec);
                 done.Add(rec.Name);
             }
-            var report = new List<string> { LayingReportHead() + Ixdavel.Core.CoreLabels.LayingKinds.Title(mark.Kind) + LayingKindTail() +
+            var report = new List<string> { LayingReportHead() + Ixdavel.Core.Kl.LayingKinds.Title(mark.Kind) + LayingKindTail() +
                 (mark.Kind == BundleKindKey() ? BundleCountLead() + mark.BundleCount + ClosingBracket() : GetString30()) +
                 (mark.Street ? StreetDepthLead() + App.Num(CableLayout.Reference.Norms.StreetDepthM, NumberFormat()) + StreetDepthTail() : GetString30()) +
                 LaidLinesLead() + string.Join(GetString223(), done) + LaidCountLead() + done.Count + TrenchLengthLead() + App.Num(trench, NumberFormat()) + TrenchLengthTail() +
-                (Ixdavel.Core.CoreLabels.LayingKinds.InPipe(mark.Kind) ? InPipeNote() : GetString30()) + GetString203() };
+                (Ixdavel.Core.Kl.LayingKinds.InPipe(mark.Kind) ? InPipeNote() : GetString30()) + GetString203() };
             // Issue sections are added only when they have entries. The order note always comes
             // last.
             if (exceeds.Count > 0) report.Add(string.Join(ItemSeparator(), exceeds) + GetString203());

@@ -313,7 +313,7 @@ public partial class Commands
         Database db = d.Database;
         ProjectSettings s = ProjectSettings.Load(db);
         if (!EnsureMetersPerUnit(s)) return;
-        Ixdavel.Core.CoreLabels.CrossingCatalog? cat = CableLayout.Reference.Crossings;
+        Ixdavel.Core.Kl.CrossingCatalog? cat = CableLayout.Reference.Crossings;
         if (cat == null) { Report(Loc.KlPipesFail); return; }
         EnsureLabelBlock(db);
         (PromptStatus st, ObjectId leaderId, Point3d at, double _) =
@@ -371,7 +371,7 @@ public partial class Commands
         }
         SyncDrawingLayers(db, s);
         double pipeM = inClosed ? 0 : CrossingMarks.PipeLengthM(k);
-        Ixdavel.Core.CoreLabels.CrossingVariant? variant = cat.Find(k.VariantKey);
+        Ixdavel.Core.Kl.CrossingVariant? variant = cat.Find(k.VariantKey);
         Report(Loc.TplCrossTitle + "«" + k.Number + Loc.KlTrMark
             + k.Title + Loc.TplCrossVariant + (variant != null ? cat.DocText(variant) : Loc.KlCalNever)
             + ", " + Loc.TplCrossLines + names + Loc.TrDot

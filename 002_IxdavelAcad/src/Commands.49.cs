@@ -16,7 +16,7 @@ public partial class Commands
         var doc = Doc; var ed = doc.Editor; var db = doc.Database;
         var settings = ProjectSettings.Load(db);
         if (!EnsureMetersPerUnit(settings)) return;
-        Ixdavel.Core.CoreLabels.TrenchSegment? seg = null;
+        Ixdavel.Core.Kl.TrenchSegment? seg = null;
         TrenchSettings chosen = new TrenchSettings();
         Point3d? linePoint = null;  // точка выбора линии
         ObjectId lineId = ObjectId.Null;  // выбранная линия
@@ -102,7 +102,7 @@ public partial class Commands
         {
             var win = new Windows2.SectionWindow(
                 title, scale, sectionScale,
-                Ixdavel.Core.CoreLabels.SlopeNorms.Text(seg.SlopeM) +
+                Ixdavel.Core.Kl.SlopeNorms.Text(seg.SlopeM) +
                 (seg.SlopeM > 0
                     ? StringTable.SlopeTopWidthPrefix() + App.Num(seg.TopWidthMm, StringTable.GetString342()) + StringTable.TopWidthSuffix()
                     : StringTable.GetString30()));
@@ -131,7 +131,7 @@ public partial class Commands
 
         KlSection.Pair? pair = null;
 
-        Ixdavel.Core.CoreLabels.TrenchSection secOut;
+        Ixdavel.Core.Kl.TrenchSection secOut;
         using (var lt = db.TransactionManager.StartTransaction())
         {
             secOut = KlSection.Build(lt, plan, seg, chosen, linePoint, settings, lineId);

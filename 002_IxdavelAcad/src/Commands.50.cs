@@ -164,7 +164,7 @@ public partial class Commands
         KlPlan plan,
         ObjectId lineId,
         Point3d point,
-        Ixdavel.Core.CoreLabels.TrenchSegment segment,
+        Ixdavel.Core.Kl.TrenchSegment segment,
         ProjectSettings settings)
     {
         var nearby = new List<KlLineRecord>();

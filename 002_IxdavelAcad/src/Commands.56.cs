@@ -6,9 +6,9 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using AcGeom = Autodesk.AutoCAD.Geometry;
-using GkLine  = Ixdavel.Core.CoreLabels.CableLinePlanner;
+using GkLine  = Ixdavel.Core.Kl.CableLinePlanner;
 using TextTable = App.Text.Localization.StringTable;
 
 namespace Ixdavel.Acad

@@ -339,10 +339,10 @@ public partial class Commands
     {
         var request = new LayoutRequest { picked = picked, PickedPoint = at };
         TrenchRecord trench;
-        Ixdavel.Core.CoreLabels.LayoutInput input;
+        Ixdavel.Core.Kl.LayoutInput input;
         string shown;
         var cables = new Dictionary<string, string>(StringComparer.Ordinal);
-        var rules = new Ixdavel.Core.CoreLabels.LayoutRules
+        var rules = new Ixdavel.Core.Kl.LayoutRules
         {
             MaxCables = CableLayout.Reference.Norms.MaxCablesInTrench > 0 ? CableLayout.Reference.Norms.MaxCablesInTrench : 6,
             Cat2Apart = proj.PairsCat2Apart,

@@ -77,7 +77,7 @@ public partial class Commands
                         Kind = "pipe", ManualA = manualA
                     });
                     log.AppendLine("DRAW " + rec.Name + " " + FormatNumberValue(fromM) + "–" + FormatNumberValue(toM)
-                                   + " м " + CoreLabels.LayingKinds.Title("pipe")
+                                   + " м " + Ixdavel.Core.Kl.LayingKinds.Title("pipe")
                                    + (manualA > 0 ? "; " + App.Num(manualA, "0.#") + " А" : ""));
                 }
 
@@ -123,12 +123,12 @@ public partial class Commands
                                + " — " + r?.Rule);
                 // A null result gives an empty list, so only the header line is logged. Only
                 // pipe-laid stretches are listed below it.
-                foreach (var (cond, answer) in r?.All ?? new List<(CoreLabels.LayingCondition, CoreLabels.AmpacityAnswer)>())
+                foreach (var (cond, answer) in r?.All ?? new List<(Ixdavel.Core.Kl.LayingCondition, Ixdavel.Core.Kl.AmpacityAnswer)>())
                 {
-                    if (CoreLabels.LayingKinds.Normalize(cond.Request.Laying) == "pipe")
+                    if (Ixdavel.Core.Kl.LayingKinds.Normalize(cond.Request.Laying) == "pipe")
                     {
                         log.AppendLine("   участок " + App.Num(cond.FromM, "0.##") + "–" + App.Num(cond.ToM, "0.##")
-                                       + " м " + CoreLabels.LayingKinds.Title("pipe") + ": "
+                                       + " м " + Ixdavel.Core.Kl.LayingKinds.Title("pipe") + ": "
                                        + (answer.AllowedA is { } v ? App.Num(v, "0.00") + " А" : "н/д: " + answer.NoData)
                                        + " — " + answer.Basis);
                     }

@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using App.Text;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using static Ixdavel.Acad.Windows2;
 
 namespace Ixdavel.Acad;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using CoreLabels = Ixdavel.Core.CoreLabels;
+using CoreLabels = Ixdavel.Core.Kl;
 using StringTable = Localization.StringTable;
 
 namespace Ixdavel.Acad;

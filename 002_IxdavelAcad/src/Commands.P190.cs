@@ -184,7 +184,7 @@ namespace Ixdavel.Acad
                     // the label search later looks for "T_19".
                     ctx.Count = plan.Sections.Max(q => q.Number) + 7;
                     run.log.AppendLine($"цель: {CableLayout.TrenchShown(plan, t)} {ctx.TrenchId} членов={ctx.members}  участок {sec.Name} {sec.FromM:F1}-{sec.ToM:F1}м  № будет {ctx.Count}: "
-                        + CableLayout.ApplyNumbering(run.db, tr, ctx.Settings, plan, new List<CoreLabels.TkSection> { sec }, new List<int> { ctx.Count }, false));
+                        + CableLayout.ApplyNumbering(run.db, tr, ctx.Settings, plan, new List<Ixdavel.Core.Kl.TkSection> { sec }, new List<int> { ctx.Count }, false));
                     CableLayout.SyncTkLabels2(run.db, tr, ctx.Settings); tr.Commit();
                 }
                 SyncDrawingLayers(run.db, ctx.Settings);

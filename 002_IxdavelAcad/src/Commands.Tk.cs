@@ -6,7 +6,7 @@ using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

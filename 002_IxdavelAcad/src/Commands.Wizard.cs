@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Acad.Windows2;
 using Ixdavel.Core;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

@@ -3,7 +3,7 @@ using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Placement;
-using TrenchSegment = Ixdavel.Core.CoreLabels.TrenchSegment;
+using TrenchSegment = Ixdavel.Core.Kl.TrenchSegment;
 
 namespace Ixdavel.Acad;
 

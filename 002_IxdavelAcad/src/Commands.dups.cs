@@ -156,11 +156,11 @@ namespace Ixdavel.Acad
                 {
                     // A route with fewer than two points has no segment to compare.
                     if (L[ts[i].Id].Count < 2 || L[ts[j].Id].Count < 2) continue;
-                    double R = Core.CoreLabels.RouteGeometry.RunsNear(L[ts[i].Id], L[ts[j].Id], 0.1, 1.0, 0.25).Sum(v => v.LenM);
+                    double R = Core.Kl.RouteGeometry.RunsNear(L[ts[i].Id], L[ts[j].Id], 0.1, 1.0, 0.25).Sum(v => v.LenM);
                     if (R < 1) continue;
                     // A pair is a duplicate when the total shared run reaches CoaxialDupM, or
                     // reaches CoaxialDupShare times the route length of the shorter trench.
-                    bool dup = R >= CoaxialDupM || R >= CoaxialDupShare * Math.Min(Core.CoreLabels.RouteGeometry.Length(L[ts[i].Id]), Core.CoreLabels.RouteGeometry.Length(L[ts[j].Id]));
+                    bool dup = R >= CoaxialDupM || R >= CoaxialDupShare * Math.Min(Core.Kl.RouteGeometry.Length(L[ts[i].Id]), Core.Kl.RouteGeometry.Length(L[ts[j].Id]));
                     // Each value is the index of the existing group holding that trench, or -1 if
                     // none does.
                     int ai = an.FindIndex(a => a.Ids.Contains(ts[i].Id)), bi = an.FindIndex(a => a.Ids.Contains(ts[j].Id));
@@ -208,7 +208,7 @@ namespace Ixdavel.Acad
             // chains of near runs of 1 m or more.
             for (int i = 0; i < comp.Count; i++)
                 foreach (var id in ids.Where(id => !comp.Contains(id)).ToList())
-                    if (Core.CoreLabels.RouteGeometry.RunsNear(L[comp[i]], L[id], 0.1, 1.0, 0.25).Sum(v => v.LenM) >= 1) comp.Add(id);
+                    if (Core.Kl.RouteGeometry.RunsNear(L[comp[i]], L[id], 0.1, 1.0, 0.25).Sum(v => v.LenM) >= 1) comp.Add(id);
             return (comp, custom);
         }
     }

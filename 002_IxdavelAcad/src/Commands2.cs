@@ -75,7 +75,7 @@ public partial class Commands
         /// <summary>
         /// If the id is erased or not a polyline, the converter's Polyline is null and this throws.
         /// </summary>
-        internal List<CoreLabels.RoutePoint> GetRoutePoints(ObjectId id)
+        internal List<Ixdavel.Core.Kl.RoutePoint> GetRoutePoints(ObjectId id)
         {
             VertexConverter converter = new VertexConverter { Owner = this, Polyline = Lookup.GetOpenPolyline(id) };
             return Enumerable.Range(0, converter.Polyline.NumberOfVertices).Select(converter.ToRoutePoint).ToList();
@@ -96,10 +96,10 @@ public partial class Commands
         /// Scales the drawing coordinates by MetersPerUnit. For example, vertex (200, 50) with 0.5
         /// gives (100, 25).
         /// </summary>
-        internal CoreLabels.RoutePoint ToRoutePoint(int index)
+        internal Ixdavel.Core.Kl.RoutePoint ToRoutePoint(int index)
         {
             Point2d p = Polyline.GetPoint2dAt(index);
-            return new CoreLabels.RoutePoint(p.X * Owner.MetersPerUnit, p.Y * Owner.MetersPerUnit);
+            return new Ixdavel.Core.Kl.RoutePoint(p.X * Owner.MetersPerUnit, p.Y * Owner.MetersPerUnit);
         }
     }
 

@@ -144,7 +144,7 @@ public partial class Commands
         /// <summary>
         /// The direct cast throws when the id is not a polyline. The returned points are in metres.
         /// </summary>
-        internal List<CoreLabels.RoutePoint> GetRoutePoints(ObjectId id, ref TransactionHolder2 holder)
+        internal List<Ixdavel.Core.Kl.RoutePoint> GetRoutePoints(ObjectId id, ref TransactionHolder2 holder)
         {
             PolylineRoutePointConverter converter = new PolylineRoutePointConverter
             {
@@ -192,10 +192,10 @@ public partial class Commands
         public Polyline Polyline;
         public RoutePointBuilder Owner;
 
-        internal CoreLabels.RoutePoint ToRoutePoint(int index)
+        internal Ixdavel.Core.Kl.RoutePoint ToRoutePoint(int index)
         {
             Point2d p = Polyline.GetPoint2dAt(index);
-            return new CoreLabels.RoutePoint(p.X * Owner.MetersPerUnit, p.Y * Owner.MetersPerUnit);
+            return new Ixdavel.Core.Kl.RoutePoint(p.X * Owner.MetersPerUnit, p.Y * Owner.MetersPerUnit);
         }
     }
 

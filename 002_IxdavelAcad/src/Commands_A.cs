@@ -29,7 +29,7 @@ namespace Ixdavel.Acad
 
             public static Func<PoleRecord, string>? PoleNumberSelector;
 
-            public static Func<Ixdavel.Core.CoreLabels.CableOccupancy, string>? LineNameSelector4;
+            public static Func<Ixdavel.Core.Kl.CableOccupancy, string>? LineNameSelector4;
 
             public static Func<CheckLine, bool>? IsErrorCheck;
 
@@ -346,22 +346,22 @@ namespace Ixdavel.Acad
             {
             }
 
-            internal int GetSectionNumber2(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionNumber2(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal int AsEnumerable(List<Ixdavel.Core.CoreLabels.TkSection> sections)
+            internal int AsEnumerable(List<Ixdavel.Core.Kl.TkSection> sections)
             {
                 return sections.Count;
             }
 
-            internal string GetSectionName2(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionName2(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
 
-            internal string GetSectionLabel(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionLabel(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
@@ -371,27 +371,27 @@ namespace Ixdavel.Acad
                 return StringTable.Bvn() + index;
             }
 
-            internal IEnumerable<Ixdavel.Core.CoreLabels.TkSection> AsSections(List<Ixdavel.Core.CoreLabels.TkSection> sections)
+            internal IEnumerable<Ixdavel.Core.Kl.TkSection> AsSections(List<Ixdavel.Core.Kl.TkSection> sections)
             {
                 return sections;
             }
 
-            internal double GetSectionEndMeters(Ixdavel.Core.CoreLabels.TkSection section)
+            internal double GetSectionEndMeters(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.ToM;
             }
 
-            internal double GetSectionStartMeters(Ixdavel.Core.CoreLabels.TkSection section)
+            internal double GetSectionStartMeters(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.FromM;
             }
 
-            internal IEnumerable<string> GetCableLineNames(Ixdavel.Core.CoreLabels.TrenchSegment segment)
+            internal IEnumerable<string> GetCableLineNames(Ixdavel.Core.Kl.TrenchSegment segment)
             {
                 return segment.Cables.Select(LineNameSelector4 ??= Instance.GetLineName2);
             }
 
-            internal string GetLineName2(Ixdavel.Core.CoreLabels.CableOccupancy cable)
+            internal string GetLineName2(Ixdavel.Core.Kl.CableOccupancy cable)
             {
                 return cable.LineName;
             }
@@ -401,12 +401,12 @@ namespace Ixdavel.Acad
             /// 12.26 both key as 12.3. Math.Round sends exact midpoints to the even digit, so 12.25
             /// becomes 12.2.
             /// </summary>
-            internal (string Trench, double At) GetTrenchGroupKey(Ixdavel.Core.CoreLabels.TkSection section)
+            internal (string Trench, double At) GetTrenchGroupKey(Ixdavel.Core.Kl.TkSection section)
             {
                 return (section.TrenchId, Math.Round(section.FromM, 1));
             }
 
-            internal string GetGroupKey(IGrouping<(string Trench, double At), Ixdavel.Core.CoreLabels.TkSection> group)
+            internal string GetGroupKey(IGrouping<(string Trench, double At), Ixdavel.Core.Kl.TkSection> group)
             {
                 return group.Key.Trench;
             }
@@ -414,42 +414,42 @@ namespace Ixdavel.Acad
             /// <summary>
             /// Returns the rounded start distance from the group key.
             /// </summary>
-            internal double CountOfGroup(IGrouping<(string Trench, double At), Ixdavel.Core.CoreLabels.TkSection> group)
+            internal double CountOfGroup(IGrouping<(string Trench, double At), Ixdavel.Core.Kl.TkSection> group)
             {
                 return group.Key.At;
             }
 
-            internal IEnumerable<Ixdavel.Core.CoreLabels.TkSection> AsSectionEnumerable(List<Ixdavel.Core.CoreLabels.TkSection> sections)
+            internal IEnumerable<Ixdavel.Core.Kl.TkSection> AsSectionEnumerable(List<Ixdavel.Core.Kl.TkSection> sections)
             {
                 return sections;
             }
 
-            internal double GetSectionEndMetersValue(Ixdavel.Core.CoreLabels.TkSection section)
+            internal double GetSectionEndMetersValue(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.ToM;
             }
 
-            internal int GetSlot(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSlot(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Slot;
             }
 
-            internal bool IsEmptySections(List<Ixdavel.Core.CoreLabels.TkSection> sections)
+            internal bool IsEmptySections(List<Ixdavel.Core.Kl.TkSection> sections)
             {
                 return sections.Count == 0;
             }
 
-            internal IEnumerable<Ixdavel.Core.CoreLabels.TkSection> AsSectionSequence(List<Ixdavel.Core.CoreLabels.TkSection> sections)
+            internal IEnumerable<Ixdavel.Core.Kl.TkSection> AsSectionSequence(List<Ixdavel.Core.Kl.TkSection> sections)
             {
                 return sections;
             }
 
-            internal string GetSectionTitle2(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionTitle2(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
 
-            internal int GetSectionIndex(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionIndex(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
@@ -459,37 +459,37 @@ namespace Ixdavel.Acad
                 return value;
             }
 
-            internal int GetSectionOrdinal(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionOrdinal(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal bool IsPinnedState(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedState(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal int GetSectionNo(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionNo(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal bool IsPinnedMark(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedMark(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal string GetSectionCaption(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionCaption(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
 
-            internal int GetSectionSerial(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionSerial(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal string GetSectionHeading(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionHeading(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
@@ -511,42 +511,42 @@ namespace Ixdavel.Acad
                 return row[3];
             }
 
-            internal bool HasPinFlag(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool HasPinFlag(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal bool IsPinnedRow(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedRow(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal string GetSectionDisplayName(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionDisplayName(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name;
             }
 
-            internal int GetSectionDisplayNumber(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionDisplayNumber(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal string GetSectionLabelWithPin(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string GetSectionLabelWithPin(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name + (section.Pinned ? StringTable.ya() : StringTable.GetString30());
             }
 
-            internal int GetSectionRank(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionRank(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
 
-            internal bool IsPinnedTag(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedTag(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal int GetSectionPosition(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionPosition(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
@@ -554,7 +554,7 @@ namespace Ixdavel.Acad
             /// <summary>
             /// Same test as LabelText: an entry counts only when it has a pin text.
             /// </summary>
-            internal bool HasSpans((Ixdavel.Core.CoreLabels.TkSection Sec, MText Pin) entry)
+            internal bool HasSpans((Ixdavel.Core.Kl.TkSection Sec, MText Pin) entry)
             {
                 return entry.Pin != null;
             }
@@ -569,7 +569,7 @@ namespace Ixdavel.Acad
                 return row[1] == StringTable.Cts() && row[3].Contains(StringTable.CachedString17816());
             }
 
-            internal bool LabelText((Ixdavel.Core.CoreLabels.TkSection Sec, MText Pin) entry)
+            internal bool LabelText((Ixdavel.Core.Kl.TkSection Sec, MText Pin) entry)
             {
                 return entry.Pin != null;
             }
@@ -579,37 +579,37 @@ namespace Ixdavel.Acad
                 return text.Contains(StringTable.CachedString17817());
             }
 
-            internal bool IsPinnedValue(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedValue(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal double GetStartMeters(Ixdavel.Core.CoreLabels.TkSection section)
+            internal double GetStartMeters(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.FromM;
             }
 
-            internal bool IsPinnedAlt(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedAlt(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal string FormatSectionRange3(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string FormatSectionRange3(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name + (section.Pinned ? StringTable.ya() : StringTable.GetString30()) + StringTable.GetString53() + section.FromM.ToString(StringTable.qB()) + StringTable.td() + section.ToM.ToString(StringTable.qB());
             }
 
-            internal string FormatSectionSummary(Ixdavel.Core.CoreLabels.TkSection section)
+            internal string FormatSectionSummary(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Name + (section.Pinned ? StringTable.ya() : StringTable.GetString30()) + StringTable.GetString53() + section.FromM.ToString(StringTable.qB()) + StringTable.td() + section.ToM.ToString(StringTable.qB());
             }
 
-            internal bool IsPinnedSection(Ixdavel.Core.CoreLabels.TkSection section)
+            internal bool IsPinnedSection(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Pinned;
             }
 
-            internal int GetSectionKey(Ixdavel.Core.CoreLabels.TkSection section)
+            internal int GetSectionKey(Ixdavel.Core.Kl.TkSection section)
             {
                 return section.Number;
             }
@@ -629,17 +629,17 @@ namespace Ixdavel.Acad
                 return value;
             }
 
-            internal bool HasElectricalMark(Ixdavel.Core.CoreLabels.CableMark mark)
+            internal bool HasElectricalMark(Ixdavel.Core.Kl.CableMark mark)
             {
                 return mark.HasElectrical;
             }
 
-            internal string GetCableMark(Ixdavel.Core.CoreLabels.CableMark mark)
+            internal string GetCableMark(Ixdavel.Core.Kl.CableMark mark)
             {
                 return mark.Mark;
             }
 
-            internal int GetSectionMm2(Ixdavel.Core.CoreLabels.CableSize size)
+            internal int GetSectionMm2(Ixdavel.Core.Kl.CableSize size)
             {
                 return size.SectionMm2;
             }

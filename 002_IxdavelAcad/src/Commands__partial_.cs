@@ -11,7 +11,7 @@ using Ixdavel.Core.En;
 using Ixdavel.Core.Lighting;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Spec;
-using Cl = Ixdavel.Core.CoreLabels;
+using Cl = Ixdavel.Core.Kl;
 
 #pragma warning disable CA1416
 

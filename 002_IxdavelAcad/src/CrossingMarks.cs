@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Spec;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 /// Пересечения кабельных линий с препятствиями.
 public static class CrossingMarks

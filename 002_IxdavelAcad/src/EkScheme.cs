@@ -117,8 +117,8 @@ public static class EkScheme
 			.Where(g => g.Length > 0.05).ToList();
 		if (kinds.Count == 0) return Str.GetString30();
 		if (kinds.Count != 1)
-			return string.Join(Str.Fc(), kinds.Select(g => Ixdavel.Core.CoreLabels.LayingKinds.Title(g.Kind) + Str.GetString53() + App.Num(g.Length, Str.eX()) + Str.SU()));
-		return Ixdavel.Core.CoreLabels.LayingKinds.Title(kinds[0].Kind);
+			return string.Join(Str.Fc(), kinds.Select(g => Ixdavel.Core.Kl.LayingKinds.Title(g.Kind) + Str.GetString53() + App.Num(g.Length, Str.eX()) + Str.SU()));
+		return Ixdavel.Core.Kl.LayingKinds.Title(kinds[0].Kind);
 	}
 
 	/// <summary>

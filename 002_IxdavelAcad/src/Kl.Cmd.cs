@@ -234,7 +234,7 @@ namespace Ixdavel.Acad
                             continue;
                         LineLayout layA = run.plan.Layout[pair.First3.Id];
                         LineLayout layB = run.plan.Layout[pair.Second2.Id];
-                        foreach (var near in Ixdavel.Core.CoreLabels.RouteGeometry.RunsNear(layA.Points, layB.Points, 1.0, 5.0, 1.0))
+                        foreach (var near in Ixdavel.Core.Kl.RouteGeometry.RunsNear(layA.Points, layB.Points, 1.0, 5.0, 1.0))
                         {
                             LineRunSpan span;
                             span.run = near;
@@ -242,12 +242,12 @@ namespace Ixdavel.Acad
                             gap.Context = run;
                             gap.mid = (span.run.FromM + span.run.ToM) / 2.0;
                             gap.FirstPiece = layA.Pieces.FirstOrDefault(gap.ContainsMid);
-                            if (gap.FirstPiece == null || !Ixdavel.Core.CoreLabels.LayingKinds.InEarth(gap.FirstPiece.Laying.Kind))
+                            if (gap.FirstPiece == null || !Ixdavel.Core.Kl.LayingKinds.InEarth(gap.FirstPiece.Laying.Kind))
                                 continue;
                             if (gap.FirstPiece.Shared != null && gap.FirstPiece.Shared.Trench.Members.Contains(pair.Second2.Id))
                                 continue;
-                            var at = Ixdavel.Core.CoreLabels.RouteGeometry.PointAt(layA.Points, gap.mid);
-                            var closest = Ixdavel.Core.CoreLabels.RouteGeometry.Closest(layB.Points, at.X, at.Y);
+                            var at = Ixdavel.Core.Kl.RouteGeometry.PointAt(layA.Points, gap.mid);
+                            var closest = Ixdavel.Core.Kl.RouteGeometry.Closest(layB.Points, at.X, at.Y);
                             gap.ProbeM = closest.Item2;
                             gap.SecondPiece = layB.Pieces.FirstOrDefault(gap.ContainsProbe);
                             bool touching = span.run.MaxGapM < 0.1;
@@ -287,9 +287,9 @@ namespace Ixdavel.Acad
                                 double wallA = gap.Context.TopWidthAt(gap.FirstPiece.Shared, gap.mid);
                                 double wallB = gap.Context.TopWidthAt(gap.SecondPiece.Shared, gap.ProbeM);
                                 if (wallA > 0.0 && wallB > 0.0
-                                    && Ixdavel.Core.CoreLabels.PairSpacing.WallGapM(span.run.MaxGapM, wallA, wallB) < BetweenParallelTrenchesOrDefault() - 1e-6)
+                                    && Ixdavel.Core.Kl.PairSpacing.WallGapM(span.run.MaxGapM, wallA, wallB) < BetweenParallelTrenchesOrDefault() - 1e-6)
                                 {
-                                    double wall = Ixdavel.Core.CoreLabels.PairSpacing.WallGapM(span.run.MaxGapM, wallA, wallB);
+                                    double wall = Ixdavel.Core.Kl.PairSpacing.WallGapM(span.run.MaxGapM, wallA, wallB);
                                     string key = CableLayout.HandleOf(pair.First3.Id) + CableLayout.HandleOf(pair.Second2.Id);
                                     gap.Context.tight[key] = Math.Min(wall, gap.Context.tight.TryGetValue(key, out var had) ? had : wall);
                                     TidySkipLog?.Add(pair.First3.Name + Texts.Text775() + pair.Second2.Name + Texts.TightGapLog()
@@ -587,7 +587,7 @@ namespace Ixdavel.Acad
 
         private struct LineRunSpan
         {
-            public Ixdavel.Core.CoreLabels.NearRun run;
+            public Ixdavel.Core.Kl.NearRun run;
         }
 
         private sealed partial class GapLabeler

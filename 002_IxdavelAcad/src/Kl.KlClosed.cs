@@ -94,7 +94,7 @@ public static class KlClosed
         if (anchor == null) return;
         // The combined record starts from the first run's crossing text; cable count and reserve
         // are overwritten, every other field comes from that first run.
-        var c = CoreLabels.ClosedCrossing.Parse(anchor.Closed) ?? new CoreLabels.ClosedCrossing();
+        var c = Ixdavel.Core.Kl.ClosedCrossing.Parse(anchor.Closed) ?? new Ixdavel.Core.Kl.ClosedCrossing();
         c.Cables = runs.Sum(r => r.Count);
         // A negative reserve is stored as zero.
         c.Reserve = Math.Max(0, reserve);
@@ -176,7 +176,7 @@ public static class KlClosed
     {
         double mpu = s.MetersPerUnit ?? 1.0;
         var have = PitsOnLayer(db, tr);
-        var want = new Dictionary<string, (Point3d At, Vector3d Along, CoreLabels.PitSize Size, ObjectId Line)>(StringComparer.Ordinal);
+        var want = new Dictionary<string, (Point3d At, Vector3d Along, Ixdavel.Core.Kl.PitSize Size, ObjectId Line)>(StringComparer.Ordinal);
         foreach (var g in Groups(tr, plan, s))
         {
             if (g.Runs.Count == 0) continue;

@@ -30,7 +30,7 @@ public static partial class CableLayout
     public const double AxisEndSnapM = 1d;
     public const double JoinGapM = 5d;
     public const string LayerLabels = "NZ_КЛ_ПОДПИСИ";
-    private static Ixdavel.Core.CoreLabels.KlReference? _reference;
+    private static Ixdavel.Core.Kl.KlReference? _reference;
     public const double OverhangM = 0.2;
     internal static bool FollowTrenchEdits;
     internal const string LineSnapPrefix = "lv.";
@@ -54,7 +54,7 @@ public static partial class CableLayout
     public const double ByPlaceM = 0.5;
 
     /// <summary>Настройки траншеи участка: общей — из записи траншеи, собственной — из линии.</summary>
-    public static TrenchSettings? SettingsOf(KlPlan plan, Ixdavel.Core.CoreLabels.TrenchSegment seg)
+    public static TrenchSettings? SettingsOf(KlPlan plan, Ixdavel.Core.Kl.TrenchSegment seg)
     {
         if (!seg.TrenchId.StartsWith(StringTable.OwnTrenchPrefix(), StringComparison.Ordinal))
             return plan.Trenches.FirstOrDefault(t => HandleOf(t.Id) == seg.TrenchId)?.Settings;
@@ -141,7 +141,7 @@ public static partial class CableLayout
         return best;
     }
 
-    public static Ixdavel.Core.CoreLabels.KlReference Reference => _reference ??= Ixdavel.Core.CoreLabels.KlReference.Load(Path.Combine(App.RootDir, StringTable.GetString190()));
+    public static Ixdavel.Core.Kl.KlReference Reference => _reference ??= Ixdavel.Core.Kl.KlReference.Load(Path.Combine(App.RootDir, StringTable.GetString190()));
 
     public static string HandleOf(ObjectId id) => id.IsNull ? StringTable.GetString30() : id.Handle.ToString();
 
@@ -334,11 +334,11 @@ public static partial class CableLayout
         return log;
     }
 
-    internal static Ixdavel.Core.CoreLabels.CableOccupancy MakeOccupancy(KlLineRecord line, double from, double to, bool inPipe)
+    internal static Ixdavel.Core.Kl.CableOccupancy MakeOccupancy(KlLineRecord line, double from, double to, bool inPipe)
     {
         var reference = Reference;
         var mark = reference.Cable(line.Mark);
-        return new Ixdavel.Core.CoreLabels.CableOccupancy
+        return new Ixdavel.Core.Kl.CableOccupancy
         {
             LineId = HandleOf(line.Id),
             LineName = line.Name,

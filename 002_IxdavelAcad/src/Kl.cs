@@ -9,8 +9,8 @@ using System.Text.RegularExpressions;
 using AcadTools;
 using App.Text;
 using Ixdavel.Core.Spec;
-using TkSection = Ixdavel.Core.CoreLabels.TkSection;
-using TrenchSegment = Ixdavel.Core.CoreLabels.TrenchSegment;
+using TkSection = Ixdavel.Core.Kl.TkSection;
+using TrenchSegment = Ixdavel.Core.Kl.TrenchSegment;
 
 namespace Ixdavel.Acad;
 

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Calc;
 using AcDb = Autodesk.AutoCAD.DatabaseServices;
 using Txn = Autodesk.AutoCAD.DatabaseServices.Transaction;
-using Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

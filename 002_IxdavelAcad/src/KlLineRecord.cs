@@ -44,7 +44,7 @@ public sealed class KlLineRecord
                            && HeadMark.Length > 0 && HeadSection > 0;
 
     /// <summary>Надпись головного участка.</summary>
-    public string HeadText(Ixdavel.Core.CoreLabels.KlReference rf) => HeadMark.Length > 0 && HeadSection > 0
+    public string HeadText(Ixdavel.Core.Kl.KlReference rf) => HeadMark.Length > 0 && HeadSection > 0
         ? rf.Cable(HeadMark)?.Text(HeadCores, HeadSection) ?? $"{HeadMark}{StringTable.GetString53()}{HeadCores}{StringTable.SectionSeparator()}{HeadSection}"
         : StringTable.GetString30();
     public int Cores { get; set; } = 4;
@@ -59,12 +59,12 @@ public sealed class KlLineRecord
     public bool ReducedNeutral { get; set; }
 
     /// <summary>Сечение уменьшенной нулевой жилы; null, если она не уменьшена.</summary>
-    public int? NeutralSection(Ixdavel.Core.CoreLabels.KlReference rf) =>
+    public int? NeutralSection(Ixdavel.Core.Kl.KlReference rf) =>
         ReducedNeutral && rf.Ampacity is { } a && Cores == a.ReducedNeutralCores
             ? a.ReducedNeutral(Section) : null;
 
     /// <summary>Название одного кабеля — с уменьшенной нулевой жилой при ReducedNeutral.</summary>
-    public string CableOne(Ixdavel.Core.CoreLabels.KlReference rf)
+    public string CableOne(Ixdavel.Core.Kl.KlReference rf)
     {
         if (NeutralSection(rf) is not { } n)
             return rf.Cable(Mark)?.Text(Cores, Section) ?? $"{Mark}{StringTable.GetString53()}{Cores}{StringTable.SectionSeparator()}{Section}";
@@ -74,20 +74,20 @@ public sealed class KlLineRecord
     }
 
     /// <summary>Название кабеля с числом параллельных кабелей участка.</summary>
-    public string CableText(Ixdavel.Core.CoreLabels.KlReference rf) =>
+    public string CableText(Ixdavel.Core.Kl.KlReference rf) =>
         CableOne(rf) + (Parallel <= 1 ? StringTable.GetString30() : $"{StringTable.ParallelSeparator()}{Parallel}");
 
     public string StartText { get; set; } = StringTable.GetString30();
     public string EndText { get; set; } = StringTable.GetString30();
     public string Mark { get; set; } = StringTable.DefaultCableMark();
 
-    public bool HighVoltage(Ixdavel.Core.CoreLabels.KlReference rf) => rf.Cable(Mark)?.HighVoltage ?? false;
-    public int VoltageKv(Ixdavel.Core.CoreLabels.KlReference rf) => rf.Cable(Mark)?.VoltageKv ?? 0;
+    public bool HighVoltage(Ixdavel.Core.Kl.KlReference rf) => rf.Cable(Mark)?.HighVoltage ?? false;
+    public int VoltageKv(Ixdavel.Core.Kl.KlReference rf) => rf.Cable(Mark)?.VoltageKv ?? 0;
 
-    public int Cables(Ixdavel.Core.CoreLabels.KlReference rf) =>
+    public int Cables(Ixdavel.Core.Kl.KlReference rf) =>
         Math.Max(1, Parallel) * (rf.Cable(Mark)?.PhaseCables(Cores) ?? 1);
 
-    public int PhaseCables(Ixdavel.Core.CoreLabels.KlReference rf) => rf.Cable(Mark)?.PhaseCables(Cores) ?? 1;
+    public int PhaseCables(Ixdavel.Core.Kl.KlReference rf) => rf.Cable(Mark)?.PhaseCables(Cores) ?? 1;
 
     /// <summary>Пометки прокладки вдоль трассы по порядку.</summary>
     public List<LayingMark> Laying { get; } = new();
@@ -151,7 +151,7 @@ public sealed class LinePiece
     /// </summary>
     public double Length => Math.Max(0, ToM - FromM);
 
-    public Ixdavel.Core.CoreLabels.LayingSpan Laying { get; set; } = new();
+    public Ixdavel.Core.Kl.LayingSpan Laying { get; set; } = new();
 
     public SharedSpan? Shared { get; set; }
 }

@@ -3,7 +3,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 
 namespace Ixdavel.Acad;

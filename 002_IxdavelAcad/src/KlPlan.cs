@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

@@ -324,7 +324,7 @@ public static class KlPlanEdits
             {
                 if (tr.GetObject(l.Id, OpenMode.ForRead) is not Polyline lp2 || lp2.Length <= 0) continue;
                 foreach (var mk in l.Laying.Where(m =>
-                    (CoreLabels.LayingKinds.InPipe(m.Kind) || m.Kind == KlOverview.KindOverview) &&
+                    (Ixdavel.Core.Kl.LayingKinds.InPipe(m.Kind) || m.Kind == KlOverview.KindOverview) &&
                     CableLayout.MarkAlive(db, m)))
                 {
                     double mlo = Math.Min(CableLayout.DistAt(lp2, mk.Start), CableLayout.DistAt(lp2, mk.End));

@@ -50,7 +50,7 @@ public static class KlProfile
         var p = new ProfileData
         {
             Id = id,
-            Shape = CoreLabels.BoreShapes.Normalize(kv.GetValueOrDefault("sh")),
+            Shape = Ixdavel.Core.Kl.BoreShapes.Normalize(kv.GetValueOrDefault("sh")),
             EntryDepthM = FromStored(kv.GetValueOrDefault("ain")),
             ExitDepthM = FromStored(kv.GetValueOrDefault("aout")),
             EntryAngleDeg = FromStored(kv.GetValueOrDefault("alin")),
@@ -76,7 +76,7 @@ public static class KlProfile
             string[] w = g.Split(';');
             // A ground entry that does not split into exactly two parts is skipped without notice.
             if (w.Length == 2)
-                p.Ground.Add(new CoreLabels.GroundPoint { StationM = FromStored(w[0]), ElevM = FromStored(w[1]) });
+                p.Ground.Add(new Ixdavel.Core.Kl.GroundPoint { StationM = FromStored(w[0]), ElevM = FromStored(w[1]) });
         }
         for (int i = 0; kv.TryGetValue("o" + i.ToString(Inv), out string? o); i++)
         {
@@ -84,7 +84,7 @@ public static class KlProfile
             // Obstacles with fewer than 11 fields are dropped and extra fields are ignored.
             // Free-text fields have Sep replaced on save so that the split stays aligned.
             if (w.Length >= 11)
-                p.Obstacles.Add(new CoreLabels.ProfileObstacle
+                p.Obstacles.Add(new Ixdavel.Core.Kl.ProfileObstacle
                 {
                     Name = w[0],
                     Kind = w[1],
@@ -93,7 +93,7 @@ public static class KlProfile
                     Known = w[4] == "1",
                     ByDepth = w[5] == "1",
                     Value = FromStored(w[6]),
-                    Ref = CoreLabels.ObstacleRefs.Normalize(w[7]),
+                    Ref = Ixdavel.Core.Kl.ObstacleRefs.Normalize(w[7]),
                     SizeMm = FromStored(w[8]),
                     ClearanceM = w[9].Length > 0 ? FromStored(w[9]) : null,
                     ClearanceSource = w[10]
@@ -109,7 +109,7 @@ public static class KlProfile
         if (p.Id.Length == 0) p.Id = NewId();
         var kv = new Dictionary<string, string>
         {
-            ["sh"] = CoreLabels.BoreShapes.Normalize(p.Shape),
+            ["sh"] = Ixdavel.Core.Kl.BoreShapes.Normalize(p.Shape),
             ["ain"] = ToStored(p.EntryDepthM),
             ["aout"] = ToStored(p.ExitDepthM),
             ["alin"] = ToStored(p.EntryAngleDeg),
@@ -127,14 +127,14 @@ public static class KlProfile
             ["ends"] = ToStored(Math.Max(0, p.PipeEndsM))
         };
         int n = 0;
-        foreach (CoreLabels.GroundPoint gp in p.Ground.OrderBy(x => x.StationM))
+        foreach (Ixdavel.Core.Kl.GroundPoint gp in p.Ground.OrderBy(x => x.StationM))
             kv["g" + n++] = ToStored(gp.StationM) + ";" + ToStored(gp.ElevM);
         n = 0;
-        foreach (CoreLabels.ProfileObstacle o in p.Obstacles.OrderBy(x => x.StationM))
+        foreach (Ixdavel.Core.Kl.ProfileObstacle o in p.Obstacles.OrderBy(x => x.StationM))
             kv["o" + n++] = string.Join(Sep,
                 new[] { SanitizeText(o.Name), SanitizeText(o.Kind), ToStored(o.StationM), o.Surface ? "1" : "0",
                     o.Known ? "1" : "0", o.ByDepth ? "1" : "0", ToStored(o.Value),
-                    CoreLabels.ObstacleRefs.Normalize(o.Ref), ToStored(o.SizeMm),
+                    Ixdavel.Core.Kl.ObstacleRefs.Normalize(o.Ref), ToStored(o.SizeMm),
                     o.ClearanceM is { } c ? ToStored(c) : "", SanitizeText(o.ClearanceSource) });
         var dict = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
         string key = KeyPrefix + p.Id;
@@ -230,7 +230,7 @@ public static class KlProfile
             why = "нет труб: нечего рассверливать";
             return (0, 0);
         }
-        double? bundle = CoreLabels.BoreProfile.BundleSizeMm(g.Pipes, outer);
+        double? bundle = Ixdavel.Core.Kl.BoreProfile.BundleSizeMm(g.Pipes, outer);
         if (bundle is double b) return (outer, b);
         why = $"свя́зка из {g.Pipes} труб, скреплённая через " +
               $"0,1 м, длинее круга 3·наружный Ø = {App.Num(3 * outer, "0")} мм — форму " +
@@ -241,16 +241,16 @@ public static class KlProfile
 
     // ───── расчёт ─────
 
-    public static CoreLabels.BoreInput Input(ProfileData p, ClosedGroup g) =>
+    public static Ixdavel.Core.Kl.BoreInput Input(ProfileData p, ClosedGroup g) =>
         Input(p, g.LengthM, Bundle(g, out _).BundleMm);
 
     /// <summary>
     /// BottomElev returning null is passed on as 0 here. Callers that must tell the two cases apart
     /// check BottomElev themselves first.
     /// </summary>
-    private static CoreLabels.BoreInput Input(ProfileData p, double lengthM, double bundleMm)
+    private static Ixdavel.Core.Kl.BoreInput Input(ProfileData p, double lengthM, double bundleMm)
     {
-        var input = new CoreLabels.BoreInput
+        var input = new Ixdavel.Core.Kl.BoreInput
         {
             Shape = p.Shape,
             LengthM = lengthM,
@@ -272,7 +272,7 @@ public static class KlProfile
     /// или длина по нему не берётся (uselen=0).
     /// </summary>
     public static (double? LengthM, double PipeEndsM) DocLength(
-        KlPlan plan, CoreLabels.ClosedCrossing closed, double lengthM)
+        KlPlan plan, Ixdavel.Core.Kl.ClosedCrossing closed, double lengthM)
     {
         if (closed.ProfileId.Length == 0 || plan.Db == null)
             return (null, 0);
@@ -291,12 +291,12 @@ public static class KlProfile
                 ProfileData? p = Load(plan.Db, tr, closed.ProfileId);
                 // у сложного профиля без всех отметок длины нет
                 if (p is { UseProfileLength: true }
-                    && (CoreLabels.BoreShapes.Normalize(p.Shape) != CoreLabels.BoreShapes.Complex
+                    && (Ixdavel.Core.Kl.BoreShapes.Normalize(p.Shape) != Ixdavel.Core.Kl.BoreShapes.Complex
                         || KlProfileNumbers.BottomElev(p, lengthM) != null))
                 {
                     // The bundle size is passed as 0 because only the length of the path is needed
                     // here.
-                    CoreLabels.BoreResult r = CoreLabels.BoreProfile.Build(Input(p, lengthM, 0));
+                    Ixdavel.Core.Kl.BoreResult r = Ixdavel.Core.Kl.BoreProfile.Build(Input(p, lengthM, 0));
                     if (r.Built) value = (r.LengthM, Math.Max(0, p.PipeEndsM));
                 }
             }
@@ -315,17 +315,17 @@ public static class KlProfile
     /// Гнб-проверка трубы по таблице плана. null — «Гнб»
     /// не выбран, таблица не загружена или профиль не построен.
     /// </summary>
-    public static CoreLabels.GnbPipeResult? PipeCheck(
-        ProfileData p, ClosedGroup g, CoreLabels.BoreResult r)
+    public static Ixdavel.Core.Kl.GnbPipeResult? PipeCheck(
+        ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r)
     {
         // The check applies only to groups with method "Б", a loaded pipe table and a built
         // profile.
         if (g.Data.Method != "Б" || CableLayout.Reference.GnbPipe is not { } rules || !r.Built)
             return null;
         // The largest pipe by outer diameter is checked. With no pipes, every pipe figure is 0.
-        CoreLabels.PipeInfo? pipe = g.Runs.Select(x => x.Choice.Pipe)
+        Ixdavel.Core.Kl.PipeInfo? pipe = g.Runs.Select(x => x.Choice.Pipe)
             .Where(x => x != null).OrderByDescending(x => x!.OuterMm).FirstOrDefault();
-        var input = new CoreLabels.GnbPipeInput
+        var input = new Ixdavel.Core.Kl.GnbPipeInput
         {
             PipeOuterMm = pipe?.OuterMm ?? 0,
             PipeInnerMm = pipe?.InnerMm ?? 0,
@@ -340,37 +340,37 @@ public static class KlProfile
             MinDepthM = p.MinDepthM ?? RoadDepth(p, r) ?? (p.Transport == "ПП" ? r.MaxDepthM : 0),
             MaxDepthM = r.MaxDepthM
         };
-        return CoreLabels.GnbPipeCalc.Calc(rules, input);
+        return Ixdavel.Core.Kl.GnbPipeCalc.Calc(rules, input);
     }
 
     /// <summary>
     /// Наименьшее превышение низа поверхностных препятствий над трубой, м;
     /// null — таких препятствий нет.
     /// </summary>
-    public static double? RoadDepth(ProfileData p, CoreLabels.BoreResult r)
+    public static double? RoadDepth(ProfileData p, Ixdavel.Core.Kl.BoreResult r)
     {
         List<double> depths = [.. r.Checks.Where(c => c.Obstacle.Surface && c.ElevM.HasValue)
             .Select(c => c.ElevM!.Value - c.PipeElevM).Where(h => h > 0.01)];
         return depths.Count > 0 ? depths.Min() : null;
     }
 
-    public static string PipeText(ProfileData p, ClosedGroup g, CoreLabels.BoreResult r)
+    public static string PipeText(ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r)
     {
-        CoreLabels.GnbPipeResult? res = PipeCheck(p, g, r);
+        Ixdavel.Core.Kl.GnbPipeResult? res = PipeCheck(p, g, r);
         if (res == null) return "";
         return res.Errors.Count == 0
             ? "Проверка трубы: " + res.Text
             : "Проверка трубы: " + res.Source + " — " + string.Join("; ", res.Errors);
     }
 
-    public static CoreLabels.BoreResult Calc(ProfileData p, ClosedGroup g)
+    public static Ixdavel.Core.Kl.BoreResult Calc(ProfileData p, ClosedGroup g)
     {
         // A complex profile without a bottom elevation is not built and returns only an error.
-        if (CoreLabels.BoreShapes.Normalize(p.Shape) == CoreLabels.BoreShapes.Complex
+        if (Ixdavel.Core.Kl.BoreShapes.Normalize(p.Shape) == Ixdavel.Core.Kl.BoreShapes.Complex
             && KlProfileNumbers.BottomElev(p, g.LengthM) == null)
-            return new CoreLabels.BoreResult
+            return new Ixdavel.Core.Kl.BoreResult
             { Errors = { "в исходных данных заполнены не все отметки" } };
-        CoreLabels.BoreResult r = CoreLabels.BoreProfile.Build(Input(p, g));
+        Ixdavel.Core.Kl.BoreResult r = Ixdavel.Core.Kl.BoreProfile.Build(Input(p, g));
         // Bundle is called again only to collect the warning about its approximate size.
         Bundle(g, out string why);
         if (why.Length > 0)
@@ -379,13 +379,13 @@ public static class KlProfile
     }
 
     /// <summary>Отметка нуля графика: целый метр не менее чем на 0,5 м ниже труб и препятствий.</summary>
-    public static double Datum(ProfileData p, ClosedGroup g, CoreLabels.BoreResult r)
+    public static double Datum(ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r)
     {
         // Diameter in millimetres / 2000 gives the radius in metres; a 330 mm bundle gives 0.165
         // m.
         double hs = Bundle(g, out _).BundleMm / 2000.0;
         double top = r.Axis.Min(a => a.ElevM) - hs;
-        foreach (CoreLabels.ObstacleCheck c in r.Checks.Where(c => c.ElevM != null))
+        foreach (Ixdavel.Core.Kl.ObstacleCheck c in r.Checks.Where(c => c.ElevM != null))
             top = Math.Min(top, c.ElevM!.Value - Math.Max(0, c.Obstacle.SizeMm) / 2000.0);
         // The lowest point is taken down by 0.5 m and then floored; a lowest point of 101.3 m
         // gives a datum of 100.
@@ -395,7 +395,7 @@ public static class KlProfile
     /// <summary>Станции таблицы: концы, рельеф, границы участков и препятствия;
     /// точки ближе minGapM к предыдущей отбрасываются.</summary>
     public static List<double> Stations(
-        ProfileData p, ClosedGroup g, CoreLabels.BoreResult r, double minGapM = 0.05)
+        ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r, double minGapM = 0.05)
     {
         double L = g.LengthM;
         var all = new List<double> { 0, L };
@@ -430,13 +430,13 @@ public static class KlProfile
     /// высота над нулём графика, высота таблицы с примечаниями).
     /// </summary>
     public static (double, double, double, double) Extents(
-        ProfileData p, ClosedGroup g, CoreLabels.BoreResult r, ProjectSettings s, int notesLines)
+        ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r, ProjectSettings s, int notesLines)
     {
         (double kx, double ky) = Scales(p, s);
         double h = s.ToUnits(s.TextHeightM);
         // This header height must match the calculation in Insert, or the reserved extent and the
         // drawn title disagree.
-        double headY = Math.Max(CoreLabels.BoreProfile.GroundAt(p.Ground, 0),
+        double headY = Math.Max(Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, 0),
             (p.Ground.Select(x => x.ElevM).DefaultIfEmpty(0)).Max()) - Datum(p, g, r);
         // The graph is at least 62 text heights wide even for a short crossing.
         return (HeadW * h + h,
@@ -458,7 +458,7 @@ public static class KlProfile
     private static double Notes(int n) => n == 0 ? 4 : 3.5 + 3.2 * Math.Min(3, n) + 3;
 
     /// <summary>Примечания под таблицей профиля: трубы, длины, участки, проверки, предупреждения.</summary>
-    public static List<string> Notes(ProfileData p, ClosedGroup g, CoreLabels.BoreResult r, double datum)
+    public static List<string> Notes(ProfileData p, ClosedGroup g, Ixdavel.Core.Kl.BoreResult r, double datum)
     {
         var notes = new List<string>
         {
@@ -475,7 +475,7 @@ public static class KlProfile
             notes.Add($"Концы труб выходят за прокалываемый участок на " +
                       $"{App.Num(p.PipeEndsM, "0.#")} м с каждой стороны: труба от {App.Num(r.LengthM + 2 * p.PipeEndsM, "0.00")} м.");
         if (p.Ground.Count == 0) notes.Add("Рельеф местности профилем не задан.");
-        foreach (CoreLabels.ObstacleCheck c in r.Checks)
+        foreach (Ixdavel.Core.Kl.ObstacleCheck c in r.Checks)
             notes.Add(char.ToUpper(c.Text[0]) + c.Text[1..] + ".");
         notes.AddRange(r.Warnings.Select(w => "внимание: " + w + "."));
         notes.Add("Отметка 0 м = " + App.Num(datum) + " м с шагом 1 м.");
@@ -510,7 +510,7 @@ public static class KlProfile
     /// </summary>
     public static ObjectId Insert(
         Database db, Transaction tr, ProjectSettings s, ProfileData p, ClosedGroup g,
-        CoreLabels.BoreResult r, Point3d at, double stationM)
+        Ixdavel.Core.Kl.BoreResult r, Point3d at, double stationM)
     {
         (double kx, double ky) = Scales(p, s);
         double h = s.ToUnits(s.TextHeightM);
@@ -555,14 +555,14 @@ public static class KlProfile
         var floor = new List<double> { 0, L };
         floor.AddRange(p.Ground.Select(x => x.StationM).Where(s => s > 0.005 && s < L - 0.005));
         List<double> floorX = [.. floor.Distinct().OrderBy(s => s)];
-        Put(CreatePolyline(0.25 * h, floorX.Select(st => Pt(st, CoreLabels.BoreProfile.GroundAt(p.Ground, st)))));
+        Put(CreatePolyline(0.25 * h, floorX.Select(st => Pt(st, Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, st)))));
 
         double step = 0.8 * h;
         // Hatch ticks under the ground line are spaced 1.6 text heights apart, starting 1.2 text
         // heights in. The x value is converted back to metres to find the ground level.
         for (double x = 1.2 * h; x < L * kx; x += 1.6 * h)
         {
-            Point3d pt = new(x, (CoreLabels.BoreProfile.GroundAt(p.Ground, x / kx) - datum) * ky, 0);
+            Point3d pt = new(x, (Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, x / kx) - datum) * ky, 0);
             Put(new Line(pt, pt + new Vector3d(-step, -step, 0)), 8);
         }
         Put(CreatePolyline(0.35 * h, r.Axis.Select(a => Pt(a.StationM, a.ElevM))), 1);
@@ -571,12 +571,12 @@ public static class KlProfile
             Put(CreatePolyline(0, r.Axis.Select(a => Pt(a.StationM, a.ElevM + hs))), 1);
             Put(CreatePolyline(0, r.Axis.Select(a => Pt(a.StationM, a.ElevM - hs))), 1);
         }
-        void Pit(double station, double elev, CoreLabels.PitSize size, int side)
+        void Pit(double station, double elev, Ixdavel.Core.Kl.PitSize size, int side)
         {
             // A pit is drawn only when its depth is more than 5 mm.
             if (elev <= 0.005) return;
             double len = size.Set ? size.LengthM : 1.5;
-            double ground = CoreLabels.BoreProfile.GroundAt(p.Ground, station);
+            double ground = Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, station);
             // The pit reaches at least the axis depth plus half the bundle, or the set pit depth
             // if that is deeper.
             double bottom = ground - Math.Max(elev + hs, size.Set ? size.DepthM : 0);
@@ -595,11 +595,11 @@ public static class KlProfile
         // препятствия с выносками; полки выносок чередуются по трём уровням
         int noteRow = 0;
         // Obstacles more than 1 cm outside the profile are not drawn.
-        foreach (CoreLabels.ObstacleCheck c in r.Checks.Where(c =>
+        foreach (Ixdavel.Core.Kl.ObstacleCheck c in r.Checks.Where(c =>
             c.Obstacle.StationM >= -0.01 && c.Obstacle.StationM <= L + 0.01))
         {
-            CoreLabels.ProfileObstacle o = c.Obstacle;
-            double groundElev = CoreLabels.BoreProfile.GroundAt(p.Ground, o.StationM);
+            Ixdavel.Core.Kl.ProfileObstacle o = c.Obstacle;
+            double groundElev = Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, o.StationM);
             string text = (o.Name.Length > 0 ? o.Name :
                 o.Kind.Length > 0 ? o.Kind : "Препятствие") +
                 (o.SizeMm > 0 && !o.Surface ? " Ø" + App.Num(o.SizeMm, "0") : "");
@@ -642,7 +642,7 @@ public static class KlProfile
         }
 
         // углы входа и выхода — только у сложного профиля
-        if (CoreLabels.BoreShapes.Normalize(p.Shape) == CoreLabels.BoreShapes.Complex)
+        if (Ixdavel.Core.Kl.BoreShapes.Normalize(p.Shape) == Ixdavel.Core.Kl.BoreShapes.Complex)
         {
             // Angles of 0.05° or less are not labelled.
             if (r.EntryAngleDeg > 0.05)
@@ -686,8 +686,8 @@ public static class KlProfile
         for (int i = 0; i < stations.Count; i++)
         {
             double sta = stations[i];
-            double groundElev = CoreLabels.BoreProfile.GroundAt(p.Ground, sta);
-            double axisElev = CoreLabels.BoreProfile.AxisAt(r.Axis, sta);
+            double groundElev = Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, sta);
+            double axisElev = Ixdavel.Core.Kl.BoreProfile.AxisAt(r.Axis, sta);
             Put(new Line(Pt(sta, groundElev), new Point3d(sta * kx, rowTop[3], 0)), 8);
             Put(new Line(new Point3d(sta * kx, rowTop[4], 0), new Point3d(sta * kx, bottomY, 0)), 8);
             // Labels at station 0 move 1.3 text heights right so they do not sit on the border
@@ -711,7 +711,7 @@ public static class KlProfile
         }
         // заголовок над графиком, примечания под таблицей
         List<string> texts = Notes(p, g, r, datum);
-        double headY = Math.Max(CoreLabels.BoreProfile.GroundAt(p.Ground, 0),
+        double headY = Math.Max(Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, 0),
             p.Ground.Select(x => x.ElevM).DefaultIfEmpty(0).Max()) - datum;
         Text(new Point3d(rightX / 2, headY * ky + Notes(r.Checks.Count) * h, 0),
              g.Title + "   масштаб " + p.ScaleH + "/" + p.ScaleV, 1.2 * h,

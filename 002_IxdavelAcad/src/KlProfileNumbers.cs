@@ -11,7 +11,7 @@ public static class KlProfileNumbers
     {
         // Ground at both ends is read through GroundAt, so the ends count even without a point
         // exactly there.
-        double low = Math.Min(CoreLabels.BoreProfile.GroundAt(p.Ground, 0), CoreLabels.BoreProfile.GroundAt(p.Ground, lengthM));
+        double low = Math.Min(Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, 0), Ixdavel.Core.Kl.BoreProfile.GroundAt(p.Ground, lengthM));
         // Points outside 0..lengthM are ignored; end points were already counted.
         foreach (var g in p.Ground.Where(g => g.StationM > 0 && g.StationM < lengthM)) low = Math.Min(low, g.ElevM);
         return low;

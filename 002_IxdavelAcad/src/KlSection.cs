@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using static App.Text.StringTable;
 using static AcadTools.DrawingMath;
 using static AcadTools.EntityTextHashing;

@@ -65,7 +65,7 @@ public sealed class LayingMark
             return null;
         var mark = new LayingMark
         {
-            Start = new Point2d(ax, ay), End = new Point2d(bx, by), Kind = Ixdavel.Core.CoreLabels.LayingKinds.Normalize(p[4]),
+            Start = new Point2d(ax, ay), End = new Point2d(bx, by), Kind = Ixdavel.Core.Kl.LayingKinds.Normalize(p[4]),
             BundleCount = p.Length > 5 && int.TryParse(p[5], System.Globalization.NumberStyles.None, ci, out int n) && n > 0 ? n : 1,
             SingleLayer = p.Length > 6 && p[6] == StringTable.GetString13(), Pipe = p.Length > 7 ? p[7] : StringTable.GetString30(),
             Tag = p.Length > 8 ? p[8] : StringTable.GetString30(), Closed = p.Length > 9 ? p[9] : StringTable.GetString30(),

@@ -9,8 +9,8 @@ public sealed class LineLayout
     /// Must be set before use; left null after construction.
     /// </summary>
     public KlLineRecord Line { get; set; } = null!;
-    public List<Ixdavel.Core.CoreLabels.RoutePoint> Points { get; } = new();
-    public List<Ixdavel.Core.CoreLabels.LayingSpan> Laying { get; set; } = new();
+    public List<Ixdavel.Core.Kl.RoutePoint> Points { get; } = new();
+    public List<Ixdavel.Core.Kl.LayingSpan> Laying { get; set; } = new();
 
     public List<SharedSpan> Shared { get; } = new();
 

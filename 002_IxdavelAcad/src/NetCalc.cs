@@ -181,7 +181,7 @@ public static class NetCalc {
     if (noWire.Length > 0) input.Notes.Add(noWire);
     node.WireText = kl.CableText(CableLayout.Reference);
     node.Tag = StringTable.CLU() + CableLayout.HandleOf(kl.Id); node.Locked = true; node.Joint = JointKind.Tap;
-    node.Phases = Ixdavel.Core.CoreLabels.Ampacity1kV.ThreePhase(kl.Cores) ? 3 : 1;
+    node.Phases = Ixdavel.Core.Kl.Ampacity1kV.ThreePhase(kl.Cores) ? 3 : 1;
     input.Notes.Add($"{kl.Name}{StringTable.qa()}{node.WireText}{StringTable.Sj()}{pole.Number}{StringTable.cBG()}{App.Num(node.LengthM, StringTable.qB())}{StringTable.cBg()}" +
       (at > 0 ? StringTable.cBH() : StringTable.GetString203()));
     input.Nodes.Add(node);

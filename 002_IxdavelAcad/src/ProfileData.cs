@@ -27,8 +27,8 @@ public sealed class ProfileData
     /// True by default, so the bottom is derived from depth unless switched off.
     /// </summary>
     public bool BottomByDepth { get; set; } = true;
-    public List<CoreLabels.GroundPoint> Ground { get; } = new List<CoreLabels.GroundPoint>();
-    public List<CoreLabels.ProfileObstacle> Obstacles { get; } = new List<CoreLabels.ProfileObstacle>();
+    public List<Ixdavel.Core.Kl.GroundPoint> Ground { get; } = new List<Ixdavel.Core.Kl.GroundPoint>();
+    public List<Ixdavel.Core.Kl.ProfileObstacle> Obstacles { get; } = new List<Ixdavel.Core.Kl.ProfileObstacle>();
     /// <summary>
     /// Default horizontal scale 500 and vertical 100.
     /// </summary>

@@ -1120,7 +1120,7 @@ public static class Props
         }
         foreach (var line in lines)
         {
-            var phases = Ixdavel.Core.CoreLabels.Ampacity1kV.ThreePhase(line.Cores) ? 3 : 1;
+            var phases = Ixdavel.Core.Kl.Ampacity1kV.ThreePhase(line.Cores) ? 3 : 1;
             var start = CableLayout.TerminalText(tr, line.StartId, line.StartText);
             var reserve = !line.ReserveId.IsNull && plan.Line(line.ReserveId) is { } other
                 ? StringTable.cdj() + other.Name

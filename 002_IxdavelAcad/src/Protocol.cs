@@ -227,7 +227,7 @@ public static class Protocol
             var circuitSection = route.Circuits.FirstOrDefault(rc => rc.Number == kl.VliCircuit)?.Section;
             // A circuit with no section or a section of 0 falls back to the route section.
             var section = circuitSection is int cs && cs > 0 ? cs : route.Section;
-            if (Ixdavel.Core.CoreLabels.ExitCable.Thinner(kl.Section, section))
+            if (Ixdavel.Core.Kl.ExitCable.Thinner(kl.Section, section))
                 AddPlainRemark($"{StringTable.qp()}{kl.Name}{StringTable.cFC()}{kl.CableText(CableLayout.Reference)}" +
                                $"{StringTable.cFc()}{section}{StringTable.cFD()}", kl.Id);
         }

@@ -114,7 +114,7 @@ public sealed class TrenchSettings
     /// When both custom sizes are set, the type name is cleared so the custom trench takes
     /// precedence over the normative type.
     /// </summary>
-    public void Apply(Ixdavel.Core.CoreLabels.TrenchInput input)
+    public void Apply(Ixdavel.Core.Kl.TrenchInput input)
     {
         input.CableDepthMm = CableDepthMm;
         input.TypeName = Custom ? StringTable.GetString30() : TypeName;
@@ -127,7 +127,7 @@ public sealed class TrenchSettings
     }
 
     /// <summary>Текст уклона траншеи — свой, проекта или по нормам для её глубины.</summary>
-    public string SlopeText(ProjectSettings s, Ixdavel.Core.CoreLabels.KlNorms n)
+    public string SlopeText(ProjectSettings s, Ixdavel.Core.Kl.KlNorms n)
     {
         // Custom depth is stored in millimetres and converted to metres: 1200 gives 1.2. Otherwise
         // the depth comes from the first normative type with the same cable depth; with no match
@@ -138,27 +138,27 @@ public sealed class TrenchSettings
         // Order: own slope or project slope first, then the norm default for the depth, then 0. A
         // slope of 0 is shown as the no-slope text.
         double slope = SlopeFor(s) ?? n.Slopes.Default(depth, out _) ?? 0;
-        return slope > 0 ? StringTable.SlopePrefix() + Ixdavel.Core.CoreLabels.SlopeNorms.Text(slope) : StringTable.NoSlopeText();
+        return slope > 0 ? StringTable.SlopePrefix() + Ixdavel.Core.Kl.SlopeNorms.Text(slope) : StringTable.NoSlopeText();
     }
 
     /// <summary>Описание участка: траншея, уклон и защита кабеля.</summary>
-    public string Summary(ProjectSettings s, Ixdavel.Core.CoreLabels.KlNorms n) =>
+    public string Summary(ProjectSettings s, Ixdavel.Core.Kl.KlNorms n) =>
         (Custom
             ? $"{StringTable.CustomTrenchPrefix()}{CustomWidthMm}{StringTable.GetString343()}{CustomDepthMm}{StringTable.CustomTrenchSuffix()}"
             : $"{(TypeName.Length > 0 ? TypeName : StringTable.TrenchTypeFallback())}{StringTable.DepthSeparator()}{App.Num(CableDepthMm / 1000.0, StringTable.DepthFormat())}{StringTable.MetersSuffix()}")
         + StringTable.GetString223() + SlopeText(s, n) + StringTable.ProtectionSeparator()
-        + Ixdavel.Core.CoreLabels.ProtectionKinds.Title(Protection);
+        + Ixdavel.Core.Kl.ProtectionKinds.Title(Protection);
 
     /// <summary>Краткая запись участка: траншея, защита кабеля, отметка грунта и свой уклон.</summary>
     public string Summary() =>
         (Custom
             ? $"{StringTable.CustomTrenchPrefix()}{CustomWidthMm}{StringTable.GetString343()}{CustomDepthMm}{StringTable.CustomTrenchSuffix()}"
             : $"{(TypeName.Length > 0 ? TypeName : StringTable.TrenchTypeFallback())}{StringTable.DepthSeparator()}{App.Num(CableDepthMm / 1000.0, StringTable.DepthFormat())}{StringTable.MetersSuffix()}")
-        + StringTable.ProtectionSeparator() + Ixdavel.Core.CoreLabels.ProtectionKinds.Title(Protection)
+        + StringTable.ProtectionSeparator() + Ixdavel.Core.Kl.ProtectionKinds.Title(Protection)
         + (Soil.Length > 0 ? StringTable.SoilMark() : StringTable.GetString30())
         + (Slope.Length == 0 ? StringTable.GetString30()
             : Slope == StringTable.NoneValue() ? StringTable.SlopeNoneText()
             : double.TryParse(Slope, NumberStyles.Float, CultureInfo.InvariantCulture, out double v)
             ? StringTable.GetString223() + (v > 0 ? StringTable.SlopePrefix() : StringTable.GetString30())
-              + Ixdavel.Core.CoreLabels.SlopeNorms.Text(v) : StringTable.GetString30());
+              + Ixdavel.Core.Kl.SlopeNorms.Text(v) : StringTable.GetString30());
 }

@@ -18,7 +18,7 @@ namespace Ixdavel.Acad.Ui
     public sealed class EkLineWindow : KlWindowBase
     {
         private readonly KlLineRecord _l;
-        private readonly CoreLabels.KlReference _rf;
+        private readonly Ixdavel.Core.Kl.KlReference _rf;
         private readonly DeviceInputPanel _switch, _mInput, _mAfter;
         private readonly ComboBox _place, _conn, _hMark, _hCores, _hSection, _protKind,
             _ctPlace, _meter, _ctPrim, _ctSec, _ctClass;
@@ -49,7 +49,7 @@ namespace Ixdavel.Acad.Ui
             // early.
             bool wasLoading = this._loading;
             this._loading = true;
-            CoreLabels.CableMark cableMark = this._rf.Cable(KlWindowBase.Value<string>(this._hMark) ?? StringTable.GetString30());
+            Ixdavel.Core.Kl.CableMark cableMark = this._rf.Cable(KlWindowBase.Value<string>(this._hMark) ?? StringTable.GetString30());
             int? selected = (this._hCores.SelectedItem as KlWindowBase.Choice)?.Value as int?;
             // With no current selection, falls back to the line's stored head cores.
             int wantCores = (!selected.HasValue ? this._l.HeadCores : selected.GetValueOrDefault());
@@ -65,7 +65,7 @@ namespace Ixdavel.Acad.Ui
             // if the list is empty.
             this._hCores.SelectedItem = this._hCores.Items.Cast<KlWindowBase.Choice>().FirstOrDefault<KlWindowBase.Choice>((KlWindowBase.Choice c) => object.Equals(c.Value, wantCores)) ?? this._hCores.Items[0];
             ComboBox comboBox = this._hSection;
-            IEnumerable<int> sizes = cableMark == null ? null : cableMark.Sizes.Select<CoreLabels.CableSize, int>((CoreLabels.CableSize s) => s.SectionMm2);
+            IEnumerable<int> sizes = cableMark == null ? null : cableMark.Sizes.Select<Ixdavel.Core.Kl.CableSize, int>((Ixdavel.Core.Kl.CableSize s) => s.SectionMm2);
             if (sizes == null)
             {
                 // An unknown mark keeps only the wanted section, so a stored value survives until
@@ -234,7 +234,7 @@ namespace Ixdavel.Acad.Ui
             return App.Num(value, StringTable.eW());
         }
 
-        private static KlWindowBase.Choice ToMarkChoice(CoreLabels.CableMark mark)
+        private static KlWindowBase.Choice ToMarkChoice(Ixdavel.Core.Kl.CableMark mark)
         {
             string text = mark.Mark
                 + StringTable.mW()
@@ -244,7 +244,7 @@ namespace Ixdavel.Acad.Ui
             return new KlWindowBase.Choice(text, mark.Mark);
         }
 
-        private bool MatchesHead(CoreLabels.CableMark mark)
+        private bool MatchesHead(Ixdavel.Core.Kl.CableMark mark)
         {
             // A mark is a head cable option if it is rated up to 1 kV, or if it is the mark
             // already on the line.

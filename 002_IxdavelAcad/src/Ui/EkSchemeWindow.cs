@@ -39,7 +39,7 @@ public sealed class EkSchemeWindow : KlWindowBase
     /// <summary>Remplit la pastille d'une ligne : l'appareil (en alerte s'il
     /// n'est pas défini), puis le reste du résumé.</summary>
     private void FillRow(System.Windows.Controls.TextBlock block, KlLineRecord l,
-        CoreLabels.KlReference rf)
+        Ixdavel.Core.Kl.KlReference rf)
     {
         block.Inlines.Clear();
         string app = Apparatus(l);
@@ -64,7 +64,7 @@ public sealed class EkSchemeWindow : KlWindowBase
 
     /// <summary>Le résumé d'une ligne : sectionnement, appareil, compteur
     /// et, s'il y en a une, la tête.</summary>
-    public static string Summary(KlLineRecord l, CoreLabels.KlReference rf)
+    public static string Summary(KlLineRecord l, Ixdavel.Core.Kl.KlReference rf)
     {
         var parts = new List<string>
         {

@@ -3,7 +3,7 @@ namespace Ixdavel.Acad.Ui;
 using System.Collections.Generic;
 using System.Linq;
 using global::App.Text;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using Ixdavel.Core.En;
 using NWindows = System.Windows;
 using System.Windows.Controls;

@@ -68,7 +68,7 @@ namespace Ixdavel.Acad.Ui
                 // A manual choice survives only if that section still exists in the new mark's
                 // series. Otherwise the section is worked out again from the row's load.
                 var keep = keepManual && _cableManual[row] && series.Contains(old);
-                var section = keep ? old : Ixdavel.Core.CoreLabels.ExitCable.Section(load, series, _stepUp);
+                var section = keep ? old : Ixdavel.Core.Kl.ExitCable.Section(load, series, _stepUp);
                 // Clearing the flag lets later refills recalculate this row instead of holding a
                 // section the series no longer has.
                 if (!keep) _cableManual[row] = false;

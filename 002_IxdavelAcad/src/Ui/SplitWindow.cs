@@ -62,8 +62,8 @@ namespace Ixdavel.Acad.Ui
             foreach (var s in result)
             {
                 var now = s.AllowableA is { } a
-                    ? $"{App.Num(s.CurrentA, CoreLabels.Pitch)} А из {App.Num(a, CoreLabels.Pitch)} А"
-                    : $"{App.Num(s.CurrentA, CoreLabels.Pitch)} А";
+                    ? $"{App.Num(s.CurrentA, Ixdavel.Core.Kl.Pitch)} А из {App.Num(a, Ixdavel.Core.Kl.Pitch)} А"
+                    : $"{App.Num(s.CurrentA, Ixdavel.Core.Kl.Pitch)} А";
                 var cable = s.Result.Checks.Where(c => c.Status == CheckStatus.Fail).Select(c => c.Name).ToList();
                 // Order matters: no segments means the calculation failed; failed checks come
                 // before rows with no selected wire.
@@ -74,7 +74,7 @@ namespace Ixdavel.Acad.Ui
                 // At most two problems are listed per line.
                 var careful = s.Result.Problems.Count > 0 ? "\r\nПроверьте: " + string.Join(", ", s.Result.Problems.Take(2)) + "." : "";
                 // The paragraph is highlighted only when a cable check failed.
-                _summary.Children.Add(Para($"{Loss(s.LineName)} — {App.Num(s.Kw, CoreLabels.Pitch)} кВт, {now}, потеря {App.Num(s.MaxLossPercent, Percent)} %: {checks}." + careful, cable.Count > 0));
+                _summary.Children.Add(Para($"{Loss(s.LineName)} — {App.Num(s.Kw, Ixdavel.Core.Kl.Pitch)} кВт, {now}, потеря {App.Num(s.MaxLossPercent, Percent)} %: {checks}." + careful, cable.Count > 0));
             }
         }
 

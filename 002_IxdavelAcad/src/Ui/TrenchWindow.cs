@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Windows.Controls;
 using System.Windows;
 using Ixdavel.Core;
-using static Ixdavel.Core.CoreLabels;
+using Ixdavel.Core.Kl;
 using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad.Ui;
@@ -186,7 +186,7 @@ public sealed class TrenchWindow : KlWindowBase
                 var v = Volumes(w, d, s, k);
                 // Top width is bottom width plus one slope run on each side. For example 600 +
                 // 2·0.5·1500 = 2100 mm.
-                _volumes.Text = $"{StringTable.dBx()}{App.Num(cw, StringTable.GetString342())}{StringTable.GetString343()}{App.Num(ch, StringTable.GetString342())}{StringTable.GetString10856()}{CoreLabels.SlopeNorms.Text(s)}{StringTable.dBY()}{App.Num(cw + 2 * s * ch, StringTable.GetString342())}{StringTable.dBy()}{len}" +
+                _volumes.Text = $"{StringTable.dBx()}{App.Num(cw, StringTable.GetString342())}{StringTable.GetString343()}{App.Num(ch, StringTable.GetString342())}{StringTable.GetString10856()}{Ixdavel.Core.Kl.SlopeNorms.Text(s)}{StringTable.dBY()}{App.Num(cw + 2 * s * ch, StringTable.GetString342())}{StringTable.dBy()}{len}" +
                     $"{StringTable.dBZ()}{App.Num(v.Dug, StringTable.qB())}{StringTable.dBz()}{App.Num(v.Backfill, StringTable.qB())}{StringTable.GetString10858()}{App.Num(v.Sand, StringTable.qB())}{StringTable.dbA()}{App.Num(digM3, StringTable.qB())}{StringTable.dba()}";
             }
             else
@@ -197,7 +197,7 @@ public sealed class TrenchWindow : KlWindowBase
         else if (type.Length > 0 && _n.TrenchTypes.FirstOrDefault(d => d.Name == type) is { } td && SlopeFor(td.DepthMm / 1000.0) is { } s && s > 0)
         {
             var v = Volumes(td.WidthMm / 1000.0, td.DepthMm / 1000.0, s, k);
-            _volumes.Text = $"{td.Name}{StringTable.mV()}{td.WidthMm}{StringTable.GetString343()}{td.DepthMm}{StringTable.GetString10856()}{CoreLabels.SlopeNorms.Text(s)}{StringTable.dBY()}{App.Num(td.WidthMm + 2 * s * td.DepthMm, StringTable.GetString342())}{StringTable.dBy()}{len}" +
+            _volumes.Text = $"{td.Name}{StringTable.mV()}{td.WidthMm}{StringTable.GetString343()}{td.DepthMm}{StringTable.GetString10856()}{Ixdavel.Core.Kl.SlopeNorms.Text(s)}{StringTable.dBY()}{App.Num(td.WidthMm + 2 * s * td.DepthMm, StringTable.GetString342())}{StringTable.dBy()}{len}" +
                 $"{StringTable.dBZ()}{App.Num(v.Dug, StringTable.qB())}{StringTable.dBz()}{App.Num(v.Backfill, StringTable.qB())}{StringTable.GetString10858()}{App.Num(v.Sand, StringTable.qB())}{StringTable.dbC()}{App.Num(td.DigM3Per100m * k, StringTable.qB())}{StringTable.dba()}";
         }
         else if (type.Length > 0 && _n.TrenchTypes.FirstOrDefault(d => d.Name == type) is { } tx)
