@@ -103,17 +103,17 @@ public sealed class Ampacity1kV
     {
         var a = new AmpacityAnswer();
         var laying = LayingKinds.Normalize(q.Laying);
-        bool floorPipe = laying == LayingKinds.FloorPipe;
+        bool floorPipe = laying == LayingKinds.Floor;
         // A floor pipe with a manual current skips every table and correction; the value entered
         // is both the table and the allowed current.
         if (floorPipe && q.ManualA > 0) { a.TableA = a.AllowedA = q.ManualA; a.Basis = $"задано пользователем {Fmt(q.ManualA)} А по данным изготовителя кабеля"; return a; }
         // A floor pipe without a manual current is looked up in the in-air column; floorPipe stays
         // true so the temperature step below uses the floor temperature.
-        if (floorPipe) laying = LayingKinds.InAir; // подготовка пола — по той же таблице, основание пишется отдельно
-        bool inPipe = laying == LayingKinds.InPipe;
+        if (floorPipe) laying = LayingKinds.Air; // подготовка пола — по той же таблице, основание пишется отдельно
+        bool inPipe = laying == LayingKinds.Pipe;
         // A pipe uses the in-air columns too; inPipe only changes the wording.
-        if (inPipe) laying = LayingKinds.InAir;
-        bool inEarth = laying == LayingKinds.InGround;
+        if (inPipe) laying = LayingKinds.Air;
+        bool inEarth = laying == LayingKinds.Ground;
         string withPipe = inEarth ? "в земле" : "в воздухе";
         bool oneCore = q.Cores == 1;
         bool three = ThreePhase(q.Cores);
@@ -156,7 +156,7 @@ public sealed class Ampacity1kV
         }
         // parts[0] always exists here because each branch adds a line before reaching this point.
         parts[0] += $" — {Fmt(a.TableA!.Value)} А";
-        if (laying == LayingKinds.InAir && floorPipe)
+        if (laying == LayingKinds.Air && floorPipe)
         {
             // Without a floor temperature the ground temperature is used as ambient, and the base
             // stays the air table temperature.
@@ -164,7 +164,7 @@ public sealed class Ampacity1kV
             a.Kt = TemperatureFactor(At, AirC, ambientFloor);
             parts.Add($"подготовка пола на грунте — по ПУЭ п. 1.3.16 как для трубы в земле, отдельного коэффициента подготовки пола в нормативах нет, решение проектировщика; температура {(ambientFloor >= 0 ? "+" : "")}{Fmt(ambientFloor)} °C, коэффициент перерасчёта {Fmt(a.Kt, "0.###")}");
         }
-        else if (laying == LayingKinds.InAir)
+        else if (laying == LayingKinds.Air)
         {
             a.Kt = TemperatureFactor(At, AirC, GroundC);
             parts.Add((inPipe ? "в трубе" : "в воздухе") + $" при температуре {Fmt(GroundC)} °C, коэффициент перерасчёта {Fmt(a.Kt, "0.###")}");
@@ -183,13 +183,13 @@ public sealed class Ampacity1kV
             if (a.Kgroup == null) { a.Basis = string.Join(". ", parts); a.NoData = "Нет нормативной поправки на тесноту для этого расстояния."; return a; }
             if (q.NearbyCount > 1) parts.Add(src + (q.NearbyCount > maxCount ? $" (кабелей {q.NearbyCount}, в таблице до {maxCount})" : ""));
         }
-        else if (laying == LayingKinds.InPipeBundle)
+        else if (laying == LayingKinds.Bundle)
         {
             a.Kgroup = BundleFactor(q.BundleCount, oneCore, q.SingleLayer);
             if (a.Kgroup == null) { a.Basis = string.Join(". ", parts); a.NoData = $"Нет поправки на пучок из {q.BundleCount} труб {(q.SingleLayer ? "в один ряд" : "плотно пакетом")}."; return a; }
             parts.Add(q.BundleCount <= 1 ? "одна труба основания — тесноты труб с жилами нет" : $"в пучке из {q.BundleCount} труб {(q.SingleLayer ? "в один ряд" : "пакетом")} — коэффициент {Fmt(a.Kgroup!.Value)}");
         }
-        if (laying == LayingKinds.InGround)
+        if (laying == LayingKinds.Ground)
         {
             var ss = norms.SoilFactor(q.Soil, out var soilSource);
             if (ss != null) { a.Ksoil = ss.Value; parts.Add(soilSource); }
@@ -251,7 +251,7 @@ public sealed class Ampacity1kV
                 : $"Разные условия по трассе: добавлено на всю трассу, {Fmt(MixedMinLengthM)} км непрерывно быстрее минимума — {MixedSource.Split(':')[0]}. Ограничивает корректный участок {worst.Stretch.Where}, {Fmt(worst.Stretch.FromM, "0.#")}–{Fmt(worst.Stretch.ToM, "0.#")}";
         // Участки трубы в подготовке пола без данных перечисляются отдельно.
         var floorParts = ordered.Where(IsNoData).ToList();
-        if (floorParts.Count > 0) l.Rule += (l.Rule.Length > 0 ? ". " : "") + LayingKinds.Title(LayingKinds.FloorPipe) + " — нет данных по участкам " + string.Join(", ", floorParts.Select(x => $"{Fmt(x.Stretch.FromM, "0.#")}–{Fmt(x.Stretch.ToM, "0.#")}")) + $" м, не участвует в скирке длиной более {Fmt(MixedMinLengthM)} км — {MixedSource.Split(':')[0]}.";
+        if (floorParts.Count > 0) l.Rule += (l.Rule.Length > 0 ? ". " : "") + LayingKinds.Title(LayingKinds.Floor) + " — нет данных по участкам " + string.Join(", ", floorParts.Select(x => $"{Fmt(x.Stretch.FromM, "0.#")}–{Fmt(x.Stretch.ToM, "0.#")}")) + $" м, не участвует в скирке длиной более {Fmt(MixedMinLengthM)} км — {MixedSource.Split(':')[0]}.";
         return l;
     }
     internal static double AllowedOrMin((LayingCondition, AmpacityAnswer) x) => x.Item2.AllowedA ?? double.NegativeInfinity;
@@ -259,7 +259,7 @@ public sealed class Ampacity1kV
     /// Only floor-pipe stretches without a result count as no-data; other null answers still take
     /// part in choosing the worst.
     /// </summary>
-    internal static bool IsNoData((LayingCondition Stretch, AmpacityAnswer Answer) x) => x.Answer.AllowedA == null && LayingKinds.Normalize(x.Stretch.Request.Laying) == LayingKinds.FloorPipe;
+    internal static bool IsNoData((LayingCondition Stretch, AmpacityAnswer Answer) x) => x.Answer.AllowedA == null && LayingKinds.Normalize(x.Stretch.Request.Laying) == LayingKinds.Floor;
 
     public static Ampacity1kV Load(string path)
     {

@@ -32,7 +32,7 @@ public static class KlChecks
                 foreach (var b in earthB)
                 {
                     if (b.Count < 2) continue;
-                    d = Math.Min(d, RouteGeometry.Closest(b, p.X, p.Y).dist);
+                    d = Math.Min(d, RouteGeometry.Closest(b, p.X, p.Y).MinGap);
                 }
                 // Skips the point when line B has no usable trench, so worst stays at MaxValue.
                 if (d == double.MaxValue) continue;

@@ -29,6 +29,12 @@ public sealed class TrenchSelectionRow
 
 public sealed class KlNorms
 {
+    /// <summary>Source texts of the joints-per-kilometre limit and of sizes borrowed from another cable.</summary>
+    public const string T = "ТКП 339-2022, ";
+    public const string Tbl17 = "таблица 17";
+    public const string Tbl17Note4 = "таблица 17, примечание 4";
+    public const string TzNorms = "размеры по кабелю ";
+
     public string Document { get; set; } = "";
     public string DocumentTitle { get; set; } = "";
     public string PueSource { get; set; } = "";
@@ -69,8 +75,8 @@ public sealed class KlNorms
     public string SectionDepthSource { get; set; } = "";
     public string SectionSandSource { get; set; } = "";
     public string SectionClearSource { get; set; } = "";
-    public List<(string[] Laying, int Cables)> BrickStripMm { get; } = new();
-    public List<(string[] Laying, int Cables)> SlabStripMm { get; } = new();
+    public List<(string[] Types, int WidthMm)> BrickStripMm { get; } = new();
+    public List<(string[] Types, int WidthMm)> SlabStripMm { get; } = new();
     public string SectionStripSource { get; set; } = "";
 
     public string TapeName { get; set; } = "Лента сигнальная, сигнализационная «Внимание! Кабель!»";
