@@ -19,6 +19,15 @@ namespace Ixdavel.Core.Placement
         /// </summary>
         public const double CrossingToleranceDeg = 10.0;
 
+        /// <summary>Type code of the support a branch leaves the line on.</summary>
+        public const string BranchCode = Codes.Tap;
+
+        /// <summary>Type code of the end support.</summary>
+        public const string DeadendCode = Codes.End;
+
+        /// <summary>Type code of the terminal support (sheet 38).</summary>
+        public const string Code38 = Codes.Terminal;
+
         /// <summary>
         /// Where <see cref="CrossingToleranceDeg"/> comes from.
         /// </summary>
