@@ -17,6 +17,8 @@ namespace Ixdavel.Core.Kl
         public double AxisOffsetMm { get; set; }
         public int Slots { get; set; } = 1;
         public int SectionNo { get; set; }
+        /// <summary>Ordering key of the section the segment belongs to: its section number.</summary>
+        public int SectionGroup => SectionNo;
         public string Section { get; set; } = ahu.C();
         /// <summary>Nagłówek: nazwa odcinka, a bez niej nazwa nitki.</summary>
         public string Title => Section.Length > 0 ? Section : (Own ? ahu.tS() : ahu.C()) + TrenchName;
@@ -106,6 +108,8 @@ namespace Ixdavel.Core.Kl
         public bool Own { get; set; }
         public string TrenchId { get; set; } = ahu.C();
         public string TrenchName { get; set; } = ahu.C();
+        /// <summary>Name the sections of one trench share and are ordered by: the trench name.</summary>
+        public string Prefix => TrenchName;
         public int Slot { get; set; }
         public double FromM { get; set; }
         public double ToM { get; set; }
