@@ -59,6 +59,11 @@ namespace Ixdavel.Core.En
         public List<Bracket> Brackets { get; } = new List<Bracket>();
         public List<InletPanel> Panels { get; } = new List<InletPanel>();
         public List<FoundationItem> Foundations { get; } = new List<FoundationItem>();
+        /// <summary>Kinds the loader stamps on foundation items: the first and second foundation sections.</summary>
+        public static string KindOf => En.aea.ahu.wD();
+        public static string KindDf => En.aea.ahu.wQ();
+        /// <summary>Protection of an inlet panel with a residual-current device.</summary>
+        public const string KindRcd = "uzo";
 
         public LightNorm? Norm(string key) => Norms.FirstOrDefault(x => x.Key == key);
 

@@ -71,6 +71,8 @@ public static class BoreShapes
 {
     public const string Straight = "straight";
     public const string Curved = "curved";
+    /// <summary>The curved profile, built of entry and exit bends with a bottom stretch.</summary>
+    public const string Complex = Curved;
 
     /// <summary>
     /// Any value other than "straight", null included, is treated as curved, which is also the

@@ -10,6 +10,9 @@ namespace Ixdavel.Core.Placement
     /// </summary>
     public sealed class RouteCircuit
     {
+        /// <summary>Route data key of the circuit a branch route is taken off.</summary>
+        public const string RouteCircuitKey = "fromCircuit";
+
         /// <summary>
         /// Number of the circuit on the route; 1 is the main one.
         /// </summary>
