@@ -7,8 +7,6 @@ namespace Ixdavel.Core.Calc;
 
 public sealed partial class NetworkCalculator
 {
-    private readonly CalcReference _ref;
-
     /// <summary>
     /// Нагрузка жилых домов / ШР и суммарная нагрузка по методу расчётных нагрузок.
     /// </summary>
@@ -25,7 +23,7 @@ public sealed partial class NetworkCalculator
                          !x.IsHouses && !(x.Kind == ConsumerKind.Lighting && !x.IsPublicLighting)
                          && x.InCategory1And2 == true).ToList();
 
-        var houseParts = new List<ConsumerPart>();
+        var houseParts = new List<LoadGroup>();
         r.Houses = houses.Sum(h => h.Count);
 
         // ---- Наружное освещение ----
@@ -93,8 +91,8 @@ public sealed partial class NetworkCalculator
         {
             // Any method string other than the two known ones yields no house part. A problem is
             // recorded only when the method is null.
-            var hp = method == LoadMethodMessages.Method7 ? HousesRidMethod7(houses, r)
-                     : method == LoadMethodMessages.MethodP30 ? HousesRidP30(houses, r)
+            var hp = method == LoadMethodMessages.Method7 ? AggregateSp(houses, r)
+                     : method == LoadMethodMessages.MethodP30 ? AggregateStp(houses, r)
                      : null;
             if (method is null)
                 r.Problems.Add(LoadMethodMessages.KvoProblemUnknownCalcMethod);
@@ -131,7 +129,7 @@ public sealed partial class NetworkCalculator
                 if (!r.Steps.Contains(step)) r.Steps.Add(step);
             }
 
-            houseParts.Add(new ConsumerPart
+            houseParts.Add(new LoadGroup
             {
                 Name = name + (c.Count > 1
                                    ? string.Format(LoadMethodMessages.KvoCountPartSuffix, c.Count)
@@ -142,8 +140,8 @@ public sealed partial class NetworkCalculator
                 K = c.ParticipationK,
                 Category = c.Category,
                 Kind = c.Kind,
-                DesignCount = AccountedInLimit(c) ? 0 : c.Count,
-                ExistingCount = AccountedInLimit(c) ? c.Count : 0,
+                DesignCount = IsExisting(c) ? 0 : c.Count,
+                ExistingCount = IsExisting(c) ? c.Count : 0,
                 EmName = c.ParticipationK is not null
                              ? LoadMethodMessages.Empty
                              : c.EmBoard is { } defaultBoard
@@ -166,14 +164,14 @@ public sealed partial class NetworkCalculator
         // Keyed by term, where true is evening and false is day. Both keys are always filled
         // before line 313 reads one, because every branch of the loop assigns an entry for its
         // term.
-        var participationFrom = new Dictionary<bool, (ConsumerPart? rowMax, Dictionary<ConsumerPart, double> participation, string formula)>();
-        var participationSource = new Dictionary<ConsumerPart, string>();
+        var participationFrom = new Dictionary<bool, (LoadGroup? rowMax, Dictionary<LoadGroup, double> participation, string formula)>();
+        var participationSource = new Dictionary<LoadGroup, string>();
         var needsCoAddition = houseParts.Count > 1
                               && houseParts.All(p => p.K is null && p.Kind == ConsumerKind.Residential)
                               && _ref.Stp52.Rows.ContainsKey("ДПКС");
         foreach (var evening in new[] { true, false }) // 1-е слагаемое — вечер, 2-е — день
         {
-            double RmM(ConsumerPart part) => evening ? part.Evening : part.Day;
+            double RmM(LoadGroup part) => evening ? part.Evening : part.Day;
 
             // Lighting alone: both terms stay zero here, and the evening total comes only from
             // outdoor lighting.
@@ -181,7 +179,7 @@ public sealed partial class NetworkCalculator
             {
                 // В списке потребителей есть наружное освещение, но нет домов / ШР РФ —
                 // итог по вечернему слагаемому определяется наружным освещением ниже.
-                participationFrom[evening] = (null, new Dictionary<ConsumerPart, double>(), LoadMethodMessages.Empty);
+                participationFrom[evening] = (null, new Dictionary<LoadGroup, double>(), LoadMethodMessages.Empty);
                 continue;
             }
             // The row with the largest peak for the current term is taken at full value. Every
@@ -191,7 +189,7 @@ public sealed partial class NetworkCalculator
             double minRm = houseParts.Min(RmM);
             double load, loadQ;
             var loadFormula = new List<string> { max.Name + LoadMethodMessages.KvoLoadFromMaxRow + Agg(RmM(max), Ixdavel.Core.Loads.LoadMethodMessages.KvoDigits2) };
-            var participation = new Dictionary<ConsumerPart, double>();
+            var participation = new Dictionary<LoadGroup, double>();
             var participationFormula = new List<string> { Agg(RmM(max), Ixdavel.Core.Loads.LoadMethodMessages.KvoDigits3) };
             // Co-addition with the count-dependent coefficient applies only when every part is a
             // residential row without its own K, there are at least two parts, and the largest

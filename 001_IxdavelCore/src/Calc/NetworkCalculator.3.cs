@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixdavel.Core.Catalog;
 using Ixdavel.Core.Loads;
-using Ixdavel.Core.ModesCalc;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Core.Calc
@@ -17,7 +15,7 @@ namespace Ixdavel.Core.Calc
         // НАГРУЗКИ ПО УЗЛАМ
         // ==================================================================
 
-        private AggregatedLoad AggregateStp(List<Consumer> j, LoadResult k)
+        private LoadGroup AggregateStp(List<Consumer> j, LoadResult k)
         {
 			// общее число домов участка
 			int l = j.Sum((Consumer c) => c.Houses);
@@ -162,7 +160,7 @@ namespace Ixdavel.Core.Calc
                 heatKw += r;
                 k.Steps.Add(aea.ahu.zC()
                     + Fmt(r, aea.ahu.Db()) + aea.ahu.zc());
-                if (j.Any(NeedsMorningHeatNote))
+                if (j.Any(c => c.HeatingKw is not null && !HasHeating(c)))
                 {
                     k.Steps.Add(aea.ahu.zD());
                 }
@@ -179,7 +177,7 @@ namespace Ixdavel.Core.Calc
                     Fmt(fac, aea.ahu.Db()),
                     Fmt(t2 * fac, aea.ahu.Db()),
                     s2));
-                if (j.Any(NeedsHotWaterNote))
+                if (j.Any(c => c.HotWaterKw is not null && !HasWater(c)))
                 {
                     k.Steps.Add(aea.ahu.zE());
                 }
@@ -187,9 +185,9 @@ namespace Ixdavel.Core.Calc
             // Null is returned only when a group failed and nothing positive was counted. When
             // every group is valid, a zero load is still returned.
             if (!p && m <= 0) return null;
-            var isHouses = j.All(IsStpHouseCategory);
+            var isHouses = j.All(IsSimple);
             k.HouseHeatKw = heatKw;
-            return new AggregatedLoad
+            return new LoadGroup
             {
                 Name = string.Format(aea.ahu.ze(), l),
                 Evening = m, Day = o, Heat = heatKw,
@@ -207,7 +205,7 @@ namespace Ixdavel.Core.Calc
         private static double Ratio(double j, double k) =>
             k <= 1e-12 ? 0 : j / k;
 
-        private AggregatedLoad AggregateSp(List<Consumer> j, LoadResult k)
+        private LoadGroup AggregateSp(List<Consumer> j, LoadResult k)
         {
             // домов на узле
             int l = j.Sum((Consumer c) => c.Houses);
@@ -356,9 +354,9 @@ namespace Ixdavel.Core.Calc
                     Fmt(t2 * fac, aea.ahu.Db()), l));
             }
             if (!p && m <= 0) return null;
-            var isHouses = j.All(IsSpHouseCategory);
+            var isHouses = j.All(IsSpSet);
             k.HouseHeatKw = heatKw;
-            return new AggregatedLoad
+            return new LoadGroup
             {
                 Name = string.Format(aea.ahu.ze(), l),
                 Evening = m, Day = o, Heat = heatKw,
@@ -374,7 +372,7 @@ namespace Ixdavel.Core.Calc
         // ТРАНСФОРМАТОРЫ И ТОКИ КЗ
         // ==================================================================
 
-        private System.Nullable<double> TransformerZt(
+        private System.Nullable<double> TransformerZt3(
             Ixdavel.Core.Reference.TransformerInfo t,
             System.Collections.Generic.List<string> j,
             System.Collections.Generic.List<string> k)

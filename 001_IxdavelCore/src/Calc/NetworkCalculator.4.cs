@@ -158,6 +158,7 @@ namespace Ixdavel.Core.Calc
             var children = nodes.Where(n => n.ParentId != null)
                                 .GroupBy(n => n.ParentId!)
                                 .ToDictionary(g => g.Key, g => g.ToList());
+            _children = children;
 
             // The lighting wire section is given by the user, not taken from the segment list.
             WireData? lightWire = input.LightWireSection > 0
@@ -319,7 +320,7 @@ namespace Ixdavel.Core.Calc
                     result.Segments.Add(segmentResult);
                     // This is called after the segment is added, with the cumulative drop and the
                     // loop for this child.
-                    ApplyPlanned(child, input, segmentResult, fromSource[child.Id], path,
+                    AddServices(child, input, segmentResult, fromSource[child.Id], path,
                                  transformerZt3, result);
                 }
             }
@@ -394,7 +395,7 @@ namespace Ixdavel.Core.Calc
             }
 
             // The wattage is shown only when every lamp with power shares one value.
-            var distinctM = lights.Where(m => m.PowerW > 0).Select(m => m.DistanceM).Distinct().ToList();
+            var distinctM = lights.Where(m => m.PowerW > 0).Select(m => m.PowerKw.Value).Distinct().ToList();
             var text = string.Format(Ru.LampsFormat, totalLamps, LampWord(totalLamps))
                 + (distinctM.Count == 1 ? Ru.WGreater1 + T(distinctM[0] * 1000.0, Ru.General) + Ru.W1 : Ru.Empty)
                 + (load.Kw > 0 ? Ru.OverAll + T(load.Kw, Ru.OneFracTwo) + Ru.W2

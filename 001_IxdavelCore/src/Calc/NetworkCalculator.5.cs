@@ -219,7 +219,7 @@ namespace Ixdavel.Core.Calc {
         /// </summary>
         private static HashSet<string> HiddenNodes(CalcInput line) {
             HashSet<string> hidden = new HashSet<string>();
-            Dictionary<string, List<string>> kids = line.Nodes.Where(n => n.Id.Length > 0).GroupBy(n => n.Parent).ToDictionary(g => g.Key, g => g.Select(n => n.Id).ToList());
+            Dictionary<string, List<string>> kids = line.Nodes.Where(n => n.Id.Length > 0).GroupBy(n => n.ParentId ?? "").ToDictionary(g => g.Key, g => g.Select(n => n.Id).ToList());
             Stack<string> pending = new Stack<string>(line.Nodes.SelectMany(n => n.Contact));
             while (pending.Count > 0) {
                 string id = pending.Pop();
@@ -263,7 +263,7 @@ namespace Ixdavel.Core.Calc {
                 return;
             }
             if (existing.UsesComposition) {
-                AddExistingComposition(res, existing, alpha, method);
+                AttachExisting(res, existing, alpha, method);
                 return;
             }
             // A growth factor of zero or less is treated as 1, meaning no growth.
@@ -301,7 +301,7 @@ namespace Ixdavel.Core.Calc {
                     res.ExistingSteps.Add("Коэффициент одновременности \u03b1 = Sрасч / S = " + Fmt(larger / smaller, "0.00") + " (тариф R27 01).");
                 }
             }
-            AddExistingTotal(res, known, "Итого: " + Fmt(existingKw, "0.00") + " кВт.");
+            AutoTransformer(res, known, "Итого: " + Fmt(existingKw, "0.00") + " кВт.");
         }
     }
 }

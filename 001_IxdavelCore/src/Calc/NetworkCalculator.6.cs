@@ -94,8 +94,8 @@ namespace Ixdavel.Core.Calc
             }
 
             // The transformer loading is evaluated only when the load produced no problems and
-            // every line has both Rm and Xm.
-            var comp = byMethod.Problems.Count == 0 && r.Lines.All(l => l.RmOhm != null && l.XmOhm != null);
+            // every line has a known load.
+            var comp = byMethod.Problems.Count == 0 && r.Lines.All(l => l.Load.Problems.Count == 0);
             foreach (var p in byMethod.Problems)
             {
                 // Problems already present among the steps are not repeated.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixdavel.Core.Domain;
 
 namespace Ixdavel.Core.Calc
 {
@@ -84,7 +83,7 @@ namespace Ixdavel.Core.Calc
 
             // The Where(w => false) filter makes this sum always zero, so every consumer without a
             // service is counted as not reported and the estimated-load sentence never appears.
-            int withoutServiceReported = r.WithoutService.Where(w => false).Sum(w => w.ConsumersWithoutService);
+            int withoutServiceReported = r.WithoutService.Where(w => false).Sum(w => w.Count);
             int withoutServiceNotReported = r.ConsumersWithoutService - withoutServiceReported;
             var wsParts = new List<string>();
             // For a direct service design both counts are cleared, so no missing-load line is
@@ -286,6 +285,21 @@ namespace Ixdavel.Core.Calc
             // service.
             if (j.Kind != Consts.DirectService)
                 r.Checks.Add(new CheckLine { Name = "Áramvédelem a csatlakozási ponton", Value = "Nem értékelhető.", Limit = "§ 15. (8): csak a csatlakozási pontig végzett számításnál értékelhető.", Status = CheckStatus.NoData, Source = "§ 15." });
+
+            // Szöveg a csomópontokról és a fogyasztókról a fenti sorokhoz.
+            string NodeName(string id) => j.Nodes.FirstOrDefault(n => n.Id == id)?.Name ?? "";
+            string NodeLabel(string id) => NodeName(id) is { Length: > 0 } name ? name : id;
+            string NodeTitle(string name) => name.Length > 0 ? name : "—";
+            string NameList(string name) => name.Length > 0 ? name : "—";
+            string BranchName(string node, string name) => "(" + (node.Length > 0 ? node : name) + ")";
+            string ServiceLabel(ServiceResult s) => s.Consumer + " (" + s.NodeName + ")";
+            string ServiceWord(int n) => n == 1 ? "bekötés nélkül" : "bekötések nélkül";
+            string SegmentEquipment(string wire, double lengthM, bool single) =>
+                (wire.Length > 0 ? wire + ", " : "") + Num(lengthM, "0") + " m" + (single ? ", egyfázisú" : "");
+            string NodeList(bool reported) => string.Join(", ", r.WithoutService
+                .Where(w => reported == w.SeparateProject).Select(w => w.NodeName).Where(n => n.Length > 0).Distinct());
+            string CurveTimeText(MakerCurve c, double k) => c.Instant(k) ? "pillanatszerű"
+                : c.TimeAt(k) is double t ? Num(t, t < 10 ? "0.##" : "0") + " s" : "a görbén kívül";
         }
     }
 }

@@ -13,7 +13,7 @@ public sealed partial class NetworkCalculator
     /// <summary>
     /// A fixed culture keeps the decimal comma in reports whatever the machine's culture is.
     /// </summary>
-    private static readonly CultureInfo Ru = CultureInfo.GetCultureInfo("ru-RU");
+    private static readonly CultureInfo RuCulture = CultureInfo.GetCultureInfo("ru-RU");
 
     /// <summary>Есть отопление по ветви.</summary>
     private bool HasHeating(Consumer c) => c.HeatingKw is not null && _ref.StpHeatingRows.Contains(c.StpRow);
@@ -25,7 +25,7 @@ public sealed partial class NetworkCalculator
     /// <summary>Потребитель по СП-71: у его строки есть метка, и в ней нет «Нет данных».</summary>
     private bool IsSpSet(Consumer c) => c.SpDegree == Gost.EmptyStpCell && _ref.Sp71.Labels.TryGetValue(c.SpRow, out var label) && !label.Contains("Нет данных");
 
-    internal static string Fmt(double v, string f = "0.##") => v.ToString(f, Ru);
+    internal static string Fmt(double v, string f = "0.##") => v.ToString(f, RuCulture);
 
     internal static string NoPrefixTextAndFactor(string consumer)
     {

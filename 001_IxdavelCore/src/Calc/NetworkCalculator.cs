@@ -26,10 +26,6 @@ public sealed partial class NetworkCalculator
     public const string PartialLoadKnownNote =
         "; нагрузка задана не у всех потребителей — по известной части проходит";
 
-    /// <summary>Культура для чисел в пояснениях к расчёту.</summary>
-    private static readonly System.Globalization.CultureInfo Ru =
-        System.Globalization.CultureInfo.InvariantCulture;
-
     /// <summary>Линейное напряжение, кВ.</summary>
     private double ULine => _ref.ULineKv;
 
@@ -42,10 +38,9 @@ public sealed partial class NetworkCalculator
     }
 
     /// <summary>
-    /// Numbers in the explanations use the invariant culture, so the decimal separator is always a
-    /// dot.
+    /// Numbers in the explanations use the fixed culture <see cref="RuCulture"/>.
     /// </summary>
-    private static string F(double v, string format = "0.##") => v.ToString(format, Ru);
+    private static string F(double v, string format = "0.##") => v.ToString(format, RuCulture);
 
     private static bool IsNonStage(Consumer c) => c.Stage == Periods.NonStage;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixdavel.Core.Line;
 using Ixdavel.Core.Loads;
 
 namespace Ixdavel.Core.Calc

@@ -92,6 +92,53 @@ namespace Ixdavel.Core.Loads
         {
         }
 
+        // --- Derived and calculation flags ---
+
+        /// <summary>Участвует в расчёте (снятый флажок исключает потребителя).</summary>
+        public bool Enabled { get; set; } = true;
+
+        /// <summary>1 — коэффициент использования (КИЕ) задан явно.</summary>
+        public int ExplicitKie { get; set; }
+
+        /// <summary>Учитывается в расчёте как потребитель I и II категории (прочие нагрузки).</summary>
+        public bool? InCategory1And2 { get; set; } = true;
+
+        /// <summary>Номинальная мощность пускаемого приёмника для проверки аппаратов, кВт.</summary>
+        public double? Om { get; set; }
+
+        /// <summary>Коэффициент мощности пускаемого приёмника.</summary>
+        public double? SAm { get; set; }
+
+        /// <summary>Линия подключения (назначение нагрузки), например «ГВС (Весь период)».</summary>
+        public string LineVm { get; set; } = "";
+
+        /// <summary>Давление в конце сети (для расчёта по СП).</summary>
+        public bool PressureEndp { get; set; }
+
+        /// <summary>Строится (новый потребитель).</summary>
+        public bool IsNew => Stage == Periods.New;
+
+        /// <summary>Дома (строка таблицы удельных нагрузок выбрана).</summary>
+        public bool IsHouses => Kind == ConsumerKind.House && (StpRow.Length > 0 || SpRow.Length > 0);
+
+        /// <summary>Число домов в записи.</summary>
+        public int Houses => Kind == ConsumerKind.House ? Count : 0;
+
+        /// <summary>Освещение общего пользования (улицы), учитывается как прочая нагрузка.</summary>
+        public bool IsPublicLighting => Kind == ConsumerKind.Lighting && Meter != MeterKinds.None;
+
+        /// <summary>Мощность одного светильника, Вт.</summary>
+        public double PowerW => (PowerKw ?? 0) * 1000.0;
+
+        /// <summary>Дом без плиты с утренним максимумом от отопления или ГВС.</summary>
+        public bool NoStoveMorning => InstalledKw is null && (HeatingKw is > 0 || HotWaterKw is > 0);
+
+        /// <summary>Отопление домов без плиты, кВт на все дома записи.</summary>
+        public double NoStoveMorningKw => NoStoveMorning ? (HeatingKw ?? 0) * Count : 0;
+
+        /// <summary>ГВС, кВт на все дома записи.</summary>
+        public double HotWaterNotHeatedKw => (HotWaterKw ?? 0) * Count;
+
         private static string Esc(string s) => s
             .Replace(aea.ahu.Nw(), aea.ahu.NX()).Replace(aea.ahu.FS(), aea.ahu.Nx()).Replace(aea.ahu.gT(), aea.ahu.NY())
             .Replace(aea.ahu.Ny(), aea.ahu.NZ()).Replace(aea.ahu.ep(), aea.ahu.Nz()).Replace(aea.ahu.nA(), "");

@@ -34,6 +34,16 @@ namespace Ixdavel.Core.Loads
             return five;
         }
 
+        /// <summary>Вид линии: нагрузка задана не у всех потребителей (загрузка ТП не определяется).</summary>
+        public const string KindPartial = "частичная";
+
+        /// <summary>
+        /// Ток трёхфазного приёмника мощностью <paramref name="kw"/> кВт при cos φ <paramref name="cosPhi"/>
+        /// и линейном напряжении <paramref name="lineV"/> В; без данных — 0. Например, 10 кВт, 0,8, 400 В → 18 А.
+        /// </summary>
+        public static double SAmCurrentA(double? kw, double? cosPhi, double lineV) =>
+            kw is > 0 && lineV > 0 ? kw.Value * 1000.0 / (Math.Sqrt(3) * lineV * (cosPhi is > 0 and <= 1 ? cosPhi.Value : 1.0)) : 0;
+
         public static string KindName(ConsumerKind kind) => kind switch
         {
             ConsumerKind.House => aea.ahu.nt(),

@@ -10,7 +10,7 @@ namespace aea {
         /// </summary>
         static ahu() {
             ahu.stringBytes = new byte[11533];
-            ahu.stringCache = new string[898];
+            ahu.stringCache = new string[899];
         }
         
         public static string DV() {
@@ -1569,624 +1569,628 @@ namespace aea {
             return ahu.stringCache[742] ?? DecodeString(742, 11533, 0);
         }
         
-        public static string os() {
+        public static string @or() {
             return ahu.stringCache[743] ?? DecodeString(743, 11533, 0);
         }
         
-        public static string ot() {
+        public static string os() {
             return ahu.stringCache[744] ?? DecodeString(744, 11533, 0);
         }
         
-        public static string ou() {
+        public static string ot() {
             return ahu.stringCache[745] ?? DecodeString(745, 11533, 0);
         }
         
-        public static string ov() {
+        public static string ou() {
             return ahu.stringCache[746] ?? DecodeString(746, 11533, 0);
         }
         
-        public static string ow() {
+        public static string ov() {
             return ahu.stringCache[747] ?? DecodeString(747, 11533, 0);
         }
         
-        public static string ox() {
+        public static string ow() {
             return ahu.stringCache[748] ?? DecodeString(748, 11533, 0);
         }
         
-        public static string oy() {
+        public static string ox() {
             return ahu.stringCache[749] ?? DecodeString(749, 11533, 0);
         }
         
-        public static string oz() {
+        public static string oy() {
             return ahu.stringCache[750] ?? DecodeString(750, 11533, 0);
         }
         
-        public static string py() {
+        public static string oz() {
             return ahu.stringCache[751] ?? DecodeString(751, 11533, 0);
         }
         
-        public static string rL() {
+        public static string py() {
             return ahu.stringCache[752] ?? DecodeString(752, 11533, 0);
         }
         
-        public static string rm() {
+        public static string rL() {
             return ahu.stringCache[753] ?? DecodeString(753, 11533, 0);
         }
         
-        public static string rt() {
+        public static string rm() {
             return ahu.stringCache[754] ?? DecodeString(754, 11533, 0);
         }
         
-        public static string sA() {
+        public static string rt() {
             return ahu.stringCache[755] ?? DecodeString(755, 11533, 0);
         }
         
-        public static string tA() {
+        public static string sA() {
             return ahu.stringCache[756] ?? DecodeString(756, 11533, 0);
         }
         
-        public static string tB() {
+        public static string tA() {
             return ahu.stringCache[757] ?? DecodeString(757, 11533, 0);
         }
         
-        public static string tC() {
+        public static string tB() {
             return ahu.stringCache[758] ?? DecodeString(758, 11533, 0);
         }
         
-        public static string tD() {
+        public static string tC() {
             return ahu.stringCache[759] ?? DecodeString(759, 11533, 0);
         }
         
-        public static string tE() {
+        public static string tD() {
             return ahu.stringCache[760] ?? DecodeString(760, 11533, 0);
         }
         
-        public static string tF() {
+        public static string tE() {
             return ahu.stringCache[761] ?? DecodeString(761, 11533, 0);
         }
         
-        public static string tG() {
+        public static string tF() {
             return ahu.stringCache[762] ?? DecodeString(762, 11533, 0);
         }
         
-        public static string tH() {
+        public static string tG() {
             return ahu.stringCache[763] ?? DecodeString(763, 11533, 0);
         }
         
-        public static string tI() {
+        public static string tH() {
             return ahu.stringCache[764] ?? DecodeString(764, 11533, 0);
         }
         
-        public static string tJ() {
+        public static string tI() {
             return ahu.stringCache[765] ?? DecodeString(765, 11533, 0);
         }
         
-        public static string tK() {
+        public static string tJ() {
             return ahu.stringCache[766] ?? DecodeString(766, 11533, 0);
         }
         
-        public static string tL() {
+        public static string tK() {
             return ahu.stringCache[767] ?? DecodeString(767, 11533, 0);
         }
         
-        public static string tM() {
+        public static string tL() {
             return ahu.stringCache[768] ?? DecodeString(768, 11533, 0);
         }
         
-        public static string tP() {
+        public static string tM() {
             return ahu.stringCache[769] ?? DecodeString(769, 11533, 0);
         }
         
-        public static string tS() {
+        public static string tP() {
             return ahu.stringCache[770] ?? DecodeString(770, 11533, 0);
         }
         
-        public static string tT() {
+        public static string tS() {
             return ahu.stringCache[771] ?? DecodeString(771, 11533, 0);
         }
         
-        public static string tU() {
+        public static string tT() {
             return ahu.stringCache[772] ?? DecodeString(772, 11533, 0);
         }
         
-        public static string ta() {
+        public static string tU() {
             return ahu.stringCache[773] ?? DecodeString(773, 11533, 0);
         }
         
-        public static string tb() {
+        public static string ta() {
             return ahu.stringCache[774] ?? DecodeString(774, 11533, 0);
         }
         
-        public static string tc() {
+        public static string tb() {
             return ahu.stringCache[775] ?? DecodeString(775, 11533, 0);
         }
         
-        public static string td() {
+        public static string tc() {
             return ahu.stringCache[776] ?? DecodeString(776, 11533, 0);
         }
         
-        public static string te() {
+        public static string td() {
             return ahu.stringCache[777] ?? DecodeString(777, 11533, 0);
         }
         
-        public static string tf() {
+        public static string te() {
             return ahu.stringCache[778] ?? DecodeString(778, 11533, 0);
         }
         
-        public static string tg() {
+        public static string tf() {
             return ahu.stringCache[779] ?? DecodeString(779, 11533, 0);
         }
         
-        public static string th() {
+        public static string tg() {
             return ahu.stringCache[780] ?? DecodeString(780, 11533, 0);
         }
         
-        public static string ti() {
+        public static string th() {
             return ahu.stringCache[781] ?? DecodeString(781, 11533, 0);
         }
         
-        public static string tj() {
+        public static string ti() {
             return ahu.stringCache[782] ?? DecodeString(782, 11533, 0);
         }
         
-        public static string tk() {
+        public static string tj() {
             return ahu.stringCache[783] ?? DecodeString(783, 11533, 0);
         }
         
-        public static string tl() {
+        public static string tk() {
             return ahu.stringCache[784] ?? DecodeString(784, 11533, 0);
         }
         
-        public static string tm() {
+        public static string tl() {
             return ahu.stringCache[785] ?? DecodeString(785, 11533, 0);
         }
         
-        public static string ts() {
+        public static string tm() {
             return ahu.stringCache[786] ?? DecodeString(786, 11533, 0);
         }
         
-        public static string tt() {
+        public static string ts() {
             return ahu.stringCache[787] ?? DecodeString(787, 11533, 0);
         }
         
-        public static string uH() {
+        public static string tt() {
             return ahu.stringCache[788] ?? DecodeString(788, 11533, 0);
         }
         
-        public static string uM() {
+        public static string uH() {
             return ahu.stringCache[789] ?? DecodeString(789, 11533, 0);
         }
         
-        public static string uN() {
+        public static string uM() {
             return ahu.stringCache[790] ?? DecodeString(790, 11533, 0);
         }
         
-        public static string uO() {
+        public static string uN() {
             return ahu.stringCache[791] ?? DecodeString(791, 11533, 0);
         }
         
-        public static string uP() {
+        public static string uO() {
             return ahu.stringCache[792] ?? DecodeString(792, 11533, 0);
         }
         
-        public static string uQ() {
+        public static string uP() {
             return ahu.stringCache[793] ?? DecodeString(793, 11533, 0);
         }
         
-        public static string uR() {
+        public static string uQ() {
             return ahu.stringCache[794] ?? DecodeString(794, 11533, 0);
         }
         
-        public static string uS() {
+        public static string uR() {
             return ahu.stringCache[795] ?? DecodeString(795, 11533, 0);
         }
         
-        public static string uT() {
+        public static string uS() {
             return ahu.stringCache[796] ?? DecodeString(796, 11533, 0);
         }
         
-        public static string uU() {
+        public static string uT() {
             return ahu.stringCache[797] ?? DecodeString(797, 11533, 0);
         }
         
-        public static string uV() {
+        public static string uU() {
             return ahu.stringCache[798] ?? DecodeString(798, 11533, 0);
         }
         
-        public static string uW() {
+        public static string uV() {
             return ahu.stringCache[799] ?? DecodeString(799, 11533, 0);
         }
         
-        public static string uX() {
+        public static string uW() {
             return ahu.stringCache[800] ?? DecodeString(800, 11533, 0);
         }
         
-        public static string uY() {
+        public static string uX() {
             return ahu.stringCache[801] ?? DecodeString(801, 11533, 0);
         }
         
-        public static string uZ() {
+        public static string uY() {
             return ahu.stringCache[802] ?? DecodeString(802, 11533, 0);
         }
         
-        public static string um() {
+        public static string uZ() {
             return ahu.stringCache[803] ?? DecodeString(803, 11533, 0);
         }
         
-        public static string un() {
+        public static string um() {
             return ahu.stringCache[804] ?? DecodeString(804, 11533, 0);
         }
         
-        public static string uo() {
+        public static string un() {
             return ahu.stringCache[805] ?? DecodeString(805, 11533, 0);
         }
         
-        public static string up() {
+        public static string uo() {
             return ahu.stringCache[806] ?? DecodeString(806, 11533, 0);
         }
         
-        public static string uq() {
+        public static string up() {
             return ahu.stringCache[807] ?? DecodeString(807, 11533, 0);
         }
         
-        public static string ur() {
+        public static string uq() {
             return ahu.stringCache[808] ?? DecodeString(808, 11533, 0);
         }
         
-        public static string us() {
+        public static string ur() {
             return ahu.stringCache[809] ?? DecodeString(809, 11533, 0);
         }
         
-        public static string ut() {
+        public static string us() {
             return ahu.stringCache[810] ?? DecodeString(810, 11533, 0);
         }
         
-        public static string uu() {
+        public static string ut() {
             return ahu.stringCache[811] ?? DecodeString(811, 11533, 0);
         }
         
-        public static string uv() {
+        public static string uu() {
             return ahu.stringCache[812] ?? DecodeString(812, 11533, 0);
         }
         
-        public static string uw() {
+        public static string uv() {
             return ahu.stringCache[813] ?? DecodeString(813, 11533, 0);
         }
         
-        public static string ux() {
+        public static string uw() {
             return ahu.stringCache[814] ?? DecodeString(814, 11533, 0);
         }
         
-        public static string uy() {
+        public static string ux() {
             return ahu.stringCache[815] ?? DecodeString(815, 11533, 0);
         }
         
-        public static string uz() {
+        public static string uy() {
             return ahu.stringCache[816] ?? DecodeString(816, 11533, 0);
         }
         
-        public static string wA() {
+        public static string uz() {
             return ahu.stringCache[817] ?? DecodeString(817, 11533, 0);
         }
         
-        public static string wB() {
+        public static string wA() {
             return ahu.stringCache[818] ?? DecodeString(818, 11533, 0);
         }
         
-        public static string wC() {
+        public static string wB() {
             return ahu.stringCache[819] ?? DecodeString(819, 11533, 0);
         }
         
-        public static string wD() {
+        public static string wC() {
             return ahu.stringCache[820] ?? DecodeString(820, 11533, 0);
         }
         
-        public static string wE() {
+        public static string wD() {
             return ahu.stringCache[821] ?? DecodeString(821, 11533, 0);
         }
         
-        public static string wF() {
+        public static string wE() {
             return ahu.stringCache[822] ?? DecodeString(822, 11533, 0);
         }
         
-        public static string wG() {
+        public static string wF() {
             return ahu.stringCache[823] ?? DecodeString(823, 11533, 0);
         }
         
-        public static string wH() {
+        public static string wG() {
             return ahu.stringCache[824] ?? DecodeString(824, 11533, 0);
         }
         
-        public static string wI() {
+        public static string wH() {
             return ahu.stringCache[825] ?? DecodeString(825, 11533, 0);
         }
         
-        public static string wJ() {
+        public static string wI() {
             return ahu.stringCache[826] ?? DecodeString(826, 11533, 0);
         }
         
-        public static string wK() {
+        public static string wJ() {
             return ahu.stringCache[827] ?? DecodeString(827, 11533, 0);
         }
         
-        public static string wL() {
+        public static string wK() {
             return ahu.stringCache[828] ?? DecodeString(828, 11533, 0);
         }
         
-        public static string wM() {
+        public static string wL() {
             return ahu.stringCache[829] ?? DecodeString(829, 11533, 0);
         }
         
-        public static string wN() {
+        public static string wM() {
             return ahu.stringCache[830] ?? DecodeString(830, 11533, 0);
         }
         
-        public static string wO() {
+        public static string wN() {
             return ahu.stringCache[831] ?? DecodeString(831, 11533, 0);
         }
         
-        public static string wP() {
+        public static string wO() {
             return ahu.stringCache[832] ?? DecodeString(832, 11533, 0);
         }
         
-        public static string wQ() {
+        public static string wP() {
             return ahu.stringCache[833] ?? DecodeString(833, 11533, 0);
         }
         
-        public static string wR() {
+        public static string wQ() {
             return ahu.stringCache[834] ?? DecodeString(834, 11533, 0);
         }
         
-        public static string wS() {
+        public static string wR() {
             return ahu.stringCache[835] ?? DecodeString(835, 11533, 0);
         }
         
-        public static string wT() {
+        public static string wS() {
             return ahu.stringCache[836] ?? DecodeString(836, 11533, 0);
         }
         
-        public static string wU() {
+        public static string wT() {
             return ahu.stringCache[837] ?? DecodeString(837, 11533, 0);
         }
         
-        public static string wV() {
+        public static string wU() {
             return ahu.stringCache[838] ?? DecodeString(838, 11533, 0);
         }
         
-        public static string wW() {
+        public static string wV() {
             return ahu.stringCache[839] ?? DecodeString(839, 11533, 0);
         }
         
-        public static string wa() {
+        public static string wW() {
             return ahu.stringCache[840] ?? DecodeString(840, 11533, 0);
         }
         
-        public static string wb() {
+        public static string wa() {
             return ahu.stringCache[841] ?? DecodeString(841, 11533, 0);
         }
         
-        public static string wc() {
+        public static string wb() {
             return ahu.stringCache[842] ?? DecodeString(842, 11533, 0);
         }
         
-        public static string wd() {
+        public static string wc() {
             return ahu.stringCache[843] ?? DecodeString(843, 11533, 0);
         }
         
-        public static string we() {
+        public static string wd() {
             return ahu.stringCache[844] ?? DecodeString(844, 11533, 0);
         }
         
-        public static string wf() {
+        public static string we() {
             return ahu.stringCache[845] ?? DecodeString(845, 11533, 0);
         }
         
-        public static string wg() {
+        public static string wf() {
             return ahu.stringCache[846] ?? DecodeString(846, 11533, 0);
         }
         
-        public static string wh() {
+        public static string wg() {
             return ahu.stringCache[847] ?? DecodeString(847, 11533, 0);
         }
         
-        public static string wi() {
+        public static string wh() {
             return ahu.stringCache[848] ?? DecodeString(848, 11533, 0);
         }
         
-        public static string wj() {
+        public static string wi() {
             return ahu.stringCache[849] ?? DecodeString(849, 11533, 0);
         }
         
-        public static string wk() {
+        public static string wj() {
             return ahu.stringCache[850] ?? DecodeString(850, 11533, 0);
         }
         
-        public static string wl() {
+        public static string wk() {
             return ahu.stringCache[851] ?? DecodeString(851, 11533, 0);
         }
         
-        public static string wm() {
+        public static string wl() {
             return ahu.stringCache[852] ?? DecodeString(852, 11533, 0);
         }
         
-        public static string wn() {
+        public static string wm() {
             return ahu.stringCache[853] ?? DecodeString(853, 11533, 0);
         }
         
-        public static string wo() {
+        public static string wn() {
             return ahu.stringCache[854] ?? DecodeString(854, 11533, 0);
         }
         
-        public static string wp() {
+        public static string wo() {
             return ahu.stringCache[855] ?? DecodeString(855, 11533, 0);
         }
         
-        public static string wq() {
+        public static string wp() {
             return ahu.stringCache[856] ?? DecodeString(856, 11533, 0);
         }
         
-        public static string wr() {
+        public static string wq() {
             return ahu.stringCache[857] ?? DecodeString(857, 11533, 0);
         }
         
-        public static string ws() {
+        public static string wr() {
             return ahu.stringCache[858] ?? DecodeString(858, 11533, 0);
         }
         
-        public static string wt() {
+        public static string ws() {
             return ahu.stringCache[859] ?? DecodeString(859, 11533, 0);
         }
         
-        public static string wu() {
+        public static string wt() {
             return ahu.stringCache[860] ?? DecodeString(860, 11533, 0);
         }
         
-        public static string wv() {
+        public static string wu() {
             return ahu.stringCache[861] ?? DecodeString(861, 11533, 0);
         }
         
-        public static string ww() {
+        public static string wv() {
             return ahu.stringCache[862] ?? DecodeString(862, 11533, 0);
         }
         
-        public static string zA() {
+        public static string ww() {
             return ahu.stringCache[863] ?? DecodeString(863, 11533, 0);
         }
         
-        public static string zB() {
+        public static string zA() {
             return ahu.stringCache[864] ?? DecodeString(864, 11533, 0);
         }
         
-        public static string zC() {
+        public static string zB() {
             return ahu.stringCache[865] ?? DecodeString(865, 11533, 0);
         }
         
-        public static string zD() {
+        public static string zC() {
             return ahu.stringCache[866] ?? DecodeString(866, 11533, 0);
         }
         
-        public static string zE() {
+        public static string zD() {
             return ahu.stringCache[867] ?? DecodeString(867, 11533, 0);
         }
         
-        public static string zF() {
+        public static string zE() {
             return ahu.stringCache[868] ?? DecodeString(868, 11533, 0);
         }
         
-        public static string zG() {
+        public static string zF() {
             return ahu.stringCache[869] ?? DecodeString(869, 11533, 0);
         }
         
-        public static string zH() {
+        public static string zG() {
             return ahu.stringCache[870] ?? DecodeString(870, 11533, 0);
         }
         
-        public static string zI() {
+        public static string zH() {
             return ahu.stringCache[871] ?? DecodeString(871, 11533, 0);
         }
         
-        public static string zJ() {
+        public static string zI() {
             return ahu.stringCache[872] ?? DecodeString(872, 11533, 0);
         }
         
-        public static string zK() {
+        public static string zJ() {
             return ahu.stringCache[873] ?? DecodeString(873, 11533, 0);
         }
         
-        public static string zL() {
+        public static string zK() {
             return ahu.stringCache[874] ?? DecodeString(874, 11533, 0);
         }
         
-        public static string zM() {
+        public static string zL() {
             return ahu.stringCache[875] ?? DecodeString(875, 11533, 0);
         }
         
-        public static string zN() {
+        public static string zM() {
             return ahu.stringCache[876] ?? DecodeString(876, 11533, 0);
         }
         
-        public static string zO() {
+        public static string zN() {
             return ahu.stringCache[877] ?? DecodeString(877, 11533, 0);
         }
         
-        public static string zP() {
+        public static string zO() {
             return ahu.stringCache[878] ?? DecodeString(878, 11533, 0);
         }
         
-        public static string zQ() {
+        public static string zP() {
             return ahu.stringCache[879] ?? DecodeString(879, 11533, 0);
         }
         
-        public static string zR() {
+        public static string zQ() {
             return ahu.stringCache[880] ?? DecodeString(880, 11533, 0);
         }
         
-        public static string za() {
+        public static string zR() {
             return ahu.stringCache[881] ?? DecodeString(881, 11533, 0);
         }
         
-        public static string zb() {
+        public static string za() {
             return ahu.stringCache[882] ?? DecodeString(882, 11533, 0);
         }
         
-        public static string zc() {
+        public static string zb() {
             return ahu.stringCache[883] ?? DecodeString(883, 11533, 0);
         }
         
-        public static string zd() {
+        public static string zc() {
             return ahu.stringCache[884] ?? DecodeString(884, 11533, 0);
         }
         
-        public static string ze() {
+        public static string zd() {
             return ahu.stringCache[885] ?? DecodeString(885, 11533, 0);
         }
         
-        public static string zf() {
+        public static string ze() {
             return ahu.stringCache[886] ?? DecodeString(886, 11533, 0);
         }
         
-        public static string zg() {
+        public static string zf() {
             return ahu.stringCache[887] ?? DecodeString(887, 11533, 0);
         }
         
-        public static string zh() {
+        public static string zg() {
             return ahu.stringCache[888] ?? DecodeString(888, 11533, 0);
         }
         
-        public static string zi() {
+        public static string zh() {
             return ahu.stringCache[889] ?? DecodeString(889, 11533, 0);
         }
         
-        public static string zj() {
+        public static string zi() {
             return ahu.stringCache[890] ?? DecodeString(890, 11533, 0);
         }
         
-        public static string zk() {
+        public static string zj() {
             return ahu.stringCache[891] ?? DecodeString(891, 11533, 0);
         }
         
-        public static string zl() {
+        public static string zk() {
             return ahu.stringCache[892] ?? DecodeString(892, 11533, 0);
         }
         
-        public static string zm() {
+        public static string zl() {
             return ahu.stringCache[893] ?? DecodeString(893, 11533, 0);
         }
         
-        public static string zn() {
+        public static string zm() {
             return ahu.stringCache[894] ?? DecodeString(894, 11533, 0);
         }
         
-        public static string zo() {
+        public static string zn() {
             return ahu.stringCache[895] ?? DecodeString(895, 11533, 0);
         }
         
-        public static string zp() {
+        public static string zo() {
             return ahu.stringCache[896] ?? DecodeString(896, 11533, 0);
         }
         
-        public static string zq() {
+        public static string zp() {
             return ahu.stringCache[897] ?? DecodeString(897, 11533, 0);
+        }
+        
+        public static string zq() {
+            return ahu.stringCache[898] ?? DecodeString(898, 11533, 0);
         }
     }
 }

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace Ixdavel.Core.Calc
+{
+    /// <summary>
+    /// Справочные данные расчёта сети: напряжения, провода, таблицы удельных нагрузок СТП и СП,
+    /// коэффициенты участия, сопротивления трансформаторов, нормы проверки защиты. Загружается из
+    /// каталога справочника (calc/calc_reference.json); без файла все таблицы пусты.
+    /// </summary>
+    public sealed class CalcReference
+    {
+        // ---- Напряжение ----
+        /// <summary>Линейное и фазное напряжения, кВ.</summary>
+        public double ULineKv { get; set; } = 0.4;
+        public double UPhaseKv { get; set; } = 0.23;
+        public string VoltageLabel { get; set; } = "";
+        public string VoltageSource { get; set; } = "";
+        /// <summary>Предельные потери напряжения в линии, %.</summary>
+        public double VoltageLossLimitPercent { get; set; }
+        public string VoltageLossSource { get; set; } = "";
+        public string CableDeltaUSource { get; set; } = "";
+
+        // ---- Провода ----
+        /// <summary>Провода по сечению, мм².</summary>
+        public Dictionary<int, WireData> Wires { get; } = new Dictionary<int, WireData>();
+        /// <summary>Коэффициент мощности по умолчанию для нагрузок без паспортного значения.</summary>
+        public double DefaultCosPhi { get; set; }
+
+        // ---- Нагрузки по СТП ----
+        /// <summary>Удельные нагрузки домов (табл. А.1) по числу домов.</summary>
+        public CountTable StpA1 { get; set; } = new CountTable();
+        /// <summary>Коэффициент спроса плит по установленной мощности (табл. А.4): (кВт, коэффициент).</summary>
+        public List<(double Kw, double K)> StpA4 { get; } = new List<(double Kw, double K)>();
+        /// <summary>Коэффициенты одновременности (табл. 5.2) по числу домов.</summary>
+        public CountTable Stp52 { get; set; } = new CountTable();
+        public HashSet<string> StpElectricRows { get; } = new HashSet<string>(StringComparer.Ordinal);
+        public HashSet<string> StpHeatingRows { get; } = new HashSet<string>(StringComparer.Ordinal);
+        public HashSet<string> StpWaterRows { get; } = new HashSet<string>(StringComparer.Ordinal);
+        public HashSet<string> StpNoKieRows { get; } = new HashSet<string>(StringComparer.Ordinal);
+        /// <summary>Строка табл. 5.2 для ГВС.</summary>
+        public string StpHotWaterRow { get; set; } = "";
+        public double StpCosElectric { get; set; } = 1;
+        public double StpCosGas { get; set; } = 1;
+        public double StpDayGasified { get; set; }
+        public double StpDayNotGasified { get; set; }
+        /// <summary>Площадь дома, сверх которой растёт удельная нагрузка, м², прирост на м² и предел, %.</summary>
+        public double StpAreaBase { get; set; }
+        public double StpAreaPercentPerM2 { get; set; }
+        public double StpAreaMaxPercent { get; set; }
+
+        // ---- Нагрузки по СП ----
+        public CountTable Sp71 { get; set; } = new CountTable();
+        public CountTable Sp72 { get; set; } = new CountTable();
+        public CountTable Sp73 { get; set; } = new CountTable();
+        public List<(double Kw, double K)> Sp74 { get; } = new List<(double Kw, double K)>();
+        public CountTable Sp75 { get; set; } = new CountTable();
+        public double SpCosElectric { get; set; } = 1;
+        public double SpCosGas { get; set; } = 1;
+        public double SpDayElectric { get; set; }
+        public double SpDayGas { get; set; }
+        public double SpHeatingKc { get; set; } = 1;
+        public double SpHeatingKo { get; set; } = 1;
+
+        // ---- Коэффициенты участия в максимуме ----
+        /// <summary>(категория строки максимума, категория другой строки) → коэффициент.</summary>
+        public Dictionary<(string Max, string Other), double> ParticipationTable { get; } = new Dictionary<(string Max, string Other), double>();
+        /// <summary>Коэффициенты участия для цехов: до максимума, кВт → (коэффициент, строка).</summary>
+        public List<(double UpToKw, double K, string Row)> ShopTable { get; } = new List<(double UpToKw, double K, string Row)>();
+
+        // ---- Вводы ----
+        public double SinglePhaseInputMaxKw { get; set; }
+        public string SinglePhaseInputRef { get; set; } = "";
+        public string SinglePhaseInputSource { get; set; } = "";
+        public string KieEstateRef { get; set; } = "";
+        public string KieEstateSource { get; set; } = "";
+
+        // ---- Трансформаторы ----
+        /// <summary>Zт/3 трансформаторов Y/Yн по мощности, кВА: (Ом, признак проверки).</summary>
+        public Dictionary<double, (double, int)> Zt3StarStar { get; } = new Dictionary<double, (double, int)>();
+        public string Zt3StarStarSource { get; set; } = "";
+        public string Zt3DeltaStarSource { get; set; } = "";
+
+        // ---- Защита ----
+        /// <summary>Кратность тока КЗ к номинальному току аппарата.</summary>
+        public double ProtectionMultiple { get; set; } = 3;
+        public string ProtectionSource { get; set; } = "";
+        public double ProtectionInstantMargin { get; set; } = 1;
+        public double DisconnectionTimeS { get; set; } = 0.4;
+        public string DisconnectionTimeSource { get; set; } = "";
+        public double InstantSpreadDefaultUpTo100A { get; set; } = 1;
+        public double InstantSpreadDefaultOver100A { get; set; } = 1;
+        public double MakerCurveMargin { get; set; } = 1;
+        public string Multiple5sSource { get; set; } = "";
+        /// <summary>Характеристика → (нижняя граница мгновенного расцепления, кратность для времени отключения).</summary>
+        public Dictionary<string, (double InstantMin, double Multiple)> Curves { get; } =
+            new Dictionary<string, (double InstantMin, double Multiple)>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Кратность тока к номинальному для времени отключения по характеристике; null — не задана.</summary>
+        public double? Curve5sMultiple(string curve) =>
+            curve != null && Curves.TryGetValue(curve.Trim(), out var c) ? c.Multiple : null;
+
+        /// <summary>Нижняя граница зоны мгновенного расцепления, кратность к номинальному; null — не задана.</summary>
+        public double? CurveInstantMin(string curve) =>
+            curve != null && Curves.TryGetValue(curve.Trim(), out var c) ? c.InstantMin : null;
+
+        /// <summary>Коэффициент участия строки категории <paramref name="other"/> при максимуме у <paramref name="max"/>.</summary>
+        public double? Participation(string max, string other) =>
+            ParticipationTable.TryGetValue((max ?? "", other ?? ""), out var k) ? k : null;
+
+        /// <summary>Коэффициент участия цеховой нагрузки по максимуму, кВт: первая строка, до которой он не превышает.</summary>
+        public (double, string)? ShopParticipation(double maxKw)
+        {
+            foreach (var row in ShopTable.OrderBy(r => r.UpToKw))
+                if (maxKw <= row.UpToKw + 1e-9) return (row.K, row.Row);
+            return null;
+        }
+
+        /// <summary>
+        /// Коэффициент по установленной мощности: линейно между строками, за краями — крайнее
+        /// значение; пустая таблица — 1. Например, (10; 0,8) и (20; 0,6) при 15 кВт дают 0,7.
+        /// </summary>
+        public static double ByPower(List<(double Kw, double K)> table, double kw)
+        {
+            if (table.Count == 0) return 1;
+            var rows = table.OrderBy(r => r.Kw).ToList();
+            if (kw <= rows[0].Kw) return rows[0].K;
+            for (int i = 1; i < rows.Count; i++)
+                if (kw <= rows[i].Kw)
+                    return rows[i - 1].K + (rows[i].K - rows[i - 1].K) * (kw - rows[i - 1].Kw) / (rows[i].Kw - rows[i - 1].Kw);
+            return rows[rows.Count - 1].K;
+        }
+
+        /// <summary>Строка таблицы одновременности для плит: с электроплитами или газовыми (по подписи строки).</summary>
+        public static string StoveRow(CountTable table, bool electric)
+        {
+            foreach (var key in table.Rows.Keys)
+            {
+                var label = (table.Labels.TryGetValue(key, out var l) ? l : "") + " " + key;
+                if (label.IndexOf("электр", StringComparison.OrdinalIgnoreCase) >= 0 == electric) return key;
+            }
+            return table.Rows.Keys.FirstOrDefault() ?? "";
+        }
+
+        /// <summary>
+        /// Читает справочник из <paramref name="referenceDir"/>/calc/calc_reference.json; без файла —
+        /// пустой справочник с напряжениями по умолчанию.
+        /// </summary>
+        public static CalcReference Load(string referenceDir)
+        {
+            var r = new CalcReference();
+            var path = Path.Combine(referenceDir, "calc", "calc_reference.json");
+            if (!File.Exists(path)) return r;
+            using var doc = JsonDocument.Parse(File.ReadAllText(path), new JsonDocumentOptions { AllowTrailingCommas = true });
+            var root = doc.RootElement;
+
+            foreach (var p in typeof(CalcReference).GetProperties())
+            {
+                if (!p.CanWrite || !root.TryGetProperty(p.Name, out var v)) continue;
+                if (p.PropertyType == typeof(double) && v.ValueKind == JsonValueKind.Number) p.SetValue(r, v.GetDouble());
+                else if (p.PropertyType == typeof(string) && v.ValueKind == JsonValueKind.String) p.SetValue(r, v.GetString());
+                else if (p.PropertyType == typeof(CountTable) && v.ValueKind == JsonValueKind.Object) p.SetValue(r, ReadTable(v));
+            }
+            foreach (var (name, set) in new[] { ("StpElectricRows", r.StpElectricRows), ("StpHeatingRows", r.StpHeatingRows),
+                         ("StpWaterRows", r.StpWaterRows), ("StpNoKieRows", r.StpNoKieRows) })
+                if (root.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Array)
+                    foreach (var e in v.EnumerateArray()) set.Add(e.GetString());
+            foreach (var (name, list) in new[] { ("StpA4", r.StpA4), ("Sp74", r.Sp74) })
+                if (root.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Array)
+                    foreach (var e in v.EnumerateArray()) list.Add((e[0].GetDouble(), e[1].GetDouble()));
+            if (root.TryGetProperty("Wires", out var wires))
+                foreach (var w in wires.EnumerateArray())
+                {
+                    var wire = new WireData
+                    {
+                        Section = w.GetProperty("Section").GetInt32(), R20 = Num(w, "R20") ?? 0, R90 = Num(w, "R90"),
+                        RDeltaU = Num(w, "RDeltaU"), RNeutral20 = Num(w, "RNeutral20"), RNeutral90 = Num(w, "RNeutral90"),
+                        X0TwoCore = Num(w, "X0TwoCore") ?? 0, X0FourCore = Num(w, "X0FourCore") ?? 0,
+                        AllowableA = Num(w, "AllowableA") ?? 0,
+                        AllowableSource = w.TryGetProperty("AllowableSource", out var s) ? s.GetString() : null,
+                    };
+                    r.Wires[wire.Section] = wire;
+                }
+            if (root.TryGetProperty("Participation", out var part))
+                foreach (var e in part.EnumerateArray())
+                    r.ParticipationTable[(e.GetProperty("Max").GetString(), e.GetProperty("Other").GetString())] = e.GetProperty("K").GetDouble();
+            if (root.TryGetProperty("Shop", out var shop))
+                foreach (var e in shop.EnumerateArray())
+                    r.ShopTable.Add((e.GetProperty("UpToKw").GetDouble(), e.GetProperty("K").GetDouble(), e.GetProperty("Row").GetString()));
+            if (root.TryGetProperty("Zt3StarStar", out var zt))
+                foreach (var e in zt.EnumerateArray())
+                    r.Zt3StarStar[e.GetProperty("SnKva").GetDouble()] = (e.GetProperty("Ohm").GetDouble(), e.TryGetProperty("Checked", out var c) ? c.GetInt32() : 2);
+            if (root.TryGetProperty("Curves", out var curves))
+                foreach (var e in curves.EnumerateObject())
+                    r.Curves[e.Name] = (e.Value.GetProperty("InstantMin").GetDouble(), e.Value.GetProperty("Multiple").GetDouble());
+            return r;
+        }
+
+        private static double? Num(JsonElement e, string name) =>
+            e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetDouble() : null;
+
+        /// <summary>Таблица по числу домов: {"Name", "Columns": [[min, max?]…], "Rows": {ключ: {"Label", "Name", "Values": […]}}}.</summary>
+        private static CountTable ReadTable(JsonElement e)
+        {
+            var t = new CountTable { Name = e.TryGetProperty("Name", out var n) ? n.GetString() : "" };
+            foreach (var c in e.GetProperty("Columns").EnumerateArray())
+                t.Columns.Add((c[0].GetInt32(), c.GetArrayLength() > 1 && c[1].ValueKind == JsonValueKind.Number ? c[1].GetInt32() : null));
+            foreach (var row in e.GetProperty("Rows").EnumerateObject())
+            {
+                t.Rows[row.Name] = row.Value.GetProperty("Values").EnumerateArray().Select(x => x.GetDouble()).ToArray();
+                t.Labels[row.Name] = row.Value.TryGetProperty("Label", out var l) ? l.GetString() : row.Name;
+                t.Names[row.Name] = row.Value.TryGetProperty("Name", out var nm) ? nm.GetString() : t.Labels[row.Name];
+            }
+            return t;
+        }
+    }
+}

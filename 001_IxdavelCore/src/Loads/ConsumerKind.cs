@@ -1,0 +1,28 @@
+namespace Ixdavel.Core.Loads
+{
+    /// <summary>Вид потребителя. Значение по умолчанию — жилой дом.</summary>
+    public enum ConsumerKind
+    {
+        /// <summary>Жилой дом (квартира, усадьба).</summary>
+        House = 0,
+        /// <summary>Общественное здание.</summary>
+        Public,
+        /// <summary>Производственный потребитель.</summary>
+        Production,
+        /// <summary>Наружное освещение.</summary>
+        Lighting,
+        /// <summary>Прочие.</summary>
+        Other,
+        /// <summary>Нагрузка, заданная по п. 263 (мощность по договору).</summary>
+        Power263,
+        /// <summary>Многоквартирный жилой дом.</summary>
+        ApartmentBuilding,
+
+        /// <summary>То же, что <see cref="House"/>.</summary>
+        Residential = House,
+        /// <summary>То же, что <see cref="House"/>.</summary>
+        Household = House,
+        /// <summary>То же, что <see cref="Lighting"/>.</summary>
+        OutdoorLight = Lighting,
+    }
+}
