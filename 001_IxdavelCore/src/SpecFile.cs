@@ -1,14 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Ixdavel.Core.Cables;
-using Ixdavel.Core.CableTorsion;
-using Ixdavel.Core.Conductors;
-using Ixdavel.Core.EputpFittings;
-using Ixdavel.Core.Hotspots;
 using Ixdavel.Core.Loads;
-using Ixdavel.Core.Lsp;
-using Ixdavel.Core.LowPanels;
-using Ixdavel.Core.Sizing;
 using Ixdavel.Core.Spec;
 
 namespace Ixdavel.Core;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
 

@@ -1,4 +1,4 @@
-using Ixdavel.Core.CableTorsion;
+using System.Collections.Generic;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Core.Spec;

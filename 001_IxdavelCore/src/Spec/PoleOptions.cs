@@ -1,6 +1,4 @@
-using Ixdavel.Core.CableTorsion;
-using Ixdavel.Core.Conductors;
-using Ixdavel.Core.LowPanels;
+using System.Collections.Generic;
 
 namespace Ixdavel.Core.Spec;
 
