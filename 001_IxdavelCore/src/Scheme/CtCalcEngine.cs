@@ -7,7 +7,7 @@ namespace Ixdavel.Core.Scheme;
 /// Состояние строки проверки расчёта ТТ. NoData — не хватает исходных данных,
 /// Decide — нужно решение специалиста.
 /// </summary>
-public enum CtCheckState { Pass, Fail, NoData, Info, Decide }
+public enum CtCheckState { Pass, Fail, NoData, Info, Decide, Denied, Ok = Pass, Error = Fail, Warning = Decide, Warn = Decide }
 
 /// <summary>
 /// Строка таблицы проверок ТТ: группа, проверка, применённое значение, требование,

@@ -105,11 +105,11 @@ namespace Ixdavel.Core.Scheme
     /// </summary>
     public sealed class KtpColumn
     {
-        public const string Input = "in";
-        public const string Line = "line";
-        public const string Reserve = "res";
-        public const string Tie = "cpl";
-        public const string Generator = "dg";
+        public const string Input = "input";
+        public const string Line = "feeder";
+        public const string Reserve = "reserve";
+        public const string Tie = "coupler";
+        public const string Generator = "generator";
 
         public KtpSource Source { get; set; }
         public KtpCoupler Coupler { get; set; }

@@ -411,7 +411,7 @@ namespace Ixdavel.Core.Scheme
 
             // Inputs are read by consecutive index starting at 0 and stop at the first missing id
             // key, so a gap in the numbering drops every later input.
-            for (var i = 0; d.ContainsKey(InpPrefix + i + CfSuffixId); i++)
+            for (var i = 0; d.ContainsKey(InpPrefix + i + "." + CfSuffixId); i++)
             {
                 var p = InpPrefix + i + ".";
                 c.Sources.Add(new RuSource
@@ -439,7 +439,7 @@ namespace Ixdavel.Core.Scheme
 
             // Couplers stop at the first index without a SectionA key; an unparsable section falls
             // back to 1 for A and 2 for B.
-            for (var i = 0; d.ContainsKey(CouPrefix + i + CfSuffixSectionA); i++)
+            for (var i = 0; d.ContainsKey(CouPrefix + i + "." + CfSuffixSectionA); i++)
             {
                 var p = CouPrefix + i + ".";
                 c.Couplers.Add(new RuCoupler

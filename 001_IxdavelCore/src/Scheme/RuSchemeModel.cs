@@ -5,6 +5,16 @@ namespace Ixdavel.Core.Scheme;
 /// <summary>Аппарат / вставка в ячейке РУ.</summary>
 public sealed class RuApparatus
 {
+    /// <summary>Вид аппарата по умолчанию.</summary>
+    public const string KindAutomaticSwitch = "Автоматический выключатель";
+
+    /// <summary>Суффиксы ключей уставок расцепителя при записи конфигурации РУ.</summary>
+    public const string CfSuffixLongActuation = "ir";
+    public const string CfSuffixLongDelayS = "tr";
+    public const string CfSuffixShortActuation = "isd";
+    public const string CfSuffixShortDelay = "tsd";
+    public const string CfSuffixInstantaneous = "ii";
+
     /// <summary>
     /// SettingsText and DelayText compare against this exact string. Any other spelling turns off
     /// trip-unit output.
@@ -83,6 +93,10 @@ public sealed class RuInputMeter
 /// измерительные ТТ, обозначение, мощность.</summary>
 public sealed class RuSource
 {
+    /// <summary>Вид источника: собственный трансформатор (по умолчанию) и генератор.</summary>
+    public const string TransformerKind = "Трансформатор (собственная)";
+    public const string GeneratorKind = "Собственная ГГУ (дизелинератор, ветроэлектрогенератор и т.д.)";
+
     public string Id { get; set; } = "";          // id узла источника в РУ
     public string Kind { get; set; } = "Трансформатор (собственная)"; // «Трансформатор (собственная)», «Линия» и т.д.
     public string Designation { get; set; } = "";  // «на отходящей линии», «на объекте в целом и т.д.»
