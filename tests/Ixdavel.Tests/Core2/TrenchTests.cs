@@ -127,5 +127,31 @@ namespace Ixdavel.Tests.Core2
             Assert.Equal(100.0, row.LengthM, 6);
             Assert.Equal(24.0, row.DigM3, 6);
         }
+
+        [Fact]
+        public void Layout_uses_the_fewest_trenches_for_the_cable_limit_and_parts_a_category_I_pair()
+        {
+            var input = new LayoutInput();
+            input.Lines.Add(new LayoutLine { Id = "1", Name = "Л-1", Cables = 3, LengthM = 300, CategoryI = true, PartnerId = "2" });
+            input.Lines.Add(new LayoutLine { Id = "2", Name = "Л-2", Cables = 1, LengthM = 200 });
+            input.Lines.Add(new LayoutLine { Id = "3", Name = "Л-3", Cables = 3, LengthM = 100 });
+            input.Groups.Add(new System.Collections.Generic.HashSet<string> { "1", "2", "3" });
+
+            var r = TrenchLayout.Assign(input, new LayoutRules { MaxCables = 4 });
+
+            // 7 cables at 4 a trench need two trenches; the category I pair lies apart.
+            Assert.Equal(2, r.Count);
+            Assert.NotEqual(r.Slot["1"], r.Slot["2"]);
+            Assert.NotEqual(r.Slot["1"], r.Slot["3"]);
+            Assert.Empty(r.Warnings);
+
+            // "All in one trench" still gives the second line of a category I pair its own trench,
+            // and warns about it and about the cables over the limit.
+            input.OneTrench = true;
+            var one = TrenchLayout.Assign(input, new LayoutRules { MaxCables = 4 });
+            Assert.Equal(0, one.Slot["3"]);
+            Assert.NotEqual(one.Slot["1"], one.Slot["2"]);
+            Assert.Equal(2, one.Warnings.Count);
+        }
     }
 }
