@@ -47,12 +47,39 @@ namespace Ixdavel.Core.Placement
         public const string CircuitsCount = "circuits";
     }
 
-    /// <summary>Field keys of a route circuit.</summary>
-    internal static class Keys
+    /// <summary>
+    /// Keys of a route's own data: the fields of a circuit (the main circuit's plain, the others'
+    /// prefixed per circuit), the fields a cut moves between the two pieces, and what a cut
+    /// checks the drawing and the supports by.
+    /// </summary>
+    public static class Keys
     {
         public const string Section = "section";
         public const string FromPole = "fromPole";
         public const string ToPole = "toPole";
+
+        // Per-circuit line fields a cut takes off the second piece.
+        public const string Conductors = "conductors";
+        public const string WirelessLines = "wirelessLines";
+        public const string Cable = "cable";
+        public const string SpliceBoxes = "spliceBoxes";
+        public const string IpTerminals = "ipTerminals";
+        public const string RepeatedTap = "repeatedTap";
+        public const string RepeatedWires = "repeatedWires";
+        public const string Cutouts = "cutouts";
+        public const string IsolatorsKey = "isolators";
+
+        /// <summary>Handle of the route the data was written for.</summary>
+        public const string Own = "own";
+        /// <summary>Vertices of the route as it was cut.</summary>
+        public const string RouteCutA = "routeCutA";
+        public const string WireArea = "wireArea";
+        public const string WireTurn = "wireTurn";
+
+        /// <summary>DXF name of the route polyline.</summary>
+        public const string LwPolyline = "LWPOLYLINE";
+        /// <summary>Support type an edge pole of a cut route takes: the end support.</summary>
+        public const string PostGroupCode = Codes.End;
     }
 
     /// <summary>Fixed words and patterns of remarks on a line's supports.</summary>
