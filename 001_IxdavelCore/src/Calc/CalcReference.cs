@@ -100,6 +100,52 @@ namespace Ixdavel.Core.Calc
         public Dictionary<string, (double InstantMin, double Multiple)> Curves { get; } =
             new Dictionary<string, (double InstantMin, double Multiple)>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>Буквы характеристик расцепления из справочника.</summary>
+        public List<string> CurveLetters => Curves.Keys.ToList();
+
+        // ---- Аппараты ----
+        /// <summary>Автоматические выключатели каталога.</summary>
+        public List<BreakerInfo> Breakers { get; } = new List<BreakerInfo>();
+        /// <summary>Стандартный ряд номинальных токов, А.</summary>
+        public List<double> StandardRatingsA { get; } = new List<double>();
+        /// <summary>Токи мгновенного расцепления по серии: номинал, А → ток, А.</summary>
+        public Dictionary<string, Dictionary<double, double>> InstantOptions { get; } =
+            new Dictionary<string, Dictionary<double, double>>(StringComparer.Ordinal);
+        /// <summary>Разброс тока мгновенного расцепления по серии и его источник.</summary>
+        public Dictionary<string, double> InstantSpreadOf { get; } = new Dictionary<string, double>(StringComparer.Ordinal);
+        public Dictionary<string, string> InstantSpreadSourceOf { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
+        public string InstantSpreadSource { get; set; } = "";
+        /// <summary>Время-токовые характеристики изготовителей.</summary>
+        public List<MakerCurve> MakerCurves { get; } = new List<MakerCurve>();
+
+        /// <summary>Разброс тока мгновенного расцепления серии; null — не задан.</summary>
+        public double? SpreadFor(string series) =>
+            series != null && InstantSpreadOf.TryGetValue(series, out var v) ? v : null;
+
+        /// <summary>Характеристика изготовителя для выключателя: по серии и диапазону номинальных токов; null — нет.</summary>
+        public MakerCurve CurveFor(BreakerInfo breaker) => breaker == null ? null
+            : MakerCurves.FirstOrDefault(c => (c.Series.Contains(breaker.Name) || c.Series.Contains(breaker.TypeText))
+                && (c.InMaxA <= 0 || breaker.InMaxA >= c.InMinA - 1e-9 && breaker.InMaxA <= c.InMaxA + 1e-9));
+
+        // ---- Нормы проектирования ----
+        /// <summary>Наименьшие сечения магистрали: в населённой местности и по районам гололёда, мм².</summary>
+        public int MinSectionSettlement { get; set; }
+        public int MinSectionIceI { get; set; }
+        public int MinSectionIceII { get; set; }
+        public string MinSectionSource { get; set; } = "";
+        /// <summary>Предельные потери напряжения в кабельной линии, %.</summary>
+        public double VoltageLossLimitCablePercent { get; set; }
+        /// <summary>Рост нагрузки: общий и для отопления, %.</summary>
+        public double GrowthGeneralPercent { get; set; }
+        public double GrowthHeatingPercent { get; set; }
+        /// <summary>Наименьшая расчётная нагрузка дома, кВт.</summary>
+        public double MinHouseLoadKw { get; set; }
+        /// <summary>Повторные заземления: интервал, у концов, у опор вводов, длина ответвления, м.</summary>
+        public double GroundingIntervalM { get; set; }
+        public double GroundingEndDistanceM { get; set; }
+        public double GroundingServicePoleDistanceM { get; set; }
+        public double GroundingBranchRepeatLengthM { get; set; }
+
         /// <summary>Кратность тока к номинальному для времени отключения по характеристике; null — не задана.</summary>
         public double? Curve5sMultiple(string curve) =>
             curve != null && Curves.TryGetValue(curve.Trim(), out var c) ? c.Multiple : null;
@@ -162,6 +208,7 @@ namespace Ixdavel.Core.Calc
             {
                 if (!p.CanWrite || !root.TryGetProperty(p.Name, out var v)) continue;
                 if (p.PropertyType == typeof(double) && v.ValueKind == JsonValueKind.Number) p.SetValue(r, v.GetDouble());
+                else if (p.PropertyType == typeof(int) && v.ValueKind == JsonValueKind.Number) p.SetValue(r, v.GetInt32());
                 else if (p.PropertyType == typeof(string) && v.ValueKind == JsonValueKind.String) p.SetValue(r, v.GetString());
                 else if (p.PropertyType == typeof(CountTable) && v.ValueKind == JsonValueKind.Object) p.SetValue(r, ReadTable(v));
             }
@@ -197,8 +244,44 @@ namespace Ixdavel.Core.Calc
             if (root.TryGetProperty("Curves", out var curves))
                 foreach (var e in curves.EnumerateObject())
                     r.Curves[e.Name] = (e.Value.GetProperty("InstantMin").GetDouble(), e.Value.GetProperty("Multiple").GetDouble());
+            if (root.TryGetProperty("StandardRatingsA", out var ratings))
+                foreach (var e in ratings.EnumerateArray()) r.StandardRatingsA.Add(e.GetDouble());
+            if (root.TryGetProperty("Breakers", out var breakers))
+                foreach (var e in breakers.EnumerateArray())
+                    r.Breakers.Add(new BreakerInfo
+                    {
+                        Maker = Str(e, "Maker"), Name = Str(e, "Name"), InMinA = Num(e, "InMinA") ?? 0, InMaxA = Num(e, "InMaxA") ?? 0,
+                        BreakingKa = Num(e, "BreakingKa") ?? 0, IcsKa = Num(e, "IcsKa"), Curves = Str(e, "Curves"),
+                        Source = Str(e, "Source"), Modular = e.TryGetProperty("Modular", out var m) && m.ValueKind == JsonValueKind.True,
+                    });
+            if (root.TryGetProperty("InstantOptions", out var instant))
+                foreach (var series in instant.EnumerateObject())
+                    r.InstantOptions[series.Name] = series.Value.EnumerateObject()
+                        .ToDictionary(x => double.Parse(x.Name, CultureInfo.InvariantCulture), x => x.Value.GetDouble());
+            if (root.TryGetProperty("InstantSpread", out var spread))
+                foreach (var series in spread.EnumerateObject())
+                {
+                    r.InstantSpreadOf[series.Name] = series.Value.GetProperty("Spread").GetDouble();
+                    if (series.Value.TryGetProperty("Source", out var src)) r.InstantSpreadSourceOf[series.Name] = src.GetString();
+                }
+            if (root.TryGetProperty("MakerCurves", out var makerCurves))
+                foreach (var e in makerCurves.EnumerateArray())
+                {
+                    var c = new MakerCurve
+                    {
+                        Id = Str(e, "Id"), Figure = Str(e, "Figure"), Source = Str(e, "Source"), Note = Str(e, "Note"),
+                        InMinA = Num(e, "InMinA") ?? 0, InMaxA = Num(e, "InMaxA") ?? 0, InstantUpperMultiple = Num(e, "InstantUpperMultiple"),
+                    };
+                    if (e.TryGetProperty("Series", out var ser)) c.Series.AddRange(ser.EnumerateArray().Select(x => x.GetString()));
+                    if (e.TryGetProperty("Points", out var pts))
+                        foreach (var pt in pts.EnumerateArray()) c.Points.Add((pt[0].GetDouble(), pt[1].GetDouble()));
+                    r.MakerCurves.Add(c);
+                }
             return r;
         }
+
+        private static string Str(JsonElement e, string name) =>
+            e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : "";
 
         private static double? Num(JsonElement e, string name) =>
             e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetDouble() : null;

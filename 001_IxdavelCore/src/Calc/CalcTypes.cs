@@ -11,6 +11,8 @@ namespace Ixdavel.Core.Calc
         public string FromName { get; set; } = DefaultText();
         public string ToName { get; set; } = DefaultText();
         public string ToId { get; set; } = DefaultText();
+        /// <summary>Метка узла в конце участка.</summary>
+        public string ToTag { get; set; } = DefaultText();
         public string FromId { get; set; } = DefaultText();
         /// <summary>
         /// A segment is three-phase unless the calculation sets otherwise.

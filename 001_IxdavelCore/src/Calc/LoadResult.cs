@@ -18,6 +18,8 @@ namespace Ixdavel.Core.Calc
         public double Kw => Math.Max(EveningKw, DayKw);
         /// <summary>Полная мощность, кВА.</summary>
         public double Kva => Math.Sqrt(Kw * Kw + Kvar * Kvar);
+        /// <summary>Дневной максимум больше вечернего.</summary>
+        public bool DayMax => DayKw > EveningKw;
         /// <summary>Коэффициент мощности; без нагрузки — 1.</summary>
         public double CosPhi => Kva > 1e-12 ? Kw / Kva : 1.0;
 

@@ -201,6 +201,7 @@ namespace Ixdavel.Core.Calc
                         FromName = node.Name,
                         ToName = child.Name,
                         ToId = child.Id,
+                        ToTag = child.Tag,
                         FromId = node.Id,
                         LengthM = child.LengthM,
                         Section = child.Section,

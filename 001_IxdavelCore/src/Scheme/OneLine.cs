@@ -152,6 +152,12 @@ namespace Ixdavel.Core.Scheme
         public double Y { get; set; }
         public double Scale { get; set; } = 1;
         public string Layer { get; set; } = "";
+        /// <summary>Сторона подписей: 1 — справа, −1 — слева.</summary>
+        public int LabelSide { get; set; } = 1;
+        /// <summary>Файл блока обозначения; пусто — блок по имени <see cref="Symbol"/>.</summary>
+        public string Template { get; set; } = "";
+        /// <summary>Динамические параметры блока.</summary>
+        public Dictionary<string, double> Dyn { get; } = new Dictionary<string, double>(StringComparer.Ordinal);
         /// <summary>Подписи обозначения по тегам.</summary>
         public Dictionary<string, string> Attributes { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
     }
@@ -174,6 +180,9 @@ namespace Ixdavel.Core.Scheme
         /// <summary>«left», «center» или «right».</summary>
         public string Align { get; set; } = "left";
         public double Scale { get; set; } = 1;
+        public double RotationDeg { get; set; }
+        /// <summary>Цвет (номер ACI); 0 — по слою.</summary>
+        public int Color { get; set; }
     }
 
     /// <summary>Таблица на схеме: ширины колонок, строки (первые <see cref="HeadRows"/> — шапка) и примечания.</summary>
@@ -189,6 +198,9 @@ namespace Ixdavel.Core.Scheme
         public List<int> Left { get; } = new List<int>();
         public List<string[]> Rows { get; } = new List<string[]>();
         public List<double> RowHeights { get; } = new List<double>();
+        /// <summary>Множитель высоты текста строки и отдельных ячеек (строка, колонка).</summary>
+        public List<double> RowTextScale { get; } = new List<double>();
+        public Dictionary<(int Row, int Col), double> CellTextScale { get; } = new Dictionary<(int Row, int Col), double>();
         public List<string> Notes { get; } = new List<string>();
     }
 
