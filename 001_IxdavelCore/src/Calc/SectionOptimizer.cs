@@ -69,7 +69,6 @@ namespace Ixdavel.Core.Calc
         private Dictionary<string, int> Graded(CalcInput input, List<CalcNode> free, List<int> row, OptimizeOptions o)
         {
             var sections = free.ToDictionary(n => n.Id, _ => row[0]);
-            var byId = input.Nodes.ToDictionary(n => n.Id);
             var limit = Limit(input, o);
             for (int guard = 0; guard < free.Count * row.Count + 1; guard++)
             {
