@@ -140,6 +140,28 @@ namespace Ixdavel.Core.Calc
         public double GrowthHeatingPercent { get; set; }
         /// <summary>Наименьшая расчётная нагрузка дома, кВт.</summary>
         public double MinHouseLoadKw { get; set; }
+        public string MinHouseLoadSource { get; set; } = "";
+        public string GrowthSource { get; set; } = "";
+        /// <summary>Рекомендуемая загрузка трансформатора, % (от и до).</summary>
+        public double LoadingFrom { get; set; }
+        public double LoadingTo { get; set; }
+        public string LoadingSource { get; set; } = "";
+        /// <summary>Мощность, выше которой ввод по СТП трёхфазный, кВт.</summary>
+        public double ThreePhaseInputStpKw { get; set; }
+        public string ThreePhaseInputStpSource { get; set; } = "";
+        /// <summary>Ответвление к вводу: наименьшее сечение, мм², и наибольший пролёт, м.</summary>
+        public int MinSectionServiceDrop { get; set; }
+        public double ServiceDropMaxSpanM { get; set; }
+        public string ServiceDropMaxSpanSource { get; set; } = "";
+        /// <summary>Наибольшее число разных сечений в линиях одной ТП.</summary>
+        public int MaxSectionsPerSubstation { get; set; } = 3;
+        /// <summary>Источник данных проводов.</summary>
+        public string WireSource { get; set; } = "";
+        /// <summary>Время срабатывания мгновенного расцепителя, с.</summary>
+        public double InstantTripTimeS { get; set; }
+        /// <summary>Сопротивление повторных заземлений: общее и каждого, Ом.</summary>
+        public double GroundingResistanceTotalOhm { get; set; }
+        public double GroundingResistanceEachOhm { get; set; }
         /// <summary>Повторные заземления: интервал, у концов, у опор вводов, длина ответвления, м.</summary>
         public double GroundingIntervalM { get; set; }
         public double GroundingEndDistanceM { get; set; }
