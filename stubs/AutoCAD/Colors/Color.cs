@@ -32,6 +32,9 @@ namespace Autodesk.AutoCAD.Colors
 
         public static Color FromRgb(byte red, byte green, byte blue) => new Color(ColorMethod.ByColor, 0, red, green, blue);
         public static Color FromColor(System.Drawing.Color c) => FromRgb(c.R, c.G, c.B);
+        public static Color FromEntityColor(EntityColor c) =>
+            c.ColorMethod == ColorMethod.ByColor ? FromRgb(c.Red, c.Green, c.Blue) : FromColorIndex(c.ColorMethod, c.ColorIndex);
+        public EntityColor EntityColor => new EntityColor(this);
 
         /// <summary>ByAci 0 is by block and ByAci 256 by layer, as in AutoCAD.</summary>
         public static Color FromColorIndex(ColorMethod method, short colorIndex)

@@ -1,7 +1,8 @@
-// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.Geometry): not AutoCAD, only what the plug-in calls.
+// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.DatabaseServices, where AutoCAD keeps Extents2d/3d): not AutoCAD, only what the plug-in calls.
 using System;
+using Autodesk.AutoCAD.Geometry;
 
-namespace Autodesk.AutoCAD.Geometry
+namespace Autodesk.AutoCAD.DatabaseServices
 {
     /// <summary>Axis-aligned box. As in AutoCAD, the default value is the box (0,0,0)-(0,0,0), so adding to it takes in the origin.</summary>
     public struct Extents3d : IEquatable<Extents3d>
