@@ -28,6 +28,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d Subtract(Vector2d v) => this - v;
         public Vector2d GetVectorTo(Point2d p) => p - this;
         public Vector2d GetAsVector() => new Vector2d(X, Y);
+        public double GetDistanceTo(Point2d p) => (p - this).Length;
         public double DistanceTo(Point2d p) => (p - this).Length;
         public double[] ToArray() => new[] { X, Y };
         public Point2d TransformBy(Matrix2d m) => m.Apply(this);
