@@ -1,0 +1,212 @@
+// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.DatabaseServices): not AutoCAD, only what the plug-in calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.Runtime;
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    public struct DBDictionaryEntry
+    {
+        public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
+        public string Key { get; }
+        public ObjectId Value { get; }
+        public ObjectId m_value => Value;
+    }
+
+    /// <summary>Named objects, keys case-insensitive, in the order they were set.</summary>
+    public class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
+    {
+        Items<DBDictionaryEntry> Entries => List<DBDictionaryEntry>("Entries");
+        int Find(string key) => Entries.FindIndex(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase) && !e.Value.IsErased);
+
+        public int Count => Entries.Count(e => !e.Value.IsErased);
+        public bool Contains(string key) => Find(key) >= 0;
+        public bool Contains(ObjectId id) => Entries.Any(e => e.Value == id && !id.IsErased);
+        public ObjectId GetAt(string key) { int i = Find(key); return i >= 0 ? Entries[i].Value : throw new Runtime.Exception(ErrorStatus.KeyNotFound, key); }
+        public ObjectId this[string key] => GetAt(key);
+        public string NameAt(ObjectId id) => Entries.FirstOrDefault(e => e.Value == id).Key;
+
+        /// <summary>Sets the key to the object; a new object goes into the database, owned by this dictionary.</summary>
+        public ObjectId SetAt(string key, DBObject value)
+        {
+            if (Database == null) throw new Runtime.Exception(ErrorStatus.NotApplicable);
+            WillChange();
+            var id = value.Slot == null ? Database.AddObject(value, ObjectId) : value.ObjectId;
+            int i = Find(key);
+            if (i >= 0) { var old = Entries[i].Value; Entries[i] = new DBDictionaryEntry(key, id); if (old != id) old.Slot.Obj?.Erase(); }
+            else Entries.Add(new DBDictionaryEntry(key, id));
+            return id;
+        }
+
+        public ObjectId Remove(string key)
+        {
+            int i = Find(key);
+            if (i < 0) throw new Runtime.Exception(ErrorStatus.KeyNotFound, key);
+            WillChange();
+            var id = Entries[i].Value;
+            Entries.RemoveAt(i);
+            return id;
+        }
+        public void Remove(ObjectId id)
+        {
+            int i = Entries.FindIndex(e => e.Value == id);
+            if (i < 0) throw new Runtime.Exception(ErrorStatus.KeyNotFound);
+            WillChange();
+            Entries.RemoveAt(i);
+        }
+        public void SetName(string oldKey, string newKey)
+        {
+            int i = Find(oldKey);
+            if (i < 0) throw new Runtime.Exception(ErrorStatus.KeyNotFound, oldKey);
+            WillChange();
+            Entries[i] = new DBDictionaryEntry(newKey, Entries[i].Value);
+        }
+
+        public IEnumerator<DBDictionaryEntry> GetEnumerator() => Entries.Where(e => !e.Value.IsErased).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public DBDictionary IncludingErased => this;
+    }
+
+    public class Xrecord : DBObject
+    {
+        public ResultBuffer Data
+        {
+            get { var d = Get<Items<TypedValue>>(); return d == null ? null : new ResultBuffer(d.ToArray()); }
+            set => Set(value == null ? null : new Items<TypedValue>(value));
+        }
+        public bool XlateReferences { get => Get(true); set => Set(value); }
+    }
+
+    public struct TypedValue : IEquatable<TypedValue>
+    {
+        public TypedValue(int typeCode) : this(typeCode, null) { }
+        public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
+        public short TypeCode { get; }
+        public object Value { get; }
+        public bool Equals(TypedValue o) => TypeCode == o.TypeCode && Equals(Value, o.Value);
+        public override bool Equals(object obj) => obj is TypedValue t && Equals(t);
+        public override int GetHashCode() => HashCode.Combine(TypeCode, Value);
+        public static bool operator ==(TypedValue a, TypedValue b) => a.Equals(b);
+        public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
+        public override string ToString() => "(" + TypeCode + "," + Value + ")";
+    }
+
+    public class ResultBuffer : DisposableWrapper, IEnumerable<TypedValue>
+    {
+        readonly List<TypedValue> values = new();
+        public ResultBuffer() { }
+        public ResultBuffer(params TypedValue[] values) { this.values.AddRange(values); }
+        public void Add(TypedValue value) => values.Add(value);
+        public void Add(object value) => values.Add((TypedValue)value);
+        public TypedValue[] AsArray() => values.ToArray();
+        internal int Count => values.Count;
+        public IEnumerator<TypedValue> GetEnumerator() => values.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public override bool Equals(object obj) => obj is ResultBuffer rb && values.SequenceEqual(rb.values);
+        public override int GetHashCode() => values.Count;
+    }
+
+    public enum DxfCode
+    {
+        Invalid = -9999,
+        Start = 0,
+        Text = 1,
+        XRefPath = 1,
+        AttributeTag = 2,
+        ShapeName = 2,
+        BlockName = 2,
+        SymbolTableName = 2,
+        MstyleName = 2,
+        Description = 3,
+        TextFontFile = 3,
+        AttributePrompt = 3,
+        LinetypeName = 6,
+        TextStyleName = 7,
+        LayerName = 8,
+        CLShapeText = 9,
+        XCoordinate = 10,
+        YCoordinate = 20,
+        ZCoordinate = 30,
+        Elevation = 38,
+        Thickness = 39,
+        Real = 40,
+        TxtSize = 40,
+        Angle = 50,
+        Color = 62,
+        Int16 = 70,
+        Int32 = 90,
+        Handle = 105,
+        ControlString = 102,
+        SoftPointerId = 330,
+        HardPointerId = 340,
+        SoftOwnershipId = 350,
+        HardOwnershipId = 360,
+        Int64 = 160,
+        Int8 = 280,
+        Bool = 290,
+        Operator = -4,
+        ExtendedDataAsciiString = 1000,
+        ExtendedDataRegAppName = 1001,
+        ExtendedDataControlString = 1002,
+        ExtendedDataLayerName = 1003,
+        ExtendedDataBinaryChunk = 1004,
+        ExtendedDataHandle = 1005,
+        ExtendedDataXCoordinate = 1010,
+        ExtendedDataWorldXCoordinate = 1011,
+        ExtendedDataReal = 1040,
+        ExtendedDataDist = 1041,
+        ExtendedDataScale = 1042,
+        ExtendedDataInteger16 = 1070,
+        ExtendedDataInteger32 = 1071,
+    }
+
+    public class Layout : PlotSettings
+    {
+        public string LayoutName { get => Get(""); set => Set(value); }
+        public int TabOrder { get => Get(0); set => Set(value); }
+        public ObjectId BlockTableRecordId { get => Get<ObjectId>(); set => Set(value); }
+        public bool ModelType => LayoutName == "Model";
+        public ObjectIdCollection GetViewports()
+        {
+            var ids = new ObjectIdCollection();
+            foreach (var id in (BlockTableRecord)BlockTableRecordId.Slot.Obj) if (id.Slot.Obj is Viewport) ids.Add(id);
+            return ids;
+        }
+    }
+
+    public class PlotSettings : DBObject
+    {
+        public string PlotSettingsName { get => Get(""); set => Set(value); }
+        public string CanonicalMediaName { get => Get(""); set => Set(value); }
+        public string PlotConfigurationName { get => Get(""); set => Set(value); }
+    }
+
+    /// <summary>Layouts by name and the current one (model space unless set).</summary>
+    public class LayoutManager
+    {
+        public static LayoutManager Current { get; } = new LayoutManager();
+        string current = "Model";
+        public string CurrentLayout
+        {
+            get => current;
+            set
+            {
+                current = value;
+                var db = HostApplicationServices.WorkingDatabase;
+                if (db == null) return;
+                var id = GetLayoutId(value);
+                if (!id.IsNull) { db.CurrentSpaceId = ((Layout)id.Slot.Obj).BlockTableRecordId; db.TileMode = value == "Model"; }
+            }
+        }
+        public ObjectId GetLayoutId(string name)
+        {
+            var db = HostApplicationServices.WorkingDatabase;
+            var dict = (DBDictionary)db.LayoutDictionaryId.Slot.Obj;
+            return dict.Contains(name) ? dict.GetAt(name) : ObjectId.Null;
+        }
+        public bool LayoutExists(string name) => !GetLayoutId(name).IsNull;
+        public int LayoutCount => ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Count;
+    }
+}
