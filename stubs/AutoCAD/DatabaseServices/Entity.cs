@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum Visibility { Visible = 0, Invisible = 1 }
 
     /// <summary>A drawable object with layer, color, linetype, line weight; geometry in the derived classes.</summary>
-    public abstract class Entity : DBObject
+    public abstract partial class Entity : DBObject
     {
         Database Db => Database ?? HostApplicationServices.WorkingDatabase;
 

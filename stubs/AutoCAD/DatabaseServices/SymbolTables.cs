@@ -210,7 +210,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId LayoutId { get => Get<ObjectId>(); set => Set(value); }
         public string PathName { get => Get(""); set => Set(value); }
         public XrefStatus XrefStatus => IsFromExternalReference ? XrefStatus.Resolved : XrefStatus.NotAnXref;
-        public ObjectId DrawOrderTableId => ObjectId.Null;
+        /// <summary>The block's draw order object, made on first use.</summary>
+        public ObjectId DrawOrderTableId
+        {
+            get
+            {
+                var id = Get<ObjectId>();
+                if (id.IsNull && Database != null) Set(id = Database.AddObject(new DrawOrderTable(), ObjectId));
+                return id;
+            }
+        }
 
         /// <summary>The references that show this block (erased ones left out).</summary>
         public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
