@@ -179,6 +179,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Dimblk { get => Get<ObjectId>(); set => Set(value); }
         public ObjectId Dimtxsty { get => Get<ObjectId>(); set => Set(value); }
         public double Dimtfac { get => Get(1.0); set => Set(value); }
+        public int Dimtfill { get => Get(0); set => Set(value); }
+        public double HorizontalRotation { get => Get(0.0); set => Set(value); }
+        public void RecomputeDimensionBlock(bool forceUpdate) { }
         public string Prefix { get => Get(""); set => Set(value); }
         public string Suffix { get => Get(""); set => Set(value); }
         public override Extents3d? Bounds { get { var b = BoxOf(Pts.Append(TextPosition)); return b; } }
@@ -247,6 +250,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum ContentType { NoneContent = 0, BlockContent = 1, MTextContent = 2, ToleranceContent = 3 }
     public enum LeaderDirectionType { UnknownLeader = 0, LeftLeader = 1, RightLeader = 2, TopLeader = 3, BottomLeader = 4 }
     public enum TextAttachmentType { AttachmentTopOfTop = 0, AttachmentMiddleOfTop = 1, AttachmentBottomOfTop = 2, AttachmentBottomOfTopLine = 3, AttachmentMiddle = 4, AttachmentMiddleOfBottom = 5, AttachmentBottomOfBottom = 6, AttachmentBottomLine = 7, AttachmentAllLine = 8, AttachmentCenter = 9, AttachmentLinedCenter = 10 }
+    public enum TextAngleType { ParallelToBlock = 0, InsertAngle = 1, HorizontalAngle = 2, AlwaysRightReadingAngle = 3 }
     public enum LeaderType { StraightLeader = 1, SplineLeader = 2, InVisibleLeader = 0 }
 
     /// <summary>A multileader: leader lines (each a list of vertices, the last at the landing) and an MText content.</summary>
@@ -268,6 +272,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool EnableLanding { get => Get(true); set => Set(value); }
         public bool EnableFrameText { get => Get<bool>(); set => Set(value); }
         public LeaderType LeaderLineType { get => Get(LeaderType.StraightLeader); set => Set(value); }
+        public TextAngleType TextAngleType { get => Get(TextAngleType.HorizontalAngle); set => Set(value); }
         public TextAttachmentType TextAttachmentType { get => Get(TextAttachmentType.AttachmentMiddle); set => Set(value); }
         public void SetTextAttachmentType(TextAttachmentType type, LeaderDirectionType direction) => TextAttachmentType = type;
         public ObjectId BlockContentId { get => Get<ObjectId>(); set => Set(value); }

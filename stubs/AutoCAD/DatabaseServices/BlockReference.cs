@@ -54,6 +54,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             AttributeIds.Add(id);
             return id;
         }
+        internal void ForgetPending() => pending = new List<AttributeReference>();
         internal void AfterAppend()
         {
             foreach (var a in pending) AppendAttribute(a);

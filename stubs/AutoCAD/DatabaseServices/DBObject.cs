@@ -90,6 +90,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public void DowngradeOpen() => writeEnabled = false;
         public void Close() { }
+        /// <summary>Fields (live texts) are not kept by the stand-in: nothing has any.</summary>
+        public bool HasFields => false;
+        public void RemoveField() { }
         public void Cancel() { }
 
         public void Erase() => Erase(true);

@@ -207,6 +207,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return dict.Contains(name) ? dict.GetAt(name) : ObjectId.Null;
         }
         public bool LayoutExists(string name) => !GetLayoutId(name).IsNull;
+
+        /// <summary>A new paper-space layout with its own block.</summary>
+        public ObjectId CreateLayout(string newName)
+        {
+            var db = HostApplicationServices.WorkingDatabase;
+            var dict = (DBDictionary)db.LayoutDictionaryId.Slot.Obj;
+            if (dict.Contains(newName)) throw new Runtime.Exception(ErrorStatus.DuplicateKey, newName);
+            var blocks = (BlockTable)db.BlockTableId.Slot.Obj;
+            int n = 0; while (blocks.Has(BlockTableRecord.PaperSpace + n)) n++;
+            var block = blocks.Add(new BlockTableRecord { Name = BlockTableRecord.PaperSpace + n });
+            var layout = new Layout { LayoutName = newName, TabOrder = dict.Count, BlockTableRecordId = block };
+            var id = dict.SetAt(newName, layout);
+            ((BlockTableRecord)block.Slot.Obj).LayoutId = id;
+            return id;
+        }
+        public void DeleteLayout(string delName)
+        {
+            var id = GetLayoutId(delName);
+            if (id.IsNull) throw new Runtime.Exception(ErrorStatus.KeyNotFound, delName);
+            if (string.Equals(CurrentLayout, delName, StringComparison.OrdinalIgnoreCase)) CurrentLayout = "Model";
+            var layout = (Layout)id.Slot.Obj;
+            layout.BlockTableRecordId.Slot.Obj?.Erase();
+            ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Remove(delName);
+            layout.Erase();
+        }
         public int LayoutCount => ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Count;
     }
 }

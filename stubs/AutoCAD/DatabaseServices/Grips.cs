@@ -114,7 +114,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (rule != null) rule.MoveGripPointsAt(this, grips, offset, bitFlags);
             else OwnMoveGripPoints(grips, offset);
         }
-        public void OnGripStatusChanged(GripStatus status) => Overrule.For<GripOverrule>(this, null)?.OnGripStatusChanged(this, status);
+        public void SetGripStatus(GripStatus status) => Overrule.For<GripOverrule>(this, null)?.OnGripStatusChanged(this, status);
 
         internal void OwnGripPoints(GripDataCollection grips)
         {

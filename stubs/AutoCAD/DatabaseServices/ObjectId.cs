@@ -109,11 +109,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class IdMapping : IEnumerable<IdPair>, IDisposable
     {
         internal readonly Dictionary<ObjectId, ObjectId> Map = new();
-        public IdPair this[ObjectId key] => new IdPair(key, Map[key], true);
+        internal readonly HashSet<ObjectId> NotCloned = new();
+        public IdPair this[ObjectId key] => new IdPair(key, Map[key], !NotCloned.Contains(key));
         public bool Contains(ObjectId key) => Map.ContainsKey(key);
         public void Add(IdPair pair) => Map[pair.Key] = pair.Value;
         public Database DestinationDatabase { get; internal set; }
-        public IEnumerator<IdPair> GetEnumerator() { foreach (var kv in Map) yield return new IdPair(kv.Key, kv.Value, true); }
+        public IEnumerator<IdPair> GetEnumerator() { foreach (var kv in Map) yield return new IdPair(kv.Key, kv.Value, !NotCloned.Contains(kv.Key)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
     }

@@ -149,6 +149,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Target { get => Get(Point3d.Origin); set => Set(value); }
         public Vector3d ViewDirection { get => Get(Vector3d.ZAxis); set => Set(value); }
         public double ViewTwist { get => Get(0.0); set => Set(value); }
+        public ObjectId UcsName { get => Get<ObjectId>(); private set => Set(value); }
+        public void SetUcs(ObjectId ucsId) => UcsName = ucsId;
+        public void SetUcsToWorld() => UcsName = ObjectId.Null;
     }
 
     public sealed class UcsTableRecord : SymbolTableRecord

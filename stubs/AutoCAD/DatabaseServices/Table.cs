@@ -191,10 +191,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public object Value { get => D.Text; set => TextString = Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture); }
         public double? TextHeight { get => D.TextHeight; set => table.SetCell(Row, Column, d => { d.TextHeight = value ?? 0; return d; }); }
         public CellAlignment? Alignment { get => D.Alignment; set => table.SetCell(Row, Column, d => { d.Alignment = value ?? CellAlignment.TopLeft; return d; }); }
-        public ObjectId TextStyleId
+        public ObjectId? TextStyleId
         {
             get { var db = table.Database ?? HostApplicationServices.WorkingDatabase; return db.Table<TextStyleTable>(db.TextStyleTableId).Lookup(D.TextStyle ?? "Standard"); }
-            set => table.SetCell(Row, Column, d => { d.TextStyle = ((TextStyleTableRecord)value.Slot.Obj).Name; return d; });
+            set => table.SetCell(Row, Column, d => { d.TextStyle = value == null ? null : ((TextStyleTableRecord)value.Value.Slot.Obj).Name; return d; });
         }
         public bool? IsMerged => D.MergedInto || D.MergeRows > 1 || D.MergeCols > 1;
         public CellRange GetMergeRange() => CellRange.Create(table, Row, Column, Row + D.MergeRows - 1, Column + D.MergeCols - 1);

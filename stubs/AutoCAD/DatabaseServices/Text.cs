@@ -192,6 +192,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         string[] Lines => Text.Split('\n');
         public double ActualWidth => Lines.Max(l => l.Length) * TextHeight * TextMetrics.CharWidth;
+        public double LineSpaceDistance { get => Get(TextHeight * 5.0 / 3); set => Set(value); }
+        /// <summary>The text box's corners: top left, top right, bottom left, bottom right.</summary>
+        public Point3dCollection GetBoundingPoints()
+        {
+            var xd = Direction; var yd = Normal.CrossProduct(xd).GetNormal();
+            var tl = Location - xd * (ActualWidth * TextMetrics.Dx(Attachment)) + yd * (ActualHeight * (1 - TextMetrics.Dy(Attachment)));
+            return new Point3dCollection(new[] { tl, tl + xd * ActualWidth, tl - yd * ActualHeight, tl + xd * ActualWidth - yd * ActualHeight });
+        }
         public double ActualHeight => TextHeight * (1 + (Lines.Length - 1) * 5.0 / 3 * LineSpacingFactor);
 
         /// <summary>Contents without format codes: \P is a new line, {\f..;} {\H..;} \L \O and the like dropped.</summary>
