@@ -1,14 +1,286 @@
-// Stand-in for the host program (AutoCAD): loads the plug-in and runs a script. Not AutoCAD.
+// Stand-in for the host program (AutoCAD): not AutoCAD. It opens one drawing in the AutoCAD
+// stand-in, loads the plug-in, calls its IExtensionApplication.Initialize, runs a script of
+// commands and their answers, and lists the drawing's objects at the end.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace AcadHost
 {
     public static class Program
     {
+        const string PluginAssembly = "IxdavelAcad";
+
         public static int Main(string[] args)
         {
-            Console.WriteLine("AcadHost: the host's part is not written yet.");
+            if (args.Length < 1 || args.Length > 2)
+            {
+                Console.Error.WriteLine("usage: AcadHost <script> [<drawing>]");
+                return 2;
+            }
+            string scriptPath = args[0];
+            string drawingPath = args.Length > 1 ? args[1] : null;
+            if (!File.Exists(scriptPath))
+            {
+                Console.Error.WriteLine("AcadHost: no script " + scriptPath);
+                return 2;
+            }
+
+            Document doc = OpenDocument(drawingPath);
+            Console.WriteLine("AcadHost: drawing " + doc.Name);
+            long firstNewHandle = doc.Database.Handseed;
+
+            Assembly plugin = Assembly.Load(PluginAssembly);
+            Console.WriteLine("AcadHost: loaded " + plugin.GetName().Name + " " + plugin.GetName().Version);
+            IExtensionApplication app = StartPlugin(plugin);
+            AcApp.RaiseIdle();
+
+            Dictionary<string, MethodInfo> commands = FindCommands(plugin);
+            Console.WriteLine("AcadHost: " + commands.Count + " commands");
+
+            RunScript(doc, commands, File.ReadAllLines(scriptPath));
+
+            Console.WriteLine();
+            ListDrawing(doc.Database, firstNewHandle);
+
+            if (app != null)
+            {
+                try { app.Terminate(); }
+                catch (System.Exception ex) { Console.WriteLine("AcadHost: Terminate failed: " + Describe(ex)); }
+            }
             return 0;
         }
+
+        /// <summary>The one document: a new drawing, or the drawing file named on the command line.</summary>
+        static Document OpenDocument(string drawingPath)
+        {
+            if (drawingPath == null)
+                return AcApp.DocumentManager.Open(new Database(true, false), "Drawing1.dwg");
+            var db = new Database(false, false);
+            db.ReadDwgFile(drawingPath, FileShare.Read, true, null);
+            return AcApp.DocumentManager.Open(db, Path.GetFullPath(drawingPath));
+        }
+
+        /// <summary>Creates the class named by [assembly: ExtensionApplication] and calls its Initialize.</summary>
+        static IExtensionApplication StartPlugin(Assembly plugin)
+        {
+            var named = (ExtensionApplicationAttribute)plugin.GetCustomAttributes(typeof(ExtensionApplicationAttribute), false).FirstOrDefault();
+            if (named == null)
+            {
+                Console.WriteLine("AcadHost: the plug-in names no [assembly: ExtensionApplication] class (Ixdavel.Acad.App is not written yet); going on without Initialize.");
+                return null;
+            }
+            try
+            {
+                var app = (IExtensionApplication)Activator.CreateInstance(named.Type);
+                app.Initialize();
+                Console.WriteLine("AcadHost: " + named.Type.FullName + ".Initialize done");
+                return app;
+            }
+            catch (System.Exception ex)
+            {
+                Console.WriteLine("AcadHost: " + named.Type.FullName + ".Initialize failed: " + Describe(Unwrap(ex)));
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The commands by global name: methods with [CommandMethod] in the classes named by
+        /// [assembly: CommandClass], or, when there are none, in all public types.
+        /// </summary>
+        static Dictionary<string, MethodInfo> FindCommands(Assembly plugin)
+        {
+            Type[] types = plugin.GetCustomAttributes(typeof(CommandClassAttribute), false)
+                .Cast<CommandClassAttribute>().Select(a => a.Type).ToArray();
+            if (types.Length == 0)
+            {
+                try { types = plugin.GetExportedTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null && t.IsPublic).ToArray(); }
+            }
+            var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+            foreach (Type type in types)
+            {
+                MethodInfo[] methods;
+                try { methods = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly); }
+                catch (System.Exception) { continue; }
+                foreach (MethodInfo method in methods)
+                {
+                    object[] marks;
+                    try { marks = method.GetCustomAttributes(typeof(CommandMethodAttribute), false); }
+                    catch (System.Exception) { continue; }
+                    foreach (CommandMethodAttribute mark in marks)
+                    {
+                        if (commands.TryGetValue(mark.GlobalName, out MethodInfo first))
+                            Console.WriteLine("AcadHost: command " + mark.GlobalName + " defined twice (" + first.DeclaringType.Name + "." + first.Name + ", " + type.Name + "." + method.Name + "); the first is kept");
+                        else
+                            commands.Add(mark.GlobalName, method);
+                    }
+                }
+            }
+            return commands;
+        }
+
+        /// <summary>
+        /// Runs the script: a line naming a command starts it, the lines after it up to the next
+        /// command line answer its prompts. Lines starting with ';' are comments.
+        /// </summary>
+        static void RunScript(Document doc, Dictionary<string, MethodInfo> commands, string[] lines)
+        {
+            string command = null;
+            var answers = new List<string>();
+            foreach (string raw in lines)
+            {
+                string line = raw.TrimEnd('\r');
+                if (line.TrimStart().StartsWith(";")) continue;
+                if (commands.ContainsKey(CommandName(line)))
+                {
+                    if (command != null) RunCommand(doc, commands, command, answers);
+                    command = CommandName(line);
+                    answers = new List<string>();
+                }
+                else if (command != null)
+                    answers.Add(line);
+                else if (line.Trim().Length > 0)
+                    Console.WriteLine("Unknown command \"" + line.Trim() + "\".");
+            }
+            if (command != null) RunCommand(doc, commands, command, answers);
+        }
+
+        /// <summary>A script or command-line word as a command name: without AutoCAD's "_", "." and "'" prefixes.</summary>
+        static string CommandName(string line) => line.Trim().TrimStart('_', '.', '\'', '-').Trim();
+
+        /// <summary>
+        /// Runs one command as AutoCAD does: the document's lock-mode change first (a veto stops
+        /// the command), CommandWillStart, a fresh instance of its class for an instance method,
+        /// CommandEnded (or Cancelled/Failed), the lock's release, then the idle event. Text the
+        /// command queued with SendStringToExecute runs after it.
+        /// </summary>
+        static void RunCommand(Document doc, Dictionary<string, MethodInfo> commands, string name, List<string> answers)
+        {
+            MethodInfo method = commands[name];
+            var mark = (CommandMethodAttribute)method.GetCustomAttributes(typeof(CommandMethodAttribute), false).First();
+            string global = mark.GlobalName.ToUpperInvariant();
+            Console.Write("\nCommand: " + global);
+
+            if (!AcApp.DocumentManager.RaiseLockModeChanged(doc, global, DocumentLockMode.NotLocked, DocumentLockMode.Write))
+            {
+                Console.Write("\n*Command " + global + " vetoed*");
+                Console.WriteLine();
+                AcApp.RaiseIdle();
+                return;
+            }
+
+            if ((mark.Flags & CommandFlags.UsePickSet) == 0) doc.Editor.ClearImpliedSelection();
+            doc.Editor.SetAnswers(answers);
+            doc.RaiseCommandWillStart(global);
+            CommandEnd end = CommandEnd.Ended;
+            using (doc.LockDocument())
+            {
+                try
+                {
+                    object target = method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType);
+                    method.Invoke(target, null);
+                }
+                catch (System.Exception ex)
+                {
+                    end = CommandEnd.Failed;
+                    Console.Write("\n*Command " + global + " failed: " + Describe(Unwrap(ex)) + "*");
+                }
+            }
+            if (doc.Editor.AnswersLeft > 0)
+                Console.Write("\n[" + doc.Editor.AnswersLeft + " answer(s) not asked for]");
+            doc.RaiseCommandEnded(global, end);
+            AcApp.DocumentManager.RaiseLockModeChanged(doc, "#" + global, DocumentLockMode.Write, DocumentLockMode.NotLocked);
+            Console.WriteLine();
+            AcApp.RaiseIdle();
+
+            string queued = doc.TakePendingInput();
+            if (queued.Length > 0) RunQueued(doc, commands, queued);
+        }
+
+        /// <summary>Text sent with SendStringToExecute: a command name and its answers, one a line.</summary>
+        static void RunQueued(Document doc, Dictionary<string, MethodInfo> commands, string text)
+        {
+            string[] lines = text.Replace("\r", "").Split('\n');
+            if (lines.Length > 0 && lines[^1].Length == 0) lines = lines[..^1];
+            string first = lines.Length > 0 ? CommandName(lines[0]) : "";
+            if (!commands.ContainsKey(first))
+            {
+                Console.WriteLine("[queued input \"" + text.Replace("\n", "\\n") + "\" names no plug-in command; not run]");
+                return;
+            }
+            RunScript(doc, commands, lines);
+        }
+
+        /// <summary>
+        /// Prints every entity of the drawing (handle, type, layer, main geometry), then the other
+        /// objects the run created (handle, type, name).
+        /// </summary>
+        static void ListDrawing(Database db, long firstNewHandle)
+        {
+            Console.WriteLine("Drawing objects:");
+            int entities = 0, others = 0;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                foreach (ObjectId id in db.AllObjectIds())
+                {
+                    if (id.IsErased) continue;
+                    DBObject obj = tr.GetObject(id, OpenMode.ForRead);
+                    string handle = id.Handle.ToString();
+                    if (obj is Entity entity)
+                    {
+                        entities++;
+                        Console.WriteLine("  " + handle + "  " + obj.GetType().Name + "  layer=" + entity.Layer + "  " + Geometry(entity));
+                    }
+                    else if (id.Handle.Value >= firstNewHandle)
+                    {
+                        others++;
+                        string name = obj is SymbolTableRecord record ? "  name=" + record.Name : "";
+                        Console.WriteLine("  " + handle + "  " + obj.GetType().Name + name);
+                    }
+                }
+                tr.Commit();
+            }
+            Console.WriteLine(entities + " entities, " + others + " other new objects.");
+        }
+
+        static string Geometry(Entity entity)
+        {
+            switch (entity)
+            {
+                case Line line: return "from " + P(line.StartPoint) + " to " + P(line.EndPoint);
+                case Polyline pl:
+                    var points = Enumerable.Range(0, pl.NumberOfVertices).Select(i => P(pl.GetPoint3dAt(i)));
+                    return (pl.Closed ? "closed " : "") + "vertices " + string.Join(" ", points);
+                case Circle circle: return "center " + P(circle.Center) + " radius " + N(circle.Radius);
+                case Arc arc: return "center " + P(arc.Center) + " radius " + N(arc.Radius) + " angles " + N(arc.StartAngle) + ".." + N(arc.EndAngle);
+                case DBText text: return "at " + P(text.Position) + " \"" + text.TextString + "\"";
+                case MText mtext: return "at " + P(mtext.Location) + " \"" + mtext.Contents + "\"";
+                case BlockReference reference: return "block " + reference.Name + " at " + P(reference.Position) + " rotation " + N(reference.Rotation);
+                case DBPoint point: return "at " + P(point.Position);
+            }
+            try
+            {
+                Extents3d e = entity.GeometricExtents;
+                return "extents " + P(e.MinPoint) + " - " + P(e.MaxPoint);
+            }
+            catch (System.Exception) { return ""; }
+        }
+
+        static string P(Point3d p) => N(p.X) + "," + N(p.Y) + (p.Z == 0 ? "" : "," + N(p.Z));
+
+        static string N(double value) => Math.Round(value, 4).ToString("0.####", CultureInfo.InvariantCulture);
+
+        static System.Exception Unwrap(System.Exception ex) => ex is TargetInvocationException tie && tie.InnerException != null ? tie.InnerException : ex;
+
+        static string Describe(System.Exception ex) => ex.GetType().Name + ": " + ex.Message;
     }
 }

@@ -1,0 +1,118 @@
+// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.ApplicationServices.Document): not
+// AutoCAD. A drawing open in the application, with its editor, lock and command events.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+
+namespace Autodesk.AutoCAD.ApplicationServices
+{
+    public class Document
+    {
+        int _locks;
+        readonly Queue<string> _pendingInput = new Queue<string>();
+
+        internal Document(Database database, string name)
+        {
+            Database = database;
+            Name = name;
+            Editor = new Editor(this);
+        }
+
+        public Database Database { get; }
+        public Editor Editor { get; }
+        public string Name { get; }
+
+        /// <summary>The global name of the command running in this document, "" when none.</summary>
+        public string CommandInProgress { get; private set; } = "";
+
+        public bool IsDisposed { get; private set; }
+
+        public TransactionManager TransactionManager => Database.TransactionManager;
+
+        /// <summary>Per-document data kept by the plug-in.</summary>
+        public Hashtable UserData { get; } = new Hashtable();
+
+        public DocumentLockMode LockMode() => _locks > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked;
+
+        public event CommandEventHandler CommandWillStart;
+        public event CommandEventHandler CommandEnded;
+        public event CommandEventHandler CommandCancelled;
+        public event CommandEventHandler CommandFailed;
+        public event EventHandler ImpliedSelectionChanged;
+        public event DocumentBeginCloseEventHandler BeginDocumentClose;
+
+        /// <summary>Locks the document for writing; the lock ends when the returned object is disposed.</summary>
+        public DocumentLock LockDocument()
+        {
+            _locks++;
+            return new DocumentLock(this);
+        }
+
+        /// <summary>
+        /// Queues text as if typed at the command line: the host runs it after the current command
+        /// (a command name followed by its answers, one a line).
+        /// </summary>
+        public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
+        {
+            _pendingInput.Enqueue(command ?? "");
+        }
+
+        internal void Unlock() { if (_locks > 0) _locks--; }
+
+        /// <summary>The text queued by SendStringToExecute since the last call, then cleared.</summary>
+        internal string TakePendingInput()
+        {
+            string text = string.Concat(_pendingInput);
+            _pendingInput.Clear();
+            return text;
+        }
+
+        internal void RaiseCommandWillStart(string globalCommandName)
+        {
+            CommandInProgress = globalCommandName;
+            CommandWillStart?.Invoke(this, new CommandEventArgs(globalCommandName));
+        }
+
+        /// <summary>The end of a command: CommandEnded, CommandCancelled or CommandFailed, then no command in progress.</summary>
+        internal void RaiseCommandEnded(string globalCommandName, CommandEnd how)
+        {
+            var e = new CommandEventArgs(globalCommandName);
+            if (how == CommandEnd.Ended) CommandEnded?.Invoke(this, e);
+            else if (how == CommandEnd.Cancelled) CommandCancelled?.Invoke(this, e);
+            else CommandFailed?.Invoke(this, e);
+            CommandInProgress = "";
+        }
+
+        internal void MarkDisposed() { IsDisposed = true; }
+        internal void RaiseImpliedSelectionChanged() => ImpliedSelectionChanged?.Invoke(this, EventArgs.Empty);
+        internal void RaiseBeginClose() => BeginDocumentClose?.Invoke(this, new DocumentBeginCloseEventArgs());
+    }
+
+    /// <summary>How a command ended, for Document.RaiseCommandEnded.</summary>
+    internal enum CommandEnd { Ended, Cancelled, Failed }
+
+    public sealed class DocumentLock : IDisposable
+    {
+        Document _document;
+        internal DocumentLock(Document document) { _document = document; }
+        public void Dispose() { _document?.Unlock(); _document = null; }
+    }
+
+    public delegate void CommandEventHandler(object sender, CommandEventArgs e);
+
+    public class CommandEventArgs : EventArgs
+    {
+        internal CommandEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName; }
+        public string GlobalCommandName { get; }
+    }
+
+    public delegate void DocumentBeginCloseEventHandler(object sender, DocumentBeginCloseEventArgs e);
+
+    public class DocumentBeginCloseEventArgs : EventArgs
+    {
+        internal DocumentBeginCloseEventArgs() { }
+        public void Veto() { }
+    }
+}
