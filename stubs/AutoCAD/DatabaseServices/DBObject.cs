@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.Runtime;
 namespace Autodesk.AutoCAD.DatabaseServices
 {
     /// <summary>A value kept in an object's property bag that must be copied, not shared, when the object is snapshot or cloned.</summary>
-    internal interface IBagValue { object Copy(); }
+    internal interface IBagValue { object Copy(); Type ElementType { get; } System.Collections.IEnumerable Values { get; } }
 
     /// <summary>A list in a property bag (vertices, ids, cells ...): copied with the object.</summary>
     internal sealed class Items<T> : List<T>, IBagValue
@@ -15,6 +15,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Items() { }
         public Items(IEnumerable<T> items) : base(items) { }
         public object Copy() => new Items<T>(this);
+        public Type ElementType => typeof(T);
+        public System.Collections.IEnumerable Values => this;
     }
 
     public delegate void ObjectEventHandler(object sender, ObjectEventArgs e);

@@ -107,6 +107,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId MLeaderStyleDictionaryId => NamedEntry("ACAD_MLEADERSTYLE");
         ObjectId NamedEntry(string key) { var d = Table<DBDictionary>(NamedObjectsDictionaryId); return d.Contains(key) ? d.GetAt(key) : ObjectId.Null; }
 
+        internal void SetTables(ObjectId blocks, ObjectId layers, ObjectId textStyles, ObjectId linetypes, ObjectId dimStyles, ObjectId regApps,
+            ObjectId viewports, ObjectId ucs, ObjectId views, ObjectId namedObjects, ObjectId activeViewport)
+        {
+            BlockTableId = blocks; LayerTableId = layers; TextStyleTableId = textStyles; LinetypeTableId = linetypes; DimStyleTableId = dimStyles;
+            RegAppTableId = regApps; ViewportTableId = viewports; UcsTableId = ucs; ViewTableId = views; NamedObjectsDictionaryId = namedObjects;
+            CurrentViewportTableRecordId = activeViewport;
+        }
+
         ObjectId NewTable(SymbolTable table) => AddObject(table, ObjectId.Null);
 
         /// <summary>What a new drawing holds: the tables with their standard records, model and paper space, the named-object dictionaries.</summary>

@@ -24,8 +24,19 @@ namespace Autodesk.AutoCAD.Runtime
         static readonly ConcurrentDictionary<Type, RXClass> All = new();
         RXClass(Type type) { Type = type; }
         internal Type Type { get; }
-        public string Name => "AcDb" + Type.Name;
-        public string DxfName => Type.Name.ToUpperInvariant();
+        public string Name => Type.Name == "LineAngularDimension2" ? "AcDb2LineAngularDimension"
+            : "AcDb" + (Type.Name.StartsWith("DB", StringComparison.Ordinal) ? Type.Name.Substring(2) : Type.Name);
+        /// <summary>The DXF name AutoCAD gives the class (LWPOLYLINE, INSERT, TEXT ...); the rest upper-cased.</summary>
+        public string DxfName => Type.Name switch
+        {
+            "Polyline" => "LWPOLYLINE", "BlockReference" => "INSERT", "DBText" => "TEXT", "DBPoint" => "POINT",
+            "AttributeDefinition" => "ATTDEF", "AttributeReference" => "ATTRIB", "Table" => "ACAD_TABLE", "MLeader" => "MULTILEADER",
+            "AlignedDimension" or "RotatedDimension" or "LineAngularDimension2" => "DIMENSION", "DBDictionary" => "DICTIONARY",
+            "BlockTableRecord" => "BLOCK_RECORD", "LayerTableRecord" => "LAYER", "TextStyleTableRecord" => "STYLE",
+            "LinetypeTableRecord" => "LTYPE", "DimStyleTableRecord" => "DIMSTYLE", "RegAppTableRecord" => "APPID",
+            "ViewportTableRecord" => "VPORT", "UcsTableRecord" => "UCS", "ViewTableRecord" => "VIEW", "DrawOrderTable" => "SORTENTSTABLE",
+            _ => Type.Name.ToUpperInvariant(),
+        };
         public RXClass MyParent => Type.BaseType == null || Type.BaseType == typeof(object) ? null : GetClass(Type.BaseType);
         public static RXClass GetClass(Type type) => All.GetOrAdd(type, t => new RXClass(t));
         public bool IsDerivedFrom(RXClass other) => other != null && other.Type.IsAssignableFrom(Type);
