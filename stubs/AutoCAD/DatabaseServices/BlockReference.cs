@@ -50,9 +50,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             WillChange();
             if (Database == null) { pending.Add(attribute); return ObjectId.Null; }
-            var id = Database.AddObject(attribute, ObjectId);
-            AttributeIds.Add(id);
-            return id;
+            return Database.AddObject(attribute, ObjectId, AttributeIds.Add);
         }
         internal void ForgetPending() => pending = new List<AttributeReference>();
         internal void AfterAppend()

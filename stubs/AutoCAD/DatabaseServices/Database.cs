@@ -37,8 +37,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal void RaiseErased(DBObject obj, bool erased) => ObjectErased?.Invoke(this, new ObjectErasedEventArgs(obj, erased));
 
         // ---- objects and handles
-        /// <summary>Puts a new object in the drawing under a new handle, owned by owner; the running transaction can take it back.</summary>
-        internal ObjectId AddObject(DBObject obj, ObjectId owner)
+        /// <summary>
+        /// Puts a new object in the drawing under a new handle, owned by owner (place puts it in the
+        /// owner's list before ObjectAppended is raised); the running transaction can take it back.
+        /// </summary>
+        internal ObjectId AddObject(DBObject obj, ObjectId owner, Action<ObjectId> place = null)
         {
             if (obj.Slot != null) throw new Runtime.Exception(ErrorStatus.InvalidInput, "The object is already in a database.");
             var slot = new ObjectSlot { Db = this, Handle = nextHandle++, Obj = obj };
@@ -46,8 +49,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj.Slot = slot;
             obj.Bag["OwnerId"] = owner;
             TransactionManager.TopTransaction?.Added.Add(slot);
+            var id = new ObjectId(slot);
+            place?.Invoke(id);
             ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
-            return new ObjectId(slot);
+            return id;
         }
 
         /// <summary>Takes an object out again (an aborted transaction's new object).</summary>

@@ -33,11 +33,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.NotApplicable);
             WillChange();
-            var id = value.Slot == null ? Database.AddObject(value, ObjectId) : value.ObjectId;
             int i = Find(key);
-            if (i >= 0) { var old = Entries[i].Value; Entries[i] = new DBDictionaryEntry(key, id); if (old != id) old.Slot.Obj?.Erase(); }
-            else Entries.Add(new DBDictionaryEntry(key, id));
-            return id;
+            void Place(ObjectId id)
+            {
+                if (i < 0) { Entries.Add(new DBDictionaryEntry(key, id)); return; }
+                var old = Entries[i].Value;
+                Entries[i] = new DBDictionaryEntry(key, id);
+                if (old != id) old.Slot.Obj?.Erase();
+            }
+            if (value.Slot != null) { Place(value.ObjectId); return value.ObjectId; }
+            return Database.AddObject(value, ObjectId, Place);
         }
 
         public ObjectId Remove(string key)

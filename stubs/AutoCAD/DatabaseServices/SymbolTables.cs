@@ -30,9 +30,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (Database == null) throw new Runtime.Exception(ErrorStatus.NotApplicable);
             if (Has(record.Name)) throw new Runtime.Exception(ErrorStatus.DuplicateKey, record.Name);
             WillChange();
-            var id = Database.AddObject(record, ObjectId);
-            Records.Add(id);
-            return id;
+            return Database.AddObject(record, ObjectId, Records.Add);
         }
 
         public IEnumerator GetEnumerator()
@@ -183,8 +181,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.NotApplicable);
             WillChange();
-            var id = Database.AddObject(entity, ObjectId);
-            Entities.Add(id);
+            // What the entity was not given comes from the drawing's current settings, as in AutoCAD.
+            var db = Database;
+            if (!entity.Bag.ContainsKey("Layer")) entity.Bag["Layer"] = ((SymbolTableRecord)db.Clayer.Slot.Obj).Name;
+            if (!entity.Bag.ContainsKey("Linetype")) entity.Bag["Linetype"] = ((SymbolTableRecord)db.Celtype.Slot.Obj).Name;
+            if (!entity.Bag.ContainsKey("Color")) entity.Bag["Color"] = db.Cecolor;
+            if (!entity.Bag.ContainsKey("LineWeight")) entity.Bag["LineWeight"] = db.Celweight;
+            var id = db.AddObject(entity, ObjectId, Entities.Add);
             if (entity is BlockReference br) br.AfterAppend();
             return id;
         }
