@@ -68,8 +68,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (ended) return;
             ended = true;
             TransactionManager.End(this);
-            foreach (var kv in Kept) kv.Key.Obj = kv.Value;
-            for (int i = Added.Count - 1; i >= 0; i--) Added[i].Db.Forget(Added[i]);
+            // Undone erasures are reported as unerased, undone appends as erased (as AutoCAD's undo does).
+            foreach (var kv in Kept)
+            {
+                bool wasErased = kv.Key.Obj?.IsErased ?? false;
+                kv.Key.Obj = kv.Value;
+                if (wasErased != kv.Value.IsErased) kv.Key.Db.RaiseErased(kv.Value, kv.Value.IsErased);
+            }
+            for (int i = Added.Count - 1; i >= 0; i--)
+            {
+                var obj = Added[i].Obj;
+                if (obj != null && !obj.IsErased) { obj.Bag["IsErased"] = true; Added[i].Db.RaiseErased(obj, true); }
+                Added[i].Db.Forget(Added[i]);
+            }
         }
 
         protected override void DeleteUnmanagedObject() { if (!ended) Abort(); }
