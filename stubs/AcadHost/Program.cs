@@ -170,7 +170,7 @@ namespace AcadHost
             string global = mark.GlobalName.ToUpperInvariant();
             Console.Write("\nCommand: " + global);
 
-            if (!AcApp.DocumentManager.RaiseLockModeChanged(doc, global, DocumentLockMode.NotLocked, DocumentLockMode.Write))
+            if (!AcApp.DocumentManager.RaiseLockModeChanged(global))
             {
                 Console.Write("\n*Command " + global + " vetoed*");
                 Console.WriteLine();
@@ -198,7 +198,7 @@ namespace AcadHost
             if (doc.Editor.AnswersLeft > 0)
                 Console.Write("\n[" + doc.Editor.AnswersLeft + " answer(s) not asked for]");
             doc.RaiseCommandEnded(global, end);
-            AcApp.DocumentManager.RaiseLockModeChanged(doc, "#" + global, DocumentLockMode.Write, DocumentLockMode.NotLocked);
+            AcApp.DocumentManager.RaiseLockModeChanged("#" + global);
             Console.WriteLine();
             AcApp.RaiseIdle();
 

@@ -56,7 +56,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         {
             if (name == null) throw new ArgumentNullException(nameof(name));
             SystemVariables[name] = value;
-            SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(name, true));
+            SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(name));
         }
 
         /// <summary>A modal WPF window is not shown: it counts as closed without a result.</summary>

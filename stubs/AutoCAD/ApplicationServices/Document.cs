@@ -1,7 +1,6 @@
 // Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.ApplicationServices.Document): not
 // AutoCAD. A drawing open in the application, with its editor, lock and command events.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
@@ -10,7 +9,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 {
     public class Document
     {
-        int _locks;
         readonly Queue<string> _pendingInput = new Queue<string>();
 
         internal Document(Database database, string name)
@@ -29,13 +27,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public bool IsDisposed { get; private set; }
 
-        public TransactionManager TransactionManager => Database.TransactionManager;
-
-        /// <summary>Per-document data kept by the plug-in.</summary>
-        public Hashtable UserData { get; } = new Hashtable();
-
-        public DocumentLockMode LockMode() => _locks > 0 ? DocumentLockMode.Write : DocumentLockMode.NotLocked;
-
         public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
         public event CommandEventHandler CommandCancelled;
@@ -44,11 +35,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event DocumentBeginCloseEventHandler BeginDocumentClose;
 
         /// <summary>Locks the document for writing; the lock ends when the returned object is disposed.</summary>
-        public DocumentLock LockDocument()
-        {
-            _locks++;
-            return new DocumentLock(this);
-        }
+        public DocumentLock LockDocument() => new DocumentLock();
 
         /// <summary>
         /// Queues text as if typed at the command line: the host runs it after the current command
@@ -58,8 +45,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             _pendingInput.Enqueue(command ?? "");
         }
-
-        internal void Unlock() { if (_locks > 0) _locks--; }
 
         /// <summary>The text queued by SendStringToExecute since the last call, then cleared.</summary>
         internal string TakePendingInput()
@@ -93,11 +78,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
     /// <summary>How a command ended, for Document.RaiseCommandEnded.</summary>
     internal enum CommandEnd { Ended, Cancelled, Failed }
 
+    /// <summary>A document lock: nothing else runs here, so it only marks the scope.</summary>
     public sealed class DocumentLock : IDisposable
     {
-        Document _document;
-        internal DocumentLock(Document document) { _document = document; }
-        public void Dispose() { _document?.Unlock(); _document = null; }
+        internal DocumentLock() { }
+        public void Dispose() { }
     }
 
     public delegate void CommandEventHandler(object sender, CommandEventArgs e);
@@ -113,6 +98,5 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public class DocumentBeginCloseEventArgs : EventArgs
     {
         internal DocumentBeginCloseEventArgs() { }
-        public void Veto() { }
     }
 }

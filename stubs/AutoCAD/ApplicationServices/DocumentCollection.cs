@@ -17,7 +17,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Document MdiActiveDocument
         {
             get { return _active; }
-            set
+            internal set
             {
                 if (value == null || !_documents.Contains(value)) throw new ArgumentException("not an open document");
                 _active = value;
@@ -25,8 +25,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
             }
         }
-
-        public int Count => _documents.Count;
 
         public event DocumentCollectionEventHandler DocumentCreated;
         public event DocumentCollectionEventHandler DocumentActivated;
@@ -62,16 +60,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
             _documents.Remove(document);
             document.MarkDisposed();
             if (_active == document) _active = _documents.Count > 0 ? _documents[0] : null;
-            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs(document.Name));
+            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs());
         }
 
         /// <summary>
         /// Raised before a command runs, as AutoCAD locks the document for it; returns false when a
         /// handler vetoed the command.
         /// </summary>
-        internal bool RaiseLockModeChanged(Document document, string globalCommandName, DocumentLockMode myCurrentMode, DocumentLockMode myNewMode)
+        internal bool RaiseLockModeChanged(string globalCommandName)
         {
-            var e = new DocumentLockModeChangedEventArgs(document, globalCommandName, myCurrentMode, myNewMode);
+            var e = new DocumentLockModeChangedEventArgs(globalCommandName);
             DocumentLockModeChanged?.Invoke(this, e);
             return !e.IsVetoed;
         }
@@ -89,38 +87,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class DocumentDestroyedEventArgs : EventArgs
     {
-        internal DocumentDestroyedEventArgs(string fileName) { FileName = fileName; }
-        public string FileName { get; }
-    }
-
-    [Flags]
-    public enum DocumentLockMode
-    {
-        NotLocked = 0,
-        AutoWrite = 1,
-        NotLockedOrReadOnly = 2,
-        ProtectedAutoWrite = 4,
-        Read = 8,
-        Write = 16,
-        ExclusiveWrite = 32,
+        internal DocumentDestroyedEventArgs() { }
     }
 
     public delegate void DocumentLockModeChangedEventHandler(object sender, DocumentLockModeChangedEventArgs e);
 
     public class DocumentLockModeChangedEventArgs : EventArgs
     {
-        internal DocumentLockModeChangedEventArgs(Document document, string globalCommandName, DocumentLockMode currentMode, DocumentLockMode myNewMode)
-        {
-            Document = document;
-            GlobalCommandName = globalCommandName;
-            CurrentMode = currentMode;
-            MyNewMode = myNewMode;
-        }
+        internal DocumentLockModeChangedEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName; }
 
-        public Document Document { get; }
         public string GlobalCommandName { get; }
-        public DocumentLockMode CurrentMode { get; }
-        public DocumentLockMode MyNewMode { get; }
 
         internal bool IsVetoed { get; private set; }
 

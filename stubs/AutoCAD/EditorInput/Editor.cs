@@ -22,7 +22,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         internal Editor(Document document) { Document = document; }
 
-        public Document Document { get; }
+        internal Document Document { get; }
 
         public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
 
@@ -88,17 +88,9 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
 
+        /// <summary>A text answer; the plug-in reads only the status.</summary>
         public PromptResult GetString(PromptStringOptions options)
-        {
-            string answer = Next(options.Message);
-            if (answer == null) return new PromptResult(PromptStatus.Cancel, null);
-            if (!options.AllowSpaces)
-            {
-                int space = answer.IndexOf(' ');
-                if (space >= 0) answer = answer.Substring(0, space);
-            }
-            return new PromptResult(PromptStatus.OK, answer);
-        }
+            => new PromptResult(Next(options.Message) == null ? PromptStatus.Cancel : PromptStatus.OK);
 
         public PromptEntityResult GetEntity(PromptEntityOptions options)
         {
@@ -157,13 +149,12 @@ namespace Autodesk.AutoCAD.EditorInput
             if (answer == null) return new PromptSelectionResult(PromptStatus.Cancel, null);
             List<ObjectId> ids = Select(answer, filter);
             if (options.SingleOnly && ids.Count > 1) ids = ids.Take(1).ToList();
-            if (!options.AllowDuplicates) ids = ids.Distinct().ToList();
+            ids = ids.Distinct().ToList();
             return Result(ids);
         }
 
-        public PromptSelectionResult SelectAll() => SelectAll(null);
-
-        public PromptSelectionResult SelectAll(SelectionFilter filter) => Result(Filter(AllEntities(allLayouts: true), filter));
+        /// <summary>Every entity of every layout.</summary>
+        public PromptSelectionResult SelectAll() => Result(AllEntities(allLayouts: true));
 
         /// <summary>The pickfirst set: OK with the objects selected before the command, Error when there are none.</summary>
         public PromptSelectionResult SelectImplied()
@@ -184,7 +175,7 @@ namespace Autodesk.AutoCAD.EditorInput
             var prompts = new ScriptJigPrompts(this);
             SamplerStatus sampled = jig.RunSampler(prompts);
             PromptPointResult acquired = prompts.Last;
-            if (acquired == null) return new PromptResult(sampled == SamplerStatus.Cancel ? PromptStatus.Cancel : PromptStatus.OK, null);
+            if (acquired == null) return new PromptResult(sampled == SamplerStatus.Cancel ? PromptStatus.Cancel : PromptStatus.OK);
             if (acquired.Status != PromptStatus.OK) return acquired;
             if (sampled == SamplerStatus.Cancel) return new PromptPointResult(PromptStatus.Cancel, acquired.Value);
             if (jig is DrawJig drawJig) drawJig.RunWorldDraw();

@@ -30,7 +30,7 @@ namespace Autodesk.AutoCAD.EditorInput
     public class JigPromptPointOptions
     {
         public JigPromptPointOptions(string message) { Message = message; }
-        public string Message { get; set; }
+        internal string Message { get; }
         public UserInputControls UserInputControls { get; set; }
         public bool UseBasePoint { get; set; }
         public Point3d BasePoint { get; set; }

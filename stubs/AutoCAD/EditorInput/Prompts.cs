@@ -10,46 +10,36 @@ namespace Autodesk.AutoCAD.EditorInput
     public enum PromptStatus
     {
         None = 5000,
-        Modeless = 5027,
-        Other = 5028,
         OK = 5100,
         Keyword = -5005,
         Cancel = -5002,
         Error = -5001,
     }
 
-    public abstract class PromptOptions
+    public class PromptPointOptions
     {
-        protected PromptOptions(string message) { Message = message; }
-        public string Message { get; set; }
-    }
-
-    public abstract class PromptEditorOptions : PromptOptions
-    {
-        protected PromptEditorOptions(string message) : base(message) { }
-    }
-
-    public class PromptPointOptions : PromptEditorOptions
-    {
-        public PromptPointOptions(string message) : base(message) { }
+        public PromptPointOptions(string message) { Message = message; }
+        internal string Message { get; }
         public bool AllowNone { get; set; }
         public bool UseBasePoint { get; set; }
         public Point3d BasePoint { get; set; }
         public bool UseDashedLine { get; set; }
     }
 
-    public class PromptStringOptions : PromptEditorOptions
+    public class PromptStringOptions
     {
-        public PromptStringOptions(string message) : base(message) { }
+        public PromptStringOptions(string message) { Message = message; }
+        internal string Message { get; }
         public bool AllowSpaces { get; set; }
     }
 
-    public class PromptEntityOptions : PromptEditorOptions
+    public class PromptEntityOptions
     {
         readonly List<(Type Type, bool ExactMatch)> _allowed = new List<(Type, bool)>();
         string _reject;
 
-        public PromptEntityOptions(string message) : base(message) { }
+        public PromptEntityOptions(string message) { Message = message; }
+        internal string Message { get; }
         public bool AllowNone { get; set; }
 
         public void SetRejectMessage(string message) { _reject = message; }
@@ -72,9 +62,10 @@ namespace Autodesk.AutoCAD.EditorInput
         }
     }
 
-    public class PromptNestedEntityOptions : PromptEditorOptions
+    public class PromptNestedEntityOptions
     {
-        public PromptNestedEntityOptions(string message) : base(message) { }
+        public PromptNestedEntityOptions(string message) { Message = message; }
+        internal string Message { get; }
         public bool AllowNone { get; set; }
     }
 
@@ -82,36 +73,24 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public string MessageForAdding { get; set; }
         public bool SingleOnly { get; set; }
-        public bool AllowDuplicates { get; set; }
     }
 
     public class PromptResult
     {
-        internal PromptResult(PromptStatus status, string stringResult)
-        {
-            Status = status;
-            StringResult = stringResult;
-        }
+        internal PromptResult(PromptStatus status) { Status = status; }
 
         public PromptStatus Status { get; }
-        public string StringResult { get; }
     }
 
     public class PromptPointResult : PromptResult
     {
-        internal PromptPointResult(PromptStatus status, Point3d value) : base(status, null) { Value = value; }
+        internal PromptPointResult(PromptStatus status, Point3d value) : base(status) { Value = value; }
         public Point3d Value { get; }
-    }
-
-    public class PromptDoubleResult : PromptResult
-    {
-        internal PromptDoubleResult(PromptStatus status, double value) : base(status, null) { Value = value; }
-        public double Value { get; }
     }
 
     public class PromptEntityResult : PromptResult
     {
-        internal PromptEntityResult(PromptStatus status, ObjectId objectId, Point3d pickedPoint) : base(status, null)
+        internal PromptEntityResult(PromptStatus status, ObjectId objectId, Point3d pickedPoint) : base(status)
         {
             ObjectId = objectId;
             PickedPoint = pickedPoint;
@@ -124,11 +103,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptNestedEntityResult : PromptEntityResult
     {
         internal PromptNestedEntityResult(PromptStatus status, ObjectId objectId, Point3d pickedPoint) : base(status, objectId, pickedPoint) { }
-
-        /// <summary>The blocks the picked entity sits in, innermost first: none for a pick in the space itself.</summary>
-        public ObjectId[] GetContainers() => new ObjectId[0];
-
-        public Matrix3d Transform => Matrix3d.Identity;
     }
 
     public class PromptSelectionResult

@@ -1,7 +1,6 @@
 // Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.EditorInput selection sets and filters):
 // not AutoCAD. Filters are really applied to the drawing's entities.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -10,30 +9,15 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public class SelectionSet : IEnumerable
+    public class SelectionSet
     {
         readonly ObjectId[] _ids;
 
         internal SelectionSet(ObjectId[] ids) { _ids = ids; }
 
-        public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet((ObjectId[])ids.Clone());
-
         public int Count => _ids.Length;
 
-        public SelectedObject this[int index] => new SelectedObject(_ids[index]);
-
         public ObjectId[] GetObjectIds() => (ObjectId[])_ids.Clone();
-
-        public IEnumerator GetEnumerator()
-        {
-            foreach (ObjectId id in _ids) yield return new SelectedObject(id);
-        }
-    }
-
-    public class SelectedObject
-    {
-        internal SelectedObject(ObjectId objectId) { ObjectId = objectId; }
-        public ObjectId ObjectId { get; }
     }
 
     /// <summary>
@@ -46,8 +30,6 @@ namespace Autodesk.AutoCAD.EditorInput
         readonly TypedValue[] _values;
 
         public SelectionFilter(TypedValue[] value) { _values = value ?? new TypedValue[0]; }
-
-        public TypedValue[] GetFilter() => (TypedValue[])_values.Clone();
 
         /// <summary>True when an entity, read by its group codes, passes the filter.</summary>
         internal bool Matches(Func<int, object> read)
