@@ -130,11 +130,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsSolidFill => PatternName.Equals("SOLID", StringComparison.OrdinalIgnoreCase);
         public int NumberOfLoops => Get(0);
 
-        /// <summary>Adds a loop from boundary curves: their outline points go into the hatch.</summary>
+        /// <summary>Adds a loop from boundary objects: the outline of curves (arcs in 16 steps), the box of other entities.</summary>
         public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjectIds)
         {
+            WillChange();
             foreach (ObjectId id in dbObjectIds)
-                if (id.Slot?.Obj is Entity e && e.Bounds is Extents3d x) { WillChange(); Pts.Add(x.MinPoint); Pts.Add(x.MaxPoint); }
+            {
+                if (id.Slot?.Obj is Curve c)
+                    foreach (var s in c.Segs())
+                        for (int k = 0; k < (s.IsArc ? 16 : 1); k++) Pts.Add(s.At(k / (s.IsArc ? 16.0 : 1.0)));
+                else if (id.Slot?.Obj is Entity e && e.Bounds is Extents3d x)
+                    Pts.AddRange(new[] { x.MinPoint, new Point3d(x.MaxPoint.X, x.MinPoint.Y, x.MinPoint.Z), x.MaxPoint, new Point3d(x.MinPoint.X, x.MaxPoint.Y, x.MinPoint.Z) });
+            }
             Set(NumberOfLoops + 1, nameof(NumberOfLoops));
         }
         public void AppendLoop(HatchLoopTypes loopType, Point2dCollection vertices, DoubleCollection bulges)
