@@ -31,9 +31,6 @@ namespace Autodesk.AutoCAD.Colors
         public ColorMethod ColorMethod { get; }
 
         public static Color FromRgb(byte red, byte green, byte blue) => new Color(ColorMethod.ByColor, 0, red, green, blue);
-        public static Color FromColor(System.Drawing.Color c) => FromRgb(c.R, c.G, c.B);
-        public static Color FromEntityColor(EntityColor c) =>
-            c.ColorMethod == ColorMethod.ByColor ? FromRgb(c.Red, c.Green, c.Blue) : FromColorIndex(c.ColorMethod, c.ColorIndex);
         public EntityColor EntityColor => new EntityColor(this);
 
         /// <summary>ByAci 0 is by block and ByAci 256 by layer, as in AutoCAD.</summary>
@@ -59,8 +56,6 @@ namespace Autodesk.AutoCAD.Colors
         public bool IsByBlock => ColorMethod == ColorMethod.ByBlock;
         public bool IsByAci => ColorMethod == ColorMethod.ByAci;
         public bool IsByColor => ColorMethod == ColorMethod.ByColor;
-        public bool IsByPen => ColorMethod == ColorMethod.ByPen;
-        public bool IsForeground => ColorMethod == ColorMethod.Foreground;
         public bool IsNone => ColorMethod == ColorMethod.None;
 
         /// <summary>The ACI: 0 by block, 256 by layer, for a true color the nearest palette index.</summary>
@@ -86,8 +81,6 @@ namespace Autodesk.AutoCAD.Colors
             }
         }
 
-        public string ColorName => ColorMethod == ColorMethod.ByColor ? "" : ColorNameForDisplay;
-        public string BookName => "";
 
         /// <summary>"BYLAYER", "BYBLOCK", a standard color's name, an index's number or "r,g,b".</summary>
         public string ColorNameForDisplay

@@ -18,12 +18,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d[] ToArray() { var a = new Point2d[Count]; CopyTo(a, 0); return a; }
     }
 
-    public class Vector3dCollection : Collection<Vector3d>
-    {
-        public Vector3dCollection() { }
-        public Vector3dCollection(IEnumerable<Vector3d> vectors) { foreach (var v in vectors) Add(v); }
-    }
-
     public class DoubleCollection : Collection<double>
     {
         public DoubleCollection() { }

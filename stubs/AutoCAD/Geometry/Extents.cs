@@ -19,11 +19,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, p.X), Math.Max(MaxPoint.Y, p.Y), Math.Max(MaxPoint.Z, p.Z));
         }
         public void AddExtents(Extents3d e) { AddPoint(e.MinPoint); AddPoint(e.MaxPoint); }
-        public void ExpandBy(Vector3d v)
-        {
-            AddPoint(MinPoint + v);
-            AddPoint(MaxPoint + v);
-        }
         /// <summary>The box around the transformed corners.</summary>
         public void TransformBy(Matrix3d m)
         {

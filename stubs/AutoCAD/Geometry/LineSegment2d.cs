@@ -9,7 +9,6 @@ namespace Autodesk.AutoCAD.Geometry
         public LineSegment2d(Point2d point1, Point2d point2) { StartPoint = point1; EndPoint = point2; }
         public Point2d StartPoint { get; }
         public Point2d EndPoint { get; }
-        public Point2d MidPoint => StartPoint + (EndPoint - StartPoint) / 2;
         public double Length => StartPoint.GetDistanceTo(EndPoint);
         public Vector2d Direction => (EndPoint - StartPoint).GetNormal();
         public Point2d GetClosestPointTo(Point2d point)

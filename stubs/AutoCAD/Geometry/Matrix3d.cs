@@ -21,13 +21,10 @@ namespace Autodesk.AutoCAD.Geometry
         public static Matrix3d Identity => new Matrix3d(Id);
 
         public double this[int row, int column] => M[row * 4 + column];
-        public double ElementAt(int row, int column) => M[row * 4 + column];
         public double[] ToArray() => (double[])M.Clone();
-        public Vector3d Translation => new Vector3d(M[3], M[7], M[11]);
         public CoordinateSystem3d CoordinateSystem3d =>
             new CoordinateSystem3d(new Point3d(M[3], M[7], M[11]), new Vector3d(M[0], M[4], M[8]),
                 new Vector3d(M[1], M[5], M[9]));
-        public double Determinant => Det3(M);
 
         internal Point3d Apply(Point3d p)
         {
@@ -62,18 +59,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator ==(Matrix3d a, Matrix3d b) => a.IsEqualTo(b);
         public static bool operator !=(Matrix3d a, Matrix3d b) => !a.IsEqualTo(b);
 
-        /// <summary>this * right: right is applied first.</summary>
-        public Matrix3d PostMultiplyBy(Matrix3d right) => this * right;
-        /// <summary>left * this: this is applied first.</summary>
-        public Matrix3d PreMultiplyBy(Matrix3d left) => left * this;
-
-        public Matrix3d Transpose()
-        {
-            var a = M; var r = new double[16];
-            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i * 4 + j] = a[j * 4 + i];
-            return new Matrix3d(r);
-        }
-
         public Matrix3d Inverse()
         {
             var a = (double[])M.Clone();
@@ -100,18 +85,6 @@ namespace Autodesk.AutoCAD.Geometry
                 }
             }
             return new Matrix3d(r);
-        }
-
-        private static double Det3(double[] a) =>
-            a[0] * (a[5] * a[10] - a[6] * a[9]) - a[1] * (a[4] * a[10] - a[6] * a[8]) + a[2] * (a[4] * a[9] - a[5] * a[8]);
-
-        /// <summary>True when the matrix keeps angles and scales all directions alike (no shear, no mirror check).</summary>
-        public bool IsUniscaledOrtho()
-        {
-            var x = new Vector3d(M[0], M[4], M[8]); var y = new Vector3d(M[1], M[5], M[9]); var z = new Vector3d(M[2], M[6], M[10]);
-            double l = x.Length, e = 1e-10 * Math.Max(1, l);
-            return Math.Abs(y.Length - l) <= e && Math.Abs(z.Length - l) <= e && Math.Abs(x.DotProduct(y)) <= e * l
-                && Math.Abs(y.DotProduct(z)) <= e * l && Math.Abs(z.DotProduct(x)) <= e * l;
         }
 
         /// <summary>The uniform scale factor (length of the transformed X axis).</summary>
@@ -163,9 +136,6 @@ namespace Autodesk.AutoCAD.Geometry
             });
         }
 
-        /// <summary>Reflection through a point.</summary>
-        public static Matrix3d Mirroring(Point3d p) => Scaling(-1, p);
-
         /// <summary>Maps the coordinate system "from" onto the coordinate system "to".</summary>
         public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
             Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis) =>
@@ -183,24 +153,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
         public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
         public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
-
-        /// <summary>Parallel projection onto the plane along the direction.</summary>
-        public static Matrix3d Projection(Plane plane, Vector3d direction)
-        {
-            var n = plane.Normal.GetNormal();
-            var d = direction;
-            double dn = d.DotProduct(n);
-            var p = plane.PointOnPlane;
-            double c = n.X * p.X + n.Y * p.Y + n.Z * p.Z;
-            // q = x - d * ((n.x - c) / dn)
-            return new Matrix3d(new[]
-            {
-                1 - d.X * n.X / dn, -d.X * n.Y / dn, -d.X * n.Z / dn, d.X * c / dn,
-                -d.Y * n.X / dn, 1 - d.Y * n.Y / dn, -d.Y * n.Z / dn, d.Y * c / dn,
-                -d.Z * n.X / dn, -d.Z * n.Y / dn, 1 - d.Z * n.Z / dn, d.Z * c / dn,
-                0, 0, 0, 1
-            });
-        }
 
         public bool IsEqualTo(Matrix3d other) => IsEqualTo(other, Tolerance.Global);
         public bool IsEqualTo(Matrix3d other, Tolerance tol)
@@ -239,44 +191,19 @@ namespace Autodesk.AutoCAD.Geometry
     public struct Matrix2d
     {
         private readonly double[] m; // null stands for the identity
-        public Matrix2d(double[] data) { m = (double[])data.Clone(); }
+        private Matrix2d(double[] data) { m = data; }
         private static readonly double[] Id = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
         private double[] M => m ?? Id;
         public static Matrix2d Identity => new Matrix2d(Id);
-        public double this[int row, int column] => M[row * 3 + column];
-        public double[] ToArray() => (double[])M.Clone();
 
         internal Point2d Apply(Point2d p) => new Point2d(M[0] * p.X + M[1] * p.Y + M[2], M[3] * p.X + M[4] * p.Y + M[5]);
         internal Vector2d Apply(Vector2d v) => new Vector2d(M[0] * v.X + M[1] * v.Y, M[3] * v.X + M[4] * v.Y);
 
-        public static Matrix2d operator *(Matrix2d a, Matrix2d b)
-        {
-            var x = a.M; var y = b.M; var r = new double[9];
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                    r[i * 3 + j] = x[i * 3] * y[j] + x[i * 3 + 1] * y[3 + j] + x[i * 3 + 2] * y[6 + j];
-            return new Matrix2d(r);
-        }
-
-        public Matrix2d Inverse()
-        {
-            var a = M;
-            double det = a[0] * a[4] - a[1] * a[3];
-            if (det == 0) throw new InvalidOperationException("Matrix is singular.");
-            double i00 = a[4] / det, i01 = -a[1] / det, i10 = -a[3] / det, i11 = a[0] / det;
-            return new Matrix2d(new[] { i00, i01, -(i00 * a[2] + i01 * a[5]), i10, i11, -(i10 * a[2] + i11 * a[5]), 0, 0, 1 });
-        }
-
-        public static Matrix2d Displacement(Vector2d v) => new Matrix2d(new[] { 1, 0, v.X, 0, 1, v.Y, 0, 0, 1.0 });
         /// <summary>Counter-clockwise rotation by angle (radians) about center.</summary>
         public static Matrix2d Rotation(double angle, Point2d center)
         {
             double c = Math.Cos(angle), s = Math.Sin(angle);
             return new Matrix2d(new[] { c, -s, center.X - (c * center.X - s * center.Y), s, c, center.Y - (s * center.X + c * center.Y), 0, 0, 1 });
         }
-        public static Matrix2d Scaling(double factor, Point2d center) =>
-            new Matrix2d(new[] { factor, 0, center.X * (1 - factor), 0, factor, center.Y * (1 - factor), 0, 0, 1 });
-        /// <summary>Reflection through a point.</summary>
-        public static Matrix2d Mirroring(Point2d p) => Scaling(-1, p);
     }
 }

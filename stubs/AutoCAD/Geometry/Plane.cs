@@ -33,14 +33,6 @@ namespace Autodesk.AutoCAD.Geometry
         public CoordinateSystem3d GetCoordinateSystem() => new CoordinateSystem3d(origin, xAxis, yAxis);
         /// <summary>Unsigned distance from the point to the plane.</summary>
         public double DistanceTo(Point3d point) => Math.Abs((point - origin).DotProduct(normal));
-        public double SignedDistanceTo(Point3d point) => (point - origin).DotProduct(normal);
-        public Point3d ClosestPointTo(Point3d point) => point - normal * SignedDistanceTo(point);
-        public bool IsOn(Point3d point) => DistanceTo(point) <= Tolerance.Global.EqualPoint;
-        public Plane TransformBy(Matrix3d m)
-        {
-            Set(origin.TransformBy(m), xAxis.TransformBy(m), yAxis.TransformBy(m));
-            return this;
-        }
     }
 
     public struct CoordinateSystem3d

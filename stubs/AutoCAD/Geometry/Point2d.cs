@@ -25,7 +25,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
 
         public Point2d Add(Vector2d v) => this + v;
-        public Point2d Subtract(Vector2d v) => this - v;
         public Vector2d GetVectorTo(Point2d p) => p - this;
         public Vector2d GetAsVector() => new Vector2d(X, Y);
         public double GetDistanceTo(Point2d p) => (p - this).Length;
@@ -33,7 +32,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double[] ToArray() => new[] { X, Y };
         public Point2d TransformBy(Matrix2d m) => m.Apply(this);
         public Point2d RotateBy(double angle, Point2d center) => center + (this - center).RotateBy(angle);
-        public Point2d ScaleBy(double factor, Point2d center) => center + (this - center) * factor;
 
         public bool IsEqualTo(Point2d p) => IsEqualTo(p, Tolerance.Global);
         public bool IsEqualTo(Point2d p, Tolerance tol) => DistanceTo(p) <= tol.EqualPoint;

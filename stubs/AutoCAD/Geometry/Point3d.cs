@@ -32,9 +32,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator !=(Point3d a, Point3d b) => !a.IsEqualTo(b);
 
         public Point3d Add(Vector3d v) => this + v;
-        public Point3d Subtract(Vector3d v) => this - v;
-        public Point3d MultiplyBy(double f) => this * f;
-        public Point3d DivideBy(double f) => this / f;
         public Vector3d GetVectorTo(Point3d p) => p - this;
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
         public double DistanceTo(Point3d p) => (p - this).Length;
@@ -42,8 +39,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point3d TransformBy(Matrix3d m) => m.Apply(this);
         public Point3d RotateBy(double angle, Vector3d axis, Point3d center) => TransformBy(Matrix3d.Rotation(angle, axis, center));
-        public Point3d ScaleBy(double factor, Point3d center) => center + (this - center) * factor;
-        public Point3d Mirror(Plane plane) => TransformBy(Matrix3d.Mirroring(plane));
 
         /// <summary>Projection onto the plane along the given direction.</summary>
         public Point3d Project(Plane plane, Vector3d direction)
@@ -54,7 +49,6 @@ namespace Autodesk.AutoCAD.Geometry
             double t = (plane.PointOnPlane - this).DotProduct(n) / d;
             return this + direction * t;
         }
-        public Point3d OrthoProject(Plane plane) => Project(plane, plane.Normal);
 
         /// <summary>The point's coordinates in the plane's own coordinate system (projected onto it).</summary>
         public Point2d Convert2d(Plane plane)

@@ -22,10 +22,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator ==(Scale3d a, Scale3d b) => a.IsEqualTo(b);
         public static bool operator !=(Scale3d a, Scale3d b) => !a.IsEqualTo(b);
 
-        public Scale3d Inverse() => new Scale3d(1 / X, 1 / Y, 1 / Z);
-        public bool IsProportional() => Math.Abs(X - Y) <= Tolerance.Global.EqualPoint && Math.Abs(Y - Z) <= Tolerance.Global.EqualPoint;
-        /// <summary>Scaling along the world axes about the origin.</summary>
-        public Matrix3d GetMatrix() => new Matrix3d(new[] { X, 0, 0, 0, 0, Y, 0, 0, 0, 0, Z, 0, 0, 0, 0, 1.0 });
         public double[] ToArray() => new[] { X, Y, Z };
         public bool IsEqualTo(Scale3d s) => Math.Abs(X - s.X) <= Tolerance.Global.EqualPoint && Math.Abs(Y - s.Y) <= Tolerance.Global.EqualPoint
             && Math.Abs(Z - s.Z) <= Tolerance.Global.EqualPoint;

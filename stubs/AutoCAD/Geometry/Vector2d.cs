@@ -16,7 +16,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double this[int i] => i == 0 ? X : i == 1 ? Y : throw new IndexOutOfRangeException();
 
         public double Length => Math.Sqrt(X * X + Y * Y);
-        public double LengthSqrd => X * X + Y * Y;
         /// <summary>Angle from the X axis, counter-clockwise, in [0, 2pi).</summary>
         public double Angle
         {
@@ -39,8 +38,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator !=(Vector2d a, Vector2d b) => !a.IsEqualTo(b);
 
         public Vector2d Add(Vector2d v) => this + v;
-        public Vector2d Subtract(Vector2d v) => this - v;
-        public Vector2d Negate() => -this;
         public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
         public Vector2d GetNormal()
         {
@@ -59,9 +56,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector2d TransformBy(Matrix2d m) => m.Apply(this);
         public double[] ToArray() => new[] { X, Y };
         public bool IsZeroLength() => Length <= Tolerance.Global.EqualVector;
-        public bool IsParallelTo(Vector2d v) => Math.Abs(GetNormal().X * v.GetNormal().Y - GetNormal().Y * v.GetNormal().X) <= Tolerance.Global.EqualVector;
-        public bool IsCodirectionalTo(Vector2d v) => IsParallelTo(v) && DotProduct(v) > 0;
-        public bool IsPerpendicularTo(Vector2d v) => Math.Abs(GetNormal().DotProduct(v.GetNormal())) <= Tolerance.Global.EqualVector;
 
         public bool IsEqualTo(Vector2d v) => IsEqualTo(v, Tolerance.Global);
         public bool IsEqualTo(Vector2d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;

@@ -18,7 +18,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double this[int i] => i == 0 ? X : i == 1 ? Y : i == 2 ? Z : throw new IndexOutOfRangeException();
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public double LengthSqrd => X * X + Y * Y + Z * Z;
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -31,13 +30,8 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator !=(Vector3d a, Vector3d b) => !a.IsEqualTo(b);
 
         public Vector3d Add(Vector3d v) => this + v;
-        public Vector3d Subtract(Vector3d v) => this - v;
-        public Vector3d MultiplyBy(double f) => this * f;
-        public Vector3d DivideBy(double f) => this / f;
-        public Vector3d Negate() => -this;
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-        public Point3d GetAsPoint() => new Point3d(X, Y, Z);
         public double[] ToArray() => new[] { X, Y, Z };
 
         /// <summary>The unit vector; a zero vector stays zero.</summary>
@@ -46,7 +40,6 @@ namespace Autodesk.AutoCAD.Geometry
             double l = Length;
             return l == 0 ? this : this / l;
         }
-        public Vector3d GetNormal(Tolerance tol) => GetNormal();
 
         /// <summary>Angle in [0, pi] between the two vectors.</summary>
         public double GetAngleTo(Vector3d v)
@@ -73,11 +66,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
         public Vector3d RotateBy(double angle, Vector3d axis) => TransformBy(Matrix3d.Rotation(angle, axis, Point3d.Origin));
-        public Vector3d Mirror(Vector3d normalToPlane)
-        {
-            var n = normalToPlane.GetNormal();
-            return this - n * (2 * DotProduct(n));
-        }
 
         /// <summary>Components in the plane's coordinate system.</summary>
         public Vector2d Convert2d(Plane plane)
@@ -88,11 +76,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public bool IsZeroLength() => IsZeroLength(Tolerance.Global);
         public bool IsZeroLength(Tolerance tol) => Length <= tol.EqualVector;
-        public bool IsUnitLength() => Math.Abs(Length - 1) <= Tolerance.Global.EqualVector;
-        public bool IsParallelTo(Vector3d v) => IsParallelTo(v, Tolerance.Global);
-        public bool IsParallelTo(Vector3d v, Tolerance tol) => GetNormal().CrossProduct(v.GetNormal()).Length <= tol.EqualVector;
-        public bool IsCodirectionalTo(Vector3d v) => IsParallelTo(v) && DotProduct(v) > 0;
-        public bool IsPerpendicularTo(Vector3d v) => Math.Abs(GetNormal().DotProduct(v.GetNormal())) <= Tolerance.Global.EqualVector;
 
         public bool IsEqualTo(Vector3d v) => IsEqualTo(v, Tolerance.Global);
         public bool IsEqualTo(Vector3d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;

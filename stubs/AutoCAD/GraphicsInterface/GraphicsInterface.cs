@@ -34,12 +34,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
             return true;
         }
         public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers) => shown.Remove(drawable);
-        public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers) { }
-        public bool EraseTransients(TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
-        {
-            shown.Clear();
-            return true;
-        }
     }
 
     /// <summary>What a jig or drawable draws with; the host's drag creates one.</summary>
@@ -48,8 +42,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         internal WorldDraw() { }
         public WorldGeometry Geometry { get; } = new WorldGeometry();
         public SubEntityTraits SubEntityTraits { get; } = new SubEntityTraits();
-        public bool RegenAbort => false;
-        public bool IsDragging { get; internal set; } = true;
     }
 
     /// <summary>Drawing primitives. Each returns false ("go on"), as AutoCAD's do when the regeneration is not aborted.</summary>
@@ -60,7 +52,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public bool WorldLine(Point3d startPoint, Point3d endPoint) => false;
         public bool Circle(Point3d center, double radius, Vector3d normal) => false;
         public bool Polyline(Point3dCollection points, Vector3d normal, IntPtr subEntityMarker) => false;
-        public bool Polygon(Point3dCollection points) => false;
         public bool Text(Point3d position, Vector3d normal, Vector3d direction, double height, double width, double oblique, string message) => false;
     }
 
