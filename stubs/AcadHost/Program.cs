@@ -7,6 +7,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Metadata;
+using Document = Autodesk.AutoCAD.ApplicationServices.Document;
+using System.Reflection.PortableExecutable;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -72,7 +75,7 @@ namespace AcadHost
         /// <summary>Creates the class named by [assembly: ExtensionApplication] and calls its Initialize.</summary>
         static IExtensionApplication StartPlugin(Assembly plugin)
         {
-            var named = (ExtensionApplicationAttribute)plugin.GetCustomAttributes(typeof(ExtensionApplicationAttribute), false).FirstOrDefault();
+            Type named = AssemblyAttributeTypes(plugin, typeof(ExtensionApplicationAttribute)).FirstOrDefault();
             if (named == null)
             {
                 Console.WriteLine("AcadHost: the plug-in names no [assembly: ExtensionApplication] class (Ixdavel.Acad.App is not written yet); going on without Initialize.");
@@ -80,14 +83,14 @@ namespace AcadHost
             }
             try
             {
-                var app = (IExtensionApplication)Activator.CreateInstance(named.Type);
+                var app = (IExtensionApplication)Activator.CreateInstance(named);
                 app.Initialize();
-                Console.WriteLine("AcadHost: " + named.Type.FullName + ".Initialize done");
+                Console.WriteLine("AcadHost: " + named.FullName + ".Initialize done");
                 return app;
             }
             catch (System.Exception ex)
             {
-                Console.WriteLine("AcadHost: " + named.Type.FullName + ".Initialize failed: " + Describe(Unwrap(ex)));
+                Console.WriteLine("AcadHost: " + named.FullName + ".Initialize failed: " + Describe(Unwrap(ex)));
                 return null;
             }
         }
@@ -98,12 +101,12 @@ namespace AcadHost
         /// </summary>
         static Dictionary<string, MethodInfo> FindCommands(Assembly plugin)
         {
-            Type[] types = plugin.GetCustomAttributes(typeof(CommandClassAttribute), false)
-                .Cast<CommandClassAttribute>().Select(a => a.Type).ToArray();
+            Type[] types = AssemblyAttributeTypes(plugin, typeof(CommandClassAttribute)).ToArray();
             if (types.Length == 0)
             {
-                try { types = plugin.GetExportedTypes(); }
-                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null && t.IsPublic).ToArray(); }
+                try { types = plugin.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                types = types.Where(t => t.IsPublic || t.IsNestedPublic).ToArray();
             }
             var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
             foreach (Type type in types)
@@ -126,6 +129,48 @@ namespace AcadHost
                 }
             }
             return commands;
+        }
+
+        /// <summary>
+        /// The types named by the plug-in's assembly attributes of the given kind (typeof argument),
+        /// read from its metadata: other assembly attributes (WPF's among them) are not resolved, as
+        /// the desktop libraries are not there on Linux.
+        /// </summary>
+        static IEnumerable<Type> AssemblyAttributeTypes(Assembly plugin, Type attribute)
+        {
+            using var pe = new PEReader(File.OpenRead(plugin.Location));
+            MetadataReader md = pe.GetMetadataReader();
+            foreach (CustomAttributeHandle handle in md.GetAssemblyDefinition().GetCustomAttributes())
+            {
+                CustomAttribute ca = md.GetCustomAttribute(handle);
+                if (ca.Constructor.Kind != HandleKind.MemberReference) continue;
+                EntityHandle parent = md.GetMemberReference((MemberReferenceHandle)ca.Constructor).Parent;
+                if (parent.Kind != HandleKind.TypeReference) continue;
+                TypeReference tr = md.GetTypeReference((TypeReferenceHandle)parent);
+                if (md.GetString(tr.Namespace) + "." + md.GetString(tr.Name) != attribute.FullName) continue;
+                CustomAttributeValue<string> value = ca.DecodeValue(new TypeNames());
+                if (value.FixedArguments.Length == 1 && value.FixedArguments[0].Value is string name)
+                {
+                    Type type = plugin.GetType(name, throwOnError: false) ?? Type.GetType(name, throwOnError: false);
+                    if (type != null) yield return type;
+                    else Console.WriteLine("AcadHost: " + attribute.Name + " names " + name + ", which does not load");
+                }
+            }
+        }
+
+        /// <summary>Decodes attribute arguments with types as their names.</summary>
+        sealed class TypeNames : ICustomAttributeTypeProvider<string>
+        {
+            public string GetPrimitiveType(PrimitiveTypeCode typeCode) => typeCode.ToString();
+            public string GetSystemType() => "System.Type";
+            public string GetSZArrayType(string elementType) => elementType + "[]";
+            public string GetTypeFromDefinition(MetadataReader reader, TypeDefinitionHandle handle, byte rawTypeKind)
+                => reader.GetString(reader.GetTypeDefinition(handle).Namespace) + "." + reader.GetString(reader.GetTypeDefinition(handle).Name);
+            public string GetTypeFromReference(MetadataReader reader, TypeReferenceHandle handle, byte rawTypeKind)
+                => reader.GetString(reader.GetTypeReference(handle).Namespace) + "." + reader.GetString(reader.GetTypeReference(handle).Name);
+            public string GetTypeFromSerializedName(string name) => name;
+            public PrimitiveTypeCode GetUnderlyingEnumType(string type) => PrimitiveTypeCode.Int32;
+            public bool IsSystemType(string type) => type == "System.Type";
         }
 
         /// <summary>
@@ -281,6 +326,6 @@ namespace AcadHost
 
         static System.Exception Unwrap(System.Exception ex) => ex is TargetInvocationException tie && tie.InnerException != null ? tie.InnerException : ex;
 
-        static string Describe(System.Exception ex) => ex.GetType().Name + ": " + ex.Message;
+        static string Describe(System.Exception ex) => ex.GetType().Name + ": " + ex.Message.Trim();
     }
 }
