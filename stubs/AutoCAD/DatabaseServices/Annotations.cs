@@ -134,6 +134,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjectIds)
         {
             WillChange();
+            List<int>("LoopStarts").Add(Pts.Count);
             foreach (ObjectId id in dbObjectIds)
             {
                 if (id.Slot?.Obj is Curve c)
@@ -147,14 +148,38 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void AppendLoop(HatchLoopTypes loopType, Point2dCollection vertices, DoubleCollection bulges)
         {
             WillChange();
+            List<int>("LoopStarts").Add(Pts.Count);
             foreach (Point2d p in vertices) Pts.Add(new Point3d(p.X, p.Y, Elevation));
             Set(NumberOfLoops + 1, nameof(NumberOfLoops));
         }
         public void EvaluateHatch(bool underEstimateNumLines) { }
+        public HatchLoop GetBoundaryLoop(int loopIndex)
+        {
+            var starts = List<int>("LoopStarts");
+            int from = starts[loopIndex], to = loopIndex + 1 < starts.Count ? starts[loopIndex + 1] : Pts.Count;
+            return new HatchLoop(Pts.Skip(from).Take(to - from).ToList());
+        }
         public double Area
         {
             get { double a = 0; var p = Pts; for (int i = 0; i < p.Count; i++) { var q = p[(i + 1) % p.Count]; a += p[i].X * q.Y - q.X * p[i].Y; } return Math.Abs(a) / 2; }
         }
+    }
+
+    /// <summary>One boundary loop of a hatch (its outline points).</summary>
+    public class HatchLoop
+    {
+        readonly List<Point3d> points;
+        internal HatchLoop(List<Point3d> points) { this.points = points; }
+        public LoopBounds BoundingBox => new LoopBounds(Entity.BoxOf(points) ?? new Extents3d(Point3d.Origin, Point3d.Origin));
+    }
+
+    /// <summary>The box around a hatch loop.</summary>
+    public struct LoopBounds
+    {
+        internal LoopBounds(Extents3d box) { MinPoint = box.MinPoint; MaxPoint = box.MaxPoint; }
+        public Point3d MinPoint { get; }
+        public Point3d MaxPoint { get; }
+        public Point3d CenterPoint => MinPoint + (MaxPoint - MinPoint) / 2;
     }
 
     /// <summary>A dimension: its text (override or the measurement), style and the points of the derived kinds.</summary>

@@ -241,6 +241,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Points where the two entities' pieces cross (extended as asked: lines to infinity, arcs to circles).</summary>
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>
             IntersectWith(entityPointer, intersectType, points, thisGraphicSystemMarker.ToInt64(), otherGraphicSystemMarker.ToInt64());
+        /// <summary>With a projection plane: the pieces are taken in the XY plane anyway (the stand-in's curves are planar in XY).</summary>
+        public void IntersectWith(Entity entityPointer, Intersect intersectType, Plane projectionPlane, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>
+            IntersectWith(entityPointer, intersectType, points, thisGraphicSystemMarker.ToInt64(), otherGraphicSystemMarker.ToInt64());
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, long thisGraphicSystemMarker, long otherGraphicSystemMarker)
         {
             if (entityPointer is not Curve other) return;

@@ -1,6 +1,7 @@
 // Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.DatabaseServices): not AutoCAD, only what the plug-in calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Runtime;
 
@@ -14,7 +15,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Items() { }
         public Items(IEnumerable<T> items) : base(items) { }
-        public object Copy() => new Items<T>(this);
+        public object Copy() => new Items<T>(this.Select(x => x is IBagValue inner ? (T)inner.Copy() : x));
         public Type ElementType => typeof(T);
         public System.Collections.IEnumerable Values => this;
     }
