@@ -115,6 +115,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (OwnedKeys.Contains(key)) continue;
                 if (c.Bag[key] is ObjectId r) c.Bag[key] = Translate(r);
                 else if (c.Bag[key] is Items<ObjectId> list) c.Bag[key] = new Items<ObjectId>(list.Select(Translate).Where(t => !t.IsNull));
+                else if (c.Bag[key] is Items<TypedValue> values)
+                    c.Bag[key] = new Items<TypedValue>(values.Select(v => v.Value is ObjectId vr ? new TypedValue(v.TypeCode, Translate(vr)) : v));
             }
             if (src != dst && c is Entity ent)
             {
