@@ -1,7 +1,7 @@
 // Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.EditorInput.Editor): not AutoCAD. Prompts
-// are answered in order from the answers the host feeds it (one a line: points "x,y[,z]",
-// numbers, text, entities by handle, selections, an empty line for Enter, "*cancel*" to cancel;
-// no answer left cancels). Messages go to standard output; screen updates do nothing.
+// are answered in order from the answers the host feeds it (one a line: points "x,y[,z]", text,
+// entities by handle, selections, an empty line for Enter, "*cancel*" to cancel; no answer left
+// cancels). Messages go to standard output; screen updates do nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,7 +39,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         internal int AnswersLeft => _answers.Count;
 
-        /// <summary>Clears the pickfirst set, as AutoCAD does when a command ends.</summary>
+        /// <summary>Clears the pickfirst set, as AutoCAD does before a command that does not use it.</summary>
         internal void ClearImpliedSelection() { _implied = new ObjectId[0]; }
 
         // ---- messages and screen ----
