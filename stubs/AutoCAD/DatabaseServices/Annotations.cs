@@ -47,9 +47,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             WillChange(); Pts.Clear();
             foreach (Point2d p in pointSet) Pts.Add(new Point3d(p.X, p.Y, 0));
         }
-        public Point3dCollection GetVertices() => new Point3dCollection(Pts.ToArray());
-        public bool ImageFrame { get => Get(true); set => Set(value); }
-        public bool ShowImage { get => Get(true); set => Set(value); }
         public bool Frame { get => Get<bool>(); set => Set(value); }
     }
 
@@ -75,7 +72,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Point3d BasePoint { get => Get(Point3d.Origin); set => Set(value); }
         public Vector3d UnitDir { get => Get(Vector3d.XAxis); set => Set(value.GetNormal()); }
-        public Point3d SecondPoint { get => BasePoint + UnitDir; set => UnitDir = value - BasePoint; }
         /// <summary>Taken as a long line through the base point (1e8 each way) for the curve functions.</summary>
         internal override List<Seg> Segs() => new List<Seg> { Seg.Line(BasePoint - UnitDir * 1e8, BasePoint + UnitDir * 1e8, -1e8, 2e8) };
         public override Extents3d? Bounds => null;
@@ -86,7 +82,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Point3d BasePoint { get => Get(Point3d.Origin); set => Set(value); }
         public Vector3d UnitDir { get => Get(Vector3d.XAxis); set => Set(value.GetNormal()); }
-        public Point3d SecondPoint { get => BasePoint + UnitDir; set => UnitDir = value - BasePoint; }
         internal override List<Seg> Segs() => new List<Seg> { Seg.Line(BasePoint, BasePoint + UnitDir * 1e8, 0, 1e8) };
         public override Extents3d? Bounds => null;
         public override void TransformBy(Matrix3d m) { var b = BasePoint.TransformBy(m); UnitDir = (BasePoint + UnitDir).TransformBy(m) - b; BasePoint = b; }
@@ -97,8 +92,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Spline() { }
         public Spline(Point3dCollection fitPoints, int order, double fitTolerance) { foreach (Point3d p in fitPoints) List<Point3d>("FitPoints").Add(p); }
-        public int NumFitPoints => List<Point3d>("FitPoints").Count;
-        public Point3d GetFitPointAt(int index) => List<Point3d>("FitPoints")[index];
         internal override List<Seg> Segs()
         {
             var p = List<Point3d>("FitPoints");
@@ -108,26 +101,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     public enum HatchPatternType { UserDefined = 0, PreDefined = 1, CustomDefined = 2 }
-    public enum HatchStyle { Normal = 0, Outer = 1, Ignore = 2 }
-    public enum HatchObjectType { HatchObject = 0, GradientObject = 1 }
     [Flags] public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2, Derived = 4, Textbox = 8, Outermost = 16, NotClosed = 32, SelfIntersecting = 64, TextIsland = 128, Duplicate = 256 }
 
     /// <summary>A hatch: pattern settings and boundary loops (each the outline of a boundary object or a polyline's vertices).</summary>
     public class Hatch : PointEntity
     {
         public string PatternName { get => Get("SOLID"); }
-        public HatchPatternType PatternType { get => Get(HatchPatternType.PreDefined); }
-        public void SetHatchPattern(HatchPatternType patternType, string patternName) { Set(patternType, nameof(PatternType)); Set(patternName, nameof(PatternName)); }
+        public void SetHatchPattern(HatchPatternType patternType, string patternName) { Set(patternType, "PatternType"); Set(patternName, nameof(PatternName)); }
         public double PatternScale { get => Get(1.0); set => Set(value); }
-        public double PatternAngle { get => Get(0.0); set => Set(value); }
-        public double PatternSpace { get => Get(1.0); set => Set(value); }
-        public bool PatternDouble { get => Get<bool>(); set => Set(value); }
         public bool Associative { get => Get<bool>(); set => Set(value); }
-        public HatchStyle HatchStyle { get => Get(HatchStyle.Normal); set => Set(value); }
-        public HatchObjectType HatchObjectType { get => Get(HatchObjectType.HatchObject); set => Set(value); }
         public double Elevation { get => Get(0.0); set => Set(value); }
         public Vector3d Normal { get => Get(Vector3d.ZAxis); set => Set(value); }
-        public bool IsSolidFill => PatternName.Equals("SOLID", StringComparison.OrdinalIgnoreCase);
         public int NumberOfLoops => Get(0);
 
         /// <summary>Adds a loop from boundary objects: the outline of curves (arcs in 16 steps), the box of other entities.</summary>
@@ -187,30 +171,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public string DimensionText { get => Get(""); set => Set(value ?? ""); }
         public ObjectId DimensionStyle { get => Get<ObjectId>(); set => Set(value); }
-        public string DimensionStyleName => DimensionStyle.Slot?.Obj is DimStyleTableRecord r ? r.Name : "";
         public Point3d TextPosition { get => Get(Point3d.Origin); set => Set(value); }
         public double TextRotation { get => Get(0.0); set => Set(value); }
         public bool UsingDefaultTextPosition { get => Get(true); set => Set(value); }
-        public AttachmentPoint TextAttachment { get => Get(AttachmentPoint.MiddleCenter); set => Set(value); }
         public ObjectId TextStyleId { get => Get<ObjectId>(); set => Set(value); }
         public Vector3d Normal { get => Get(Vector3d.ZAxis); set => Set(value); }
         public double Elevation { get => Get(0.0); set => Set(value); }
         public abstract double Measurement { get; }
-        public string FormatMeasurement() => Math.Round(Measurement * Dimlfac, Dimdec).ToString(CultureInfo.InvariantCulture);
-        public double Dimscale { get => Get(1.0); set => Set(value); }
-        public double Dimtxt { get => Get(2.5); set => Set(value); }
-        public double Dimasz { get => Get(2.5); set => Set(value); }
-        public double Dimexe { get => Get(1.25); set => Set(value); }
-        public double Dimexo { get => Get(0.625); set => Set(value); }
-        public double Dimgap { get => Get(0.625); set => Set(value); }
-        public double Dimlfac { get => Get(1.0); set => Set(value); }
-        public int Dimdec { get => Get(0); set => Set(value); }
-        public int Dimtad { get => Get(0); set => Set(value); }
-        public bool Dimtih { get => Get<bool>(); set => Set(value); }
-        public bool Dimtoh { get => Get<bool>(); set => Set(value); }
-        public ObjectId Dimblk { get => Get<ObjectId>(); set => Set(value); }
         public ObjectId Dimtxsty { get => Get<ObjectId>(); set => Set(value); }
-        public double Dimtfac { get => Get(1.0); set => Set(value); }
         public int Dimtfill { get => Get(0); set => Set(value); }
         public double HorizontalRotation { get => Get(0.0); set => Set(value); }
         public void RecomputeDimensionBlock(bool forceUpdate) { }
@@ -218,7 +186,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Suffix { get => Get(""); set => Set(value); }
         public override Extents3d? Bounds { get { var b = BoxOf(Pts.Append(TextPosition)); return b; } }
         public override void TransformBy(Matrix3d m) { base.TransformBy(m); TextPosition = TextPosition.TransformBy(m); }
-        public ObjectId DimBlockId => ObjectId.Null;
     }
 
     /// <summary>Points: XLine1Point, XLine2Point, DimLinePoint.</summary>
@@ -254,36 +221,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d XLine1End { get => Pts[1]; set { WillChange(); Pts[1] = value; } }
         public Point3d XLine2Start { get => Pts[2]; set { WillChange(); Pts[2] = value; } }
         public Point3d XLine2End { get => Pts[3]; set { WillChange(); Pts[3] = value; } }
-        public Point3d ArcPoint { get => Pts[4]; set { WillChange(); Pts[4] = value; } }
         public override double Measurement => (XLine1End - XLine1Start).GetAngleTo(XLine2End - XLine2Start);
     }
 
     /// <summary>A leader: its vertices, arrow at the first.</summary>
     public class Leader : PointEntity
     {
-        public int NumVertices => Pts.Count;
-        public int AppendVertex(Point3d pt) { WillChange(); Pts.Add(pt); return Pts.Count - 1; }
         public Point3d VertexAt(int index) => Pts[index];
-        public void SetVertexAt(int index, Point3d pt) { WillChange(); Pts[index] = pt; }
-        public void RemoveLastVertex() { WillChange(); Pts.RemoveAt(Pts.Count - 1); }
         public Point3d StartPoint => Pts[0];
         public Point3d EndPoint => Pts[^1];
-        public bool HasArrowHead { get => Get(true); set => Set(value); }
-        public bool HasHookLine => false;
-        public bool IsSplined { get => Get<bool>(); set => Set(value); }
         public ObjectId Annotation { get => Get<ObjectId>(); set => Set(value); }
         public ObjectId DimensionStyle { get => Get<ObjectId>(); set => Set(value); }
-        public void AttachAnnotation(ObjectId annoId) => Annotation = annoId;
-        public void EvaluateLeader() { }
-        public double Dimasz { get => Get(2.5); set => Set(value); }
-        public double Dimscale { get => Get(1.0); set => Set(value); }
     }
 
     public enum ContentType { NoneContent = 0, BlockContent = 1, MTextContent = 2, ToleranceContent = 3 }
     public enum LeaderDirectionType { UnknownLeader = 0, LeftLeader = 1, RightLeader = 2, TopLeader = 3, BottomLeader = 4 }
     public enum TextAttachmentType { AttachmentTopOfTop = 0, AttachmentMiddleOfTop = 1, AttachmentBottomOfTop = 2, AttachmentBottomOfTopLine = 3, AttachmentMiddle = 4, AttachmentMiddleOfBottom = 5, AttachmentBottomOfBottom = 6, AttachmentBottomLine = 7, AttachmentAllLine = 8, AttachmentCenter = 9, AttachmentLinedCenter = 10 }
     public enum TextAngleType { ParallelToBlock = 0, InsertAngle = 1, HorizontalAngle = 2, AlwaysRightReadingAngle = 3 }
-    public enum LeaderType { StraightLeader = 1, SplineLeader = 2, InVisibleLeader = 0 }
 
     /// <summary>A multileader: leader lines (each a list of vertices, the last at the landing) and an MText content.</summary>
     public class MLeader : Entity
@@ -295,40 +249,20 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d TextLocation { get => MText?.Location ?? Point3d.Origin; set { var t = MText ?? new MText(); t.Location = value; MText = t; } }
         public double TextHeight { get => Get(2.5); set => Set(value); }
         public ObjectId TextStyleId { get => Get<ObjectId>(); set => Set(value); }
-        public ObjectId MLeaderStyle { get => Get<ObjectId>(); set => Set(value); }
-        public ObjectId ArrowSymbolId { get => Get<ObjectId>(); set => Set(value); }
         public double ArrowSize { get => Get(2.5); set => Set(value); }
         public double LandingGap { get => Get(0.5); set => Set(value); }
-        public double DoglegLength { get => Get(2.5); set => Set(value); }
         public bool EnableDogleg { get => Get(true); set => Set(value); }
         public bool EnableLanding { get => Get(true); set => Set(value); }
-        public bool EnableFrameText { get => Get<bool>(); set => Set(value); }
-        public LeaderType LeaderLineType { get => Get(LeaderType.StraightLeader); set => Set(value); }
         public TextAngleType TextAngleType { get => Get(TextAngleType.HorizontalAngle); set => Set(value); }
         public TextAttachmentType TextAttachmentType { get => Get(TextAttachmentType.AttachmentMiddle); set => Set(value); }
         public void SetTextAttachmentType(TextAttachmentType type, LeaderDirectionType direction) => TextAttachmentType = type;
-        public ObjectId BlockContentId { get => Get<ObjectId>(); set => Set(value); }
-        public Point3d BlockPosition { get => Get(Point3d.Origin); set => Set(value); }
         public double Scale { get => Get(1.0); set => Set(value); }
 
-        public int AddLeader() { WillChange(); Lines.Add(new Items<Point3d>()); return Lines.Count - 1; }
         public int AddLeaderLine(int leaderIndex) { WillChange(); Lines.Add(new Items<Point3d>()); return Lines.Count - 1; }
         public int AddLeaderLine(Point3d point) { int i = AddLeaderLine(0); Lines[i].Add(point); return i; }
-        public void RemoveLeaderLine(int leaderLineIndex) { WillChange(); Lines.RemoveAt(leaderLineIndex); }
-        public void AddFirstVertex(int leaderLineIndex, Point3d point) { WillChange(); Lines[leaderLineIndex].Insert(0, point); }
-        public void AddLastVertex(int leaderLineIndex, Point3d point) { WillChange(); Lines[leaderLineIndex].Add(point); }
-        public void RemoveLastVertex(int leaderLineIndex) { WillChange(); Lines[leaderLineIndex].RemoveAt(Lines[leaderLineIndex].Count - 1); }
         public Point3d GetFirstVertex(int leaderLineIndex) => Lines[leaderLineIndex][0];
-        public Point3d GetLastVertex(int leaderLineIndex) => Lines[leaderLineIndex][^1];
         public void SetFirstVertex(int leaderLineIndex, Point3d point) { WillChange(); Lines[leaderLineIndex][0] = point; }
-        public void SetLastVertex(int leaderLineIndex, Point3d point) { WillChange(); Lines[leaderLineIndex][^1] = point; }
-        public int VerticesCount(int leaderLineIndex) => Lines[leaderLineIndex].Count;
         public Point3d GetVertex(int leaderLineIndex, int index) => Lines[leaderLineIndex][index];
-        public void SetVertex(int leaderLineIndex, int index, Point3d point) { WillChange(); Lines[leaderLineIndex][index] = point; }
-        public int LeaderLineCount => Lines.Count;
-        public List<int> GetLeaderLineIndexes(int leaderIndex) => Enumerable.Range(0, Lines.Count).ToList();
-        public List<int> GetLeaderIndexes() => Lines.Count == 0 ? new List<int>() : new List<int> { 0 };
-        public void SetDogleg(int leaderIndex, Vector3d vector) { }
 
         public override Extents3d? Bounds
         {
@@ -344,7 +278,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             WillChange();
             foreach (var l in Lines) for (int i = 0; i < l.Count; i++) l[i] = l[i].TransformBy(m);
             var t = MText; if (t != null) { t.TransformBy(m); MText = t; }
-            BlockPosition = BlockPosition.TransformBy(m);
         }
         internal override IEnumerable<Entity> ExplodeParts()
         {
@@ -378,42 +311,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public void MoveToTop(ObjectIdCollection objectIds) => Reorder(l => l.Where(id => !objectIds.Contains(id)).Concat(l.Where(objectIds.Contains)).ToList());
         public void MoveToBottom(ObjectIdCollection objectIds) => Reorder(l => l.Where(objectIds.Contains).Concat(l.Where(id => !objectIds.Contains(id))).ToList());
-        public void MoveAbove(ObjectIdCollection objectIds, ObjectId target) => Reorder(l =>
-        {
-            var rest = l.Where(id => !objectIds.Contains(id)).ToList();
-            rest.InsertRange(rest.IndexOf(target) + 1, l.Where(objectIds.Contains));
-            return rest;
-        });
         public void MoveBelow(ObjectIdCollection objectIds, ObjectId target) => Reorder(l =>
         {
             var rest = l.Where(id => !objectIds.Contains(id)).ToList();
             rest.InsertRange(Math.Max(0, rest.IndexOf(target)), l.Where(objectIds.Contains));
             return rest;
         });
-        public void SetRelativeDrawOrder(ObjectIdCollection objectIds) => Reorder(l =>
-        {
-            var slots = l.Select((id, i) => (id, i)).Where(x => objectIds.Contains(x.id)).Select(x => x.i).ToList();
-            var copy = l.ToList();
-            for (int k = 0; k < slots.Count; k++) copy[slots[k]] = objectIds[k];
-            return copy;
-        });
     }
 
-    /// <summary>A named selection of entities, kept in the group dictionary.</summary>
-    public class Group : DBObject
-    {
-        public Group() { }
-        public Group(string description, bool selectable) { Description = description; Selectable = selectable; }
-        Items<ObjectId> Members => List<ObjectId>("Members");
-        public string Name => (OwnerId.Slot?.Obj as DBDictionary)?.NameAt(ObjectId) ?? "";
-        public string Description { get => Get(""); set => Set(value); }
-        public bool Selectable { get => Get(true); set => Set(value); }
-        public int NumEntities => Members.Count(id => !id.IsErased);
-        public void Append(ObjectId id) { WillChange(); Members.Add(id); }
-        public void Append(ObjectIdCollection ids) { WillChange(); foreach (ObjectId id in ids) Members.Add(id); }
-        public void Remove(ObjectId id) { WillChange(); Members.Remove(id); }
-        public void Clear() { WillChange(); Members.Clear(); }
-        public bool Has(Entity entity) => Members.Contains(entity.ObjectId);
-        public ObjectId[] GetAllEntityIds() => Members.Where(id => !id.IsErased).ToArray();
-    }
 }

@@ -22,12 +22,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Vector3d Normal { get => Get(Vector3d.ZAxis); set => Set(value); }
         public ObjectId BlockTableRecord { get => Get<ObjectId>(); set => Set(value); }
         public ObjectId DynamicBlockTableRecord => BlockTableRecord;
-        public ObjectId AnonymousBlockTableRecord => ObjectId.Null;
         public bool IsDynamicBlock => false;
         public string Name => BlockTableRecord.Slot?.Obj is BlockTableRecord b ? b.Name : "";
         public DynamicBlockReferencePropertyCollection DynamicBlockReferencePropertyCollection { get; } = new DynamicBlockReferencePropertyCollection();
-        public void ResetBlock() { }
-        public void ConvertToStaticBlock() { }
 
         internal Items<ObjectId> AttributeIds => List<ObjectId>("Attributes");
         public AttributeCollection AttributeCollection => new AttributeCollection(this);
@@ -146,7 +143,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool ReadOnly => false;
         public bool Show => true;
         public string Description => "";
-        public string UnitsType => "";
         public object[] GetAllowedValues() => Array.Empty<object>();
     }
 

@@ -50,7 +50,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var c = o.Snapshot();
             c.Slot = null;
             foreach (var k in OwnedKeys) c.Bag.Remove(k);
-            foreach (var k in c.Bag.Keys.Where(k => k.StartsWith("XData:")).ToList()) c.Bag[k] = new Items<TypedValue>((Items<TypedValue>)o.Bag[k]);
             if (c is BlockReference br) br.ForgetPending();
             return c;
         }

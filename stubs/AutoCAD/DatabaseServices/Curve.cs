@@ -87,8 +87,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public virtual double StartParam => Segs()[0].Param0;
         public virtual double EndParam { get { var s = Segs()[^1]; return s.Param0 + s.ParamSpan; } }
         public virtual bool Closed { get => StartPoint.IsEqualTo(EndPoint); set { } }
-        public bool IsPeriodic => false;
-        public bool IsPlanar => true;
         public double Length => Segs().Sum(s => s.Length);
 
         /// <summary>The piece holding the parameter and the 0..1 position in it.</summary>
@@ -158,14 +156,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             GetClosestPointTo(givenPoint.Project(new Plane(StartPoint, direction), direction), extend);
         public Vector3d GetFirstDerivative(double value) { var (i, t) = AtParam(value); return Segs()[i].Derivative(t); }
         public Vector3d GetFirstDerivative(Point3d point) => GetFirstDerivative(GetParameterAtPoint(point));
-        public Vector3d GetSecondDerivative(double value)
-        {
-            var (i, t) = AtParam(value);
-            var s = Segs()[i];
-            if (!s.IsArc) return new Vector3d(0, 0, 0);
-            var p = s.At(t); double k = s.Sweep / s.ParamSpan;
-            return (s.C - p) * (k * k);
-        }
 
         /// <summary>The enclosed area (shoelace over the pieces, with the arc segments' part).</summary>
         public virtual double Area
@@ -187,56 +177,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Curves at the distance (positive: to the right of the direction of travel, outward for a counter-clockwise circle or arc).</summary>
         public virtual DBObjectCollection GetOffsetCurves(double offsetDist) => throw new Runtime.Exception(ErrorStatus.NotApplicable);
 
-        /// <summary>The pieces between the given parameters (sorted, the ends added).</summary>
-        public DBObjectCollection GetSplitCurves(DoubleCollection parameters)
-        {
-            var ps = parameters.Cast<double>().Where(p => p > StartParam + 1e-9 && p < EndParam - 1e-9).Distinct().OrderBy(p => p).ToList();
-            var result = new DBObjectCollection();
-            var cuts = new List<double> { StartParam };
-            cuts.AddRange(ps); cuts.Add(EndParam);
-            for (int k = 0; k + 1 < cuts.Count; k++) { var c = Part(cuts[k], cuts[k + 1]); c.SetPropertiesFrom(this); result.Add(c); }
-            return result;
-        }
-        public DBObjectCollection GetSplitCurves(Point3dCollection points)
-        {
-            var ps = new DoubleCollection();
-            foreach (Point3d p in points) ps.Add(GetParameterAtPoint(GetClosestPointTo(p, false)));
-            return GetSplitCurves(ps);
-        }
-        /// <summary>The part of the curve between two parameters, as a curve of the same kind where it can be.</summary>
-        internal virtual Curve Part(double from, double to) => throw new Runtime.Exception(ErrorStatus.NotApplicable);
 
-        /// <summary>The pieces as a polyline's vertices with bulges (for Part and offsets of polylines).</summary>
-        internal static Polyline FromSegs(IList<Seg> segs, bool closed)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < segs.Count; i++)
-                pl.AddVertexAt(i, new Point2d(segs[i].A.X, segs[i].A.Y), segs[i].IsArc ? Math.Tan(segs[i].Sweep / 4) : 0, 0, 0);
-            if (!closed && segs.Count > 0) pl.AddVertexAt(segs.Count, new Point2d(segs[^1].B.X, segs[^1].B.Y), 0, 0, 0);
-            pl.Closed = closed;
-            if (segs.Count > 0) pl.Elevation = segs[0].A.Z;
-            return pl;
-        }
 
-        /// <summary>A piece cut to the 0..1 interval t0..t1.</summary>
-        internal static Seg Cut(Seg s, double t0, double t1, double p0)
-        {
-            if (!s.IsArc) return Seg.Line(s.At(t0), s.At(t1), p0, 1);
-            return Seg.Arc(s.C, s.R, s.A0 + s.Sweep * t0, s.Sweep * (t1 - t0), p0, 1);
-        }
 
-        internal List<Seg> SegsBetween(double from, double to)
-        {
-            var (i0, t0) = AtParam(from);
-            var (i1, t1) = AtParam(to);
-            var segs = Segs(); var list = new List<Seg>();
-            for (int i = i0; i <= i1; i++)
-            {
-                double a = i == i0 ? t0 : 0, b = i == i1 ? t1 : 1;
-                if (b - a > 1e-12 || (i0 == i1)) list.Add(Cut(segs[i], a, b, list.Count));
-            }
-            return list;
-        }
 
         /// <summary>Points where the two entities' pieces cross (extended as asked: lines to infinity, arcs to circles).</summary>
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>

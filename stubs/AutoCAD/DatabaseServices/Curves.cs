@@ -24,7 +24,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override List<Seg> Segs() { var l = StartPoint.DistanceTo(EndPoint); return new List<Seg> { Seg.Line(StartPoint, EndPoint, 0, l) }; }
         public override void TransformBy(Matrix3d m) { StartPoint = StartPoint.TransformBy(m); EndPoint = EndPoint.TransformBy(m); }
         public override void ReverseCurve() { var s = StartPoint; StartPoint = EndPoint; EndPoint = s; }
-        internal override Curve Part(double from, double to) => new Line(GetPointAtParameter(from), GetPointAtParameter(to));
         internal override IEnumerable<Entity> ExplodeParts() => new[] { (Entity)Clone() };
         public override DBObjectCollection GetOffsetCurves(double offsetDist)
         {
@@ -44,7 +43,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Center { get => Get(Point3d.Origin); set => Set(value); }
         public double Radius { get => Get(0.0); set => Set(value); }
         public double Diameter { get => 2 * Radius; set => Radius = value / 2; }
-        public double Circumference => 2 * Math.PI * Radius;
         public Vector3d Normal { get => Get(Vector3d.ZAxis); set => Set(value); }
         public double Thickness { get => Get(0.0); set => Set(value); }
         public override bool Closed { get => true; set { } }
@@ -57,7 +55,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Center = Center.TransformBy(m);
             Radius = Center.DistanceTo(rim);
         }
-        internal override Curve Part(double from, double to) => new Arc(Center, Radius, from, to);
         public override DBObjectCollection GetOffsetCurves(double offsetDist)
         {
             if (Radius + offsetDist <= 0) throw new Runtime.Exception(ErrorStatus.InvalidInput);
@@ -92,7 +89,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Center = c; Radius = c.DistanceTo(s);
             StartAngle = Math.Atan2(s.Y - c.Y, s.X - c.X); EndAngle = Math.Atan2(e.Y - c.Y, e.X - c.X);
         }
-        internal override Curve Part(double from, double to) => new Arc(Center, Radius, from, to);
         internal override IEnumerable<Entity> ExplodeParts() => new[] { (Entity)Clone() };
         public override DBObjectCollection GetOffsetCurves(double offsetDist)
         {
@@ -140,7 +136,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public PolylineVertex(Point2d point, double bulge, double startWidth, double endWidth) { Point = point; Bulge = bulge; StartWidth = startWidth; EndWidth = endWidth; }
     }
 
-    public enum SegmentType { Line = 0, Arc = 1, Coincident = 2, Point = 3, Empty = 4 }
 
     /// <summary>A lightweight polyline: 2D vertices with bulges and widths at an elevation; its parameter is the vertex index.</summary>
     public class Polyline : Curve
@@ -158,8 +153,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Thickness { get => Get(0.0); set => Set(value); }
         public bool Plinegen { get => Get<bool>(); set => Set(value); }
         public bool HasBulges => V.Any(v => v.Bulge != 0);
-        public bool HasWidth => V.Any(v => v.StartWidth != 0 || v.EndWidth != 0);
-        public bool IsOnlyLines => !HasBulges;
         public double ConstantWidth
         {
             get => V.Count == 0 ? 0 : V[0].StartWidth;
@@ -181,14 +174,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double GetEndWidthAt(int index) => At(index).EndWidth;
         public void SetStartWidthAt(int index, double w) { var v = At(index); WillChange(); v.StartWidth = w; V[index] = v; }
         public void SetEndWidthAt(int index, double w) { var v = At(index); WillChange(); v.EndWidth = w; V[index] = v; }
-        public SegmentType GetSegmentType(int index)
-        {
-            if (V.Count == 1) return SegmentType.Point;
-            if (index >= V.Count - (Closed ? 0 : 1)) return SegmentType.Empty;
-            var a = V[index].Point; var b = V[(index + 1) % V.Count].Point;
-            return a.IsEqualTo(b) ? SegmentType.Coincident : V[index].Bulge != 0 ? SegmentType.Arc : SegmentType.Line;
-        }
-        public bool OnSegmentAt(int index, Point2d pt2d, double value) => Segs().Count > index && Segs()[index].At(Segs()[index].T(new Point3d(pt2d.X, pt2d.Y, Elevation))).DistanceTo(new Point3d(pt2d.X, pt2d.Y, Elevation)) < 1e-9;
         public void Reset(bool reuse, int vertices) { WillChange(); if (!reuse) V.Clear(); else if (vertices < V.Count) V.RemoveRange(vertices, V.Count - vertices); }
 
         internal override List<Seg> Segs()
@@ -241,7 +226,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        internal override Curve Part(double from, double to) => FromSegs(SegsBetween(from, to), false);
         internal override IEnumerable<Entity> ExplodeParts() =>
             Segs().Select(s => s.IsArc
                 ? (Entity)(s.Sweep > 0 ? new Arc(s.C, s.R, s.A0, s.A0 + s.Sweep) : new Arc(s.C, s.R, s.A0 + s.Sweep, s.A0))

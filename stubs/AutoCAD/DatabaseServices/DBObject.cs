@@ -74,10 +74,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => Slot?.Db;
         public ObjectId OwnerId { get => Get<ObjectId>(); internal set => Set(value); }
         public bool IsErased { get => Get<bool>(); private set => Set(value); }
-        public bool IsNewObject => Slot == null;
         public bool IsWriteEnabled => writeEnabled;
-        public bool IsReadEnabled => true;
-        public bool IsModified => true;
 
         public event ObjectEventHandler Modified;
         public event ObjectErasedEventHandler Erased;
@@ -117,13 +114,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Database.AddObject(dict, ObjectId);
             Set(dict.ObjectId, nameof(ExtensionDictionary));
         }
-        public void ReleaseExtensionDictionary()
-        {
-            var id = ExtensionDictionary;
-            if (id.IsNull) return;
-            id.Slot.Obj.Erase();
-            Set(ObjectId.Null, nameof(ExtensionDictionary));
-        }
 
         /// <summary>All xdata: per registered application, its values (the first value is the app name, code 1001).</summary>
         public ResultBuffer XData
@@ -157,6 +147,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (string.Equals(kv.Key, key, StringComparison.OrdinalIgnoreCase)) return new ResultBuffer(((Items<TypedValue>)kv.Value).ToArray());
             return null;
         }
+
+
+
 
         /// <summary>A copy of this object, not in any database.</summary>
         public virtual object Clone()

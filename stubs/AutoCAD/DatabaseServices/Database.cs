@@ -28,7 +28,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public TransactionManager TransactionManager { get; }
         public string Filename { get; internal set; } = "";
-        public string OriginalFileName => Filename;
 
         public event ObjectEventHandler ObjectAppended;
         public event ObjectEventHandler ObjectModified;
@@ -101,15 +100,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId TextStyleTableId { get; private set; }
         public ObjectId LinetypeTableId { get; private set; }
         public ObjectId DimStyleTableId { get; private set; }
-        public ObjectId RegAppTableId { get; private set; }
-        public ObjectId ViewportTableId { get; private set; }
+        internal ObjectId RegAppTableId { get; private set; }
+        internal ObjectId ViewportTableId { get; private set; }
         public ObjectId UcsTableId { get; private set; }
-        public ObjectId ViewTableId { get; private set; }
+        internal ObjectId ViewTableId { get; private set; }
         public ObjectId NamedObjectsDictionaryId { get; private set; }
-        public ObjectId GroupDictionaryId => NamedEntry("ACAD_GROUP");
         public ObjectId LayoutDictionaryId => NamedEntry("ACAD_LAYOUT");
         public ObjectId TableStyleDictionaryId => NamedEntry("ACAD_TABLESTYLE");
-        public ObjectId MLeaderStyleDictionaryId => NamedEntry("ACAD_MLEADERSTYLE");
         ObjectId NamedEntry(string key) { var d = Table<DBDictionary>(NamedObjectsDictionaryId); return d.Contains(key) ? d.GetAt(key) : ObjectId.Null; }
 
         internal void SetTables(ObjectId blocks, ObjectId layers, ObjectId textStyles, ObjectId linetypes, ObjectId dimStyles, ObjectId regApps,
@@ -179,20 +176,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public UnitsValue Insunits { get; set; } = UnitsValue.Millimeters;
         public double Ltscale { get; set; } = 1;
         public double Celtscale { get; set; } = 1;
-        public double Textsize { get; set; } = 2.5;
         public double Pdsize { get; set; }
         public int Pdmode { get; set; }
         public double Elevation { get; set; }
         public bool TileMode { get; set; } = true;
-        public bool Pickstyle { get; set; } = true;
-        public int Lunits { get; set; } = 2;
-        public int Luprec { get; set; } = 4;
         public Point3d Ucsorg { get; set; } = Point3d.Origin;
         public Vector3d Ucsxdir { get; set; } = Vector3d.XAxis;
-        public Vector3d Ucsydir { get; set; } = Vector3d.YAxis;
         public string Ucsname => "";
         public ObjectId ByLayerLinetype => Table<LinetypeTable>(LinetypeTableId)["ByLayer"];
-        public ObjectId ByBlockLinetype => Table<LinetypeTable>(LinetypeTableId)["ByBlock"];
         public ObjectId ContinuousLinetype => Table<LinetypeTable>(LinetypeTableId)["Continuous"];
 
         /// <summary>The model space's extents, as AutoCAD keeps them after a regen (empty drawing: the inverted default).</summary>
@@ -231,21 +222,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public static class SymbolUtilityServices
     {
         public static ObjectId GetBlockModelSpaceId(Database db) => db.Table<BlockTable>(db.BlockTableId)[BlockTableRecord.ModelSpace];
-        public static ObjectId GetBlockPaperSpaceId(Database db) => db.Table<BlockTable>(db.BlockTableId)[BlockTableRecord.PaperSpace];
-        public static ObjectId GetLinetypeContinuousId(Database db) => db.ContinuousLinetype;
-        public static ObjectId GetLinetypeByLayerId(Database db) => db.ByLayerLinetype;
-        public static ObjectId GetLayerZeroId(Database db) => db.Table<LayerTable>(db.LayerTableId)["0"];
-        public static ObjectId GetTextStyleStandardId(Database db) => db.Table<TextStyleTable>(db.TextStyleTableId)["Standard"];
-        public static bool IsLayerZeroName(string name) => name == "0";
-        public static bool IsBlockModelSpaceName(string name) => string.Equals(name, BlockTableRecord.ModelSpace, StringComparison.OrdinalIgnoreCase);
-        public static bool IsBlockPaperSpaceName(string name) => name != null && name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase);
-        /// <summary>Throws for names AutoCAD does not allow in symbol tables (&lt;&gt;/\":;?*|,=` and control characters).</summary>
-        public static void ValidateSymbolName(string name, bool allowVerticalBar)
-        {
-            if (string.IsNullOrEmpty(name) || name.Length > 255 || name.Any(c => c < ' ' || "<>/\\\":;?*,=`".IndexOf(c) >= 0 || (c == '|' && !allowVerticalBar)))
-                throw new Runtime.Exception(ErrorStatus.InvalidInput, "Invalid symbol name: " + name);
-        }
-        public static string RepairSymbolName(string name, bool allowVerticalBar) =>
-            new string((name ?? "").Select(c => c < ' ' || "<>/\\\":;?*,=`".IndexOf(c) >= 0 || (c == '|' && !allowVerticalBar) ? '_' : c).ToArray());
     }
 }

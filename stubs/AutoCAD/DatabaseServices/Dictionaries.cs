@@ -12,7 +12,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
         public string Key { get; }
         public ObjectId Value { get; }
-        public ObjectId m_value => Value;
     }
 
     /// <summary>Named objects, keys case-insensitive, in the order they were set.</summary>
@@ -61,13 +60,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             WillChange();
             Entries.RemoveAt(i);
         }
-        public void SetName(string oldKey, string newKey)
-        {
-            int i = Find(oldKey);
-            if (i < 0) throw new Runtime.Exception(ErrorStatus.KeyNotFound, oldKey);
-            WillChange();
-            Entries[i] = new DBDictionaryEntry(newKey, Entries[i].Value);
-        }
 
         public IEnumerator<DBDictionaryEntry> GetEnumerator() => Entries.Where(e => !e.Value.IsErased).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -81,7 +73,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { var d = Get<Items<TypedValue>>(); return d == null ? null : new ResultBuffer(d.ToArray()); }
             set => Set(value == null ? null : new Items<TypedValue>(value));
         }
-        public bool XlateReferences { get => Get(true); set => Set(value); }
     }
 
     public struct TypedValue : IEquatable<TypedValue>
@@ -183,9 +174,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class PlotSettings : DBObject
     {
-        public string PlotSettingsName { get => Get(""); set => Set(value); }
-        public string CanonicalMediaName { get => Get(""); set => Set(value); }
-        public string PlotConfigurationName { get => Get(""); set => Set(value); }
     }
 
     /// <summary>Layouts by name and the current one (model space unless set).</summary>
@@ -211,7 +199,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var dict = (DBDictionary)db.LayoutDictionaryId.Slot.Obj;
             return dict.Contains(name) ? dict.GetAt(name) : ObjectId.Null;
         }
-        public bool LayoutExists(string name) => !GetLayoutId(name).IsNull;
 
         /// <summary>A new paper-space layout with its own block.</summary>
         public ObjectId CreateLayout(string newName)
@@ -237,6 +224,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Remove(delName);
             layout.Erase();
         }
-        public int LayoutCount => ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Count;
     }
 }

@@ -61,7 +61,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 ["Textstyle"] = Enc(db.Textstyle), ["Dimstyle"] = Enc(db.Dimstyle), ["Tablestyle"] = Enc(db.Tablestyle),
                 ["CurrentSpaceId"] = Enc(db.CurrentSpaceId), ["CurrentViewportTableRecordId"] = Enc(db.CurrentViewportTableRecordId),
                 ["Cecolor"] = Enc(db.Cecolor), ["Celweight"] = Enc(db.Celweight), ["Insunits"] = Enc(db.Insunits), ["Ltscale"] = Enc(db.Ltscale),
-                ["Celtscale"] = Enc(db.Celtscale), ["Textsize"] = Enc(db.Textsize), ["Pdsize"] = Enc(db.Pdsize), ["Pdmode"] = Enc(db.Pdmode),
+                ["Celtscale"] = Enc(db.Celtscale), ["Pdsize"] = Enc(db.Pdsize), ["Pdmode"] = Enc(db.Pdmode),
                 ["Elevation"] = Enc(db.Elevation), ["TileMode"] = Enc(db.TileMode), ["Insbase"] = Enc(db.Insbase),
             };
             var objects = new JsonArray();
@@ -94,7 +94,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             db.Clayer = Var<ObjectId>("Clayer"); db.Celtype = Var<ObjectId>("Celtype"); db.Textstyle = Var<ObjectId>("Textstyle");
             db.Dimstyle = Var<ObjectId>("Dimstyle"); db.Tablestyle = Var<ObjectId>("Tablestyle"); db.CurrentSpaceId = Var<ObjectId>("CurrentSpaceId");
             db.Cecolor = Var<Color>("Cecolor"); db.Celweight = Var<LineWeight>("Celweight"); db.Insunits = Var<UnitsValue>("Insunits");
-            db.Ltscale = Var<double>("Ltscale"); db.Celtscale = Var<double>("Celtscale"); db.Textsize = Var<double>("Textsize");
+            db.Ltscale = Var<double>("Ltscale"); db.Celtscale = Var<double>("Celtscale");
             db.Pdsize = Var<double>("Pdsize"); db.Pdmode = Var<int>("Pdmode"); db.Elevation = Var<double>("Elevation");
             db.TileMode = Var<bool>("TileMode"); db.Insbase = Var<Point3d>("Insbase");
         }
@@ -199,15 +199,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             nameof(TextVerticalMode) => Enum.Parse<TextVerticalMode>(name),
             nameof(FlowDirection) => Enum.Parse<FlowDirection>(name),
             nameof(LineSpacingStyle) => Enum.Parse<LineSpacingStyle>(name),
-            nameof(BlockScaling) => Enum.Parse<BlockScaling>(name),
             nameof(HatchPatternType) => Enum.Parse<HatchPatternType>(name),
-            nameof(HatchStyle) => Enum.Parse<HatchStyle>(name),
-            nameof(HatchObjectType) => Enum.Parse<HatchObjectType>(name),
             nameof(ContentType) => Enum.Parse<ContentType>(name),
             nameof(TextAngleType) => Enum.Parse<TextAngleType>(name),
             nameof(TextAttachmentType) => Enum.Parse<TextAttachmentType>(name),
-            nameof(LeaderType) => Enum.Parse<LeaderType>(name),
-            nameof(FlowDirectionTable) => Enum.Parse<FlowDirectionTable>(name),
             nameof(CellAlignment) => Enum.Parse<CellAlignment>(name),
             _ => throw new NotSupportedException("enum " + type),
         };
@@ -222,7 +217,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             nameof(DimStyleTableRecord) => new DimStyleTableRecord(), nameof(RegAppTableRecord) => new RegAppTableRecord(),
             nameof(ViewportTableRecord) => new ViewportTableRecord(), nameof(UcsTableRecord) => new UcsTableRecord(), nameof(ViewTableRecord) => new ViewTableRecord(),
             nameof(DBDictionary) => new DBDictionary(), nameof(Xrecord) => new Xrecord(), nameof(Layout) => new Layout(),
-            nameof(TableStyle) => new TableStyle(), nameof(DrawOrderTable) => new DrawOrderTable(), nameof(Group) => new Group(),
+            nameof(TableStyle) => new TableStyle(), nameof(DrawOrderTable) => new DrawOrderTable(),
             nameof(Line) => new Line(), nameof(Circle) => new Circle(), nameof(Arc) => new Arc(), nameof(Ellipse) => new Ellipse(),
             nameof(Polyline) => new Polyline(), nameof(Xline) => new Xline(), nameof(Ray) => new Ray(), nameof(Spline) => new Spline(),
             nameof(DBText) => new DBText(), nameof(AttributeDefinition) => new AttributeDefinition(), nameof(AttributeReference) => new AttributeReference(),

@@ -42,8 +42,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public LineWeight LineWeight { get => Get(LineWeight.ByLayer); set => Set(value); }
         public bool Visible { get => Get(true); set => Set(value); }
         public string Material { get => Get("ByLayer"); set => Set(value); }
-        public string PlotStyleName { get => Get("ByLayer"); set => Set(value); }
-        public ObjectId BlockId => OwnerId;
         public string BlockName => OwnerId.Slot?.Obj is BlockTableRecord b ? b.Name : "";
 
         public void SetDatabaseDefaults() => SetDatabaseDefaults(Db);

@@ -52,11 +52,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (addAtLast) Registered.Add((targetClass, overrule)); else Registered.Insert(0, (targetClass, overrule));
         }
-        public static void RemoveOverrule(RXClass targetClass, Overrule overrule) => Registered.RemoveAll(r => r.cls == targetClass && r.rule == overrule);
         public virtual bool IsApplicable(RXObject overruledSubject) => true;
-        public void SetIdFilter(ObjectId[] ids) { }
-        public void SetXDataFilter(string regAppName) { }
-        public void SetExtensionDictionaryEntryFilter(string entryName) { }
         public void SetCustomFilter() { }
 
         /// <summary>The overrule of type T that applies to the entity, after the given one (the next in the chain).</summary>

@@ -36,13 +36,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNull => Slot == null;
         public bool IsValid => Slot?.Obj != null;
         public bool IsErased => Slot?.Obj == null || Slot.Obj.IsErased;
-        public bool IsEffectivelyErased => IsErased;
-        public bool IsResident => IsValid;
         public Handle Handle => new Handle(Slot?.Handle ?? 0);
         public Database Database => Slot?.Db;
-        public Database OriginalDatabase => Slot?.Db;
         public RXClass ObjectClass => Slot?.Obj == null ? null : RXClass.GetClass(Slot.Obj.GetType());
-        public IntPtr OldIdPtr => new IntPtr(Slot?.Handle ?? 0);
 
         /// <summary>Opens the object in the database's top transaction (or directly when none is running).</summary>
         public DBObject GetObject(OpenMode mode) => GetObject(mode, false, false);
@@ -113,7 +109,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public IdPair this[ObjectId key] => new IdPair(key, Map[key], !NotCloned.Contains(key));
         public bool Contains(ObjectId key) => Map.ContainsKey(key);
         public void Add(IdPair pair) => Map[pair.Key] = pair.Value;
-        public Database DestinationDatabase { get; internal set; }
+        internal Database DestinationDatabase { get; set; }
         public IEnumerator<IdPair> GetEnumerator() { foreach (var kv in Map) yield return new IdPair(kv.Key, kv.Value, !NotCloned.Contains(kv.Key)); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
@@ -121,12 +117,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct IdPair
     {
-        public IdPair(ObjectId key, ObjectId value, bool isCloned) { Key = key; Value = value; IsCloned = isCloned; IsPrimary = true; IsOwnerXlated = true; }
+        public IdPair(ObjectId key, ObjectId value, bool isCloned) { Key = key; Value = value; IsCloned = isCloned; IsPrimary = true; }
         public ObjectId Key { get; }
         public ObjectId Value { get; }
         public bool IsCloned { get; }
+        /// <summary>Every pair the stand-in makes is for an object asked for or one it owns; all are marked primary.</summary>
         public bool IsPrimary { get; }
-        public bool IsOwnerXlated { get; }
     }
 
     public enum DuplicateRecordCloning { NotApplicable = 0, Ignore = 1, Replace = 2, XrefMangleName = 3, MangleName = 4 }

@@ -44,7 +44,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public string Name { get => Get(""); set => Set(value); }
         public bool IsDependent => Name.Contains('|');
-        public bool IsResolved => true;
     }
 
     public sealed class BlockTable : SymbolTable { }
@@ -66,7 +65,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsFrozen { get => Get<bool>(); set => Set(value); }
         public bool IsLocked { get => Get<bool>(); set => Set(value); }
         public bool IsPlottable { get => Get(true); set => Set(value); }
-        public bool IsHidden { get => Get<bool>(); set => Set(value); }
         public ObjectId LinetypeObjectId
         {
             get => (Database ?? HostApplicationServices.WorkingDatabase)?.ContinuousLinetype is ObjectId c && Get(c) is var id ? id : ObjectId.Null;
@@ -74,20 +72,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public LineWeight LineWeight { get => Get(LineWeight.ByLineWeightDefault); set => Set(value); }
         public string Description { get => Get(""); set => Set(value); }
-        public bool IsUsed => true;
     }
 
     public sealed class TextStyleTableRecord : SymbolTableRecord
     {
         public string FileName { get => Get(""); set => Set(value); }
-        public string BigFontFileName { get => Get(""); set => Set(value); }
         public double TextSize { get => Get(0.0); set => Set(value); }
-        public double XScale { get => Get(1.0); set => Set(value); }
         public double ObliquingAngle { get => Get(0.0); set => Set(value); }
-        public double PriorSize { get => Get(2.5); set => Set(value); }
-        public bool IsShapeFile { get => Get<bool>(); set => Set(value); }
-        public bool IsVertical { get => Get<bool>(); set => Set(value); }
-        public bool Annotative { get => Get<bool>(); set => Set(value); }
         public FontDescriptor Font { get => Get(new FontDescriptor("", false, false, 0, 0)); set => Set(value); }
     }
 
@@ -106,9 +97,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public sealed class LinetypeTableRecord : SymbolTableRecord
     {
         public string AsciiDescription { get => Get(""); set => Set(value); }
-        public string Comments { get => Get(""); set => Set(value); }
         public double PatternLength { get => Get(0.0); set => Set(value); }
-        public bool IsScaledToFit { get => Get<bool>(); set => Set(value); }
         Items<double> Dashes => List<double>("Dashes");
         public int NumDashes
         {
@@ -117,25 +106,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public double DashLengthAt(int index) => Dashes[index];
         public void SetDashLengthAt(int index, double value) { WillChange(); Dashes[index] = value; }
-        public void SetShapeStyleAt(int index, ObjectId id) { }
-        public void SetShapeNumberAt(int index, int number) { }
-        public void SetShapeOffsetAt(int index, Vector2d offset) { }
-        public void SetShapeScaleAt(int index, double scale) { }
-        public void SetShapeRotationAt(int index, double rotation) { }
-        public void SetShapeIsUcsOrientedAt(int index, bool value) { }
-        public void SetTextAt(int index, string text) { }
-        public string TextAt(int index) => "";
     }
+
 
     public sealed class DimStyleTableRecord : SymbolTableRecord
     {
-        public double Dimscale { get => Get(1.0); set => Set(value); }
-        public double Dimtxt { get => Get(2.5); set => Set(value); }
-        public double Dimasz { get => Get(2.5); set => Set(value); }
-        public double Dimexe { get => Get(1.25); set => Set(value); }
-        public double Dimexo { get => Get(0.625); set => Set(value); }
-        public double Dimgap { get => Get(0.625); set => Set(value); }
-        public int Dimdec { get => Get(4); set => Set(value); }
         public ObjectId Dimtxsty { get => Get<ObjectId>(); set => Set(value); }
     }
 
@@ -200,22 +175,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public BlockTableRecord IncludingErased => this;
 
         public Point3d Origin { get => Get(Point3d.Origin); set => Set(value); }
-        public string Comments { get => Get(""); set => Set(value); }
         public bool IsLayout => Name.StartsWith("*Model_Space", StringComparison.OrdinalIgnoreCase) || Name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase);
+        /// <summary>Blocks of attached drawings: the stand-in attaches none.</summary>
+        public bool IsFromExternalReference => false;
         public bool IsAnonymous => Name.StartsWith("*", StringComparison.Ordinal) && !IsLayout;
-        public bool IsFromExternalReference => Get<bool>();
-        public bool IsFromOverlayReference => false;
         public bool IsDynamicBlock => false;
-        public bool HasAttributeDefinitions
-        {
-            get { foreach (var id in this) if (id.Slot.Obj is AttributeDefinition) return true; return false; }
-        }
-        public bool Explodable { get => Get(true); set => Set(value); }
         public UnitsValue Units { get => Get(UnitsValue.Undefined); set => Set(value); }
-        public BlockScaling BlockScaling { get => Get(BlockScaling.Any); set => Set(value); }
         public ObjectId LayoutId { get => Get<ObjectId>(); set => Set(value); }
-        public string PathName { get => Get(""); set => Set(value); }
-        public XrefStatus XrefStatus => IsFromExternalReference ? XrefStatus.Resolved : XrefStatus.NotAnXref;
         /// <summary>The block's draw order object, made on first use.</summary>
         public ObjectId DrawOrderTableId
         {
@@ -239,6 +205,4 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectIdCollection GetAnonymousBlockIds() => new ObjectIdCollection();
     }
 
-    public enum BlockScaling { Any = 0, Uniform = 1 }
-    public enum XrefStatus { NotAnXref = 0, Resolved = 1, Unloaded = 2, Unreferenced = 3, FileNotFound = 4, Unresolved = 5 }
 }

@@ -11,8 +11,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum CellAlignment { TopLeft = 1, TopCenter = 2, TopRight = 3, MiddleLeft = 4, MiddleCenter = 5, MiddleRight = 6, BottomLeft = 7, BottomCenter = 8, BottomRight = 9 }
     public enum RowType { DataRow = 1, TitleRow = 2, HeaderRow = 4 }
-    public enum CellType { Unknown = 0, TextCell = 1, BlockCell = 2, MultipleContentCell = 3 }
-    public enum FlowDirectionTable { Down = 0, Up = 1 }
 
     /// <summary>A cell's stored state (one per row and column).</summary>
     internal struct CellData
@@ -46,12 +44,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal void SetCell(int row, int col, Func<CellData, CellData> change) { var c = GetCell(row, col); WillChange(); CellList[row * ColData.Count + col] = change(c); }
 
         public ObjectId TableStyle { get => Get<ObjectId>(); set => Set(value); }
-        public string TableStyleName => TableStyle.Slot?.Obj is TableStyle s ? s.Name : "";
         public double VerticalCellMargin { get => Get(0.06 * 25.4); set => Set(value); }
         public double HorizontalCellMargin { get => Get(0.06 * 25.4); set => Set(value); }
-        public FlowDirectionTable FlowDirection { get => Get(FlowDirectionTable.Down); set => Set(value); }
-        public bool IsTitleSuppressed { get => Get<bool>(); set => Set(value); }
-        public bool IsHeaderSuppressed { get => Get<bool>(); set => Set(value); }
         public int NumRows => RowData.Count;
         public int NumColumns => ColData.Count;
         public double Width => ColData.Sum(c => c.Size);
@@ -71,10 +65,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             while (ColData.Count < columns) InsertColumns(ColData.Count, ColData[^1].Size, 1);
             if (ColData.Count > columns) DeleteColumns(columns, ColData.Count - columns);
         }
-        public void SetRowHeight(int row, double height) => Rows[row].Height = height;
-        public void SetRowHeight(double height) { for (int i = 0; i < NumRows; i++) Rows[i].Height = height; }
-        public void SetColumnWidth(int col, double width) => Columns[col].Width = width;
-        public void SetColumnWidth(double width) { for (int i = 0; i < NumColumns; i++) Columns[i].Width = width; }
 
         public void InsertRows(int row, double height, int rows)
         {
@@ -130,7 +120,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void GenerateLayout() { }
         public void RecomputeTableBlock(bool forceUpdate) { }
-        public void SuppressRegenerateTable(bool suppress) { }
 
         public override Extents3d? Bounds
         {
@@ -197,15 +186,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => table.SetCell(Row, Column, d => { d.TextStyle = value == null ? null : ((TextStyleTableRecord)value.Value.Slot.Obj).Name; return d; });
         }
         public bool? IsMerged => D.MergedInto || D.MergeRows > 1 || D.MergeCols > 1;
-        public CellRange GetMergeRange() => CellRange.Create(table, Row, Column, Row + D.MergeRows - 1, Column + D.MergeCols - 1);
         public string Style { get => table.RowData[Row].Style; set { } }
         public Color ContentColor { get => Color.FromColorIndex(ColorMethod.ByBlock, 0); set { } }
-        public Color BackgroundColor { get => Color.FromColorIndex(ColorMethod.None, 257); set { } }
-        public bool? IsBackgroundColorNone { get => true; set { } }
-        public void SetValue(object value, ParseOption option) => Value = value;
     }
 
-    public enum ParseOption { ParseOptionNone = 0, SetDefaultFormat = 1 }
 
     public class CellsCollection
     {
@@ -268,20 +252,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double VerticalCellMargin { get => Get(1.5); set => Set(value); }
         public ObjectId TextStyle(RowType rowType) => Get<ObjectId>(default, "TextStyle" + rowType);
         public void SetTextStyle(ObjectId id, int rowTypes) { foreach (RowType t in Enum.GetValues<RowType>()) if ((rowTypes & (int)t) != 0) Set(id, "TextStyle" + t); }
-        public double TextHeight(RowType rowType) => Get(2.5, "TextHeight" + rowType);
         public void SetTextHeight(double height, int rowTypes) { foreach (RowType t in Enum.GetValues<RowType>()) if ((rowTypes & (int)t) != 0) Set(height, "TextHeight" + t); }
-        public void SetAlignment(CellAlignment alignment, int rowTypes) { foreach (RowType t in Enum.GetValues<RowType>()) if ((rowTypes & (int)t) != 0) Set(alignment, "Alignment" + t); }
+        public double TextHeight(RowType rowType) => Get(2.5, "TextHeight" + rowType);
         public CellAlignment Alignment(RowType rowType) => Get(CellAlignment.TopLeft, "Alignment" + rowType);
-        public void SetGridVisibility(bool visible, int gridLineTypes, int rowTypes) { }
-        public void SetGridLineWeight(LineWeight lineWeight, int gridLineTypes, int rowTypes) { }
-        public void SetColor(Color color, int rowTypes) { }
-        public bool IsTitleSuppressed { get => Get<bool>(); set => Set(value); }
-        public bool IsHeaderSuppressed { get => Get<bool>(); set => Set(value); }
-        public ObjectId PostTableStyleToDatabase(Database database, string styleName)
-        {
-            Name = styleName;
-            var dict = (DBDictionary)database.TableStyleDictionaryId.Slot.Obj;
-            return dict.SetAt(styleName, this);
-        }
     }
 }

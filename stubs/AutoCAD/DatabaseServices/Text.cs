@@ -53,8 +53,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public TextHorizontalMode HorizontalMode { get => Get(TextHorizontalMode.TextLeft); set => Set(value); }
         public TextVerticalMode VerticalMode { get => Get(TextVerticalMode.TextBase); set => Set(value); }
         public bool IsDefaultAlignment => HorizontalMode == TextHorizontalMode.TextLeft && VerticalMode == TextVerticalMode.TextBase;
-        public bool IsMirroredInX { get => Get<bool>(); set => Set(value); }
-        public bool IsMirroredInY { get => Get<bool>(); set => Set(value); }
         public string TextStyleName { get => Get("Standard"); set => Set(value); }
         public ObjectId TextStyleId
         {
@@ -123,7 +121,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Prompt { get => Get(""); set => Set(value); }
         public bool Constant { get => Get<bool>(); set => Set(value); }
         public bool Invisible { get => Get<bool>(); set => Set(value); }
-        public bool Verifiable { get => Get<bool>(); set => Set(value); }
         public bool Preset { get => Get<bool>(); set => Set(value); }
         public bool LockPositionInBlock { get => Get<bool>(); set => Set(value); }
         public bool IsMTextAttributeDefinition { get => Get<bool>(); set => Set(value); }
@@ -141,7 +138,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool LockPositionInBlock { get => Get<bool>(); set => Set(value); }
         public bool IsMTextAttribute { get => Get<bool>(); set => Set(value); }
         public MText MTextAttribute { get => Get<MText>(); set => Set(value); }
-        public void UpdateMTextAttribute() { }
 
         /// <summary>Takes the definition's text properties, placed by the reference's transform.</summary>
         public void SetAttributeFromBlock(AttributeDefinition definition, Matrix3d blockTransform)
@@ -158,7 +154,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     /// <summary>Multi-line text: Contents with format codes, Text without them.</summary>
     public class MText : Entity
     {
-        public const string ParagraphBreak = "\\P";
         public const string LineBreak = "\\P";
 
         public Point3d Location { get => Get(Point3d.Origin); set => Set(value); }
@@ -179,7 +174,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool BackgroundFill { get => Get<bool>(); set => Set(value); }
         public bool UseBackgroundColor { get => Get<bool>(); set => Set(value); }
         public double BackgroundScaleFactor { get => Get(1.5); set => Set(value); }
-        public Color BackgroundFillColor { get => Get(Color.FromColorIndex(ColorMethod.ByAci, 7)); set => Set(value); }
         public double LineSpacingFactor { get => Get(1.0); set => Set(value); }
         public LineSpacingStyle LineSpacingStyle { get => Get(LineSpacingStyle.AtLeast); set => Set(value); }
         public string TextStyleName { get => Get("Standard"); set => Set(value); }
@@ -188,7 +182,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { var db = Database ?? HostApplicationServices.WorkingDatabase; return db == null ? ObjectId.Null : db.Table<TextStyleTable>(db.TextStyleTableId).Lookup(TextStyleName); }
             set => TextStyleName = ((TextStyleTableRecord)value.Slot.Obj).Name;
         }
-        public void SetContentsRtf(string text) => Contents = text;
 
         string[] Lines => Text.Split('\n');
         public double ActualWidth => Lines.Max(l => l.Length) * TextHeight * TextMetrics.CharWidth;

@@ -110,9 +110,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return TopTransaction.GetObject(id, mode, openErased, forceOpenOnLockedLayer);
         }
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) => TopTransaction?.AddNewlyCreatedDBObject(obj, add);
-        public void QueueForGraphicsFlush() { }
-        public void FlushGraphics() { }
-        public void EnableGraphicsFlush(bool enable) { }
 
         /// <summary>Ends a transaction; inner ones still running end with it (aborted), as in AutoCAD.</summary>
         internal void End(Transaction t)

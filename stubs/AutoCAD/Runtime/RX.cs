@@ -37,7 +37,6 @@ namespace Autodesk.AutoCAD.Runtime
             "ViewportTableRecord" => "VPORT", "UcsTableRecord" => "UCS", "ViewTableRecord" => "VIEW", "DrawOrderTable" => "SORTENTSTABLE",
             _ => Type.Name.ToUpperInvariant(),
         };
-        public RXClass MyParent => Type.BaseType == null || Type.BaseType == typeof(object) ? null : GetClass(Type.BaseType);
         public static RXClass GetClass(Type type) => All.GetOrAdd(type, t => new RXClass(t));
         public bool IsDerivedFrom(RXClass other) => other != null && other.Type.IsAssignableFrom(Type);
         public override string ToString() => Name;
