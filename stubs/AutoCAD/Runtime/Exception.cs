@@ -3,18 +3,15 @@ namespace Autodesk.AutoCAD.Runtime
 {
     public enum ErrorStatus
     {
-        OK = 0,
         NotApplicable = 3,
         InvalidInput = 5,
         KeyNotFound = 47,
         DuplicateKey = 48,
         NullObjectId = 52,
         WasErased = 84,
-        NotOpenForWrite = 86,
         OnLockedLayer = 96,
         InvalidIndex = 111,
         FileNotFound = 117,
-        WrongDatabase = 138,
         NoActiveTransactions = 305,
     }
 
