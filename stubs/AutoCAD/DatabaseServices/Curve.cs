@@ -65,7 +65,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             double ang = Math.Atan2(p.Y - C.Y, p.X - C.X);
             double tt = Norm((ang - A0) * Math.Sign(Sweep)) / Math.Abs(Sweep);
-            if (tt <= 1 || extend) return tt <= 1 ? tt : tt;
+            if (tt <= 1 || extend) return tt;
             return p.DistanceTo(At(0)) <= p.DistanceTo(At(1)) ? 0 : 1;
         }
         /// <summary>Where on this piece the point lies (0..1), by the nearest position.</summary>

@@ -67,7 +67,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsPlottable { get => Get(true); set => Set(value); }
         public ObjectId LinetypeObjectId
         {
-            get => (Database ?? HostApplicationServices.WorkingDatabase)?.ContinuousLinetype is ObjectId c && Get(c) is var id ? id : ObjectId.Null;
+            get => Get((Database ?? HostApplicationServices.WorkingDatabase)?.ContinuousLinetype ?? ObjectId.Null);
             set => Set(value);
         }
         public LineWeight LineWeight { get => Get(LineWeight.ByLineWeightDefault); set => Set(value); }
