@@ -1,6 +1,7 @@
-// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.Windows): not AutoCAD. The main window
-// and palettes exist only as values; nothing is shown.
+// Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.Windows): not AutoCAD. The main window,
+// palettes and context menus exist only as values; nothing is shown and no menu pops up.
 using System;
+using System.Collections.Generic;
 
 namespace Autodesk.AutoCAD.Windows
 {
@@ -16,7 +17,26 @@ namespace Autodesk.AutoCAD.Windows
     /// <summary>A palette set: never shown here.</summary>
     public class PaletteSet
     {
+        public PaletteSet(string name, Guid toolId) { }
         public bool Visible { get; set; }
         public bool RolledUp { get; set; }
+
+        /// <summary>Adds a WPF page; it is not shown.</summary>
+        public void AddVisual(string name, System.Windows.Media.Visual control) { }
+    }
+
+    /// <summary>A context menu added to AutoCAD's right-click menus; it never pops up here.</summary>
+    public class ContextMenuExtension
+    {
+        public string Title { get; set; }
+        public event EventHandler Popup { add { } remove { } }
+        public List<MenuItem> MenuItems { get; } = new List<MenuItem>();
+    }
+
+    public class MenuItem
+    {
+        public MenuItem(string text) { }
+        public MenuItem(string text, System.Drawing.Icon icon) { }
+        public event EventHandler Click { add { } remove { } }
     }
 }
