@@ -92,6 +92,8 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptResult GetString(PromptStringOptions options)
             => new PromptResult(Next(options.Message) == null ? PromptStatus.Cancel : PromptStatus.OK);
 
+        public PromptEntityResult GetEntity(string message) => GetEntity(new PromptEntityOptions(message));
+
         public PromptEntityResult GetEntity(PromptEntityOptions options)
         {
             while (true)
