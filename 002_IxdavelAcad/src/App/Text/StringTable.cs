@@ -7,7 +7,7 @@ namespace App.Text
 	/// member here is static, so they do not change how the table behaves.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	internal class StringTable
+	internal partial class StringTable
 	{
 		/// <summary>
 		/// Shared UTF-8 block that every entry is sliced from. It must be assigned before the first
