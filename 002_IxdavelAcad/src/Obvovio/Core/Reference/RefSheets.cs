@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -314,23 +320,4 @@ public static class RefSheets
             ExtraFolders.Clear();
         }
     }
-}
-
-// Страницы листа — точный PNG и точный PDF, каждый со своей контрольной суммой.
-public class RefPageFiles
-{
-    public RefFile Png { get; set; }
-
-    public RefFile Pdf { get; set; }
-}
-
-// Лист каталога в памяти.
-public class RefCatalog
-{
-    public string Id { get; set; }
-    public string Title { get; set; }
-    public string Manufacturer { get; set; }
-    public string Edition { get; set; }
-    public string Origin { get; set; }
-    public Dictionary<int, RefPageFiles> Pages { get; } = [];
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using App.Text;
 
 namespace Obvovio.Core.Sheets;
@@ -19,6 +22,10 @@ public static class StampFields
     public const string Norm = "Н. контр.";
     /// <summary>The one who approves.</summary>
     public const string Approver = "Утв.";
+    /// <summary>The stage of the work.</summary>
+    public const string Stage = StampTags.Stage;
+    /// <summary>The object under construction.</summary>
+    public const string ObjectName = StampTags.Object;
 
     /// <summary>The card, fields by their drawing's names.</summary>
     public static Dictionary<string, string> ToDict(StampData d) => new(StringComparer.OrdinalIgnoreCase)
