@@ -230,6 +230,17 @@ public static class ErrorLog
         catch { }
     }
 
+    /// <summary>Снимает ловушки HookUi (при выгрузке надстройки).</summary>
+    public static void UnhookUi()
+    {
+        try
+        {
+            Dispatcher.CurrentDispatcher.UnhandledException -= OnDispatcherUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException -= OnDomainUnhandledException;
+        }
+        catch { }
+    }
+
     private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
         // Exceptions already handled or from other assemblies are left to their owners.

@@ -39,6 +39,15 @@ namespace Ixdavel.Acad
             App.Message(StringTable.StartupPrefix() + LicenseManager.VersionText + StringTable.StartupSeparator() + (status.Allowed ? StringTable.LicensedSuffix() : status.Message + StringTable.UnlicensedSuffix()));
         }
 
+        // Выгрузка: снимает подписки, поставленные Initialize и запросами окон.
+        internal static void Terminate()
+        {
+            Application.DocumentManager.DocumentLockModeChanged -= OnDocumentLockModeChanged;
+            Application.Idle -= OnIdleUpdate;
+            Application.Idle -= OnIdleLicenseDialog;
+            _pending = false;
+        }
+
         // Обновления: только в открытом AutoCAD, и только если лицензия разрешена.
         private static void StartUpdateCheck()
         {
