@@ -10,6 +10,7 @@ using Autodesk.AutoCAD.Runtime;
 using Obvovio.Core.Licensing;
 
 [assembly: ExtensionApplication(typeof(Ixdavel.Acad.App))]
+[assembly: CommandClass(typeof(Ixdavel.Acad.Commands))]
 [assembly: CommandClass(typeof(Ixdavel.Acad.LicenseGuard))]
 
 namespace Ixdavel.Acad;
