@@ -312,8 +312,8 @@ namespace Obvovio.Ui.Reference
                 // Width is clamped to the pixels left right of x and to at least 1, so a box
                 // running past the edge or rounding to zero still yields a valid crop rectangle;
                 // e.g. x 1900, W 0.1 of 2000 gives min(100, 200) = 100.
-                int w = Math.Max(1, Math.Min(full.PixelWidth - x, (int)Math.Round(pictureRef.Box.W * full.PixelWidth)));
-                int h = Math.Max(1, Math.Min(full.PixelHeight - y, (int)Math.Round(pictureRef.Box.H * full.PixelHeight)));
+                int w = Math.Max(1, Math.Min(full.PixelWidth - x, (int)Math.Round(pictureRef.Box.Width * full.PixelWidth)));
+                int h = Math.Max(1, Math.Min(full.PixelHeight - y, (int)Math.Round(pictureRef.Box.Height * full.PixelHeight)));
                 var crop = new System.Windows.Media.Imaging.CroppedBitmap(full, new System.Windows.Int32Rect(x, y, w, h));
                 // Frozen so the bitmap is immutable and can be shared by the Image without change
                 // tracking.
