@@ -15,6 +15,9 @@ internal static class DrawingMath
 {
     internal static double? Override;
 
+    /// <summary>The layer of the illuminance labels a road lighting calculation places.</summary>
+    internal const string SigRoad = "NZ_ОСВЕЩЁННОСТЬ";
+
     internal static double GetViewAngle(Database db)
     {
         var o = Override;
