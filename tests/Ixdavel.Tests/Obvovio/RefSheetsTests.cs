@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Obvovio.Core.Reference;
 using Xunit;
 
-namespace Ixdavel.Tests.Obvovio;
+namespace Ixdavel.Tests;
 
 public class RefSheetsTests
 {

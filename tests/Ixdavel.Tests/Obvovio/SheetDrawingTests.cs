@@ -7,7 +7,7 @@ using Obvovio.Acad.Sheets;
 using Obvovio.Core.Sheets;
 using Xunit;
 
-namespace Ixdavel.Tests.Obvovio;
+namespace Ixdavel.Tests;
 
 public class SheetDrawingTests
 {

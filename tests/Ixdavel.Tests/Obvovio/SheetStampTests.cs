@@ -3,7 +3,7 @@ using System.Linq;
 using Obvovio.Core.Sheets;
 using Xunit;
 
-namespace Ixdavel.Tests.Obvovio;
+namespace Ixdavel.Tests;
 
 public class SheetStampTests
 {
