@@ -113,6 +113,8 @@ public static class LicenseManager
     static LicenseStatus Set(LicenseStatus status)
     {
         lock (Gate) _current = status;
+        // Sections locked by the licence open or close with it.
+        Support.Sections.LocksChanged();
         return status;
     }
 
