@@ -19,20 +19,21 @@ internal static class EntityTextHashing
     public const string HashKey = "NZ_TEXT_MD5";
 
     static readonly Regex Codes = new(
-        @"\\[PpNn]|\\[AaCcFfHhQqTtWw][^;]*;|\\S[^;]*;|\\[LlOoKk]|[{}]",
+        @"\\[PpNn]|\\[AaCcFfHhQqTtWw][^;]*;|\\S([^;^/#]*)[\^/#]([^;]*);|\\[LlOoKk]|[{}]",
         RegexOptions.CultureInvariant);
 
     /// <summary>
     /// The plain text of a multiline text's contents: paragraph breaks become line breaks, the
-    /// format codes (font, height, colour, width, stacking, underline …) and grouping braces go;
-    /// escaped backslashes and braces stay as characters.
+    /// format codes (font, height, colour, width, underline …) and grouping braces go, a stacked
+    /// fraction reads a/b; escaped backslashes and braces stay as characters.
     /// </summary>
     public static string StripFormatCodes(string contents)
     {
         if (string.IsNullOrEmpty(contents)) return contents ?? "";
         // Escaped characters are set aside first so the code pattern cannot eat them.
         var s = contents.Replace(@"\\", "\u0001").Replace(@"\{", "\u0002").Replace(@"\}", "\u0003");
-        s = Codes.Replace(s, m => m.Value is @"\P" or @"\p" or @"\N" or @"\n" ? "\n" : "");
+        s = Codes.Replace(s, m => m.Value is @"\P" or @"\p" or @"\N" or @"\n" ? "\n"
+            : m.Value.StartsWith(@"\S") ? m.Groups[1].Value + "/" + m.Groups[2].Value : "");
         return s.Replace("\u0001", @"\").Replace("\u0002", "{").Replace("\u0003", "}");
     }
 
