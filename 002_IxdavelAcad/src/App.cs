@@ -6,39 +6,15 @@ using System.Runtime.CompilerServices;
 using App.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Runtime;
 using Obvovio.Core.Licensing;
-
-[assembly: ExtensionApplication(typeof(Ixdavel.Acad.App))]
-[assembly: CommandClass(typeof(Ixdavel.Acad.Commands))]
-[assembly: CommandClass(typeof(Ixdavel.Acad.LicenseGuard))]
 
 namespace Ixdavel.Acad;
 
 /// <summary>
-/// Точка входа надстройки: AutoCAD создаёт этот класс при загрузке и вызывает Initialize,
-/// при выгрузке - Terminate. Общие мелочи для всех команд: вывод, числа, пути.
+/// Точка входа надстройки (App.Start.cs) и общие мелочи для всех команд: вывод, числа, пути.
 /// </summary>
-public partial class App : IExtensionApplication
+public partial class App
 {
-    /// <summary>Запускает то, что само себя не запускает.</summary>
-    public void Initialize()
-    {
-        // Errors first, so a failure in a later step is journaled. The licence check prints the
-        // start-up line and arms the veto before any command can run. Without a window there is
-        // no UI dispatcher to hook.
-        if (!IsConsole) ErrorLog.HookUi();
-        FeedbackService.Init();
-        LicenseGuard.Initialize();
-    }
-
-    /// <summary>Снимает то, что поставил Initialize.</summary>
-    public void Terminate()
-    {
-        LicenseGuard.Terminate();
-        if (!IsConsole) ErrorLog.UnhookUi();
-    }
-
     /// <summary>Русские правила чисел и дат.</summary>
     public static readonly CultureInfo Ru = CultureInfo.GetCultureInfo("ru-RU");
 

@@ -22,7 +22,6 @@ public partial class Commands
     private static void ShowBox(string text)
     {
         System.Windows.MessageBox.Show(text, LicenseVersion());
-        Modal.FocusDrawing();
     }
 
     private static string LicenseVersion() => Obvovio.Core.Licensing.LicenseManager.VersionText;
