@@ -50,7 +50,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var c = o.Snapshot();
             c.Slot = null;
             foreach (var k in OwnedKeys) c.Bag.Remove(k);
-            foreach (var k in c.Bag.Keys.Where(k => k.StartsWith("XData:")).ToList()) c.Bag[k] = new Items<TypedValue>((Items<TypedValue>)o.Bag[k]);
             if (c is BlockReference br) br.ForgetPending();
             return c;
         }
@@ -115,6 +114,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (OwnedKeys.Contains(key)) continue;
                 if (c.Bag[key] is ObjectId r) c.Bag[key] = Translate(r);
                 else if (c.Bag[key] is Items<ObjectId> list) c.Bag[key] = new Items<ObjectId>(list.Select(Translate).Where(t => !t.IsNull));
+                else if (c.Bag[key] is Items<TypedValue> values)
+                    c.Bag[key] = new Items<TypedValue>(values.Select(v => v.Value is ObjectId vr ? new TypedValue(v.TypeCode, Translate(vr)) : v));
             }
             if (src != dst && c is Entity ent)
             {

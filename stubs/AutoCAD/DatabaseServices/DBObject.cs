@@ -1,6 +1,7 @@
 // Stand-in for AutoCAD's managed API (Autodesk.AutoCAD.DatabaseServices): not AutoCAD, only what the plug-in calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Runtime;
 
@@ -14,7 +15,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Items() { }
         public Items(IEnumerable<T> items) : base(items) { }
-        public object Copy() => new Items<T>(this);
+        public object Copy() => new Items<T>(this.Select(x => x is IBagValue inner ? (T)inner.Copy() : x));
         public Type ElementType => typeof(T);
         public System.Collections.IEnumerable Values => this;
     }
@@ -73,10 +74,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => Slot?.Db;
         public ObjectId OwnerId { get => Get<ObjectId>(); internal set => Set(value); }
         public bool IsErased { get => Get<bool>(); private set => Set(value); }
-        public bool IsNewObject => Slot == null;
         public bool IsWriteEnabled => writeEnabled;
-        public bool IsReadEnabled => true;
-        public bool IsModified => true;
 
         public event ObjectEventHandler Modified;
         public event ObjectErasedEventHandler Erased;
@@ -116,13 +114,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Database.AddObject(dict, ObjectId);
             Set(dict.ObjectId, nameof(ExtensionDictionary));
         }
-        public void ReleaseExtensionDictionary()
-        {
-            var id = ExtensionDictionary;
-            if (id.IsNull) return;
-            id.Slot.Obj.Erase();
-            Set(ObjectId.Null, nameof(ExtensionDictionary));
-        }
 
         /// <summary>All xdata: per registered application, its values (the first value is the app name, code 1001).</summary>
         public ResultBuffer XData
@@ -156,6 +147,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (string.Equals(kv.Key, key, StringComparison.OrdinalIgnoreCase)) return new ResultBuffer(((Items<TypedValue>)kv.Value).ToArray());
             return null;
         }
+
+
+
 
         /// <summary>A copy of this object, not in any database.</summary>
         public virtual object Clone()

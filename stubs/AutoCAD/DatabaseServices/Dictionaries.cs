@@ -12,7 +12,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
         public string Key { get; }
         public ObjectId Value { get; }
-        public ObjectId m_value => Value;
     }
 
     /// <summary>Named objects, keys case-insensitive, in the order they were set.</summary>
@@ -33,11 +32,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.NotApplicable);
             WillChange();
-            var id = value.Slot == null ? Database.AddObject(value, ObjectId) : value.ObjectId;
             int i = Find(key);
-            if (i >= 0) { var old = Entries[i].Value; Entries[i] = new DBDictionaryEntry(key, id); if (old != id) old.Slot.Obj?.Erase(); }
-            else Entries.Add(new DBDictionaryEntry(key, id));
-            return id;
+            void Place(ObjectId id)
+            {
+                if (i < 0) { Entries.Add(new DBDictionaryEntry(key, id)); return; }
+                var old = Entries[i].Value;
+                Entries[i] = new DBDictionaryEntry(key, id);
+                if (old != id) old.Slot.Obj?.Erase();
+            }
+            if (value.Slot != null) { Place(value.ObjectId); return value.ObjectId; }
+            return Database.AddObject(value, ObjectId, Place);
         }
 
         public ObjectId Remove(string key)
@@ -56,13 +60,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             WillChange();
             Entries.RemoveAt(i);
         }
-        public void SetName(string oldKey, string newKey)
-        {
-            int i = Find(oldKey);
-            if (i < 0) throw new Runtime.Exception(ErrorStatus.KeyNotFound, oldKey);
-            WillChange();
-            Entries[i] = new DBDictionaryEntry(newKey, Entries[i].Value);
-        }
 
         public IEnumerator<DBDictionaryEntry> GetEnumerator() => Entries.Where(e => !e.Value.IsErased).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -76,7 +73,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { var d = Get<Items<TypedValue>>(); return d == null ? null : new ResultBuffer(d.ToArray()); }
             set => Set(value == null ? null : new Items<TypedValue>(value));
         }
-        public bool XlateReferences { get => Get(true); set => Set(value); }
     }
 
     public struct TypedValue : IEquatable<TypedValue>
@@ -110,56 +106,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum DxfCode
     {
-        Invalid = -9999,
         Start = 0,
         Text = 1,
-        XRefPath = 1,
-        AttributeTag = 2,
-        ShapeName = 2,
-        BlockName = 2,
-        SymbolTableName = 2,
-        MstyleName = 2,
-        Description = 3,
-        TextFontFile = 3,
-        AttributePrompt = 3,
-        LinetypeName = 6,
-        TextStyleName = 7,
-        LayerName = 8,
-        CLShapeText = 9,
-        XCoordinate = 10,
-        YCoordinate = 20,
-        ZCoordinate = 30,
-        Elevation = 38,
-        Thickness = 39,
-        Real = 40,
-        TxtSize = 40,
-        Angle = 50,
-        Color = 62,
-        Int16 = 70,
-        Int32 = 90,
-        Handle = 105,
-        ControlString = 102,
         SoftPointerId = 330,
-        HardPointerId = 340,
-        SoftOwnershipId = 350,
-        HardOwnershipId = 360,
-        Int64 = 160,
-        Int8 = 280,
-        Bool = 290,
-        Operator = -4,
-        ExtendedDataAsciiString = 1000,
         ExtendedDataRegAppName = 1001,
-        ExtendedDataControlString = 1002,
-        ExtendedDataLayerName = 1003,
-        ExtendedDataBinaryChunk = 1004,
-        ExtendedDataHandle = 1005,
-        ExtendedDataXCoordinate = 1010,
-        ExtendedDataWorldXCoordinate = 1011,
-        ExtendedDataReal = 1040,
-        ExtendedDataDist = 1041,
-        ExtendedDataScale = 1042,
-        ExtendedDataInteger16 = 1070,
-        ExtendedDataInteger32 = 1071,
     }
 
     public class Layout : PlotSettings
@@ -178,9 +128,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class PlotSettings : DBObject
     {
-        public string PlotSettingsName { get => Get(""); set => Set(value); }
-        public string CanonicalMediaName { get => Get(""); set => Set(value); }
-        public string PlotConfigurationName { get => Get(""); set => Set(value); }
     }
 
     /// <summary>Layouts by name and the current one (model space unless set).</summary>
@@ -206,7 +153,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var dict = (DBDictionary)db.LayoutDictionaryId.Slot.Obj;
             return dict.Contains(name) ? dict.GetAt(name) : ObjectId.Null;
         }
-        public bool LayoutExists(string name) => !GetLayoutId(name).IsNull;
 
         /// <summary>A new paper-space layout with its own block.</summary>
         public ObjectId CreateLayout(string newName)
@@ -232,6 +178,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Remove(delName);
             layout.Erase();
         }
-        public int LayoutCount => ((DBDictionary)HostApplicationServices.WorkingDatabase.LayoutDictionaryId.Slot.Obj).Count;
     }
 }
