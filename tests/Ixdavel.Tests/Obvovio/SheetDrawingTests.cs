@@ -50,6 +50,22 @@ public class SheetDrawingTests
     }
 
     [Fact]
+    public void SheetList_GoesIntoTheGeneralDataSheetsFirstColumn()
+    {
+        var db = new Database(true, true);
+        Assert.NotEqual("", SheetList.Put(db, null).Why);      // no general-data sheet yet
+        var a3 = SheetFormats.BySize(420, 297);
+        SheetFrameNext.PlaceSheet(db, new Point3d(1000, 0, 0), a3, "1", "Общие данные", true, 0);
+        SheetFrameNext.PlaceSheet(db, new Point3d(1500, 0, 0), a3, "2", "План", false, 0);
+        var r = SheetList.Put(db, null);
+        Assert.Equal(("", 2, 2, true), (r.Why, r.Sheets, r.Columns, r.Fits));
+        using var tr = db.TransactionManager.StartOpenCloseTransaction();
+        var t = (MText)tr.GetObject(r.Id, OpenMode.ForRead);
+        Assert.Equal(new Point3d(1020, 292, 0), t.Location);
+        Assert.Equal("1\tОбщие данные\\P2\tПлан", t.Contents);
+    }
+
+    [Fact]
     public void Box_GivesTheSheetInMillimetresAtItsScale()
     {
         var db = new Database(true, true);

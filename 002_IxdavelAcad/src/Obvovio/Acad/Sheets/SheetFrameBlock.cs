@@ -122,17 +122,19 @@ public static class SheetFrameBlock
     /// </summary>
     public static PlaceResult Replace(Database db, ObjectId frameId, string title)
     {
-        var box = SheetDrawing.Box(db, frameId, SheetHost.Scale(db));
-        if (box == null) return PlaceResult.Failed("не блок");
         ObjectId space;
         Dictionary<string, string> old;
         using (var tr = db.TransactionManager.StartOpenCloseTransaction())
         {
-            var br = (BlockReference)tr.GetObject(frameId, OpenMode.ForRead);
+            if (frameId.IsNull || tr.GetObject(frameId, OpenMode.ForRead) is not BlockReference br)
+                return PlaceResult.Failed("не блок");
             space = br.OwnerId;
             old = SheetDrawing.Attributes(tr, br);
             tr.Commit();
         }
+        // A frame on a layout is drawn in paper millimetres; only model space is scaled.
+        var box = SheetDrawing.Box(db, frameId,
+            space == SymbolUtilityServices.GetBlockModelSpaceId(db) ? SheetHost.Scale(db) : 1.0);
         var fmt = SheetFormats.BySize(box.WidthMm, box.HeightMm);
         var res = Place(db, space, box.Min, fmt, box.UnitsPerMm, box.Rotation, true, 1,
             old.TryGetValue(StampTags.SheetTitle, out var t) && t.Trim().Length > 0 ? t : title, old);

@@ -53,7 +53,8 @@ public static class SheetList
         var lines = Lines(frames);
         var res = new Result { Sheets = lines.Count, FirstMm = HeadMm + RowMm * lines.Count };
 
-        var u = SheetHost.Scale(db);
+        // A frame on a layout is drawn in paper millimetres; only model space is scaled.
+        var u = gd != null && !gd.InMs && at == null ? 1.0 : SheetHost.Scale(db);
         Point3d where;
         double rotation = 0;
         if (at is { } p)
