@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Windows;
+using Obvovio.Core.Support;
 using Obvovio.Ui;
 
 namespace Obvovio.Acad;
@@ -23,8 +24,18 @@ public static class SectionPalette
     {
         if (_set != null) return _set;
         _set = new PaletteSet("OBVOVIO", Id);
-        _set.AddVisual("OBVOVIO", new PaletteFrame(() => { }));
+        _set.AddVisual("OBVOVIO", new PaletteFrame(Choose));
         return _set;
+    }
+
+    /// <summary>The frame's section button: one of the registered sections, by its title, is
+    /// switched to.</summary>
+    static void Choose()
+    {
+        var ids = Sections.Ids.ToList();
+        if (ids.Count == 0) return;
+        var pick = ModalHost.Choice(App.Text.StringTable.GetString120(), "", ids.Select(Sections.Title).ToArray());
+        if (pick is int i && i >= 0 && i < ids.Count) Sections.Switch(ids[i]);
     }
 
     /// <summary>Shows the palette, on the page given; null keeps the page it is on.</summary>
