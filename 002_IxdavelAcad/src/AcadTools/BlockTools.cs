@@ -101,7 +101,6 @@ internal static class BlockTools
         space.AppendEntity(br);
         tr.AddNewlyCreatedDBObject(br, true);
         var def = (BlockTableRecord)tr.GetObject(blockId, OpenMode.ForRead);
-        if (!def.HasAttributeDefinitions) return br;
         foreach (ObjectId id in def)
         {
             if (tr.GetObject(id, OpenMode.ForRead) is not AttributeDefinition ad || ad.Constant) continue;
