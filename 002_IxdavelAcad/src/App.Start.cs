@@ -21,6 +21,9 @@ public partial class App : IExtensionApplication
         if (!IsConsole) ErrorLog.HookUi();
         FeedbackService.Init();
         LicenseGuard.Initialize();
+        // Still to be started here once their files compile: GeneralFacts.Register(),
+        // PaletteHost.RegisterPages(), PaletteHost.RegisterPanel(), ContextMenus.Start(),
+        // LiveSync.Start().
     }
 
     /// <summary>Снимает то, что поставил Initialize.</summary>
