@@ -312,12 +312,7 @@ namespace AcadHost
                 case BlockReference reference: return "block " + reference.Name + " at " + P(reference.Position) + " rotation " + N(reference.Rotation);
                 case DBPoint point: return "at " + P(point.Position);
             }
-            try
-            {
-                Extents3d e = entity.GeometricExtents;
-                return "extents " + P(e.MinPoint) + " - " + P(e.MaxPoint);
-            }
-            catch (System.Exception) { return ""; }
+            return entity.Bounds is Extents3d e ? "extents " + P(e.MinPoint) + " - " + P(e.MaxPoint) : "";
         }
 
         static string P(Point3d p) => N(p.X) + "," + N(p.Y) + (p.Z == 0 ? "" : "," + N(p.Z));

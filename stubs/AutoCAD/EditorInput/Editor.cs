@@ -257,15 +257,8 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 if (!(tr.GetObject(id, OpenMode.ForRead) is Entity entity)) return false;
                 type = entity.GetType();
-                if (!hasPoint)
-                {
-                    try
-                    {
-                        Extents3d extents = entity.GeometricExtents;
-                        picked = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
-                    }
-                    catch (System.Exception) { picked = default; }
-                }
+                if (!hasPoint && entity.Bounds is Extents3d extents)
+                    picked = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
                 tr.Commit();
             }
             return true;
@@ -331,10 +324,7 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 foreach (ObjectId id in AllEntities(allLayouts: false))
                 {
-                    if (!(tr.GetObject(id, OpenMode.ForRead) is Entity entity)) continue;
-                    Extents3d e;
-                    try { e = entity.GeometricExtents; }
-                    catch (System.Exception) { continue; }
+                    if (!(tr.GetObject(id, OpenMode.ForRead) is Entity entity) || !(entity.Bounds is Extents3d e)) continue;
                     bool inside = e.MinPoint.X >= x0 && e.MaxPoint.X <= x1 && e.MinPoint.Y >= y0 && e.MaxPoint.Y <= y1;
                     bool touches = e.MaxPoint.X >= x0 && e.MinPoint.X <= x1 && e.MaxPoint.Y >= y0 && e.MinPoint.Y <= y1;
                     if (crossing ? touches : inside) ids.Add(id);
