@@ -139,7 +139,7 @@ public partial class Commands
 
         // The tolerance is 0.2 m converted to drawing units. The route end is tested before the
         // start.
-        var tol = s.U(0.2);
+        var tol = s.ToUnits(0.2);
         var p3 = new Point3d(pole.Position.X, pole.Position.Y, pl.Elevation);
         if (pl.GetPoint3dAt(pl.NumberOfVertices - 1).DistanceTo(p3) <= tol)
             return new RouteEnd { RouteId = pole.RouteId, AtStart = false };
@@ -156,7 +156,7 @@ public partial class Commands
 
         var pl = (Polyline)tr.GetObject(att.RouteId, OpenMode.ForRead);
         var own = Drawing.OwnPolesOnRoute(db, tr, pl, s).OrderBy(e => e.Item2).ToList();
-        var tol = s.U(0.2);
+        var tol = s.ToUnits(0.2);
         int FindOwnPoleIndex(Point3d p)
         {
             for (var i = 0; i < own.Count; i++)

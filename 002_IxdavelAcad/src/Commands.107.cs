@@ -29,7 +29,7 @@ public partial class Commands
         // The scenario is placed 3000 units to the right of everything already drawn. Math.Max
         // clamps a negative X extent, as in an empty drawing, to 0 so the origin is not pushed far
         // to the left.
-        ctx.originX = Math.Max(db.Extmax.X, 0) + s.U(3000);
+        ctx.originX = Math.Max(db.Extmax.X, 0) + s.ToUnits(3000);
         ctx.originY = -2000;
 
         using (var tr = db.TransactionManager.StartTransaction())
@@ -161,16 +161,16 @@ public partial class Commands
             {
                 // The insert scale combines one millimetre in drawing units, the plan scale and
                 // CoaxialDupM.
-                double scale = s.U(0.001) * KlSection.PlanScale(s) / CoaxialDupM;
-                KlSection.Insert(db, tr, section, new Point3d(ctx.originX - s.U(200), ctx.originY + s.U(200), 0), scale, 20, s,
+                double scale = s.ToUnits(0.001) * KlSection.PlanScale(s) / CoaxialDupM;
+                KlSection.Insert(db, tr, section, new Point3d(ctx.originX - s.ToUnits(200), ctx.originY + s.ToUnits(200), 0), scale, 20, s,
                     segment.TrenchId, true, null, null, default(ObjectId), null);
-                var at = new Point3d(ctx.originX - s.U(200), ctx.originY + s.U(200), 0);
+                var at = new Point3d(ctx.originX - s.ToUnits(200), ctx.originY + s.ToUnits(200), 0);
                 // The output folder comes from the environment variable and falls back to the temp
                 // path. Invariant formatting keeps the numbers independent of the locale.
                 File.WriteAllText(
                     Path.Combine(Environment.GetEnvironmentVariable(StringTable.Text2088()) ?? Path.GetTempPath(), StringTable.Text9551()),
                     FormattableString.Invariant(FormattableStringFactory.Create(StringTable.Text9552(),
-                        at.X - s.U(GeoCorridorM), at.Y - s.U(45), at.X + s.U(60), at.Y + s.U(8)))
+                        at.X - s.ToUnits(GeoCorridorM), at.Y - s.ToUnits(45), at.X + s.ToUnits(60), at.Y + s.ToUnits(8)))
                     + StringTable.GetString63() + string.Join(StringTable.GetString63(), section.Notes));
             }
             tr.Commit();
@@ -185,7 +185,7 @@ public partial class Commands
             // Index 3 is the fourth pole of the main route, where the branch starts.
             PoleRecord fourth = ctx.PoleAt(ctx.route, 3);
             branch = Network.CreateBranch(db, tr, Drawing.ReadPole(tr, fourth.Id),
-                new[] { new Point3d(fourth.Position.X, fourth.Position.Y - s.U(160), 0) }, s, out _, 50, 4, false, false);
+                new[] { new Point3d(fourth.Position.X, fourth.Position.Y - s.ToUnits(160), 0) }, s, out _, 50, 4, false, false);
             Drawing.PlacePoles(db, tr, branch, s, true, 1, out _, out _, false, null, null, null, null, null);
             tr.Commit();
         }
@@ -196,7 +196,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             leftBranch = Network.CreateBranch(db, tr, Drawing.ReadPole(tr, branchPole.Id),
-                new[] { new Point3d(branchPole.Position.X - s.U(60), branchPole.Position.Y, 0) }, s, out _, 35, 4, false, false);
+                new[] { new Point3d(branchPole.Position.X - s.ToUnits(60), branchPole.Position.Y, 0) }, s, out _, 35, 4, false, false);
             tr.Commit();
         }
         redraw();
@@ -207,7 +207,7 @@ public partial class Commands
         {
             PoleRecord pole = Drawing.ReadPole(tr, ctx.PoleAt(branch, 2).Id);
             ctx.downB = Network.CreateBranch(db, tr, pole,
-                new[] { new Point3d(pole.Position.X + s.U(60), pole.Position.Y, 0) }, s, out _, 35, 4, false, false);
+                new[] { new Point3d(pole.Position.X + s.ToUnits(60), pole.Position.Y, 0) }, s, out _, 35, 4, false, false);
             Drawing.PlacePoles(db, tr, leftBranch, s, true, 1, out _, out _, false, null, null, null, null, null);
             Drawing.PlacePoles(db, tr, ctx.downB, s, true, 1, out _, out _, false, null, null, null, null, null);
             tr.Commit();
@@ -266,7 +266,7 @@ public partial class Commands
         {
             PoleRecord pole = Drawing.ReadPole(tr, ctx.PoleAt(branch, 3).Id);
             ObjectId side = Network.CreateBranch(db, tr, pole,
-                new[] { new Point3d(pole.Position.X - s.U(60), pole.Position.Y, 0) }, s, out _, 35, 4, false, false);
+                new[] { new Point3d(pole.Position.X - s.ToUnits(60), pole.Position.Y, 0) }, s, out _, 35, 4, false, false);
             Drawing.PlacePoles(db, tr, side, s, true, 1, out _, out _, false, null, null, null, null, null);
             tr.Commit();
         }
@@ -275,7 +275,7 @@ public partial class Commands
         {
             PoleRecord pole = Drawing.ReadPole(tr, ctx.PoleAt(branch, 3).Id);
             ObjectId slanted = Network.CreateBranch(db, tr, pole,
-                new[] { new Point3d(pole.Position.X + s.U(60), pole.Position.Y - s.U(60 * Math.Tan(0.20943951023931953)), 0) },
+                new[] { new Point3d(pole.Position.X + s.ToUnits(60), pole.Position.Y - s.ToUnits(60 * Math.Tan(0.20943951023931953)), 0) },
                 s, out _, 35, 4, false, false);
             Drawing.PlacePoles(db, tr, slanted, s, true, 1, out _, out _, false, null, null, null, null, null);
             tr.Commit();
@@ -304,7 +304,7 @@ public partial class Commands
                 .OrderBy(fn.GetPoleOffset).Last().Item1;
             var vru = new VruRecord
             {
-                Position = new Point3d(lastPole.Position.X + s.U(15), lastPole.Position.Y - s.U(10), 0),
+                Position = new Point3d(lastPole.Position.X + s.ToUnits(15), lastPole.Position.Y - s.ToUnits(10), 0),
                 Name = StringTable.Text9577(),
                 PoleId = lastPole.Id,
                 End = StringTable.Text2315(),
@@ -448,7 +448,7 @@ public partial class Commands
         step(StringTable.Text9532(), StringTable.Text9612(), StringTable.Text9613(),
             $"{routeName}{StringTable.Text525()}{(firstFlag == StringTable.Text9616() ? StringTable.Text522() : StringTable.Text3300())}{StringTable.Text525()}{(secondFlag == StringTable.Text9616() ? StringTable.Text522() : StringTable.Text3300())}{StringTable.Text525()}{routeSection}{StringTable.Text525()}{routeLength}");
 
-        var anchor = new LabelAnchor { Location = new Point3d(ctx.originX, ctx.originY - s.U(600), 0) };
+        var anchor = new LabelAnchor { Location = new Point3d(ctx.originX, ctx.originY - s.ToUnits(600), 0) };
         // The tag is built from the trench point handle and is reused at 860 to find this scheme's
         // texts.
         string schemeTag = ctx.trenchPointId.Handle.ToString() + StringTable.Text9620();
@@ -464,7 +464,7 @@ public partial class Commands
             TpRecord tp = FeedChecks.Read(tr, ctx.trenchPointId);
             DrawSchemeAt(db, tr, s, tp, BuildSchemeLines(db, tr, s, tp),
                 new List<string> { StringTable.Text9600(), StringTable.Text9608() }, 2,
-                new Point3d(anchor.Location.X, anchor.Location.Y - s.U(2000), anchor.Location.Z), false);
+                new Point3d(anchor.Location.X, anchor.Location.Y - s.ToUnits(2000), anchor.Location.Z), false);
             tr.Commit();
         }
         // The table state fails when either the earlier draw or this one produced no tables.
@@ -487,7 +487,7 @@ public partial class Commands
             int expected = lines.Sum(p => fn.CountChildNodes(p));
             DrawSchemeAt(db, calcScope.Tx, s, tp, lines,
                 new List<string> { StringTable.Text9600(), StringTable.Text9608() }, 1,
-                new Point3d(anchor.Location.X, anchor.Location.Y - s.U(4000), anchor.Location.Z), false);
+                new Point3d(anchor.Location.X, anchor.Location.Y - s.ToUnits(4000), anchor.Location.Z), false);
             List<string> nodes = Scheme.LastNodes;
             bool allPlain = nodes.All(fn.DoesNotEndWithSuffix);
             bool anyMarked = nodes.Any(fn.ContainsWithoutSuffix);
@@ -518,7 +518,7 @@ public partial class Commands
             TpRecord tp = FeedChecks.Read(lampScope.Tx, ctx.trenchPointId);
             var parts = new List<string> { StringTable.Text9600(), StringTable.Text9608() };
             var lines = BuildSchemeLines(db, lampScope.Tx, s, tp);
-            var below = new Point3d(anchor.Location.X, anchor.Location.Y - s.U(4000), anchor.Location.Z);
+            var below = new Point3d(anchor.Location.X, anchor.Location.Y - s.ToUnits(4000), anchor.Location.Z);
             DrawSchemeAt(db, lampScope.Tx, s, tp, lines, parts, 1, below, false);
             // The node count and the largest voltage drop are taken before any pole gets a lamp,
             // to compare with the counts after.
@@ -586,13 +586,13 @@ public partial class Commands
             // The same lines are drawn twice under different tags, the second time with the last
             // flag set. The second drawing must be narrower than the first but wider than zero.
             Scheme.Draw(db, extents.Tx, s, tp, lines, false,
-                new Point3d(anchor.Location.X, anchor.Location.Y - s.U(6000), anchor.Location.Z), true,
+                new Point3d(anchor.Location.X, anchor.Location.Y - s.ToUnits(6000), anchor.Location.Z), true,
                 null, null, parts, null, false, StringTable.Text9633(), false);
             int fullTables = Scheme.LastTables;
             Extents3d? wideBox = extents.GetExtents(ctx.trenchPointId.Handle.ToString() + StringTable.Text9634());
             double wideWidth = wideBox.HasValue ? wideBox.Value.MaxPoint.X - wideBox.Value.MinPoint.X : 0;
             Scheme.Draw(db, extents.Tx, s, tp, lines, false,
-                new Point3d(anchor.Location.X, anchor.Location.Y - s.U(9000), anchor.Location.Z), true,
+                new Point3d(anchor.Location.X, anchor.Location.Y - s.ToUnits(9000), anchor.Location.Z), true,
                 null, null, parts, null, false, StringTable.Text9635(), true);
             int tables = Scheme.LastTables;
             int overlaps = Scheme.LastTableOverlaps;
@@ -687,10 +687,10 @@ public partial class Commands
                 var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
                 // The temporary lines sit 20000 and 24000 units to the right of the extents, so
                 // the two trials do not overlap each other or the scenario.
-                double x = Math.Max(db.Extmax.X, 0) + s.U(20000);
+                double x = Math.Max(db.Extmax.X, 0) + s.ToUnits(20000);
                 var line = new Polyline { LayerId = Drawing.EnsureLayer(db, tr, StringTable.Text1713(), 5) };
                 line.AddVertexAt(0, new Point2d(x, 0), 0, 0, 0);
-                line.AddVertexAt(1, new Point2d(x + s.U(60), 0), 0, 0, 0);
+                line.AddVertexAt(1, new Point2d(x + s.ToUnits(60), 0), 0, 0, 0);
                 ObjectId lineId = ms.AppendEntity(line);
                 tr.AddNewlyCreatedDBObject(line, true);
                 // The polyline is marked as a route first, because pole placement and the pole
@@ -701,11 +701,11 @@ public partial class Commands
                 // placed.
                 head.head = Drawing.OwnPolesOnRoute(db, tr, line, s)[1].Item1;
                 ObjectId service = Network.CreateBranch(db, tr, head.head,
-                    new[] { new Point3d(head.head.Position.X, head.head.Position.Y + s.U(30), 0) }, s, out _, null, 4, false, false);
+                    new[] { new Point3d(head.head.Position.X, head.head.Position.Y + s.ToUnits(30), 0) }, s, out _, null, 4, false, false);
                 Drawing.PlacePoles(db, tr, service, s, true, 1, out _, out _, false, null, null, null, null, null);
                 var house = new VruRecord
                 {
-                    Position = new Point3d(head.head.Position.X, head.head.Position.Y - s.U(45), 0),
+                    Position = new Point3d(head.head.Position.X, head.head.Position.Y - s.ToUnits(45), 0),
                     Name = StringTable.Text9643(),
                     PoleId = head.head.Id,
                     End = StringTable.Text2315(),
@@ -755,17 +755,17 @@ public partial class Commands
             {
                 var headRemark = new HeadRemarkMatcher();
                 var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-                double x = Math.Max(db.Extmax.X, 0) + s.U(24000);
+                double x = Math.Max(db.Extmax.X, 0) + s.ToUnits(24000);
                 var line = new Polyline { LayerId = Drawing.EnsureLayer(db, tr, StringTable.Text1713(), 5) };
                 line.AddVertexAt(0, new Point2d(x, 0), 0, 0, 0);
-                line.AddVertexAt(1, new Point2d(x + s.U(60), 0), 0, 0, 0);
+                line.AddVertexAt(1, new Point2d(x + s.ToUnits(60), 0), 0, 0, 0);
                 ObjectId lineId = ms.AppendEntity(line);
                 tr.AddNewlyCreatedDBObject(line, true);
                 Drawing.MarkRoute(tr, line, 50, false, default(ObjectId), 4);
                 Drawing.PlacePoles(db, tr, lineId, s, true, 1, out _, out _, false, null, null, null, null, null);
                 headRemark.headS = Drawing.OwnPolesOnRoute(db, tr, line, s)[1].Item1;
                 ObjectId slackBranch = Network.CreateBranch(db, tr, headRemark.headS,
-                    new[] { new Point3d(headRemark.headS.Position.X, headRemark.headS.Position.Y + s.U(50), 0) },
+                    new[] { new Point3d(headRemark.headS.Position.X, headRemark.headS.Position.Y + s.ToUnits(50), 0) },
                     s, out _, null, 4, true, false);
                 // The slack is described and checked before poles are placed, and the pole counts
                 // are taken with the slack and again after Slack.Remove.
@@ -844,7 +844,7 @@ public partial class Commands
                 // here.
                 local.Section = 95;
                 ObjectId line = FeedChecks.CreateLine(db, tr, tp,
-                    new[] { tp.Position + new Vector3d(0, -s.U(5), 0), tp.Position + new Vector3d(0, -s.U(205), 0) },
+                    new[] { tp.Position + new Vector3d(0, -s.ToUnits(5), 0), tp.Position + new Vector3d(0, -s.ToUnits(205), 0) },
                     local, out _, null);
                 Drawing.PlacePoles(db, tr, line, local, true, 1, out _, out _, false, null, null, null, null, null);
                 var linePoly = (Polyline)tr.GetObject(line, OpenMode.ForRead);
@@ -853,10 +853,10 @@ public partial class Commands
                 // poles[2] needs at least three own poles on the new line.
                 PoleRecord third = Drawing.ReadPole(tr, poles[2].Item1.Id);
                 ObjectId tap = Network.CreateBranch(db, tr, third,
-                    new[] { third.Position + new Vector3d(s.U(8), 0, 0) }, local, out _, 35, 4, false, false);
+                    new[] { third.Position + new Vector3d(s.ToUnits(8), 0, 0) }, local, out _, 35, 4, false, false);
                 Drawing.PlacePoles(db, tr, tap, local, true, 1, out _, out _, false, null, null, null, null, null);
-                Drawing.DrawSpanDimensions(db, tr, line, local, s.U(3));
-                Drawing.DrawSpanDimensions(db, tr, tap, local, s.U(3));
+                Drawing.DrawSpanDimensions(db, tr, line, local, s.ToUnits(3));
+                Drawing.DrawSpanDimensions(db, tr, tap, local, s.ToUnits(3));
                 var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
                 var texts = new List<string>();
                 int leaders = 0;
@@ -1035,7 +1035,7 @@ public partial class Commands
             // This draw uses mode 2 and one part, 400 units below the anchor. Its texts are looked
             // up under a different tag suffix at 909.
             DrawSchemeAt(db, tr, s, tp, BuildSchemeLines(db, tr, s, tp),
-                new List<string> { StringTable.Text9600() }, 2, anchor.Location + new Vector3d(0, -s.U(400), 0), false);
+                new List<string> { StringTable.Text9600() }, 2, anchor.Location + new Vector3d(0, -s.ToUnits(400), 0), false);
             tr.Commit();
         }
         using (var tr = db.TransactionManager.StartTransaction())
@@ -1084,7 +1084,7 @@ public partial class Commands
                 string[] lines = text.Contents.Split(new[] { StringTable.Text555() }, StringSplitOptions.None);
                 text.Dispose();
                 // The label box is sized with the project text height converted to drawing units.
-                var (width, height) = InstallLabels.TextSize(lines, s.U(s.TextHeightM), 0);
+                var (width, height) = InstallLabels.TextSize(lines, s.ToUnits(s.TextHeightM), 0);
                 leaderState = (InstallLabels.IsAreaOccupied(db, leaderLoader.Tx, leader.TextLocation, width, height)
                         ? StringTable.Text9688()
                         : StringTable.Text9687())
@@ -1100,8 +1100,8 @@ public partial class Commands
         labelCollector.Tx = db.TransactionManager.StartTransaction();
         using (labelCollector.Tx)
         {
-            Drawing.DrawSpanDimensions(db, labelCollector.Tx, ctx.route, s, s.U(3));
-            Drawing.DrawSpanDimensions(db, labelCollector.Tx, branch, s, s.U(3));
+            Drawing.DrawSpanDimensions(db, labelCollector.Tx, ctx.route, s, s.ToUnits(3));
+            Drawing.DrawSpanDimensions(db, labelCollector.Tx, branch, s, s.ToUnits(3));
             List<string> mainLabels = labelCollector.CollectLabels(ctx.route);
             List<string> branchLabels = labelCollector.CollectLabels(branch);
             int spanCount = Drawing.Spans(db, labelCollector.Tx, ctx.route, s).Count;
@@ -1120,7 +1120,7 @@ public partial class Commands
             Point3d tpAt = FeedChecks.Read(labelCollector.Tx, ctx.trenchPointId).Position;
             File.WriteAllText(Path.Combine(folder, StringTable.Text9699()),
                 FormattableString.Invariant(FormattableStringFactory.Create(StringTable.Text9552(),
-                    tpAt.X - s.U(10), tpAt.Y - s.U(120), tpAt.X + s.U(170), tpAt.Y + s.U(10))));
+                    tpAt.X - s.ToUnits(10), tpAt.Y - s.ToUnits(120), tpAt.X + s.ToUnits(170), tpAt.Y + s.ToUnits(10))));
             labelCollector.Tx.Commit();
         }
 

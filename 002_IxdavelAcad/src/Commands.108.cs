@@ -8,11 +8,6 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
  /// <summary>
- /// X offset of the paper clone from the viewport centre; the link check recomputes the same point,
- /// so both uses must stay equal.
- /// </summary>
- internal const double CoaxialDupM = 20d;
- /// <summary>
  /// Builds a throwaway layout and viewport, then reports guard state, sync collection, clone
  /// replacement and link rewrite as four results.
  /// </summary>

@@ -12,12 +12,6 @@ namespace Ixdavel.Acad
     public partial class Commands
     {
         /// <summary>
-        /// Also the power factor of the existing load and of the extra consumer. Changing it
-        /// changes both, and the expected 40·0.9=36 in the step 1 text.
-        /// </summary>
-        internal const double CoaxialDupShare = 0.9;
-
-        /// <summary>
         /// Three phases. It commits a test substation, reads it back and calculates. It then runs
         /// an in-memory calculation, and finally recalculates with an extra consumer inside a
         /// transaction that is aborted. The report arguments are title, step, note and actual

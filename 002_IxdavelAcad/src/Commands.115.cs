@@ -39,7 +39,7 @@ public partial class Commands
                 .Cast<ObjectId>());
         }
         if (ctx.pole is null) { rep("Выводка", "Нет опоры", "Fail", "в чертеже нет размеченных опор"); return; }
-        ctx.r = ctx.s.U(ctx.s.PoleDiameterM) / 2.0;
+        ctx.r = ctx.s.ToUnits(ctx.s.PoleDiameterM) / 2.0;
 
         List<string> len = new List<string>();
         for (int k = 0; k < 6; k++)
@@ -66,12 +66,12 @@ public partial class Commands
         rep("Выводка", "Перенос знака", "текст вправо/влево + зеркало", string.Join("; ", flips));
 
         var a2 = ReadPoleLabel(ref ctx);
-        using (Transaction t = ctx.db.TransactionManager.StartTransaction()) { ((Entity)t.GetObject(a2.Item1, OpenMode.ForWrite)).TransformBy(Matrix3d.Displacement(new Vector3d(ctx.s.U(2), ctx.s.U(3), 0))); t.Commit(); }
+        using (Transaction t = ctx.db.TransactionManager.StartTransaction()) { ((Entity)t.GetObject(a2.Item1, OpenMode.ForWrite)).TransformBy(Matrix3d.Displacement(new Vector3d(ctx.s.ToUnits(2), ctx.s.ToUnits(3), 0))); t.Commit(); }
         SyncAndFit(ref ctx);
         var a3 = ReadPoleLabel(ref ctx);
         // The label must land exactly on the old point plus the same U(2), U(3) shift, within
         // U(0.01).
-        rep("Выводка", "Печать", "вывод без живого курсора", (a3.Item4.DistanceTo(a2.Item4 + new Vector3d(ctx.s.U(2), ctx.s.U(3), 0)) < ctx.s.U(0.01) ? "ok" : "FAIL") + "; " + (IsNearPole(a3.Item6, ref ctx) ? "⇔" : "⇒"));
+        rep("Выводка", "Печать", "вывод без живого курсора", (a3.Item4.DistanceTo(a2.Item4 + new Vector3d(ctx.s.ToUnits(2), ctx.s.ToUnits(3), 0)) < ctx.s.ToUnits(0.01) ? "ok" : "FAIL") + "; " + (IsNearPole(a3.Item6, ref ctx) ? "⇔" : "⇒"));
 
         using (Transaction t = ctx.db.TransactionManager.StartTransaction())
         {
@@ -80,10 +80,10 @@ public partial class Commands
             string tag = "x.rt66";
             w.Erase();
             BlockTableRecord mss = (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(ctx.db), OpenMode.ForWrite);
-            double th = ctx.s.U(ctx.s.TextHeightM);
+            double th = ctx.s.ToUnits(ctx.s.TextHeightM);
             MLeader ml = new MLeader(); ml.SetDatabaseDefaults(ctx.db); ml.ContentType = ContentType.MTextContent;
             MText mt = new MText(); mt.SetDatabaseDefaults(ctx.db); mt.TextHeight = th; mt.Contents = tag;
-            Point3d q = new Point3d(ctx.pole!.Position.X - ctx.s.U(GeoCorridorM), ctx.pole!.Position.Y + ctx.s.U(6), 0);
+            Point3d q = new Point3d(ctx.pole!.Position.X - ctx.s.ToUnits(GeoCorridorM), ctx.pole!.Position.Y + ctx.s.ToUnits(6), 0);
             mt.Location = q; ml.MText = mt; ml.AddLeaderLine(ctx.pole!.Position); ml.TextLocation = q;
             mss.AppendEntity(ml); t.AddNewlyCreatedDBObject(ml, true);
             // "R" with the invariant culture writes the anchor coordinates so they parse back to

@@ -308,7 +308,7 @@ public partial class Commands
     internal static PoleTarget FindPoleAttachment(Database db, Transaction tr, ProjectSettings ps, Point3d at)
     {
         // The search radius is 1.5 pole diameters, e.g. 0.3 m poles give 0.45 m.
-        double reach = ps.U(ps.PoleDiameterM) * 1.5;
+        double reach = ps.ToUnits(ps.PoleDiameterM) * 1.5;
         var flatP = new Point2d(at.X, at.Y);
         // Only poles whose Prof is null count. Distances are measured in plan, ignoring Z, and the
         // nearest one within reach wins.
@@ -340,7 +340,7 @@ public partial class Commands
             // The point is lifted to the polyline's elevation so the end distances are measured in
             // its plane.
             var lp = new Point3d(hit.At.X, hit.At.Y, line.Elevation);
-            double r1 = ps.U(0.2);
+            double r1 = ps.ToUnits(0.2);
             // Middle is set when the point is more than 0.2 m from both route ends.
             hit.Middle = !(line.GetPoint3dAt(0).DistanceTo(lp) <= r1 || line.GetPoint3dAt(line.NumberOfVertices - 1).DistanceTo(lp) <= r1);
         }

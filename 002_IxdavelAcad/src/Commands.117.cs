@@ -56,8 +56,8 @@ public partial class Commands
                 var vru = new VruRecord
                 {
                     Position = new Point3d(
-                        pole.Position.X + loader.Settings.U(14) * Math.Cos(angle),
-                        pole.Position.Y - loader.Settings.U(10) - loader.Settings.U(4) * Math.Sin(angle),
+                        pole.Position.X + loader.Settings.ToUnits(14) * Math.Cos(angle),
+                        pole.Position.Y - loader.Settings.ToUnits(10) - loader.Settings.ToUnits(4) * Math.Sin(angle),
                         poleRef.Position.Z),
                     Name = $"{Str.bse()}{i + 1}",
                     PoleId = pole.Id,
@@ -171,7 +171,7 @@ public partial class Commands
             var space = (BlockTableRecord)tr.GetObject(poleRef.OwnerId, OpenMode.ForWrite);
             var vru = new VruRecord
             {
-                Position = new Point3d(pole.Position.X + s.U(GeoCorridorM), pole.Position.Y + s.U(9), poleRef.Position.Z),
+                Position = new Point3d(pole.Position.X + s.ToUnits(GeoCorridorM), pole.Position.Y + s.ToUnits(9), poleRef.Position.Z),
                 Name = Str.GetString30(),
                 PoleId = pole.Id,
                 End = Str.Wn(),

@@ -69,7 +69,7 @@ public partial class Commands {
         context.Database = db; context.row = row; context.Settings = ProjectSettings.Load(context.Database); context.Norms = CableLayout.Reference.Norms;
         // Test geometry starts to the right of everything already drawn. Math.Max keeps it at or
         // right of x = 0 even when the extents lie left of the origin.
-        context.OriginX = Math.Max(context.Database.Extmax.X, 0) + context.Settings.U(9000);
+        context.OriginX = Math.Max(context.Database.Extmax.X, 0) + context.Settings.ToUnits(9000);
         KlLineRecord segc_ln, doc_ln, arrows, arrow_ref, mk;
         using (var tr_num = context.Database.TransactionManager.StartTransaction()) {
             var ms = (BlockTableRecord)tr_num.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(context.Database), OpenMode.ForWrite);
@@ -86,7 +86,7 @@ public partial class Commands {
         // Otherwise the expected text and the actual text are shown.
         row(StringTable.btx(), StringTable.btY(), kr_txt.Contains(StringTable.bty() + ln + StringTable.BfQ()) ? StringTable.btZ() : StringTable.qd(), kr_txt.Contains(StringTable.bty() + ln + StringTable.BfQ()) ? StringTable.btZ() : kr_txt);
         int ahn = CableSizeInfo(arrows, .1).Item1;
-        DescribeLayout(context.Database, context.Settings, new List<KlLineRecord> { arrows, arrow_ref }, arrows, context.Settings.U(CoaxialDupM), context.Settings.U(60), 40, true, null, out found, Math.Max(5d, 0.6), new List<ObjectId> { arrow_ref.Id }, ahn, false, false);
+        DescribeLayout(context.Database, context.Settings, new List<KlLineRecord> { arrows, arrow_ref }, arrows, context.Settings.ToUnits(CoaxialDupM), context.Settings.ToUnits(60), 40, true, null, out found, Math.Max(5d, 0.6), new List<ObjectId> { arrow_ref.Id }, ahn, false, false);
         context.WriteTrenchRows(StringTable.btz(), arrows.Id, ahn, true);
         DescribeLayout(context.Database, context.Settings, new List<KlLineRecord> { context.Line34, mk }, context.Line34, 0, context.MeasureLength(context.Line34), 100, true, null, out found, 5, null, 300, false, false);
         context.WriteTrenchRows(StringTable.bUA(), context.Line34.Id, 300, false);
@@ -111,13 +111,13 @@ public partial class Commands {
         ProjectSettings prj = ProjectSettings.Load(context.db);
         // The route starts U(500) right of the current extent, so it does not overlap existing
         // entities.
-        double x = Math.Max(context.db.Extmax.X, 0) + prj.U(500);
+        double x = Math.Max(context.db.Extmax.X, 0) + prj.ToUnits(500);
         ObjectId route_id;
         using (var tr = context.db.TransactionManager.StartTransaction()) {
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(context.db), OpenMode.ForWrite);
             var pl = new Polyline { LayerId = Drawing.EnsureLayer(context.db, tr, StringTable.Qy(), 5) };
-            pl.AddVertexAt(0, new Point2d(x, prj.U(900)), 0, 0, 0);
-            pl.AddVertexAt(1, new Point2d(x + prj.U(100), prj.U(900)), 0, 0, 0);
+            pl.AddVertexAt(0, new Point2d(x, prj.ToUnits(900)), 0, 0, 0);
+            pl.AddVertexAt(1, new Point2d(x + prj.ToUnits(100), prj.ToUnits(900)), 0, 0, 0);
             route_id = ms.AppendEntity(pl);
             tr.AddNewlyCreatedDBObject(pl, true);
             Drawing.MarkRoute(tr, pl, 50, false, default(ObjectId), 4);
@@ -148,7 +148,7 @@ public partial class Commands {
     private static void ReportPoleSpans(Autodesk.AutoCAD.DatabaseServices.Database db, Action<string, string, string, string> row) {
         var builder = new PoleRouteBuilder();
         builder.Database = db; builder.Settings = ProjectSettings.Load(builder.Database);
-        builder.OriginX = Math.Max(builder.Database.Extmax.X, 0) + builder.Settings.U(500);
+        builder.OriginX = Math.Max(builder.Database.Extmax.X, 0) + builder.Settings.ToUnits(500);
         foreach (double w in new[] { GeoCorridorM, 18d }) {
             var section = new BranchContext2(); section.Owner = builder;
             double y = w < 15 ? 700 : 740;

@@ -25,7 +25,7 @@ public partial class Commands
             // First throws if no route in the drawing has more than two poles; the finally block
             // then disposes the transaction uncommitted, so the span labels are not drawn.
             pick.Context.routeId=Drawing.AllRoutes(pick.Context.db,pick.tr).First(pick.HasMoreThanTwoPoles);
-            pick.Context.s.SpanLabels=true;pick.Context.s.Save(pick.Context.db);Drawing.DrawSpanDimensions(pick.Context.db,pick.tr,pick.Context.routeId,pick.Context.s,pick.Context.s.U(3.0));pick.tr.Commit();
+            pick.Context.s.SpanLabels=true;pick.Context.s.Save(pick.Context.db);Drawing.DrawSpanDimensions(pick.Context.db,pick.tr,pick.Context.routeId,pick.Context.s,pick.Context.s.ToUnits(3.0));pick.tr.Commit();
         }
         finally{pick.tr?.Dispose();}
         // Each summary is taken right after a sync, so the three snapshots can be compared. The
@@ -50,12 +50,12 @@ public partial class Commands
         var s       = ProjectSettings.Load(poles.db);
         // Test geometry starts right of the drawing extents, and never left of the origin, so it
         // does not overlap existing content.
-        double x0   = Math.Max(poles.db.Extmax.X,0)+s.U(17000.0);
+        double x0   = Math.Max(poles.db.Extmax.X,0)+s.ToUnits(17000.0);
         var sup0    = App.Reference.Supports.Values.First(DelegateCache.Instance.HasSingleCircuit);
         using(var tr=poles.db.TransactionManager.StartTransaction())
         {
             var ms=(BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(poles.db),OpenMode.ForWrite);
-            var pl=new Polyline{LayerId=Drawing.EnsureLayer(poles.db,tr,StringTable.Qy(),5)};pl.AddVertexAt(0,new Point2d(x0,0),0,0,0);pl.AddVertexAt(1,new Point2d(x0+s.U(150),0),0,0,0);
+            var pl=new Polyline{LayerId=Drawing.EnsureLayer(poles.db,tr,StringTable.Qy(),5)};pl.AddVertexAt(0,new Point2d(x0,0),0,0,0);pl.AddVertexAt(1,new Point2d(x0+s.ToUnits(150),0),0,0,0);
             var rid=ms.AppendEntity(pl);tr.AddNewlyCreatedDBObject(pl,true);Drawing.MarkRoute(tr,pl,50,false,default,4);
             Drawing.PlacePoles(poles.db,tr,rid,s,true,1,out _,out _,false,null,null,null,null,null);
             poles.poles=Drawing.OwnPolesOnRoute(poles.db,tr,pl,s).Select(DelegateCache.Instance.GetTuplePoleEntry).ToList();
@@ -120,8 +120,8 @@ public partial class Commands
         watch.Database=my;
         watch.row=mz;
         watch.Settings=ProjectSettings.Load(watch.Database);
-        watch.StartX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.U(15000.0);
-        watch.Height=watch.Settings.U(watch.Settings.TextHeightM);
+        watch.StartX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.ToUnits(15000.0);
+        watch.Height=watch.Settings.ToUnits(watch.Settings.TextHeightM);
         watch.gErased=ObjectId.Null;
         watch.lErased=ObjectId.Null;
         watch.notes=new List<string>();
@@ -140,7 +140,7 @@ public partial class Commands
         watch.Database=my;
         watch.row=mz;
         watch.Settings=ProjectSettings.Load(watch.Database);
-        watch.OriginX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.U(15000.0);
+        watch.OriginX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.ToUnits(15000.0);
         watch.routeId=ObjectId.Null;
         watch.mid=ObjectId.Null;
         watch.first=ObjectId.Null;
@@ -164,57 +164,57 @@ public partial class Commands
             mz(StringTable.bVj(),StringTable.bVK(),StringTable.bVk(),StringTable.bVL());
             return;
         }
-        double x0=Math.Max(state.db.Extmax.X,0)+s.U(15000.0);
-        double h=s.U(s.TextHeightM);
+        double x0=Math.Max(state.db.Extmax.X,0)+s.ToUnits(15000.0);
+        double h=s.ToUnits(s.TextHeightM);
         double expected;
         Point3d at;
         using(var tr=state.db.TransactionManager.StartTransaction())
         {
             var ms=(BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(state.db),OpenMode.ForWrite);
-            var pl=new Polyline{LayerId=Drawing.EnsureLayer(state.db,tr,StringTable.Qy(),5)};pl.AddVertexAt(0,new Point2d(x0,0),0,0,0);pl.AddVertexAt(1,new Point2d(x0+s.U(CoaxialDupM),0),0,0,0);
+            var pl=new Polyline{LayerId=Drawing.EnsureLayer(state.db,tr,StringTable.Qy(),5)};pl.AddVertexAt(0,new Point2d(x0,0),0,0,0);pl.AddVertexAt(1,new Point2d(x0+s.ToUnits(CoaxialDupM),0),0,0,0);
             state.routeId=ms.AppendEntity(pl);tr.AddNewlyCreatedDBObject(pl,true);Drawing.MarkRoute(tr,pl,50,false,default,4);
             Drawing.PlacePoles(state.db,tr,state.routeId,s,true,1,out _,out _,false,null,null,null,null,null);
             tr.Commit();
         }
         // Expected label X is 10 m past the route start, in drawing units.
-        expected=x0+s.U(10.0);
+        expected=x0+s.ToUnits(10.0);
         using(var tr=state.db.TransactionManager.StartTransaction())
         {
-            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.U(3.0));
+            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
             at=FindSpanText(tr,ref state).Location;
             // Deviations are divided by U(1.0) so they are reported in metres.
-            mz(StringTable.bVl(),StringTable.bVM(),StringTable.bVm(),Math.Abs(at.X-expected)<1e-06?StringTable.bVm():StringTable.bUO()+App.Num((at.X-expected)/s.U(1.0),StringTable.tl())+StringTable.SU());
+            mz(StringTable.bVl(),StringTable.bVM(),StringTable.bVm(),Math.Abs(at.X-expected)<1e-06?StringTable.bVm():StringTable.bUO()+App.Num((at.X-expected)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
             var ms=(BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(state.db),OpenMode.ForWrite);
             // The text starts 2h left of the label and is centred on its baseline, so it overlaps
             // the label before the redraw.
             var blocker=new DBText{TextString=StringTable.bVN(),Height=h,Position=new Point3d(at.X-2.0*h,at.Y-h/2.0,0)};
             ms.AppendEntity(blocker);tr.AddNewlyCreatedDBObject(blocker,true);
-            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.U(3.0));
+            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
             MText label=FindSpanText(tr,ref state);
             Extents3d le=label.GeometricExtents;
             Extents3d bx=blocker.GeometricExtents;
             // Boxes count as clear when separated on either axis; touching edges count as clear.
             bool clear=le.MaxPoint.X<=bx.MinPoint.X||bx.MaxPoint.X<=le.MinPoint.X||le.MaxPoint.Y<=bx.MinPoint.Y||bx.MaxPoint.Y<=le.MinPoint.Y;
             // The label may move along the route by SameAxisM times the span length.
-            bool onAxis=Math.Abs(label.Location.X-expected)<=SameAxisM*s.U(CoaxialDupM)+1e-06;
-            mz(StringTable.bVn(),StringTable.bVO(),StringTable.bVo(),clear&onAxis?StringTable.bVo():$"{StringTable.bVP()}{!clear}{StringTable.bVp()}{App.Num((label.Location.X-expected)/s.U(1.0),StringTable.tl())}{StringTable.SU()}");
+            bool onAxis=Math.Abs(label.Location.X-expected)<=SameAxisM*s.ToUnits(CoaxialDupM)+1e-06;
+            mz(StringTable.bVn(),StringTable.bVO(),StringTable.bVo(),clear&onAxis?StringTable.bVo():$"{StringTable.bVP()}{!clear}{StringTable.bVp()}{App.Num((label.Location.X-expected)/s.ToUnits(1.0),StringTable.tl())}{StringTable.SU()}");
             var moved=(MText)tr.GetObject(label.ObjectId,OpenMode.ForWrite);
             // The label is moved 2 m up; the redraw should keep this placement.
-            Point3d target=moved.Location+new Vector3d(0,s.U(2.0),0);
+            Point3d target=moved.Location+new Vector3d(0,s.ToUnits(2.0),0);
             moved.Location=target;
-            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.U(3.0));
-            mz(StringTable.bVQ(),StringTable.bVM(),StringTable.bVq(),FindSpanText(tr,ref state).Location.DistanceTo(target)<1e-06?StringTable.bVq():StringTable.bVR()+App.Num(FindSpanText(tr,ref state).Location.DistanceTo(target)/s.U(1.0),StringTable.tl())+StringTable.SU());
+            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
+            mz(StringTable.bVQ(),StringTable.bVM(),StringTable.bVq(),FindSpanText(tr,ref state).Location.DistanceTo(target)<1e-06?StringTable.bVq():StringTable.bVR()+App.Num(FindSpanText(tr,ref state).Location.DistanceTo(target)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
             Drawing.DeleteSpanDimensions(state.db,tr,state.routeId);
             // Walls 3 m above and below the route, starting 5 m before it, block both sides. The
             // label should then stay on the axis and leave a note.
-            foreach(double y in new[]{s.U(3.0),-s.U(3.0)})
+            foreach(double y in new[]{s.ToUnits(3.0),-s.ToUnits(3.0)})
             {
-                var wall=new DBText{TextString=new string('Ш',30),Height=h,Position=new Point3d(x0-s.U(5.0),y-h/2.0,0)};
+                var wall=new DBText{TextString=new string('Ш',30),Height=h,Position=new Point3d(x0-s.ToUnits(5.0),y-h/2.0,0)};
                 ms.AppendEntity(wall);tr.AddNewlyCreatedDBObject(wall,true);
             }
             // Notes from earlier draws are discarded so only those from the next draw are checked.
             Drawing.TakeSpanLabelNotes();
-            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.U(3.0));
+            Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
             var notes=Drawing.TakeSpanLabelNotes();
             mz(StringTable.bVr(),StringTable.bVS(),StringTable.bVs(),(Math.Abs(FindSpanText(tr,ref state).Location.X-expected)<1e-06?StringTable.bVm():StringTable.bpy())+StringTable.Fc()+(notes.Any(DelegateCache.Instance.ContainsMarkerK)?StringTable.bVT():StringTable.aGN()));
             tr.Commit();

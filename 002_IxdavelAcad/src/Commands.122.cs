@@ -111,7 +111,7 @@ public partial class Commands
             collector.rects = [];
             collector.poles = [.. routeIds.SelectMany(collector.PolesOnRoute)];
             // A text counts as near a pole within 25 text heights, converted to drawing units.
-            collector.reach = collector.settings.U(collector.settings.TextHeightM) * 25.0;
+            collector.reach = collector.settings.ToUnits(collector.settings.TextHeightM) * 25.0;
             foreach(ObjectId id in (BlockTableRecord) collector.transaction.GetObject(
                         SymbolUtilityServices.GetBlockModelSpaceId(collector.database), ForRead))
             {
@@ -215,7 +215,7 @@ public partial class Commands
         Point3d extMax = database.Extmax;
         // The test geometry starts 3000 units right of the drawing extents, or of the origin when
         // the extents lie left of it. This keeps it apart from existing content.
-        var baseX = Math.Max(extMax.X, 0.0) + settings.U(3000.0);
+        var baseX = Math.Max(extMax.X, 0.0) + settings.ToUnits(3000.0);
         var baseY = 0.0;
         ObjectId routeId;
         Polyline route;
@@ -229,7 +229,7 @@ public partial class Commands
                 LayerId = Drawing.EnsureLayer(database, tr, T.RouteLayer(), 5)
             };
             route.AddVertexAt(0, new(baseX, baseY), 0.0, 0.0, 0.0);
-            route.AddVertexAt(1, new(baseX, baseY + settings.U(100.0)), 0.0, 0.0, 0.0);
+            route.AddVertexAt(1, new(baseX, baseY + settings.ToUnits(100.0)), 0.0, 0.0, 0.0);
             routeId = modelSpace.AppendEntity(route);
             tr.AddNewlyCreatedDBObject(route, true);
             Drawing.MarkRoute(tr, route, 50);
@@ -249,11 +249,11 @@ public partial class Commands
                 kerbId = Kerbs.Add(database, tr,
                 [
                     new(
-                        baseX - settings.U(offset.gap),
-                        baseY - settings.U(1.0)),
+                        baseX - settings.ToUnits(offset.gap),
+                        baseY - settings.ToUnits(1.0)),
                     new(
-                        baseX - settings.U(offset.gap),
-                        baseY + settings.U(1.0))
+                        baseX - settings.ToUnits(offset.gap),
+                        baseY + settings.ToUnits(1.0))
                 ], ObjectId.Null, T.TestKerbName(), T.TestKerbKind(), T.TestKerbNote());
                 tr.Commit();
             }

@@ -54,13 +54,13 @@ namespace Ixdavel.Acad
                     .ThenBy(DelegateCache.Instance.LineNameFourth, NaturalComparer.Instance)
                     .First();
             context.leadPl = context.GetPolyline(context.lead);
-            context.UnitSpacing = context.Settings.U(gapM);
+            context.UnitSpacing = context.Settings.ToUnits(gapM);
             var left = context.BuildChains(1);
             var right = context.BuildChains(-1);
             // Sides whose first scores differ by more than 0.05 m are decided by the smaller one;
             // closer scores fall back to the second score, and a tie goes to the left.
             bool useLeft =
-                Math.Abs(left.Item1 - right.Item1) > context.Settings.U(0.05) ? left.Item1 < right.Item1 : left.Item2 >= right.Item2;
+                Math.Abs(left.Item1 - right.Item1) > context.Settings.ToUnits(0.05) ? left.Item1 < right.Item1 : left.Item2 >= right.Item2;
             var best = useLeft ? left : right;
             var split = new PairSplit { Lead = context.lead, First = best.Item3, Second = best.Item4 };
             int sign = useLeft ? 1 : -1;
@@ -70,8 +70,8 @@ namespace Ixdavel.Acad
             double d2 = double.MinValue;
             foreach (KlLineRecord line in context.set.Where(context.IsNotLeadB))
             {
-                var near = KlStack.Near(context.leadPl, context.GetPolyline(line), context.Settings.U(CorridorGapM),
-                    context.Settings.U(0.5), context.Settings.U(1.0), context.Settings.U(5.0));
+                var near = KlStack.Near(context.leadPl, context.GetPolyline(line), context.Settings.ToUnits(CorridorGapM),
+                    context.Settings.ToUnits(0.5), context.Settings.ToUnits(1.0), context.Settings.ToUnits(5.0));
                 if (near.Count == 0) { continue; }
                 d1 = Math.Min(d1, near.Min(iv => iv.Item1));
                 d2 = Math.Max(d2, near.Max(iv => iv.Item2));
@@ -81,7 +81,7 @@ namespace Ixdavel.Acad
             // to cover the whole first group.
             foreach (KlLineRecord line in best.Item3.Where(context.IsNotLeadC))
             {
-                var widened = KlStack.Widen(context.leadPl, context.GetPolyline(line), context.Settings.U(0.5), context.Settings.U(0.25), d1, d2);
+                var widened = KlStack.Widen(context.leadPl, context.GetPolyline(line), context.Settings.ToUnits(0.5), context.Settings.ToUnits(0.25), d1, d2);
                 d1 = widened.Item1;
                 d2 = widened.Item2;
             }
@@ -93,7 +93,7 @@ namespace Ixdavel.Acad
             // Rotates the unit tangent 90° to the left and flips it for the right side, e.g.
             // tangent (1,0) gives (0,1) on the left and (0,-1) on the right.
             Vector3d side = new Vector3d(-normal.Y, normal.X, 0.0) * (sign >= 0 ? 1.0 : -1.0);
-            split.Toward = mid + side * context.Settings.U(gapM);
+            split.Toward = mid + side * context.Settings.ToUnits(gapM);
             // Distinct trenches met at the midpoint; a line with no trench there gets its own key
             // built from its handle, so each such line counts as one trench.
             var trenches = new HashSet<string>();
@@ -101,7 +101,7 @@ namespace Ixdavel.Acad
             {
                 var inRange = new StationRangeMatcher();
                 Point3d closest = context.GetPolyline(line).GetClosestPointTo(mid, false);
-                if (closest.DistanceTo(mid) > context.Settings.U(CorridorGapM)) { continue; }
+                if (closest.DistanceTo(mid) > context.Settings.ToUnits(CorridorGapM)) { continue; }
                 double distance = CableLayout.DistAt(context.GetPolyline(line), new Point2d(closest.X, closest.Y));
                 // Stations are compared in metres; a missing scale counts as one metre per unit.
                 inRange.Station = distance * context.Settings.MetersPerUnit.GetValueOrDefault(1.0);
@@ -229,8 +229,8 @@ namespace Ixdavel.Acad
                         var pl = (Polyline)tr.GetObject(line.Id, OpenMode.ForWrite);
                         // The search reach shrinks as the gap grows but never drops below 0.5 m,
                         // e.g. a gap of 1.0 m gives 3.5 m and a gap of 4.5 m gives 0.5 m.
-                        var near = KlStack.Near(pl, reserve, settings.U(CorridorGapM), settings.U(0.25), settings.U(0.5),
-                            settings.U(Math.Max(0.5, 5.0 - gapM - 0.5)));
+                        var near = KlStack.Near(pl, reserve, settings.ToUnits(CorridorGapM), settings.ToUnits(0.25), settings.ToUnits(0.5),
+                            settings.ToUnits(Math.Max(0.5, 5.0 - gapM - 0.5)));
                         // Line ends are snapped only when at least one stretch was actually moved.
                         if (near.Count > 0 && KlStack.MoveApart(db, tr, pl, reserve, near, gapM, settings, out string _, split.Toward) > 0)
                         {
@@ -259,7 +259,7 @@ namespace Ixdavel.Acad
                     foreach (KlLineRecord line in ordered.Skip(1))
                     {
                         var near = KlStack.Near(first, (Polyline)meters.Transaction.GetObject(line.Id, OpenMode.ForRead),
-                            settings.U(SameAxisM), settings.U(0.25), settings.U(1.0), settings.U(5.0));
+                            settings.ToUnits(SameAxisM), settings.ToUnits(0.25), settings.ToUnits(1.0), settings.ToUnits(5.0));
                         if (near.Count != 0)
                         {
                             // (0,0) marks an empty range, so the first overlap sets the start
@@ -271,7 +271,7 @@ namespace Ixdavel.Acad
                     foreach (KlLineRecord line in ordered.Skip(1))
                     {
                         var widened = KlStack.Widen(first, (Polyline)meters.Transaction.GetObject(line.Id, OpenMode.ForRead),
-                            settings.U(SameAxisM), settings.U(0.25), from, to);
+                            settings.ToUnits(SameAxisM), settings.ToUnits(0.25), from, to);
                         from = widened.Item1;
                         to = widened.Item2;
                     }

@@ -92,7 +92,7 @@ public partial class Commands
             // If minX is still MaxValue, no point was recorded and extents.txt is not written.
             if (report.minX < double.MaxValue)
             {
-                double m = report.settings.U(15);
+                double m = report.settings.ToUnits(15);
                 // The margin m is added on every side. The invariant culture keeps a dot as the
                 // decimal separator inside the ';' list.
                 File.WriteAllText(Path.Combine(dir, "extents.txt"),
@@ -139,7 +139,7 @@ public partial class Commands
                 var btr = (BlockTableRecord)tr.GetObject(bref.OwnerId, OpenMode.ForWrite);
                 var vru = new VruRecord
                 {
-                    Position = new GE.Point3d(parent.Position.X + s.U(off[0]), parent.Position.Y + s.U(off[1]), bref.Position.Z),
+                    Position = new GE.Point3d(parent.Position.X + s.ToUnits(off[0]), parent.Position.Y + s.ToUnits(off[1]), bref.Position.Z),
                     Name = "",
                     PoleId = parent.Id,
                     End = "full",
