@@ -12,8 +12,6 @@ namespace Ixdavel.Acad;
 /// <summary>Табличные построители раздела кабельных линий.</summary>
 public static partial class CableLayout
 {
-    public static Ixdavel.Core.Kl.KlReference Reference => App.Reference.Kl;
-
     /// <summary>Таблица земляных работ по участкам траншей: строка на участок, итоговая строка
     /// и примечания по нормам подсыпки и откосов.</summary>
     public static DocTable Trenches(Database db, Transaction tr, ProjectSettings s)

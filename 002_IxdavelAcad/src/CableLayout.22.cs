@@ -17,7 +17,6 @@ namespace Ixdavel.Acad;
 public static partial class CableLayout
 {
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    public static KlReference Reference => KlStd.Reference;
 
     /// <summary>
     /// Parses value as "trenchId;x;y" with x and y in meters (invariant culture); anything else, or

@@ -20,12 +20,6 @@ namespace Ixdavel.Acad
 {
     public static partial class CableLayout
     {
-        public const double NodeTolM = 0.6;
-        public const double OverhangM = 0.2;
-        public const double SnapMergeM = 0.01;
-
-        static readonly System.Globalization.CultureInfo Inv =
-            System.Globalization.CultureInfo.InvariantCulture;
         static readonly System.Text.RegularExpressions.Regex TRefRx =
             new(@"^(?:Т|T)-?\s*0*(\d+)(?:\D.*)?$", System.Text.RegularExpressions.RegexOptions.None);
 

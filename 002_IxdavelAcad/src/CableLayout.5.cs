@@ -15,8 +15,6 @@ namespace Ixdavel.Acad;
 /// </summary>
 public static partial class CableLayout
 {
-    public static KlReference Reference { get; } = new();
-
     // ─── Авто-имена Л1, Л2… ───────────────────────────────────────────────
 
     public static string NextLineName(Database db, Transaction tr, ProjectSettings s)

@@ -14,7 +14,7 @@ using TrenchSegment = Ixdavel.Core.Kl.TrenchSegment;
 
 namespace Ixdavel.Acad;
 
-public static partial class Kl
+public static partial class CableLayout
 {
     private sealed class DiffFilters
     {
