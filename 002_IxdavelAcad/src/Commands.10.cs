@@ -13,8 +13,6 @@ using System.Text;
 public partial class Commands
 {
 
-    static Document? Doc => Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-
     [CommandMethod("NZ_DIAG_P190C")]
     public void DiagP190C()
     {

@@ -198,7 +198,7 @@ public partial class Commands
                 sb.AppendLine($"{StringTable.CircuitsPrefix()}{after.LineNames}{StringTable.SectionsPrefix()}" +
                     $"{CircuitRules.SectionsText(Drawing.CircuitSections(after, after.Section))}{StringTable.SpanPrefix()}" +
                     $"{App.Num(lookup.SpanM, StringTable.SpanFormat())}{StringTable.SpanSourceSeparator()}{lookup.Source}{StringTable.GetString203()}");
-                sb.AppendLine($"{StringTable.CircuitPolesPrefix()}{Windows2.CircuitTexts.PolesText(after.Circuits.Count)}{StringTable.GetString203()}");
+                sb.AppendLine($"{StringTable.CircuitPolesPrefix()}{Ui.CircuitTexts.PolesText(after.Circuits.Count)}{StringTable.GetString203()}");
             }
             else
             {

@@ -260,9 +260,9 @@ public partial class Commands
     {
         var ctx = new VruContext { vru = v };
         Database db = doc.Database;
-        Ixdavel.Acad.Windows2.ConsumersWindow.LinesData? lines = null;
+        Ixdavel.Acad.Ui.ConsumersWindow.LinesData? lines = null;
         var circuitOwner = ObjectId.Null;
-        var dialog = new Ixdavel.Acad.Windows2.ConsumersWindow.VruData
+        var dialog = new Ixdavel.Acad.Ui.ConsumersWindow.VruData
         {
             Name = v.Name, DefaultStreet = s.LastStreet, Cable = v.Cable, Phases = v.Phases, Section = v.Section, Material = v.Material,
             CableMark = v.CableMark, InGround = v.InGround, Meter = v.Meter, CableEntry = v.CableEntry, EntryGround = v.EntryGround,
@@ -299,7 +299,7 @@ public partial class Commands
 
             if (assigned is not null)
             {
-                Ixdavel.Acad.Windows2.ConsumersWindow.LinesData? pole = GetRouteLines(db, holder.tr, assigned.Id, s, out circuitOwner);
+                Ixdavel.Acad.Ui.ConsumersWindow.LinesData? pole = GetRouteLines(db, holder.tr, assigned.Id, s, out circuitOwner);
                 if (pole is not null)
                 {
                     lines = pole;

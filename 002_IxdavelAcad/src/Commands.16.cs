@@ -103,12 +103,12 @@ public partial class Commands
         // Окно — сводная таблица; выбор строки выводит её расчётный блок.
         var rep = chosen != null && NetCalc.LastAll.TryGetValue(chosen, out var blocks) && blocks.Count > 0
             ? blocks[0].Item2 : null;
-        Modal.Show(new Windows2.CalcSummaryWindow(results, NetCalc.Substations.ToList(),
+        Modal.Show(new Ui.CalcSummaryWindow(results, NetCalc.Substations.ToList(),
             r => CalcSheet.For(r, NetCalc.Substations), rep, dropInputs));
     }
 
-    private static void BuildReportItem(string text, List<Windows2.Dialogs.ReportBlock> blocks)
-        => Windows2.Dialogs.Report(text, blocks);
+    private static void BuildReportItem(string text, List<Ui.Dialogs.ReportBlock> blocks)
+        => Ui.Dialogs.Report(text, blocks);
 
     /// <summary>NZ_PODBOR — подбор сечений проводов (оптимизатор ТП).</summary>
     [Autodesk.AutoCAD.Runtime.CommandMethod("NZ_PODBOR", Autodesk.AutoCAD.Runtime.CommandFlags.Session)]
@@ -122,7 +122,7 @@ public partial class Commands
         var tp = PickTp(doc, "Подбор сечений: укажите трансформаторный пункт");
         if (tp == null) return;
 
-        Windows2.OptimizeWindow.Setup setup;
+        Ui.OptimizeWindow.Setup setup;
         using (var tr = db.TransactionManager.StartTransaction())
         {
             setup = BuildOptimizeSetup(db, tr, s, tp);
@@ -161,14 +161,14 @@ public partial class Commands
     });
 
     /// <summary>Исходные данные окна подбора сечений для ТП.</summary>
-    internal static Windows2.OptimizeWindow.Setup BuildOptimizeSetup(Database db, Transaction tr, ProjectSettings s, TpRecord tp)
+    internal static Ui.OptimizeWindow.Setup BuildOptimizeSetup(Database db, Transaction tr, ProjectSettings s, TpRecord tp)
     {
         var reference = NetCalc.Reference;
         // The handle string is the key that BuildInputs puts in FromId.
         var source = tp.Id.Handle.ToString();
         // Ice region "I" selects the first minimum; any other value selects the second.
         var inSettl = s.Ice == "I" ? reference.MinSectionIceI : reference.MinSectionIceII;
-        return new Windows2.OptimizeWindow.Setup
+        return new Ui.OptimizeWindow.Setup
         {
             TpName = tp.Name,
             Lines = NetCalc.BuildInputs(db, tr, s)
@@ -187,9 +187,9 @@ public partial class Commands
     }
 
     /// <summary>Запуск подбора. Параметры диалога сохраняются сразу — независимо от «Применить».</summary>
-    private static OptimizedVariant? ChooseOptimizedVariant(Windows2.OptimizeWindow.Setup setup, ProjectSettings s, Database db)
+    private static OptimizedVariant? ChooseOptimizedVariant(Ui.OptimizeWindow.Setup setup, ProjectSettings s, Database db)
     {
-        var dlg = new Windows2.OptimizeWindow(setup, new SectionOptimizer(new NetworkCalculator(NetCalc.Reference), NetCalc.Reference));
+        var dlg = new Ui.OptimizeWindow(setup, new SectionOptimizer(new NetworkCalculator(NetCalc.Reference), NetCalc.Reference));
         var applied = Modal.Show(dlg) == true;
         // The dialog options are saved even when the user cancels, but only if one of them
         // changed.
@@ -258,7 +258,7 @@ public partial class Commands
         var chosen = suggested.ToList();
         if (!App.IsConsole)
         {
-            var dlg = new Windows2.SchemeWindow(tp.Name, lines0, suggested, s.SchemeKind, s.SchemePartMm, s.SchemePartWidthMm, s.SchemeCompact);
+            var dlg = new Ui.SchemeWindow(tp.Name, lines0, suggested, s.SchemeKind, s.SchemePartMm, s.SchemePartWidthMm, s.SchemeCompact);
             var ok = Modal.Show(dlg) == true;
             if (!ok) return;
             kind = dlg.Kind;

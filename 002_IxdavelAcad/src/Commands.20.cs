@@ -458,7 +458,7 @@ public partial class Commands
     /// </summary>
     private static int? ChooseOption(string title, string content, string windowTitle,
         List<(string, int)> options, Func<int, string> describe) =>
-        Windows2.Dialogs.Choose(title, content, windowTitle, options, describe);
+        Ui.Dialogs.Choose(title, content, windowTitle, options, describe);
 
     // The pole pre-selected in the drawing, or one picked by the operator.
     private static PoleRecord? PickPole(Document doc, string prompt)

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Dialogs = Ixdavel.Acad.Windows2.Dialogs;
+using Dialogs = Ixdavel.Acad.Ui.Dialogs;
 
 namespace Ixdavel.Acad;
 

@@ -11,7 +11,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using Ixdavel.Core;
 using Ixdavel.Core.Export;
 using Obvovio.Core.Licensing;

@@ -254,7 +254,7 @@ public partial class Commands
         var doc = Doc;
         if (!EnsureMetersPerUnit(ProjectSettings.Load(doc.Database))) return;
         int n = SyncSpanMarks(doc.Database, show);
-        Windows2.RibbonUi.RefreshChecks();
+        Ui.RibbonUi.RefreshChecks();
         string what = show ? "Габаритные размеры" : "Размеры между смежными опорами";
         App.Message(n <= 0 ? $"{what} На текущем листе опор нет — включится, когда попадут в лист." : $"{what} включены, {n} ВЛ: обвод и сноска обновлены, опоры под каждой линией собраны. Повторный запуск команды — тот же результат.");
     }

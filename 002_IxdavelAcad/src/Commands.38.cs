@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Grounding;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Spec;
-using ReportBlock = Ixdavel.Acad.Windows2.Dialogs.ReportBlock;
+using ReportBlock = Ixdavel.Acad.Ui.Dialogs.ReportBlock;
 
 namespace Ixdavel.Acad
 {

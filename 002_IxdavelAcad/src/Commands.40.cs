@@ -109,7 +109,7 @@ public partial class Commands
             gaps.Add(StringTable.EndGapPrefix() + App.Num(gb, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()));
         }
 
-        Windows2.KlLineWindow wnd = new(
+        Ui.KlLineWindow wnd = new(
             line,
             CableLayout.Reference,
             CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()),

@@ -16,13 +16,13 @@ namespace Ixdavel.Acad
         /// линиями существующей траншеи <paramref name="existing"/>, клиренс, итог для одной траншеи,
         /// допустимые токи по линиям, предупреждения, блокировку одной траншеи и текст для
         /// раздельной прокладки.</summary>
-        internal static Windows2.JointLayingInfo BuildJointLayingInfo(KlPlan plan, List<KlLineRecord> lines, TrenchRecord? existing,
+        internal static Ui.JointLayingInfo BuildJointLayingInfo(KlPlan plan, List<KlLineRecord> lines, TrenchRecord? existing,
             double lengthM, string stretch, ProjectSettings settings, int? clearMm = null,
             string clearHint = "")
         {
             var reference = CableLayout.Reference;
             var norms = reference.Norms;
-            var ui = new Windows2.JointLayingInfo
+            var ui = new Ui.JointLayingInfo
             { Stretch = stretch, IntoExisting = existing != null };
             var all = new List<KlLineRecord>(lines);
             if (existing != null)
@@ -302,14 +302,14 @@ namespace Ixdavel.Acad
                     stretch = $"На плане выбраны полилинии {App.Num(lengthM, "м")} — {first.Name}; "
                         + $"нулевая точка слоя DimPnt015 от {App.Num(Math.Min(startGap, endGap) * unit, "мм")} до {App.Num(Math.Max(startGap, endGap) * unit, "мм")}.";
                 }
-                Windows2.JointLayingInfo info = BuildJointLayingInfo(plan, lines, existing, lengthM, stretch, settings, null, "");
+                Ui.JointLayingInfo info = BuildJointLayingInfo(plan, lines, existing, lengthM, stretch, settings, null, "");
                 bool oneTrench = info.OneBlocked.Length == 0;
                 // A null clearance keeps an existing trench's clearance. The window, when shown,
                 // replaces this value.
                 int? clearMm = existing != null ? null : info.ClearMm;
                 if (!App.IsConsole)
                 {
-                    var one = new Windows2.JointLayingWindow(info, false);
+                    var one = new Ui.JointLayingWindow(info, false);
                     if (Modal.Show(one) != true)
                     {
                         return;

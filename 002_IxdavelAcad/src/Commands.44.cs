@@ -78,7 +78,7 @@ public partial class Commands
         if (allowSkip) opts.Add((Txt.TogetherOption3(), 3));
         // In the console no dialog is shown, so without a forced value the result is null.
         int? add = forced.HasValue ? (opts.Any(o => o.Delta == forced) ? forced : null)
-            : (!App.IsConsole ? Windows2.Dialogs.Buttons(Txt.TogetherDialogTitle(), head, opts) : null);
+            : (!App.IsConsole ? Ui.Dialogs.Buttons(Txt.TogetherDialogTitle(), head, opts) : null);
         // The note is recorded for every outcome, including when nothing is chosen.
         LastTogetherNote = head + Txt.TogetherNoteOptionsPrefix() + string.Join(Txt.OrSeparator(), opts.Select(x => x.Text)) + Txt.TogetherNoteEnd();
         if (App.IsConsole && forced == null) App.Message(Txt.ConsolePrefix() + head);

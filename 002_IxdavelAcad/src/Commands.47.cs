@@ -21,7 +21,7 @@ public partial class Commands
         ProjectSettings s = ProjectSettings.Load(db);
         if (!EnsureMetersPerUnit(s)) return;
 
-        List<Windows2.LineRow> rows = new();
+        List<Ui.LineRow> rows = new();
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             KlPlan kp = CableLayout.Plan(db, tr, s);
@@ -30,7 +30,7 @@ public partial class Commands
                 LineLayout lo = kp.Layout[r.Id];
                 // An empty reason means the line takes part in the calculation.
                 string why = CableLayout.NoCalcReason(tr, kp, r);
-                rows.Add(new Windows2.LineRow
+                rows.Add(new Ui.LineRow
                 {
                     Key = CableLayout.HandleOf(r.Id),
                     Name = r.Name,
@@ -52,7 +52,7 @@ public partial class Commands
             App.Message(Loc.KlLinesListed + rows.Count);
             return;
         }
-        Windows2.LinesWindow win = new(rows);
+        Ui.LinesWindow win = new(rows);
         // `Show` returns bool?; a null result becomes true through `??`, so a window closed
         // without a result aborts just like a false result.
         if (!Modal.Show(win) ?? true) return;
@@ -342,7 +342,7 @@ public partial class Commands
         }
         else
         {
-            Windows2.CrossingWindow win = new(k, cat, CableLayout.Reference.Pipes, names, s.CrossingPipeFirst,
+            Ui.CrossingWindow win = new(k, cat, CableLayout.Reference.Pipes, names, s.CrossingPipeFirst,
                 k.Lines.Sum(id => CrossingMarks.LineCableLines(tr, id)));
             // Cancelling leaves the transaction uncommitted, and since nothing has been inserted
             // yet the drawing is untouched.
@@ -458,7 +458,7 @@ public partial class Commands
     private static List<AutoCrossing>? ShowAutoCrossWindow(List<AutoCrossing> found,
         List<string> skip, List<string> noWidth, ref bool masks)
     {
-        Windows2.AutoCrossWindow win = new(found, skip, noWidth, masks,
+        Ui.AutoCrossWindow win = new(found, skip, noWidth, masks,
             CableLayout.Reference.Pipes?.ReserveRule ?? Loc.NoText);
         // On cancel, `masks` keeps its incoming value and null is returned.
         if (!Modal.Show(win) ?? true) return null;

@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 
 namespace Ixdavel.Acad
 {

@@ -100,7 +100,7 @@ public partial class Commands
             (seg.Type != null ? StringTable.GetString223() + seg.Type.Name : StringTable.GetString30());
         if (!App.IsConsole)
         {
-            var win = new Windows2.SectionWindow(
+            var win = new Ui.SectionWindow(
                 title, scale, sectionScale,
                 Ixdavel.Core.Kl.SlopeNorms.Text(seg.SlopeM) +
                 (seg.SlopeM > 0

@@ -267,7 +267,7 @@ public partial class Commands {
                     string.Join(Txt.GetString3563(), parts.Select(DocTableSummary)));
             log.AppendLine($"{Txt.GetString6376()}{secText}{Txt.GetString6377()}{steps}{Txt.GetString6378()}{string.Join(Txt.GetString223(), crossDoc.Head.Where(StartsWithBvn))}");
             log.AppendLine(Txt.GetString6379() + kskKey);
-            Action<Point3d, Database> watch = Windows2.CursorWatch.SetLastPoint;
+            Action<Point3d, Database> watch = Ui.CursorWatch.SetLastPoint;
             var pt = new Point3d(1, 2, 0);
             const int N = 1_000_000;
             // Warm-up calls, so that first-call costs do not count in the timing or the allocation

@@ -11,7 +11,7 @@ using Ixdavel.Core.Calc;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Scheme;
 using Exception = System.Exception;
-using Str = global::Localization.StringTable;
+using Str = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -163,7 +163,7 @@ public partial class Commands
                 {
                     SubstationCase subCase = new SubstationCase();
                     subCase.sub = sub;
-                    Windows2.Dialogs.ReportBlock table = LoadTable(
+                    Ui.Dialogs.ReportBlock table = LoadTable(
                         subCase.sub, NetCalc.Reference.ULineKv, whole,
                         NetCalc.WholeProblems.TryGetValue(reader.handle, out string problems) ? problems : null);
                     string busLabel = subCase.sub.BusSection == 1 ? Str.Text6485() : Str.Text6484();
@@ -217,7 +217,7 @@ public partial class Commands
                 });
                 DistributionBoard.Write(db, reader.Tx, vru, cfg);
                 NetCalc.CalculateAll(db, reader.Tx, cfg);
-                Windows2.Dialogs.ReportBlock loadTable = LoadTable(
+                Ui.Dialogs.ReportBlock loadTable = LoadTable(
                     NetCalc.Substations.First(reader.IsSubstationOnBus), NetCalc.Reference.ULineKv,
                     NetCalc.Whole.TryGetValue(reader.handle, out SubstationResult wholeAfter) ? wholeAfter : null,
                     NetCalc.WholeProblems.TryGetValue(reader.handle, out string problemsAfter) ? problemsAfter : null);

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Kl;
 using AcGeom = Autodesk.AutoCAD.Geometry;
 using GkLine  = Ixdavel.Core.Kl.CableLinePlanner;
-using TextTable = App.Text.Localization.StringTable;
+using TextTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad
 {
@@ -161,7 +161,7 @@ namespace Ixdavel.Acad
             if (apply.Count == 0) { Report("Линии только разогнуты повторным откалибровыванием, радиус достаётся всем выбранным: " + info); return; }
 
             // In console mode the change is applied without asking.
-            if (!App.IsConsole && !Windows2.Dialogs.Confirm(
+            if (!App.IsConsole && !Ui.Dialogs.Confirm(
                     "Перерисовать вершины линий в точках разогнета на радиус трассы?\n\nСкругление перепишет луча рёбра и обратится в журнале плана и траншейю, при переобращении будет разогнуто.\n\n" + info + ".")) return;
 
             using (var tr = db.TransactionManager.StartTransaction())

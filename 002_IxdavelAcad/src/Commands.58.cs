@@ -122,7 +122,7 @@ public partial class Commands
 					item.Row.Enabled = false;
 					item.Row.Checked = false;
 					string text = Texts.SourcePrefix() + CableLayout.Reference.Norms.TrenchSource;
-					Windows2.TidyRow row = item.Row;
+					Ui.TidyRow row = item.Row;
 					row.What = row.What + (item.Row.Key.StartsWith(Texts.ProposedKeyPrefix(), StringComparison.Ordinal)
 						? $"{Texts.ProposedOverflowStart()}{value}{Texts.NodeOverflowOf()}{max}{Texts.Text710()}{text}{Texts.ProposedOverflowMove()}{App.Num(BetweenParallelTrenchesOrDefault(), Texts.NumberSeparator())}{Texts.ProposedOverflowEnd()}"
 						: $"{Texts.NodeOverflowStart()}{value}{Texts.NodeOverflowOf()}{max}{Texts.Text710()}{text}{Texts.NodeOverflowEnd()}");
@@ -138,7 +138,7 @@ public partial class Commands
 					{
 						item.Row.Enabled = false;
 						item.Row.Checked = false;
-						Windows2.TidyRow row2 = item.Row;
+						Ui.TidyRow row2 = item.Row;
 						row2.What = row2.What + Texts.DeltaPrefix() + App.Num(item.Row.DeltaM3.Value, Texts.VolumeFormat()) + Texts.NoGainSuffix();
 					}
 				}
@@ -241,18 +241,18 @@ public partial class Commands
 		ApplyRows(my, mz, list.Where((RowEntry x) => x.Row.Section <= 2).Take(10), num);
 		while (true)
 		{
-			Windows2.TidyWindow w = new Windows2.TidyWindow(list.Select((RowEntry x) => x.Row).ToList(), num);
-			if (!Modal.Show(w).GetValueOrDefault() || w.Result == Windows2.TidyWindow.Act.Close)
+			Ui.TidyWindow w = new Ui.TidyWindow(list.Select((RowEntry x) => x.Row).ToList(), num);
+			if (!Modal.Show(w).GetValueOrDefault() || w.Result == Ui.TidyWindow.Act.Close)
 			{
 				return Texts.GetString30();
 			}
 			RowEntry cand = list.FirstOrDefault((RowEntry cd) => cd.Row.Key == w.Key);
-			if (w.Result == Windows2.TidyWindow.Act.Measure && cand != null)
+			if (w.Result == Ui.TidyWindow.Act.Measure && cand != null)
 			{
 				ApplyRows(my, mz, new RowEntry[1] { cand }, num);
 				continue;
 			}
-			if (w.Result == Windows2.TidyWindow.Act.Show && cand != null)
+			if (w.Result == Ui.TidyWindow.Act.Show && cand != null)
 			{
 				using (Transaction tr = my.TransactionManager.StartTransaction())
 				{
@@ -293,14 +293,14 @@ public partial class Commands
 				editor.SetImpliedSelection(cand.Show.Where((ObjectId i) => !i.IsNull && !i.IsErased).ToArray());
 				continue;
 			}
-			if (w.Result != Windows2.TidyWindow.Act.Apply)
+			if (w.Result != Ui.TidyWindow.Act.Apply)
 			{
 				continue;
 			}
 			List<string> list3 = CollectLayoutNames(my, mz, () => ClassifySheets(my, mz, list)).Item1;
 			// An empty name list skips the prompt. The prompt lists at most 30 names and a count
 			// of the rest. Declining returns to the dialog.
-			if (list3.Count <= 0 || Windows2.Dialogs.Confirm($"{Texts.ConfirmPrefix()}{list3.Count}{Texts.ConfirmCountSuffix()}" + string.Join(Texts.ConfirmJoin(), list3.Take(30)) + ((list3.Count > 30) ? $"{Texts.MoreSuffix()}{list3.Count - 30}" : Texts.GetString30()) + Texts.ConfirmQuestion()))
+			if (list3.Count <= 0 || Ui.Dialogs.Confirm($"{Texts.ConfirmPrefix()}{list3.Count}{Texts.ConfirmCountSuffix()}" + string.Join(Texts.ConfirmJoin(), list3.Take(30)) + ((list3.Count > 30) ? $"{Texts.MoreSuffix()}{list3.Count - 30}" : Texts.GetString30()) + Texts.ConfirmQuestion()))
 			{
 				break;
 			}

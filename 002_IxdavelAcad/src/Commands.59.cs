@@ -12,7 +12,7 @@ using System.Linq;
 using System.Windows;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using FontStyle = System.Drawing.FontStyle;
-using StringTable = Localization.StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -383,7 +383,7 @@ public partial class Commands
 		var sheet = BuildSheet(model, p);
 		// Asks before replacing only when a sheet already exists and a user is present.
 		if (existing > 0 && !App.IsConsole
-			&& !Ixdavel.Acad.Windows2.Dialogs.Confirm(p.KtpFactoryBlocks
+			&& !Ixdavel.Acad.Ui.Dialogs.Confirm(p.KtpFactoryBlocks
 				? StringTable.ReplacePrefix() + t.Name + StringTable.ReplaceFactorySuffix()
 				: StringTable.ReplacePrefix() + t.Name + StringTable.ReplacePaperSuffix()))
 			return;

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
 using Ixdavel.Core.Docs;
 using Ixdavel.Core.Lighting;
-using static Ixdavel.Acad.Windows2.Dialogs;
+using static Ixdavel.Acad.Ui.Dialogs;
 using Ax = Autodesk.AutoCAD.Runtime;
 
 namespace Ixdavel.Acad

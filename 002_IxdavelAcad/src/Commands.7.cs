@@ -18,13 +18,13 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
     /// <summary>Builds the house connections list for the connections window.</summary>
-    internal static List<Windows2.ConnectionsWindow.Item> BuildConnectionItems(Database db, Transaction tr, ProjectSettings proj,
+    internal static List<Ui.ConnectionsWindow.Item> BuildConnectionItems(Database db, Transaction tr, ProjectSettings proj,
         string tpName, string lineName)
     {
         var state = default(BuildState);
         state.lineName = lineName;
         state.tpName = tpName;
-        Windows2.ConnectionsWindow.MeterOptions = Props.MeterChoices.Select(MeterKinds.Short).ToList();
+        Ui.ConnectionsWindow.MeterOptions = Props.MeterChoices.Select(MeterKinds.Short).ToList();
         state.results = NetCalc.CalculateAll(db, tr, proj);
         state.lineOf = new Dictionary<string, string>();
         foreach (var r in state.results)
@@ -42,7 +42,7 @@ public partial class Commands
         // This flag is set once per build so that the label and option helpers can read it from
         // state instead of from the settings.
         state.IsSpecial = proj.LoadMethod == AHouseLoad.Method.Separate;
-        var rows = new List<Windows2.ConnectionsWindow.Item>();
+        var rows = new List<Ui.ConnectionsWindow.Item>();
         foreach (var v in DistributionBoard.All(db, tr))
         {
             var vruId = v.Id.Handle.ToString();
@@ -56,7 +56,7 @@ public partial class Commands
             {
                 var (vStreet, vNumber) = DistributionBoard.SplitAddress(v.Name);
                 var (vPr, vDu, vIk) = BuildConsumerLabels(vruId, null, ref state);
-                var row = new Windows2.ConnectionsWindow.Item
+                var row = new Ui.ConnectionsWindow.Item
                 {
                     Id = vruId, IsVru = true, IsHouse = house != null, PhaseRule = DistributionBoard.PhaseRule(v, proj) != null,
                     Line = GetLineBaseName(vruId, ref state),
@@ -88,7 +88,7 @@ public partial class Commands
                 var which = c.Name.Length > 0 ? c.Name : ConsumerText.KindName(c.Kind);
                 var (pr, du, ik) = BuildConsumerLabels(poleId, which, ref state);
                 var (street, number) = DistributionBoard.SplitAddress(c.Name);
-                var row = new Windows2.ConnectionsWindow.Item
+                var row = new Ui.ConnectionsWindow.Item
                 {
                     Id = poleId, Index = i, IsHouse = isHouse,
                     Line = GetLineBaseName(poleId, ref state),
@@ -111,7 +111,7 @@ public partial class Commands
     /// Writes the edited rows back into the drawing; returns the report line.
     /// House rows → the VruRecords; the meter house rows → the poles' Consumer records.
     /// </summary>
-    internal static string ApplyConnectionChanges(Database db, ProjectSettings proj, List<Windows2.ConnectionsWindow.Item> rows)
+    internal static string ApplyConnectionChanges(Database db, ProjectSettings proj, List<Ui.ConnectionsWindow.Item> rows)
     {
         var state = default(ApplyState2);
         state.spFlag = proj.LoadMethod == AHouseLoad.Method.Separate;
@@ -141,7 +141,7 @@ public partial class Commands
                             vru1.Phases = r.Phases == Props.ThreePhase ? 3 : 1;
                             vru1.PhasesManual = true;
                         }
-                        vru1.TuKw = Windows2.ConnectionsWindow.Item.Parse(r.TuCode);
+                        vru1.TuKw = Ui.ConnectionsWindow.Item.Parse(r.TuCode);
                         vru1.Estate = r.Estate;
                     }
                     else vru1.Phases = r.Phases == Props.ThreePhase ? 3 : 1;
@@ -248,7 +248,7 @@ public partial class Commands
                 + "Сводятся не меньше " + App.Num(2d, "линии") + ".\n"
                 + (reserved.Count > 0 ? "Резерв: " + string.Join(", ", reserved.Select(state.ReserveLinkName)) + ".\n" : "")
                 + "Продолжить?";
-            if (!Windows2.Dialogs.Confirm(text))
+            if (!Ui.Dialogs.Confirm(text))
             {
                 // A declined offer is remembered by its key so it is not offered again.
                 if (offer.HasValue) AcadTools.EditState.LoneDeclined.Add(offer.Value.Item3);
@@ -375,7 +375,7 @@ public partial class Commands
             Report("Здесь нет траншеи с двумя и более кабелями.");
             return;
         }
-        var window = new Windows2.LayoutWindow(shown, input.Lines, input.Groups, rules, trench.OneTrench, input.Pins, cables);
+        var window = new Ui.LayoutWindow(shown, input.Lines, input.Groups, rules, trench.OneTrench, input.Pins, cables);
         // Closing or cancelling the window gives null, which is treated as "don't apply".
         if (!Modal.Show(window).GetValueOrDefault()) return;
         Report(ApplyTrenchLayout(db, proj, trench.Id, window.OneTrench, window.Pins));

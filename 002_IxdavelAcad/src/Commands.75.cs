@@ -143,7 +143,7 @@ namespace Ixdavel.Acad {
             foreach (string key in keys) told.Add(key);
             string message = "В проекте есть " + string.Join(", ", found) + StringTable.BZC();
             if (App.IsConsole) return message;
-            int? choice = Windows2.Dialogs.Buttons("Проект", message + StringTable.BZD(), new List<(string, int)> { ("Конвертировать (→ сделать резервную копию, лог в db-project.log)", 1), ("Закрыть без отмечания", 0) });
+            int? choice = Ui.Dialogs.Buttons("Проект", message + StringTable.BZD(), new List<(string, int)> { ("Конвертировать (→ сделать резервную копию, лог в db-project.log)", 1), ("Закрыть без отмечания", 0) });
             // The command is queued and runs after the current one ends. The newline submits it,
             // and nothing is sent when no document is active.
             if (choice == 1) Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.SendStringToExecute("PROJECTCONVERT\n", true, false, false);

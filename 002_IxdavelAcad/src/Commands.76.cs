@@ -7,7 +7,7 @@ using App.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using Ixdavel.Core.Calc;
 
 namespace Ixdavel.Acad;

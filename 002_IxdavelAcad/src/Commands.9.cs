@@ -86,7 +86,7 @@ public partial class Commands
             var more = warn.Count <= 30
                 ? StringTable.GetString30()
                 : StringTable.ConfirmMorePrefix() + (warn.Count - 30);
-            if (!Ixdavel.Acad.Windows2.Dialogs.Confirm(head + body + more + StringTable.ConfirmQuestion()))
+            if (!Ixdavel.Acad.Ui.Dialogs.Confirm(head + body + more + StringTable.ConfirmQuestion()))
                 return;
         }
         report = BuildCorridorReport(request.db, request.s, request.ids, request.leadId);

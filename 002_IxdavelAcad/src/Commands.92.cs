@@ -169,7 +169,7 @@ public partial class Commands
         var num = from.Number.Length > 0 ? from.Number : from.Mark;
         var title = "Копировать характеристики столба ВЛИ № " + num;
         var msg = $"Выберите не более одного характеристики для копирования из столба № {num} ({from.Mark}).";
-        var flags = Windows2.Dialogs.ChooseMany(title, msg, EnCopyItems.ToList(), EnCopyItems.Select(_ => true).ToArray());
+        var flags = Ui.Dialogs.ChooseMany(title, msg, EnCopyItems.ToList(), EnCopyItems.Select(_ => true).ToArray());
         // A cancelled dialog or no ticked item leaves the drawing untouched.
         if (flags is null || !flags.Any(x => x)) { return; }
         // Clears the pick set so it is not taken again as targets.

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using AcadTools;
 using App.Text;
@@ -233,7 +237,7 @@ public partial class Commands
                     errors.Add(StringTable.Diag265pSelectOf());
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    ObjectId[] menu = Windows2.ContextMenus.SelectedObjects(doc, tr);
+                    ObjectId[] menu = Ui.ContextMenus.SelectedObjects(doc, tr);
                     sb.AppendLine($"menu_ents_after_filter={string.Join(StringTable.GetString223(), menu.Select(static i => i.Handle.ToString()))}");
                     // The context menu must narrow the selection down to exactly one object, the
                     // pole.

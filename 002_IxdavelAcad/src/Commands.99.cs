@@ -10,14 +10,12 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Placement;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Ixdavel.Core.Reference;
-using PlacementWindow = Ixdavel.Acad.Windows2.PlacementWindow;
+using PlacementWindow = Ixdavel.Acad.Ui.PlacementWindow;
 
 namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    private static Document Doc => Application.DocumentManager.MdiActiveDocument;
-
     /// <summary>
     /// Builds the window model with the span modes for the route.
     /// </summary>
@@ -135,30 +133,30 @@ public partial class Commands
     {
         var applier = new PlacementApplier
         {
-            KeepAlso = keepAlso,
+            keepAlso = keepAlso,
             Settings = s,
-            RouteId = routeId,
-            FirstNumber = first,
-            Document = doc,
+            routeId = routeId,
+            first = first,
+            doc = doc,
         };
         // In console mode no window is shown and placement runs with the current settings.
         if (App.IsConsole) return true;
-        applier.Database = doc.Database;
+        applier.TargetDatabase = doc.Database;
         applier.MetersPerUnit = s.MetersPerUnit ?? 1;
         // Keyed by handle text, the same key the window's Stay rows carry.
-        applier.StayIds = new Dictionary<string, (ObjectId Id, bool Locked)>();
+        applier.stayIds = new Dictionary<string, (ObjectId Id, bool Locked)>();
 
-        using (var tr = applier.Database.TransactionManager.StartTransaction())
+        using (var tr = applier.TargetDatabase.TransactionManager.StartTransaction())
         {
-            applier.Setup = BuildSetup(applier.Database, tr, s, routeId, what);
-            if (applier.Setup is not null)
+            applier.setup = BuildSetup(applier.TargetDatabase, tr, s, routeId, what);
+            if (applier.setup is not null)
             {
                 // Poles that are already kept are not offered as candidates.
-                foreach (var (p, reason, locked) in Drawing.StayCandidates(applier.Database, tr, routeId, s).Where(applier.IsNotKept))
+                foreach (var (p, reason, locked) in Drawing.StayCandidates(applier.TargetDatabase, tr, routeId, s).Where(applier.IsNotKept))
                 {
                     var key = p.Id.Handle.ToString();
-                    applier.StayIds[key] = (p.Id, locked);
-                    applier.Setup.Stays.Add(new PlacementWindow.Stay
+                    applier.stayIds[key] = (p.Id, locked);
+                    applier.setup.Stays.Add(new PlacementWindow.Stay
                     {
                         Key = key, Number = p.Number, Reason = reason, Move = locked
                     });
@@ -167,14 +165,14 @@ public partial class Commands
             tr.Commit();
         }
         // If the route can't be read, placement still runs with the current settings.
-        if (applier.Setup is null) return true;
+        if (applier.setup is null) return true;
 
-        applier.Temps = new List<ObjectId>();
+        applier.temps = new List<ObjectId>();
         // The preview draws temporary objects; the finally block erases them even if the window
         // throws.
-        applier.Setup.Evaluate = applier.PlaceRoute;
+        applier.setup.Evaluate = applier.PlaceRoute;
 
-        var window = new PlacementWindow(applier.Setup);
+        var window = new PlacementWindow(applier.setup);
         bool ok;
         // Closing the window without a result counts as false.
         try { ok = Modal.Show(window).GetValueOrDefault(); }
@@ -200,12 +198,12 @@ public partial class Commands
             string got;
             try
             {
-                using (var tr = applier.Database.TransactionManager.StartTransaction())
+                using (var tr = applier.TargetDatabase.TransactionManager.StartTransaction())
                 {
-                    got = Slack.Remove(applier.Database, tr, routeId, s);
+                    got = Slack.Remove(applier.TargetDatabase, tr, routeId, s);
                     tr.Commit();
                 }
-                Topology.SyncAll(applier.Database, s, Confirm, Report, _ => { });
+                Topology.SyncAll(applier.TargetDatabase, s, Confirm, Report, _ => { });
             }
             catch (InvalidOperationException e) { Report(e.Message); return false; }
             App.Message(StringTable.SlackRemovedPrefix() + got.Replace(StringTable.GetString63(), StringTable.GetString53()));
@@ -223,9 +221,9 @@ public partial class Commands
         // already holds the choice for this run.
         if (window.Remember)
         {
-            var ps = ProjectSettings.Load(applier.Database);
+            var ps = ProjectSettings.Load(applier.TargetDatabase);
             ApplySelection(ps, window.Chosen, window.ManualM);
-            ps.Save(applier.Database);
+            ps.Save(applier.TargetDatabase);
         }
         return true;
     }
@@ -310,17 +308,4 @@ public partial class Commands
         }
     }
 
-    private sealed partial class PlacementApplier
-    {
-        public Document Document = null!;
-        public Database Database = null!;
-        public ProjectSettings Settings = null!;
-        public ObjectId RouteId;
-        public int FirstNumber;
-        public HashSet<ObjectId> KeepAlso = null!;
-        public double MetersPerUnit;
-        public Dictionary<string, (ObjectId Id, bool Locked)> StayIds = null!;
-        public PlacementWindow.Setup? Setup;
-        public List<ObjectId> Temps = null!;
-    }
 }
