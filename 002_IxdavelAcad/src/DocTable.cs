@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace Ixdavel.Acad;
 
 /// <summary>Таблица документа: тот же заголовок и те же правила обводки для PDF и Word.</summary>

@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using Autodesk.AutoCAD.DatabaseServices;
 using App.Text;
-using Ixdavel.Acad.Ui.Dialogs;
+using Ixdavel.Acad.Ui;
+using static Ixdavel.Acad.Ui.Dialogs;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;

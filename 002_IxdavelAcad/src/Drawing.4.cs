@@ -9,8 +9,6 @@ using App.Text;
 using Ixdavel.Core;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.Tables;
-using Ixdavel.Core.Ui;
 using AcGe = Autodesk.AutoCAD.Geometry;
 
 namespace Ixdavel.Acad;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Reference;
@@ -7,8 +10,6 @@ namespace Ixdavel.Acad;
 
 public static partial class Drawing
 {
-    public const double OnRouteToleranceM = 0.2;
-
     /// <summary>
     /// Lays out poles along one route. Poles that stay are those held at cable ends and feed
     /// points, plus those passed in keepAlso; the rest are reused near new positions, or erased

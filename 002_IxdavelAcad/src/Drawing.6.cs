@@ -293,6 +293,5 @@ public static partial class Drawing
     }
 
     static readonly List<string> SpanLabelNotes = new();
-    static readonly HashSet<Database> SpanLabelsChecked = new();
     static bool IsPointInBounds(Point3d point, ref Bounds bounds) => point.X >= bounds.Left && point.X <= bounds.Right && point.Y >= bounds.Bottom && point.Y <= bounds.Top;
 }

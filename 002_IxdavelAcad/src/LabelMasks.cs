@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using AcadTools;
 using App.Text;
 using Autodesk.AutoCAD.Colors;

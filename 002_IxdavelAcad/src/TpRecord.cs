@@ -1,3 +1,4 @@
+using System.Linq;
 namespace Ixdavel.Acad;
 
 using Autodesk.AutoCAD.DatabaseServices;

@@ -9,9 +9,10 @@ using Autodesk.AutoCAD.Geometry;
 
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Loads;
-using Ixdavel.Acad.Ui.Dialogs;
+using Ixdavel.Acad.Ui;
+using static Ixdavel.Acad.Ui.Dialogs;
 
-using StringTable = App.Text.Localization.StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
