@@ -240,7 +240,6 @@ public static class NzStore
             case null: return new List<ObjectId>();
             case ObjectId id: return id.IsNull ? new List<ObjectId>() : new List<ObjectId> { id };
             case IEnumerable<ObjectId> many: return many.ToList();
-            case ObjectIdCollection col: return col.Cast<ObjectId>().ToList();
             default: throw new ArgumentException(nameof(links));
         }
     }
