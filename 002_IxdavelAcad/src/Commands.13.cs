@@ -23,7 +23,7 @@ namespace Ixdavel.Acad {
       if (segs.Count == 0) { Report(StringTable.VR()); return; }
       var pl = (Polyline)tr.GetObject(plId, OpenMode.ForRead);
       var jig = new SpanDimJig(pl, segs, settings.SpanLabels ? new Func<double, string>(dim.FormatSpanLength) : null,
-        settings.U(settings.TextHeightM), Drawing.SpanLabelOffset(settings, AcadTools.PolylineMath.MaxWidth(pl)));
+        settings.ToUnits(settings.TextHeightM), Drawing.SpanLabelOffset(settings, AcadTools.PolylineMath.MaxWidth(pl)));
       if (ed.Drag(jig).Status != PromptStatus.OK) return;
       // RunKey is assigned before the Unhide call that receives dim's matching predicate.
       dim.RunKey = plId.Handle.ToString();
@@ -146,24 +146,24 @@ namespace Ixdavel.Acad {
       if (routeId.IsNull) {
         Report(StringTable.qr() + pole.Number + StringTable.Rl()); return;
       }
-      turn.pl = (Polyline)tr.GetObject(routeId, OpenMode.ForWrite);
+      turn.Polyline = (Polyline)tr.GetObject(routeId, OpenMode.ForWrite);
       double mpu = settings.MetersPerUnit!.Value;
       // The closest-point query runs at the polyline's elevation, so the pole's own Z does not
       // skew the result.
-      var onLine = new Point3d(pole.Position.X, pole.Position.Y, turn.pl.Elevation);
-      var near = ((Curve)turn.pl).GetClosestPointTo(onLine, false);
+      var onLine = new Point3d(pole.Position.X, pole.Position.Y, turn.Polyline.Elevation);
+      var near = ((Curve)turn.Polyline).GetClosestPointTo(onLine, false);
       var plN = new Core.Placement.Pt(near.X * mpu, near.Y * mpu);
       // If a vertex already lies within 0.2 m of the foot point, the pole is already at a bend,
       // and nothing is changed.
-      if (Core.Placement.RouteEditPlanner.NearestVertex(Drawing.VerticesM(turn.pl, mpu), plN, 0.2) >= 0) {
+      if (Core.Placement.RouteEditPlanner.NearestVertex(Drawing.VerticesM(turn.Polyline, mpu), plN, 0.2) >= 0) {
         Report(StringTable.qr() + pole.Number + StringTable.VZ());
         return;
       }
       // The integer part of the curve parameter is the segment index. Example: parameter 2.4 lies
       // on segment 2, so the new vertex goes in at index 3.
-      int segment = (int)Math.Floor(((Curve)turn.pl).GetParameterAtPoint(near));
-      turn.pl.AddVertexAt(segment + 1, new Point2d(near.X, near.Y), 0, 0, 0);
-      Drawing.UpdateRouteData(tr, turn.pl, turn.FillVertsText);
+      int segment = (int)Math.Floor(((Curve)turn.Polyline).GetParameterAtPoint(near));
+      turn.Polyline.AddVertexAt(segment + 1, new Point2d(near.X, near.Y), 0, 0, 0);
+      Drawing.UpdateRouteData(tr, turn.Polyline, turn.FillVertsText);
       var br2 = (BlockReference)tr.GetObject(pole.Id, OpenMode.ForWrite);
       br2.Position = new Point3d(near.X, near.Y, br2.Position.Z);
       // The record is updated to the snapped position and route before WritePole, so the stored
@@ -218,7 +218,7 @@ namespace Ixdavel.Acad {
 
     static bool ValidateAndSaveTp(Document doc, TpRecord tp) {
       var context = new TpContext();
-      context.tp = tp;
+      context.Junction = tp;
       var db = doc.Database;
       ProjectSettings settings = ProjectSettings.Load(db);
       var exits = new List<string>();
@@ -228,7 +228,7 @@ namespace Ixdavel.Acad {
         // Feeder lines are listed only with complete settings. Outgoing cable lines are listed
         // either way.
         if (settings.IsComplete) {
-          foreach (TransformerSubstation.TpLine f in TransformerSubstation.FeederLines(db, tr, context.tp.Id, settings)) {
+          foreach (TransformerSubstation.TpLine f in TransformerSubstation.FeederLines(db, tr, context.Junction.Id, settings)) {
             var rec = TransformerSubstation.ReadFeeder(tr, f);
             if (f.Cable != null) context.exits.Add(f.Cable.Id);
             exits.Add(StringTable.vc() + f.Name + StringTable.vD() + f.Exit +
@@ -242,22 +242,22 @@ namespace Ixdavel.Acad {
           exits.Add($"{StringTable.vc()}{kl.Name}{StringTable.vf()}{kl.CableText(CableLayout.Reference)}{StringTable.Fc()}" +
             (CableLayout.FeederText(kl.Feeder) is { Length: > 0 } ft ? StringTable.ve() + ft : StringTable.vE()));
         }
-        busLines = TransformerSubstation.SecondBusLines(db, tr, context.tp.Id, settings);
+        busLines = TransformerSubstation.SecondBusLines(db, tr, context.Junction.Id, settings);
         tr.Commit();
       }
       // Captured before the window can edit the record. Later checks compare against it to detect
       // a change from one transformer to two, or the reverse.
-      bool twoTransformers = context.tp.Transformer2 != null;
+      bool twoTransformers = context.Junction.Transformer2 != null;
       // In the console no window is shown, and the record is saved unchanged.
-      if (!App.IsConsole && !ShowTpWindow(context.tp, exits, settings, busLines)) return false;
-      string report = SaveTpAndSection(db, context.tp, twoTransformers, settings);
+      if (!App.IsConsole && !ShowTpWindow(context.Junction, exits, settings, busLines)) return false;
+      string report = SaveTpAndSection(db, context.Junction, twoTransformers, settings);
       doc.Editor.UpdateScreen();
-      App.Message(context.tp.Name + StringTable.vG() + (context.tp.Transformer == null ? StringTable.vg() : StringTable.GetString203()) + report);
+      App.Message(context.Junction.Name + StringTable.vG() + (context.Junction.Transformer == null ? StringTable.vg() : StringTable.GetString203()) + report);
       if (report.Length > 0 && !App.IsConsole)
-        Report(context.tp.Name + StringTable.vH() + report);
+        Report(context.Junction.Name + StringTable.vH() + report);
       // A second transformer was added in the window, so its cable section is saved as well.
-      if (!twoTransformers && context.tp.Transformer2 != null && !App.IsConsole) {
-        var second = SaveKl(db, settings, context.tp, true, false);
+      if (!twoTransformers && context.Junction.Transformer2 != null && !App.IsConsole) {
+        var second = SaveKl(db, settings, context.Junction, true, false);
         if (second is { Length: > 0 }) App.Message(second);
       }
       return true;

@@ -21,8 +21,8 @@ public partial class Commands
         var finder = new LabelPointFinder();
         Document doc = Doc;
         Editor ed = doc.Editor;
-        finder.db = doc.Database;
-        finder.Settings = ProjectSettings.Load(finder.db);
+        finder.Database = doc.Database;
+        finder.Settings = ProjectSettings.Load(finder.Database);
         if (!CheckSettingsComplete(finder.Settings)) return;
         TpRecord? tp = PickTp(doc, StringTable.vN());
         if (tp is null) return;
@@ -32,10 +32,10 @@ public partial class Commands
         {
             var reader = new IsolatedRouteReader { PointFinder = finder };
             int free;
-            using (reader.tr = finder.db.TransactionManager.StartTransaction())
+            using (reader.Transaction = finder.Database.TransactionManager.StartTransaction())
             {
-                free = Drawing.AllRoutes(finder.db, reader.tr).Select(reader.ReadRouteWithId).Count(reader.IsIsolatedRoute);
-                reader.tr.Commit();
+                free = Drawing.AllRoutes(finder.Database, reader.Transaction).Select(reader.ReadRouteWithId).Count(reader.IsIsolatedRoute);
+                reader.Transaction.Commit();
             }
 
             if (free > 0)
@@ -56,7 +56,7 @@ public partial class Commands
         var venned = new List<(string, int)>();
         if (!App.IsConsole)
         {
-            picked = SelectTpLines(finder.db, finder.Settings, tp, out donor, out venned);
+            picked = SelectTpLines(finder.Database, finder.Settings, tp, out donor, out venned);
             if (picked is null) return;
         }
 
@@ -68,10 +68,10 @@ public partial class Commands
             // A route needs at least a start and one more point.
             if (wa.Count < 2) { Report(StringTable.vq()); return; }
             PoleTarget? d;
-            using (Transaction tr = finder.db.TransactionManager.StartTransaction())
+            using (Transaction tr = finder.Database.TransactionManager.StartTransaction())
             {
                 // Only the last point of the main leg decides whether the route ends on a pole.
-                d = FindPoleAttachment(finder.db, tr, finder.Settings, wa[^1]);
+                d = FindPoleAttachment(finder.Database, tr, finder.Settings, wa[^1]);
                 tr.Commit();
             }
 
@@ -105,14 +105,14 @@ public partial class Commands
             try
             {
                 string note;
-                using (var tr = finder.db.TransactionManager.StartTransaction())
+                using (var tr = finder.Database.TransactionManager.StartTransaction())
                 {
-                    DrawCableRoutes(finder.db, tr, tp, legs, wb, finder.Settings, picked, out note, venned);
+                    DrawCableRoutes(finder.Database, tr, tp, legs, wb, finder.Settings, picked, out note, venned);
                     tr.Commit();
                 }
                 // Sync runs after the commit so it sees the new routes.
-                Topology.SyncAll(finder.db, finder.Settings, Confirm, Report, App.Message);
-                SyncDrawingLayers(finder.db, finder.Settings);
+                Topology.SyncAll(finder.Database, finder.Settings, Confirm, Report, App.Message);
+                SyncDrawingLayers(finder.Database, finder.Settings);
                 Report(note + StringTable.vU());
             }
             catch (System.InvalidOperationException e)
@@ -134,9 +134,9 @@ public partial class Commands
         try
         {
             string note;
-            using (var tr = finder.db.TransactionManager.StartTransaction())
+            using (var tr = finder.Database.TransactionManager.StartTransaction())
             {
-                FeedChecks.CreateLine(finder.db, tr, tp, w.Skip(1).ToList(), finder.Settings, out note, picked);
+                FeedChecks.CreateLine(finder.Database, tr, tp, w.Skip(1).ToList(), finder.Settings, out note, picked);
                 tr.Commit();
             }
             // picked is null in console mode, which gives the single-line message.
@@ -160,18 +160,18 @@ public partial class Commands
         var ctx = new ServiceContext();
         Document doc = Doc;
         Editor ed = doc.Editor;
-        ctx.db = doc.Database;
-        ctx.s = ProjectSettings.Load(ctx.db);
-        if (!CheckSettingsComplete(ctx.s)) return;
+        ctx.Database = doc.Database;
+        ctx.Settings = ProjectSettings.Load(ctx.Database);
+        if (!CheckSettingsComplete(ctx.Settings)) return;
         TpRecord? tp = preset ?? PickTp(doc, StringTable.vC());
         if (tp is null) return;
         ObjectId pid = ObjectId.Null;
-        using (ctx.tr = ctx.db.TransactionManager.StartTransaction())
+        using (ctx.Transaction = ctx.Database.TransactionManager.StartTransaction())
         {
             var checker = new FreeRouteChecker();
             // Only dead-end routes without a feed count as free.
-            checker.free = Drawing.AllRoutes(ctx.db, ctx.tr).Select(ctx.ReadRouteAt).Where(ctx.IsDeadEndUnfed).ToList();
-            ctx.tr.Commit();
+            checker.free = Drawing.AllRoutes(ctx.Database, ctx.Transaction).Select(ctx.ReadRouteAt).Where(ctx.IsDeadEndUnfed).ToList();
+            ctx.Transaction.Commit();
             if (checker.free.Count == 0) { Report(StringTable.vY()); return; }
             // A single free route is taken without asking. Otherwise a pick set is used only if it
             // holds exactly one free route. Anything else falls through to the prompt below.
@@ -198,14 +198,14 @@ public partial class Commands
         {
             var result = new ConnectResult();
             string note;
-            using (Transaction tr = ctx.db.TransactionManager.StartTransaction())
+            using (Transaction tr = ctx.Database.TransactionManager.StartTransaction())
             {
-                FeedChecks.Connect(ctx.db, tr, pid, tp, ctx.s, out note);
+                FeedChecks.Connect(ctx.Database, tr, pid, tp, ctx.Settings, out note);
                 tr.Commit();
             }
             // The list must exist before SyncAll, whose warning callback is result.AddWarning.
             result.warnings = new List<string>();
-            Topology.SyncAll(ctx.db, ctx.s, Confirm, Report, result.AddWarning);
+            Topology.SyncAll(ctx.Database, ctx.Settings, Confirm, Report, result.AddWarning);
             Report(note + (result.warnings.Count > 0 ? $"{StringTable.SE()}{string.Join(StringTable.GetString63(), result.warnings)}" : StringTable.GetString30()));
         }
         catch (System.InvalidOperationException e) { Report(e.Message); }
@@ -258,7 +258,7 @@ public partial class Commands
     /// <summary>Параметры ВРУ (название кабеля, нагрузка, потребители).</summary>
     private static bool ApplyVruChanges(Document doc, VruRecord v, ProjectSettings s, bool circuitFromLine = false)
     {
-        var ctx = new VruContext { vru = v };
+        var ctx = new VruContext { Anchor = v };
         Database db = doc.Database;
         Ixdavel.Acad.Ui.ConsumersWindow.LinesData? lines = null;
         var circuitOwner = ObjectId.Null;
@@ -278,15 +278,15 @@ public partial class Commands
         dialog.GroupKoSource = v.GroupKoSource;
         dialog.LoadScope = v.LoadScope;
         var holder = new TransactionHolder3();
-        using (holder.tr = db.TransactionManager.StartTransaction())
+        using (holder.Transaction = db.TransactionManager.StartTransaction())
         {
-            dialog.LengthM = DistributionBoard.LengthM(db, holder.tr, v, s);
-            dialog.FedNames = string.Join(StringTable.GetString223(), CableLayout.AllLines(db, holder.tr).Where(ctx.StartsAtVru)
+            dialog.LengthM = DistributionBoard.LengthM(db, holder.Transaction, v, s);
+            dialog.FedNames = string.Join(StringTable.GetString223(), CableLayout.AllLines(db, holder.Transaction).Where(ctx.StartsAtVru)
                 .Select(holder.GetVruTitle).Where(DelegateCache.Instance.HasTextE).Distinct());
-            KlPlan kp = CableLayout.Plan(db, holder.tr, s);
+            KlPlan kp = CableLayout.Plan(db, holder.Transaction, s);
             foreach (KlLineRecord lo in CableLayout.GetLinesAtVru(kp, v.Id))
-                dialog.Inputs.Add((CableLayout.GetLineSlot(kp, lo), lo.Name + StringTable.Qv() + CableLayout.TerminalText(holder.tr, lo.StartId, StringTable.GetString30())
-                    + (FeedChecks.Read(holder.tr, lo.StartId) is { Transformer2: not null } && lo.Bus == 2 ? StringTable.WA() : FeedChecks.Read(holder.tr, lo.StartId) is not null ? StringTable.vz() : StringTable.GetString30())));
+                dialog.Inputs.Add((CableLayout.GetLineSlot(kp, lo), lo.Name + StringTable.Qv() + CableLayout.TerminalText(holder.Transaction, lo.StartId, StringTable.GetString30())
+                    + (FeedChecks.Read(holder.Transaction, lo.StartId) is { Transformer2: not null } && lo.Bus == 2 ? StringTable.WA() : FeedChecks.Read(holder.Transaction, lo.StartId) is not null ? StringTable.vz() : StringTable.GetString30())));
             dialog.InputMode = v.InputMode;
             dialog.WorkInput = v.WorkInput;
             dialog.Em1Kw = v.Em1Kw;
@@ -294,12 +294,12 @@ public partial class Commands
             dialog.EmTotalKw = v.EmTotalKw;
             dialog.EmCos = v.EmCos;
             dialog.EmKu = v.EmKu;
-            PoleRecord? assigned = v.PoleId.IsNull ? null : Drawing.ReadPole(holder.tr, v.PoleId);
+            PoleRecord? assigned = v.PoleId.IsNull ? null : Drawing.ReadPole(holder.Transaction, v.PoleId);
             dialog.PoleText = assigned is null ? StringTable.GetString30() : StringTable.Wa() + assigned.Number;
 
             if (assigned is not null)
             {
-                Ixdavel.Acad.Ui.ConsumersWindow.LinesData? pole = GetRouteLines(db, holder.tr, assigned.Id, s, out circuitOwner);
+                Ixdavel.Acad.Ui.ConsumersWindow.LinesData? pole = GetRouteLines(db, holder.Transaction, assigned.Id, s, out circuitOwner);
                 if (pole is not null)
                 {
                     lines = pole;
@@ -312,13 +312,13 @@ public partial class Commands
             // Without a pole, the first line ending at the board in natural name order sets the
             // length. Example: 250 drawing units × 0.1 m per unit = 25 m; a missing scale counts
             // as 1.
-            if (assigned is null && CableLayout.AllLines(db, holder.tr).Where(ctx.EndsAtVru).OrderBy(DelegateCache.Instance.KlLineNameK, NaturalComparer.Instance).FirstOrDefault() is { } candidate)
+            if (assigned is null && CableLayout.AllLines(db, holder.Transaction).Where(ctx.EndsAtVru).OrderBy(DelegateCache.Instance.KlLineNameK, NaturalComparer.Instance).FirstOrDefault() is { } candidate)
             {
-                dialog.LengthM = ((Polyline)holder.tr.GetObject(candidate.Id, OpenMode.ForRead)).Length * s.MetersPerUnit.GetValueOrDefault(1d);
+                dialog.LengthM = ((Polyline)holder.Transaction.GetObject(candidate.Id, OpenMode.ForRead)).Length * s.MetersPerUnit.GetValueOrDefault(1d);
                 dialog.PoleText = $"{StringTable.WB()}{candidate.Name}{StringTable.GetString223()}{candidate.CableText(CableLayout.Reference)}{StringTable.Wb()}";
             }
 
-            holder.tr.Commit();
+            holder.Transaction.Commit();
         }
 
         var result = ShowConsumersDialog(DistributionBoard.Title(v), DistributionBoard.Term(v) == StringTable.WC() ? StringTable.WD() : StringTable.Wc(), v.Consumers, s.LoadMethod, s.Ice, dialog, lines);

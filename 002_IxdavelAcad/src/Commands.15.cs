@@ -147,7 +147,7 @@ public partial class Commands
     {
         var flipped = 0;
         // Text height converted from metres to drawing units for measuring the label width.
-        var cap = settings.U(settings.TextHeightM);
+        var cap = settings.ToUnits(settings.TextHeightM);
         foreach (var id in ids)
         {
             // The DXF name is checked before opening, so non-leader ids are never opened.

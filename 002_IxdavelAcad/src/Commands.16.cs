@@ -272,7 +272,7 @@ public partial class Commands
             s.Save(db);
         }
 
-        var h = s.U(s.TextHeightM);
+        var h = s.ToUnits(s.TextHeightM);
         var inserted = PlaceJig.Pick(ed, "Укажите точку вывода схемы (левый верхний угол) в любом месте чертежа",
             PlaceJig.Corner(CoaxialDupM * s.UnitsPerPaperMm, "Схема ТП " + tp.Name, h));
         if (inserted == null) return;

@@ -13,12 +13,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    /// <summary>
-    /// Default offset (metres) for grouping coaxial/duplicate primitives of one
-    /// imported route.
-    /// </summary>
-    internal const double CoaxialDupM = 20.0;
-
     /// <summary>Existing ProjectLine polylines: pre-implied selection first,
     /// then a window. Empty when the selection has none.</summary>
     static List<ObjectId> SelectObjectIds(Editor ed, string message)
@@ -197,7 +191,7 @@ public partial class Commands
         var k = s.UnitsPerPaperMm;
         var w = parts.Max(x => x.PlacementWidth) * k;
         var h = parts.Sum(x => x.FitHeightUnits) * k;
-        return PlaceJig.Box(w, h, table.Title, s.U(s.TextHeightM));
+        return PlaceJig.Box(w, h, table.Title, s.ToUnits(s.TextHeightM));
     }
 
     /// <summary>Places a table produced by the reader, paged across sheets.</summary>
@@ -224,8 +218,8 @@ public partial class Commands
             }
             catch { /* no layout: cross ghost */ }
             var ghost = pw > 0 && ph > 0
-                ? PlaceJig.Box(pw, ph, "", s.U(s.TextHeightM))
-                : PlaceJig.Corner(CoaxialDupM * k, "", s.U(s.TextHeightM));
+                ? PlaceJig.Box(pw, ph, "", s.ToUnits(s.TextHeightM))
+                : PlaceJig.Corner(CoaxialDupM * k, "", s.ToUnits(s.TextHeightM));
             var pick = PlaceJig.Pick(doc.Editor,
                 "Вкажіть положення таблиці (ліва межа): ", ghost);
             if (pick == null)

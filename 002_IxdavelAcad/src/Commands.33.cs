@@ -73,7 +73,7 @@ namespace Ixdavel.Acad
                 nc.ActiveTransaction = tr;
                 // At least half a metre, or 0.75 of a pole diameter when that is larger. The first
                 // match in Kl.AllLines order is returned, not the closest one.
-                nc.Tolerance = Math.Max(na.U(0.5), 0.75 * na.U(na.PoleDiameterM));
+                nc.Tolerance = Math.Max(na.ToUnits(0.5), 0.75 * na.ToUnits(na.PoleDiameterM));
                 KlLineRecord ne = Kl.AllLines(my, tr).FirstOrDefault(nc.MatchesLineOrArc);
                 tr.Commit();
                 return ne?.Id ?? ObjectId.Null;
@@ -99,8 +99,8 @@ namespace Ixdavel.Acad
             // 2 and 16 are the same fallbacks used for the route's cores and section after
             // placement, so the limit in the prompt matches the later check.
             st.Limit = App.Tables.BranchMaxSpanM(2, 16, d.Ice);
-            st.Radius = d.U(d.PoleDiameterM) / 2d;
-            st.Height = d.U(d.TextHeightM);
+            st.Radius = d.ToUnits(d.PoleDiameterM) / 2d;
+            st.Height = d.ToUnits(d.TextHeightM);
             st.MetersPerUnit = d.MetersPerUnit ?? 1d;
             string limitText = st.Limit.HasValue
                 ? Nz.L("NZ_DOP_OPORA_PROMPT_LIMIT") + App.Num(st.Limit.Value, Nz.L("NZ_NUM_FMT_B")) + Nz.L("NZ_DOP_OPORA_PROMPT_M")
@@ -178,7 +178,7 @@ namespace Ixdavel.Acad
                     // Extend in place only when this pole is the last own pole along the service
                     // route and the route's end vertex lies within 0.2 m of it. Otherwise a new
                     // branch is started.
-                    nk = nm.Count > 0 && nm[^1].P.Id == nf.Id && nl.EndPoint.DistanceTo(new Point3d(nf.Position.X, nf.Position.Y, nl.Elevation)) <= mz.U(0.2);
+                    nk = nm.Count > 0 && nm[^1].P.Id == nf.Id && nl.EndPoint.DistanceTo(new Point3d(nf.Position.X, nf.Position.Y, nl.Elevation)) <= mz.ToUnits(0.2);
                 }
             }
             ObjectId nn;

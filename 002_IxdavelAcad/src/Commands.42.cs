@@ -140,7 +140,7 @@ public partial class Commands
                 polyline.AddVertexAt(i, new Point2d(list[i].X, list[i].Y), 0.0, 0.0, 0.0);
             }
             polyline.LayerId = Drawing.EnsureLayer(database, transaction, StringTable.agj(), 4);
-            polyline.ConstantWidth = projectSettings.U(SameAxisM);
+            polyline.ConstantWidth = projectSettings.ToUnits(SameAxisM);
             BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForWrite);
             // The entity is appended first because its ObjectId is what the trench record is keyed
             // on.
@@ -342,7 +342,7 @@ public partial class Commands
                 // Opened for write only after all checks, so skipped polylines stay read-only.
                 polyline.UpgradeOpen();
                 polyline.LayerId = Drawing.EnsureLayer(database, transaction, StringTable.agj(), 4);
-                polyline.ConstantWidth = projectSettings.U(SameAxisM);
+                polyline.ConstantWidth = projectSettings.ToUnits(SameAxisM);
                 ResetEntityStyle(database, polyline);
                 TrenchRecord t = new TrenchRecord
                 {

@@ -202,7 +202,7 @@ public partial class Commands
         foreach (var t in others)
         {
             var along = KlStack.Near(route, (Polyline)tx.GetObject(t.Id, OpenMode.ForRead),
-                settings.U(0.15000000000000002), settings.U(0.25), settings.U(1d), 0d)
+                settings.ToUnits(0.15000000000000002), settings.ToUnits(0.25), settings.ToUnits(1d), 0d)
                 .Where(r => r.Item2 > lo && r.Item1 < hi).ToList();
             if (along.Count == 0) continue;
             foreach (var (cutLo, cutHi) in along)
@@ -211,7 +211,7 @@ public partial class Commands
             // Every stretch alongside a trench is cut out of the result, but lines are laid only
             // when the stretches total at least 5 units. Example: two stretches of 2 units are
             // cut, yet nothing is laid.
-            if (along.Sum(s => s.Item2 - s.Item1) < settings.U(5d)) continue;
+            if (along.Sum(s => s.Item2 - s.Item1) < settings.ToUnits(5d)) continue;
             var rec = CableLayout.ReadTrench(tx, t.Id);
             var where = CableLayout.TrenchShown(db, tx, settings, rec);
             shown.Add(where);

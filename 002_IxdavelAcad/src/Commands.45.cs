@@ -114,7 +114,7 @@ public partial class Commands
             }
 
             string label = $"{App.Num(step, StringTable.MetersFormat())}{StringTable.ParallelCountSeparator()}{copies}";
-            var jig = new KlOffsetJig(template, settings.U(step), copies, label, settings);
+            var jig = new KlOffsetJig(template, settings.ToUnits(step), copies, label, settings);
             try
             {
                 template.Dispose();

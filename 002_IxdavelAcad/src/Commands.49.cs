@@ -241,8 +241,8 @@ public partial class Commands
 
         // One section millimetre in drawing units; U(0.001) = 0.001, plan scale 500 and section
         // scale 20 give 0.025.
-        double scaleMm = settings.U(0.001) * scale / sectionScale;
-        double namesMm = settings.U(settings.TextHeightM);
+        double scaleMm = settings.ToUnits(0.001) * scale / sectionScale;
+        double namesMm = settings.ToUnits(settings.TextHeightM);
         var jig = new KlSectionJig(secOut, scaleMm, namesMm,
             $"{secOut.Title}{StringTable.JigScalePrefix()}{sectionScale}{StringTable.JigTitleSuffix()}");
         // A cancelled drag inserts nothing, but the earlier commits remain.
@@ -291,7 +291,7 @@ public partial class Commands
                 || result.Any(r => r.Item1.ReserveId == other.Id || r.Item1.Id == other.ReserveId))
                 continue;
             if (tr.GetObject(other.Id, OpenMode.ForRead) is not Polyline op) continue;
-            var spans = KlStack.Near(pl, op, settings.U(1), settings.U(0.25), settings.U(5), settings.U(5));
+            var spans = KlStack.Near(pl, op, settings.ToUnits(1), settings.ToUnits(0.25), settings.ToUnits(5), settings.ToUnits(5));
             if (spans.Count == 0) continue;
             // Spans are in drawing units: (10,30) and (50,60) at 0.5 m per unit give a length of
             // 15 m, from 5 m to 30 m.

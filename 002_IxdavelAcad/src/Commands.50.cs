@@ -54,9 +54,9 @@ public partial class Commands
             var nearestPolyline = (Polyline)tr.GetObject(nearest.Id, OpenMode.ForRead);
             var polyline = (Polyline)tr.GetObject(lineId, OpenMode.ForRead);
             var overlaps = KlStack.Near(nearestPolyline, polyline,
-                settings.U(1),
-                settings.U(0.25),
-                settings.U(1), settings.U(5));
+                settings.ToUnits(1),
+                settings.ToUnits(0.25),
+                settings.ToUnits(1), settings.ToUnits(5));
             // With no overlaps, start and end both stay 0. Then end > start is false, which
             // disables the widening and the together-without-trench branch.
             if (overlaps.Count > 0) {
@@ -68,8 +68,8 @@ public partial class Commands
                 (start, end) = KlStack.Widen(
                     nearestPolyline,
                     polyline,
-                    settings.U(1),
-                    settings.U(0.25), start, end);
+                    settings.ToUnits(1),
+                    settings.ToUnits(0.25), start, end);
             tr.Commit();
         }
         // A trench that already holds this line's reserve is dropped, so the layout falls back to
@@ -186,7 +186,7 @@ public partial class Commands
             // The point is projected to the polyline's elevation, so the distance is measured in
             // plan only, with a tolerance of 0.1 m.
             var closest = polyline.GetClosestPointTo(new Point3d(point.X, point.Y, polyline.Elevation), false);
-            if (new Point2d(closest.X, closest.Y).GetDistanceTo(new Point2d(point.X, point.Y)) <= settings.U(0.1))
+            if (new Point2d(closest.X, closest.Y).GetDistanceTo(new Point2d(point.X, point.Y)) <= settings.ToUnits(0.1))
                 nearby.Add(l);
         }
 
@@ -234,8 +234,8 @@ public partial class Commands
                 // Only overlap ranges containing the picked station count, and only the first such
                 // range per line widens start/end.
                 var overlaps = KlStack.Near(polyline, otherPolyline,
-                    settings.U(0.1),
-                    settings.U(0.25), settings.U(1), 0)
+                    settings.ToUnits(0.1),
+                    settings.ToUnits(0.25), settings.ToUnits(1), 0)
                     .Where(r => r.Item1 <= station && station <= r.Item2).ToList();
                 if (overlaps.Count == 0) continue;
                 start = Math.Min(start, overlaps[0].Item1);
@@ -454,7 +454,7 @@ public partial class Commands
                 drawing,
                 unitsPerMm,
                 tables.Count == 0 ? 0.0 : GeoCorridorM + tables.Max(t => t.Bottom),
-                settings.U(settings.TextHeightM),
+                settings.ToUnits(settings.TextHeightM),
                 "Схема кабельної мережі " + tp.Name,
                 AcadTools.DrawingMath.GetViewAngle(db));
             // If the placement is cancelled, any existing scheme is left untouched.

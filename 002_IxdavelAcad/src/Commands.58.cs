@@ -74,7 +74,7 @@ public partial class Commands
 			lead = list.OrderByDescending(nd => GetPolyline(nd).Length).First();
 			foreach (KlLineRecord nd in list.Where((KlLineRecord nd) => nd != lead))
 			{
-				foreach (var (nm, nn) in KlStack.Near(GetPolyline(lead), GetPolyline(nd), mz.U(1.05), mz.U(0.25), mz.U(5.0), 0.0))
+				foreach (var (nm, nn) in KlStack.Near(GetPolyline(lead), GetPolyline(nd), mz.ToUnits(1.05), mz.ToUnits(0.25), mz.ToUnits(5.0), 0.0))
 				{
 					value = Math.Min(value, nm);
 					value2 = Math.Max(value2, nn);

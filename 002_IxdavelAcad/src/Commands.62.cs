@@ -152,7 +152,7 @@ namespace Ixdavel.Acad
             var styleId = Labels.EnsureTextStyle(tr, db);
             // Label height is capped by the grid step in drawing units, so that at a fine step
             // neighbouring labels stay small.
-            double h = Math.Min(set.U(set.TextHeightM) * 0.6, result.StepM / mpu * SameAxisM);
+            double h = Math.Min(set.ToUnits(set.TextHeightM) * 0.6, result.StepM / mpu * SameAxisM);
             int added = 0; double rot = AcadTools.DrawingMath.GetViewAngle(db);
             foreach (var (x, y, lux) in result.Points)
             {

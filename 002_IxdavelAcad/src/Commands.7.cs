@@ -337,7 +337,7 @@ public partial class Commands
     /// <summary>Shows the layout window for the trench at the picked line and applies what was chosen.</summary>
     internal static void ShowLayoutWindow(Database db, ProjectSettings proj, ObjectId picked, Point3d at)
     {
-        var request = new LayoutRequest { picked = picked, PickedPoint = at };
+        var request = new LayoutRequest { picked = picked, pickPoint = at };
         TrenchRecord trench;
         Ixdavel.Core.Kl.LayoutInput input;
         string shown;
@@ -348,10 +348,10 @@ public partial class Commands
             Cat2Apart = proj.PairsCat2Apart,
         };
         var calc = new ClosestDistanceCalculator { Picker = request };
-        calc.Transaction2 = db.TransactionManager.StartTransaction();
+        calc.transaction = db.TransactionManager.StartTransaction();
         using (calc.Transaction2)
         {
-            var plan = CableLayout.Plan(db, calc.Transaction2, proj);
+            var plan = CableLayout.Plan(db, calc.transaction, proj);
             // A trench matching the picked line exactly wins. Otherwise the nearest trench that
             // contains it is used.
             trench = plan.Trenches.FirstOrDefault(request.IsPicked)
@@ -367,7 +367,7 @@ public partial class Commands
                     if (line != null) cables[layoutLine.Id] = line.CableText(CableLayout.Reference);
                 }
             }
-            calc.Transaction2.Commit();
+            calc.transaction.Commit();
         }
         // The window needs at least two cables to arrange.
         if (trench == null || input == null || input.Lines.Count < 2)

@@ -30,7 +30,7 @@ public partial class Commands
         {
             ProjectDataLoader loader = new();
             List<string> failures = new();
-            loader.Names = new[] { StringTable.GetString3556(), StringTable.GetString6284() };
+            loader.names = new[] { StringTable.GetString3556(), StringTable.GetString6284() };
             using (Transaction tr = context.Database2.TransactionManager.StartTransaction())
             {
                 // First throws if no line matches; the catch logs it and nothing is restored,
@@ -49,7 +49,7 @@ public partial class Commands
                 tr.Commit();
             }
 
-            loader.ParameterKeys = new[]
+            loader.ExcludedNames = new[]
             {
                 StringTable.GetString8018(), StringTable.GetString8019(), StringTable.GetString8020(),
                 StringTable.GetString8021(), StringTable.GetString8022()
@@ -58,7 +58,7 @@ public partial class Commands
             bool noStaleRows = !DescribeHouseProps(ref context).Any(loader.BuildSummary);
             InvokeHouseProperty(StringTable.GetString8023(), StringTable.GetString8024(), ref context);
             loader.Rows = DescribeHouseProps(ref context);
-            bool allKeysPresent = loader.ParameterKeys.All(loader.HasRowNamed);
+            bool allKeysPresent = loader.ExcludedNames.All(loader.HasRowNamed);
             string firstName = GetFirstHouseName(ref context);
             report.AppendLine(StringTable.GetString8025() +
                 (noStaleRows ? StringTable.GetString522() : StringTable.GetString8026()) +

@@ -30,19 +30,19 @@ public partial class Commands
             using (run.Transaction = options.Database2.TransactionManager.StartTransaction())
             {
                 var ms = (BlockTableRecord) run.Transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(options.Database2), OpenMode.ForRead);
-                run.Plan2 = CableLayout.Plan(options.Database2, run.Transaction, run.Settings);
+                run.plan = CableLayout.Plan(options.Database2, run.Transaction, run.Settings);
                 // This changes only the in-memory settings for this run, so the group label below
                 // is built in full-text mode. Nothing here saves it.
                 run.Settings.KlLabelNamesOnly = false;
                 var (ngr, _, _) = CableLayout.UpdateLabels(options.Database2, run.Transaction, run.Settings, true, new[] { StringTable.amh() });
                 // OrderByDescending on a bool puts trenches with spans first. With no trenches,
                 // First throws and the catch below logs it.
-                var (tr0, plg, lg) = run.Plan2.Trenches.SelectMany(run.TrenchPoints)
+                var (tr0, plg, lg) = run.plan.Trenches.SelectMany(run.TrenchPoints)
                     .OrderByDescending(DelegateCache.Instance.HasSpans).First();
-                CableLayout.CreateGroupLabel(options.Database2, run.Transaction, run.Settings, run.Plan2, tr0.Id, plg, lg, null);
+                CableLayout.CreateGroupLabel(options.Database2, run.Transaction, run.Settings, run.plan, tr0.Id, plg, lg, null);
                 options.Log.AppendLine(StringTable.bad() + ngr + StringTable.baE() + lg.Count
-                   + StringTable.bae() + CableLayout.TrenchShown(run.Plan2, tr0) + StringTable.dd());
-                run.lineIds = new HashSet<ObjectId>(run.Plan2.Lines.Select(DelegateCache.Instance.GetRecordHandle));
+                   + StringTable.bae() + CableLayout.TrenchShown(run.plan, tr0) + StringTable.dd());
+                run.lineIds = new HashSet<ObjectId>(run.plan.Lines.Select(DelegateCache.Instance.GetRecordHandle));
                 run.labels = ms.Cast<ObjectId>().Where(DelegateCache.Instance.IsNotErased11).Select(run.OpenObject)
                     .Where(run.MatchesKind).Where(run.MatchesLabelFilter).Select(DelegateCache.Instance.GetObjectIdOf).ToList();
                 options.Log.AppendLine(StringTable.baF() + run.labels.Count);
@@ -183,8 +183,8 @@ public partial class Commands
                 tr.Commit();
             }
             SyncDrawingLayers(finder.Database, finder.Settings);
-            finder.Candidates2 = BuildTidyItems(finder.Database, finder.Settings);
-            var dupRow = finder.Candidates2.FirstOrDefault(finder.MatchesDuplicate);
+            finder.cand = BuildTidyItems(finder.Database, finder.Settings);
+            var dupRow = finder.cand.FirstOrDefault(finder.MatchesDuplicate);
             log.AppendLine(StringTable.bam() + CableLayout.HandleOf(finder.dupId) + StringTable.baN() + CableLayout.HandleOf(trenchId) + StringTable.ban()
                 + (dupRow != null
                     ? StringTable.baO() + dupRow.Row.Section + StringTable.GetString223() + (dupRow.Row.Checked ? StringTable.baP() : StringTable.bao()) + StringTable.mV() + dupRow.Row.What
@@ -197,7 +197,7 @@ public partial class Commands
                 var applied = CollectLayoutNames(finder.Database, finder.Settings, finder.SummarizeCandidates).Item1;
                 log.AppendLine(StringTable.baQ() + applied.Count + StringTable.vd() + string.Join(StringTable.Fc(), applied));
                 var before = CaptureSnapshot(finder.Database, finder.Settings, true);
-                log.AppendLine(StringTable.baq() + ClassifySheets(finder.Database, finder.Settings, finder.Candidates2));
+                log.AppendLine(StringTable.baq() + ClassifySheets(finder.Database, finder.Settings, finder.cand));
                 var changes = DescribeChanges(before, CaptureSnapshot(finder.Database, finder.Settings, true));
                 // The changes actually made must match the predicted list exactly, including their
                 // order.

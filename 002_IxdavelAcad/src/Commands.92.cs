@@ -19,8 +19,8 @@ public partial class Commands
     /// </summary>
     internal static void RunCheckReport(Database db, StringBuilder log, Action<bool, string> check)
     {
-        var nb = new CableReportBuilder { SourceDatabase = db, Settings2 = ProjectSettings.Load(db) };
-        var s = nb.Settings2;
+        var nb = new CableReportBuilder { SourceDatabase = db, Settings = ProjectSettings.Load(db) };
+        var s = nb.Settings;
         var nc = s.ToUnits(4);
         ObjectId net0Id, net1Id;
         string net0Before, net1Text;

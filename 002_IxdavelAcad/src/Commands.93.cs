@@ -229,7 +229,7 @@ namespace Ixdavel.Acad
         JointCounter nw = new JointCounter();
         VruRecord vh = DistributionBoard.All(my, nv).First(DelegateCache.Instance.IsVruNamedA);
         // A straight line 1250 drawing units long running down from the board.
-        nw.line = CreateLine(my, nv, new[] { vh.Position, vh.Position + new Vector3d(0, -nb.Settings.U(1250), 0) }, nb.Settings, out Polyline _, out nr);
+        nw.line = CreateLine(my, nv, new[] { vh.Position, vh.Position + new Vector3d(0, -nb.Settings.ToUnits(1250), 0) }, nb.Settings, out Polyline _, out nr);
         int ss = PlacePolesOnLine(my, nv, nw.line, new EnPoleRecord { Series = StringTable.TestPoleSeries(), HeightM = 9, Bracket = StringTable.TestPoleBracket(), LampW = 84, CosPhi = 0.95, RiseM = 1 }, 1200, false, false, nb.Settings).Count;
         Ixdavel.Core.Reference.InstallationInfo sb = new();
         AddCableRows(sb, nv, nw.line, PoleLayout.AllPoles(my, nv), nb.Settings);
@@ -263,7 +263,7 @@ namespace Ixdavel.Acad
       {
         EnPoleRecord nf = PoleLayout.AllPoles(my, ne).First();
         // A lamp placed 10000 units along X from the first pole, to act as the far end.
-        nb.FarEnd = EnOut.Insert(my, ne, new EnOutLampRecord { Position = nf.Position + new Vector3d(nd.U(10000), 0, 0), HeightM = 6 }, nd);
+        nb.FarEnd = EnOut.Insert(my, ne, new EnOutLampRecord { Position = nf.Position + new Vector3d(nd.ToUnits(10000), 0, 0), HeightM = 6 }, nd);
         List<string> ng = EnOut.Remarks(my, ne, nd, PoleLayout.AllPoles(my, ne));
         // The remark carrying the tag must name the far end, and no remark may carry the tag
         // without it.

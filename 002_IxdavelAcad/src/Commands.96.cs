@@ -69,15 +69,15 @@ public partial class Commands
         // were on. Settings are reloaded so later steps see the switched-off state.
         if (labsWas) SyncSpanMarks(db, false);
         em = ProjectSettings.Load(db);
-        double pairOff = em.U(4);
+        double pairOff = em.ToUnits(4);
         labels.MetersPerUnit = em.MetersPerUnit ?? 1;
         using (var tr0 = db.TransactionManager.StartTransaction())
         {
             // First throws if the drawing has no distribution board named ВРУ-20.
             var v20 = DistributionBoard.All(db, tr0).First(v => v.Name == "ВРУ-20").Position;
             // The line is L-shaped: 40 units west of the board, then 40 units north.
-            var line = CreateLine(db, tr0, [v20, v20 + new Vector3d(-em.U(40), 0, 0),
-                v20 + new Vector3d(-em.U(40), em.U(40), 0)], em, out _, out _);
+            var line = CreateLine(db, tr0, [v20, v20 + new Vector3d(-em.ToUnits(40), 0, 0),
+                v20 + new Vector3d(-em.ToUnits(40), em.ToUnits(40), 0)], em, out _, out _);
             labels.lineId = line.Id;
             PlacePolesOnLine(db, tr0, line,
                 new EnPoleRecord { Series = "СВ110-09", HeightM = 9, Bracket = "СВК-2", LampW = 84, CosPhi = 0.95, RiseM = 1 },
