@@ -10,10 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using AcadTools;
 using Ixdavel.Core;
 
-using static Ixdavel.Acad.Diag;
 using static Ixdavel.Acad.ErrorLog;
-using static Ixdavel.Acad.Geom;
-using static Ixdavel.Acad.Tx;
 
 namespace Ixdavel.Acad {
 

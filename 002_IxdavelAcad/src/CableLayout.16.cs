@@ -4,9 +4,7 @@ using System.Linq;
 using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Local;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Tea;
 
 namespace Ixdavel.Acad;
 

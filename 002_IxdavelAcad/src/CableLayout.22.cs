@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using App.Text;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
-using static CoreLabels;
+using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
 

@@ -12,7 +12,6 @@ using Exception = System.Exception;
 
 using App.Text;
 using Ixdavel.Core;
-using Ixdavel.Core.Ksb;
 using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Kl;
 

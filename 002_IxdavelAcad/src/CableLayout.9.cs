@@ -6,7 +6,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Kl;
-using App.Text;
+using global::App.Text;
 
 public static partial class CableLayout
 {

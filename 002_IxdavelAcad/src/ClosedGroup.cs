@@ -16,7 +16,7 @@ public sealed class ClosedGroup
     /// <summary>
     /// Runs on the same line match when their start points differ by under 0.01.
     /// </summary>
-    public bool Has(Ixdavel.Core.Kl.PipeRun run) =>
+    public bool Has(CableLayout.PipeRun run) =>
         Runs.Any(b => b.Line.Id == run.Line.Id && Math.Abs(b.FromM - run.FromM) < 0.01);
     public int Cables => Runs.Sum(b => b.Count);
     /// <summary>
@@ -30,9 +30,9 @@ public sealed class ClosedGroup
     public string PipeText => string.Join("+", Runs.Select(b => b.Choice.Pipe?.Key ?? "?")
                                                    .Distinct());
     public string Lines => string.Join("+", Runs.Select(b => b.Line.Name).Distinct());
-    public string Title => (Data.Method == Ixdavel.Core.Kl.Crossing.Open ? "Перетин" : "Засвітло")
+    public string Title => (Data.Method == Ixdavel.Core.Kl.ClosedMethods.Gnb ? "Перетин" : "Засвітло")
                          + " № " + Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
     public string Key { get; set; } = "";
     public Ixdavel.Core.Kl.ClosedCrossing Data { get; set; } = new();
-    public List<Ixdavel.Core.Kl.PipeRun> Runs { get; } = new();
+    public List<CableLayout.PipeRun> Runs { get; } = new();
 }

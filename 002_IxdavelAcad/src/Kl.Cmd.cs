@@ -38,7 +38,7 @@ namespace Ixdavel.Acad
                     job.TrenchId = job.Trench7.Id;
                     job.shown = job.Context.ShownName(job.Trench7);
                     var entry = new RowEntry();
-                    var row = new Windows2.TidyRow
+                    var row = new Ui.TidyRow
                     {
                         Key = Texts.UnusedKeyPrefix() + CableLayout.HandleOf(job.TrenchId),
                         Section = 1,
@@ -64,7 +64,7 @@ namespace Ixdavel.Acad
                     job.TrenchId = t.Id;
                     rows.Add(new RowEntry
                     {
-                        Row = new Windows2.TidyRow
+                        Row = new Ui.TidyRow
                         {
                             Key = Texts.EmptyTrenchKeyPrefix() + CableLayout.HandleOf(job.TrenchId),
                             Section = 1,
@@ -109,7 +109,7 @@ namespace Ixdavel.Acad
                     }
                     rows.Add(new RowEntry
                     {
-                        Row = new Windows2.TidyRow
+                        Row = new Ui.TidyRow
                         {
                             Key = Texts.TrenchKeyPrefix() + CableLayout.HandleOf(section.TrenchId),
                             Section = 1,
@@ -151,7 +151,7 @@ namespace Ixdavel.Acad
                         ? Texts.ReasonPrefix() + string.Join(Texts.CommaSeparator(), reasons)
                         : Texts.GetString30();
 
-                    var row = new Windows2.TidyRow
+                    var row = new Ui.TidyRow
                     {
                         Key = Texts.OverlapKeyPrefix() + string.Join(Texts.GetString30(),
                             idList.Select(CableLayout.HandleOf).OrderBy(h => h)),
@@ -196,7 +196,7 @@ namespace Ixdavel.Acad
                     var trench = job.Filter.Context.plan.Trenches.FirstOrDefault(job.Filter.MatchesEntryKey);
                     if (trench == null) continue;
                     job.TrenchId = trench.Id;
-                    var row = new Windows2.TidyRow
+                    var row = new Ui.TidyRow
                     {
                         Key = Texts.OffAxisKeyPrefix() + CableLayout.HandleOf(job.TrenchId),
                         Section = 1,
@@ -262,7 +262,7 @@ namespace Ixdavel.Acad
                                 bool catI = CableLayout.PairCatI(pair.First3, pair.Second2);
                                 select.SecondLine = pair.Second2;
                                 select.FirstLine = pair.First3;
-                                var row = new Windows2.TidyRow
+                                var row = new Ui.TidyRow
                                 {
                                     Key = Texts.ReserveTightKeyPrefix() + CableLayout.HandleOf(pair.First3.Id) + CableLayout.HandleOf(pair.Second2.Id),
                                     Section = 2,
@@ -393,7 +393,7 @@ namespace Ixdavel.Acad
                     bool allClear = runs.All(DelegateCache.Instance.CalcResultOf);
                     var gaps = runs.Select(builder.Filter.Context.GetTightValue).Where(v => v.HasValue).Select(v => v.Value).ToList();
 
-                    var row = new Windows2.TidyRow
+                    var row = new Ui.TidyRow
                     {
                         Key = (builder.Filter.tightGroup ? Texts.TightGroupKeyPrefix() : Texts.CloseGroupKeyPrefix())
                             + string.Join(Texts.GetString30(), builder.ids.Select(CableLayout.HandleOf).OrderBy(h => h)),
@@ -459,7 +459,7 @@ namespace Ixdavel.Acad
                             : string.Join(Texts.CommaSeparator(), edges.Select(x => x.Item4).Distinct()) + Texts.ReserveTrenchesEnd();
                         manualRows.Add(new RowEntry
                         {
-                            Row = new Windows2.TidyRow
+                            Row = new Ui.TidyRow
                             {
                                 Key = Texts.ManualKeyPrefix() + byKind.kind
                                     + string.Join(Texts.GetString30(), members.Select(CableLayout.HandleOf).OrderBy(h => h)),
@@ -499,7 +499,7 @@ namespace Ixdavel.Acad
                 outer.Abort();
             }
 
-            var labelsRow = new Windows2.TidyRow
+            var labelsRow = new Ui.TidyRow
             {
                 Key = Texts.LabelsKey(),
                 Section = 3,
@@ -512,7 +512,7 @@ namespace Ixdavel.Acad
                 : Texts.LabelsStart() + tkLabels + Texts.LabelsMiddle() + retitled + Texts.SentenceEnd();
             rows.Add(new RowEntry { Row = labelsRow, Apply = ctx.UpdateTrenchSections });
 
-            var docsRow = new Windows2.TidyRow
+            var docsRow = new Ui.TidyRow
             {
                 Key = Texts.DocsKey(),
                 Section = 3,
@@ -539,46 +539,6 @@ namespace Ixdavel.Acad
             public List<List<KlLineRecord>> groups;
         }
 
-        private sealed partial class TrenchDrawJob
-        {
-            public PlanRun Context;
-            public TrenchRecord Trench7;
-            public List<ObjectId> lines;
-            public ObjectId TrenchId;
-            public string shown;
-        }
-
-        private sealed partial class TrenchRefreshJob
-        {
-            public PlanRun Context;
-            public ObjectId TrenchId;
-        }
-
-        private sealed partial class SectionRowBuilder
-        {
-            public PlanRun Context;
-            public ObjectId TrenchId;
-        }
-
-        private sealed partial class MergeRetryJob
-        {
-            public PlanRun Context;
-            public bool AllowDuplicates;
-            public List<ObjectId> merge;
-        }
-
-        private sealed partial class NamedLineFilter
-        {
-            public PlanRun Context;
-            public KeyValuePair<ObjectId, (SortedSet<string>, double)> Entry;
-        }
-
-        private sealed partial class LayMembersJob
-        {
-            public NamedLineFilter Filter;
-            public ObjectId TrenchId;
-        }
-
         private struct LinePair
         {
             public KlLineRecord First3;
@@ -590,49 +550,5 @@ namespace Ixdavel.Acad
             public Ixdavel.Core.Kl.NearRun run;
         }
 
-        private sealed partial class GapLabeler
-        {
-            public PlanRun Context;
-            public double mid;
-            public LinePiece FirstPiece;
-            public LinePiece SecondPiece;
-            public double ProbeM;
-        }
-
-        private sealed partial class LinePairSelection
-        {
-            public GapLabeler Labeler;
-            public KlLineRecord FirstLine;
-            public KlLineRecord SecondLine;
-        }
-
-        private sealed partial class GroupContext
-        {
-            public PlanRun Context;
-            public List<KlLineRecord> Group7;
-            public bool tightGroup;
-        }
-
-        private sealed partial class GroupRowBuilder
-        {
-            public GroupContext Filter;
-            public List<ObjectId> ids;
-        }
-
-        private sealed partial class KindGroupContext
-        {
-            public PlanRun Context;
-            public string kind;
-        }
-
-        private sealed partial class ComponentBuilder
-        {
-            public HashSet<ObjectId> comp;
-        }
-
-        private sealed partial class ComponentNode
-        {
-            public ObjectId TargetId;
-        }
     }
 }

@@ -15,7 +15,6 @@ namespace Ixdavel.Acad;
 
 public static partial class CableLayout
 {
-    public static KlReference Reference => NetCalc.Reference;
     private static AmpacityEvaluation EvaluateLineChecks(Database d, Transaction f, ProjectSettings cj, ObjectId ck)
     {
         var cm = new AmpacityEvaluation();

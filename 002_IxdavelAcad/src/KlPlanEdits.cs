@@ -5,8 +5,6 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
-using Ixdavel.Core.Domain;
-using Ixdavel.Core.Native.Constants;
 using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 
 namespace Ixdavel.Acad;
