@@ -184,8 +184,8 @@ public partial class Commands {
                     foreach (var (pole, _) in onRoute.Where(h => h.Item1.FromCircuit > route.Circuits.Count))
                         issues.AppendLine($"{StringTable.qr()}{pole.Number}{StringTable.Ve()}{route.LineName}{StringTable.VF()}");
                     
-                    foreach (var vru in MainDistributionUnit.All(db, tr).Where(v => v.Circuits.Length > route.Circuits.Count))
-                        issues.AppendLine($"{MainDistributionUnit.Title(vru)}{StringTable.Vf()}{route.LineName}{StringTable.VF()}");
+                    foreach (var vru in DistributionBoard.All(db, tr).Where(v => v.Circuits.Length > route.Circuits.Count))
+                        issues.AppendLine($"{DistributionBoard.Title(vru)}{StringTable.Vf()}{route.LineName}{StringTable.VF()}");
                     
                     // Other routes that start at a pole of this route but take a circuit number
                     // above this route's count.
@@ -220,8 +220,8 @@ public partial class Commands {
                 }
             }
 
-            foreach (TpRecord tp in TransformerSubstation.All(db, tr))
-                foreach (string note in TransformerSubstation.OutletWarnings(db, tr, tp, settings))
+            foreach (TpRecord tp in FeedChecks.All(db, tr))
+                foreach (string note in FeedChecks.OutletWarnings(db, tr, tp, settings))
                     issues.AppendLine(note);
             
             foreach (var (message, _) in Network.CrossingWarnings(db, tr, settings))
@@ -247,16 +247,16 @@ public partial class Commands {
                                 StringTable.VJ()}");
                 }
 
-            foreach (var vru in MainDistributionUnit.All(db, tr)) {
+            foreach (var vru in DistributionBoard.All(db, tr)) {
                 if (vru.PoleId.IsNull)
-                    issues.AppendLine($"{MainDistributionUnit.Title(vru)}{StringTable.Vj()}");
+                    issues.AppendLine($"{DistributionBoard.Title(vru)}{StringTable.Vj()}");
                 else {
-                    var issue = MainDistributionUnit.Warning(db, tr, vru, settings);
+                    var issue = DistributionBoard.Warning(db, tr, vru, settings);
                     if (issue != null)
                         issues.AppendLine(issue);
                 }
 
-                var phase = MainDistributionUnit.PhaseWarning(vru, settings);
+                var phase = DistributionBoard.PhaseWarning(vru, settings);
 
                 if (phase != null) {
                     issues.AppendLine(phase);
@@ -301,7 +301,7 @@ public partial class Commands {
             if (route is not { Circuits.Count: >= 2 } || !route.SourceId.IsNull)
                 continue;
 
-            Dictionary<int, KlLineRecord> cables = TransformerSubstation.ExitCables(db, tr, route);
+            Dictionary<int, KlLineRecord> cables = FeedChecks.ExitCables(db, tr, route);
 
             if (cables.Count == 0)
                 continue;

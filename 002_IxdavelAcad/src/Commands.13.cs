@@ -186,7 +186,7 @@ namespace Ixdavel.Acad {
       using (var tr = db.TransactionManager.StartOpenCloseTransaction()) {
         // This name is used only for the preview sign. The insert recomputes it inside the write
         // transaction.
-        name = TransformerSubstation.NextTpName(db, tr);
+        name = FeedChecks.NextTpName(db, tr);
         tr.Commit();
       }
       var placed = PlaceJig.Pick(ed, StringTable.va(), PlaceJig.TpSign(settings, name));
@@ -194,7 +194,7 @@ namespace Ixdavel.Acad {
       ObjectId tpId;
       using (var tr = db.TransactionManager.StartTransaction()) {
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-        tpId = TransformerSubstation.Insert(db, tr, ms, placed.Value, TransformerSubstation.NextTpName(db, tr), settings, false);
+        tpId = FeedChecks.Insert(db, tr, ms, placed.Value, FeedChecks.NextTpName(db, tr), settings, false);
         var klFail = CableLayout.Sync(db, tr, settings);
         // The commit comes before the failure message, so cable sync failures never undo the
         // inserted substation.
@@ -228,8 +228,8 @@ namespace Ixdavel.Acad {
         // Feeder lines are listed only with complete settings. Outgoing cable lines are listed
         // either way.
         if (settings.IsComplete) {
-          foreach (TransformerSubstation.TpLine f in TransformerSubstation.FeederLines(db, tr, context.Junction.Id, settings)) {
-            var rec = TransformerSubstation.ReadFeeder(tr, f);
+          foreach (FeedChecks.TpLine f in FeedChecks.FeederLines(db, tr, context.Junction.Id, settings)) {
+            var rec = FeedChecks.ReadFeeder(tr, f);
             if (f.Cable != null) context.exits.Add(f.Cable.Id);
             exits.Add(StringTable.vc() + f.Name + StringTable.vD() + f.Exit +
               (f.Cable != null ? StringTable.GetString53() + f.Cable.CableText(CableLayout.Reference) : StringTable.GetString30()) + StringTable.vd() +
@@ -242,7 +242,7 @@ namespace Ixdavel.Acad {
           exits.Add($"{StringTable.vc()}{kl.Name}{StringTable.vf()}{kl.CableText(CableLayout.Reference)}{StringTable.Fc()}" +
             (CableLayout.FeederText(kl.Feeder) is { Length: > 0 } ft ? StringTable.ve() + ft : StringTable.vE()));
         }
-        busLines = TransformerSubstation.SecondBusLines(db, tr, context.Junction.Id, settings);
+        busLines = FeedChecks.SecondBusLines(db, tr, context.Junction.Id, settings);
         tr.Commit();
       }
       // Captured before the window can edit the record. Later checks compare against it to detect
@@ -257,7 +257,7 @@ namespace Ixdavel.Acad {
         Report(context.Junction.Name + StringTable.vH() + report);
       // A second transformer was added in the window, so its cable section is saved as well.
       if (!twoTransformers && context.Junction.Transformer2 != null && !App.IsConsole) {
-        var second = SaveKl(db, settings, context.Junction, true, false);
+        var second = BuildBusSplitNote(db, settings, context.Junction, true, false);
         if (second is { Length: > 0 }) App.Message(second);
       }
       return true;
@@ -265,12 +265,12 @@ namespace Ixdavel.Acad {
 
     internal static string SaveTpAndSection(Database db, TpRecord tp, bool hadTwoTransformers, ProjectSettings settings) {
       using var tr = db.TransactionManager.StartTransaction();
-      TransformerSubstation.Write(db, tr, tp, settings);
+      FeedChecks.Write(db, tr, tp, settings);
       string after = StringTable.GetString30();
       // Two transformers were reduced to one, so the second section is merged. The extra note
       // appears only when the second section still carried existing load.
       if (hadTwoTransformers && tp.Transformer2 == null) {
-        var also = TransformerSubstation.ToOneSection(db, tr, tp.Id, settings);
+        var also = FeedChecks.ToOneSection(db, tr, tp.Id, settings);
         after = StringTable.vh() + (also.Count > 0 ? StringTable.vI() + string.Join(StringTable.GetString223(), also) : StringTable.GetString30()) +
           (tp.Existing2.Kw > 0 || tp.Existing2.Composition.Count > 0 ? StringTable.vi() : StringTable.GetString30()) + StringTable.vJ();
       }
@@ -292,7 +292,7 @@ namespace Ixdavel.Acad {
       ObjectId placed;
       TpRecord? tpNew;
       using (var tr = db.TransactionManager.StartTransaction()) {
-        var existing = TransformerSubstation.Read(tr, res.ObjectId);
+        var existing = FeedChecks.Read(tr, res.ObjectId);
         // The read transaction is committed first, so the property edit runs in its own
         // transactions.
         if (existing != null) { tr.Commit(); ValidateAndSaveTp(doc, existing); return; }
@@ -309,9 +309,9 @@ namespace Ixdavel.Acad {
           at = new Point3d((ext.MinPoint.X + ext.MaxPoint.X) / 2, (ext.MinPoint.Y + ext.MaxPoint.Y) / 2, 0);
         } catch { at = res.PickedPoint.TransformBy(ed.CurrentUserCoordinateSystem); }
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-        placed = TransformerSubstation.Insert(db, tr, ms, at, TransformerSubstation.NextTpName(db, tr), settings, true);
+        placed = FeedChecks.Insert(db, tr, ms, at, FeedChecks.NextTpName(db, tr), settings, true);
         var klFail = CableLayout.Sync(db, tr, settings);
-        tpNew = TransformerSubstation.Read(tr, placed);
+        tpNew = FeedChecks.Read(tr, placed);
         tr.Commit();
         if (klFail.Count > 0)
           App.Message(string.Join(StringTable.Fc(), klFail) + StringTable.GetString203());
@@ -329,10 +329,10 @@ namespace Ixdavel.Acad {
         var sel = ed.SelectImplied();
         if (sel.Status == PromptStatus.OK)
           foreach (var id in sel.Value.GetObjectIds()) {
-            var tp = TransformerSubstation.Read(pre, id);
+            var tp = FeedChecks.Read(pre, id);
             if (tp != null) return tp;
           }
-        var all = TransformerSubstation.All(db, pre);
+        var all = FeedChecks.All(db, pre);
         pre.Commit();
         if (all.Count == 1) return all[0];
         if (all.Count == 0) {
@@ -343,7 +343,7 @@ namespace Ixdavel.Acad {
       var res = ed.GetEntity(new PromptEntityOptions(hint));
       if (res.Status != PromptStatus.OK) return null;
       using var tr = db.TransactionManager.StartTransaction();
-      var got = TransformerSubstation.Read(tr, res.ObjectId);
+      var got = FeedChecks.Read(tr, res.ObjectId);
       tr.Commit();
       if (got == null) Report(StringTable.vm());
       return got;

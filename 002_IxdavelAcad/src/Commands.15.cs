@@ -32,7 +32,7 @@ public partial class Commands
             {
                 // The picked entity may be the VRU itself or its service line; OfService resolves
                 // the line to its VRU.
-                vru = MainDistributionUnit.Read(tr, r.ObjectId) ?? MainDistributionUnit.OfService(tr, r.ObjectId);
+                vru = DistributionBoard.Read(tr, r.ObjectId) ?? DistributionBoard.OfService(tr, r.ObjectId);
                 tr.Commit();
                 if (vru == null) { Report("Выбери ВРУ или линию подводки ввода."); return; }
             }
@@ -44,7 +44,7 @@ public partial class Commands
     {
         var pole = Drawing.ReadPole(tr, vru.PoleId)?.Number;
         var where = pole != null ? $"подводка от опоры № {pole}" : "";
-        return $"{MainDistributionUnit.Caption(vru)} ({where}) уже на этом месте. Новый ввод не добавлен.";
+        return $"{DistributionBoard.Caption(vru)} ({where}) уже на этом месте. Новый ввод не добавлен.";
     }
 
     [CommandMethod("NZ_VVOD", CommandFlags.UsePickSet)]
@@ -69,7 +69,7 @@ public partial class Commands
 
         PoleRecord? to;
         using (var scan = db.TransactionManager.StartOpenCloseTransaction())
-            to = MainDistributionUnit.NearestServicePole(db, scan, fromPole.Id, at, settings);
+            to = DistributionBoard.NearestServicePole(db, scan, fromPole.Id, at, settings);
         if (to != null)
         {
             // Distance in drawing units times MetersPerUnit, or times 1 if unset. For example, 25
@@ -96,7 +96,7 @@ public partial class Commands
         VruRecord vru;
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var house = MainDistributionUnit.HouseAt(db, tr, at, settings);
+            var house = DistributionBoard.HouseAt(db, tr, at, settings);
             // A VRU already at this point is reported and opened for editing instead of adding a
             // second one. Nothing is written.
             if (house != null)
@@ -125,8 +125,8 @@ public partial class Commands
                 Source = "117-ТМ-24"
             }));
 
-            MainDistributionUnit.Insert(db, tr, owner, vru, settings);
-            MainDistributionUnit.SyncLines(db, tr, settings);
+            DistributionBoard.Insert(db, tr, owner, vru, settings);
+            DistributionBoard.SyncLines(db, tr, settings);
             tr.Commit();
         }
         ed.UpdateScreen();
@@ -216,7 +216,7 @@ public partial class Commands
                 tr.GetObject(id, OpenMode.ForWrite).Erase();
                 removed++;
             }
-            MainDistributionUnit.SyncLines(db, tr, settings);
+            DistributionBoard.SyncLines(db, tr, settings);
             Labels.Sync(db, tr, settings);
             tr.Commit();
             return removed;
@@ -249,7 +249,7 @@ public partial class Commands
             VruRecord? picked;
             using (var tr = db.TransactionManager.StartTransaction())
             {
-                picked = MainDistributionUnit.Read(tr, r.ObjectId);
+                picked = DistributionBoard.Read(tr, r.ObjectId);
                 var owner = Labels.PoleOf(tr, r.ObjectId);
                 // A clicked label resolves to its pole through PoleOf; otherwise the clicked
                 // entity itself is read as a pole.
@@ -315,7 +315,7 @@ public partial class Commands
         {
             var route = Drawing.ReadRoute(tr, routeId, settings);
             if (route == null) break;
-            var tp = TransformerSubstation.Read(tr, route.SourceId);
+            var tp = FeedChecks.Read(tr, route.SourceId);
             if (tp != null)
             {
                 if (firstPole != null)
@@ -329,11 +329,11 @@ public partial class Commands
             if (route.StartPoleId.IsNull)
             {
                 var feed = CableLayout.CableFeeds(db, tr, routeId)
-                    .FirstOrDefault(f => TransformerSubstation.Read(tr, f.Item3) != null);
+                    .FirstOrDefault(f => FeedChecks.Read(tr, f.Item3) != null);
                 // A default tuple (Item1 null) means no such feed was found.
                 if (feed.Item1 != null)
                 {
-                    var feedTp = TransformerSubstation.Read(tr, feed.Item3);
+                    var feedTp = FeedChecks.Read(tr, feed.Item3);
                     if (feedTp != null)
                     {
                         if (firstPole != null)

@@ -43,7 +43,7 @@ public partial class Commands
                 {
                     // The first selected object that reads as a TP wins; later ones are ignored.
                     if (record == null)
-                        record = TransformerSubstation.Read(tr, id);
+                        record = FeedChecks.Read(tr, id);
                     if (pole == null)
                     {
                         // A selected label is resolved to its pole; any other object is tried as a
@@ -64,7 +64,7 @@ public partial class Commands
                     }
                 }
             }
-            List<TpRecord> all = TransformerSubstation.All(db, tr).ToList();
+            List<TpRecord> all = FeedChecks.All(db, tr).ToList();
             // A TP is taken without asking only when the drawing holds exactly one; with zero or
             // several the user is prompted.
             if (record == null && all.Count == 1)
@@ -152,7 +152,7 @@ public partial class Commands
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             RouteInfo route = Drawing.ReadRoute(tr, routeId, settings);
-            TpRecord tp = route == null ? null : TransformerSubstation.Read(tr, route.SourceId);
+            TpRecord tp = route == null ? null : FeedChecks.Read(tr, route.SourceId);
             Polyline polyline = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
             tr.Commit();
             // The route is redrawn point by point only for a single circuit, more than two
@@ -177,7 +177,7 @@ public partial class Commands
             {
                 // The route is read again because the prompts ran outside any open transaction.
                 RouteInfo route = Drawing.ReadRoute(tr, routeId, settings);
-                TpRecord tp = TransformerSubstation.Read(tr, route.SourceId)
+                TpRecord tp = FeedChecks.Read(tr, route.SourceId)
                     ?? throw new InvalidOperationException(StringTable.Rq());
                 // Thrown messages are shown through the catch below instead of ending in the error
                 // log.
@@ -185,9 +185,9 @@ public partial class Commands
                     throw new InvalidOperationException(StringTable.RR());
                 // Feeder data and line name are read before Disconnect runs, so the new cable
                 // route receives them.
-                FeederData feeder = TransformerSubstation.ReadFeeder(tr, routeId, 1);
+                FeederData feeder = FeedChecks.ReadFeeder(tr, routeId, 1);
                 string lineName = route.LineName;
-                TransformerSubstation.Disconnect(db, tr, routeId, settings, true);
+                FeedChecks.Disconnect(db, tr, routeId, settings, true);
                 Polyline polyline = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
                 BlockTableRecord space = (BlockTableRecord)tr.GetObject(polyline.OwnerId, OpenMode.ForWrite);
                 (string, int, int)? exitCable = route.Section <= 0
@@ -241,14 +241,14 @@ public partial class Commands
                     .FirstOrDefault(context.HasPoleRecord);
                 if (feed.Item1 == null)
                     throw new InvalidOperationException(StringTable.Ru());
-                TpRecord tp = TransformerSubstation.Read(context.Transaction, feed.Item3);
+                TpRecord tp = FeedChecks.Read(context.Transaction, feed.Item3);
                 // The feeder is cloned and named before its cable entity is erased two lines
                 // below.
                 FeederData feeder = feed.Item1.Feeder.Clone();
                 feeder.Name = feed.Item1.Name;
                 context.Transaction.GetObject(feed.Item1.Id, OpenMode.ForWrite).Erase();
-                TransformerSubstation.Connect(db, context.Transaction, routeId, tp, settings, out report);
-                TransformerSubstation.WriteFeeder(context.Transaction, routeId, feeder, 1);
+                FeedChecks.Connect(db, context.Transaction, routeId, tp, settings, out report);
+                FeedChecks.WriteFeeder(context.Transaction, routeId, feeder, 1);
                 context.Transaction.Commit();
             }
             Topology.SyncAll(db, settings, Confirm, Report, App.Message);
@@ -307,7 +307,7 @@ public partial class Commands
     {
         if (route.ServiceBranch)
             return StringTable.RY();
-        if (TransformerSubstation.FeederTp(route.Id.Database, tr, route, ProjectSettings.Load(route.Id.Database)) == null)
+        if (FeedChecks.FeederTp(route.Id.Database, tr, route, ProjectSettings.Load(route.Id.Database)) == null)
         {
             if (!route.StartPoleId.IsNull)
                 return StringTable.Ry();

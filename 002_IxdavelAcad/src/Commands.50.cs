@@ -291,7 +291,7 @@ public partial class Commands
                 return;
             using (var tr = db.TransactionManager.StartTransaction())
             {
-                TransformerSubstation.Write(db, tr, tp, settings);
+                FeedChecks.Write(db, tr, tp, settings);
                 tr.Commit();
             }
             var ru = tp.RuOrDefault();
@@ -320,9 +320,9 @@ public partial class Commands
                 sections[line.Bus == 2 ? 2 : 1].Add(line.Feeder.NominalA);
         // Only feeder lines with a positive BusIndex are counted.
         if (settings.IsComplete)
-            foreach (var feederLine in TransformerSubstation.FeederLines(db, tr, tp.Id, settings).Where(l => l.BusIndex > 0))
+            foreach (var feederLine in FeedChecks.FeederLines(db, tr, tp.Id, settings).Where(l => l.BusIndex > 0))
             {
-                var feeder = TransformerSubstation.ReadFeeder(tr, feederLine);
+                var feeder = FeedChecks.ReadFeeder(tr, feederLine);
                 sections[feeder.Bus == 2 ? 2 : 1].Add(feeder.NominalA);
             }
         return sections;
@@ -360,7 +360,7 @@ public partial class Commands
                 lines = EkScheme.LinesOf(CableLayout.Plan(db, tr, settings), tp);
                 foreach (var l in lines)
                 {
-                    var vru = MainDistributionUnit.Read(tr, l.EndId);
+                    var vru = DistributionBoard.Read(tr, l.EndId);
                     string target;
                     if (vru == null)
                     {
@@ -369,7 +369,7 @@ public partial class Commands
                     }
                     else
                     {
-                        var caption = MainDistributionUnit.Caption(vru);
+                        var caption = DistributionBoard.Caption(vru);
                         target = caption != null && caption.Length > 0 ? caption : "ВРУ";
                     }
                     targets[l.Id] = target;
@@ -401,7 +401,7 @@ public partial class Commands
                 // sees them.
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    TransformerSubstation.Write(db, tr, tp, settings);
+                    FeedChecks.Write(db, tr, tp, settings);
                     foreach (var l in lines)
                         CableLayout.WriteLine(tr, l);
                     tr.Commit();
@@ -414,7 +414,7 @@ public partial class Commands
             {
                 // The substation is re-read so the drawing reflects the stored state, not the
                 // in-memory copy.
-                tp = TransformerSubstation.Read(tr, tp.Id);
+                tp = FeedChecks.Read(tr, tp.Id);
                 var plan = CableLayout.Plan(db, tr, settings);
                 var calc = EkScheme.Calc(db, tr, settings, tp, plan);
                 drawing = OneLineLayout.Build(EkScheme.Model(db, tr, settings, tp, plan, calc), EkScheme.Rules());

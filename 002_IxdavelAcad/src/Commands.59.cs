@@ -355,7 +355,7 @@ public partial class Commands
                     bool rim = secs.Count > 0 && secs[0] == 1 && secs[^1] == secs.Count;
                     int nSec = free.Plan.Sections.Count(free.IsSectionClear);
                     report.Add($"{StringTable.Text7128()}{nBlk}{StringTable.GetString223()}{(s.TkAlong ? StringTable.Text7130() : StringTable.Text7129())}{StringTable.Text7131()}{nTpOff}{StringTable.Text7132()}{nOff}{StringTable.Text7133()}{(grid * 180 / Math.PI).ToString(StringTable.Text512())}{StringTable.Text7134()}{secs.LastOrDefault()}{StringTable.Text7135()}{rim}{StringTable.Text6667()}{secs.Count}{StringTable.Text7136()}{nSec}");
-                    foreach (TpRecord tp in TransformerSubstation.All(db, tD))
+                    foreach (TpRecord tp in FeedChecks.All(db, tD))
                     {
                         TerminalStartFilter start = new TerminalStartFilter();
                         start.Origin = free;

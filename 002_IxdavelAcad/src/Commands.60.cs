@@ -314,7 +314,7 @@ public partial class Commands
 			}
 		}
 		// Substation data is written back only when at least one edit was recorded.
-		if (changed) { t.Ru = state.ru; t.RuToScheme(); TransformerSubstation.Write(state.db, state.tr, t, p); }
+		if (changed) { t.Ru = state.ru; t.RuToScheme(); FeedChecks.Write(state.db, state.tr, t, p); }
 		return issues;
 	}
 

@@ -51,7 +51,7 @@ public partial class Commands
                 a = both[0];
                 b = both[1];
                 trench = plan.Trenches.FirstOrDefault(t => t.Name.Contains("4663")) ?? throw new InvalidOperationException("Профильная траншея 4663 не найдена.");
-                sec = plan.Sections.Where(t => t.Trench == CableLayout.HandleOf(trench.Id)).Select(t => t.Name).ToList();
+                sec = plan.Sections.Where(t => t.TrenchId == CableLayout.HandleOf(trench.Id)).Select(t => t.Name).ToList();
                 trenchName = trench.Name;
                 var secOfA = FindNeighbourLines(db, tr, s, plan, a);
                 var secOfB = FindNeighbourLines(db, tr, s, plan, b);
@@ -139,7 +139,7 @@ public partial class Commands
                 // Counts the distinct slots of the pair. A count of 1 means both lines share one
                 // slot, and 2 means they are split apart.
                 apart = selectedLineForManual.Select(l => CableLayout.GetLineSlot(plan, l)).Distinct().Count();
-                repeatedSections = plan.Sections.Where(t => t.Trench == tid).Select(t => t.Name).ToList();
+                repeatedSections = plan.Sections.Where(t => t.TrenchId == tid).Select(t => t.Name).ToList();
                 snap.Commit();
             }
 

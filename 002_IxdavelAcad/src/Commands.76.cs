@@ -39,13 +39,13 @@ public partial class Commands
                 // RecordId is set before the first write, so any later failure still reaches the
                 // restore in finally.
                 context.RecordId = line.EndId;
-                VruRecord v = MainDistributionUnit.Read(tr, context.RecordId);
+                VruRecord v = DistributionBoard.Read(tr, context.RecordId);
                 // Clears the inputs so every later check starts from the same empty record,
                 // whatever the drawing held before.
                 v.InputMode = StringTable.GetString30();
                 v.WorkInput = 0;
                 v.Em1Kw = v.Em2Kw = v.EmTotalKw = v.EmCos = v.EmKu = null;
-                MainDistributionUnit.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
+                DistributionBoard.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
                 tr.Commit();
             }
 
@@ -138,7 +138,7 @@ public partial class Commands
             double? storedCos;
             using (Transaction tr = context.Database2.TransactionManager.StartTransaction())
             {
-                storedCos = MainDistributionUnit.Read(tr, context.RecordId).EmCos;
+                storedCos = DistributionBoard.Read(tr, context.RecordId).EmCos;
                 tr.Commit();
             }
             // This value must produce a message; 30 is entered again right after, so the later
@@ -161,10 +161,10 @@ public partial class Commands
             // as the property path.
             using (Transaction tr = context.Database2.TransactionManager.StartTransaction())
             {
-                VruRecord v = MainDistributionUnit.Read(tr, context.RecordId);
+                VruRecord v = DistributionBoard.Read(tr, context.RecordId);
                 v.InputMode = StringTable.GetString30();
                 v.Em1Kw = v.Em2Kw = v.EmTotalKw = v.EmCos = v.EmKu = null;
-                MainDistributionUnit.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
+                DistributionBoard.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
                 tr.Commit();
             }
 
@@ -181,14 +181,14 @@ public partial class Commands
                     EmCos = CoaxialDupShare,
                     EmKu = 0.8
                 };
-                VruRecord v = MainDistributionUnit.Read(tr, context.RecordId);
+                VruRecord v = DistributionBoard.Read(tr, context.RecordId);
                 v.InputMode = data.InputMode;
                 v.Em1Kw = data.Em1Kw;
                 v.Em2Kw = data.Em2Kw;
                 v.EmTotalKw = data.EmTotalKw;
                 v.EmCos = data.EmCos;
                 v.EmKu = data.EmKu;
-                MainDistributionUnit.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
+                DistributionBoard.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
                 tr.Commit();
             }
 
@@ -219,13 +219,13 @@ public partial class Commands
             if (!context.RecordId.IsNull)
                 using (Transaction tr = context.Database2.TransactionManager.StartTransaction())
                 {
-                    VruRecord v = MainDistributionUnit.Read(tr, context.RecordId);
+                    VruRecord v = DistributionBoard.Read(tr, context.RecordId);
                     if (v != null)
                     {
                         v.InputMode = StringTable.GetString30();
                         v.WorkInput = 0;
                         v.Em1Kw = v.Em2Kw = v.EmTotalKw = v.EmCos = v.EmKu = null;
-                        MainDistributionUnit.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
+                        DistributionBoard.Write(context.Database2, tr, v, ProjectSettings.Load(context.Database2));
                     }
                     tr.Commit();
                 }

@@ -39,7 +39,7 @@ namespace Ixdavel.Acad
                 List<TpRecord> tps;
                 // The substation list is materialized and committed before the loop, so the erase
                 // and insert calls below never touch the sequence being enumerated.
-                using (var tr = db.TransactionManager.StartTransaction()) { tps = TransformerSubstation.All(db, tr).ToList(); tr.Commit(); }
+                using (var tr = db.TransactionManager.StartTransaction()) { tps = FeedChecks.All(db, tr).ToList(); tr.Commit(); }
                 foreach (var tp in tps)
                 {
                     using (var tr = db.TransactionManager.StartTransaction())
@@ -109,7 +109,7 @@ namespace Ixdavel.Acad
                 var ex = db.Extmax;
                 double y = ex.Y;
                 List<TpRecord> tps;
-                using (var tr = db.TransactionManager.StartTransaction()) { tps = TransformerSubstation.All(db, tr).ToList(); tr.Commit(); }
+                using (var tr = db.TransactionManager.StartTransaction()) { tps = FeedChecks.All(db, tr).ToList(); tr.Commit(); }
                 foreach (var tp in tps)
                 {
                     // Set by the single pass (i == 0), which always runs before the paired pass

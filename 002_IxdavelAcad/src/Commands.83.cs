@@ -33,7 +33,7 @@ namespace Ixdavel.Acad
                 List<TpRecord> kls;
                 using (DrawingTransaction tr = db.TransactionManager.StartTransaction())
                 {
-                    kls = TransformerSubstation.All(db, tr).ToList();
+                    kls = FeedChecks.All(db, tr).ToList();
                     sb.AppendLine($"БД П-202: ПС={CountMatchingLines(tr, db)}");
                     tr.Commit();
                 }

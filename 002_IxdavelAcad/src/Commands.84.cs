@@ -36,7 +36,7 @@ public partial class Commands
             List<TpRecord> tps;
             // Only the names are used from this read. Each substation is fetched again by name
             // inside its own transaction, so edits are made on objects of that transaction.
-            using (var tr = doc.TransactionManager.StartTransaction()) { tps = TransformerSubstation.All(doc, tr).ToList(); tr.Commit(); }
+            using (var tr = doc.TransactionManager.StartTransaction()) { tps = FeedChecks.All(doc, tr).ToList(); tr.Commit(); }
             // Extents are read once, before any sheet is placed. Every substation therefore uses
             // the same origin, 60 paper mm right of the drawing as it stood at the start.
             var ext = doc.Extmax;
@@ -47,7 +47,7 @@ public partial class Commands
                 {
                     // First throws if the name is no longer found, and that ends the run in the
                     // catch.
-                    tp = TransformerSubstation.All(doc, tr).First(x => x.Name == tp0.Name);
+                    tp = FeedChecks.All(doc, tr).First(x => x.Name == tp0.Name);
                     var ru = tp.RuOrDefault();
                     ru.Sections = mode;
                     ru.Ats = true;
@@ -77,7 +77,7 @@ public partial class Commands
                     // Ru is assigned first, then converted and written, all before BuildSheetModel
                     // reads in the same transaction.
                     tp.RuToScheme();
-                    TransformerSubstation.Write(doc, tr, tp, s);
+                    FeedChecks.Write(doc, tr, tp, s);
                     var model = BuildSheetModel(doc, tr, s, tp);
                     // Only feeders whose handle resolves to a cable line are counted. The first
                     // two such feeders get Unz on and every later one gets it off.
@@ -175,7 +175,7 @@ public partial class Commands
                 {
                     // The substation is fetched again instead of reusing tp, so the checks read
                     // what is stored after both placements.
-                    var tpNow = TransformerSubstation.All(doc, tr).First(x => x.Name == tp.Name);
+                    var tpNow = FeedChecks.All(doc, tr).First(x => x.Name == tp.Name);
                     var ru = tpNow.RuOrDefault();
                     // An unresolved cable line reads as false and is reported as a failure.
                     bool unzOn = CableLayout.ReadLine(tr, CableLayout.HandleToId(doc, lineColumns[2].Feeder.Id))?.Feeder?.Unz ?? false;

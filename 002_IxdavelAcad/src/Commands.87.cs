@@ -32,7 +32,7 @@ public partial class Commands
             var p = ProjectSettings.Load(db);
             ObjectId tpId;
             using (var tr = db.TransactionManager.StartTransaction())
-            { tpId = TransformerSubstation.All(db, tr).First().Id; tr.Commit(); }
+            { tpId = FeedChecks.All(db, tr).First().Id; tr.Commit(); }
 
             var sw = System.Diagnostics.Stopwatch.StartNew();
             var rows = CableLayout.TpLines(db, p, tpId);

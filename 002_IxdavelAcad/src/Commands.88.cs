@@ -160,5 +160,12 @@ namespace Ixdavel.Acad
             // The scenario continues with the same demo table.
             AssignLampsAndReport(pb, asb, ok, nlampFile);
         }
+    
+
+    /// <summary>The one transaction that the helpers given this by ref work in.</summary>
+    private struct TransactionHolder4
+    {
+        public Transaction tr;
     }
+}
 }

@@ -107,12 +107,12 @@ public partial class Commands
         // culture.
         var ordered = p190s.OrderBy(kv => kv.Key, StringComparer.Ordinal);
         var payload = string.Join(StringTable.GetString150(),
-            ordered.Select(kv => kv.Key + ":" + kv.Value.Count));
+            ordered.Select(kv => kv.Key + ":" + kv.Value.Points.Count));
         using var sha = System.Security.Cryptography.SHA256.Create();
         var hash = BitConverter.ToString(
             sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(payload)))
             .Replace(StringTable.GetString163(), StringTable.GetString30()).Substring(0, 16);
-        var stackLen = p190s.Values.Sum(pd => pd.Count);
+        var stackLen = p190s.Values.Sum(pd => pd.Points.Count);
         var path = System.IO.Path.Combine(
             Environment.GetEnvironmentVariable(StringTable.DiagFolderVariable()) ?? System.IO.Path.GetTempPath(),
             StringTable.DiagFileName());
@@ -273,5 +273,11 @@ public partial class Commands
         var warn = DescribeChanges(byId, CaptureSnapshot(db, settings, true));
         tr.Abort();
         return (warn, msg);
+    }
+
+    /// <summary>The one transaction that the helpers given this by ref work in.</summary>
+    private struct TransactionHolder2
+    {
+        public Transaction tr;
     }
 }

@@ -36,13 +36,13 @@ public partial class Commands
         {
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
 
-            vruId = MainDistributionUnit.Insert(db, tr, ms, new VruRecord { Position = vruPoint, Name = StringTable.bgu(), Cable = true }, settings);
+            vruId = DistributionBoard.Insert(db, tr, ms, new VruRecord { Position = vruPoint, Name = StringTable.bgu(), Cable = true }, settings);
             // The substation sits 80 left of the board, and the feed cable joins the two.
             var tpPoint = vruPoint + new Vector3d(-80d, 0d, 0d);
-            var tpId = TransformerSubstation.Insert(db, tr, ms, tpPoint, StringTable.bgV(), settings, false);
-            var tp = TransformerSubstation.Read(tr, tpId);
+            var tpId = FeedChecks.Insert(db, tr, ms, tpPoint, StringTable.bgV(), settings, false);
+            var tp = FeedChecks.Read(tr, tpId);
             tp.TransformerKey = StringTable.acx();
-            TransformerSubstation.Write(db, tr, tp, settings);
+            FeedChecks.Write(db, tr, tp, settings);
 
             var feed = new Polyline { LayerId = Drawing.EnsureLayer(db, tr, StringTable.qJ(), 6) };
             feed.AddVertexAt(0, new Point2d(tpPoint.X, tpPoint.Y), 0d, 0d, 0d);

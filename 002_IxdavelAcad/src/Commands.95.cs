@@ -44,7 +44,7 @@ public partial class Commands
     // transaction read it from the database.
     using (Transaction na0 = my.TransactionManager.StartTransaction())
     {
-        VruRecord n09 = MainDistributionUnit.All(my, na0).First(DelegateCache.Instance.IsVruNamedB);
+        VruRecord n09 = DistributionBoard.All(my, na0).First(DelegateCache.Instance.IsVruNamedB);
         // The offset is (-120, 40) m, so the line is sqrt(120² + 40²) = sqrt(16000) ≈ 126.49 m
         // long. The expected count at line 73 depends on this value.
         nd = CreateLine(my, na0, new[] { n09.Position, n09.Position + new Vector3d(-nb.ToUnits(120), nb.ToUnits(40), 0) }, nb, out Polyline _, out List<string> _).Id;

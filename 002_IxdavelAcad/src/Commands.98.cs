@@ -47,7 +47,7 @@ public partial class Commands
                 // Both lines must end at the same board, and that board must read as a
                 // distribution unit. Otherwise the test throws before committing, so the drawing
                 // is left unchanged and the catch records the reason.
-                if (first.EndId != second.EndId || (vru = MainDistributionUnit.Read(tr, first.EndId)) == null)
+                if (first.EndId != second.EndId || (vru = DistributionBoard.Read(tr, first.EndId)) == null)
                     throw new InvalidOperationException(StringTable.NoSharedVru());
                 pair.VruId = vru.Id;
                 pair.FirstReserveId = first.Id;
@@ -129,7 +129,7 @@ public partial class Commands
             using (var tr = state.db.TransactionManager.StartTransaction())
             {
                 KlPlan plan = CableLayout.Plan(state.db, tr, ProjectSettings.Load(state.db));
-                TpRecord tp = TransformerSubstation.Read(tr, plan.Line(pair.FirstReserveId).StartId);
+                TpRecord tp = FeedChecks.Read(tr, plan.Line(pair.FirstReserveId).StartId);
                 var calc = EkScheme.Calc(state.db, tr, ProjectSettings.Load(state.db), tp, plan);
                 List<string[]> rows = OneLineLayout.Build(EkScheme.Model(state.db, tr, ProjectSettings.Load(state.db), tp, plan, calc), EkScheme.Rules()).Tables
                     .SelectMany<OneLineTable, string[]>(DelegateCache.Instance.RowsOf)
@@ -146,10 +146,10 @@ public partial class Commands
 
             // The board gets a load of 20 in every call. Adding a second load of 15 must clear
             // both the gap and the problem, while a single load must report both.
-            string? gapBoth = MainDistributionUnit.EmGap(20, 15, null, CoaxialDupShare, false);
-            string? gapSingle = MainDistributionUnit.EmGap(20, null, null, CoaxialDupShare, false);
-            string? problemSingle = MainDistributionUnit.EmProblem(20, null, null, false);
-            string? problemBoth = MainDistributionUnit.EmProblem(20, 15, null, false);
+            string? gapBoth = DistributionBoard.EmGap(20, 15, null, CoaxialDupShare, false);
+            string? gapSingle = DistributionBoard.EmGap(20, null, null, CoaxialDupShare, false);
+            string? problemSingle = DistributionBoard.EmProblem(20, null, null, false);
+            string? problemBoth = DistributionBoard.EmProblem(20, 15, null, false);
             pair.UpdateRecord(DelegateCache.Instance.ClearEmLoads, ref state);
             string[]? emRow = LoadChecks(ref state).FirstOrDefault(DelegateCache.Instance.HasDkiAndBzl);
             sb.AppendLine($"{StringTable.Diag242EmHead()}{gapBoth ?? StringTable.EmNoGap()}{StringTable.EmGapLabel()}{gapSingle}" +
