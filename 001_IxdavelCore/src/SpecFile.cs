@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Spec;
 
-namespace Ixdavel.Core;
+namespace Ixdavel.Core.Spec;
 
 /// <summary>
 /// One bill-of-materials row; Level gives the nesting depth.

@@ -146,7 +146,7 @@ public static partial class Drawing
         var start = StartPoleOf(tr, pl);
         // Only poles that belong to the line starting at this route's start pole are kept, ordered
         // by distance from the route start.
-        return PolesOnRoute(db, tr, pl, s).Where(p => p.rec.Id == start || p.rec.ObjectId == start).OrderBy(p => p.along).ToList();
+        return PolesOnRoute(db, tr, pl, s).Where(p => p.rec.Id == start).OrderBy(p => p.along).ToList();
     }
 
     public static List<SpanRecord> Spans(Database db, Transaction tr, ObjectId routeId, ProjectSettings s)

@@ -92,7 +92,7 @@ public static partial class Drawing
             foreach (var po in kept.Where(p => p.PlaceLocked))
             {
                 lockedNotes?.Add($"תול {po.Number} ({Location(pl, po.Position, mpu)}): נעול מחיזור, לא הוזז.");
-                po.Locks.Add(PoleRecord.LockPlaceKey);
+                po.Locks.Add(PoleRecord.LockPlace);
                 WritePole(tr, (BlockReference)tr.GetObject(po.Id, OpenMode.ForWrite), po);
             }
         }

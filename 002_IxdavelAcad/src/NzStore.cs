@@ -95,10 +95,10 @@ public static class NzStore
     public const string KeyPickedCircuit = "pcircuit";
 
     // значения
-    public const string ValueTrue = "1";
+    public const string ValueTrue = "true";
     public const string ValTrue = ValueTrue;
-    public const string VYes = ValueTrue;
-    public const string VNo = "0";
+    public const string VYes = "yes";
+    public const string VNo = "no";
     public const string VTie = "tie";
 
     /// <summary>Ключи точки привязки опоры.</summary>

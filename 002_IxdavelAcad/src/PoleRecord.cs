@@ -243,3 +243,13 @@ public sealed class RouteLine
 
     public int Section => Circuit!.Section;
 }
+
+/// <summary>Установка на опоре (ключ справочника установок), её количество и пометка.</summary>
+public sealed class PoleInstallation
+{
+    public string Key { get; set; } = "";
+
+    public int Qty { get; set; } = 1;
+
+    public string Note { get; set; } = "";
+}
