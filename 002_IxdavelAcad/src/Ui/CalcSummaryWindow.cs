@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Windows = System.Windows;
+
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -14,6 +14,8 @@ using static Ixdavel.Acad.Ui.Dialogs;
 
 namespace Ixdavel.Acad.Ui
 {
+    using Windows = System.Windows;
+
     /// <summary>Сводка по всем линиям расчёта.</summary>
     public sealed class CalcSummaryWindow : Windows.Window
     {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Obvovio.Ui;
 
 namespace Ixdavel.Acad.Ui;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace Ixdavel.Acad.Ui;
 
 /// <summary>Where to draw the cells measured next.</summary>

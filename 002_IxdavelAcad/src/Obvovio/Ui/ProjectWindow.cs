@@ -1,3 +1,4 @@
+using System.Linq;
 using App.Text;
 using Obvovio.Core.Sheets;
 
