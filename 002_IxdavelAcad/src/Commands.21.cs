@@ -488,4 +488,7 @@ public partial class Commands
         if (!App.IsConsole) ShowSettingsPalette();
         return false;
     }
+
+    /// <summary>Opens the palette on its settings tab.</summary>
+    private static void ShowSettingsPalette() => Ui.PaletteHost.Show(Ui.PaletteHost.TabSettings);
 }

@@ -102,6 +102,32 @@ namespace Ixdavel.Acad {
                 }
             }
             return all;
+
+            // Points of the curve from one distance to another (drawing units): both ends and
+            // every vertex between them, shifted to the left of the direction by off units,
+            // returned in metres.
+            System.Collections.Generic.List<Pt> SamplePoints(Curve c, double from, double to, double off) {
+                var at = new System.Collections.Generic.List<double> { from };
+                if (c is Autodesk.AutoCAD.DatabaseServices.Polyline p)
+                    for (int i = 0; i < p.NumberOfVertices; i++) {
+                        double d = p.GetDistanceAtParameter(i);
+                        if (d > from && d < to) at.Add(d);
+                    }
+                at.Add(to);
+                var pts = new System.Collections.Generic.List<Pt>();
+                foreach (double d in at) {
+                    var pt = c.GetPointAtDist(d);
+                    if (off != 0) {
+                        var dir = c.GetFirstDerivative(c.GetParameterAtDistance(d));
+                        if (dir.Length > 0) {
+                            var n = new Vector3d(-dir.Y, dir.X, 0).GetNormal();
+                            pt += n * off;
+                        }
+                    }
+                    pts.Add(new Pt(pt.X * mpu, pt.Y * mpu));
+                }
+                return pts;
+            }
         }
 
         /// <summary>Текст подсказки о близости к объекту: вид, слой, расстояние, растяжка,

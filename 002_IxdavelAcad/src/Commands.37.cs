@@ -239,4 +239,7 @@ public partial class Commands
         var sets = sel.Select(p => p.Id).ToList();
         Report(ApplyGroundToPoles(db, settings, sets, mode));
     }
+
+    /// <summary>A distance in metres as the proximity remarks show it.</summary>
+    private static string FormatProximity(double m) => App.Num(m);
 }

@@ -305,4 +305,31 @@ public partial class Commands
         }
         return line;
     }
+
+    /// <summary>
+    /// One slot per single unit of a consumer (a count below 1 counts as 1): the consumer's index
+    /// on the pole, the slot's number from 1, the number of slots and the consumer.
+    /// </summary>
+    private static IEnumerable<(int Index, int Pass, int Total, Ixdavel.Core.Loads.Consumer Consumer)> ConsumerSlots(Ixdavel.Core.Loads.Consumer c, int index)
+    {
+        int total = Math.Max(1, c.Count);
+        for (int pass = 1; pass <= total; pass++)
+            yield return (index, pass, total, c);
+    }
+
+    /// <summary>
+    /// Adds the text to bad when its widest line is wider on paper than maxMm. The height is in
+    /// drawing units, unit is drawing units per paper millimetre; MText format codes are dropped
+    /// and its paragraphs measured one by one.
+    /// </summary>
+    private static void CheckTextFit(string text, double height, string kind, bool singleLine, double maxMm, double unit, List<string> bad)
+    {
+        if (string.IsNullOrEmpty(text) || height <= 0 || unit <= 0) return;
+        string plain = singleLine ? text : AcadTools.EntityTextHashing.StripFormatCodes(text);
+        double heightMm = height / unit;
+        // Documents.TextWidth measures a 2.5 mm high text.
+        double widthMm = plain.Split('\n').Max(l => Documents.TextWidth(l)) / 2.5 * heightMm;
+        if (widthMm > maxMm + 1e-9)
+            bad.Add(kind + ": " + plain.Replace('\n', ' ') + " (" + App.Num(widthMm) + " > " + App.Num(maxMm) + ")");
+    }
 }

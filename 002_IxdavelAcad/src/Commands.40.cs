@@ -235,6 +235,11 @@ public partial class Commands
         // conditions.
         double hc = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
         double hc2 = norms.ReserveBetweenTrenchesCrampedM > 0 ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
+        // Stretches of the line (drawing units along it) that run closer than m metres to its
+        // reserve, sampled every 0.25 m; the 5 m at either end, where the pair meets anyway, are
+        // skipped and stretches under 1 m are dropped.
+        List<(double aLo, double aHi)> NearSamples(double m) =>
+            KlStack.Near(pl, pp, nb.ToUnits(m), nb.ToUnits(0.25), nb.ToUnits(1), nb.ToUnits(5));
         List<(double aLo, double aHi)> bespokeSegs = NearSamples(hc);
         // Obstacles are trenches that pin neither the line nor its reserve.
         List<TrenchRecord> obstacles = CableLayout.AllTrenches(my, mz, nb).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();

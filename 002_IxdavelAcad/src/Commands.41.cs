@@ -363,7 +363,7 @@ namespace Ixdavel.Acad
                 pl.LayerId = Drawing.EnsureLayer(snap.Database, tr, StringTable.qJ(), 6);
                 pl.ConstantWidth = CableLayout.LineWidth(snap.Settings);
                 BlockTableRecord myBtr = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(snap.Database), OpenMode.ForWrite);
-                ln = NewLineRecord(snap.Database, tr);
+                ln = CabinetLine(snap.Database, tr);
                 ln.Id = myBtr.AppendEntity(pl);
                 tr.AddNewlyCreatedDBObject(pl, true);
                 bridgeFails = BindLineEnds(snap.Database, tr, pl, ln, snap.Settings);
@@ -472,7 +472,7 @@ namespace Ixdavel.Acad
                         pl.ColorIndex = 256;
                         pl.LinetypeId = db.ByLayerLinetype;
                         pl.LineWeight = LineWeight.ByLayer;
-                        KlLineRecord ln = NewLineRecord(db, tr);
+                        KlLineRecord ln = CabinetLine(db, tr);
                         ln.Id = id;
                         BindLineEnds(db, tr, pl, ln, s);
                         CableLayout.WriteLine(tr, ln);

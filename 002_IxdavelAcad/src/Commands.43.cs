@@ -391,5 +391,12 @@ namespace Ixdavel.Acad
             // Natural order keeps a name such as "КЛ2" before "КЛ10".
             return under.OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
         }
-    }
+    
+
+    /// <summary>The trench type of a segment: the type's name, else its bottom width × depth in mm.</summary>
+    private static string FormatTrenchType(Ixdavel.Core.Kl.TrenchSegment seg) =>
+        seg == null ? ""
+        : seg.Type != null && seg.Type.Name.Length > 0 ? seg.Type.Name
+        : seg.WidthMm + "×" + seg.TrenchDepthMm;
+}
 }

@@ -244,4 +244,7 @@ public partial class Commands
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable(Str.Text2088()) ?? Path.GetTempPath(), Str.Text8524()), log.ToString(), new UTF8Encoding(true));
         Doc.Editor.WriteMessage(Str.Text8525());
     }
+
+    /// <summary>A size or coordinate for the sheet log.</summary>
+    private static string FormatDistance(double v) => App.Num(v);
 }

@@ -310,4 +310,7 @@ public partial class Commands
         System.IO.File.WriteAllText(f, log.ToString(), new UTF8Encoding(true));
         Doc.Editor.WriteMessage(StringTable.GetString8620());
     }
+
+    /// <summary>A scale, width or angle for the log.</summary>
+    private static string FormatWidth(double v) => App.Num(v);
 }

@@ -102,4 +102,7 @@ public partial class Commands
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath(), "Ixdavel_P210_diag.txt"), log.ToString(), new System.Text.UTF8Encoding(true));
         Doc.Editor.WriteMessage("\nДиагностика П-210: TEMP\\Ixdavel_P210_diag.txt\n");
     }
+
+    /// <summary>A value rounded to two decimals for the log.</summary>
+    private static string FormatRounded2(double v) => App.Num(Math.Round(v, 2));
 }

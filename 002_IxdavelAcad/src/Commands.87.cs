@@ -306,4 +306,7 @@ public partial class Commands
             report.ToString(), new System.Text.UTF8Encoding(true));
         Doc.Editor.WriteMessage("\n[ixdavel] PDMODE diagnostic ready");
     }
+
+    /// <summary>A coordinate or size for the report.</summary>
+    private static string FormatLevel(double v) => App.Num(v);
 }
