@@ -268,7 +268,7 @@ public partial class Commands
         {
             // The pick set is read in a short transaction. An empty result falls back to picking
             // one entity.
-            ids = Windows2.ContextMenus.SelectedObjects(doc, atr);
+            ids = Ui.ContextMenus.SelectedObjects(doc, atr);
             atr.Commit();
         }
         if (ids.Length == 0)

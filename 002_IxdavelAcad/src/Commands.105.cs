@@ -65,7 +65,7 @@ public partial class Commands
     private void ShowReferencePalette()
     {
         if (App.IsConsole) return;   // инспекция в консоли не стартует интерфейс
-        Windows2.PaletteHost.Show(5);
+        Ui.PaletteHost.Show(5);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartOpenCloseTransaction())
             fd = FeedChecks.ReadFeeder(tr, chosen);
 
-        var win = new Windows2.FeederWindow(fd, NetCalc.Reference, chosen.Name + " → " + chosen.Tp.Name);
+        var win = new Ui.FeederWindow(fd, NetCalc.Reference, chosen.Name + " → " + chosen.Tp.Name);
         // Only an explicit true writes fd back, so closing the window or returning null leaves the
         // drawing unchanged.
         if (Modal.Show(win) != true) return;
@@ -145,9 +145,9 @@ public partial class Commands
         // выделить и показать линию в палитре
         try { ed.SetImpliedSelection(new[] { chosen.RouteId }); } catch { }
         // Both pending values are set before ShowFeeder is called.
-        Windows2.PaletteHost.PendingRoute = chosen.RouteId;
-        Windows2.PaletteHost.PendingCircuit = chosen.Circuit;
-        Windows2.PaletteHost.ShowFeeder();
+        Ui.PaletteHost.PendingRoute = chosen.RouteId;
+        Ui.PaletteHost.PendingCircuit = chosen.Circuit;
+        Ui.PaletteHost.ShowFeeder();
         Report("Линия «" + chosen.Name + " → " + chosen.Tp.Name + "»: факт.ток = " + (CableLayout.FeederText(fd) is { Length: > 0 } v ? v : "—") + " А");
     }
 

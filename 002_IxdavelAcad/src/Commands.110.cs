@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Spec;
-using Texts = global::App.Text.Localization.StringTable;
+using Texts = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

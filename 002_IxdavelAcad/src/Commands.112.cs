@@ -75,7 +75,7 @@ public partial class Commands
             // A seven-column row is repacked to the six-column shape, so that [0] and [5] read the
             // same fields in both layouts.
             var beforeR = beforeTls == null ? null : beforeTls.Length == 7 ? new[] { beforeTls[1], "", "", "", "", beforeTls[2] } : beforeTls;
-            var reportBlocks = before != null ? CalcReport(new List<CalcResult> { before }, ps, false, false) : new List<Windows2.Dialogs.ReportBlock>();
+            var reportBlocks = before != null ? CalcReport(new List<CalcResult> { before }, ps, false, false) : new List<Ui.Dialogs.ReportBlock>();
             var warningsBefore = reportBlocks.Any(b => b.Title.Contains("Удостоверение")
                 || b.Title.Contains("Наконечники"));
             var thresholdBefore = reportBlocks.Any(b => b.Title.Contains("Загрузка")
@@ -131,7 +131,7 @@ public partial class Commands
             var lampsMatch = withoutTp != null && noLamps != null && Math.Abs(withoutTp.Segments[0].Load.Kw - noLamps.Segments[0].Load.Kw - lampKw) < 1e-6
                 && (lampCount > 0 || Math.Abs(withoutTp.Segments.Max(s => s.DeltaUPercent) - noLamps.Segments.Max(s => s.DeltaUPercent)) < 1e-9);
             var lampsLoaded = withLamps != null && noLamps != null && withLamps.Segments[0].Load.Kw > noLamps.Segments[0].Load.Kw + 1e-9;
-            var lampBlocks = withoutTp == null ? new List<Windows2.Dialogs.ReportBlock>() : CalcReport(new List<CalcResult> { withoutTp }, lampSettings, false, false);
+            var lampBlocks = withoutTp == null ? new List<Ui.Dialogs.ReportBlock>() : CalcReport(new List<CalcResult> { withoutTp }, lampSettings, false, false);
             var lampNote = lampBlocks.Any(b => b.Title.StartsWith("Участки", StringComparison.Ordinal) && b.Notes.Any(n => n.StartsWith("Освещение", StringComparison.Ordinal)));
             var lampCheck = withoutTp != null ? withoutTp.Checks.Any(c => c.Name.Contains("провод освещения")) : false;
             var substationGrew = withoutTpSub != null && noLampsSub != null && withoutTpSub.Total.Kw > noLampsSub.Total.Kw + 1e-9;

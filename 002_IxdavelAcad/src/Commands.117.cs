@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Acad.Ui;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Spec;
-using Str = App.Text.Localization.StringTable;
+using Str = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -34,7 +34,7 @@ public partial class Commands
             route.AddVertexAt(1, new(poles[1].Item1.Position.X, poles[1].Item1.Position.Y), 0.0, 0.0, 0.0);
             modelSpace.AppendEntity(route);
             tr.AddNewlyCreatedDBObject(route, true);
-            Drawing.MarkRoute(tr, route, 50);
+            Drawing.MarkRoute(tr, route, 50, false);
             Drawing.UpdateRouteData(tr, route, data => data[T.RouteMinKey()] = T.RouteMinValue());
             tr.Commit();
         }
@@ -232,7 +232,7 @@ public partial class Commands
             route.AddVertexAt(1, new(baseX, baseY + settings.ToUnits(100.0)), 0.0, 0.0, 0.0);
             routeId = modelSpace.AppendEntity(route);
             tr.AddNewlyCreatedDBObject(route, true);
-            Drawing.MarkRoute(tr, route, 50);
+            Drawing.MarkRoute(tr, route, 50, false);
             Drawing.PlacePoles(database, tr, routeId, settings, true, 1, out spans, out note, false);
             tr.Commit();
         }

@@ -84,7 +84,7 @@ public partial class Commands
         double len = 2.0;
         if (!App.IsConsole)
         {
-            var input = Windows2.Dialogs.AskText(LL.Get("feed.point"), $"Линия №{pole.Number}\nПролёт от опоры до точки питания, м", "2");
+            var input = Ui.Dialogs.AskText(LL.Get("feed.point"), $"Линия №{pole.Number}\nПролёт от опоры до точки питания, м", "2");
             if (input == null) return;
             // A comma is accepted as decimal separator ("1,5" gives 1.5). Allowed range is 0.5 m
             // to SlackMaxM inclusive.
@@ -248,7 +248,7 @@ public partial class Commands
                 }
                 // Sync after commit so topology sees the closed routes; warnings go to the
                 // caller's list.
-                Topology.SyncAll(db, s, doc => Windows2.Dialogs.YesNo(doc, false),
+                Topology.SyncAll(db, s, doc => Ui.Dialogs.YesNo(doc, false),
                     doc => Report(doc), msg => w.Add(msg));
             }
         };

@@ -71,7 +71,7 @@ namespace Ixdavel.Acad
                         // The offered numbers continue after the chosen ones. With 4 chosen and 3
                         // left over, the range is 5 to 7. An answer of 3 appends them, 2 finishes
                         // without them, and anything else returns to the prompt.
-                        int? ans = Windows2.TkLeft.Ask(idxs.Select(picker.PieceSectionAt).Select(describer.DescribeSection).ToList(), describer.flat.Count + 1, describer.flat.Count + idxs.Count);
+                        int? ans = Ui.TkLeft.Ask(idxs.Select(picker.PieceSectionAt).Select(describer.DescribeSection).ToList(), describer.flat.Count + 1, describer.flat.Count + idxs.Count);
                         // The highlight is cleared before the answer is acted on, including when
                         // the prompt repeats.
                         picker.ClearMarks(batch);
@@ -244,7 +244,7 @@ namespace Ixdavel.Acad
             string title = StringTable.SectionsPrefix()
                 + string.Join(StringTable.GetString223(), labeler.Sections.Select(DelegateCache.Instance.GetSectionTitle2))
                 + StringTable.TitleSeparator() + labeler.DescribeTrench(labeler.Sections[0]) + StringTable.GetString203();
-            var win = new Windows2.TkNumberWindow(title, labeler.Sections.Select(DelegateCache.Instance.GetSectionOrdinal).ToList(), labeler.Sections.Any(DelegateCache.Instance.IsPinnedState), labeler.DescribeFreed);
+            var win = new Ui.TkNumberWindow(title, labeler.Sections.Select(DelegateCache.Instance.GetSectionOrdinal).ToList(), labeler.Sections.Any(DelegateCache.Instance.IsPinnedState), labeler.DescribeFreed);
             if (!Modal.Show(win).GetValueOrDefault()) return;
             var nums = win.Numbers;
             // If the numbers are unchanged and every section is already pinned, nothing would

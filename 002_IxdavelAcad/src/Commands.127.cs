@@ -126,7 +126,7 @@ public partial class Commands
         }
         else
         {
-            Ixdavel.Acad.Windows2.TpLinesWindow w = new Ixdavel.Acad.Windows2.TpLinesWindow(tpName, rows, sections, CableAmpacityChoices, NetCalc.Reference.Breakers, NetCalc.Reference.StandardRatingsA, NetCalc.Reference.InstantOptions, EvaluateRows, ApplyMassPick, checks);
+            Ixdavel.Acad.Ui.TpLinesWindow w = new Ixdavel.Acad.Ui.TpLinesWindow(tpName, rows, sections, CableAmpacityChoices, NetCalc.Reference.Breakers, NetCalc.Reference.StandardRatingsA, NetCalc.Reference.InstantOptions, EvaluateRows, ApplyMassPick, checks);
             bool? ok = Modal.Show(w);
             write = ok == true;
             // Asking to show a line closes the dialog without writing. The rows and checked keys

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.Runtime;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -7,7 +10,7 @@ using AcadTools;
 using App.Text;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Scheme;
-using static Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 
 namespace Ixdavel.Acad;
 

@@ -77,7 +77,7 @@ public partial class Commands {
     }
 
     private static void RunUpdateAll(Database localDb, ProjectSettings projectSettings,
-        ICollection<string> keys, List<Windows2.UpdateReport> reports, List<string> skipped) {
+        ICollection<string> keys, List<Ui.UpdateReport> reports, List<string> skipped) {
         using Transaction tr = localDb.TransactionManager.StartTransaction();
         Dictionary<string, (Point3d Origin, List<ObjectId> Frames)> spots = ScanPlacedTables(localDb, tr);
         List<((string, string, DocTable), string, string)> parts = AttachPlacements(
@@ -104,7 +104,7 @@ public partial class Commands {
         if (doc == null || doc.Composite != null || tables.Count == 0) return new List<string>();
         using Table fresh = Tables.FromDoc(localDb, doc);
         // Up to 1000 lines are kept for the diff. A single-document update keeps only 40.
-        List<Windows2.UpdateLine> lines = TableDiffReporter.BuildUpdateReport(StringTable.GetString30(), StringTable.GetString30(),
+        List<Ui.UpdateLine> lines = TableDiffReporter.BuildUpdateReport(StringTable.GetString30(), StringTable.GetString30(),
             TableDiffReporter.BuildTableRows(tables), TableDiffReporter.BuildTableRows(new List<Table> { fresh }), 1000).Lines;
         return lines.Where(DelegateCache.Instance.HasUpdatePrefix).Select(DelegateCache.Instance.StripUpdatePrefix).ToList();
     }
@@ -193,7 +193,7 @@ public partial class Commands {
     }
 
     private static void UpdateSingleDoc(Database localDb, ProjectSettings projectSettings, string key,
-        List<Windows2.UpdateReport> reports, List<string> skipped) {
+        List<Ui.UpdateReport> reports, List<string> skipped) {
         ObjectGetter getter = new ObjectGetter();
         using Transaction mergeTr = getter.Transaction = localDb.TransactionManager.StartTransaction();
         // A key that no longer exists commits and returns without adding a report.
@@ -212,15 +212,15 @@ public partial class Commands {
         if (titleChanged) ClearNotes(doc);
         List<string> skippedRows = new List<string>();
         List<ObjectId> used = PlaceFrames(localDb, mergeTr, projectSettings, group, doc, skippedRows, titleChanged, StringTable.aaP());
-        Windows2.UpdateReport rep = TableDiffReporter.BuildUpdateReport(doc.FrameTitle ?? doc.Title, StringTable.GetString30(), updated,
+        Ui.UpdateReport rep = TableDiffReporter.BuildUpdateReport(doc.FrameTitle ?? doc.Title, StringTable.GetString30(), updated,
             TableDiffReporter.BuildTableRows(used.Where(DelegateCache.Instance.IsLiveObject2)
                 .Select<ObjectId, DBObject>(getter.GetObject2).OfType<Table>().ToList()), 40);
-        foreach (string warn in skippedRows) rep.Lines.Add(new Windows2.UpdateLine { Text = warn, Warn = true });
-        if (suppressAux) rep.Lines.Add(new Windows2.UpdateLine { Text = StringTable.zk() });
-        if (activePresent) rep.Lines.Add(new Windows2.UpdateLine { Text = StringTable.zL(), Warn = true });
+        foreach (string warn in skippedRows) rep.Lines.Add(new Ui.UpdateLine { Text = warn, Warn = true });
+        if (suppressAux) rep.Lines.Add(new Ui.UpdateLine { Text = StringTable.zk() });
+        if (activePresent) rep.Lines.Add(new Ui.UpdateLine { Text = StringTable.zL(), Warn = true });
         if (root == StringTable.kv()) {
             List<string[]> extraWorks = LoadExtraWorks(localDb, mergeTr);
-            if (extraWorks is { Count: > 0 }) rep.Lines.Add(new Windows2.UpdateLine {
+            if (extraWorks is { Count: > 0 }) rep.Lines.Add(new Ui.UpdateLine {
                 Text = $"{StringTable.GetString10707()}{StringTable.bXB()}{StringTable.GetString10708()}{extraWorks.Count}{StringTable.vd()}"
                     + string.Join(StringTable.Fc(), extraWorks.Take(3).Select(DelegateCache.Instance.GetFirstColumn))
                     + (extraWorks.Count > 3 ? StringTable.mt() : StringTable.GetString30())

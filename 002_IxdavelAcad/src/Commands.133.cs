@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
@@ -20,7 +24,7 @@ public partial class Commands
             TpRecord? tp;
             using (var tr = db.TransactionManager.StartTransaction())
             {
-                tp = TransformerSubstation.All(db, tr).First(r => r.Name.Equals(NetCalc.KtpWalk, StringComparison.OrdinalIgnoreCase));
+                tp = FeedChecks.All(db, tr).First(r => r.Name.Equals(NetCalc.KtpWalk, StringComparison.OrdinalIgnoreCase));
                 tr.Commit();
             }
             sb.AppendLine();
@@ -47,7 +51,7 @@ public partial class Commands
         {
             sb.AppendLine($"ТРЛ секция {sub.BusSection}: {App.Num(sub.BusKva)} кВА, загрузка {(sub.LoadingPercent is { } lp ? $"{App.Num(lp, fmt: "0.0")}%" : "—")}, проблемы: {string.Join(", ", NetCalc.BusProblems(sub).DefaultIfEmpty("—"))}");
         }
-        foreach (var l in BuildSheetModel(db, tr2, prize, TransformerSubstation.Read(tr2, tp.Id)).Loads)
+        foreach (var l in BuildSheetModel(db, tr2, prize, FeedChecks.Read(tr2, tp.Id)).Loads)
         {
             var match = trl.FirstOrDefault(t => t.BusSection == l.Section);
             var agrees = match is not null && (l.Kva is { } lk ? Math.Abs(lk - match.BusKva) < 0.05 : NetCalc.BusProblems(match).Count > 0);
@@ -80,9 +84,9 @@ public partial class Commands
         }
         foreach (var pl in WalkLines.Select(FindEndIdByName).Where(h => !h.IsNull).Distinct())
         {
-            var v = MainDistributionUnit.Read(tr2, pl);
+            var v = DistributionBoard.Read(tr2, pl);
             var houses = Props.DescribeHouse(pl).Where(p => p.TryGetValue("кто", out var who) && (string?)who == "ЖЭУ").Select(p => $"{p["что"]}={p["кол-во"]}");
-            sb.AppendLine($"питание {MainDistributionUnit.Caption(v)}: {string.Join(", ", houses)}");
+            sb.AppendLine($"питание {DistributionBoard.Caption(v)}: {string.Join(", ", houses)}");
         }
         var names = WalkLines.Concat(WalkLines.Select(FindEndIdByName).Where(h => !h.IsNull).Distinct().Select(TitleOf)).ToList();
         foreach (var c in CableLayout.Checks(db, tr2, prize).Rows.Where(r => names.Contains(r[1])))
@@ -92,7 +96,7 @@ public partial class Commands
         tr2.Abort();
 
         ObjectId FindEndIdByName(string name) => plan.Lines.FirstOrDefault(line => line.Name == name)?.ToId ?? ObjectId.Null;
-        string TitleOf(ObjectId vruId) => MainDistributionUnit.Caption(MainDistributionUnit.Read(tr2, vruId));
+        string TitleOf(ObjectId vruId) => DistributionBoard.Caption(DistributionBoard.Read(tr2, vruId));
     }
 
     private void ExportWalkFiles(Database db, ProjectSettings prize, TpRecord tp, StringBuilder sb, string dir)
@@ -101,7 +105,7 @@ public partial class Commands
         var tpId = CableLayout.HandleOf(tp.Id);
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var tpRec = TransformerSubstation.Read(tr, tp.Id);
+            var tpRec = FeedChecks.Read(tr, tp.Id);
             var plan = CableLayout.Plan(db, tr, prize);
             var oneCalc = EkScheme.Calc(db, tr, prize, tpRec, plan);
             var doc = OneLineLayout.Build(EkScheme.Model(db, tr, prize, tpRec, plan, oneCalc), EkScheme.Rules());

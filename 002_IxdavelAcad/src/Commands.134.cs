@@ -51,8 +51,8 @@ public partial class Commands
                 report.Append(StringTable.LoadString11331());
             }
             KlPlan plan = CableLayout.Plan(db, tr, settings);
-            OneLineModel model = EkScheme.Model(db, tr, settings, TransformerSubstation.Read(tr, tp.Id), plan,
-                EkScheme.Calc(db, tr, settings, TransformerSubstation.Read(tr, tp.Id), plan));
+            OneLineModel model = EkScheme.Model(db, tr, settings, FeedChecks.Read(tr, tp.Id), plan,
+                EkScheme.Calc(db, tr, settings, FeedChecks.Read(tr, tp.Id), plan));
             report.Append(StringTable.LoadString11332());
             string format = StringTable.GetString1718();
             foreach (OneLineFeeder feeder in model.Feeders.OrderBy(f => f.Name, NaturalComparer.Instance))

@@ -404,7 +404,7 @@ namespace Ixdavel.Acad
             return "";
         }
 
-        private static List<Windows2.ConnectionsWindow.Opt> LoadConnectionOptions(
+        private static List<Ui.ConnectionsWindow.Opt> LoadConnectionOptions(
             Ixdavel.Core.Loads.Consumer consumer, ref BuildState state)
         {
             // Special consumers take rows for their own degree. All others share the standard

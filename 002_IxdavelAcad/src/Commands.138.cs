@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;

@@ -77,7 +77,7 @@ public partial class Commands
                 double tKinds = context.Time(scan.ReadKinds);
                 log.AppendLine($"  объекты {scan.EntityCount}: перебор {FormatInvariantNumber(tCount)} мс, чтение {FormatInvariantNumber(tRead)} мс, виды {FormatInvariantNumber(tKinds)} мс, опоры {FormatInvariantNumber(context.Time(reader.ReadPoles))} мс, все ВРУ {FormatInvariantNumber(context.Time(reader.ReadAllVru))} мс");
 
-                scan.Vrus = MainDistributionUnit.All(db, reader.Transaction)
+                scan.Vrus = DistributionBoard.All(db, reader.Transaction)
                     .Where(DelegateCache.Instance.HasPoleId).ToList();
                 double tVruPoles = context.Time(scan.ReadVruPoles);
                 double tVruRoutes = context.Time(scan.ReadVruRoutes);
@@ -185,7 +185,7 @@ public partial class Commands
             using (tpLog.Transaction = db.TransactionManager.StartTransaction())
             {
                 // Only the first substation is drawn and timed.
-                foreach (var tp in TransformerSubstation.All(db, tpLog.Transaction).Take(1))
+                foreach (var tp in FeedChecks.All(db, tpLog.Transaction).Take(1))
                 {
                     var drawing = new TpDrawingRunner();
                     drawing.Holder = tpLog;
@@ -204,7 +204,7 @@ public partial class Commands
             using (var tr = db.TransactionManager.StartOpenCloseTransaction())
             {
                 report.anyRoute = Drawing.AllRoutes(db, tr).FirstOrDefault();
-                report.AnyVruId = MainDistributionUnit.All(db, tr).Select(DelegateCache.Instance.GetPoleId3).FirstOrDefault();
+                report.AnyVruId = DistributionBoard.All(db, tr).Select(DelegateCache.Instance.GetPoleId3).FirstOrDefault();
                 tr.Commit();
             }
             // Each search below is timed only when the matching object was found earlier.

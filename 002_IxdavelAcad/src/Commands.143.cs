@@ -537,7 +537,7 @@ public partial class Commands
     internal sealed class RowEntry
     {
         public Action Apply;
-        public Windows2.TidyRow Row = new Windows2.TidyRow();
+        public Ui.TidyRow Row = new Ui.TidyRow();
         public List<ObjectId> Show = new List<ObjectId>();
     }
 

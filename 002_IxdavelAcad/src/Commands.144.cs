@@ -142,7 +142,7 @@ public partial class Commands
                 foreach (var f in SheetDrawing.Scan(db).Where(x => x.SpaceId == space))
                 {
                     map._frames.Add((f.Id, SheetDrawing.Box(db, f.Id, settings.UnitsPerPaperMm),
-                        f.Frame.Attributes.TryGetValue(StringTable.Fj(), out var m) ? m.Trim() : StringTable.GetString30()));
+                        f.Values.TryGetValue(StringTable.Fj(), out var m) ? m.Trim() : StringTable.GetString30()));
                 }
             }
             catch (Exception ex)

@@ -381,9 +381,9 @@ namespace Ixdavel.Acad
                 return use.Id;
             }
 
-            internal Windows2.TextStyleRow ToStyleRow(TextUnify.StyleUse use)
+            internal Ui.TextStyleRow ToStyleRow(TextUnify.StyleUse use)
             {
-                return new Windows2.TextStyleRow
+                return new Ui.TextStyleRow
                 {
                     Key = use.Id.Handle.ToString(),
                     Name = use.Name,
@@ -443,9 +443,9 @@ namespace Ixdavel.Acad
                 App.Message(head + tail);
             }
 
-            internal Windows2.ConnectionsWindow.Opt ToConnectionOption(Ixdavel.Core.Loads.TableRow row)
+            internal Ui.ConnectionsWindow.Opt ToConnectionOption(Ixdavel.Core.Loads.TableRow row)
             {
-                return new Windows2.ConnectionsWindow.Opt(row.Label, row.Key);
+                return new Ui.ConnectionsWindow.Opt(row.Label, row.Key);
             }
 
             internal double DeltaUPercent(Ixdavel.Core.Calc.ServiceResult result)
@@ -469,12 +469,12 @@ namespace Ixdavel.Acad
                 return consumer.Kind == Ixdavel.Core.Loads.ConsumerKind.Household;
             }
 
-            internal string FormatWindowItem(Windows2.ConnectionsWindow.Item item)
+            internal string FormatWindowItem(Ui.ConnectionsWindow.Item item)
             {
                 return item.Line;
             }
 
-            internal string PoleOfItem(Windows2.ConnectionsWindow.Item item)
+            internal string PoleOfItem(Ui.ConnectionsWindow.Item item)
             {
                 return item.Pole;
             }

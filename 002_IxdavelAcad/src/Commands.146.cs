@@ -796,7 +796,7 @@ namespace Ixdavel.Acad
                 return !my.IsErased;
             }
 
-            internal string OptionTitle(Windows2.PlacementWindow.Option my)
+            internal string OptionTitle(Ui.PlacementWindow.Option my)
             {
                 return my.Title;
             }
@@ -877,7 +877,7 @@ namespace Ixdavel.Acad
                 return x.Item1.Number + StringTable.GetString53() + x.Item1.Mark;
             }
 
-            internal int CardCount(Windows2.RefGroup my)
+            internal int CardCount(Ui.RefGroup my)
             {
                 return my.Cards.Count;
             }

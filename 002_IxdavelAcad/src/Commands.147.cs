@@ -35,15 +35,15 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-            tpId = TransformerSubstation.Insert(db, tr, ms, new Point3d(0, 0, 0), StringTable.SampleTpName(), s, false);
-            var tp = TransformerSubstation.Read(tr, tpId);
+            tpId = FeedChecks.Insert(db, tr, ms, new Point3d(0, 0, 0), StringTable.SampleTpName(), s, false);
+            var tp = FeedChecks.Read(tr, tpId);
             tp.TransformerKey = StringTable.SampleTransformerKey();
-            TransformerSubstation.Write(db, tr, tp, s);
+            FeedChecks.Write(db, tr, tp, s);
             // 25 degrees
             var angle = 0.4363323129985824;
             // The third vertex is 90 units from (150, 0) at 25 degrees, which gives about (231.57,
             // 38.04).
-            mainLine = TransformerSubstation.CreateLine(db, tr, TransformerSubstation.Read(tr, tpId),
+            mainLine = FeedChecks.CreateLine(db, tr, FeedChecks.Read(tr, tpId),
                 new[]
                 {
                     new Point3d(5, 0, 0),
@@ -63,7 +63,7 @@ public partial class Commands
             branchLine = Network.CreateBranch(db, tr, pole, new[] { pole.Position + new Vector3d(0, 75, 0) },
                 s, out warning, 35, 4, false, false);
             Drawing.PlacePoles(db, tr, branchLine, s, true, 1, out spans, out warning, false, null, null, null, null, null);
-            TransformerSubstation.WriteFeeder(tr, mainLine, new FeederData
+            FeedChecks.WriteFeeder(tr, mainLine, new FeederData
             {
                 Name = StringTable.SampleFeederName(),
                 ApparatusType = StringTable.SampleApparatusType(),
@@ -97,7 +97,7 @@ public partial class Commands
             // last one used above.
             if (branchPoles.Count > 1)
                 InsertVruWithConsumer(branchPoles[0], new Vector3d(-18, 4, 0), StringTable.LookupString16450(), null, db, s, tr, ms);
-            MainDistributionUnit.SyncLines(db, tr, s);
+            DistributionBoard.SyncLines(db, tr, s);
             Drawing.DrawSpanDimensions(db, tr, mainLine, s, -4);
             Drawing.DrawSpanDimensions(db, tr, branchLine, s, 4);
 
@@ -119,7 +119,7 @@ public partial class Commands
         var report = new List<string>();
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var tp = TransformerSubstation.Read(tr, tpId);
+            var tp = FeedChecks.Read(tr, tpId);
             // If no entity carries a kind, bounds keeps its initial value, and the scheme and
             // table positions below are still computed from it.
             var bounds = new Extents3d();

@@ -7,7 +7,7 @@ using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using Txt = Localization.StringTable;
+using Txt = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

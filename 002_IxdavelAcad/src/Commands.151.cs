@@ -163,7 +163,7 @@ public partial class Commands
                 rotation.Commit();
             }
             sb.AppendLine(StringTable.LookupString16578());
-            string folder = Environment.GetEnvironmentVariable(EnvKeys.Folder);
+            string folder = Environment.GetEnvironmentVariable(StringTable.DiagFolderVariable());
             // An unset or empty variable falls back to the temp folder.
             string dir = string.IsNullOrEmpty(folder) ? Path.GetTempPath() : folder;
             // UTF8Encoding(true) writes a BOM so the Cyrillic text is detected as UTF-8.
@@ -231,7 +231,7 @@ public partial class Commands
 
             tr.Commit();
 
-            string folder = Environment.GetEnvironmentVariable(EnvKeys.Folder);
+            string folder = Environment.GetEnvironmentVariable(StringTable.DiagFolderVariable());
             string path = Path.Combine(string.IsNullOrEmpty(folder) ? Path.GetTempPath() : folder, "zaboiKl.txt");
             File.WriteAllText(path, sb.ToString(), new System.Text.UTF8Encoding(true));
             App.Message($"Диагностика в {path}");

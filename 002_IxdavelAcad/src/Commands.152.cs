@@ -36,8 +36,8 @@ public partial class Commands
 			using (adb.Transaction transaction = database.TransactionManager.StartTransaction())
 			{
 				LineNameOf lineNames = new LineNameOf();
-				lineNames.Plan2 = CableLayout.Plan(database, transaction, ps);
-				KlPlan plan = lineNames.Plan2;
+				lineNames.plan = CableLayout.Plan(database, transaction, ps);
+				KlPlan plan = lineNames.plan;
 				// Only lines with a reserve that are not pole lines are probed. The delegate is
 				// created once and cached in the static field.
 				foreach (KlLineRecord item in plan.Lines.Where(LineFilter ?? (LineFilter = Instance.IsPlaceableLine)))

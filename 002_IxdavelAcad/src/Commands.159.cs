@@ -30,7 +30,7 @@ public partial class Commands
         using (var tr = dbm.TransactionManager.StartTransaction())
         {
             // Only the first substation is used. First() throws if the drawing has none.
-            lineId = TransformerSubstation.All(dbm, tr).First().Id;
+            lineId = FeedChecks.All(dbm, tr).First().Id;
             pickIds = CableLayout.PickLines(dbm, tr, s, lineId).Select(l => l.Id).ToList();
             tr.Commit();
         }
@@ -129,7 +129,7 @@ public partial class Commands
             var plan = CableLayout.Plan(dbm, tr, s);
             // Only boards whose title contains the wanted text are updated. An unset or empty
             // variable falls back to a default.
-            foreach (var v in MainDistributionUnit.All(dbm, tr).Where(v => MainDistributionUnit.Title(v).Contains(want)))
+            foreach (var v in DistributionBoard.All(dbm, tr).Where(v => DistributionBoard.Title(v).Contains(want)))
             {
                 // The plan and fed load are computed before the scope is rewritten.
                 var load = CableLayout.FedLoad(tr, plan, s, v) is var L && L.HasValue
@@ -137,8 +137,8 @@ public partial class Commands
                     : StringTable.GetString16870();
                 // Every matched board gets the same scope.
                 v.LoadScope = StringTable.GetString5200();
-                MainDistributionUnit.Write(dbm, tr, v, s);
-                sb.AppendLine(MainDistributionUnit.Title(v) + StringTable.GetString16872() + load);
+                DistributionBoard.Write(dbm, tr, v, s);
+                sb.AppendLine(DistributionBoard.Title(v) + StringTable.GetString16872() + load);
             }
             tr.Commit();
         }

@@ -146,8 +146,8 @@ public partial class Commands
                     EntryGround = s.EntryGroundDefault,
                 };
                 vru.Consumers.Add(NglApp.HouseDefaults(new Consumer { Kind = ConsumerKind.Mixed, Count = 1, Phases = 1, HeatingKw = 10, Source = "" }));
-                MainDistributionUnit.Insert(db, tr, btr, vru, s);
-                MainDistributionUnit.SyncLines(db, tr, s);
+                DistributionBoard.Insert(db, tr, btr, vru, s);
+                DistributionBoard.SyncLines(db, tr, s);
                 // Without Commit the transaction rolls back on dispose and the inserted unit is
                 // discarded. The vru-sync time includes the commit.
                 tr.Commit();
@@ -193,7 +193,7 @@ public partial class Commands
             var holder = new OpenCloseTransactionHolder { tr = db.TransactionManager.StartOpenCloseTransaction() };
             using (holder.tr)
             {
-                foreach (TpRecord tp in TransformerSubstation.All(db, holder.tr))
+                foreach (TpRecord tp in FeedChecks.All(db, holder.tr))
                     sb.AppendLine($"T{tp.Name} {Commands.HandleLabel(tp.Id)} @{tp.Position.X:F2},{tp.Position.Y:F2}");
                 foreach (KlLineRecord line in Ixdavel.Acad.CableLayout.AllLines(db, holder.tr))
                 {

@@ -632,7 +632,7 @@ public partial class Commands
             return line.Id;
         }
 
-        internal bool IsNotCable(TransformerSubstation.TpLine tpLine)
+        internal bool IsNotCable(FeedChecks.TpLine tpLine)
         {
             return !tpLine.IsCable;
         }

@@ -24,7 +24,7 @@ namespace Ixdavel.Acad
             /// </summary>
             internal string GetTruncatedWhat(RowEntry my) { if (my.Row.What.Length <= 90) return my.Row.What; return my.Row.What.Substring(0, 87) + "..."; }
             internal bool IsSectionUpToTwo(RowEntry my) { return my.Row.Section < 3; }
-            internal Windows2.TidyRow GetRow(RowEntry my) { return my.Row; }
+            internal Ui.TidyRow GetRow(RowEntry my) { return my.Row; }
             internal bool IsUsableId(ObjectId my) { return !my.IsNull && !my.IsErased; }
             internal bool IsLiveId(ObjectId my) { return !my.IsNull && !my.IsErased; }
             internal bool IsSectionWithinLimit(RowEntry my) { return my.Row.Section < 3; }

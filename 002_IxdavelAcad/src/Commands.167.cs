@@ -523,7 +523,7 @@ public partial class Commands
             // In console mode no window is opened and the call does nothing.
             if (!App.IsConsole)
             {
-                Ixdavel.Acad.Windows2.NormsWindow.Open(StringTable.GetString106());
+                Ixdavel.Acad.Ui.NormsWindow.Open(StringTable.GetString106());
             }
         }
 
@@ -532,7 +532,7 @@ public partial class Commands
             // Same console rule as OpenPrimaryNorms.
             if (!App.IsConsole)
             {
-                Ixdavel.Acad.Windows2.NormsWindow.Open(StringTable.GetString107());
+                Ixdavel.Acad.Ui.NormsWindow.Open(StringTable.GetString107());
             }
         }
 

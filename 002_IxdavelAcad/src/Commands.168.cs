@@ -11,7 +11,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Str = Localization.StringTable;
+using Str = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
