@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+
+namespace Ixdavel.Acad;
+
+/// <summary>
+/// Выноски (вставки блока выноски с двумя атрибутами: надпись над полкой и под ней) и надписи опор.
+/// Геометрия выноски — в расширенных данных вставки (<see cref="LeaderApp"/>): длина и угол до
+/// острия от точки вставки, длина полки, признак «полка влево».
+/// </summary>
+public static class Labels
+{
+    public const string LeaderBlockName = "NZ_ВЫНОСКА";
+    public const string MeterBlockName = "NZ_СЧЁТЧИК";
+    public const string TextStyleName = "NZ_ГОСТ";
+    public const string DimStyleName = "NZ_ГОСТ";
+    public const string AttTop = "ПОДПИСЬ";
+    public const string AttBottom = "ПОДПИСЬ2";
+    const string LeaderApp = "NZ_LEADER";
+
+    /// <summary>Журнал подбора мест (пишется, пока не null).</summary>
+    public static List<string> PlaceLog;
+
+    /// <summary>Последняя выноска встала без наложений на другие.</summary>
+    public static bool LastPlacementClean { get; private set; } = true;
+
+    // ══════  Стили и блоки  ══════
+
+    public static ObjectId EnsureTextStyle(Transaction tr, Database db)
+    {
+        var tt = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForRead);
+        if (tt.Has(TextStyleName)) return tt[TextStyleName];
+        tt.UpgradeOpen();
+        var st = new TextStyleTableRecord { Name = TextStyleName, FileName = "isocpeur.ttf" };
+        var id = tt.Add(st);
+        tr.AddNewlyCreatedDBObject(st, true);
+        return id;
+    }
+
+    public static ObjectId EnsureDimStyle(Transaction tr, Database db, ProjectSettings s)
+    {
+        var dt = (DimStyleTable)tr.GetObject(db.DimStyleTableId, OpenMode.ForRead);
+        if (dt.Has(DimStyleName)) return dt[DimStyleName];
+        dt.UpgradeOpen();
+        var ds = new DimStyleTableRecord { Name = DimStyleName, Dimtxsty = EnsureTextStyle(tr, db) };
+        var id = dt.Add(ds);
+        tr.AddNewlyCreatedDBObject(ds, true);
+        return id;
+    }
+
+    public static bool BlockAvailable(Database db, Transaction tr) =>
+        ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead)).Has(LeaderBlockName);
+
+    public static bool MeterBlockAvailable(Database db, Transaction tr) =>
+        ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead)).Has(MeterBlockName);
+
+    /// <summary>Определение блока выноски: полка единичной длины и два атрибута высотой 1 (масштаб вставки — высота текста).</summary>
+    public static void EnsureBlock(Database db)
+    {
+        using var tr = db.TransactionManager.StartTransaction();
+        EnsureBlock(db, tr);
+        tr.Commit();
+    }
+
+    static ObjectId EnsureBlock(Database db, Transaction tr)
+    {
+        var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+        if (bt.Has(LeaderBlockName)) return bt[LeaderBlockName];
+        bt.UpgradeOpen();
+        var btr = new BlockTableRecord { Name = LeaderBlockName, Origin = Point3d.Origin };
+        var id = bt.Add(btr);
+        tr.AddNewlyCreatedDBObject(btr, true);
+        var style = EnsureTextStyle(tr, db);
+        void Add(Entity e) { btr.AppendEntity(e); tr.AddNewlyCreatedDBObject(e, true); }
+        Add(new Line(Point3d.Origin, new Point3d(1, 0, 0)));
+        Add(new AttributeDefinition(new Point3d(0.2, 0.3, 0), "", AttTop, AttTop, style) { Height = 1.0 });
+        Add(new AttributeDefinition(new Point3d(0.2, -1.3, 0), "", AttBottom, AttBottom, style) { Height = 1.0 });
+        return id;
+    }
+
+    // ══════  Геометрия выноски  ══════
+
+    static TypedValue[] LeaderData(BlockReference br) =>
+        br.GetXDataForApplication(LeaderApp)?.AsArray();
+
+    public static bool IsLeader(Transaction tr, BlockReference br) => LeaderData(br) != null;
+
+    public static bool A(Transaction tr, BlockReference br) => IsLeader(tr, br);
+
+    static void WriteLeaderData(BlockReference br, double length, double angle, double shelf, bool flipped)
+    {
+        if (!br.IsWriteEnabled) br.UpgradeOpen();
+        br.XData = new ResultBuffer(
+            new TypedValue((int)DxfCode.ExtendedDataRegAppName, LeaderApp),
+            new TypedValue(1040, length), new TypedValue(1040, angle),
+            new TypedValue(1040, shelf), new TypedValue(1070, (short)(flipped ? 1 : 0)));
+    }
+
+    static (double Length, double Angle, double Shelf, bool Flipped)? ReadLeaderData(BlockReference br)
+    {
+        var v = LeaderData(br);
+        if (v == null || v.Length < 5) return null;
+        return (Convert.ToDouble(v[1].Value, CultureInfo.InvariantCulture), Convert.ToDouble(v[2].Value, CultureInfo.InvariantCulture),
+            Convert.ToDouble(v[3].Value, CultureInfo.InvariantCulture), Convert.ToInt32(v[4].Value, CultureInfo.InvariantCulture) != 0);
+    }
+
+    /// <summary>Остриё выноски относительно точки вставки: длина и угол; null — не выноска.</summary>
+    public static (double Length, double Angle)? GetTipPolar(BlockReference br) =>
+        ReadLeaderData(br) is { } d ? (d.Length, d.Angle) : null;
+
+    public static Point3d? GetTipPoint(BlockReference br) =>
+        GetTipPolar(br) is { } p ? br.Position + new Vector3d(p.Length * Math.Cos(p.Angle), p.Length * Math.Sin(p.Angle), 0) : null;
+
+    /// <summary>Переносит остриё в точку <paramref name="tip"/> (вставка остаётся на месте); shelf &gt; 0 задаёт и полку.</summary>
+    public static void A(Transaction tr, BlockReference br, Point3d tip, double shelf)
+    {
+        var d = ReadLeaderData(br) ?? (0.0, 0.0, 1.0, false);
+        var v = tip - br.Position;
+        WriteLeaderData(br, Math.Sqrt(v.X * v.X + v.Y * v.Y), Math.Atan2(v.Y, v.X), shelf > 0 ? shelf : d.Shelf, d.Flipped);
+    }
+
+    public static double? GetShelfLength(BlockReference br) => ReadLeaderData(br)?.Shelf;
+
+    public static void SetShelfLength(BlockReference br, double length)
+    {
+        var d = ReadLeaderData(br) ?? (0.0, 0.0, 1.0, false);
+        WriteLeaderData(br, d.Length, d.Angle, length, d.Flipped);
+    }
+
+    public static bool IsFlippedFlagSet(BlockReference br) => ReadLeaderData(br)?.Flipped ?? false;
+
+    public static void SetFlipped(BlockReference br, bool flipped)
+    {
+        var d = ReadLeaderData(br) ?? (0.0, 0.0, 1.0, false);
+        WriteLeaderData(br, d.Length, d.Angle, d.Shelf, flipped);
+    }
+
+    public static void SetFlip(BlockReference br, bool flipped) => SetFlipped(br, flipped);
+
+    // ══════  Тексты выноски  ══════
+
+    static IEnumerable<AttributeReference> Attributes(Transaction tr, BlockReference br) =>
+        br.AttributeCollection.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<AttributeReference>();
+
+    static bool SetText(Transaction tr, BlockReference br, string tag, string text)
+    {
+        foreach (var a in Attributes(tr, br))
+        {
+            if (a.Tag != tag) continue;
+            if (a.TextString == (text ?? "")) return false;
+            a.UpgradeOpen();
+            a.TextString = text ?? "";
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>Верхняя надпись выноски — группы через перенос строки; true, если текст сменился.</summary>
+    public static bool A(Database db, Transaction tr, BlockReference br, IEnumerable<string> groups) =>
+        SetText(tr, br, AttTop, string.Join("\n", groups));
+
+    /// <summary>Новое остриё и тексты; true, если что-то изменилось.</summary>
+    public static bool UpdateLeader(Database db, Transaction tr, BlockReference br, Point3d tip, string top, string bottom)
+    {
+        bool changed = SetText(tr, br, AttTop, top) | SetText(tr, br, AttBottom, bottom);
+        if (GetTipPoint(br) is not { } old || old.DistanceTo(tip) > 1e-9)
+        {
+            A(tr, br, tip, 0);
+            changed = true;
+        }
+        return changed;
+    }
+
+    // ══════  Создание  ══════
+
+    /// <summary>
+    /// Новая выноска к точке <paramref name="tip"/>: место полки выбирается среди четырёх сторон так, чтобы
+    /// не задеть <paramref name="boxes"/> (габариты занятых мест; новая выноска добавляется к ним).
+    /// </summary>
+    public static BlockReference CreateLeader(Database db, Transaction tr, BlockTableRecord space, Point3d tip, string top, string bottom,
+        ProjectSettings s, bool flipped, string layer, int color, double heightMm, List<Extents3d> boxes, bool manual,
+        Dictionary<string, string> data, ObjectId? link, string style)
+    {
+        var blockId = EnsureBlock(db, tr);
+        double h = s.ToUnits(s.TextHeightM) * heightMm / 2.5;
+        if (h <= 0) h = heightMm;
+        double shelf = Math.Max((top ?? "").Length, (bottom ?? "").Length) * 0.8 * h + 0.4 * h;
+        var br = new BlockReference(tip, blockId) { ScaleFactors = new Scale3d(h), ColorIndex = (short)color };
+        if (!string.IsNullOrEmpty(layer)) br.LayerId = Drawing.EnsureLayer(db, tr, layer, (short)color);
+        space.AppendEntity(br);
+        tr.AddNewlyCreatedDBObject(br, true);
+        var def = (BlockTableRecord)tr.GetObject(blockId, OpenMode.ForRead);
+        foreach (ObjectId id in def)
+        {
+            if (tr.GetObject(id, OpenMode.ForRead) is not AttributeDefinition ad) continue;
+            var ar = new AttributeReference();
+            ar.SetAttributeFromBlock(ad, br.BlockTransform);
+            ar.TextString = ad.Tag == AttTop ? top ?? "" : bottom ?? "";
+            br.AttributeCollection.AppendAttribute(ar);
+            tr.AddNewlyCreatedDBObject(ar, true);
+        }
+        // Кандидаты мест: вверх-вправо, вверх-влево, вниз-вправо, вниз-влево от острия.
+        var offsets = new[] { (1.0, 1.0, false), (-1.0, 1.0, true), (1.0, -1.0, false), (-1.0, -1.0, true) };
+        LastPlacementClean = false;
+        Point3d chosen = tip + new Vector3d(2 * h, 2 * h, 0);
+        bool chosenFlip = flipped;
+        foreach (var (dx, dy, flip) in manual ? offsets.Take(1) : offsets)
+        {
+            var at = tip + new Vector3d(dx * 2 * h + (flip ? -shelf : 0), dy * 2 * h, 0);
+            var box = new Extents3d(new Point3d(at.X, at.Y - 1.5 * h, 0), new Point3d(at.X + shelf, at.Y + 1.5 * h, 0));
+            bool free = boxes == null || !boxes.Any(b => Overlap(b, box));
+            PlaceLog?.Add($"{at.X:0.##},{at.Y:0.##}: {(free ? "free" : "busy")}");
+            if (!free) continue;
+            chosen = at; chosenFlip = flipped ^ flip; LastPlacementClean = true;
+            break;
+        }
+        var shift = chosen - br.Position;
+        br.TransformBy(Matrix3d.Displacement(shift));
+        var v = tip - chosen;
+        WriteLeaderData(br, Math.Sqrt(v.X * v.X + v.Y * v.Y), Math.Atan2(v.Y, v.X), shelf / h, chosenFlip);
+        if (data != null || link != null) NzStore.Write(tr, br, NzStore.MlLabelKind, data ?? new Dictionary<string, string>(), link ?? ObjectId.Null);
+        if (boxes != null && br.Bounds is Extents3d e) boxes.Add(e);
+        return br;
+    }
+
+    static bool Overlap(Extents3d a, Extents3d b) =>
+        a.MinPoint.X <= b.MaxPoint.X && b.MinPoint.X <= a.MaxPoint.X && a.MinPoint.Y <= b.MaxPoint.Y && b.MinPoint.Y <= a.MaxPoint.Y;
+
+    // ══════  Поиск  ══════
+
+    /// <summary>Габариты всех выносок пространства модели.</summary>
+    public static List<Extents3d> LeaderBoxes(Database db, Transaction tr)
+    {
+        var list = new List<Extents3d>();
+        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+            if (!id.IsErased && tr.GetObject(id, OpenMode.ForRead) is BlockReference br && IsLeader(tr, br) && br.Bounds is Extents3d e) list.Add(e);
+        return list;
+    }
+
+    public static Extents3d? BlockExtents(Transaction tr, BlockReference br) => br?.Bounds;
+
+    public static Extents3d? C(Transaction tr, BlockReference br) => br?.Bounds;
+
+    /// <summary>Опора, к которой привязана надпись, иначе Null.</summary>
+    public static ObjectId PoleOf(Transaction tr, ObjectId labelId)
+    {
+        if (labelId.IsNull || labelId.IsErased) return ObjectId.Null;
+        var link = NzStore.ReadLink(tr, tr.GetObject(labelId, OpenMode.ForRead));
+        return !link.IsNull && !link.IsErased && Drawing.ReadPole(tr, link) != null ? link : ObjectId.Null;
+    }
+
+    static bool IsPoleLabel(Transaction tr, DBObject o) =>
+        o is BlockReference && NzStore.Kind(tr, o) == NzStore.LabelKind;
+
+    /// <summary>Надписи опор по опоре; надписи без живой опоры — в <paramref name="unlinked"/>.</summary>
+    public static Dictionary<ObjectId, List<ObjectId>> Map(Database db, Transaction tr, out List<ObjectId> unlinked)
+    {
+        var map = new Dictionary<ObjectId, List<ObjectId>>();
+        unlinked = new List<ObjectId>();
+        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+        {
+            if (id.IsErased || id.ObjectClass.DxfName != NzStore.DxfInsert) continue;
+            var o = tr.GetObject(id, OpenMode.ForRead);
+            if (!IsPoleLabel(tr, o)) continue;
+            var pole = PoleOf(tr, id);
+            if (pole.IsNull) { unlinked.Add(id); continue; }
+            if (!map.TryGetValue(pole, out var list)) map[pole] = list = new List<ObjectId>();
+            list.Add(id);
+        }
+        return map;
+    }
+
+    public static Dictionary<ObjectId, List<ObjectId>> Map(Database db)
+    {
+        using var tr = db.TransactionManager.StartTransaction();
+        var map = Map(db, tr, out _);
+        tr.Commit();
+        return map;
+    }
+
+    /// <summary>Надписи опоры <paramref name="from"/> переходят к опоре <paramref name="to"/>.</summary>
+    public static void Relink(Database db, Transaction tr, ObjectId from, ObjectId to)
+    {
+        if (!Map(db, tr, out _).TryGetValue(from, out var ids)) return;
+        foreach (var id in ids)
+        {
+            var o = tr.GetObject(id, OpenMode.ForWrite);
+            var d = NzStore.Read(tr, o) ?? new Dictionary<string, string>();
+            string kind = d.GetValueOrDefault(NzStore.FieldKind);
+            d.Remove(NzStore.FieldKind); d.Remove(NzStore.FieldLinkCount);
+            NzStore.Write(tr, o, kind, d, to);
+        }
+    }
+
+    // ══════  Надписи опор  ══════
+
+    /// <summary>
+    /// Приводит надписи опор к опорам: у каждой опоры — выноска «номер / марка» с остриём в опоре;
+    /// надписи без опоры удаляются. Возвращает число созданных, изменённых и удалённых надписей.
+    /// </summary>
+    public static int Sync(Database db, Transaction tr, ProjectSettings s)
+    {
+        int count = 0;
+        var map = Map(db, tr, out var unlinked);
+        foreach (var id in unlinked) { tr.GetObject(id, OpenMode.ForWrite).Erase(); count++; }
+        var poles = Drawing.ReadPoles(db, tr);
+        List<Extents3d> boxes = null;
+        BlockTableRecord ms = null;
+        foreach (var p in poles)
+        {
+            string top = p.Number ?? "", bottom = p.Mark ?? "";
+            if (map.TryGetValue(p.Id, out var ids))
+            {
+                var br = (BlockReference)tr.GetObject(ids[0], OpenMode.ForRead);
+                if (UpdateLeader(db, tr, br, p.Position, top, bottom)) count++;
+                foreach (var extra in ids.Skip(1)) { tr.GetObject(extra, OpenMode.ForWrite).Erase(); count++; }
+                continue;
+            }
+            boxes ??= LeaderBoxes(db, tr);
+            ms ??= (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+            var label = CreateLeader(db, tr, ms, p.Position, top, bottom, s, false, Drawing.LayerPoles, 7, 2.5, boxes, false, null, null, TextStyleName);
+            NzStore.Write(tr, label, NzStore.LabelKind, new Dictionary<string, string>(), p.Id);
+            count++;
+        }
+        return count;
+    }
+}
