@@ -9,6 +9,8 @@ namespace Ixdavel.Acad.Ui;
 
 public sealed class EnOutLampWindow : KlWindowBase
 {
+   private static new TextBox Text() => new TextBox { Height = 24 };
+
    private readonly EnOutLampRecord _p;
    private IReadOnlyList<LampMark> _marks;
    private readonly Func<IReadOnlyList<LampMark>> _editList;

@@ -12,6 +12,9 @@ namespace Ixdavel.Acad.Ui;
 /// Основание по умолчанию подбирается под башмак выбранной высоты.</summary>
 public sealed class EnPoleWindow : KlWindowBase
 {
+    private const string Empty = "";
+    private UIElement Row(string label, FrameworkElement box, FrameworkElement extra) => Line(label, box, extra);
+
     private readonly EnPoleRecord _p;
     private readonly EnReference _rf;
     private readonly int _cableCores;
@@ -45,13 +48,13 @@ public sealed class EnPoleWindow : KlWindowBase
         _lampW = new TextBox { Width = 140 };
         _cos = new TextBox { Width = 140 };
         _rise = new TextBox { Width = 140 };
-        _series = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _height = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 140 };
-        _bracket = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _foundation = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _panel = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _phase = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 140 };
-        _lamp = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
+        _series = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _height = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 140 };
+        _bracket = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _foundation = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _panel = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _phase = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 140 };
+        _lamp = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
         Lamps(p.Lamp);
         var add = new Button
         {

@@ -6,6 +6,8 @@ namespace Ixdavel.Acad.Ui;
 
 public sealed class EnStepWindow : KlWindowBase
 {
+   private static new TextBox Text() => new TextBox { Height = 24 };
+
    public double StepM { get; private set; }
    public bool AtStart { get; private set; }
    public bool Replace { get; private set; }

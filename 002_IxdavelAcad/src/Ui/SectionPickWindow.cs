@@ -21,7 +21,7 @@ public sealed class SectionPickWindow : KlWindowBase
     private readonly List<(RadioButton rb, int section)> _options = new();
 
     public SectionPickWindow(string lineName, IReadOnlyList<CableLayout.SectionCandidate> list)
-        : base("Lansaren — ПОДБОР КАБЕЛЯ: " + lineName, 980, 230, height: 190)
+        : base("Lansaren — ПОДБОР КАБЕЛЯ: " + lineName, 980, 230, 190)
     {
         // The recommended option is the first usable candidate, so list order decides it; with no
         // usable candidate it is null.

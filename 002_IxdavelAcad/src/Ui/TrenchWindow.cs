@@ -13,6 +13,10 @@ namespace Ixdavel.Acad.Ui;
 /// <summary>Траншея по нормам: тип и габариты выбираются из справочника.</summary>
 public sealed class TrenchWindow : KlWindowBase
 {
+    private static new TextBox Text(string label, string value) => new TextBox { Text = value, Height = 24, ToolTip = string.IsNullOrEmpty(label) ? null : label };
+    private new UIElement Row(string label, FrameworkElement box, string note = null) =>
+        Line(label, box, string.IsNullOrEmpty(note) ? null : Hint(note));
+
     private readonly TrenchSettings _t;
     private readonly KlNorms _n;
     private readonly TextBox _name, _clear, _cw, _ch;
