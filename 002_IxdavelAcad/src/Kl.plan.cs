@@ -220,7 +220,7 @@ public static partial class CableLayout
         string? cj = Reference.Ampacity?.MixedSource.Split(':')[0];
         return (cj == null || cj.Length <= 0) ? "РД" : cj;
     }
-    private static bool MatchesBreakerMaker(BreakerInfo f, string h)
+    internal static bool MatchesBreakerMaker(BreakerInfo f, string h)
     {
         // An empty maker name matches any breaker.
         return h.Length == 0 || string.Equals(f.Maker, h, StringComparison.OrdinalIgnoreCase);

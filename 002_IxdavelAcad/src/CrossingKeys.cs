@@ -1,0 +1,39 @@
+using App.Text;
+
+namespace Ixdavel.Acad;
+
+/// <summary>
+/// Keys of the object data of crossing marks (<see cref="CrossingMarks"/>) and the few other
+/// record keys callers read under this name.
+/// </summary>
+public static class NzKeys
+{
+    public const string Number = "no";
+    public const string Title = "title";
+    public const string Variant = "variant";
+    public const string WidthM = "widthm";
+    public const string Pipe = "pipe";
+    public const string PipeKey = "pipekey";
+    public const string Note = "note";
+    public const string Reserve = "reserve";
+    public const string Lines = "lines";
+    public const string LeaderX = "leaderx";
+    public const string LeaderY = "leadery";
+    /// <summary>Role of a repeated symbol.</summary>
+    public const string Role = "role";
+    /// <summary>Earthwork runs mode stored in the project record.</summary>
+    public const string CurrentZemRunsMode = "zemruns";
+
+    /// <summary>Stored flag values.</summary>
+    public const string T = "1";
+    public const string F = "0";
+    /// <summary>Separator of the line handles of a crossing; the reader splits on ','.</summary>
+    public const string Sep = ",";
+}
+
+/// <summary>Section kinds of the crossing table.</summary>
+public static class NzKinds
+{
+    /// <summary>The 0.4 kV section (the one <see cref="CableLayout.HighVoltageSection"/> gives low-voltage cables).</summary>
+    public static string Poles => StringTable.LowVoltageSection();
+}
