@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using App.Text;
 
 namespace Ixdavel.Acad.Ui;
 
@@ -11,6 +12,9 @@ namespace Ixdavel.Acad.Ui;
 /// </summary>
 public sealed class CalcTablesWindow : KlWindowBase
 {
+    /// <summary>Короткие названия типов таблиц.</summary>
+    private static class Abbr { public const string Tp = "ТП"; }
+
     public const string KindTp = "tp";
     public const string KindChecks = "checks";
     public const string KindSegs = "segs";
@@ -87,7 +91,7 @@ public sealed class CalcTablesWindow : KlWindowBase
         {
             Content = "Цикл: кут опори → фаза → план", Height = 26,
             Padding = new Thickness(12, 0, 12, 0),
-            Style = (Style)Resources[ThemeResources.NeutralButtonKey],
+            Style = (Style)Resources[StringTable.Text770()],
             ToolTip = "Без AutoCAD: з ACAD_TABLE «DRAWING SETTINGS» і ACAD_TABLE "
                 + "«СПИСОК ОПОР» бере крок початку вводу, синю дужку ключа, направляючу, "
                 + "стовбур, кут і черговий план, бокові планки зсуву й денну таблицю; локальні "
@@ -97,7 +101,7 @@ public sealed class CalcTablesWindow : KlWindowBase
         {
             Content = "Усі частки і типи таблиць", Height = 26,
             Padding = new Thickness(12, 0, 12, 0), Margin = new Thickness(8, 0, 0, 0),
-            Style = (Style)Resources[ThemeResources.NeutralButtonKey],
+            Style = (Style)Resources[StringTable.Text770()],
             ToolTip = "Прапорці повертаються до типового вибору",
         };
         kinkPlan.Click += (_, _) =>

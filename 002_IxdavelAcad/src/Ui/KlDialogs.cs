@@ -108,6 +108,10 @@ var lb=new TextBlock{Text=label,Foreground=Text,Width=200,VerticalAlignment=Vert
 box.VerticalAlignment=VerticalAlignment.Center;
 row.Children.Add(lb);row.Children.Add(box);if(extra!=null)row.Children.Add(extra);
 return row;}
+/// <summary>A plain button for the footer's extra elements.</summary>
+protected Button Control(string text,RoutedEventHandler click){
+var b=new Button{Content=text,Height=28,Padding=new Thickness(12,0,12,0),Margin=new Thickness(0,10,8,0),HorizontalAlignment=HorizontalAlignment.Left};
+b.Click+=click;return b;}
 /// <summary>Closes with a true result; for footers whose action closes the window itself.</summary>
 protected void OkVoid()=>DialogResult=true;
 /// <summary>OK/Cancel strip: the window closes with a true result when apply returns true.</summary>
