@@ -97,7 +97,7 @@ public partial class Commands
 
     private static string MergeClosedGroups(Database db, ProjectSettings settings, ICollection<ObjectId> lineIds, int? forced = default)
     {
-        bool HasLineRun(ClosedGroup g) => g.Runs.Any(r => lineIds.Contains(r.LineId));
+        bool HasLineRun(ClosedGroup g) => g.Runs.Any(r => lineIds.Contains(r.Line.Id));
         var notes = new List<string>();
         var merged = new HashSet<string>(StringComparer.Ordinal);
         List<(ClosedGroup, ClosedGroup)> pairs;
@@ -150,7 +150,7 @@ public partial class Commands
                 tx.Commit();
             }
             merged.Add(drop.Key);
-            string runs = string.Join(Txt.GetString223(), first.Runs.Concat(second.Runs).Select(r => r.Name).Distinct());
+            string runs = string.Join(Txt.GetString223(), first.Runs.Concat(second.Runs).Select(r => r.Line.Name).Distinct());
             string note = $"{Txt.MergedPrefix()}{first.Title}{Txt.NameJoiner()}{second.Title}{Txt.MergedRunsPrefix()}{runs}{Txt.MergedCables()}{cables}";
             // A zero reserve leaves out the reserve part of the note.
             notes.Add(note + (count <= 0 ? Txt.GetString30() : $"{Txt.MergedReserve()}{count}") + Txt.GetString203()

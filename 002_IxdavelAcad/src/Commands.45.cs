@@ -171,7 +171,7 @@ public partial class Commands
         }
         // The plan is read in a fresh transaction after the commit, so it already includes the new
         // lines.
-        allLines = allLines.Select(x => CableLayout.Enrich(x, plan)).ToList();
+        allLines = allLines.Select(x => plan.Line(x.Id) ?? x).ToList();
 
         string section1 = StringTable.ParallelReportStart() + seedLine.Name + StringTable.ParallelReportStep()
             + App.Num(step, StringTable.MetersFormat()) + StringTable.ParallelReportNewLines()

@@ -115,7 +115,7 @@ namespace Ixdavel.Acad
                         // Only the first KL object in the preselection is used, and other entities
                         // are skipped. If none qualifies, id stays Null and the user is asked to
                         // pick a line.
-                        id = sel.Value.GetObjectIds().FirstOrDefault(i => KlLayers.IsKl(tr.GetObject(i, OpenMode.ForRead)));
+                        id = sel.Value.GetObjectIds().FirstOrDefault(i => CableLayout.ReadLine(tr, i) != null);
                     }
                     // Commit is called even though nothing was modified. Ending a read-only
                     // transaction this way is cheaper than aborting it in AutoCAD.
@@ -234,7 +234,7 @@ namespace Ixdavel.Acad
                 {
                     if (sel.Status == PromptStatus.OK)
                     {
-                        id = sel.Value.GetObjectIds().FirstOrDefault(i => KlLayers.IsKl(tr.GetObject(i, OpenMode.ForRead)));
+                        id = sel.Value.GetObjectIds().FirstOrDefault(i => CableLayout.ReadLine(tr, i) != null);
                     }
                     tr.Commit();
                 }

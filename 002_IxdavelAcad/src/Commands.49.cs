@@ -33,7 +33,7 @@ public partial class Commands
                 var empty = plan.Trenches.FirstOrDefault(t => t.Id == sel.Value[0].ObjectId);
                 if (empty != null && empty.Members is { Count: 0 })
                 {
-                    seg = plan.Segments.FirstOrDefault(s => s.TrenchId == empty.Id);
+                    seg = plan.Segments.FirstOrDefault(s => s.TrenchId == CableLayout.HandleOf(empty.Id));
                     chosen = empty.Settings;
                 }
             }
@@ -120,9 +120,9 @@ public partial class Commands
             if (line is { ReserveId.IsNull: true })
             {
                 var otv = seg.Cables
-                    .Select(c => plan.Line(c.LineId))
+                    .Select(c => plan.Lines.FirstOrDefault(l => CableLayout.HandleOf(l.Id) == c.LineId))
                     .Where(r => r != null && !r.ReserveId.IsNull
-                                && seg!.Cables.Any(c => c.LineId == r.ReserveId))
+                                && seg!.Cables.Any(c => c.LineId == CableLayout.HandleOf(r.ReserveId)))
                     .OrderBy(r => r!.Name, Ixdavel.Core.Spec.NaturalComparer.Instance)
                     .FirstOrDefault();
                 if (otv != null) lineId = otv.Id;
