@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Ixdavel.Core.Placement;
-using Ixdavel.Acad.Geometry;
+using System;
 
 namespace Ixdavel.Acad.Ui;
 /// <summary>Диалог ЦПС: название + участок + действие на промежуточных.

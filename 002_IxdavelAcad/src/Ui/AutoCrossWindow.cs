@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using Ixdavel.Windows;
-using Ixdavel.Coordinator.Crossings;
 namespace Ixdavel.Acad.Ui;
 public sealed class AutoCrossWindow : KlWindowBase
 {

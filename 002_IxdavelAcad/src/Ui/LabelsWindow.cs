@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using Ixdavel.Windows;
 namespace Ixdavel.Acad.Ui;
 // Подписи объектов: какие знаки расставить.
 public sealed class LabelsWindow : KlWindowBase
