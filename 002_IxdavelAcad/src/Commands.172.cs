@@ -53,7 +53,7 @@ namespace Ixdavel.Acad
 
             internal int HasSpans((Point3d, List<ObjectId>) v) => v.Item2.Count;
 
-            internal bool IsSummaryBlock(Windows2.Dialogs.ReportBlock block) => block.Heading == StringTable.SummaryHeading();
+            internal bool IsSummaryBlock(Ui.Dialogs.ReportBlock block) => block.Heading == StringTable.SummaryHeading();
 
             /// <summary>
             /// Requires at least six cells.
@@ -68,17 +68,17 @@ namespace Ixdavel.Acad
 
             internal bool IsLiveEntity(ObjectId id) => !id.IsErased && id.ObjectClass.DxfName == StringTable.EntityDxfName();
 
-            internal bool IsVruItem(Windows2.ConnectionsWindow.Item item) => item.IsVru;
+            internal bool IsVruItem(Ui.ConnectionsWindow.Item item) => item.IsVru;
 
-            internal bool IsNonVruItem(Windows2.ConnectionsWindow.Item item) => !item.IsVru;
+            internal bool IsNonVruItem(Ui.ConnectionsWindow.Item item) => !item.IsVru;
 
-            internal bool HasPrimaryMatch(Windows2.ConnectionsWindow.Item item) => item.Project == StringTable.MarkText();
+            internal bool HasPrimaryMatch(Ui.ConnectionsWindow.Item item) => item.Project == StringTable.MarkText();
 
-            internal bool HasSecondaryMatch(Windows2.ConnectionsWindow.Item item) => item.Duty == StringTable.MarkText();
+            internal bool HasSecondaryMatch(Ui.ConnectionsWindow.Item item) => item.Duty == StringTable.MarkText();
 
-            internal bool HasIkPrefix(Windows2.ConnectionsWindow.Item item) => item.Kind.StartsWith(StringTable.MarkText());
+            internal bool HasIkPrefix(Ui.ConnectionsWindow.Item item) => item.Kind.StartsWith(StringTable.MarkText());
 
-            internal bool HasIkPrefixOrPrimary(Windows2.ConnectionsWindow.Item item) => item.Kind.StartsWith(StringTable.MarkText()) || item.Project == StringTable.MarkText();
+            internal bool HasIkPrefixOrPrimary(Ui.ConnectionsWindow.Item item) => item.Kind.StartsWith(StringTable.MarkText()) || item.Project == StringTable.MarkText();
 
             internal bool AcceptText(string text) => true;
 

@@ -132,7 +132,7 @@ namespace Ixdavel.Acad
                 return p.Item1 == StringTable.GetString2522();
             }
 
-            internal bool HeadingIsYn(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool HeadingIsYn(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 return my.Heading == StringTable.GetString2522();
             }
@@ -167,7 +167,7 @@ namespace Ixdavel.Acad
                 return !System.Linq.Enumerable.Contains(p.Item3.Head, StringTable.GetString2516());
             }
 
-            internal bool HeadContainsYk(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool HeadContainsYk(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 return System.Linq.Enumerable.Contains(my.Head, StringTable.GetString2516());
             }
@@ -736,7 +736,7 @@ namespace Ixdavel.Acad
                 return my.StartsWith(StringTable.GetString4623(), StringComparison.Ordinal);
             }
 
-            internal bool YnBlockHasRemarkNote(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool YnBlockHasRemarkNote(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 if (my.Heading == StringTable.GetString2522())
                 {
@@ -753,7 +753,7 @@ namespace Ixdavel.Acad
                 return my.Contains(StringTable.CachedString17641());
             }
 
-            internal bool YtBlockHasRowStartingXg(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool YtBlockHasRowStartingXg(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 if (my.Heading == StringTable.GetString2534())
                 {
@@ -880,7 +880,7 @@ namespace Ixdavel.Acad
                 return my.DeltaUFromSourcePercent;
             }
 
-            internal bool YnBlockHasNoteStartingDni(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool YnBlockHasNoteStartingDni(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 if (my.Heading == StringTable.GetString2522())
                 {
@@ -911,12 +911,12 @@ namespace Ixdavel.Acad
                 return false;
             }
 
-            internal bool IsYnBlock(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool IsYnBlock(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 return my.Heading == StringTable.GetString2522();
             }
 
-            internal IEnumerable<string> BlockNotes(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal IEnumerable<string> BlockNotes(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 return my.Notes;
             }
@@ -987,7 +987,7 @@ namespace Ixdavel.Acad
                 return my.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight;
             }
 
-            internal bool IsYnBlockAlias(Ixdavel.Acad.Windows2.Dialogs.ReportBlock my)
+            internal bool IsYnBlockAlias(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
             {
                 return my.Heading == StringTable.GetString2522();
             }

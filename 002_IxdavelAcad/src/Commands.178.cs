@@ -137,7 +137,7 @@ namespace Ixdavel.Acad
                 }
                 else
                 {
-                    List<Windows2.UpdateReport> reports = new List<Windows2.UpdateReport>();
+                    List<Ui.UpdateReport> reports = new List<Ui.UpdateReport>();
                     List<string> warnings = new List<string>();
                     oldItem.Apply(db, settings, reports, warnings);
                     // A fresh transaction reads the database as Apply left it.

@@ -106,7 +106,7 @@ public partial class Commands {
           foreach (ReportItem item4 in list) {
             sb.AppendLine($"{StringTable.RowPrefix()}{(item4.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item4.Group}{StringTable.FieldSeparator()}{item4.Key}{StringTable.FieldSeparator()}{item4.State}{StringTable.FieldSeparator()}{item4.Title}{StringTable.GetString313()}{item4.Where}{StringTable.FieldSeparator()}{item4.Status}");
           }
-          List<Windows2.UpdateReport> list2 = new List<Windows2.UpdateReport>();
+          List<Ui.UpdateReport> list2 = new List<Ui.UpdateReport>();
           List<string> list3 = new List<string>();
           stopwatch.Restart();
           // Keys with the first-order prefix get rank 0 and are applied before all others. OrderBy
@@ -118,7 +118,7 @@ public partial class Commands {
             catch (System.Exception ex) { sb.AppendLine($"{StringTable.CachedString17777()}{item5.Key}{StringTable.ErrorSeparator()}{ex}"); }
           }
           sb.AppendLine($"{StringTable.CachedString17778()}{stopwatch.ElapsedMilliseconds}{StringTable.CachedString17779()}{(list3.Count == 0 ? StringTable.NoneText() : string.Join(StringTable.FieldSeparator(), list3))}");
-          foreach (Windows2.UpdateReport item6 in list2)
+          foreach (Ui.UpdateReport item6 in list2)
             sb.AppendLine(item6.Text());
           // Emptied so that the second placement pass fills it from scratch for comparison with
           // place0.

@@ -20,9 +20,9 @@ public partial class Commands
 {
     private sealed partial class DelegateCache
     {
-        internal Windows2.UpdateDocsWindow.DocRow ToDocRow(ReportItem item)
+        internal Ui.UpdateDocsWindow.DocRow ToDocRow(ReportItem item)
         {
-            return new Windows2.UpdateDocsWindow.DocRow
+            return new Ui.UpdateDocsWindow.DocRow
             {
                 Group = item.Group,
                 Title = item.Title + (item.Where.Length > 0 ? StringTable.GetString313() + item.Where : StringTable.GetString30()),
@@ -35,7 +35,7 @@ public partial class Commands
             };
         }
 
-        internal bool IsDisabledRow(Windows2.UpdateDocsWindow.DocRow row) => !row.Enabled;
+        internal bool IsDisabledRow(Ui.UpdateDocsWindow.DocRow row) => !row.Enabled;
 
         /// <summary>
         /// HasRealKey and HasNonPlaceholderKey return the exact opposite of this check.
@@ -50,9 +50,9 @@ public partial class Commands
         /// </summary>
         internal int KeyPriorityRank(ReportItem item) => !item.Key.StartsWith(StringTable.UpdateKeyPrefix(), StringComparison.Ordinal) ? 1 : 0;
 
-        internal Windows2.UpdateLine ToUpdateLine(ReportItem item)
+        internal Ui.UpdateLine ToUpdateLine(ReportItem item)
         {
-            return new Windows2.UpdateLine
+            return new Ui.UpdateLine
             {
                 Text = item.Title + StringTable.DashSeparator() + (item.State == UpdateState.Hand ? StringTable.CachedString17821() : item.State == UpdateState.Old ? StringTable.CachedString17820() : StringTable.CachedString17819())
             };
@@ -65,7 +65,7 @@ public partial class Commands
 
         internal bool HasNonPlaceholderKey(ReportItem item) => item.Key != StringTable.KeyPlaceholder();
 
-        internal string ReportText2(Windows2.UpdateReport report) => report.Text();
+        internal string ReportText2(Ui.UpdateReport report) => report.Text();
 
         internal bool IsNotErased3(ObjectId id) => !id.IsErased;
 
@@ -364,7 +364,7 @@ public partial class Commands
             ObjectId blockId = ObjectId.Null;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                foreach (ObjectId id in Windows2.ContextMenus.SelectedObjects(doc, tr))
+                foreach (ObjectId id in Ui.ContextMenus.SelectedObjects(doc, tr))
                 {
                     if (Commands.HasAssetRecord(tr, id))
                     {

@@ -112,7 +112,7 @@ namespace Ixdavel.Acad
                     VruRecord record = DistributionBoard.Read(tr, RowId);
                     // Only the input mode and the load figures are replaced. WorkInput and EmKu
                     // are carried over from the stored record.
-                    Windows2.ConsumersWindow.VruData data = new Windows2.ConsumersWindow.VruData
+                    Ui.ConsumersWindow.VruData data = new Ui.ConsumersWindow.VruData
                     {
                         InputMode = StringTable.GetString300(),
                         WorkInput = record.WorkInput,

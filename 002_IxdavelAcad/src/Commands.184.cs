@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using App.Text;
 
 namespace Ixdavel.Acad;
@@ -522,7 +522,7 @@ public partial class Commands
                 entries.Add(line.Name + StringTable.GetString53() + offset.ToString(StringTable.tl())
                     + StringTable.bXZ() + trenchName.Split(',', StringSplitOptions.None)[0]);
             }
-            state.log.AppendLine(StringTable.CachedString17903() + string.Join(StringTable.Fc(), entries));
+            state.Log.AppendLine(StringTable.CachedString17903() + string.Join(StringTable.Fc(), entries));
             trenchCount = trenches.Count;
 
             rowFilter.names = set.Select(DelegateCache.Instance.GetLineLabel2).ToList();
@@ -600,7 +600,7 @@ public partial class Commands
     {
         public Database Database;
         public ProjectSettings Settings;
-        public StringBuilder log;
+        public StringBuilder Log;
         public HashSet<string> watch;
         public Func<LineLayout, bool> LayoutFilter;
     }

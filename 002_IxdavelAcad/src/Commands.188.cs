@@ -22,7 +22,7 @@ namespace Ixdavel.Acad {
             .Sum(counter.SumConsumersOnCircuit);
           tr.Commit();
           // Text is built after the commit, so the transaction is closed before formatting.
-          List<string> lines = Windows2.CircuitTexts.Describe(plan).Select(DelegateCache.Instance.CalcLineName).ToList();
+          List<string> lines = Ui.CircuitTexts.Describe(plan).Select(DelegateCache.Instance.CalcLineName).ToList();
           // The affected-consumers line appears only when at least one consumer on the chosen
           // circuit hangs on the route's own poles.
           if (affected > 0)

@@ -40,7 +40,7 @@ public partial class Commands
             try { var kw = calc.Load(own, method).Kw; return kw > 0 ? App.Num(kw, StringTable.qB()) : StringTable.XD(); } catch { return StringTable.XD(); }
         }
 
-        public Windows2.SplitWindow.Item BuildSplitWindowItem(SplitItem item) => new Windows2.SplitWindow.Item
+        public Ui.SplitWindow.Item BuildSplitWindowItem(SplitItem item) => new Ui.SplitWindow.Item
         {
             Key = item.Key,
             Pole = item.PoleNumber,

@@ -28,15 +28,11 @@ public partial class Commands
         }
     }
 
-    private sealed class TrenchSearch
+    private sealed partial class TrenchSearch
     {
-        public Transaction OpenTransaction;
-        public Point3d Origin;
-        public ObjectId LineId;
         public TrenchRecord trench;
         public double axis;
         public KlPlan plan;
-        public double MetresPerUnit;
         public List<KlLineRecord> lines;
 
         internal double DistanceToCentreline(ObjectId id)
@@ -111,21 +107,14 @@ public partial class Commands
         }
     }
 
-    private sealed class PlanChecker
+    private sealed partial class PlanChecker
     {
-        public Transaction OpenTransaction;
         public KlPlan plan7;
-        public double ReachRadius;
-        public Database Database;
-        public ProjectSettings Settings;
         public double axis7;
         public SortedSet<string> apart7;
-        public double MetresPerUnit;
         public List<string> seen7;
         public int single7;
-        public List<string> BadEntries;
         public HashSet<string> sets7;
-        public SortedSet<string> TrenchKeys;
         public string apartLine;
 
         internal double DistanceAlongLine(ObjectId id, Point3d at)
@@ -342,7 +331,7 @@ public partial class Commands
         }
     }
 
-    private sealed class PlanLabelFormatter
+    private sealed partial class PlanLabelFormatter
     {
         public KlPlan plan;
 
@@ -383,9 +372,8 @@ public partial class Commands
         }
     }
 
-    private sealed class HandleLinkScan
+    private sealed partial class HandleLinkScan
     {
-        public string Token;
         public Func<KeyValuePair<string, string>, bool> Predicate;
 
         internal bool MatchesToken(KeyValuePair<string, string> entry)
@@ -401,7 +389,7 @@ public partial class Commands
 
     private sealed class TextStyleState
     {
-        public Ixdavel.Acad.Windows2.TextStyleWindow Window;
+        public Ixdavel.Acad.Ui.TextStyleWindow Window;
 
         internal bool IsChosenUnused(TextUnify.StyleUse use)
         {
@@ -476,7 +464,7 @@ public partial class Commands
 
     private sealed class PickedLineFilter
     {
-        public Ixdavel.Acad.Windows2.LinesWindow Window;
+        public Ixdavel.Acad.Ui.LinesWindow Window;
 
         internal bool MatchesPicked(KlLineRecord line)
         {

@@ -684,7 +684,7 @@ namespace Ixdavel.Acad
 
         private sealed class TidyDialog
         {
-            public Ixdavel.Acad.Windows2.TidyWindow Window;
+            public Ixdavel.Acad.Ui.TidyWindow Window;
 
             internal bool MatchesWindowKey(RowEntry row)
             {

@@ -285,15 +285,15 @@ public partial class Commands
     {
         public Database db;
         public ProjectSettings Settings;
-        public List<Windows2.ConnectionsWindow.Item> rows;
+        public List<Ui.ConnectionsWindow.Item> rows;
 
-        internal List<Windows2.ConnectionsWindow.Item> LoadConnectionRows()
+        internal List<Ui.ConnectionsWindow.Item> LoadConnectionRows()
         {
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 // Both filters are passed as null. The natural comparer orders numbers by value,
                 // so "2" sorts before "10".
-                List<Windows2.ConnectionsWindow.Item> items = Commands.BuildConnectionItems(db, tr, Settings, (string)null, (string)null)
+                List<Ui.ConnectionsWindow.Item> items = Commands.BuildConnectionItems(db, tr, Settings, (string)null, (string)null)
                     .Where(DelegateCache.Instance.IsOnStreet)
                     .OrderBy(DelegateCache.Instance.GetItemNumber, Ixdavel.Core.Spec.NaturalComparer.Instance)
                     .ToList();

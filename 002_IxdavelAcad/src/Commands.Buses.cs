@@ -1,6 +1,7 @@
 using AcadTools;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Spec;
 using System;
@@ -14,29 +15,6 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
-        private partial class BusRunContext
-        {
-            public Dictionary<ObjectId, string> targets;
-            public List<KlLineRecord> lines;
-            public Dictionary<KlLineRecord, int> pick;
-        }
-
-        private partial class BalancerContext
-        {
-            public CableBalancer Network;
-            public IReadOnlyList<KlLineRecord> lines;
-            public Dictionary<ObjectId, int> BusIndex;
-            public List<int> work0;
-            public SubstationResult FirstResult;
-            public SubstationResult Result2;
-            public KlReference LoadingReference;
-        }
-
-        private partial class PlanContext8
-        {
-            public KlPlan plan;
-        }
-
         /// <summary>
         /// Разносит присоединения подстанции по секциям шин: предлагает разнос, при необходимости
         /// показывает окно выбора, записывает изменения и возвращает примечание.
@@ -106,7 +84,7 @@ namespace Ixdavel.Acad
                 }
                 if (balancer != null) hint += StringTable.BalancerHint();
 
-                var window = new Windows2.BusSplitWindow(tp.Name, run.lines, proposal, run.TargetOf, run.LabelFor, hint,
+                var window = new Ui.BusSplitWindow(tp.Name, run.lines, proposal, run.TargetOf, run.LabelFor, hint,
                     balancer == null ? null : CreateBalancer(balancer, run.lines));
                 if (Modal.Show(window) == true)
                 {
@@ -161,7 +139,7 @@ namespace Ixdavel.Acad
             return LastBusNote;
         }
 
-        internal static Windows2.BusSplitWindow.Balancer CreateBalancer(CableBalancer balancer, IReadOnlyList<KlLineRecord> lines)
+        internal static Ui.BusSplitWindow.Balancer CreateBalancer(CableBalancer balancer, IReadOnlyList<KlLineRecord> lines)
         {
             var context = new BalancerContext { Network = balancer, lines = lines };
             // Bus indices come from every cable known to the balancer, not only the lines passed
@@ -176,7 +154,7 @@ namespace Ixdavel.Acad
             // The loading reference is captured when the window is built.
             context.LoadingReference = NetCalc.Reference;
 
-            return new Windows2.BusSplitWindow.Balancer
+            return new Ui.BusSplitWindow.Balancer
             {
                 Works = context.Network.Works.Select(w => (w.Name, w.Lines, w.Bus)).ToList(),
                 Movable = new HashSet<KlLineRecord>(context.lines.Where(context.IsSingle)),
@@ -328,8 +306,8 @@ namespace Ixdavel.Acad
                 var nsa = new KlLineRecord { Name = "X-1" };
                 nsa.Feeder.ApparatusType = "Разъединитель";
                 nsa.Feeder.NominalA = 500;
-                var shown = Windows2.EkSchemeWindow.Apparatus(nsa) ?? StringTable.GetString30();
-                var taken = Windows2.EkSchemeWindow.Apparatus(new KlLineRecord()) ?? "не определён";
+                var shown = Ui.EkSchemeWindow.Apparatus(nsa) ?? StringTable.GetString30();
+                var taken = Ui.EkSchemeWindow.Apparatus(new KlLineRecord()) ?? "не определён";
                 report.AppendLine($"Вход → {shown}; РСА без ввода → {taken}{StringTable.CloseParen()}");
                 if (!shown.StartsWith("BB(S)-") || taken != "не определён")
                     problems.Add("вводной аппарат определился не по Номиналу (или сочетание угадано)");

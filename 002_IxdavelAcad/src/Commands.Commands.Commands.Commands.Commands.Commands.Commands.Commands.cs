@@ -11,7 +11,7 @@ public partial class Commands {
   /// </summary>
   internal static string AddCircuit(
       Database db, Transaction tr, ObjectId start, string name, int section,
-      Windows2.CircuitPoleAction action, ProjectSettings s)
+      Ui.CircuitPoleAction action, ProjectSettings s)
   {
     var route = Drawing.ReadRoute(tr, start, s) ?? throw new InvalidOperationException("Маршрута под линией нет — она построена ручным режимом.");
     var wrong = CheckRouteStatus(tr, route);
@@ -108,13 +108,13 @@ public partial class Commands {
       }
     }
     // Only texts flagged for output are kept, with their placeholders filled in.
-    foreach (var text in Windows2.CircuitTexts.Describe(plan).Where(t => t.Item2))
+    foreach (var text in Ui.CircuitTexts.Describe(plan).Where(t => t.Item2))
     {
         result.AppendLine(text.Item1
             .Replace("{circuits}", $"{circuits}")
             .Replace("{step}", "—"));
     }
-    if (action == Windows2.CircuitPoleAction.AddPoles && plan.ExtraStations.Count > 0)
+    if (action == Ui.CircuitPoleAction.AddPoles && plan.ExtraStations.Count > 0)
     {
       //A station in the middle of the section gets an ordinary support of the style the section already carries.
       var (sec, exit) = Drawing.SupportClass(Drawing.ReadRoute(tr, start, s));
@@ -132,7 +132,7 @@ public partial class Commands {
       var drawn = RenumberRoutePoles(db, tr, start, s);
       result.AppendLine($"Линия развита общей процедурой: {span.Mark} в {plan.ExtraStations.Count} вершине(й), место /—/ у каждой." + (drawn > 0 ? $" {drawn} столб(ов) без описания условлено общей процедурой." : ""));
     }
-    else if (action == Windows2.CircuitPoleAction.Replace)
+    else if (action == Ui.CircuitPoleAction.Replace)
     {
       //The line's own poles, read off the drawing; numbering continues from the first of them.
       var all = Drawing.OwnPolesOnRoute(db, tr, model, s);

@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using App.Text;
 using Ixdavel.Core.Kl;
-using static Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 
 namespace Ixdavel.Acad;
 

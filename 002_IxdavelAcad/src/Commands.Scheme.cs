@@ -112,7 +112,7 @@ namespace Ixdavel.Acad
                                             TiltDeg = _outTemplate.TiltDeg, Note = _outTemplate.Note }
                     : new EnOutLampRecord();
                 // Cancelling the dialog leaves the template unchanged and places nothing.
-                if (!Modal.Show(new Windows2.EnOutLampWindow(rec, s.Lamps, true,
+                if (!Modal.Show(new Ui.EnOutLampWindow(rec, s.Lamps, true,
                         () => PoleLayout.LampMarks(db), CreateLampLabelResolver(db))).GetValueOrDefault())
                     return;
                 // The dialog edited rec in place. The template keeps this instance, and the next
@@ -180,7 +180,7 @@ namespace Ixdavel.Acad
                 {
                     // Only the first selected object that reads as a lamp is used. Without one,
                     // the user is prompted.
-                    foreach (ObjectId id in Windows2.ContextMenus.SelectedObjects(doc, tr))
+                    foreach (ObjectId id in Ui.ContextMenus.SelectedObjects(doc, tr))
                     {
                         if (EnOut.Read(tr, id, null) != null)
                         {
@@ -208,7 +208,7 @@ namespace Ixdavel.Acad
                     Report("Выбранный объект не является фонарём.");
                     return;
                 }
-                if (!Modal.Show(new Windows2.EnOutLampWindow(rec, s.Lamps, false,
+                if (!Modal.Show(new Ui.EnOutLampWindow(rec, s.Lamps, false,
                         () => PoleLayout.LampMarks(db), CreateLampLabelResolver(db))).GetValueOrDefault())
                     return;
                 using (Transaction tr = db.TransactionManager.StartTransaction())

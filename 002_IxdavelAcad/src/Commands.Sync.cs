@@ -14,7 +14,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    internal const double CoaxialDupM = 20;
 
     internal static void BuildReport(Database my, StringBuilder sb, Action<bool, string> sh)
     {

@@ -6,6 +6,7 @@ using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;

@@ -5,7 +5,7 @@ using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
 

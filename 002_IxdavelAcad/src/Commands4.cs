@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.Geometry;
 
 using Obvovio.Acad.Sheets;
 using Ixdavel.Core;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 
 using App.Text;
 

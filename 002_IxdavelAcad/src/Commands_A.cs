@@ -131,7 +131,7 @@ namespace Ixdavel.Acad
                     App.Message(message);
                     return;
                 }
-                Ixdavel.Acad.Windows2.ExtraWorksWindow window = new Ixdavel.Acad.Windows2.ExtraWorksWindow(list, StringTable.CachedString17802());
+                Ixdavel.Acad.Ui.ExtraWorksWindow window = new Ixdavel.Acad.Ui.ExtraWorksWindow(list, StringTable.CachedString17802());
                 // A null dialog result counts as a cancel, so nothing is saved.
                 if (!Modal.Show(window).GetValueOrDefault())
                 {
@@ -174,9 +174,9 @@ namespace Ixdavel.Acad
             /// Indexes row[3] and row[4], so the row needs at least five columns. TrimEnd removes
             /// trailing blanks when row[3] is empty.
             /// </summary>
-            internal Ixdavel.Acad.Windows2.UpdateLine ToUpdateLine(string[] row)
+            internal Ixdavel.Acad.Ui.UpdateLine ToUpdateLine(string[] row)
             {
-                return new Ixdavel.Acad.Windows2.UpdateLine
+                return new Ixdavel.Acad.Ui.UpdateLine
                 {
                     Text = StringTable.CachedString17806() + row[0] + ((row[4].Length > 0) ? (StringTable.mW() + row[4] + StringTable.GetString53() + row[3]).TrimEnd() : StringTable.GetString30())
                 };
@@ -832,12 +832,12 @@ namespace Ixdavel.Acad
                 return StringTable.GetString205() + text + StringTable.GK();
             }
 
-            internal bool HasUpdatePrefix(Ixdavel.Acad.Windows2.UpdateLine line)
+            internal bool HasUpdatePrefix(Ixdavel.Acad.Ui.UpdateLine line)
             {
                 return line.Text.StartsWith(StringTable.CKM(), StringComparison.Ordinal);
             }
 
-            internal string StripUpdatePrefix(Ixdavel.Acad.Windows2.UpdateLine line)
+            internal string StripUpdatePrefix(Ixdavel.Acad.Ui.UpdateLine line)
             {
                 // Cuts by the prefix length without checking it, so call this only on lines that
                 // pass HasUpdatePrefix.

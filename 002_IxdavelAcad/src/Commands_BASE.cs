@@ -263,7 +263,7 @@ namespace Ixdavel.Acad
                     // still run, whereas the outer catch stops everything.
                     using (var st7 = db.TransactionManager.StartTransaction())
                     {
-                        AddCircuit(db, st7, ctx.lineA, StringTable.bmo(), 50, Windows2.CircuitPoleAction.Keep, s);
+                        AddCircuit(db, st7, ctx.lineA, StringTable.bmo(), 50, Ui.CircuitPoleAction.Keep, s);
                         st7.Commit();
                     }
                     ctx.SyncTopology();

@@ -25,8 +25,7 @@ public partial class Commands
     /// through ??= and reused after that, and Instance supplies the target for the instance methods
     /// bound into them.
     /// </summary>
-    [Serializable]
-    private sealed class DelegateCache
+    private sealed partial class DelegateCache
     {
         public static Func<string, string>? TrimFunc3;
         public static Func<string, bool>? ContainsKeywordFunc;
@@ -34,7 +33,6 @@ public partial class Commands
         public static Func<int, int>? IdentityIntFunc;
         public static Func<ChecklistItem, int, string>? ChecklistLineFunc;
         public static Func<Cl.CableOccupancy, string>? CableNameFunc;
-        public static readonly DelegateCache Instance = new();
 
         internal string FormatCountEntryLower(KeyValuePair<string, string> pair) => pair.Key;
 
