@@ -17,12 +17,12 @@ public static partial class CableLayout
         double best = recs.Min(s => Math.Abs((s.FromM + s.ToM) / 2 - st));
         return string.Join(StringTable.GetString223(), (from s in recs
                                                         where Math.Abs((s.FromM + s.ToM) / 2 - st) <= best + 1e-9
-                                                        orderby s.SectionNo, s.SlotNo
+                                                        orderby s.SectionNo, s.Slot
                                                         select s.Section).Distinct());
     }
     internal static string PipeRunLabel(KlPlan plan, PipeRun item)
     {
-        string label = TrenchLabelAt(plan, item.Line.Id, (item.FromM + item.ToM) / 2d);
+        string label = TrenchLabelAt(plan, HandleOf(item.Line.Id), (item.FromM + item.ToM) / 2d);
         // With no nearby section label, the trench name is used, or the line name if the trench
         // name is empty.
         if (label == null || label.Length <= 0)
@@ -34,7 +34,7 @@ public static partial class CableLayout
         double from = run.FromM;
         double to = run.ToM;
         double span = to - from;
-        string LabelAt(double m) => TrenchLabelAt(plan, run.Line.Id, m);
+        string LabelAt(double m) => TrenchLabelAt(plan, HandleOf(run.Line.Id), m);
         // A zero or negative span yields one part of length 0 labelled at its start, so callers
         // always get at least one entry.
         if (span <= 1e-09)
@@ -75,7 +75,7 @@ public static partial class CableLayout
     public static string TrenchShown(KlPlan plan, TrenchRecord t)
     {
         if (!plan.BySections) return t.Name;
-        List<string> secs = plan.Sections.Where(s => s.TrenchId == t.Id).Select(s => s.Name).ToList();
+        List<string> secs = plan.Sections.Where(s => s.TrenchId == HandleOf(t.Id)).Select(s => s.Name).ToList();
         return secs.Count <= 0
             ? JoinDistinctNames(t.Members.Select(id => plan.Lines.FirstOrDefault(l => l.Id == id)?.Name ?? ""))
             : string.Join(StringTable.GetString223(), secs);
@@ -92,7 +92,7 @@ public static partial class CableLayout
     }
     internal static string ResolveObjectNames(Transaction tr, IEnumerable<ObjectId> ids)
         => JoinDistinctNames(ids.Where(id => !id.IsNull && !id.IsErased)
-                                .Select(id => KlLineRecord.Read(tr, id)?.Name ?? ""));
+                                .Select(id => ReadLine(tr, id)?.Name ?? ""));
     internal static string WrapTrenchReference(TrenchRecord t, string name)
         => StringTable.CRT() + HandleOf(t.Id) + StringTable.CRt() + name + StringTable.CRT();
     internal static string TrenchMemberText(KlPlan plan, TrenchRecord t)

@@ -91,8 +91,8 @@ public static partial class CableLayout {
         }
         foreach (var (sec, fromM, toM, typeLabel) in windows) {
             ObjectId hostId = sec.Own
-                ? plan.Lines.FirstOrDefault(d => d.TrenchId == sec.TrenchId)?.Id ?? ObjectId.Null
-                : plan.Trenches.FirstOrDefault(d => d.TrenchId == sec.TrenchId)?.Id ?? ObjectId.Null;
+                ? plan.Lines.FirstOrDefault(d => StringTable.Cfi() + HandleOf(d.Id) == sec.TrenchId)?.Id ?? ObjectId.Null
+                : plan.Trenches.FirstOrDefault(d => HandleOf(d.Id) == sec.TrenchId)?.Id ?? ObjectId.Null;
             double span_ = (toM - fromM);
             if (hostId.IsNull) continue; // полное плато без своей сечённой геометрии - пропуск
             if (!(tr.GetObject(hostId, OpenMode.ForRead) is Polyline host) || host.Length <= 0) continue;
@@ -218,7 +218,7 @@ public static partial class CableLayout {
                 if (!(obj is MText mt)) continue;
                 bool updated = ctx.UpdateLabelText(mt, typeLabel);
                 if (updated && TkLog != null) {
-                    var members = plan.Trenches.FirstOrDefault(t => t.TrenchId == sec.TrenchId)?.Members ?? new List<ObjectId>();
+                    var members = plan.Trenches.FirstOrDefault(t => HandleOf(t.Id) == sec.TrenchId)?.Members ?? new List<ObjectId>();
                     TkLog.Add(StringTable.LogTextUpdated() + typeLabel + StringTable.LogTrench() + sec.TrenchId
                               + StringTable.Text710() + string.Join(StringTable.GetString223(), members.Select(ctx.LineNameOrUnknown))
                               + StringTable.LogFrom() + sec.FromM.ToString(StringTable.MetersFormat())

@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
-using static App;
+using static Ixdavel.Acad.App;
 using L = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
@@ -88,7 +88,7 @@ public static partial class CableLayout
         // The capped-layout note takes precedence, and the cross-substitution note is added only
         // when no layout is capped.
         if (plan.Layouts.Values.Any(x => x.Capped)) t.Notes.Add(L.aVZ());
-        else if (plan.Segments.Any(g => g.CrossSubstitutedM)) t.Notes.Add(L.CtP());
+        else if (plan.Segments.Any(g => g.CrossSubstitutedM > 0)) t.Notes.Add(L.CtP());
         var slopes = norms.Slopes;
         // The slope note is written only when slope norms are loaded and at least one segment has
         // a slope; repeated slope notes are listed once.

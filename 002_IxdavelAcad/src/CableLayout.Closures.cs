@@ -221,4 +221,25 @@ public static partial class CableLayout
         /// <summary>Free reserve pipes in open trench with the pipe of this group.</summary>
         internal bool MatchesOpenGroup(ReservePipes r) => !r.Closed && r.Pipe?.Key == Group2.Key;
     }
+
+    // ─── Подбор аппарата защиты линии ─────────────────────────────────────
+
+    /// <summary>The line whose protection is chosen, with the plan, calculator and caches its trials share.</summary>
+    private sealed partial class CalcContext
+    {
+        public Database Database;
+        public Transaction Transaction;
+        public ProjectSettings Settings;
+        public ObjectId lineId;
+        public Func<BreakerInfo, bool> only;
+        public bool? unzEnabled;
+        public KlPlan plan;
+        public KlLineRecord line;
+        public string tag;
+        public NetworkCalculator calc;
+        public FeederData original;
+        public Func<CalcInput, bool> CachedInputPredicate;
+        public Func<CalcNode, bool> CachedNodePredicate;
+        public Func<CalcNode, bool> CachedNodeTagPredicate;
+    }
 }

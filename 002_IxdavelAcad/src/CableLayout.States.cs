@@ -111,7 +111,7 @@ public static partial class CableLayout
     }
 
     /// <summary>Open closed-crossing span and the running extra length of a line.</summary>
-    private struct ExtraLengthState
+    internal struct ExtraLengthState
     {
         public KlPlan plan;
         public ClosedCrossing cur;

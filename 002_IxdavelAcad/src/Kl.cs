@@ -425,9 +425,9 @@ public static partial class CableLayout
     private sealed class LabelContext
     {
         public Transaction Transaction;
-        public Dictionary<string, (double, double)> span;
+        public Dictionary<string, (double A, double B)> span;
         public double TextHeight;
-        public Dictionary<string, (TkSection, Polyline, double, string)> want;
+        public Dictionary<string, (TkSection Sec, Polyline Host, double MAlong, string TypeLabel)> want;
         public HashSet<string> taken;
         public double MetersPerUnit;
         public ProjectSettings Settings;

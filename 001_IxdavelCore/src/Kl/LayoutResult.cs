@@ -11,4 +11,6 @@ public sealed class LayoutResult {
     /// </summary>
     public int Count { get; set; } = 1;
     public List<string> Warnings { get; } = new();
+    /// <summary>The lines did not fit the slot limit and were laid greedily.</summary>
+    public bool Capped { get; set; }
 }

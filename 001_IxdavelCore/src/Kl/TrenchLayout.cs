@@ -127,6 +127,7 @@ namespace Ixdavel.Core.Kl
 
             // не поместилось в лимит — жадно, как получится, и честное предупреждение
             allDown();
+            res.Capped = true;
             foreach (var l in order)
             {
                 int slot = 0;

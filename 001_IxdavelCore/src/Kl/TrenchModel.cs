@@ -30,6 +30,10 @@ namespace Ixdavel.Core.Kl
         /// A reversed interval, with ToM below FromM, counts as length zero rather than negative.
         /// </summary>
         public double Length => Math.Max(0, ToM - FromM);
+        /// <summary>Cables of one line with one cable text are listed once.</summary>
+        public string Key => LineId + "|" + CableText;
+        /// <summary>The cable text, with the count in front when the line lays more than one.</summary>
+        public string Display => Count > 1 ? Count.ToString(System.Globalization.CultureInfo.InvariantCulture) + "×" + CableText : CableText;
     }
 
     /// <summary>Тип защиты КЛ от механических повреждений</summary>

@@ -58,6 +58,10 @@ namespace Ixdavel.Core.Kl
         /// <summary>Szerokość u góry.</summary>
         public double TopWidthMm => WidthMm + 2 * SlopeM * TrenchDepthMm;
         public string SlopeSoil { get; set; } = ahu.C();
+        /// <summary>What the slope rests on: the soil when one is named, else the source of the slope.</summary>
+        public string SlopeNote => SlopeSoil.Length > 0 ? SlopeSoil : SlopeSource;
+        /// <summary>Metres of the segment where a crossing stands in for the trench.</summary>
+        public double CrossSubstitutedM { get; set; }
         public double BricksPcs { get; set; }
         public double SlabsPcs { get; set; }
         public string Protection { get; set; } = ahu.HN();
@@ -108,6 +112,8 @@ namespace Ixdavel.Core.Kl
         public bool Own { get; set; }
         public string TrenchId { get; set; } = ahu.C();
         public string TrenchName { get; set; } = ahu.C();
+        /// <summary>The section lies in an existing trench.</summary>
+        public bool Existing { get; set; }
         /// <summary>Name the sections of one trench share and are ordered by: the trench name.</summary>
         public string Prefix => TrenchName;
         public int Slot { get; set; }
