@@ -16,8 +16,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         LineWeight106 = 106, LineWeight120 = 120, LineWeight140 = 140, LineWeight158 = 158, LineWeight200 = 200, LineWeight211 = 211,
     }
 
-    public enum Visibility { Visible = 0, Invisible = 1 }
-
     /// <summary>A drawable object with layer, color, linetype, line weight; geometry in the derived classes.</summary>
     public abstract partial class Entity : DBObject
     {
