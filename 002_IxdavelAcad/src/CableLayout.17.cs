@@ -333,7 +333,7 @@ public static partial class CableLayout
         var calc = new NetworkCalculator(NetCalc.Reference);
         int current = context.line.Section;
         try {
-            foreach (int section in cable.Sizes.Select(v => v.Section).Distinct().OrderBy(v => v)) {
+            foreach (int section in cable.Sizes.Select(v => v.SectionMm2).Distinct().OrderBy(v => v)) {
                 // Sections without 20 °C resistance data for the cable material cannot be
                 // calculated and are left out of the list.
                 if (ampacity.R20(cable.Material, section) == null) {

@@ -198,7 +198,7 @@ public static partial class CableLayout
             }
             if (joints.Count > 0)
             {
-                notes.Add(StringTable.CTV() + string.Join(StringTable.GetString223(), joints.Select(j => j.Mark)));
+                notes.Add(StringTable.CTV() + string.Join(StringTable.GetString223(), joints.Select(j => j.Number)));
             }
             if (layout.Pieces.Any(p => p.Kind == LayoutKind.Walkable))
             {

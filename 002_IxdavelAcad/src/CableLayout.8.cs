@@ -582,7 +582,7 @@ namespace Ixdavel.Acad
 				foreach (var zone in deep.Where(z => z.Item1 == input.TrenchId))
 					input.DeepZones.Add((zone.Item2, zone.Item3, zone.Item4, zone.Item5));
 				foreach (var zone in cross.Where(z => z.Item1 == input.TrenchId))
-					input.CrossZones.Add((zone.Item2, zone.Item3, zone.Item4));
+					input.CrossingZones.Add((zone.Item2, zone.Item3, zone.Item4));
 			}
 
 			string CrossingNumberFor(string token)

@@ -28,7 +28,7 @@ public static partial class CableLayout
             var inp = d.Inputs.FirstOrDefault(i => i.TrenchId == tid);
             if (inp == null || inp.Cables.Count == 0) continue;
             var layIn = new LayoutInput { OneTrench = t.OneTrench };
-            foreach (var g in inp.Cables.GroupBy(c => c.LineID))
+            foreach (var g in inp.Cables.GroupBy(c => c.LineId))
             {
                 var first = g.First();
                 var ln = d.Lines.FirstOrDefault(l => l.Id == g.Key
@@ -49,7 +49,7 @@ public static partial class CableLayout
             var cuts = new List<double>();
             // The ends are sorted and deduplicated, so the merge below walks them in ascending
             // order and keeps only ends at least OverhangM past the last kept cut.
-            var ends = new SortedSet<double>(inp.Cables.SelectMany(c => c.Confluences));
+            var ends = new SortedSet<double>(inp.Cables.SelectMany(c => new[] { c.FromM, c.ToM }));
             foreach (var e in ends)
             {
                 if (cuts.Count > 0 && e - cuts[cuts.Count - 1] < OverhangM)
@@ -67,7 +67,7 @@ public static partial class CableLayout
                 if (cuts[i + 1] - cuts[i] < 0.05) continue;
                 var mid = (cuts[i] + cuts[i + 1]) / 2;
                 var grp = new HashSet<string>(
-                    inp.Cables.Where(c => c.From <= mid && mid <= c.To).Select(c => c.LineID),
+                    inp.Cables.Where(c => c.FromM <= mid && mid <= c.ToM).Select(c => c.LineId),
                     StringComparer.Ordinal);
                 // Each distinct set of lines lying together over some interval is added once;
                 // SetEquals ignores order, so {A,B} and {B,A} count as one group.
@@ -102,7 +102,7 @@ public static partial class CableLayout
                 };
                 // Every cable goes to exactly the one slot that res.Order gives its line, so no
                 // two sub-trenches carry the same cable; a line missing from Order throws here.
-                sub.Cables.AddRange(inp.Cables.Where(c => res.Order[c.LineID] == k));
+                sub.Cables.AddRange(inp.Cables.Where(c => res.Slot[c.LineId] == k));
                 sub.NoTapeZones.AddRange(inp.NoTapeZones);
                 sub.NoDigZones.AddRange(inp.NoDigZones);
                 sub.DeepZones.AddRange(inp.DeepZones);
@@ -119,8 +119,8 @@ public static partial class CableLayout
                 // Ties go first to more piped cables at the zone midpoint, then to more cables,
                 // then to the lowest slot, so the choice is deterministic.
                 var reserveSlot = Enumerable.Range(0, res.Count)
-                    .OrderByDescending(i => subs[i].Cables.Count(c => c.PipesCount > 0 && c.From <= mid && mid <= c.To))
-                    .ThenByDescending(i => subs[i].Cables.Count(c => c.From <= mid && mid <= c.To))
+                    .OrderByDescending(i => subs[i].Cables.Count(c => c.InPipe && c.FromM <= mid && mid <= c.ToM))
+                    .ThenByDescending(i => subs[i].Cables.Count(c => c.FromM <= mid && mid <= c.ToM))
                     .ThenBy(i => i)
                     .First();
                 subs[reserveSlot].ReserveZones.Add(z);
@@ -144,7 +144,7 @@ public static partial class CableLayout
                 var mid = (seg.FromM + seg.ToM) / 2;
                 // An empty segment is dropped only where another slot has a cable at its midpoint;
                 // an empty stretch with no cables in any slot is kept.
-                if (segs.Any(o => o.Cables.Any(c => c.From <= mid && mid <= c.To)))
+                if (segs.Any(o => o.Cables.Any(c => c.FromM <= mid && mid <= c.ToM)))
                 {
                     d.Segments.Remove(seg);   // резервний ярус без кабелів
                     segs.Remove(seg);
@@ -165,7 +165,7 @@ public static partial class CableLayout
                     var b = slots[i + 1];
                     // The wider reserve spacing is used only when a cable in slot a reserves a
                     // line lying in slot b.
-                    var ex = a.Cables.Any(c => b.Cables.Any(o => o.LineID == c.ReserveOfLineId));
+                    var ex = a.Cables.Any(c => b.Cables.Any(o => o.LineId == c.ReserveOfLineId));
                     gaps.Add(PairSpacing.AxisM(
                         ex ? norms.ReserveBetweenTrenchesM : 0,
                         norms.BetweenParallelTrenchesM, a.TopWidthMm, b.TopWidthMm,

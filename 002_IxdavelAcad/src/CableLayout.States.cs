@@ -163,4 +163,19 @@ public static partial class CableLayout
     {
         public KlLineRecord line;
     }
+
+    // Label placement and route matching hand the shared values in one by one.
+    static Point2d[] RouteBoxCorners(Polyline pl, double at, string text, Vector3d shift, ProjectSettings s, double height,
+        double th, List<(Polyline, Point2d, Point2d)> segs)
+    { var c = new CrossingContext { s = s, Height = height, ThresholdValue = th, segs = segs }; return RouteBoxCorners(pl, at, text, shift, ref c); }
+    static HashSet<int> CrossingSegmentIndices(Polyline pl, double at, ProjectSettings s, double height, double th,
+        List<(Polyline, Point2d, Point2d)> segs)
+    { var c = new CrossingContext { s = s, Height = height, ThresholdValue = th, segs = segs }; return CrossingSegmentIndices(pl, at, ref c); }
+    static int CountCrossedPolylines(Point2d[] box, HashSet<int> skip, ProjectSettings s, double height, double th,
+        List<(Polyline, Point2d, Point2d)> segs)
+    { var c = new CrossingContext { s = s, Height = height, ThresholdValue = th, segs = segs }; return CountCrossedPolylines(box, skip, ref c); }
+    static double RouteDistanceToCurve(Polyline pl, IReadOnlyList<RoutePoint> route, double totalM, double atM, double mpu)
+    { var c = new DistanceScale { Margin = mpu }; return RouteDistanceToCurve(pl, route, totalM, atM, ref c); }
+    static bool PolylineWithinTolerance(Polyline a, Polyline b, ProjectSettings s)
+    { var c = new RouteMatchContext { settings = s }; return PolylineWithinTolerance(a, b, ref c); }
 }

@@ -68,7 +68,7 @@ public static partial class CableLayout
                     // A piece laid without a pipe ends the current run, so piped pieces on either
                     // side of it never merge.
                     if (!LayingKinds.InPipe(piece.Laying.Kind)) { run = null; continue; }
-                    ClosedCrossing? closed = piece.Laying.Kind == LayingKinds.Кверх
+                    ClosedCrossing? closed = piece.Laying.Kind == LayingKinds.Closed
                         ? ClosedCrossing.Parse(piece.Laying.Closed) ?? new ClosedCrossing() : null;
                     // Adjacent pieces merge only when the gap is under SnapMergeM and both are
                     // open, or both closed with equal serialized crossing data. A merged run keeps
@@ -153,7 +153,7 @@ public static partial class CableLayout
         ClosedCrossing? cur = null;
         foreach (var piece in lay.Pieces)
         {
-            if (piece.Laying.Kind != LayingKinds.Кверх) { Flush(); continue; }
+            if (piece.Laying.Kind != LayingKinds.Closed) { Flush(); continue; }
             var should = ClosedCrossing.Parse(piece.Laying.Closed) ?? new();
             // Closed pieces are grouped the same way as in PipeRuns, so the profile extra here
             // matches the runs that are built later.
@@ -201,7 +201,7 @@ public static partial class CableLayout
             // A line with no joints, or with zero plan length, gets an empty list. This also keeps
             // the division by LengthM below from running at zero.
             if (needed == 0 || lay.LengthM <= 0) { d.Joints[name.Id] = []; continue; }
-            var bad = lay.Pieces.Where(p => p.Laying.Kind == LayingKinds.Кверх).Select(p => (p.FromM, p.ToM))
+            var bad = lay.Pieces.Where(p => p.Laying.Kind == LayingKinds.Closed).Select(p => (p.FromM, p.ToM))
                 .Concat(d.Crossings.Where(c => c.Item1 == name.Id).Select(c => (c.Item2 - shift, c.Item2 + shift))).ToList();
             var coeff = RouteGeometry.Length(lay.Points) / lay.LengthM;
             // The cable allowance per length has the slack percentage taken out, then is scaled

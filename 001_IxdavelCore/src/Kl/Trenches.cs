@@ -126,6 +126,13 @@ namespace Ixdavel.Core.Kl
         public double LengthM => Math.Max(0, ToM - FromM);
         public List<TrenchSegment> Segments { get; } = new List<TrenchSegment>();
         /// <summary>
+        /// One line of the section summary: number, trench, slot, ends in metres (two decimals)
+        /// and the own-trench flag, so any change of a section changes the summary.
+        /// </summary>
+        public string Export() => string.Join(";", Number.ToString(CultureInfo.InvariantCulture), TrenchId,
+            Slot.ToString(CultureInfo.InvariantCulture), FromM.ToString("0.00", CultureInfo.InvariantCulture),
+            ToM.ToString("0.00", CultureInfo.InvariantCulture), Own ? "1" : "0");
+        /// <summary>
         /// Set when a TkPin fixes where this section starts.
         /// </summary>
         public bool Pinned { get; set; }
