@@ -138,7 +138,7 @@ public partial class ConsumersWindow : Window {
         KHouse.Click += (_, _) => SetKind(ConsumerKind.House);
         KPublic.Click += (_, _) => SetKind(ConsumerKind.Public);
         KProduction.Click += (_, _) => SetKind(ConsumerKind.Production);
-        KCustom.Click += (_, _) => SetKind(ConsumerKind.Custom);
+        KCustom.Click += (_, _) => SetKind(ConsumerKind.Other);
         // Switches a single-load VRU dialog into list mode. The current fields are saved first,
         // because Refresh reloads the editor from the model.
         MoreLoad.Click += (_, _) => {
@@ -188,8 +188,8 @@ public partial class ConsumersWindow : Window {
         AddHouse.Click += (_, _) => AddConsumer(WithCircuit(WithHouseDefaults(new Consumer { Kind = ConsumerKind.House })));
         AddPublic.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Public, Phases = 3 }));
         AddProduction.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Production, Phases = 3 }));
-        AddLight.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Light, Name = StringTable.xg() }));
-        AddCustom.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Custom }));
+        AddLight.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Lighting, Name = StringTable.xg() }));
+        AddCustom.Click += (_, _) => AddConsumer(WithCircuit(new Consumer { Kind = ConsumerKind.Other }));
         // Circuit is set explicitly so the copy stays on the source's line whatever Clone carries
         // over.
         Duplicate.Click += (_, _) => { if (_current < 0) return; SaveCurrent(); var copy = _items[_current].Clone(); copy.Circuit = _items[_current].Circuit; AddConsumer(copy); };
@@ -580,7 +580,7 @@ public partial class ConsumersWindow : Window {
     private void AutoMeter(ConsumerKind kind) {
         // Switches metering off for production or custom loads, unless the user has already
         // touched the meter controls.
-        if (_vru is null || _meterTouched || kind is not (ConsumerKind.Production or ConsumerKind.Custom)) return;
+        if (_vru is null || _meterTouched || kind is not (ConsumerKind.Production or ConsumerKind.Other)) return;
         // The caller's _loading state is restored rather than cleared, since this may run inside
         // another guarded block.
         var loading = _loading;
@@ -636,7 +636,7 @@ public partial class ConsumersWindow : Window {
 
     private void UpdateMotorLine() {
         var other = _current >= 0 && _current < _items.Count
-            && _items[_current].Kind is ConsumerKind.Public or ConsumerKind.Production or ConsumerKind.Custom;
+            && _items[_current].Kind is ConsumerKind.Public or ConsumerKind.Production or ConsumerKind.Other;
         // The conversion panel is offered only when exactly one of the two power fields is filled.
         var oneGiven = (FPower.Text.Trim().Length > 0) != (FPowerDay.Text.Trim().Length > 0);
         K51Panel.Visibility = other && oneGiven && K51Row.Items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -717,7 +717,7 @@ public partial class ConsumersWindow : Window {
     /// loads switch it back to address mode.
     /// </summary>
     private bool BuildingMode => _vru is not null && _items.Count > 0
-        && _items.All(j => j.Kind is ConsumerKind.Public or ConsumerKind.Production or ConsumerKind.Custom);
+        && _items.All(j => j.Kind is ConsumerKind.Public or ConsumerKind.Production or ConsumerKind.Other);
 
     private void SaveVru() {
         if (_vru is null) return;
@@ -944,9 +944,9 @@ public partial class ConsumersWindow : Window {
             KHouse.IsChecked = kind == ConsumerKind.House;
             KPublic.IsChecked = kind == ConsumerKind.Public;
             KProduction.IsChecked = kind == ConsumerKind.Production;
-            KCustom.IsChecked = kind == ConsumerKind.Custom;
+            KCustom.IsChecked = kind == ConsumerKind.Other;
             if (vruMode)
-                KindTitle.Text = StringTable.cmW() + (selected && (!single || kind == ConsumerKind.Light)
+                KindTitle.Text = StringTable.cmW() + (selected && (!single || kind == ConsumerKind.Lighting)
                     ? StringTable.mW() + ConsumerText.KindName(kind!.Value).ToUpper(App.Ru)
                     : StringTable.GetString30());
             if (!selected) return;
@@ -983,11 +983,11 @@ public partial class ConsumersWindow : Window {
                 // A consumer switched from housing may lack cos φ; it gets the default before cos
                 // φ is shown.
                 Guard(consumer);
-                var light = consumer.Kind == ConsumerKind.Light;
+                var light = consumer.Kind == ConsumerKind.Lighting;
                 PowerLabel.Text = light ? StringTable.cNc() : StringTable.cNC();
                 PowerDayLabel.Text = light ? StringTable.cNd() : StringTable.cND();
                 PickStp.Visibility = light ? Visibility.Collapsed : Visibility.Visible;
-                var motorKind = consumer.Kind is ConsumerKind.Production or ConsumerKind.Custom;
+                var motorKind = consumer.Kind is ConsumerKind.Production or ConsumerKind.Other;
                 FMotorOn.Visibility = motorKind ? Visibility.Visible : Visibility.Collapsed;
                 // The motor grid stays open for a consumer just ticked, even before it has motor
                 // data.
@@ -1078,7 +1078,7 @@ public partial class ConsumersWindow : Window {
         } else {
             consumer.PowerKw = ReadNumber(FPower, null, StringTable.cNJ());
             consumer.PowerDayKw = ReadNumber(FPowerDay, null, StringTable.cNj());
-            if (FMotorOn.IsChecked == true && consumer.Kind is ConsumerKind.Production or ConsumerKind.Custom) {
+            if (FMotorOn.IsChecked == true && consumer.Kind is ConsumerKind.Production or ConsumerKind.Other) {
                 consumer.MotorKw = ReadNumber(FMotorKw, null, StringTable.cNK());
                 consumer.MotorEff = ReadNumber(FMotorEff, 1, StringTable.cNk());
                 consumer.StartRatio = ReadNumber(FMotorKp, 20, StringTable.cNL());

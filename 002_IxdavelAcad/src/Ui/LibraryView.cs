@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -20,6 +21,22 @@ namespace Ixdavel.Acad.Ui;
 /// </summary>
 public sealed class LibraryView : UserControl
 {
+    /// <summary>Язык панели: русский, если интерфейс не английский.</summary>
+    private static class P
+    {
+        public static CultureInfo Ru => App.Ru;
+        private static bool English => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "en";
+        public static string Text(string ru, string en) => English ? en : ru;
+        public static CultureInfo DateCulture => English ? CultureInfo.CurrentCulture : App.Ru;
+    }
+
+    /// <summary>Ключи стилей темы палитры.</summary>
+    private static class PaletteTheme
+    {
+        public const string StyleTitle = "PaletteTitle";
+        public const string StyleSectionHead = "PaletteSectionHead";
+    }
+
     private static LibraryStore Store => LibraryCommands.Store;
 
     private readonly ComboBox _libs;
@@ -256,7 +273,7 @@ public sealed class LibraryView : UserControl
     }
 
     /// <summary>Sends a command to the command line.</summary>
-    private static void Put(string path) => Commands.Place(path);
+    private static void Put(string path) => Commands.SendCommand(path);
 
     private void OnItem(LibraryItem item)
     {
@@ -275,7 +292,7 @@ public sealed class LibraryView : UserControl
 
         // The all-drawings entry is not a real folder to save into, so it is left out of the
         // choice.
-        var groups = LibraryStore.Groups(lib).Where(g => g.Name != LibraryStore.AllDrawings).ToList();
+        var groups = LibraryStore.Groups(lib).Where(g => g.Name != LibraryStore.RootGroupName).ToList();
         if (groups.Count == 0)
         {
             _status.Text = P.Text("Нет папок группы. Создайте через «+ Группа».", "No group folders. Create one via «+ Group».");

@@ -16,6 +16,9 @@ public sealed class PropertiesWindow : KlWindowBase
 {
     private const string KGroup = "group", KLabel = "label", KKind = "kind", KValue = "value", KUnit = "unit", KOptions = "options",
         KReadOnly = "readonly", KHelp = "help", KMixed = "mixed";
+    /// <summary>Виды полей (значение kind) и запись флагов текстом.</summary>
+    private const string KEmpty = "", KAction = "action", KInherited = "inherited", KFlag = "flag", KChoice = "choice",
+        KNumber = "number", KYes = "1", KNo = "0";
 
     /// <summary>reopen — у выпадающего свойства: выбор сразу применяется, окно закрывается с Reopen.</summary>
     public const string KReopen = "reopen";
@@ -63,7 +66,7 @@ public sealed class PropertiesWindow : KlWindowBase
             var wrap = new WrapPanel();
             foreach (var row in actions)
             {
-                var button = new Button { Content = Str(row, KLabel), Style = (System.Windows.Style)Resources[Kl.StyleControl], Height = 26, Padding = new System.Windows.Thickness(10, 0, 10, 0), Margin = new System.Windows.Thickness(0, 0, 6, 6) };
+                var button = new Button { Content = Str(row, KLabel), Style = (System.Windows.Style)Resources[global::App.Text.StringTable.Text770()], Height = 26, Padding = new System.Windows.Thickness(10, 0, 10, 0), Margin = new System.Windows.Thickness(0, 0, 6, 6) };
                 if (Str(row, KHelp).Length > 0) button.ToolTip = Str(row, KHelp);
                 // Apply runs before the action is recorded, so edited fields travel with the
                 // action row. If a number is invalid the window stays open and ActionRow is not
@@ -257,6 +260,8 @@ public sealed class PropertiesWindow : KlWindowBase
 /// в лист; «Показать» — показ замечания на чертеже.</summary>
 public sealed class ProtocolWindow : KlWindowBase
 {
+    private const string KDateFmt = "dd.MM.yyyy HH:mm";
+
     /// <summary>Save — сохранить отметки; Insert — «Вставить в лист «ВЛИ-протокол»»;
     /// Show — «Показать» у замечания (замечание — в ShowRemark).</summary>
     public enum Act { Save, Insert, Show }
@@ -287,7 +292,7 @@ public sealed class ProtocolWindow : KlWindowBase
             // "Показать" appears only for remarks with places to show on the drawing.
             if (r.Places.Count > 0)
             {
-                var show = new Button { Content = "Показать", Style = (System.Windows.Style)Resources[Kl.StyleControl], Height = 24, Margin = new System.Windows.Thickness(0, 4, 0, 0) };
+                var show = new Button { Content = "Показать", Style = (System.Windows.Style)Resources[global::App.Text.StringTable.Text770()], Height = 24, Margin = new System.Windows.Thickness(0, 4, 0, 0) };
                 // Marks are saved before closing, so showing a remark does not lose edits made in
                 // the window.
                 show.Click += (_, _) => { if (Apply()) { Action = Act.Show; ShowRemark = r; DialogResult = true; } };
@@ -308,7 +313,7 @@ public sealed class ProtocolWindow : KlWindowBase
             foreach (var r in info)
                 Body.Children.Add(new TextBlock { Text = "• " + r.Text, Foreground = Text2, TextWrapping = TextWrapping.Wrap, Margin = new System.Windows.Thickness(0, 2, 0, 2) });
         }
-        var btn = new Button { Content = "Вставить в лист «ВЛИ-протокол»", Style = (System.Windows.Style)Resources[Kl.StyleControl], Height = 28, Padding = new System.Windows.Thickness(16, 0, 16, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new System.Windows.Thickness(0, 10, 0, 0), ToolTip = "Добавить замечания и сведения в лист «ВЛИ-протокол» (полная копия; ручные записи листа выше сохраняются)." };
+        var btn = new Button { Content = "Вставить в лист «ВЛИ-протокол»", Style = (System.Windows.Style)Resources[global::App.Text.StringTable.Text770()], Height = 28, Padding = new System.Windows.Thickness(16, 0, 16, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new System.Windows.Thickness(0, 10, 0, 0), ToolTip = "Добавить замечания и сведения в лист «ВЛИ-протокол» (полная копия; ручные записи листа выше сохраняются)." };
         btn.Click += (_, _) => { if (Apply()) { Action = Act.Insert; DialogResult = true; } };
         if (extra is not null) Finish("OK", Apply, btn, extra);
         else Finish("OK", Apply, btn);
@@ -342,4 +347,18 @@ public sealed class RefCard
 {
     public string Rule = StringTable.GetString30(), Value = StringTable.GetString30(), Source = StringTable.GetString30(), Where = StringTable.GetString30(), Note = StringTable.GetString30();
     public bool Assumption;
+}
+
+/// <summary>Названия групп свойств листа (порядок групп окна свойств).</summary>
+internal static class SheetModel
+{
+    internal static class Names
+    {
+        public const string FD_AXES = "Оси";
+        public const string FD_WALL = "Стена";
+        public const string FD_HEIGHTS = "Высоты";
+        public const string FD_INTERSECTIONS = "Пересечения";
+        public const string FD_TECHNICAL = "Технические данные";
+        public const string FD_ADDITIONAL = "Дополнительно";
+    }
 }
