@@ -365,6 +365,10 @@ namespace Ixdavel.Acad
         public sealed partial class PipeRun
         {
             public KlLineRecord Line { get; set; }
+            public ObjectId LineId => Line.Id;
+            /// <summary>Catalogue key of the chosen pipe; empty without a choice.</summary>
+            public string CatalogKey => Choice.Pipe?.Key ?? "";
+            public double OuterMm => Choice.Pipe?.OuterMm ?? 0;
             public double FromM { get; set; }
             public double ToM { get; set; }
             /// <summary>

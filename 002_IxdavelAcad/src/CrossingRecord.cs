@@ -15,6 +15,9 @@ public sealed class CrossingRecord
         set;
     }
 
+    /// <summary>Handle of the mark as text.</summary>
+    public string HandleHex => CableLayout.HandleOf(Id);
+
     public Point3d Position
     {
         get;

@@ -144,6 +144,7 @@ public static partial class CableLayout
     public static Ixdavel.Core.Kl.KlReference Reference => _reference ??= Ixdavel.Core.Kl.KlReference.Load(Path.Combine(App.RootDir, StringTable.GetString190()));
 
     public static string HandleOf(ObjectId id) => id.IsNull ? StringTable.GetString30() : id.Handle.ToString();
+    public static string H(ObjectId id) => HandleOf(id);
 
     /// <summary>Маркер жив, если у него нет пересечений или хотя бы одно из них ещё есть в чертеже.</summary>
     public static bool MarkAlive(Database db, LayingMark m)

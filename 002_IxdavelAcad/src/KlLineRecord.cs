@@ -10,6 +10,8 @@ namespace Ixdavel.Acad;
 public sealed class KlLineRecord
 {
     public ObjectId Id { get; set; }
+    /// <summary>Id of the line's own trench in the plan's sections and segments.</summary>
+    public string TrenchId => StringTable.Cfi() + CableLayout.HandleOf(Id);
     public ObjectId StartId { get; set; }
     public ObjectId EndId { get; set; }
     public string Name { get; set; } = StringTable.GetString30();
@@ -150,6 +152,12 @@ public sealed class LinePiece
     /// Reversed bounds give a length of 0, not a negative one.
     /// </summary>
     public double Length => Math.Max(0, ToM - FromM);
+    /// <summary>Length of the piece in metres.</summary>
+    public double LengthM => Length;
+    /// <summary>The piece runs in a shared trench.</summary>
+    public bool OnTrench => Shared != null;
+    /// <summary>The piece runs in the line's own trench (no shared trench).</summary>
+    public bool Own => Shared == null;
 
     public Ixdavel.Core.Kl.LayingSpan Laying { get; set; } = new();
 

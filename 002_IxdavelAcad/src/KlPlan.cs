@@ -13,6 +13,8 @@ namespace Ixdavel.Acad;
 /// </summary>
 public sealed class KlPlan
 {
+    /// <summary>Metres by which a section may lie farther than the closest one and still count as a candidate.</summary>
+    public const double BandTol = 0.5;
     public bool BySections { get; set; }
     public Database Db { get; set; } = null!;
     public List<KlLineRecord> Lines { get; set; } = new();

@@ -9,6 +9,8 @@ public sealed class TrenchRecord
 {
     public string Name { get; set; } = StringTable.GetString30();
     public ObjectId Id { get; set; }
+    /// <summary>Id of the trench in the plan's sections and segments: its handle.</summary>
+    public string TrenchId => CableLayout.HandleOf(Id);
     public TrenchSettings Settings { get; set; } = new();
     public List<ObjectId> Members { get; } = new();
     /// <summary>
