@@ -105,7 +105,7 @@ namespace Ixdavel.Acad
 					// A null result is treated as an empty list.
 					var bom = BuildBomRowsWithNotes(db, tr, poles, cfg, cfg.SpecByPurpose, out _, null) ?? [];
 					var entries = Documents.Entries(db, tr, poles, cfg);
-					if (CableLayout.SpecEntry(db, tr, cfg, ignoreBlank: true) is { } own) entries.Add(own);
+					if (CableLayout.SpecEntry(db, tr, cfg, materials: true) is { } own) entries.Add(own);
 					if (GetPoleSpec(db, tr, cfg) is { } tail) entries.Add(tail);
 					var bomDefault = Ixdavel.Core.Spec.SpecBuilder.Bom(entries, App.Reference, out _, false);
 

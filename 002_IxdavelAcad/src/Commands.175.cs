@@ -10,7 +10,6 @@ using App.Text;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Spec;
-using Ixdavel.Core.Util;
 namespace Ixdavel.Acad;
 public partial class Commands
 {

@@ -11,8 +11,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Doc;
-using Ixdavel.Core.Project;
 using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Spec;
 

@@ -11,7 +11,6 @@ using Ixdavel.Acad;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Ktp;
 
 namespace Ixdavel.Acad
 {

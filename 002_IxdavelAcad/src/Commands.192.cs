@@ -12,6 +12,8 @@ public partial class Commands
 {
     private sealed partial class LineNameLookup5
     {
+        public Transaction OpenTransaction;
+
         internal (ObjectId, string) LineNameOf(ObjectId id)
         {
             return (id, CableLayout.ReadLine(OpenTransaction, id)?.Name ?? StringTable.GetString30());
@@ -628,5 +630,11 @@ public partial class Commands
     private sealed partial class ReserveCableFilter
     {
         public KlLineRecord Line19;
+
+        // A cable that does not belong to the line's reserve line.
+        internal bool IsOffReserve(Ixdavel.Core.Kl.CableOccupancy cable)
+        {
+            return cable.LineId != CableLayout.HandleOf(Line19.ReserveId);
+        }
     }
 }

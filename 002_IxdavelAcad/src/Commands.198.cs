@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Spec;
-using StringTable = Localization.StringTable;
+using StringTable = StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -11,7 +11,7 @@ using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Spec;
 using Obvovio.Acad.Sheets;
 using Obvovio.Core.Support;
-using StringTable = App.Text.Localization.StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Obvovio.Acad.Sheets;
 using Obvovio.Core.Sheets;
-using StringTable = Localization.StringTable;
+using StringTable = StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -9,9 +9,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Acad.Ui;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Model;
 using Ixdavel.Core.Spec;
-using Ixdavel.Core.Source;
 
 namespace Ixdavel.Acad;
 

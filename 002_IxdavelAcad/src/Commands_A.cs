@@ -194,7 +194,7 @@ namespace Ixdavel.Acad
                 context.Database = doc.Database;
                 Editor editor = doc.Editor;
                 context.Settings = ProjectSettings.Load(context.Database);
-                if (!Commands.EnsureSettingsReady(context.Settings))
+                if (!Commands.EnsureSettingsReady(context.Database, context.Settings))
                 {
                     return;
                 }
@@ -271,7 +271,7 @@ namespace Ixdavel.Acad
                 Document doc = Commands.Doc;
                 Database database = doc.Database;
                 ProjectSettings projectSettings = ProjectSettings.Load(database);
-                if (!Commands.EnsureSettingsReady(projectSettings))
+                if (!Commands.EnsureSettingsReady(database, projectSettings))
                 {
                     return;
                 }
@@ -307,7 +307,7 @@ namespace Ixdavel.Acad
                 Document doc = Commands.Doc;
                 Database database = doc.Database;
                 ProjectSettings projectSettings = ProjectSettings.Load(database);
-                if (!Commands.EnsureSettingsReady(projectSettings))
+                if (!Commands.EnsureSettingsReady(database, projectSettings))
                 {
                     return;
                 }
