@@ -22,7 +22,7 @@ public partial class Commands
         // Inline apartment and outdoor-light consumers give a known case. The check passes when
         // adding the lights raises the "Ft" load by exactly CoaxialDupShare, within 1e-9.
         var far = new Consumer { Kind = ConsumerKind.OutdoorLight, Name = "далёконадуто", PowerKw = 0.05, CosPhi = 0.95, Count = 18 };
-        var homes = App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Apartment, Count = 10 }, null, null);
+        var homes = App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.ApartmentBuilding, Count = 10 }, null, null);
         var calc = pr.Load(new List<Consumer> { homes, far }, "Ft");
         var none = pr.Load(new List<Consumer> { homes }, "Ft").Kw;
         var tlsBlock = LoadTable(new SubstationResult { Name = "БТП", Total = calc, BusKw = calc.Kw, BusKvar = calc.Kvar, Lines = { new SubstationLine { Name = "ф", Load = calc } } }, NetCalc.Reference.ULineKv, null, null);

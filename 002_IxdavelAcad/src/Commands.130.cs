@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Spec;
-using Ixdavel.Core.Struct;
+using Exception = System.Exception;
 
 namespace Ixdavel.Acad;
 

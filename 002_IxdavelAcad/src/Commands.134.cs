@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using App.Text;
 using Ixdavel.Acad.Ui;
-using Ixdavel.Acad.Ui.Dialogs;
+using static Ixdavel.Acad.Ui.Dialogs;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Scheme;

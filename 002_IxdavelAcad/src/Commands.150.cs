@@ -29,17 +29,17 @@ public partial class Commands
                 sb.AppendLine($"=== {tp.Name}  ({tp.Id.Handle})");
                 sb.AppendLine($"  trn1={tp.Transformer?.Type} ({AppendOnOffSuffix(tp.Transformer?.SnKva, "0.0")})  conn={tp.Transformer?.Connection}  2nd={(tp.Transformer2 != null ? $"{tp.Transformer2.Type} ({AppendOnOffSuffix(tp.Transformer2.SnKva, "0.0")}) {tp.Transformer2.Connection}" : "none")}");
                 sb.AppendLine($"  existing1={(tp.Existing1.Any ? AppendOnOffSuffix(tp.Existing1.Kw, "0.0") + " kW" : "none")}  existing2={(tp.Existing2.Any ? AppendOnOffSuffix(tp.Existing2.Kw, "0.0") + " kW" : "none")}");
-                foreach (SubstationResult sub in Enumerable.Where(NetCalc.Substations, s => s.TypeName == tp.Name))
+                foreach (SubstationResult sub in Enumerable.Where(NetCalc.Substations, s => s.Id == tp.Id.Handle.ToString()))
                     sb.AppendLine($"  substation \"{sub.Name}\" bus {sub.BusSection}: {AppendOnOffSuffix(sub.BusKw, "0.0")} kW  {AppendOnOffSuffix(sub.BusKvar, "0.0")} kvar  {AppendOnOffSuffix(sub.BusKva, "0.0")} kVA  cosphi {AppendOnOffSuffix(sub.BusCosPhi, "0.00")}  load {AppendOnOffSuffix(sub.LoadingPercent, "0")}%  {sub.Check.Name} {sub.Check.Value}");
                 List<(CalcInput Input, CalcResult Result)> calc = EkScheme.Calc(db, tr, ps, tp, kl);
                 OneLineModel model = EkScheme.Model(db, tr, ps, tp, kl, calc);
                 foreach (OneLineTransformer t in model.Transformers)
-                    sb.AppendLine($"  trn {t.Designation} = {t.Type} ({AppendOnOffSuffix(t.SnKva, "0.0")})  {t.Connection}  input {GroundDepthNote(t.Input)}  protection {GroundDepthNote(t.Protection)}");
-                sb.AppendLine($"  coupler = {GroundDepthNote(model.Coupler)}");
+                    sb.AppendLine($"  trn {t.Designation} = {t.Type} ({AppendOnOffSuffix(t.SnKva, "0.0")})  {t.Connection}  input {DescribeDevice(t.Input)}  protection {DescribeDevice(t.Protection)}");
+                sb.AppendLine($"  coupler = {DescribeDevice(model.Coupler)}");
                 // Feeders are ordered by bus, then by natural name order, so "F2" comes before
                 // "F10".
                 foreach (OneLineFeeder f in model.Feeders.OrderBy(my => my.Bus).ThenBy(my => my.Name, NaturalComparer.Instance))
-                    sb.AppendLine($"  feeder \"{f.Name}\" (bus {f.Bus}) protection {GroundDepthNote(f.Protection)}  switch {GroundDepthNote(f.Switch)}  cable \"{f.Cable}\" {AppendOnOffSuffix(f.LengthM, "0.0")} m  | {AppendOnOffSuffix(f.Kw, "0.0")} kW  cosphi {AppendOnOffSuffix(f.CosPhi, "0.00")}  {AppendOnOffSuffix(f.CurrentA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUPercent, "0.00")}%  Ik1 {AppendOnOffSuffix(f.Ik1A, "0")} A  | at {AppendOnOffSuffix(f.KwEmergency, "0.0")} kW  {AppendOnOffSuffix(f.CurrentEmergencyA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUEmergencyPercent, "0.00")}%  | meter {f.Meter.Place} ТТ {f.Meter.CtRatio}  | target \"{f.TargetName}\"{(f.NoCalc.Length > 0 ? "  | NO-CALC" + f.NoCalc : "")}");
+                    sb.AppendLine($"  feeder \"{f.Name}\" (bus {f.Bus}) protection {DescribeDevice(f.Protection)}  switch {DescribeDevice(f.Switch)}  cable \"{f.Cable}\" {AppendOnOffSuffix(f.LengthM, "0.0")} m  | {AppendOnOffSuffix(f.Kw, "0.0")} kW  cosphi {AppendOnOffSuffix(f.CosPhi, "0.00")}  {AppendOnOffSuffix(f.CurrentA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUPercent, "0.00")}%  Ik1 {AppendOnOffSuffix(f.Ik1A, "0")} A  | at {AppendOnOffSuffix(f.KwEmergency, "0.0")} kW  {AppendOnOffSuffix(f.CurrentEmergencyA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUEmergencyPercent, "0.00")}%  | meter {f.Meter.Place} ТТ {f.Meter.CtRatio}  | target \"{f.TargetName}\"{(f.NoCalc.Length > 0 ? "  | NO-CALC" + f.NoCalc : "")}");
                 foreach (string note in model.Notes)
                     sb.AppendLine($"  NOTE: {note}");
 

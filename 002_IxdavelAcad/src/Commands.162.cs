@@ -28,11 +28,11 @@ public partial class Commands
             PoleRecord main = Drawing.ReadPoles(db, tr, null).First(p => p.Number == want);
             ObjectId mainId = main.Id;
             dump.AppendLine($"{StringTable.LoadString17029()}{main.Number}{StringTable.GetString53()}{main.Mark}{StringTable.Fc()}{Sheet9.Build(db, tr, mainId, s)?.Text(ObjectId.Null) ?? StringTable.LoadString17030()}");
-            var (sTr, _) = Drawing.AllRoutes(db, tr).Select(id => (id, r: Route.Read(db, tr, id)))
-                .First(x => x.r.MainPoleId == mainId);
+            var (sTr, _) = Drawing.AllRoutes(db, tr).Select(id => (id, r: Drawing.ReadRoute(tr, id, s)))
+                .First(x => x.r.StartPoleId == mainId);
             // Taking Last after ordering by s picks the route pole with the largest s.
             var last = Drawing.OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(sTr, OpenMode.ForRead), s)
-                .OrderBy(x => x.s).Last().pole;
+                .OrderBy(x => x.Item2).Last().Item1;
             var route = (Polyline)tr.GetObject(main.RouteId, OpenMode.ForRead);
             var tan = route.GetFirstDerivative(route.GetParameterAtPoint(route.GetClosestPointTo(
                 new Point3d(main.Position.X, main.Position.Y, route.Elevation), false)));

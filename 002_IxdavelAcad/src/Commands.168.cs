@@ -308,7 +308,7 @@ public partial class Commands
 
         internal bool IsConsumerKindThree(Consumer consumer)
         {
-            return consumer.Kind == ConsumerKind.Spare;
+            return consumer.Kind == ConsumerKind.Lighting;
         }
 
         internal int GetConsumerCount2(Consumer consumer)

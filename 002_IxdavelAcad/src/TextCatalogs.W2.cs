@@ -1,0 +1,119 @@
+namespace Ixdavel.Acad;
+
+// Texts the diagnostic and property commands of Commands.100 and the route commands of
+// Commands.103 call by name from catalogues whose texts the first commit does not hold. Like the
+// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
+// MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
+
+public partial class Commands
+{
+    /// <summary>Keys and texts of NZ_DIAG_PROJECT, NZ_DIAG_NOTES, NZ_DIAG_RURAL and NZ_SVOISTVA (constants: NZ_SVOISTVA matches kinds against them in a pattern).</summary>
+    private static class Keys
+    {
+        public const string AnalogComparison = "";
+        public const string Assign = "";
+        public const string BlockCountNull = "";
+        public const string BlockOpenedOnce = "";
+        public const string Bracket = "";
+        public const string ChangedType = "";
+        public const string Comma = "";
+        public const string CommandProperties = "";
+        public const string Common = "";
+        public const string CommonBold_ = "";
+        public const string CommonPlain = "";
+        public const string DemoObject = "";
+        public const string DemoRegime = "";
+        public const string DemoType = "";
+        public const string DiagRuralChecksLine = "";
+        public const string DiagRuralHasStrict = "";
+        public const string DiagRuralNoBasis = "";
+        public const string DiagRuralNoReconcile = "";
+        public const string DiagRuralOff = "";
+        public const string DiagRuralOn = "";
+        public const string DiagRuralShouldBeEmpty = "";
+        public const string DiagRuralStillDiffers = "";
+        public const string DiagRuralToggleLine = "";
+        public const string DiagRuralTurnedOff = "";
+        public const string DiagRuralTurnedOn = "";
+        public const string EqualsArrow = "";
+        public const string General = "";
+        public const string HintCommon = "";
+        public const string HintMixed = "";
+        public const string HintOneComponent = "";
+        public const string HintPickEntity = "";
+        public const string HostPrefix = "";
+        public const string KeyGeneralType = "";
+        public const string KeyType = "";
+        public const string KindPush = "";
+        public const string LegacyChanged = "";
+        public const string LegacyDict = "";
+        public const string LegacyProtocol = "";
+        public const string LineBreak = "";
+        public const string LineBreakTag = "";
+        public const string LoadCombos = "";
+        public const string LoadMismatch = "";
+        public const string LoadedLine = "";
+        public const string MessageDone = "";
+        public const string MismatchSuffix = "";
+        public const string N = "";
+        public const string NameMirror = "";
+        public const string NoKind = "";
+        public const string NotesDiagFile = "";
+        public const string OkLine = "";
+        public const string ProblemFlagsNotRead = "";
+        public const string ProblemHostNoCatalog = "";
+        public const string ProblemLine = "";
+        public const string ProblemUnread = "";
+        public const string ProjectDiagFile = "";
+        public const string PromptCommandProperties = "";
+        public const string ResPalette = "";
+        public const string ResolvedLine = "";
+        public const string RuralDiagFile = "";
+        public const string SaveNotRoundTrip = "";
+        public const string SaveOverwrite = "";
+        public const string Slash = "";
+        public const string Small = "";
+        public const string StrictOnly = "";
+        public const string SubLine = "";
+        public const string SubLineCommon = "";
+        public const string SubLineLeaveEmpty = "";
+        public const string SubLineOf = "";
+        public const string Temp = "";
+        public const string TitleCommon = "";
+        public const string TitleDesignData = "";
+        public const string TitleGeneral = "";
+        public const string TitleLoadCombos = "";
+        public const string TitleProjectData = "";
+        public const string TitleProperties = "";
+        public const string WallMode = "";
+        public const string WallStrictCheck = "";
+        public const string WallStrictOnly = "";
+        public const string WroteNotes = "";
+        public const string WroteProject = "";
+        public const string XGeneralType = "";
+        public const string XObject = "";
+        public const string XRegime = "";
+    }
+
+    /// <summary>Texts of the route extension and pole placement (Commands.103).</summary>
+    private static class RU
+    {
+        public static string CmdExtendRoute => string.Empty;
+        public static string FmtDist => string.Empty;
+        public static string PoleMotionKtpSeparator => string.Empty;
+        public static string PoleMotionNoBulges => string.Empty;
+        public static string PoleMotionPlaced => string.Empty;
+        public static string PoleMotionPlacedWarnings => string.Empty;
+        public static string PoleMotionWarningSeparator => string.Empty;
+        public static string PoleNeedPoints => string.Empty;
+        public static string PromptPickRouteEnd => string.Empty;
+        public static string PromptPlacePoles => string.Empty;
+        public static string SlackContinuationBetweenPoints => string.Empty;
+        public static string SlackContinuationSkipped => string.Empty;
+        public static string SlackContinuationWarningSeparator => string.Empty;
+        public static string SpanNamesUpdated => string.Empty;
+        public static string SpanNoKeyMulti => string.Empty;
+        public static string SpanNoKeyOne => string.Empty;
+        public static string SpanSectionsSource => string.Empty;
+    }
+}
