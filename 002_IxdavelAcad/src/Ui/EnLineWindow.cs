@@ -1,3 +1,4 @@
+using System;
 namespace Ixdavel.Acad.Ui;
 
 using System.Collections.Generic;
@@ -70,6 +71,24 @@ public sealed partial class EnLineWindow : KlWindowBase
 
     /// Naplní výběr průřezu vodičů hodnotami zvolené marky kabelu z databáze; požadovaná hodnota
     /// zůstává vždy zvolitelná.
+    /// <summary>
+    /// Core counts of the chosen mark that suit the phase count: four or more for three phases, up
+    /// to three for one phase (all options when none suit). The wanted count stays selected when
+    /// offered, else the mark's default, else the first.
+    /// </summary>
+    void ReloadCores(int? want)
+    {
+        var loading = _loading;
+        _loading = true;
+        var cable = _rf.Cable(Value<string>(_mark) ?? StringTable.GetString30());
+        var all = cable?.CoresOptions ?? Array.Empty<int>();
+        var fit = all.Where(c => Three ? c >= 4 : c <= 3).ToList();
+        if (fit.Count == 0) fit = all.ToList();
+        _cores.ItemsSource = fit.Select(c => new Choice(c.ToString(System.Globalization.CultureInfo.InvariantCulture), c)).ToArray();
+        Select(_cores, want is int w && fit.Contains(w) ? w : cable != null && fit.Contains(cable.DefaultCores) ? cable.DefaultCores : fit.FirstOrDefault());
+        _loading = loading;
+    }
+
     void ReloadSection(int? want)
     {
         // Saves and restores the flag so a reload during construction leaves _loading set, and one
