@@ -24,7 +24,7 @@ public partial class Commands
         // Trenches are sorted by handle so the output order stays the same from run to run.
         foreach (var t in plan.Trenches.OrderBy(t => t.Id.Handle.Value))
         {
-            var segs = plan.Segments.Where(s => s.TrenchId == t.Id).ToList();
+            var segs = plan.Segments.Where(s => s.TrenchId == CableLayout.HandleOf(t.Id)).ToList();
             var pl = (Polyline)tr.GetObject(t.Id, OpenMode.ForRead);
             // When a trench has no segments, its maximum cable count is written as 0, because Max
             // on an empty list would throw.

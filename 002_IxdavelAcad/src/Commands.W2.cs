@@ -40,7 +40,7 @@ public partial class Commands
     /// The dig volume of every trench segment of the drawing's cable plan, in m³; read in its own
     /// transaction so it sees what the enclosing transactions have done so far.
     /// </summary>
-    internal static double SumTrenchLength(ref DbSettingsState state)
+    private static double SumTrenchLength(ref DbSettingsState state)
     {
         using var tr = state.db.TransactionManager.StartOpenCloseTransaction();
         return CableLayout.Plan(state.db, tr, state.s).Segments.Sum(DelegateCache.Instance.GetDigM3);
@@ -52,5 +52,5 @@ public partial class Commands
 
     /// <summary>The editor kind of a property-card row (the key Props.Row stores the editor under).</summary>
     internal static string DescribeChunkState(Dictionary<string, object> row) =>
-        GetDictionaryValue(row, App.Text.StringTable.Nw());
+        GetDictionaryValue(row, global::App.Text.StringTable.Nw());
 }
