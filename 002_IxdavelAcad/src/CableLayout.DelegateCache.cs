@@ -101,6 +101,12 @@ public static partial class CableLayout
         internal bool FeederCountProduct((double, double) r) => r.Item2 > r.Item1;
         internal (double, double) CopyRange((double, double) r) => (r.Item1, r.Item2);
         internal string DescribeRange((double, double) r) => M(r.Item1) + "–" + M(r.Item2);
+        /// <summary>Ranges ordered by start (CrossingOf, DescribeGap) or by end (FeederFailCount).</summary>
+        internal double CrossingOf((double, double) r) => r.Item1;
+        internal double DescribeGap((double, double) r) => r.Item1;
+        internal double FeederFailCount((double, double) r) => r.Item2;
+        /// <summary>The stretch (from, to) of a reserved twin span of a trench.</summary>
+        internal (double, double) CrossingOf((ObjectId, double, double) span) => (span.Item2, span.Item3);
         internal double LabelTextAlt((double a, double b) r) => r.b - r.a;
         internal double LineStartM(AxisLay lay) => lay.LineFromM;
         internal double SectionStartMAlt(TkSection s) => s.FromM;

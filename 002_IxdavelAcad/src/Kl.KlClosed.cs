@@ -114,9 +114,9 @@ public static class KlClosed
             // Only the first run keeps its own ends and pipe; the others take the anchor's.
             if (i > 0)   // остальным трассам — концы перехода проецируются на их ось
             {
-                var a = pl.GetClosestPointTo(new Point3d(anchor.A.X, anchor.A.Y, pl.Elevation), false);
-                var b = pl.GetClosestPointTo(new Point3d(anchor.B.X, anchor.B.Y, pl.Elevation), false);
-                lm.A = new Point2d(a.X, a.Y); lm.B = new Point2d(b.X, b.Y);
+                var a = pl.GetClosestPointTo(new Point3d(anchor.Start.X, anchor.Start.Y, pl.Elevation), false);
+                var b = pl.GetClosestPointTo(new Point3d(anchor.End.X, anchor.End.Y, pl.Elevation), false);
+                lm.Start = new Point2d(a.X, a.Y); lm.End = new Point2d(b.X, b.Y);
                 lm.Pipe = anchor.Pipe;
             }
             lm.Closed = text;

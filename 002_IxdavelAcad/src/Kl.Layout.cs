@@ -310,7 +310,7 @@ public static partial class CableLayout
         var plan = Plan(db, tr, s);
         // Unused entries are grouped by trench so each trench loses all of its affected lines in a
         // single removal.
-        foreach (var group in plan.Unused.Where(u => lines.Contains(u.Line)).GroupBy(u => u.Trench))
+        foreach (var group in plan.Unused.Where(u => lines.Contains(u.Run)).GroupBy(u => u.Prim))
         {
             var old = ReadTrench(tr, group.Key);
             if (old == null) continue;

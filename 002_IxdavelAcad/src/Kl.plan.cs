@@ -237,7 +237,7 @@ public static partial class CableLayout
             return new List<int>();
         }
 
-        return cl.Sizes.Select(cn => cn.Section).Distinct().Where(cn => cj.FeederAllows(cn)).OrderBy(cn => cn)
+        return cl.Sizes.Select(cn => cn.SectionMm2).Distinct().Where(cn => cj.FeederAllows(cn)).OrderBy(cn => cn)
             .ToList();
     }
 

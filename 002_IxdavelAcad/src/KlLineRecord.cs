@@ -42,7 +42,7 @@ public sealed class KlLineRecord
     /// The head section exists only when the meter is through-connected, the head length is
     /// positive and both the head mark and the head section are set.
     /// </summary>
-    public bool HasHead => Meter.Through && Meter.HeadLengthM > 0
+    public bool HasHead => Meter.Present && Meter.HeadLengthM > 0
                            && HeadMark.Length > 0 && HeadSection > 0;
 
     /// <summary>Надпись головного участка.</summary>

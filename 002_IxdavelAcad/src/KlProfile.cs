@@ -501,7 +501,7 @@ public static class KlProfile
             // read.
             if (ent.ObjectClass.DxfName != "INSERT") continue;
             Dictionary<string, string>? kv = NzStore.Read(tr, tr.GetObject(ent, OpenMode.ForRead));
-            if (kv != null && kv.GetValueOrDefault(NzStore.Kind) == "PROFILE"
+            if (kv != null && kv.GetValueOrDefault(NzStore.FieldKind) == "PROFILE"
                 && kv.GetValueOrDefault("pid") == id) result.Add(ent);
         }
         return result;

@@ -166,7 +166,7 @@ public static class Slack
             {
                 pl.AddVertexAt(1, new Point2d(anchorPt.X, anchorPt.Y), 0, 0, 0);
                 Drawing.UpdateRouteData(
-                    tr, pl, d => d[Drawing.KeyVerts] = Drawing.VertsText(pl));
+                    tr, pl, d => d[NzStore.KeyVerts] = Drawing.VertsText(pl));
             }
             if (!App.Reference.Supports.TryGetValue(pole.Mark, out var cur))
                 warnings.Add(LS.F("Slack.Make.H-1795", pole.Number, pole.Mark));
@@ -200,7 +200,7 @@ public static class Slack
             warnings.Add(LS.F("Slack.Make.H-1803", start!.Number));
         // The slack flag is written before EnsureKit runs, although EnsureKit does not read the
         // flag.
-        Drawing.UpdateRouteData(tr, pl, d => d[Drawing.KeySlackStart] = Ns.Db.BoolRaw(true));
+        Drawing.UpdateRouteData(tr, pl, d => d[NzStore.KeyStartSlack] = NzStore.ValueTrue);
         SupportInfo? startCur = null;
         // The start pole's mark is changed only when it is unlocked and is a line-turn or
         // line-straight type; any other mark is left as it is.
@@ -237,7 +237,7 @@ public static class Slack
         var pl = (Polyline)tr.GetObject(routeId, OpenMode.ForWrite);
         // The flag is cleared first, so even when no pole mark can be rolled back the route no
         // longer counts as a slack span.
-        Drawing.UpdateRouteData(tr, pl, d => d.Remove(Drawing.KeySlackStart));
+        Drawing.UpdateRouteData(tr, pl, d => d.Remove(NzStore.KeyStartSlack));
         var warnings = new List<string> { LS.Get("Slack.Make.H-1807") };
         var start = Drawing.ReadPole(tr, r.StartPoleId);
         if (AnchorSupport(db, tr, pl, s) is var (pole, _))
@@ -318,7 +318,7 @@ public static class Slack
         // Inserting a vertex shifts the later indices; the stored vertex text is rewritten right
         // after so that it matches.
         pl.AddVertexAt(Math.Min(i0 + 1, pl.NumberOfVertices - 1), new Point2d(o.X, o.Y), 0, 0, 0);
-        Drawing.UpdateRouteData(tr, pl, d => d[Drawing.KeyVerts] = Drawing.VertsText(pl));
+        Drawing.UpdateRouteData(tr, pl, d => d[NzStore.KeyVerts] = Drawing.VertsText(pl));
     }
 
     /// <summary>Добавить комплект крепления в запись опоры, если его ещё нет.</summary>

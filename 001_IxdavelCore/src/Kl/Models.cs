@@ -148,7 +148,7 @@ public sealed class BoreResult
     public double MinPlanLengthM { get; set; }
     public double MaxDepthM { get; set; }
     public double MaxDepthAtM { get; set; }
-    public List<(double X, double Y)> Axis { get; } = new List<(double X, double Y)>();
+    public List<(double StationM, double ElevM)> Axis { get; } = new List<(double StationM, double ElevM)>();
     public List<BoreSegment> Segments { get; } = new List<BoreSegment>();
     public List<ObstacleCheck> Checks { get; } = new List<ObstacleCheck>();
     public List<string> Errors { get; } = new List<string>();
