@@ -32,14 +32,14 @@ public partial class Commands
                         // When no calculated line matches, result is null, and the row ends with
                         // "generated" instead of the segment fields.
                         var seg = result is not null ? System.Linq.Enumerable.FirstOrDefault(result.Segments, s => s.ToName == nd.Name) : null;
-                        var parent = System.Linq.Enumerable.FirstOrDefault(input.Nodes, x => x.Name == nd.ParentName);
+                        var parent = System.Linq.Enumerable.FirstOrDefault(input.Nodes, x => x.Id == nd.ParentId);
                         _ = sb.AppendLine(input.LineName + "|" + nd.Name + "|" + parent?.Name + "|"
                             + App.Num(nd.LengthM, "0.#") + "|" + nd.WireText + "|" + nd.Section + "|" + nd.Phases + "|" + nd.IsService + "|" + nd.ServiceBranch
                             + "|" + nd.Parts.Count + (seg is null ? "generated" : "|" + seg.FromName + "|" + seg.ToName + "|" + App.Num(seg.LengthM, "0.#") + "|" + seg.WireText));
                         // Conductor count comes from phases: 3 phases gives 4 conductors, anything
                         // else gives 2.
                         foreach (var sp in nd.Parts) _ = sb.AppendLine("PERESLEN|" + sp.Name + "|" + App.Num(sp.LengthM, "0.#") + "|" + (sp.Phases == 3 ? 4 : 2) + "|" + sp.Section);
-                        foreach (var end in input.Nodes.Where(n => n.ParentName == nd.Name))
+                        foreach (var end in input.Nodes.Where(n => n.ParentId == nd.Id))
                         {
                             _ = sb.AppendLine("CABLEEND|" + end.Name + "|" + App.Num(end.LengthM, "0.#") + "|" + end.WireText + "|" + end.IsService + "|" + end.Parts.Count
                                 + string.Concat(System.Linq.Enumerable.Select(end.Parts, bsp => "|" + bsp.Name + "|" + App.Num(bsp.LengthM, "0.#") + "|" + (bsp.Phases == 3 ? 4 : 2) + "|" + bsp.Section)));
@@ -57,7 +57,7 @@ public partial class Commands
                     if (lines.Count == 0) continue;
                     // ToDictionary throws on a repeated LineName. The outer catch then ends the
                     // whole report, and nothing is committed.
-                    var bothById = System.Linq.Enumerable.ToDictionary(lines, l => l.Item1.LineName, l => BuildReportText(l.Item2, lines));
+                    var bothById = System.Linq.Enumerable.ToDictionary(lines, l => l.Item1.LineName, l => BuildReportText(l.Item2, lines.Select(x => x.Res)));
                     // Each tuple holds the suffix, the label, fireOnly, includeExisting and
                     // postOnly. Variants are stacked downward in this order.
                     var variants = new[] { ("_full", "схема", false, true, false), ("_fires", "схемы пожаротушения", true, true, false), ("_signal", "схемы табло пожаротушения", true, false, false), ("_fx", "схема ПЧ", true, true, true) };

@@ -311,7 +311,7 @@ public partial class Commands
         {
             // Only spans of the requested kind are listed, after the line name and a separator.
             return plan.Line(id).Name + StringTable.GetString53() + string.Join(StringTable.GetString149(),
-                plan.Layout[id].Laying.Where(IsOfKind).Select(new Func<Ixdavel.Core.Kl.LayingSpan, string>(Commands.DelegateCache.Instance.A)));
+                plan.Layout[id].Laying.Where(IsOfKind).Select(new Func<Ixdavel.Core.Kl.LayingSpan, string>(Commands.DelegateCache.Instance.FormatLayingSpan)));
         }
 
         internal bool IsOfKind(Ixdavel.Core.Kl.LayingSpan span)

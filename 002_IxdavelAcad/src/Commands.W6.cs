@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Ixdavel.Core.Calc;
 using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
@@ -52,5 +55,92 @@ public partial class Commands
             int column = System.Array.IndexOf(Data3.Item3.Head, StringTable.GetString2510());
             return column >= 0 && column < row.Length ? row[column] : StringTable.GetString30();
         }
+    }
+
+    /// <summary>Poles on the route of a moved pole and the route's metres per drawing unit.</summary>
+    internal struct PoleWeights
+    {
+        public double mpu;
+        public List<(PoleRecord, double)> Entries;
+    }
+
+    /// <summary>The route's vertices (metres) taken before projections are inserted.</summary>
+    internal struct PointsBefore
+    {
+        public List<Ixdavel.Core.Placement.Pt> before;
+    }
+
+    /// <summary>The calculated lines of one substation for its scheme.</summary>
+    private sealed class CalcLineFormatter
+    {
+        public List<(CalcInput In, CalcResult Res)> lines;
+
+        /// <summary>The sections a line shares with the other lines of the substation.</summary>
+        internal string FormatLine((CalcInput, CalcResult) line)
+        {
+            return BuildReportText(line.Item2, lines.Select(l => l.Res));
+        }
+    }
+
+    /// <summary>
+    /// Self-test of the property palette: a probe object of a kind is drawn, handed to a handler
+    /// and erased again; the result line tells whether the handler ran.
+    /// </summary>
+    private sealed class LinetypeProbe
+    {
+        public Database Database;
+
+        internal string CreateProbe(string kind, Action<ObjectId> handler)
+        {
+            using (Transaction tr = Database.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)tr.GetObject(Database.CurrentSpaceId, OpenMode.ForWrite);
+                var probe = new DBPoint(Point3d.Origin);
+                ObjectId id = space.AppendEntity(probe);
+                tr.AddNewlyCreatedDBObject(probe, true);
+                NzStore.Write(tr, probe, kind, new Dictionary<string, string>());
+                string result;
+                try
+                {
+                    handler(id);
+                    result = "--- " + kind + ": ok (" + NzStore.Kind(tr, id) + ")";
+                }
+                catch (Exception ex)
+                {
+                    result = "--- " + kind + ": " + ex.GetType().Name + ": " + ex.Message;
+                }
+                // The probe object is not kept: the transaction is not committed.
+                tr.Abort();
+                return result;
+            }
+        }
+
+        /// <summary>Opens the object for write, as an edit in the palette does.</summary>
+        internal void TouchObject(ObjectId id)
+        {
+            id.Database.TransactionManager.TopTransaction.GetObject(id, OpenMode.ForWrite);
+        }
+
+        /// <summary>Reads the object's kind; a missing kind is an error.</summary>
+        internal void KindOf(ObjectId id)
+        {
+            if (NzStore.Kind(id.Database.TransactionManager.TopTransaction, id) == null)
+                throw new InvalidOperationException(CableLayout.HandleOf(id));
+        }
+
+        /// <summary>Reads the object's kind and checks that it reads the same twice.</summary>
+        internal void KindOfChecked(ObjectId id)
+        {
+            Transaction tr = id.Database.TransactionManager.TopTransaction;
+            if (NzStore.Kind(tr, id) != NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)))
+                throw new InvalidOperationException(CableLayout.HandleOf(id));
+            KindOf(id);
+        }
+    }
+
+    /// <summary>The drawing a self-test works on, handed by ref to its helpers.</summary>
+    internal struct DatabaseHolderKm
+    {
+        public Database db;
     }
 }

@@ -162,7 +162,7 @@ public partial class Commands
                 int before = line.Laying.Count;
                 // Only marks lying wholly inside the stretch are dropped; marks crossing lo or hi
                 // stay.
-                line.Laying.RemoveAll(l => l.Start >= lo && l.End <= hi);
+                line.Laying.RemoveAll(l => Kl.DistAt(src, l.Start) >= lo && Kl.DistAt(src, l.End) <= hi);
                 defer += before - line.Laying.Count;
 
                 var verts = new List<(Point2d Pt, double Bulge)>();
