@@ -184,7 +184,7 @@ public partial class EnPaletteView : UserControl
                 group = itemGroup;
                 ObjectActions.Children.Add(new TextBlock
                 {
-                    Text = ContextMenus.GroupTitle(itemGroup),
+                    Text = ContextMenus.Group(itemGroup),
                     Style = (Style)FindResource(StringTable.GroupHeaderStyleKey()),
                     Margin = new Thickness(0, ObjectActions.Children.Count == 0 ? 0 : 6, 0, 4)
                 });

@@ -203,7 +203,7 @@ namespace Ixdavel.Acad.Ui
                     group = itemGroup;
                     ObjectActions.Children.Add(new TextBlock
                     {
-                        Text = ContextMenus.GroupTitle(itemGroup),
+                        Text = ContextMenus.Group(itemGroup),
                         Style = (Style)FindResource(StringTable.GetString15212()),
                         Margin = new Thickness(0, ObjectActions.Children.Count == 0 ? 0 : 6, 0, 4),
                     });

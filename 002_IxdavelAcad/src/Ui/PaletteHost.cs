@@ -19,6 +19,9 @@ namespace Ixdavel.Acad.Ui;
 /// </summary>
 public static class PaletteHost
 {
+    /// <summary>Caption of a circuit of a line in the palette's pickers.</summary>
+    internal static string LEP(int number) => "ЛЕП-" + number;
+
     private static readonly HashSet<object> Watched = new();
 
     private static PaletteView? _view;

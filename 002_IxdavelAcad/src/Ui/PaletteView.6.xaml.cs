@@ -183,7 +183,7 @@ public partial class PaletteView
                 LinePick.Visibility = multi ? Visibility.Visible : Visibility.Collapsed;
                 if (multi)
                 {
-                    LinePick.ItemsSource = info.Circuits.Select(c => PaletteHost.LEP(c.Number)).ToArray();
+                    LinePick.ItemsSource = info.Circuits.Select(c => new CircuitChoice(PaletteHost.LEP(c.Number), c.Number)).ToArray();
                     // The picker items hold int circuit numbers, so the item is matched by that
                     // value; if no item carries the number, nothing is selected.
                     LinePick.SelectedItem = LinePick.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value is int i && i == circuitLine.Number);

@@ -39,15 +39,18 @@ public partial class PaletteView
     /// The four fixed choices always come first, followed by one suffixed option per drawing entry
     /// in the given order.
     /// </summary>
+    /// <summary>A linetype of the drawing, marked as coming from the drawing; its value is its name.</summary>
+    private static CircuitChoice CreateSuffixedOption(string linetype) => new CircuitChoice(linetype + " (из чертежа)", linetype);
+
     private static CircuitChoice[] BuildChoices(string docName, IEnumerable<string> drawingLt)
     {
-        return
-        [
+        return new[]
+        {
             new CircuitChoice(StringTable.cVu() + docName, StringTable.GetString30()),
             new CircuitChoice(StringTable.ctz(), StringTable.CkR()),
             new CircuitChoice(StringTable.cVV(), StringTable.chW()),
             new CircuitChoice(StringTable.cVv(), StringTable.chw()),
-        ]
+        }
             .Concat(drawingLt.Select(CreateSuffixedOption))
             .ToArray();
     }

@@ -1,8 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Collections.Generic;
-using Ixdavel.Core.Drawing;
-using Ixdavel.Core.Settings;
 using Ixdavel.Acad;
 using Autodesk.AutoCAD.Geometry;
 
