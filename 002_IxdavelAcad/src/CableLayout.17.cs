@@ -380,7 +380,7 @@ public static partial class CableLayout
                         candidate.DeltaUPercent = maxDrop;
                         // The smallest single-phase fault current over cable segments, those with
                         // a section above zero. It is null when there are none.
-                        candidate.Ik1A = result0.Segments.Where(v => v.Section > 0).Select(v => v.Ik1A).DefaultIfEmpty(double.NaN).Min() is var ik && !double.IsNaN(ik) ? ik : null;
+                        candidate.Ik1A = result0.Segments.Where(v => v.Section > 0).Select(v => v.Ik1A ?? double.NaN).DefaultIfEmpty(double.NaN).Min() is var ik && !double.IsNaN(ik) ? ik : null;
                     }
                     string situation = input.PostEmergency ? StringTable.AfterSwitchoverText() : StringTable.GetString30();
                     var own = input.Nodes.Any(link.IsParentOf);

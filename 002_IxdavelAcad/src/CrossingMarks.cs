@@ -383,7 +383,7 @@ public static class CrossingMarks
                 var p0 = pl.GetPointAtDist(from);
                 var p1 = pl.GetPointAtDist(to2);
                 ls.Laying.Add(new LayingMark { Start = new Point2d(p0.X, p0.Y), End = new Point2d(p1.X, p1.Y),
-                    Kind = NzLaying.Plowed, Pipe = r.PipeKey, Tag = tag, Reserve = r.Reserve });
+                    Kind = LayingKinds.Pipe, Pipe = r.PipeKey, Tag = tag, Reserve = r.Reserve });
                 CableLayout.WriteLine(tr, ls);
             }
             else if (removed > 0)
@@ -532,7 +532,7 @@ public static class CrossingMarks
                 var standard = CableLayout.NormalizeText(rf.Cable(grp.First().Mark)?.Standard ?? "");
                 var total = grp.Sum(LineTotalLength);
                 var inTrench = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == Msg.Get("P.120")));
-                var inPipe = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == NzLaying.Plowed));
+                var inPipe = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == LayingKinds.Pipe));
                 var third = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == Msg.Get("P.121")));
                 var fourth = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == Msg.Get("P.122")));
                 var fifth = grp.Sum(x => SumPieceLength(x, p => p.Laying.Kind == Msg.Get("P.123")));
@@ -628,17 +628,17 @@ public static class CrossingMarks
                     string.Join(Msg.Get("P.20"), grp.Select(x => x.Note).Where(x => x.Length > 0).Distinct()));
 
             if (net == NzKinds.Poles)
-                foreach (var it in KlClosed.ExtraWorks(db, tr, EwqText.TrueEwq, 5))
+                foreach (var it in KlClosed.ExtraWorks(db, tr, KlClosed.WorksKey, 5))
                     Row(it[0], it[1], it[2], it[3], it[4]);
         }
         // A table that holds only section headers is emptied, so the fallback below can take over.
         if (t.Rows.Count > 0 && t.Rows.Count == t.Sections.Count) t.Rows.Clear();
         // When there are no cable works but extra works exist, those works get a poles section of
         // their own.
-        if (t.Rows.Count == 0 && KlClosed.ExtraWorks(db, tr, EwqText.TrueEwq, 5).Count > 0)
+        if (t.Rows.Count == 0 && KlClosed.ExtraWorks(db, tr, KlClosed.WorksKey, 5).Count > 0)
         {
             Section(NzKinds.Poles);
-            foreach (var it in KlClosed.ExtraWorks(db, tr, EwqText.TrueEwq, 5))
+            foreach (var it in KlClosed.ExtraWorks(db, tr, KlClosed.WorksKey, 5))
                 Row(it[0], it[1], it[2], it[3], it[4]);
         }
         t.Notes.Add(Msg.Get("P.48"));

@@ -11,7 +11,7 @@ namespace Ixdavel.Acad;
 /// <summary>Закрытые переходы (проколы) трасс.</summary>
 public static class KlClosed
 {
-    const string WorksKey = "IXDAVEL_KL_WORKS";
+    internal const string WorksKey = "IXDAVEL_KL_WORKS";
     const string Sep = " ¦ ";
     public const string VliWorksKey = "IXDAVEL_VLI_WORKS";
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -130,7 +130,7 @@ public static class KlClosed
     /// </summary>
     static LayingMark? MarkOn(KlLineRecord line, Polyline pl, CableLayout.PipeRun run, double mpu)
         => line.Laying
-            .Where(m => m.Kind == NzLayingMark.KindClosed)
+            .Where(m => m.Kind == Ixdavel.Core.Kl.LayingKinds.Closed)
             .OrderBy(m =>
         {
             double a = CableLayout.DistAt(pl, m.A) * mpu, b = CableLayout.DistAt(pl, m.B) * mpu;

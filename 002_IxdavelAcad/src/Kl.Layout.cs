@@ -318,7 +318,7 @@ public static partial class CableLayout
             // The displayed name is captured before removal, since the trench may be erased and
             // its members cleared.
             var orig = konsine != null ? TrenchShown(plan, konsine) : ResolveObjectNames(tr, old.Members);
-            RemoveMembers(db, tr, old, new HashSet<ObjectId>(group.Select(u => u.Line)), log, orig);
+            RemoveMembers(db, tr, old, new HashSet<ObjectId>(group.Select(u => u.Run)), log, orig);
         }
 
         foreach (var t in plan.Trenches.Where(t => t.Work))
