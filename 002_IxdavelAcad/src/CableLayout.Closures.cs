@@ -149,6 +149,10 @@ public static partial class CableLayout
         public CalcNode node;
 
         internal bool EndsAtNode(SegmentResult seg) => seg.ToId == node.Id;
+
+        /// <summary>A device node (tagged with the device prefix) hanging directly below this node.</summary>
+        internal bool IsParentOfTag(CalcNode n)
+            => n.ParentId == node.Id && n.Tag.StartsWith(StringTable.DeviceTagPrefix(), StringComparison.Ordinal);
     }
 
     private sealed class LineWork
@@ -253,5 +257,38 @@ public static partial class CableLayout
         /// <summary>The run that holds every edit, as IsWithinNearRun counts it.</summary>
         internal bool IsEditInsideRun((NearRun Run, double From, double To, bool Flag) run)
             => edits.All(e => IsWithinNearRun(e, run));
+    }
+
+    // ─── Подбор сечений по цепочке линий ──────────────────────────────────
+
+    private sealed partial class MassPickContext
+    {
+        public Database Database;
+        public Transaction Transaction;
+        public ProjectSettings Settings;
+        public KlPlan plan;
+        public List<KlLineRecord> order;
+        public Dictionary<ObjectId, MassPickRow> rows;
+
+        /// <summary>Length of a line's polyline in metres; 0 when it is gone or not a polyline.</summary>
+        internal double PolylineLengthInMetres(ObjectId lineId)
+            => !lineId.IsNull && !lineId.IsErased && Transaction.GetObject(lineId, OpenMode.ForRead) is Polyline pl
+                ? pl.Length * (Settings.MetersPerUnit ?? 1.0) : 0;
+
+        /// <summary>
+        /// The line is fed from the head through at most 20 lines of the chain (each line starting
+        /// where the one before it ends); the cap keeps a closed loop from spinning forever.
+        /// </summary>
+        internal bool IsConnectedWithin20(KlLineRecord line, KlLineRecord head)
+        {
+            var current = line;
+            for (int i = 0; i < 20 && current != null; i++)
+            {
+                if (!current.StartId.IsNull && current.StartId == head.EndId) return true;
+                var c = current;
+                current = plan.Lines.FirstOrDefault(l => !l.EndId.IsNull && l.EndId == c.StartId);
+            }
+            return false;
+        }
     }
 }
