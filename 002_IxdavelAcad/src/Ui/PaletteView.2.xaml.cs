@@ -190,11 +190,11 @@ public partial class PaletteView : UserControl
             .Select(k => new CircuitChoice($"{k.Section}{StringTable.bXx()}{k.Phases}{StringTable.clh()}", k)).ToArray();
         S.LightWire.SelectionChanged += OnOptionChanged;
         S.GroundKind.ItemsSource = new[] { new CircuitChoice(StringTable.cts(), StringTable.GetString30()) }
-            .Concat(App.Reference.PoleGrounds.Select(g => new CircuitChoice(g.Name, SupportGround.Parse(g)))).ToArray();
+            .Concat(App.Reference.PoleGrounds.Select(g => new CircuitChoice(g.title, g.itemKey))).ToArray();
         // Ground counts run from 1 to 8 inclusive. Zero is not offered.
         S.GroundCount.ItemsSource = Enumerable.Range(1, 8).Select(i => new CircuitChoice(i.ToString(), i)).ToArray();
         S.GroundKind.SelectionChanged += OnSecondOptionChanged;
-        S.EntryGroundDefault.ItemsSource = DistributionBoard.EntryGroundChoices(false).Select(g => new CircuitChoice(g.Title, g.Label)).ToArray();
+        S.EntryGroundDefault.ItemsSource = DistributionBoard.EntryGroundChoices(false).Select(g => new CircuitChoice(g.Item2, g.Item1)).ToArray();
         S.EntryGroundDefault.SelectionChanged += OnThirdOptionChanged;
         S.GroundCount.SelectionChanged += OnFourthOptionChanged;
         // Passing null builds the slope list without a prior choice.
@@ -223,7 +223,7 @@ public partial class PaletteView : UserControl
         S.RouteLtScale.LostFocus += OnCheckRefreshed;
         // If the pipe data is missing, the compaction list is filled from an empty list and stays
         // empty, with no exception.
-        S.PipeCompaction.ItemsSource = (CableLayout.Reference.GnbPipe?.Compaction ?? new List<(string Degree, string SoilType, double Rs, double Rp)>()).Select(c => new CircuitChoice(c.Degree + " (" + c.SoilType + ")", c)).ToArray();
+        S.PipeCompaction.ItemsSource = (CableLayout.Reference.GnbPipe?.Compaction ?? new List<(string Degree, string SoilType, double Rs, double Rp)>()).Select(c => new CircuitChoice(c.Compaction + " (" + c.Object + ")", c)).ToArray();
         S.PipeCompaction.SelectionChanged += OnTenthOptionChanged;
         // The first soil-group choice has a null value, meaning no group is fixed. The casts to
         // int? let it share one type with the numbered groups.
@@ -234,7 +234,7 @@ public partial class PaletteView : UserControl
         // click handler can tell the boxes apart.
         foreach (var p in InstallLabels.Groups)
         {
-            var l = p.Label; var kind = p.Id;
+            var l = p.Caption; var kind = p.Group;
             var chk = new CheckBox { Content = l, Tag = kind, ContentTemplate = (DataTemplate)S.FindResource(StringTable.ctW()), Foreground = (System.Windows.Media.Brush)S.FindResource(StringTable.Text768()), Margin = new Thickness(0, 3, 0, 0) };
             chk.Click += OnCheckRefreshedL;
             S.InstKinds.Children.Add(chk);

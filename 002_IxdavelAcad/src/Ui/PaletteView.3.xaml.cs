@@ -49,7 +49,7 @@ public partial class PaletteView
         => App.Reference.SpanTables
             .Where(t => t.Circuits == 1)
             .SelectMany(t => t.Rows)
-            .Select(r => r.Section)
+            .SelectMany(r => r.Sections)
             .Distinct()
             .OrderBy(n => n)
             .ToList();
@@ -107,8 +107,8 @@ public partial class PaletteView
         var items = new List<CircuitChoice> { new(norms.DefaultTitle, null) };
         // Norm slopes above 50 ‰ are left out; the 1e-9 margin keeps a value stored as
         // 50.0000000001 in the list.
-        items.AddRange(norms.Choices().Where(c => c.mPerM <= 50 + 1e-9)
-            .Select(c => new CircuitChoice(SlopeNorms.Text(c.mPerM) + " ‰", c.mPerM)));
+        items.AddRange(norms.Choices().Where(c => c.Run <= 50 + 1e-9)
+            .Select(c => new CircuitChoice(SlopeNorms.Text(c.Run) + " ‰", c.Run)));
         // The project slope is appended only when no listed value lies within 1e-9 of it, so a
         // slope of 60 ‰ shows once as "(по проекту)", while 20 ‰ just selects the existing item.
         if (cur is { } v && items.All(i => i.Value is not double d || Math.Abs(d - v) > 1e-9))
@@ -216,7 +216,7 @@ public partial class PaletteView
             try
             {
                 var marks = CableLayout.Reference.Cables
-                    .Where(c => c.Cores == 4)
+                    .Where(c => c.CoresOptions.Contains(4))
                     .Select(c => c.Mark)
                     .ToList();
                 Settings2.ExitMark.ItemsSource = marks.Select(m => new CircuitChoice(m, m)).ToArray();
