@@ -257,7 +257,7 @@ namespace Ixdavel.Acad
 
                     // The same projection tuple is reused for every candidate, so it has to be
                     // read right after this call.
-                    Ixdavel.Core.Placement.RouteEditPlanner.Project(points.before, p, ref projection);
+                    Ixdavel.Core.Placement.RouteEditPlanner.Project(points.before, p, out projection);
                     if (projection.Item1 != segment)
                     {
                         continue;

@@ -571,7 +571,7 @@ public partial class Commands {
             // create duplicate vertices.
             if (Ixdavel.Core.Placement.RouteEditPlanner.NearestVertex(points, my, 0.2) >= 0) return;
             var segment = default((int, double, double));
-            var projected = Ixdavel.Core.Placement.RouteEditPlanner.Project(points, my, ref segment);
+            var projected = Ixdavel.Core.Placement.RouteEditPlanner.Project(points, my, out segment);
             // Points far from the route are ignored. With a pole diameter of 0.3 the limit is
             // 0.45.
             if (projected.DistanceTo(my) > 1.5 * settings.PoleDiameterM) return;

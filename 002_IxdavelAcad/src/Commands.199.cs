@@ -108,7 +108,7 @@ public partial class Commands
                 return StringTable.GetString30();
             }
 
-            return Labels.B(Transaction, mz, 0.2);
+            return Labels.DescribeShelfConflict(Transaction, mz, 0.2);
         }
 
         internal Dictionary<ObjectId, string> RunLabelUpdate(bool my, ref CommandOptions mz)
@@ -205,7 +205,7 @@ public partial class Commands
 
         internal (TrenchRecord, Point3d, List<KlLineRecord>) LinesAtPoint(Point3d my)
         {
-            return (Trench11, my, CableLayout.LinesAt(Owner.Transaction, Owner.Plan2, my, Owner.Settings));
+            return (Trench11, my, CableLayout.LinesAt(Owner.Transaction, Owner.plan, my, Owner.Settings));
         }
     }
 

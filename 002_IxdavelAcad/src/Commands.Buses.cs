@@ -145,7 +145,7 @@ namespace Ixdavel.Acad
             // Bus indices come from every cable known to the balancer, not only the lines passed
             // in. Work buses start from their stored values.
             context.BusIndex = context.Network.Cables.ToDictionary(l => l.Id, l => l.Bus);
-            context.work0 = context.Network.Works.Select(w => w.Bus).ToList();
+            context.work0 = context.Network.Works.Select(w => w.Current).ToList();
             // The baseline evaluation of the current buses is kept so later scenarios can be
             // compared against it.
             var evaluated = context.Network.EvaluateFixedBuses(context.BusIndex, context.work0);
@@ -156,7 +156,7 @@ namespace Ixdavel.Acad
 
             return new Ui.BusSplitWindow.Balancer
             {
-                Works = context.Network.Works.Select(w => (w.Name, w.Lines, w.Bus)).ToList(),
+                Works = context.Network.Works.Select(w => (w.Name, w.Inputs, w.Current)).ToList(),
                 Movable = new HashSet<KlLineRecord>(context.lines.Where(context.IsSingle)),
                 CableReason = context.LabelOf,
                 Fixed = context.Network.FixedVrus,

@@ -37,7 +37,7 @@ public partial class Commands
             var onPoleVruIds = DistributionBoard.All(db, tr).Select(v => v.PoleId)
                 .ToHashSet();
             var cableIds = CableLayout.AllLines(db, tr)
-                .SelectMany(l => CableLine.PartIds(l))
+                .SelectMany(l => new[] { l.StartId, l.EndId })
                 .ToHashSet();
 
             // The board and panel snapshot is written only when the filter equals this table
@@ -134,7 +134,7 @@ public partial class Commands
                               + " вру=" + onPoleVruIds.Contains(p.Id)
                               + " жителей=" + p.Consumers.Count + StringTable.Text525()
                               + " отсекаТрассыНомером=" + (p.SectionAfter?.ToString() ?? "—")
-                              + " промеры=" + string.Join(';', p.Installations.Select(i => i.Meter))
+                              + " промеры=" + string.Join(';', p.Installations.Select(i => i.Key))
                               + " земля=" + p.GroundManual
                               + " перемычка=" + p.GroundCrossing + StringTable.Text525()
                               + " подкос=" + (p.StrutManual?.ToString() ?? "—")
@@ -175,7 +175,7 @@ public partial class Commands
                                       + " c2=" + DistributionBoard.Branches(v).Count
                                       + StringTable.Text710()
                                       + string.Join(';', DistributionBoard.Branches(v)
-                                          .Select(b => b.Feeder + "×" + b.Doors))
+                                          .Select(b => b.Title + "×" + b.Section))
                                       + StringTable.LoadString17081()
                                       + string.Join(',', HouseLabels.MeterLines(new[] { v }))
                                       + $" X={v.Position.X:F2} Y={v.Position.Y:F2}");

@@ -103,7 +103,7 @@ public partial class Commands
         ConnectionState state, TpRecord station)
     {
         // Routes that are not plain have their cables removed before connecting.
-        if (state.Kind != RouteKind.Plain)
+        if (state.Kind != RouteKind.None)
             DisconnectCables(db, tr, project, routeId, state, true);
         FeedChecks.Connect(db, tr, routeId, station, project, out string xrec);
         return xrec;
@@ -133,7 +133,7 @@ public partial class Commands
             return lines;
         }
 
-        return route.Circuits.Select(c => (c.Name, c.Number)).ToList();
+        return route.Circuits.Select(c => (c.LineName, c.Number)).ToList();
     }
 
     /// <summary>Ведёт переход к ТП от точки или выбранного столба; при попадании в середину пролёта вставляет опору перехода.</summary>
@@ -150,7 +150,7 @@ public partial class Commands
         if (state.Kind == RouteKind.Air)
             for (var i = 0; i < lines.Count; i++)
                 feeds[i] = FeedChecks.ReadFeeder(tr, routeId, lines[i].Number);
-        if (state.Kind != RouteKind.Plain)
+        if (state.Kind != RouteKind.None)
             DisconnectCables(db, tr, project, routeId, state, true);
         if (state.Kind == RouteKind.Cable)
             for (var i = 0; i < lines.Count; i++)

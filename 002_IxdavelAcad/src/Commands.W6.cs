@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Calc;
@@ -142,5 +143,48 @@ public partial class Commands
     internal struct DatabaseHolderKm
     {
         public Database db;
+    }
+
+    /// <summary>The texts collected from entities, handed by ref through the recursion.</summary>
+    internal struct TextListHolder
+    {
+        public List<string> texts;
+    }
+
+    /// <summary>The drawing and the log a substation report is written to.</summary>
+    internal struct DbLogState
+    {
+        public Database db;
+        public StringBuilder log;
+    }
+
+    /// <summary>The drawing and the house record a house self-test works on.</summary>
+    internal struct HouseContext2
+    {
+        public Database Database2;
+        public ObjectId RecordId;
+    }
+
+    /// <summary>The drawing, log and failures of the label self-test (Commands.79).</summary>
+    internal struct CommandOptions
+    {
+        public Database Database2;
+        public StringBuilder Log;
+        public List<string> BadLabels;
+    }
+
+    private sealed partial class DelegateCache
+    {
+        /// <summary>A dimension among a route's span marks (a repeated span mark).</summary>
+        internal bool IsPlainDimension(DBObject obj) => obj is Dimension;
+
+        /// <summary>A stay the placement window moves with the poles.</summary>
+        internal bool IsMoveStay(Ui.PlacementWindow.Stay stay) => stay.Move;
+    }
+
+    /// <summary>Distance from a point to the nearest point of a curve (its extensions excluded).</summary>
+    private static double DistanceToCurve(Point3d point, Curve curve)
+    {
+        return point.DistanceTo(curve.GetClosestPointTo(point, false));
     }
 }

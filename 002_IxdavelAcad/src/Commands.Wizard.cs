@@ -247,7 +247,7 @@ public partial class Commands
             var nearby = CrossingMarks.LinesAt(db, tr, point, settings);
             var ordered = nearby.Where(x => x != hit)
                 .Select(x => (Id: x, Name: CableLayout.ReadLine(tr, x)?.Name ?? string.Empty))
-                .OrderBy(x => x.Name, Spec.NaturalComparer.Instance)
+                .OrderBy(x => x.Name, Ixdavel.Core.Spec.NaturalComparer.Instance)
                 .Select(x => x.Id);
             foreach (var id in new[] { hit }.Concat(ordered))
             {
@@ -262,7 +262,7 @@ public partial class Commands
             return ids.Count > 0 ? ids : [hit];
         var marks = Dialogs.ChooseMany(StringTable.ChooseLinesTitle(), StringTable.ChooseLinesPrompt(), labels, null);
         // Label indices match ids because both lists are filled together.
-        return marks == null ? [] : ids.Where((_, index) => marks.Contains(index)).ToList();
+        return marks == null ? [] : ids.Where((_, index) => marks[index]).ToList();
     }
 
     /// <summary>
