@@ -140,7 +140,7 @@ public partial class Commands
     }
 
     [CommandMethod("NZ_VYNOSKA_OTRAZIT", CommandFlags.UsePickSet | CommandFlags.Redraw)]
-    public void FlipLeader() => ErrorLog.Run("Линия ввода", SelectAndApply);
+    public void FlipLeader() => ErrorLog.Run("Линия ввода", DelegateCache.Instance.SelectAndApply);
 
     internal static int CollectPeakLoads(Database db, Transaction tr, ProjectSettings settings,
         IEnumerable<ObjectId> ids)
@@ -160,7 +160,7 @@ public partial class Commands
             var src = ml.MText;
 
             var (width, _) = InstallLabels.TextSize(
-                src.Contents.Split(["\\P"], StringSplitOptions.None), cap);
+                src.Contents.Split(["\\P"], StringSplitOptions.None), cap, 0);
             src.Dispose();
 
             Point3d firstVertex;
@@ -379,7 +379,7 @@ public partial class Commands
         routeId = rid;
         return new ConsumersWindow.LinesData
         {
-            Lines = route.Circuits.Select(c => (c.Number, c.Name)).ToList(),
+            Lines = route.Circuits.Select(c => (c.Number, c.LineName)).ToList(),
             Default = route.PickedCircuit
         };
     }

@@ -60,7 +60,7 @@ public partial class Commands
             pts[^1] = pole.Position;
             // Circuits are matched by zero-based index; a missing or non-positive section falls
             // back to the route section, and a non-positive result passes no cable spec.
-            var circuit = ri.Circuits.FirstOrDefault(c => c.No == i)?.Section;
+            var circuit = ri.Circuits.FirstOrDefault(c => c.Number == i + 1)?.Section;
             var section = circuit is > 0 ? circuit.Value : ri.Section;
             DrawLineRouteCore(db, tr, tp, meta, pts, s, lines[i].Name, fd, out var line, lines[i].Circuit,
                 section > 0 ? ExitCableSpec(s, section, null) : ((string, int, int)?)null);
@@ -111,7 +111,7 @@ public partial class Commands
             // order.
             lead = lines.FirstOrDefault(l => l.Name == l.Feeder.Name) ?? lines[0];
             var leadId = lead.Id;
-            leadTrench = trenches.FirstOrDefault(t => t.LineId == leadId);
+            leadTrench = trenches.FirstOrDefault(t => t.Members.Contains(leadId));
             var lpl = (Polyline)tr.GetObject(lead.Id, OpenMode.ForRead);
             laneAways = lines.Where(l => l.Id != leadId).ToList();
             foreach (var laneAway in laneAways)

@@ -370,7 +370,7 @@ public partial class Commands
                     d =>
                     {
                         route.Section = section;
-                        d[RouteInfo.RouteDataKey] = route.Encode();
+                        d[NzStore.KeySection] = section.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     });
                 // Widths are reapplied after the section changes, because they are drawn from the
                 // stored route data.

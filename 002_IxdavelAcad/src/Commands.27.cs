@@ -132,7 +132,7 @@ public partial class Commands
                     double dist = CableLayout.DistAt(gPoly, new Point2d(double.Parse(atr.GetValueOrDefault("ux") ?? "0", CultureInfo.InvariantCulture), double.Parse(atr.GetValueOrDefault("uy") ?? "0", CultureInfo.InvariantCulture)));
                     var sec = KlSection.SegmentAt(plan, lineId, dist * (s.MetersPerUnit ?? 1), out var tset, out _);
                     var rebuilt = sec != null ? KlSection.Build(tr, plan, sec, tset, new Point3d(double.Parse(atr.GetValueOrDefault("ux") ?? "0", CultureInfo.InvariantCulture), double.Parse(atr.GetValueOrDefault("uy") ?? "0", CultureInfo.InvariantCulture), 0), s) : null;
-                    sb.AppendLine(CableLayout.HandleOf(g.контейнер) + ": eт=" + atr.GetValueOrDefault("et") + "#" + g.парал + " сечение=" + (rebuilt?.Cables.Count.ToString() ?? "нет") + " [" + string.Join(", ", rebuilt?.Cables.Select(r => r.Et + "×" + r.Qty) ?? Array.Empty<string>()) + "] линия=" + rebuilt?.Title);
+                    sb.AppendLine(CableLayout.HandleOf(g.контейнер) + ": eт=" + atr.GetValueOrDefault("et") + "#" + g.парал + " сечение=" + (rebuilt?.Cables.Count.ToString() ?? "нет") + " [" + string.Join(", ", rebuilt?.Cables.Select(r => r.Text + "×" + r.Number) ?? Array.Empty<string>()) + "] линия=" + rebuilt?.Title);
                 }
                 tr.Commit();
             }

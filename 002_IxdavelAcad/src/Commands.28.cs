@@ -66,12 +66,12 @@ public partial class Commands
 
                     if (onRt.Count <= 1) continue;
                     var rs = onRt;
-                    List<(string, int)> labels = rs.Select((r, i) => ($"{i + 1}) {Problems.RouteLabel(r)}", i + 1)).ToList();
+                    List<(string, int)> labels = rs.Select((r, i) => ($"{i + 1}) {Drawing.LineTitle(db, tr, r.Id, s, out _)}", i + 1)).ToList();
                     // Option 0 at the head means "all routes"; options 1..n map to rs[n - 1],
                     // which the pick below relies on.
                     labels.Insert(0, ($"{Localization.T("dom_disconnectSpanHeader")}{tp.Name}{Localization.T("dom_disconnectSpanHeader_mid")}{rs.Count}{Localization.T("sp_empty_end")}", 0));
                     string message = $"{Localization.T("msg_refOfSpanDisconnect")}{tp.Name}{Localization.T("msg_refOfSpanDisconnect_mid")}"
-                        + $"{string.Join(Localization.T("mid_list"), rs.Select(r => Problems.RouteLabel(r)))}{Localization.T("msg_refOfSpanDisconnect_end")}";
+                        + $"{string.Join(Localization.T("mid_list"), rs.Select(r => Drawing.LineTitle(db, tr, r.Id, s, out _)))}{Localization.T("msg_refOfSpanDisconnect_end")}";
                     int? rn = ChooseOption(Localization.T("cap_refOfSpan"), message,
                         Localization.T("cap_refSpanList"), labels, null);
                     // Cancelling the menu ends the whole command before anything is disconnected,

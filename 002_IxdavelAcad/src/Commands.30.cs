@@ -90,7 +90,7 @@ namespace Ixdavel.Acad
                             Name = k.Name,
                             Curve = (Polyline)pl.Clone(),
                             PoleStations = PoleLayout.PolesOn(tr, k, poles, s)
-                                .Select(t => t.station * mpu).ToList()
+                                .Select(t => t.OffsetM * mpu).ToList()
                         });
                 }
                 tr.Commit();
@@ -193,7 +193,7 @@ namespace Ixdavel.Acad
             var occupied = replace
                 ? new List<double>()
                 : PoleLayout.PolesOn(tr, line, PoleLayout.AllPoles(db, tr), s)
-                    .Select(t => t.station).ToList();
+                    .Select(t => t.OffsetM).ToList();
             // The pole at the end of the line (i == steps) is always placed. The pole at the start
             // is placed only when atStart is set.
             for (int i = atStart ? 0 : 1; i <= steps; i++)
@@ -317,7 +317,7 @@ namespace Ixdavel.Acad
 
             var pts = new List<Point3d>();
             var ids = new List<ObjectId>();
-            Point3d? preview = null;
+            Polyline? preview = null;
             try
             {
                 while (true)
@@ -370,14 +370,14 @@ namespace Ixdavel.Acad
                             continue;
                         }
                         tr.Commit();
-                        UpdatePreview(false, ref preview);
+                        UpdatePreview(false, ref preview, pts, s);
                     }
                 }
             }
             finally
             {
                 // Runs on cancel and on exceptions as well, so the preview is always cleared.
-                UpdatePreview(true, ref preview);
+                UpdatePreview(true, ref preview, pts, s);
             }
 
             if (pts.Count < 2)

@@ -39,7 +39,7 @@ public partial class Commands
                     Cable = r.CableText(CableLayout.Reference),
                     LengthM = lo.LengthM,
                     Trenches = string.Join(Loc.Comma,
-                        lo.Shared.Select(x => CableLayout.ShownLabel(kp, x)).Distinct()),
+                        lo.Shared.Select(x => CableLayout.TrenchShown(kp, x.Trench)).Distinct()),
                     Calc = why.Length == 0 ? Loc.KlCalcOn : Loc.KlCalcOff
                 });
             }
@@ -173,9 +173,9 @@ public partial class Commands
         {
             KlPlan plan = CableLayout.Plan(db, tr, s);
             found = plan.Unused.Distinct()
-                .Select(p => CableLayout.DoubledPairLabel(plan, p))
-                .Concat(plan.Trenches.Where(x => x.IsUnused)
-                    .Select(x => CableLayout.TrenchDisplayText(plan, x)))
+                .Select(p => DoubledPairLabel(plan, p))
+                .Concat(plan.Trenches.Where(DelegateCache.Instance.IsUnusedTrench2)
+                    .Select(x => CableLayout.TrenchShown(plan, x)))
                 .ToList();
             tr.Commit();
         }
@@ -343,7 +343,7 @@ public partial class Commands
         else
         {
             Ui.CrossingWindow win = new(k, cat, CableLayout.Reference.Pipes, names, s.CrossingPipeFirst,
-                k.Lines.Sum(id => CrossingMarks.LineCableLines(tr, id)));
+                k.Lines.Sum(id => CableLayout.ReadLine(tr, id)?.Cables(CableLayout.Reference) ?? 0));
             // Cancelling leaves the transaction uncommitted, and since nothing has been inserted
             // yet the drawing is untouched.
             if (!Modal.Show(win) ?? true) return;
@@ -521,4 +521,16 @@ public partial class Commands
 
     [CommandMethod("NZ_KL_NUMERA", CommandFlags.Modal)]
     public void KlRenumberCrossings() => ErrorLog.Run(Loc.KlRenumberCrossings, RenumberLines2);
+
+    /// <summary>
+    /// An unused pair of the plan (a line and the trench it runs along without being laid in
+    /// it): the line's name and the trench as shown.
+    /// </summary>
+    private static string DoubledPairLabel(KlPlan plan, (ObjectId Prim, ObjectId Run) p)
+    {
+        var line = plan.Line(p.Prim) ?? plan.Line(p.Run);
+        var trench = plan.Trenches.FirstOrDefault(t => t.Id == p.Run || t.Id == p.Prim);
+        string shown = trench != null ? CableLayout.TrenchShown(plan, trench) : Loc.NoText;
+        return (line?.Name ?? Loc.NoText) + Loc.KlTrMark + shown;
+    }
 }

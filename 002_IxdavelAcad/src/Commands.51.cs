@@ -1,6 +1,5 @@
 using System;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Core.Model;
 
 namespace Ixdavel.Acad;
 

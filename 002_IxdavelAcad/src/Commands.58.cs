@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Texts = global::App.Text.StringTable;
+using Exception = System.Exception;
 
 namespace Ixdavel.Acad;
 

@@ -58,8 +58,8 @@ public partial class Commands
             legacy = LampList.Replace(s.Db, tr, window.Replacements, s.Lamps);
 
             // Every pole is rewritten so its drawing follows the newly chosen lamp parameters.
-            foreach (EnPoleRecord e in En.AllPoles(s.Db, tr, s.Lamps))
-                En.Update(s.Db, tr, e);
+            foreach (EnPoleRecord e in PoleLayout.AllPoles(s.Db, tr, s.Lamps))
+                PoleLayout.Update(s.Db, tr, e);
 
             Lighting.SyncSymbols(s.Db, tr, s);
             tr.Commit();
@@ -164,7 +164,7 @@ public partial class Commands
         else
         {
             // Только блоки опор.
-            var filter = new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, GenLang.PoleBlockName) });
+            var filter = new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, Drawing.PoleBlockName) });
             PromptSelectionResult ss = editor.GetSelection(
                 new PromptSelectionOptions { MessageForAdding = LampsLang.PickPole }, filter);
             if (ss.Status != PromptStatus.OK) return;

@@ -31,7 +31,7 @@ public partial class Commands
                 ProjectSettings.Load(db);
                 string? runsMode = null;
                 var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
-                if (nod.Contains(NzDicNames.Project) && tr.GetObject(nod.GetAt(NzDicNames.Project), OpenMode.ForRead) is Xrecord xr)
+                if (nod.Contains(StringTable.GetString1587()) && tr.GetObject(nod.GetAt(StringTable.GetString1587()), OpenMode.ForRead) is Xrecord xr)
                     runsMode = NzStore.Parse(xr).GetValueOrDefault(NzKeys.CurrentZemRunsMode);
 
                 // A missing mode (null) also counts as separate, since only an exact match with
@@ -160,5 +160,24 @@ public partial class Commands
         System.IO.File.WriteAllText(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("TEMP") ?? System.IO.Path.GetTempPath(), "ixdavel_selftest_p178.txt"),
             log.ToString(), new System.Text.UTF8Encoding(true));
         doc.Editor.WriteMessage("[NZ] self-test done " + (log.ToString().Contains(DoneMarker) ? StringTable.GetString337() : " (ISSUES)") + StringTable.GetString63());
+    }
+
+    /// <summary>The drawing and the log a diagnostic writes, handed by ref to its helpers.</summary>
+    private struct DatabaseLogStateIm
+    {
+        public Database Database2;
+        public System.Text.StringBuilder Log;
+    }
+
+    /// <summary>The one transaction the plan scans of a diagnostic share.</summary>
+    private struct ReportTrContext
+    {
+        public Transaction Transaction2;
+    }
+
+    /// <summary>The drawing a self-test works on, handed by ref to its helpers.</summary>
+    private struct DatabaseHolderIp
+    {
+        public Database Database2;
     }
 }

@@ -37,7 +37,7 @@ public partial class Commands
                 // Distinct makes each trench appear once even when several of its segments match.
                 // The inner loop then lists every segment of that trench, including types outside
                 // the set.
-                foreach (var tid in plan.Segments.Where(x => want.Contains(x.Type?.Id ?? "")).Select(x => x.TrenchId).Distinct())
+                foreach (var tid in plan.Segments.Where(x => want.Contains(x.Type?.Name ?? "")).Select(x => x.TrenchId).Distinct())
                 {
                     log.AppendLine($"{Txt.BzE()}{tid}");
                     // Sorting by start chainage, then slot, keeps parallel slots that share a
@@ -45,7 +45,7 @@ public partial class Commands
                     foreach (var s in plan.Segments.Where(x => x.TrenchId == tid).OrderBy(x => x.FromM).ThenBy(x => x.Slot))
                         log.AppendLine($"{Txt.mu()}{s.Section,-6}{Txt.Bze()}{s.Slot}{Txt.Text775()}{s.Slots}{Txt.GetString53()}{FormatNumber2(s.FromM)}{Txt.td()}{FormatNumber2(s.ToM)}{Txt.BzF()}{s.Type?.Name ?? Txt.XD()}"
                             + $"{(s.SectionType != null ? Txt.Bzf() + s.SectionType.Name + Txt.dd() : Txt.GetString30())}{Txt.GetString223()}{s.WidthMm}{Txt.GetString343()}{s.TrenchDepthMm}{Txt.BzG()}{App.Num(s.DepthM, Txt.tl())}"
-                            + $"{Txt.SU()}{(s.Custom ? Txt.Bzg() : Txt.GetString30())}{Txt.BzH()}{s.TypeSource}{Txt.Bzh()}{s.CableCount}{Txt.mV()}{string.Join(Txt.GetString223(), s.Cables.Select(c => c.Describe()))}"
+                            + $"{Txt.SU()}{(s.Custom ? Txt.Bzg() : Txt.GetString30())}{Txt.BzH()}{s.TypeSource}{Txt.Bzh()}{s.CableCount}{Txt.mV()}{string.Join(Txt.GetString223(), s.Cables.Select(c => c.LineName + " " + c.Display))}"
                             + $"{(s.ReservePipes <= 0 ? Txt.GetString30() : Txt.BzI() + s.ReservePipes)}");
                     // Only TrenchId is read from this segment, so any segment of the trench
                     // serves.
@@ -62,12 +62,12 @@ public partial class Commands
                                 // prints a placeholder and the member lines below are skipped.
                                 var tl = tr.GetObject(tid4, OpenMode.ForRead) as Polyline;
                                 log.AppendLine($"{Txt.Bzi()}{first.TrenchId}{Txt.GN()}{td.Name}{Txt.BzJ()}{(tl != null ? FormatNumber2(tl.Length * k) : Txt.qd())}{Txt.Bzj()}{tl?.NumberOfVertices}"
-                                    + $"{Txt.BzK()}{string.Join(Txt.GetString223(), td.Members.Select(m => CableLayout.ObjTag(tr, m)))}{Txt.Bzk()}{td.Pins.Count}{Txt.BzL()}"
+                                    + $"{Txt.BzK()}{string.Join(Txt.GetString223(), td.Members.Select(m => App.HandleOf(tr, m)))}{Txt.Bzk()}{td.Pins.Count}{Txt.BzL()}"
                                     + string.Join(Txt.Fc(), (NzStore.Read(tr, tr.GetObject(tid4, OpenMode.ForRead)) ?? new Dictionary<string, string>())
                                         .Where(e => e.Key != Txt.Ab())
                                         .Select(e => e.Key + "=" + e.Value)));
                                 if (tl != null)
-                                    foreach (var line in td.Members.Select(m => CableLayout.LineOf(tr, m)).Where(l => l != null))
+                                    foreach (var line in td.Members.Select(m => CableLayout.ReadLine(tr, m)).Where(l => l != null))
                                     {
                                         var pl = (Polyline)tr.GetObject(line.Id, OpenMode.ForRead);
                                         // With extend set to false, a trench end beyond a member

@@ -30,7 +30,7 @@ public partial class Commands
             {
                 // With no input of that name, bus section and post-emergency print empty. With
                 // duplicate names, the first match is used.
-                var ci = inputs.FirstOrDefault(x => x.Name == r.LineName);
+                var ci = inputs.FirstOrDefault(x => x.LineName == r.LineName);
                 log.AppendLine($"{r.Kind} {r.LineName} {r.LineKey} {r.SourceId} s.{ci?.BusSection} по{ci?.PostEmergency} | {r.IdleText}" +
                     $" | сегм {r.Segments.Count}, узлов {r.Services.Count}, вне ветви {r.WithoutService.Count}");
                 foreach (var sg in r.Segments)
@@ -39,7 +39,7 @@ public partial class Commands
                     log.AppendLine($"    :{sv.Consumer}  {sv.NodeName} ({sv.NodeId})  {FormatRounded2(sv.Kw)} кВт  Δu {FormatRounded2(sv.DeltaUFromSourcePercent)}%  Iкз1 {sv.Ik1A}");
             }
             foreach (var s in NetCalc.Substations)
-                log.AppendLine($"  БК {s.Name} ({s.Id}) s.{s.BusSection}  " + string.Join(", ", s.Lines.Select(l => $"{l.Name} {l.Kw} кВт I {FormatRounded2(l.CurrentA)} А")));
+                log.AppendLine($"  БК {s.Name} ({s.Id}) s.{s.BusSection}  " + string.Join(", ", s.Lines.Select(l => $"{l.Name} {l.Load.Kw} кВт I {FormatRounded2(l.Load.Kva / (Math.Sqrt(3) * NetCalc.Reference.ULineKv))} А")));
             var parts = Documents.CalcParts(results, proj, false);
             var skipped = new List<string>();
             log.AppendLine($"  таблиц №2: {parts.Count}  ({string.Join(", ", parts.GroupBy(p => p.Item2).Select(gr => gr.Key + "×" + gr.Count()))})");
@@ -86,7 +86,7 @@ public partial class Commands
                 // Corners assume the table runs from Position along Direction and extends
                 // downward, perpendicular to it in the XY plane. Rotating them by −angle gives a
                 // box aligned with the current view.
-                foreach (var bid in kv.Value.Item2) { var tab = tr.GetObject(bid, OpenMode.ForRead) as Table; if (tab != null) { var corners = new Point3d[] { tab.Position, tab.Position + tab.Direction.GetNormal() * tab.Width, tab.Position - Vector3d.ZAxis.CrossProduct(tab.Direction.GetNormal()) * tab.Height, tab.Position + tab.Direction.GetNormal() * tab.Width - Vector3d.ZAxis.CrossProduct(tab.Direction.GetNormal()) * tab.Height }; foreach (var p in corners) { var u = p.X * Math.Cos(-angle) - p.Y * Math.Sin(-angle), v = p.X * Math.Sin(-angle) + p.Y * Math.Cos(-angle); minU = Math.Min(minU, u); minV = Math.Min(minV, v); maxU = Math.Max(maxU, u); maxV = Math.Max(maxV, v); } } }
+                foreach (var bid in kv.Value.Item2) { var tab = tr.GetObject(bid, OpenMode.ForRead) as Table; if (tab != null) { var corners = new Point3d[] { tab.Position, tab.Position + tab.Direction.GetNormal() * tab.Width, tab.Position - Vector3d.ZAxis.CrossProduct(tab.Direction.GetNormal()) * tab.Height, tab.Position + tab.Direction.GetNormal() * tab.Width - Vector3d.ZAxis.CrossProduct(tab.Direction.GetNormal()) * tab.Height }; foreach (var p in corners) { double u = p.X * Math.Cos(-angle) - p.Y * Math.Sin(-angle), v = p.X * Math.Sin(-angle) + p.Y * Math.Cos(-angle); minU = Math.Min(minU, u); minV = Math.Min(minV, v); maxU = Math.Max(maxU, u); maxV = Math.Max(maxV, v); } } }
                 // Invariant culture keeps a decimal point regardless of locale. Arguments print
                 // the U range, then the V range.
                 log.AppendLine(string.Format(CultureInfo.InvariantCulture, "    sinBe {0}°  MCS {1} .. {3}, {2} .. {4}", angle * 180 / Math.PI, minU, minV, maxU, maxV));
