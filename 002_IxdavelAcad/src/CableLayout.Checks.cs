@@ -342,7 +342,7 @@ public static partial class CableLayout
                     // Chainage along a shared trench differs from chainage along the line, so the
                     // joint position is converted before the trench segment is looked up.
                     var at = pc.Shared?.TrenchAt(jt.AtM) ?? jt.AtM;
-                    var seg = plan.Segments.FirstOrDefault(z => z.TrId == tid && z.FromM <= at && at <= z.ToM);
+                    var seg = plan.Segments.FirstOrDefault(z => z.TrenchId == tid && z.FromM <= at && at <= z.ToM);
                     // A joint in a segment holding only its own cable has nothing to keep clear
                     // of.
                     if (seg is null || seg.CableCount < 2)

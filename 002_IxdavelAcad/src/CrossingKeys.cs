@@ -37,3 +37,14 @@ public static class NzKinds
     /// <summary>The 0.4 kV section (the one <see cref="CableLayout.HighVoltageSection"/> gives low-voltage cables).</summary>
     public static string Poles => StringTable.LowVoltageSection();
 }
+
+/// <summary>Keys of the object data of cable-line labels (MText with <see cref="NzStore.Pm"/> data).</summary>
+public static class KlKeys
+{
+    /// <summary>The text the label was last generated with.</summary>
+    public const string Cf = "cf";
+    /// <summary>The text the user wrote by hand; a label holding it counts as user-edited.</summary>
+    public const string CfMan = "cfman";
+    /// <summary>Flag of a label whose hand-written number still waits to be applied (value <see cref="NzStore.Pm"/>).</summary>
+    public const string Nw = "nw";
+}

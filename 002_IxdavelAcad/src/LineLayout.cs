@@ -17,4 +17,7 @@ public sealed class LineLayout
     public double LengthM { get; set; }
 
     public List<LinePiece> Pieces { get; } = new();
+
+    /// <summary>Point of the route at the given metre.</summary>
+    public Ixdavel.Core.Kl.RoutePoint At(double m) => Ixdavel.Core.Kl.RouteGeometry.PointAt(Points, m);
 }

@@ -51,7 +51,7 @@ public static class CableLinePlanner
     /// a ee nomer zapisyvaetsya v <paramref name="misplaced"/>.
     /// </summary>
     public static List<JointPlan> Place(double lengthM, int count, double maxPieceM, Func<double, bool> ok,
-                                        out List<int> misplaced)
+                                        ref List<int> misplaced)
     {
         misplaced = new List<int>();
         var result = new List<JointPlan>();

@@ -65,7 +65,7 @@ public sealed class KlReference
     /// Допустимое число муфт на 1 км кабельной линии; null — норма не задана.
     /// </summary>
     public static int? JointsPerKmLimit(CableMark cable, int cores, int sectionMm2,
-        out bool assumption, out string source)
+        ref bool assumption, ref string source)
     {
         // Four- and five-core cables are marked as an assumption because the norm row is applied
         // to them as if they were three-core.

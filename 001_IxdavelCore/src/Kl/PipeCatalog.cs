@@ -25,6 +25,8 @@ public sealed class PipeInfo
     public double PullForceKn { get; set; }
     /// <summary>Кольцевая жёсткость по маркировке SN, кН/м²; 0 — не задана.</summary>
     public double StiffnessKn { get; set; }
+    /// <summary>Ring stiffness class SN (kN/m²), the value trench loads are checked against.</summary>
+    public double Sn => StiffnessKn;
     public bool Polymer { get; set; }
     public bool SolidWall { get; set; }
 }
