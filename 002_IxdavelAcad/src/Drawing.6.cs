@@ -95,7 +95,7 @@ public static partial class Drawing
     {
         // Routes fed from a source, or starting at a pole, keep their end struts.
         var ri = ReadRoute(tr, routeId, s); if (ri is null || !ri.SourceId.IsNull || !ri.StartPoleId.IsNull) return;
-        var on = OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), s).OrderBy(t => t.at).Select(t => t.rec).ToList();
+        var on = OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), s).OrderBy(t => t.Dist).Select(t => t.Po).ToList();
         // Needs two poles, so that each end has a neighbour to aim along.
         if (on.Count < 2) return;
         var mpu = s.MetersPerUnit ?? 1.0;

@@ -165,11 +165,11 @@ public static partial class Drawing
     }
 
     /// <summary>Опоры в полосе трассы (допуск <see cref="OnRouteToleranceM"/>) с расстоянием вдоль неё, м, по порядку.</summary>
-    public static List<(PoleRecord, double)> PolesOnRoute(Database db, Transaction tr, Polyline pl, ProjectSettings s)
+    public static List<(PoleRecord rec, double along)> PolesOnRoute(Database db, Transaction tr, Polyline pl, ProjectSettings s)
     {
         double mpu = s.MetersPerUnit ?? 1.0;
         double tol = s.U(OnRouteToleranceM);
-        var list = new List<(PoleRecord, double)>();
+        var list = new List<(PoleRecord rec, double along)>();
         foreach (var p in ReadPoles(db, tr))
         {
             var at = new Point3d(p.Position.X, p.Position.Y, pl.Elevation);
@@ -180,19 +180,20 @@ public static partial class Drawing
         return list.OrderBy(x => x.Item2).ToList();
     }
 
-    public static List<(PoleRecord, double)> PolesOnRoute(Database db, Transaction tr, ObjectId routeId, ProjectSettings s) =>
+    public static List<(PoleRecord rec, double along)> PolesOnRoute(Database db, Transaction tr, ObjectId routeId, ProjectSettings s) =>
         PolesOnRoute(db, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), s);
 
     /// <summary>
     /// Опоры самой трассы: стартовая (первой), опоры с этой трассой и опоры без трассы, по расстоянию вдоль неё, м.
     /// </summary>
-    public static List<(PoleRecord, double)> OwnPolesOnRoute(Database db, Transaction tr, Polyline pl, ProjectSettings s)
+    public static List<(PoleRecord Po, double Dist)> OwnPolesOnRoute(Database db, Transaction tr, Polyline pl, ProjectSettings s)
     {
         var ctx = new LinePoleContext { start = StartPoleOf(tr, pl), RoutePolyline = pl };
-        return PolesOnRoute(db, tr, pl, s).Where(ctx.IsCandidatePole).OrderBy(ctx.DistanceOf).ToList();
+        return PolesOnRoute(db, tr, pl, s).Select(x => (x.rec, x.along)).Where(ctx.IsCandidatePole).OrderBy(ctx.DistanceOf)
+            .Select(x => (Po: x.Item1, Dist: x.Item2)).ToList();
     }
 
-    public static List<(PoleRecord, double)> OwnPolesOnRoute(Database db, Transaction tr, ObjectId routeId, ProjectSettings s) =>
+    public static List<(PoleRecord Po, double Dist)> OwnPolesOnRoute(Database db, Transaction tr, ObjectId routeId, ProjectSettings s) =>
         OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), s);
 
     /// <summary>

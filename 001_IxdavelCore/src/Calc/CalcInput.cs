@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
 
@@ -11,6 +12,8 @@ namespace Ixdavel.Core.Calc
         public string LineKey { get; set; } = "";
         /// <summary>Ид. источника (шин ТП).</summary>
         public string SourceId { get; set; } = "";
+        /// <summary>То же, что <see cref="SourceId"/>.</summary>
+        public string Source { get => SourceId; set => SourceId = value; }
         /// <summary>Вид линии (питающая, полная …).</summary>
         public string Kind { get; set; } = "";
         public string IdleText { get; set; } = "";
@@ -74,6 +77,12 @@ namespace Ixdavel.Core.Calc
         Branch,
         /// <summary>Параллельная трасса.</summary>
         Parallel,
+        /// <summary>Кабельная муфта (переход ВЛ—КЛ).</summary>
+        Kl,
+        /// <summary>Сварное (неразъёмное) соединение.</summary>
+        Welded,
+        /// <summary>То же, что <see cref="Branch"/>: отпайка.</summary>
+        Tap = Branch,
     }
 
     /// <summary>Узел расчётного дерева: опора, щит или потребитель, с участком от родителя.</summary>
@@ -97,6 +106,12 @@ namespace Ixdavel.Core.Calc
         /// <summary>Провод задан и не пересчитывается (ввод, кабель к щиту).</summary>
         public bool FixedWire { get; set; }
         public JointKind Joint { get; set; }
+        /// <summary>Наибольшее число пролётов до места присоединения (int.MaxValue — без ограничения).</summary>
+        public int JointMaxSteps { get; set; } = int.MaxValue;
+        /// <summary>Присоединение требует анкерной опоры.</summary>
+        public bool JointNeedsAnchor { get; set; }
+        /// <summary>Пролёт узла проверяется на допустимую длину по сечению.</summary>
+        public bool CheckSpan { get; set; }
 
         /// <summary>Узел — ввод (отпайка к потребителю).</summary>
         public bool IsService { get; set; }
@@ -112,6 +127,8 @@ namespace Ixdavel.Core.Calc
         /// <summary>Светильников в узле.</summary>
         public int LampsHere { get; set; }
         public List<Consumer> Consumers { get; } = new List<Consumer>();
+        /// <summary>Число потребителей узла (наборы по их количеству).</summary>
+        public int People => Consumers.Sum(c => c.Count);
         /// <summary>Отходящие вводы с их кабелями.</summary>
         public List<ServicePart> Parts { get; } = new List<ServicePart>();
     }

@@ -24,5 +24,17 @@ namespace Ixdavel.Core.Loads
         Household = House,
         /// <summary>То же, что <see cref="Lighting"/>.</summary>
         OutdoorLight = Lighting,
+        /// <summary>Оборудование, группируемое по категории (коэффициент группы).</summary>
+        Grouped,
+        /// <summary>Испытательная (измерительная) нагрузка: в состав оборудования не входит.</summary>
+        Megger,
+        /// <summary>То же, что <see cref="House"/>: бытовое электропотребление.</summary>
+        Electricity = House,
+        /// <summary>То же, что <see cref="Lighting"/>: освещение от ТП.</summary>
+        TPLighting = Lighting,
+        /// <summary>То же, что <see cref="Public"/>.</summary>
+        Nonresidential = Public,
+        /// <summary>То же, что <see cref="Production"/>: машины и механизмы.</summary>
+        Machine = Production,
     }
 }
