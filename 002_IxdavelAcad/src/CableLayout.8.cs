@@ -477,7 +477,7 @@ namespace Ixdavel.Acad
 			{
 				// Closed pipe runs are ignored; each line gets the largest outer diameter of its
 				// remaining runs.
-				var meterPipeMm = PipeRuns(plan).Where(run => !run.Closed).GroupBy(run => HandleOf(run.Line.Id)).ToDictionary(e => e.Key, e => e.Max(run => run.OuterMm));
+				var meterPipeMm = PipeRuns(plan).Where(run => run.Closed == null).GroupBy(run => HandleOf(run.Line.Id)).ToDictionary(e => e.Key, e => e.Max(run => run.OuterMm));
 				foreach (var it in plan.Inputs)
 				{
 					foreach (var cable in it.Cables.Where(cable => cable.InPipe))

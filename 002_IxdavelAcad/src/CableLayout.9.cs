@@ -31,7 +31,7 @@ public static partial class CableLayout
             foreach (var g in inp.Cables.GroupBy(c => c.LineId))
             {
                 var first = g.First();
-                var ln = d.Lines.FirstOrDefault(l => l.Id == g.Key
+                var ln = d.Lines.FirstOrDefault(l => HandleOf(l.Id) == g.Key
                     && string.Equals(l.Name ?? "", first.LineName, StringComparison.Ordinal));
                 var partnerRec = ln != null && !ln.ReserveId.IsNull ? d.Line(ln.ReserveId) : null;
                 layIn.Lines.Add(new LayoutLine

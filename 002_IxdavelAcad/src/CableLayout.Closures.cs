@@ -291,4 +291,16 @@ public static partial class CableLayout
             return false;
         }
     }
+
+    private sealed partial class PlanTrenchKey
+    {
+        /// <summary>Names of the trench's sections in this slot; the slot number (from 1) when it has none.</summary>
+        internal string BuildSectionLabels(int slot)
+        {
+            var names = plan.Sections.Where(x => x.TrenchId == TrenchId8 && x.Slot == slot)
+                .Select(x => x.Name).Where(n => n.Length > 0).Distinct().ToList();
+            return names.Count > 0 ? string.Join(StringTable.GetString223(), names)
+                : (slot + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
 }

@@ -97,4 +97,7 @@ public sealed class CrossingRecord
     /// </summary>
     public List<ObjectId> Lines { get; } = new List<ObjectId>();
 
+    /// <summary>The crossing is bound to the line (the line is among its lines).</summary>
+    public bool BoundAbove(KlLineRecord line) => Lines.Contains(line.Id);
+
 }

@@ -133,7 +133,7 @@ public static class KlClosed
             .Where(m => m.Kind == Ixdavel.Core.Kl.LayingKinds.Closed)
             .OrderBy(m =>
         {
-            double a = CableLayout.DistAt(pl, m.A) * mpu, b = CableLayout.DistAt(pl, m.B) * mpu;
+            double a = CableLayout.DistAt(pl, m.Start) * mpu, b = CableLayout.DistAt(pl, m.End) * mpu;
             return Math.Abs(Math.Min(a, b) - run.FromM) + Math.Abs(Math.Max(a, b) - run.ToM);
         }).FirstOrDefault();
 

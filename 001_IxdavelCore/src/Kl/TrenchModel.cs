@@ -32,6 +32,10 @@ namespace Ixdavel.Core.Kl
         public double Length => Math.Max(0, ToM - FromM);
         /// <summary>Cables of one line with one cable text are listed once.</summary>
         public string Key => LineId + "|" + CableText;
+        /// <summary>Pipes the line's cables take here: one per cable when laid in pipe, else none.</summary>
+        public int PipesCount => InPipe ? Count : 0;
+        /// <summary>Length in millimetres.</summary>
+        public double LenMm => Length * 1000;
         /// <summary>The cable text, with the count in front when the line lays more than one.</summary>
         public string Display => Count > 1 ? Count.ToString(System.Globalization.CultureInfo.InvariantCulture) + "×" + CableText : CableText;
     }

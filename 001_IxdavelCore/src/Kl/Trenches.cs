@@ -114,6 +114,8 @@ namespace Ixdavel.Core.Kl
         public string TrenchName { get; set; } = ahu.C();
         /// <summary>The section lies in an existing trench.</summary>
         public bool Existing { get; set; }
+        /// <summary>Label written on the plan by hand; null when the section shows its name.</summary>
+        public string Label { get; set; }
         /// <summary>Name the sections of one trench share and are ordered by: the trench name.</summary>
         public string Prefix => TrenchName;
         public int Slot { get; set; }
