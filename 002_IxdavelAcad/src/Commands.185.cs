@@ -27,7 +27,7 @@ namespace Ixdavel.Acad
                     context.plan = CableLayout.Plan(Database, tr, Settings);
                     // Maps layout line ids to names for member lookups. ToDictionary throws if two
                     // lines share one LayoutLineId.
-                    context.names = context.plan.Lines.ToDictionary((KlLineRecord line) => line.LayoutLineId, (KlLineRecord line) => line.Name);
+                    context.names = context.plan.Lines.ToDictionary((KlLineRecord line) => line.Id, (KlLineRecord line) => line.Name);
                     Log.AppendLine($"======== {title} : {Commands.ListUnusedItems(Database, Settings)} ========");
                     // Only trenches that are not erased and carry at least one watched line are
                     // reported. The predicate is built once and reused for every trench.
@@ -65,9 +65,9 @@ namespace Ixdavel.Acad
                     }
                     foreach (LineLayout lineLayout in context.plan.Layout.Values.Where(LayoutFilter ??= HasWatchedName))
                     {
-                        Log.AppendLine("  шнур " + lineLayout.Line.Name + ": " + string.Join(" / ", lineLayout.Pieces.Select((LinePiece piece) => piece.NameSrc)));
+                        Log.AppendLine("  шнур " + lineLayout.Line.Name + ": " + string.Join(" / ", lineLayout.Pieces.Select((LinePiece piece) => piece.Shared?.Trench.Name ?? lineLayout.Line.Name)));
                     }
-                    foreach (Ixdavel.Core.Kl.TrenchSegment flat in context.plan.Segments.Where((Ixdavel.Core.Kl.TrenchSegment s) => s.Flat))
+                    foreach (Ixdavel.Core.Kl.TrenchSegment flat in context.plan.Segments.Where((Ixdavel.Core.Kl.TrenchSegment s) => s.Own))
                     {
                         Log.AppendLine($"  укладные—линия {flat.Title} {flat.FromM:F1}-{flat.ToM:F1}");
                     }
@@ -355,13 +355,9 @@ namespace Ixdavel.Acad
                     List<string> list = PoleLayout.PolesOn(transaction, lineRecord, PoleLayout.AllPoles(db, transaction), Settings).Select(((EnPoleRecord, double) entry) =>
                     {
                         EnPoleRecord pole = entry.Item1;
-                        string result = pole.PropertySource;
-                        if (!pole.Supplementary)
-                        {
-                            // Supplementary poles are listed without their distance along the
-                            // line.
-                            result += " @" + pole.LineMeters.ToString("0.0");
-                        }
+                        string result = pole.Number;
+                        // Each pole is listed with its distance along the line.
+                        result += " @" + entry.Item2.ToString("0.0");
                         return result;
                     }).ToList();
                     // The transaction is committed before the joined text is returned.
@@ -379,7 +375,7 @@ namespace Ixdavel.Acad
             {
                 // The erased and DXF-name checks come first, so the object is opened only for
                 // candidate blocks.
-                return !id.IsErased && id.ObjectClass.DxfName == RsPublish.RsBlock && NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == "RsSchemaCard";
+                return !id.IsErased && id.ObjectClass.DxfName == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(BlockReference)).DxfName && NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == "RsSchemaCard";
             }
         }
 

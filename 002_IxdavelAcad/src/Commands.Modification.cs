@@ -109,7 +109,7 @@ public partial class Commands
             settings.Save(db);
         }
 
-        var headings = new HashSet<string>(CalcTablesWindow.Kinds.Where(k => kinds.Contains(k.Kind)).Select(k => k.Heading));
+        var headings = new HashSet<string>(CalcTablesWindow.Kinds.Where(k => kinds.Contains(k.Kind)).Select(k => k.Title));
         var chosen = calc.Where(c => headings.Contains(c.File)).ToList();
         if (chosen.Count == 0)
         {
@@ -317,13 +317,13 @@ public partial class Commands
         return placed;
     }
 
-    internal static XlsxBook2 CreateWorkbook(Database db, ProjectSettings settings)
+    internal static XlsxBook CreateWorkbook(Database db, ProjectSettings settings)
     {
         string fileName = Path.GetFileNameWithoutExtension(db.Filename ?? StringTable.GetString30());
         string objectName = ProjectCard.ObjectName(db, settings).Trim();
         // A blank object name, after trimming, falls back to the drawing file name.
         string title = objectName.Length > 0 ? objectName : fileName;
-        return new XlsxBook2
+        return new XlsxBook
         {
             Title = title,
             HeaderLeft = title,

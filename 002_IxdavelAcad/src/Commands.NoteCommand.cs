@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Obvovio.Acad.Sheets;
 using Obvovio.Core.Sheets;
-using StringTable = StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -46,7 +46,7 @@ public partial class Commands
                 if (Notes.Holds(p.When, facts)) sel.Chosen[p.Id] = null;
             // Distinct before the ordinal sort keeps the joined list free of duplicates and
             // independent of culture.
-            return string.Join(" · ", Notes.References(NoteCatalog, sel).Select(DelegateCache.Instance.GetPairKey2).Where(DelegateCache.Instance.StartsWithEither).Distinct().OrderBy(DelegateCache.Instance.PassThroughText2, StringComparer.Ordinal));
+            return string.Join(" · ", Notes.References(NoteCatalog, sel).Select(DelegateCache.Instance.GetPairKey).Where(DelegateCache.Instance.StartsWithAnyPrefix).Distinct().OrderBy(DelegateCache.Instance.PassThroughText4, StringComparer.Ordinal));
         }
 
         internal ObjectId DrawRouteLine(double y, ref RouteContext context, ref BlockSpaceHolder space)
@@ -54,7 +54,7 @@ public partial class Commands
             var p = new Polyline();
             p.AddVertexAt(0, new Point2d(0, y), 0, 0, 0);
             p.AddVertexAt(1, new Point2d(OutputSettings.ToUnits(100.0), y), 0, 0, 0);
-            var id = space.ModelSpace.AppendEntity(p);
+            var id = space.ms.AppendEntity(p);
             // The new polyline has to be registered with the transaction, or it is not committed
             // with the route.
             context.tr.AddNewlyCreatedDBObject(p, true);

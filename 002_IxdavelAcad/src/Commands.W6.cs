@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -180,11 +181,153 @@ public partial class Commands
 
         /// <summary>A stay the placement window moves with the poles.</summary>
         internal bool IsMoveStay(Ui.PlacementWindow.Stay stay) => stay.Move;
+
+        /// <summary>The installations of a pole's specification entry.</summary>
+        internal IEnumerable<(string Key, int Qty)> GetInstallations(Ixdavel.Core.Spec.PoleEntry entry) => entry.Installations;
+
+        /// <summary>A text label among the annotations of the draw-order report.</summary>
+        internal bool HasSpans((ObjectId Id, string Kind, Extents3d Ext, string Text) entry) => entry.Kind == StringTable.TextKindTag();
+
+        /// <summary>The name of a line picked for a bus.</summary>
+        internal string DescribePointGroup(KeyValuePair<KlLineRecord, int> entry) => entry.Key.Name;
+
+        /// <summary>The text of a note phrase.</summary>
+        internal string GetPhraseText(Obvovio.Core.Sheets.NotePhrase phrase) => phrase.Text;
     }
 
     /// <summary>Distance from a point to the nearest point of a curve (its extensions excluded).</summary>
     private static double DistanceToCurve(Point3d point, Curve curve)
     {
         return point.DistanceTo(curve.GetClosestPointTo(point, false));
+    }
+
+    /// <summary>Delegates filled on first use through ??= and shared by the sync and check commands.</summary>
+    internal static class SyncCallbacks
+    {
+        public static Func<ObjectId, string> ObjectIdToName;
+        public static Func<string, int> ParseCount;
+    }
+
+    // Holders of the cable self-test steps (Commands.188), handed by ref.
+    internal struct OffsetHolder
+    {
+        public double Offset;
+    }
+
+    internal struct IdBatch
+    {
+        public ObjectId[] qids;
+    }
+
+    internal struct TransactionHolderEi
+    {
+        public Transaction tr;
+    }
+
+    internal struct ModelSpaceHolder
+    {
+        public BlockTableRecord ms;
+    }
+
+    internal struct DepthParams
+    {
+        public Transaction tr;
+    }
+
+    internal struct DepthSegmentParams
+    {
+        public BlockTableRecord ms;
+    }
+
+    /// <summary>A station along a line, matched against the line's laid pieces.</summary>
+    private sealed class PieceStart
+    {
+        public double Station;
+
+        internal bool ContainsStation(LinePiece piece) =>
+            piece.FromM - 1e-06 <= Station && Station <= piece.ToM + 1e-06;
+    }
+
+    /// <summary>The settings and track name the draw-order report (Commands.72 NZ_DIAG_P180) hands in.</summary>
+    private sealed partial class DiagRunner
+    {
+        public ProjectSettings Settings;
+        public string tkName;
+    }
+
+    internal struct DatabaseContext3
+    {
+        public Database db;
+    }
+
+    internal struct DatabaseHolderIx
+    {
+        public Database db;
+    }
+
+    /// <summary>The transaction of a scratch drawing the note self-test draws routes in.</summary>
+    internal struct RouteContext
+    {
+        public Transaction tr;
+    }
+
+    internal struct BlockSpaceHolder
+    {
+        public BlockTableRecord ms;
+    }
+
+    /// <summary>
+    /// Matches calculation tables to the tables already placed in the drawing (AttachPlacements).
+    /// A table's key joins its file and line; a repeat of a key gets its ordinal appended. A
+    /// table placed under its line alone (older placements) is matched once.
+    /// </summary>
+    private sealed class PlacementState
+    {
+        public Dictionary<string, (Point3d Origin, List<ObjectId> Ids)> placed;
+        public Dictionary<string, int> seen;
+        public HashSet<string> legacyUsed;
+
+        internal ((string File, string Line, DocTable Doc) Table, string Key, string PlacedKey) ResolvePole(
+            (string File, string Line, DocTable Doc) table)
+        {
+            string key = JoinKeys(table.File, table.Line);
+            seen.TryGetValue(key, out int count);
+            seen[key] = count + 1;
+            if (count > 0) key = JoinKeys(key, count.ToString(CultureInfo.InvariantCulture));
+            string placedKey = placed.ContainsKey(key) ? key : null;
+            if (placedKey == null && table.Line != null && placed.ContainsKey(table.Line) && legacyUsed.Add(table.Line))
+                placedKey = table.Line;
+            return (table, key, placedKey);
+        }
+    }
+
+    /// <summary>Reads placed table frames in the caller's transaction.</summary>
+    private sealed class BlockNameReader
+    {
+        public Transaction Transaction;
+
+        /// <summary>The block name of a frame; empty for anything that is not a block reference.</summary>
+        internal string ReadBlockName(ObjectId id)
+        {
+            return Transaction.GetObject(id, OpenMode.ForRead) is BlockReference br
+                ? ((BlockTableRecord)Transaction.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Name
+                : StringTable.GetString30();
+        }
+
+        internal DBObject GetDbObject(ObjectId id) => Transaction.GetObject(id, OpenMode.ForRead);
+    }
+
+    /// <summary>The placement keys of the tables of one cable line.</summary>
+    private sealed class LineOwnerLabels
+    {
+        public string lineOwner;
+
+        internal string ResolveOwner(string kind) => JoinKeys(kind, lineOwner);
+    }
+
+    /// <summary>The stored data of a placed table, handed by ref to ParseDoubleOrZero.</summary>
+    internal struct TableProperties
+    {
+        public Dictionary<string, string> textMap;
     }
 }
