@@ -49,8 +49,8 @@ public static partial class CableLayout
             // An own section hangs on its line, any other on its trench; either way the tick is
             // placed along that polyline.
             ObjectId eid = (ts.Own
-                ? plan.Lines.FirstOrDefault(l => l.Id == ts.LineId)?.Id
-                : plan.Trenches.FirstOrDefault(t => t.Id == ts.Trench.Id)?.Id) ?? ObjectId.Null;
+                ? plan.Lines.FirstOrDefault(l => l.TrenchId == ts.TrenchId)?.Id
+                : plan.Trenches.FirstOrDefault(t => t.TrenchId == ts.TrenchId)?.Id) ?? ObjectId.Null;
             // Sections shorter than 5 cm get no ticks, and neither does a missing, non-polyline or
             // zero-length entity.
             if (eid.IsNull || !(tr.GetObject(eid, OpenMode.ForRead) is Polyline pl) || pl.Length <= 0 ||
@@ -212,7 +212,7 @@ public static partial class CableLayout
         // The list is copied first because folded sections are removed from f inside the loop.
         foreach (TkSection x in f.Where(x => x.Own).ToList())
         {
-            KlLineRecord line = d.Lines.FirstOrDefault(l => l.Id == x.LineId);
+            KlLineRecord line = d.Lines.FirstOrDefault(l => l.TrenchId == x.TrenchId);
             if (line != null && d.Layout.TryGetValue(line.Id, out LineLayout lay))
             {
                 var pieces = lay.Pieces.Where(p => p.Shared != null).ToList();
@@ -310,7 +310,7 @@ public static partial class CableLayout
                 // A piece overlapping, within near, a section already ordered for the same line is
                 // skipped so it is not listed twice.
                 if (ordered.Any(x =>
-                        x.LineId == l.Id && x.FromM < sec.ToM + near && sec.FromM < x.ToM + near))
+                        x.TrenchId == l.TrenchId && x.FromM < sec.ToM + near && sec.FromM < x.ToM + near))
                 {
                     continue;
                 }

@@ -100,4 +100,7 @@ public sealed class CrossingRecord
     /// <summary>The crossing is bound to the line (the line is among its lines).</summary>
     public bool BoundAbove(KlLineRecord line) => Lines.Contains(line.Id);
 
+    /// <summary>The laying mark that the crossing put on a line (tagged with the crossing's mark tag).</summary>
+    public bool On(LayingMark mark) => mark.Tag == CrossingMarks.MarkTag(Id);
+
 }

@@ -39,6 +39,8 @@ namespace Ixdavel.Core.Kl
         /// CableCount adds their Count values.
         /// </summary>
         public int LineCount => Cables.Select(b => b.LineId).Distinct().Count();
+        /// <summary>Ids of the lines laid in the segment, each once, in the order of their cables.</summary>
+        public List<string> Colors => Cables.Select(b => b.LineId).Distinct().ToList();
         public int ReservePipes { get; set; }
         public double ReservePipeOuterMm { get; set; }
         public TrenchType? SectionType { get; set; }
