@@ -182,7 +182,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool TileMode { get; set; } = true;
         public Point3d Ucsorg { get; set; } = Point3d.Origin;
         public Vector3d Ucsxdir { get; set; } = Vector3d.XAxis;
-        public string Ucsname => "";
+        /// <summary>The current UCS record; the stand-in works in the world UCS, so it is ObjectId.Null.</summary>
+        public ObjectId Ucsname => ObjectId.Null;
         public ObjectId ByLayerLinetype => Table<LinetypeTable>(LinetypeTableId)["ByLayer"];
         public ObjectId ContinuousLinetype => Table<LinetypeTable>(LinetypeTableId)["Continuous"];
 
