@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
 using static Ixdavel.Acad.App;
-using L = App.Text.StringTable;
+using Lt = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -19,8 +19,8 @@ public static partial class CableLayout
         var norms = Reference.Norms;
         var t = new DocTable
         {
-            Title = L.CtD(),
-            Head = [L.CoK(), L.CTg(), L.YX(), L.Ctd(), L.ST(), L.CtE(), L.Cte(), L.CtF(), L.Ctf(), L.CtG(), L.Ctg(), L.CtH(), L.Cth(), L.Text736()],
+            Title = Lt.CtD(),
+            Head = [Lt.CoK(), Lt.CTg(), Lt.YX(), Lt.Ctd(), Lt.ST(), Lt.CtE(), Lt.Cte(), Lt.CtF(), Lt.Ctf(), Lt.CtG(), Lt.Ctg(), Lt.CtH(), Lt.Cth(), Lt.Text736()],
             Widths = [26, 26, 16, 18, 52, 16, 28, 22, 18, 20, 18, 56, 18, 61],
             Left = [0, 4, 11, 13],
             HeaderHeight = 12
@@ -32,24 +32,24 @@ public static partial class CableLayout
         // order, then start station, so the merge sees each section's segments together; otherwise
         // the plan order is kept.
         foreach (var g in TrenchPlanner.Merged(plan.BySections
-            ? plan.Segments.OrderBy(x => x.SectionGroup).ThenBy(x => SectionOrder(plan, x)).ThenBy(x => x.FromM).ToList() : plan.Segments, plan.BySections))
+            ? plan.Segments.OrderBy(x => x.SectionGroup).ThenBy(x => new PlanHolder { plan = plan }.SectionOrder(x)).ThenBy(x => x.FromM).ToList() : plan.Segments, plan.BySections))
         {
-            var coating = g.Protection == L.ahy() ? L.Cti() + Num(g.BricksPcs, L.GetString342()) + L.we()
-                : g.Protection == L.Cpf() ? $"{L.CtI()}{g.SlabSize}{L.GetString223()}{Num(g.SlabsPcs, L.GetString342())}{L.we()}"
-                : g.Protection == L.afx() ? $"{FormatTapeWidths(g.TapeWidthsMm)}{L.GetString223()}{Num(g.TapeM, L.qB())}{L.SU()}"
-                : g.Protection == L.pp() && g.CableCount == 0 ? L.GetString30() : ProtectionKinds.Title(g.Protection);
-            t.Rows.Add([g.Title, Num(g.FromM, L.qB()) + L.wV() + Num(g.ToM, L.qB()), Num(g.LengthM, L.qB()),
-                g.CableCount.ToString(Ru), string.Join(L.GetString223(), g.Cables.GroupBy(c => c.Key).Select(c => c.First().Display)),
-                g.TypeTitle.Length > 0 ? g.TypeTitle : L.XD(),
-                g.WidthMm > 0 ? g.WidthMm + L.GetString343() + g.TrenchDepthMm + (g.SlopeM > 0 ? L.Fc() + SlopeNorms.Text(g.SlopeM) : L.GetString30()) : L.GetString30(),
-                g.DepthM > 0 ? Num(g.DepthM, L.qB()) : L.GetString30(),
-                Num(g.DigM3, L.qB()), Num(g.BackfillM3, L.qB()), Num(g.SandM3, L.qB()),
+            var coating = g.Protection == Lt.ahy() ? Lt.Cti() + Num(g.BricksPcs, Lt.GetString342()) + Lt.we()
+                : g.Protection == Lt.Cpf() ? $"{Lt.CtI()}{g.SlabSize}{Lt.GetString223()}{Num(g.SlabsPcs, Lt.GetString342())}{Lt.we()}"
+                : g.Protection == Lt.afx() ? $"{FormatTapeWidths(g.TapeWidthsMm)}{Lt.GetString223()}{Num(g.TapeM, Lt.qB())}{Lt.SU()}"
+                : g.Protection == Lt.pp() && g.CableCount == 0 ? Lt.GetString30() : ProtectionKinds.Title(g.Protection);
+            t.Rows.Add([g.Title, Num(g.FromM, Lt.qB()) + Lt.wV() + Num(g.ToM, Lt.qB()), Num(g.LengthM, Lt.qB()),
+                g.CableCount.ToString(Ru), string.Join(Lt.GetString223(), g.Cables.GroupBy(c => c.Key).Select(c => c.First().Display)),
+                g.TypeTitle.Length > 0 ? g.TypeTitle : Lt.XD(),
+                g.WidthMm > 0 ? g.WidthMm + Lt.GetString343() + g.TrenchDepthMm + (g.SlopeM > 0 ? Lt.Fc() + SlopeNorms.Text(g.SlopeM) : Lt.GetString30()) : Lt.GetString30(),
+                g.DepthM > 0 ? Num(g.DepthM, Lt.qB()) : Lt.GetString30(),
+                Num(g.DigM3, Lt.qB()), Num(g.BackfillM3, Lt.qB()), Num(g.SandM3, Lt.qB()),
                 coating,
-                g.PipeM > 0 ? Num(g.PipeM, L.qB()) : L.GetString30(),
-                string.Join(L.Fc(), new[] { g.OverfullNote,
-                    g.BaseType != null && g.DeepWhy.Length > 0 ? L.CtJ() + Num(g.DepthM, L.qB()) + L.UO() + g.DeepWhy : L.GetString30(),
+                g.PipeM > 0 ? Num(g.PipeM, Lt.qB()) : Lt.GetString30(),
+                string.Join(Lt.Fc(), new[] { g.OverfullNote,
+                    g.BaseType != null && g.DeepWhy.Length > 0 ? Lt.CtJ() + Num(g.DepthM, Lt.qB()) + Lt.UO() + g.DeepWhy : Lt.GetString30(),
                     SlopeText(g, norms),
-                    g.ReservePipes > 0 ? $"{L.Ctj()}{g.ReservePipes}" : L.GetString30() }.Where(x => x.Length > 0))]);
+                    g.ReservePipes > 0 ? $"{Lt.Ctj()}{g.ReservePipes}" : Lt.GetString30() }.Where(x => x.Length > 0))]);
             dig += g.DigM3;
             back += g.BackfillM3;
             sand += g.SandM3;
@@ -67,28 +67,28 @@ public static partial class CableLayout
         // The row index is taken before the totals row is added, so it marks that row as bold.
         t.Bold.Add(t.Rows.Count);
         var statParts = new List<string>();
-        if (bricks > 0) statParts.Add(L.CtK() + Num(bricks, L.GetString342()) + L.we());
-        foreach (var sz in slabs) statParts.Add($"{L.CtI()}{sz.Key}{L.mW()}{Num(sz.Value, L.GetString342())}{L.we()}");
+        if (bricks > 0) statParts.Add(Lt.CtK() + Num(bricks, Lt.GetString342()) + Lt.we());
+        foreach (var sz in slabs) statParts.Add($"{Lt.CtI()}{sz.Key}{Lt.mW()}{Num(sz.Value, Lt.GetString342())}{Lt.we()}");
         // Tape totals are grouped per width from every segment, so a segment with two tapes of one
         // width counts its length twice for that width.
         foreach (var mm in plan.Segments.SelectMany(g => g.TapeWidthsMm.Select(w => (Width: w, LengthM: g.TapeM))).GroupBy(w => w.Width).OrderBy(w => w.Key))
-            statParts.Add($"{L.Ctk()}{mm.Key}{L.mW()}{Num(mm.Sum(x => x.LengthM), L.qB())}{L.SU()}");
+            statParts.Add($"{Lt.Ctk()}{mm.Key}{Lt.mW()}{Num(mm.Sum(x => x.LengthM), Lt.qB())}{Lt.SU()}");
         // The overall tape length counts each segment's length once, however many tapes it
         // carries, so it can be less than the sum of the per-width lines.
         if (plan.Segments.Any(g => g.TapeWidthsMm.Count > 0))
-            statParts.Add(L.CtL() + Num(plan.Segments.Where(g => g.TapeWidthsMm.Count > 0).Sum(g => g.TapeM), L.qB()) + L.SU());
+            statParts.Add(Lt.CtL() + Num(plan.Segments.Where(g => g.TapeWidthsMm.Count > 0).Sum(g => g.TapeM), Lt.qB()) + Lt.SU());
         // The length total comes from the unmerged plan segments, while volumes and pipe come from
         // the sums gathered over the merged rows.
-        t.Rows.Add([L.aHa(), L.GetString30(), Num(plan.Segments.Sum(g => g.LengthM), L.qB()), L.GetString30(), L.GetString30(), L.GetString30(), L.GetString30(), L.GetString30(),
-            Num(dig, L.qB()), Num(back, L.qB()), Num(sand, L.qB()), string.Join(L.GetString63(), statParts), pipe > 0 ? Num(pipe, L.qB()) : L.GetString30(), L.GetString30()]);
-        if (tape > 0) t.Notes.Add(L.Ctl());
+        t.Rows.Add([Lt.aHa(), Lt.GetString30(), Num(plan.Segments.Sum(g => g.LengthM), Lt.qB()), Lt.GetString30(), Lt.GetString30(), Lt.GetString30(), Lt.GetString30(), Lt.GetString30(),
+            Num(dig, Lt.qB()), Num(back, Lt.qB()), Num(sand, Lt.qB()), string.Join(Lt.GetString63(), statParts), pipe > 0 ? Num(pipe, Lt.qB()) : Lt.GetString30(), Lt.GetString30()]);
+        if (tape > 0) t.Notes.Add(Lt.Ctl());
         // Bedding is held in metres and printed in millimetres; 0.1 m prints as 100.
-        t.Notes.Add($"{L.CtM()}{norms.Document}{L.Ctm()}{Num(norms.BeddingM * 1000, L.GetString342())}{L.CtN()}");
-        if (plan.BySections) t.Notes.Add(L.Ctn() + (plan.Sections.Any(s0 => s0.Existing) ? L.GetString30() : L.CtO()) + L.Cto());
+        t.Notes.Add($"{Lt.CtM()}{norms.Document}{Lt.Ctm()}{Num(norms.BeddingM * 1000, Lt.GetString342())}{Lt.CtN()}");
+        if (plan.BySections) t.Notes.Add(Lt.Ctn() + (plan.Sections.Any(s0 => s0.Existing) ? Lt.GetString30() : Lt.CtO()) + Lt.Cto());
         // The capped-layout note takes precedence, and the cross-substitution note is added only
         // when no layout is capped.
-        if (plan.Layouts.Values.Any(x => x.Capped)) t.Notes.Add(L.aVZ());
-        else if (plan.Segments.Any(g => g.CrossSubstitutedM > 0)) t.Notes.Add(L.CtP());
+        if (plan.Layouts.Values.Any(x => x.Capped)) t.Notes.Add(Lt.aVZ());
+        else if (plan.Segments.Any(g => g.CrossSubstitutedM > 0)) t.Notes.Add(Lt.CtP());
         var slopes = norms.Slopes;
         // The slope note is written only when slope norms are loaded and at least one segment has
         // a slope; repeated slope notes are listed once.
@@ -96,7 +96,7 @@ public static partial class CableLayout
         {
             var sloped = plan.Segments.Where(g => g.SlopeM > 0).ToList();
             if (sloped.Count > 0)
-                t.Notes.Add(L.Ctp() + string.Join(L.GetString223(), sloped.Select(g => g.SlopeNote).Distinct()) + L.CtQ() + slopes.Document + L.GetString223() + slopes.SteepnessSource + L.GetString203());
+                t.Notes.Add(Lt.Ctp() + string.Join(Lt.GetString223(), sloped.Select(g => g.SlopeNote).Distinct()) + Lt.CtQ() + slopes.Document + Lt.GetString223() + slopes.SteepnessSource + Lt.GetString203());
         }
         return t;
     }
@@ -105,6 +105,6 @@ public static partial class CableLayout
     /// An empty width list gives its own label; repeated widths are shown once with their count.
     /// </summary>
     internal static string FormatTapeWidths(IReadOnlyList<int> mm) =>
-        mm.Count == 0 ? L.Ctq()
-            : string.Join(L.Xk(), mm.GroupBy(v => v).Select(v => v.Count() > 1 ? $"{L.mW()}{v.Key}{L.mW()}{v.Count()}{L.GetString311()}" : $"{L.mW()}{v.Key}{L.mW()}"));
+        mm.Count == 0 ? Lt.Ctq()
+            : string.Join(Lt.Xk(), mm.GroupBy(v => v).Select(v => v.Count() > 1 ? $"{Lt.mW()}{v.Key}{Lt.mW()}{v.Count()}{Lt.GetString311()}" : $"{Lt.mW()}{v.Key}{Lt.mW()}"));
 }
