@@ -138,7 +138,7 @@ public partial class Commands
 
         internal int LabelText((BomRow, int) x) => x.Item2;
 
-        internal string SheetName3(XlsxSheet2 sheet) => sheet.Name;
+        internal string SheetName3(XlsxSheet sheet) => sheet.Name;
 
         internal bool IsLayingKindEqual(LayingMark mark) => mark.Kind == StringTable.MatchLayingKind();
 

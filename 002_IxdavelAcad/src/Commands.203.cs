@@ -439,7 +439,7 @@ public partial class Commands
 
 		internal void ExportXlsx()
 		{
-			List<Ixdavel.Core.Export.XlsxSheet2> list;
+			List<Ixdavel.Core.Export.XlsxSheet> list;
 			using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
 			{
 				list = Commands.BuildSheets(db, tr, s);
@@ -451,7 +451,7 @@ public partial class Commands
 			string xlsx = Path.ChangeExtension(doc.Name, StringTable.aAx());
 			Ixdavel.Core.Export.XlsxWriter.Write(xlsx, list, Commands.CreateWorkbook(db, s));
 			// The file size is logged in whole kilobytes, rounded down by integer division.
-			log.AppendLine(StringTable.DTF() + list.Count + StringTable.mV() + string.Join(StringTable.GetString223(), list.Select((Ixdavel.Core.Export.XlsxSheet2 x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
+			log.AppendLine(StringTable.DTF() + list.Count + StringTable.mV() + string.Join(StringTable.GetString223(), list.Select((Ixdavel.Core.Export.XlsxSheet x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
 			List<string> list2 = (from x in list
 				where DelegateCache.Instance.IsSheetNearlyEmpty(x)
 				select DelegateCache.Instance.SheetName(x)).ToList();

@@ -479,6 +479,18 @@ public partial class Commands
 
     private sealed partial class DistanceSorter
     {
-        public KeyValuePair<string, (Point3d, double, List<ObjectId>, List<string>)> Anchor;
+        public KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> Anchor;
+
+        /// <summary>Distance of a snapshot entry's centre from the anchor group's centre.</summary>
+        internal double DistanceFromAnchor(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> entry)
+        {
+            return entry.Value.Cen.DistanceTo(Anchor.Value.Cen);
+        }
+    }
+
+    /// <summary>The drawing the placement report works on, handed by ref.</summary>
+    private struct DatabaseToken
+    {
+        public Database db;
     }
 }

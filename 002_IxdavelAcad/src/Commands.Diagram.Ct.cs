@@ -5,5 +5,5 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    internal enum UpdateState { Stale, Fresh, Self, Hand, Old, Info }
+    internal enum UpdateState { Stale, Fresh, Self, Hand, Old, Info, Unknown }
 }

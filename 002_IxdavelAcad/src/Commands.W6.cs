@@ -330,4 +330,20 @@ public partial class Commands
     {
         public Dictionary<string, string> textMap;
     }
+
+    /// <summary>A section candidate of the cable check as one record (Commands.180).</summary>
+    private sealed record CableCheckRecord<TSection, TCable, TCurrent, TCurrentA, TEmergencyA, TAllowableA, TDeltaU, TDeltaUEmergency, TIk1, TFails, TOpen>(
+        TSection Section, TCable Cable, TCurrent Current, TCurrentA CurrentA, TEmergencyA CurrentEmergencyA, TAllowableA AllowableA,
+        TDeltaU DeltaUPercent, TDeltaUEmergency DeltaUEmergencyPercent, TIk1 Ik1A, TFails Fails, TOpen Open);
+
+    /// <summary>A feeder candidate of the cable check as one record (Commands.180).</summary>
+    private sealed record TextResult<TText, TFails, TOpen>(TText Text, TFails Fails, TOpen Open);
+
+    /// <summary>Matches the picked row of a line the mass pick returned.</summary>
+    private sealed class LineIdMatcher4
+    {
+        public CableLayout.MassPickRow PickRow;
+
+        internal bool MatchesLineId(CableLayout.TpLineRow row) => row.LineId == PickRow.LineId;
+    }
 }
