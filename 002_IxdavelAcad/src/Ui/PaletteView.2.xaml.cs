@@ -154,8 +154,8 @@ public partial class PaletteView : UserControl
             new CircuitChoice(StringTable.ctR(), StringTable.BCr())
         };
         PoleInstPick.ItemsSource = App.Reference.Installations.Values
-            .OrderBy(i => i.ElementTypeId).ThenBy(i => i.Order)
-            .Select(i => new CircuitChoice(i.Name, i.ElementTypeId)).ToArray();
+            .OrderBy(i => i.Kind).ThenBy(i => i.Sheet)
+            .Select(i => new CircuitChoice(i.Title, i.Key)).ToArray();
         PoleInstAdd.Click += OnPrimaryRefreshPressed;
         PoleSheetOpen.Click += OnSheetOpenPressed;
         TpSheetOpen.Click += OnOpenDocPressed;

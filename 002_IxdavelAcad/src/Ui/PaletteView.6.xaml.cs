@@ -122,7 +122,7 @@ public partial class PaletteView
                         + ", " + (v.Cable ? "кабелем" : "повітряною") + ", " + App.Num(len.GetValueOrDefault(), 1) + " м"
                         : DescribeVruLines(doc.Database, tr, v, cfg));
                 VruInfo.Text += v.Consumers.Count == 0 ? "; без одночасності"
-                    : "; додаткові навантаження в ділянці: " + string.Join("; ", v.Consumers.Select(c => c.Label));
+                    : "; додаткові навантаження в ділянці: " + string.Join("; ", v.Consumers.Select(c => c.Name));
                 string basis = DistributionBoard.PhaseBasis(v, cfg);
                 if (!string.IsNullOrEmpty(basis)) VruInfo.Text += "; " + DistributionBoard.PhasesText(v) + " — " + basis + ".";
                 if (!v.Cable && !v.PoleId.IsNull)
@@ -314,7 +314,7 @@ public partial class PaletteView
         // status text. No dialog is opened in either case.
         if (!App.Reference.Installations.TryGetValue(label, out var ins)) { Status.Text = "Установку \"" + label + "\" відсутньо у довіднику."; return; }
         var path = App.SheetPath(ins.PageImage);
-        if (path == null) { Status.Text = ins.Label + " — рисунок відсутньо у довіднику."; return; }
+        if (path == null) { Status.Text = ins.Title + " — рисунок відсутньо у довіднику."; return; }
         Dialogs.ShowSheet(path, ins.Source + " — " + ins.Title);
     }
 }

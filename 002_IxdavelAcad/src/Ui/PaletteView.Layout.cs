@@ -112,7 +112,7 @@ public partial class PaletteView
         SheetBox.Child = SheetCaption;
         PoleCard.Child = Stack(PoleNumber, PoleMark, PoleVariant, PoleGround, PoleGroundInfo,
             PoleLockPlace, PoleLockMark, PoleNoBreak, PoleCrossing, PoleLighting,
-            PoleConsumers, PoleCalc, Buttons(PoleInstPick, PoleInstAdd), Buttons(PoleHigh, PoleSheetOpen, PoleApply));
+            PoleConsumers, _installations, PoleCalc, Buttons(PoleInstPick, PoleInstAdd), Buttons(PoleHigh, PoleSheetOpen, PoleApply));
         FeederBusRow.Children.Add(FeederBus);
         FeederPanel.Children.Add(FeederName);
         FeederPanel.Children.Add(FeederType);

@@ -246,7 +246,7 @@ public partial class PaletteView
     private void OnPowerChanged(object o, SelectionChangedEventArgs p)
     {
         if (_loading) return;
-        PopulatePowerTypes((TpPower.SelectedItem as CircuitChoice)?.Value as double?);
+        fillPowers((TpPower.SelectedItem as CircuitChoice)?.Value as double?);
     }
 
     private void OnTypeCleared(object o, SelectionChangedEventArgs p)
