@@ -368,7 +368,7 @@ public static class Slack
             new Point3d(pick.X, pick.Y, pl.Elevation), false)) * (s.MetersPerUnit ?? 1);
         for (int i = 0; i + 1 < poles.Count; i++)
             if (dist >= poles[i].Dist - 1e-6 && dist <= poles[i + 1].Dist + 1e-6)
-                return (poles[i].Pole, poles[i + 1].Pole);
+                return (poles[i].Po, poles[i + 1].Po);
         return null;
     }
 
@@ -465,10 +465,10 @@ public static class Slack
             throw new InvalidOperationException(LS.Get("Slack.InsertFeed.H-1827"));
         var perMeters = s.MetersPerUnit ?? 1;
         var list = Drawing.OwnPolesOnRoute(db, tr, pl, s).OrderBy(p => p.Dist).ToList();
-        int idx = list.FindIndex(x => x.Pole.Id == pole.Id);
+        int idx = list.FindIndex(x => x.Po.Id == pole.Id);
         if (idx <= 0 || idx >= list.Count - 1)
             throw new InvalidOperationException(LS.F("Slack.InsertFeed.H-1828", pole.Number));
-        if (list.Any(x => x.Pole.FeedPoint))
+        if (list.Any(x => x.Po.FeedPoint))
             throw new InvalidOperationException(LS.Get("Slack.InsertFeed.H-1829"));
         if (pole.Consumers.Count > 0 || DistributionBoard.All(db, tr).Any(b => b.PoleId == pole.Id)
             || Drawing.AllRoutes(db, tr).Any(id => Drawing.StartPoleOf(tr,
@@ -483,7 +483,7 @@ public static class Slack
         // is accepted.
         if (at - half <= list[idx - 1].Dist + 0.5 || at + half >= list[idx + 1].Dist - 0.5)
             throw new InvalidOperationException(string.Format(LS.Get("Slack.InsertFeed.H-1832"),
-                App.Num(gapM, Q.Meter), list[idx - 1].Pole.Number, list[idx + 1].Pole.Number));
+                App.Num(gapM, Q.Meter), list[idx - 1].Po.Number, list[idx + 1].Po.Number));
         if (!App.Reference.Supports.TryGetValue(pole.Mark, out var cur)
             || FindSupportByAngle(cur, 0, true) is not { } fit)
             throw new InvalidOperationException(LS.F("Slack.InsertFeed.H-1833", pole.Mark));
@@ -565,25 +565,25 @@ public static class Slack
             for (int i = 0; i < list.Count - 1; i++)
             {
                 var a = list[i];
-                if (!a.Pole.SlackAfter) continue;
-                var b = list[i + 1].Pole;
+                if (!a.Po.SlackAfter) continue;
+                var b = list[i + 1].Po;
                 var span = list[i + 1].Dist - list[i].Dist;
-                var pBrief = a.Pole.FeedPoint ? LS.Get("Slack.Check.H-1842") : LS.Get("Slack.AttachmentAt.H-255");
+                var pBrief = a.Po.FeedPoint ? LS.Get("Slack.Check.H-1842") : LS.Get("Slack.AttachmentAt.H-255");
                 warnings.Add(span > s.SlackMaxM + 0.005
                     ? string.Format(LS.Get("Slack.Check.H-1843"),
-                        a.Pole.Number, b.Number, pBrief, App.Num(span, Q.Meter),
+                        a.Po.Number, b.Number, pBrief, App.Num(span, Q.Meter),
                         App.Num(s.SlackMaxM, Q.Meter))
                     : string.Format(LS.Get("Slack.Check.H-1844"),
-                        a.Pole.Number, b.Number, pBrief, App.Num(span, Q.Meter)));
-                foreach (var p in new[] { a.Pole, b })
+                        a.Po.Number, b.Number, pBrief, App.Num(span, Q.Meter)));
+                foreach (var p in new[] { a.Po, b })
                     if (App.Reference.Supports.TryGetValue(p.Mark, out var cur)
                         && !IsAnchorType(cur.TypeCode))
                         warnings.Add(LS.F("Slack.Check.H-1845", p.Number, p.Mark));
                 // A feed-point anchor that starts a gap needs a line; without one the gap has
                 // nothing supplying it.
-                if (a.Pole.FeedPoint && !CableLayout.AllLines(db, tr).Any(l =>
-                        l.EndId == a.Pole.Id || l.StartId == a.Pole.Id))
-                    warnings.Add(LS.F("Slack.Check.H-1846", a.Pole.Number, a.Pole.Number));
+                if (a.Po.FeedPoint && !CableLayout.AllLines(db, tr).Any(l =>
+                        l.EndId == a.Po.Id || l.StartId == a.Po.Id))
+                    warnings.Add(LS.F("Slack.Check.H-1846", a.Po.Number, a.Po.Number));
             }
         }
         foreach (var ruId in Drawing.AllRoutes(db, tr))
