@@ -509,7 +509,7 @@ public static partial class Drawing
                     continue;
                 }
                 double limit = norm.GetValueOrDefault();
-                double distance = Proximity.Distance(x, kerb.Points, false, ref nearest);
+                double distance = Proximity.Distance(x, kerb.Points, false, out nearest);
                 // The pole's half width is subtracted so the clearance is measured from the pole
                 // edge, not its axis. The 1e-09 slack keeps a distance exactly on the norm from
                 // being reported as a violation.
@@ -530,7 +530,7 @@ public static partial class Drawing
         internal double AxisOffset(PlacedPole x)
         {
             (int, double, double) projection = default;
-            RouteEditPlanner.Project(Points, x.Point, ref projection);
+            RouteEditPlanner.Project(Points, x.Point, out projection);
             return projection.Item3;
         }
 

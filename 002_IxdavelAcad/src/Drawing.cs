@@ -230,7 +230,7 @@ public static partial class Drawing
     {
         List<ObjectId> list = [];
         foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
-            if (id.ObjectClass.DxfName == AcadClasses.Polyline && NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == NzStore.KindLine) list.Add(id);
+            if (id.ObjectClass.DxfName == DxfNames.Polyline && NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == NzStore.KindLine) list.Add(id);
         return list;
     }
 

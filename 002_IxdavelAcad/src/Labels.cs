@@ -115,12 +115,30 @@ public static class Labels
     public static Point3d? GetTipPoint(BlockReference br) =>
         GetTipPolar(br) is { } p ? br.Position + new Vector3d(p.Length * Math.Cos(p.Angle), p.Length * Math.Sin(p.Angle), 0) : null;
 
-    /// <summary>Переносит остриё в точку <paramref name="tip"/> (вставка остаётся на месте); shelf &gt; 0 задаёт и полку.</summary>
-    public static void A(Transaction tr, BlockReference br, Point3d tip, double shelf)
+    /// <summary>
+    /// Переносит остриё к точке <paramref name="tip"/> (вставка остаётся на месте), не доводя его на
+    /// <paramref name="gap"/> (например, радиус знака опоры).
+    /// </summary>
+    public static void A(Transaction tr, BlockReference br, Point3d tip, double gap)
     {
         var d = ReadLeaderData(br) ?? (0.0, 0.0, 1.0, false);
         var v = tip - br.Position;
-        WriteLeaderData(br, Math.Sqrt(v.X * v.X + v.Y * v.Y), Math.Atan2(v.Y, v.X), shelf > 0 ? shelf : d.Shelf, d.Flipped);
+        double len = Math.Sqrt(v.X * v.X + v.Y * v.Y);
+        WriteLeaderData(br, Math.Max(0, len - Math.Max(0, gap)), Math.Atan2(v.Y, v.X), d.Shelf, d.Flipped);
+    }
+
+    /// <summary>
+    /// Ставит надпись серединой полки в <paramref name="center"/> с полкой длиной <paramref name="width"/>
+    /// (в единицах чертежа) и стороной <paramref name="flipped"/>; остриё остаётся на месте.
+    /// </summary>
+    public static void A(Transaction tr, BlockReference br, Point3d center, double width, bool flipped)
+    {
+        var tip = GetTipPoint(br);
+        double h = Math.Abs(br.ScaleFactors.X) > 1e-12 ? Math.Abs(br.ScaleFactors.X) : 1.0;
+        if (!br.IsWriteEnabled) br.UpgradeOpen();
+        br.Position = center - new Vector3d(width / 2, 0, 0);
+        var v = (tip ?? br.Position) - br.Position;
+        WriteLeaderData(br, Math.Sqrt(v.X * v.X + v.Y * v.Y), Math.Atan2(v.Y, v.X), width / h, flipped);
     }
 
     public static double? GetShelfLength(BlockReference br) => ReadLeaderData(br)?.Shelf;
@@ -178,12 +196,13 @@ public static class Labels
     // ══════  Создание  ══════
 
     /// <summary>
-    /// Новая выноска к точке <paramref name="tip"/>: место полки выбирается среди четырёх сторон так, чтобы
-    /// не задеть <paramref name="boxes"/> (габариты занятых мест; новая выноска добавляется к ним).
+    /// Новая выноска к точке <paramref name="tip"/>: место полки выбирается среди четырёх сторон и отступов
+    /// <paramref name="shelves"/> (в высотах текста) так, чтобы не задеть <paramref name="boxes"/> (габариты
+    /// занятых мест; новая выноска добавляется к ним) и отрезки трасс <paramref name="segments"/>.
     /// </summary>
     public static BlockReference CreateLeader(Database db, Transaction tr, BlockTableRecord space, Point3d tip, string top, string bottom,
         ProjectSettings s, bool flipped, string layer, int color, double heightMm, List<Extents3d> boxes, bool manual,
-        Dictionary<string, string> data, ObjectId? link, string style)
+        double[] shelves, List<(double X0, double Y0, double X1, double Y1)> segments, string style)
     {
         var blockId = EnsureBlock(db, tr);
         double h = s.ToUnits(s.TextHeightM) * heightMm / 2.5;
@@ -203,28 +222,47 @@ public static class Labels
             br.AttributeCollection.AppendAttribute(ar);
             tr.AddNewlyCreatedDBObject(ar, true);
         }
-        // Кандидаты мест: вверх-вправо, вверх-влево, вниз-вправо, вниз-влево от острия.
+        // Кандидаты мест: вверх-вправо, вверх-влево, вниз-вправо, вниз-влево от острия, на каждом отступе.
         var offsets = new[] { (1.0, 1.0, false), (-1.0, 1.0, true), (1.0, -1.0, false), (-1.0, -1.0, true) };
+        var steps = shelves is { Length: > 0 } ? shelves : new[] { 0.0 };
         LastPlacementClean = false;
         Point3d chosen = tip + new Vector3d(2 * h, 2 * h, 0);
         bool chosenFlip = flipped;
-        foreach (var (dx, dy, flip) in manual ? offsets.Take(1) : offsets)
+        foreach (double step in manual ? steps.Take(1) : steps)
         {
-            var at = tip + new Vector3d(dx * 2 * h + (flip ? -shelf : 0), dy * 2 * h, 0);
-            var box = new Extents3d(new Point3d(at.X, at.Y - 1.5 * h, 0), new Point3d(at.X + shelf, at.Y + 1.5 * h, 0));
-            bool free = boxes == null || !boxes.Any(b => Overlap(b, box));
-            PlaceLog?.Add($"{at.X:0.##},{at.Y:0.##}: {(free ? "free" : "busy")}");
-            if (!free) continue;
-            chosen = at; chosenFlip = flipped ^ flip; LastPlacementClean = true;
-            break;
+            foreach (var (dx, dy, flip) in manual ? offsets.Take(1) : offsets)
+            {
+                var at = tip + new Vector3d(dx * (2 + step) * h + (flip ? -shelf : 0), dy * (2 + step) * h, 0);
+                var box = new Extents3d(new Point3d(at.X, at.Y - 1.5 * h, 0), new Point3d(at.X + shelf, at.Y + 1.5 * h, 0));
+                bool free = (boxes == null || !boxes.Any(b => Overlap(b, box)))
+                    && (segments == null || !segments.Any(g => Crosses(box, g.X0, g.Y0, g.X1, g.Y1)));
+                PlaceLog?.Add($"{at.X:0.##},{at.Y:0.##}: {(free ? "free" : "busy")}");
+                if (!free) continue;
+                chosen = at; chosenFlip = flipped ^ flip; LastPlacementClean = true;
+                break;
+            }
+            if (LastPlacementClean) break;
         }
         var shift = chosen - br.Position;
         br.TransformBy(Matrix3d.Displacement(shift));
         var v = tip - chosen;
         WriteLeaderData(br, Math.Sqrt(v.X * v.X + v.Y * v.Y), Math.Atan2(v.Y, v.X), shelf / h, chosenFlip);
-        if (data != null || link != null) NzStore.Write(tr, br, NzStore.MlLabelKind, data ?? new Dictionary<string, string>(), link ?? ObjectId.Null);
         if (boxes != null && br.Bounds is Extents3d e) boxes.Add(e);
         return br;
+    }
+
+    /// <summary>Отрезок задевает прямоугольник (отсечение по Лянгу — Барски).</summary>
+    static bool Crosses(Extents3d box, double x0, double y0, double x1, double y1)
+    {
+        double t0 = 0, t1 = 1, dx = x1 - x0, dy = y1 - y0;
+        foreach (var (p, q) in new[] { (-dx, x0 - box.MinPoint.X), (dx, box.MaxPoint.X - x0), (-dy, y0 - box.MinPoint.Y), (dy, box.MaxPoint.Y - y0) })
+        {
+            if (Math.Abs(p) < 1e-15) { if (q < 0) return false; continue; }
+            double r = q / p;
+            if (p < 0) { if (r > t1) return false; if (r > t0) t0 = r; }
+            else { if (r < t0) return false; if (r < t1) t1 = r; }
+        }
+        return true;
     }
 
     static bool Overlap(Extents3d a, Extents3d b) =>

@@ -82,7 +82,7 @@ public sealed class MovePoleJig : DrawJig
         {
             (int, double, double) projection = default;
             Pt point = RouteEditPlanner.Project(_vertices,
-                new Pt(_cursor.X * _mpu, _cursor.Y * _mpu), ref projection);
+                new Pt(_cursor.X * _mpu, _cursor.Y * _mpu), out projection);
             Target = new Point3d(point.X / _mpu, point.Y / _mpu, _elevation);
         }
 
@@ -136,7 +136,7 @@ public sealed class MovePoleJig : DrawJig
         {
             (int, double, double) projection = default;
             RouteEditPlanner.Project(_vertices,
-                new Pt(Target.X * _mpu, Target.Y * _mpu), ref projection);
+                new Pt(Target.X * _mpu, Target.Y * _mpu), out projection);
             List<string> spans = new List<string>();
             if (_prevStation.HasValue)
             {

@@ -222,7 +222,7 @@ public static class Network
             if (tr.GetObject(pole.RouteId, OpenMode.ForRead) is not Polyline pl) continue;
             var ang = angles.TryGetValue(pid, out var a) ? a : [];
             double turn = PoleTurnAngle(pl, pole, s), bearing = PoleBearingDeg(pl, pole);
-            var key = NetworkRules.CrossingSupport(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference, ref why);
+            var key = NetworkRules.CrossingSupport(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference, out why);
             if (key != null && key.Mark != pole.Mark)
             {
                 // The check for the message passes false for section change, unlike the choice
@@ -328,7 +328,7 @@ public static class Network
                 }
                 else
                 {
-                    var key = NetworkRules.CrossingSupport(m, az, tn, ang, pole.SectionAfter != null, App.Reference, ref why);
+                    var key = NetworkRules.CrossingSupport(m, az, tn, ang, pole.SectionAfter != null, App.Reference, out why);
                     // Locked poles are only reported; their mark is never changed here.
                     if (key != null && pole.MarkLocked)
                         list.Add(("Опора " + pole.Number + " (" + pole.Mark + "): угол к левой " + ch.Angles +

@@ -21,7 +21,7 @@ public static class RouteCuts
 	static double Dist(List<Pt> r, Pt p)
 	{
 		var proj = default((int, double, double));
-		RouteEditPlanner.Project(r, p, ref proj);
+		RouteEditPlanner.Project(r, p, out proj);
 		return proj.Item3;
 	}
 

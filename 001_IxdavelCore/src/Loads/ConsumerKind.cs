@@ -36,5 +36,9 @@ namespace Ixdavel.Core.Loads
         Nonresidential = Public,
         /// <summary>То же, что <see cref="Production"/>: машины и механизмы.</summary>
         Machine = Production,
+        /// <summary>Сторонний (внешний) потребитель, питаемый от сети.</summary>
+        External,
+        /// <summary>То же, что <see cref="Lighting"/>: светильник.</summary>
+        Lamp = Lighting,
     }
 }
