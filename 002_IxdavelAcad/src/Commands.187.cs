@@ -55,7 +55,7 @@ public partial class Commands
             // Only the first substation that starts at least one planned line is used. If there is
             // none, nothing is inserted and an empty list is returned, even though the snapshot
             // was already taken.
-            var tp = TransformerSubstation.All(Database, my).FirstOrDefault(x => plan.Lines.Any(l => l.StartId == x.Id));
+            var tp = FeedChecks.All(Database, my).FirstOrDefault(x => plan.Lines.Any(l => l.StartId == x.Id));
             if (tp == null) { return new List<ObjectId>(); }
             var calc = EkScheme.Calc(Database, my, Settings, tp, plan);
             // The tag is one of two prefixes plus the substation handle. The prefix depends on
@@ -72,7 +72,7 @@ public partial class Commands
             var before = Tables.Snapshot(Database, my);
             // Only the first substation whose scheme lines come out non-empty is drawn and moved
             // into view. The break stops the rest.
-            foreach (var el in TransformerSubstation.All(Database, my))
+            foreach (var el in FeedChecks.All(Database, my))
             {
                 var calc = Commands.BuildSchemeLines(Database, my, Settings, el);
                 if (calc.Count != 0)
@@ -351,7 +351,7 @@ public partial class Commands
         {
         }
 
-        internal bool TitleContains(VruRecord my) => MainDistributionUnit.Title(my).Contains(want);
+        internal bool TitleContains(VruRecord my) => DistributionBoard.Title(my).Contains(want);
     }
 
     private sealed class PlanContext4

@@ -673,6 +673,9 @@ namespace Ixdavel.Acad
         private sealed partial class ColumnMatcher
         {
             public Table Table;
+
+            // A row with a cell holding the table's marker text, as RowColumnMatcher reads it.
+            internal bool HasMatchingColumn(int row) => new RowColumnMatcher { Table = Table }.HasRowWithText(row);
         }
     }
 }

@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Spec;
-using StringTable = StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

@@ -122,21 +122,21 @@ public partial class Commands
         internal bool HasCableFeed(ObjectId routeId) =>
             CableLayout.CableFeeds(labelBuilder.database, transaction, routeId).Any(feedPredicate ?? (feedPredicate = HasTaggedFeed));
 
-        internal bool HasTaggedFeed((KlLineRecord, PoleRecord, ObjectId) feed) => TransformerSubstation.Read(transaction, feed.Item3) != null;
+        internal bool HasTaggedFeed((KlLineRecord, PoleRecord, ObjectId) feed) => FeedChecks.Read(transaction, feed.Item3) != null;
     }
 
     private sealed class TaggedFeedFilter
     {
         public OpenCloseTransaction transaction;
 
-        internal bool IsTaggedFeedRead((KlLineRecord, PoleRecord, ObjectId) feed) => TransformerSubstation.Read(transaction, feed.Item3) != null;
+        internal bool IsTaggedFeedRead((KlLineRecord, PoleRecord, ObjectId) feed) => FeedChecks.Read(transaction, feed.Item3) != null;
     }
 
     private sealed class CableFeedFilter2
     {
         public Transaction transaction;
 
-        internal bool IsFeedReadable((KlLineRecord, PoleRecord, ObjectId) feed) => TransformerSubstation.Read(transaction, feed.Item3) != null;
+        internal bool IsFeedReadable((KlLineRecord, PoleRecord, ObjectId) feed) => FeedChecks.Read(transaction, feed.Item3) != null;
     }
 
     private sealed class LabelCollector2

@@ -86,7 +86,7 @@ public partial class Commands
                 var pass1Frames = new HashSet<long>(SheetDrawing.Scan(db).Select(f => f.Id.Handle.Value));
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    List<(string Designation, string DocType, DocTable Table)> items = Documents.CalcParts(NetCalc.CalculateAll(db, tr, project), project, false).Where(DocTable.InSheets).ToList();
+                    List<(string Designation, string DocType, DocTable Table)> items = Documents.CalcParts(NetCalc.CalculateAll(db, tr, project), project, false).Where(x => x.Table.Sheet != null).ToList();
                     Dictionary<string, (Point3d Insert, List<ObjectId> Entities)> index = ScanPlacedTables(db, tr);
                     List<((string Designation, string DocType, DocTable Table) Item, string Type, string Reason)> ordered = AttachPlacements(items, index);
                     List<((string Designation, string DocType, DocTable Table) Item, string Type, string Reason)> unplaced = ordered.Where(IsUnplaced).ToList();

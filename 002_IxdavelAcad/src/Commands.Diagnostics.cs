@@ -28,7 +28,7 @@ namespace Ixdavel.Acad
                 var s = ProjectSettings.Load(db);
                 using var tr = db.TransactionManager.StartTransaction();
                 var plan = CableLayout.Plan(db, tr, s);
-                foreach (TpRecord tp in TransformerSubstation.All(db, tr))
+                foreach (TpRecord tp in FeedChecks.All(db, tr))
                 {
                     log.AppendLine($"ТП {tp.Name}: трафо {tp.Transformer?.Type}/{tp.Transformer?.SnKva} key={tp.Transformer2Key}/{(tp.Transformer2 == null ? "-" : tp.Transformer2.Type + "/" + tp.Transformer2.SnKva)} Ru={(tp.Ru != null ? "ок" : "-")}");
                     if (tp.Ru != null)
@@ -67,7 +67,7 @@ namespace Ixdavel.Acad
                 log.AppendLine("Панели в чертеже: " + string.Join("; ", schemeCount.OrderBy(k => k.Key).Select(k => k.Key + "=" + k.Value)));
                 // Only the substation coded "ТП1" gets the trial insertion; without it this part
                 // is skipped.
-                var tp1 = TransformerSubstation.All(db, tr).FirstOrDefault(t => t.Code == "ТП1");
+                var tp1 = FeedChecks.All(db, tr).FirstOrDefault(t => t.Code == "ТП1");
                 if (tp1 != null)
                 {
                     var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
@@ -126,20 +126,20 @@ namespace Ixdavel.Acad
                 var calc = new NetworkCalculator(NetCalc.Reference);
                 foreach (var vid in plan.Lines.Where(l => l.Bus == 2).GroupBy(l => l.ColumnId).Select(g => g.Key).ToList())
                 {
-                    var vru = MainDistributionUnit.Read(tr, vid); if (vru == null) continue;
+                    var vru = DistributionBoard.Read(tr, vid); if (vru == null) continue;
                     var up = plan.Lines.Where(l => l.ReserveId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
                     var out_ = plan.Lines.Where(l => l.FromId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
-                    log.AppendLine($"==== {MainDistributionUnit.Title(vru)} | вводы: {string.Join(", ", up.Select(l => l.Name))} | линии: {string.Join(", ", out_.Select(l => l.Name))}");
+                    log.AppendLine($"==== {DistributionBoard.Title(vru)} | вводы: {string.Join(", ", up.Select(l => l.Name))} | линии: {string.Join(", ", out_.Select(l => l.Name))}");
                     log.AppendLine($"ВРУ: {vru.Consumers.Count} нагр. {DescribeLoad(calc, vru.Consumers)} Режим={vru.LoadScope} Ко групп={vru.GroupKo}");
                     foreach (var l in out_)
                     {
-                        var v2 = MainDistributionUnit.Read(tr, l.EndId);
-                        if (v2 != null) log.AppendLine($"   → {MainDistributionUnit.Title(v2)}: {v2.Consumers.Count} нагр. {DescribeLoad(calc, v2.Consumers)}");
+                        var v2 = DistributionBoard.Read(tr, l.EndId);
+                        if (v2 != null) log.AppendLine($"   → {DistributionBoard.Title(v2)}: {v2.Consumers.Count} нагр. {DescribeLoad(calc, v2.Consumers)}");
                     }
                     var all = new List<Consumer>(vru.Consumers);
                     // Boards are deduplicated by Id, so a board reached by two outgoing lines adds
                     // its consumers once.
-                    foreach (var v2 in out_.Select(l => MainDistributionUnit.Read(tr, l.EndId)).Where(v => v != null).GroupBy(v => v.Id).Select(g => g.First())) all.AddRange(v2.Consumers);
+                    foreach (var v2 in out_.Select(l => DistributionBoard.Read(tr, l.EndId)).Where(v => v != null).GroupBy(v => v.Id).Select(g => g.First())) all.AddRange(v2.Consumers);
                     log.AppendLine($"Вся сеть: {DescribeLoad(calc, all)}");
                 }
                 // Length > 1 guards the r[1] access on short rows.

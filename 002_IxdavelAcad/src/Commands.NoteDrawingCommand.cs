@@ -5,7 +5,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using CoreLabels = Ixdavel.Core.Kl;
-using StringTable = StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 

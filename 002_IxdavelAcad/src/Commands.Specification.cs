@@ -104,8 +104,8 @@ namespace Ixdavel.Acad
             int seq = 0;
             // Feeder order is the order substations are enumerated, then feeder handle in natural
             // order within each one; seq records that order for sorting the groups.
-            foreach (TpRecord tp in TransformerSubstation.All(db, tr))
-                foreach (var g in TransformerSubstation.FeederLines(db, tr, tp.Id, s).GroupBy(l => l.Feeder).OrderBy(g => g.Key.Handle.ToString(), Core.Spec.NaturalComparer.Instance))
+            foreach (TpRecord tp in FeedChecks.All(db, tr))
+                foreach (var g in FeedChecks.FeederLines(db, tr, tp.Id, s).GroupBy(l => l.Feeder).OrderBy(g => g.Key.Handle.ToString(), Core.Spec.NaturalComparer.Instance))
                 {
                     // Cables are collected before the duplicate check, so a feeder reached again
                     // from another substation still adds its cables. It keeps the title and seq

@@ -346,4 +346,60 @@ public partial class Commands
 
         internal bool MatchesLineId(CableLayout.TpLineRow row) => row.LineId == PickRow.LineId;
     }
+
+    // The drawing (and log) the check steps of Commands.195 are handed by ref.
+    internal struct DatabaseBag
+    {
+        public Database db;
+    }
+
+    internal struct DatabaseCarrier
+    {
+        public Database db;
+    }
+
+    internal struct DatabaseWrapper
+    {
+        public Database db;
+    }
+
+    internal struct DatabaseLogState
+    {
+        public Database db;
+        public StringBuilder log;
+    }
+
+    /// <summary>A calculation table the drawing has no placed table for (AttachPlacements).</summary>
+    private static bool IsUnplaced(((string Designation, string DocType, DocTable Table) Item, string Type, string Reason) entry)
+    {
+        return entry.Reason == null;
+    }
+
+    /// <summary>The add-in's objects in model space counted by their stored kind.</summary>
+    private static Dictionary<string, int> CountTaggedEntities(Database db)
+    {
+        var counts = new Dictionary<string, int>(StringComparer.Ordinal);
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+            {
+                if (id.IsErased) continue;
+                string kind = NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead));
+                if (string.IsNullOrEmpty(kind)) continue;
+                counts[kind] = counts.GetValueOrDefault(kind) + 1;
+            }
+            tr.Commit();
+        }
+        return counts;
+    }
+
+    /// <summary>A report block: the title, then each stored kind with its count, in ordinal order.</summary>
+    private static string BuildSummaryReport(string title, Database db)
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine(title);
+        foreach (var kv in CountTaggedEntities(db).OrderBy(kv => kv.Key, StringComparer.Ordinal))
+            sb.AppendLine(kv.Key + StringTable.GetString53() + kv.Value.ToString(CultureInfo.InvariantCulture));
+        return sb.ToString();
+    }
 }
