@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using App.Text;
 
 namespace Ixdavel.Acad.Ui;
 
@@ -65,6 +66,47 @@ public sealed class PlacementWindow : KlWindowBase
     private readonly TextBlock _result;
     private readonly CheckBox _remember;
     private Result? _last;
+
+    public PlacementWindow(Setup s) : base(s.What, 620, 200, 200)
+    {
+        _s = s;
+        ManualM = s.ManualM;
+        UI.Add(Para(s.Route));
+        if (s.Wire.Length > 0) UI.Add(Para(s.Wire));
+        if (s.Conditions.Length > 0) UI.Add(Para(s.Conditions));
+        if (s.MaxSource.Length > 0) UI.Add(Hint(s.MaxSource));
+        if (s.Before.Length > 0) UI.Add(Para(s.Before));
+        // One radio per option; the option at Current starts checked (the first when out of range).
+        _radios = s.Options.Select((o, i) => new RadioButton
+        {
+            Content = o.Title, Tag = o, GroupName = "placement", Foreground = Text,
+            IsChecked = i == (s.Current >= 0 && s.Current < s.Options.Count ? s.Current : 0),
+            Margin = new Thickness(0, 4, 0, 0)
+        }).ToList();
+        foreach (var r in _radios)
+        {
+            r.Checked += (_, _) => Refresh();
+            UI.Add(r);
+        }
+        _manual = new TextBox { Text = FormatOrDefault(s.ManualM), Width = 80, Height = 24, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(24, 2, 0, 0) };
+        _manual.TextChanged += OnManualTextChanged;
+        _manual.GotKeyboardFocus += OnManualFocus;
+        UI.Add(_manual);
+        _result = Para("");
+        UI.Add(_result);
+        foreach (var st in s.Stays)
+            UI.Add(Para("№ " + st.Number + (st.Reason.Length > 0 ? " — " + st.Reason : ""), st.Move));
+        var extra = new List<UIElement> { Control("Пересчитать", OnRefreshClick), Control("Настройки…", OnSettingsClick) };
+        if (s.Slack.Length > 0)
+        {
+            UI.Add(Para(s.Slack, s.SlackTooLong));
+            extra.Add(Control("Убрать запас", OnRemoveSlackClick));
+        }
+        _remember = new CheckBox { Content = "Запомнить выбор для проекта", Foreground = Text, Margin = new Thickness(0, 8, 0, 0) };
+        UI.Add(_remember);
+        Finish(StringTable.OkText(), TryAccept, extra.ToArray());
+        Refresh();
+    }
 
     private Option? Selected() => _radios.FirstOrDefault(b => b.IsChecked == true)?.Tag as Option;
 
