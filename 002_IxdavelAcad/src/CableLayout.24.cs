@@ -114,6 +114,8 @@ public static partial class CableLayout
         public int MinSection = 4;
 
         public int MaxSection = 240;
+        /// <summary>The section lies within the allowed range.</summary>
+        public bool FeederAllows(int section) => section >= MinSection && section <= MaxSection;
 
         public string Maker = "XLPE";
 
@@ -133,6 +135,8 @@ public static partial class CableLayout
     {
         public ObjectId LineId;
         public string Key = "", Name = "", To = "", Now = "", Proposed = "", Would = "", Reason = "";
+        /// <summary>Number of the pole the line starts at, when it starts at one; rows are listed by it.</summary>
+        public string Pole = "";
         public double CurrentA;
         public double? DeltaU, Ik1;
         public int Cores, Section;

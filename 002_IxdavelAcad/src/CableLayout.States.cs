@@ -178,4 +178,16 @@ public static partial class CableLayout
     { var c = new DistanceScale { Margin = mpu }; return RouteDistanceToCurve(pl, route, totalM, atM, ref c); }
     static bool PolylineWithinTolerance(Polyline a, Polyline b, ProjectSettings s)
     { var c = new RouteMatchContext { settings = s }; return PolylineWithinTolerance(a, b, ref c); }
+
+    /// <summary>Vertices of a polyline in metres, each with its bulge.</summary>
+    static List<(RoutePoint p, double b)> SampleVertices(Polyline pl, double mpu)
+    {
+        var list = new List<(RoutePoint p, double b)>(pl.NumberOfVertices);
+        for (int i = 0; i < pl.NumberOfVertices; i++)
+        {
+            var q = pl.GetPoint2dAt(i);
+            list.Add((new RoutePoint(q.X * mpu, q.Y * mpu), pl.GetBulgeAt(i)));
+        }
+        return list;
+    }
 }
