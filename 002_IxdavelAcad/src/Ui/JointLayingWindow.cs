@@ -46,6 +46,35 @@ public sealed class JointLayingWindow : KlWindowBase
     /// </summary>
     public int ClearMm { get; private set; }
 
+    /// <summary>
+    /// One trench is offered unless the info blocks it; <paramref name="beside"/> starts with
+    /// separate trenches checked.
+    /// </summary>
+    public JointLayingWindow(JointLayingInfo info, bool beside) : base(info.Stretch, 620, 200, 120)
+    {
+        ClearMm = info.ClearMm;
+        foreach (var l in info.Lines) UI.Add(Para(l));
+        _one = new RadioButton { Content = info.One, GroupName = "laying", Foreground = Text, Margin = new Thickness(0, 8, 0, 0) };
+        _beside = new RadioButton { Content = info.Beside, GroupName = "laying", Foreground = Text, Margin = new Thickness(0, 8, 0, 0) };
+        UI.Add(_one);
+        foreach (var l in info.OneByLine) UI.Add(Hint(l));
+        foreach (var w in info.OneWarnings) UI.Add(Para(w, true));
+        if (info.OneBlocked.Length > 0)
+        {
+            _one.IsEnabled = false;
+            UI.Add(Para(info.OneBlocked, true));
+        }
+        UI.Add(_beside);
+        _one.IsChecked = !beside && _one.IsEnabled;
+        _beside.IsChecked = !(_one.IsChecked == true);
+        _clearBox = new TextBox { Text = info.ClearMm.ToString(System.Globalization.CultureInfo.InvariantCulture), Height = 24 };
+        Row(info.ClearHint, _clearBox, info.ClearSource);
+        _clearBox.IsEnabled = _one.IsChecked == true;
+        _one.Checked += (_, _) => _clearBox.IsEnabled = true;
+        _beside.Checked += (_, _) => _clearBox.IsEnabled = false;
+        Finish(StringTable.OkText(), TryApply);
+    }
+
     private bool TryApply()
     {
         // Neither button checked is refused, so a default answer is never assumed.

@@ -54,6 +54,55 @@ public sealed class LayingWindow : KlWindowBase
     /// <summary>The pipe trench floor temperature, C; null is not set or equal to the soil's.</summary>
     public double? FloorC { get; private set; }
 
+    /// <summary>
+    /// The laying of one stretch (fromM–toM) of a line, or of several lines at once when
+    /// <paramref name="several"/> is set; <paramref name="kind"/> is the laying shown first.
+    /// </summary>
+    public LayingWindow(string caption, double fromM, double toM, Ampacity1kV? ampacity, PipeCatalog? pipes,
+        string kind, string bundleText, int cablesLine, int cablesBundle, bool several)
+        : base(caption, 860, 230, 190)
+    {
+        _pipes = pipes;
+        _groundC = ampacity?.GroundC ?? 15;
+        _cablesLine = cablesLine;
+        _cablesBundle = cablesBundle;
+        UI.Add(Para(FormatOrDefault(fromM) + " – " + FormatOrDefault(toM) + " м" + (several ? "" : ", " + FormatOrDefault(toM - fromM) + " м")));
+        if (bundleText.Length > 0) UI.Add(Hint(bundleText));
+        _kind = new ComboBox { Height = 24, ItemsSource = LayingKinds.All.Select(k => new Choice(LayingKinds.Title(k), k)).ToArray() };
+        Select(_kind, LayingKinds.Normalize(kind));
+        Row("Прокладка:", _kind);
+        _count = new TextBox { Height = 24, Text = Math.Max(1, cablesBundle).ToString(System.Globalization.CultureInfo.InvariantCulture) };
+        Row("Кабелей в пучке:", _count);
+        _mode = new ComboBox { Height = 24, ItemsSource = new[] { new Choice("пучком", false), new Choice("в один слой", true) } };
+        Select(_mode, false);
+        Row("Укладка:", _mode);
+        _pipe = new ComboBox { Height = 24 };
+        Row("Труба:", _pipe);
+        _reserve = new TextBox { Height = 24 };
+        _reserve.TextChanged += OnReserveTextChanged;
+        Row("Резервных труб:", _reserve);
+        _method = new ComboBox { Height = 24, ItemsSource = new[] { new Choice(ClosedMethods.Full(ClosedMethods.Gnb), ClosedMethods.Gnb), new Choice(ClosedMethods.Full(ClosedMethods.Prokol), ClosedMethods.Prokol) } };
+        Select(_method, ClosedMethods.Gnb);
+        Row("Способ перехода:", _method);
+        _depth = new TextBox { Height = 24 };
+        Row("Глубина перехода, м:", _depth);
+        _pitA = new[] { new TextBox { Width = 60, Height = 24 }, new TextBox { Width = 60, Height = 24 }, new TextBox { Width = 60, Height = 24 } };
+        _pitB = new[] { new TextBox { Width = 60, Height = 24 }, new TextBox { Width = 60, Height = 24 }, new TextBox { Width = 60, Height = 24 } };
+        Row(StringTable.dcz(), BuildPitRow(_pitA));
+        Row(StringTable.dDA(), BuildPitRow(_pitB));
+        _transport = new ComboBox { Height = 24 };
+        Row("Затягивание кабеля:", _transport);
+        _street = new CheckBox();
+        Row("Вдоль проезжей части:", _street);
+        _manualA = new TextBox { Height = 24 };
+        Row("Ширина траншеи, мм:", _manualA);
+        _floorC = new TextBox { Height = 24 };
+        Row("Температура пола, °C:", _floorC, FormatOrDefault(_groundC));
+        UpdateKind();
+        _kind.SelectionChanged += OnKindChanged;
+        Finish(StringTable.OkText(), TryApply);
+    }
+
     /// <summary>Fills the pipe list for a closed passage or an open laying: first the default pipe under an empty value, then every catalogue pipe. Nothing is done when that filling is already shown.</summary>
     private void FillPipes(bool closed)
     {
