@@ -402,4 +402,200 @@ public partial class Commands
             sb.AppendLine(kv.Key + StringTable.GetString53() + kv.Value.ToString(CultureInfo.InvariantCulture));
         return sb.ToString();
     }
+
+    // Holders of the self-test helpers in Commands.Helpers.cs, handed by ref (Commands.93/94/106).
+    internal struct BuildContext
+    {
+        public Database db;
+        public ProjectSettings s;
+        public Func<bool> sync;
+        public Action<string, string, string, string> row;
+        public double x0;
+        public double y0;
+        public double series;
+    }
+
+    internal struct TransactionHolder5
+    {
+        public Transaction tr;
+    }
+
+    internal struct BlockSpaceHolder2
+    {
+        public BlockTableRecord ms;
+    }
+
+    internal struct LineContext5
+    {
+        public Transaction tr;
+    }
+
+    internal struct LampEditContext
+    {
+        public Database db;
+        public Transaction tr;
+        public EnOutLampRecord lamp;
+    }
+
+    internal struct DescribeContext
+    {
+        public Database db;
+        public ObjectId id;
+    }
+
+    internal struct JunctionGapState
+    {
+        public Point3d junction;
+        public double mpu;
+        public double gap;
+    }
+
+    internal struct AcadContext
+    {
+        public Transaction tr;
+    }
+
+    /// <summary>The attributes of a block by tag.</summary>
+    private sealed class AttributeMap
+    {
+        public Dictionary<string, AttributeReference> attributeMap;
+    }
+
+    /// <summary>Automatic phases of the lighting table and whether a row was starred.</summary>
+    internal struct AutoNameState
+    {
+        public Dictionary<ObjectId, string> auto;
+        public bool starred;
+    }
+
+    internal struct BlockSearch
+    {
+        public Database db;
+    }
+
+    /// <summary>Ids of the live model-space objects of one DXF class.</summary>
+    internal static List<ObjectId> FindEntitiesByDxf(Transaction tr, string dxfName, ref BlockSearch search)
+    {
+        var ids = new List<ObjectId>();
+        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(search.db), OpenMode.ForRead))
+            if (!id.IsErased && id.ObjectClass.DxfName == dxfName) ids.Add(id);
+        return ids;
+    }
+
+    /// <summary>Matches the route circuit a cable line stands for.</summary>
+    private sealed class CircuitNumberMatcher
+    {
+        public KlLineRecord Line32;
+
+        internal bool MatchesLineCircuit(Ixdavel.Core.Placement.RouteCircuit circuit) => circuit.LineName == Line32.Name;
+    }
+
+    /// <summary>Origin of the test network of a self-test.</summary>
+    private sealed class CoordState
+    {
+        public double x0;
+        public double y0;
+    }
+
+    internal struct DatabaseHolderJc
+    {
+        public Database db;
+    }
+
+    internal struct DiagContext2
+    {
+        public StringBuilder log;
+    }
+
+    internal struct ExportState
+    {
+        public Database db;
+        public ProjectSettings Settings;
+        public StringBuilder Log;
+    }
+
+    /// <summary>The station a ground point is picked at.</summary>
+    private sealed class GroundPointState
+    {
+        public double Station;
+
+        /// <summary>A ground point within 1 cm of the station.</summary>
+        internal bool IsNearStation(Ixdavel.Core.Kl.GroundPoint point) => Math.Abs(point.StationM - Station) < 0.01;
+    }
+
+    internal struct LabelAnchor
+    {
+        public Point3d Location;
+    }
+
+    internal struct MillimetersHolder
+    {
+        public double mpu;
+    }
+
+    internal struct TransactionFrame
+    {
+        public Transaction tr;
+    }
+
+    internal struct ModelSpaceHolder2
+    {
+        public BlockTableRecord ms;
+    }
+
+    internal struct SketchTransactionHolder
+    {
+        public Transaction tr;
+    }
+
+    internal struct ModelSpaceHolderMf
+    {
+        public BlockTableRecord ModelSpace;
+    }
+
+    /// <summary>A station (m) new poles are placed at, unless a pole stands within 0.5 m of it.</summary>
+    private sealed class NearTargetFilter
+    {
+        public double Target;
+
+        internal bool IsNearTarget(double stationM) => Math.Abs(stationM - Target) <= 0.5;
+    }
+
+    /// <summary>Writes the circuit a branch route is taken off, or removes it when there is none.</summary>
+    private sealed class OptionalValueWriter
+    {
+        public string Value;
+
+        internal void WriteOptionalValue(Dictionary<string, string> data)
+        {
+            if (string.IsNullOrEmpty(Value)) data.Remove(Ixdavel.Core.Placement.RouteCircuit.RouteCircuitKey);
+            else data[Ixdavel.Core.Placement.RouteCircuit.RouteCircuitKey] = Value;
+        }
+    }
+
+    /// <summary>One pole of the self-test dump: number, mark and label text.</summary>
+    private sealed class PoleLabelFormatter2
+    {
+        public Transaction Transaction;
+
+        internal string FormatPoleLabel(PoleRecord pole)
+        {
+            string label = HouseLabels.FindLabelText(pole.Id.Database, Transaction, pole.Id)?.Text ?? StringTable.GetString30();
+            return pole.Number + StringTable.GetString53() + pole.Mark + StringTable.GetString53() + label;
+        }
+    }
+
+    /// <summary>The lighting line walked when poles are added to its new part.</summary>
+    internal struct PoleWalkState
+    {
+        public Polyline pl;
+        public double MmPerUnit;
+    }
+
+    /// <summary>Unit tangent of the walked line at a distance in metres (clamped to the line).</summary>
+    private static Vector3d TangentAtDistance(double metres, ref PoleWalkState walk)
+    {
+        double d = Math.Max(0, Math.Min(walk.pl.Length, metres / walk.MmPerUnit));
+        return walk.pl.GetFirstDerivative(walk.pl.GetParameterAtDistance(d)).GetNormal();
+    }
 }
