@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixdavel.Acad.Ui.Dialogs;
+using static Ixdavel.Acad.Ui.Dialogs;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Reference;
 namespace Ixdavel.Acad;

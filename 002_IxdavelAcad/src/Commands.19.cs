@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Acad.Explorer;
-using Ixdavel.Acad.Ui.Dialogs;
+using static Ixdavel.Acad.Ui.Dialogs;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Ll;

@@ -231,7 +231,7 @@ namespace Ixdavel.Acad
             {
                 formatter.Plan = CableLayout.Plan(db, tr, settings);
                 var lines = formatter.Plan.Unused.Select(formatter.PairLabel).ToList();
-                lines.AddRange(formatter.Plan.Trenches.Where(m => m.Empty).Select(formatter.TrenchDescription));
+                lines.AddRange(formatter.Plan.Trenches.Where(m => m.Members.Count == 0).Select(formatter.TrenchDescription));
                 tr.Commit();
                 return string.Join(ItemSeparator(), lines);
             }
@@ -327,5 +327,14 @@ namespace Ixdavel.Acad
         {
             internal string Token;
         }
-    }
+    
+
+    /// <summary>A cable line as the pick list shows it: its name and its cable.</summary>
+    private static string CableLabel(KlLineRecord line) =>
+        line.Name + GetString53() + line.CableText(CableLayout.Reference);
+
+    /// <summary>The point at the given share (0..1) of the polyline's length.</summary>
+    private static Point3d PointAlongPolyline(Polyline pl, double share) =>
+        pl.GetPointAtDist(pl.Length * Math.Max(0, Math.Min(1, share)));
+}
 }

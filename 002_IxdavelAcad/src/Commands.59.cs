@@ -165,7 +165,7 @@ public partial class Commands
                 var wd = db.Ucsname;
                 // A null Ucsname is reported with a fixed text instead of a record name.
                 string ucs = wd.IsNull ? StringTable.Text7093() : ((UcsTableRecord)tD.GetObject(db.Ucsname, OpenMode.ForRead)).Name;
-                report.Add($"{StringTable.Text7094()}{RadiansToDegrees(DrawingMath.GetViewAngle(db))}{StringTable.Text7095()}{db.Ucsxdir}{StringTable.Text7096()}{ucs}{StringTable.Text7097()}{db.TileMode}");
+                report.Add($"{StringTable.Text7094()}{ToDegrees(DrawingMath.GetViewAngle(db))}{StringTable.Text7095()}{db.Ucsxdir}{StringTable.Text7096()}{ucs}{StringTable.Text7097()}{db.TileMode}");
                 int nShow = 0;
                 foreach (ObjectId id in (BlockTableRecord)tD.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                 {
@@ -183,14 +183,14 @@ public partial class Commands
 
                     // The stored top angle is in radians and is parsed with the invariant culture.
                     // When it is missing or unparseable, placeholder text is shown instead.
-                    string meta = m.GetValueOrDefault(StringTable.Text4284()) is { } topAng && double.TryParse(topAng, NumberStyles.Float, CultureInfo.InvariantCulture, out double ta) ? RadiansToDegrees(ta).ToString(CultureInfo.InvariantCulture) : StringTable.Text522();
+                    string meta = m.GetValueOrDefault(StringTable.Text4284()) is { } topAng && double.TryParse(topAng, NumberStyles.Float, CultureInfo.InvariantCulture, out double ta) ? ToDegrees(ta).ToString(CultureInfo.InvariantCulture) : StringTable.Text522();
                     nShow++;
                     // The sine of the difference is zero for both 0 and pi. A label turned exactly
                     // upside down relative to the view therefore passes this check; only oblique
                     // labels are reported.
                     if (!s.TkAlong && Math.Abs(Math.Sin(DrawingMath.GetTextAngle(mt) - DrawingMath.GetViewAngle(db))) > 1e-6)
                     {
-                        report.Add($"{StringTable.Text7098()}{mt.Text}{StringTable.GetString53()}{CableLayout.HandleOf(id)}{StringTable.Text7099()}{RadiansToDegrees(DrawingMath.GetTextAngle(mt))}{StringTable.Text7100()}{RadiansToDegrees(mt.Rotation)}{StringTable.Text7101()}{meta}");
+                        report.Add($"{StringTable.Text7098()}{mt.Text}{StringTable.GetString53()}{CableLayout.HandleOf(id)}{StringTable.Text7099()}{ToDegrees(DrawingMath.GetTextAngle(mt))}{StringTable.Text7100()}{ToDegrees(mt.Rotation)}{StringTable.Text7101()}{meta}");
                     }
                 }
 

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using Autodesk.AutoCAD.DatabaseServices;
+using Ixdavel.Core.Scheme;
+
+namespace Ixdavel.Acad;
+
+// Small state holders that the commands of Commands.2-99 keep in locals or hand to their helpers
+// by ref; each holds only the fields its callers set and read.
+public partial class Commands
+{
+    /// <summary>The angle every label is turned to (Commands.25, RotateLabels).</summary>
+    private struct AngleState
+    {
+        public double thickness;
+    }
+
+    /// <summary>The angle found for the diagnosed axis or text (Commands.85).</summary>
+    private struct AngleState2
+    {
+        public double angle;
+    }
+
+    /// <summary>The texts collected by a scan (Commands.25).</summary>
+    private struct TextCollector
+    {
+        public List<string> list;
+    }
+
+    /// <summary>The layout rules of a sheet being built (Commands.60).</summary>
+    private struct EntryListHolder
+    {
+        public List<LayoutSpec> list;
+    }
+
+    /// <summary>The drawing, transaction and switchgear setup the override helpers share (Commands.60, 139).</summary>
+    private struct RuDbTxState
+    {
+        public Database db;
+        public Transaction tr;
+        public RuConfig ru;
+    }
+
+    /// <summary>The drawing a block scan works on and the problems it found (Commands.80, 200).</summary>
+    private struct BlockSearch
+    {
+        public Database db;
+        public List<string> bad;
+    }
+
+    /// <summary>The first table of a one-line drawing (Commands.81).</summary>
+    private struct OneLineTableHolder
+    {
+        public OneLineTable Table;
+    }
+
+    /// <summary>Warnings a topology sync hands back (Commands.10).</summary>
+    private sealed class RouteWarnings
+    {
+        public List<string> warnings;
+
+        internal void AddWarning(string text) => warnings.Add(text);
+    }
+
+    /// <summary>Warnings a topology sync hands back (Commands.33).</summary>
+    private sealed class BranchState
+    {
+        public List<string> warnings;
+
+        internal void AddWarningEntry(string text) => warnings.Add(text);
+    }
+
+    /// <summary>Line names of a plan by id (Commands.10); a line the plan lacks shows its handle.</summary>
+    private sealed class LineNameLookup3
+    {
+        public KlPlan plan;
+
+        internal string LineName(ObjectId id) => plan.Line(id)?.Name ?? id.Handle.ToString();
+    }
+
+    /// <summary>The drawing a diagnostic works on (Commands.72).</summary>
+    private sealed class DatabaseHolderIs
+    {
+        public Database db;
+    }
+}
