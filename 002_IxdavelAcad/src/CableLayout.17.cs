@@ -297,7 +297,7 @@ public static partial class CableLayout
         return result
             .OrderBy(c => c.Usable ? 0 : 1)
             .ThenBy(c => c.Open.Count)
-            .ThenBy(c => Math.Abs(double.Parse(c.Feeder!.NominalText)))
+            .ThenBy(c => Math.Abs(c.Feeder!.NominalA ?? 0))
             .ThenBy(c => c.BreakingKa)
             .ToList();
     }

@@ -284,7 +284,7 @@ public static partial class CableLayout
         ordered.AddRange(sections.Where(x => !taken.Contains(x)).OrderBy(x => x.Prefix, cmp).ThenBy(x => x.Number));
 
         // Pass 3: the numbers, keeping the ones already in the drawing.
-        var known = d.Db != null ? a(d.Db, tr) : new List<ExistingTkMark>();
+        var known = d.Db != null ? ReadTkMarks(d.Db, tr) : new List<ExistingTkMark>();
         // Pins built from the marks already in the drawing let numbers given earlier stay as they
         // are.
         foreach (var (tk, targetId) in TrenchPlanner.NumberTk(ordered, BuildTkPins(tr, d, ordered, near, known)))

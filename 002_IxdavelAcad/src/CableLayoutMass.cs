@@ -185,6 +185,31 @@ public static partial class CableLayout
         return rt;
     }
 
+    /// <summary>
+    /// The trench section marks stored in the drawing (the record <see cref="WritePinRecords"/>
+    /// writes): number, trench, slot and position each; entries that do not parse are skipped.
+    /// </summary>
+    internal static List<ExistingTkMark> ReadTkMarks(Database db, Transaction tr)
+    {
+        var list = new List<ExistingTkMark>();
+        var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
+        if (!nod.Contains(StringTable.CwB())
+            || tr.GetObject(nod.GetAt(StringTable.CwB()), OpenMode.ForRead) is not Xrecord xr || xr.Data == null)
+            return list;
+        foreach (TypedValue v in xr.Data)
+        {
+            if (v.Value is not string text) continue;
+            var p = text.Split(StringTable.GetString150());
+            if (p.Length == 5
+                && int.TryParse(p[0], NumberStyles.Integer, Inv, out var number)
+                && int.TryParse(p[2], NumberStyles.Integer, Inv, out var slot)
+                && double.TryParse(p[3], NumberStyles.Float, Inv, out var x)
+                && double.TryParse(p[4], NumberStyles.Float, Inv, out var y))
+                list.Add(new ExistingTkMark { Number = number, TrenchId = p[1], Slot = slot, X = x, Y = y });
+        }
+        return list;
+    }
+
     internal static void WritePinRecords(Database db, Transaction tr, IEnumerable<ExistingTkMark> all)
     {
         var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);

@@ -70,16 +70,16 @@ public static partial class CableLayout
             {
                 cm.UpDu = cw.DeltaUFromSourcePercent;
                 cm.UpAt = cw.ToName;
-                // The upstream node is the one whose ToTag is this segment's FromTag; only a
+                // The upstream node is the one this segment starts from; only a
                 // "LINE_" tag maps back to a drawing line, and Substring(5) strips that prefix to
                 // get the handle.
-                var cx = cs.Nodes.FirstOrDefault(cy => cy.ToTag == cw.FromTag)?.Tag ?? "";
+                var cx = cs.Nodes.FirstOrDefault(cy => cy.Id == cw.FromId)?.Tag ?? "";
                 cm.UpLine = cx.StartsWith("LINE_", StringComparison.Ordinal)
                     ? cn.Line(HandleToId(d, cx.Substring(5)))?.Name ?? ""
                     : "";
             }
 
-            bool cx2 = cs.Nodes.Any(cy => cy.ToTag == cp);
+            bool cx2 = cs.Nodes.Any(cy => cy.Tag == cp);
             // Need is taken from the first input that has a check for this line and is never
             // overwritten after that.
             if (cm.Need.Length == 0)

@@ -149,7 +149,7 @@ public static class KlTrenchErase
    {
       // в записи — метки траншеи и её MText-надписи с положением и поворотом
       System.Collections.Generic.IEnumerable<string> enumerable =
-         CableLayout.a(e, f).Where(d => d.TrenchId == g).Select(d => $"{d.Number.ToString(CultureInfo.InvariantCulture)}{StringTable.alZ()}{d.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{d.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
+         CableLayout.ReadTkMarks(e, f).Where(d => d.TrenchId == g).Select(d => $"{d.Number.ToString(CultureInfo.InvariantCulture)}{StringTable.alZ()}{d.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{d.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
       System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
       foreach (ObjectId item in (BlockTableRecord)f.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(e), OpenMode.ForRead))
       {
@@ -210,7 +210,7 @@ public static class KlTrenchErase
       // Tolerance of half a meter in drawing units. With MetersPerUnit 0.001, tol is 500 units.
       // When the setting is absent, one unit counts as one meter.
       double tol = 0.5 / (ProjectSettings.Load(e).MetersPerUnit ?? 1.0);
-      System.Collections.Generic.List<CableLayout.ExistingTkMark> fib = CableLayout.a(e, f);
+      System.Collections.Generic.List<CableLayout.ExistingTkMark> fib = CableLayout.ReadTkMarks(e, f);
       bool flag = false;
       foreach (CableLayout.ExistingTkMark item in fib.Where(d => d.TrenchId == h))
       {
