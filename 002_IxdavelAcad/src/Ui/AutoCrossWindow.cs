@@ -14,6 +14,21 @@ public sealed class AutoCrossWindow : KlWindowBase
 
     public bool Masks { get; private set; }
 
+    /// <summary>
+    /// The found crossings with what was left out: lines skipped and lines without a width are
+    /// listed above the rows, the reserve rule under them; the masks box starts as given.
+    /// </summary>
+    public AutoCrossWindow(IEnumerable<AutoCrossing> found, List<string> skip, List<string> noWidth, bool masks, string reserveRule)
+        : this(found)
+    {
+        _masks.IsChecked = masks;
+        Masks = masks;
+        int at = 1;
+        foreach (var s in skip) Body.Children.Insert(at++, Para("• " + s, true));
+        foreach (var s in noWidth) Body.Children.Insert(at++, Para("• " + s, true));
+        if (!string.IsNullOrEmpty(reserveRule)) Body.Children.Add(Hint(reserveRule));
+    }
+
     public AutoCrossWindow(IEnumerable<AutoCrossing> found) : base("Перспективные переходы", 620, 10, 10)
     {
         // Copy of the found items; on success it is narrowed to the ticked rows, and the caller

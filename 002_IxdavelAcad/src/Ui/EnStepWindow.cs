@@ -47,6 +47,22 @@ public sealed class EnStepWindow : KlWindowBase
       return true;
    }
 
+   /// <summary>
+   /// Step of the poles of a lighting zone: the template pole is shown, the last step used starts
+   /// the box, a start pole is offered when the line starts free, replacing only when poles stand.
+   /// </summary>
+   public EnStepWindow(string name, double lengthM, string template, bool allFree, int oldCount, double lastStepM)
+      : this(lengthM, false)
+   {
+      Title += " · " + name;
+      UI.Insert(1, Para(template));
+      if (lastStepM > 0) _step.Text = FormatOrDefault(lastStepM);
+      _atStart.IsChecked = allFree;
+      _replace.IsChecked = oldCount > 0;
+      _replace.IsEnabled = oldCount > 0;
+      UpdateInfo();
+   }
+
    public EnStepWindow(double lengthM, bool zeroOnly) : base(Br.TitleSegment, 380, 200, 200)
    {
       _lengthM = lengthM;

@@ -49,6 +49,22 @@ public sealed class SectionWindow : KlWindowBase
     public int SectionScale { get; private set; }
     public bool Notes { get; private set; }
 
+    public SectionWindow(string title, int scale, int sectionScale, string slopeText) : base(title, 620, 230, 150)
+    {
+        PlanScale = scale;
+        SectionScale = sectionScale;
+        Notes = true;
+        _plan = new TextBox { Text = scale.ToString(CultureInfo.InvariantCulture), Height = 24 };
+        Row("Масштаб плана 1:", _plan, "");
+        _scale = new ComboBox { Height = 24, ItemsSource = new[] { 10, 20, 25, 50 }.Select(s => new Choice("1:" + s, s)).ToArray() };
+        Select(_scale, sectionScale);
+        Row("Масштаб разреза", _scale, "");
+        _notes = new CheckBox { IsChecked = true };
+        Row("Примечания", _notes, "");
+        if (slopeText.Length > 0) UI.Add(Hint(slopeText));
+        Finish("Построить", Go);
+    }
+
     bool Go()
     {
         // NumberStyles.None allows digits only, so signs, spaces inside and separators are
