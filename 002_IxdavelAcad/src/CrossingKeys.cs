@@ -21,6 +21,8 @@ public static class NzKeys
     public const string LeaderY = "leadery";
     /// <summary>Role of a repeated symbol.</summary>
     public const string Role = "role";
+    /// <summary>Role value of a repeated mark (a copy that repeats another mark's text).</summary>
+    public const string RoleRepeat = "repeat";
     /// <summary>Earthwork runs mode stored in the project record.</summary>
     public const string CurrentZemRunsMode = "zemruns";
 

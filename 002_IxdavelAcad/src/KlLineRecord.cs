@@ -12,6 +12,8 @@ public sealed class KlLineRecord
     public ObjectId Id { get; set; }
     /// <summary>Id of the line's own trench in the plan's sections and segments.</summary>
     public string TrenchId => StringTable.Cfi() + CableLayout.HandleOf(Id);
+    /// <summary>Handle of the line's polyline as text.</summary>
+    public string Handle => CableLayout.HandleOf(Id);
     public ObjectId StartId { get; set; }
     public ObjectId EndId { get; set; }
     public string Name { get; set; } = StringTable.GetString30();
