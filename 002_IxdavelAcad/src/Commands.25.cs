@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -73,7 +74,7 @@ public partial class Commands
                                             var br = blockReference1;
                                             if (str1 == StringTable.aiF())
                                             {
-                                                if (!IsAxisAligned(br.Rotation, ref state))
+                                                if (!IsAxisAligned(br.Rotation, state.thickness))
                                                 {
                                                     TpRecord tpRecord1;
                                                     // The block is turned only when a feed record exists
@@ -139,14 +140,14 @@ public partial class Commands
                                             }
                                             else if (str1 == StringTable.aPH() || str1 == StringTable.aPh() || str1 == StringTable.aPI())
                                             {
-                                                if (!IsAxisAligned(br.Rotation, ref state))
+                                                if (!IsAxisAligned(br.Rotation, state.thickness))
                                                 {
                                                     br.UpgradeOpen();
                                                     ((Entity) br).TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
                                                     ++nk;
                                                 }
                                             }
-                                            else if ((str1 == StringTable.aoz() || str1 == StringTable.aPi()) && !IsAxisAligned(br.Rotation, ref state))
+                                            else if ((str1 == StringTable.aoz() || str1 == StringTable.aPi()) && !IsAxisAligned(br.Rotation, state.thickness))
                                             {
                                                 Point3d point3d;
                                                 // These labels turn about the position of their
@@ -168,7 +169,7 @@ public partial class Commands
                                         }
                                         break;
                                     case DBText dbText:
-                                        if (str1 == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, ref state))
+                                        if (str1 == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, state.thickness))
                                         {
                                             dbText.UpgradeOpen();
                                             // The text is turned about its alignment point, so
@@ -183,7 +184,7 @@ public partial class Commands
                                         // the block.
                                         using (var mtext = mleader.MText)
                                         {
-                                            if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext), ref state))
+                                            if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext), state.thickness))
                                             {
                                                 // The text location is saved before the angle type
                                                 // and MText change and is set back afterwards, so
@@ -285,7 +286,7 @@ public partial class Commands
                                                 ++nl;
                                             }
                                         }
-                                        else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext1), ref state))
+                                        else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext1), state.thickness))
                                         {
                                             ((Entity) mtext1).UpgradeOpen();
                                             // Any other tagged MText is set straight to the target
@@ -297,7 +298,7 @@ public partial class Commands
                                     case Dimension dimension:
                                         // Only ph-tagged line angular dimensions are touched, and
                                         // only their text rotation changes.
-                                        if (str1 == StringTable.ph() && dimension is LineAngularDimension2 && !IsAxisAligned(dimension.TextRotation, ref state))
+                                        if (str1 == StringTable.ph() && dimension is LineAngularDimension2 && !IsAxisAligned(dimension.TextRotation, state.thickness))
                                         {
                                             dimension.UpgradeOpen();
                                             dimension.TextRotation = state.thickness;
@@ -360,7 +361,7 @@ public partial class Commands
         // Only layout records (model space and sheets) are scanned, so entities inside block
         // definitions keep their records.
         foreach (
-            var objectId in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+            ObjectId objectId in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
         {
             var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId, OpenMode.ForRead);
             if (blockTableRecord.IsLayout)
@@ -438,7 +439,7 @@ public partial class Commands
     {
         TextCollector na;
         na.list = new System.Collections.Generic.List<string>();
-        foreach (var objectId1 in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+        foreach (ObjectId objectId1 in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
         {
             var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId1, OpenMode.ForRead);
             // Xref blocks and their dependent records are skipped. All other blocks, layouts
@@ -455,10 +456,10 @@ public partial class Commands
                         switch (mz.GetObject(objectId2, OpenMode.ForRead))
                         {
                             case MText mtext:
-                                AddUnsafeCharWarning(str, mtext.Text, ref na);
+                                AddUnsafeCharWarning(str, mtext.Text, na.list);
                                 continue;
                             case DBText dbText:
-                                AddUnsafeCharWarning(str, dbText.TextString, ref na);
+                                AddUnsafeCharWarning(str, dbText.TextString, na.list);
                                 continue;
                             case MLeader mleader:
                                 // Leaders with block content are skipped. A null MText passes null
@@ -467,7 +468,7 @@ public partial class Commands
                                     continue;
                                 using (var mtext = mleader.MText)
                                 {
-                                    AddUnsafeCharWarning(str, mtext?.Text, ref na);
+                                    AddUnsafeCharWarning(str, mtext?.Text, na.list);
                                     continue;
                                 }
                             case Table table:
@@ -478,7 +479,7 @@ public partial class Commands
                                         // Each cell gets its own location with row and column,
                                         // both counted from 0.
                                         AddUnsafeCharWarning($"{str}{StringTable.aPS()}{row}{StringTable.GetString149()}{column}",
-                                            table.Cells[row, column].TextString, ref na);
+                                            table.Cells[row, column].TextString, na.list);
                                     }
                                 }
                                 continue;
@@ -490,7 +491,7 @@ public partial class Commands
                                         // All attributes of one block reference share one location
                                         // string.
                                         AddUnsafeCharWarning(str + StringTable.aPs(),
-                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, ref na);
+                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, na.list);
                                     }
                                 }
                                 continue;

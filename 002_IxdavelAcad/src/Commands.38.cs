@@ -219,5 +219,14 @@ namespace Ixdavel.Acad
                 sb.ToString(), new UTF8Encoding(true));
             App.Message("Диагностика документации записана в файл.");
         }
-    }
+    
+
+        /// <summary>What a cable end is tied to: the object's handle and its kind, or ∅ for none.</summary>
+        private static string DescribeAssetLabel(Transaction tr, ObjectId id)
+        {
+            if (id.IsNull || id.IsErased) return "∅";
+            var obj = tr.GetObject(id, OpenMode.ForRead);
+            return id.Handle + " " + (NzStore.Kind(tr, obj) ?? obj.GetType().Name);
+        }
+}
 }

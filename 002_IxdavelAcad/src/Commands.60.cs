@@ -411,4 +411,16 @@ public partial class Commands
 			StringTable.SavedValuesNote(),
 			acc.Drawing.Notes.Count > 0 ? StringTable.Text795() + string.Join(StringTable.GetString63(), acc.Drawing.Notes) : StringTable.GetString30()));
 	}
+
+	/// <summary>
+	/// Adds one symbol rule: the symbol, its block, the base and state property sets and the
+	/// symbol it is placed against (empty for none); the mode and limits keep their defaults.
+	/// </summary>
+	private static void AddSymbolEntry(string symbol, string block, string[] baseSet, string[] state, string reference, ref EntryListHolder rules)
+	{
+		rules.list.Add(new LayoutSpec
+		{
+			Symbol = symbol, Block = block, Base = baseSet, State = state, Ref = reference
+		});
+	}
 }

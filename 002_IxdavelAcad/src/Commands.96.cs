@@ -31,7 +31,7 @@ public partial class Commands
                 // factM treats drawing units as metres when MetersPerUnit is unset. Example: 40
                 // units at 0.5 m per unit gives 20.00.
                 foreach (var sp in EnDims.Spans(tr, ln, poles, set))
-                    sb.AppendLine($"  span {sp.From}→{sp.To} key={sp.Key} A=({FormatPoint(sp.A)}) B=({FormatPoint(sp.B)}) planM={sp.PlanM:0.00} factM={(sp.B - sp.A).Length * (set.MetersPerUnit ?? 1):0.00} hidden={(hidden.Contains(EnDims.BuildSpanKey(CableLayout.HandleOf(ln.Id), sp.Key)) ? "да" : "нет")}");
+                    sb.AppendLine($"  span {sp.From}→{sp.To} key={sp.Key} A=({FormatPoint(sp.StartPoint)}) B=({FormatPoint(sp.EndPoint)}) planM={sp.PlanM:0.00} factM={(sp.EndPoint - sp.StartPoint).Length * (set.MetersPerUnit ?? 1):0.00} hidden={(hidden.Contains(EnDims.BuildSpanKey(CableLayout.HandleOf(ln.Id), sp.Key)) ? "да" : "нет")}");
                 // Model space is scanned once per cable line, so the cost grows with lines times
                 // entities.
                 foreach (var o in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))

@@ -40,13 +40,6 @@ public partial class Commands
         public RuConfig ru;
     }
 
-    /// <summary>The drawing a block scan works on and the problems it found (Commands.80, 200).</summary>
-    private struct BlockSearch
-    {
-        public Database db;
-        public List<string> bad;
-    }
-
     /// <summary>The first table of a one-line drawing (Commands.81).</summary>
     private struct OneLineTableHolder
     {
