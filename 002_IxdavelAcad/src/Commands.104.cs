@@ -302,6 +302,7 @@ public partial class Commands
         // The gap is measured in plan, because B's start is lifted to the junction's Z. Up to 2 m
         // is accepted.
         double gap = junction.DistanceTo(new Point3d(startB.X, startB.Y, junction.Z)) * mpu;
+        var gapState = new JunctionGapState { junction = junction, mpu = mpu, gap = gap };
         if (gap > 2.0)
             throw new InvalidOperationException(StringTable.MoveR6Gap() + App.Num(gap, StringTable.Measure3()) +
                                                 StringTable.MoveR6GapCont());
@@ -316,7 +317,7 @@ public partial class Commands
             : junction;
         var afterR6 = pb.GetPoint3dAt(1);
         // The host is the last entry of A's own poles, but only if it stands at the junction.
-        var r6Host = ownA.Count > 0 && IsPoleNearPoint(ownA[ownA.Count - 1].Item1, junction, mpu)
+        var r6Host = ownA.Count > 0 && IsPoleNearPoint(ownA[ownA.Count - 1].Item1, junction, ref gapState)
             ? ownA[ownA.Count - 1].Item1
             : null;
         var notes = new List<string>();
@@ -326,7 +327,7 @@ public partial class Commands
             // Both points are tested because the junction and B's start may be up to 2 m apart.
             // The first matching B pole becomes the host only when A has none. Every later match
             // is folded into the host and erased.
-            if (IsPoleNearPoint(p, junction, mpu) || IsPoleNearPoint(p, pb.GetPoint3dAt(0), mpu))
+            if (IsPoleNearPoint(p, junction, ref gapState) || IsPoleNearPoint(p, pb.GetPoint3dAt(0), ref gapState))
             {
                 if (r6Host == null)
                 {
@@ -421,8 +422,8 @@ public partial class Commands
             {
                 // In the same section, the host mark is matched to the turn formed by A's second
                 // to last vertex, the junction and B's second vertex.
-                string? fix = SyncPoleMark(db, tr, r6Host, ToPlacementPoint(before, mpu),
-                                           ToPlacementPoint(junction, mpu), ToPlacementPoint(afterR6, mpu), s);
+                string? fix = SyncPoleMark(db, tr, r6Host, ToPlacementPoint(before, ref gapState),
+                                           ToPlacementPoint(junction, ref gapState), ToPlacementPoint(afterR6, ref gapState), s);
                 if (fix != null)
                     notes.Add(fix);
             }

@@ -31,21 +31,21 @@ public partial class Commands
             NetCalc.Whole.TryGetValue(id, out SubstationResult whole);
             foreach (SubstationResult substation in NetCalc.Substations
                 .Where(s => s.Id == id)
-                .OrderBy(s => s.Bus))
+                .OrderBy(s => s.BusSection))
             {
                 ReportBlock block = LoadTable(substation, NetCalc.Reference.ULineKv, whole,
                     NetCalc.WholeProblems.GetValueOrDefault(id));
                 report.Append(StringTable.LoadString11325())
                     .Append(EncodeHtml(substation.Name))
                     .Append(StringTable.LoadString11326())
-                    .Append(string.Concat((block.Head ?? Array.Empty<string>()).Select(cell => WrapRowText(cell))))
+                    .Append(string.Concat((block.Head ?? Array.Empty<string>()).Select(cell => DelegateCache.Instance.WrapRowText(cell))))
                     .Append(StringTable.LoadString11327());
                 for (int i = 0; i < block.Rows.Count; i++)
                 {
                     report.Append(StringTable.LoadString11328())
                         .Append(block.Sections.Contains(i) ? StringTable.LoadString11329() : StringTable.GetString30())
                         .Append(StringTable.LoadString11330())
-                        .Append(string.Concat(block.Rows[i].Select((cell, index) => DescribeBusRow(cell, index))))
+                        .Append(string.Concat(block.Rows[i].Select((cell, index) => DelegateCache.Instance.DescribeBusRow(cell, index))))
                         .Append(StringTable.LoadString11327());
                 }
                 report.Append(StringTable.LoadString11331());

@@ -151,7 +151,7 @@ namespace Ixdavel.Acad
             PromptEntityResult pickedCurve = ed.GetEntity(entityOptions);
             if (pickedCurve.Status != PromptStatus.OK) return false;
             double startParam, endParam;
-            CoordinateSystem3d ucs = ed.CurrentUserCoordinateSystem;
+            Matrix3d ucs = ed.CurrentUserCoordinateSystem;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 Curve curve = (Curve)tr.GetObject(pickedCurve.ObjectId, OpenMode.ForRead);
@@ -160,7 +160,7 @@ namespace Ixdavel.Acad
 
                 if (mode == 0)
                 {
-                    double pickedParam = GetParamOnCurve(pickedCurve.PickedPoint, ref ucs, curve);
+                    double pickedParam = GetParamOnCurve(pickedCurve.PickedPoint, ucs, curve);
                     if (curve is Polyline pline)
                     {
                         // Segment index = floor of the picked parameter, capped at the last open
@@ -193,8 +193,8 @@ namespace Ixdavel.Acad
                         Curve segmentCurve = (Curve)segmentTr.GetObject(pickedCurve.ObjectId, OpenMode.ForRead);
                         // Min/Max make the order of the two picks irrelevant: picks at params 5.2
                         // then 1.7 still give 1.7..5.2.
-                        startParam = Math.Min(GetParamOnSpline(firstPoint.Value, ref ucs, segmentCurve), GetParamOnSpline(secondPoint.Value, ref ucs, segmentCurve));
-                        endParam = Math.Max(GetParamOnSpline(firstPoint.Value, ref ucs, segmentCurve), GetParamOnSpline(secondPoint.Value, ref ucs, segmentCurve));
+                        startParam = Math.Min(GetParamOnSpline(firstPoint.Value, ucs, segmentCurve), GetParamOnSpline(secondPoint.Value, ucs, segmentCurve));
+                        endParam = Math.Max(GetParamOnSpline(firstPoint.Value, ucs, segmentCurve), GetParamOnSpline(secondPoint.Value, ucs, segmentCurve));
                         // Two points that land on the same parameter would make a zero-length
                         // strip.
                         if (endParam - startParam < 1e-9) { segmentTr.Commit(); Report(StringTable.EmptySegmentMessage()); return false; }

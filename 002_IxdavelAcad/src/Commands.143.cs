@@ -413,17 +413,17 @@ public partial class Commands
         this.RunKerbCommand(KerbMode.Part);
     }
 
-    private static double GetParamOnCurve(Point3d point, ref UcsHolder ucs, ref CurveHolder curve)
+    private static double GetParamOnCurve(Point3d point, Matrix3d ucs, Curve curve)
     {
         // Passing false keeps the closest point on the curve itself rather than on its extension,
         // so GetParameterAtPoint receives a point that lies on the curve.
-        Point3d pointOnCurve = curve.Curve.GetClosestPointTo(point.TransformBy(ucs.Ucs), false);
-        return curve.Curve.GetParameterAtPoint(pointOnCurve);
+        Point3d pointOnCurve = curve.GetClosestPointTo(point.TransformBy(ucs), false);
+        return curve.GetParameterAtPoint(pointOnCurve);
     }
 
-    private static double GetParamOnSpline(Point3d point, ref UcsHolder ucs, ref Curve2Holder curve)
+    private static double GetParamOnSpline(Point3d point, Matrix3d ucs, Curve curve)
     {
-        return curve.SecondCurve.GetParameterAtPoint(curve.SecondCurve.GetClosestPointTo(point.TransformBy(ucs.Ucs), false));
+        return curve.GetParameterAtPoint(curve.GetClosestPointTo(point.TransformBy(ucs), false));
     }
 
     private static TrenchSection BuildTrenchSection(List<KlLineRecord> group, PairPlace partnerSide, out TrenchSegment segment, ref SplitContext2 context)

@@ -114,7 +114,7 @@ public partial class Commands {
       state.db = Commands.Doc.Database;
       state.s = ProjectSettings.Load(state.db);
       var sb = new StringBuilder();
-      sb.AppendLine($"{Txt.LookupString16505()}{Commands.SumTrenchLength(ref state).ToString(Txt.GetString1718())}{Txt.LookupString16506()}{Commands.ListUnusedItems(state.db, state.s)}{Txt.GetString644()}");
+      sb.AppendLine($"{Txt.LookupString16505()}{Commands.SumTrenchLength(state.db, state.s).ToString(Txt.GetString1718())}{Txt.LookupString16506()}{Commands.ListUnusedItems(state.db, state.s)}{Txt.GetString644()}");
       using (var tr = state.db.TransactionManager.StartTransaction())
       {
         var filter = new NameFilterState();
@@ -126,7 +126,7 @@ public partial class Commands {
         Commands.SyncDrawingLayers(state.db, state.s);
         // The total is logged after each stage so the effect of each rebuild or placement step can
         // be compared.
-        sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(ref state).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
+        sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(state.db, state.s).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
         using (var tr2 = state.db.TransactionManager.StartTransaction()) {
           foreach (var t in CableLayout.AllTrenches(state.db, tr2, state.s).Where(HasMembersSelector ??= Instance.HasMembers3)) {
             var onAxis = CableLayout.LayMembersOnAxis(tr2, t, state.s);
@@ -135,7 +135,7 @@ public partial class Commands {
           tr2.Commit();
         }
         Commands.SyncDrawingLayers(state.db, state.s);
-        sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(ref state).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
+        sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(state.db, state.s).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
         // The value is split on commas, then each part is trimmed and empty parts are dropped. "
         // a, ,b" gives [a, b].
         filter.names = ((AcadApp.GetSystemVariable(Txt.LookupString16512()) as string) ?? Txt.GetString30()).Split(',', StringSplitOptions.None).Select(TrimSelector ??= Instance.TrimText6).Where(NonEmptySelector ??= Instance.IsNonEmpty6).ToList();
@@ -162,7 +162,7 @@ public partial class Commands {
           }
           sb.AppendLine(Txt.LookupString16513() + string.Join(Txt.GetString223(), filter.names) + Txt.GetString1342() + Commands.DescribeJoinedTrench(state.db, state.s, candId, mid, movingIds));
           Commands.SyncDrawingLayers(state.db, state.s);
-          sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(ref state).ToString(Txt.GetString1718())}{Txt.LookupString16506()}{Commands.ListUnusedItems(state.db, state.s)}{Txt.GetString644()}");
+          sb.AppendLine($"{Txt.LookupString16508()}{Commands.SumTrenchLength(state.db, state.s).ToString(Txt.GetString1718())}{Txt.LookupString16506()}{Commands.ListUnusedItems(state.db, state.s)}{Txt.GetString644()}");
         }
         // Aborting the outer transaction also rolls back every nested transaction committed inside
         // it, so the rebuild, axis placement and join are undone and the drawing is left as it
@@ -171,7 +171,7 @@ public partial class Commands {
       }
       // This runs after the abort, so the total should match the starting total on the first
       // report line.
-      sb.AppendLine($"{Txt.LookupString16514()}{Commands.SumTrenchLength(ref state).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
+      sb.AppendLine($"{Txt.LookupString16514()}{Commands.SumTrenchLength(state.db, state.s).ToString(Txt.GetString1718())}{Txt.LookupString7113()}");
       var diag = System.Environment.GetEnvironmentVariable(Txt.GetString2088());
       File.WriteAllText(Path.Combine(string.IsNullOrEmpty(diag) ? Path.GetTempPath() : diag, Txt.LookupString16515()), sb.ToString(), new UTF8Encoding(true));
     }

@@ -11,17 +11,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Domain;
-using Ixdavel.Core.InputModel;
 using Ixdavel.Core.Kl;
-using Ixdavel.Core.Modeling;
-using Ixdavel.Core.Rules.Air;
-using Ixdavel.Core.Rules.Box;
-using Ixdavel.Core.Rules.Ground;
-using Ixdavel.Core.Rules.Ins;
-using Ixdavel.Core.Rules.Top;
-using Ixdavel.Core.Logging;
-using Ixdavel.Core.Rules.GroundBox;
 using Ixdavel.Core.Loads;
 
 namespace Ixdavel.Acad

@@ -7,7 +7,6 @@ using Ixdavel.Core.Calc;
 using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Tp;
 using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;

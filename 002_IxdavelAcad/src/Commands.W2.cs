@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Ixdavel.Core.Calc;
 
 namespace Ixdavel.Acad;
@@ -36,21 +35,11 @@ public partial class Commands
         public ProjectSettings s;
     }
 
-    /// <summary>
-    /// The dig volume of every trench segment of the drawing's cable plan, in m³; read in its own
-    /// transaction so it sees what the enclosing transactions have done so far.
-    /// </summary>
-    private static double SumTrenchLength(ref DbSettingsState state)
-    {
-        using var tr = state.db.TransactionManager.StartOpenCloseTransaction();
-        return CableLayout.Plan(state.db, tr, state.s).Segments.Sum(DelegateCache.Instance.GetDigM3);
-    }
-
-    /// <summary>A field of a property-card row (Props.Row) as text; a missing or empty field reads as "".</summary>
-    internal static string GetDictionaryValue(Dictionary<string, object> row, string key) =>
-        row != null && row.TryGetValue(key, out object value) ? value?.ToString() ?? "" : "";
+    /// <summary>A field of a property-card row (Props.Row); null when the row lacks it.</summary>
+    internal static object GetDictionaryValue(Dictionary<string, object> row, string key) =>
+        row != null && row.TryGetValue(key, out object value) ? value : null;
 
     /// <summary>The editor kind of a property-card row (the key Props.Row stores the editor under).</summary>
     internal static string DescribeChunkState(Dictionary<string, object> row) =>
-        GetDictionaryValue(row, global::App.Text.StringTable.Nw());
+        GetDictionaryValue(row, global::App.Text.StringTable.Nw()) as string ?? "";
 }

@@ -93,6 +93,13 @@ public partial class Commands
         public const string XGeneralType = "";
         public const string XObject = "";
         public const string XRegime = "";
+        public const string NП_3p1 = "";
+        public const string NП_46ск = "";
+        public const string NП_Arabic_3 = "";
+        public const string NП_CapLit_CSh = "";
+        public const string NП_Cap_R = "";
+        public const string NП_LowLit_CZd = "";
+        public const string NП_Roman_II = "";
     }
 
     /// <summary>Texts of the route extension and pole placement (Commands.103).</summary>
