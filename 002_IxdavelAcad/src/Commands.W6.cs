@@ -193,6 +193,107 @@ public partial class Commands
 
         /// <summary>The text of a note phrase.</summary>
         internal string GetPhraseText(Obvovio.Core.Sheets.NotePhrase phrase) => phrase.Text;
+
+        // Callbacks of the topology sync: every question is accepted, messages are dropped.
+        internal bool AcceptAllTextP(string text) => true;
+        internal void IgnoreTextAA(string text) { }
+        internal void IgnoreTextAB(string text) { }
+        internal bool AcceptAnyText3(string text) => true;
+        internal void IgnoreText3(string text) { }
+        internal void SkipText(string text) { }
+        internal bool AlwaysTrue(string text) => true;
+        internal void DoNothing(string text) { }
+
+        // Pairs of a pole and its distance along the route.
+        internal double GetTupleDistanceC((PoleRecord, double) x) => x.Item2;
+        internal PoleRecord GetTuplePoleRecordB((PoleRecord, double) x) => x.Item1;
+        internal PoleRecord GetTuplePoleRecordC((PoleRecord, double) x) => x.Item1;
+        internal double GetTupleValue((PoleRecord, double) x) => x.Item2;
+        internal PoleRecord GetTuplePoleRecord((PoleRecord, double) x) => x.Item1;
+        internal double GetTupleDistance2((PoleRecord, double) x) => x.Item2;
+        internal double GetPoleDelta((PoleRecord, double) x) => x.Item2;
+        internal double GetPoleDistance((PoleRecord, double) x) => x.Item2;
+        internal bool IsFeedPointTuple((PoleRecord, double) x) => x.Item1.FeedPoint;
+        internal bool IsFeedPointEntry((PoleRecord, double) x) => x.Item1.FeedPoint;
+
+        internal int GetTextLength(string text) => text.Length;
+        internal string ReturnText(string text) => text;
+        internal string TrimText7(string text) => text.Trim();
+        internal string PrefixedText2(string text) => StringTable.Text2241() + text;
+
+        // Pole edits of the placement self-test.
+        internal void MarkLamp(PoleRecord pole) => pole.Lamp = true;
+        internal void AddConsumer(PoleRecord pole) => pole.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.House, Count = 1 });
+        internal void AddLock(PoleRecord pole) => pole.Locks.Add(PoleRecord.LockPlace);
+        internal void AddDoubleLock(PoleRecord pole)
+        {
+            pole.Locks.Add(PoleRecord.LockPlace);
+            pole.Locks.Add(PoleRecord.LockMark);
+        }
+
+        // Trench plan reports.
+        internal string GetTrenchLabel(LinePiece piece) => piece.Shared?.Trench.Name ?? StringTable.GetString30();
+        internal string GetSection(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Section;
+        internal bool HasLength2(string text) => !string.IsNullOrEmpty(text);
+        internal double GetStartM(Ixdavel.Core.Kl.TrenchSegment segment) => segment.FromM;
+        internal int GetSlotIndex(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Slot;
+        internal string FormatSegmentDetail(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Title + StringTable.GetString53() + FormatSegmentRange(segment);
+        internal double GetTrenchLength(Ixdavel.Core.Kl.TrenchSegment segment) => segment.LengthM;
+        /// <summary>Width a cable takes across the trench, mm: its diameter times its count.</summary>
+        internal double GetOccupancyArea(Ixdavel.Core.Kl.CableOccupancy cable) => (cable.DiameterMm ?? 0) * cable.Count;
+        internal bool IsCableLaying(LinePiece piece) => piece.Length > 0;
+        internal IEnumerable<Ixdavel.Core.Reference.InstallationRow> GetInstallationRows3(Ixdavel.Core.Reference.InstallationInfo info) => info.Rows;
+        internal IEnumerable<Ixdavel.Core.Reference.InstallationRow> GetRowsList(Ixdavel.Core.Reference.InstallationInfo info) => info.Rows;
+        internal string FormatRowQty(Ixdavel.Core.Reference.InstallationRow row) => row.Name + StringTable.GetString53() + (row.Qty.HasValue ? App.Num(row.Qty.Value, StringTable.qB()) : StringTable.GetString30());
+        internal string FormatRowText(Ixdavel.Core.Reference.InstallationRow row) => row.Name;
+        internal string JoinTags(string[] row) => string.Join(StringTable.GetString53(), row);
+        internal string JoinAllTags(string[] row) => string.Join(StringTable.GetString53(), row);
+        internal string JoinRowValues(string[] row) => string.Join(StringTable.GetString149(), row);
+        internal string FormatCheckRow(string[] row) => StringTable.GetString63() + string.Join(StringTable.Fc(), row);
+        internal string GetLineLabel2(KlLineRecord line) => line.Name;
+        internal bool IsValidEntity(ObjectId id) => !id.IsErased && id.IsValid;
+        internal bool IsValidEntity2(ObjectId id) => !id.IsErased && id.IsValid;
+        internal string GetMTextContents(MText text) => text.Contents;
+        internal bool IsTableValid(Table table) => table != null && !table.IsErased;
+        internal double GetRowPositionY(Table table) => table.Position.Y;
+        internal string FormatTablePosition(Table table) =>
+            App.Num(table.Position.X, StringTable.qB()) + StringTable.td() + App.Num(table.Position.Y, StringTable.qB());
+        internal bool IsNotSpecialKey(KeyValuePair<string, string> pair) => pair.Key != NzStore.FieldKind;
+        internal string FormatKeyValue(KeyValuePair<string, string> pair) => pair.Key + StringTable.GetString53() + pair.Value;
+
+        // Sections of a trench plan.
+        internal bool IsSectionPinned(Ixdavel.Core.Kl.TkSection section) => !string.IsNullOrEmpty(section.Label);
+        internal string SectionKey(Ixdavel.Core.Kl.TkSection section) => section.TrenchName + StringTable.GetString53() + section.Name;
+        internal string SectionName(Ixdavel.Core.Kl.TkSection section) => section.Name;
+        internal string DescribeSection(Ixdavel.Core.Kl.TkSection section) =>
+            section.Name + StringTable.GetString53() + App.Num(section.FromM, StringTable.qB()) + StringTable.td() + App.Num(section.ToM, StringTable.qB());
+
+        // Connections list.
+        internal bool IsOnStreet(Ui.ConnectionsWindow.Item item) => !string.IsNullOrEmpty(item.Street);
+        internal string GetItemNumber(Ui.ConnectionsWindow.Item item) => item.Number;
+
+        // Calculation summary of the sheet self-test.
+        internal bool IsOkCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Fail;
+        internal string CheckName(Ixdavel.Core.Calc.CheckLine check) => check.Name;
+        internal bool IsInfoCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Info;
+        internal double? Ik1AValue(Ixdavel.Core.Calc.SegmentResult segment) => segment.Ik1A;
+        internal bool HasNumber(double? value) => value.HasValue;
+        internal double NumberValue(double? value) => value.GetValueOrDefault();
+        internal string SubstationSummary(Ixdavel.Core.Calc.SubstationResult result) => result.Name + StringTable.GetString53() + App.Num(result.BusKva, StringTable.qB());
+        internal string GetGroupKey2(IGrouping<string, (ObjectId, string)> group) => group.Key + StringTable.GetString53() + group.Count().ToString(CultureInfo.InvariantCulture);
+        internal string PageSummary(Obvovio.Acad.Sheets.SheetPdf.Page page) => page.Number.ToString(CultureInfo.InvariantCulture) + StringTable.GetString53() + page.Title;
+        internal string PageDescription(Obvovio.Acad.Sheets.SheetPdf.Page page) => page.Number.ToString(CultureInfo.InvariantCulture) + StringTable.GetString53() + page.Format;
+
+        // Workbook and text style surveys.
+        internal string SheetSummary(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Name + StringTable.GetString53() + sheet.Rows.Count.ToString(CultureInfo.InvariantCulture);
+        internal string SheetName(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Name;
+        /// <summary>A sheet with no more than its heading row.</summary>
+        internal bool IsSheetNearlyEmpty(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Rows.Count <= 1;
+        internal string StyleUseSummary(TextUnify.StyleUse use) => use.Name + StringTable.GetString53() + use.Count.ToString(CultureInfo.InvariantCulture);
+        internal string StyleUseDescription(TextUnify.StyleUse use) => use.Name + StringTable.GetString53() + use.Font;
+        internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
+        internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
+        internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
     }
 
     /// <summary>Distance from a point to the nearest point of a curve (its extensions excluded).</summary>
@@ -471,6 +572,7 @@ public partial class Commands
     internal struct BlockSearch
     {
         public Database db;
+        public List<string> bad;
     }
 
     /// <summary>Ids of the live model-space objects of one DXF class.</summary>
@@ -597,5 +699,33 @@ public partial class Commands
     {
         double d = Math.Max(0, Math.Min(walk.pl.Length, metres / walk.MmPerUnit));
         return walk.pl.GetFirstDerivative(walk.pl.GetParameterAtDistance(d)).GetNormal();
+    }
+
+    /// <summary>The drawing, log and failures of the trench-section self-test (Commands.200, P190).</summary>
+    internal struct ProjectContext2
+    {
+        public Database db;
+        public StringBuilder log;
+        public List<string> bad;
+    }
+
+    /// <summary>Finds the model-space texts stored under one kind.</summary>
+    private sealed class TaggedTextFinder
+    {
+        public Transaction Tx;
+        public string tag;
+
+        internal MText GetMText(ObjectId id) => Tx.GetObject(id, OpenMode.ForRead) as MText;
+
+        internal bool HasTag(MText text) => text != null && NzStore.Kind(Tx, text) == tag;
+    }
+
+    /// <summary>Counts the model-space objects stored under one kind.</summary>
+    private sealed class TagCounter
+    {
+        public Transaction Tx;
+        public string tag;
+
+        internal bool IsTagged(ObjectId id) => !id.IsErased && NzStore.Kind(Tx, Tx.GetObject(id, OpenMode.ForRead)) == tag;
     }
 }
