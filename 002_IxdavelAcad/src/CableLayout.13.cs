@@ -73,16 +73,18 @@ public static partial class CableLayout {
         // setting is null; at 0.001 metres per unit it is 1000 units.
         double tol = 1.0 / (s.MetersPerUnit ?? 1.0) + 1e-9;
         var at = new Point2d(p.X, p.Y);
-        return plan.Lines.Where(r => GeometryPrimitives.DistanceToSegment2d(at, GeometryPrimitives.P2(r.A), GeometryPrimitives.P2(r.B)) <= tol).OrderBy(r => r.Name, NaturalComparer.Instance).ToList();
+        return plan.Lines.Where(r => tr.GetObject(r.Id, OpenMode.ForRead) is Polyline pl
+                && new Point2d(pl.GetClosestPointTo(new Point3d(at.X, at.Y, pl.Elevation), false).X, pl.GetClosestPointTo(new Point3d(at.X, at.Y, pl.Elevation), false).Y).GetDistanceTo(at) <= tol)
+            .OrderBy(r => r.Name, NaturalComparer.Instance).ToList();
     }
 
     /// <summary>Display lines of a label: one text per line, or with namesOnly the sorted names, four per row.</summary>
     public static List<string> GroupLines(KlPlan plan, IEnumerable<KlLineRecord> lines, bool namesOnly) {
-        if (!namesOnly) return lines.Select(r => r.NzText).ToList();
+        if (!namesOnly) return lines.Select(r => r.Name + StringTable.GetString53() + r.CableText(Reference)).ToList();
         var names = lines.Select(r => r.Name).OrderBy(n => n, NaturalComparer.Instance).ToList();
         // Ceiling division gives the row count: 9 names make (9 + 3) / 4 = 3 rows of 4, 4 and 1
         // names; no names give no rows.
-        return Enumerable.Range(0, (names.Count + 4 - 1) / 4).Select(c => string.Join(Nm.KQ, names.Skip(c * 4).Take(4))).ToList();
+        return Enumerable.Range(0, (names.Count + 4 - 1) / 4).Select(c => string.Join(StringTable.GetString223(), names.Skip(c * 4).Take(4))).ToList();
     }
 
     internal static bool IsGroupLabel(Transaction tr, ObjectId id) {
