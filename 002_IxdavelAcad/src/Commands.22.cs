@@ -18,12 +18,12 @@ public partial class Commands
     static List<ObjectId> SelectObjectIds(Editor ed, string message)
     {
         var filter = new SelectionFilter(
-            new[] { new TypedValue((int)DxfCode.Start, ProjectLine.Entity) });
+            new[] { new TypedValue((int)DxfCode.Start, DxfNames.Polyline) });
         var res = ed.SelectImplied();
         // An implied selection that holds no selectable route is cleared, so the window prompt
         // starts empty instead of keeping it.
         if (res.Status == PromptStatus.OK &&
-            !res.Value.GetObjectIds().Any(Z.IsSelectable))
+            !res.Value.GetObjectIds().Any(IsSelectableRoute))
         {
             // Nothing implied qualifies — drop it and ask again.
             ed.SetImpliedSelection(Array.Empty<ObjectId>());
@@ -34,9 +34,17 @@ public partial class Commands
             res = ed.GetSelection(
                 new PromptSelectionOptions { MessageForAdding = message }, filter);
         if (res.Status != PromptStatus.OK) return new List<ObjectId>();
-        // The DXF filter checks only the entity type, so Z.IsSelectable is applied again to the
+        // The DXF filter checks only the entity type, so IsSelectableRoute is applied again to the
         // chosen ids.
-        return res.Value.GetObjectIds().Where(Z.IsSelectable).ToList();
+        return res.Value.GetObjectIds().Where(IsSelectableRoute).ToList();
+    }
+
+    /// <summary>A live route polyline of the drawing (a polyline stored as a line).</summary>
+    static bool IsSelectableRoute(ObjectId id)
+    {
+        if (id.IsNull || id.IsErased || id.ObjectClass.DxfName != DxfNames.Polyline) return false;
+        using var tr = id.Database.TransactionManager.StartOpenCloseTransaction();
+        return NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == NzStore.KindLine;
     }
 
     /// <summary>The route a marking attaches to: the pre-selection when it holds

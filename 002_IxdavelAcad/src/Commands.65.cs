@@ -241,10 +241,10 @@ namespace Ixdavel.Acad
         }
 
         [CommandMethod("NZ_NORMY")]
-        public void NormsVli() => ErrorLog.Run(StringTable.NormsCommand(), Probni.OpenNormsFile);
+        public void NormsVli() => ErrorLog.Run(StringTable.NormsCommand(), DelegateCache.Instance.OpenPrimaryNorms);
 
         [CommandMethod("NZ_NORMY_KL")]
-        public void NormsKl() => ErrorLog.Run(StringTable.NormsKlCommand(), Probni.OpenNormsKlFile);
+        public void NormsKl() => ErrorLog.Run(StringTable.NormsKlCommand(), DelegateCache.Instance.OpenSecondaryNorms);
 
         /// Сведения о месте опоры на трассе: конец, угол поворота,
         /// ответвление, смена сечения, число цепей.

@@ -44,7 +44,7 @@ public partial class Commands
                 // Ordering by handle keeps a and b stable between runs. The pick command uses the
                 // same order, so its last Cat2 line is b whenever exactly two exist.
                 var both = plan.Lines
-                    .Where(l => l.Category == Category.Cat2)
+                    .Where(l => !l.CategoryI)
                     .OrderBy(l => l.Id.Handle.Value)
                     .ToList();
                 if (both.Count != 2) throw new InvalidOperationException($"Ожидались ровно две линии Кат.2 у Пятницкого шоссе, получено {both.Count}.");
@@ -262,7 +262,7 @@ public partial class Commands
             // With no Cat2 line, this yields ObjectId.Null and the variable below is set to an
             // empty string.
             id = CableLayout.AllLines(db, tr)
-            .Where(l => l.Category == Category.Cat2)
+            .Where(l => !l.CategoryI)
             .OrderBy(l => l.Id.Handle.Value)
             .Select(l => l.Id)
             .LastOrDefault();
