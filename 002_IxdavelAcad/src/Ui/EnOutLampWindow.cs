@@ -79,8 +79,8 @@ public sealed class EnOutLampWindow : KlWindowBase
    }
 
    public EnOutLampWindow(EnOutLampRecord p,
-      IReadOnlyList<LampMark> lamps, Func<IReadOnlyList<LampMark>?> editList,
-      Func<string, string> labelDefault, IEnumerable<PoleMark?> poles, bool compact)
+      IReadOnlyList<LampMark> lamps, bool compact, Func<IReadOnlyList<LampMark>?> editList,
+      Func<string, string> labelDefault)
       : base(compact ? Br.TitleOutLampCompact : Br.TitleOutLamp, 440, 180, compact ? 580 : 340)
    {
       _p = p;

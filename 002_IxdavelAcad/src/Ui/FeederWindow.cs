@@ -33,6 +33,46 @@ public sealed class FeederWindow : KlWindowBase
         get { string? key = Value<string>(_type); return _rf.Breakers.FirstOrDefault(b => b.Key == key && b.Label == _type.Text.Trim()); }
     }
 
+    /// <summary>The protection of feeder <paramref name="lineName"/>; the data is written only on OK.</summary>
+    public FeederWindow(FeederData f, CalcReference rf, string lineName) : base(lineName, 900, 230, 300)
+    {
+        _f = f;
+        _rf = rf;
+        _type = new ComboBox { Height = 24, IsEditable = true, ItemsSource = rf.Breakers.Select(b => new Choice(b.Label, b.Key)).ToArray() };
+        _type.SelectedItem = _type.Items.Cast<Choice>().FirstOrDefault(c => Equals(c.Value, f.CatalogKey));
+        if (_type.SelectedItem == null) _type.Text = f.ApparatusType;
+        Row("Аппарат защиты:", _type);
+        _curve = new ComboBox { Height = 24 };
+        Row("Характеристика:", _curve);
+        _nominal = new ComboBox { Height = 24, IsEditable = true, Text = f.NominalA is double n ? App.Num(n, StringTable.eW()) : "" };
+        Row(StringTable.CmS(), _nominal);
+        _trip = new TextBox { Height = 24, Text = f.TripA is double tr ? App.Num(tr, StringTable.eW()) : "" };
+        Row(StringTable.Cms(), _trip);
+        _inst = new ComboBox { Height = 24, IsEditable = true };
+        Row(StringTable.dDt(), _inst);
+        _time = new TextBox { Height = 24, Text = f.TripTimeS is double ts ? App.Num(ts, StringTable.eW()) : "" };
+        Row("Выдержка времени, с:", _time);
+        _unz = new CheckBox { IsChecked = f.Unz };
+        Row("Защита УНЗ:", _unz);
+        _unzA = new TextBox { Height = 24, Text = f.UnzA is double ua ? App.Num(ua, StringTable.eW()) : "" };
+        Row(StringTable.cVF(), _unzA);
+        _unzK = new TextBox { Height = 24, Text = f.UnzK is double uk ? App.Num(uk, StringTable.eW()) : "" };
+        Row(StringTable.dDX(), _unzK);
+        _unzT = new TextBox { Height = 24, Text = f.UnzTimeS is double ut ? App.Num(ut, StringTable.eW()) : "" };
+        Row(StringTable.dDx(), _unzT);
+        _note = Para("");
+        UI.Add(_note);
+        // The curve list and the note follow the type; the stored curve is kept on opening.
+        _curve.ItemsSource = new[] { new Choice(f.Curve, f.Curve) };
+        Select(_curve, f.Curve);
+        RefreshCurves(true);
+        _inst.Text = f.InstantaneousA is double ia ? App.Num(ia, StringTable.eW()) : "";
+        _type.SelectionChanged += (_, _) => RefreshCurves(false);
+        _nominal.LostFocus += (_, _) => RefreshInstant();
+        _nominal.SelectionChanged += (_, _) => RefreshInstant();
+        Finish(StringTable.OkText(), TryApply);
+    }
+
     /// <summary>Curves for what is chosen; with <paramref name="keep"/> set the one picked before is selected again. Nominal currents - only the ones the breaker is built in.</summary>
     private void RefreshCurves(bool keep)
     {
@@ -66,7 +106,7 @@ public sealed class FeederWindow : KlWindowBase
                 : series.TypeText + StringTable.cVA() + App.Num(series.BreakingKa, StringTable.eW()) + StringTable.cVa() +
                   series.Source + StringTable.qw() +
                   (_rf.InstantOptions.ContainsKey(series.Name) ? StringTable.dDq() : StringTable.cVB()) +
-                  (_rf.InstantTripTimeS.TryGetValue(series.Name, out double tti) && _rf.SpreadFor(series.Name) is double sg
+                  (_rf.InstantTripTimeS is double tti && tti > 0 && _rf.SpreadFor(series.Name) is double sg
                       ? StringTable.dDR() + App.Num(sg, StringTable.eW()) + StringTable.dDr() + App.Num(tti, StringTable.eW()) + StringTable.dDS() +
                         (_rf.InstantSpreadSourceOf.TryGetValue(series.Name, out string? sgs) ? sgs : _rf.InstantSpreadSource)
                             .Split(new[] { StringTable.vH() }, 2, StringSplitOptions.None)[0] + StringTable.dDs()
@@ -84,7 +124,7 @@ public sealed class FeederWindow : KlWindowBase
             && _rf.InstantOptions.TryGetValue(series.Name, out var options)
             && Number(_nominal.Text, out double ratingInst)
             && options.TryGetValue(ratingInst, out var opt)
-                ? opt.Select(v => App.Num(v, StringTable.eW())).ToArray() : null;
+                ? new[] { App.Num(opt, StringTable.eW()) } : null;
         _inst.Text = instant;
     }
     /// <summary>Reads the typed fields into the feeder data; false, with a note in the status line, when one of them is wrong.</summary>

@@ -440,7 +440,7 @@ public sealed class OptimizeWindow : Window
             $"потеря U в режимах и переборе: {App.Num(opt.LossLimitPercent)}% " +
             (LossLimit == null ? $"({_setup.NormLossSource})" : $"(изменён в этом окне, норма {App.Num(_setup.NormLossLimit)})") + "; " +
             $"перегрев допустимого тока: {App.Num(_setup.DeltaUTempC)} °C; " +
-            $"порог защищённости: Ik1min ≥ {App.Num(global::NetCalc.Reference.ProtectionMultiple)}·Iн (No79 пп.1–7, Е.8.1.1); " +
+            $"порог защищённости: Ik1min ≥ {App.Num(NetCalc.Reference.ProtectionMultiple)}·Iн (No79 пп.1–7, Е.8.1.1); " +
             $"допустимый ток по отраслевой таблице: {string.Join("; ", lineNames)}; " +
             $"потолок сечения: {opt.MaxSections} типоразм. вверх ({opt.MaxSectionsSource})" +
             (_setup.GrowthPercent > 0

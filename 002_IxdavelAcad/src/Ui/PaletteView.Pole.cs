@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using Autodesk.AutoCAD.DatabaseServices;
 using App.Text;
+using Ixdavel.Core.Calc;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Acad.Ui;
@@ -145,7 +146,7 @@ public partial class PaletteView
                 f.InstantaneousA = Amps(FeederInst.Text);
                 f.UnzA = Amps(FeederUnz.Text);
                 f.Bus = (FeederBus.SelectedItem as CircuitChoice)?.Value is int bus ? bus : 1;
-                Drawing.WriteFeeder(tr, feeder, f);
+                FeedChecks.WriteFeeder(tr, feeder, f);
                 tr.Commit();
             }
             Status.Text = FeederName.Text.Trim();
