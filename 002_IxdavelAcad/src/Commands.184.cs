@@ -281,7 +281,7 @@ public partial class Commands
             // particular source id, 1 for every other. A missing transformer leaves this part
             // empty.
             string kind = my.IsGenerator
-                ? FormatNumber(my.SnKva, StringTable.eX()) + StringTable.Xp()
+                ? FormatNumber(my.SnKva.GetValueOrDefault(), StringTable.eX()) + StringTable.Xp()
                 : back.TransformerOf(my.Id == StringTable.BRN() ? 2 : 1)?.Type;
             return $"{my.Designation}{StringTable.Text710()}{kind}{StringTable.BYN()}{my.Section}{StringTable.BXf()}";
         }

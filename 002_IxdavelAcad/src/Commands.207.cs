@@ -215,7 +215,7 @@ public partial class Commands {
             if (flag) {
                 Dictionary<string, string> data = NzStore.Read(tr, obj);
                 string role = data?.GetValueOrDefault(NzKeys.Role);
-                return role != NzConst.RoleRepeat;
+                return role != NzKeys.RoleRepeat;
             }
             return false;
         }

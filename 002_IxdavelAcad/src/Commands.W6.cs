@@ -294,6 +294,10 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+        internal CalcResult GetResult((CalcInput, CalcResult) line) => line.Item2;
+        internal string GetPoleNumber((PoleRecord, double) x) => x.Item1.Number;
+        /// <summary>Lengths by line status are listed in the ordinal order of the status.</summary>
+        internal string BuildSummaryRow(KeyValuePair<string, double> entry) => entry.Key;
     }
 
     /// <summary>Distance from a point to the nearest point of a curve (its extensions excluded).</summary>
@@ -727,5 +731,42 @@ public partial class Commands
         public string tag;
 
         internal bool IsTagged(ObjectId id) => !id.IsErased && NzStore.Kind(Tx, Tx.GetObject(id, OpenMode.ForRead)) == tag;
+    }
+
+    /// <summary>The drawing, pole and branch line the leader self-test (Commands.114) works on.</summary>
+    private sealed partial class LeaderContext
+    {
+        public Database Database;
+        public ProjectSettings Settings;
+        public PoleRecord pole;
+        public ObjectId line1;
+    }
+
+    /// <summary>
+    /// Checks a trench plan in the section self-test: section numbers must run without gaps and
+    /// no number may stand twice. Throws with the stage and the plan's sections otherwise.
+    /// </summary>
+    private static void Validate(KlPlan plan, string stage)
+    {
+        bool repeated = plan.Sections.Where(x => x.Number > 0).GroupBy(x => x.Number).Any(g => g.Count() > 1);
+        if (repeated || Ixdavel.Core.Kl.TrenchPlanner.TkGaps(plan.Sections).Count > 0)
+            throw new InvalidOperationException(stage + StringTable.GetString53() + JoinSections(plan));
+    }
+
+    /// <summary>
+    /// The drawn label of a trench section: the model-space text of the open transaction whose
+    /// contents are the section's name; null when there is none.
+    /// </summary>
+    private static MText FindMatchingNote(KlPlan plan, Ixdavel.Core.Kl.TkSection section)
+    {
+        Database db = Doc.Database;
+        Transaction tr = db.TransactionManager.TopTransaction;
+        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+        {
+            if (id.IsErased) continue;
+            if (tr.GetObject(id, OpenMode.ForRead) is MText text && text.Contents.Trim() == section.Name)
+                return text;
+        }
+        return null;
     }
 }
