@@ -55,6 +55,10 @@ public static partial class CableLayout
         /// </summary>
         public int ReserveCount => Math.Max(0, Reserve);
         public int Cables, Need;
+        /// <summary>Metres of the reserve pipes: one pipe length (with its ends) per reserve pipe.</summary>
+        public double Metres => ReserveCount * First.PipeLengthM;
+        /// <summary>Pipes the place lacks against the pipes it needs; 0 when cables and reserve cover them.</summary>
+        public int Short => Math.Max(0, Need - Cables - ReserveCount);
     }
 
     public sealed class ReservePipes
