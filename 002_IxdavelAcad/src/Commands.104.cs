@@ -60,7 +60,7 @@ public partial class Commands
         // A removed pole that starts another route would orphan that route, so the trim is
         // refused.
         var heads = Drawing.AllRoutes(db, tr).Where(x => x != end.RouteId)
-            .Select(x => Drawing.StartPoleId(tr, x)).ToHashSet();
+            .Select(x => Drawing.ReadRoute(tr, x, s).StartPoleId).ToHashSet();
         var branchHeads = removed.Where(p => heads.Contains(p.Id)).ToList();
         if (branchHeads.Count > 0)
             throw new InvalidOperationException(StringTable.BreakOffLabels() +

@@ -49,7 +49,7 @@ public partial class Commands
         NetCalc.Whole.TryGetValue(id, out var whole);
         foreach (var sub in trl)
         {
-            sb.AppendLine($"ТРЛ секция {sub.BusSection}: {App.Num(sub.BusKva)} кВА, загрузка {(sub.LoadingPercent is { } lp ? $"{App.Num(lp, fmt: "0.0")}%" : "—")}, проблемы: {string.Join(", ", NetCalc.BusProblems(sub).DefaultIfEmpty("—"))}");
+            sb.AppendLine($"ТРЛ секция {sub.BusSection}: {App.Num(sub.BusKva)} кВА, загрузка {(sub.LoadingPercent is { } lp ? $"{App.Num(lp, format: "0.0")}%" : "—")}, проблемы: {string.Join(", ", NetCalc.BusProblems(sub).DefaultIfEmpty("—"))}");
         }
         foreach (var l in BuildSheetModel(db, tr2, prize, FeedChecks.Read(tr2, tp.Id)).Loads)
         {

@@ -42,4 +42,52 @@ public partial class Commands
     /// <summary>The editor kind of a property-card row (the key Props.Row stores the editor under).</summary>
     internal static string DescribeChunkState(Dictionary<string, object> row) =>
         GetDictionaryValue(row, global::App.Text.StringTable.Nw()) as string ?? "";
+
+    /// <summary>The drawing the library blocks are exploded from (Commands.139, 166).</summary>
+    private struct DatabaseContext2
+    {
+        public Database db;
+    }
+
+    /// <summary>The transaction the library blocks are read and exploded in (Commands.139, 166).</summary>
+    private struct TransactionContext2
+    {
+        public Transaction tr;
+    }
+
+    /// <summary>The block table of that drawing (Commands.139, 166).</summary>
+    private struct BlockTableHolder
+    {
+        public BlockTable bt;
+    }
+
+    /// <summary>The drawing whose pole labels are listed (Commands.139 CollectLabeledBlocks).</summary>
+    private struct DatabaseSlot
+    {
+        public Database db;
+    }
+
+    /// <summary>
+    /// The first reference in model space to the block definition <paramref name="name"/>; a
+    /// dynamic block's anonymous references count as references to it. Throws when the drawing
+    /// has no such block or no reference to it.
+    /// </summary>
+    private static BlockReference FindBlockReferenceByName(string name, ref TransactionContext2 txContext, ref BlockTableHolder blocks)
+    {
+        var tr = txContext.tr;
+        if (!blocks.bt.Has(name))
+            throw new System.InvalidOperationException(name);
+        var definitionId = blocks.bt[name];
+        var modelSpace = (BlockTableRecord)tr.GetObject(blocks.bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+        foreach (ObjectId id in modelSpace)
+        {
+            if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br
+                && (br.BlockTableRecord == definitionId || br.DynamicBlockTableRecord == definitionId))
+                return br;
+        }
+        throw new System.InvalidOperationException(name);
+    }
+
+    /// <summary>A number of the library-sheet report (Commands.166) in the plug-in's number format.</summary>
+    private static string FormatDecimal(double value) => App.Num(value);
 }
