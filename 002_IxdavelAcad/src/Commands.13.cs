@@ -83,7 +83,7 @@ namespace Ixdavel.Acad {
         // after that segment's start vertex.
         if (insAfter < 0 && App.Reference.Supports.TryGetValue(context.pole.Mark, out relInfo)
           && (relInfo.TypeCode == StringTable.Vw() || relInfo.TypeCode == StringTable.VX())) {
-          Core.Placement.RouteEditPlanner.Project(verts, tgt, ref nearest);
+          Core.Placement.RouteEditPlanner.Project(verts, tgt, out nearest);
           insAfter = nearest.Item1 + 1;
           verts.Insert(insAfter, tgt);
         }

@@ -120,7 +120,7 @@ public partial class Commands
                 var road = vli?.Road(kerb.Place, kerb.Build, kerb.Curb);
                 if (road == null)
                     continue;
-                double dist = Proximity.Distance(at, kerb.Points, false, ref nearest);
+                double dist = Proximity.Distance(at, kerb.Points, false, out nearest);
                 bool byHeight = road.Value.StartsWith(StringTable.Text601(), StringComparison.OrdinalIgnoreCase);
                 // Height-based norms compare the raw distance. Other norms subtract the half
                 // length and clamp the result at zero. For example, 2.30 m minus 0.15 m gives 2.15

@@ -141,7 +141,7 @@ namespace Ixdavel.Acad
                     // code is passed by ref across all poles in this loop, so a value set by one
                     // call is seen by the next.
                     var next = CircuitRules.Counterpart(
-                        before, count, App.Reference, ref code,
+                        before, count, App.Reference, out code,
                         count == 1 ? postCode : null);
 
                     if (next != null && next.Mark != pole.MarkBefore)

@@ -335,8 +335,8 @@ public partial class Commands
                 Dictionary<int, List<double?>> feeders = CollectFeederSections(db, reader.Tx, cfg, atsCase.ruBack);
                 List<double?> allFeeders = feeders.Values.SelectMany(DelegateCache.Instance.AsEnumerable).ToList();
                 // feeders must have keys 1 and 2, otherwise the indexer throws and the run fails.
-                RuReserve reserve1 = ruBack.ReserveOf(1, feeders[1], ref reserve1Flag, allFeeders);
-                RuReserve reserve2 = ruBack.ReserveOf(2, feeders[2], ref reserve2Flag, allFeeders);
+                RuReserve reserve1 = ruBack.ReserveOf(1, feeders[1], out reserve1Flag, allFeeders);
+                RuReserve reserve2 = ruBack.ReserveOf(2, feeders[2], out reserve2Flag, allFeeders);
                 bool ruFailed = !(ruBack.AtsVariant == Str.Text6508()
                                   && ruBack.Ats
                                   && ruBack.Remarks().Count <= 0

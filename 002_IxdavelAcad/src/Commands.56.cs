@@ -88,7 +88,7 @@ namespace Ixdavel.Acad
                 }
 
                 List<int> done = null, tight = null;
-                state.New = GkLine.Fillet(verts, state.RadiusM, ref done, ref tight, free);
+                state.New = GkLine.Fillet(verts, state.RadiusM, out done, out tight, free);
                 state.Done.AddRange(done.Select(i => i + 1));
                 // Tight vertices are kept only among free kinks, so a vertex already reported as
                 // in trench is not reported twice.

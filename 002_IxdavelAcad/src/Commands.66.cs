@@ -321,7 +321,7 @@ public partial class Commands
 			using var tr = db.TransactionManager.StartTransaction();
 			// Counts are taken before and after the label repairs, and the commit keeps those
 			// repairs.
-			var wires = CollectLabeledBlocks(tr, out var poleRead, db);
+			var wires = CollectLabeledBlocks(tr, out var poleRead, ref db);
 
 			lines.AppendLine("всего проводов " + poleRead + ", на задвижках " + wires.Count);
 			foreach (var w in wires)
@@ -330,7 +330,7 @@ public partial class Commands
 			SignLabels.Fix(db, tr, s);
 			CableLayout.UpdateLabels(db, tr, s, false, null);
 
-			wires = CollectLabeledBlocks(tr, out poleRead, db);
+			wires = CollectLabeledBlocks(tr, out poleRead, ref db);
 			lines.AppendLine("после проверки: всего проводов " + poleRead + ", на задвижках " + wires.Count);
 			foreach (var w in wires)
 				lines.AppendLine("  " + w);

@@ -88,7 +88,7 @@ public partial class Commands
                 tr.Commit();
             }
 
-            var m80 = LoadNamedValues(db, names);
+            var m80 = LoadNamedValues(ref db, ref names);
             sb.AppendLine(StringTable.BxQ() + LookupValue(m80, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
                           + StringTable.Bxq() + LookupValue(m80, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
                           + StringTable.BxR() + emKw.ToString(StringTable.qB()) + StringTable.Bxr());
@@ -97,8 +97,8 @@ public partial class Commands
             if (!IsNearlyEqual(LookupValue(m80, StringTable.GetString30(), StringTable.aIK()), emKw) ||
                 !IsNearlyEqual(LookupValue(m80, StringTable.GetString30(), StringTable.BIW()), 0)) problems.Add(StringTable.BxS());
 
-            UpdateVruRecord(v => { v.InputMode = StringTable.GetString65(); v.WorkInput = 2; }, db, vruId);
-            var m60 = LoadNamedValues(db, names);
+            UpdateVruRecord(v => { v.InputMode = StringTable.GetString65(); v.WorkInput = 2; }, ref db, ref vruId);
+            var m60 = LoadNamedValues(ref db, ref names);
             sb.AppendLine(StringTable.Bxs() + LookupValue(m60, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
                           + StringTable.BxT() + LookupValue(m60, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
                           + StringTable.Bxt() + LookupValue(m60, StringTable.BIW(), StringTable.aIK()).ToString(StringTable.qB())
@@ -117,8 +117,8 @@ public partial class Commands
             stg.GrowthPercent = 30; stg.Save(db);
             // Emergency figures are 20 and 15 kW per input and 30 kW in total. The check below
             // expects 15 on the second line and 30 in each post-emergency mode.
-            UpdateVruRecord(v => { v.InputMode = StringTable.GetString300(); v.Em1Kw = 20; v.Em2Kw = 15; v.EmTotalKw = 30; }, db, vruId);
-            var m30 = LoadNamedValues(db, names);
+            UpdateVruRecord(v => { v.InputMode = StringTable.GetString300(); v.Em1Kw = 20; v.Em2Kw = 15; v.EmTotalKw = 30; }, ref db, ref vruId);
+            var m30 = LoadNamedValues(ref db, ref names);
             double? participation;
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -156,7 +156,7 @@ public partial class Commands
             var em30 = DistributionBoard.EmProblem(20, 15, 30, true);
             // The emergency figures are cleared before the check table is read, and the test
             // expects a matching row in column 3.
-            UpdateVruRecord(v => { v.Em1Kw = null; v.Em2Kw = null; v.EmTotalKw = null; v.EmCos = null; }, db, vruId);
+            UpdateVruRecord(v => { v.Em1Kw = null; v.Em2Kw = null; v.EmTotalKw = null; v.EmCos = null; }, ref db, ref vruId);
             bool unambig;
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -169,7 +169,7 @@ public partial class Commands
 
             // Only InputMode is reset. The bus numbers and work input set earlier stay in the
             // drawing.
-            UpdateVruRecord(v => v.InputMode = string.Empty, db, vruId);
+            UpdateVruRecord(v => v.InputMode = string.Empty, ref db, ref vruId);
 
             // Any recorded problem is raised as one exception, so the catch writes it and the
             // success marker is never added.
@@ -223,14 +223,14 @@ public partial class Commands
                 sb.AppendLine(StringTable.BYg());
                 sb.Append(FormatPeakTable(CollectPeakLoads(db, tr, settings, allLines), allLines));
 
-                var vru1 = FindVruByName(StringTable.BYH(), db, tr);
+                var vru1 = FindVruByName(StringTable.BYH(), ref db, ref tr);
                 vru1.InputMode = StringTable.GetString65(); vru1.WorkInput = 1;
                 DistributionBoard.Write(db, tr, vru1, settings);
-                var line1 = FindLineByName(StringTable.BYf(), db, tr);
+                var line1 = FindLineByName(StringTable.BYf(), ref db, ref tr);
                 line1.VruFrom = StringTable.BYh(); CableLayout.WriteLine(tr, line1);
-                var line2 = FindLineByName(StringTable.BYG(), db, tr);
+                var line2 = FindLineByName(StringTable.BYG(), ref db, ref tr);
                 line2.VruFrom = StringTable.BYI(); CableLayout.WriteLine(tr, line2);
-                var vru2 = FindVruByName(StringTable.BYi(), db, tr);
+                var vru2 = FindVruByName(StringTable.BYi(), ref db, ref tr);
                 vru2.InputMode = StringTable.GetString65(); vru2.WorkInput = 2;
                 DistributionBoard.Write(db, tr, vru2, settings);
                 sb.AppendLine(StringTable.BYJ());
@@ -241,20 +241,20 @@ public partial class Commands
 
                 // Each record is read again before it is edited, so the write starts from its
                 // current stored state.
-                vru1 = FindVruByName(StringTable.BYH(), db, tr);
+                vru1 = FindVruByName(StringTable.BYH(), ref db, ref tr);
                 vru1.InputMode = StringTable.GetString300(); vru1.Em1Kw = 70; vru1.Em2Kw = 20; vru1.EmTotalKw = 80; vru1.EmCos = 0.85;
                 DistributionBoard.Write(db, tr, vru1, settings);
-                line1 = FindLineByName(StringTable.BYf(), db, tr);
+                line1 = FindLineByName(StringTable.BYf(), ref db, ref tr);
                 line1.VruFrom = StringTable.BYK(); CableLayout.WriteLine(tr, line1);
-                vru2 = FindVruByName(StringTable.BYi(), db, tr);
+                vru2 = FindVruByName(StringTable.BYi(), ref db, ref tr);
                 vru2.WorkInput = 1;
                 DistributionBoard.Write(db, tr, vru2, settings);
                 sb.AppendLine(StringTable.BYk());
                 sb.Append(FormatPeakTable(CollectPeakLoads(db, tr, settings, allLines), allLines));
 
-                var kl = FindLineByName(StringTable.UH(), db, tr);
+                var kl = FindLineByName(StringTable.UH(), ref db, ref tr);
                 kl.Bus = 2; CableLayout.WriteLine(tr, kl);
-                var kl2 = FindLineByName(StringTable.BxL(), db, tr);
+                var kl2 = FindLineByName(StringTable.BxL(), ref db, ref tr);
                 kl2.Bus = 1; CableLayout.WriteLine(tr, kl2);
                 NetCalc.CalculateAll(db, tr, settings);
                 sb.AppendLine(StringTable.BYL() + string.Join(StringTable.Fc(),

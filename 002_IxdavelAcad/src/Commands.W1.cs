@@ -75,4 +75,13 @@ public partial class Commands
     {
         public Database db;
     }
+
+    /// <summary>
+    /// Texts of the sheet-frame diagnostic (Commands.35) kept coded in the source; like the hidden
+    /// string tables, they are not decoded here and read as the empty string.
+    /// </summary>
+    private static string Q(string coded) => string.Empty;
+
+    /// <summary>Texts of the sheet-frame diagnostic by number; read as the empty string.</summary>
+    private static string CH(int id) => string.Empty;
 }

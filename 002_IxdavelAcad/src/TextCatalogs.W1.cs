@@ -342,3 +342,87 @@ public static class Tpl
     public static string Banner => string.Empty;
     public static string Legacy => string.Empty;
 }
+
+/// <summary>Texts, keys and file names of the cable-line diagnostics (Commands.72).</summary>
+public static class DiagTestLine
+{
+    public static string BottomIssue => string.Empty;
+    public static string ClearIssue => string.Empty;
+    public static string DrawOrderBase => string.Empty;
+    public static string DrawOrderConnection => string.Empty;
+    public static string DrawOrderFirst => string.Empty;
+    public static string DrawOrderIssue => string.Empty;
+    public static string DrawOrderSecond => string.Empty;
+    public static string DrawOrderStatus => string.Empty;
+    public static string DrawOrderTail => string.Empty;
+    public static string ErpLabel => string.Empty;
+    public static string FileName => string.Empty;
+    public static string FileStem => string.Empty;
+    public static string GapIssue => string.Empty;
+    public static string ListSeparator => string.Empty;
+    public static string Ln => string.Empty;
+    public static string MechanicalKind => string.Empty;
+    public static string MicroIssue => string.Empty;
+    public static string NewLineIssue => string.Empty;
+    public static string NewLineOf => string.Empty;
+    public static string NewLineStatus => string.Empty;
+    public static string NewLineTail => string.Empty;
+    public static string OrderArrow => string.Empty;
+    public static string OrderDictKey => string.Empty;
+    public static string OrderDone => string.Empty;
+    public static string OrderField => string.Empty;
+    public static string OrderFieldTwo => string.Empty;
+    public static string OrderFile => string.Empty;
+    public static string OrderIssue => string.Empty;
+    public static string OrderStatus => string.Empty;
+    public static string OverlapIssue => string.Empty;
+    public static string PieceSeparator => string.Empty;
+    public static string ReportColdSeconds => string.Empty;
+    public static string ReportDone => string.Empty;
+    public static string ReportFile => string.Empty;
+    public static string ReportFileEnv => string.Empty;
+    public static string ReportWarmSeconds => string.Empty;
+    public static string ScenarioName => string.Empty;
+    public static string ScenarioTwoName => string.Empty;
+    public static string SegmentsLabel => string.Empty;
+    public static string SplitIssue => string.Empty;
+    public static string Status => string.Empty;
+    public static string StatusEight => string.Empty;
+    public static string StatusEleven => string.Empty;
+    public static string StatusFive => string.Empty;
+    public static string StatusFour => string.Empty;
+    public static string StatusNine => string.Empty;
+    public static string StatusSeven => string.Empty;
+    public static string StatusSix => string.Empty;
+    public static string StatusTen => string.Empty;
+    public static string StatusThree => string.Empty;
+    public static string StatusTwo => string.Empty;
+    public static string TmpKey => string.Empty;
+    public static string TooFewLines => string.Empty;
+}
+
+/// <summary>Texts of the route-marking commands (Commands.66).</summary>
+public static class Text
+{
+    public static string ChooseSupportPrompt => string.Empty;
+    public static string KeepTypeCodeA => string.Empty;
+    public static string KeepTypeCodeB => string.Empty;
+    public static string ListSeparator => string.Empty;
+    public static string MarkChangePrefix => string.Empty;
+    public static string MarkChangeSeparator => string.Empty;
+    public static string MarkChangesHeader => string.Empty;
+    public static string NoFilledPoints => string.Empty;
+    public static string NotARoute => string.Empty;
+    public static string PlaceAtNodesError => string.Empty;
+    public static string PolesOnRouteTotal => string.Empty;
+    public static string PpouOutside => string.Empty;
+    public static string ReplaceExistingQuestion => string.Empty;
+    public static string RouteHasArcs => string.Empty;
+}
+
+/// <summary>Texts and number format of the joint-laying plan (Commands.50).</summary>
+public static class At
+{
+    public static string Wl => string.Empty;
+    public static string By() => string.Empty;
+}
