@@ -215,7 +215,7 @@ public static class EnDims
         return created;
     }
 
-    static string BuildSpanKey(string hl, string key) => "endim|" + hl + "|" + key;
+    internal static string BuildSpanKey(string hl, string key) => "endim|" + hl + "|" + key;
 
     /// <summary>Снимает из перекрытия скрытые пролёты линии lineHandle.</summary>
     public static int Unhide(Database db, Transaction tr, string lineHandle) =>

@@ -127,6 +127,12 @@ namespace Ixdavel.Core.Calc
         /// <summary>Светильников в узле.</summary>
         public int LampsHere { get; set; }
         public List<Consumer> Consumers { get; } = new List<Consumer>();
+        /// <summary>Коэффициент одновременности группы оборудования щита (null — не задан).</summary>
+        public double? GroupKo { get; set; }
+        /// <summary>Обоснование коэффициента группы.</summary>
+        public string GroupKoSource { get; set; } = "";
+        /// <summary>Нагрузка щита уже включает нагрузку присоединённых к нему ветвей.</summary>
+        public bool LoadCoversChildren { get; set; }
         /// <summary>Число потребителей узла (наборы по их количеству).</summary>
         public int People => Consumers.Sum(c => c.Count);
         /// <summary>Отходящие вводы с их кабелями.</summary>

@@ -40,5 +40,23 @@ namespace Ixdavel.Core.Loads
         External,
         /// <summary>То же, что <see cref="Lighting"/>: светильник.</summary>
         Lamp = Lighting,
+        /// <summary>Ответвление к вводу (нагрузка на вводе).</summary>
+        Service,
+        /// <summary>Кабельный ввод.</summary>
+        Cable,
+        /// <summary>Электродвигатель.</summary>
+        Motor,
+        /// <summary>Сварочный аппарат.</summary>
+        Welding,
+        /// <summary>Электронагрев.</summary>
+        Heating,
+        /// <summary>Постоянная нагрузка.</summary>
+        Fixed,
+        /// <summary>Мелкомоторная нагрузка.</summary>
+        Small,
+        /// <summary>Силовая нагрузка.</summary>
+        Power,
+        /// <summary>Смешанная нагрузка.</summary>
+        Mixed,
     }
 }
