@@ -41,7 +41,7 @@ public static partial class CableLayout
         var plan = Plan(db, tr, s);
         // A manually set ampacity on any laying piece changes the check: either the row stops with
         // a catalogue reason, or the current cable is kept as it is.
-        if (plan.Layout.TryGetValue(lineId, out var lay) && lay.Pieces.Any(p => p.Laying.ManualA.HasValue) && rf.Ampacity is { } amp)
+        if (plan.Layout.TryGetValue(lineId, out var lay) && lay.Pieces.Any(p => p.Laying.ManualA > 0) && rf.Ampacity is { } amp)
         {
             var chk = amp.Line(Conditions(plan, orig, s), rf.Norms);
             if (chk.Worst is { AllowedA: null } && chk.WorstAt is { } wc && LayingKinds.Normalize(wc.Request.Laying) == StringTable.Le())
@@ -53,7 +53,7 @@ public static partial class CableLayout
             }
             // With a manual ampacity and no lock, only the existing section, mark and cores are
             // kept; countable later selects the matching failure text.
-            if (lay.Pieces.FirstOrDefault(p => p.Laying.ManualA.HasValue) is { } man && !row.SectionLocked) { countable = true; sections = new() { orig.Section }; mark = orig.Mark; cores = orig.Cores; row.Why.Add($"{StringTable.CvY()}{LayingKinds.Title(StringTable.Le())} {App.Num(man.Laying.ManualA!.Value, "А")} верхом — {orig.CableText(rf)} не проверяется"); }
+            if (lay.Pieces.FirstOrDefault(p => p.Laying.ManualA > 0) is { } man && !row.SectionLocked) { countable = true; sections = new() { orig.Section }; mark = orig.Mark; cores = orig.Cores; row.Why.Add($"{StringTable.CvY()}{LayingKinds.Title(StringTable.Le())} {App.Num(man.Laying.ManualA, "А")} верхом — {orig.CableText(rf)} не проверяется"); }
         }
         var maker = o.Maker.Length > 0 ? o.Maker : "до кошелька";
         var root = FeedChecks.Read(tr, orig.StartId) != null;

@@ -358,7 +358,7 @@ namespace Ixdavel.Acad
 
 				if (nm.StreetDepthM > 0)
 				{
-					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Kind == Ixdavel.Core.Kl.LayingKinds.Street))
+					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Street))
 					{
 						double sa = DistAt(pl, isStreetSpan.Start) * mpu, sb = DistAt(pl, isStreetSpan.End) * mpu;
 						// The street depth is kept in metres and passed on as whole millimetres,
