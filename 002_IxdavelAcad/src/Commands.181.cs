@@ -148,15 +148,15 @@ namespace Ixdavel.Acad
             {
                 Context.SetHouseValue(PrimaryId, StringTable.HouseKindField(), StringTable.HouseKindMeter());
                 Context.SetHouseValue(PrimaryId, StringTable.HouseNoteField(), StringTable.HouseNoteSecond());
-                Context.EditLine(StringTable.TestLineFirst(), SetVruFromYes, StringTable.CachedString17854());
-                Context.EditLine(StringTable.TestLineSecond(), SetVruFromAlt, StringTable.CachedString17855());
+                Context.EditLine(StringTable.TestLineFirst(), DelegateCache.Instance.SetVruFromYes, StringTable.CachedString17854());
+                Context.EditLine(StringTable.TestLineSecond(), DelegateCache.Instance.SetVruFromAlt, StringTable.CachedString17855());
                 int slot;
                 // The plan is read in a new transaction after EditLine has committed, so the slot
                 // reflects the edited lines.
                 using (Transaction tr = Context.Database.TransactionManager.StartTransaction())
                 {
                     KlPlan plan = CableLayout.Plan(Context.Database, tr, Settings);
-                    slot = CableLayout.GetLineSlot(plan, plan.Lines.First(IsNamedSpecialLine));
+                    slot = CableLayout.GetLineSlot(plan, plan.Lines.First(DelegateCache.Instance.IsNamedSpecialLine));
                     tr.Commit();
                 }
                 Context.SetHouseValue(ResultId, StringTable.HouseKindField(), StringTable.HouseKindMeter());
@@ -171,12 +171,12 @@ namespace Ixdavel.Acad
                 Context.SetHouseValue(PrimaryId, StringTable.HouseEm2Field(), CoaxialDupM);
                 Context.SetHouseValue(PrimaryId, StringTable.HouseEmTotalField(), 80.0);
                 Context.SetHouseValue(PrimaryId, StringTable.HouseEmCosField(), 0.85);
-                Context.EditLine(StringTable.TestLineFirst(), SetVruFromThird, StringTable.CachedString17856());
+                Context.EditLine(StringTable.TestLineFirst(), DelegateCache.Instance.SetVruFromThird, StringTable.CachedString17856());
                 int slot;
                 using (Transaction tr = Context.Database.TransactionManager.StartTransaction())
                 {
                     KlPlan plan = CableLayout.Plan(Context.Database, tr, Settings);
-                    slot = CableLayout.GetLineSlot(plan, plan.Lines.First(IsNamedOtherLine));
+                    slot = CableLayout.GetLineSlot(plan, plan.Lines.First(DelegateCache.Instance.IsNamedOtherLine));
                     tr.Commit();
                 }
                 Context.SetHouseValue(ResultId, StringTable.HouseNoteField(), StringTable.SlotNotePrefix() + slot);

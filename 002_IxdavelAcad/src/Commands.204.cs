@@ -13,15 +13,9 @@ using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.SpecMapping;
-using Ixdavel.Core.Spans;
-using Ixdavel.Core.SpecSource;
-using Ixdavel.Core.SpecText;
-using Ixdavel.Core.Tp;
-using Ixdavel.Core.Verify;
 using Obvovio.Acad;
 using Obvovio.Acad.Sheets;
-using Tp = Ixdavel.Core.Tp;
+using Tp = Ixdavel.Acad.FeedChecks;
 
 namespace Ixdavel.Acad
 {

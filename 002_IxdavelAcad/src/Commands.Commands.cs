@@ -61,7 +61,7 @@ namespace Ixdavel.Acad
 						Report("Справочник колодцев недоступен.");
 						return;
 					}
-					string layout = string.Join(", ", line.Lines.Select(NameOf));
+					string layout = string.Join(", ", line.Lines.Select(DelegateCache.Instance.NameOf));
 					// The pipe length is read before the window can change the record. ApplyPipe
 					// then learns whether the length stayed the same (within 1e-6).
 					double geom = CrossingMarks.PipeLengthM(line);

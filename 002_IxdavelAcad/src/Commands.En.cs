@@ -106,7 +106,7 @@ public partial class Commands
             .Cable(line.Mark);
         // Sections are distinct and ascending. An unknown cable mark leaves only the first option,
         // whose value 0 clears the setting.
-        List<int> sections = cable?.Sizes.Select(size => size.Section)
+        List<int> sections = cable?.Sizes.Select(size => size.SectionMm2)
             .Distinct().OrderBy(section => section).ToList()
             ?? new List<int>();
         List<(string, int)> options =
@@ -277,7 +277,7 @@ public partial class Commands
         string header = StringTable.arF() + lineCount + StringTable.arI() + poleCount + StringTable.FM();
         string details = problems.Count != 0
             ? StringTable.ari() + problems.Count + StringTable.Tj()
-            + string.Join(StringTable.GetString63(), problems.Select(NumberedLine))
+            + string.Join(StringTable.GetString63(), problems.Select(DelegateCache.Instance.NumberedLine))
             : StringTable.arJ();
         Report(header + details + StringTable.arj());
     }
@@ -285,7 +285,7 @@ public partial class Commands
     [CommandMethod("NZ_EN_PAMYATKA")]
     public void EnChecklist()
     {
-        ErrorLog.Run(StringTable.arK(), WriteChecklistSummary);
+        ErrorLog.Run(StringTable.arK(), DelegateCache.Instance.WriteChecklistSummary);
     }
 
     internal static DocTable BuildPoleTable(
@@ -327,8 +327,8 @@ public partial class Commands
         // The group key leaves out Lamps, LampInfo, SeriesInfo and SizeInfo. The row shows those
         // values from the first pole only.
         foreach (var group in poles
-            .GroupBy(pole => (pole.Mark, pole.Rise,
-                pole.Bracket, pole.Body, pole.Foundation, pole.Panel)))
+            .GroupBy(pole => (pole.Mark, pole.RiseM,
+                pole.Bracket, pole.Series, pole.Foundation, pole.Panel)))
         {
             EnPoleRecord first = group.First();
             List<string> notes = [];
@@ -448,7 +448,7 @@ public partial class Commands
     [CommandMethod("NZ_EN_VEDOMOST")]
     public void EnPoleListCommand()
     {
-        ErrorLog.Run(StringTable.arS(), RunTableExport);
+        ErrorLog.Run(StringTable.arS(), DelegateCache.Instance.RunTableExport);
     }
 
     internal static DocTable BuildCableTable(
@@ -470,7 +470,7 @@ public partial class Commands
         state.auto = new Dictionary<ObjectId, string>();
         // Automatic phases are gathered from every root line, meaning a line with no from-pole,
         // before any rows are built, so ResolvePhaseName can look up any pole.
-        foreach (KlLineRecord root in lines.Where(HasNoFromPole))
+        foreach (KlLineRecord root in lines.Where(DelegateCache.Instance.HasNoFromPole))
         {
             foreach (KeyValuePair<ObjectId, string> pair
                 in EnCalc.ComputeAutoPhases(transaction, root, lines, poles, settings))
@@ -550,7 +550,7 @@ public partial class Commands
         // ascending order.
         table.Notes.Add(StringTable.arU()
             + (reserves.Count > 0
-                ? StringTable.GetString53() + string.Join(StringTable.Fc(), reserves.Select(FormatMeters2)) + StringTable.Text1024()
+                ? StringTable.GetString53() + string.Join(StringTable.Fc(), reserves.Select(DelegateCache.Instance.FormatMeters2)) + StringTable.Text1024()
                 : StringTable.GetString30())
             + StringTable.aru());
         table.Notes.Add(StringTable.arV());

@@ -79,7 +79,7 @@ public partial class Commands
             var moveNote = SaveTpAndSection(db, tp, true, s);
             // Re-read so the checks below see the stored state after SaveTpAndSection.
             tp = FeedChecks.Read(tr, tp.Id);
-            var movedLine = CableLayout.AllLines(db, tr).First(HasSpecificName);
+            var movedLine = CableLayout.AllLines(db, tr).First(DelegateCache.Instance.HasSpecificName);
             var singleCap = FindLabel();
             NetCalc.CalculateAll(db, tr, s);
             var singleSubs = NetCalc.Substations.Count(r => r.IsCapTp);

@@ -234,7 +234,7 @@ namespace Ixdavel.Acad
                 allPoles = poles.Count == Drawing.ReadPoles(db, tr, null).Count;
                 var st = States.PoleStatuses(db, tr, s);
                 // Only poles whose status is Exists go into the list.
-                poles = poles.Where(p => st[p.PoleId] == PoleStatus.Exists).ToList();
+                poles = poles.Where(p => st[p.PoleId] == StringTable.ajD()).ToList();
                 tr.Commit();
             }
             if (poles.Count == 0) { Report(StringTable.ZS()); return; }

@@ -37,7 +37,7 @@ public partial class Commands
 
                 foreach (TpRecord tp in FeedChecks.All(db, tr))
                 {
-                    report.AppendLine($"  TP «{tp.Name}» #{tp.Id.Handle}: линии {string.Join(";", FeedChecks.FeederLines(db, tr, tp.Id, s).Select(FormatTpLine))}");
+                    report.AppendLine($"  TP «{tp.Name}» #{tp.Id.Handle}: линии {string.Join(";", FeedChecks.FeederLines(db, tr, tp.Id, s).Select(DelegateCache.Instance.FormatTpLine))}");
                     // A calculation input belongs to this TP only when its voltage matches and its
                     // node ids are exactly the set of the TP's terminal handles. A partial overlap
                     // does not count.
@@ -46,7 +46,7 @@ public partial class Commands
                         report.AppendLine($"    {input.LineName}: {input.Kind} ({input.Nodes.Count} уз.) от «{input.Nodes[0].Name}» ключ {input.LineKey}");
                     }
 
-                    report.AppendLine("    Калькул линий: " + string.Join(";", BuildSchemeLines(db, tr, s, tp).Select(GetTupleWeight)));
+                    report.AppendLine("    Калькул линий: " + string.Join(";", BuildSchemeLines(db, tr, s, tp).Select(DelegateCache.Instance.GetTupleWeight)));
                 }
 
                 // Committed before the optional checks, which open their own transactions.
@@ -137,9 +137,9 @@ public partial class Commands
                     }
 
                     List<ConnectionsWindow.Item> items = BuildConnectionItems(db, tr, s, null, null);
-                    report.AppendLine($"присоединения: дома {items.Count}, ВРУ {items.Count(IsVruItem)}, не ВРУ {items.Count(IsNonVruItem)}, к линии {items.Count(HasPrimaryMatch)}, к соседу {items.Count(HasSecondaryMatch)}, Iк {items.Count(HasIkPrefix)}");
+                    report.AppendLine($"присоединения: дома {items.Count}, ВРУ {items.Count(DelegateCache.Instance.IsVruItem)}, не ВРУ {items.Count(DelegateCache.Instance.IsNonVruItem)}, к линии {items.Count(DelegateCache.Instance.HasPrimaryMatch)}, к соседу {items.Count(DelegateCache.Instance.HasSecondaryMatch)}, Iк {items.Count(DelegateCache.Instance.HasIkPrefix)}");
                     // At most eight items are listed.
-                    foreach (ConnectionsWindow.Item? item in items.Where(HasIkPrefixOrPrimary).Take(8))
+                    foreach (ConnectionsWindow.Item? item in items.Where(DelegateCache.Instance.HasIkPrefixOrPrimary).Take(8))
                     {
                         report.AppendLine($"    нет {item.Line} опора {item.Pole}, {item.Street}, {item.Number} ({item.Project}/{item.Duty}) {item.Kind}");
                     }

@@ -294,6 +294,10 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+        internal string GetLineName((ObjectId, string) frame) => frame.Item2;
+        internal double DeltaUPercent(SegmentResult segment) => segment.DeltaUPercent;
+        /// <summary>Tables of loads are listed in the ordinal order of their names.</summary>
+        internal string BuildSummaryRow(KeyValuePair<string, Dictionary<string, (double, double)>> entry) => entry.Key;
         internal CalcResult GetResult((CalcInput, CalcResult) line) => line.Item2;
         internal string GetPoleNumber((PoleRecord, double) x) => x.Item1.Number;
         /// <summary>Lengths by line status are listed in the ordinal order of the status.</summary>
@@ -610,6 +614,7 @@ public partial class Commands
 
     internal struct DiagContext2
     {
+        public Database db;
         public StringBuilder log;
     }
 
@@ -769,4 +774,15 @@ public partial class Commands
         }
         return null;
     }
+
+    /// <summary>The colour index of an entity (256 = by layer, 0 = by block).</summary>
+    private static string ColorLabel(Entity entity) => entity.ColorIndex.ToString(CultureInfo.InvariantCulture);
+
+    /// <summary>The lineweight of an entity as AutoCAD names it.</summary>
+    private static string LineWeightLabel(Entity entity) => entity.LineWeight.ToString();
+
+    /// <summary>The phase shown for a pole in the lighting table, with the automatic phases of the state.</summary>
+    private static string ResolvePhaseName(EnPoleRecord pole, EnLineData line, ref AutoNameState state) =>
+        ResolvePhaseName(pole, line, state.auto, ref state.starred);
+
 }
