@@ -255,7 +255,7 @@ namespace Ixdavel.Acad
                 .Cast<ObjectId>()
                 .Select(delegate (ObjectId id)
                 {
-                    return ((TableRecord)tr.GetObject(id, OpenMode.ForRead)).Name;
+                    return ((SymbolTableRecord)tr.GetObject(id, OpenMode.ForRead)).Name;
                 });
         }
 

@@ -137,7 +137,7 @@ public partial class Commands
             var substationGrew = withoutTpSub != null && noLampsSub != null && withoutTpSub.Total.Kw > noLampsSub.Total.Kw + 1e-9;
             want("Контроль чисел", "Лампы в нагрузке линии", "по-старому → лампы не входили в нагрузку",
                 $"{(lampsLoaded ? "да" : "нет")} / {(beforeNoLamp ? "есть" : "нет")} / {(lampsMatch ? "да" : $"<<{FormatNumber5(withoutTp?.Segments[0].Load.Kw ?? 0)} − {FormatNumber5(noLamps?.Segments[0].Load.Kw ?? 0)} без ламп: {lampNodes}|>")} / {(lampNote ? "есть" : "<<" + string.Join("; ", lampBlocks.Where(b => b.Title.StartsWith("Участки", StringComparison.Ordinal)).SelectMany(b => b.Notes).Where(n => n.Contains("освещ"))) + "|>")} / {(lampCheck ? "провод освещения проверен" : withoutTp?.LightWire?.Text ?? "—")} / {(substationGrew ? "да" : "нет")}");
-            var brackets = Lighting.Brackets();
+            var brackets = new BracketHolder { br = Lighting.Brackets() };
             var lampPolesNow = Drawing.ReadPoles(db, tr, null).Where(p => p.Lamp).ToList();
             var bracketPole = lampPolesNow.FirstOrDefault(p => p.Installations.Any(i => i.Key == "Кронштейн"));
             var consolePole = lampPolesNow.FirstOrDefault(p => p.Installations.Any(i => i.Key == "Консоль"));
@@ -160,7 +160,7 @@ public partial class Commands
             savedBr.LampArmM = 0;
             savedBr.LampByBracket = true;
             savedBr.Save(db);
-            want("Контроль чисел", "Лампы через кронштейн", "по-старому → все стоят в одном дне / TILT — для каждого", $"{DescribeBracket("КР-1", brackets)} / {DescribeBracket("КР-2", brackets)} / {DescribeLightPosition(bracketPole, ps)} / {DescribeLightPosition(consolePole, ps)} / {DescribeLightPosition(bracketPole, tilted)} / {string.Join(", ", placed.Select(x => x.TiltDeg.ToString(App.Ru)).Distinct().OrderBy(x => x))} / {(Lighting.TypeMissing(ps) ? "да" : "нет")} / {(plane ? "да" : "нет")}");
+            want("Контроль чисел", "Лампы через кронштейн", "по-старому → все стоят в одном дне / TILT — для каждого", $"{DescribeBracket("КР-1", ref brackets)} / {DescribeBracket("КР-2", ref brackets)} / {DescribeLightPosition(bracketPole, ps)} / {DescribeLightPosition(consolePole, ps)} / {DescribeLightPosition(bracketPole, tilted)} / {string.Join(", ", placed.Select(x => x.TiltDeg.ToString(App.Ru)).Distinct().OrderBy(x => x))} / {(Lighting.TypeMissing(ps) ? "да" : "нет")} / {(plane ? "да" : "нет")}");
             Grounding.Apply(db, tr, ps, out _);
             // Poles that carry a distribution board are excluded. Any lamp pole still grounded
             // after Apply is listed, and "—" means none.

@@ -1,7 +1,7 @@
 namespace Ixdavel.Acad;
 
 // Texts the diagnostic and property commands of Commands.100 and the route commands of
-// Commands.103 call by name from catalogues whose texts the first commit does not hold. Like the
+// Commands.103 (and a few names of Commands.101) call by name from catalogues whose texts the first commit does not hold. Like the
 // hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
@@ -122,5 +122,18 @@ public partial class Commands
         public static string SpanNoKeyMulti => string.Empty;
         public static string SpanNoKeyOne => string.Empty;
         public static string SpanSectionsSource => string.Empty;
+    }
+
+    /// <summary>Command names of the property editor (Commands.101).</summary>
+    private static class Domain
+    {
+        public static string PropertiesCommand => string.Empty;
+    }
+
+    /// <summary>The two calculation methods the full recalculation of Commands.101 runs.</summary>
+    private static class LineMaterial
+    {
+        public static string Material => string.Empty;
+        public static string Insulation => string.Empty;
     }
 }
