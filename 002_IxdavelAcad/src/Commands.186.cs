@@ -91,7 +91,7 @@ public partial class Commands
                 var mt = ent as MText;
                 var desc = tb != null
                     ? $"табл {tb.Rows.Count}x{tb.Columns.Count}, {Math.Atan2(tb.Direction.Y, tb.Direction.X) * 180 / Math.PI:0.#}°"
-                    : mt != null ? $"мтекст {global::AcadTools.DrawingMath.GetTextAngle(mt) * 180 / Math.PI:0.#}°" : ent.GetType().Name;
+                    : mt != null ? $"мтекст {(global::AcadTools.DrawingMath.GetTextAngle(mt) * 180 / Math.PI):0.#}°" : ent.GetType().Name;
                 return (desc, pp.Min(p => p.X), pp.Min(p => p.Y), pp.Max(p => p.X), pp.Max(p => p.Y), ent is Table);
             }
 

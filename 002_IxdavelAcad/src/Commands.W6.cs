@@ -785,4 +785,21 @@ public partial class Commands
     private static string ResolvePhaseName(EnPoleRecord pole, EnLineData line, ref AutoNameState state) =>
         ResolvePhaseName(pole, line, state.auto, ref state.starred);
 
+
+    /// <summary>
+    /// State of the table-placement sample report (Commands.186): the drawing, the report folder,
+    /// whether groups are only measured (report) or built fresh, the group angle, the metres
+    /// factor of the bounds, the log and the count of problems found.
+    /// </summary>
+    private sealed partial class Dz
+    {
+        public Database Database;
+        public ProjectSettings Settings;
+        public string dir;
+        public bool report;
+        public double Angle2;
+        public double Factor;
+        public StringBuilder log;
+        public int BadCount;
+    }
 }
