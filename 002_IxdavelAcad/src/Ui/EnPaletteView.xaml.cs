@@ -73,7 +73,7 @@ public partial class EnPaletteView : UserControl
             return;
         }
         DocName.Text = Path.GetFileName(doc.Name);
-        UpdateDocsButton.Content = Commands.UpdateDocsCaption(doc.Database);
+        UpdateDocsButton.Content = Commands.DescribeStaleCount(doc.Database);
         try
         {
             var set = ProjectSettings.Load(doc.Database);
@@ -215,7 +215,7 @@ public partial class EnPaletteView : UserControl
             // readable poles.
             var group = ids.Select(x => PoleLayout.ReadPole(tr, x)).Where(p => p != null).ToList();
             return (StringTable.PoleGroupTitle(),
-                $"{StringTable.PolesCountPrefix()}{group.Count}{StringTable.NumbersSeparator()}{Commands.JoinNumbers(group.Select(p => p.Number))}"
+                $"{StringTable.PolesCountPrefix()}{group.Count}{StringTable.NumbersSeparator()}{Commands.FormatSheetNumbers(group.Select(p => p.Number))}"
                 + $"{StringTable.LampsCountPrefix()}{group.Sum(p => p.Lamps)}{StringTable.PowerSeparator()}"
                 + $"{App.Num(group.Sum(p => p.PowerW), StringTable.GetString342())}{StringTable.PowerWattsClose()}");
         }

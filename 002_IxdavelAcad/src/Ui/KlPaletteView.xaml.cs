@@ -84,7 +84,7 @@ namespace Ixdavel.Acad.Ui
             }
             // Only the file name is shown, not the full path.
             DocName.Text = Path.GetFileName(doc.Name);
-            UpdateDocsButton.Content = Commands.CalcUpdateCaption(doc.Database);
+            UpdateDocsButton.Content = Commands.DescribeStaleCount(doc.Database);
             try
             {
                 var settings = ProjectSettings.Load(doc.Database);

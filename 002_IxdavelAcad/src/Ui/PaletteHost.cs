@@ -94,11 +94,11 @@ public static class PaletteHost
             Obvovio.Ui.PalettePages.AddService(section + StringTable.ParamServiceSuffix(), section,
                 StringTable.ParamServiceTitle(), StringTable.ParamServiceKey(),
                 StringTable.ParamServiceGroup(), 20,
-                () => Commands.Run(StringTable.ParamCommand()), null);
+                () => Commands.SendCommand(StringTable.ParamCommand()), null);
             Obvovio.Ui.PalettePages.AddService(section + StringTable.BlocksServiceSuffix(), section,
                 StringTable.BlocksServiceTitle(), StringTable.BlocksServiceKey(),
                 StringTable.BlocksServiceGroup(), 12,
-                () => Commands.Run(StringTable.BlocksCommand()), null);
+                () => Commands.SendCommand(StringTable.BlocksCommand()), null);
         }
     }
 
@@ -111,7 +111,7 @@ public static class PaletteHost
                 section + StringTable.ReferencePageSuffix());
 
             Obvovio.Acad.ObvovioPanel.RegisterDrawing(section,
-                () => Commands.Run(StringTable.DrawingCommand()), null);
+                () => Commands.SendCommand(StringTable.DrawingCommand()), null);
         }
     }
 
@@ -378,7 +378,7 @@ public static class PaletteHost
         doc.CommandWillStart += (_, e) =>
         {
             // A failure to record a command is logged so the command itself still starts.
-            try { Commands.Record(doc.Database, e.GlobalCommandName); }
+            try { Commands.ResetStaleCount(doc.Database, e.GlobalCommandName); }
             catch (System.Exception ex) { ErrorLog.Note(ex, StringTable.CommandLogContext(), StringTable.PaletteHostSource()); }
         };
 

@@ -156,7 +156,7 @@ public partial class PaletteView
             SummaryWarn.Text = StringTable.GetString30();
             return;
         }
-        UpdateDocsButton.Content = Commands.UpdateDocsCaption(doc.Database);
+        UpdateDocsButton.Content = Commands.DescribeStaleCount(doc.Database);
         Show(ProjectSettings.Load(doc.Database), Path.GetFileName(doc.Name));
         ShowSelection();
         LoadGuideOverhead();

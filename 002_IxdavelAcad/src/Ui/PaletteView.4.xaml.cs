@@ -182,7 +182,7 @@ public partial class PaletteView : UserControl
             if (Math.Abs(saved.KlLineWidthMm - f.KlLineWidthMm) > 1e-9
                 || Math.Abs(saved.TkTextHeightM - f.TkTextHeightM) > 1e-9
                 || saved.TkAlong != f.TkAlong)
-                Commands.RunCommand(StringTable.RegenCommand());
+                Commands.SendCommand(StringTable.RegenCommand());
             // Each redraw block runs only when its own settings changed, in its own transaction,
             // which is committed before the screen is updated.
             if (saved.HouseCaption != f.HouseCaption || saved.HouseLabelStyle != f.HouseLabelStyle

@@ -67,7 +67,7 @@ public sealed class ReferenceView : UserControl
             Style = (Style)Resources[StringTable.Text770()],
             ToolTip = StringTable.cwG(),
         };
-        sheetCommand.Click += (_, _) => Commands.A(StringTable.aor());
+        sheetCommand.Click += (_, _) => Commands.SendCommand(StringTable.aor());
         top.Children.Add(sheetCommand);
         var catalogCommand = new Button
         {
@@ -76,7 +76,7 @@ public sealed class ReferenceView : UserControl
             Style = (Style)Resources[StringTable.Text770()],
             ToolTip = StringTable.cwH(),
         };
-        catalogCommand.Click += (_, _) => Commands.A(StringTable.BTZ());
+        catalogCommand.Click += (_, _) => Commands.SendCommand(StringTable.BTZ());
         top.Children.Add(catalogCommand);
         // The climate map row and its caption appear only when at least one map is configured;
         // otherwise no empty heading is shown.
