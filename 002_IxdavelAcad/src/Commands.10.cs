@@ -110,7 +110,7 @@ public partial class Commands
 
                 // Job 6
                 log.AppendLine("6) hz() отличается от Узел: " + string.Join("; ",
-                    BuildTidyItems(ctx.Database, ctx.Settings).Where(r => r.Section < 3).Select(r => r.Label)));
+                    BuildTidyItems(ctx.Database, ctx.Settings).Where(r => r.Row.Section < 3).Select(r => r.Row.What)));
                 // Discards all changes the jobs made, including those committed by the inner
                 // transactions.
                 outer.Abort();

@@ -216,7 +216,7 @@ public partial class Commands
 			try
 			{
 				cd.Apply();
-				if (cd.Used)
+				if (cd.Row.Checked)
 				{
 					done.Add(cd.Row.Key);
 				}

@@ -321,7 +321,8 @@ public partial class Commands
 			using var tr = db.TransactionManager.StartTransaction();
 			// Counts are taken before and after the label repairs, and the commit keeps those
 			// repairs.
-			var wires = CollectLabeledBlocks(tr, out var poleRead, ref db);
+			var slot = new DatabaseSlot { db = db };
+			var wires = CollectLabeledBlocks(tr, out var poleRead, ref slot);
 
 			lines.AppendLine("всего проводов " + poleRead + ", на задвижках " + wires.Count);
 			foreach (var w in wires)
@@ -330,7 +331,7 @@ public partial class Commands
 			SignLabels.Fix(db, tr, s);
 			CableLayout.UpdateLabels(db, tr, s, false, null);
 
-			wires = CollectLabeledBlocks(tr, out poleRead, ref db);
+			wires = CollectLabeledBlocks(tr, out poleRead, ref slot);
 			lines.AppendLine("после проверки: всего проводов " + poleRead + ", на задвижках " + wires.Count);
 			foreach (var w in wires)
 				lines.AppendLine("  " + w);

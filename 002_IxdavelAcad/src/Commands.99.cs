@@ -292,7 +292,7 @@ public partial class Commands
             // poles.
             Labels.Sync(db, tr, s);
             tr.Commit();
-            var shown = adjusted.Where(IsPrefixedText2).ToList();
+            var shown = adjusted.Where(DelegateCache.Instance.IsPrefixedText).ToList();
             Report($"{StringTable.EvenSpansDonePrefix()}{source}{StringTable.EvenSpansRangePrefix()}{a.Number}{StringTable.PoleRangeSeparator()}{b.Number}{StringTable.PlacedCountPrefix()}{result.Poles.Count}{StringTable.GetString203()}"
                    + (starting.Count > 0
                        ? StringTable.StartingNotesPrefix() + String.Join(StringTable.ListSeparator(), starting) + StringTable.GetString203()
@@ -308,4 +308,10 @@ public partial class Commands
         }
     }
 
+
+    /// <summary>A span table for single-circuit lines.</summary>
+    private static bool HasSingleCircuit(SpanTable t) => t.Circuits == 1;
+
+    /// <summary>A pole on the route whose place is locked.</summary>
+    private static bool IsPlaceLocked((PoleRecord Po, double Dist) p) => p.Po.PlaceLocked;
 }

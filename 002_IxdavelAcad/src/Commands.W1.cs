@@ -84,4 +84,19 @@ public partial class Commands
 
     /// <summary>Texts of the sheet-frame diagnostic by number; read as the empty string.</summary>
     private static string CH(int id) => string.Empty;
+
+    /// <summary>
+    /// A route being picked with a rubber-band preview (Commands.10 CollectRoutePoints, refreshed
+    /// by Commands.138 RefreshPreview): the picked points, the transient polyline and label, and
+    /// how they are drawn.
+    /// </summary>
+    private struct PreviewState
+    {
+        public string tag;
+        public ProjectSettings Settings;
+        public short color;
+        public List<Autodesk.AutoCAD.Geometry.Point3d> Points;
+        public Polyline preview;
+        public DBText label;
+    }
 }
