@@ -1,3 +1,5 @@
+using App.Text;
+
 namespace Ixdavel.Acad;
 
 /// <summary>Ключи данных трасс и общие части текстов сообщений.</summary>
@@ -29,7 +31,7 @@ public static partial class Drawing
     public const string Bus2U = "2";
 
     /// <summary>Начало имени новой линии.</summary>
-    public const string LineNamePrefix = "Л-";
+    public static string LineNamePrefix => StringTable.LineNamePrefix();
 
     // части сообщений
     public const string Sep = "; ";
