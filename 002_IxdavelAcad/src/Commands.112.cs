@@ -76,10 +76,10 @@ public partial class Commands
             // same fields in both layouts.
             var beforeR = beforeTls == null ? null : beforeTls.Length == 7 ? new[] { beforeTls[1], "", "", "", "", beforeTls[2] } : beforeTls;
             var reportBlocks = before != null ? CalcReport(new List<CalcResult> { before }, ps, false, false) : new List<Ui.Dialogs.ReportBlock>();
-            var warningsBefore = reportBlocks.Any(b => b.Title.Contains("Удостоверение")
-                || b.Title.Contains("Наконечники"));
-            var thresholdBefore = reportBlocks.Any(b => b.Title.Contains("Загрузка")
-                || b.Title.Contains("Ток"));
+            var warningsBefore = reportBlocks.Any(b => b.Heading.Contains("Удостоверение")
+                || b.Heading.Contains("Наконечники"));
+            var thresholdBefore = reportBlocks.Any(b => b.Heading.Contains("Загрузка")
+                || b.Heading.Contains("Ток"));
             want("Контроль чисел"
                 , "Номера проволоки"
                 , "по-старому → " + FormatWithPluralForm(totalLamps) + " не проверялись"
@@ -132,11 +132,11 @@ public partial class Commands
                 && (lampCount > 0 || Math.Abs(withoutTp.Segments.Max(s => s.DeltaUPercent) - noLamps.Segments.Max(s => s.DeltaUPercent)) < 1e-9);
             var lampsLoaded = withLamps != null && noLamps != null && withLamps.Segments[0].Load.Kw > noLamps.Segments[0].Load.Kw + 1e-9;
             var lampBlocks = withoutTp == null ? new List<Ui.Dialogs.ReportBlock>() : CalcReport(new List<CalcResult> { withoutTp }, lampSettings, false, false);
-            var lampNote = lampBlocks.Any(b => b.Title.StartsWith("Участки", StringComparison.Ordinal) && b.Notes.Any(n => n.StartsWith("Освещение", StringComparison.Ordinal)));
+            var lampNote = lampBlocks.Any(b => b.Heading.StartsWith("Участки", StringComparison.Ordinal) && b.Notes.Any(n => n.StartsWith("Освещение", StringComparison.Ordinal)));
             var lampCheck = withoutTp != null ? withoutTp.Checks.Any(c => c.Name.Contains("провод освещения")) : false;
             var substationGrew = withoutTpSub != null && noLampsSub != null && withoutTpSub.Total.Kw > noLampsSub.Total.Kw + 1e-9;
             want("Контроль чисел", "Лампы в нагрузке линии", "по-старому → лампы не входили в нагрузку",
-                $"{(lampsLoaded ? "да" : "нет")} / {(beforeNoLamp ? "есть" : "нет")} / {(lampsMatch ? "да" : $"<<{FormatNumber5(withoutTp?.Segments[0].Load.Kw ?? 0)} − {FormatNumber5(noLamps?.Segments[0].Load.Kw ?? 0)} без ламп: {lampNodes}|>")} / {(lampNote ? "есть" : "<<" + string.Join("; ", lampBlocks.Where(b => b.Title.StartsWith("Участки", StringComparison.Ordinal)).SelectMany(b => b.Notes).Where(n => n.Contains("освещ"))) + "|>")} / {(lampCheck ? "провод освещения проверен" : withoutTp?.LightWire?.Text ?? "—")} / {(substationGrew ? "да" : "нет")}");
+                $"{(lampsLoaded ? "да" : "нет")} / {(beforeNoLamp ? "есть" : "нет")} / {(lampsMatch ? "да" : $"<<{FormatNumber5(withoutTp?.Segments[0].Load.Kw ?? 0)} − {FormatNumber5(noLamps?.Segments[0].Load.Kw ?? 0)} без ламп: {lampNodes}|>")} / {(lampNote ? "есть" : "<<" + string.Join("; ", lampBlocks.Where(b => b.Heading.StartsWith("Участки", StringComparison.Ordinal)).SelectMany(b => b.Notes).Where(n => n.Contains("освещ"))) + "|>")} / {(lampCheck ? "провод освещения проверен" : withoutTp?.LightWire?.Text ?? "—")} / {(substationGrew ? "да" : "нет")}");
             var brackets = new BracketHolder { br = Lighting.Brackets() };
             var lampPolesNow = Drawing.ReadPoles(db, tr, null).Where(p => p.Lamp).ToList();
             var bracketPole = lampPolesNow.FirstOrDefault(p => p.Installations.Any(i => i.Key == "Кронштейн"));
@@ -179,7 +179,7 @@ public partial class Commands
             // At 0.05 kW per lamp, 12 lighting consumers give 0.6 kW. The total must be positive
             // and match this within 1e-9.
             var lampLoad = lampNodeCount * 0.05;
-            var segs = resA != null ? CalcReport(new List<CalcResult> { resA }, ps, false, false).FirstOrDefault(b => b.Title.StartsWith("Участки", StringComparison.Ordinal)) : null;
+            var segs = resA != null ? CalcReport(new List<CalcResult> { resA }, ps, false, false).FirstOrDefault(b => b.Heading.StartsWith("Участки", StringComparison.Ordinal)) : null;
             // The lighting column is found by its header text. The value is taken from the first
             // row as wide as the header, and "—" is shown when the block or column is absent.
             var lightColumn = segs == null ? -1 : Array.IndexOf(segs.Head, "Освещение, кВт");

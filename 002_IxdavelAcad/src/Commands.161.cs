@@ -194,11 +194,11 @@ public partial class Commands
             using (holder.tr)
             {
                 foreach (TpRecord tp in FeedChecks.All(db, holder.tr))
-                    sb.AppendLine($"T{tp.Name} {Commands.HandleLabel(tp.Id)} @{tp.Position.X:F2},{tp.Position.Y:F2}");
+                    sb.AppendLine($"T{tp.Name} {CableLayout.HandleOf(tp.Id)} @{tp.Position.X:F2},{tp.Position.Y:F2}");
                 foreach (KlLineRecord line in Ixdavel.Acad.CableLayout.AllLines(db, holder.tr))
                 {
                     var pl = (Polyline)holder.tr.GetObject(line.Id, OpenMode.ForRead);
-                    sb.AppendLine($"K{line.Name} {Commands.HandleLabel(line.Id)} start={Commands.HandleLabel(line.StartId)}@{Commands.BuildAssetLabel(line.StartId, ref holder)}-{Commands.HandleLabel(line.EndId)}@{Commands.BuildAssetLabel(line.EndId, ref holder)} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2}");
+                    sb.AppendLine($"K{line.Name} {CableLayout.HandleOf(line.Id)} start={CableLayout.HandleOf(line.StartId)}@{Commands.BuildAssetLabel(line.StartId, ref holder)}-{CableLayout.HandleOf(line.EndId)}@{Commands.BuildAssetLabel(line.EndId, ref holder)} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2}");
                 }
                 foreach (ObjectId id in Drawing.AllRoutes(db, holder.tr))
                 {
@@ -206,13 +206,13 @@ public partial class Commands
                     var pl = (Polyline)holder.tr.GetObject(id, OpenMode.ForRead);
                     var own = Drawing.OwnPolesOnRoute(db, holder.tr, pl, s);
                     // Only the first six own poles are listed, while own= gives the full count.
-                    sb.AppendLine($"R{Commands.HandleLabel(id)} {r.LineName} src={Commands.HandleLabel(r.SourceId)} start={Commands.HandleLabel(r.StartPoleId)} branch={r.ServiceBranch} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2} | own={own.Count} [{string.Join(";", own.Take(6).Select(FormatPoleDistance ??= Instance.DescribePole))}] feed={Ixdavel.Acad.CableLayout.CableFeeds(db, holder.tr, id).Count} overhead={Ixdavel.Acad.CableLayout.FedOverhead(db, holder.tr, id, s)}");
+                    sb.AppendLine($"R{CableLayout.HandleOf(id)} {r.LineName} src={CableLayout.HandleOf(r.SourceId)} start={CableLayout.HandleOf(r.StartPoleId)} branch={r.ServiceBranch} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2} | own={own.Count} [{string.Join(";", own.Take(6).Select(FormatPoleDistance ??= Instance.DescribePole))}] feed={Ixdavel.Acad.CableLayout.CableFeeds(db, holder.tr, id).Count} overhead={Ixdavel.Acad.CableLayout.FedOverhead(db, holder.tr, id, s)}");
                 }
                 // Every pole matching the wanted number gets its own PARENT block, not only the
                 // first.
                 foreach (var p in Drawing.ReadPoles(db, holder.tr, null).Where(matcher.MatchesWantedNumber))
                 {
-                    sb.AppendLine($"PARENT {p.Number} {p.Mark} {Commands.HandleLabel(p.Id)} @{p.Position.X:F2},{p.Position.Y:F2} route={Commands.HandleLabel(p.RouteId)}");
+                    sb.AppendLine($"PARENT {p.Number} {p.Mark} {CableLayout.HandleOf(p.Id)} @{p.Position.X:F2},{p.Position.Y:F2} route={CableLayout.HandleOf(p.RouteId)}");
                     foreach (ObjectId id in (BlockTableRecord)holder.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                     {
                         if (id.IsErased) continue;
@@ -233,8 +233,8 @@ public partial class Commands
                         string verts = e is Polyline pln ? $" verts={pln.NumberOfVertices}" : "";
                         string pole = "";
                         if (k == "pole" && Drawing.ReadPole(holder.tr, id) is { } pr)
-                            pole = $" pole={pr.Number} {pr.Mark} route={Commands.HandleLabel(pr.RouteId)}";
-                        sb.AppendLine($"  near {d:F2}m {k} {Commands.HandleLabel(id)} {e.GetType().Name} layer={e.Layer}{verts}{pole}");
+                            pole = $" pole={pr.Number} {pr.Mark} route={CableLayout.HandleOf(pr.RouteId)}";
+                        sb.AppendLine($"  near {d:F2}m {k} {CableLayout.HandleOf(id)} {e.GetType().Name} layer={e.Layer}{verts}{pole}");
                     }
                 }
                 sb.AppendLine("no-change full sync @ " + string.Join(" | ", NetCalc.BuildInputs(db, holder.tr, s).Select(FormatCalcInput ??= Instance.DescribeCalcInput)));

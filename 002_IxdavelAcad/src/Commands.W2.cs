@@ -109,4 +109,14 @@ public partial class Commands
         substation = result == null ? null : NetCalc.Substations.FirstOrDefault(x => x.Lines.Any(l => l.Name == result.LineName));
         return result;
     }
+
+    /// <summary>The read transaction of the object dump (Commands.161), handed to BuildAssetLabel.</summary>
+    private struct OpenCloseTransactionHolder
+    {
+        public Transaction tr;
+    }
+
+    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
+    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
+        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
 }
