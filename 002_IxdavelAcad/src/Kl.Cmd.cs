@@ -24,13 +24,13 @@ namespace Ixdavel.Acad
                 run.Updater = ctx;
                 run.plan = CableLayout.Plan(run.Updater.Db3, tr, run.Updater.Settings);
 
-                foreach (var res in run.plan.Unused.Distinct().GroupBy(x => x.Item1))
+                foreach (var res in run.plan.Unused.Distinct().GroupBy(x => x.Item2))
                 {
                     var job = new TrenchDrawJob();
                     job.Context = run;
                     job.Trench7 = job.Context.FindTrench(res.Key);
                     if (job.Trench7 == null) continue;
-                    job.lines = res.Select(x => x.Item2).Distinct().ToList();
+                    job.lines = res.Select(x => x.Item1).Distinct().ToList();
                     bool closesClean = job.Trench7.Members.All(job.lines.Contains);
                     string dom = job.lines.All(job.IsDoubledWithTrench) ? Texts.ReserveNormAll()
                         : job.lines.Any(job.IsDoubledWithTrenchCheck) ? Texts.ReserveNormAny()

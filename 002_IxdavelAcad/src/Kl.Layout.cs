@@ -310,7 +310,7 @@ public static partial class CableLayout
         var plan = Plan(db, tr, s);
         // Unused entries are grouped by trench so each trench loses all of its affected lines in a
         // single removal.
-        foreach (var group in plan.Unused.Where(u => lines.Contains(u.Run)).GroupBy(u => u.Prim))
+        foreach (var group in plan.Unused.Where(u => lines.Contains(u.Line)).GroupBy(u => u.Trench))
         {
             var old = ReadTrench(tr, group.Key);
             if (old == null) continue;
@@ -318,7 +318,7 @@ public static partial class CableLayout
             // The displayed name is captured before removal, since the trench may be erased and
             // its members cleared.
             var orig = konsine != null ? TrenchShown(plan, konsine) : ResolveObjectNames(tr, old.Members);
-            RemoveMembers(db, tr, old, new HashSet<ObjectId>(group.Select(u => u.Run)), log, orig);
+            RemoveMembers(db, tr, old, new HashSet<ObjectId>(group.Select(u => u.Line)), log, orig);
         }
 
         foreach (var t in plan.Trenches.Where(t => t.Work))

@@ -35,7 +35,7 @@ public sealed class KlPlan
     public Dictionary<string, (double? Goal, double LayouT)> ProfileLengths { get; } = new(StringComparer.Ordinal);
     public List<string> Warnings { get; } = new();
     public List<(ObjectId Id, string Kind, double Distance)> OffAxis { get; } = new();
-    public List<(ObjectId Prim, ObjectId Run)> Unused { get; } = new();
+    public List<(ObjectId Line, ObjectId Trench)> Unused { get; } = new();
     public HashSet<(ObjectId A, ObjectId B)> Doubled { get; } = new();
     public List<(ObjectId A, ObjectId B, double A0, double A1, ObjectId BId, double B0, double B1)> Twins { get; } = new();
     public List<(ObjectId Owner, double At, CrossingRecord Record)> Crossings { get; } = new();
