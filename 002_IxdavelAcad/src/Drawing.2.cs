@@ -91,6 +91,7 @@ public static partial class Drawing
         double tol = s.U(OnRouteToleranceM);
         double mpu = s.MetersPerUnit ?? 1.0;
         var seen = new List<Polyline>();
+        var near = new OverlapContext { SeenRoutes = seen, Tolerance = tol };
         foreach (var plId in Topology.Ordered(db, tr, out _))
         {
             var plan = (Polyline)tr.GetObject(plId, OpenMode.ForRead);
@@ -110,7 +111,7 @@ public static partial class Drawing
                     // A segment counts as overlapping only when both ends and the midpoint lie
                     // near the same other route, so a segment that merely touches or crosses a
                     // route is not counted.
-                    if (FindRouteNear(a, out var onA) && FindRouteNear(b, out var onB) && FindRouteNear(m, out var onM) && onA == onB && onB == onM)
+                    if (FindRouteNear(a, out var onA, ref near) && FindRouteNear(b, out var onB, ref near) && FindRouteNear(m, out var onM, ref near) && onA == onB && onB == onM)
                     {
                         // Drawing units are converted to metres; with no MetersPerUnit set, one
                         // unit is taken as one metre.

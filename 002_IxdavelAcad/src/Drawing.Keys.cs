@@ -40,6 +40,12 @@ public static partial class Drawing
     public const string Text2 = "2×";
     public const string Text3 = "+";
 
+    /// <summary>Ключ данных трассы: шаг размеров пролётов (снимается вместе с размерами).</summary>
+    public const string SpanDimAppName = "spandim";
+
+    /// <summary>Слой опор.</summary>
+    public const string LayerPole = LayerPoles;
+
     /// <summary>Слой точек определения (не печатается).</summary>
     public const string DefPointsLayer = "Defpoints";
 }

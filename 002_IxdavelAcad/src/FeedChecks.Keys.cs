@@ -41,6 +41,9 @@ public static partial class FeedChecks
     const string FFuse = "fuse";
     const string FBus = "bus";
 
+    /// <summary>Начало ключа линии ТП, заданной кабелем (дальше — handle кабеля).</summary>
+    const string CableKeyPrefix = "kl:";
+
     /// <summary>Начало имени новой ТП.</summary>
     const string TpPrefix = "ТП-";
 
