@@ -294,6 +294,27 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+
+        // Checks for marker texts in notes, warnings and rows (MarkerTexts: hidden, read as empty).
+        internal bool ContainsMarkerE(string note) => note.Contains(MarkerTexts.GroundTwinNote);
+        internal bool ContainsMarkerF(string note) => note.Contains(MarkerTexts.LampTwinNote);
+        internal bool ContainsMarkerG(string note) => note.Contains(MarkerTexts.GroundRestoreNote);
+        internal bool ContainsMarkerH(string note) => note.Contains(MarkerTexts.LampRestoreNote);
+        internal bool ContainsMarkerI(string note) => note.Contains(MarkerTexts.RouteHiddenNote);
+        internal bool ContainsMarkerJ(string note) => note.Contains(MarkerTexts.RouteStyleNote);
+        internal bool ContainsMarkerS(string note) => note.Contains(MarkerTexts.SpanShortNote);
+        internal bool ContainsMarkerW(string note) => note.Contains(MarkerTexts.SpanLongNote);
+        internal bool IsCableRow(Ixdavel.Core.Reference.InstallationRow row) => row.Name.Contains(MarkerTexts.CableRow);
+        internal bool IsConduitRow(Ixdavel.Core.Reference.InstallationRow row) => row.Name.Contains(MarkerTexts.ConduitRow);
+        internal bool HasMarkerTag(string[] row) => row.Any(cell => cell.Contains(MarkerTexts.WorksTag));
+        internal bool ContainsAnyKindC(string cell) => cell.Contains(MarkerTexts.SpecKind);
+        internal bool ContainsAnyMarker4(string line) => line.Contains(MarkerTexts.StackFrame);
+        internal bool StartsWithKeyword(string warning) => warning.StartsWith(MarkerTexts.PlacementKeyword, StringComparison.Ordinal);
+        internal bool ContainsTokenB(string warning) => warning.Contains(MarkerTexts.VruToken);
+        internal bool ContainsTokenC(string warning) => warning.Contains(MarkerTexts.FirstWarnToken);
+        internal bool StartsAndEndsWithKey(string key) => key.StartsWith(MarkerTexts.SupportKey, StringComparison.Ordinal) && key.EndsWith(MarkerTexts.SupportKey, StringComparison.Ordinal);
+        internal bool IsFlaggedEntry(Dictionary<string, string> data) => data != null && data.ContainsKey(MarkerTexts.FlagKey);
+        internal string GetRouteName(Dictionary<string, string> data) => data.GetValueOrDefault(MarkerTexts.RouteKey);
         internal string GetLineName((ObjectId, string) frame) => frame.Item2;
         internal double DeltaUPercent(SegmentResult segment) => segment.DeltaUPercent;
         /// <summary>Tables of loads are listed in the ordinal order of their names.</summary>
