@@ -541,6 +541,9 @@ namespace Ixdavel.Acad
 			if (ps.TrenchSections)
 				NumberTkSections(tr, plan, mpu);
 
+			// A trench is needed while at least one of its lines runs along it.
+			foreach (var t in plan.Trenches)
+				t.Needed = t.Members.Any(m => !plan.Unused.Contains((m, t.Id)));
 			for (int i = 0; i < plan.Warnings.Count; i++)
 				plan.Warnings[i] = ExpandHiddenReferences(plan, plan.Warnings[i]);
 			return plan;

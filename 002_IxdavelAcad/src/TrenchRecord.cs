@@ -31,5 +31,8 @@ public sealed class TrenchRecord
 
     public bool Work { get; set; }
 
+    /// <summary>At least one member line runs along the trench (set when the plan is built).</summary>
+    public bool Needed { get; set; } = true;
+
     public bool OneTrench { get; set; }
 }
