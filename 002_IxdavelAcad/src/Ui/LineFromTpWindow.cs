@@ -39,6 +39,67 @@ namespace Ixdavel.Acad.Ui
         /// </summary>
         private IReadOnlyList<int> SeriesNow => _cableMarks.FirstOrDefault(m => m.Title == MarkNow).Sections ?? System.Array.Empty<int>();
 
+        /// <summary>
+        /// Up to three lines from substation <paramref name="tpName"/>: a name and a wire section per
+        /// line (names offered from <paramref name="freeNames"/>), the exit overhead or by cable with
+        /// the cable mark and each line's trunk section.
+        /// </summary>
+        public LineFromTpWindow(string tpName, IEnumerable<string> used, IReadOnlyList<string> freeNames, IReadOnlyList<int> sections, int section,
+            Func<IReadOnlyList<int>, Core.Reference.SpanLookup> maxSpan, string threeNote,
+            IReadOnlyList<(string Title, IReadOnlyList<int> Sections)> cableMarks, string exitMark, bool stepUp)
+            : base("Линия от " + tpName, 860, 230, 190)
+        {
+            _used = new HashSet<string>(used);
+            _maxSpan = maxSpan;
+            _threeNote = threeNote;
+            _cableMarks = cableMarks;
+            _stepUp = stepUp;
+            _count = new ComboBox { Height = 24, ItemsSource = new[] { 1, 2, 3 }.Select(i => new Choice(i.ToString(), i)).ToArray() };
+            Select(_count, 1);
+            Row("Линий:", _count);
+            _exit = new ComboBox { Height = 24, ItemsSource = new[] { new Choice("воздушной линией", false), new Choice("кабелем", true) } };
+            Select(_exit, false);
+            Row("Выход из ТП:", _exit);
+            _mark = new ComboBox { Height = 24, ItemsSource = cableMarks.Select(m => new Choice(m.Title, m.Title)).ToArray() };
+            Select(_mark, exitMark);
+            Row("Марка кабеля выхода:", _mark);
+            // The mark row's label, box and hint are the grid's last three children.
+            _markRow.AddRange(Grid.Children.Cast<UIElement>().Skip(Grid.Children.Count - 3));
+            _cableHint = Hint(stepUp ? "магистраль — на ступень выше по сечению провода" : "магистраль — по сечению провода");
+            UI.Add(_cableHint);
+            for (var i = 0; i < 3; i++)
+            {
+                var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 3, 0, 3) };
+                var name = new TextBox { Width = 160, Height = 24, Text = i < freeNames.Count ? freeNames[i] : "" };
+                var wire = new ComboBox { Width = 110, Height = 24, Margin = new Thickness(8, 0, 0, 0), ItemsSource = sections.Select(s => new Choice(s + " мм²", s)).ToArray() };
+                Select(wire, section);
+                var cable = new ComboBox { Width = 200, Height = 24, Margin = new Thickness(8, 0, 0, 0) };
+                row.Children.Add(name);
+                row.Children.Add(wire);
+                row.Children.Add(cable);
+                _rows.Add((row, name, wire));
+                _cables.Add(cable);
+                _cableManual.Add(false);
+                var index = i;
+                cable.SelectionChanged += (_, _) => { if (!_filling) _cableManual[index] = true; };
+                wire.SelectionChanged += (_, _) => { FillCableChoice(index); Update(); };
+                UI.Add(row);
+            }
+            _info = Para("");
+            _three = Para("", true);
+            _steps = Hint("");
+            UI.Add(_info);
+            UI.Add(_three);
+            UI.Add(_steps);
+            _count.SelectionChanged += (_, _) => Update();
+            _exit.SelectionChanged += (_, _) => SetExitMode();
+            _mark.SelectionChanged += (_, _) => FillCableChoices(true);
+            FillCableChoices(false);
+            SetExitMode();
+            Update();
+            Finish(global::App.Text.StringTable.OkText(), CollectAndClose);
+        }
+
         private void SetExitMode()
         {
             // The cable column shows only when the exit is by cable and at least one cable mark is
