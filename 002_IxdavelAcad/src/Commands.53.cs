@@ -116,7 +116,7 @@ public partial class Commands
                 if (Math.Abs(longest - popupH) > 0.01 || popupH < 1.0 || Math.Abs(spur - 4.11) > 0.01)
                     throw new InvalidOperationException($"физика лучей: бесскоб {longest:0.00} м, всплеск траншеи {popupH:0.00} м, спур {spur:0.00} м");
                 if (CableLayout.PipeRuns(plan).Count != 4) throw new InvalidOperationException($"лучей двухточника 4, есть {CableLayout.PipeRuns(plan).Count}");
-                var supplies = plan.Segments.Where(s => s.TrenchId == copiedTrench.Id).ToList();
+                var supplies = plan.Segments.Where(s => s.TrenchId == CableLayout.HandleOf(copiedTrench.Id)).ToList();
                 // Segments in the copied trench must total 40 m, with no crossing on any of them.
                 if (Math.Abs(supplies.Sum(s => s.LengthM) - 40) > 0.01 || supplies.Any(s => s.Crossing != null))
                     throw new InvalidOperationException("пути копии: " + string.Join("; ", supplies.Select(s => s.Bound.Length.ToString("0.00") + "/пер." + s.Token)));

@@ -71,7 +71,7 @@ namespace Ixdavel.Acad
                 state.RadiusM = Math.Ceiling(radius * 100 - 1e-9) / 100;
 
                 var pieces = plan.Layout.TryGetValue(line.Id, out var layout)
-                    ? layout.Pieces.Where(piece => piece.Shared).ToList()
+                    ? layout.Pieces.Where(piece => piece.Shared != null).ToList()
                     : new List<LinePiece>();
                 var free = new HashSet<int>();
                 foreach (var k in kinks)
@@ -390,5 +390,11 @@ namespace Ixdavel.Acad
             }
         }
 
-    }
+    
+
+
+        /// <summary>The vertex numbers of a fillet report, joined by the list separator.</summary>
+        private static string DescribeIdList(List<int> vertices) =>
+            string.Join(TextTable.ListSeparator(), vertices);
+}
 }

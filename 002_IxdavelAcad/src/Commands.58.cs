@@ -22,7 +22,7 @@ public partial class Commands
 		using (Transaction tr = my.TransactionManager.StartTransaction())
 		{
 			nc = (from ni in na
-				select KlLineRecord.FromAcad(tr, ni) into nh
+				select CableLayout.ReadLine(tr, ni) into nh
 				where nh != null
 				select nh).ToList();
 			KlLineRecord lead = (from ne in nc
@@ -63,7 +63,7 @@ public partial class Commands
 			Polyline GetPolyline(KlLineRecord r) => (Polyline)tr.GetObject(r.Id, OpenMode.ForRead);
 
 			list = (from ni in na
-				select KlLineRecord.FromAcad(tr, ni) into nd
+				select CableLayout.ReadLine(tr, ni) into nd
 				where nd != null
 				select nd).ToList();
 			// Fewer than two readable lines cannot run together.
@@ -313,5 +313,20 @@ public partial class Commands
 	public void KlTidy()
 	{
 		ErrorLog.Run(Texts.TidyCommandTitle(), RunTrenchReport);
+	}
+
+
+	/// <summary>
+	/// Metres of trench segments that carry more cables than max, and (out) the largest cable
+	/// count of any segment; a row whose change makes the first grow is refused.
+	/// </summary>
+	private static double ComputeTotals(Database db, ProjectSettings s, int max, out int most)
+	{
+		using Transaction tr = db.TransactionManager.StartTransaction();
+		var segments = CableLayout.Plan(db, tr, s).Segments;
+		most = segments.Count == 0 ? 0 : segments.Max(x => x.CableCount);
+		double over = segments.Where(x => x.CableCount > max).Sum(x => x.LengthM);
+		tr.Commit();
+		return over;
 	}
 }

@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Vru;
 
 namespace Ixdavel.Acad;
 
