@@ -108,8 +108,8 @@ public partial class PaletteView : UserControl
         // setup continues.
         try
         {
-            S.JointMaker.ItemsSource = CableLayout.Reference.JointMakers.Values.OrderBy(m => m.MinDiameter)
-                .Select(m => new CircuitChoice(m.Name, m.MinDiameter)).ToArray();
+            S.JointMaker.ItemsSource = CableLayout.Reference.JointMakers.Values.OrderBy(m => m.Name)
+                .Select(m => new CircuitChoice(m.Name, m.Key)).ToArray();
         }
         catch (Exception) { /* фабрики не прочитались — выбор останется пуст */ }
         S.JointMaker.SelectionChanged += OnPoleSelectionChanged;

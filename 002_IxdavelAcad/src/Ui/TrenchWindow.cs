@@ -54,7 +54,7 @@ public sealed class TrenchWindow : KlWindowBase
         _slab = Combo([StringTable.GetString30(), StringTable.dkK()], t.Slab);
         _soil = Combo([StringTable.GetString30(), StringTable.dkL(), StringTable.dkM()], t.Soil);
         _slope = Combo([new Choice(StringTable.dkN(), StringTable.GetString30()), new Choice(StringTable.dkZ(), StringTable.GetString342()), new Choice(StringTable.dkO(), StringTable.Ws()),
-            .. n.Slopes.Table.Where(c => c.Item1 > 0).Select(c => new Choice(c.Item2, c.Item1.ToString(CultureInfo.InvariantCulture)))], t.Slope);
+            .. n.Slopes.Choices().Where(c => c.Run > 0).Select(c => new Choice(SlopeNorms.Text(c.Run), c.Run.ToString(CultureInfo.InvariantCulture)))], t.Slope);
         // A saved slope missing from the list still leaves a valid selection, the first entry.
         if (_slope.SelectedItem is not Choice) _slope.SelectedIndex = 0;
         // Введённое значение — своё, если его нет в перечне
