@@ -182,7 +182,7 @@ public partial class Commands
     [CommandMethod("NZ_SPEC_SVOI_STROKI")]
     public void SpecOwnRows()
     {
-        ErrorLog.Run(LL.Get("main_cmd_extra"), ShowExtraWorks);
+        ErrorLog.Run(LL.Get("main_cmd_extra"), DelegateCache.Instance.ShowExtraWorks);
     }
 
     /// <summary>Строки спецификации из таблиц, которых нет ни в документе, ни в доп. работах.</summary>
@@ -194,8 +194,8 @@ public partial class Commands
         // Names are compared case-insensitively, so a row already in the document, extra works or
         // header is not offered again.
         var have = new HashSet<string>(doc.Rows
-            .Where(HasMultipleColumns)
-            .Select(NormalizeLineValue), StringComparer.OrdinalIgnoreCase);
+            .Where(DelegateCache.Instance.HasMultipleColumns)
+            .Select(DelegateCache.Instance.NormalizeLineValue), StringComparer.OrdinalIgnoreCase);
         foreach (var row in LoadExtraWorks(db, tr)) have.Add(NormalizeText2(row[0]));
         foreach (var h in doc.Head) have.Add(NormalizeText2(h));
         foreach (var row in AcadTools.TableDiffReporter.BuildTableRows(boards.Where(t => IsSpecTable(tr, t)).ToList()))
@@ -253,7 +253,7 @@ public partial class Commands
             }
         };
 
-    [CommandMethod("NZ_UDALIT_DUBL", CommandFlags.UsePickSet)] public void DeleteDuplicateRoutes() => ErrorLog.Run(LL.Get("main_cmd_del"), RemoveDuplicateRoutes);
+    [CommandMethod("NZ_UDALIT_DUBL", CommandFlags.UsePickSet)] public void DeleteDuplicateRoutes() => ErrorLog.Run(LL.Get("main_cmd_del"), DelegateCache.Instance.RemoveDuplicateRoutes);
 
     /// <summary>Статус пролётов одной линии.</summary>
     [CommandMethod("NZ_SOSTOYANIE")]
@@ -338,8 +338,8 @@ public partial class Commands
         Report(r is null ? LL.Get("strut.cond1") + rec.Number + LL.Get("strut.cond2") : r + LL.Get("strut.check"));
     }
 
-    [CommandMethod("NZ_PODKOS_SERIYA", CommandFlags.UsePickSet)] public void StrutBySeries() => ErrorLog.Run(LL.Get("main_cmd_line"), ClearStrutOverrides);
-    [CommandMethod("NZ_PODKOS_OBRATNYI", CommandFlags.UsePickSet)] public void StrutReverse() => ErrorLog.Run(LL.Get("main_cmd_rev"), FlipStrut);
+    [CommandMethod("NZ_PODKOS_SERIYA", CommandFlags.UsePickSet)] public void StrutBySeries() => ErrorLog.Run(LL.Get("main_cmd_line"), DelegateCache.Instance.ClearStrutOverrides);
+    [CommandMethod("NZ_PODKOS_OBRATNYI", CommandFlags.UsePickSet)] public void StrutReverse() => ErrorLog.Run(LL.Get("main_cmd_rev"), DelegateCache.Instance.FlipStrut);
 
     private static double ReadBlockRotation(Database db, ProjectSettings s, ObjectId id)
     {

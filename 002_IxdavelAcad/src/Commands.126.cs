@@ -56,7 +56,7 @@ namespace Ixdavel.Acad
                 using (Transaction t = db.TransactionManager.StartTransaction())
                 {
                     KlPlan plan = CableLayout.Plan(db, t, loaded);
-                    foreach (var ln in plan.Sections.OrderBy(l => l.Order))
+                    foreach (var ln in plan.Sections.OrderBy(l => l.Number))
                     {
                         Point3d? ptPt = CableLayout.SectionPoint(t, plan, ln, mpu);
                         // Own sections have no trench lookup; trench ids are matched
@@ -67,7 +67,7 @@ namespace Ixdavel.Acad
                             : string.Join(",", (np?.Members ?? new List<ObjectId>()).Select(m => plan.Lines.FirstOrDefault(l => l.Id == m)?.Name ?? m.Handle.ToString()));
                         sb.AppendLine($"{ln.Name}|{(ln.Pinned ? "PIN" : "auto")}|{ln.TrenchId}|{ln.Slot}|{ln.FromM:0.###}-{ln.ToM:0.###}|{members}|pt={(ptPt.HasValue ? ptPt.Value.X.ToString("0.000") + "," + ptPt.Value.Y.ToString("0.000") : "n/a")}|link={string.Join(",", CableLayout.OrderedSectionsFor(plan, ln).Select(s => s.Name))}");
                     }
-                    sb.AppendLine("ORPHAN:" + string.Join(",", CableLayout.ExistingTkMarks(db, t).Select(m => "0x" + m.Handle)));
+                    sb.AppendLine("ORPHAN:" + string.Join(",", CableLayout.ReadTkMarks(db, t).Select(m => m.Number)));
                     sb.AppendLine("RECONCILE:" + string.Join(",", CollectStaleLabels(db, t, loaded, plan)));
                     // Only rows whose status is not OK are listed, as name:status:detail.
                     sb.AppendLine("CHECKS=" + string.Join(" | ", CableLayout.Checks(db, t, loaded).Rows.Where(r => r[1] != "OK").Select(r => $"{r[0]}:{r[1]}:{r[2]}")));
@@ -105,7 +105,7 @@ namespace Ixdavel.Acad
                 using (Transaction t = db.TransactionManager.StartTransaction())
                 {
                     KlPlan plan = CableLayout.Plan(db, t, settings);
-                    int own = CableLayout.ExistingTkMarks(db, t).Count;
+                    int own = CableLayout.ReadTkMarks(db, t).Count;
                     if (own != 0 || plan.Sections.Any(s => s.Own))
                         throw new InvalidOperationException($"NS-SELFTEST-TK0-FAIL: own lines without a ledger polyline: {own}, plan.own={plan.Sections.Count(s => s.Own)}");
                     var reconcile = CollectStaleLabels(db, t, settings, plan);

@@ -246,7 +246,7 @@ public partial class Commands
             tr.Commit();
         }
         // Runs only after the commit, so the sync sees the shortened route and the moved pole.
-        Topology.SyncAll(db, s, AcceptAnyName, Report, App.Message);
+        Topology.SyncAll(db, s, DelegateCache.Instance.AcceptAnyName, Report, App.Message);
         List<string> msg = new List<string>();
         msg.Add(StringTable.TurnPolePrefix() + num + StringTable.TurnRemovedShift() + App.Num(o.ShiftM, StringTable.ShiftFormat()) + StringTable.MetersSuffix());
         List<string> parts = msg;
@@ -384,13 +384,13 @@ public partial class Commands
         {
             text.Add(StringTable.GetString30());
             text.Add(StringTable.ChangesHeader());
-            text.AddRange(o.Changes.Select(PrefixName));
+            text.AddRange(o.Changes.Select(DelegateCache.Instance.PrefixName));
         }
         if (o.Warnings.Count > 0)
         {
             text.Add(StringTable.GetString30());
             text.Add(StringTable.WarningsHeader());
-            text.AddRange(o.Warnings.Select(PrefixLabel));
+            text.AddRange(o.Warnings.Select(DelegateCache.Instance.PrefixLabel));
         }
         text.Add(StringTable.GetString30());
         text.Add(StringTable.ApplyQuestion());

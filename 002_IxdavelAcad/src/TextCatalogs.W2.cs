@@ -1,7 +1,7 @@
 namespace Ixdavel.Acad;
 
 // Texts the diagnostic and property commands of Commands.100 and the route commands of
-// Commands.103 (and a few names of Commands.101) call by name from catalogues whose texts the first commit does not hold. Like the
+// Commands.103 (and a few names of Commands.101, and the groups of Cs in Commands.102) call by name from catalogues whose texts the first commit does not hold. Like the
 // hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
@@ -135,5 +135,70 @@ public partial class Commands
     {
         public static string Material => string.Empty;
         public static string Insulation => string.Empty;
+    }
+
+    /// <summary>
+    /// Texts of the route and pole-numbering commands (Commands.102), by group, and the separators
+    /// Commands.8 reads (the same names as the top-level Cs catalogue, which this one hides inside
+    /// Commands).
+    /// </summary>
+    private static class Cs
+    {
+        public static string CommaSep => string.Empty;
+        public static string LA => string.Empty;
+        public static string RA => string.Empty;
+        public static string S => string.Empty;
+        public static string W => string.Empty;
+
+        public static class Cmd
+        {
+            public static string RenumberAll => string.Empty;
+        }
+
+        public static class Err
+        {
+            public static string LockedMarkPrefix => string.Empty;
+            public static string NoMarkAngle => string.Empty;
+            public static string NoMarkPrefix => string.Empty;
+            public static string NoMarkSuffix => string.Empty;
+            public static string ReplacedAnglePrefix => string.Empty;
+            public static string ReplacedFrom => string.Empty;
+            public static string ReplacedPrefix => string.Empty;
+            public static string ReplacedSuffix => string.Empty;
+            public static string ReplacedTo => string.Empty;
+            public static string UnknownMarkBracket => string.Empty;
+            public static string UnknownMarkPrefix => string.Empty;
+            public static string UnknownMarkSuffix => string.Empty;
+        }
+
+        public static class Fmt
+        {
+            public static string Angle => string.Empty;
+        }
+
+        public static class Kind
+        {
+            public static string Angle => string.Empty;
+            public static string Anker => string.Empty;
+            public static string Line => string.Empty;
+            public static string Pole => string.Empty;
+        }
+
+        public static class Msg
+        {
+            public static string AlreadyHere => string.Empty;
+            public static string EndPoleRef => string.Empty;
+            public static string NotRoute => string.Empty;
+            public static string PickRouteSide => string.Empty;
+            public static string RouteFromOwn => string.Empty;
+            public static string SelectRoute => string.Empty;
+        }
+
+        public static class Note
+        {
+            public static string RenumberChanged => string.Empty;
+            public static string RenumberChangedSuffix => string.Empty;
+            public static string RenumberNone => string.Empty;
+        }
     }
 }
