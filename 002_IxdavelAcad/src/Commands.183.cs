@@ -412,7 +412,7 @@ public partial class Commands
             };
             vruRecord.Consumers.Add(new Ixdavel.Core.Loads.Consumer
             {
-                Kind = Ixdavel.Core.Loads.ConsumerKind.Street,
+                Kind = Ixdavel.Core.Loads.ConsumerKind.Lighting,
                 Name = name,
                 Phases = 3,
                 PowerKw = powerKw,

@@ -52,7 +52,7 @@ namespace Ixdavel.Acad
 			}
 			using (Transaction trX = db.TransactionManager.StartTransaction())
 			{
-				KlLineRecord? line = CrossingMarks.Read(trX, id);
+				CrossingRecord? line = CrossingMarks.Read(trX, id);
 				if (line != null)
 				{
 					Ixdavel.Core.Kl.CrossingCatalog? cat = CableLayout.Reference.Crossings;

@@ -823,4 +823,36 @@ public partial class Commands
         public StringBuilder log;
         public int BadCount;
     }
+
+    /// <summary>The drawing, log and last step of the walk-through self-test (Commands.132 NZ_WALK_P184).</summary>
+    private sealed partial class CommandContext3
+    {
+        public Database Database;
+        public StringBuilder log;
+        public int last;
+    }
+
+    /// <summary>The walk-through run, its settings and the substation warnings it collects.</summary>
+    private sealed partial class CommandContext2
+    {
+        public CommandContext3 Owner;
+        public ProjectSettings Settings;
+        public List<string> tpWarnings = new List<string>();
+    }
+
+    /// <summary>Poles of one route that carry consumers.</summary>
+    private sealed class RoutePoleFilter
+    {
+        public RouteInfo Route;
+
+        internal bool HasRouteConsumers(PoleRecord pole) => pole.RouteId == Route.Id && pole.Consumers.Count > 0;
+    }
+
+    /// <summary>Poles of one route that carry consumers.</summary>
+    private sealed class RoutePoleConsumerFilter
+    {
+        public RouteInfo Route;
+
+        internal bool IsRouteConsumerPole(PoleRecord pole) => pole.RouteId == Route.Id && pole.Consumers.Count > 0;
+    }
 }
