@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Ixdavel.Core.Catalogs;
 using Ixdavel.Core.Kl;
-using Ixdavel.Core.Network;
 
 namespace Ixdavel.Acad.Ui;
 
@@ -27,6 +25,98 @@ public sealed class KlLineWindow : KlWindowBase
     private readonly CheckBox _feedManual;
     private bool _loading;
     private readonly IReadOnlyList<(string V13Key, string Name)> _others;
+
+    /// <summary>Start modes of a line at a board (as CableLayout.DescribePhasing names them).</summary>
+    private static class TrenchChain
+    {
+        public const string StartTp = "раздел";
+        public const string StartVru = "ввод";
+        public const string Skip = "—";
+    }
+
+    /// <summary>Invariant number formats of the data sheet.</summary>
+    private static class InvL
+    {
+        public const string Dot = "0.#";
+        public const string Dot2 = "0.##";
+        public const string Dot4 = "0.####";
+    }
+
+    /// <summary>
+    /// Cable line <paramref name="line"/>: name, mark, cores, section, parallel runs, slack, ends,
+    /// reserve partner (by name, among <paramref name="peers"/>) and the feeder's protection. The
+    /// record is written only on OK.
+    /// </summary>
+    public KlLineWindow(KlLineRecord line, Ixdavel.Core.Kl.KlReference rf, string fromText, string toText, double lengthM,
+        List<(string name, string cable)> peers, string reserveKey, string place, string nref, string gaps)
+        : base(line.Name, 900, 230, 190)
+    {
+        _r = line;
+        _rf = rf;
+        _own = line.Own;
+        _lengthM = lengthM;
+        _feeder = line.Feeder.Clone();
+        _others = peers.Select(p => (p.cable, p.name)).ToList();
+        _loading = true;
+        _name = new TextBox { Text = line.Name, Height = 24 };
+        Row("Имя кабеля", _name, FormatOrDefault(lengthM) + " м");
+        _mark = new ComboBox { Height = 24, ItemsSource = rf.Cables.Select(c => new Choice(c.Mark, c.Mark)).ToArray() };
+        Select(_mark, line.Mark);
+        Row("Марка", _mark, nref);
+        _cores = new ComboBox { Height = 24 };
+        Row("Жил", _cores, "");
+        _section = new ComboBox { Height = 24 };
+        Row("Сечение, мм²", _section, "");
+        _secManual = new CheckBox { IsChecked = line.SectionManual };
+        Row("Сечение задано вручную", _secManual, "");
+        _parallel = new ComboBox { Height = 24, ItemsSource = new[] { 1, 2, 3, 4 }.Select(n => new Choice(n.ToString(CultureInfo.InvariantCulture), n)).ToArray() };
+        Select(_parallel, line.Parallel);
+        Row("Параллельных кабелей", _parallel, "");
+        _cat1 = new CheckBox { IsChecked = line.CategoryI };
+        Row("I категория", _cat1, "");
+        _overload = new CheckBox { IsChecked = line.Overload };
+        Row("Допустить перегрузку", _overload, "");
+        _reduced = new CheckBox { IsChecked = line.ReducedNeutral };
+        Row("Уменьшенная нулевая жила", _reduced, "");
+        _slack = new TextBox { Height = 24, Text = line.SlackPercent is double sp ? FormatOrDefault(sp) : "" };
+        Row("Запас, %", _slack, "0…10");
+        _extra = new TextBox { Height = 24, Text = line.EndsExtraM > 0 ? FormatOrDefault(line.EndsExtraM) : "" };
+        Row("Запас на выпуски, м", _extra, "0…200");
+        _from = new TextBox { Height = 24, Text = line.StartText.Length > 0 ? line.StartText : fromText, IsEnabled = line.StartId.IsNull };
+        Row("Начало", _from, fromText);
+        _to = new TextBox { Height = 24, Text = line.EndText.Length > 0 ? line.EndText : toText, IsEnabled = line.EndId.IsNull };
+        Row("Конец", _to, toText);
+        _reserve = new ComboBox { Height = 24, ItemsSource = new[] { new Choice("без запаса", "") }.Concat(peers.Select(p => new Choice(p.name + " — " + p.cable, p.name))).ToArray() };
+        Select(_reserve, peers.Any(p => p.name == reserveKey) ? reserveKey : "");
+        Row("Резерв", _reserve, "");
+        _feederText = new TextBlock { Foreground = Text2, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center, Text = CableLayout.FeederText(_feeder) };
+        Row("Защита", _feederText, "");
+        _feederButton = Control("Защита…", (_, _) =>
+        {
+            if (new FeederWindow(_feeder, NetCalc.Reference, _name.Text.Trim()) { Owner = this }.ShowDialog() == true)
+            {
+                _feederText.Text = CableLayout.FeederText(_feeder);
+                _feedManual.IsChecked = true;
+            }
+        });
+        _feedManual = new CheckBox { IsChecked = line.FeederManual };
+        Row("Защита задана вручную", _feedManual, "");
+        _clearLaying = new CheckBox();
+        Row("Сбросить прокладку", _clearLaying, place);
+        _rebind = new CheckBox();
+        Row("Перепривязать концы", _rebind, gaps);
+        _ownText = Hint(place);
+        _info = Para("");
+        _loading = false;
+        RefreshSizes();
+        _mark.SelectionChanged += (_, _) => { if (!_loading) RefreshSizes(); };
+        _cores.SelectionChanged += (_, _) => { if (!_loading) RefreshInfo(); };
+        _section.SelectionChanged += (_, _) => { if (!_loading) { _secManual.IsChecked = true; RefreshInfo(); } };
+        Finish(global::App.Text.StringTable.OkText(), TryCollect, _ownText, _info, _feederButton);
+    }
+
+    /// <summary>The reserve partner's name; empty for none.</summary>
+    public string Reserve => ReserveKey;
 
     /// <summary>Запас, выбранный в списке («» — без запаса).</summary>
     public string ReserveKey { get; private set; }
