@@ -855,4 +855,16 @@ public partial class Commands
 
         internal bool IsRouteConsumerPole(PoleRecord pole) => pole.RouteId == Route.Id && pole.Consumers.Count > 0;
     }
+
+    /// <summary>A coordinate or offset of the drawing self-tests in the table number format.</summary>
+    private static string FormatOffset2(double value) => App.Num(value, StringTable.qB());
+
+    private static string FormatCoordinate2(double value) => App.Num(value, StringTable.qB());
+
+    /// <summary>The text of a block attribute by tag; empty where the block has none.</summary>
+    private static string GetAttributeText(string tag, ref AttributeMap attributes) =>
+        attributes.attributeMap.TryGetValue(tag, out AttributeReference attribute) ? attribute.TextString : StringTable.GetString30();
+
+    /// <summary>A substation line row shown by its cable text.</summary>
+    private static string SummarizeLineRow(CableLayout.TpLineRow row) => row.CableText;
 }
