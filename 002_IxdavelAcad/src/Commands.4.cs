@@ -38,7 +38,7 @@ namespace Ixdavel.Acad
             var line = (Polyline)tr.GetObject(routeId, OpenMode.ForWrite);
             Drawing.UpdateRouteData(tr, line, d =>
             {
-                CircuitEdit.RemoveCircuit(d, circuit);
+                RouteCircuits.Remove(d, circuit);
             });
 
             var linePoles = Drawing.OwnPolesOnRoute(db, tr, line, settings);
@@ -71,7 +71,7 @@ namespace Ixdavel.Acad
                 if (RouteCircuits.CircuitAfterRemoval(other.FromCircuit, circuit)
                     != other.FromCircuit)
                     Drawing.UpdateRouteData(tr, pl,
-                        d => CircuitEdit.RemoveCircuit(d, circuit));
+                        d => RouteCircuits.Remove(d, circuit));
             }
 
             foreach (var (pole, _) in linePoles)
@@ -99,7 +99,7 @@ namespace Ixdavel.Acad
 
             // Boards are matched to this route by the pole handle they store. Boards on other
             // routes keep their circuit numbers.
-            foreach (var vru in DistributionBoard.All(db, tr).Where(v => poles.ContainsKey(v.Pole)))
+            foreach (var vru in DistributionBoard.All(db, tr).Where(v => poles.ContainsKey(v.PoleId.Handle.ToString())))
             {
                 int next = RouteCircuits.CircuitAfterRemoval(vru.Circuit, circuit);
 
@@ -303,7 +303,13 @@ namespace Ixdavel.Acad
                 ?? throw new InvalidOperationException("Цепь не найдена на маршруте.");
 
             Drawing.UpdateRouteData(tr, (Polyline)tr.GetObject(routeId, OpenMode.ForWrite),
-                d => CircuitEdit.AddCircuit(d, circuit, section));
+                d =>
+                {
+                    // The circuit's section changes; the other circuits are written back as read.
+                    var circuits = RouteCircuits.Read(d);
+                    circuits.First(c => c.Number == circuit).Section = section;
+                    RouteCircuits.Write(d, circuits);
+                });
 
             // Re-read so the span limit and warnings use the route with the updated section.
             var newRoute = Drawing.ReadRoute(tr, routeId, settings)!;
@@ -319,7 +325,7 @@ namespace Ixdavel.Acad
             // Empty when there are no spans or when any span has no MaxM.
             var lines = split > 0
                 ? $"Пролётов с разрезанными проводами: {split} — цепи развести отдельными проводами."
-                : spans.Count > 0 && spans.All(s => s.MaxM != null)
+                : spans.Count > 0 && spans.All(s => s.Max != null)
                 ? "Состав и длины пролётов не менялись."
                 : "";
 
@@ -360,11 +366,11 @@ namespace Ixdavel.Acad
 
                 if (max != null)
                 {
-                    int over = span.Count(sp => sp.LengthM > max.LengthM);
+                    int over = span.Count(sp => sp.LengthM > max.SpanM);
 
                     if (over > 0)
                         detail.AppendLine($"  {over} пролётов длиннее допустимого: " +
-                                          string.Join(", ", span.Where(sp => sp.LengthM > max.LengthM)
+                                          string.Join(", ", span.Where(sp => sp.LengthM > max.SpanM)
                                               .Take(12)
                                               .Select(sp => App.Num(sp.LengthM, "м"))) +
                                           ".");
@@ -504,7 +510,7 @@ namespace Ixdavel.Acad
                     // board.
                     hasMarks = own.Any(o => o.Item1.Mark != "")
                             || DistributionBoard.All(db, tr)
-                                   .Any(v => own.Any(o => o.Item1.Id.Handle.ToString() == v.Pole));
+                                   .Any(v => own.Any(o => o.Item1.Id == v.PoleId));
 
                     tr.Commit();
                 }

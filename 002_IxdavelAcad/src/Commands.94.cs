@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Lighting;
-using Ixdavel.Core.Parsing;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
