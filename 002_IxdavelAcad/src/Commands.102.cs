@@ -306,8 +306,8 @@ public partial class Commands
         renumberer.done = new HashSet<ObjectId>();
         // Sorting by name gives a stable order for a given culture, which makes the sequence of
         // renumbering repeatable.
-        foreach (TpRecord tp in Tp.All(db, tr).OrderBy(t => t.Name, StringComparer.CurrentCulture))
-            foreach (RouteInfo fed in Tp.FedRoutes(db, tr, tp.Id, settings).OrderBy(r => r.Name, StringComparer.CurrentCulture))
+        foreach (TpRecord tp in FeedChecks.All(db, tr).OrderBy(t => t.Name, StringComparer.CurrentCulture))
+            foreach (RouteInfo fed in FeedChecks.FedRoutes(db, tr, tp.Id, settings).OrderBy(r => r.LineName, StringComparer.CurrentCulture))
             {
                 renumberer.next = 1;                                                        // каждая питаемая линия — с единицы
                 renumberer.RenumberRoute(fed.Id);
