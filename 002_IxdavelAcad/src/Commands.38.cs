@@ -184,7 +184,7 @@ namespace Ixdavel.Acad
                     sb.AppendLine(
                         $"Ветвь {id.Handle} «{r.LineName}» сек.{r.Section} {r.LengthM:F2} м: " +
                         $"собств. опор по полилинии {own.Count}, пролётов между собств. опорами {spans.Count} " +
-                        $"({spans.Sum(x => x.Length):F2} м), state={r.Status}, source={(r.SourceId.IsNull ? "∅" : r.SourceId.Handle.ToString())}, " +
+                        $"({spans.Sum(x => x.LengthM):F2} м), state={r.Status}, source={(r.SourceId.IsNull ? "∅" : r.SourceId.Handle.ToString())}, " +
                         $"startPole={(r.StartPoleId.IsNull ? "∅" : r.StartPoleId.Handle.ToString())}, SLACK={r.SlackStart}, " +
                         $"полка КЛ {ov.Item1:F2} м" + (ov.Item1 > 0 ? $" → ПЕРЕСЕЧЕНИЕ с {ov.Item2.Handle}" : ""));
                 }

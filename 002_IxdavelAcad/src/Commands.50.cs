@@ -181,7 +181,7 @@ public partial class Commands
             if (l.ReserveId == lineId) continue;
             if (line.Beside.Contains(l.Id)) continue;
             if (l.Beside.Contains(lineId)) continue;
-            if (segment.Cables.Any(c => c.CableId == l.Id)) continue;
+            if (segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.Id))) continue;
             if (tr.GetObject(l.Id, OpenMode.ForRead) is not Polyline polyline) continue;
             // The point is projected to the polyline's elevation, so the distance is measured in
             // plan only, with a tolerance of 0.1 m.
@@ -193,7 +193,7 @@ public partial class Commands
         // A line is skipped when its reserve is already in the segment or already kept.
         var result = new List<KlLineRecord>();
         foreach (var l in nearby)
-            if (!segment.Cables.Any(c => c.CableId == l.ReserveId) && !result.Any(o => o.Id == l.ReserveId))
+            if (!segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.ReserveId)) && !result.Any(o => o.Id == l.ReserveId))
                 result.Add(l);
 
         return result;

@@ -58,8 +58,8 @@ public partial class Commands {
             // catch records the run as failed.
             var uSeg = jointSegs[0]; double sumOn = jointSegs.Sum(x => x.LengthM), sumM3 = jointSegs.Sum(SegmentDigVolume);
             if (Math.Abs(sumOn - 40) > 0.01 || jointSegs.Any(x => x.Type.Name != "ТРС2") ||
-                jointSegs.Where(x => x.Type.Name == "ТРС2").Any(x => x.Crossing != "") ||
-                jointSegs.Where(x => x.Type.Name == "ГРК1").Any(x => x.Crossing != "") || sumM3 < 10.8 - 1e-6)
+                jointSegs.Where(x => x.Type.Name == "ТРС2").Any(x => x.CrossingNote != "") ||
+                jointSegs.Where(x => x.Type.Name == "ГРК1").Any(x => x.CrossingNote != "") || sumM3 < 10.8 - 1e-6)
                 throw new InvalidOperationException($"{Txt.GetString6291()}{sumOn.ToString(Txt.GetString1718())}{Txt.GetString6292()}{string.Join(Txt.GetString525(), jointSegs.Select(x => x.Type.Name + x.WidthMm))}{Txt.GetString3410()}{sumM3.ToString(Txt.GetString2051())}{Txt.GetString6293()}");
             // Segments linked to ksn must cover 40 m of its 80 m.
             double linkedM = plan.Segments.Where(x => x.LineIds.Contains(ksn.Id)).Sum(x => x.LengthM);

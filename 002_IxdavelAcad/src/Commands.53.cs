@@ -118,7 +118,7 @@ public partial class Commands
                 if (CableLayout.PipeRuns(plan).Count != 4) throw new InvalidOperationException($"лучей двухточника 4, есть {CableLayout.PipeRuns(plan).Count}");
                 var supplies = plan.Segments.Where(s => s.TrenchId == CableLayout.HandleOf(copiedTrench.Id)).ToList();
                 // Segments in the copied trench must total 40 m, with no crossing on any of them.
-                if (Math.Abs(supplies.Sum(s => s.LengthM) - 40) > 0.01 || supplies.Any(s => s.Crossing != null))
+                if (Math.Abs(supplies.Sum(s => s.LengthM) - 40) > 0.01 || supplies.Any(s => s.CrossingNote.Length > 0))
                     throw new InvalidOperationException("пути копии: " + string.Join("; ", supplies.Select(s => s.Bound.Length.ToString("0.00") + "/пер." + s.Token)));
                 // A second Sync must report no changes.
                 if (CableLayout.Sync(db, tr, settings).Count != 0) throw new InvalidOperationException("повторная синхронизация после клонирования не сошлась");

@@ -253,7 +253,7 @@ public partial class Commands
             var innerAfter = CableLayout.ReadLine(tr, linkedInner);
             // When the linked line cannot be read, both flags are false and Layout is never
             // indexed.
-            var piecesOk2 = innerAfter != null && after2.Layout[linkedInner].Pieces.Any(p => p.ManualA > 0);
+            var piecesOk2 = innerAfter != null && after2.Layout[linkedInner].Pieces.Any(p => p.Laying.ManualA > 0);
             var laying2 = innerAfter != null && innerAfter.Laying.Any(l => l.Kind == "pipe");
             log.AppendLine($"ВТОРОЙ РАЗ: КЛ-трубы {CollectPolylines(tr, ms).Count} из {symbolsAfter.Count}, "
                            + $"восстановлено {synced}; связанная линия {innerAfter?.Name}: "
