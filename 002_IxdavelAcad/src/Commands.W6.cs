@@ -294,6 +294,9 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+        /// <summary>A key counted at least once.</summary>
+        internal bool GetPairKey(KeyValuePair<string, int> entry) => entry.Value > 0;
+        internal string FormatKeyCount(KeyValuePair<string, int> entry) => entry.Key + StringTable.GetString53() + entry.Value.ToString(CultureInfo.InvariantCulture);
 
         // Checks for marker texts in notes, warnings and rows (MarkerTexts: hidden, read as empty).
         internal bool ContainsMarkerE(string note) => note.Contains(MarkerTexts.GroundTwinNote);
@@ -867,4 +870,12 @@ public partial class Commands
 
     /// <summary>A substation line row shown by its cable text.</summary>
     private static string SummarizeLineRow(CableLayout.TpLineRow row) => row.CableText;
+
+    /// <summary>The names the route placement preview (Commands.203) reads its state under.</summary>
+    private sealed partial class PlacementApplier
+    {
+        internal ProjectSettings s => Settings;
+        internal Database db => TargetDatabase;
+        internal double mpu => MetersPerUnit;
+    }
 }
