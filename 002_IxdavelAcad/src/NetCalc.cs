@@ -72,7 +72,7 @@ public static class NetCalc {
     // The setting counts as a catalog value only when it matches a catalog option for this breaker
     // and nominal current within 1e-6. Any other value, or a missing setting or nominal current,
     // gives false.
-    return options.Any(o => Math.Abs(o - ii) < 1e-6);
+    return Math.Abs(options - ii) < 1e-6;
   }
   // Входы расчёта всей сети: линии от каждой ТП, затем кабельные линии к опорам.
   public static List<CalcInput> BuildInputs(Database db, Transaction tr, ProjectSettings s) {
@@ -492,7 +492,7 @@ public static class NetCalc {
         int j = i; while (j + 1 < target.Count && target[j + 1] == target[i]) j++;
         var now = Drawing.Spans(db, tr, lineId, s);
         if (Enumerable.Range(i, j - i + 1).Any(k => now[k].Section != target[i])) {
-          var plan = Network.AssignSection(db, tr, lineId, i, j, target[i], s, propagate: true);
+          var plan = Network.AssignSection(db, tr, lineId, i, j, target[i], s, apply: true);
           applied += plan.MarkChanges.Count;
         }
         i = j;
@@ -500,7 +500,7 @@ public static class NetCalc {
       // Span 0 is reassigned its own target without propagation, and only its warnings are
       // collected, each once.
       if (target.Count > 0) foreach (var w in Network.AssignSection(db, tr, lineId, 0, 0, target[0], s,
-          propagate: false).Warnings)
+          apply: false).Warnings)
           if (!warnings.Contains(w)) warnings.Add(w);
     }
     bool vruChanged = false;

@@ -123,6 +123,11 @@ namespace Ixdavel.Core.Calc
             series != null && InstantSpreadOf.TryGetValue(series, out var v) ? v : null;
 
         /// <summary>Характеристика изготовителя для выключателя: по серии и диапазону номинальных токов; null — нет.</summary>
+        /// <summary>Характеристика изготовителя по серии и номинальному току; null — нет.</summary>
+        public MakerCurve CurveFor(string series, double? nominalA) => series == null ? null
+            : MakerCurves.FirstOrDefault(c => c.Series.Contains(series)
+                && (c.InMaxA <= 0 || nominalA is not double n || n >= c.InMinA - 1e-9 && n <= c.InMaxA + 1e-9));
+
         public MakerCurve CurveFor(BreakerInfo breaker) => breaker == null ? null
             : MakerCurves.FirstOrDefault(c => (c.Series.Contains(breaker.Name) || c.Series.Contains(breaker.TypeText))
                 && (c.InMaxA <= 0 || breaker.InMaxA >= c.InMinA - 1e-9 && breaker.InMaxA <= c.InMaxA + 1e-9));
