@@ -1,3 +1,4 @@
+using App.Text;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,7 +64,7 @@ namespace Ixdavel.Acad
                         // case-sensitively.
                         var np = ln.Own ? null : plan.Trenches.FirstOrDefault(tr => string.Equals(tr.TrenchId, ln.TrenchId, StringComparison.Ordinal));
                         string members = ln.Own
-                            ? "wlasny:" + (plan.Lines.FirstOrDefault(x => x.Handle == ln.Handle)?.Name ?? "n/a")
+                            ? "wlasny:" + (plan.Lines.FirstOrDefault(x => StringTable.Cfi() + x.Handle == ln.TrenchId)?.Name ?? "n/a")
                             : string.Join(",", (np?.Members ?? new List<ObjectId>()).Select(m => plan.Lines.FirstOrDefault(l => l.Id == m)?.Name ?? m.Handle.ToString()));
                         sb.AppendLine($"{ln.Name}|{(ln.Pinned ? "PIN" : "auto")}|{ln.TrenchId}|{ln.Slot}|{ln.FromM:0.###}-{ln.ToM:0.###}|{members}|pt={(ptPt.HasValue ? ptPt.Value.X.ToString("0.000") + "," + ptPt.Value.Y.ToString("0.000") : "n/a")}|link={string.Join(",", CableLayout.OrderedSectionsFor(plan, ln).Select(s => s.Name))}");
                     }

@@ -28,7 +28,7 @@ public partial class Commands
             var pl = (Polyline)tr.GetObject(t.Id, OpenMode.ForRead);
             // When a trench has no segments, its maximum cable count is written as 0, because Max
             // on an empty list would throw.
-            sb.AppendLine($"{StringTable.GetString16774()}{t.Id.Handle}{StringTable.NM()}{t.Name}{StringTable.GN()}{CableLayout.TrenchShown(plan, t)}{StringTable.afu()}{pl.Length*m2u:0.#}{StringTable.Bzj()}{pl.NumberOfVertices}{StringTable.GetString223()}{StringTable.GetString16775()}{pl.StartPoint.X:0.#}{StringTable.eu()}{pl.StartPoint.Y:0.#}{StringTable.GetString16776()}{pl.EndPoint.X:0.#}{StringTable.eu()}{pl.EndPoint.Y:0.#}{StringTable.GetString16777()}{string.Join(StringTable.GetString223(), t.Members.Select(id => Doc.Name(tr, id)))}{StringTable.Fc()}{StringTable.asJ()}{segs.Count}{StringTable.GetString16778()}{(segs.Count> 0 ? segs.Max(s => s.CableCount) : 0)}{StringTable.GetString16779()}{string.Join(StringTable.Fc(), segs.Select(s => $"{s.Title}:{s.LengthM:0.#}{StringTable.GetString16813()}{s.CableCount}"))}{StringTable.LoadString11186()}{t.Settings.TypeName}");
+            sb.AppendLine($"{StringTable.GetString16774()}{t.Id.Handle}{StringTable.NM()}{t.Name}{StringTable.GN()}{CableLayout.TrenchShown(plan, t)}{StringTable.afu()}{pl.Length*m2u:0.#}{StringTable.Bzj()}{pl.NumberOfVertices}{StringTable.GetString223()}{StringTable.GetString16775()}{pl.StartPoint.X:0.#}{StringTable.eu()}{pl.StartPoint.Y:0.#}{StringTable.GetString16776()}{pl.EndPoint.X:0.#}{StringTable.eu()}{pl.EndPoint.Y:0.#}{StringTable.GetString16777()}{string.Join(StringTable.GetString223(), t.Members.Select(id => plan.Line(id)?.Name))}{StringTable.Fc()}{StringTable.asJ()}{segs.Count}{StringTable.GetString16778()}{(segs.Count> 0 ? segs.Max(s => s.CableCount) : 0)}{StringTable.GetString16779()}{string.Join(StringTable.Fc(), segs.Select(s => $"{s.Title}:{s.LengthM:0.#}{StringTable.GetString16813()}{s.CableCount}"))}{StringTable.LoadString11186()}{t.Settings.TypeName}");
         }
         // полная инфо по линиям: геометрия + резерв + терминология
         foreach (var l in plan.Lines.OrderBy(l => l.Name, Ixdavel.Core.Spec.NaturalComparer.Instance))
@@ -40,7 +40,7 @@ public partial class Commands
         foreach (var g in plan.Segments.Where(s => s.LengthM < 6).OrderBy(s => s.SectionNo))
         {
             // длину берём как её увидит пользователь: полилиния линии в единицах чертежа → м
-            var ln = plan.Lines.FirstOrDefault(l => l.Name == g.LineName);
+            var ln = plan.Lines.FirstOrDefault(l => l.Name == g.Cables.FirstOrDefault()?.LineName);
             // Segments are matched to lines by name, and the first match wins. When no line has
             // that name, the length is written as 0.
             var lenM = ln is null ? 0 : ((Polyline)tr.GetObject(ln.Id, OpenMode.ForRead)).Length * m2u;
@@ -57,7 +57,7 @@ public partial class Commands
         // 13 columns and that cell is not empty.
         foreach (var r in CableLayout.Trenches(db, tr, ps).Rows)
             sb.AppendLine(StringTable.GetString16796() + string.Join(StringTable.Nm(), r.Take(9)) + (r.Length>13 && r.ElementAt(13).Length>0 ? StringTable.GetString16797()+r[13] : StringTable.GetString30()));
-        sb.AppendLine($"{StringTable.GetString16798()}{((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Count(id => Doc.NameIn(db.CurrentSpaceId, id) == StringTable.DFc())}");
+        sb.AppendLine($"{StringTable.GetString16798()}{((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Count(id => id.ObjectClass.DxfName == StringTable.DFc())}");
         foreach (var s in plan.Sections.OrderBy(s => s.Number))
             sb.AppendLine($"{StringTable.mu()}{s.Name}{StringTable.mV()}{(s.Own ? StringTable.BWL() : StringTable.GetString30())}{s.TrenchName}{StringTable.GetString53()}{s.ToM-s.FromM:0.#}{StringTable.uO()}{string.Join(StringTable.GetString223(), s.Segments.SelectMany(g => g.Cables).Select(c => c.LineName).Distinct())}");
         // The trench table is built a second time here, and its rows are filtered by an ordinal
