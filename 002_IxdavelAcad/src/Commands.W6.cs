@@ -878,4 +878,19 @@ public partial class Commands
         internal Database db => TargetDatabase;
         internal double mpu => MetersPerUnit;
     }
+
+    /// <summary>The start station (m) of the line whose obstacles are picked for a profile.</summary>
+    private sealed class ObstacleRun
+    {
+        public double fromM;
+    }
+
+    /// <summary>Orders the crossings found along the line by their distance from the picked station.</summary>
+    private sealed class LineHitDistanceFinder
+    {
+        public ObstacleRun Start;
+        public double Offset;
+
+        internal double StationDistance(KlAuto.LineHit hit) => Math.Abs(hit.StationM - (Start.fromM + Offset));
+    }
 }
