@@ -225,7 +225,7 @@ public partial class Commands
         var pl = new Polyline();
         for (int i = 0; i < pts.Count; i++)
             pl.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
-        pl.LayerId = Drawing.EnsureLayer(db, tr2, ProjectSettings.RouteLayer, 1);
+        pl.LayerId = Drawing.EnsureLayer(db, tr2, Drawing.LayerRoute, 1);
         var btr2 = (BlockTableRecord)tr2.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
         var id = btr2.AppendEntity(pl);
         // The new entity has to be registered with the transaction, or it is not kept when the

@@ -238,7 +238,7 @@ public partial class Commands
 		catch (System.Exception e) { ErrorLog.Note(e, StringTable.CalcOperation(), StringTable.LoadNotShown()); }
 		var tk = CableLayout.HandleOf(t.Id);
 		var ku = NetCalc.Reference.ULineKv;
-		foreach (var s in NetCalc.Substations.Where(x => x.TpId == tk))
+		foreach (var s in NetCalc.Substations.Where(x => x.Id == tk))
 		{
 			// A bus section of 0 or below is treated as section 1.
 			var sec = Math.Max(1, s.BusSection);

@@ -35,7 +35,7 @@ public partial class Commands
         var reserves = App.Reference.SpanTables
             .Where(HasSingleCircuit)
             .SelectMany(t => t.Rows)
-            .Select(row => row.Section).Distinct().OrderBy(x => x).ToList();
+            .SelectMany(row => row.Sections).Distinct().OrderBy(x => x).ToList();
 
         var w = new PlacementWindow.Setup
         {

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Scheme;
@@ -98,5 +99,43 @@ public partial class Commands
         public List<Autodesk.AutoCAD.Geometry.Point3d> Points;
         public Polyline preview;
         public DBText label;
+    }
+
+    /// <summary>
+    /// State of the P190C diagnostic (Commands.10): the drawing, the line it follows by name, the
+    /// chain of lines laid with it and their lead, and the steps it runs on them.
+    /// </summary>
+    private sealed class DiagContext4
+    {
+        public Database Database;
+        public ProjectSettings Settings;
+        public double MetersPerUnit;
+        public string name;
+        public List<KlLineRecord> lines;
+        public List<ObjectId> ids;
+        public ObjectId leadId;
+
+        internal bool NameMatches(KlLineRecord line) => line.Name == name;
+
+        internal bool HasMember(TrenchRecord trench) => trench.Members.Any(ids.Contains);
+
+        /// <summary>Each line of the chain with its length in metres, the lead first.</summary>
+        internal string BuildLengthSummary()
+        {
+            using var tr = Database.TransactionManager.StartTransaction();
+            var parts = lines.OrderBy(l => l.Id == leadId ? 0 : 1)
+                .Select(l => l.Name + " " + App.Num(((Polyline)tr.GetObject(l.Id, OpenMode.ForRead)).Length * MetersPerUnit))
+                .ToList();
+            tr.Commit();
+            return string.Join("; ", parts);
+        }
+
+        /// <summary>Lays the chain into trenches and returns the report (run as a dry run).</summary>
+        internal string DescribeIds() => BuildTrenchReport(Database, Settings, ids);
+
+        /// <summary>Lays the chain along its lead and returns the report (run as a dry run).</summary>
+        internal string DescribeLead() => BuildCorridorReport(Database, Settings, ids, leadId);
+
+        internal string FormatPoint(Autodesk.AutoCAD.Geometry.Point2d p) => App.Num(p.X) + "," + App.Num(p.Y);
     }
 }
