@@ -31,6 +31,17 @@ public sealed class EnPoleWindow : KlWindowBase
     private readonly Func<IReadOnlyList<LampMark>> _editList;
     private bool _loading;
 
+    /// <summary>
+    /// The pole card as the placement commands open it: <paramref name="count"/> poles edited at
+    /// once (0 — a new pole), the line's cable described above the rows.
+    /// </summary>
+    public EnPoleWindow(EnPoleRecord p, EnReference rf, int count, int cableCores, double cableMm2, string cableText,
+        IReadOnlyList<LampMark> lamps, Func<IReadOnlyList<LampMark>> editList)
+        : this(p, rf, lamps, cableCores, cableMm2, count > 0, editList)
+    {
+        Body.Children.Insert(Math.Min(1, Body.Children.Count), Hint(cableText + (count > 1 ? " · " + count : "")));
+    }
+
     public EnPoleWindow(EnPoleRecord p, EnReference rf, IReadOnlyList<LampMark> lamps, int cableCores,
         double cableMm2, bool edit, Func<IReadOnlyList<LampMark>> editList)
         : base(edit ? "Параметры опоры" : "Вставка опоры")

@@ -36,6 +36,19 @@ public sealed class TrenchWindow : KlWindowBase
     public bool LayOnAxis { get; private set; }
     private int Depth => Value<int>(_depth);  // 0 = без плана
 
+    /// <summary>
+    /// The trench of one object: its own title and note above the rows, its name in the name box.
+    /// </summary>
+    public TrenchWindow(TrenchSettings t, KlNorms n, string title, string note, string name, double lengthM,
+        List<(string Text, string Layer, int Count)> members, bool mustHaveType)
+        : this(t, n, members ?? new List<(string Text, string Layer, int Count)>(), lengthM, null, mustHaveType)
+    {
+        Title = StringTable.TitlePrefix() + title;
+        if (Body.Children.Count > 0 && Body.Children[0] is TextBlock head) head.Text = title;
+        if (!string.IsNullOrEmpty(note)) Body.Children.Insert(1, Hint(note));
+        _name.Text = name ?? "";
+    }
+
     public TrenchWindow(TrenchSettings t, KlNorms n, List<(string Text, string Layer, int Count)> members, double lengthM, double? objectSlope, bool mustHaveType)
         : base(StringTable.dkB())
     {
