@@ -893,4 +893,12 @@ public partial class Commands
 
         internal double StationDistance(KlAuto.LineHit hit) => Math.Abs(hit.StationM - (Start.fromM + Offset));
     }
+
+    /// <summary>The calculated lines of a feeder, the calculator and the load method of the split window.</summary>
+    private sealed partial class CalcSettings
+    {
+        public NetworkCalculator calc;
+        public IReadOnlyDictionary<int, CalcInput> lines;
+        public string method;
+    }
 }
