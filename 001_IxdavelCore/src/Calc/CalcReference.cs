@@ -28,6 +28,27 @@ namespace Ixdavel.Core.Calc
         // ---- Провода ----
         /// <summary>Провода по сечению, мм².</summary>
         public Dictionary<int, WireData> Wires { get; } = new Dictionary<int, WireData>();
+        /// <summary>Кабели по материалу жил и сечению, мм².</summary>
+        public Dictionary<(string Material, int Section), CableData> Cables { get; } = new Dictionary<(string Material, int Section), CableData>();
+        /// <summary>Марки кабелей и материал их жил.</summary>
+        public List<(string Mark, string Material)> CableMarks { get; } = new List<(string Mark, string Material)>();
+
+        /// <summary>
+        /// Данные кабеля как провода участка: сопротивление, реактанс и допустимый ток по документу
+        /// (<see cref="AmpacityDoc"/>), прокладке (в земле / на воздухе) и числу нагруженных жил; null — кабеля нет.
+        /// </summary>
+        public WireData CableWire(string material, int section, bool inGround, int phases, string ampacityDoc)
+        {
+            if (material == null || !Cables.TryGetValue((material, section), out var c)) return null;
+            double allowable = ampacityDoc == AmpacityDoc.Pue
+                ? phases == 3 ? (inGround ? c.PueThreeGround : c.PueThreeAir) : (inGround ? c.PueTwoGround : c.PueTwoAir)
+                : inGround ? c.GostGround : c.GostAir;
+            return new WireData
+            {
+                Section = section, R20 = c.R20, X0TwoCore = c.X, X0FourCore = c.X,
+                AllowableA = allowable, AllowableSource = AmpacityDoc.Title(ampacityDoc),
+            };
+        }
         /// <summary>Коэффициент мощности по умолчанию для нагрузок без паспортного значения.</summary>
         public double DefaultCosPhi { get; set; }
 
@@ -117,6 +138,15 @@ namespace Ixdavel.Core.Calc
         public string InstantSpreadSource { get; set; } = "";
         /// <summary>Время-токовые характеристики изготовителей.</summary>
         public List<MakerCurve> MakerCurves { get; } = new List<MakerCurve>();
+
+        /// <summary>То же, что <see cref="InstantSpreadOf"/>.</summary>
+        public Dictionary<string, double> InstantSpread => InstantSpreadOf;
+        /// <summary>Коэффициенты перехода к расчётной нагрузке (табл. 5.1): строка, вечерний и дневной коэффициенты.</summary>
+        public List<(string Row, double Evening, double Day)> Stp51 { get; } = new List<(string Row, double Evening, double Day)>();
+        /// <summary>Графы табл. 5.4 (категории нагрузок).</summary>
+        public List<string> Stp54Columns { get; } = new List<string>();
+        /// <summary>Источники норм заземления по ключу.</summary>
+        public Dictionary<string, string> GroundingSources { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
 
         /// <summary>Разброс тока мгновенного расцепления серии; null — не задан.</summary>
         public double? SpreadFor(string series) =>
@@ -259,6 +289,22 @@ namespace Ixdavel.Core.Calc
                     };
                     r.Wires[wire.Section] = wire;
                 }
+            if (root.TryGetProperty("Stp51", out var stp51) && stp51.ValueKind == JsonValueKind.Array)
+                foreach (var e in stp51.EnumerateArray()) r.Stp51.Add((e[0].GetString(), e[1].GetDouble(), e[2].GetDouble()));
+            if (root.TryGetProperty("Stp54Columns", out var stp54) && stp54.ValueKind == JsonValueKind.Array)
+                foreach (var e in stp54.EnumerateArray()) r.Stp54Columns.Add(e.GetString());
+            if (root.TryGetProperty("GroundingSources", out var gs) && gs.ValueKind == JsonValueKind.Object)
+                foreach (var e in gs.EnumerateObject()) r.GroundingSources[e.Name] = e.Value.GetString();
+            if (root.TryGetProperty("Cables", out var cables) && cables.ValueKind == JsonValueKind.Array)
+                foreach (var c in cables.EnumerateArray())
+                    r.Cables[(Str(c, "Material"), c.GetProperty("Section").GetInt32())] = new CableData
+                    {
+                        R20 = Num(c, "R20") ?? 0, X = Num(c, "X") ?? 0, GostAir = Num(c, "GostAir") ?? 0, GostGround = Num(c, "GostGround") ?? 0,
+                        PueTwoAir = Num(c, "PueTwoAir") ?? 0, PueTwoGround = Num(c, "PueTwoGround") ?? 0,
+                        PueThreeAir = Num(c, "PueThreeAir") ?? 0, PueThreeGround = Num(c, "PueThreeGround") ?? 0,
+                    };
+            if (root.TryGetProperty("CableMarks", out var marks) && marks.ValueKind == JsonValueKind.Array)
+                foreach (var m in marks.EnumerateArray()) r.CableMarks.Add((Str(m, "Mark"), Str(m, "Material")));
             if (root.TryGetProperty("Participation", out var part))
                 foreach (var e in part.EnumerateArray())
                     r.ParticipationTable[(e.GetProperty("Max").GetString(), e.GetProperty("Other").GetString())] = e.GetProperty("K").GetDouble();
