@@ -10,6 +10,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Spec;
 using Ixdavel.Core.Kl;
+using Exception = System.Exception;
 
 namespace Ixdavel.Acad;
 
