@@ -26,6 +26,42 @@ public sealed class EkSchemeWindow : KlWindowBase
     private readonly DeviceInputPanel _coupler;
     private readonly List<(KlLineRecord Line, System.Windows.Controls.ComboBox Crit, TextBlock Summary)> _rows;
 
+    /// <summary>
+    /// Le schéma unifilaire du TP : appareils d'entrée, de protection d'entrée et de couplage, puis
+    /// une pastille par ligne avec sa barre ; <paramref name="target"/> nomme l'arrivée de la ligne.
+    /// </summary>
+    public EkSchemeWindow(TpRecord tp, IReadOnlyList<KlLineRecord> lines, Ixdavel.Core.Kl.KlReference rf, Func<KlLineRecord, string> target)
+        : base(tp.Name, 900, 230, 460)
+    {
+        _tp = tp;
+        _lines = lines;
+        var kinds = new[] { ("ВА", DeviceKinds.CircuitBreaker), ("ВН", "выключатель нагрузки"), ("—", DeviceKinds.None) };
+        _input = new DeviceInputPanel(kinds, new OneLineDevice { Kind = tp.InputKind, Type = tp.InputType, NominalA = tp.InputA });
+        Row("Ввод", _input);
+        _inputProt = new DeviceInputPanel(kinds, new OneLineDevice { Kind = tp.InputProtKind, Type = tp.InputProtType, NominalA = tp.InputProtA });
+        Row("Защита ввода", _inputProt);
+        _coupler = new DeviceInputPanel(kinds, new OneLineDevice { Kind = tp.CouplerKind, Type = tp.CouplerType, NominalA = tp.CouplerA });
+        Row("Секционный", _coupler);
+        _rows = new List<(KlLineRecord Line, System.Windows.Controls.ComboBox Crit, TextBlock Summary)>();
+        foreach (var l in lines)
+        {
+            var crit = new System.Windows.Controls.ComboBox { Height = 24, ItemsSource = new[] { new Choice("1 с.ш.", 1), new Choice("2 с.ш.", 2) } };
+            Select(crit, l.Bus == 2 ? 2 : 1);
+            var summary = new TextBlock { TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
+            FillRow(summary, l, rf);
+            Row(l.Name + " → " + target(l), crit);
+            // The line's summary takes the row's hint column.
+            System.Windows.Controls.Grid.SetRow(summary, Grid.RowDefinitions.Count - 1);
+            System.Windows.Controls.Grid.SetColumn(summary, 2);
+            summary.Margin = new Thickness(10, 0, 0, 0);
+            Grid.Children.Add(summary);
+            _rows.Add((l, crit, summary));
+        }
+        Refresh();
+        var tpLines = Control("Линии ТП…", (_, _) => { OpenTpLines = true; DialogResult = false; });
+        Finish(StringTable.OkText(), ApplyEdits, tpLines);
+    }
+
     /// <summary>Le type d'appareil de départ d'une ligne suivi de son texte,
     /// <c>null</c> si la ligne n'en a pas.</summary>
     public static string Apparatus(KlLineRecord l)
