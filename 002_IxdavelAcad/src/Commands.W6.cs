@@ -901,4 +901,23 @@ public partial class Commands
         public IReadOnlyDictionary<int, CalcInput> lines;
         public string method;
     }
+
+    /// <summary>The kept position a co-located pole is looked for at.</summary>
+    private sealed partial class ColocatedPoleFilter
+    {
+        public Point3d keptC;
+    }
+
+    /// <summary>A route check run: its settings and the drawing it reads.</summary>
+    private sealed class RouteStateOwner
+    {
+        public DatabaseHolderIx Context;
+        public ProjectSettings Settings;
+    }
+
+    /// <summary>The route check run a route filter belongs to.</summary>
+    private sealed class RouteStateFilter
+    {
+        public RouteStateOwner Context;
+    }
 }
