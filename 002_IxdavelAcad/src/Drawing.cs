@@ -162,9 +162,9 @@ public static partial class Drawing
         if (main == null || depth > 20) return ObjectId.Null;
         // The route's own source takes precedence over cable feeds, and cable feeds take
         // precedence over inheriting from the parent route.
-        if (main.SourceId is { IsNull: false } source && Tp.Read(tr, source) != null) return source;
+        if (main.SourceId is { IsNull: false } source && FeedChecks.Read(tr, source) != null) return source;
         foreach (var feed in Kl.CableFeeds(db, tr, routeId))
-            if (Tp.Read(tr, feed.Item3) != null) return feed.Item3;
+            if (FeedChecks.Read(tr, feed.Item3) != null) return feed.Item3;
         if (main.StartPoleId is { IsNull: false } startId && ReadPole(tr, startId) is { } poleRecord)
             if (poleRecord.RouteId is { IsNull: false } parent && parent != routeId)
                 return FeedingTp(db, tr, parent, s, depth + 1);
@@ -193,7 +193,7 @@ public static partial class Drawing
             return down.StartsWith(TableRules.BranchLead, StringComparison.Ordinal) ? down : TableRules.BranchLead + down;
         }
         if (main.LineNames.Length > 0) return main.LineNames;
-        return Kl.CableFeeds(db, tr, routeId).Where(f => Tp.Read(tr, f.Item3) != null)
+        return Kl.CableFeeds(db, tr, routeId).Where(f => FeedChecks.Read(tr, f.Item3) != null)
                    .Select(f => f.Item1.Feed).FirstOrDefault(f => !string.IsNullOrEmpty(f)) ?? LineStatus.NoPower;
     }
 
@@ -354,7 +354,7 @@ public static partial class Drawing
             ((BlockReference)tr.GetObject(id, OpenMode.ForWrite)).ScaleFactors = new Scale3d(PoleBlockScale(s));
         }
         foreach (var r in AllRoutes(db, tr)) ApplyWidths(db, tr, r, s);
-        Tp.RestyleAll(db, tr, s);
+        FeedChecks.RestyleAll(db, tr, s);
         Labels.Sync(db, tr, s);
         return poles.Count;
     }
