@@ -7,16 +7,10 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Windows;
-using Ixdavel.Core.Construction;
-using Ixdavel.Core.Extensions;
 using Ixdavel.Core.Geo;
-using Ixdavel.Core.IO;
 using Ixdavel.Core.Kl;
-using Ixdavel.Core.Materials;
 using Ixdavel.Core.Placement;
-using Ixdavel.Core.Project;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.Settlement;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Ixdavel.Acad {

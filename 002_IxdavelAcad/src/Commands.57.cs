@@ -18,12 +18,12 @@ namespace Ixdavel.Acad
             foreach (var t in plan.Trenches)
             {
                 var before = trace.Count;
-                trace.Add($"{prefix}{global::App.Text.StringTable.TrenchIdLabel()}{CableLayout.HandleOf(t.Id)}{global::App.Text.StringTable.TrenchNameLabel()}{t.Name}{global::App.Text.StringTable.TrenchShownLabel()}{CableLayout.TrenchShown(plan, t)}{global::App.Text.StringTable.GetString223()}{App.Num(t.LengthM, global::App.Text.StringTable.LengthFormat())}{global::App.Text.StringTable.MembersLabel()}{string.Join(global::App.Text.StringTable.ListSeparator(), t.Members.Select(CableLayout.HandleOf))}");
+                trace.Add($"{prefix}{StringTable.TrenchIdLabel()}{CableLayout.HandleOf(t.Id)}{StringTable.TrenchNameLabel()}{t.Name}{StringTable.TrenchShownLabel()}{CableLayout.TrenchShown(plan, t)}{StringTable.GetString223()}{App.Num(t.LengthM, StringTable.LengthFormat())}{StringTable.MembersLabel()}{string.Join(StringTable.ListSeparator(), t.Members.Select(CableLayout.HandleOf))}");
                 foreach (var s in plan.Segments.Where(x => x.TrenchId == t.Id))
-                    trace.Add($"{prefix}{global::App.Text.StringTable.SegmentLabel()}{s.Title}{global::App.Text.StringTable.RangeFromLabel()}{App.Num(s.FromM, global::App.Text.StringTable.LengthFormat())}{global::App.Text.StringTable.RangeToLabel()}{App.Num(s.ToM, global::App.Text.StringTable.LengthFormat())}");
+                    trace.Add($"{prefix}{StringTable.SegmentLabel()}{s.Title}{StringTable.RangeFromLabel()}{App.Num(s.FromM, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(s.ToM, StringTable.LengthFormat())}");
                 // A missing line A leaves its name blank instead of failing.
                 foreach (var tw in plan.Twins.Where(x => x.Trench == t.Id))
-                    trace.Add($"{prefix}{global::App.Text.StringTable.TwinLabel()}{plan.Line(tw.A)?.Name}{global::App.Text.StringTable.RangeFromLabel()}{App.Num(tw.AFrom, global::App.Text.StringTable.LengthFormat())}{global::App.Text.StringTable.RangeToLabel()}{App.Num(tw.ATo, global::App.Text.StringTable.LengthFormat())}{global::App.Text.StringTable.TwinPartnerLabel()}{CableLayout.HandleOf(tw.B)}{global::App.Text.StringTable.RangeFromLabel()}{App.Num(tw.BFrom, global::App.Text.StringTable.LengthFormat())}{global::App.Text.StringTable.RangeToLabel()}{App.Num(tw.BTo, global::App.Text.StringTable.LengthFormat())}");
+                    trace.Add($"{prefix}{StringTable.TwinLabel()}{plan.Line(tw.A)?.Name}{StringTable.RangeFromLabel()}{App.Num(tw.AFrom, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.ATo, StringTable.LengthFormat())}{StringTable.TwinPartnerLabel()}{CableLayout.HandleOf(tw.B)}{StringTable.RangeFromLabel()}{App.Num(tw.BFrom, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.BTo, StringTable.LengthFormat())}");
                 // The header sits at index before; if nothing followed it, the trench has no
                 // segments or twins, so only the header is dropped.
                 if (skipEmpty && trace.Count == before + 1)
