@@ -70,12 +70,12 @@ namespace Ixdavel.Acad
                     // The board sits at a fixed 4/14-unit offset from its pole. The same offset is
                     // rebuilt below to check that the board did not move (tolerance 1e-6).
                     var v2 = new VruRecord { Position = new Point3d(d2r2r.Position.X + s.U(4), d2r2r.Position.Y + s.U(14), d2r2r.Position.Z), Name = StringTable.bUS() + (withCoaxial ? StringTable.GY() : StringTable.g()), PoleId = d2r2r.Id, End = StringTable.Wn() };
-                    v2.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Single, Count = 1, Phases = 1 }, null, null));
+                    v2.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1, Phases = 1 }, null, null));
                     v2.Consumers[0].RowDefault = false;
-                    run.vruId = Vru.Insert(db, tr, ms2, v2, s);
+                    run.vruId = DistributionBoard.Insert(db, tr, ms2, v2, s);
                     // Service lines are synced before placement so the replan sees the board's
                     // line.
-                    Vru.SyncLines(db, tr, s);
+                    DistributionBoard.SyncLines(db, tr, s);
                     tr.Commit();
                 }
                 ctx.PlacePolesAlongRoute(d2, 3);
@@ -86,7 +86,7 @@ namespace Ixdavel.Acad
                 using (var tr = db.TransactionManager.StartTransaction())
                 { var s2 = (Polyline)tr.GetObject(d2, OpenMode.ForWrite); var e2 = s2.GetPoint2dAt(s2.NumberOfVertices - 1); s2.SetPointAt(s2.NumberOfVertices - 1, new Point2d(e2.X + s.U(9), e2.Y)); var wa3 = new List<string>();
                   Drawing.PlacePoles(db, tr, d2, s, true, 1, out _, out _, false, null, new List<string>(), null, wa3, new HashSet<ObjectId> { pd2r.Id });
-                  Vru.SyncLines(db, tr, s); tr.Commit(); }
+                  DistributionBoard.SyncLines(db, tr, s); tr.Commit(); }
                 string vru2;
                 var filter = new RouteLinkFilter();
                 filter.Lookup = run;
@@ -95,7 +95,7 @@ namespace Ixdavel.Acad
                 {
                     var check = new PoleReadContext2();
                     check.Filter = filter;
-                    var rec = Vru.Read(filter.tr, run.vruId);
+                    var rec = DistributionBoard.Read(filter.tr, run.vruId);
                     check.pole = rec != null && !rec.PoleId.IsNull ? Drawing.ReadPole(filter.tr, rec.PoleId) : null;
                     var sl2 = ((BlockTableRecord)filter.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Where(filter.IsMatchingPolyline).Select(filter.GetPolyline).ToList();
                     // A pole and at least one matching polyline are both required, because All()
@@ -122,23 +122,23 @@ namespace Ixdavel.Acad
                 // The board is set back by CoaxialDupM along X and 60 units up, with a section of
                 // 16.
                 var v3 = new VruRecord { Position = new Point3d(vruRb.Position.X - s.U(CoaxialDupM), vruRb.Position.Y + s.U(60), vruRb.Position.Z), Name = StringTable.bUY(), PoleId = vruRb.Id, End = StringTable.Wn(), Section = 16 };
-                v3.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Single, Count = 1, Phases = 1 }, null, null));
+                v3.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1, Phases = 1 }, null, null));
                 v3.Consumers[0].RowDefault = false;
-                vruId2 = Vru.Insert(db, tr, ms3, v3, s);
-                Vru.SyncLines(db, tr, s);
+                vruId2 = DistributionBoard.Insert(db, tr, ms3, v3, s);
+                DistributionBoard.SyncLines(db, tr, s);
                 tr.Commit();
             }
             ctx.PlacePolesAlongRoute(vruB, 3);
             ObjectId vruPoleId;
             // The board's pole is read after placement and is the one passed in the set for the
             // extended replan.
-            using (var tr = db.TransactionManager.StartOpenCloseTransaction()) { vruPoleId = Vru.Read(tr, vruId2).PoleId; }
+            using (var tr = db.TransactionManager.StartOpenCloseTransaction()) { vruPoleId = DistributionBoard.Read(tr, vruId2).PoleId; }
             var waV = new List<string>();
             using (var tr = db.TransactionManager.StartTransaction())
-            { var s3 = (Polyline)tr.GetObject(vruB, OpenMode.ForWrite); var e3 = s3.GetPoint2dAt(s3.NumberOfVertices - 1); s3.SetPointAt(s3.NumberOfVertices - 1, new Point2d(e3.X + s.U(15), e3.Y)); Drawing.PlacePoles(db, tr, vruB, s, true, 1, out _, out _, false, null, new List<string>(), null, waV, new HashSet<ObjectId> { vruPoleId }); Vru.SyncLines(db, tr, s); tr.Commit(); }
+            { var s3 = (Polyline)tr.GetObject(vruB, OpenMode.ForWrite); var e3 = s3.GetPoint2dAt(s3.NumberOfVertices - 1); s3.SetPointAt(s3.NumberOfVertices - 1, new Point2d(e3.X + s.U(15), e3.Y)); Drawing.PlacePoles(db, tr, vruB, s, true, 1, out _, out _, false, null, new List<string>(), null, waV, new HashSet<ObjectId> { vruPoleId }); DistributionBoard.SyncLines(db, tr, s); tr.Commit(); }
             string vruLen;
             using (var tr = db.TransactionManager.StartOpenCloseTransaction())
-            { var v4 = Vru.Read(tr, vruId2); var len = Vru.LengthM(db, tr, v4, s); var pole = Drawing.ReadPole(tr, v4.PoleId); vruLen = (len.HasValue ? App.Num(len.Value, StringTable.qB()) : StringTable.XD()) + StringTable.bUy() + (Vru.MaxServiceSpanM(v4, s) is double ms ? App.Num(ms, StringTable.eW()) + StringTable.SU() : StringTable.FB()) + StringTable.bUZ() + App.Num(pole == null ? -1 : pole.Position.DistanceTo(vruRb.Position) * (s.MetersPerUnit ?? 1.0), StringTable.qB()); }
+            { var v4 = DistributionBoard.Read(tr, vruId2); var len = DistributionBoard.LengthM(db, tr, v4, s); var pole = Drawing.ReadPole(tr, v4.PoleId); vruLen = (len.HasValue ? App.Num(len.Value, StringTable.qB()) : StringTable.XD()) + StringTable.bUy() + (DistributionBoard.MaxServiceSpanM(v4, s) is double ms ? App.Num(ms, StringTable.eW()) + StringTable.SU() : StringTable.FB()) + StringTable.bUZ() + App.Num(pole == null ? -1 : pole.Position.DistanceTo(vruRb.Position) * (s.MetersPerUnit ?? 1.0), StringTable.qB()); }
             ctx.EraseAndSync(vruId2);
             R(StringTable.bUz(), StringTable.buA() + vruLen + StringTable.aWg(), StringTable.afM(), waV.Any(DelegateCache.Instance.ContainsTokenB) ? StringTable.afM() : StringTable.bOv() + string.Join(StringTable.Nm(), waV));
 

@@ -55,7 +55,7 @@ namespace Ixdavel.Acad
                         PoleId = end.Id,
                         End = Str.Text2315()
                     };
-                    house.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Electric, Count = 1, Phases = 1, HeatingKw = 10, Source = Str.Text2316() }, null, null));
+                    house.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1, Phases = 1, HeatingKw = 10, Source = Str.Text2316() }, null, null));
                     DistributionBoard.Insert(db, tr, ms, house, bd);
                 }
                 var firstPole = Drawing.OwnPolesOnRoute(db, tr, pl, bd).First().Item1;
@@ -66,7 +66,7 @@ namespace Ixdavel.Acad
                     PoleId = firstPole.Id,
                     End = Str.Text2315()
                 };
-                far.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Electric, Count = 1, Phases = 1 }, null, null));
+                far.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1, Phases = 1 }, null, null));
                 DistributionBoard.Insert(db, tr, ms, far, bd);
                 // Service lines are synced only after every board is inserted, so the far board
                 // gets its line before the commit.
@@ -171,7 +171,7 @@ namespace Ixdavel.Acad
                 var shaped = remarksAfter.FirstOrDefault(m => m.Kind == RemarkKind.ShapedRowExempt);
                 var note = shaped != null ? (shaped.Info ? Str.Text10440() : Str.Text10439()) : Str.Text3465();
                 var coveredFree = !remarksAfter.Any(m => m.Kind == RemarkKind.CoveredRowAmbiguous);
-                var probe = App.HouseDefaults(new Consumer { Kind = ConsumerKind.Electric, Count = 1, Phases = 1 });
+                var probe = App.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1, Phases = 1 });
                 // The expected count is at least 1 even when applied is zero or less. The actual
                 // text states the shortfall instead.
                 check(Str.Text10441(), Str.Text10442(),
