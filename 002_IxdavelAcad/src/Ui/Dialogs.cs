@@ -16,6 +16,10 @@ public static class Dialogs {
     public static bool Confirm(string text) =>
         ModalHost.Confirm(StringTable.clQ(), text, StringTable.clh(), StringTable.cyx());
 
+    /// <summary>A yes/no question; with no window (console) the default answer is taken.</summary>
+    public static bool YesNo(string text, bool defaultYes) =>
+        App.IsConsole ? defaultYes : Confirm(text);
+
     public static string? AskText(string title, string text, string initial) =>
         ModalHost.Text(StringTable.cRf() + title, text, initial, null, StringTable.cyY());
 

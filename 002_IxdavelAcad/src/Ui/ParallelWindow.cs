@@ -237,6 +237,62 @@ public sealed class CrossingWindow : KlWindowBase
     bool _loading, _titleEdited;
     readonly bool _pipeFirst;
 
+    /// <summary>
+    /// Crossing <paramref name="r"/> of the lines <paramref name="names"/>: object kind and variant
+    /// from the catalogue, title, pipe with its reserve (by the pipes' rule for
+    /// <paramref name="cables"/> cables), width and note. The record is written only on OK.
+    /// </summary>
+    public CrossingWindow(CrossingRecord r, CrossingCatalog cc, PipeCatalog? pipes, string names, bool pipeFirst, int cables)
+        : base("Пересечение · " + names, 860, 230, 300)
+    {
+        _r = r;
+        _cc = cc;
+        _pipeFirst = pipeFirst;
+        _reserveByRule = pipes?.ReserveFor(cables) ?? 0;
+        _loading = true;
+        var current = cc.Find(r.VariantKey);
+        _kind = new ComboBox { Height = 24, ItemsSource = cc.Kinds.Select(k => new Choice(k, k)).ToArray() };
+        Select(_kind, current?.TableName);
+        Row("Объект", _kind, "");
+        _variant = new ComboBox { Height = 24 };
+        Row("Вариант", _variant, "");
+        _title = new TextBox { Height = 24, Text = r.Title };
+        _title.TextChanged += (_, _) => { if (!_loading) _titleEdited = true; };
+        Row("Подпись", _title, "");
+        _inPipe = new CheckBox { IsChecked = r.Pipe };
+        Row("В трубе", _inPipe, "");
+        _pipe = new ComboBox { Height = 24, ItemsSource = (pipes?.Pipes ?? new System.Collections.Generic.List<PipeInfo>()).Select(p => new Choice(p.Key, p.Key)).ToArray() };
+        Select(_pipe, r.PipeKey);
+        Row("Труба", _pipe, "");
+        _reserveOn = new CheckBox { IsChecked = r.Reserve > 0 };
+        Row("Запас труб", _reserveOn, _reserveByRule > 0 ? "по правилу: " + _reserveByRule : "");
+        _reserve = new TextBox { Height = 24, Text = (r.Reserve > 0 ? r.Reserve : Math.Max(1, _reserveByRule)).ToString(CultureInfo.InvariantCulture) };
+        Row("Резервных труб", _reserve, "1…20");
+        _widthHint = new TextBlock();
+        _width = new TextBox { Height = 24, Text = r.WidthM > 0 ? FormatOrDefault(r.WidthM) : "" };
+        Row("Ширина, м", _width, "");
+        _note = new TextBox { Height = 24, Text = r.Note };
+        Row("Примечание", _note, "");
+        _info = Para("");
+        UI.Add(_widthHint);
+        UI.Add(_info);
+        FillVariants(current?.Key);
+        _loading = false;
+        UpdateInfo(current == null);
+        _kind.SelectionChanged += (_, _) => { if (_loading) return; FillVariants(null); UpdateInfo(true); };
+        _variant.SelectionChanged += (_, _) =>
+        {
+            if (_loading) return;
+            UpdateInfo(true);
+            // An untouched title follows the chosen variant.
+            if (!_titleEdited && Variant is { } v) { _loading = true; _title.Text = v.Title; _loading = false; }
+        };
+        _inPipe.Click += (_, _) => UpdateInfo(false);
+        _reserveOn.Click += (_, _) => UpdateInfo(false);
+        _width.TextChanged += (_, _) => { if (!_loading) UpdateInfo(false); };
+        Finish("Сохранить", Go);
+    }
+
     CrossingVariant? Variant => _cc.Find(Value<string>(_variant) ?? "");
 
     void FillVariants(string? keep)
