@@ -207,6 +207,29 @@ public static partial class Drawing
         return pl.EndPoint.DistanceTo(at) <= s.U(OnRouteToleranceM);
     }
 
+    /// <summary>
+    /// Знаки опор проверяются один раз на чертёж: вставка, чей блок не соответствует марке опоры
+    /// (после смены марки или масштаба схемы), перерисовывается. Возвращает число перерисованных опор.
+    /// </summary>
+    public static int RefreshPoleSymbolsOnce(Database db, ProjectSettings s)
+    {
+        if (!SymbolsChecked.Add(db)) return 0;
+        int n = 0;
+        using var tr = db.TransactionManager.StartTransaction();
+        foreach (var pole in ReadPoles(db, tr))
+        {
+            App.Reference.Supports.TryGetValue(pole.Mark ?? "", out var info);
+            var want = EnsurePoleBlock(db, tr, info, s);
+            var br = (BlockReference)tr.GetObject(pole.Id, OpenMode.ForRead);
+            if (br.BlockTableRecord == want) continue;
+            if (((LayerTableRecord)tr.GetObject(br.LayerId, OpenMode.ForRead)).IsLocked) continue;
+            UpdatePole(db, tr, pole, s);
+            n++;
+        }
+        tr.Commit();
+        return n;
+    }
+
     static double? Dbl(string text) =>
         double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : null;
 

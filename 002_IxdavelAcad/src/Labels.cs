@@ -281,6 +281,14 @@ public static class Labels
 
     public static Extents3d? BlockExtents(Transaction tr, BlockReference br) => br?.Bounds;
 
+    /// <summary>Контур выноски (габарит, расширенный на <paramref name="margin"/>) — четыре угла против часовой стрелки; null — габарита нет.</summary>
+    public static Point2d[] b(Transaction tr, BlockReference br, double margin)
+    {
+        if (br?.Bounds is not Extents3d e) return null;
+        double x0 = e.MinPoint.X - margin, y0 = e.MinPoint.Y - margin, x1 = e.MaxPoint.X + margin, y1 = e.MaxPoint.Y + margin;
+        return new[] { new Point2d(x0, y0), new Point2d(x1, y0), new Point2d(x1, y1), new Point2d(x0, y1) };
+    }
+
     public static Extents3d? C(Transaction tr, BlockReference br) => br?.Bounds;
 
     /// <summary>Опора, к которой привязана надпись, иначе Null.</summary>
