@@ -294,6 +294,7 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+        internal string GetCalcLineName((CalcInput, CalcResult) line) => line.Item1.LineName;
         /// <summary>A key counted at least once.</summary>
         internal bool GetPairKey(KeyValuePair<string, int> entry) => entry.Value > 0;
         internal string FormatKeyCount(KeyValuePair<string, int> entry) => entry.Key + StringTable.GetString53() + entry.Value.ToString(CultureInfo.InvariantCulture);
@@ -779,7 +780,7 @@ public partial class Commands
     {
         bool repeated = plan.Sections.Where(x => x.Number > 0).GroupBy(x => x.Number).Any(g => g.Count() > 1);
         if (repeated || Ixdavel.Core.Kl.TrenchPlanner.TkGaps(plan.Sections).Count > 0)
-            throw new InvalidOperationException(stage + StringTable.GetString53() + JoinSections(plan));
+            throw new InvalidOperationException(stage + StringTable.GetString53() + string.Join(StringTable.GetString149(), plan.Sections.Select(x => x.Name)));
     }
 
     /// <summary>
@@ -919,5 +920,30 @@ public partial class Commands
     private sealed class RouteStateFilter
     {
         public RouteStateOwner Context;
+    }
+
+    private sealed partial class ExportContext
+    {
+        /// <summary>Model-space objects that were not in the snapshot taken before an insert.</summary>
+        internal IEnumerable<ObjectId> GetAddedEntityIds(Transaction tr, HashSet<ObjectId> before)
+        {
+            var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Database), OpenMode.ForRead);
+            // ToList finishes the enumeration while the transaction is still open.
+            return ms.Cast<ObjectId>().Where(id => !before.Contains(id)).ToList();
+        }
+    }
+
+    /// <summary>The texts of an entity (and of the blocks it inserts), gathered as NetworkLogWriter does.</summary>
+    private static void CollectEntityTexts(Transaction tr, Entity entity, List<string> texts)
+    {
+        var holder = new TextListHolder { texts = texts };
+        new NetworkLogWriter { Transaction = tr }.CollectEntityTexts(entity, ref holder);
+    }
+
+    /// <summary>One log line a substation after a fresh calculation, as NetworkLogWriter writes it.</summary>
+    private static void WriteSubstationLog(string title, Database db, Transaction tr, ProjectSettings s, StringBuilder log)
+    {
+        var state = new DbLogState { db = db, log = log };
+        new NetworkLogWriter { Transaction = tr, Settings = s }.WriteSubstationLog(title, ref state);
     }
 }
