@@ -119,6 +119,22 @@ public sealed class AddCircuitWindow : KlWindowBase
         Footer(() => { if (TryClose()) OkVoid(); });
     }
 
+    /// <summary>
+    /// The form as the circuit command opens it: where the route starts, the span and risk notes,
+    /// the suggested name and section preselected; sections are shown by their cross-section.
+    /// </summary>
+    public AddCircuitWindow(string venue, string spanHint, IEnumerable<string> takenNames, string suggestedLine,
+        IReadOnlyList<int> sections, int suggestedSection, IReadOnlyDictionary<int, CircuitPlan> plans,
+        string riskHint, IReadOnlyDictionary<int, List<string>> sectionWarnings)
+        : this(takenNames, plans, sections.ToDictionary(s => s, s => s + " мм²"), sectionWarnings)
+    {
+        int at = 1;
+        foreach (var note in new[] { venue, spanHint, riskHint })
+            if (!string.IsNullOrEmpty(note)) UI.Insert(at++, Para(note, note == riskHint));
+        _name.Text = suggestedLine ?? "";
+        if (plans.ContainsKey(suggestedSection)) Select(_section, suggestedSection);
+    }
+
     bool TryClose()
     {
         // The name is trimmed before both the empty check and the duplicate check, so surrounding
