@@ -43,6 +43,9 @@ public static partial class Drawing
     /// <summary>Ключ данных трассы: шаг размеров пролётов (снимается вместе с размерами).</summary>
     public const string SpanDimAppName = "spandim";
 
+    /// <summary>Слой ответвлений — слой трасс.</summary>
+    public const string BranchLayer = LayerRoute;
+
     /// <summary>Слой опор.</summary>
     public const string LayerPole = LayerPoles;
 

@@ -340,6 +340,9 @@ public double TextHeightM { get; set; } = 1.25;
         return meters / MetersPerUnit.GetValueOrDefault(1d);
     }
 
+    /// <summary>Слой трасс.</summary>
+    public const string RouteLayer = Drawing.LayerRoute;
+
     /// <summary>Metres to drawing units (short name used by the drawing code).</summary>
     public double U(double meters) => ToUnits(meters);
 
