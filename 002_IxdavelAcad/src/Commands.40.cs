@@ -6,11 +6,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
-using Ixdavel.Reference;
 using Db = Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.Tp;
-using Ixdavel.Tp;
 using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
@@ -22,7 +19,7 @@ public partial class Commands
         // A null depth falls back to the reference ground value when it is a positive integer,
         // otherwise to 15; a negative value gets the empty-string prefix instead of the normal
         // one.
-        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is > 0 and int na ? na : 15);
+        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is double na && na > 0 && na % 1 == 0 ? na : 15);
         return (mz >= 0 ? StringTable.Text1012() : StringTable.GetString30()) + App.Num(mz, StringTable.UnitSuffix());
     }
 

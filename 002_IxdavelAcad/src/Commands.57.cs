@@ -19,11 +19,11 @@ namespace Ixdavel.Acad
             {
                 var before = trace.Count;
                 trace.Add($"{prefix}{StringTable.TrenchIdLabel()}{CableLayout.HandleOf(t.Id)}{StringTable.TrenchNameLabel()}{t.Name}{StringTable.TrenchShownLabel()}{CableLayout.TrenchShown(plan, t)}{StringTable.GetString223()}{App.Num(t.LengthM, StringTable.LengthFormat())}{StringTable.MembersLabel()}{string.Join(StringTable.ListSeparator(), t.Members.Select(CableLayout.HandleOf))}");
-                foreach (var s in plan.Segments.Where(x => x.TrenchId == t.Id))
+                foreach (var s in plan.Segments.Where(x => x.TrenchId == t.TrenchId))
                     trace.Add($"{prefix}{StringTable.SegmentLabel()}{s.Title}{StringTable.RangeFromLabel()}{App.Num(s.FromM, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(s.ToM, StringTable.LengthFormat())}");
                 // A missing line A leaves its name blank instead of failing.
-                foreach (var tw in plan.Twins.Where(x => x.Trench == t.Id))
-                    trace.Add($"{prefix}{StringTable.TwinLabel()}{plan.Line(tw.A)?.Name}{StringTable.RangeFromLabel()}{App.Num(tw.AFrom, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.ATo, StringTable.LengthFormat())}{StringTable.TwinPartnerLabel()}{CableLayout.HandleOf(tw.B)}{StringTable.RangeFromLabel()}{App.Num(tw.BFrom, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.BTo, StringTable.LengthFormat())}");
+                foreach (var tw in plan.Twins.Where(x => x.B == t.Id))
+                    trace.Add($"{prefix}{StringTable.TwinLabel()}{plan.Line(tw.A)?.Name}{StringTable.RangeFromLabel()}{App.Num(tw.A0, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.A1, StringTable.LengthFormat())}{StringTable.TwinPartnerLabel()}{CableLayout.HandleOf(tw.BId)}{StringTable.RangeFromLabel()}{App.Num(tw.B0, StringTable.LengthFormat())}{StringTable.RangeToLabel()}{App.Num(tw.B1, StringTable.LengthFormat())}");
                 // The header sits at index before; if nothing followed it, the trench has no
                 // segments or twins, so only the header is dropped.
                 if (skipEmpty && trace.Count == before + 1)
@@ -42,5 +42,15 @@ namespace Ixdavel.Acad
             tr.Commit();
             return names;
         }
-    }
+    
+
+
+        /// <summary>A trench with a member line that the layout laid in none of its segments.</summary>
+        private static bool HasMembersNotLaid(KlPlan plan, TrenchRecord t) =>
+            t.Members.Any(id => !plan.Segments.Any(s => s.TrenchId == t.TrenchId
+                && s.Cables.Any(c => c.LineId == CableLayout.HandleOf(id))));
+
+        /// <summary>A trench as the plan shows it.</summary>
+        private static string DescribeTrench(KlPlan plan, TrenchRecord t) => CableLayout.TrenchShown(plan, t);
+}
 }
