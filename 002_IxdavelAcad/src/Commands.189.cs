@@ -200,7 +200,7 @@ public partial class Commands
             BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Owner.Parent.Context.Context.db), OpenMode.ForWrite);
             Autodesk.AutoCAD.DatabaseServices.Polyline polyline = new Autodesk.AutoCAD.DatabaseServices.Polyline
             {
-                LayerId = Drawing.EnsureLayer(Owner.Parent.Context.Context.db, transaction, LayersF.CdL, 6)
+                LayerId = Drawing.EnsureLayer(Owner.Parent.Context.Context.db, transaction, StringTable.qJ(), 6)
             };
             // The marker runs horizontally at BaseY + mz to X = 60 + na, then turns to a fixed
             // BaseY + 25. For example, mz = 10 and na = 5 give (0, BaseY+10), (65, BaseY+10), (65,
@@ -216,7 +216,7 @@ public partial class Commands
             {
                 Id = result,
                 Name = my,
-                Mark = LayersF.NE,
+                Mark = StringTable.aeQ(),
                 Cores = 4,
                 Section = 95
             });
@@ -272,7 +272,7 @@ public partial class Commands
                 my = (plan.Layouts.TryGetValue(ep.TrenchKey, out Ixdavel.Core.Kl.LayoutResult value) ? value.Count : 1);
                 // Only segments of this trench that carry at least one cable count, and each axis
                 // index is counted once.
-                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisIndex)));
+                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisOffsetMm)));
                 // mine must be assigned before IsMatchingRow runs on the next line. TrenchKey is
                 // already set above for MatchesTrench and MatchesSection.
                 ep.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
@@ -281,7 +281,7 @@ public partial class Commands
                 // The segment lookup is at station 50 on CableLineOne. Slot is shown one-based.
                 Ixdavel.Core.Kl.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
                 nc = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
-                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Title))}";
+                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Name))}";
                 transaction.Commit();
                 return result;
             }

@@ -946,4 +946,24 @@ public partial class Commands
         var state = new DbLogState { db = db, log = log };
         new NetworkLogWriter { Transaction = tr, Settings = s }.WriteSubstationLog(title, ref state);
     }
+
+    /// <summary>The trench self-test run a drawing context belongs to (Commands.189).</summary>
+    private sealed class CommandContext
+    {
+        public RouteStateFilter Parent;
+    }
+
+    /// <summary>The open transaction and plan the laying report reads (Commands.189).</summary>
+    private sealed partial class LineLayingContext
+    {
+        public Transaction ActiveTransaction;
+        public KlPlan plan;
+
+        /// <summary>The line's start and end poles by handle.</summary>
+        internal string DescribePoleStation(ObjectId id)
+        {
+            KlLineRecord line = plan.Line(id);
+            return CableLayout.HandleOf(line.StartId) + StringTable.GetString149() + CableLayout.HandleOf(line.EndId);
+        }
+    }
 }
