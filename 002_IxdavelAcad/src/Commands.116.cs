@@ -299,7 +299,7 @@ public partial class Commands
     [CommandMethod("NZ_KABEL_K_OPORE", CommandFlags.UsePickSet)]
     public void CableToPole()
     {
-        ErrorLog.Run(Lang.T("Кабель к опоре (НЗ-73)","Cable to pole (NZ-73)"), ClearTpRecord);
+        ErrorLog.Run(L.Pick("Кабель к опоре (НЗ-73)","Cable to pole (NZ-73)"), ClearTpRecord);
     }
 
     /// <summary>
@@ -329,12 +329,12 @@ public partial class Commands
         var info = Drawing.ReadRoute(tr, hit.RouteId, ps);
         var line = (Polyline)tr.GetObject(hit.RouteId, OpenMode.ForRead);
         // An unmarked route returns at once, leaving Middle unset.
-        if (info == null) { hit.Obstacle = Lang.T("не размечен (НАЗ-13)","not marked (NAZ-13)"); return hit; }
+        if (info == null) { hit.Obstacle = L.Pick("не размечен (НАЗ-13)","not marked (NAZ-13)"); return hit; }
         // Reasons are checked in order: a source is set, then a start pole, then another cable
         // starting within reach. Only the first that applies is reported.
-        if (!info.SourceId.IsNull) hit.Obstacle = Lang.T("щит (" + info.LineName + ") не распознан","panel (" + info.LineName + ") not recognized");
-        else if (!info.StartPoleId.IsNull) hit.Obstacle = Lang.T("РУ-0,4 (КЛ-0,4) не распознаны","RU-0.4 (KL-0.4) not recognized");
-        else if (CableLayout.CableFeeds(db, tr, hit.RouteId).Any(q => q.Item2 != null && new Point2d(q.Item2.Position.X, q.Item2.Position.Y).GetDistanceTo(flatP) <= reach)) hit.Obstacle = Lang.T("здесь уже начинается другая линия","another line already starts here");
+        if (!info.SourceId.IsNull) hit.Obstacle = L.Pick("щит (" + info.LineName + ") не распознан","panel (" + info.LineName + ") not recognized");
+        else if (!info.StartPoleId.IsNull) hit.Obstacle = L.Pick("РУ-0,4 (КЛ-0,4) не распознаны","RU-0.4 (KL-0.4) not recognized");
+        else if (CableLayout.CableFeeds(db, tr, hit.RouteId).Any(q => q.Item2 != null && new Point2d(q.Item2.Position.X, q.Item2.Position.Y).GetDistanceTo(flatP) <= reach)) hit.Obstacle = L.Pick("здесь уже начинается другая линия","another line already starts here");
         else
         {
             // The point is lifted to the polyline's elevation so the end distances are measured in

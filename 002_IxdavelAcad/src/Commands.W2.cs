@@ -119,4 +119,20 @@ public partial class Commands
     /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
     private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
         id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
+
+    private sealed partial class DelegateCache
+    {
+        /// <summary>An id that still stands for a live object (SortedHandleLabels, Commands.123).</summary>
+        internal bool IsObjectLive3(ObjectId id) => !id.IsNull && !id.IsErased;
+
+        /// <summary>An id that still stands for a live object (JoinDistinctLayers, Commands.123).</summary>
+        internal bool IsObjectLiveB(ObjectId id) => !id.IsNull && !id.IsErased;
+
+        /// <summary>The text itself, the sort key of SortedHandleLabels.</summary>
+        internal string PassThroughTextB2(string text) => text;
+
+        /// <summary>An entity's layer and colour index, the description JoinDistinctLayers collapses.</summary>
+        internal string DescribeEntityColor(Autodesk.AutoCAD.DatabaseServices.Entity entity) =>
+            entity.Layer + ":" + entity.ColorIndex.ToString(CultureInfo.InvariantCulture);
+    }
 }
