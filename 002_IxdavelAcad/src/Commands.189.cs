@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
+using StringTable = global::App.Text.StringTable;
 
 
 namespace Ixdavel.Acad;
