@@ -1,3 +1,4 @@
+using App.Text;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -202,7 +203,7 @@ namespace Ixdavel.Acad
             foreach (ObjectId eid in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
             {
                 if (eid.ObjectClass.DxfName != RXClass.GetClass(typeof(BlockReference)).DxfName) continue;
-                if (tr.GetObject(eid, OpenMode.ForRead) is not BlockReference b || NzStore.Kind(tr, b) != CableLayout.OutsideKind) continue;
+                if (tr.GetObject(eid, OpenMode.ForRead) is not BlockReference b || NzStore.Kind(tr, b) != StringTable.StoreAppName()) continue;
                 var owner = NzStore.ReadLink(tr, b);
                 // Labels linked to anything other than an outdoor lamp are left alone.
                 if (!byOwner.ContainsKey(owner)) continue;

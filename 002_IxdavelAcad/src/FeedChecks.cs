@@ -771,7 +771,7 @@ public static partial class FeedChecks
         {
             notes.Add(note);
         }
-        notes.AddRange(Commands.A(route, s));
+        notes.AddRange(Commands.BuildRouteWarnings(route, s));
         var m = App.Num(poly.Length * (s.MetersPerUnit ?? 1), MetersFormat);
         if (lines.Count == 1)
         {

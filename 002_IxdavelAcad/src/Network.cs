@@ -423,7 +423,9 @@ public static class Network
         // same circuits and post code.
         if (App.Reference.Supports.TryGetValue(mark, out var s0) && s0.TypeCode is ("10" or "15") && s0.Extra == null &&
             App.Reference.FindSupport("36", s0.Circuits, s0.PostCode) is { } m) mark = m.Mark;
-        var bnd = Commands.A(db, tr, s, mark, new Point3d(at.X, at.Y, pl.Elevation), id, Math.Atan2(p1.Y - p0.Y, p1.X - p0.X));
+        var bndAt = new Point3d(at.X, at.Y, pl.Elevation);
+        var bnd = Drawing.InsertPole(db, tr, (BlockTableRecord)tr.GetObject(pl.OwnerId, OpenMode.ForWrite), bndAt, Math.Atan2(p1.Y - p0.Y, p1.X - p0.X),
+            new PoleRecord { Mark = mark, RouteId = id, Position = bndAt }, s);
         // Type 36 poles get the three-phase variant 1 or single-phase variant 0 to match the
         // service entry.
         if (Drawing.ReadPole(tr, bnd) is { } op && op.Mark.StartsWith("36"))
