@@ -51,7 +51,7 @@ namespace Ixdavel.Acad
                 report.Invoke(StringTable.SubstationReportTitle(),
                     "1) Ввод (существующий, считан из карты): состав нагрузки + СЧНП. Пересчитай ввод — бытовая коаксиальная часть 40 кВт (40·0.9=36);",
                     "", tp.Existing1.Composition.Count + ", " +
-                        (tp.Existing1.ByMeasure ? "СЧИ" : "СЧНП") + ", " + App.Num(tp.Existing1.Kw, 1) + " кВт");
+                        (tp.Existing1.ByMeasure ? "СЧИ" : "СЧНП") + ", " + App.Num(tp.Existing1.Kw, "0.#") + " кВт");
                 // The method is forced so the results do not depend on the project's chosen load
                 // method.
                 var calcSettings = ProjectSettings.Load(db);
@@ -60,7 +60,7 @@ namespace Ixdavel.Acad
                 // If no substation is found, every later field reports "—" instead of failing.
                 var substation = NetCalc.Substations.FirstOrDefault(state.IsTransformer);
                 report.Invoke(StringTable.SubstationReportTitle(), "2) Опоры ТП / для актуализации",
-                    "", substation == null ? "—" : App.Num(substation.BusKw, 1) + " кВт");
+                    "", substation == null ? "—" : App.Num(substation.BusKw, "0.#") + " кВт");
                 report.Invoke(StringTable.SubstationReportTitle(), "3) Существующие ступени (T/P-катушки жилых линий)",
                     "", substation == null ? "—" :
                     (substation.ExistingSteps.Any(DelegateCache.Instance.ContainsDnC) ? "да" : "нет") +
@@ -126,7 +126,7 @@ namespace Ixdavel.Acad
             var thirdRow = rows.k >= 0 && rows.k + 3 < rows.t.Rows.Count ? rows.t.Rows[rows.k + 3] : null;
             // The same rows value is passed by ref to every GetNeighborRowText call.
             report.Invoke(StringTable.SubstationReportTitle(), StringTable.HouseGroupTitle(),
-                StringTable.EveningPrefix() + App.Num(group.Evening, 1),
+                StringTable.EveningPrefix() + App.Num(group.Evening, "0.#"),
                 GetNeighborRowText(1, ref rows) + ", " +
                 GetNeighborRowText(2, ref rows) + ", " +
                 GetNeighborRowText(3, ref rows) + ", " +
@@ -166,7 +166,7 @@ namespace Ixdavel.Acad
                     (kindRow == null
                         ? "—"
                         : (kindRow[0].Contains(StringTable.ExtraConsumerMarker()) ? StringTable.ExtraConsumerMarker() : kindRow[0])) + ", " +
-                    (substation == null ? "—" : App.Num(substation.BusKw, 1) + " кВт"));
+                    (substation == null ? "—" : App.Num(substation.BusKw, "0.#") + " кВт"));
                 // Aborted so the extra consumer is never kept in the drawing. Only the first
                 // transaction's substation stays.
                 tr.Abort();

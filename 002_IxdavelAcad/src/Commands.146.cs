@@ -139,7 +139,7 @@ namespace Ixdavel.Acad
 
             internal int AtPolesOf(HouseGroupInfo my)
             {
-                return my.AtPoles;
+                return my.AtPoles ? 1 : 0;
             }
 
             /// <summary>
