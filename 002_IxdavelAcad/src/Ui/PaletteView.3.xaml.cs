@@ -239,7 +239,7 @@ public partial class PaletteView
             _loadMethod = s.LoadMethod;
             _hidden = s;
             SelectComboItem(Settings2.LoadMethodBox, s.LoadMethod);
-            ShowLoadMethod(s.LoadMethod, s);
+            FillHouseRows(s.LoadMethod, s);
             Settings2.DuTemp.Text = App.Num(s.DeltaUTempC, StringTable.NumberFormatPlain());
             Settings2.LossLimit.Text = s.LossLimitPercent is { } loss
                 ? App.Num(loss, StringTable.NumberFormatShort())

@@ -135,7 +135,7 @@ public partial class PaletteView : UserControl
         // With no reference tables loaded, only the default entry is offered.
         var rows = App.Tables is null ? [] : (isSp ? App.Tables.SpRows(StringTable.SpRowsKey()) : App.Tables.StpRows).ToList();
         ((ItemsControl)Settings2.HouseRowBox).ItemsSource = new[] { new CircuitChoice(StringTable.HouseRowDefaultCaption(), StringTable.GetString30()) }
-            .Concat(rows.Select(t => new CircuitChoice(t.Value, t.Value))).ToArray();
+            .Concat(rows.Select(t => new CircuitChoice(t.Label, t.Key))).ToArray();
         // If the stored row is null, the empty-choice item is selected.
         SelectComboItem(Settings2.HouseRowBox, (isSp ? s?.DefaultHouseSp : s?.DefaultHouseStp) ?? StringTable.GetString30());
     }

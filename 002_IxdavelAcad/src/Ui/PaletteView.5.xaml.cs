@@ -176,7 +176,7 @@ public partial class PaletteView
             // Consumers are grouped by circuit only when the pole's lines could be resolved.
             // Without them, each consumer is listed flat.
             PoleConsumers.Text = _pole.Consumers.Count == 0 ? "no consumers"
-                : _poleLines is null ? "Entrances: " + string.Join("; ", _pole.Consumers.Select(CommandHelpers.Describe))
+                : _poleLines is null ? "Entrances: " + string.Join("; ", _pole.Consumers.Select(FormatConsumerLineAlt))
                 : "Entrances: " + string.Join("; ", _pole.Consumers.GroupBy(CircuitOfConsumer)
                     .OrderBy(g => g.Key).Select(FormatPoleLine));
             PoleCalc.Text = FormatRouteResults(_pole);
@@ -333,7 +333,7 @@ public partial class PaletteView
         // Results are used only if a calculation has run. Check is dereferenced without a test, so
         // it must be set for every listed substation.
         var sub = NetCalc.LastTime is not null
-            ? NetCalc.Substations.FirstOrDefault(s => s.TpHandle == tpHandle) : null;
+            ? NetCalc.Substations.FirstOrDefault(s => s.Id == tpHandle) : null;
         return sub is null ? "" : StringTable.cuD() + NetCalc.LastTime!.Value.ToString(StringTable.cud())
             + StringTable.cuE() + App.Num(sub.Total.Kw, StringTable.qB()) + StringTable.cue()
             + sub.Check!.Value + StringTable.GetString203();

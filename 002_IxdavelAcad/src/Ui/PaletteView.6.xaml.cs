@@ -57,7 +57,7 @@ public partial class PaletteView
         if (spans.Count == 0) return r.Cores + "×" + r.Section + ", " + App.Num(r.LengthM, 1) + " м";
         // Spans are grouped by type, and each group shows the summed length with its type name,
         // e.g. 40 and 25 m of the same type become "65 м — <type>".
-        return string.Join(", ", spans.GroupBy(s => s.TypeName)
+        return string.Join(", ", spans.GroupBy(s => s.WireText)
             .Select(g => g.Sum(s => s.LengthM) + " м — " + g.Key));
     }
 
@@ -227,9 +227,9 @@ public partial class PaletteView
                 {
                     var f = FeedChecks.ReadFeeder(tr, feeder);
                     FeederName.Text = f.Name;
-                    var apparatus = NetCalc.Reference.Breakers.FirstOrDefault(b => b.ApparatusType == f.ApparatusType);
+                    var apparatus = NetCalc.Reference.Breakers.FirstOrDefault(b => b.TypeText == f.ApparatusType);
                     FeederType.SelectedItem = apparatus == null ? null
-                        : FeederType.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value as string == apparatus.ApparatusType);
+                        : FeederType.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value == apparatus);
                     // A breaker type missing from the reference is still shown as free text, so a
                     // stored value is not lost when it has no list entry.
                     if (apparatus != null) UpdateFeederSeries(); else FeederType.Text = f.ApparatusType;

@@ -84,4 +84,16 @@ public partial class PaletteView
     /// <summary>One consumer of a pole line: name, with the count when more than one.</summary>
     private static string FormatConsumerLineAlt(Consumer c) =>
         (c.Name.Length > 0 ? c.Name : c.Kind.ToString()) + (c.Count > 1 ? " ×" + c.Count : "");
+
+    /// <summary>Cable lines that end at a board, and how each is named in the board card.</summary>
+    private sealed class LineFilter
+    {
+        public VruRecord Vru;
+        public Autodesk.AutoCAD.DatabaseServices.Transaction Transaction;
+        public ProjectSettings Settings4;
+
+        internal bool EndsAtVru(KlLineRecord l) => l.EndId == Vru.Id;
+
+        internal string BuildLineLabel(KlLineRecord l) => l.Name + " (" + l.CableText(CableLayout.Reference) + ")";
+    }
 }

@@ -139,7 +139,7 @@ public partial class PaletteView
                 if (feeder == null) return;
                 var f = FeedChecks.ReadFeeder(tr, feeder);
                 f.Name = FeederName.Text.Trim();
-                f.ApparatusType = ((FeederType.SelectedItem as CircuitChoice)?.Value as BreakerInfo)?.Name ?? FeederType.Text.Trim();
+                f.ApparatusType = ((FeederType.SelectedItem as CircuitChoice)?.Value as BreakerInfo)?.TypeText ?? FeederType.Text.Trim();
                 f.Curve = (FeederCurve.SelectedItem as CircuitChoice)?.Value as string ?? "";
                 f.NominalA = Amps(FeederNominal.Text);
                 f.TripA = Amps(FeederTrip.Text);
@@ -176,20 +176,11 @@ public partial class PaletteView
         }
     }
 
-    /// <summary>The house rows of the load method's table, the stored default row selected.</summary>
-    private void ShowLoadMethod(string method, ProjectSettings s)
-    {
-        bool sp = method == StringTable.LoadMethodSp();
-        var rows = sp ? App.Tables.SpRows(new Ixdavel.Core.Loads.Consumer().SpDegree) : App.Tables.StpRows;
-        S.HouseRowBox.ItemsSource = rows.Select(r => new CircuitChoice(r.Label, r.Key)).ToArray();
-        SelectComboItem(S.HouseRowBox, sp ? s.DefaultHouseSp : s.DefaultHouseStp);
-    }
-
     /// <summary>A new load method: its house rows are shown and the settings are stored.</summary>
     private void ApplyLoadMethod(string method, ProjectSettings hidden)
     {
         _loadMethod = method;
-        if (hidden != null) ShowLoadMethod(method, hidden);
+        FillHouseRows(method, hidden);
         ApplySettings();
     }
 }
