@@ -256,4 +256,8 @@ public partial class Commands
         /// </summary>
         internal bool HasProtocolKeyword(Remark remark) => remark.Text.Contains("НЗ") || remark.Text.Contains("КЗ");
     }
+
+    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
+    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
+        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
 }

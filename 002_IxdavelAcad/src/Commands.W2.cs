@@ -116,9 +116,6 @@ public partial class Commands
         public Transaction tr;
     }
 
-    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
-    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
-        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
 
     private sealed partial class DelegateCache
     {
