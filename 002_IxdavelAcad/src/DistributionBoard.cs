@@ -1992,4 +1992,8 @@ public static class DistributionBoard
         public int Section = 16;
         public string Title = StringTable.GetString30();
     }
+
+    /// <summary>Кабельная линия питает опору: один из её концов — на этой опоре.</summary>
+    public static bool FeedsPole(KlLineRecord line, PoleRecord pole, ProjectSettings s) =>
+        line != null && pole != null && (line.StartId == pole.Id || line.EndId == pole.Id);
 }
