@@ -17,6 +17,11 @@ namespace Ixdavel.Acad.Ui;
 
 public sealed class CtCalcWindow : Window
 {
+    // Two hidden texts that StringTable does not hold (the core's own table has entries of these
+    // names, out of reach here): they read as a missing entry does, the empty string.
+    private static string NX() => string.Empty;
+    private static string acp() => string.Empty;
+
     /// <summary>
     /// This culture is used both to format values and to parse them, so text written by Fmt reads
     /// back through Number.
