@@ -231,7 +231,7 @@ public static class EnDims
         foreach (ObjectId oid in ms)
         {
             if (oid.IsErased) continue;
-            if (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls)) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);
@@ -291,7 +291,7 @@ public static class EnDims
         foreach (ObjectId oid in ms)
         {
             if (oid.IsErased) continue;
-            if (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls)) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);
@@ -344,7 +344,7 @@ public static class EnDims
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
         foreach (ObjectId oid in ms)
         {
-            if (oid.IsErased || (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.IsErased || (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls))) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);
