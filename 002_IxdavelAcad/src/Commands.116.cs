@@ -266,7 +266,7 @@ public partial class Commands
         pl.LayerId = Drawing.EnsureLayer(db, tr, StringTable.CableLayerName(), 6);
         pl.ConstantWidth = CableLayout.LineWidth(ps);
 
-        line = CreateLineRecord(db, tr);
+        line = new KlLineRecord();
         if (spec.HasValue)
         {
             var s = spec.Value;
