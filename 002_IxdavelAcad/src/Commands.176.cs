@@ -1192,7 +1192,7 @@ namespace Ixdavel.Acad
 
             internal bool HasAtPoles(Ixdavel.Core.Calc.HouseGroupInfo my)
             {
-                return my.AtPoles > 0;
+                return my.AtPoles;
             }
         }
     }

@@ -909,17 +909,10 @@ public partial class Commands
         public Point3d keptC;
     }
 
-    /// <summary>A route check run: its settings and the drawing it reads.</summary>
-    private sealed class RouteStateOwner
-    {
-        public DatabaseHolderIx Context;
-        public ProjectSettings Settings;
-    }
-
-    /// <summary>The route check run a route filter belongs to.</summary>
+    /// <summary>The cable self-test run (its drawing and settings) a route filter belongs to.</summary>
     private sealed class RouteStateFilter
     {
-        public RouteStateOwner Context;
+        public ProjectContext Context;
     }
 
     private sealed partial class ExportContext
