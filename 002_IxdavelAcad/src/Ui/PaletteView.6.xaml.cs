@@ -54,7 +54,7 @@ public partial class PaletteView
     {
         var spans = Drawing.Spans(d, tr, r.Id, cfg);
         // A route with no spans falls back to its cores×section and total length.
-        if (spans.Count == 0) return r.Cores + "×" + r.Section + ", " + App.Num(r.LengthM, 1) + " м";
+        if (spans.Count == 0) return r.Cores + "×" + r.Section + ", " + App.Num(r.LengthM, "0.#") + " м";
         // Spans are grouped by type, and each group shows the summed length with its type name,
         // e.g. 40 and 25 m of the same type become "65 м — <type>".
         return string.Join(", ", spans.GroupBy(s => s.WireText)
@@ -119,7 +119,7 @@ public partial class PaletteView
                 // pole lists the cable lines that end at it.
                 VruInfo.Text = "Навантаження " + Ixdavel.Core.Loads.MeterKinds.Short(v.Meter) + ", "
                     + (pole != null ? "опору " + pole.Number + kl + ", " + v.WireText
-                        + ", " + (v.Cable ? "кабелем" : "повітряною") + ", " + App.Num(len.GetValueOrDefault(), 1) + " м"
+                        + ", " + (v.Cable ? "кабелем" : "повітряною") + ", " + App.Num(len.GetValueOrDefault(), "0.#") + " м"
                         : DescribeVruLines(doc.Database, tr, v, cfg));
                 VruInfo.Text += v.Consumers.Count == 0 ? "; без одночасності"
                     : "; додаткові навантаження в ділянці: " + string.Join("; ", v.Consumers.Select(c => c.Name));
@@ -136,8 +136,8 @@ public partial class PaletteView
                 // Розрахунок виконано в поточному сеансі палітри — показати його.
                 if (NetCalc.LastTime != null && NetCalc.Last.TryGetValue(v.Id.Handle.ToString(), out var last))
                     VruInfo.Text += " Розрахунок: " + NetCalc.LastTime.Value.ToString("dd.MM.yyyy HH:mm") + "; U = "
-                        + App.Num(last.Item1.DeltaUFromSourcePercent, 2) + "%, "
-                        + last.Item1.Method + ", I_k¹ = " + (last.Item1.Ik1A.HasValue ? App.Num(last.Item1.Ik1A.Value, 0) + " A" : "—") + ", I = " + App.Num(last.Item1.CurrentA, 1) + " A";
+                        + App.Num(last.Item1.DeltaUFromSourcePercent, "0.##") + "%, "
+                        + last.Item1.Method + ", I_k¹ = " + (last.Item1.Ik1A.HasValue ? App.Num(last.Item1.Ik1A.Value, "0") + " A" : "—") + ", I = " + App.Num(last.Item1.CurrentA, "0.#") + " A";
             }
             tr.Commit();
         }
@@ -175,7 +175,7 @@ public partial class PaletteView
                     + (placeLocked > 0 ? " (" + string.Join(", ", obs.Where(o => o.Item1.PlaceLocked).Select(o => "№ " + o.Item1.Number)) + ")." : ".")
                     : "Опор із фіксованим положенням: немає");
                 LineUnlockAll.Visibility = (placeLocked + markLocked) > 0 ? Visibility.Visible : Visibility.Collapsed;
-                LineInfo.Text = "Довжина: " + App.Num(info.LengthM, 1) + " м; опор: " + had + "; переріз: "
+                LineInfo.Text = "Довжина: " + App.Num(info.LengthM, "0.#") + " м; опор: " + had + "; переріз: "
                     + DescribeRouteLine(Doc.Database, tr, circuitLine, cfg) + "."
                     + (info.Lighting ? "; є освітлення" : "");
                 var kind = tp ?? (source == null ? FeedChecks.FeederTp(Doc.Database, tr, info, cfg) : null);
@@ -234,13 +234,13 @@ public partial class PaletteView
                     // stored value is not lost when it has no list entry.
                     if (apparatus != null) UpdateFeederSeries(); else FeederType.Text = f.ApparatusType;
                     SelectComboItem(FeederCurve, f.Curve);
-                    FeederNominal.Text = f.NominalA == null ? "" : App.Num(f.NominalA.Value, 2);
-                    FeederTrip.Text = f.TripA == null ? "" : App.Num(f.TripA.Value, 2);
+                    FeederNominal.Text = f.NominalA == null ? "" : App.Num(f.NominalA.Value, "0.##");
+                    FeederTrip.Text = f.TripA == null ? "" : App.Num(f.TripA.Value, "0.##");
                     // The instantaneous-trip options are rebuilt before FeederInst is filled, so
                     // the stored value is set against the current options.
                     UpdateInstantOptions();
-                    FeederInst.Text = f.InstantaneousA == null ? "" : App.Num(f.InstantaneousA.Value, 2);
-                    FeederUnz.Text = f.UnzA == null ? "" : App.Num(f.UnzA.Value, 2);
+                    FeederInst.Text = f.InstantaneousA == null ? "" : App.Num(f.InstantaneousA.Value, "0.##");
+                    FeederUnz.Text = f.UnzA == null ? "" : App.Num(f.UnzA.Value, "0.##");
                     // Рядок секції шин видимий лише для ТП із двома трансформаторами.
                     bool twoBus = feeder.Tp.Transformer2 != null;
                     FeederBusRow.Visibility = twoBus ? Visibility.Visible : Visibility.Collapsed;
@@ -271,7 +271,7 @@ public partial class PaletteView
                     var trn = t.Transformer;
                     var btn = new Button
                     {
-                        Content = $"{t.Name} — {(trn == null ? "тип не знайдено" : $"{trn.Type}, {App.Num(trn.SnKva, 2)} кВ·А")}",
+                        Content = $"{t.Name} — {(trn == null ? "тип не знайдено" : $"{trn.Type}, {App.Num(trn.SnKva, "0.##")} кВ·А")}",
                         Style = (Style)FindResource("B"), Height = 26, HorizontalContentAlignment = HorizontalAlignment.Left,
                         Margin = new Thickness(0, 0, 0, 4), ToolTip = "Обрати джерело",
                     };
