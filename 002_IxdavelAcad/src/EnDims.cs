@@ -154,7 +154,7 @@ public static class EnDims
         var curve = (Polyline)tr.GetObject(line.Id, OpenMode.ForRead);
         var ms = (BlockTableRecord)tr.GetObject(curve.OwnerId, OpenMode.ForWrite);
         // На слой корпуса опор — фоновый (отдельный семафор TK/РЩТ): общее дело с линией.
-        var layer = Drawing.EnsureLayer(db, tr, CableLayer.BgEnLines, 8);
+        var layer = Drawing.EnsureLayer(db, tr, PoleLayout.LayerPoles, 8);
         double th = s.U(s.TextHeightM);
         double hs = DrawingMath.GetViewAngle(db);
         double mpu = s.MetersPerUnit ?? 1;
@@ -173,7 +173,7 @@ public static class EnDims
             if (s.SpanLabels || stretch)
             {
                 // Подпись прыгает за линию и в РАЗМЕРЕ (СЕЙЧАС ЧЕРЕЗ МАСКУ) — иначе мачта закрывает.
-                double pull = Drawing.SpanLabelOffset(s, PolylineMath.GetWidth(curve)) * (off < 0 ? -1 : 1);
+                double pull = Drawing.SpanLabelOffset(s, curve.ConstantWidth) * (off < 0 ? -1 : 1);
                 e = DrawingMath.WithTextAngle(new MText
                 {
                     Contents = Drawing.SpanLabelText(sp.PlanM, s), TextHeight = th,
