@@ -76,8 +76,8 @@ public partial class Commands
                 && cells[0].Photo is not null && works.Any(w => w.StartsWith("Не запитанные цоколи"));
             sh(cellOk, $"lamp col {cells.Count}: {string.Join(";", cells.Select(c => $"{c.Source} z={c.Z} tilt={c.TiltDeg} d=({c.X},{c.Y})"))} / unfed: {string.Join(",", works)}");
 
-            var labels = Ixdavel.Acad.Kl.LabelCatalog(my, tr, ps);
-            Ixdavel.Acad.Kl.LabelItem tw, clone;
+            var labels = Kl.LabelCatalog(my, tr, ps);
+            Kl.LabelItem tw, clone;
 
             sh(labels.TryGetValue(j.EntityId, out tw) && tw.Top == "кл.0,4" && tw.Bottom == "6м-10° Я2-82"
                 && labels.TryGetValue(twinId, out clone) && clone.Top == "Л = 1212м",

@@ -294,6 +294,7 @@ public partial class Commands
         internal bool IsNotTarget2(TextUnify.StyleUse use) => !use.Target;
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
+        internal PoleRecord FirstCoordinate((PoleRecord, double) x) => x.Item1;
         internal string GetCalcLineName((CalcInput, CalcResult) line) => line.Item1.LineName;
         /// <summary>A key counted at least once.</summary>
         internal bool GetPairKey(KeyValuePair<string, int> entry) => entry.Value > 0;
@@ -958,5 +959,34 @@ public partial class Commands
             KlLineRecord line = plan.Line(id);
             return CableLayout.HandleOf(line.StartId) + StringTable.GetString149() + CableLayout.HandleOf(line.EndId);
         }
+    }
+
+    /// <summary>
+    /// The bore profile command's state: the drawing, the settings and the closed group's first
+    /// line and start station. The profile window's calculations find the group again from them.
+    /// </summary>
+    private sealed class ProfileBoreRunner
+    {
+        public Database Db4;
+        public ProjectSettings Settings;
+        public ObjectId lineId;
+        public double fromM;
+        public double lengthM;
+
+        private T WithGroup<T>(Func<ClosedGroup, T> use)
+        {
+            using Transaction tr = Db4.TransactionManager.StartTransaction();
+            ClosedGroup group = FindGroupByLine(tr, CableLayout.Plan(Db4, tr, Settings), Settings, lineId, fromM);
+            T result = use(group);
+            tr.Commit();
+            return result;
+        }
+
+        internal Ixdavel.Core.Kl.BoreResult CalcBore(ProfileData data) => WithGroup(g => KlProfile.Calc(data, g));
+
+        internal string PipeText(ProfileData data) => WithGroup(g => KlProfile.PipeText(data, g, KlProfile.Calc(data, g)));
+
+        internal double? SuggestBottomElev(ProfileData data) =>
+            WithGroup(g => Ixdavel.Core.Kl.BoreProfile.SuggestBottomElev(KlProfile.Input(data, g), out _));
     }
 }
