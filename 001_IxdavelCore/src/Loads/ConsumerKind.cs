@@ -40,6 +40,10 @@ namespace Ixdavel.Core.Loads
         External,
         /// <summary>То же, что <see cref="Lighting"/>: светильник.</summary>
         Lamp = Lighting,
+        /// <summary>То же, что <see cref="Public"/>: торговля и услуги.</summary>
+        Commercial = Public,
+        /// <summary>То же, что <see cref="Production"/>.</summary>
+        Industrial = Production,
         /// <summary>Ответвление к вводу (нагрузка на вводе).</summary>
         Service,
         /// <summary>Кабельный ввод.</summary>
