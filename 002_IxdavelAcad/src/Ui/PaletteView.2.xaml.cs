@@ -178,9 +178,13 @@ public partial class PaletteView : UserControl
             // A local file path takes priority whenever it is non-empty. Otherwise the web address
             // is used.
             string Url = map.FilePath.Length > 0 ? map.FilePath : map.Url;
-            // ErrorLog.NoteAction wraps the click, so a failure to open the target is logged
-            // rather than thrown out of the handler. An empty target does nothing.
-            button.Click += (_, _) => ErrorLog.NoteAction(() => { if (!string.IsNullOrEmpty(Url)) ProcessRunner.OpenInShell(Url); });
+            // A failure to open the target is logged rather than thrown out of the handler. An
+            // empty target does nothing.
+            button.Click += (_, _) =>
+            {
+                try { if (!string.IsNullOrEmpty(Url)) System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Url) { UseShellExecute = true }); }
+                catch (Exception ex) { ErrorLog.Note(ex, "PaletteView.Map", "palette"); }
+            };
             S.MapsPanel.Children.Add(button);
         }
         // Only marks of kind 3 are offered. Pairs of section and phases are deduplicated, then
