@@ -21,6 +21,14 @@ namespace Ixdavel.Acad;
 /// </remarks>
 public static class GroundDevice
 {
+    /// <summary>Начала наименований строк комплекта заземлителя: электроды, заземляющий и горизонтальный проводники.</summary>
+    const string GroundDeviceElectrodeName = "Электрод";
+    const string GroundDeviceConductorName = "Заземляющий проводник";
+    const string GroundDeviceHorizontalConductorName = "Горизонтальный заземлитель";
+    /// <summary>Примечания к рассчитанным количествам.</summary>
+    const string GroundDeviceApproximateNote = "длина ориентировочная";
+    const string GroundDeviceDistributedNote = "между электродами";
+
     /// <summary>Тип заземлителя в NZ_KIND.</summary>
     public const string Kind = "gdev";
 
@@ -204,7 +212,7 @@ public static class GroundDevice
                 var count = 2;
                 var key = App.Reference.EntryGroundKey(v.EntryGround);
                 if (key != null && App.Reference.Installations.TryGetValue(key, out var installation))
-                    count = Math.Max(1, (int)Math.Round(installation.Rows.FirstOrDefault(it => it.Name.StartsWith(Reference.GroundDeviceElectrodeName, StringComparison.Ordinal))?.Qty ?? 2));
+                    count = Math.Max(1, (int)Math.Round(installation.Rows.FirstOrDefault(it => it.Name.StartsWith(GroundDeviceElectrodeName, StringComparison.Ordinal))?.Qty ?? 2));
                 var spacing = 0.0;
                 if (App.Reference.EntryGroundSpacingM.TryGetValue(v.EntryGround, out var configuredSpacing))
                     spacing = configuredSpacing;
@@ -470,22 +478,22 @@ public static class GroundDevice
         {
             double? qty = r.Qty;
             string? note = r.Note;
-            if (r.Name.StartsWith(Reference.GroundDeviceElectrodeName, StringComparison.Ordinal))
+            if (r.Name.StartsWith(GroundDeviceElectrodeName, StringComparison.Ordinal))
             {
                 qty = q.Electrodes;
                 note = "";
             }
-            else if (r.Name.StartsWith(Reference.GroundDeviceConductorName, StringComparison.Ordinal))
+            else if (r.Name.StartsWith(GroundDeviceConductorName, StringComparison.Ordinal))
             {
                 qty = Math.Round(q.ConductorM, 1);
-                note = Reference.GroundDeviceApproximateNote;
+                note = GroundDeviceApproximateNote;
             }
-            else if (r.Name.StartsWith(Reference.GroundDeviceHorizontalConductorName, StringComparison.Ordinal))
+            else if (r.Name.StartsWith(GroundDeviceHorizontalConductorName, StringComparison.Ordinal))
             {
                 // With a single electrode there is no horizontal conductor, so its quantity is
                 // left empty instead of 0.
                 qty = q.Electrodes > 1 ? Math.Round(q.HorizontalM, 1) : (double?)null;
-                note = Reference.GroundDeviceDistributedNote;
+                note = GroundDeviceDistributedNote;
             }
             assembly.Rows.Add(new InstallationRow
             {
