@@ -118,7 +118,7 @@ public partial class PaletteView
                 var pole = poles.Length == 1 ? poles[0] : ObjectId.Null;
                 _pole = Drawing.ReadPole(tr, pole);
                 _poleLines = _pole is null ? null
-                    : Commands.A(doc.Database, tr, pole, ProjectSettings.Load(doc.Database), out _)?.Lines.ToDictionary(l => l.Item1, l => l.Item2);
+                    : Commands.GetRouteLines(doc.Database, tr, pole, ProjectSettings.Load(doc.Database), out _)?.Lines.ToDictionary(l => l.Item1, l => l.Item2);
                 if (_pole is null)
                     _tp = FeedChecks.Read(tr, pole);
                 // Only when the object is neither a pole nor a substation, and both its DXF class

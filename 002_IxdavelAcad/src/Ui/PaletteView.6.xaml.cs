@@ -106,7 +106,7 @@ public partial class PaletteView
                 string kl = "";
                 if (pole != null)
                 {
-                    var L = Commands.A(doc.Database, tr, pole.Id, cfg, out _);
+                    var L = Commands.GetRouteLines(doc.Database, tr, pole.Id, cfg, out _);
                     if (L != null)
                     {
                         var kind = L.Name(v.Circuit);
@@ -193,7 +193,7 @@ public partial class PaletteView
                 if (multi && info.Lighting) LineInfo.Text += " Освітлення — ЛЕП-" + info.Line(info.LightingCircuit).LineName + ".";
                 if (source != null)
                 {
-                    var line = Commands.A(Doc.Database, tr, source.Id, cfg, out _);
+                    var line = Commands.GetRouteLines(Doc.Database, tr, source.Id, cfg, out _);
                     if (line != null)
                         LineInfo.Text += " Живлення ЛЕП-" + (line.Name(info.FromCircuit) is { Length: > 0 } k ? k : line.Lines[0].Item2)
                             + " від опори № " + source.Number + ": " + string.Join(", ", line.Lines.Select(l => l.Item2)) + ".";
