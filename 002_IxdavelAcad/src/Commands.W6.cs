@@ -989,4 +989,18 @@ public partial class Commands
         internal double? SuggestBottomElev(ProfileData data) =>
             WithGroup(g => Ixdavel.Core.Kl.BoreProfile.SuggestBottomElev(KlProfile.Input(data, g), out _));
     }
+
+    /// <summary>Steps of the stage regression self-test (Commands_BASE.cs).</summary>
+    private sealed partial class LayoutContext3
+    {
+        /// <summary>A section heading in the report log.</summary>
+        internal void WriteReport(string title) => Report.log.AppendLine(title);
+
+        /// <summary>A point of the test network: metres from its origin, in drawing units.</summary>
+        internal Point3d OffsetPoint(double x, double y, ref CoordState coords) =>
+            new Point3d(coords.x0 + s.ToUnits(x), coords.y0 + s.ToUnits(y), 0d);
+
+        /// <summary>A route that is none of the test network's own lines.</summary>
+        internal bool IsOtherLine(ObjectId id) => id != lineA && id != lineB && id != branch && id != bare;
+    }
 }

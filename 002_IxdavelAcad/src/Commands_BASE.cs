@@ -123,7 +123,7 @@ namespace Ixdavel.Acad
                         PoleId = poleV.Id,
                         End = StringTable.Wn(),
                     };
-                    vru.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.Flat, Name = "Тестовое ВРУ", Count = 1, SpRow = StringTable.aDp(), StpRow = StringTable.aDQ(), HeatingKw = 10 });
+                    vru.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.House, Name = "Тестовое ВРУ", Count = 1, SpRow = StringTable.aDp(), StpRow = StringTable.aDQ(), HeatingKw = 10 });
                     DistributionBoard.Insert(db, st, ms, vru, s);
                     DistributionBoard.SyncLines(db, st, s);
                     Labels.Sync(db, st, s);
