@@ -49,11 +49,11 @@ public partial class PaletteView : UserControl
             .Concat(CollectSpanIds().Select(s => new CircuitChoice(App.Num(s), null))).ToArray();
         S.Project.ItemsSource = new[] { new CircuitChoice(StringTable.ctn(), StringTable.Pf()) };
         S.Project.SelectedIndex = 0;
-        // Supports are sorted by row count. Among supports with zero rows, those that can only
-        // stand alone go last.
+        // Supports are sorted by circuit count. Among supports with no circuits, those allowed only
+        // in cramped conditions go last.
         PoleMark.ItemsSource = App.Reference.Supports.Values
-            .OrderBy(p => p.RowsCount).ThenBy(p => p.RowsCount == 0 && p.OnlyAlone ? 1 : 0)
-            .Select(p => new CircuitChoice(p.FullName, p.FullName)).ToArray();
+            .OrderBy(p => p.Circuits).ThenBy(p => p.Circuits == 0 && p.CrampedConditionsOnly ? 1 : 0)
+            .Select(p => new CircuitChoice(p.Mark + (p.Title.Length > 0 ? " — " + p.Title : ""), p.Mark)).ToArray();
         S.Growth.ItemsSource = new[]
         {
             new CircuitChoice(StringTable.ctO(), 0.0),
