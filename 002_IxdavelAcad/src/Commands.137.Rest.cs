@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.EditorInput;
+using Str = App.Text.StringTable;
+namespace Ixdavel.Acad
+{
+    public partial class Commands
+    {
+        /// <summary>
+        /// Keys are compared ordinally and must match the keys in LiveNames exactly.
+        /// </summary>
+        internal static readonly Dictionary<string, Func<Database, Transaction,
+            ProjectSettings, DocTable>> LiveDocs = new(StringComparer.Ordinal)
+        {
+            ["Кабоз”Рж’"] = CableLayout.Journal,
+            ["Кпг”Рж’"] = CrossingMarks.Table,
+            ["Рабочие”Рж’"] = CrossingMarks.WorksAll,
+            ["Трубоз”Рж’"] = CableLayout.Pipes,
+            ["Траншоз”Рж’"] = CableLayout.Trenches,
+            ["Них”Рж’"] = BuildPoleTable,
+            ["Неы”Рж’"] = BuildCableTable,
+            ["Коо”Рж’"] = BuildDocTable,
+        };
+
+        internal static readonly Dictionary<string, (string, Func<Database, Transaction,
+            ProjectSettings, Dictionary<string, string>, DocTable>)> ButtonDocs = new(StringComparer.Ordinal)
+        {
+            [Str.ButtonKey1()] = (Str.ButtonTitle1(), BuildSpecTable),
+            [Str.ButtonKey2()] = (Str.ButtonTitle2(), BuildPoleListTable),
+            [Str.ButtonKey3()] = (Str.ButtonTitle3(), BuildWiresDocument),
+            [Str.ButtonKey4()] = (Str.ButtonTitle4(), BuildPolesDocument),
+            [Str.ButtonKey5()] = (Str.ButtonTitle5(), BuildSagDocument),
+            [Str.ButtonKey6()] = (Str.ButtonTitle6(), BuildAllWorksDocument),
+        };
+
+        private void RunLabelPlacement()
+        {
+            var placer = new LabelPlacer();
+            var doc = Doc;
+            placer.ed = doc.Editor;
+            placer.db = doc.Database;
+            placer.s = ProjectSettings.Load(placer.db);
+            // The command stops when the drawing scale is not confirmed, because label geometry
+            // depends on meters per unit.
+            if (!EnsureMetersPerUnit(placer.s)) return;
+            EnsureLabelBlock(placer.db);
+            Dictionary<ObjectId, CableLayout.LabelItem> labels;
+            List<LabelPickJig.Candidate> candidates;
+            using (var tr = placer.db.TransactionManager.StartTransaction())
+            {
+                labels = CableLayout.LabelCatalog(placer.db, tr, placer.s, null);
+                candidates = LabelPickJig.Candidates(tr, labels);
+                tr.Commit();
+            }
+            if (candidates.Count == 0)
+            {
+                SendCommandToEditor(Str.NoLabelsTitle(), Str.NoLabelsText(), Str.NoLabelsCaption());
+                return;
+            }
+            int count = 0;
+            var implied = placer.ed.SelectImplied();
+            // Only implied-selection ids present in the catalog are kept, so the labels[id] lookup
+            // below cannot miss for them.
+            placer.picked = implied.Status == PromptStatus.OK
+                ? implied.Value.GetObjectIds().Where(labels.ContainsKey).ToList()
+                : new List<ObjectId>();
+            if (placer.picked.Count > 0 && !App.IsConsole)
+            {
+                var pickedCandidates = candidates.Where(placer.IsPicked).ToList();
+                // The pick set narrows the candidates only if at least one candidate matches it.
+                // Otherwise every candidate stays pickable.
+                if (pickedCandidates.Count > 0)
+                {
+                    candidates = pickedCandidates;
+                    placer.ed.SetImpliedSelection(Array.Empty<ObjectId>());
+                }
+            }
+            bool placeAll = false;
+            if (placer.picked.Count > 0 && !App.IsConsole)
+            {
+                var jig = new LabelPickJig(candidates,
+                    $"{Str.PickedPromptStart()}{placer.picked.Count}{Str.PickedPromptEnd()}", placer.s);
+                var result = placer.ed.Drag(jig);
+                // Pressing Enter, or a drag that ends with status None, switches to placing labels
+                // for all picked objects at once. Any other non-OK status cancels with nothing
+                // placed.
+                if (jig.Entered || result.Status == PromptStatus.None)
+                    placeAll = true;
+                else
+                {
+                    if (result.Status != PromptStatus.OK) return;
+                    if (jig.Hit == null)
+                        App.Message(Str.MissedLabel());
+                    else
+                    {
+                        placer.PlaceLabelAt(jig.Hit, jig.Tip);
+                        count++;
+                    }
+                }
+            }
+            // Console mode never shows the jig and always takes the batch path.
+            if (placeAll || App.IsConsole)
+            {
+                if (placer.picked.Count == 0)
+                    placer.picked = labels.Where(BuildSummaryRow).Select(EntryKey).ToList();
+                using (var tr = placer.db.TransactionManager.StartTransaction())
+                {
+                    // Without the label block, no leader boxes are collected and null is passed
+                    // on.
+                    var boxes = Labels.BlockAvailable(placer.db, tr) ? Labels.LeaderBoxes(placer.db, tr) : null;
+                    foreach (var id in placer.picked)
+                    {
+                        var item = labels[id];
+                        Point3d tip;
+                        // The tip is resolved in order: the stored tip, then the midpoint of a
+                        // non-empty polyline, then the block insertion point, then the origin. A
+                        // zero-length polyline skips to the block check.
+                        if (item.Tip is Point3d known)
+                            tip = known;
+                        else if (tr.GetObject(id, OpenMode.ForRead) is Polyline pl && pl.Length > 0)
+                            tip = pl.GetPointAtDist(pl.Length / 2);
+                        else
+                            tip = tr.GetObject(id, OpenMode.ForRead) is BlockReference br ? br.Position : Point3d.Origin;
+                        CableLayout.CreateLabel(placer.db, tr, placer.s, id, tip, item, boxes, true, false);
+                        count++;
+                    }
+                    // Masks are synced in the same transaction, so they commit together with the
+                    // new labels.
+                    LabelMasks.Sync(placer.db, tr, placer.s);
+                    tr.Commit();
+                    Report($"{Str.CreatedLabelsStart()}{count}{Str.CreatedLabelsEnd()}");
+                }
+            }
+            else
+            {
+                // The loop ends only when the drag is not OK. A miss reports and asks again.
+                while (true)
+                {
+                    var jig = new LabelPickJig(candidates,
+                        count == 0 ? Str.FirstPickPrompt() : Str.NextPickPrompt(), placer.s);
+                    if (placer.ed.Drag(jig).Status != PromptStatus.OK) break;
+                    if (jig.Hit == null)
+                        App.Message(Str.MissedLabelRetry());
+                    else
+                    {
+                        placer.PlaceLabelAt(jig.Hit, jig.Tip);
+                        count++;
+                    }
+                }
+                // When nothing was placed, the mask sync is skipped.
+                if (count == 0) return;
+                using (var tr = placer.db.TransactionManager.StartTransaction())
+                {
+                    LabelMasks.Sync(placer.db, tr, placer.s);
+                    tr.Commit();
+                }
+                App.Message($"{Str.PlacedLabelsStart()}{count}{Str.CreatedLabelsEnd()}");
+            }
+        }
+
+        [CommandMethod("NZ_POVERNUT_ZNAK", CommandFlags.Modal | CommandFlags.UsePickSet)]
+        public void TurnSymbol()
+        {
+            ErrorLog.Run("Поворот знака", PickAndRotateBlock);
+        }
+
+        private static ObjectId HandleToObjectId(string handle, ref DatabaseHolderFm state)
+        {
+            // A handle that is not hex, unknown, or erased yields ObjectId.Null instead of
+            // throwing.
+            if (!long.TryParse(handle, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var value)
+                || !state.db.TryGetObjectId(new Handle(value), out var id) || id.IsNull || id.IsErased)
+                return ObjectId.Null;
+            return id;
+        }
+
+        private static bool IsLineMatch(string key, ref BuildState state)
+        {
+            // A line name takes precedence over a substation name. With neither set, any known key
+            // matches. Unknown keys never match.
+            if (state.lineOf.TryGetValue(key, out var line))
+            {
+                if (state.lineName != null)
+                    return line == state.lineName;
+                return state.tpName == null
+                    || line.EndsWith(Str.LineTpSeparator() + state.tpName, StringComparison.Ordinal);
+            }
+            return false;
+        }
+
+        private static string GetLineBaseName(string key, ref BuildState state)
+        {
+            if (state.lineOf.TryGetValue(key, out var line))
+            {
+                // A separator at position 0 or absent returns the whole line. Unknown keys give an
+                // empty string.
+                int cut = line.IndexOf(Str.LineTpSeparator(), StringComparison.Ordinal);
+                if (cut > 0)
+                    return line.Substring(0, cut);
+                return line;
+            }
+            return "";
+        }
+
+        private static List<Ui.ConnectionsWindow.Opt> LoadConnectionOptions(
+            Ixdavel.Core.Loads.Consumer consumer, ref BuildState state)
+        {
+            // Special consumers take rows for their own degree. All others share the standard
+            // rows.
+            IReadOnlyList<Ixdavel.Core.Loads.TableRow> rows = state.IsSpecial
+                ? App.Tables.SpRows(consumer.SpDegree)
+                : App.Tables.StpRows;
+            return rows.Select(ToConnectionOption).ToList();
+        }
+
+        private static string GetConsumerRow(Ixdavel.Core.Loads.Consumer consumer, ref BuildState state)
+        {
+            return state.IsSpecial ? consumer.SpRow : consumer.StpRow;
+        }
+
+    }
+}
