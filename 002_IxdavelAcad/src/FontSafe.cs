@@ -121,6 +121,9 @@ public static class FontSafe
         return sb.ToString();
     }
 
+    /// <summary>Символ для журнала: сам знак и его код, например «№» U+2116.</summary>
+    public static string Explain(char ch) => "«" + ch + "» U+" + ((int)ch).ToString("X4", System.Globalization.CultureInfo.InvariantCulture);
+
     /// <summary>Несовместимые символы — для проверки и журнала.</summary>
     public static IEnumerable<char> Unsafe(string text)
         => (text ?? StringTable.GetString30()).Where(ch => !IsSafe(ch) && !char.IsSurrogate(ch) && ch != '\t');
