@@ -8,7 +8,7 @@ using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
 using Ns = Ixdavel.Core;
 
-using Q = Ixdavel.Core.Constants;
+using Qc = Ixdavel.Core.Constants;
 
 namespace Ixdavel.Acad;
 
@@ -65,14 +65,14 @@ public static class Slack
     internal static SupportInfo? FindSupportByAngle(SupportInfo branch, double turnDeg, bool straightRoute)
     {
         var r = App.Reference;
-        if (straightRoute) return r.FindSupport(Q.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
+        if (straightRoute) return r.FindSupport(Qc.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
         // A turn of 1° or less counts as straight, so the pole keeps the plain type.
-        if (turnDeg <= 1) return r.FindSupport(Q.ConcreteStraight, branch.Circuits, branch.PostCode);
-        var corner = r.FindSupport(Q.ConcreteHighCorner, branch.Circuits, branch.PostCode);
+        if (turnDeg <= 1) return r.FindSupport(Qc.ConcreteStraight, branch.Circuits, branch.PostCode);
+        var corner = r.FindSupport(Qc.ConcreteHighCorner, branch.Circuits, branch.PostCode);
         // A corner type is used only when its catalogue angle limit covers the turn; above the
         // limit the end type is used, and when no end type exists the corner type is kept anyway.
         if (corner?.MaxLineAngleDeg is { } m && turnDeg <= m) return corner;
-        return r.FindSupport(Q.ConcreteHighEnd, branch.Circuits, branch.PostCode) ?? corner;
+        return r.FindSupport(Qc.ConcreteHighEnd, branch.Circuits, branch.PostCode) ?? corner;
     }
 
     /// <summary>
@@ -83,9 +83,9 @@ public static class Slack
     {
         var r = App.Reference;
         if (hasLine || atRouteEnd)
-            return r.FindSupport(Q.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
-        return r.FindSupport(Q.ConcreteL900, branch.Circuits, branch.PostCode)
-            ?? r.FindSupport(Q.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
+            return r.FindSupport(Qc.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
+        return r.FindSupport(Qc.ConcreteL900, branch.Circuits, branch.PostCode)
+            ?? r.FindSupport(Qc.ConcreteHighAnchor, branch.Circuits, branch.PostCode);
     }
 
     /// <summary>Опора — точка питания или к ней подходит линия.</summary>
@@ -105,7 +105,7 @@ public static class Slack
     }
 
     private static bool IsAnchorType(string typeCode) =>
-        typeCode == Q.ConcreteHighAnchor || typeCode == Q.ConcreteL900 || typeCode == Q.ConcreteHighEnd;
+        typeCode == Qc.ConcreteHighAnchor || typeCode == Qc.ConcreteL900 || typeCode == Qc.ConcreteHighEnd;
 
     /// <summary>Первая своя опора маршрута и расстояние до неё.</summary>
     private static (PoleRecord Pole, double Dist)? AnchorSupport(Database db, Transaction tr, Polyline pl, ProjectSettings s) =>
@@ -182,7 +182,7 @@ public static class Slack
                     {
                         warnings.Add(LS.F("Slack.Make.H-1797", pole.Number, pole.Mark, fit.Mark,
                                           fit.Source,
-                                          fit.TypeCode == Q.ConcreteL900 ? LS.Get("Slack.Make.H-1798") : LS.Get("Slack.Make.H-1799")));
+                                          fit.TypeCode == Qc.ConcreteL900 ? LS.Get("Slack.Make.H-1798") : LS.Get("Slack.Make.H-1799")));
                         pole.Mark = fit.Mark;
                         Drawing.UpdatePole(db, tr, pole, s);
                     }
@@ -191,9 +191,9 @@ public static class Slack
             // The span-length line is inserted at the front so that it comes first in the joined
             // message, ahead of the mark warnings.
             warnings.Insert(0, string.Format(LS.Get("Slack.Make.H-1800"),
-                                             start!.Number, pole.Number, App.Num(anchorDist, Q.Meter),
+                                             start!.Number, pole.Number, App.Num(anchorDist, Qc.Meter),
                                              anchorDist > s.SlackMaxM + 0.005
-                                                 ? LS.Get("Slack.Make.H-1801") + App.Num(s.SlackMaxM, Q.Meter) + LS.Get("Slack.Make.H-1802")
+                                                 ? LS.Get("Slack.Make.H-1801") + App.Num(s.SlackMaxM, Qc.Meter) + LS.Get("Slack.Make.H-1802")
                                                  : LS.Get("Slack.Make.H-872")));
         }
         else
@@ -206,7 +206,7 @@ public static class Slack
         // line-straight type; any other mark is left as it is.
         var startSource = !start!.MarkLocked
                           && App.Reference.Supports.TryGetValue(start.Mark, out startCur)
-                          && (startCur.TypeCode == Q.LineTurn || startCur.TypeCode == Q.LineStraight);
+                          && (startCur.TypeCode == Qc.LineTurn || startCur.TypeCode == Qc.LineStraight);
         // When another non-slack route is fed from the same start pole, that route decides the
         // pole's mark, so it is left unchanged here.
         if (startSource && !HasFeedPoint(db, tr, start.Id, routeId, s))
@@ -248,12 +248,12 @@ public static class Slack
             // end, so no turn angle is measured there.
             var turn = straight ? 0 : TurnAngleAt(pl, 1);
             if (!pole.MarkLocked && App.Reference.Supports.TryGetValue(pole.Mark, out var cur)
-                && (cur.TypeCode == Q.ConcreteHighAnchor
-                    || (cur.TypeCode == Q.ConcreteL900 && !pole.SectionAfter.HasValue))
+                && (cur.TypeCode == Qc.ConcreteHighAnchor
+                    || (cur.TypeCode == Qc.ConcreteL900 && !pole.SectionAfter.HasValue))
                 && cur.Extra == null
                 && FindSupportByAngle(cur, turn, straight) is { } fit && fit.Mark != pole.Mark)
             {
-                warnings.Add(LS.F("Slack.Make.H-1807a", pole.Number, pole.Mark, fit.Mark, App.Num(turn, Q.Degree)));
+                warnings.Add(LS.F("Slack.Make.H-1807a", pole.Number, pole.Mark, fit.Mark, App.Num(turn, Qc.Degree)));
                 pole.Mark = fit.Mark;
                 Drawing.UpdatePole(db, tr, pole, s);
             }
@@ -348,7 +348,7 @@ public static class Slack
             return;
         }
         warnings.Add(LS.F("Slack.Make.H-1815", pole.Number, pole.Mark, fit.Mark, fit.Source,
-                          fit.TypeCode == Q.ConcreteL900 ? LS.Get("Slack.Make.H-1816") : LS.Get("Slack.Make.H-1817")));
+                          fit.TypeCode == Qc.ConcreteL900 ? LS.Get("Slack.Make.H-1816") : LS.Get("Slack.Make.H-1817")));
         pole.Mark = fit.Mark;
     }
 
@@ -384,9 +384,9 @@ public static class Slack
         EnsureVertex(tr, pl, a.Position, s); EnsureVertex(tr, pl, b.Position, s);
         var warnings = new List<string>();
         var span = a.Position.DistanceTo(b.Position) * (s.MetersPerUnit ?? 1);
-        warnings.Add(LS.F("Slack.MakeSpan.H-1821", a.Number, b.Number, App.Num(span, Q.Meter),
+        warnings.Add(LS.F("Slack.MakeSpan.H-1821", a.Number, b.Number, App.Num(span, Qc.Meter),
                           span > s.SlackMaxM + 0.005
-                              ? LS.Get("Slack.Make.H-1801") + App.Num(s.SlackMaxM, Q.Meter) + LS.Get("Slack.Make.H-1802")
+                              ? LS.Get("Slack.Make.H-1801") + App.Num(s.SlackMaxM, Qc.Meter) + LS.Get("Slack.Make.H-1802")
                               : LS.Get("Slack.Make.H-872")));
         foreach (var p in new[] { a, b })
         {
@@ -432,12 +432,12 @@ public static class Slack
             // the gap side still holds line tension; the warning at line 379 reports this.
             if (!a.FeedPoint
                 && !p.MarkLocked && App.Reference.Supports.TryGetValue(p.Mark, out var pCur)
-                && (pCur.TypeCode == Q.ConcreteHighAnchor
-                    || pCur.TypeCode == Q.ConcreteL900 && !p.SectionAfter.HasValue)
+                && (pCur.TypeCode == Qc.ConcreteHighAnchor
+                    || pCur.TypeCode == Qc.ConcreteL900 && !p.SectionAfter.HasValue)
                 && pCur.Extra == null
                 && FindSupportByAngle(pCur, turn, straight) is { } fit && fit.Mark != p.Mark)
             {
-                warnings.Add(LS.F("Slack.RemoveSpan.H-1824", p.Number, p.Mark, fit.Mark, App.Num(turn, Q.Degree)));
+                warnings.Add(LS.F("Slack.RemoveSpan.H-1824", p.Number, p.Mark, fit.Mark, App.Num(turn, Qc.Degree)));
                 p.Mark = fit.Mark;
             }
             // The pole record is written even when the mark is unchanged, so the cleared
@@ -483,7 +483,7 @@ public static class Slack
         // is accepted.
         if (at - half <= list[idx - 1].Dist + 0.5 || at + half >= list[idx + 1].Dist - 0.5)
             throw new InvalidOperationException(string.Format(LS.Get("Slack.InsertFeed.H-1832"),
-                App.Num(gapM, Q.Meter), list[idx - 1].Po.Number, list[idx + 1].Po.Number));
+                App.Num(gapM, Qc.Meter), list[idx - 1].Po.Number, list[idx + 1].Po.Number));
         if (!App.Reference.Supports.TryGetValue(pole.Mark, out var cur)
             || FindSupportByAngle(cur, 0, true) is not { } fit)
             throw new InvalidOperationException(LS.F("Slack.InsertFeed.H-1833", pole.Mark));
@@ -540,9 +540,9 @@ public static class Slack
         Labels.Relink(db, tr, pole.Id, anchorId);
         tr.GetObject(pole.Id, OpenMode.ForWrite).Erase();
         feed = anchorId;
-        return LS.F("Slack.InsertFeed.H-1834", pole.Number, App.Num(gapM, Q.Meter),
+        return LS.F("Slack.InsertFeed.H-1834", pole.Number, App.Num(gapM, Qc.Meter),
                     anchorInfo.Number, fit.Mark, fit.Source, counter.Number,
-                    sub.TypeCode == Q.ConcreteL900 ? LS.Get("Slack.InsertFeed.H-1835") : LS.Get("Slack.InsertFeed.H-1836"),
+                    sub.TypeCode == Qc.ConcreteL900 ? LS.Get("Slack.InsertFeed.H-1835") : LS.Get("Slack.InsertFeed.H-1836"),
                     sub.Mark, sub.Source)
                + (j > 0 ? string.Format(LS.Get("Slack.InsertFeed.H-1838"), j)
                    : cableFollows
@@ -571,10 +571,10 @@ public static class Slack
                 var pBrief = a.Po.FeedPoint ? LS.Get("Slack.Check.H-1842") : LS.Get("Slack.AttachmentAt.H-255");
                 warnings.Add(span > s.SlackMaxM + 0.005
                     ? string.Format(LS.Get("Slack.Check.H-1843"),
-                        a.Po.Number, b.Number, pBrief, App.Num(span, Q.Meter),
-                        App.Num(s.SlackMaxM, Q.Meter))
+                        a.Po.Number, b.Number, pBrief, App.Num(span, Qc.Meter),
+                        App.Num(s.SlackMaxM, Qc.Meter))
                     : string.Format(LS.Get("Slack.Check.H-1844"),
-                        a.Po.Number, b.Number, pBrief, App.Num(span, Q.Meter)));
+                        a.Po.Number, b.Number, pBrief, App.Num(span, Qc.Meter)));
                 foreach (var p in new[] { a.Po, b })
                     if (App.Reference.Supports.TryGetValue(p.Mark, out var cur)
                         && !IsAnchorType(cur.TypeCode))
@@ -603,13 +603,13 @@ public static class Slack
                     ? pl.GetPoint3dAt(0).DistanceTo(pl.GetPoint3dAt(1)) * (s.MetersPerUnit ?? 1) : 0;
                 if (span > s.SlackMaxM + 0.005)
                     warnings.Add(LS.F("Slack.Check.H-1848", pole.Number,
-                        App.Num(span, Q.Meter), App.Num(s.SlackMaxM, Q.Meter)));
+                        App.Num(span, Qc.Meter), App.Num(s.SlackMaxM, Qc.Meter)));
                 continue;
             }
             var (anchor, dist) = first.Value;
-            var len = App.Num(dist, Q.Meter);
+            var len = App.Num(dist, Qc.Meter);
             warnings.Add(dist > s.SlackMaxM + 0.005
-                ? LS.F("Slack.Check.H-1850", pole.Number, anchor.Number, len, App.Num(s.SlackMaxM, Q.Meter))
+                ? LS.F("Slack.Check.H-1850", pole.Number, anchor.Number, len, App.Num(s.SlackMaxM, Qc.Meter))
                 : LS.F("Slack.Check.H-1847", pole.Number, anchor.Number, len));
             if (App.Reference.Supports.TryGetValue(anchor.Mark, out var cur) && !IsAnchorType(cur.TypeCode))
                 warnings.Add(LS.F("Slack.Check.H-1849", anchor.Number, anchor.Mark));
