@@ -143,7 +143,7 @@ namespace Ixdavel.Acad.Ui
                     .Where(s => s.Length > 0).Distinct();
                 _top.Children.Add(new TextBlock
                 {
-                    Text = $"На Уличное освещение мощность не распределена ({Commands.Th(over)} кВт) — " +
+                    Text = $"На Уличное освещение мощность не распределена ({App.Num(over, "#,0.#")} кВт) — " +
                         string.Join(", ", why) + ", и суммы ЖБР на ПС расходятся на эти кВт.",
                     Foreground = warn, TextWrapping = Windows.TextWrapping.Wrap,
                     Margin = new Windows.Thickness(0, 0, 0, 6)

@@ -585,7 +585,7 @@ namespace Ixdavel.Acad.Ui
                 {
                     var ids = SelectedObjects(doc, tr);
                     return ids.Length == 1
-                        && Commands.C(doc.Database, tr, ids[0], ProjectSettings.Load(doc.Database)).Count > 0;
+                        && KlStack.OnTop(doc.Database, tr, ids[0], ProjectSettings.Load(doc.Database)).Count > 0;
                 }
             }
             catch
@@ -702,7 +702,7 @@ namespace Ixdavel.Acad.Ui
                 using (var tr = doc.Database.TransactionManager.StartOpenCloseTransaction())
                 using (TransactionGuard.BeginCommitScope(tr))
                 {
-                    return Commands.A(tr, SelectedObjects(doc, tr));
+                    return Commands.CheckAllPolesValid(tr, SelectedObjects(doc, tr));
                 }
             }
             catch
@@ -721,13 +721,20 @@ namespace Ixdavel.Acad.Ui
                 using (var tr = doc.Database.TransactionManager.StartOpenCloseTransaction())
                 using (TransactionGuard.BeginCommitScope(tr))
                 {
-                    return Commands.a(tr, SelectedObjects(doc, tr));
+                    return CommonKind(tr, SelectedObjects(doc, tr));
                 }
             }
             catch
             {
                 return null;
             }
+        }
+
+        /// <summary>The object kind shared by every selected object; null when none or mixed.</summary>
+        private static string CommonKind(Transaction tr, ObjectId[] ids)
+        {
+            var kinds = ids.Select(id => NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead))).Distinct().ToList();
+            return kinds.Count == 1 ? kinds[0] : null;
         }
 
         private static string ReadSelectionSubKind()
