@@ -277,7 +277,7 @@ public partial class Commands
         {
             text += StringTable.BEx();
         }
-        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, text, trench.Name, trench.LengthM, members, !projectSettings.TrenchSections);
+        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, text, trench.Name, trench.LengthM, members.Select(m => (m.Item1, m.Item2, 1)).ToList(), !projectSettings.TrenchSections);
         if (!Modal.Show(context.Window).GetValueOrDefault())
         {
             return false;

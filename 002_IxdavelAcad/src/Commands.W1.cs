@@ -138,4 +138,31 @@ public partial class Commands
 
         internal string FormatPoint(Autodesk.AutoCAD.Geometry.Point2d p) => App.Num(p.X) + "," + App.Num(p.Y);
     }
+
+    /// <summary>The trench segment whose fixes are offered (Commands.42 ApplyTrenchSegment).</summary>
+    private sealed class SegmentContext3
+    {
+        public Ixdavel.Core.Kl.TrenchSegment Segment;
+        public KlPlan plan;
+
+        internal bool MatchesSegmentTrench(TrenchRecord t) => t.TrenchId == Segment.TrenchId;
+
+        /// <summary>The plan's line a cable of the segment belongs to; null when the plan lacks it.</summary>
+        internal KlLineRecord FindLine(Ixdavel.Core.Kl.CableOccupancy c) =>
+            plan.Lines.FirstOrDefault(l => CableLayout.HandleOf(l.Id) == c.LineId);
+    }
+
+    /// <summary>The trench settings window and its transaction (Commands.42 EditTrench).</summary>
+    private sealed class TrenchEditContext
+    {
+        public Transaction tr;
+        public Ui.TrenchWindow Window;
+
+        /// <summary>A member of the trench as its handle and the name of its line (empty when it is no line).</summary>
+        internal (string Name, string Label) ToHandleName(ObjectId id) =>
+            (CableLayout.HandleOf(id), CableLayout.ReadLine(tr, id)?.Name ?? "");
+
+        /// <summary>A member the window did not keep (the window keeps members by handle).</summary>
+        internal bool NotKept(ObjectId id) => !Window.Kept.Contains(CableLayout.HandleOf(id));
+    }
 }
