@@ -158,6 +158,8 @@ namespace Ixdavel.Core.Scheme
         public string Template { get; set; } = "";
         /// <summary>Динамические параметры блока.</summary>
         public Dictionary<string, double> Dyn { get; } = new Dictionary<string, double>(StringComparer.Ordinal);
+        /// <summary>Данные обозначения (ключ — значение), записываемые вместе с ним.</summary>
+        public Dictionary<string, string> DataValues { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
         /// <summary>Подписи обозначения по тегам.</summary>
         public Dictionary<string, string> Attributes { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
     }
@@ -197,6 +199,10 @@ namespace Ixdavel.Core.Scheme
         /// <summary>Колонки с выравниванием по левому краю.</summary>
         public List<int> Left { get; } = new List<int>();
         public List<string[]> Rows { get; } = new List<string[]>();
+        /// <summary>Поля ячеек, мм; null — по стилю таблицы.</summary>
+        public double? Margin { get; set; }
+        /// <summary>Объединения ячеек строки: строка, первая и последняя колонки.</summary>
+        public List<(int Row, int First, int Last)> Merges { get; } = new List<(int Row, int First, int Last)>();
         public List<double> RowHeights { get; } = new List<double>();
         /// <summary>Множитель высоты текста строки и отдельных ячеек (строка, колонка).</summary>
         public List<double> RowTextScale { get; } = new List<double>();
