@@ -459,7 +459,7 @@ public static class CrossingMarks
 
             if (net == Msg.Get("P.61"))
             {
-                var vli = Commands.D(db, tr, s);
+                var vli = KlClosed.ExtraWorks(db, tr, KlClosed.VliWorksKey, 5);
                 if (vli != null && vli.Count > 0)
                 {
                     Bold(Msg.Get("P.63"));
@@ -599,7 +599,7 @@ public static class CrossingMarks
             {
                 if (PoleLayout.IsLine(line))
                 {
-                    Commands.A(info, tr, line, poles ??= PoleLayout.AllPoles(db, tr), s);
+                    Commands.AddCableRows(info, tr, line, poles ??= PoleLayout.AllPoles(db, tr), s);
                 }
                 else
                 {
