@@ -817,7 +817,7 @@ public static class EkScheme
 				if (br == null) continue;
 				br.LayerId = element.Layer.Length > 0 ? Drawing.EnsureLayer(db, tr, element.Layer, 1) : layer;
 				foreach (var p in element.Dyn)
-					if (!BlockTools.SetDynamicProperty(br, p.Key, p.Value, out var error)) d.Notes.Add(element.Role + Str.mV() + error);
+					if (!BlockTools.SetDynamicProperty(br, p.Key, p.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), out var error)) d.Notes.Add(element.Role + Str.mV() + error);
 				foreach (var a in element.Attributes) BlockTools.SetAttributeValue(tr, br, a.Key, a.Value);
 				foreach (ObjectId attId in br.AttributeCollection)
 				{
@@ -851,7 +851,7 @@ public static class EkScheme
 				Location = At(text.X, text.Y), Attachment = ParseAttachment(text.Align), TextHeight = r.TextH * text.Scale * k,
 				TextStyleId = style, Contents = FontSafe.Clean(text.Text).Replace(Str.GetString63(), Str.Fr()),
 			};
-			if (text.Color > 0) mt.ColorIndex = (int)text.Color;
+			if (text.Color > 0) mt.ColorIndex = (short)text.Color;
 			Add(DrawingMath.WithTextAngle(mt, text.RotationDeg * Math.PI / 180), text.Role);
 		}
 		foreach (var element in d.Elements.Where(x => x.Role.StartsWith(Str.BjY(), StringComparison.Ordinal) && x.Role.EndsWith(Str.BjZ(), StringComparison.Ordinal)))
