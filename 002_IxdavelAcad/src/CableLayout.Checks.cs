@@ -529,7 +529,7 @@ public static partial class CableLayout
         try
         {
             var mark = Protocol.ReadMarks(tr, db);
-            foreach (var r in Commands.A(db, tr, s, false, out _, true, false))
+            foreach (var r in Commands.BuildRemarks(db, tr, s, false, out _, true, false))
                 AddRow(r.Where, mark.TryGetValue(r.Key, out var m) ? $"{StringTable.CVr()}{(m.Item1.Length > 0 ? StringTable.mV() + m.Item1 : StringTable.GetString30())}" : StringTable.CVR(),
                     r.Text);
         }
