@@ -181,6 +181,13 @@ public static class Labels
     public static bool A(Database db, Transaction tr, BlockReference br, IEnumerable<string> groups) =>
         SetText(tr, br, AttTop, string.Join("\n", groups));
 
+    /// <summary>Номер на надписи опоры — её верхний текст; пусто, если это не выноска.</summary>
+    public static string NumberOnLabel(Transaction tr, ObjectId labelId)
+    {
+        if (labelId.IsNull || labelId.IsErased || tr.GetObject(labelId, OpenMode.ForRead) is not BlockReference br) return "";
+        return Attributes(tr, br).FirstOrDefault(a => a.Tag == AttTop)?.TextString ?? "";
+    }
+
     /// <summary>Новое остриё и тексты; true, если что-то изменилось.</summary>
     public static bool UpdateLeader(Database db, Transaction tr, BlockReference br, Point3d tip, string top, string bottom)
     {

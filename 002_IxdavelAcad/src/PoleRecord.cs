@@ -105,6 +105,9 @@ public sealed class PoleRecord
 
     public ObjectId Id { get; set; }
 
+    /// <summary>Handle вставки опоры (текстом).</summary>
+    public string Handle => Id.Handle.ToString();
+
     public Point3d Position { get; set; }
 
     public PoleEntry ToEntry(string? iceRegion)
