@@ -18,6 +18,16 @@ namespace Autodesk.AutoCAD.EditorInput
         public int Count => _ids.Length;
 
         public ObjectId[] GetObjectIds() => (ObjectId[])_ids.Clone();
+
+        public SelectedObject this[int index] => new SelectedObject(_ids[index]);
+    }
+
+    /// <summary>One object of a selection set.</summary>
+    public class SelectedObject
+    {
+        internal SelectedObject(ObjectId id) { ObjectId = id; }
+
+        public ObjectId ObjectId { get; }
     }
 
     /// <summary>
