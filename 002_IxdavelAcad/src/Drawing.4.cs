@@ -30,8 +30,8 @@ public static partial class Drawing
             // rounding.
             if (s.ManualStepM > routeMax.SpanM + 1e-9)
                 throw new InvalidOperationException(
-                    $"Шаг вручную {App.Num(s.ManualStepM, 1)} м больше максимального пролёта {App.Num(routeMax.SpanM, 1)} м ({routeMax.Source}). Уменьшите шаг в свойствах линии.");
-            explanation = "шаг " + App.Num(s.ManualStepM, 1) + " м";
+                    $"Шаг вручную {App.Num(s.ManualStepM, "0.#")} м больше максимального пролёта {App.Num(routeMax.SpanM, "0.#")} м ({routeMax.Source}). Уменьшите шаг в свойствах линии.");
+            explanation = "шаг " + App.Num(s.ManualStepM, "0.#") + " м";
             return s.ManualStepM;
         }
         // The step section is used only when it is larger than the route's section.
@@ -45,11 +45,11 @@ public static partial class Drawing
             // route maximum.
             if (lk != null && lk.SpanM <= routeMax.SpanM)
             {
-                explanation = $"макс. пролёт С-{ss} {App.Num(lk.SpanM, 1)} м ({lk.Source})";
+                explanation = $"макс. пролёт С-{ss} {App.Num(lk.SpanM, "0.#")} м ({lk.Source})";
                 return lk.SpanM;
             }
         }
-        explanation = "макс. пролёт маршрута " + App.Num(routeMax.SpanM, 1) + " м";
+        explanation = "макс. пролёт маршрута " + App.Num(routeMax.SpanM, "0.#") + " м";
         return routeMax.SpanM;
     }
 }
