@@ -162,7 +162,7 @@ public partial class Commands {
 
                 // Overloaded spans are grouped by wire type, so each wire gets one line with its
                 // span count rather than one line per span.
-                foreach (var group in spans.Where(s => s.Overloaded).GroupBy(s => s.SpanWires)) {
+                foreach (var group in spans.Where(s => s.TooLong).GroupBy(s => s.SpanWires)) {
                     issues.AppendLine(group.First().Sections.Length > 1
                         ? $"{DescribeRouteSource(db, tr, id, settings)}{StringTable.VB()}{group.Key}{StringTable.Vb()}{Drawing.SpanTablesText(route)}{StringTable.VC()}{settings.Wind}{StringTable.Vc()}{settings.Ice}{StringTable.VD()}{group.Count()}{StringTable.Vd()}"
                         : group.Key + StringTable.Va());
@@ -265,7 +265,7 @@ public partial class Commands {
 
             // Topology messages that start with the same prefix as the span-length lines above are
             // dropped, so an overlong span is not listed twice.
-            foreach (string issue in Topology.AnalyzeAll(db, tr, settings).SelectMany(s => s.Issues())
+            foreach (string issue in Topology.AnalyzeAll(db, tr, settings).SelectMany(DelegateCache.Instance.RouteWarnings)
                          .Where(issue => !issue.StartsWith(StringTable.VH(), StringComparison.Ordinal)).Distinct())
                 issues.AppendLine(issue);
             
@@ -375,7 +375,7 @@ public partial class Commands {
         string key = StringTable.VQ() + lineNumber + StringTable.GetString53();
 
         return (from s in Topology.AnalyzeAll(db, tr, settings)
-                from message in s.Issues()
+                from message in DelegateCache.Instance.RouteWarnings(s)
                 where message.Contains(key)
                 select message)
             .Distinct()

@@ -199,7 +199,7 @@ public partial class Commands
         // grouped table uses the same maximum.
         double PickDayValue(double evening, double dayValue) => day ? dayValue : evening;
         AddLoadSectionHeader(sub.BusLoad is not null ? "Опасный обрыв (наибольшая фаза)" : "Нагрузка по опорам подстанции (день)");
-        var zPart = zLoad.Parts.FirstOrDefault(p => p.IsHousehold);
+        var zPart = zLoad.Parts.FirstOrDefault(p => p.IsHouses);
         foreach (var g in zLoad.HouseGroups)
         {
             var zProblem = $"{(g.Kind.Length > 0 ? g.Kind : g.Label)} (табл.{g.Table})";
@@ -222,7 +222,7 @@ public partial class Commands
             }
             if (g.ExistingCount > 0)
                 AddLoadRow($"имеющиеся: {g.ExistingCount}", "", FormatCount(g.ExistingCount), "", "", null, null, null);
-            AddLoadRow($"итого: {g.Count}", FormatCount(g.DesignCount), FormatCount(g.ExistingCount), FormatCount(g.Count),
+            AddLoadRow($"итого: {g.TotalHouses}", FormatCount(g.DesignCount), FormatCount(g.ExistingCount), FormatCount(g.TotalHouses),
                 g.UnitKw is { } zKu ? $"{g.TotalHouses} × {App.Num(zKu, "0.###")}" : "по условию",
                 PickDayValue(g.Evening, g.Day), g.CosPhi, null);
         }
@@ -238,7 +238,7 @@ public partial class Commands
                     FormatCount(zPart.DesignCount + zPart.ExistingCount), "",
                     PickDayValue(zPart.Evening, zPart.Day), zPart.CosPhi, null);
         }
-        foreach (var part in zLoad.Parts.Where(p => !p.IsHousehold))
+        foreach (var part in zLoad.Parts.Where(p => !p.IsHouses))
             AddLoadRow(part.Name + (part.Source.Length > 0 ? " (" + part.Source + ")" : ""),
                 FormatCount(part.DesignCount), FormatCount(part.ExistingCount),
                 FormatCount(part.DesignCount + part.ExistingCount), "",
