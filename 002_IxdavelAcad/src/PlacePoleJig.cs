@@ -131,7 +131,7 @@ namespace Ixdavel.Acad
         /// The 0.005 m margin keeps a span that rounds to the limit from being flagged. For
         /// example, with a 40 m limit, 40.004 passes.
         /// </summary>
-        private string FormatSpan(double m) => App.Num(m, 1) + (_hit.MaxSpanM.HasValue && m > _hit.MaxSpanM.Value + 0.005
-                                        ? RuText.PickMaxChars + App.Num(_hit.MaxSpanM.Value, 0) + RuText.PickMaxCharsClose : "");
+        private string FormatSpan(double m) => App.Num(m, "0.#") + (_hit.MaxSpanM.HasValue && m > _hit.MaxSpanM.Value + 0.005
+                                        ? RuText.PickMaxChars + App.Num(_hit.MaxSpanM.Value, "0") + RuText.PickMaxCharsClose : "");
     }
 }
