@@ -251,9 +251,6 @@ public partial class Commands
     [CommandMethod("NZ_SELFTEST_UPD1")]
     public void SelfTestUpd1() => ErrorLog.Run(StringTable.bwr(), DelegateCache.Instance.UpdateDocument2);
 
-    [CommandMethod("NZ_SELFTEST_UPD2")]
-    public void SelfTestUpd2() => ErrorLog.Run(StringTable.bwS(), DelegateCache.Instance.RunUpdate);
-
     [CommandMethod("NZ_DIAG_UPD_REAL")]
     public void DiagUpdReal() => ErrorLog.Run(StringTable.bws(), DelegateCache.Instance.RunUpdate2);
 
@@ -354,6 +351,4 @@ public partial class Commands
         Report(message);
     }
 
-    [CommandMethod("NZ_PEREMYCHKA_PROLET", CommandFlags.UsePickSet)]
-    public void SlackSpan() => ErrorLog.Run(StringTable.bwV(), ToggleSpanAtPoint);
 }

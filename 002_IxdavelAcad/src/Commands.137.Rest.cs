@@ -226,5 +226,62 @@ namespace Ixdavel.Acad
             return state.IsSpecial ? consumer.SpRow : consumer.StpRow;
         }
 
+
+        [CommandMethod("NZ_KL_VYNOSKA", CommandFlags.Modal | CommandFlags.UsePickSet)]
+        public void KlLeader()
+        {
+            ErrorLog.Run("KlLeader", RunLabelPlacement);
+        }
+
+
+        internal static string BuildReserveNote(Database db,
+                                       ProjectSettings settings,
+                                       IEnumerable<ObjectId> ids,
+                                       int? choice = null)
+        {
+            // Norm values of zero or below are treated as unset, falling back to 1.0 m and 0.5 m
+            // for cramped conditions.
+            var norms = CableLayout.Reference.Norms;
+            double reserveM = norms.ReserveBetweenTrenchesM > 0
+                ? norms.ReserveBetweenTrenchesM : 1.0;
+            double crampedM = norms.ReserveBetweenTrenchesCrampedM > 0
+                ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
+            PairSplit split;
+            using (var tr = db.TransactionManager.StartTransaction())
+            {
+                // This first pass uses the full reserve only to produce the preview text shown in
+                // the dialog. A null split means there is nothing to lay out, and the caller gets
+                // an empty note.
+                split = ComputeSplit(db, tr, settings, ids, reserveM);
+                tr.Commit();
+            }
+            if (split == null) return "";
+            // An explicit choice skips the dialog. In console mode it defaults to 0, no reserve,
+            // so the method returns an empty note without asking.
+            int? mode = choice is int matched
+                ? matched
+                : App.IsConsole
+                    ? 0
+                    : ChooseOption("Резерв между траншеями — как разместить мастер-план и профиль:", split.Text,
+                        "OK, продолжить", new List<(string, int)> {
+                        ("Вручную: " + App.Num(reserveM, Str.NumberFormat()) + " м (по нормам ~1 м; меньше — сжать по горизонтали, чистый", 1),
+                        ("Вручную: " + App.Num(crampedM, Str.NumberFormat()) + " м (по нормам ~0,5 м; под резерв сожмётся по", 2),
+                        ("Без резерва (траншеи впритык).", 0) }, null);
+            // Both "no reserve" and a cancelled or null dialog result end here with an empty note.
+            if (mode is not (1 or 2))
+                return "";
+            double spacing;
+            string note;
+            (spacing, note) = MeasurePairSpacing(split, mode == 1 ? reserveM : crampedM, settings);
+            using (var tr = db.TransactionManager.StartTransaction())
+            {
+                // If the rebuild yields null, the preview split from the first pass is kept, so
+                // the report is never built from a null split.
+                split = ComputeSplit(db, tr, settings, ids, spacing) ?? split;
+                tr.Commit();
+            }
+            return Str.ReserveResultPrefix() + note + Str.GetString53() + BuildSplitReport(db, settings, split, spacing);
+        }
+
     }
 }
