@@ -184,7 +184,7 @@ public partial class Commands {
                     foreach (var (pole, _) in onRoute.Where(h => h.Item1.FromCircuit > route.Circuits.Count))
                         issues.AppendLine($"{StringTable.qr()}{pole.Number}{StringTable.Ve()}{route.LineName}{StringTable.VF()}");
                     
-                    foreach (var vru in DistributionBoard.All(db, tr).Where(v => v.Circuits.Length > route.Circuits.Count))
+                    foreach (var vru in DistributionBoard.All(db, tr).Where(v => v.Circuit > route.Circuits.Count))
                         issues.AppendLine($"{DistributionBoard.Title(vru)}{StringTable.Vf()}{route.LineName}{StringTable.VF()}");
                     
                     // Other routes that start at a pole of this route but take a circuit number

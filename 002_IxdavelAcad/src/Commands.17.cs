@@ -208,7 +208,7 @@ public partial class Commands
             {
                 var zLines = sub.Lines
                     .Select(l => (Name: TrimAfterMarker(l.Name),
-                                  Status: l.Load.AlienGroups.Where(x => x.Kind == g.Kind && x.Table == g.Table).ToList()))
+                                  Status: l.Load.HouseGroups.Where(x => x.Kind == g.Kind && x.Table == g.Table).ToList()))
                     .Select(x => (x.Name, Add: x.Status.Sum(d => d.DesignCount), Ex: x.Status.Sum(d => d.ExistingCount)))
                     .Where(x => x.Add > 0).ToList();
                 // Per-line rows are listed only when their design counts add up exactly to the
