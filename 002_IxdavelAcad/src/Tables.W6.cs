@@ -12,6 +12,27 @@ namespace Ixdavel.Acad;
 /// </summary>
 public static partial class Tables
 {
+    /// <summary>The mode the latest <see cref="InsertDoc"/> was asked for (empty for none).</summary>
+    public static string LastMode { get; private set; } = string.Empty;
+
+    /// <summary>Sheet frames the latest insert drew (a plain table insert draws none).</summary>
+    public static List<ObjectId> LastFrames { get; set; } = new List<ObjectId>();
+
+    /// <summary>Sheets the latest insert filled.</summary>
+    public static List<string> LastSheets { get; private set; } = new List<string>();
+
+    /// <summary>Sheet slots the latest insert took.</summary>
+    public static int LastSlots { get; private set; }
+
+    /// <summary>Sheets the latest insert needed but could not find.</summary>
+    public static int LastMissing { get; private set; }
+
+    /// <summary>When set, the ids of the note texts an insert draws are added here.</summary>
+    public static List<ObjectId> NotesSink { get; set; }
+
+    /// <summary>Set by callers around inserts that should not ask the user about short tables.</summary>
+    public static bool AskShort { get; set; }
+
     /// <summary>Every object now in model space, so the objects an insert adds can be told apart.</summary>
     public static HashSet<ObjectId> Snapshot(Database db, Transaction tr)
     {
@@ -60,6 +81,25 @@ public static partial class Tables
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
         ObjectId id = AppendEntityByLayer(db, tr, ms, table);
         height = table.Height;
+        LastMode = mode ?? string.Empty;
+        LastFrames = new List<ObjectId>();
+        LastSheets = new List<string>();
+        LastSlots = 0;
+        LastMissing = 0;
+        // The document's notes go below the table, one paragraph each, 5 mm under its bottom.
+        if (doc.Notes.Count > 0)
+        {
+            var notes = new MText
+            {
+                Location = new Point3d(at.X, at.Y - height - 5 * k, at.Z),
+                TextHeight = 2.5 * k,
+                Width = table.Width,
+                Contents = string.Join("\\P", doc.Notes),
+            };
+            ObjectId notesId = AppendEntityByLayer(db, tr, ms, notes);
+            NotesSink?.Add(notesId);
+            height += 5 * k + (notes.Bounds is { } box ? box.MaxPoint.Y - box.MinPoint.Y : notes.TextHeight * doc.Notes.Count);
+        }
         return id;
     }
 
