@@ -1,3 +1,4 @@
+using App.Text;
 using System;
 using System.Linq;
 using AcadTools;
@@ -37,7 +38,7 @@ namespace Ixdavel.Acad
                 // Any exception while reading the entity counts as not applicable rather than
                 // reaching the overrule framework.
                 return overruledSubject is Polyline p && !p.Closed
-                    && string.Equals(p.Layer, Lay.Ground, StringComparison.OrdinalIgnoreCase);
+                    && string.Equals(p.Layer, GroundDevice.Layer, StringComparison.OrdinalIgnoreCase);
             }
             catch { return false; }
         }
@@ -50,7 +51,7 @@ namespace Ixdavel.Acad
                 // rejected before a transaction is opened.
                 if (pl.Database == null || pl.ExtensionDictionary.IsNull) return false;
                 using var tr = pl.Database.TransactionManager.StartOpenCloseTransaction();
-                bool ok = NzStore.Kind(tr, pl) == Expert.Mod.Ground;
+                bool ok = NzStore.Kind(tr, pl) == StringTable.GroundLineKind();
                 tr.Commit();
                 return ok;
             }
