@@ -51,33 +51,8 @@ public static partial class Tables
         out double height, string mode, int page)
     {
         double k = s.UnitsPerPaperMm;
-        bool titled = !string.IsNullOrEmpty(doc.Title);
-        bool headed = doc.Head.Length > 0;
-        int columns = Math.Max(1, Math.Max(doc.Head.Length, doc.Rows.Count == 0 ? 0 : doc.Rows.Max(r => r.Length)));
-        int rows = (titled ? 1 : 0) + (headed ? 1 : 0) + doc.Rows.Count;
-        var table = new Table { Position = at };
-        table.SetSize(Math.Max(1, rows), columns);
-        for (int c = 0; c < columns; c++)
-            table.Columns[c].Width = (c < doc.Widths.Length && doc.Widths[c] > 0 ? doc.Widths[c] : 20) * k;
-        for (int r = 0; r < table.Rows.Count; r++)
-            table.Rows[r].Height = 8 * k;
-        int row = 0;
-        if (titled)
-        {
-            SetText(table, row, 0, doc.Title, doc.TitleHeight * k);
-            if (columns > 1) table.MergeCells(CellRange.Create(table, row, 0, row, columns - 1));
-            row++;
-        }
-        if (headed)
-        {
-            for (int c = 0; c < doc.Head.Length; c++) SetText(table, row, c, doc.Head[c], 2.5 * k);
-            row++;
-        }
-        foreach (string[] cells in doc.Rows)
-        {
-            for (int c = 0; c < cells.Length; c++) SetText(table, row, c, cells[c], 2.5 * k);
-            row++;
-        }
+        Table table = BuildTable(doc, k);
+        table.Position = at;
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
         ObjectId id = AppendEntityByLayer(db, tr, ms, table);
         height = table.Height;
@@ -101,6 +76,44 @@ public static partial class Tables
             height += 5 * k + (notes.Bounds is { } box ? box.MaxPoint.Y - box.MinPoint.Y : notes.TextHeight * doc.Notes.Count);
         }
         return id;
+    }
+
+    /// <summary>
+    /// A document as a table object that is not yet in the drawing, laid out as
+    /// <see cref="InsertDoc"/> lays it out, with the drawing's units per paper millimetre.
+    /// </summary>
+    public static Table FromDoc(Database db, DocTable doc) => BuildTable(doc, ProjectSettings.Load(db).UnitsPerPaperMm);
+
+    private static Table BuildTable(DocTable doc, double k)
+    {
+        bool titled = !string.IsNullOrEmpty(doc.Title);
+        bool headed = doc.Head.Length > 0;
+        int columns = Math.Max(1, Math.Max(doc.Head.Length, doc.Rows.Count == 0 ? 0 : doc.Rows.Max(r => r.Length)));
+        int rows = (titled ? 1 : 0) + (headed ? 1 : 0) + doc.Rows.Count;
+        var table = new Table();
+        table.SetSize(Math.Max(1, rows), columns);
+        for (int c = 0; c < columns; c++)
+            table.Columns[c].Width = (c < doc.Widths.Length && doc.Widths[c] > 0 ? doc.Widths[c] : 20) * k;
+        for (int r = 0; r < table.Rows.Count; r++)
+            table.Rows[r].Height = 8 * k;
+        int row = 0;
+        if (titled)
+        {
+            SetText(table, row, 0, doc.Title, doc.TitleHeight * k);
+            if (columns > 1) table.MergeCells(CellRange.Create(table, row, 0, row, columns - 1));
+            row++;
+        }
+        if (headed)
+        {
+            for (int c = 0; c < doc.Head.Length; c++) SetText(table, row, c, doc.Head[c], 2.5 * k);
+            row++;
+        }
+        foreach (string[] cells in doc.Rows)
+        {
+            for (int c = 0; c < cells.Length; c++) SetText(table, row, c, cells[c], 2.5 * k);
+            row++;
+        }
+        return table;
     }
 
     private static void SetText(Table table, int row, int column, string text, double textHeight)
