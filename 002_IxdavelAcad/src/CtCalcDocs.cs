@@ -138,7 +138,7 @@ public static class CtCalcDocs
                 // Column 0 holds only the number and is skipped; height is the largest needed by
                 // any text column, never less than 15.
                 for (var i2 = 1; i2 <= 5; i2++)
-                    height = Math.Max(height, XlsxSheet.HeightFor(cells[i2], widths[i2] * (i2 == 4 ? 1.1 : 1), 10, isKey: i2 == 1));
+                    height = Math.Max(height, XlsxSheet.HeightFor(cells[i2], widths[i2] * (i2 == 4 ? 1.1 : 1), 10, bold: i2 == 1));
                 sh.RowHeights[row] = height + 2;
             }
         }

@@ -17,7 +17,7 @@ public sealed class CtCalcReport
     /// <summary>
     /// The lists start empty, never null.
     /// </summary>
-    public List<(string, string, string)> Inputs = new();
+    public List<(string Group, string Title, string Value)> Inputs = new();
     public List<CtCheckLine> Lines = new();
     public List<string> Notes = new();
 }
