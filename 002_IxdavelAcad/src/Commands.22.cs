@@ -107,7 +107,7 @@ public partial class Commands
             return CollectPoles(doc);
         var filter = new SelectionFilter(new[]
         {
-            new TypedValue((int)DxfCode.Start, Drawing.PoleBlockName)
+            new TypedValue((int)DxfCode.Start, DxfNames.Insert)
         });
         var r = doc.Editor.GetSelection(new PromptSelectionOptions
         {

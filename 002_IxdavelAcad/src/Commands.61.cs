@@ -164,7 +164,7 @@ public partial class Commands
         else
         {
             // Только блоки опор.
-            var filter = new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, Drawing.PoleBlockName) });
+            var filter = new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, DxfNames.Insert) });
             PromptSelectionResult ss = editor.GetSelection(
                 new PromptSelectionOptions { MessageForAdding = LampsLang.PickPole }, filter);
             if (ss.Status != PromptStatus.OK) return;
