@@ -149,7 +149,7 @@ public static class Protocol
             var spans = Drawing.Spans(db, tr, rt, s);
             total += spans.Count;
             var info = Drawing.ReadRoute(tr, rt, s);
-            var name = Commands.LineName(db, tr, rt, s);
+            var name = Drawing.LineTitle(db, tr, rt, s, out _);
             if (info.Status == StringTable.ajD())
             {
                 var src = info.SourceId;
@@ -308,13 +308,13 @@ public static class Protocol
             // Overlaps of a route that is a duplicate name the other line; plain overlaps give
             // only the length.
             var text = !duplicates.ContainsKey(overlap.Key)
-                ? Commands.LineName(db, tr, overlap.Key, s) + StringTable.cFg() + App.Num(length, StringTable.qB()) + StringTable.cFH()
-                : $"{Commands.LineName(db, tr, overlap.Key, s)}{StringTable.cFh()}{Drawing.LineTitle(db, tr, other, s, out _, 0)}" +
+                ? Drawing.LineTitle(db, tr, overlap.Key, s, out _) + StringTable.cFg() + App.Num(length, StringTable.qB()) + StringTable.cFH()
+                : $"{Drawing.LineTitle(db, tr, overlap.Key, s, out _)}{StringTable.cFh()}{Drawing.LineTitle(db, tr, other, s, out _, 0)}" +
                   $"{StringTable.Text710()}{App.Num(length, StringTable.qB())}{StringTable.cFI()}";
             AddPlainRemark(text, overlap.Key, other);
         }
         foreach (var rt in routes.Where(IsOrphanRoute))
-            AddPlainRemark(Commands.LineName(db, tr, rt, s) + StringTable.Cit() +
+            AddPlainRemark(Drawing.LineTitle(db, tr, rt, s, out _) + StringTable.Cit() +
                            App.Num(Drawing.ReadRoute(tr, rt, s).LengthM, StringTable.qB()) + StringTable.cFi(), rt);
         foreach (var group in poles.Where(p => p.Number.Length > 0 && !p.RouteId.IsNull && !p.RouteId.IsErased)
                      .GroupBy(PoleRootKey).Where(g => g.Count() > 1))
@@ -345,7 +345,7 @@ public static class Protocol
             // 11–14 and 25–30 the third.
             var word = count % 10 == 1 && count % 100 != 11 ? StringTable.xg()
                 : count % 10 is >= 2 and <= 4 && count % 100 is < 12 or > 14 ? StringTable.xh() : StringTable.xH();
-            AddInfoRemark($"{Commands.LineName(db, tr, group.Key, s)}{StringTable.mV()}{count}{StringTable.GetString53()}{word}{StringTable.cFm()}",
+            AddInfoRemark($"{Drawing.LineTitle(db, tr, group.Key, s, out _)}{StringTable.mV()}{count}{StringTable.GetString53()}{word}{StringTable.cFm()}",
                 group.Select(p => p.Id).ToArray());
         }
         var lamps = poles.Where(p => p.Lamp).ToList();
