@@ -88,7 +88,7 @@ public partial class Commands
 
                     Dictionary<string, (Point3d Mid, List<ObjectId> Ids)> placed = GetPlacedTables(db, tr);
                     report.AppendLine($"листы: калькул {s.CalcTableKinds}, внутри отмен {s.CalcTableOff}; линии {placed.Keys.Count}, а объектов контуров {placed.Values.Sum(entry => entry.Ids.Count)}");
-                    foreach (Dialogs.ReportBlock? block in CalcReport(results, s, false, false).Where(b => b.Title == null))
+                    foreach (Dialogs.ReportBlock? block in CalcReport(results, s, false, false).Where(b => b.Heading == null))
                     {
                         foreach (string[]? row in block.Rows.Where(cells => cells[0] == "Л-3015 L1"))
                         {
