@@ -129,14 +129,14 @@ public static class Documents
             svcNow = route.ServiceBranch;
             current = id;
             overlaps.TryGetValue(id, out var ovl);
-            if (ovl.Item1 > 0) removedNotes.Add($"{Commands.ChainName(db, tr, id, s)} (высота {App.Num(route.LengthM, Lang.T("0.#"))} м) вложена в кабельную линию — её длина ({App.Num(ovl.Item1, Lang.T("0.#"))} м) в {Lang.T("линию в лес")} не включена");
+            if (ovl.Item1 > 0) removedNotes.Add($"{Drawing.LineTitle(db, tr, id, s, out _)} (высота {App.Num(route.LengthM, Lang.T("0.#"))} м) вложена в кабельную линию — её длина ({App.Num(ovl.Item1, Lang.T("0.#"))} м) в {Lang.T("линию в лес")} не включена");
             if (spans.Count == 0)
             {
                 // A route with no spans counts only its length outside the overlapping cable line,
                 // and never goes below zero.
                 var own = Math.Max(0, route.LengthM - ovl.Item1);
                 Removed(route.Status, Drawing.WireText(route, route.Section, s), own, route.Lighting && route.LightingCircuit == 1); OtherCircuits(route.Status, own, route);
-                if (route.Status == StringTable.ajD()) { ++supports; removedNotes.Add(Commands.ChainName(db, tr, id, s) + Lang.T(" — проектируемый демонтаж (не смета на строительство), длина ") + App.Num(route.LengthM, Lang.T("0.#")) + Lang.T(" м, в таблицу не включена (демонтаж — в разделе 8 КС)")); }
+                if (route.Status == StringTable.ajD()) { ++supports; removedNotes.Add(Drawing.LineTitle(db, tr, id, s, out _) + Lang.T(" — проектируемый демонтаж (не смета на строительство), длина ") + App.Num(route.LengthM, Lang.T("0.#")) + Lang.T(" м, в таблицу не включена (демонтаж — в разделе 8 КС)")); }
             }
             else
             {
@@ -205,7 +205,7 @@ public static class Documents
             if (own.Count == 0) continue;
             var byId = Drawing.Spans(db, tr, id, s).ToDictionary(x => x.From.Id);
             t.Bold.Add(t.Rows.Count);
-            t.Rows.Add([Lang.T("-"), Lang.T("-"), Commands.ChainName(db, tr, id, s) + StringTable.CiX() + own.Count, Lang.T("-"), Lang.T("-"), Lang.T("-"), Lang.T("-")]);
+            t.Rows.Add([Lang.T("-"), Lang.T("-"), Drawing.LineTitle(db, tr, id, s, out _) + StringTable.CiX() + own.Count, Lang.T("-"), Lang.T("-"), Lang.T("-"), Lang.T("-")]);
             foreach (var (x, _) in own)
             {
                 App.Reference.Supports.TryGetValue(x.Mark, out var info);
@@ -283,7 +283,7 @@ public static class Documents
             if (poles.Count == 0) continue;
             var title = new string[cols];
             for (var i = 0; i < cols; i++) title[i] = StringTable.GetString30();
-            title[1] = Commands.ChainName(db, tr, id, s);
+            title[1] = Drawing.LineTitle(db, tr, id, s, out _);
             t.Bold.Add(t.Rows.Count);
             t.Rows.Add(title);
             lighting |= route.Lighting && !route.ServiceBranch;

@@ -188,6 +188,15 @@ public static class Labels
         return Attributes(tr, br).FirstOrDefault(a => a.Tag == AttTop)?.TextString ?? "";
     }
 
+    /// <summary>
+    /// Потребители, присоединённые к опоре, одной строкой: имя (или вид) и число наборов, если их
+    /// больше одного. Стиль подписей домов здесь не меняет текста.
+    /// </summary>
+    public static string ConnectedText(Transaction tr, PoleRecord pole, string style) =>
+        string.Join(", ", pole.Consumers.Select(c =>
+            (c.Name.Length > 0 ? c.Name : Ixdavel.Core.Loads.ConsumerText.KindName(c.Kind))
+            + (c.Count > 1 ? " ×" + c.Count.ToString(CultureInfo.InvariantCulture) : "")));
+
     /// <summary>Новое остриё и тексты; true, если что-то изменилось.</summary>
     public static bool UpdateLeader(Database db, Transaction tr, BlockReference br, Point3d tip, string top, string bottom)
     {
