@@ -87,6 +87,7 @@ public static partial class Drawing
                 Key = Unescape(parts[0]),
                 Qty = parts.Length > 1 && int.TryParse(parts[1], NumberStyles.None, Inv, out int q) && q > 0 ? q : 1,
                 Note = parts.Length > 2 ? Unescape(parts[2]) : "",
+                To = parts.Length > 3 ? Unescape(parts[3]) : "",
             });
         }
         foreach (string k in (d.GetValueOrDefault(POff) ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries)) p.InstallationsOff.Add(Unescape(k));
@@ -126,7 +127,7 @@ public static partial class Drawing
         if (p.LampRemoved != null) d[PLampRemoved] = p.LampRemoved;
         if (p.Synced is Point3d sy) d[PSynced] = sy.X.ToString("R", Inv) + "," + sy.Y.ToString("R", Inv);
         if (p.Installations.Count > 0)
-            d[PInst] = string.Join(";", p.Installations.Select(i => Escape(i.Key) + ":" + i.Qty.ToString(Inv) + ":" + Escape(i.Note)));
+            d[PInst] = string.Join(";", p.Installations.Select(i => Escape(i.Key) + ":" + i.Qty.ToString(Inv) + ":" + Escape(i.Note) + (string.IsNullOrEmpty(i.To) ? "" : ":" + Escape(i.To))));
         if (p.InstallationsOff.Count > 0) d[POff] = string.Join(";", p.InstallationsOff.Select(Escape));
         if (p.Locks.Count > 0) d[PLocks] = string.Join(";", p.Locks.Select(Escape));
         for (int i = 0; i < p.Consumers.Count; i++) d[PConsumer + i.ToString(Inv)] = p.Consumers[i].Serialize();

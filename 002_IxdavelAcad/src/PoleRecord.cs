@@ -255,4 +255,7 @@ public sealed class PoleInstallation
     public int Qty { get; set; } = 1;
 
     public string Note { get; set; } = "";
+
+    /// <summary>Куда направлена установка (линия, ввод), пусто — не задано.</summary>
+    public string To { get; set; } = "";
 }
