@@ -194,7 +194,7 @@ public static partial class Drawing
         }
         if (main.LineNames.Length > 0) return main.LineNames;
         return Kl.CableFeeds(db, tr, routeId).Where(f => FeedChecks.Read(tr, f.Item3) != null)
-                   .Select(f => f.Item1.Feed).FirstOrDefault(f => !string.IsNullOrEmpty(f)) ?? LineStatus.NoPower;
+                   .Select(f => f.Item1.Feeder?.Name).FirstOrDefault(f => !string.IsNullOrEmpty(f)) ?? LineStatus.NoPower;
     }
 
     public static RouteInfo ReadRoute(Transaction tr, ObjectId id, ProjectSettings s)
