@@ -248,4 +248,25 @@ public partial class Commands
         return TrenchSectionBuilder.Build(segment, context.Reference.Norms, KlSection.Rules(group[0].Own), (Func<CableOccupancy, ValueTuple<double, double, string>?>)null, (IReadOnlyList<ValueTuple<double, double, string>>)null, new Func<CableOccupancy, ValueTuple<PairPlace, string>>(placement.ResolvePartner));
     }
 
+
+    private void SetPickMode()
+    {
+        this.RunKerbCommand(KerbMode.Pick);
+    }
+
+    private void SetDrawMode()
+    {
+        this.RunKerbCommand(KerbMode.Draw);
+    }
+
+    private void SetLayerMode()
+    {
+        this.RunKerbCommand(KerbMode.Layer);
+    }
+
+    private void SetPartMode()
+    {
+        this.RunKerbCommand(KerbMode.Part);
+    }
+
 }

@@ -133,13 +133,6 @@ public partial class Commands
         return Regex.Replace(text, StringTable.Text709(), StringTable.GetString53()).Trim();
     }
 
-    internal static string JoinSections(KlPlan plan)
-    {
-        return string.Join(StringTable.GetString53(), plan.Sections
-            .OrderBy(new Func<TkSection, int>(DelegateCache.Instance.GetSectionDisplayNumber))
-            .Select(new Func<TkSection, string>(DelegateCache.Instance.GetSectionLabelWithPin)));
-    }
-
     /// <summary>
     /// Any exception is logged and swallowed. Callers get no signal that the action failed.
     /// </summary>
@@ -196,26 +189,6 @@ public partial class Commands
     internal static string EncodeHtml(string text)
     {
         return WebUtility.HtmlEncode(text);
-    }
-
-    private void SetPickMode()
-    {
-        this.RunKerbCommand(KerbMode.Pick);
-    }
-
-    private void SetDrawMode()
-    {
-        this.RunKerbCommand(KerbMode.Draw);
-    }
-
-    private void SetLayerMode()
-    {
-        this.RunKerbCommand(KerbMode.Layer);
-    }
-
-    private void SetPartMode()
-    {
-        this.RunKerbCommand(KerbMode.Part);
     }
 
     private static double GetParamOnCurve(Point3d point, Matrix3d ucs, Curve curve)
@@ -368,5 +341,13 @@ public partial class Commands
         public readonly List<ObjectId> Parts = new List<ObjectId>();
         public readonly List<ObjectId> Frames = new List<ObjectId>();
         public Dictionary<string, string> Data = new Dictionary<string, string>(StringComparer.Ordinal);
+
+    internal static string JoinSections(KlPlan plan)
+    {
+        return string.Join(StringTable.GetString53(), plan.Sections
+            .OrderBy(new Func<TkSection, int>(DelegateCache.Instance.GetSectionDisplayNumber))
+            .Select(new Func<TkSection, string>(DelegateCache.Instance.GetSectionLabelWithPin)));
+    }
+
     }
 }

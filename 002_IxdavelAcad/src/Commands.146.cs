@@ -15,6 +15,8 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
+
         private sealed partial class DelegateCache
         {
             /// <summary>
@@ -688,10 +690,6 @@ namespace Ixdavel.Acad
                 my.TopMedium = true;
             }
 
-            internal string SheetNameOf(XlsxSheet2 my)
-            {
-                return my.Name;
-            }
 
             internal bool IsDxfClass(ObjectId my)
             {

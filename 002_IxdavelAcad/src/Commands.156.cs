@@ -19,6 +19,7 @@ namespace Ixdavel.Acad
     /// <summary>Команды AutoCAD плагина.</summary>
     public partial class Commands
     {
+
         [Serializable]
         private sealed partial class DelegateCache
         {

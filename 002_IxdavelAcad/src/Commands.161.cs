@@ -17,6 +17,10 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
+    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
+        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
+
     private sealed partial class DelegateCache
     {
         /// <summary>
@@ -257,7 +261,4 @@ public partial class Commands
         internal bool HasProtocolKeyword(Remark remark) => remark.Text.Contains("НЗ") || remark.Text.Contains("КЗ");
     }
 
-    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
-    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
-        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
 }

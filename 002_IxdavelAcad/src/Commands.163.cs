@@ -13,6 +13,8 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
+
     private sealed partial class DelegateCache
     {
         /// <summary>
@@ -761,30 +763,10 @@ public partial class Commands
             return run.Line.Name + StringTable.GetString53() + run.LengthM.ToString(StringTable.GetString2051()) + StringTable.GetString1912();
         }
 
-        internal string SheetName2(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name;
-        }
 
-        internal bool IsSheetZu(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2693();
-        }
 
-        internal bool IsSheetZw(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2697();
-        }
 
-        internal bool IsSheetZk(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2621();
-        }
 
-        internal bool IsSheetZq(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2685();
-        }
 
         internal bool IsLiveNamed(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {

@@ -12,6 +12,7 @@ using StringTable = global::App.Text.StringTable;
 
 public partial class Commands
 {
+
 	private sealed partial class DelegateCache
 	{
 		/// <summary>

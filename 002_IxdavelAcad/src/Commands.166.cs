@@ -14,6 +14,8 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
+
         private sealed partial class DelegateCache { internal void Build()
         {
             DatabaseContext2 dB = new() { db = Doc.Database };

@@ -17,6 +17,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private sealed partial class DelegateCache
     {
         /// <summary>
