@@ -12,6 +12,21 @@ namespace Ixdavel.Core.Calc
         public string LineKey { get; set; } = "";
         /// <summary>Ид. источника (шин ТП).</summary>
         public string SourceId { get; set; } = "";
+        /// <summary>
+        /// Копия линии, в которой узлы из <paramref name="sections"/> (по id) получают заданное сечение;
+        /// пустой словарь оставляет сечения узлов. Исходная линия не меняется.
+        /// </summary>
+        public CalcInput WithSections(Dictionary<string, int> sections)
+        {
+            var copy = new CalcInput();
+            foreach (var p in typeof(CalcInput).GetProperties())
+                if (p.CanWrite && p.GetIndexParameters().Length == 0) p.SetValue(copy, p.GetValue(this));
+            copy.Notes.AddRange(Notes);
+            foreach (var n in Nodes)
+                copy.Nodes.Add(sections != null && sections.TryGetValue(n.Id, out int sec) ? n.WithSection(sec) : n.WithSection(n.Section));
+            return copy;
+        }
+
         /// <summary>То же, что <see cref="SourceId"/>.</summary>
         public string Source { get => SourceId; set => SourceId = value; }
         /// <summary>Вид линии (питающая, полная …).</summary>
@@ -133,6 +148,18 @@ namespace Ixdavel.Core.Calc
         public string GroupKoSource { get; set; } = "";
         /// <summary>Нагрузка щита уже включает нагрузку присоединённых к нему ветвей.</summary>
         public bool LoadCoversChildren { get; set; }
+        /// <summary>Копия узла с сечением <paramref name="section"/>; провод другого сечения сбрасывается, чтобы взять его по таблице.</summary>
+        public CalcNode WithSection(int section)
+        {
+            var c = (CalcNode)MemberwiseClone();
+            if (c.Section != section)
+            {
+                c.Section = section;
+                if (c.Wire != null && c.Wire.Section != section) c.Wire = null;
+            }
+            return c;
+        }
+
         /// <summary>Число потребителей узла (наборы по их количеству).</summary>
         public int People => Consumers.Sum(c => c.Count);
         /// <summary>Отходящие вводы с их кабелями.</summary>
