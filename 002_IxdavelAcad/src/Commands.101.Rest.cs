@@ -14,6 +14,7 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
         internal static void EditProperties(ObjectId[] ids)
         {
             if (App.IsConsole)
@@ -118,6 +119,62 @@ namespace Ixdavel.Acad
                     }
                 }
                 break;
+            }
+        }
+
+        private static void ApplyChanges(ObjectId[] ids, PropertiesWindow win)
+        {
+            var errs = new List<string>();
+            var doc = Doc;
+            foreach (var ch in win.Changes)
+            {
+                var row = ch.Item1;
+                var val = ch.Item2;
+                // Rows without a setter, or whose setter is not a Func<ObjectId, object, string>,
+                // are skipped without any message.
+                if (!row.TryGetValue("__setter", out var s))
+                {
+                    continue;
+                }
+                if (s is System.Func<ObjectId, object, string> f)
+                {
+                    foreach (var id in ids)
+                    {
+                        try
+                        {
+                            var m = f(Props.Current(id), val);
+                            // A null or empty string means the write succeeded. The same message
+                            // from many objects is reported once, while exception texts below are
+                            // added for each object.
+                            if (m != null && m.Length > 0 && !errs.Contains(m))
+                            {
+                                errs.Add(m);
+                            }
+                        }
+                        catch (System.Exception ex)
+                        {
+                            ErrorLog.Note(ex, Strings.WriteField, Domain.PropertiesCommand);
+                            errs.Add(Strings.FieldError + row["Name"] + Strings.Dash + ex.Message);
+                        }
+                    }
+                }
+            }
+            if (win.Changes.Count > 0)
+            {
+                doc.Editor.UpdateScreen();
+            }
+            if (errs.Count > 0)
+            {
+                Report(string.Join(Strings.Sep, errs));
+            }
+            // The action still runs after setter errors have been reported, and it receives ids
+            // resolved again after the writes.
+            if (win.ActionRow != null && win.ActionRow.TryGetValue("__action", out var a))
+            {
+                if (a is System.Action<ObjectId[]> act)
+                {
+                    act(ids.Select(Props.Current).ToArray());
+                }
             }
         }
 

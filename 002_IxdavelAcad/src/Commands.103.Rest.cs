@@ -14,6 +14,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     static string ExtendRouteSpans(Database db, Transaction tr,
         RouteEnd att, IReadOnlyList<Point3d> userPts, ProjectSettings s)
     {

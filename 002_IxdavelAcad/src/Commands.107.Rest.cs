@@ -17,6 +17,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     /// <summary>
     /// Builds a sample network next to the existing drawing and reports each check through step as
     /// four strings. redraw runs after the transactions that change the geometry.

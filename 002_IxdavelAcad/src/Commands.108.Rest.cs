@@ -7,6 +7,7 @@ using App.Text;
 namespace Ixdavel.Acad;
 public partial class Commands
 {
+
  /// <summary>
  /// Builds a throwaway layout and viewport, then reports guard state, sync collection, clone
  /// replacement and link rewrite as four results.
@@ -97,7 +98,7 @@ public partial class Commands
  try {layouts.CurrentLayout=previousLayout;layouts.DeleteLayout(StringTable.Text9704());} catch {}
  }
  report(group,StringTable.Text9719(),StringTable.Text9720(),sessionState);report(group,StringTable.Text9721(),StringTable.Text9722(),itemsState);report(group,StringTable.Text9723(),StringTable.Text9724(),cloneState);report(group,StringTable.Text9725(),StringTable.Text520(),linkState);
-
+ }
  private static void BuildLoadReport(Database db,ProjectSettings settings, System.Action<string, string, string, string> report, ObjectId tpId,string group)
  {
  string rowsState;
@@ -120,9 +121,5 @@ public partial class Commands
  }
  catch(System.Exception ex){loadState=captionState=rowsState=$"{StringTable.Text9647()}{ex.Message.Split('\n')[0]}";}
  report(group,StringTable.Text9733(),StringTable.Text3300(),rowsState.StartsWith(StringTable.Text3300(),System.StringComparison.Ordinal)?StringTable.Text3300():rowsState);report(group,StringTable.Text9734(),StringTable.Text9735(),captionState);report(group,StringTable.Text9736(),StringTable.Text6110(),loadState);
- }
- [Autodesk.AutoCAD.Runtime.CommandMethod("NZ_DIAG_P129")]
- public void DiagP129()
- =>ErrorLog.Run(StringTable.Text9737(),DelegateCache.Instance.BuildPoleSpanDrawing);
  }
 }

@@ -14,6 +14,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     /// <summary>
     /// Places sample objects near the given block reference inside a transaction that is always
     /// aborted, then reports seven results for the sheet: leader, stamp, span labels, table,

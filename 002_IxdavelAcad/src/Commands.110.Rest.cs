@@ -16,6 +16,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private static void BuildNetworkAndReport(Database db, ProjectSettings settings, Action<string, string, string, string> report, Func<bool> refresh)
     {
         var context = new ProjectPointMapper();

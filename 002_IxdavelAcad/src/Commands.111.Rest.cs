@@ -11,6 +11,7 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
         /// <summary>
         /// Three phases. It commits a test substation, reads it back and calculates. It then runs
         /// an in-memory calculation, and finally recalculates with an extra consumer inside a

@@ -14,6 +14,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     static void PlaceVruOnPole(Database db, ProjectSettings s, Action<string, string, string, string> after)
     {
         PoleRecord pole;
@@ -88,4 +89,9 @@ public partial class Commands
         // This runs only after the report has been delivered.
         EraseUnlisted(db, s, membersBeforeRechain);
     }
+
+
+
+
+
 }

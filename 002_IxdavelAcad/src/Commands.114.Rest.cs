@@ -11,6 +11,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
 // Цикл: две ВРУ одной опоры — проверка, что подписи ответвлений и выноски
 // следуют за перемещением, отражением, сменой сечения и очисткой данных.
 private static void BuildPoleLayout(Autodesk.AutoCAD.DatabaseServices.Database db, ProjectSettings settings, System.Action<string, string, string, string> report)

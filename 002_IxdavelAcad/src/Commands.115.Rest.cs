@@ -9,6 +9,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private static void CreatePoleLabels(Database db, ProjectSettings s, Action<string, string, string, string> rep)
     {
         PoleContext2 ctx = default;

@@ -12,6 +12,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private static void ConnectPoleHouses(Database db, ProjectSettings s, Action<string, string, string, string> show)
     {
         var loader = new ConnectionRowsLoader();

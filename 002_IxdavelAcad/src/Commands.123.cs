@@ -248,6 +248,18 @@ public partial class Commands
         return group.ReadTables(query.transaction).Any(query.ContainsText);
     }
 
+    [CommandMethod("NZ_SELFTEST_UPD1")]
+    public void SelfTestUpd1() => ErrorLog.Run(StringTable.bwr(), DelegateCache.Instance.UpdateDocument2);
+
+    [CommandMethod("NZ_DIAG_UPD_REAL")]
+    public void DiagUpdReal() => ErrorLog.Run(StringTable.bws(), DelegateCache.Instance.RunUpdate2);
+
+    [CommandMethod("NZ_DIAG_UPD_SCAN")]
+    public void DiagUpdScan() => ErrorLog.Run(StringTable.bwT(), DelegateCache.Instance.CountTableEntities);
+
+    [CommandMethod("NZ_SELFTEST_UPD3")]
+    public void SelfTestUpd3() => ErrorLog.Run(StringTable.bwt(), DelegateCache.Instance.ApplyUpdates);
+
     /// <summary>
     /// TEMP takes precedence, and GetTempPath is used only when TEMP is unset.
     /// </summary>
@@ -265,6 +277,33 @@ public partial class Commands
         // byte-order mark.
         File.WriteAllText(UpdReportPath, UpdLog.ToString(),
             new UTF8Encoding(true));
+    }
+
+    private static List<string> SortedHandleLabels(Transaction tr,
+        IEnumerable<ObjectId> ids)
+    {
+        var resolver = new BlockNameResolver();
+        resolver.transaction = tr;
+        // Ordinal sorting keeps the label order independent of the current culture.
+        return ids
+            .Where(DelegateCache.Instance.IsObjectLive3)
+            .Select(resolver.ResolveBlockName)
+            .OrderBy(DelegateCache.Instance.PassThroughTextB2, StringComparer.Ordinal)
+            .ToList();
+    }
+
+    private static string JoinDistinctLayers(Transaction tr,
+        IEnumerable<ObjectId> ids)
+    {
+        var labeler = new EntityLabeler();
+        labeler.transaction = tr;
+        // Duplicate descriptions are collapsed, keeping first-seen order.
+        return string.Join(StringTable.GetString149(), ids
+            .Where(DelegateCache.Instance.IsObjectLiveB)
+            .Select(labeler.GetDbObject)
+            .OfType<Entity>()
+            .Select(DelegateCache.Instance.DescribeEntityColor)
+            .Distinct());
     }
 
     [CommandMethod("NZ_PEREMYCHKA", CommandFlags.UsePickSet)]

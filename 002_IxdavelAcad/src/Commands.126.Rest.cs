@@ -15,6 +15,7 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
         private static Ixdavel.Core.Kl.TkSection FindNearestSection(Transaction t, KlPlan plan, ProjectSettings settings, Point3d point)
         {
             Ixdavel.Core.Kl.TkSection nearest = null;

@@ -322,4 +322,50 @@ public partial class Commands
         items.Add(item);
     }
 
+
+    private static void ApplyKtpUpdate(Database db, ProjectSettings s, ObjectId id, List<UpdateReport> reports)
+    {
+        TpRecord? tp;
+        (Point3d, double)? origin;
+        // This transaction only reads the station and origin. Placement runs after it is closed.
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            tp = FeedChecks.Read(tr, id);
+            // A stored point wins. Only without one is the origin found from the drawing built
+            // from the current model.
+            origin = tp is not null
+                ? DocumentStateStore.ParsePoint(DocumentStateStore.LoadDocumentData(db, tr, SheetKey(tp)))
+                : null;
+            if (tp is not null && origin is null)
+                origin = EkScheme.Origin(db, tr, SheetKey(tp),
+                    BuildSheet(BuildSheetModel(db, tr, s, tp), s).Drawing, s.UnitsPerPaperMm);
+            tr.Commit();
+        }
+
+        if (tp is null) return;
+        UpdateReport report = new() { Title = StringTable.GetString10679() + tp.Name };
+        // Without an origin nothing is placed. Only the warning is reported.
+        if (origin is null)
+        {
+            report.Lines.Add(new UpdateLine
+            {
+                Text = StringTable.GetString10686(), Warn = true
+            });
+            reports.Add(report);
+            return;
+        }
+
+        (KtpSheet sheet, int count) = PlaceSheetDrawings(db, s, tp, origin.Value.Item1, origin.Value.Item2);
+        report.Lines.Add(new UpdateLine
+        {
+            Text = $"{StringTable.GetString10687()}{count}"
+        });
+        // Blank notes are skipped.
+        foreach (string note in sheet.Drawing.Notes.Where(n => !string.IsNullOrEmpty(n)))
+        {
+            report.Lines.Add(new UpdateLine { Text = note });
+        }
+
+        reports.Add(report);
+    }
 }

@@ -11,6 +11,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands {
     private static void CollectLiveEntries(Database localDb, Transaction tr, ProjectSettings projectSettings,
+
     private static void CollectLiveEntries(Database localDb, Transaction tr, ProjectSettings projectSettings,
         List<CalcResult> results, DrawingSheets sheets, List<ReportItem> items) {
         StaleUpdater updater = new StaleUpdater();
@@ -77,6 +78,19 @@ public partial class Commands {
         items.Add(item);
     }
 
+    private static void RunUpdateAll(Database localDb, ProjectSettings projectSettings,
+        ICollection<string> keys, List<Ui.UpdateReport> reports, List<string> skipped) {
+        using Transaction tr = localDb.TransactionManager.StartTransaction();
+        Dictionary<string, (Point3d Origin, List<ObjectId> Frames)> spots = ScanPlacedTables(localDb, tr);
+        List<((string, string, DocTable), string, string)> parts = AttachPlacements(
+            Documents.CalcParts(NetCalc.CalculateAll(localDb, tr, projectSettings), projectSettings, false), spots);
+        PlaceTables(localDb, tr, projectSettings, parts, spots, new List<((string, string, DocTable), string, string)>(),
+            Point3d.Origin, keys, reports, skipped);
+        // If anything above throws, the transaction is disposed without a commit and nothing is
+        // changed.
+        tr.Commit();
+    }
+
     private static DocTable ResolveDoc(Database localDb, Transaction tr, ProjectSettings projectSettings, string key, Dictionary<string, string> data) {
         // The hash suffix is stripped so that every variant of a key uses the same builder.
         // LiveDocs takes precedence over ButtonDocs.
@@ -86,27 +100,6 @@ public partial class Commands {
         if (ButtonDocs.TryGetValue(root, out var square))
             return square.Item2(localDb, tr, projectSettings, data);
         return null;
-    }
-
-    private static List<string> CollectTableLines(Database localDb, List<Table> tables, DocTable doc) {
-        if (doc == null || doc.Composite != null || tables.Count == 0) return new List<string>();
-        using Table fresh = Tables.FromDoc(localDb, doc);
-        // Up to 1000 lines are kept for the diff. A single-document update keeps only 40.
-        List<Ui.UpdateLine> lines = TableDiffReporter.BuildUpdateReport(StringTable.GetString30(), StringTable.GetString30(),
-            TableDiffReporter.BuildTableRows(tables), TableDiffReporter.BuildTableRows(new List<Table> { fresh }), 1000).Lines;
-        return lines.Where(DelegateCache.Instance.HasUpdatePrefix).Select(DelegateCache.Instance.StripUpdatePrefix).ToList();
-    }
-
-    /// <summary>
-    /// Composite or multi-part documents never match here, so they always count as stale. Rows are
-    /// compared as sets, so reordered or duplicated rows do not count as a change.
-    /// </summary>
-    private static bool SignaturesMatch(Database localDb, List<Table> tables, DocTable doc) {
-        if (doc.Composite != null || doc.Parts().Count > 1) return false;
-        using Table fresh = Tables.FromDoc(localDb, doc);
-        HashSet<string> fromWord = new HashSet<string>(TableDiffReporter.BuildTableRows(tables).Select(JoinParts));
-        HashSet<string> fromModel = new HashSet<string>(TableDiffReporter.BuildTableRows(new List<Table> { fresh }).Select(JoinParts));
-        return fromWord.SetEquals(fromModel);
     }
 
     private static void BuildDocEntries(Database localDb, Transaction tr, ProjectSettings projectSettings, DrawingSheets sheets, List<ReportItem> items) {

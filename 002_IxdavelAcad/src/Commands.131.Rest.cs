@@ -18,6 +18,7 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
         private void RunUpdate(ObjectId[] picked)
         {
             var doc = Doc;

@@ -19,6 +19,7 @@ using StringTable = global::App.Text.StringTable;
 
 public partial class Commands
 {
+
     /// <summary>Стенд: баланс нагрузок КЛ по вводам ТП, перерисовка изменений
     /// и отчёт, дописываемый в лог.</summary>
     [CommandMethod("NZ_WALK_BAL")]

@@ -11,6 +11,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     [CommandMethod("NZ_WALK_STATE")]
     public void WalkState()
     {

@@ -20,6 +20,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private static void ExportSubstationReport(Database db, ProjectSettings settings, TpRecord tp, string path)
     {
         StringBuilder report = new StringBuilder(StringTable.LoadString11324());
@@ -181,6 +182,7 @@ public partial class Commands
         Report(head + norm
             + (notes.Count > 0 ? StringTable.GetString63() + string.Join(StringTable.GetString63(), notes) : StringTable.GetString30())
             + StringTable.LoadString11363());
+    }
 
     [CommandMethod("NZ_KROMKA", CommandFlags.UsePickSet)]
     public void KerbPick() => ErrorLog.Run(StringTable.LoadString11350(), SetPickMode);
@@ -194,5 +196,4 @@ public partial class Commands
     [CommandMethod("NZ_KROMKA_CHAST")]
     public void KerbPart() => ErrorLog.Run(StringTable.LoadString11353(), SetPartMode);
 
-    }
 }

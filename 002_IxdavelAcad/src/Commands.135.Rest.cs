@@ -14,6 +14,7 @@ namespace Ixdavel.Acad
     /// <b>NZ_KROMKA_SNYAT</b> — удалить выбранные кромки, <b>NZ_KROMKA_SLUCHAJ</b> — «уточнить случай».</summary>
     public partial class Commands
     {
+
         /// <summary>
         /// Sets place, build and curb on one or more strips. The dialog opens with the values of
         /// one of them.
@@ -76,13 +77,13 @@ namespace Ixdavel.Acad
             }
 
             App.Message(StringTable.KerbCaseUpdatedStart() + ids.Count + StringTable.GetString203());
+        }
 
         /// <summary>NZ_KROMKA_SLUCHAJ — уточнить случай: выбрать кромки (или одну) и задать их параметры.</summary>
         [CommandMethod("NZ_KROMKA_SLUCHAJ", CommandFlags.Modal)]
         public void KerbCase()
         {
             ErrorLog.Run(StringTable.KerbCaseCommand(), ApplyKerbCase);
-        }
         }
     }
 }

@@ -96,58 +96,6 @@ namespace Ixdavel.Acad
             CableLayout.Reference.Norms.BetweenParallelTrenchesM > 0
                 ? CableLayout.Reference.Norms.BetweenParallelTrenchesM : 0.5;
 
-        /// <summary>
-        /// The block angle is always written. The first matching record type also gets updated,
-        /// checked in order: distribution board, feed check, pole, lamp. A feed check stores only
-        /// the manual flag, not the angle.
-        /// </summary>
-        internal static void SetSymbolRotation(Database db, ProjectSettings settings, ObjectId id, double rotation)
-        {
-            using (var tr = db.TransactionManager.StartTransaction())
-            {
-                var block = (BlockReference)tr.GetObject(id, OpenMode.ForWrite);
-                block.Rotation = rotation;
-                var vru = DistributionBoard.Read(tr, id);
-                if (vru != null)
-                {
-                    vru.SymbolRotation = rotation;
-                    vru.ManualRotation = true;
-                    DistributionBoard.Write(db, tr, vru, settings);
-                }
-                else
-                {
-                    var tp = FeedChecks.Read(tr, id);
-                    if (tp != null)
-                    {
-                        tp.ManualRotation = true;
-                        FeedChecks.Write(db, tr, tp, settings);
-                    }
-                    else
-                    {
-                        var pole = PoleLayout.ReadPole(tr, id);
-                        if (pole != null)
-                        {
-                            pole.Rotation = rotation;
-                            PoleLayout.Update(db, tr, pole);
-                        }
-                        else
-                        {
-                            var lamp = EnOut.Read(tr, id, null);
-                            if (lamp != null)
-                            {
-                                lamp.Rotation = rotation;
-                                EnOut.Update(tr, lamp);
-                            }
-                        }
-                    }
-                }
-                tr.Commit();
-            }
-            // Topology and project sync run after the commit, so they read the new rotation.
-            Topology.SyncAll(db, settings, null, App.Message, App.Message);
-            SyncProject(db, settings);
-        }
-
         private void ClearTpRecord()
         {
             ConnectFeederToPole(null);

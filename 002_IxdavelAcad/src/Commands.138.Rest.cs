@@ -402,4 +402,9 @@ public partial class Commands
         return row?.Qty.ToString(CultureInfo.InvariantCulture) ?? "0";
     }
 
+
+    /// <summary>Полная текстовая расшифровка по короткому индикатору счётчика.</summary>
+    internal static string MatchMeterChoice(string shortText, string fallback) =>
+        Props.MeterChoices.FirstOrDefault(choice => choice.StartsWith(shortText, StringComparison.Ordinal)) ?? fallback;
+
 }

@@ -20,10 +20,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    /// <summary>Полная текстовая расшифровка по короткому индикатору счётчика.</summary>
-    internal static string MatchMeterChoice(string shortText, string fallback) =>
-        Props.MeterChoices.FirstOrDefault(choice => choice.StartsWith(shortText, StringComparison.Ordinal)) ?? fallback;
-
     /// <summary>Расстояние точки до ломаной (проекция на каждый сегмент).</summary>
     internal static double DistanceToPolyline(Point2d point2d, List<Point2d> points2d)
     {

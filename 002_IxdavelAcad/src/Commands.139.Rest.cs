@@ -12,6 +12,7 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+
     private static List<string> CollectLabeledBlocks(Transaction tr, out int count, ref DatabaseSlot slot)
     {
       var lines = new List<string>();

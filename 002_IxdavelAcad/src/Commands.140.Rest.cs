@@ -258,4 +258,22 @@ public partial class Commands
         return StringTable.wW() + $"{bus}" + StringTable.GetString53() + App.Num(result.BusKva, StringTable.qB()) + StringTable.Xp() + (ratedKva > 0 ? StringTable.GetString223() + App.Num(result.BusKva / ratedKva * 100, StringTable.GetString342()) + StringTable.Text1024() : StringTable.GetString30()) + problems;
     }
 
+
+    private static List<Dictionary<string, object>> DescribeHouseProps(ref HouseContext2 context) => Props.DescribeHouse(context.RecordId);
+
+
+    private static string InvokeHouseProperty(string label, object value, ref HouseContext2 context)
+    {
+        // The label is matched case-insensitively, and a missing label throws. The row's setter is
+        // invoked with RecordId.
+        Dictionary<string, object> row = DescribeHouseProps(ref context).FirstOrDefault(_ => string.Equals(_[StringTable.ajz()] as string, label, StringComparison.OrdinalIgnoreCase))
+            ?? throw new InvalidOperationException(StringTable.CHA() + label + StringTable.GK());
+        return ((Func<ObjectId, object, string>)row[StringTable.ajY()]).Invoke(context.RecordId, value);
+    }
+
+    /// <summary>
+    /// Returns the first row whose flag is true. The cast throws if the flag is not a bool.
+    /// </summary>
+    private static string GetFirstHouseName(ref HouseContext2 context) => DescribeHouseProps(ref context).FirstOrDefault(_ => (bool)_[StringTable.ajS()])?[StringTable.GetString68()] as string ?? StringTable.GetString30();
+
 }

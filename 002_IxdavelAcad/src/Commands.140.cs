@@ -87,22 +87,6 @@ public partial class Commands
     /// <summary>Строковое значение поля строки или пустая строка.</summary>
     internal static string GetStringValue(Dictionary<string, object> row) => (row[StringTable.GetString67()] as string) ?? StringTable.GetString30();
 
-    private static List<Dictionary<string, object>> DescribeHouseProps(ref HouseContext2 context) => Props.DescribeHouse(context.RecordId);
-
-    private static string InvokeHouseProperty(string label, object value, ref HouseContext2 context)
-    {
-        // The label is matched case-insensitively, and a missing label throws. The row's setter is
-        // invoked with RecordId.
-        Dictionary<string, object> row = DescribeHouseProps(ref context).FirstOrDefault(_ => string.Equals(_[StringTable.ajz()] as string, label, StringComparison.OrdinalIgnoreCase))
-            ?? throw new InvalidOperationException(StringTable.CHA() + label + StringTable.GK());
-        return ((Func<ObjectId, object, string>)row[StringTable.ajY()]).Invoke(context.RecordId, value);
-    }
-
-    /// <summary>
-    /// Returns the first row whose flag is true. The cast throws if the flag is not a bool.
-    /// </summary>
-    private static string GetFirstHouseName(ref HouseContext2 context) => DescribeHouseProps(ref context).FirstOrDefault(_ => (bool)_[StringTable.ajS()])?[StringTable.GetString68()] as string ?? StringTable.GetString30();
-
     /// <summary>Число в формате отчётов.</summary>
     internal static string FormatNumber2(double value) => App.Num(value, StringTable.qB());
 

@@ -249,6 +249,13 @@ public partial class Commands
     }
 
 
+    internal static bool HasAssetRecord(Transaction transaction, ObjectId id)
+    {
+        // The checks short-circuit, so later readers run only when the earlier ones find nothing.
+        return DistributionBoard.Read(transaction, id) != null || FeedChecks.Read(transaction, id) != null || PoleLayout.ReadPole(transaction, id) != null || EnOut.Read(transaction, id, null) != null;
+    }
+
+
     private void SetPickMode()
     {
         this.RunKerbCommand(KerbMode.Pick);

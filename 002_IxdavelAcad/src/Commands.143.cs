@@ -133,6 +133,13 @@ public partial class Commands
         return Regex.Replace(text, StringTable.Text709(), StringTable.GetString53()).Trim();
     }
 
+    internal static string JoinSections(KlPlan plan)
+    {
+        return string.Join(StringTable.GetString53(), plan.Sections
+            .OrderBy(new Func<TkSection, int>(DelegateCache.Instance.GetSectionDisplayNumber))
+            .Select(new Func<TkSection, string>(DelegateCache.Instance.GetSectionLabelWithPin)));
+    }
+
     /// <summary>
     /// Any exception is logged and swallowed. Callers get no signal that the action failed.
     /// </summary>
@@ -202,12 +209,6 @@ public partial class Commands
     private static double GetParamOnSpline(Point3d point, Matrix3d ucs, Curve curve)
     {
         return curve.GetParameterAtPoint(curve.GetClosestPointTo(point.TransformBy(ucs), false));
-    }
-
-    internal static bool HasAssetRecord(Transaction transaction, ObjectId id)
-    {
-        // The checks short-circuit, so later readers run only when the earlier ones find nothing.
-        return DistributionBoard.Read(transaction, id) != null || FeedChecks.Read(transaction, id) != null || PoleLayout.ReadPole(transaction, id) != null || EnOut.Read(transaction, id, null) != null;
     }
 
     internal sealed class PoleTarget
@@ -341,13 +342,5 @@ public partial class Commands
         public readonly List<ObjectId> Parts = new List<ObjectId>();
         public readonly List<ObjectId> Frames = new List<ObjectId>();
         public Dictionary<string, string> Data = new Dictionary<string, string>(StringComparer.Ordinal);
-
-    internal static string JoinSections(KlPlan plan)
-    {
-        return string.Join(StringTable.GetString53(), plan.Sections
-            .OrderBy(new Func<TkSection, int>(DelegateCache.Instance.GetSectionDisplayNumber))
-            .Select(new Func<TkSection, string>(DelegateCache.Instance.GetSectionLabelWithPin)));
-    }
-
     }
 }

@@ -16,7 +16,6 @@ namespace Ixdavel.Acad
     public partial class Commands
     {
 
-
         private sealed partial class DelegateCache
         {
             internal string SheetNameOf(XlsxSheet2 my)

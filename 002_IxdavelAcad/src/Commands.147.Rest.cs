@@ -10,6 +10,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     private static void BuildSampleNetwork()
     {
         var db = Doc.Database;

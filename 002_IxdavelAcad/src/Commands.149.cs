@@ -13,7 +13,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands {
 
-
   private sealed partial class DelegateCache {
     /// <summary>
     /// These are filled on first use through ??= and then reused, so each delegate is created once.

@@ -12,6 +12,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     internal void ExportPlanReport()
     {
         var db = Ixdavel.Acad.Commands.Doc.Database;

@@ -150,5 +150,9 @@ public partial class Commands
 			File.WriteAllText(Path.Combine(text, global::App.Text.StringTable.GetString16597()), stringBuilder.ToString(), new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
 			App.Message(global::App.Text.StringTable.GetString16598() + Path.Combine(text, global::App.Text.StringTable.GetString16597()));
 		}
+		internal bool IsPlaceableLine(KlLineRecord line)
+		{
+			return !line.ReserveId.IsNull && !PoleLayout.IsLine(line);
+		}
     }
 }

@@ -14,7 +14,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-
 	private sealed partial class DelegateCache
 	{
 		public static Func<KlLineRecord, bool> LineFilter;
@@ -26,10 +25,6 @@ public partial class Commands
 		public static Func<CoreLabels.SectionCable, string> SectionCableNameSelector;
 
 
-		internal bool IsPlaceableLine(KlLineRecord line)
-		{
-			return !line.ReserveId.IsNull && !PoleLayout.IsLine(line);
-		}
 
 		internal ObjectId GetId(KlLineRecord line)
 		{

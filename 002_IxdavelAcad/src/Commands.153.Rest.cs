@@ -338,5 +338,17 @@ public partial class Commands
             File.WriteAllText(Path.Combine(environmentVariable, StringTable.GetString16614()), stringBuilder.ToString(), Encoding.UTF8);
             App.Message(StringTable.GetString16615() + Path.Combine(environmentVariable, StringTable.GetString16614()));
         }
+        /// <summary>
+        /// Returns true only when a reserve is set and the line is not a pole line.
+        /// </summary>
+        internal bool IsReservedNonLine(KlLineRecord k)
+        {
+            if (!k.ReserveId.IsNull)
+            {
+                return !PoleLayout.IsLine(k);
+            }
+
+            return false;
+        }
     }
 }

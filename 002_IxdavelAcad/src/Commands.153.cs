@@ -14,7 +14,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-
     private sealed partial class DelegateCache
     {
         /// <summary>
@@ -34,18 +33,6 @@ public partial class Commands
         public static Func<SectionCable, string> CableLabel;
 
 
-        /// <summary>
-        /// Returns true only when a reserve is set and the line is not a pole line.
-        /// </summary>
-        internal bool IsReservedNonLine(KlLineRecord k)
-        {
-            if (!k.ReserveId.IsNull)
-            {
-                return !PoleLayout.IsLine(k);
-            }
-
-            return false;
-        }
 
         internal string GetLineName4(KlLineRecord k)
         {

@@ -15,7 +15,6 @@ namespace Ixdavel.Acad;
 /// <summary>AutoCAD commands.</summary>
 public partial class Commands
 {
-
     private sealed partial class DelegateCache
     {
     }

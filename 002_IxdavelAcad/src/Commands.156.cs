@@ -19,7 +19,6 @@ namespace Ixdavel.Acad
     /// <summary>Команды AutoCAD плагина.</summary>
     public partial class Commands
     {
-
         [Serializable]
         private sealed partial class DelegateCache
         {

@@ -9,6 +9,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     public void KlDump()
     {
         var db = Doc.Database;

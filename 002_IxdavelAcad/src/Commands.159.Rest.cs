@@ -12,6 +12,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+
     internal static void RunMassPick()
     {
         var dbm = Doc.Database;

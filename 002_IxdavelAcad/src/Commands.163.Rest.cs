@@ -14,9 +14,16 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
 
-
     private sealed partial class DelegateCache
     {
+        internal string LineNameWithKind2(KlLineRecord line)
+        {
+            return line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(line) ? StringTable.LoadString17100() : StringTable.GetString30()));
+        }
+        internal string GetCalcLineName((KlLineRecord Line, double F, double T, double DistM) m)
+        {
+            return m.Line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(m.Line) ? StringTable.LoadString17100() : StringTable.GetString30()));
+        }
         internal string SheetName2(Ixdavel.Core.Export.XlsxSheet2 sheet)
         {
             return sheet.Name;

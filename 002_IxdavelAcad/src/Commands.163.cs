@@ -13,8 +13,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-
-
     private sealed partial class DelegateCache
     {
         /// <summary>
@@ -542,10 +540,6 @@ public partial class Commands
             return candidate.Usable;
         }
 
-        internal string LineNameWithKind2(KlLineRecord line)
-        {
-            return line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(line) ? StringTable.LoadString17100() : StringTable.GetString30()));
-        }
 
         internal Autodesk.AutoCAD.DatabaseServices.ObjectId LineIdForSet(KlLineRecord line)
         {
@@ -608,10 +602,6 @@ public partial class Commands
             return m.DistM;
         }
 
-        internal string GetCalcLineName((KlLineRecord Line, double F, double T, double DistM) m)
-        {
-            return m.Line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(m.Line) ? StringTable.LoadString17100() : StringTable.GetString30()));
-        }
 
         internal double FirstItemMatches((KlLineRecord Line, double F, double T, double DistM) m)
         {

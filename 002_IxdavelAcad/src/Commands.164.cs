@@ -12,7 +12,6 @@ using StringTable = global::App.Text.StringTable;
 
 public partial class Commands
 {
-
 	private sealed partial class DelegateCache
 	{
 		/// <summary>

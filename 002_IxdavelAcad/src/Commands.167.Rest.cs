@@ -17,7 +17,6 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
 
-
     private sealed partial class DelegateCache
     {
         /// <summary>

@@ -15,8 +15,6 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
-
-
         private sealed partial class DelegateCache
         {
             /// <summary>
