@@ -114,4 +114,102 @@ public partial class Commands
         }
         Labels.Sync(db, tr, settings);
     }
+
+    /// Выбор существующей трассы; возвращает её Id и сторону (true — от первой опоры).
+    static RouteEnd? PickRouteEnd(Document doc, ProjectSettings settings, string prompt)
+    {
+        var ed = doc.Editor;
+        Database db = doc.Database;
+        PromptEntityOptions opt = new(prompt);
+        opt.SetRejectMessage(Cs.Msg.SelectRoute);
+        opt.AddAllowedClass(typeof(Polyline), exactMatch: true);
+        PromptEntityResult res = ed.GetEntity(opt);
+        if (res.Status != PromptStatus.OK)
+            return null;
+        using Transaction tr = db.TransactionManager.StartTransaction();
+        if (Drawing.ReadRoute(tr, res.ObjectId, settings) == null)
+        {
+            Report(Cs.Msg.NotRoute);
+            return null;
+        }
+        Polyline pline = (Polyline)tr.GetObject(res.ObjectId, OpenMode.ForRead);
+        // The picked point is in UCS and the vertices are in WCS, so the point is transformed
+        // before distances are compared.
+        Point3d p = res.PickedPoint.TransformBy(ed.CurrentUserCoordinateSystem);
+        Point3d pp = new(p.X, p.Y, pline.Elevation);
+        // Only the plane distance matters because the pick point was moved to the polyline's
+        // elevation. On an exact tie the far end wins, since the comparison is strict.
+        bool atStart = pp.DistanceTo(pline.GetPoint3dAt(0)) < pp.DistanceTo(pline.GetPoint3dAt(pline.NumberOfVertices - 1));
+        tr.Commit();
+        return new RouteEnd { RouteId = res.ObjectId, AtStart = atStart };
+    }
+    private void RenumberAll()
+    {
+        Document doc = Doc;
+        Database db = doc.Database;
+        ProjectSettings settings = ProjectSettings.Load(db);
+        if (!CheckSettingsComplete(settings))
+            return;
+        EnsureLabelBlock(db);
+        int changed;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            changed = RenumberAllPoles(db, tr, settings);
+            Labels.Sync(db, tr, settings);
+            tr.Commit();
+        }
+        doc.Editor.UpdateScreen();
+        Report(changed != 0
+            ? Cs.Note.RenumberChanged + changed + Cs.Note.RenumberChangedSuffix
+            : Cs.Note.RenumberNone);
+    }
+
+    /// <summary>Выбор трассы с учётом заранее выбранных объектов: одна выбранная трасса берётся сразу, иначе — запрос указать трассу.</summary>
+    static RouteEnd SelectRouteTarget(Document doc, ProjectSettings settings, string prompt)
+    {
+        var ed = doc.Editor;
+        Database db = doc.Database;
+        PromptSelectionResult sel = ed.SelectImplied();                                 // именно выбранные заранее
+        ObjectId id = ObjectId.Null;
+        bool atStartS = false, atStartE = false;
+        Point3d a = new(), b = new();
+        if (sel.Status == PromptStatus.OK)
+        {
+            using Transaction tr = db.TransactionManager.StartTransaction();
+            var routes = sel.Value.GetObjectIds()
+                .Where(i => Drawing.ReadRoute(tr, i, settings) != null).ToList();
+            if (routes.Count == 1)
+            {
+                id = routes[0];
+                atStartS = DescribeRouteEnd(db, tr, new RouteEnd { RouteId = id, AtStart = true }, settings) == null;
+                atStartE = DescribeRouteEnd(db, tr, new RouteEnd { RouteId = id, AtStart = false }, settings) == null;
+                Polyline p = (Polyline)tr.GetObject(id, OpenMode.ForRead);
+                a = p.GetPoint3dAt(0);
+                b = p.GetPoint3dAt(p.NumberOfVertices - 1);
+            }
+            tr.Commit();
+        }
+        if (id.IsNull)
+            return PickRouteEnd(doc, settings, prompt);                                  // ничего не выбрано/несколько — просим указать
+        // atStartS and atStartE mean "that side is free". If exactly one side is free, that side
+        // is used without asking.
+        if (atStartS != atStartE)
+            return new RouteEnd { RouteId = id, AtStart = atStartS };                     // свободна только одна сторона
+        if (!atStartS)
+            return new RouteEnd { RouteId = id, AtStart = false };                        // обе стороны заняты — берём конец
+        // Both sides are free here, so the user points to the side to extend.
+        var side = ed.GetPoint(Cs.Msg.PickRouteSide);
+        if (side.Status != PromptStatus.OK)
+            return null;
+        Point3d p2 = side.Value.TransformBy(ed.CurrentUserCoordinateSystem);
+        // The Z of the first vertex is the polyline elevation, so the side point is compared in
+        // the route's plane.
+        Point3d pp = new(p2.X, p2.Y, a.Z);
+        return new RouteEnd { RouteId = id, AtStart = pp.DistanceTo(a) < pp.DistanceTo(b) };
+    }
+    [CommandMethod("NZ_PERENUMEROVAT")]
+    public void RenumberAllCommand()
+    {
+        ErrorLog.Run(Cs.Cmd.RenumberAll, RenumberAll);
+    }
 }

@@ -116,5 +116,18 @@ namespace Ixdavel.Acad
             // so any exception before it reports FAILED.
             d.Editor.WriteMessage("\n" + (sb.ToString().Contains("NS-SELFTEST-TK0-OK") ? "NZ_SELFTEST_TK0 OK" : "NZ_SELFTEST_TK0 FAILED") + "\n");
         }
+
+        [CommandMethod("NZ_SELFTEST_TK_ON")]
+        public void SelfTestTkOn()
+        {
+            Database db = Doc.Database;
+            var settingsOn = ProjectSettings.Load(db);
+            // The flag is saved to the drawing before the layers are synced from the same
+            // settings.
+            settingsOn.TrenchSections = true;
+            settingsOn.Save(db);
+            SyncDrawingLayers(db, settingsOn);
+        }
+
     }
 }

@@ -15,17 +15,5 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
-        [CommandMethod("NZ_SELFTEST_TK_ON")]
-        public void SelfTestTkOn()
-        {
-            Database db = Doc.Database;
-            var settingsOn = ProjectSettings.Load(db);
-            // The flag is saved to the drawing before the layers are synced from the same
-            // settings.
-            settingsOn.TrenchSections = true;
-            settingsOn.Save(db);
-            SyncDrawingLayers(db, settingsOn);
-        }
-
     }
 }

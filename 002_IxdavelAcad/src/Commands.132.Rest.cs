@@ -181,4 +181,95 @@ public partial class Commands
             sb.ToString(), new UTF8Encoding(true));
         doc.Editor.WriteMessage(StringTable.LoadString11290());
     }
+
+    void ShowViewAsSheet()
+    {
+        var doc = Doc!;
+        var db = doc.Database;
+        var ed = doc.Editor;
+
+        ActivateLayout(doc);
+
+        // все углы видовых экранов на всех листах, сгруппированные по углу
+        List<SheetAngle> angs;
+        using (var tr = db.TransactionManager.StartTransaction())
+        {
+            angs = CollectSheetAngles(db, tr);
+            tr.Commit();
+        }
+
+        // консоль: номер из переменной окружения. GUI: окно выбора.
+        var chosen = angs.Count == 1 ? angs[0] : null;
+        var byPick = false;
+        if (chosen is null)
+        {
+            if (App.IsConsole)
+            {
+                var env = Environment.GetEnvironmentVariable(StringTable.LoadString11242()) ?? StringTable.GetString30();
+                // The index is 1-based. A missing, zero, out-of-range or non-numeric value
+                // switches to points rather than failing.
+                if (angs.Count > 0 && int.TryParse(env, out var idx) && idx >= 1 && idx <= angs.Count)
+                    chosen = angs[idx - 1];
+                else byPick = true; // нет/пустой выбор → точки экрана (можно без окон)
+            }
+            else
+            {
+                var win = new Ui.ViewAngleWindow(angs);
+                // Closing the window without confirming leaves the drawing untouched.
+                if (Modal.Show(win) != true) return;
+                chosen = win.Chosen;
+                byPick = win.ByPoints;
+            }
+        }
+        string whatChosen;
+        double ucsDeg;
+        if (chosen is not null)
+        {
+            ucsDeg = chosen.UcsDeg;
+            whatChosen = $"{StringTable.LoadString11243()}{ViewRotation.Deg(chosen.TwistDeg)}{StringTable.LoadString11244()}{chosen.Layouts[0]}{StringTable.CloseParen()}"
+                + (chosen.Layouts.Count > 1 ? $"{StringTable.AlsoOnPrefix()}{chosen.Layouts.Count - 1}{StringTable.LoadString11245()}" : StringTable.GetString30());
+        }
+        else
+        {
+            if (!byPick) return; // отказ: не чертим
+
+            // две точки: направление отрезка задаёт угол ПСК
+            if (PickTwoPoints(ed) is not (var p, var q))
+                return; // отказ
+
+            // When no angle comes back from the points the user is told and nothing changes.
+            if (ViewRotation.UcsFromPoints(p.X, p.Y, q.X, q.Y) is not double byPts)
+            {
+                Report(StringTable.LoadString11246());
+                return;
+            }
+            ucsDeg = byPts;
+            whatChosen = StringTable.LoadString11247();
+        }
+
+        ApplyViewRotation(doc, ucsDeg, false);
+        AcadTools.UcsStatusMonitor.RefreshOnSelection();
+        Report($"{StringTable.LoadString11248()}{StringTable.LoadString11249()}{StringTable.UcsAngleLabel()}{ViewRotation.Deg(ucsDeg)}{StringTable.LoadString11250()}{ViewRotation.Deg(ViewRotation.TwistFromUcs(ucsDeg))}{StringTable.Text710()}{whatChosen}{StringTable.MessageTail()}"
+            + StringTable.LoadString11251());
+    }
+
+    void ApplyNorthUp()
+    {
+        var doc = Doc!;
+        ActivateLayout(doc);
+        ApplyViewRotation(doc, 0, true);
+        AcadTools.UcsStatusMonitor.RefreshOnSelection();
+        Report(StringTable.LoadString11252());
+    }
+
+
+    /// <summary>Поворот вида чертежа под угол видового экрана листа
+    /// (или под направление по двум точкам).</summary>
+    [CommandMethod("NZ_VID_LIST")]
+    public void ViewAsSheet()
+        => ErrorLog.Run(StringTable.LoadString11240(), ShowViewAsSheet);
+    /// <summary>Север вверх: мировая ПСК и вид без поворота.</summary>
+    [CommandMethod("NZ_SEVER")]
+    public void NorthUp()
+        => ErrorLog.Run(StringTable.LoadString11241(), ApplyNorthUp);
 }

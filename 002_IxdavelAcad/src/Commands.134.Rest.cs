@@ -196,4 +196,213 @@ public partial class Commands
     [CommandMethod("NZ_KROMKA_CHAST")]
     public void KerbPart() => ErrorLog.Run(StringTable.LoadString11353(), SetPartMode);
 
+
+    private void GeoBindInteractive()
+    {
+        Document doc = Doc;
+        Editor ed = doc.Editor;
+        Database db = doc.Database;
+        ProjectSettings settings = ProjectSettings.Load(db);
+        if (!EnsureMetersPerUnit(settings))
+        {
+            return;
+        }
+        // Without a stored scale, one drawing unit counts as one metre.
+        double units = settings.MetersPerUnit ?? 1.0;
+        PromptPointResult pick = ed.GetPoint("\nПеревязка подложки. Укажите запаленный крест на проекте");
+        if (pick.Status != PromptStatus.OK)
+        {
+            return;
+        }
+        GeoCross cross;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            // GetPoint returns UCS coordinates; the cross is looked up in WCS.
+            cross = Geo.ReadCross(db, tr, settings,
+                pick.Value.TransformBy(ed.CurrentUserCoordinateSystem));
+            tr.Commit();
+        }
+        double? xProject = cross.X;
+        double? yProject = cross.Y;
+        string systemName = settings.GeoName;
+        // In console mode the values read from the cross are used as they are, with no dialog.
+        if (!App.IsConsole)
+        {
+            GeoWindow input = new GeoWindow("Привязка координат", cross, units, systemName, false);
+            if (Modal.Show(input) is not true)
+            {
+                return;
+            }
+            xProject = input.X;
+            yProject = input.Y;
+            systemName = input.SystemName;
+        }
+        if (xProject is null || yProject is null)
+        {
+            Report("Значения не введены — привязка не выполнена");
+            return;
+        }
+        // Survey X is paired with drawing Y and survey Y with drawing X. Both are scaled to metres
+        // first. Example: cross at drawing (100, 200), 1 m per unit, entered X 5200 → dx = 5200 −
+        // 200 = 5000.
+        double dx = xProject.Value - cross.Point.Y * units;
+        double dy = yProject.Value - cross.Point.X * units;
+        // Shifts under 5 mm are snapped to zero, so the final report says no shift was needed
+        // instead of printing a near-zero move.
+        if (Math.Abs(dx) < 0.005)
+        {
+            dx = 0;
+        }
+        if (Math.Abs(dy) < 0.005)
+        {
+            dy = 0;
+        }
+        string format = StringTable.GetString2051();
+        bool consistent = false;
+        string status = "Координаты привязаны";
+        PromptPointOptions second = new PromptPointOptions(
+            "\n2-й запаленный крест для контроля (Enter — без контроля)")
+        {
+            AllowNone = true
+        };
+        PromptPointResult secondPick = ed.GetPoint(second);
+        if (secondPick.Status == PromptStatus.OK)
+        {
+            GeoCross check;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                check = Geo.ReadCross(db, tr, settings,
+                    secondPick.Value.TransformBy(ed.CurrentUserCoordinateSystem));
+                tr.Commit();
+            }
+            double? xProject2 = check.X;
+            double? yProject2 = check.Y;
+            if (!App.IsConsole)
+            {
+                GeoWindow input2 = new GeoWindow(
+                    "Привязка координат — контроль", check, units, systemName, true);
+                if (Modal.Show(input2) is true)
+                {
+                    xProject2 = input2.X;
+                    yProject2 = input2.Y;
+                }
+                else
+                {
+                    xProject2 = null;
+                    yProject2 = null;
+                }
+            }
+            // A cancelled control dialog only changes the status text; the first binding is still
+            // saved below.
+            if (xProject2 is null || yProject2 is null)
+            {
+                status = "во 2-м кресте координаты не введены не введены";
+            }
+            else if (Math.Sqrt(Math.Pow(check.Point.X - cross.Point.X, 2)
+                + Math.Pow(check.Point.Y - cross.Point.Y, 2)) * units < 1.0)
+            {
+                status = "контроль пропущен — тот же крест";
+            }
+            else
+            {
+                // Residual between where the shift puts the second cross and its entered
+                // coordinates. Both axes must be within 5 cm for the binding to count as checked.
+                double errX = check.Point.Y * units + dx - xProject2.Value;
+                double errY = check.Point.X * units + dy - yProject2.Value;
+                consistent = Math.Abs(errX) <= 0.05 && Math.Abs(errY) <= 0.05;
+                status = consistent
+                    ? $"координаты верны — расхождение "
+                    + $"{App.Num(Math.Abs(errX), format)} м {App.Num(Math.Abs(errY), format)} м"
+                    : $"координаты не верны — расхождение "
+                    + $"{App.Num(errX, format)} м {App.Num(errY, format)} м";
+            }
+        }
+        // Saved whether or not a control cross was given. GeoChecked is true only when the second
+        // cross agreed within tolerance.
+        settings.GeoBound = true;
+        settings.GeoDx = dx;
+        settings.GeoDy = dy;
+        settings.GeoChecked = consistent;
+        settings.GeoName = systemName;
+        settings.Save(db);
+        string shiftFormat = StringTable.LoadString11119();
+        string shift = dx != 0 || dy != 0
+            ? $"Подложка сдвинута: X+{App.Num(dx, shiftFormat)} Y+{App.Num(dy, shiftFormat)} м. "
+            : "Подложку сдвигать не потребовалось. ";
+        Report(shift
+            + $"Крест 1: X {App.Num(xProject.Value, format)} м Y {App.Num(yProject.Value, format)} м — {status}."
+            + StringTable.LoadString11125());
+    }
+
+    private void GeoTableReport()
+    {
+        Document doc = Doc;
+        Editor ed = doc.Editor;
+        Database db = doc.Database;
+        ProjectSettings settings = ProjectSettings.Load(db);
+        if (!EnsureMetersPerUnit(settings))
+        {
+            return;
+        }
+        PromptSelectionResult selection = ed.SelectImplied();
+        // The pickfirst set is read first, before any binding prompts that may run below.
+        if (!settings.GeoBound)
+        {
+            if (App.IsConsole)
+            {
+                Report("Подложка не привязана — сначала команда привязки");
+                return;
+            }
+            if (!ShowConfirm("Подложка не привязана. Сдвинуть подложку по запаленным крестам сейчас?"))
+            {
+                return;
+            }
+            GeoBindInteractive();
+            // Reloaded so the shift just saved by the binding is used for the table.
+            settings = ProjectSettings.Load(db);
+            if (!settings.GeoBound)
+            {
+                return;
+            }
+        }
+        DocTable table;
+        List<(ObjectId entity, string farsId, Point3d point)> labels;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            List<ObjectId> lines = Geo.Lines(db, tr,
+                selection.Status == PromptStatus.OK ? selection.Value.GetObjectIds() : null);
+            table = Geo.Table(db, tr, settings, lines, out labels);
+            tr.Commit();
+        }
+        if (table.Rows.Count == 0)
+        {
+            Report("Ведомость не построена: линий нет, либо крестов привязки / ползунка не нашлось в DOC");
+            return;
+        }
+        // If the preview is declined, nothing is written: no labels and no table.
+        if (!ShowPreview(table))
+        {
+            return;
+        }
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            // Labels are written only after the preview is accepted, so a declined preview leaves
+            // the drawing untouched.
+            Geo.Label(db, tr, settings, labels);
+            tr.Commit();
+        }
+        PlaceDocTable(doc, settings, table, null, null);
+        if (!settings.GeoChecked)
+        {
+            App.Message("Координаты не проверены вторым крестом (команда NZKOORDPRIVYAZKA)");
+        }
+    }
+
+
+    [CommandMethod("NZ_KOORD_PRIVYAZKA")]
+    public void GeoBind() => ErrorLog.Run("Привязка координат", GeoBindInteractive);
+
+    [CommandMethod("NZ_KOORD_VEDOMOST", CommandFlags.UsePickSet)]
+    public void GeoTable() => ErrorLog.Run("Ведомость координат", GeoTableReport);
+
 }

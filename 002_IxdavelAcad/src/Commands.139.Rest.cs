@@ -38,5 +38,14 @@ namespace Ixdavel.Acad
       return lines;
     }
 
+
+    private void EnableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), true);
+
+    private void DisableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), false);
+
+    private void EnableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), true);
+
+    private void DisableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), false);
+
     }
 }

@@ -309,14 +309,6 @@ namespace Ixdavel.Acad
       }
     }
 
-    private void EnableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), true);
-
-    private void DisableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), false);
-
-    private void EnableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), true);
-
-    private void DisableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), false);
-
     /// <summary>
     /// A null state returns an empty string, not the text.
     /// </summary>

@@ -276,4 +276,15 @@ public partial class Commands
         this.RunKerbCommand(KerbMode.Part);
     }
 
+
+    private void EnableMode()
+    {
+        this.RunSlackEdit(true);
+    }
+
+    private void DisableMode()
+    {
+        this.RunSlackEdit(false);
+    }
+
 }

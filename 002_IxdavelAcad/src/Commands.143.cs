@@ -118,16 +118,6 @@ public partial class Commands
         return false;
     }
 
-    private void EnableMode()
-    {
-        this.RunSlackEdit(true);
-    }
-
-    private void DisableMode()
-    {
-        this.RunSlackEdit(false);
-    }
-
     internal static string NormalizeText2(string text)
     {
         return Regex.Replace(text, StringTable.Text709(), StringTable.GetString53()).Trim();

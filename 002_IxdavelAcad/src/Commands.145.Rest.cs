@@ -47,5 +47,17 @@ namespace Ixdavel.Acad
                 App.Message(head + tail);
             }
         }
+
+        private sealed partial class DelegateCache
+        {
+            internal void ShowIfNoDocument()
+            {
+                // The report is shown only when RunSync returns false.
+                if (!global::AcadTools.PaperModelSync.RunSync(Commands.Doc))
+                {
+                    Commands.Report(StringTable.LookupString16321());
+                }
+            }
+        }
     }
 }

@@ -878,14 +878,6 @@ namespace Ixdavel.Acad
                 return x.Item1.FeedPoint;
             }
 
-            internal void ShowIfNoDocument()
-            {
-                // The report is shown only when RunSync returns false.
-                if (!global::AcadTools.PaperModelSync.RunSync(Commands.Doc))
-                {
-                    Commands.Report(StringTable.LookupString16321());
-                }
-            }
 
             internal bool IsRemarkInfo(Remark remark)
             {

@@ -192,5 +192,198 @@ namespace Ixdavel.Acad
                     new UTF8Encoding(true));
             }
         }
+
+        private sealed partial class DelegateCache
+        {
+            /// <summary>Удаляет прежние таблицы и вставляет под чертежом таблицы кабелей и опор.</summary>
+            internal void InsertSummaryTables()
+            {
+                Database db = Commands.Doc.Database;
+                ProjectSettings settings = ProjectSettings.Load(db);
+                // The bounds labels collected over the three passes are handed to
+                // MergeConnectedLines at the end.
+                List<string> created = new List<string>();
+
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    BlockTableRecord modelSpace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+                    foreach (ObjectId id in modelSpace)
+                    {
+                        // Entities erased earlier in the same transaction stay in the enumeration,
+                        // and opening them would throw, so they are skipped.
+                        if (id.IsErased) continue;
+                        Entity e = tr.GetObject(id, OpenMode.ForRead) as Entity;
+                        if (e == null) continue;
+                        // Every Table in model space is removed, not only those this command made.
+                        // An MText goes too when it carries no NzStore kind and its text starts
+                        // with the table-note prefix.
+                        bool application = e is Table || (e is MText tx && NzStore.Kind(tr, tx) == null && tx.Text.StartsWith(StringTable.TableNotePrefix(), StringComparison.Ordinal));
+                        if (!application) continue;
+                        tr.GetObject(id, OpenMode.ForWrite).Erase();
+                    }
+                    Extents3d bounds = new Extents3d();
+                    foreach (ObjectId id in modelSpace)
+                    {
+                        if (id.IsErased) continue;
+                        Entity e = tr.GetObject(id, OpenMode.ForRead) as Entity;
+                        // Only entities with an NzStore kind count toward the bounds, so foreign
+                        // geometry does not move where the tables are placed.
+                        if (e == null || NzStore.Kind(tr, e) == null) continue;
+                        // GeometricExtents can throw for entities with no computable extents.
+                        // Those entities are simply left out of the bounds.
+                        try { bounds.AddExtents(e.GeometricExtents); } catch { }
+                    }
+                    created.Add(Commands.FormatBoundsLabel(StringTable.LookupString16456(), bounds, 6d));
+                    // The cable table goes 30 units below the lower-left corner of the bounds.
+                    // Bounds starting at (100, 500) put it at (100, 470).
+                    Tables.InsertDoc(db, tr, Commands.BuildCableTable(db, tr, settings), new Point3d(bounds.MinPoint.X, bounds.MinPoint.Y - 30d, 0d), settings, out _, null, 0);
+                    // This commit has to happen first, so that the next transaction can read the
+                    // inserted cable table's extents.
+                    tr.Commit();
+                }
+
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    // bY keeps the lowest table bottom seen, starting from double.MaxValue, while
+                    // bX is overwritten on every pass, so it comes from whichever table is
+                    // enumerated last. With table bottoms at Y=470 and Y=300, the pole table goes
+                    // in at Y=270.
+                    double bY = double.MaxValue; double bX = 0d;
+                    foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+                    {
+                        // All older tables were erased above, so the tables found here are the
+                        // ones just inserted.
+                        if (!(tr.GetObject(id, OpenMode.ForRead) is Table t)) continue;
+                        Extents3d ext = t.GeometricExtents;
+                        created.Add(Commands.FormatBoundsLabel(StringTable.LookupString16457(), ext, 4d));
+                        bY = Math.Min(bY, ext.MinPoint.Y); bX = ext.MinPoint.X;
+                    }
+                    Tables.InsertDoc(db, tr, Commands.BuildPoleTable(db, tr, settings), new Point3d(bX, bY - 30d, 0d), settings, out _, null, 0);
+                    tr.Commit();
+                }
+
+                Commands.ObjectOpener opener = new Commands.ObjectOpener();
+                opener.Transaction = db.TransactionManager.StartOpenCloseTransaction();
+                try
+                {
+                    BlockTableRecord modelSpace = (BlockTableRecord)opener.Transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
+                    // Table extents are sorted by ascending bottom Y, so extents[0] is the lowest
+                    // table. Nothing is written in this transaction, and it is only disposed.
+                    List<Extents3d> extents = modelSpace.Cast<ObjectId>()
+                        .Select<ObjectId, DBObject>(opener.OpenObject)
+                        .OfType<Table>()
+                        .Select(TableExtents ?? (TableExtents = Instance.GetTableExtents))
+                        .OrderBy(ExtentsMinY ?? (ExtentsMinY = Instance.GetMinY))
+                        .ToList();
+                    // When no table exists, no label for the lowest table is added.
+                    if (extents.Count > 0) created.Add(Commands.FormatBoundsLabel(StringTable.LowestTableLabel(), extents[0], 4d));
+                }
+                finally
+                {
+                    // This transaction is only read from, so it is disposed without a commit.
+                    opener.Transaction?.Dispose();
+                }
+                Commands.MergeConnectedLines(created);
+            }
+            internal void SelectAndInsertTables()
+            {
+                Document doc = Commands.Doc;
+                Database db = doc.Database;
+                Editor ed = doc.Editor;
+                ProjectSettings settings = ProjectSettings.Load(db);
+
+                ObjectId[] ids;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    ids = Ixdavel.Acad.Ui.ContextMenus.SelectedObjects(doc, tr);
+                    tr.Commit();
+                }
+                if (ids.Length == 0)
+                {
+                    PromptSelectionResult pr = ed.GetSelection(new PromptSelectionOptions { MessageForAdding = StringTable.LookupString16458() });
+                    // Cancelling the prompt leaves the drawing untouched.
+                    if (pr.Status != PromptStatus.OK) return;
+                    ids = pr.Value.GetObjectIds();
+                }
+
+                string done;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    done = Commands.EraseRouteObjects(db, tr, settings, ids);
+                    tr.Commit();
+                }
+                Commands.Report(done);
+            }
+            /// <summary>Применяет угол вида чертежа к выбранным (или, после подтверждения, ко всем) подписям.</summary>
+            internal void UpdateAngleLabel()
+            {
+                Document doc = Commands.Doc;
+                Database db = doc.Database;
+                ProjectSettings settings = ProjectSettings.Load(db);
+
+                ObjectId[] ids;
+                using (Transaction tr = db.TransactionManager.StartTransaction()) { ids = Ixdavel.Acad.Ui.ContextMenus.SelectedObjects(doc, tr); tr.Commit(); }
+                double offsetRad = global::AcadTools.DrawingMath.GetViewAngle(db);
+                // A zero view angle gets its own wording. Otherwise radians are shown as degrees,
+                // so 0.5236 shows as 30.
+                string offsetLabel = offsetRad == 0d
+                    ? StringTable.LookupString16460()
+                    : StringTable.LookupString16459() + App.Num(offsetRad * 180d / Math.PI, StringTable.AngleFormat()) + StringTable.DegreeSuffix();
+                // With nothing preselected, every label is rotated, but only after confirmation.
+                // In console mode the question is skipped.
+                if (ids.Length == 0 && !App.IsConsole && !Commands.Confirm(StringTable.LookupString16461() + offsetLabel + StringTable.LookupString16462())) return;
+                string done;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    // Passing null instead of an empty array makes RotateLabels process all
+                    // labels.
+                    done = Commands.RotateLabels(db, tr, settings, ids.Length == 0 ? null : ids, offsetRad);
+                    tr.Commit();
+                }
+                // The placeholder in the report is replaced with the angle text built above.
+                Commands.Report(done.Replace(StringTable.LookupString16463(), offsetLabel));
+            }
+            internal void ExportSelectedLabels()
+            {
+                Document doc = Commands.Doc;
+                Database db = doc.Database;
+                Editor ed = doc.Editor;
+
+                ObjectId[] ids;
+                bool all;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    ids = Ixdavel.Acad.Ui.ContextMenus.SelectedObjects(doc, tr);
+                    tr.Commit();
+                }
+                all = false;
+                if (ids.Length == 0)
+                {
+                    PromptSelectionResult psr = ed.GetSelection(new PromptSelectionOptions { MessageForAdding = StringTable.LookupString16464() });
+                    if (psr.Status == PromptStatus.OK)
+                    {
+                        ids = psr.Value.GetObjectIds();
+                    }
+                    else if (psr.Status == PromptStatus.Error || psr.Status == PromptStatus.None)
+                    {
+                        if (!Commands.Confirm(StringTable.LookupString16465())) return;
+                        all = true;
+                    }
+                    else
+                    {
+                        return;
+                    }
+                }
+
+                string done;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    // When all is true, ids is empty and the whole drawing is handled.
+                    done = Commands.EraseLabelData(db, tr, ids, all);
+                    tr.Commit();
+                }
+                Commands.Report(done);
+            }
+        }
     }
 }

@@ -129,4 +129,30 @@ public partial class Commands
             return !PoleLayout.IsLine(line);
         }
     }
+
+    private sealed partial class DelegateCache
+    {
+        internal void ExportReport4()
+        {
+            Database db = Commands.Doc.Database;
+            var report = new StringBuilder();
+            try
+            {
+                // A failure in `BuildTestReport` is caught and written into the report text
+                // instead, so the file on line 621 is still written.
+                report.Append(Commands.BuildTestReport(db, null));
+            }
+            catch (Exception ex)
+            {
+                report.AppendLine(Str.GetString17259() + ex);
+            }
+            // The environment variable takes precedence, then the drawing's folder, then the temp
+            // folder. An empty directory string is not null and does not fall through.
+            // `Path.Combine` then yields a bare file name, which resolves against the current
+            // directory.
+            string folder = Environment.GetEnvironmentVariable(Str.GetString2088()) ?? Path.GetDirectoryName(db.Filename) ?? Path.GetTempPath();
+            // Overwrites any earlier report and writes UTF-8 with a byte-order mark.
+            File.WriteAllText(Path.Combine(folder, Str.GetString17260()), report.ToString(), new UTF8Encoding(true));
+        }
+    }
 }
