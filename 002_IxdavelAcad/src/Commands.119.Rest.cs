@@ -209,3 +209,4 @@ public partial class Commands {
         row(StringTable.bUG(), StringTable.bUg(), StringTable.bUH(), text.Length == 0 ? StringTable.FB() : text.Contains(StringTable.bUh()) ? StringTable.bUH() : text);
     }
 }
+}

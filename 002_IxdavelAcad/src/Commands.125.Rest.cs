@@ -279,6 +279,7 @@ namespace Ixdavel.Acad
                         + StringTable.StaleLabelArrow() + text + StringTable.StaleLabelEnd());
             }
             return stale;
+        }
 
         [Autodesk.AutoCAD.Runtime.CommandMethod("NZ_KL_TK_NOMER", Autodesk.AutoCAD.Runtime.CommandFlags.UsePickSet)]
         public void KlTkNumber()
@@ -286,6 +287,5 @@ namespace Ixdavel.Acad
             ErrorLog.Run(StringTable.TkNumberCommandName(), RunTrenchNumbering);
         }
 
-        }
     }
 }

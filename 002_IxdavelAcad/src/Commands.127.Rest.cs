@@ -365,6 +365,8 @@ public partial class Commands
                 where p.HasValue
                 select p.Value).Take(400);
 
+    }
+
     internal static CableCheckResult PreviewTurnRemoval(Database db, ProjectSettings s, ObjectId poleId)
     {
         using Transaction tr = db.TransactionManager.StartTransaction();
@@ -448,5 +450,4 @@ public partial class Commands
         ErrorLog.Run(StringTable.RemoveTurnTitle(), RemoveTurnCore);
     }
 
-    }
 }
