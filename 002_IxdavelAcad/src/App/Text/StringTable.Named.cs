@@ -42336,5 +42336,135 @@ namespace App.Text
 		{
 			return Cache[27046] ?? DecodeString(27046, 791579, 0);
 		}
+
+		public static string Cke()
+		{
+			return Cache[27047] ?? DecodeString(27047, 791579, 0);
+		}
+
+		public static string GetString16749()
+		{
+			return Cache[16749] ?? DecodeString(16749, 791579, 0);
+		}
+
+		public static string GetString16750()
+		{
+			return Cache[16750] ?? DecodeString(16750, 791579, 0);
+		}
+
+		public static string GetString16751()
+		{
+			return Cache[16751] ?? DecodeString(16751, 791579, 0);
+		}
+
+		public static string GetString16752()
+		{
+			return Cache[16752] ?? DecodeString(16752, 791579, 0);
+		}
+
+		public static string GetString16753()
+		{
+			return Cache[16753] ?? DecodeString(16753, 791579, 0);
+		}
+
+		public static string GetString16754()
+		{
+			return Cache[16754] ?? DecodeString(16754, 791579, 0);
+		}
+
+		public static string GetString16755()
+		{
+			return Cache[16755] ?? DecodeString(16755, 791579, 0);
+		}
+
+		public static string GetString16756()
+		{
+			return Cache[16756] ?? DecodeString(16756, 791579, 0);
+		}
+
+		public static string GetString16757()
+		{
+			return Cache[16757] ?? DecodeString(16757, 791579, 0);
+		}
+
+		public static string GetString16758()
+		{
+			return Cache[16758] ?? DecodeString(16758, 791579, 0);
+		}
+
+		public static string GetString16759()
+		{
+			return Cache[16759] ?? DecodeString(16759, 791579, 0);
+		}
+
+		public static string GetString16760()
+		{
+			return Cache[16760] ?? DecodeString(16760, 791579, 0);
+		}
+
+		public static string GetString16761()
+		{
+			return Cache[16761] ?? DecodeString(16761, 791579, 0);
+		}
+
+		public static string GetString16762()
+		{
+			return Cache[16762] ?? DecodeString(16762, 791579, 0);
+		}
+
+		public static string GetString16763()
+		{
+			return Cache[16763] ?? DecodeString(16763, 791579, 0);
+		}
+
+		public static string GetString16764()
+		{
+			return Cache[16764] ?? DecodeString(16764, 791579, 0);
+		}
+
+		public static string GetString16765()
+		{
+			return Cache[16765] ?? DecodeString(16765, 791579, 0);
+		}
+
+		public static string GetString16766()
+		{
+			return Cache[16766] ?? DecodeString(16766, 791579, 0);
+		}
+
+		public static string GetString16767()
+		{
+			return Cache[16767] ?? DecodeString(16767, 791579, 0);
+		}
+
+		public static string GetString16768()
+		{
+			return Cache[16768] ?? DecodeString(16768, 791579, 0);
+		}
+
+		public static string GetString16769()
+		{
+			return Cache[16769] ?? DecodeString(16769, 791579, 0);
+		}
+
+		public static string GetString16770()
+		{
+			return Cache[16770] ?? DecodeString(16770, 791579, 0);
+		}
+
+		public static string GetString16771()
+		{
+			return Cache[16771] ?? DecodeString(16771, 791579, 0);
+		}
+
+		public static string GetString16772()
+		{
+			return Cache[16772] ?? DecodeString(16772, 791579, 0);
+		}
+
+		public static string GetString16773()
+		{
+			return Cache[16773] ?? DecodeString(16773, 791579, 0);
+		}
 	}
 }
