@@ -243,7 +243,7 @@ public static partial class CableLayout
                         }
                     }
                 } else if (reference.InstantOptions.TryGetValue(trial.series.Name, out var byRating) &&
-                           byRating.TryGetValue(holder.nominal, out var candidateValues) &&
+                           byRating.TryGetValue(holder.nominal, out var candidateValue) && new List<double> { candidateValue } is var candidateValues &&
                            candidateValues.Count > 0) {
                     // Instantaneous settings are tried from the highest down. The loop below keeps
                     // the first one that passes, so the highest usable setting wins.
@@ -297,7 +297,7 @@ public static partial class CableLayout
         return result
             .OrderBy(c => c.Usable ? 0 : 1)
             .ThenBy(c => c.Open.Count)
-            .ThenBy(c => Math.Abs(double.Parse(c.Feeder!.NominalText)))
+            .ThenBy(c => Math.Abs(c.Feeder!.NominalA ?? 0))
             .ThenBy(c => c.BreakingKa)
             .ToList();
     }
@@ -333,7 +333,7 @@ public static partial class CableLayout
         var calc = new NetworkCalculator(NetCalc.Reference);
         int current = context.line.Section;
         try {
-            foreach (int section in cable.Sizes.Select(v => v.Section).Distinct().OrderBy(v => v)) {
+            foreach (int section in cable.Sizes.Select(v => v.SectionMm2).Distinct().OrderBy(v => v)) {
                 // Sections without 20 °C resistance data for the cable material cannot be
                 // calculated and are left out of the list.
                 if (ampacity.R20(cable.Material, section) == null) {
@@ -380,7 +380,7 @@ public static partial class CableLayout
                         candidate.DeltaUPercent = maxDrop;
                         // The smallest single-phase fault current over cable segments, those with
                         // a section above zero. It is null when there are none.
-                        candidate.Ik1A = result0.Segments.Where(v => v.Section > 0).Select(v => v.Ik1A).DefaultIfEmpty(double.NaN).Min() is var ik && !double.IsNaN(ik) ? ik : null;
+                        candidate.Ik1A = result0.Segments.Where(v => v.Section > 0).Select(v => v.Ik1A ?? double.NaN).DefaultIfEmpty(double.NaN).Min() is var ik && !double.IsNaN(ik) ? ik : null;
                     }
                     string situation = input.PostEmergency ? StringTable.AfterSwitchoverText() : StringTable.GetString30();
                     var own = input.Nodes.Any(link.IsParentOf);

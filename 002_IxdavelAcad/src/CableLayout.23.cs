@@ -12,7 +12,6 @@ using Exception = System.Exception;
 
 using App.Text;
 using Ixdavel.Core;
-using Ixdavel.Core.Ksb;
 using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Kl;
 
@@ -20,12 +19,6 @@ namespace Ixdavel.Acad
 {
     public static partial class CableLayout
     {
-        public const double NodeTolM = 0.6;
-        public const double OverhangM = 0.2;
-        public const double SnapMergeM = 0.01;
-
-        static readonly System.Globalization.CultureInfo Inv =
-            System.Globalization.CultureInfo.InvariantCulture;
         static readonly System.Text.RegularExpressions.Regex TRefRx =
             new(@"^(?:Т|T)-?\s*0*(\d+)(?:\D.*)?$", System.Text.RegularExpressions.RegexOptions.None);
 
@@ -372,6 +365,10 @@ namespace Ixdavel.Acad
         public sealed partial class PipeRun
         {
             public KlLineRecord Line { get; set; }
+            public ObjectId LineId => Line.Id;
+            /// <summary>Catalogue key of the chosen pipe; empty without a choice.</summary>
+            public string CatalogKey => Choice.Pipe?.Key ?? "";
+            public double OuterMm => Choice.Pipe?.OuterMm ?? 0;
             public double FromM { get; set; }
             public double ToM { get; set; }
             /// <summary>

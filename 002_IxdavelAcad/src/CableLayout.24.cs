@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
@@ -52,6 +55,10 @@ public static partial class CableLayout
         /// </summary>
         public int ReserveCount => Math.Max(0, Reserve);
         public int Cables, Need;
+        /// <summary>Metres of the reserve pipes: one pipe length (with its ends) per reserve pipe.</summary>
+        public double Metres => ReserveCount * First.PipeLengthM;
+        /// <summary>Pipes the place lacks against the pipes it needs; 0 when cables and reserve cover them.</summary>
+        public int Short => Math.Max(0, Need - Cables - ReserveCount);
     }
 
     public sealed class ReservePipes
@@ -111,6 +118,8 @@ public static partial class CableLayout
         public int MinSection = 4;
 
         public int MaxSection = 240;
+        /// <summary>The section lies within the allowed range.</summary>
+        public bool FeederAllows(int section) => section >= MinSection && section <= MaxSection;
 
         public string Maker = "XLPE";
 
@@ -130,6 +139,8 @@ public static partial class CableLayout
     {
         public ObjectId LineId;
         public string Key = "", Name = "", To = "", Now = "", Proposed = "", Would = "", Reason = "";
+        /// <summary>Number of the pole the line starts at, when it starts at one; rows are listed by it.</summary>
+        public string Pole = "";
         public double CurrentA;
         public double? DeltaU, Ik1;
         public int Cores, Section;

@@ -358,7 +358,7 @@ namespace Ixdavel.Acad
 
 				if (nm.StreetDepthM > 0)
 				{
-					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Kind == Ixdavel.Core.Kl.LayingKinds.Street))
+					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Street))
 					{
 						double sa = DistAt(pl, isStreetSpan.Start) * mpu, sb = DistAt(pl, isStreetSpan.End) * mpu;
 						// The street depth is kept in metres and passed on as whole millimetres,
@@ -477,7 +477,7 @@ namespace Ixdavel.Acad
 			{
 				// Closed pipe runs are ignored; each line gets the largest outer diameter of its
 				// remaining runs.
-				var meterPipeMm = PipeRuns(plan).Where(run => !run.Closed).GroupBy(run => HandleOf(run.Line.Id)).ToDictionary(e => e.Key, e => e.Max(run => run.OuterMm));
+				var meterPipeMm = PipeRuns(plan).Where(run => run.Closed == null).GroupBy(run => HandleOf(run.Line.Id)).ToDictionary(e => e.Key, e => e.Max(run => run.OuterMm));
 				foreach (var it in plan.Inputs)
 				{
 					foreach (var cable in it.Cables.Where(cable => cable.InPipe))
@@ -541,6 +541,9 @@ namespace Ixdavel.Acad
 			if (ps.TrenchSections)
 				NumberTkSections(tr, plan, mpu);
 
+			// A trench is needed while at least one of its lines runs along it.
+			foreach (var t in plan.Trenches)
+				t.Needed = t.Members.Any(m => !plan.Unused.Contains((m, t.Id)));
 			for (int i = 0; i < plan.Warnings.Count; i++)
 				plan.Warnings[i] = ExpandHiddenReferences(plan, plan.Warnings[i]);
 			return plan;
@@ -582,7 +585,7 @@ namespace Ixdavel.Acad
 				foreach (var zone in deep.Where(z => z.Item1 == input.TrenchId))
 					input.DeepZones.Add((zone.Item2, zone.Item3, zone.Item4, zone.Item5));
 				foreach (var zone in cross.Where(z => z.Item1 == input.TrenchId))
-					input.CrossZones.Add((zone.Item2, zone.Item3, zone.Item4));
+					input.CrossingZones.Add((zone.Item2, zone.Item3, zone.Item4));
 			}
 
 			string CrossingNumberFor(string token)

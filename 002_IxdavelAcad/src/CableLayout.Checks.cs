@@ -342,7 +342,7 @@ public static partial class CableLayout
                     // Chainage along a shared trench differs from chainage along the line, so the
                     // joint position is converted before the trench segment is looked up.
                     var at = pc.Shared?.TrenchAt(jt.AtM) ?? jt.AtM;
-                    var seg = plan.Segments.FirstOrDefault(z => z.TrId == tid && z.FromM <= at && at <= z.ToM);
+                    var seg = plan.Segments.FirstOrDefault(z => z.TrenchId == tid && z.FromM <= at && at <= z.ToM);
                     // A joint in a segment holding only its own cable has nothing to keep clear
                     // of.
                     if (seg is null || seg.CableCount < 2)
@@ -529,7 +529,7 @@ public static partial class CableLayout
         try
         {
             var mark = Protocol.ReadMarks(tr, db);
-            foreach (var r in Commands.A(db, tr, s, false, out _, true, false))
+            foreach (var r in Commands.BuildRemarks(db, tr, s, false, out _, true, false))
                 AddRow(r.Where, mark.TryGetValue(r.Key, out var m) ? $"{StringTable.CVr()}{(m.Item1.Length > 0 ? StringTable.mV() + m.Item1 : StringTable.GetString30())}" : StringTable.CVR(),
                     r.Text);
         }

@@ -13,8 +13,6 @@ using System.Text;
 public partial class Commands
 {
 
-    static Document? Doc => Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-
     [CommandMethod("NZ_DIAG_P190C")]
     public void DiagP190C()
     {
@@ -112,7 +110,7 @@ public partial class Commands
 
                 // Job 6
                 log.AppendLine("6) hz() отличается от Узел: " + string.Join("; ",
-                    BuildTidyItems(ctx.Database, ctx.Settings).Where(r => r.Section < 3).Select(r => r.Label)));
+                    BuildTidyItems(ctx.Database, ctx.Settings).Where(r => r.Row.Section < 3).Select(r => r.Row.What)));
                 // Discards all changes the jobs made, including those committed by the inner
                 // transactions.
                 outer.Abort();
@@ -227,7 +225,7 @@ public partial class Commands
         var pl = new Polyline();
         for (int i = 0; i < pts.Count; i++)
             pl.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
-        pl.LayerId = Drawing.EnsureLayer(db, tr2, ProjectSettings.RouteLayer, 1);
+        pl.LayerId = Drawing.EnsureLayer(db, tr2, Drawing.LayerRoute, 1);
         var btr2 = (BlockTableRecord)tr2.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
         var id = btr2.AppendEntity(pl);
         // The new entity has to be registered with the transaction, or it is not kept when the

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using AcadTools;
 using App.Text;
@@ -158,7 +162,7 @@ public partial class Commands {
 
                 // Overloaded spans are grouped by wire type, so each wire gets one line with its
                 // span count rather than one line per span.
-                foreach (var group in spans.Where(s => s.Overloaded).GroupBy(s => s.SpanWires)) {
+                foreach (var group in spans.Where(s => s.TooLong).GroupBy(s => s.SpanWires)) {
                     issues.AppendLine(group.First().Sections.Length > 1
                         ? $"{DescribeRouteSource(db, tr, id, settings)}{StringTable.VB()}{group.Key}{StringTable.Vb()}{Drawing.SpanTablesText(route)}{StringTable.VC()}{settings.Wind}{StringTable.Vc()}{settings.Ice}{StringTable.VD()}{group.Count()}{StringTable.Vd()}"
                         : group.Key + StringTable.Va());
@@ -180,8 +184,8 @@ public partial class Commands {
                     foreach (var (pole, _) in onRoute.Where(h => h.Item1.FromCircuit > route.Circuits.Count))
                         issues.AppendLine($"{StringTable.qr()}{pole.Number}{StringTable.Ve()}{route.LineName}{StringTable.VF()}");
                     
-                    foreach (var vru in MainDistributionUnit.All(db, tr).Where(v => v.Circuits.Length > route.Circuits.Count))
-                        issues.AppendLine($"{MainDistributionUnit.Title(vru)}{StringTable.Vf()}{route.LineName}{StringTable.VF()}");
+                    foreach (var vru in DistributionBoard.All(db, tr).Where(v => v.Circuit > route.Circuits.Count))
+                        issues.AppendLine($"{DistributionBoard.Title(vru)}{StringTable.Vf()}{route.LineName}{StringTable.VF()}");
                     
                     // Other routes that start at a pole of this route but take a circuit number
                     // above this route's count.
@@ -216,8 +220,8 @@ public partial class Commands {
                 }
             }
 
-            foreach (TpRecord tp in TransformerSubstation.All(db, tr))
-                foreach (string note in TransformerSubstation.OutletWarnings(db, tr, tp, settings))
+            foreach (TpRecord tp in FeedChecks.All(db, tr))
+                foreach (string note in FeedChecks.OutletWarnings(db, tr, tp, settings))
                     issues.AppendLine(note);
             
             foreach (var (message, _) in Network.CrossingWarnings(db, tr, settings))
@@ -243,16 +247,16 @@ public partial class Commands {
                                 StringTable.VJ()}");
                 }
 
-            foreach (var vru in MainDistributionUnit.All(db, tr)) {
+            foreach (var vru in DistributionBoard.All(db, tr)) {
                 if (vru.PoleId.IsNull)
-                    issues.AppendLine($"{MainDistributionUnit.Title(vru)}{StringTable.Vj()}");
+                    issues.AppendLine($"{DistributionBoard.Title(vru)}{StringTable.Vj()}");
                 else {
-                    var issue = MainDistributionUnit.Warning(db, tr, vru, settings);
+                    var issue = DistributionBoard.Warning(db, tr, vru, settings);
                     if (issue != null)
                         issues.AppendLine(issue);
                 }
 
-                var phase = MainDistributionUnit.PhaseWarning(vru, settings);
+                var phase = DistributionBoard.PhaseWarning(vru, settings);
 
                 if (phase != null) {
                     issues.AppendLine(phase);
@@ -261,7 +265,7 @@ public partial class Commands {
 
             // Topology messages that start with the same prefix as the span-length lines above are
             // dropped, so an overlong span is not listed twice.
-            foreach (string issue in Topology.AnalyzeAll(db, tr, settings).SelectMany(s => s.Issues())
+            foreach (string issue in Topology.AnalyzeAll(db, tr, settings).SelectMany(DelegateCache.Instance.RouteWarnings)
                          .Where(issue => !issue.StartsWith(StringTable.VH(), StringComparison.Ordinal)).Distinct())
                 issues.AppendLine(issue);
             
@@ -297,7 +301,7 @@ public partial class Commands {
             if (route is not { Circuits.Count: >= 2 } || !route.SourceId.IsNull)
                 continue;
 
-            Dictionary<int, KlLineRecord> cables = TransformerSubstation.ExitCables(db, tr, route);
+            Dictionary<int, KlLineRecord> cables = FeedChecks.ExitCables(db, tr, route);
 
             if (cables.Count == 0)
                 continue;
@@ -371,7 +375,7 @@ public partial class Commands {
         string key = StringTable.VQ() + lineNumber + StringTable.GetString53();
 
         return (from s in Topology.AnalyzeAll(db, tr, settings)
-                from message in s.Issues()
+                from message in DelegateCache.Instance.RouteWarnings(s)
                 where message.Contains(key)
                 select message)
             .Distinct()

@@ -139,7 +139,7 @@ namespace Ixdavel.Acad
 
             internal int AtPolesOf(HouseGroupInfo my)
             {
-                return my.AtPoles;
+                return my.AtPoles ? 1 : 0;
             }
 
             /// <summary>
@@ -688,10 +688,6 @@ namespace Ixdavel.Acad
                 my.TopMedium = true;
             }
 
-            internal string SheetNameOf(XlsxSheet2 my)
-            {
-                return my.Name;
-            }
 
             internal bool IsDxfClass(ObjectId my)
             {
@@ -796,7 +792,7 @@ namespace Ixdavel.Acad
                 return !my.IsErased;
             }
 
-            internal string OptionTitle(Windows2.PlacementWindow.Option my)
+            internal string OptionTitle(Ui.PlacementWindow.Option my)
             {
                 return my.Title;
             }
@@ -877,7 +873,7 @@ namespace Ixdavel.Acad
                 return x.Item1.Number + StringTable.GetString53() + x.Item1.Mark;
             }
 
-            internal int CardCount(Windows2.RefGroup my)
+            internal int CardCount(Ui.RefGroup my)
             {
                 return my.Cards.Count;
             }

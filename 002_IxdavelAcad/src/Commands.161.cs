@@ -92,7 +92,7 @@ public partial class Commands
             // If minX is still MaxValue, no point was recorded and extents.txt is not written.
             if (report.minX < double.MaxValue)
             {
-                double m = report.settings.U(15);
+                double m = report.settings.ToUnits(15);
                 // The margin m is added on every side. The invariant culture keeps a dot as the
                 // decimal separator inside the ';' list.
                 File.WriteAllText(Path.Combine(dir, "extents.txt"),
@@ -139,15 +139,15 @@ public partial class Commands
                 var btr = (BlockTableRecord)tr.GetObject(bref.OwnerId, OpenMode.ForWrite);
                 var vru = new VruRecord
                 {
-                    Position = new GE.Point3d(parent.Position.X + s.U(off[0]), parent.Position.Y + s.U(off[1]), bref.Position.Z),
+                    Position = new GE.Point3d(parent.Position.X + s.ToUnits(off[0]), parent.Position.Y + s.ToUnits(off[1]), bref.Position.Z),
                     Name = "",
                     PoleId = parent.Id,
                     End = "full",
                     EntryGround = s.EntryGroundDefault,
                 };
                 vru.Consumers.Add(NglApp.HouseDefaults(new Consumer { Kind = ConsumerKind.Mixed, Count = 1, Phases = 1, HeatingKw = 10, Source = "" }));
-                MainDistributionUnit.Insert(db, tr, btr, vru, s);
-                MainDistributionUnit.SyncLines(db, tr, s);
+                DistributionBoard.Insert(db, tr, btr, vru, s);
+                DistributionBoard.SyncLines(db, tr, s);
                 // Without Commit the transaction rolls back on dispose and the inserted unit is
                 // discarded. The vru-sync time includes the commit.
                 tr.Commit();
@@ -181,71 +181,6 @@ public partial class Commands
         {
         }
 
-        internal void ExportTextReport()
-        {
-            var matcher = new PoleNumberMatcher();
-            var db = Commands.Doc.Database;
-            var s = ProjectSettings.Load(db);
-            matcher.want = Environment.GetEnvironmentVariable("NZ_PARENT") ?? "";
-            var sb = new StringBuilder();
-            // The transaction sits in a holder so BuildAssetLabel can take it by ref, and
-            // disposing holder.tr ends it.
-            var holder = new OpenCloseTransactionHolder { tr = db.TransactionManager.StartOpenCloseTransaction() };
-            using (holder.tr)
-            {
-                foreach (TpRecord tp in TransformerSubstation.All(db, holder.tr))
-                    sb.AppendLine($"T{tp.Name} {Commands.HandleLabel(tp.Id)} @{tp.Position.X:F2},{tp.Position.Y:F2}");
-                foreach (KlLineRecord line in Ixdavel.Acad.CableLayout.AllLines(db, holder.tr))
-                {
-                    var pl = (Polyline)holder.tr.GetObject(line.Id, OpenMode.ForRead);
-                    sb.AppendLine($"K{line.Name} {Commands.HandleLabel(line.Id)} start={Commands.HandleLabel(line.StartId)}@{Commands.BuildAssetLabel(line.StartId, ref holder)}-{Commands.HandleLabel(line.EndId)}@{Commands.BuildAssetLabel(line.EndId, ref holder)} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2}");
-                }
-                foreach (ObjectId id in Drawing.AllRoutes(db, holder.tr))
-                {
-                    var r = Drawing.ReadRoute(holder.tr, id, s);
-                    var pl = (Polyline)holder.tr.GetObject(id, OpenMode.ForRead);
-                    var own = Drawing.OwnPolesOnRoute(db, holder.tr, pl, s);
-                    // Only the first six own poles are listed, while own= gives the full count.
-                    sb.AppendLine($"R{Commands.HandleLabel(id)} {r.LineName} src={Commands.HandleLabel(r.SourceId)} start={Commands.HandleLabel(r.StartPoleId)} branch={r.ServiceBranch} verts={pl.NumberOfVertices} [{pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}-{pl.EndPoint.X:F2},{pl.EndPoint.Y:F2} | own={own.Count} [{string.Join(";", own.Take(6).Select(FormatPoleDistance ??= Instance.DescribePole))}] feed={Ixdavel.Acad.CableLayout.CableFeeds(db, holder.tr, id).Count} overhead={Ixdavel.Acad.CableLayout.FedOverhead(db, holder.tr, id, s)}");
-                }
-                // Every pole matching the wanted number gets its own PARENT block, not only the
-                // first.
-                foreach (var p in Drawing.ReadPoles(db, holder.tr, null).Where(matcher.MatchesWantedNumber))
-                {
-                    sb.AppendLine($"PARENT {p.Number} {p.Mark} {Commands.HandleLabel(p.Id)} @{p.Position.X:F2},{p.Position.Y:F2} route={Commands.HandleLabel(p.RouteId)}");
-                    foreach (ObjectId id in (BlockTableRecord)holder.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
-                    {
-                        if (id.IsErased) continue;
-                        if (holder.tr.GetObject(id, OpenMode.ForRead) is not Entity e) continue;
-                        string? k = NzStore.Kind(holder.tr, e);
-                        if (k is null) continue;
-                        // Block references are measured from their insertion point and curves from
-                        // their closest point within the curve; any other entity is measured from
-                        // the origin.
-                        GE.Point3d c = (e is BlockReference b2) ? b2.Position : ((e is Curve cv) ? cv.GetClosestPointTo(p.Position, false) : GE.Point3d.Origin);
-                        // The distance is 2D, ignoring Z, and is scaled by MetersPerUnit, or stays
-                        // in drawing units when that is null. For example, 5 units at 0.5 m per
-                        // unit gives 2.5 m.
-                        double d = new GE.Point2d(c.X, c.Y).GetDistanceTo(new GE.Point2d(p.Position.X, p.Position.Y)) * (s.MetersPerUnit ?? 1);
-                        // Objects farther than 8 from the pole are skipped. This is 8 metres when
-                        // MetersPerUnit is set.
-                        if (d > 8) continue;
-                        string verts = e is Polyline pln ? $" verts={pln.NumberOfVertices}" : "";
-                        string pole = "";
-                        if (k == "pole" && Drawing.ReadPole(holder.tr, id) is { } pr)
-                            pole = $" pole={pr.Number} {pr.Mark} route={Commands.HandleLabel(pr.RouteId)}";
-                        sb.AppendLine($"  near {d:F2}m {k} {Commands.HandleLabel(id)} {e.GetType().Name} layer={e.Layer}{verts}{pole}");
-                    }
-                }
-                sb.AppendLine("no-change full sync @ " + string.Join(" | ", NetCalc.BuildInputs(db, holder.tr, s).Select(FormatCalcInput ??= Instance.DescribeCalcInput)));
-                // Only the first 12 remarks that mention НЗ or КЗ are written, and the out value
-                // from Collect is discarded.
-                foreach (var n in Protocol.Collect(db, holder.tr, s, out _).Where(RemarkFilter ??= Instance.HasProtocolKeyword).Take(12))
-                    sb.AppendLine("note " + n.Text);
-            }
-            string outp = Environment.GetEnvironmentVariable("NZ_OUT") is { Length: > 0 } x ? x : Path.GetTempPath();
-            File.WriteAllText(Path.Combine(outp, "diag.txt"), sb.ToString(), new UTF8Encoding(true));
-        }
 
         internal string DescribePole((PoleRecord, double) x) => x.Item1.Number + "@" + x.Item2.ToString("F1");
 
@@ -256,4 +191,8 @@ public partial class Commands
         /// </summary>
         internal bool HasProtocolKeyword(Remark remark) => remark.Text.Contains("НЗ") || remark.Text.Contains("КЗ");
     }
+
+    /// <summary>What stands at a cable end: the substation, board or pole (CableLayout.TerminalText), else "".</summary>
+    private static string BuildAssetLabel(ObjectId id, ref OpenCloseTransactionHolder holder) =>
+        id.IsNull || id.IsErased ? "" : CableLayout.TerminalText(holder.tr, id, "");
 }

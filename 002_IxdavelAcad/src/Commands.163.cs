@@ -7,7 +7,6 @@ using Ixdavel.Core.Calc;
 using Ixdavel.Core.Export;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Tp;
 using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
@@ -541,10 +540,6 @@ public partial class Commands
             return candidate.Usable;
         }
 
-        internal string LineNameWithKind2(KlLineRecord line)
-        {
-            return line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(line) ? StringTable.LoadString17100() : StringTable.GetString30()));
-        }
 
         internal Autodesk.AutoCAD.DatabaseServices.ObjectId LineIdForSet(KlLineRecord line)
         {
@@ -607,10 +602,6 @@ public partial class Commands
             return m.DistM;
         }
 
-        internal string GetCalcLineName((KlLineRecord Line, double F, double T, double DistM) m)
-        {
-            return m.Line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(m.Line) ? StringTable.LoadString17100() : StringTable.GetString30()));
-        }
 
         internal double FirstItemMatches((KlLineRecord Line, double F, double T, double DistM) m)
         {
@@ -632,7 +623,7 @@ public partial class Commands
             return line.Id;
         }
 
-        internal bool IsNotCable(TransformerSubstation.TpLine tpLine)
+        internal bool IsNotCable(FeedChecks.TpLine tpLine)
         {
             return !tpLine.IsCable;
         }
@@ -762,30 +753,10 @@ public partial class Commands
             return run.Line.Name + StringTable.GetString53() + run.LengthM.ToString(StringTable.GetString2051()) + StringTable.GetString1912();
         }
 
-        internal string SheetName2(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name;
-        }
 
-        internal bool IsSheetZu(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2693();
-        }
 
-        internal bool IsSheetZw(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2697();
-        }
 
-        internal bool IsSheetZk(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2621();
-        }
 
-        internal bool IsSheetZq(Ixdavel.Core.Export.XlsxSheet2 sheet)
-        {
-            return sheet.Name == StringTable.GetString2685();
-        }
 
         internal bool IsLiveNamed(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {

@@ -523,7 +523,7 @@ public partial class Commands
             // In console mode no window is opened and the call does nothing.
             if (!App.IsConsole)
             {
-                Ixdavel.Acad.Windows2.NormsWindow.Open(StringTable.GetString106());
+                Ixdavel.Acad.Ui.NormsWindow.Open(StringTable.GetString106());
             }
         }
 
@@ -532,7 +532,7 @@ public partial class Commands
             // Same console rule as OpenPrimaryNorms.
             if (!App.IsConsole)
             {
-                Ixdavel.Acad.Windows2.NormsWindow.Open(StringTable.GetString107());
+                Ixdavel.Acad.Ui.NormsWindow.Open(StringTable.GetString107());
             }
         }
 
@@ -764,35 +764,9 @@ public partial class Commands
             Commands.SetSlope(section, 1.0);
         }
 
-        /// <summary>
-        /// Slope 0.5, then protection is applied.
-        /// </summary>
-        internal void ApplyHalfOffsetChecked(TrenchSection section)
-        {
-            Commands.SetSlope(section, 0.5);
-            Commands.ApplyProtection(section);
-        }
 
-        internal void ApplyHalfOffsetAndClear(TrenchSection section)
-        {
-            // Slope 0.5, then the sand top is reset.
-            Commands.SetSlope(section, 0.5);
-            Commands.ResetSandTop(section);
-        }
 
-        internal void ApplyZeroOffsetAndClear(TrenchSection section)
-        {
-            // Slope 0, then the sand top is reset.
-            Commands.SetSlope(section, 0.0);
-            Commands.ResetSandTop(section);
-        }
 
-        internal void ApplyZeroOffsetAndReset(TrenchSection section)
-        {
-            // Slope 0, then a sibling cable is added.
-            Commands.SetSlope(section, 0.0);
-            Commands.AddSiblingCable(section);
-        }
 
         internal bool LacksEntryGround(VruRecord vru)
         {

@@ -12,6 +12,8 @@ public partial class Commands
 {
     private sealed partial class LineNameLookup5
     {
+        public Transaction OpenTransaction;
+
         internal (ObjectId, string) LineNameOf(ObjectId id)
         {
             return (id, CableLayout.ReadLine(OpenTransaction, id)?.Name ?? StringTable.GetString30());
@@ -28,15 +30,11 @@ public partial class Commands
         }
     }
 
-    private sealed class TrenchSearch
+    private sealed partial class TrenchSearch
     {
-        public Transaction OpenTransaction;
-        public Point3d Origin;
-        public ObjectId LineId;
         public TrenchRecord trench;
         public double axis;
         public KlPlan plan;
-        public double MetresPerUnit;
         public List<KlLineRecord> lines;
 
         internal double DistanceToCentreline(ObjectId id)
@@ -111,21 +109,14 @@ public partial class Commands
         }
     }
 
-    private sealed class PlanChecker
+    private sealed partial class PlanChecker
     {
-        public Transaction OpenTransaction;
         public KlPlan plan7;
-        public double ReachRadius;
-        public Database Database;
-        public ProjectSettings Settings;
         public double axis7;
         public SortedSet<string> apart7;
-        public double MetresPerUnit;
         public List<string> seen7;
         public int single7;
-        public List<string> BadEntries;
         public HashSet<string> sets7;
-        public SortedSet<string> TrenchKeys;
         public string apartLine;
 
         internal double DistanceAlongLine(ObjectId id, Point3d at)
@@ -342,7 +333,7 @@ public partial class Commands
         }
     }
 
-    private sealed class PlanLabelFormatter
+    private sealed partial class PlanLabelFormatter
     {
         public KlPlan plan;
 
@@ -383,9 +374,8 @@ public partial class Commands
         }
     }
 
-    private sealed class HandleLinkScan
+    private sealed partial class HandleLinkScan
     {
-        public string Token;
         public Func<KeyValuePair<string, string>, bool> Predicate;
 
         internal bool MatchesToken(KeyValuePair<string, string> entry)
@@ -401,7 +391,7 @@ public partial class Commands
 
     private sealed class TextStyleState
     {
-        public Ixdavel.Acad.Windows2.TextStyleWindow Window;
+        public Ixdavel.Acad.Ui.TextStyleWindow Window;
 
         internal bool IsChosenUnused(TextUnify.StyleUse use)
         {
@@ -476,7 +466,7 @@ public partial class Commands
 
     private sealed class PickedLineFilter
     {
-        public Ixdavel.Acad.Windows2.LinesWindow Window;
+        public Ixdavel.Acad.Ui.LinesWindow Window;
 
         internal bool MatchesPicked(KlLineRecord line)
         {
@@ -640,5 +630,11 @@ public partial class Commands
     private sealed partial class ReserveCableFilter
     {
         public KlLineRecord Line19;
+
+        // A cable that does not belong to the line's reserve line.
+        internal bool IsOffReserve(Ixdavel.Core.Kl.CableOccupancy cable)
+        {
+            return cable.LineId != CableLayout.HandleOf(Line19.ReserveId);
+        }
     }
 }

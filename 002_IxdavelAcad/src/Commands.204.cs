@@ -9,25 +9,13 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Ixdavel.Core.Ocr;
-using Ixdavel.Core.Excel;
-using Ixdavel.Cs;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Consumers;
-using Ixdavel.Core.MaterialList;
-using Ixdavel.Core.Naming;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.SpecMapping;
-using Ixdavel.Core.Spans;
-using Ixdavel.Core.SpecSource;
-using Ixdavel.Core.SpecText;
-using Ixdavel.Core.Tp;
-using Ixdavel.Core.Verify;
 using Obvovio.Acad;
 using Obvovio.Acad.Sheets;
-using Tp = Ixdavel.Core.Tp;
+using Tp = Ixdavel.Acad.FeedChecks;
 
 namespace Ixdavel.Acad
 {

@@ -7,29 +7,23 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Dialogs = Ixdavel.Acad.Windows2.Dialogs;
+using Dialogs = Ixdavel.Acad.Ui.Dialogs;
 
 namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    /// <summary>
-    /// Default offset (metres) for grouping coaxial/duplicate primitives of one
-    /// imported route.
-    /// </summary>
-    internal const double CoaxialDupM = 20.0;
-
     /// <summary>Existing ProjectLine polylines: pre-implied selection first,
     /// then a window. Empty when the selection has none.</summary>
     static List<ObjectId> SelectObjectIds(Editor ed, string message)
     {
         var filter = new SelectionFilter(
-            new[] { new TypedValue((int)DxfCode.Start, ProjectLine.Entity) });
+            new[] { new TypedValue((int)DxfCode.Start, DxfNames.Polyline) });
         var res = ed.SelectImplied();
         // An implied selection that holds no selectable route is cleared, so the window prompt
         // starts empty instead of keeping it.
         if (res.Status == PromptStatus.OK &&
-            !res.Value.GetObjectIds().Any(Z.IsSelectable))
+            !res.Value.GetObjectIds().Any(IsSelectableRoute))
         {
             // Nothing implied qualifies — drop it and ask again.
             ed.SetImpliedSelection(Array.Empty<ObjectId>());
@@ -40,9 +34,17 @@ public partial class Commands
             res = ed.GetSelection(
                 new PromptSelectionOptions { MessageForAdding = message }, filter);
         if (res.Status != PromptStatus.OK) return new List<ObjectId>();
-        // The DXF filter checks only the entity type, so Z.IsSelectable is applied again to the
+        // The DXF filter checks only the entity type, so IsSelectableRoute is applied again to the
         // chosen ids.
-        return res.Value.GetObjectIds().Where(Z.IsSelectable).ToList();
+        return res.Value.GetObjectIds().Where(IsSelectableRoute).ToList();
+    }
+
+    /// <summary>A live route polyline of the drawing (a polyline stored as a line).</summary>
+    static bool IsSelectableRoute(ObjectId id)
+    {
+        if (id.IsNull || id.IsErased || id.ObjectClass.DxfName != DxfNames.Polyline) return false;
+        using var tr = id.Database.TransactionManager.StartOpenCloseTransaction();
+        return NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == NzStore.KindLine;
     }
 
     /// <summary>The route a marking attaches to: the pre-selection when it holds
@@ -105,7 +107,7 @@ public partial class Commands
             return CollectPoles(doc);
         var filter = new SelectionFilter(new[]
         {
-            new TypedValue((int)DxfCode.Start, Drawing.PoleBlockName)
+            new TypedValue((int)DxfCode.Start, DxfNames.Insert)
         });
         var r = doc.Editor.GetSelection(new PromptSelectionOptions
         {
@@ -197,7 +199,7 @@ public partial class Commands
         var k = s.UnitsPerPaperMm;
         var w = parts.Max(x => x.PlacementWidth) * k;
         var h = parts.Sum(x => x.FitHeightUnits) * k;
-        return PlaceJig.Box(w, h, table.Title, s.U(s.TextHeightM));
+        return PlaceJig.Box(w, h, table.Title, s.ToUnits(s.TextHeightM));
     }
 
     /// <summary>Places a table produced by the reader, paged across sheets.</summary>
@@ -224,8 +226,8 @@ public partial class Commands
             }
             catch { /* no layout: cross ghost */ }
             var ghost = pw > 0 && ph > 0
-                ? PlaceJig.Box(pw, ph, "", s.U(s.TextHeightM))
-                : PlaceJig.Corner(CoaxialDupM * k, "", s.U(s.TextHeightM));
+                ? PlaceJig.Box(pw, ph, "", s.ToUnits(s.TextHeightM))
+                : PlaceJig.Corner(CoaxialDupM * k, "", s.ToUnits(s.TextHeightM));
             var pick = PlaceJig.Pick(doc.Editor,
                 "Вкажіть положення таблиці (ліва межа): ", ghost);
             if (pick == null)

@@ -132,7 +132,7 @@ public partial class Commands
                     double dist = CableLayout.DistAt(gPoly, new Point2d(double.Parse(atr.GetValueOrDefault("ux") ?? "0", CultureInfo.InvariantCulture), double.Parse(atr.GetValueOrDefault("uy") ?? "0", CultureInfo.InvariantCulture)));
                     var sec = KlSection.SegmentAt(plan, lineId, dist * (s.MetersPerUnit ?? 1), out var tset, out _);
                     var rebuilt = sec != null ? KlSection.Build(tr, plan, sec, tset, new Point3d(double.Parse(atr.GetValueOrDefault("ux") ?? "0", CultureInfo.InvariantCulture), double.Parse(atr.GetValueOrDefault("uy") ?? "0", CultureInfo.InvariantCulture), 0), s) : null;
-                    sb.AppendLine(CableLayout.HandleOf(g.контейнер) + ": eт=" + atr.GetValueOrDefault("et") + "#" + g.парал + " сечение=" + (rebuilt?.Cables.Count.ToString() ?? "нет") + " [" + string.Join(", ", rebuilt?.Cables.Select(r => r.Et + "×" + r.Qty) ?? Array.Empty<string>()) + "] линия=" + rebuilt?.Title);
+                    sb.AppendLine(CableLayout.HandleOf(g.контейнер) + ": eт=" + atr.GetValueOrDefault("et") + "#" + g.парал + " сечение=" + (rebuilt?.Cables.Count.ToString() ?? "нет") + " [" + string.Join(", ", rebuilt?.Cables.Select(r => r.Text + "×" + r.Number) ?? Array.Empty<string>()) + "] линия=" + rebuilt?.Title);
                 }
                 tr.Commit();
             }
@@ -254,7 +254,7 @@ public partial class Commands
         var doc = Doc;
         if (!EnsureMetersPerUnit(ProjectSettings.Load(doc.Database))) return;
         int n = SyncSpanMarks(doc.Database, show);
-        Windows2.RibbonUi.RefreshChecks();
+        Ui.RibbonUi.RefreshChecks();
         string what = show ? "Габаритные размеры" : "Размеры между смежными опорами";
         App.Message(n <= 0 ? $"{what} На текущем листе опор нет — включится, когда попадут в лист." : $"{what} включены, {n} ВЛ: обвод и сноска обновлены, опоры под каждой линией собраны. Повторный запуск команды — тот же результат.");
     }

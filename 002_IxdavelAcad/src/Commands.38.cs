@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Grounding;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Spec;
-using ReportBlock = Ixdavel.Acad.Windows2.Dialogs.ReportBlock;
+using ReportBlock = Ixdavel.Acad.Ui.Dialogs.ReportBlock;
 
 namespace Ixdavel.Acad
 {
@@ -184,7 +184,7 @@ namespace Ixdavel.Acad
                     sb.AppendLine(
                         $"Ветвь {id.Handle} «{r.LineName}» сек.{r.Section} {r.LengthM:F2} м: " +
                         $"собств. опор по полилинии {own.Count}, пролётов между собств. опорами {spans.Count} " +
-                        $"({spans.Sum(x => x.Length):F2} м), state={r.Status}, source={(r.SourceId.IsNull ? "∅" : r.SourceId.Handle.ToString())}, " +
+                        $"({spans.Sum(x => x.LengthM):F2} м), state={r.Status}, source={(r.SourceId.IsNull ? "∅" : r.SourceId.Handle.ToString())}, " +
                         $"startPole={(r.StartPoleId.IsNull ? "∅" : r.StartPoleId.Handle.ToString())}, SLACK={r.SlackStart}, " +
                         $"полка КЛ {ov.Item1:F2} м" + (ov.Item1 > 0 ? $" → ПЕРЕСЕЧЕНИЕ с {ov.Item2.Handle}" : ""));
                 }
@@ -219,5 +219,14 @@ namespace Ixdavel.Acad
                 sb.ToString(), new UTF8Encoding(true));
             App.Message("Диагностика документации записана в файл.");
         }
-    }
+    
+
+        /// <summary>What a cable end is tied to: the object's handle and its kind, or ∅ for none.</summary>
+        private static string DescribeAssetLabel(Transaction tr, ObjectId id)
+        {
+            if (id.IsNull || id.IsErased) return "∅";
+            var obj = tr.GetObject(id, OpenMode.ForRead);
+            return id.Handle + " " + (NzStore.Kind(tr, obj) ?? obj.GetType().Name);
+        }
+}
 }

@@ -6,11 +6,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
-using Ixdavel.Reference;
 using Db = Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Reference;
-using Ixdavel.Core.Tp;
-using Ixdavel.Tp;
 using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
@@ -22,7 +19,7 @@ public partial class Commands
         // A null depth falls back to the reference ground value when it is a positive integer,
         // otherwise to 15; a negative value gets the empty-string prefix instead of the normal
         // one.
-        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is > 0 and int na ? na : 15);
+        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is double na && na > 0 && na % 1 == 0 ? na : 15);
         return (mz >= 0 ? StringTable.Text1012() : StringTable.GetString30()) + App.Num(mz, StringTable.UnitSuffix());
     }
 
@@ -109,7 +106,7 @@ public partial class Commands
             gaps.Add(StringTable.EndGapPrefix() + App.Num(gb, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()));
         }
 
-        Windows2.KlLineWindow wnd = new(
+        Ui.KlLineWindow wnd = new(
             line,
             CableLayout.Reference,
             CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()),
@@ -235,6 +232,11 @@ public partial class Commands
         // conditions.
         double hc = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
         double hc2 = norms.ReserveBetweenTrenchesCrampedM > 0 ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
+        // Stretches of the line (drawing units along it) that run closer than m metres to its
+        // reserve, sampled every 0.25 m; the 5 m at either end, where the pair meets anyway, are
+        // skipped and stretches under 1 m are dropped.
+        List<(double aLo, double aHi)> NearSamples(double m) =>
+            KlStack.Near(pl, pp, nb.ToUnits(m), nb.ToUnits(0.25), nb.ToUnits(1), nb.ToUnits(5));
         List<(double aLo, double aHi)> bespokeSegs = NearSamples(hc);
         // Obstacles are trenches that pin neither the line nor its reserve.
         List<TrenchRecord> obstacles = CableLayout.AllTrenches(my, mz, nb).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad;
@@ -140,7 +140,7 @@ public partial class Commands
                 polyline.AddVertexAt(i, new Point2d(list[i].X, list[i].Y), 0.0, 0.0, 0.0);
             }
             polyline.LayerId = Drawing.EnsureLayer(database, transaction, StringTable.agj(), 4);
-            polyline.ConstantWidth = projectSettings.U(SameAxisM);
+            polyline.ConstantWidth = projectSettings.ToUnits(SameAxisM);
             BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForWrite);
             // The entity is appended first because its ObjectId is what the trench record is keyed
             // on.
@@ -277,7 +277,7 @@ public partial class Commands
         {
             text += StringTable.BEx();
         }
-        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, text, trench.Name, trench.LengthM, members, !projectSettings.TrenchSections);
+        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, text, trench.Name, trench.LengthM, members.Select(m => (m.Item1, m.Item2, 1)).ToList(), !projectSettings.TrenchSections);
         if (!Modal.Show(context.Window).GetValueOrDefault())
         {
             return false;
@@ -342,7 +342,7 @@ public partial class Commands
                 // Opened for write only after all checks, so skipped polylines stay read-only.
                 polyline.UpgradeOpen();
                 polyline.LayerId = Drawing.EnsureLayer(database, transaction, StringTable.agj(), 4);
-                polyline.ConstantWidth = projectSettings.U(SameAxisM);
+                polyline.ConstantWidth = projectSettings.ToUnits(SameAxisM);
                 ResetEntityStyle(database, polyline);
                 TrenchRecord t = new TrenchRecord
                 {

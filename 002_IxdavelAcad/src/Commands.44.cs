@@ -78,7 +78,7 @@ public partial class Commands
         if (allowSkip) opts.Add((Txt.TogetherOption3(), 3));
         // In the console no dialog is shown, so without a forced value the result is null.
         int? add = forced.HasValue ? (opts.Any(o => o.Delta == forced) ? forced : null)
-            : (!App.IsConsole ? Windows2.Dialogs.Buttons(Txt.TogetherDialogTitle(), head, opts) : null);
+            : (!App.IsConsole ? Ui.Dialogs.Buttons(Txt.TogetherDialogTitle(), head, opts) : null);
         // The note is recorded for every outcome, including when nothing is chosen.
         LastTogetherNote = head + Txt.TogetherNoteOptionsPrefix() + string.Join(Txt.OrSeparator(), opts.Select(x => x.Text)) + Txt.TogetherNoteEnd();
         if (App.IsConsole && forced == null) App.Message(Txt.ConsolePrefix() + head);
@@ -97,7 +97,7 @@ public partial class Commands
 
     private static string MergeClosedGroups(Database db, ProjectSettings settings, ICollection<ObjectId> lineIds, int? forced = default)
     {
-        bool HasLineRun(ClosedGroup g) => g.Runs.Any(r => lineIds.Contains(r.LineId));
+        bool HasLineRun(ClosedGroup g) => g.Runs.Any(r => lineIds.Contains(r.Line.Id));
         var notes = new List<string>();
         var merged = new HashSet<string>(StringComparer.Ordinal);
         List<(ClosedGroup, ClosedGroup)> pairs;
@@ -150,7 +150,7 @@ public partial class Commands
                 tx.Commit();
             }
             merged.Add(drop.Key);
-            string runs = string.Join(Txt.GetString223(), first.Runs.Concat(second.Runs).Select(r => r.Name).Distinct());
+            string runs = string.Join(Txt.GetString223(), first.Runs.Concat(second.Runs).Select(r => r.Line.Name).Distinct());
             string note = $"{Txt.MergedPrefix()}{first.Title}{Txt.NameJoiner()}{second.Title}{Txt.MergedRunsPrefix()}{runs}{Txt.MergedCables()}{cables}";
             // A zero reserve leaves out the reserve part of the note.
             notes.Add(note + (count <= 0 ? Txt.GetString30() : $"{Txt.MergedReserve()}{count}") + Txt.GetString203()
@@ -202,7 +202,7 @@ public partial class Commands
         foreach (var t in others)
         {
             var along = KlStack.Near(route, (Polyline)tx.GetObject(t.Id, OpenMode.ForRead),
-                settings.U(0.15000000000000002), settings.U(0.25), settings.U(1d), 0d)
+                settings.ToUnits(0.15000000000000002), settings.ToUnits(0.25), settings.ToUnits(1d), 0d)
                 .Where(r => r.Item2 > lo && r.Item1 < hi).ToList();
             if (along.Count == 0) continue;
             foreach (var (cutLo, cutHi) in along)
@@ -211,7 +211,7 @@ public partial class Commands
             // Every stretch alongside a trench is cut out of the result, but lines are laid only
             // when the stretches total at least 5 units. Example: two stretches of 2 units are
             // cut, yet nothing is laid.
-            if (along.Sum(s => s.Item2 - s.Item1) < settings.U(5d)) continue;
+            if (along.Sum(s => s.Item2 - s.Item1) < settings.ToUnits(5d)) continue;
             var rec = CableLayout.ReadTrench(tx, t.Id);
             var where = CableLayout.TrenchShown(db, tx, settings, rec);
             shown.Add(where);

@@ -114,7 +114,7 @@ public partial class Commands
             }
 
             string label = $"{App.Num(step, StringTable.MetersFormat())}{StringTable.ParallelCountSeparator()}{copies}";
-            var jig = new KlOffsetJig(template, settings.U(step), copies, label, settings);
+            var jig = new KlOffsetJig(template, settings.ToUnits(step), copies, label, settings);
             try
             {
                 template.Dispose();
@@ -171,7 +171,7 @@ public partial class Commands
         }
         // The plan is read in a fresh transaction after the commit, so it already includes the new
         // lines.
-        allLines = allLines.Select(x => CableLayout.Enrich(x, plan)).ToList();
+        allLines = allLines.Select(x => plan.Line(x.Id) ?? x).ToList();
 
         string section1 = StringTable.ParallelReportStart() + seedLine.Name + StringTable.ParallelReportStep()
             + App.Num(step, StringTable.MetersFormat()) + StringTable.ParallelReportNewLines()

@@ -21,7 +21,7 @@ public partial class Commands
         ProjectSettings s = ProjectSettings.Load(db);
         if (!EnsureMetersPerUnit(s)) return;
 
-        List<Windows2.LineRow> rows = new();
+        List<Ui.LineRow> rows = new();
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             KlPlan kp = CableLayout.Plan(db, tr, s);
@@ -30,7 +30,7 @@ public partial class Commands
                 LineLayout lo = kp.Layout[r.Id];
                 // An empty reason means the line takes part in the calculation.
                 string why = CableLayout.NoCalcReason(tr, kp, r);
-                rows.Add(new Windows2.LineRow
+                rows.Add(new Ui.LineRow
                 {
                     Key = CableLayout.HandleOf(r.Id),
                     Name = r.Name,
@@ -39,7 +39,7 @@ public partial class Commands
                     Cable = r.CableText(CableLayout.Reference),
                     LengthM = lo.LengthM,
                     Trenches = string.Join(Loc.Comma,
-                        lo.Shared.Select(x => CableLayout.ShownLabel(kp, x)).Distinct()),
+                        lo.Shared.Select(x => CableLayout.TrenchShown(kp, x.Trench)).Distinct()),
                     Calc = why.Length == 0 ? Loc.KlCalcOn : Loc.KlCalcOff
                 });
             }
@@ -52,7 +52,7 @@ public partial class Commands
             App.Message(Loc.KlLinesListed + rows.Count);
             return;
         }
-        Windows2.LinesWindow win = new(rows);
+        Ui.LinesWindow win = new(rows);
         // `Show` returns bool?; a null result becomes true through `??`, so a window closed
         // without a result aborts just like a false result.
         if (!Modal.Show(win) ?? true) return;
@@ -173,9 +173,9 @@ public partial class Commands
         {
             KlPlan plan = CableLayout.Plan(db, tr, s);
             found = plan.Unused.Distinct()
-                .Select(p => CableLayout.DoubledPairLabel(plan, p))
-                .Concat(plan.Trenches.Where(x => x.IsUnused)
-                    .Select(x => CableLayout.TrenchDisplayText(plan, x)))
+                .Select(p => DoubledPairLabel(plan, p))
+                .Concat(plan.Trenches.Where(DelegateCache.Instance.IsUnusedTrench2)
+                    .Select(x => CableLayout.TrenchShown(plan, x)))
                 .ToList();
             tr.Commit();
         }
@@ -342,8 +342,8 @@ public partial class Commands
         }
         else
         {
-            Windows2.CrossingWindow win = new(k, cat, CableLayout.Reference.Pipes, names, s.CrossingPipeFirst,
-                k.Lines.Sum(id => CrossingMarks.LineCableLines(tr, id)));
+            Ui.CrossingWindow win = new(k, cat, CableLayout.Reference.Pipes, names, s.CrossingPipeFirst,
+                k.Lines.Sum(id => CableLayout.ReadLine(tr, id)?.Cables(CableLayout.Reference) ?? 0));
             // Cancelling leaves the transaction uncommitted, and since nothing has been inserted
             // yet the drawing is untouched.
             if (!Modal.Show(win) ?? true) return;
@@ -458,7 +458,7 @@ public partial class Commands
     private static List<AutoCrossing>? ShowAutoCrossWindow(List<AutoCrossing> found,
         List<string> skip, List<string> noWidth, ref bool masks)
     {
-        Windows2.AutoCrossWindow win = new(found, skip, noWidth, masks,
+        Ui.AutoCrossWindow win = new(found, skip, noWidth, masks,
             CableLayout.Reference.Pipes?.ReserveRule ?? Loc.NoText);
         // On cancel, `masks` keeps its incoming value and null is returned.
         if (!Modal.Show(win) ?? true) return null;
@@ -521,4 +521,16 @@ public partial class Commands
 
     [CommandMethod("NZ_KL_NUMERA", CommandFlags.Modal)]
     public void KlRenumberCrossings() => ErrorLog.Run(Loc.KlRenumberCrossings, RenumberLines2);
+
+    /// <summary>
+    /// An unused pair of the plan (a line and the trench it runs along without being laid in
+    /// it): the line's name and the trench as shown.
+    /// </summary>
+    private static string DoubledPairLabel(KlPlan plan, (ObjectId Prim, ObjectId Run) p)
+    {
+        var line = plan.Line(p.Prim) ?? plan.Line(p.Run);
+        var trench = plan.Trenches.FirstOrDefault(t => t.Id == p.Run || t.Id == p.Prim);
+        string shown = trench != null ? CableLayout.TrenchShown(plan, trench) : Loc.NoText;
+        return (line?.Name ?? Loc.NoText) + Loc.KlTrMark + shown;
+    }
 }

@@ -54,9 +54,9 @@ public partial class Commands
             var nearestPolyline = (Polyline)tr.GetObject(nearest.Id, OpenMode.ForRead);
             var polyline = (Polyline)tr.GetObject(lineId, OpenMode.ForRead);
             var overlaps = KlStack.Near(nearestPolyline, polyline,
-                settings.U(1),
-                settings.U(0.25),
-                settings.U(1), settings.U(5));
+                settings.ToUnits(1),
+                settings.ToUnits(0.25),
+                settings.ToUnits(1), settings.ToUnits(5));
             // With no overlaps, start and end both stay 0. Then end > start is false, which
             // disables the widening and the together-without-trench branch.
             if (overlaps.Count > 0) {
@@ -68,8 +68,8 @@ public partial class Commands
                 (start, end) = KlStack.Widen(
                     nearestPolyline,
                     polyline,
-                    settings.U(1),
-                    settings.U(0.25), start, end);
+                    settings.ToUnits(1),
+                    settings.ToUnits(0.25), start, end);
             tr.Commit();
         }
         // A trench that already holds this line's reserve is dropped, so the layout falls back to
@@ -181,19 +181,19 @@ public partial class Commands
             if (l.ReserveId == lineId) continue;
             if (line.Beside.Contains(l.Id)) continue;
             if (l.Beside.Contains(lineId)) continue;
-            if (segment.Cables.Any(c => c.CableId == l.Id)) continue;
+            if (segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.Id))) continue;
             if (tr.GetObject(l.Id, OpenMode.ForRead) is not Polyline polyline) continue;
             // The point is projected to the polyline's elevation, so the distance is measured in
             // plan only, with a tolerance of 0.1 m.
             var closest = polyline.GetClosestPointTo(new Point3d(point.X, point.Y, polyline.Elevation), false);
-            if (new Point2d(closest.X, closest.Y).GetDistanceTo(new Point2d(point.X, point.Y)) <= settings.U(0.1))
+            if (new Point2d(closest.X, closest.Y).GetDistanceTo(new Point2d(point.X, point.Y)) <= settings.ToUnits(0.1))
                 nearby.Add(l);
         }
 
         // A line is skipped when its reserve is already in the segment or already kept.
         var result = new List<KlLineRecord>();
         foreach (var l in nearby)
-            if (!segment.Cables.Any(c => c.CableId == l.ReserveId) && !result.Any(o => o.Id == l.ReserveId))
+            if (!segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.ReserveId)) && !result.Any(o => o.Id == l.ReserveId))
                 result.Add(l);
 
         return result;
@@ -234,8 +234,8 @@ public partial class Commands
                 // Only overlap ranges containing the picked station count, and only the first such
                 // range per line widens start/end.
                 var overlaps = KlStack.Near(polyline, otherPolyline,
-                    settings.U(0.1),
-                    settings.U(0.25), settings.U(1), 0)
+                    settings.ToUnits(0.1),
+                    settings.ToUnits(0.25), settings.ToUnits(1), 0)
                     .Where(r => r.Item1 <= station && station <= r.Item2).ToList();
                 if (overlaps.Count == 0) continue;
                 start = Math.Min(start, overlaps[0].Item1);
@@ -291,7 +291,7 @@ public partial class Commands
                 return;
             using (var tr = db.TransactionManager.StartTransaction())
             {
-                TransformerSubstation.Write(db, tr, tp, settings);
+                FeedChecks.Write(db, tr, tp, settings);
                 tr.Commit();
             }
             var ru = tp.RuOrDefault();
@@ -320,9 +320,9 @@ public partial class Commands
                 sections[line.Bus == 2 ? 2 : 1].Add(line.Feeder.NominalA);
         // Only feeder lines with a positive BusIndex are counted.
         if (settings.IsComplete)
-            foreach (var feederLine in TransformerSubstation.FeederLines(db, tr, tp.Id, settings).Where(l => l.BusIndex > 0))
+            foreach (var feederLine in FeedChecks.FeederLines(db, tr, tp.Id, settings).Where(l => l.BusIndex > 0))
             {
-                var feeder = TransformerSubstation.ReadFeeder(tr, feederLine);
+                var feeder = FeedChecks.ReadFeeder(tr, feederLine);
                 sections[feeder.Bus == 2 ? 2 : 1].Add(feeder.NominalA);
             }
         return sections;
@@ -360,7 +360,7 @@ public partial class Commands
                 lines = EkScheme.LinesOf(CableLayout.Plan(db, tr, settings), tp);
                 foreach (var l in lines)
                 {
-                    var vru = MainDistributionUnit.Read(tr, l.EndId);
+                    var vru = DistributionBoard.Read(tr, l.EndId);
                     string target;
                     if (vru == null)
                     {
@@ -369,7 +369,7 @@ public partial class Commands
                     }
                     else
                     {
-                        var caption = MainDistributionUnit.Caption(vru);
+                        var caption = DistributionBoard.Caption(vru);
                         target = caption != null && caption.Length > 0 ? caption : "ВРУ";
                     }
                     targets[l.Id] = target;
@@ -401,7 +401,7 @@ public partial class Commands
                 // sees them.
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    TransformerSubstation.Write(db, tr, tp, settings);
+                    FeedChecks.Write(db, tr, tp, settings);
                     foreach (var l in lines)
                         CableLayout.WriteLine(tr, l);
                     tr.Commit();
@@ -414,7 +414,7 @@ public partial class Commands
             {
                 // The substation is re-read so the drawing reflects the stored state, not the
                 // in-memory copy.
-                tp = TransformerSubstation.Read(tr, tp.Id);
+                tp = FeedChecks.Read(tr, tp.Id);
                 var plan = CableLayout.Plan(db, tr, settings);
                 var calc = EkScheme.Calc(db, tr, settings, tp, plan);
                 drawing = OneLineLayout.Build(EkScheme.Model(db, tr, settings, tp, plan, calc), EkScheme.Rules());
@@ -454,7 +454,7 @@ public partial class Commands
                 drawing,
                 unitsPerMm,
                 tables.Count == 0 ? 0.0 : GeoCorridorM + tables.Max(t => t.Bottom),
-                settings.U(settings.TextHeightM),
+                settings.ToUnits(settings.TextHeightM),
                 "Схема кабельної мережі " + tp.Name,
                 AcadTools.DrawingMath.GetViewAngle(db));
             // If the placement is cancelled, any existing scheme is left untouched.

@@ -11,7 +11,7 @@ using Ixdavel.Core.Calc;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Scheme;
 using Exception = System.Exception;
-using Str = global::Localization.StringTable;
+using Str = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -163,7 +163,7 @@ public partial class Commands
                 {
                     SubstationCase subCase = new SubstationCase();
                     subCase.sub = sub;
-                    Windows2.Dialogs.ReportBlock table = LoadTable(
+                    Ui.Dialogs.ReportBlock table = LoadTable(
                         subCase.sub, NetCalc.Reference.ULineKv, whole,
                         NetCalc.WholeProblems.TryGetValue(reader.handle, out string problems) ? problems : null);
                     string busLabel = subCase.sub.BusSection == 1 ? Str.Text6485() : Str.Text6484();
@@ -217,7 +217,7 @@ public partial class Commands
                 });
                 DistributionBoard.Write(db, reader.Tx, vru, cfg);
                 NetCalc.CalculateAll(db, reader.Tx, cfg);
-                Windows2.Dialogs.ReportBlock loadTable = LoadTable(
+                Ui.Dialogs.ReportBlock loadTable = LoadTable(
                     NetCalc.Substations.First(reader.IsSubstationOnBus), NetCalc.Reference.ULineKv,
                     NetCalc.Whole.TryGetValue(reader.handle, out SubstationResult wholeAfter) ? wholeAfter : null,
                     NetCalc.WholeProblems.TryGetValue(reader.handle, out string problemsAfter) ? problemsAfter : null);
@@ -335,8 +335,8 @@ public partial class Commands
                 Dictionary<int, List<double?>> feeders = CollectFeederSections(db, reader.Tx, cfg, atsCase.ruBack);
                 List<double?> allFeeders = feeders.Values.SelectMany(DelegateCache.Instance.AsEnumerable).ToList();
                 // feeders must have keys 1 and 2, otherwise the indexer throws and the run fails.
-                RuReserve reserve1 = ruBack.ReserveOf(1, feeders[1], ref reserve1Flag, allFeeders);
-                RuReserve reserve2 = ruBack.ReserveOf(2, feeders[2], ref reserve2Flag, allFeeders);
+                RuReserve reserve1 = ruBack.ReserveOf(1, feeders[1], out reserve1Flag, allFeeders);
+                RuReserve reserve2 = ruBack.ReserveOf(2, feeders[2], out reserve2Flag, allFeeders);
                 bool ruFailed = !(ruBack.AtsVariant == Str.Text6508()
                                   && ruBack.Ats
                                   && ruBack.Remarks().Count <= 0

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Kl;
 using AcGeom = Autodesk.AutoCAD.Geometry;
 using GkLine  = Ixdavel.Core.Kl.CableLinePlanner;
-using TextTable = App.Text.Localization.StringTable;
+using TextTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad
 {
@@ -71,7 +71,7 @@ namespace Ixdavel.Acad
                 state.RadiusM = Math.Ceiling(radius * 100 - 1e-9) / 100;
 
                 var pieces = plan.Layout.TryGetValue(line.Id, out var layout)
-                    ? layout.Pieces.Where(piece => piece.Shared).ToList()
+                    ? layout.Pieces.Where(piece => piece.Shared != null).ToList()
                     : new List<LinePiece>();
                 var free = new HashSet<int>();
                 foreach (var k in kinks)
@@ -88,7 +88,7 @@ namespace Ixdavel.Acad
                 }
 
                 List<int> done = null, tight = null;
-                state.New = GkLine.Fillet(verts, state.RadiusM, ref done, ref tight, free);
+                state.New = GkLine.Fillet(verts, state.RadiusM, out done, out tight, free);
                 state.Done.AddRange(done.Select(i => i + 1));
                 // Tight vertices are kept only among free kinks, so a vertex already reported as
                 // in trench is not reported twice.
@@ -161,7 +161,7 @@ namespace Ixdavel.Acad
             if (apply.Count == 0) { Report("Линии только разогнуты повторным откалибровыванием, радиус достаётся всем выбранным: " + info); return; }
 
             // In console mode the change is applied without asking.
-            if (!App.IsConsole && !Windows2.Dialogs.Confirm(
+            if (!App.IsConsole && !Ui.Dialogs.Confirm(
                     "Перерисовать вершины линий в точках разогнета на радиус трассы?\n\nСкругление перепишет луча рёбра и обратится в журнале плана и траншейю, при переобращении будет разогнуто.\n\n" + info + ".")) return;
 
             using (var tr = db.TransactionManager.StartTransaction())
@@ -390,5 +390,11 @@ namespace Ixdavel.Acad
             }
         }
 
-    }
+    
+
+
+        /// <summary>The vertex numbers of a fillet report, joined by the list separator.</summary>
+        private static string DescribeIdList(List<int> vertices) =>
+            string.Join(TextTable.ListSeparator(), vertices);
+}
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Texts = global::App.Text.StringTable;
+using Exception = System.Exception;
 
 namespace Ixdavel.Acad;
 
@@ -21,7 +22,7 @@ public partial class Commands
 		using (Transaction tr = my.TransactionManager.StartTransaction())
 		{
 			nc = (from ni in na
-				select KlLineRecord.FromAcad(tr, ni) into nh
+				select CableLayout.ReadLine(tr, ni) into nh
 				where nh != null
 				select nh).ToList();
 			KlLineRecord lead = (from ne in nc
@@ -62,7 +63,7 @@ public partial class Commands
 			Polyline GetPolyline(KlLineRecord r) => (Polyline)tr.GetObject(r.Id, OpenMode.ForRead);
 
 			list = (from ni in na
-				select KlLineRecord.FromAcad(tr, ni) into nd
+				select CableLayout.ReadLine(tr, ni) into nd
 				where nd != null
 				select nd).ToList();
 			// Fewer than two readable lines cannot run together.
@@ -74,7 +75,7 @@ public partial class Commands
 			lead = list.OrderByDescending(nd => GetPolyline(nd).Length).First();
 			foreach (KlLineRecord nd in list.Where((KlLineRecord nd) => nd != lead))
 			{
-				foreach (var (nm, nn) in KlStack.Near(GetPolyline(lead), GetPolyline(nd), mz.U(1.05), mz.U(0.25), mz.U(5.0), 0.0))
+				foreach (var (nm, nn) in KlStack.Near(GetPolyline(lead), GetPolyline(nd), mz.ToUnits(1.05), mz.ToUnits(0.25), mz.ToUnits(5.0), 0.0))
 				{
 					value = Math.Min(value, nm);
 					value2 = Math.Max(value2, nn);
@@ -122,7 +123,7 @@ public partial class Commands
 					item.Row.Enabled = false;
 					item.Row.Checked = false;
 					string text = Texts.SourcePrefix() + CableLayout.Reference.Norms.TrenchSource;
-					Windows2.TidyRow row = item.Row;
+					Ui.TidyRow row = item.Row;
 					row.What = row.What + (item.Row.Key.StartsWith(Texts.ProposedKeyPrefix(), StringComparison.Ordinal)
 						? $"{Texts.ProposedOverflowStart()}{value}{Texts.NodeOverflowOf()}{max}{Texts.Text710()}{text}{Texts.ProposedOverflowMove()}{App.Num(BetweenParallelTrenchesOrDefault(), Texts.NumberSeparator())}{Texts.ProposedOverflowEnd()}"
 						: $"{Texts.NodeOverflowStart()}{value}{Texts.NodeOverflowOf()}{max}{Texts.Text710()}{text}{Texts.NodeOverflowEnd()}");
@@ -138,7 +139,7 @@ public partial class Commands
 					{
 						item.Row.Enabled = false;
 						item.Row.Checked = false;
-						Windows2.TidyRow row2 = item.Row;
+						Ui.TidyRow row2 = item.Row;
 						row2.What = row2.What + Texts.DeltaPrefix() + App.Num(item.Row.DeltaM3.Value, Texts.VolumeFormat()) + Texts.NoGainSuffix();
 					}
 				}
@@ -215,7 +216,7 @@ public partial class Commands
 			try
 			{
 				cd.Apply();
-				if (cd.Used)
+				if (cd.Row.Checked)
 				{
 					done.Add(cd.Row.Key);
 				}
@@ -241,18 +242,18 @@ public partial class Commands
 		ApplyRows(my, mz, list.Where((RowEntry x) => x.Row.Section <= 2).Take(10), num);
 		while (true)
 		{
-			Windows2.TidyWindow w = new Windows2.TidyWindow(list.Select((RowEntry x) => x.Row).ToList(), num);
-			if (!Modal.Show(w).GetValueOrDefault() || w.Result == Windows2.TidyWindow.Act.Close)
+			Ui.TidyWindow w = new Ui.TidyWindow(list.Select((RowEntry x) => x.Row).ToList(), num);
+			if (!Modal.Show(w).GetValueOrDefault() || w.Result == Ui.TidyWindow.Act.Close)
 			{
 				return Texts.GetString30();
 			}
 			RowEntry cand = list.FirstOrDefault((RowEntry cd) => cd.Row.Key == w.Key);
-			if (w.Result == Windows2.TidyWindow.Act.Measure && cand != null)
+			if (w.Result == Ui.TidyWindow.Act.Measure && cand != null)
 			{
 				ApplyRows(my, mz, new RowEntry[1] { cand }, num);
 				continue;
 			}
-			if (w.Result == Windows2.TidyWindow.Act.Show && cand != null)
+			if (w.Result == Ui.TidyWindow.Act.Show && cand != null)
 			{
 				using (Transaction tr = my.TransactionManager.StartTransaction())
 				{
@@ -293,14 +294,14 @@ public partial class Commands
 				editor.SetImpliedSelection(cand.Show.Where((ObjectId i) => !i.IsNull && !i.IsErased).ToArray());
 				continue;
 			}
-			if (w.Result != Windows2.TidyWindow.Act.Apply)
+			if (w.Result != Ui.TidyWindow.Act.Apply)
 			{
 				continue;
 			}
 			List<string> list3 = CollectLayoutNames(my, mz, () => ClassifySheets(my, mz, list)).Item1;
 			// An empty name list skips the prompt. The prompt lists at most 30 names and a count
 			// of the rest. Declining returns to the dialog.
-			if (list3.Count <= 0 || Windows2.Dialogs.Confirm($"{Texts.ConfirmPrefix()}{list3.Count}{Texts.ConfirmCountSuffix()}" + string.Join(Texts.ConfirmJoin(), list3.Take(30)) + ((list3.Count > 30) ? $"{Texts.MoreSuffix()}{list3.Count - 30}" : Texts.GetString30()) + Texts.ConfirmQuestion()))
+			if (list3.Count <= 0 || Ui.Dialogs.Confirm($"{Texts.ConfirmPrefix()}{list3.Count}{Texts.ConfirmCountSuffix()}" + string.Join(Texts.ConfirmJoin(), list3.Take(30)) + ((list3.Count > 30) ? $"{Texts.MoreSuffix()}{list3.Count - 30}" : Texts.GetString30()) + Texts.ConfirmQuestion()))
 			{
 				break;
 			}
@@ -312,5 +313,20 @@ public partial class Commands
 	public void KlTidy()
 	{
 		ErrorLog.Run(Texts.TidyCommandTitle(), RunTrenchReport);
+	}
+
+
+	/// <summary>
+	/// Metres of trench segments that carry more cables than max, and (out) the largest cable
+	/// count of any segment; a row whose change makes the first grow is refused.
+	/// </summary>
+	private static double ComputeTotals(Database db, ProjectSettings s, int max, out int most)
+	{
+		using Transaction tr = db.TransactionManager.StartTransaction();
+		var segments = CableLayout.Plan(db, tr, s).Segments;
+		most = segments.Count == 0 ? 0 : segments.Max(x => x.CableCount);
+		double over = segments.Where(x => x.CableCount > max).Sum(x => x.LengthM);
+		tr.Commit();
+		return over;
 	}
 }

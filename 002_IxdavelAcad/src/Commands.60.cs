@@ -238,7 +238,7 @@ public partial class Commands
 		catch (System.Exception e) { ErrorLog.Note(e, StringTable.CalcOperation(), StringTable.LoadNotShown()); }
 		var tk = CableLayout.HandleOf(t.Id);
 		var ku = NetCalc.Reference.ULineKv;
-		foreach (var s in NetCalc.Substations.Where(x => x.TpId == tk))
+		foreach (var s in NetCalc.Substations.Where(x => x.Id == tk))
 		{
 			// A bus section of 0 or below is treated as section 1.
 			var sec = Math.Max(1, s.BusSection);
@@ -314,7 +314,7 @@ public partial class Commands
 			}
 		}
 		// Substation data is written back only when at least one edit was recorded.
-		if (changed) { t.Ru = state.ru; t.RuToScheme(); TransformerSubstation.Write(state.db, state.tr, t, p); }
+		if (changed) { t.Ru = state.ru; t.RuToScheme(); FeedChecks.Write(state.db, state.tr, t, p); }
 		return issues;
 	}
 
@@ -383,7 +383,7 @@ public partial class Commands
 		var sheet = BuildSheet(model, p);
 		// Asks before replacing only when a sheet already exists and a user is present.
 		if (existing > 0 && !App.IsConsole
-			&& !Ixdavel.Acad.Windows2.Dialogs.Confirm(p.KtpFactoryBlocks
+			&& !Ixdavel.Acad.Ui.Dialogs.Confirm(p.KtpFactoryBlocks
 				? StringTable.ReplacePrefix() + t.Name + StringTable.ReplaceFactorySuffix()
 				: StringTable.ReplacePrefix() + t.Name + StringTable.ReplacePaperSuffix()))
 			return;
@@ -410,5 +410,17 @@ public partial class Commands
 				: StringTable.PaperTablesNote(),
 			StringTable.SavedValuesNote(),
 			acc.Drawing.Notes.Count > 0 ? StringTable.Text795() + string.Join(StringTable.GetString63(), acc.Drawing.Notes) : StringTable.GetString30()));
+	}
+
+	/// <summary>
+	/// Adds one symbol rule: the symbol, its block, the base and state property sets and the
+	/// symbol it is placed against (empty for none); the mode and limits keep their defaults.
+	/// </summary>
+	private static void AddSymbolEntry(string symbol, string block, string[] baseSet, string[] state, string reference, ref EntryListHolder rules)
+	{
+		rules.list.Add(new LayoutSpec
+		{
+			Symbol = symbol, Block = block, Base = baseSet, State = state, Ref = reference
+		});
 	}
 }

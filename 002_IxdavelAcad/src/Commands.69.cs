@@ -44,14 +44,14 @@ public partial class Commands
                 // Ordering by handle keeps a and b stable between runs. The pick command uses the
                 // same order, so its last Cat2 line is b whenever exactly two exist.
                 var both = plan.Lines
-                    .Where(l => l.Category == Category.Cat2)
+                    .Where(l => !l.CategoryI)
                     .OrderBy(l => l.Id.Handle.Value)
                     .ToList();
                 if (both.Count != 2) throw new InvalidOperationException($"Ожидались ровно две линии Кат.2 у Пятницкого шоссе, получено {both.Count}.");
                 a = both[0];
                 b = both[1];
                 trench = plan.Trenches.FirstOrDefault(t => t.Name.Contains("4663")) ?? throw new InvalidOperationException("Профильная траншея 4663 не найдена.");
-                sec = plan.Sections.Where(t => t.Trench == CableLayout.HandleOf(trench.Id)).Select(t => t.Name).ToList();
+                sec = plan.Sections.Where(t => t.TrenchId == CableLayout.HandleOf(trench.Id)).Select(t => t.Name).ToList();
                 trenchName = trench.Name;
                 var secOfA = FindNeighbourLines(db, tr, s, plan, a);
                 var secOfB = FindNeighbourLines(db, tr, s, plan, b);
@@ -139,7 +139,7 @@ public partial class Commands
                 // Counts the distinct slots of the pair. A count of 1 means both lines share one
                 // slot, and 2 means they are split apart.
                 apart = selectedLineForManual.Select(l => CableLayout.GetLineSlot(plan, l)).Distinct().Count();
-                repeatedSections = plan.Sections.Where(t => t.Trench == tid).Select(t => t.Name).ToList();
+                repeatedSections = plan.Sections.Where(t => t.TrenchId == tid).Select(t => t.Name).ToList();
                 snap.Commit();
             }
 
@@ -262,7 +262,7 @@ public partial class Commands
             // With no Cat2 line, this yields ObjectId.Null and the variable below is set to an
             // empty string.
             id = CableLayout.AllLines(db, tr)
-            .Where(l => l.Category == Category.Cat2)
+            .Where(l => !l.CategoryI)
             .OrderBy(l => l.Id.Handle.Value)
             .Select(l => l.Id)
             .LastOrDefault();

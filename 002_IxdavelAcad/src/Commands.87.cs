@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
@@ -28,7 +32,7 @@ public partial class Commands
             var p = ProjectSettings.Load(db);
             ObjectId tpId;
             using (var tr = db.TransactionManager.StartTransaction())
-            { tpId = TransformerSubstation.All(db, tr).First().Id; tr.Commit(); }
+            { tpId = FeedChecks.All(db, tr).First().Id; tr.Commit(); }
 
             var sw = System.Diagnostics.Stopwatch.StartNew();
             var rows = CableLayout.TpLines(db, p, tpId);
@@ -302,4 +306,7 @@ public partial class Commands
             report.ToString(), new System.Text.UTF8Encoding(true));
         Doc.Editor.WriteMessage("\n[ixdavel] PDMODE diagnostic ready");
     }
+
+    /// <summary>A coordinate or size for the report.</summary>
+    private static string FormatLevel(double v) => App.Num(v);
 }

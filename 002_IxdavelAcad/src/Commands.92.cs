@@ -19,8 +19,8 @@ public partial class Commands
     /// </summary>
     internal static void RunCheckReport(Database db, StringBuilder log, Action<bool, string> check)
     {
-        var nb = new CableReportBuilder { SourceDatabase = db, Settings2 = ProjectSettings.Load(db) };
-        var s = nb.Settings2;
+        var nb = new CableReportBuilder { SourceDatabase = db, Settings = ProjectSettings.Load(db) };
+        var s = nb.Settings;
         var nc = s.ToUnits(4);
         ObjectId net0Id, net1Id;
         string net0Before, net1Text;
@@ -169,7 +169,7 @@ public partial class Commands
         var num = from.Number.Length > 0 ? from.Number : from.Mark;
         var title = "Копировать характеристики столба ВЛИ № " + num;
         var msg = $"Выберите не более одного характеристики для копирования из столба № {num} ({from.Mark}).";
-        var flags = Windows2.Dialogs.ChooseMany(title, msg, EnCopyItems.ToList(), EnCopyItems.Select(_ => true).ToArray());
+        var flags = Ui.Dialogs.ChooseMany(title, msg, EnCopyItems.ToList(), EnCopyItems.Select(_ => true).ToArray());
         // A cancelled dialog or no ticked item leaves the drawing untouched.
         if (flags is null || !flags.Any(x => x)) { return; }
         // Clears the pick set so it is not taken again as targets.

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using AcadTools;
 using App.Text;
@@ -6,7 +10,6 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
 using Ixdavel.Core.Kl;
 using Ixdavel.Core.Scheme;
-using Ixdavel.Core.Vru;
 
 namespace Ixdavel.Acad;
 
@@ -43,7 +46,7 @@ public partial class Commands
                 // Both lines must end at the same board, and that board must read as a
                 // distribution unit. Otherwise the test throws before committing, so the drawing
                 // is left unchanged and the catch records the reason.
-                if (first.EndId != second.EndId || (vru = MainDistributionUnit.Read(tr, first.EndId)) == null)
+                if (first.EndId != second.EndId || (vru = DistributionBoard.Read(tr, first.EndId)) == null)
                     throw new InvalidOperationException(StringTable.NoSharedVru());
                 pair.VruId = vru.Id;
                 pair.FirstReserveId = first.Id;
@@ -125,7 +128,7 @@ public partial class Commands
             using (var tr = state.db.TransactionManager.StartTransaction())
             {
                 KlPlan plan = CableLayout.Plan(state.db, tr, ProjectSettings.Load(state.db));
-                TpRecord tp = TransformerSubstation.Read(tr, plan.Line(pair.FirstReserveId).StartId);
+                TpRecord tp = FeedChecks.Read(tr, plan.Line(pair.FirstReserveId).StartId);
                 var calc = EkScheme.Calc(state.db, tr, ProjectSettings.Load(state.db), tp, plan);
                 List<string[]> rows = OneLineLayout.Build(EkScheme.Model(state.db, tr, ProjectSettings.Load(state.db), tp, plan, calc), EkScheme.Rules()).Tables
                     .SelectMany<OneLineTable, string[]>(DelegateCache.Instance.RowsOf)
@@ -142,10 +145,10 @@ public partial class Commands
 
             // The board gets a load of 20 in every call. Adding a second load of 15 must clear
             // both the gap and the problem, while a single load must report both.
-            string? gapBoth = MainDistributionUnit.EmGap(20, 15, null, CoaxialDupShare, false);
-            string? gapSingle = MainDistributionUnit.EmGap(20, null, null, CoaxialDupShare, false);
-            string? problemSingle = MainDistributionUnit.EmProblem(20, null, null, false);
-            string? problemBoth = MainDistributionUnit.EmProblem(20, 15, null, false);
+            string? gapBoth = DistributionBoard.EmGap(20, 15, null, CoaxialDupShare, false);
+            string? gapSingle = DistributionBoard.EmGap(20, null, null, CoaxialDupShare, false);
+            string? problemSingle = DistributionBoard.EmProblem(20, null, null, false);
+            string? problemBoth = DistributionBoard.EmProblem(20, 15, null, false);
             pair.UpdateRecord(DelegateCache.Instance.ClearEmLoads, ref state);
             string[]? emRow = LoadChecks(ref state).FirstOrDefault(DelegateCache.Instance.HasDkiAndBzl);
             sb.AppendLine($"{StringTable.Diag242EmHead()}{gapBoth ?? StringTable.EmNoGap()}{StringTable.EmGapLabel()}{gapSingle}" +
@@ -233,7 +236,7 @@ public partial class Commands
                     errors.Add(StringTable.Diag265pSelectOf());
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    ObjectId[] menu = Windows2.ContextMenus.SelectedObjects(doc, tr);
+                    ObjectId[] menu = Ui.ContextMenus.SelectedObjects(doc, tr);
                     sb.AppendLine($"menu_ents_after_filter={string.Join(StringTable.GetString223(), menu.Select(static i => i.Handle.ToString()))}");
                     // The context menu must narrow the selection down to exactly one object, the
                     // pole.

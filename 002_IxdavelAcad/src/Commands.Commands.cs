@@ -52,7 +52,7 @@ namespace Ixdavel.Acad
 			}
 			using (Transaction trX = db.TransactionManager.StartTransaction())
 			{
-				KlLineRecord? line = CrossingMarks.Read(trX, id);
+				CrossingRecord? line = CrossingMarks.Read(trX, id);
 				if (line != null)
 				{
 					Ixdavel.Core.Kl.CrossingCatalog? cat = CableLayout.Reference.Crossings;
@@ -61,7 +61,7 @@ namespace Ixdavel.Acad
 						Report("Справочник колодцев недоступен.");
 						return;
 					}
-					string layout = string.Join(", ", line.Lines.Select(NameOf));
+					string layout = string.Join(", ", line.Lines.Select(DelegateCache.Instance.NameOf));
 					// The pipe length is read before the window can change the record. ApplyPipe
 					// then learns whether the length stayed the same (within 1e-6).
 					double geom = CrossingMarks.PipeLengthM(line);

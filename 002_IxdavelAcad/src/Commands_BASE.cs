@@ -123,7 +123,7 @@ namespace Ixdavel.Acad
                         PoleId = poleV.Id,
                         End = StringTable.Wn(),
                     };
-                    vru.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.Flat, Name = "Тестовое ВРУ", Count = 1, SpRow = StringTable.aDp(), StpRow = StringTable.aDQ(), HeatingKw = 10 });
+                    vru.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.House, Name = "Тестовое ВРУ", Count = 1, SpRow = StringTable.aDp(), StpRow = StringTable.aDQ(), HeatingKw = 10 });
                     DistributionBoard.Insert(db, st, ms, vru, s);
                     DistributionBoard.SyncLines(db, st, s);
                     Labels.Sync(db, st, s);
@@ -263,7 +263,7 @@ namespace Ixdavel.Acad
                     // still run, whereas the outer catch stops everything.
                     using (var st7 = db.TransactionManager.StartTransaction())
                     {
-                        AddCircuit(db, st7, ctx.lineA, StringTable.bmo(), 50, Windows2.CircuitPoleAction.Keep, s);
+                        AddCircuit(db, st7, ctx.lineA, StringTable.bmo(), 50, Ui.CircuitPoleAction.Keep, s);
                         st7.Commit();
                     }
                     ctx.SyncTopology();

@@ -15,6 +15,9 @@ public sealed class CrossingRecord
         set;
     }
 
+    /// <summary>Handle of the mark as text.</summary>
+    public string HandleHex => CableLayout.HandleOf(Id);
+
     public Point3d Position
     {
         get;
@@ -93,5 +96,11 @@ public sealed class CrossingRecord
     /// The list is created with the record and cannot be replaced, only filled or cleared.
     /// </summary>
     public List<ObjectId> Lines { get; } = new List<ObjectId>();
+
+    /// <summary>The crossing is bound to the line (the line is among its lines).</summary>
+    public bool BoundAbove(KlLineRecord line) => Lines.Contains(line.Id);
+
+    /// <summary>The laying mark that the crossing put on a line (tagged with the crossing's mark tag).</summary>
+    public bool On(LayingMark mark) => mark.Tag == CrossingMarks.MarkTag(Id);
 
 }

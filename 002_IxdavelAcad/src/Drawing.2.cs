@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.DatabaseServices.Filters;
@@ -88,6 +91,7 @@ public static partial class Drawing
         double tol = s.U(OnRouteToleranceM);
         double mpu = s.MetersPerUnit ?? 1.0;
         var seen = new List<Polyline>();
+        var near = new OverlapContext { SeenRoutes = seen, Tolerance = tol };
         foreach (var plId in Topology.Ordered(db, tr, out _))
         {
             var plan = (Polyline)tr.GetObject(plId, OpenMode.ForRead);
@@ -107,7 +111,7 @@ public static partial class Drawing
                     // A segment counts as overlapping only when both ends and the midpoint lie
                     // near the same other route, so a segment that merely touches or crosses a
                     // route is not counted.
-                    if (FindRouteNear(a, out var onA) && FindRouteNear(b, out var onB) && FindRouteNear(m, out var onM) && onA == onB && onB == onM)
+                    if (FindRouteNear(a, out var onA, ref near) && FindRouteNear(b, out var onB, ref near) && FindRouteNear(m, out var onM, ref near) && onA == onB && onB == onM)
                     {
                         // Drawing units are converted to metres; with no MetersPerUnit set, one
                         // unit is taken as one metre.
@@ -143,7 +147,7 @@ public static partial class Drawing
         var start = StartPoleOf(tr, pl);
         // Only poles that belong to the line starting at this route's start pole are kept, ordered
         // by distance from the route start.
-        return PolesOnRoute(db, tr, pl, s).Where(p => p.rec.Id == start || p.rec.ObjectId == start).OrderBy(p => p.along).ToList();
+        return PolesOnRoute(db, tr, pl, s).Where(p => p.rec.Id == start).OrderBy(p => p.along).ToList();
     }
 
     public static List<SpanRecord> Spans(Database db, Transaction tr, ObjectId routeId, ProjectSettings s)

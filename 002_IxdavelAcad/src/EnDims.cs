@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
@@ -151,7 +154,7 @@ public static class EnDims
         var curve = (Polyline)tr.GetObject(line.Id, OpenMode.ForRead);
         var ms = (BlockTableRecord)tr.GetObject(curve.OwnerId, OpenMode.ForWrite);
         // На слой корпуса опор — фоновый (отдельный семафор TK/РЩТ): общее дело с линией.
-        var layer = Drawing.EnsureLayer(db, tr, CableLayer.BgEnLines, 8);
+        var layer = Drawing.EnsureLayer(db, tr, PoleLayout.LayerPoles, 8);
         double th = s.U(s.TextHeightM);
         double hs = DrawingMath.GetViewAngle(db);
         double mpu = s.MetersPerUnit ?? 1;
@@ -170,7 +173,7 @@ public static class EnDims
             if (s.SpanLabels || stretch)
             {
                 // Подпись прыгает за линию и в РАЗМЕРЕ (СЕЙЧАС ЧЕРЕЗ МАСКУ) — иначе мачта закрывает.
-                double pull = Drawing.SpanLabelOffset(s, PolylineMath.GetWidth(curve)) * (off < 0 ? -1 : 1);
+                double pull = Drawing.SpanLabelOffset(s, curve.ConstantWidth) * (off < 0 ? -1 : 1);
                 e = DrawingMath.WithTextAngle(new MText
                 {
                     Contents = Drawing.SpanLabelText(sp.PlanM, s), TextHeight = th,
@@ -212,7 +215,7 @@ public static class EnDims
         return created;
     }
 
-    static string BuildSpanKey(string hl, string key) => "endim|" + hl + "|" + key;
+    internal static string BuildSpanKey(string hl, string key) => "endim|" + hl + "|" + key;
 
     /// <summary>Снимает из перекрытия скрытые пролёты линии lineHandle.</summary>
     public static int Unhide(Database db, Transaction tr, string lineHandle) =>
@@ -228,7 +231,7 @@ public static class EnDims
         foreach (ObjectId oid in ms)
         {
             if (oid.IsErased) continue;
-            if (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls)) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);
@@ -288,7 +291,7 @@ public static class EnDims
         foreach (ObjectId oid in ms)
         {
             if (oid.IsErased) continue;
-            if (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls)) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);
@@ -341,7 +344,7 @@ public static class EnDims
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
         foreach (ObjectId oid in ms)
         {
-            if (oid.IsErased || (oid.ObjectClass.DxfName != NzXdata.RegAppName
+            if (oid.IsErased || (oid.ObjectClass.DxfName != DxfNames.Mtext
                 && !oid.ObjectClass.IsDerivedFrom(dimCls))) continue;
             var o = tr.GetObject(oid, OpenMode.ForRead);
             var m = NzStore.Read(tr, o);

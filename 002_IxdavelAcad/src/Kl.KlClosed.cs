@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -8,7 +11,7 @@ namespace Ixdavel.Acad;
 /// <summary>Закрытые переходы (проколы) трасс.</summary>
 public static class KlClosed
 {
-    const string WorksKey = "IXDAVEL_KL_WORKS";
+    internal const string WorksKey = "IXDAVEL_KL_WORKS";
     const string Sep = " ¦ ";
     public const string VliWorksKey = "IXDAVEL_VLI_WORKS";
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -111,9 +114,9 @@ public static class KlClosed
             // Only the first run keeps its own ends and pipe; the others take the anchor's.
             if (i > 0)   // остальным трассам — концы перехода проецируются на их ось
             {
-                var a = pl.GetClosestPointTo(new Point3d(anchor.A.X, anchor.A.Y, pl.Elevation), false);
-                var b = pl.GetClosestPointTo(new Point3d(anchor.B.X, anchor.B.Y, pl.Elevation), false);
-                lm.A = new Point2d(a.X, a.Y); lm.B = new Point2d(b.X, b.Y);
+                var a = pl.GetClosestPointTo(new Point3d(anchor.Start.X, anchor.Start.Y, pl.Elevation), false);
+                var b = pl.GetClosestPointTo(new Point3d(anchor.End.X, anchor.End.Y, pl.Elevation), false);
+                lm.Start = new Point2d(a.X, a.Y); lm.End = new Point2d(b.X, b.Y);
                 lm.Pipe = anchor.Pipe;
             }
             lm.Closed = text;
@@ -127,10 +130,10 @@ public static class KlClosed
     /// </summary>
     static LayingMark? MarkOn(KlLineRecord line, Polyline pl, CableLayout.PipeRun run, double mpu)
         => line.Laying
-            .Where(m => m.Kind == NzLayingMark.KindClosed)
+            .Where(m => m.Kind == Ixdavel.Core.Kl.LayingKinds.Closed)
             .OrderBy(m =>
         {
-            double a = CableLayout.DistAt(pl, m.A) * mpu, b = CableLayout.DistAt(pl, m.B) * mpu;
+            double a = CableLayout.DistAt(pl, m.Start) * mpu, b = CableLayout.DistAt(pl, m.End) * mpu;
             return Math.Abs(Math.Min(a, b) - run.FromM) + Math.Abs(Math.Max(a, b) - run.ToM);
         }).FirstOrDefault();
 

@@ -14,7 +14,7 @@ using TrenchSegment = Ixdavel.Core.Kl.TrenchSegment;
 
 namespace Ixdavel.Acad;
 
-public static partial class Kl
+public static partial class CableLayout
 {
     private sealed class DiffFilters
     {
@@ -425,9 +425,9 @@ public static partial class Kl
     private sealed class LabelContext
     {
         public Transaction Transaction;
-        public Dictionary<string, (double, double)> span;
+        public Dictionary<string, (double A, double B)> span;
         public double TextHeight;
-        public Dictionary<string, (TkSection, Polyline, double, string)> want;
+        public Dictionary<string, (TkSection Sec, Polyline Host, double MAlong, string TypeLabel)> want;
         public HashSet<string> taken;
         public double MetersPerUnit;
         public ProjectSettings Settings;

@@ -15,7 +15,6 @@ namespace Ixdavel.Acad;
 
 public static partial class CableLayout
 {
-    public static KlReference Reference => NetCalc.Reference;
     private static AmpacityEvaluation EvaluateLineChecks(Database d, Transaction f, ProjectSettings cj, ObjectId ck)
     {
         var cm = new AmpacityEvaluation();
@@ -71,16 +70,16 @@ public static partial class CableLayout
             {
                 cm.UpDu = cw.DeltaUFromSourcePercent;
                 cm.UpAt = cw.ToName;
-                // The upstream node is the one whose ToTag is this segment's FromTag; only a
+                // The upstream node is the one this segment starts from; only a
                 // "LINE_" tag maps back to a drawing line, and Substring(5) strips that prefix to
                 // get the handle.
-                var cx = cs.Nodes.FirstOrDefault(cy => cy.ToTag == cw.FromTag)?.Tag ?? "";
+                var cx = cs.Nodes.FirstOrDefault(cy => cy.Id == cw.FromId)?.Tag ?? "";
                 cm.UpLine = cx.StartsWith("LINE_", StringComparison.Ordinal)
                     ? cn.Line(HandleToId(d, cx.Substring(5)))?.Name ?? ""
                     : "";
             }
 
-            bool cx2 = cs.Nodes.Any(cy => cy.ToTag == cp);
+            bool cx2 = cs.Nodes.Any(cy => cy.Tag == cp);
             // Need is taken from the first input that has a check for this line and is never
             // overwritten after that.
             if (cm.Need.Length == 0)
@@ -221,7 +220,7 @@ public static partial class CableLayout
         string? cj = Reference.Ampacity?.MixedSource.Split(':')[0];
         return (cj == null || cj.Length <= 0) ? "РД" : cj;
     }
-    private static bool MatchesBreakerMaker(BreakerInfo f, string h)
+    internal static bool MatchesBreakerMaker(BreakerInfo f, string h)
     {
         // An empty maker name matches any breaker.
         return h.Length == 0 || string.Equals(f.Maker, h, StringComparison.OrdinalIgnoreCase);
@@ -238,7 +237,7 @@ public static partial class CableLayout
             return new List<int>();
         }
 
-        return cl.Sizes.Select(cn => cn.Section).Distinct().Where(cn => cj.FeederAllows(cn)).OrderBy(cn => cn)
+        return cl.Sizes.Select(cn => cn.SectionMm2).Distinct().Where(cn => cj.FeederAllows(cn)).OrderBy(cn => cn)
             .ToList();
     }
 

@@ -10,6 +10,10 @@ namespace Ixdavel.Acad;
 public sealed class KlLineRecord
 {
     public ObjectId Id { get; set; }
+    /// <summary>Id of the line's own trench in the plan's sections and segments.</summary>
+    public string TrenchId => StringTable.Cfi() + CableLayout.HandleOf(Id);
+    /// <summary>Handle of the line's polyline as text.</summary>
+    public string Handle => CableLayout.HandleOf(Id);
     public ObjectId StartId { get; set; }
     public ObjectId EndId { get; set; }
     public string Name { get; set; } = StringTable.GetString30();
@@ -40,7 +44,7 @@ public sealed class KlLineRecord
     /// The head section exists only when the meter is through-connected, the head length is
     /// positive and both the head mark and the head section are set.
     /// </summary>
-    public bool HasHead => Meter.Through && Meter.HeadLengthM > 0
+    public bool HasHead => Meter.Present && Meter.HeadLengthM > 0
                            && HeadMark.Length > 0 && HeadSection > 0;
 
     /// <summary>Надпись головного участка.</summary>
@@ -150,6 +154,12 @@ public sealed class LinePiece
     /// Reversed bounds give a length of 0, not a negative one.
     /// </summary>
     public double Length => Math.Max(0, ToM - FromM);
+    /// <summary>Length of the piece in metres.</summary>
+    public double LengthM => Length;
+    /// <summary>The piece runs in a shared trench.</summary>
+    public bool OnTrench => Shared != null;
+    /// <summary>The piece runs in the line's own trench (no shared trench).</summary>
+    public bool Own => Shared == null;
 
     public Ixdavel.Core.Kl.LayingSpan Laying { get; set; } = new();
 

@@ -105,6 +105,9 @@ public sealed class PoleRecord
 
     public ObjectId Id { get; set; }
 
+    /// <summary>Handle вставки опоры (текстом).</summary>
+    public string Handle => Id.Handle.ToString();
+
     public Point3d Position { get; set; }
 
     public PoleEntry ToEntry(string? iceRegion)
@@ -242,4 +245,17 @@ public sealed class RouteLine
     public string LineName => Circuit!.LineName;
 
     public int Section => Circuit!.Section;
+}
+
+/// <summary>Установка на опоре (ключ справочника установок), её количество и пометка.</summary>
+public sealed class PoleInstallation
+{
+    public string Key { get; set; } = "";
+
+    public int Qty { get; set; } = 1;
+
+    public string Note { get; set; } = "";
+
+    /// <summary>Куда направлена установка (линия, ввод), пусто — не задано.</summary>
+    public string To { get; set; } = "";
 }

@@ -39,6 +39,8 @@ namespace Ixdavel.Core.Kl
         /// CableCount adds their Count values.
         /// </summary>
         public int LineCount => Cables.Select(b => b.LineId).Distinct().Count();
+        /// <summary>Ids of the lines laid in the segment, each once, in the order of their cables.</summary>
+        public List<string> Colors => Cables.Select(b => b.LineId).Distinct().ToList();
         public int ReservePipes { get; set; }
         public double ReservePipeOuterMm { get; set; }
         public TrenchType? SectionType { get; set; }
@@ -58,6 +60,10 @@ namespace Ixdavel.Core.Kl
         /// <summary>Szerokość u góry.</summary>
         public double TopWidthMm => WidthMm + 2 * SlopeM * TrenchDepthMm;
         public string SlopeSoil { get; set; } = ahu.C();
+        /// <summary>What the slope rests on: the soil when one is named, else the source of the slope.</summary>
+        public string SlopeNote => SlopeSoil.Length > 0 ? SlopeSoil : SlopeSource;
+        /// <summary>Metres of the segment where a crossing stands in for the trench.</summary>
+        public double CrossSubstitutedM { get; set; }
         public double BricksPcs { get; set; }
         public double SlabsPcs { get; set; }
         public string Protection { get; set; } = ahu.HN();
@@ -108,6 +114,10 @@ namespace Ixdavel.Core.Kl
         public bool Own { get; set; }
         public string TrenchId { get; set; } = ahu.C();
         public string TrenchName { get; set; } = ahu.C();
+        /// <summary>The section lies in an existing trench.</summary>
+        public bool Existing { get; set; }
+        /// <summary>Label written on the plan by hand; null when the section shows its name.</summary>
+        public string Label { get; set; }
         /// <summary>Name the sections of one trench share and are ordered by: the trench name.</summary>
         public string Prefix => TrenchName;
         public int Slot { get; set; }
@@ -119,6 +129,13 @@ namespace Ixdavel.Core.Kl
         /// </summary>
         public double LengthM => Math.Max(0, ToM - FromM);
         public List<TrenchSegment> Segments { get; } = new List<TrenchSegment>();
+        /// <summary>
+        /// One line of the section summary: number, trench, slot, ends in metres (two decimals)
+        /// and the own-trench flag, so any change of a section changes the summary.
+        /// </summary>
+        public string Export() => string.Join(";", Number.ToString(CultureInfo.InvariantCulture), TrenchId,
+            Slot.ToString(CultureInfo.InvariantCulture), FromM.ToString("0.00", CultureInfo.InvariantCulture),
+            ToM.ToString("0.00", CultureInfo.InvariantCulture), Own ? "1" : "0");
         /// <summary>
         /// Set when a TkPin fixes where this section starts.
         /// </summary>

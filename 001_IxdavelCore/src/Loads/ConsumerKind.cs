@@ -24,5 +24,43 @@ namespace Ixdavel.Core.Loads
         Household = House,
         /// <summary>То же, что <see cref="Lighting"/>.</summary>
         OutdoorLight = Lighting,
+        /// <summary>Оборудование, группируемое по категории (коэффициент группы).</summary>
+        Grouped,
+        /// <summary>Испытательная (измерительная) нагрузка: в состав оборудования не входит.</summary>
+        Megger,
+        /// <summary>То же, что <see cref="House"/>: бытовое электропотребление.</summary>
+        Electricity = House,
+        /// <summary>То же, что <see cref="Lighting"/>: освещение от ТП.</summary>
+        TPLighting = Lighting,
+        /// <summary>То же, что <see cref="Public"/>.</summary>
+        Nonresidential = Public,
+        /// <summary>То же, что <see cref="Production"/>: машины и механизмы.</summary>
+        Machine = Production,
+        /// <summary>Сторонний (внешний) потребитель, питаемый от сети.</summary>
+        External,
+        /// <summary>То же, что <see cref="Lighting"/>: светильник.</summary>
+        Lamp = Lighting,
+        /// <summary>То же, что <see cref="Public"/>: торговля и услуги.</summary>
+        Commercial = Public,
+        /// <summary>То же, что <see cref="Production"/>.</summary>
+        Industrial = Production,
+        /// <summary>Ответвление к вводу (нагрузка на вводе).</summary>
+        Service,
+        /// <summary>Кабельный ввод.</summary>
+        Cable,
+        /// <summary>Электродвигатель.</summary>
+        Motor,
+        /// <summary>Сварочный аппарат.</summary>
+        Welding,
+        /// <summary>Электронагрев.</summary>
+        Heating,
+        /// <summary>Постоянная нагрузка.</summary>
+        Fixed,
+        /// <summary>Мелкомоторная нагрузка.</summary>
+        Small,
+        /// <summary>Силовая нагрузка.</summary>
+        Power,
+        /// <summary>Смешанная нагрузка.</summary>
+        Mixed,
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Windows = System.Windows;
+
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -14,6 +14,8 @@ using static Ixdavel.Acad.Ui.Dialogs;
 
 namespace Ixdavel.Acad.Ui
 {
+    using Windows = System.Windows;
+
     /// <summary>Сводка по всем линиям расчёта.</summary>
     public sealed class CalcSummaryWindow : Windows.Window
     {
@@ -141,7 +143,7 @@ namespace Ixdavel.Acad.Ui
                     .Where(s => s.Length > 0).Distinct();
                 _top.Children.Add(new TextBlock
                 {
-                    Text = $"На Уличное освещение мощность не распределена ({Commands.Th(over)} кВт) — " +
+                    Text = $"На Уличное освещение мощность не распределена ({App.Num(over, "#,0.#")} кВт) — " +
                         string.Join(", ", why) + ", и суммы ЖБР на ПС расходятся на эти кВт.",
                     Foreground = warn, TextWrapping = Windows.TextWrapping.Wrap,
                     Margin = new Windows.Thickness(0, 0, 0, 6)

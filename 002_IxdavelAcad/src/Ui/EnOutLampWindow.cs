@@ -9,6 +9,8 @@ namespace Ixdavel.Acad.Ui;
 
 public sealed class EnOutLampWindow : KlWindowBase
 {
+   private static new TextBox Text() => new TextBox { Height = 24 };
+
    private readonly EnOutLampRecord _p;
    private IReadOnlyList<LampMark> _marks;
    private readonly Func<IReadOnlyList<LampMark>> _editList;
@@ -77,8 +79,8 @@ public sealed class EnOutLampWindow : KlWindowBase
    }
 
    public EnOutLampWindow(EnOutLampRecord p,
-      IReadOnlyList<LampMark> lamps, Func<IReadOnlyList<LampMark>?> editList,
-      Func<string, string> labelDefault, IEnumerable<PoleMark?> poles, bool compact)
+      IReadOnlyList<LampMark> lamps, bool compact, Func<IReadOnlyList<LampMark>?> editList,
+      Func<string, string> labelDefault)
       : base(compact ? Br.TitleOutLampCompact : Br.TitleOutLamp, 440, 180, compact ? 580 : 340)
    {
       _p = p;

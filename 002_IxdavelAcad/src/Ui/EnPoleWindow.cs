@@ -12,6 +12,9 @@ namespace Ixdavel.Acad.Ui;
 /// Основание по умолчанию подбирается под башмак выбранной высоты.</summary>
 public sealed class EnPoleWindow : KlWindowBase
 {
+    private const string Empty = "";
+    private UIElement Row(string label, FrameworkElement box, FrameworkElement extra) => Line(label, box, extra);
+
     private readonly EnPoleRecord _p;
     private readonly EnReference _rf;
     private readonly int _cableCores;
@@ -27,6 +30,17 @@ public sealed class EnPoleWindow : KlWindowBase
     private IReadOnlyList<LampMark> _marks;
     private readonly Func<IReadOnlyList<LampMark>> _editList;
     private bool _loading;
+
+    /// <summary>
+    /// The pole card as the placement commands open it: <paramref name="count"/> poles edited at
+    /// once (0 — a new pole), the line's cable described above the rows.
+    /// </summary>
+    public EnPoleWindow(EnPoleRecord p, EnReference rf, int count, int cableCores, double cableMm2, string cableText,
+        IReadOnlyList<LampMark> lamps, Func<IReadOnlyList<LampMark>> editList)
+        : this(p, rf, lamps, cableCores, cableMm2, count > 0, editList)
+    {
+        Body.Children.Insert(Math.Min(1, Body.Children.Count), Hint(cableText + (count > 1 ? " · " + count : "")));
+    }
 
     public EnPoleWindow(EnPoleRecord p, EnReference rf, IReadOnlyList<LampMark> lamps, int cableCores,
         double cableMm2, bool edit, Func<IReadOnlyList<LampMark>> editList)
@@ -45,13 +59,13 @@ public sealed class EnPoleWindow : KlWindowBase
         _lampW = new TextBox { Width = 140 };
         _cos = new TextBox { Width = 140 };
         _rise = new TextBox { Width = 140 };
-        _series = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _height = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 140 };
-        _bracket = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _foundation = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _panel = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
-        _phase = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 140 };
-        _lamp = new ComboBox { DisplayMemberPath = nameof(Choice.Text), Width = 380 };
+        _series = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _height = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 140 };
+        _bracket = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _foundation = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _panel = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
+        _phase = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 140 };
+        _lamp = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
         Lamps(p.Lamp);
         var add = new Button
         {

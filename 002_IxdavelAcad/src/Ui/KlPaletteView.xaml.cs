@@ -84,7 +84,7 @@ namespace Ixdavel.Acad.Ui
             }
             // Only the file name is shown, not the full path.
             DocName.Text = Path.GetFileName(doc.Name);
-            UpdateDocsButton.Content = Commands.CalcUpdateCaption(doc.Database);
+            UpdateDocsButton.Content = Commands.DescribeStaleCount(doc.Database);
             try
             {
                 var settings = ProjectSettings.Load(doc.Database);
@@ -203,7 +203,7 @@ namespace Ixdavel.Acad.Ui
                     group = itemGroup;
                     ObjectActions.Children.Add(new TextBlock
                     {
-                        Text = ContextMenus.GroupTitle(itemGroup),
+                        Text = ContextMenus.Group(itemGroup),
                         Style = (Style)FindResource(StringTable.GetString15212()),
                         Margin = new Thickness(0, ObjectActions.Children.Count == 0 ? 0 : 6, 0, 4),
                     });

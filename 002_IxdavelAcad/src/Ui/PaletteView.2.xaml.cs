@@ -49,11 +49,11 @@ public partial class PaletteView : UserControl
             .Concat(CollectSpanIds().Select(s => new CircuitChoice(App.Num(s), null))).ToArray();
         S.Project.ItemsSource = new[] { new CircuitChoice(StringTable.ctn(), StringTable.Pf()) };
         S.Project.SelectedIndex = 0;
-        // Supports are sorted by row count. Among supports with zero rows, those that can only
-        // stand alone go last.
+        // Supports are sorted by circuit count. Among supports with no circuits, those allowed only
+        // in cramped conditions go last.
         PoleMark.ItemsSource = App.Reference.Supports.Values
-            .OrderBy(p => p.RowsCount).ThenBy(p => p.RowsCount == 0 && p.OnlyAlone ? 1 : 0)
-            .Select(p => new CircuitChoice(p.FullName, p.FullName)).ToArray();
+            .OrderBy(p => p.Circuits).ThenBy(p => p.Circuits == 0 && p.CrampedConditionsOnly ? 1 : 0)
+            .Select(p => new CircuitChoice(p.Mark + (p.Title.Length > 0 ? " — " + p.Title : ""), p.Mark)).ToArray();
         S.Growth.ItemsSource = new[]
         {
             new CircuitChoice(StringTable.ctO(), 0.0),
@@ -108,8 +108,8 @@ public partial class PaletteView : UserControl
         // setup continues.
         try
         {
-            S.JointMaker.ItemsSource = CableLayout.Reference.JointMakers.Values.OrderBy(m => m.MinDiameter)
-                .Select(m => new CircuitChoice(m.Name, m.MinDiameter)).ToArray();
+            S.JointMaker.ItemsSource = CableLayout.Reference.JointMakers.Values.OrderBy(m => m.Name)
+                .Select(m => new CircuitChoice(m.Name, m.Key)).ToArray();
         }
         catch (Exception) { /* фабрики не прочитались — выбор останется пуст */ }
         S.JointMaker.SelectionChanged += OnPoleSelectionChanged;
@@ -154,8 +154,8 @@ public partial class PaletteView : UserControl
             new CircuitChoice(StringTable.ctR(), StringTable.BCr())
         };
         PoleInstPick.ItemsSource = App.Reference.Installations.Values
-            .OrderBy(i => i.ElementTypeId).ThenBy(i => i.Order)
-            .Select(i => new CircuitChoice(i.Name, i.ElementTypeId)).ToArray();
+            .OrderBy(i => i.Kind).ThenBy(i => i.Sheet)
+            .Select(i => new CircuitChoice(i.Title, i.Key)).ToArray();
         PoleInstAdd.Click += OnPrimaryRefreshPressed;
         PoleSheetOpen.Click += OnSheetOpenPressed;
         TpSheetOpen.Click += OnOpenDocPressed;
@@ -178,9 +178,13 @@ public partial class PaletteView : UserControl
             // A local file path takes priority whenever it is non-empty. Otherwise the web address
             // is used.
             string Url = map.FilePath.Length > 0 ? map.FilePath : map.Url;
-            // ErrorLog.NoteAction wraps the click, so a failure to open the target is logged
-            // rather than thrown out of the handler. An empty target does nothing.
-            button.Click += (_, _) => ErrorLog.NoteAction(() => { if (!string.IsNullOrEmpty(Url)) ProcessRunner.OpenInShell(Url); });
+            // A failure to open the target is logged rather than thrown out of the handler. An
+            // empty target does nothing.
+            button.Click += (_, _) =>
+            {
+                try { if (!string.IsNullOrEmpty(Url)) System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Url) { UseShellExecute = true }); }
+                catch (Exception ex) { ErrorLog.Note(ex, "PaletteView.Map", "palette"); }
+            };
             S.MapsPanel.Children.Add(button);
         }
         // Only marks of kind 3 are offered. Pairs of section and phases are deduplicated, then
@@ -190,11 +194,11 @@ public partial class PaletteView : UserControl
             .Select(k => new CircuitChoice($"{k.Section}{StringTable.bXx()}{k.Phases}{StringTable.clh()}", k)).ToArray();
         S.LightWire.SelectionChanged += OnOptionChanged;
         S.GroundKind.ItemsSource = new[] { new CircuitChoice(StringTable.cts(), StringTable.GetString30()) }
-            .Concat(App.Reference.PoleGrounds.Select(g => new CircuitChoice(g.Name, SupportGround.Parse(g)))).ToArray();
+            .Concat(App.Reference.PoleGrounds.Select(g => new CircuitChoice(g.title, g.itemKey))).ToArray();
         // Ground counts run from 1 to 8 inclusive. Zero is not offered.
         S.GroundCount.ItemsSource = Enumerable.Range(1, 8).Select(i => new CircuitChoice(i.ToString(), i)).ToArray();
         S.GroundKind.SelectionChanged += OnSecondOptionChanged;
-        S.EntryGroundDefault.ItemsSource = DistributionBoard.EntryGroundChoices(false).Select(g => new CircuitChoice(g.Title, g.Label)).ToArray();
+        S.EntryGroundDefault.ItemsSource = DistributionBoard.EntryGroundChoices(false).Select(g => new CircuitChoice(g.Item2, g.Item1)).ToArray();
         S.EntryGroundDefault.SelectionChanged += OnThirdOptionChanged;
         S.GroundCount.SelectionChanged += OnFourthOptionChanged;
         // Passing null builds the slope list without a prior choice.
@@ -223,7 +227,7 @@ public partial class PaletteView : UserControl
         S.RouteLtScale.LostFocus += OnCheckRefreshed;
         // If the pipe data is missing, the compaction list is filled from an empty list and stays
         // empty, with no exception.
-        S.PipeCompaction.ItemsSource = (CableLayout.Reference.GnbPipe?.Compaction ?? new List<(string Degree, string SoilType, double Rs, double Rp)>()).Select(c => new CircuitChoice(c.Degree + " (" + c.SoilType + ")", c)).ToArray();
+        S.PipeCompaction.ItemsSource = (CableLayout.Reference.GnbPipe?.Compaction ?? new List<(string Degree, string SoilType, double Rs, double Rp)>()).Select(c => new CircuitChoice(c.Compaction + " (" + c.Object + ")", c)).ToArray();
         S.PipeCompaction.SelectionChanged += OnTenthOptionChanged;
         // The first soil-group choice has a null value, meaning no group is fixed. The casts to
         // int? let it share one type with the numbered groups.
@@ -234,7 +238,7 @@ public partial class PaletteView : UserControl
         // click handler can tell the boxes apart.
         foreach (var p in InstallLabels.Groups)
         {
-            var l = p.Label; var kind = p.Id;
+            var l = p.Caption; var kind = p.Group;
             var chk = new CheckBox { Content = l, Tag = kind, ContentTemplate = (DataTemplate)S.FindResource(StringTable.ctW()), Foreground = (System.Windows.Media.Brush)S.FindResource(StringTable.Text768()), Margin = new Thickness(0, 3, 0, 0) };
             chk.Click += OnCheckRefreshedL;
             S.InstKinds.Children.Add(chk);

@@ -135,7 +135,7 @@ public partial class PaletteView : UserControl
         // With no reference tables loaded, only the default entry is offered.
         var rows = App.Tables is null ? [] : (isSp ? App.Tables.SpRows(StringTable.SpRowsKey()) : App.Tables.StpRows).ToList();
         ((ItemsControl)Settings2.HouseRowBox).ItemsSource = new[] { new CircuitChoice(StringTable.HouseRowDefaultCaption(), StringTable.GetString30()) }
-            .Concat(rows.Select(t => new CircuitChoice(t.Value, t.Value))).ToArray();
+            .Concat(rows.Select(t => new CircuitChoice(t.Label, t.Key))).ToArray();
         // If the stored row is null, the empty-choice item is selected.
         SelectComboItem(Settings2.HouseRowBox, (isSp ? s?.DefaultHouseSp : s?.DefaultHouseStp) ?? StringTable.GetString30());
     }
@@ -182,7 +182,7 @@ public partial class PaletteView : UserControl
             if (Math.Abs(saved.KlLineWidthMm - f.KlLineWidthMm) > 1e-9
                 || Math.Abs(saved.TkTextHeightM - f.TkTextHeightM) > 1e-9
                 || saved.TkAlong != f.TkAlong)
-                Commands.RunCommand(StringTable.RegenCommand());
+                Commands.SendCommand(StringTable.RegenCommand());
             // Each redraw block runs only when its own settings changed, in its own transaction,
             // which is committed before the screen is updated.
             if (saved.HouseCaption != f.HouseCaption || saved.HouseLabelStyle != f.HouseLabelStyle

@@ -54,10 +54,10 @@ public partial class PaletteView
     {
         var spans = Drawing.Spans(d, tr, r.Id, cfg);
         // A route with no spans falls back to its cores×section and total length.
-        if (spans.Count == 0) return r.Cores + "×" + r.Section + ", " + App.Num(r.LengthM, 1) + " м";
+        if (spans.Count == 0) return r.Cores + "×" + r.Section + ", " + App.Num(r.LengthM, "0.#") + " м";
         // Spans are grouped by type, and each group shows the summed length with its type name,
         // e.g. 40 and 25 m of the same type become "65 м — <type>".
-        return string.Join(", ", spans.GroupBy(s => s.TypeName)
+        return string.Join(", ", spans.GroupBy(s => s.WireText)
             .Select(g => g.Sum(s => s.LengthM) + " м — " + g.Key));
     }
 
@@ -106,7 +106,7 @@ public partial class PaletteView
                 string kl = "";
                 if (pole != null)
                 {
-                    var L = Commands.A(doc.Database, tr, pole.Id, cfg, out _);
+                    var L = Commands.GetRouteLines(doc.Database, tr, pole.Id, cfg, out _);
                     if (L != null)
                     {
                         var kind = L.Name(v.Circuit);
@@ -119,10 +119,10 @@ public partial class PaletteView
                 // pole lists the cable lines that end at it.
                 VruInfo.Text = "Навантаження " + Ixdavel.Core.Loads.MeterKinds.Short(v.Meter) + ", "
                     + (pole != null ? "опору " + pole.Number + kl + ", " + v.WireText
-                        + ", " + (v.Cable ? "кабелем" : "повітряною") + ", " + App.Num(len.GetValueOrDefault(), 1) + " м"
+                        + ", " + (v.Cable ? "кабелем" : "повітряною") + ", " + App.Num(len.GetValueOrDefault(), "0.#") + " м"
                         : DescribeVruLines(doc.Database, tr, v, cfg));
                 VruInfo.Text += v.Consumers.Count == 0 ? "; без одночасності"
-                    : "; додаткові навантаження в ділянці: " + string.Join("; ", v.Consumers.Select(c => c.Label));
+                    : "; додаткові навантаження в ділянці: " + string.Join("; ", v.Consumers.Select(c => c.Name));
                 string basis = DistributionBoard.PhaseBasis(v, cfg);
                 if (!string.IsNullOrEmpty(basis)) VruInfo.Text += "; " + DistributionBoard.PhasesText(v) + " — " + basis + ".";
                 if (!v.Cable && !v.PoleId.IsNull)
@@ -136,8 +136,8 @@ public partial class PaletteView
                 // Розрахунок виконано в поточному сеансі палітри — показати його.
                 if (NetCalc.LastTime != null && NetCalc.Last.TryGetValue(v.Id.Handle.ToString(), out var last))
                     VruInfo.Text += " Розрахунок: " + NetCalc.LastTime.Value.ToString("dd.MM.yyyy HH:mm") + "; U = "
-                        + App.Num(last.Item1.DeltaUFromSourcePercent, 2) + "%, "
-                        + last.Item1.Method + ", I_k¹ = " + (last.Item1.Ik1A.HasValue ? App.Num(last.Item1.Ik1A.Value, 0) + " A" : "—") + ", I = " + App.Num(last.Item1.CurrentA, 1) + " A";
+                        + App.Num(last.Item1.DeltaUFromSourcePercent, "0.##") + "%, "
+                        + last.Item1.Method + ", I_k¹ = " + (last.Item1.Ik1A.HasValue ? App.Num(last.Item1.Ik1A.Value, "0") + " A" : "—") + ", I = " + App.Num(last.Item1.CurrentA, "0.#") + " A";
             }
             tr.Commit();
         }
@@ -175,7 +175,7 @@ public partial class PaletteView
                     + (placeLocked > 0 ? " (" + string.Join(", ", obs.Where(o => o.Item1.PlaceLocked).Select(o => "№ " + o.Item1.Number)) + ")." : ".")
                     : "Опор із фіксованим положенням: немає");
                 LineUnlockAll.Visibility = (placeLocked + markLocked) > 0 ? Visibility.Visible : Visibility.Collapsed;
-                LineInfo.Text = "Довжина: " + App.Num(info.LengthM, 1) + " м; опор: " + had + "; переріз: "
+                LineInfo.Text = "Довжина: " + App.Num(info.LengthM, "0.#") + " м; опор: " + had + "; переріз: "
                     + DescribeRouteLine(Doc.Database, tr, circuitLine, cfg) + "."
                     + (info.Lighting ? "; є освітлення" : "");
                 var kind = tp ?? (source == null ? FeedChecks.FeederTp(Doc.Database, tr, info, cfg) : null);
@@ -183,7 +183,7 @@ public partial class PaletteView
                 LinePick.Visibility = multi ? Visibility.Visible : Visibility.Collapsed;
                 if (multi)
                 {
-                    LinePick.ItemsSource = info.Circuits.Select(c => PaletteHost.LEP(c.Number)).ToArray();
+                    LinePick.ItemsSource = info.Circuits.Select(c => new CircuitChoice(PaletteHost.LEP(c.Number), c.Number)).ToArray();
                     // The picker items hold int circuit numbers, so the item is matched by that
                     // value; if no item carries the number, nothing is selected.
                     LinePick.SelectedItem = LinePick.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value is int i && i == circuitLine.Number);
@@ -193,7 +193,7 @@ public partial class PaletteView
                 if (multi && info.Lighting) LineInfo.Text += " Освітлення — ЛЕП-" + info.Line(info.LightingCircuit).LineName + ".";
                 if (source != null)
                 {
-                    var line = Commands.A(Doc.Database, tr, source.Id, cfg, out _);
+                    var line = Commands.GetRouteLines(Doc.Database, tr, source.Id, cfg, out _);
                     if (line != null)
                         LineInfo.Text += " Живлення ЛЕП-" + (line.Name(info.FromCircuit) is { Length: > 0 } k ? k : line.Lines[0].Item2)
                             + " від опори № " + source.Number + ": " + string.Join(", ", line.Lines.Select(l => l.Item2)) + ".";
@@ -227,20 +227,20 @@ public partial class PaletteView
                 {
                     var f = FeedChecks.ReadFeeder(tr, feeder);
                     FeederName.Text = f.Name;
-                    var apparatus = NetCalc.Reference.Breakers.FirstOrDefault(b => b.ApparatusType == f.ApparatusType);
+                    var apparatus = NetCalc.Reference.Breakers.FirstOrDefault(b => b.TypeText == f.ApparatusType);
                     FeederType.SelectedItem = apparatus == null ? null
-                        : FeederType.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value as string == apparatus.ApparatusType);
+                        : FeederType.Items.Cast<CircuitChoice>().FirstOrDefault(p => p.Value == apparatus);
                     // A breaker type missing from the reference is still shown as free text, so a
                     // stored value is not lost when it has no list entry.
                     if (apparatus != null) UpdateFeederSeries(); else FeederType.Text = f.ApparatusType;
                     SelectComboItem(FeederCurve, f.Curve);
-                    FeederNominal.Text = f.NominalA == null ? "" : App.Num(f.NominalA.Value, 2);
-                    FeederTrip.Text = f.TripA == null ? "" : App.Num(f.TripA.Value, 2);
+                    FeederNominal.Text = f.NominalA == null ? "" : App.Num(f.NominalA.Value, "0.##");
+                    FeederTrip.Text = f.TripA == null ? "" : App.Num(f.TripA.Value, "0.##");
                     // The instantaneous-trip options are rebuilt before FeederInst is filled, so
                     // the stored value is set against the current options.
                     UpdateInstantOptions();
-                    FeederInst.Text = f.InstantaneousA == null ? "" : App.Num(f.InstantaneousA.Value, 2);
-                    FeederUnz.Text = f.UnzA == null ? "" : App.Num(f.UnzA.Value, 2);
+                    FeederInst.Text = f.InstantaneousA == null ? "" : App.Num(f.InstantaneousA.Value, "0.##");
+                    FeederUnz.Text = f.UnzA == null ? "" : App.Num(f.UnzA.Value, "0.##");
                     // Рядок секції шин видимий лише для ТП із двома трансформаторами.
                     bool twoBus = feeder.Tp.Transformer2 != null;
                     FeederBusRow.Visibility = twoBus ? Visibility.Visible : Visibility.Collapsed;
@@ -271,7 +271,7 @@ public partial class PaletteView
                     var trn = t.Transformer;
                     var btn = new Button
                     {
-                        Content = $"{t.Name} — {(trn == null ? "тип не знайдено" : $"{trn.Type}, {App.Num(trn.SnKva, 2)} кВ·А")}",
+                        Content = $"{t.Name} — {(trn == null ? "тип не знайдено" : $"{trn.Type}, {App.Num(trn.SnKva, "0.##")} кВ·А")}",
                         Style = (Style)FindResource("B"), Height = 26, HorizontalContentAlignment = HorizontalAlignment.Left,
                         Margin = new Thickness(0, 0, 0, 4), ToolTip = "Обрати джерело",
                     };
@@ -314,7 +314,7 @@ public partial class PaletteView
         // status text. No dialog is opened in either case.
         if (!App.Reference.Installations.TryGetValue(label, out var ins)) { Status.Text = "Установку \"" + label + "\" відсутньо у довіднику."; return; }
         var path = App.SheetPath(ins.PageImage);
-        if (path == null) { Status.Text = ins.Label + " — рисунок відсутньо у довіднику."; return; }
+        if (path == null) { Status.Text = ins.Title + " — рисунок відсутньо у довіднику."; return; }
         Dialogs.ShowSheet(path, ins.Source + " — " + ins.Title);
     }
 }

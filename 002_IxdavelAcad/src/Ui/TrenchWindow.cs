@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows;
@@ -10,6 +13,10 @@ namespace Ixdavel.Acad.Ui;
 /// <summary>Траншея по нормам: тип и габариты выбираются из справочника.</summary>
 public sealed class TrenchWindow : KlWindowBase
 {
+    private static new TextBox Text(string label, string value) => new TextBox { Text = value, Height = 24, ToolTip = string.IsNullOrEmpty(label) ? null : label };
+    private new UIElement Row(string label, FrameworkElement box, string note = null) =>
+        Line(label, box, string.IsNullOrEmpty(note) ? null : Hint(note));
+
     private readonly TrenchSettings _t;
     private readonly KlNorms _n;
     private readonly TextBox _name, _clear, _cw, _ch;
@@ -29,6 +36,19 @@ public sealed class TrenchWindow : KlWindowBase
     public bool LayOnAxis { get; private set; }
     private int Depth => Value<int>(_depth);  // 0 = без плана
 
+    /// <summary>
+    /// The trench of one object: its own title and note above the rows, its name in the name box.
+    /// </summary>
+    public TrenchWindow(TrenchSettings t, KlNorms n, string title, string note, string name, double lengthM,
+        List<(string Text, string Layer, int Count)> members, bool mustHaveType)
+        : this(t, n, members ?? new List<(string Text, string Layer, int Count)>(), lengthM, null, mustHaveType)
+    {
+        Title = StringTable.TitlePrefix() + title;
+        if (Body.Children.Count > 0 && Body.Children[0] is TextBlock head) head.Text = title;
+        if (!string.IsNullOrEmpty(note)) Body.Children.Insert(1, Hint(note));
+        _name.Text = name ?? "";
+    }
+
     public TrenchWindow(TrenchSettings t, KlNorms n, List<(string Text, string Layer, int Count)> members, double lengthM, double? objectSlope, bool mustHaveType)
         : base(StringTable.dkB())
     {
@@ -47,7 +67,7 @@ public sealed class TrenchWindow : KlWindowBase
         _slab = Combo([StringTable.GetString30(), StringTable.dkK()], t.Slab);
         _soil = Combo([StringTable.GetString30(), StringTable.dkL(), StringTable.dkM()], t.Soil);
         _slope = Combo([new Choice(StringTable.dkN(), StringTable.GetString30()), new Choice(StringTable.dkZ(), StringTable.GetString342()), new Choice(StringTable.dkO(), StringTable.Ws()),
-            .. n.Slopes.Table.Where(c => c.Item1 > 0).Select(c => new Choice(c.Item2, c.Item1.ToString(CultureInfo.InvariantCulture)))], t.Slope);
+            .. n.Slopes.Choices().Where(c => c.Run > 0).Select(c => new Choice(SlopeNorms.Text(c.Run), c.Run.ToString(CultureInfo.InvariantCulture)))], t.Slope);
         // A saved slope missing from the list still leaves a valid selection, the first entry.
         if (_slope.SelectedItem is not Choice) _slope.SelectedIndex = 0;
         // Введённое значение — своё, если его нет в перечне
