@@ -37,11 +37,11 @@ namespace Ixdavel.Acad
             {
                 reference.Cable(line.Mark);
                 var segments = PoleLayout.Segments(tr, line, poles, settings);
-                foreach (var group in segments.GroupBy(segment => segment.Method))
+                foreach (var group in segments.GroupBy(segment => segment.Section))
                 {
-                    // One entry per laying method per line: segments of 40 and 15 by one method
+                    // One entry per section per line: segments of 40 and 15 of one section
                     // give 55.
-                    grouper.Add2(StringTable.CableWorkName(), line.Mark, line.Cores, group.Key, group.Sum(segment => segment.Length));
+                    grouper.Add2(StringTable.CableWorkName(), line.Mark, line.Cores, group.Key, group.Sum(segment => segment.CableM));
                 }
                 AddCableRows(info, tr, line, poles, settings);
             }

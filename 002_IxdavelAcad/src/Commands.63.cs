@@ -42,7 +42,7 @@ public partial class Commands
     internal static bool NeedsNoteUpdate(DocGroup record, DocTable table)
     {
         var sheets = table.Composite ?? [table];
-        var schedulesNotes = sheets.Any(s => s.NotesSchedule);
+        var schedulesNotes = sheets.Any(s => s.Notes.Count > 0);
         return record.NoNotes || (schedulesNotes && !record.NotesNow &&
             (record.HadNotes || record.Legacy));
     }
@@ -134,7 +134,7 @@ public partial class Commands
     {
         var modelSpace = SymbolUtilityServices.GetBlockModelSpaceId(db);
         if (db.CurrentSpaceId != modelSpace) return 0;
-        Tables.ConvertOldSheetFrames(db);
+        Obvovio.Acad.Sheets.SheetFrameBlock.ConvertOld(db);
         var count = 0;
         foreach (var record in GroupModelSpaceByKey(db, tr).Values)
         {
