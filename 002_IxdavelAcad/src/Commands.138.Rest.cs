@@ -375,7 +375,7 @@ public partial class Commands
         styles.Sheet.Merge(row, 0, 6, style);
         // Height comes from the text wrapped over the full sheet width, plus 4 for fonts larger
         // than 10.
-        styles.Sheet.RowHeights[row] = XlsxSheet2.HeightFor(text, styles.Widths.Sum(), style.Size, style.Bold) + (style.Size > 10.0 ? 4 : 0);
+        styles.Sheet.RowHeights[row] = XlsxSheet.HeightFor(text, styles.Widths.Sum(), style.Size, style.Bold) + (style.Size > 10.0 ? 4 : 0);
     }
 
     private static void AddMergedTextRow(string label, string value, ref SheetStyles styles)
@@ -391,8 +391,8 @@ public partial class Commands
         // Height is the larger of the bold label wrapped over columns 0–1 and the value wrapped
         // over columns 2 onward.
         styles.Sheet.RowHeights[row] = Math.Max(
-            XlsxSheet2.HeightFor(label, styles.Widths[0] + styles.Widths[1], 10.0, true),
-            XlsxSheet2.HeightFor(value, styles.Widths.Skip(2).Sum(), 10.0, false));
+            XlsxSheet.HeightFor(label, styles.Widths[0] + styles.Widths[1], 10.0, true),
+            XlsxSheet.HeightFor(value, styles.Widths.Skip(2).Sum(), 10.0, false));
     }
 
     private static string FindBomQty(string name, ref BomLookup lookup)

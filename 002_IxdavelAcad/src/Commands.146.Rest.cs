@@ -18,7 +18,7 @@ namespace Ixdavel.Acad
 
         private sealed partial class DelegateCache
         {
-            internal string SheetNameOf(XlsxSheet2 my)
+            internal string SheetNameOf(XlsxSheet my)
             {
                 return my.Name;
             }

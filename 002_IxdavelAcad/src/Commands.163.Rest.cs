@@ -24,23 +24,23 @@ public partial class Commands
         {
             return m.Line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(m.Line) ? StringTable.LoadString17100() : StringTable.GetString30()));
         }
-        internal string SheetName2(Ixdavel.Core.Export.XlsxSheet2 sheet)
+        internal string SheetName2(Ixdavel.Core.Export.XlsxSheet sheet)
         {
             return sheet.Name;
         }
-        internal bool IsSheetZu(Ixdavel.Core.Export.XlsxSheet2 sheet)
+        internal bool IsSheetZu(Ixdavel.Core.Export.XlsxSheet sheet)
         {
             return sheet.Name == StringTable.GetString2693();
         }
-        internal bool IsSheetZw(Ixdavel.Core.Export.XlsxSheet2 sheet)
+        internal bool IsSheetZw(Ixdavel.Core.Export.XlsxSheet sheet)
         {
             return sheet.Name == StringTable.GetString2697();
         }
-        internal bool IsSheetZk(Ixdavel.Core.Export.XlsxSheet2 sheet)
+        internal bool IsSheetZk(Ixdavel.Core.Export.XlsxSheet sheet)
         {
             return sheet.Name == StringTable.GetString2621();
         }
-        internal bool IsSheetZq(Ixdavel.Core.Export.XlsxSheet2 sheet)
+        internal bool IsSheetZq(Ixdavel.Core.Export.XlsxSheet sheet)
         {
             return sheet.Name == StringTable.GetString2685();
         }

@@ -30,6 +30,39 @@ namespace Ixdavel.Acad.Ui
         private readonly Button _applyHint;
         private LineSplit.Suggestion? _suggestion;
         private bool _loading;
+        /// <summary>Формат киловатт и ампер в итогах.</summary>
+        private const string Pitch = "0.#";
+        /// <summary>Формат потери напряжения, %.</summary>
+        private const string Percent = "0.00";
+
+        /// <summary>
+        /// Окно расклада: откуда питается сеть, ее линии (цепь, имя), строки элементов,
+        /// расчет итогов по раскладу и предложение алгоритма.
+        /// </summary>
+        public SplitWindow(string source, List<(int Key, string Name)> lines, List<Item> rows,
+            Func<IReadOnlyDictionary<string, int>, List<SplitSummary>> evaluate, Func<LineSplit.Suggestion?> suggest)
+            : base("Распределение по линиям", 760, 330, 190)
+        {
+            _rows = rows; _lines = lines; _evaluate = evaluate; _suggest = suggest;
+            UI.Add(Para(source));
+            foreach (var row in _rows)
+            {
+                var box = Combo(_lines.Select(l => new Choice(l.Name, l.Key)), row.Circuit);
+                box.SelectionChanged += OnChanged;
+                _boxes[row.Key] = box;
+                Row(row.Lighting ? row.Title : "оп. " + row.Pole + " — " + row.Title, box, row.Load.Length > 0 ? row.Load + " кВт" : null);
+            }
+            _summary = new StackPanel { Margin = new Thickness(0, 8, 0, 0) };
+            _hint = Para("");
+            _applyHint = new Button { Content = "Применить предложение", Height = 26, Padding = new Thickness(10, 0, 10, 0), Margin = new Thickness(0, 4, 0, 0), HorizontalAlignment = HorizontalAlignment.Left, Visibility = Visibility.Collapsed };
+            _applyHint.Click += OnApplySuggestion;
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 8, 0, 0) };
+            buttons.Children.Add(Control("Как в чертеже", OnAssign));
+            buttons.Children.Add(Control("Перерасчет", OnApply));
+            Pinned = new StackPanel { Children = { _summary, buttons, _hint, _applyHint } };
+            Load(_rows.ToDictionary(r => r.Key, r => r.Circuit));
+            Footer(OkVoid);
+        }
         /// <summary>
         /// A box with no positive value falls back to the row's original circuit.
         /// </summary>
@@ -62,8 +95,8 @@ namespace Ixdavel.Acad.Ui
             foreach (var s in result)
             {
                 var now = s.AllowableA is { } a
-                    ? $"{App.Num(s.CurrentA, Ixdavel.Core.Kl.Pitch)} А из {App.Num(a, Ixdavel.Core.Kl.Pitch)} А"
-                    : $"{App.Num(s.CurrentA, Ixdavel.Core.Kl.Pitch)} А";
+                    ? $"{App.Num(s.CurrentA, Pitch)} А из {App.Num(a, Pitch)} А"
+                    : $"{App.Num(s.CurrentA, Pitch)} А";
                 var cable = s.Result.Checks.Where(c => c.Status == CheckStatus.Fail).Select(c => c.Name).ToList();
                 // Order matters: no segments means the calculation failed; failed checks come
                 // before rows with no selected wire.
@@ -74,7 +107,7 @@ namespace Ixdavel.Acad.Ui
                 // At most two problems are listed per line.
                 var careful = s.Result.Problems.Count > 0 ? "\r\nПроверьте: " + string.Join(", ", s.Result.Problems.Take(2)) + "." : "";
                 // The paragraph is highlighted only when a cable check failed.
-                _summary.Children.Add(Para($"{Loss(s.LineName)} — {App.Num(s.Kw, Ixdavel.Core.Kl.Pitch)} кВт, {now}, потеря {App.Num(s.MaxLossPercent, Percent)} %: {checks}." + careful, cable.Count > 0));
+                _summary.Children.Add(Para($"{Loss(s.LineName)} — {App.Num(s.Kw, Pitch)} кВт, {now}, потеря {App.Num(s.MaxLossPercent, Percent)} %: {checks}." + careful, cable.Count > 0));
             }
         }
 
