@@ -9,7 +9,7 @@ namespace Ixdavel.Acad;
 /// <summary>
 /// Опора линии одного документа.
 /// </summary>
-public sealed class EnPoleRecord
+public sealed partial class EnPoleRecord
 {
     public ObjectId Id { get; set; }
     public Point3d Position { get; set; }
