@@ -96,7 +96,7 @@ public partial class Commands
             if (fnd is { ok: true })
             {
                 var fb = (BlockReference)oct.GetObject(fnd.Value.fid, OpenMode.ForRead);
-                Extents3d? fe = Labels.VisibleExtents(oct, fb);
+                Extents3d? fe = Labels.BlockExtents(oct, fb);
                 // An unset MetersPerUnit is taken as 1, so offsets stay in drawing units.
                 double mpu = ctx.s.MetersPerUnit.GetValueOrDefault(1.0);
                 // 999 makes missing extents always report an offset.
