@@ -157,9 +157,9 @@ public static partial class Scheme
         c.cards = cardRows
             .Where<KeyValuePair<LayoutNode, List<CardRow>>>(DelegateCache.Instance.HasEntries)
             .ToDictionary<KeyValuePair<LayoutNode, List<CardRow>>, LayoutNode, TableLayout>(
-                DelegateCache.Instance.GetEntryKey, c.CardBox);
+                DelegateCache.Instance.GetEntryKey, c.BuildCardFor);
         double cardMax = c.cards.Count == 0 ? 0 : c.cards.Values.Max<TableLayout>(DelegateCache.Instance.GetCardWidth);
-        double depthMax = c.cards.Count == 0 ? 0 : c.cards.Keys.Max<LayoutNode>(c.Len);
+        double depthMax = c.cards.Count == 0 ? 0 : c.cards.Keys.Max<LayoutNode>(c.CardHeight);
         c.LineWidth = 12 * h;
         c.baseStep = c.vertical ? 7 * h : 9 * h;
         c.grid = 2 * h;
@@ -178,27 +178,27 @@ public static partial class Scheme
             // The order list is rebuilt for each root, and lineData keeps that chain's own list as
             // its fifth item.
             c.order = new List<LayoutNode>();
-            if (root.Children.Count > 0) c.Order(root.Children[0], 0);
+            if (root.Children.Count > 0) c.AssignDepth(root.Children[0], 0);
             double pos = 0, segStart = 0; int seg = 0;
             var segs = new List<double> { 0 };
             double need = 0;
             foreach (var k in c.order)
             {
-                double w = c.HeadW(k);
+                double w = c.NodeSpacing(k);
                 // A new part starts only after the current part already holds something, that is,
                 // more than 1e-9 past its start. A single oversized node therefore never yields an
                 // empty part.
-                if (pos - segStart > 1e-9 && pos - segStart + (c.vertical ? Math.Max(c.Len(k), 2 * h) :
-                    c.cards.ContainsKey(k) ? c.AB(k) : 4 * h) > c.partLen)
+                if (pos - segStart > 1e-9 && pos - segStart + (c.vertical ? Math.Max(c.CardHeight(k), 2 * h) :
+                    c.cards.ContainsKey(k) ? c.CardWidth(k) : 4 * h) > c.partLen)
                 { seg++; segStart = pos; segs.Add(pos); }
                 // hgs holds a node's offset inside its own part, not along the whole chain.
                 hgs[k] = pos - segStart; part[k] = seg;
-                need = Math.Max(need, pos - segStart + (c.vertical ? c.Len(k) : c.AB(k)));
+                need = Math.Max(need, pos - segStart + (c.vertical ? c.CardHeight(k) : c.CardWidth(k)));
                 pos += w;
             }
             // Each tuple holds the maximum BL depth, the part count (seg + 1), the furthest extent
             // reached in any part, the part start positions and the node order.
-            c.lineData.Add((c.order.Count == 0 ? 0 : c.order.Max<LayoutNode>(c.BL), seg + 1, need, segs, c.order));
+            c.lineData.Add((c.order.Count == 0 ? 0 : c.order.Max<LayoutNode>(c.GetDepth), seg + 1, need, segs, c.order));
         }
         // The bus length is the largest first tuple item times the line width, plus a margin of
         // 12h. It is 12h when there are no lines.
@@ -206,7 +206,7 @@ public static partial class Scheme
             : c.lineData.Max<(int, int, double, List<double>, List<LayoutNode>)>(DelegateCache.Instance.GetLineStartIndex))
             * c.LineWidth + 12 * h;
         double compactBorder = !c.compact || c.cards.Count == 0 ? 0
-            : c.cards.Keys.Where(c.depthOf.ContainsKey).Select<LayoutNode, double>(c.DepthPart).DefaultIfEmpty(0).Max();
+            : c.cards.Keys.Where(c.depthOf.ContainsKey).Select<LayoutNode, double>(c.NodeExtent).DefaultIfEmpty(0).Max();
         // In compact mode cards sit beside the chain, so the part pitch only has to cover the bus
         // length or the deepest card border. Otherwise the widest card (vertical) or the greatest
         // depth is added on top.
@@ -236,14 +236,14 @@ public static partial class Scheme
             at0 += widths[i] + 8 * h;
         }
         LastCrossings = 0;
-        LastParts = Enumerable.Range(0, c.roots.Count).Where(c.IsChainIncluded).Sum(c.PartCount);
+        LastParts = Enumerable.Range(0, c.roots.Count).Where(c.IsChainIncluded).Sum(c.LineSpan);
         c.busY = -8 * h;
         ImportHeadBlocks(c.Database, c.ActiveTransaction);
         // The bus always spans at least 4h, even when there are no lines.
         double busEnd = Math.Max(total + 2 * h, 4 * h);
         if (!c.twoT)
         {
-            c.AddTransformer(c.OffsetFromOrigin(total / 2, 0), c.TransformerRecord.Transformer, NormalizeText(c.TransformerRecord.Name));
+            c.DrawTransformer(c.OffsetFromOrigin(total / 2, 0), c.TransformerRecord.Transformer, NormalizeText(c.TransformerRecord.Name));
             c.AddLine(c.OffsetFromOrigin(-2 * h, c.busY), c.OffsetFromOrigin(busEnd, c.busY), 0.35 * h, 256, false);
         }
         else
@@ -279,9 +279,9 @@ public static partial class Scheme
             string coupler = couplerKind + couplerType + couplerAmps;
             c.AddText(c.OffsetFromOrigin(mid, c.busY - 1.2 * h), StringTable.cGb() + coupler,
                 AttachmentPoint.TopCenter, 256, 0.8, 0, false);
-            c.AddTransformer(c.OffsetFromOrigin((left + cutL) / 2, 0), c.TransformerRecord.Transformer,
+            c.DrawTransformer(c.OffsetFromOrigin((left + cutL) / 2, 0), c.TransformerRecord.Transformer,
                 NormalizeText(c.TransformerRecord.Name) + StringTable.cGC());
-            c.AddTransformer(c.OffsetFromOrigin((cutR + right) / 2, 0), c.TransformerRecord.Transformer2,
+            c.DrawTransformer(c.OffsetFromOrigin((cutR + right) / 2, 0), c.TransformerRecord.Transformer2,
                 NormalizeText(c.TransformerRecord.Name) + StringTable.cGc());
             // The right end of section two becomes the bus end, so the substation labels are
             // placed after it.
@@ -289,10 +289,10 @@ public static partial class Scheme
         }
         c.AddText(c.OffsetFromOrigin(-2.6 * h, c.busY), StringTable.cGD() + NetCalc.Reference.VoltageLabel,
             AttachmentPoint.MiddleRight, 256, 1.0, 0, false);
-        var substations = NetCalc.Substations.Where(c.IsOwnSubstation).ToList();
+        var substations = NetCalc.Substations.Where(c.IsExistingSubstation).ToList();
         if (substations.Count > 0)
             c.AddText(c.OffsetFromOrigin(busEnd + 1.5 * h, c.busY + 0.4 * h),
-                string.Join(StringTable.GetString63(), substations.Select<SubstationResult, string>(c.FormatSubstation)),
+                string.Join(StringTable.GetString63(), substations.Select<SubstationResult, string>(c.BuildSubstationLabel)),
                 AttachmentPoint.BottomLeft, 256, 0.8, 0, false);
 
         c.tableBoxes = new List<Extents3d>();
@@ -379,19 +379,19 @@ public static partial class Scheme
             layout.breaks = new List<(int, bool, double, double, string)>();
             foreach (var it in layout.LayoutData.Item5)
             {
-                var cursor = new NodeCursor { Node2 = it };
-                double segW = hgs[it], segY = c.Head(it); int segN = part[it];
-                Point3d clw = c.Cur(segW, segY, segN, ref layout);
+                var cursor = new NodeCursor { Target = it };
+                double segW = hgs[it], segY = c.DepthOffset(it); int segN = part[it];
+                Point3d clw = c.Place(segW, segY, segN, ref layout);
                 // The parent is looked up among the nodes of this chain only. The first node has
                 // none and takes the else branch, which labels only the wire.
-                var dk = layout.LayoutData.Item5.FirstOrDefault(cursor.IsParent);
+                var dk = layout.LayoutData.Item5.FirstOrDefault(cursor.IsChildOf);
                 if (dk != null)
                 {
-                    double gLeft = hgs[dk], gY = c.Head(dk); int gN = part[dk];
+                    double gLeft = hgs[dk], gY = c.DepthOffset(dk); int gN = part[dk];
                     // The first child continues its parent's trunk. Later children branch off with
                     // a jog, stepped by their index so that sibling branches do not overlap.
                     if (ReferenceEquals(dk.Children[0], it))
-                        c.Seg(dk, it, segY, gLeft, segW, gN, segN, ref layout);
+                        c.DrawBranch(dk, it, segY, gLeft, segW, gN, segN, ref layout);
                     else
                     {
                         int ord = dk.Children.Skip(1).ToList().IndexOf(it);
@@ -399,18 +399,18 @@ public static partial class Scheme
                         // For example, the third child (ord = 2) is offset 3.2h sideways and
                         // starts 2.0h below the parent's head.
                         double ry = ord == 0 ? segY : gY + (1.2 + 0.8 * (ord - 1)) * h;
-                        Point3d rightOut = c.Cur(gLeft, gY, gN, ref layout);
-                        Point3d rightIn = c.Cur(gLeft + rw, ord == 0 ? gY + rw : ry, gN, ref layout);
-                        c.Seg(rightOut, rightIn, dk, it, 0.3);
+                        Point3d rightOut = c.Place(gLeft, gY, gN, ref layout);
+                        Point3d rightIn = c.Place(gLeft + rw, ord == 0 ? gY + rw : ry, gN, ref layout);
+                        c.DrawSegment(rightOut, rightIn, dk, it, 0.3);
                         if (ord == 0)
                         {
-                            c.Seg(rightIn, c.Cur(gLeft + rw, segY, gN, ref layout), dk, it, 0.3);
-                            c.Seg(dk, it, segY, gLeft + rw, segW, gN, segN, ref layout);
+                            c.DrawSegment(rightIn, c.Place(gLeft + rw, segY, gN, ref layout), dk, it, 0.3);
+                            c.DrawBranch(dk, it, segY, gLeft + rw, segW, gN, segN, ref layout);
                         }
                         else
                         {
-                            c.Seg(dk, it, ry, gLeft + rw, segW, gN, segN, ref layout);
-                            c.Seg(c.Cur(segW, ry, segN, ref layout), clw, dk, it, 0.3);
+                            c.DrawBranch(dk, it, ry, gLeft + rw, segW, gN, segN, ref layout);
+                            c.DrawSegment(c.Place(segW, ry, segN, ref layout), clw, dk, it, 0.3);
                         }
                     }
 
@@ -448,15 +448,15 @@ public static partial class Scheme
                         string sections = App.Num(it.LengthM, StringTable.GetString342())
                             + (it.Spans <= 1 ? StringTable.GetString30() : StringTable.Text710() + it.Spans + StringTable.cGi());
                         string wire = NormalizeText(it.Seg?.WireText ?? StringTable.cGI() + it.Node.Section);
-                        double gx = gLeft + 0.6 * c.HeadW(dk);
+                        double gx = gLeft + 0.6 * c.NodeSpacing(dk);
                         if (c.vertical)
-                            c.AddText(c.Cur(gx, segY - 0.5 * h, segN, ref layout),
+                            c.AddText(c.Place(gx, segY - 0.5 * h, segN, ref layout),
                                 sections + StringTable.GetString63() + wire
                                     + (fed.Length > 0 ? StringTable.GetString63() + fed : StringTable.GetString30()),
                                 AttachmentPoint.MiddleRight, 256, 0.8, 0, true);
                         else
                         {
-                            Point3d gp = c.Cur(gx, segY, segN, ref layout);
+                            Point3d gp = c.Place(gx, segY, segN, ref layout);
                             c.AddText(new Point3d(gp.X, gp.Y + 0.5 * h, gp.Z), sections,
                                 AttachmentPoint.BottomCenter, 256, 0.8, 0, true);
                             c.AddText(new Point3d(gp.X, gp.Y + 1.8 * h, gp.Z), wire,
@@ -504,7 +504,7 @@ public static partial class Scheme
                 {
                     if (ks)
                     {
-                        c.MarkGround(clw);
+                        c.DrawTerminal(clw);
                         totGrounds++;
                         // Only the first grounded pole's position is kept, for LastGroundAt.
                         firstGround ??= clw;
@@ -519,7 +519,7 @@ public static partial class Scheme
                         if (drawSign) c.AddText(new Point3d(cx, clw.Y - 0.5 * h, clw.Z),
                             volt, AttachmentPoint.TopRight, xgsColor, 0.8, 0, true);
                         if (poleVru.Length > 0)
-                            c.AddNote(new Point3d(cx, clw.Y - (drawSign ? 2.9 * h : 0.8 * h), clw.Z), poleVru);
+                            c.DrawUzFrame(new Point3d(cx, clw.Y - (drawSign ? 2.9 * h : 0.8 * h), clw.Z), poleVru);
                     }
                     else
                     {
@@ -529,9 +529,9 @@ public static partial class Scheme
                             c.AddText(new Point3d(clw.X - 0.5 * h, clw.Y - 3.0 * h, clw.Z),
                                 volt, AttachmentPoint.TopRight, xgsColor, 0.8, 0, true);
                         if (poleVru.Length > 0)
-                            c.AddNote(new Point3d(clw.X - 0.5 * h, clw.Y - (drawSign ? 5.3 * h : 3.0 * h), clw.Z), poleVru);
+                            c.DrawUzFrame(new Point3d(clw.X - 0.5 * h, clw.Y - (drawSign ? 5.3 * h : 3.0 * h), clw.Z), poleVru);
                     }
-                    if (cardPart > 0) c.AddLampMark(clw);
+                    if (cardPart > 0) c.DrawLamp(clw);
                 }
                 else if (c.vertical)
                 {
@@ -567,7 +567,7 @@ public static partial class Scheme
                     // On a branch, or on a trunk that resumed in a new part, a vertical card is
                     // placed just below the pole rather than centered on it.
                     bool sharedChain = dk != null && (!ReferenceEquals(dk.Children[0], it) || part[dk] != segN);
-                    Point3d cardBase = c.Cur(segW, c.MarkY(it), segN, ref layout);
+                    Point3d cardBase = c.Place(segW, c.NodeOffset(it), segN, ref layout);
                     Point3d cardP = c.vertical
                         ? new Point3d(cardBase.X, sharedChain ? clw.Y - 0.2 * h : clw.Y + c.rowHt / 2, clw.Z)
                         : new Point3d(cardBase.X + 0.3 * h, cardBase.Y, clw.Z);
@@ -579,19 +579,19 @@ public static partial class Scheme
                         : new Point3d(clw.X, cardP.Y, clw.Z);
                     c.AddLine(cardIn, busIn, 0, 256, true);
                     spurs.Add((cardIn, busIn, it));
-                    c.CardAt(cardP, compactCard);
+                    c.DrawCard(cardP, compactCard);
                 }
                 else if (c.cards.TryGetValue(it, out TableLayout card))
                 {
                     // Outside compact mode, cards line up at the bus-length depth, so all of them
                     // sit in one column past the chains.
-                    Point3d tableAt = c.Cur(segW, busLen, segN, ref layout);
+                    Point3d tableAt = c.Place(segW, busLen, segN, ref layout);
                     Point3d spurFrom = c.vertical
                         ? new Point3d(clw.X + 0.7 * h, clw.Y, clw.Z)
                         : new Point3d(clw.X, clw.Y - 0.7 * h, clw.Z);
                     c.AddLine(spurFrom, tableAt, 0, 256, true);
                     spurs.Add((spurFrom, tableAt, it));
-                    c.CardAt(c.vertical
+                    c.DrawCard(c.vertical
                         ? new Point3d(tableAt.X, tableAt.Y + c.rowHt / 2, tableAt.Z)
                         : new Point3d(tableAt.X - 0.5 * h, tableAt.Y, tableAt.Z), card);
                 }
@@ -609,42 +609,42 @@ public static partial class Scheme
                     if (c.vertical)
                     {
                         Point3d depthP = br.Item2
-                            ? c.Cur(-2.8 * h - 1.4 * h * sameDepth, br.Item3 + 0.3 * h, br.Item1, ref layout)
-                            : c.Cur(br.Item4 + 1.4 * h + 1.4 * h * sameDepth, br.Item3 + 0.3 * h, br.Item1, ref layout);
+                            ? c.Place(-2.8 * h - 1.4 * h * sameDepth, br.Item3 + 0.3 * h, br.Item1, ref layout)
+                            : c.Place(br.Item4 + 1.4 * h + 1.4 * h * sameDepth, br.Item3 + 0.3 * h, br.Item1, ref layout);
                         c.AddText(depthP, br.Item5,
                             br.Item2 ? AttachmentPoint.BottomLeft : AttachmentPoint.TopLeft,
                             256, 0.8, 0, true);
                     }
                     else
                         c.AddText(br.Item2
-                                ? c.Cur(-2.8 * h, br.Item3, br.Item1, ref layout)
-                                : c.Cur(br.Item4 + 1.4 * h, br.Item3, br.Item1, ref layout),
+                                ? c.Place(-2.8 * h, br.Item3, br.Item1, ref layout)
+                                : c.Place(br.Item4 + 1.4 * h, br.Item3, br.Item1, ref layout),
                             br.Item5,
                             br.Item2 ? AttachmentPoint.MiddleRight : AttachmentPoint.MiddleLeft,
                             256, 0.8, 0, true);
                     sameDepth++;
                 }
             }
-            var lv = new LabelIndex { Index = 1 };
+            var lv = new LabelIndex { Depth = 1 };
             // Parts are numbered from 1. Part 0 is the start of the line and gets no continuation
             // label, so the loop starts at index 1.
-            while (lv.Index < layout.LayoutData.Item2)
+            while (lv.Depth < layout.LayoutData.Item2)
             {
                 // In vertical layout the part label is pushed left past the break labels that come
                 // before it.
-                int onLeft = layout.breaks.Count(lv.IsBefore);
-                string partLabel = NormalizeText(inp.LineName) + StringTable.cGK() + (lv.Index + 1) + StringTable.cGk();
+                int onLeft = layout.breaks.Count(lv.MatchesDepth);
+                string partLabel = NormalizeText(inp.LineName) + StringTable.cGK() + (lv.Depth + 1) + StringTable.cGk();
                 if (c.vertical)
                 {
-                    var far = c.Cur(-2.8 * h - 1.4 * h * onLeft - 1.0 * h, 0, lv.Index, ref layout);
+                    var far = c.Place(-2.8 * h - 1.4 * h * onLeft - 1.0 * h, 0, lv.Depth, ref layout);
                     c.AddText(far, partLabel, AttachmentPoint.BottomLeft, 256, 1.0, 0, true);
                 }
                 else
                 {
-                    var far = c.Cur(-2 * h, -3 * h, lv.Index, ref layout);
+                    var far = c.Place(-2 * h, -3 * h, lv.Depth, ref layout);
                     c.AddText(far, partLabel, AttachmentPoint.BottomLeft, 256, 1.0, 0, true);
                 }
-                lv.Index++;
+                lv.Depth++;
             }
             x0 += widths[i] + 8 * h;
         }
@@ -665,7 +665,7 @@ public static partial class Scheme
                     + App.Num(pw2 * 1000, StringTable.eX()) + StringTable.cGM()
                     + App.Num(totLamps * pw2, StringTable.tl()) + StringTable.cGm()
                 : StringTable.XI() + totLamps + StringTable.cGL();
-            var lampLines = lines.Where<(CalcInput, CalcResult)>(c.HasLampWarning)
+            var lampLines = lines.Where<(CalcInput, CalcResult)>(c.MatchesChain)
                 .Select<(CalcInput, CalcResult), string>(DelegateCache.Instance.FormatLineLabel)
                 .ToList();
             if (lampLines.Count > 0)
@@ -687,15 +687,15 @@ public static partial class Scheme
         int cross = 0;
         foreach (var spur in spurs)
         {
-            var counter = new SegmentPairCounter { Segment2 = spur };
+            var counter = new SegmentPairCounter { Span = spur };
             // A spur counts once for every chain segment it crosses.
-            cross += c.segments.Count(counter.CrossesOther);
+            cross += c.segments.Count(counter.IsSameSpan);
         }
         foreach (var sg in c.segments)
         {
-            var counter = new SegmentCounter { Owner = c, Segment2 = sg };
+            var counter = new SegmentCounter { Owner2 = c, Segment = sg };
             // A segment counts once for every pole head it passes, as judged by PassesPole.
-            cross += hPolesList.Count(counter.PassesPole);
+            cross += hPolesList.Count(counter.IsNearby);
         }
         for (int a = 0; a < c.segments.Count; a++)
             for (int b = a + 1; b < c.segments.Count; b++)

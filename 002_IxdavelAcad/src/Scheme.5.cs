@@ -47,7 +47,7 @@ public static partial class Scheme
                 else
                 {
                     bool emptyWire = row.Wire == "" || row.Wire == StringTable.XD();
-                    wire = emptyWire ? StringTable.DWo() : (row.Sip ? StringTable.CGP() : StringTable.GetString30()) + row.Wire;
+                    wire = emptyWire ? StringTable.DWo() : (row.IsGrouped ? StringTable.CGP() : StringTable.GetString30()) + row.Wire;
                 }
                 string wireText = wire + (meters.Count > 0
                     ? StringTable.GetString313() + string.Join(StringTable.GetString223(), meters)
@@ -57,7 +57,7 @@ public static partial class Scheme
                 var kinds = kindOrder.Where(k => row.Kinds.TryGetValue(k, out double kw) && kw > 1e-9)
                     .Select(k => (k, row.Kinds[k])).ToList();
                 string load;
-                if (row.Kw is not double total)
+                if (row.PowerKw is not double total)
                 {
                     load = StringTable.DWP();
                 }
@@ -81,11 +81,11 @@ public static partial class Scheme
                 }
                 // The special wire never gets a status; a missing loss or current of the pair is
                 // shown with a placeholder, so one known value is enough to add the row.
-                string status = !specialWire && (row.Du.HasValue || row.Ik.HasValue)
+                string status = !specialWire && (row.VoltageDrop.HasValue || row.ShortCircuitCurrent.HasValue)
                     ? StringTable.Dtb()
-                      + (row.Du is double du ? App.Num(du, StringTable.tl()) : StringTable.XD())
+                      + (row.VoltageDrop is double du ? App.Num(du, StringTable.tl()) : StringTable.XD())
                       + StringTable.DWQ()
-                      + (row.Ik is double ik ? App.Num(ik, StringTable.GetString342()) : StringTable.XD())
+                      + (row.ShortCircuitCurrent is double ik ? App.Num(ik, StringTable.GetString342()) : StringTable.XD())
                       + StringTable.vF()
                     : StringTable.GetString30();
                 if (status.Length > 0)
@@ -94,7 +94,7 @@ public static partial class Scheme
                 }
                 // A voltage loss above the reference limit marks cell (row 3, column u) red; the
                 // 1e-9 margin keeps a loss equal to the limit from being flagged by rounding.
-                if (row.Du is double drop && drop > limit + 1e-9)
+                if (row.VoltageDrop is double drop && drop > limit + 1e-9)
                 {
                     // Row index 3 is the status row, so the mark is only drawn when that row
                     // survives the trim below.
@@ -119,7 +119,7 @@ public static partial class Scheme
                 card.Lines.Add(1);
             }
             card.LabelW = 0;
-            card.W = card.ColW.Sum();
+            card.Width2 = card.ColW.Sum();
             var notes = o.Where(DelegateCache.Instance.HasNoteText).Select(DelegateCache.Instance.GetNoteText).ToList();
             if (notes.Count > 0)
             {
@@ -127,10 +127,10 @@ public static partial class Scheme
                 // least 10 characters per line; for example W = 60, padding 4 and CharWidth 2 give
                 // floor(56 / 2.2) = 25.
                 card.Total = WrapToWidth(string.Join(StringTable.Fc(), notes),
-                    Math.Max(10, (int)Math.Floor((card.W - CellPadding) / (1.1 * CharWidth))));
+                    Math.Max(10, (int)Math.Floor((card.Width2 - CellPadding) / (1.1 * CharWidth))));
             }
             // Height counts every label row's line count plus one line per wrapped note line.
-            card.H = (card.Lines.Sum() + card.Total.Count) * rowHt;
+            card.Height2 = (card.Lines.Sum() + card.Total.Count) * rowHt;
             return card;
         }
 
@@ -141,10 +141,10 @@ public static partial class Scheme
             compact ? BuildCard(entry.Value) : BuildTable(entry.Value);
 
         /// <summary>Height of the node's card, 0 when the node has none.</summary>
-        internal double CardHeight(LayoutNode node) => cards.TryGetValue(node, out TableLayout? card) ? card.H : 0;
+        internal double CardHeight(LayoutNode node) => cards.TryGetValue(node, out TableLayout? card) ? card.Height2 : 0;
 
         /// <summary>Width of the node's card, 0 when the node has none.</summary>
-        internal double CardWidth(LayoutNode node) => cards.TryGetValue(node, out TableLayout? card) ? card.W : 0;
+        internal double CardWidth(LayoutNode node) => cards.TryGetValue(node, out TableLayout? card) ? card.Width2 : 0;
 
         /// <summary>
         /// Spacing is the larger of the base step and the card size plus a margin, rounded up to
@@ -232,7 +232,7 @@ public static partial class Scheme
             if (tm.Plain is not null)
             {
                 AddText(new Point3d(xy.X + 0.3 * TextHeightBase, xy.Y - rowHt / 2, xy.Z), tm.Plain, AttachmentPoint.MiddleLeft, 256, 0.8, 0, true);
-                tableBoxes.Add(new Extents3d(new Point3d(xy.X, xy.Y - tm.H, 0), new Point3d(xy.X + tm.W, xy.Y, 0)));
+                tableBoxes.Add(new Extents3d(new Point3d(xy.X, xy.Y - tm.Height2, 0), new Point3d(xy.X + tm.Width2, xy.Y, 0)));
                 return;
             }
             double scale = TextHeightBase / 2.5;
@@ -295,7 +295,7 @@ public static partial class Scheme
             // If the extents cannot be read, the box is taken from the card's computed width and
             // height.
             try { xz = t.GeometricExtents; }
-            catch { xz = new Extents3d(new Point3d(xy.X, xy.Y - tm.H, 0), new Point3d(xy.X + tm.W, xy.Y, 0)); }
+            catch { xz = new Extents3d(new Point3d(xy.X, xy.Y - tm.Height2, 0), new Point3d(xy.X + tm.Width2, xy.Y, 0)); }
             tableBoxes.Add(new Extents3d(new Point3d(xz.MinPoint.X, xz.MinPoint.Y, 0), new Point3d(xz.MaxPoint.X, xz.MaxPoint.Y, 0)));
 
             void WriteCell(int r, int j, string s, bool emphasize, bool highlight = false)
