@@ -27,7 +27,7 @@ namespace Ixdavel.Acad
 
         // Counted even when the label text is empty, so count can exceed the number of lines.
         count++;
-        string text = Labels.B(tr, block, 0.2);
+        string text = Labels.DescribeShelfConflict(tr, block, 0.2);
         if (!string.IsNullOrEmpty(text))
         {
           // Rotation is stored in radians; π/2 prints as 90.

@@ -23,7 +23,7 @@ public sealed class NoteSelection
 }
 
 /// <summary>The phrases one sheet's notes are made of.</summary>
-public sealed class NoteCatalog
+public sealed partial class NoteCatalog
 {
     /// <summary>The folder the catalogues ship in, beside the plug-in.</summary>
     public const string FolderName = "Notes";
