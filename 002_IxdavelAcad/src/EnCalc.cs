@@ -7,7 +7,7 @@ using Ixdavel.Core.Calc;
 
 namespace Ixdavel.Acad;
 
-public sealed class EnNetCalc
+public sealed partial class EnNetCalc
 {
     public KlLineRecord Root;
     public List<EnLineCalc> Lines { get; } = new();
@@ -38,7 +38,7 @@ public sealed class EnNetCalc
     public EnCalcRow WorstRow => Lines.SelectMany(a => a.Rows).OrderByDescending(a => a.DeltaUFromStartPercent).FirstOrDefault();
 }
 
-public sealed class EnLineCalc
+public sealed partial class EnLineCalc
 {
     public KlLineRecord Line;
     public EnPoleRecord FromPole;

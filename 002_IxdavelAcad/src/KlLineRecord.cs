@@ -7,7 +7,7 @@ using App.Text;
 namespace Ixdavel.Acad;
 
 /// <summary>Кабельная линия сети на построенной схеме и её параметры.</summary>
-public sealed class KlLineRecord
+public sealed partial class KlLineRecord
 {
     public ObjectId Id { get; set; }
     /// <summary>Id of the line's own trench in the plan's sections and segments.</summary>
@@ -145,7 +145,7 @@ public sealed class SharedSpan
 }
 
 /// <summary>Кусок трассы линии — общий с траншеей или вне её.</summary>
-public sealed class LinePiece
+public sealed partial class LinePiece
 {
     public double FromM { get; set; }
     public double ToM { get; set; }

@@ -5,7 +5,7 @@ using App.Text;
 namespace Ixdavel.Acad;
 
 /// <summary>Траншея на чертеже: её объекты и параметры.</summary>
-public sealed class TrenchRecord
+public sealed partial class TrenchRecord
 {
     public string Name { get; set; } = StringTable.GetString30();
     public ObjectId Id { get; set; }

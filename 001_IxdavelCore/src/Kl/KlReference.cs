@@ -6,7 +6,7 @@ using System.Text.Json;
 
 namespace Ixdavel.Core.Kl;
 
-public sealed class KlReference
+public sealed partial class KlReference
 {
     public KlNorms Norms { get; } = new();
     public List<CableMark> Cables { get; } = new();
