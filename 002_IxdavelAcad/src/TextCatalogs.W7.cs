@@ -1,0 +1,21 @@
+using System;
+
+namespace Ixdavel.Acad;
+
+// Texts the self-check lambdas of Commands.100-129 compare with, which the first commit holds only
+// as calls by name: they are hidden texts with no accessor in App.Text.StringTable. Like
+// StringTable's missing entries (and the catalogues in TextCatalogs.W1.cs and TextCatalogs.W6.cs),
+// no text stands in for them: each reads as the empty string.
+
+/// <summary>Marker and token texts the checks of the self-test commands 100-129 look for.</summary>
+public static class RestMarkers
+{
+    /// <summary>The note the span label draw leaves when both sides of the route are blocked.</summary>
+    public static string SpanBlockedNote => string.Empty;
+
+    /// <summary>The name of the first cable-works row in the combined works table.</summary>
+    public static string CableWorksFirstRow => string.Empty;
+
+    /// <summary>The name of the trench works row whose amount depends on the soil group.</summary>
+    public static string TrenchWorkRow => string.Empty;
+}
