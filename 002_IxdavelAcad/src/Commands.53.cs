@@ -38,7 +38,7 @@ public partial class Commands
                 // calculation below is still expected to return a result.
                 if (!CableLayout.NoCalcReason(tr, plan0, line1).Contains("партии СИП"))
                     throw new InvalidOperationException("расчёт должен быть закрыт чертежом СИП на чужих столбах: " + CableLayout.NoCalcReason(tr, plan0, line1));
-                end.Consumers.Add(new Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Contract, Name = "бытовой спарка", Phases = 3,
+                end.Consumers.Add(new Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Power263, Name = "бытовой спарка", Phases = 3,
                     PowerKw = 30, CosPhi = CoaxialDupShare, Source = "Excel", ParticipationK = 1 });
                 DistributionBoard.Write(db, tr, end, settings);
                 var calc = NetCalc.CalculateAll(db, tr, settings);
@@ -119,7 +119,7 @@ public partial class Commands
                 var supplies = plan.Segments.Where(s => s.TrenchId == CableLayout.HandleOf(copiedTrench.Id)).ToList();
                 // Segments in the copied trench must total 40 m, with no crossing on any of them.
                 if (Math.Abs(supplies.Sum(s => s.LengthM) - 40) > 0.01 || supplies.Any(s => s.CrossingNote.Length > 0))
-                    throw new InvalidOperationException("пути копии: " + string.Join("; ", supplies.Select(s => s.Bound.Length.ToString("0.00") + "/пер." + s.Token)));
+                    throw new InvalidOperationException("пути копии: " + string.Join("; ", supplies.Select(s => s.LengthM.ToString("0.00") + "/пер." + s.CrossingNote)));
                 // A second Sync must report no changes.
                 if (CableLayout.Sync(db, tr, settings).Count != 0) throw new InvalidOperationException("повторная синхронизация после клонирования не сошлась");
                 sb.AppendLine("KL-2 клонирование: " + string.Join("; ", report));
@@ -159,7 +159,7 @@ public partial class Commands
             if (lines.Count != 3) throw new InvalidOperationException($"К линий исхода ТП 1: {lines.Count} — должно стать линий " + string.Join(", ", plan.Lines.Select(l => l.Name + ": " + l.Mark + " от " + (l.StartId.IsNull ? "—" : CableLayout.TerminalText(tr, l.StartId, "—")))));
             // First throws if the reference has no 25 kVA transformer. Both transformer slots get
             // that same one.
-            var tr25 = App.Reference.Transformers.First(t => t.PowerKva == 25);
+            var tr25 = App.Reference.Transformers.First(t => t.SnKva == 25);
             tp.TransformerKey = tr25.Key; tp.Transformer2Key = tr25.Key;
             tp.InputKind = "disconnector";
             tp.InputA = 400;
@@ -204,10 +204,10 @@ public partial class Commands
             // The lines are written before the boards, all in one transaction.
             foreach (var l in lines) CableLayout.WriteLine(tr, l);
             end.Name = "потр.0,4 кВ";
-            end.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Contract, Name = "9 ВРУ",
+            end.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Power263, Name = "9 ВРУ",
                 Phases = 3, PowerKw = 30, CosPhi = 0.92, Source = "Excel", ParticipationK = 1 });
             end2.Name = "ВРУ 2";
-            end2.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Contract, Name = "потребитель 2",
+            end2.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Core.Loads.ConsumerKind.Power263, Name = "потребитель 2",
                 Phases = 3, PowerKw = 12, CosPhi = CoaxialDupShare, Source = "Excel", ParticipationK = 1 });
             DistributionBoard.Write(db, tr, end, settings);
             DistributionBoard.Write(db, tr, end2, settings);
