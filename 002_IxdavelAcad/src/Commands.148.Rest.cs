@@ -44,7 +44,7 @@ namespace Ixdavel.Acad
                         double angle = double.Parse(mode.Substring(5), CultureInfo.InvariantCulture) * Math.PI / 180d;
                         foreach (VruRecord record in DistributionBoard.All(context.Database, tr))
                         {
-                            SymbolGrips.ApplyRotation((BlockReference)tr.GetObject(record.Id, OpenMode.ForWrite), angle);
+                            SymbolGrips.Stock((BlockReference)tr.GetObject(record.Id, OpenMode.ForWrite), angle);
                         }
                         tr.Commit();
                     }

@@ -62,7 +62,7 @@ public partial class Commands
             dump.AppendLine($"{StringTable.LoadString17032()}{main.Number}{StringTable.GetString53()}{main.Mark}{StringTable.Fc()}{check?.Text(ObjectId.Null) ?? StringTable.LoadString17030()}");
             foreach (var v in DistributionBoard.All(db, tr).Where(v => v.PoleId == main.Id))
                 dump.AppendLine($"{StringTable.LoadString17033()}{DistributionBoard.Caption(v)}{StringTable.LoadString17034()}{Drawing.ReadPole(tr, v.PoleId)?.Number}{StringTable.LoadString17035()}{Drawing.ReadPole(tr, DistributionBoard.MeterPole(tr, v, s))?.Number}{StringTable.LoadString17036()}{check?.Text(v.Id)}");
-            dump.AppendLine($"{StringTable.LoadString17037()}{main.Number}{StringTable.DEL()}{string.Join(StringTable.Nm(), HouseLabels.MeterLines(DistributionBoard.All(db, tr).Where(v => v.TpId == App.SelectedTpId)))}{StringTable.eH()}");
+            dump.AppendLine($"{StringTable.LoadString17037()}{main.Number}{StringTable.DEL()}{string.Join(StringTable.Nm(), HouseLabels.MeterLines(DistributionBoard.All(db, tr).Where(v => Drawing.ReadPole(tr, v.PoleId) is { } vp && Drawing.FeedingTp(db, tr, vp.RouteId, s) == App.SelectedTpId)))}{StringTable.eH()}");
         }
         foreach (var w in warns) dump.AppendLine(StringTable.UL() + w.Replace(StringTable.GetString63(), StringTable.Nm()));
         string dir = Environment.GetEnvironmentVariable(StringTable.UE());
