@@ -46,7 +46,7 @@ public static partial class CableLayout
         var pc = Reference.Pipes;
         return (runs ?? PipeRuns(plan))
             .Where(r => r.Closed == null)
-            .GroupBy(r => pc?.PipePlace(tr, r.FromM - r.DepthM, r.FromM, r.ToM, r.FromM + r.LengthM, mpu) ?? Guid.NewGuid().ToString())
+            .GroupBy(r => pc != null ? FormatPipeRunSpan(tr, r, mpu) : Guid.NewGuid().ToString())
             .Select(g => new PipePlace { Runs = g.ToList() }).ToList();
     }
 
