@@ -117,7 +117,7 @@ public partial class Commands
             // report.
             if (issues.Count > 0)
                 throw new InvalidOperationException(string.Join(DiagTestLine.ListSeparator, issues));
-            r.AppendLine(DiagReportLine.Status);
+            r.AppendLine(DiagTestLine.Status);
         }
         catch (Exception ex)
         {
@@ -132,7 +132,7 @@ public partial class Commands
             r.ToString(), new System.Text.UTF8Encoding(true));
         // Pass or fail is decided by whether the report holds the pass line. That line is appended
         // only when no issue and no exception occurred.
-        doc.Editor.WriteMessage(DiagTestLine.StatusEight + (r.ToString().Contains(DiagReportLine.Status)
+        doc.Editor.WriteMessage(DiagTestLine.StatusEight + (r.ToString().Contains(DiagTestLine.Status)
             ? DiagTestLine.StatusNine
             : DiagTestLine.StatusTen) + DiagTestLine.StatusEleven);
     }
@@ -161,7 +161,7 @@ public partial class Commands
             // Times are reported in seconds to three decimals.
             r.AppendLine(
                 $"{DiagTestLine.ReportColdSeconds}{cold:F3}{DiagTestLine.ReportWarmSeconds}{warm:F3}{DiagTestLine.Ln}");
-            r.AppendLine(DiagReportLine.Status);
+            r.AppendLine(DiagTestLine.Status);
         }
         catch (Exception ex)
         {
@@ -280,7 +280,7 @@ public partial class Commands
 
             if (issues.Count > 0)
                 throw new InvalidOperationException(string.Join(DiagTestLine.ListSeparator, issues));
-            r.AppendLine(DiagReportLine.Status);
+            r.AppendLine(DiagTestLine.Status);
         }
         catch (Exception ex)
         {
@@ -291,7 +291,7 @@ public partial class Commands
             Path.Combine(Environment.GetEnvironmentVariable(DiagTestLine.TmpKey) ?? Path.GetTempPath(),
                 DiagTestLine.OrderFile),
             r.ToString(), new System.Text.UTF8Encoding(true));
-        doc.Editor.WriteMessage(DiagTestLine.OrderDone + (r.ToString().Contains(DiagReportLine.Status)
+        doc.Editor.WriteMessage(DiagTestLine.OrderDone + (r.ToString().Contains(DiagTestLine.Status)
             ? DiagTestLine.StatusNine
             : DiagTestLine.StatusTen) + DiagTestLine.StatusEleven);
     }

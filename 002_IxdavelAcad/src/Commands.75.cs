@@ -5,9 +5,7 @@ using System.Text;
 using AcadTools;
 using App.Text;
 using Autodesk.AutoCAD.DatabaseServices;
-using Ixdavel.Acad.Ec;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Ec;
 using Ixdavel.Core.Loads;
 
 namespace Ixdavel.Acad {
@@ -25,7 +23,7 @@ namespace Ixdavel.Acad {
             context.Transformer = tp;
             context.Network = CableBalancer.Build(db, settings, context.Transformer);
             report.AppendLine($"{StringTable.ByK()}{prefix}{StringTable.Byk()}{string.Join(", ", context.Network.Cables.Select(DelegateCache.Instance.FormatBusTag))}");
-            report.AppendLine($"{StringTable.abl()}{context.Transformer.Name}{StringTable.ByL()}{context.Network.BuildSeconds:F0}{StringTable.Byl()}{context.Network.Builds}{StringTable.ByM()}{context.Network.Cables.Count}{StringTable.Bym()}{context.Network.Single.Count}: ТП {string.Join(", ", context.Network.Cables.Where(context.A).Select(DelegateCache.Instance.GetShortName))}");
+            report.AppendLine($"{StringTable.abl()}{context.Transformer.Name}{StringTable.ByL()}{context.Network.BuildSeconds:F0}{StringTable.Byl()}{context.Network.Builds}{StringTable.ByM()}{context.Network.Cables.Count}{StringTable.Bym()}{context.Network.Single.Count}: ТП {string.Join(", ", context.Network.Cables.Where(context.IsSingleLine).Select(DelegateCache.Instance.GetShortName))}");
             foreach (CableBalancer.WorkItem work in context.Network.Works)
                 report.AppendLine($"{StringTable.ByN()}{work.Name}{StringTable.Byn()}{work.Inputs[0]}{StringTable.ByO()}{work.Inputs[1]}{StringTable.Byo()}{work.Current}");
             foreach (string foreign in context.Network.Foreign)
@@ -38,7 +36,7 @@ namespace Ixdavel.Acad {
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 NetCalc.CalculateAll(db, tr, settings);
-                List<SubstationResult> actual = NetCalc.Substations.Where(context.A).OrderBy(DelegateCache.Instance.GetBusSectionNo).ToList();
+                List<SubstationResult> actual = NetCalc.Substations.Where(context.MatchesTransformer).OrderBy(DelegateCache.Instance.GetBusSectionNo).ToList();
                 string names = string.Join(", ", actual.Select(DelegateCache.Instance.FormatBusInfo));
                 // Counts as a match only when exactly two substations come back and both bus loads
                 // agree with the balancer's figures to within 0.05 kVA.
@@ -65,7 +63,7 @@ namespace Ixdavel.Acad {
                 List<string> applied = ApplyBusAndWorkChanges(db, tr, settings, context.Network, best.Bus, best.Work);
                 report.AppendLine("   Фаза 3: подключу нагрузку к " + (applied.Count == 0 ? "грани схемы не сработало" : string.Join(", ", applied)));
                 NetCalc.CalculateAll(db, tr, settings);
-                List<SubstationResult> loaded = NetCalc.Substations.Where(context.a).OrderBy(DelegateCache.Instance.GetSectionIndex).ToList();
+                List<SubstationResult> loaded = NetCalc.Substations.Where(context.MatchesTransformerAgain).OrderBy(DelegateCache.Instance.GetSectionIndex).ToList();
                 bool loadedMatches = loaded.Count == 2 && Math.Abs(loaded[0].BusKva - bestFirst.BusKva) < 0.05 && Math.Abs(loaded[1].BusKva - bestSecond.BusKva) < 0.05;
                 report.AppendLine($"   Фаза 3: с нагрузкой ПС: {string.Join(", ", loaded.Select(DelegateCache.Instance.FormatBusLine))}, {(loadedMatches ? "0,4кВ" : "✗")}");
                 tr.Abort();
@@ -80,7 +78,7 @@ namespace Ixdavel.Acad {
             }
             if (context.Network.Single.Count > 0)
             {
-                KlLineRecord single = context.Network.Cables.First(context.a);
+                KlLineRecord single = context.Network.Cables.First(context.IsSingleLineAgain);
                 // The single cable is excluded here, and its resulting bus is compared with its
                 // baseline bus.
                 CableBalancer.BalanceOutcome alone = context.Network.Balance(context.BusBaseline, context.work0, new HashSet<ObjectId> { single.Id }, fixedLast, 20000L);

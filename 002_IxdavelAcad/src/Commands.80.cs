@@ -211,7 +211,7 @@ namespace Ixdavel.Acad
             try
             {
                 // The sheet host is configured before the frames are scanned and read.
-                IxdavelPlugin.ConfigureSheetHost();
+                App.ConfigureSheetHost();
                 int own = SheetDrawing.Scan(db).Count;
                 sb.AppendLine($"{StringTable.OwnFramesCount()}{own}");
 

@@ -16,7 +16,7 @@ public partial class Commands
         var contractViolation = new System.Collections.Generic.List<string>();
         try
         {
-            IxdavelPlugin.ConfigureSheetHost();
+            App.ConfigureSheetHost();
             // Reads doc.Database twice to log whether repeated access yields the same managed
             // wrapper and the same native database.
             bool sameDb = object.ReferenceEquals(doc.Database, doc.Database);
@@ -102,7 +102,7 @@ public partial class Commands
         try
         {
             // If Prepare throws, only the before listing and the error reach the report.
-            IxdavelPlugin.ConfigureSheetHost(); ReportPrefixedBlocks(StringTable.BeforePrepareTag(), db, log); Obvovio.Acad.Sheets.SheetDrawing.Prepare(db); ReportPrefixedBlocks(StringTable.AfterPrepareTag(), db, log);
+            App.ConfigureSheetHost(); ReportPrefixedBlocks(StringTable.BeforePrepareTag(), db, log); Obvovio.Acad.Sheets.SheetDrawing.Prepare(db); ReportPrefixedBlocks(StringTable.AfterPrepareTag(), db, log);
         }
         catch (System.Exception ex) { log.AppendLine(StringTable.DiagP200ErrorPrefix()+ex); }
         System.IO.File.WriteAllText(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable(StringTable.TempVariable()) ?? System.IO.Path.GetTempPath(),StringTable.DiagP200FileName()), log.ToString(), new System.Text.UTF8Encoding(true));

@@ -199,13 +199,15 @@ public partial class Commands
         Database db = Doc.Database;
         StringBuilder log = new();
         List<string> errors = new();
+        // Marks in the report that a stage has run, with the errors reported up to then.
+        void MarkStage(string stage) => log.AppendLine(stage + ": " + errors.Count);
         try
         {
             // Sections are switched only when the variable is set and non-empty.
             string? dev = Environment.GetEnvironmentVariable(StringTable.GetString8606());
             if (dev is not null && dev.Length > 0)
             {
-                IxdavelPlugin.ConfigureSheetHost();
+                App.ConfigureSheetHost();
                 // Both ids are registered only if absent, so repeated runs do not register twice.
                 foreach (string id2 in new[] { dev, StringTable.GetString107() })
                 {
