@@ -179,9 +179,9 @@ public partial class Commands {
                     var line = (Polyline)tr.GetObject(id, OpenMode.ForRead);
                     var onRoute = Drawing.OwnPolesOnRoute(db, tr, line, settings);
 
-                    // Poles on this route that take a circuit number above the route's circuit
+                    // Poles on this route with a consumer on a circuit number above the route's circuit
                     // count.
-                    foreach (var (pole, _) in onRoute.Where(h => h.Item1.FromCircuit > route.Circuits.Count))
+                    foreach (var (pole, _) in onRoute.Where(h => h.Item1.Consumers.Any(c => c.Circuit > route.Circuits.Count)))
                         issues.AppendLine($"{StringTable.qr()}{pole.Number}{StringTable.Ve()}{route.LineName}{StringTable.VF()}");
                     
                     foreach (var vru in DistributionBoard.All(db, tr).Where(v => v.Circuit > route.Circuits.Count))

@@ -218,7 +218,7 @@ public partial class Commands
                     foreach (var (zLine, add, exCount) in zLines)
                         AddLoadRow($"{zLine}: {add}{FormatCountLabel(exCount)}", FormatCount(add), "", "", "", null, null, null);
                 else
-                    AddLoadRow($"вновь вводимые: {g.DesignCount}{FormatCountLabel(g.AtPoles)}", FormatCount(g.DesignCount), "", "", "", null, null, null);
+                    AddLoadRow($"вновь вводимые: {g.DesignCount}{FormatCountLabel(g.AtPoles ? 1 : 0)}", FormatCount(g.DesignCount), "", "", "", null, null, null);
             }
             if (g.ExistingCount > 0)
                 AddLoadRow($"имеющиеся: {g.ExistingCount}", "", FormatCount(g.ExistingCount), "", "", null, null, null);

@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using App.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Acad.Explorer;
 using static Ixdavel.Acad.Ui.Dialogs;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Ll;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Acad;
@@ -33,7 +30,7 @@ public partial class Commands
         {
             // A source can appear in several networks — only its first occurrence gets a table.
             foreach (var sb in withTp && whi.Add(r.SourceId)
-                ? NetCalc.Substations.Where(z => z.Our && z.PowerSource == r.SourceId)
+                ? NetCalc.Substations.Where(z => z.Id == r.SourceId)
                 : new List<Ixdavel.Core.Calc.SubstationResult>())
             {
                 blocks.Add(new ReportBlock
@@ -62,7 +59,7 @@ public partial class Commands
             if (r.Segments.Count > 0) blk.Lines.Add($"{NEvening}{App.Num(r.Total.Kw, NNumberFormat2)}{NDayOut}{App.Num(r.Total.EveningKw, NNumberFormat2)}{NDay}{App.Num(r.Total.DayKw, NNumberFormat2)}{NDayTail}{NCosPhi}{App.Num(r.Total.CosPhi, NNumberFormat3)}{NCosKva}{App.Num(r.Total.Kva, NNumberFormat2)}{NKvaCurrent}{App.Num(r.Total.Kva / (Math.Sqrt(3) * NetCalc.Reference.ULineKv), NNumberFormat2)}{NA2}{(r.Total.Houses > 0 ? $"{NLotsLead}{r.Total.Houses}" : StringTable.GetString30())}{StringTable.GetString203()}");
             blk.Lines.AddRange(r.Total.Steps);
             blocks.Add(blk);
-            if (r.Problems.Count > 0) blocks.Add(new ReportBlock { Heading = NNoProject, Lines = r.Problems.Select(L).ToList() });
+            if (r.Problems.Count > 0) blocks.Add(new ReportBlock { Heading = NNoProject, Lines = r.Problems.ToList() });
             var ct = new ReportBlock { Heading = NTable2, Head = [NCheckMethod, NProtection, NCriterion, NNumValue, NSource], Wide = 4 };
             // Kinds runs parallel to Rows, with one entry per row.
             foreach (var ck in r.Checks) { ct.Rows.Add([ck.Name, ck.Value, ck.Limit, ck.StatusText, ck.Source]); ct.Kinds.Add(MapCheckStatusCode(ck.Status)); }
@@ -76,6 +73,8 @@ public partial class Commands
             var keep = r.Total.Houses > 0 || !fl;
             var lz = fl && !keep && !full;
             void AddColumn(string g, string t, double width, Func<SegmentResult, string> f) => cols.Add((g, t, width, f));
+            // Column width in the compact layout of the settings, else the normal one.
+            double PickByCompact(double normal, double compact) => s.SchemeCompact ? compact : normal;
             AddColumn(NSegment, fl ? NSegmentTp : NKvzh, PickByCompact(32, 28), FormatSegmentRange);
             AddColumn(NSegment, NLineType, PickByCompact(13, GeoCorridorM), s => s.LineType);
             AddColumn(NSegment, NPoleType, PickByCompact(13, GeoCorridorM), s => s.PoleType);
@@ -129,6 +128,25 @@ public partial class Commands
                 if (segs.Groups.Count > 0 && segs.Groups[^1].Item1 == c.Item1) segs.Groups[^1] = (c.Item1, segs.Groups[^1].Item2 + 1);
                 else segs.Groups.Add((c.Item1, 1));
             }
+            // A full-width section heading row: the title in the first cell, the rest empty.
+            void AddSectionRow(string title)
+            {
+                var row = new string[cols.Count];
+                for (var i = 0; i < row.Length; i++) row[i] = StringTable.GetString30();
+                row[0] = title;
+                segs.Sections.Add(segs.Rows.Count);
+                segs.Rows.Add(row);
+                segs.Kinds.Add(0);
+            }
+            // One row per segment, each cell from its column's formatter.
+            void AddSegmentRows(List<SegmentResult> list)
+            {
+                foreach (var sg in list)
+                {
+                    segs.Rows.Add(cols.Select(c => c.Item4(sg)).ToArray());
+                    segs.Kinds.Add(0);
+                }
+            }
             // Outgoing segments per start node, kept in input order. The first one continues the
             // trunk and every later one starts a branch.
             var kids = r.Segments.GroupBy(s => s.FromId).ToDictionary(g => g.Key, g => g.ToList());
@@ -172,8 +190,8 @@ public partial class Commands
             foreach (var (ch, trunkC) in fl
                 ? []
                 : results.Where(c => c != r).Select(c => (c, f: c.Segments.OrderBy(s => s.Number).ToList())).Where(t => t.f.Count > 0
-                    && NetCalc.Networks.TryGetValue(t.f[0].FromId, out var fc) && fc.Item1 == Ixdavel.Core.Sources.Tp
-                    && (t.c.Kind != Ixdavel.Core.Sources.Tp || t.c.LineName.Contains(t.f[^1].FromName) || t.c.LineName.Contains(t.f[^1].FromId))))
+                    && Networks(results).TryGetValue(t.f[0].FromId, out var fc) && fc.Kind == NSourceKindTp
+                    && (t.c.Kind != NSourceKindTp || t.c.LineName.Contains(t.f[^1].FromName) || t.c.LineName.Contains(t.f[^1].FromId))))
             {
                 // The name is cut at the marker only when the marker is past position zero. If the
                 // marker is absent or first, the whole name is kept.
@@ -261,7 +279,7 @@ public partial class Commands
                 if (r.WithoutService.Count > 0) svc.Notes.Add(r.WithoutService.All(whr => whr.Segment == 0) ? NServicesForLast : NNoServices);
                 blocks.Add(svc);
             }
-            if (r.Assumptions.Count > 0) blocks.Add(new ReportBlock { Heading = NAssumptions, Lines = r.Assumptions.Select(L).ToList() });
+            if (r.Assumptions.Count > 0) blocks.Add(new ReportBlock { Heading = NAssumptions, Lines = r.Assumptions.ToList() });
         }
         return blocks;
     }

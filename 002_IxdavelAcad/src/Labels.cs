@@ -12,7 +12,7 @@ namespace Ixdavel.Acad;
 /// Геометрия выноски — в расширенных данных вставки (<see cref="LeaderApp"/>): длина и угол до
 /// острия от точки вставки, длина полки, признак «полка влево».
 /// </summary>
-public static class Labels
+public static partial class Labels
 {
     public const string LeaderBlockName = "NZ_ВЫНОСКА";
     public const string MeterBlockName = "NZ_СЧЁТЧИК";

@@ -6,7 +6,7 @@ using static Ixdavel.Core.Text.StringPool;
 
 namespace Ixdavel.Core.Calc
 {
-    public sealed class SegmentResult
+    public sealed partial class SegmentResult
     {
         public string FromName { get; set; } = DefaultText();
         public string ToName { get; set; } = DefaultText();
@@ -59,7 +59,7 @@ namespace Ixdavel.Core.Calc
         public string Text { get; set; } = DefaultText();
     }
 
-    public sealed class ServiceResult
+    public sealed partial class ServiceResult
     {
         public string NodeId { get; set; } = DefaultText();
         public string NodeName { get; set; } = DefaultText();
@@ -77,7 +77,7 @@ namespace Ixdavel.Core.Calc
         public bool IsHouse { get; set; }
     }
 
-    public sealed class CalcResult
+    public sealed partial class CalcResult
     {
         public string LineName { get; set; } = DefaultText();
         public string LineKey { get; set; } = DefaultText();

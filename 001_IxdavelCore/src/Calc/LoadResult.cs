@@ -8,7 +8,7 @@ namespace Ixdavel.Core.Calc
     /// Расчётная нагрузка: вечерний и дневной максимумы, реактивная мощность, разбивка по видам
     /// потребителей, шаги расчёта и замечания.
     /// </summary>
-    public sealed class LoadResult
+    public sealed partial class LoadResult
     {
         public double EveningKw { get; set; }
         public double DayKw { get; set; }
