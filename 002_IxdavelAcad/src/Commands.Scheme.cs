@@ -36,7 +36,7 @@ namespace Ixdavel.Acad
                     if (root == null) return;
 
                     List<KlLineRecord> net = EnDims.NetOf(tr, lines, root, poles, s);
-                    var spans = net.SelectMany(l => EnDims.SpansOf(tr, l, poles, s)).ToList();
+                    var spans = net.SelectMany(l => EnDims.Spans(tr, l, poles, s)).ToList();
                     if (spans.Count == 0)
                     {
                         Report("На линии " + root.Name + " нет пролётов (проверьте опоры и длину провода).");
@@ -113,7 +113,7 @@ namespace Ixdavel.Acad
                     : new EnOutLampRecord();
                 // Cancelling the dialog leaves the template unchanged and places nothing.
                 if (!Modal.Show(new Ui.EnOutLampWindow(rec, s.Lamps, true,
-                        () => PoleLayout.LampMarks(db), CreateLampLabelResolver(db))).GetValueOrDefault())
+                        new LampSource { Settings = s }.GetLamps, CreateLampLabelResolver(db))).GetValueOrDefault())
                     return;
                 // The dialog edited rec in place. The template keeps this instance, and the next
                 // placement copies its fields except Label and Position.
@@ -148,7 +148,11 @@ namespace Ixdavel.Acad
         /// <summary>Подписи уже стоящих светильников для предзаполнения подписи.</summary>
         private static Func<string, string> CreateLampLabelResolver(Database db)
         {
-            return name => PoleLayout.NextOutLampLabel(db, name);
+            return name =>
+            {
+                using Transaction tr = db.TransactionManager.StartTransaction();
+                return EnOut.LabelDefault(db, tr, name);
+            };
         }
 
         // Запомнить подпись светильника как умолчание проекта; пустую подпись не запоминаем.
@@ -209,7 +213,7 @@ namespace Ixdavel.Acad
                     return;
                 }
                 if (!Modal.Show(new Ui.EnOutLampWindow(rec, s.Lamps, false,
-                        () => PoleLayout.LampMarks(db), CreateLampLabelResolver(db))).GetValueOrDefault())
+                        new LampSource { Settings = s }.GetLamps, CreateLampLabelResolver(db))).GetValueOrDefault())
                     return;
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
@@ -264,7 +268,7 @@ namespace Ixdavel.Acad
                         if (!App.Confirm(tb.FrameTitle + " - выбираем ступенчатую таблицу«Да», оренгенку «Нет».",
                                 "Схема ВЛ", showCancel: false))
                             ps.SchemeTableStepped = true;
-                        SchTable.Draw(tr, ed.CurrentSpace, tb, ps.TextHeightM);
+                        SchTable.Draw(tr, db.CurrentSpaceId, tb, ps.TextHeightM);
                     }
                     tr.Commit();
                     ed.UpdateScreen();

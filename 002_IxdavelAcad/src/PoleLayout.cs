@@ -16,7 +16,7 @@ namespace Ixdavel.Acad;
 
 /// <summary>Lighting lines and poles of the model: line data in the polyline's extra keys,
 /// pole data stored on the pole's block reference.</summary>
-public static class PoleLayout
+public static partial class PoleLayout
 {
     public const string KeyPrefix = "en.";
 

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Ixdavel.Acad;
 
-public sealed class ProjectSettings
+public sealed partial class ProjectSettings
 {
     public const string StoreKey = "IXDAVEL_PROJECT";
 
