@@ -11,8 +11,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands {
     private static void CollectLiveEntries(Database localDb, Transaction tr, ProjectSettings projectSettings,
-
-    private static void CollectLiveEntries(Database localDb, Transaction tr, ProjectSettings projectSettings,
         List<CalcResult> results, DrawingSheets sheets, List<ReportItem> items) {
         StaleUpdater updater = new StaleUpdater();
         Dictionary<string, (Point3d Origin, List<ObjectId> Frames)> spots = ScanPlacedTables(localDb, tr);

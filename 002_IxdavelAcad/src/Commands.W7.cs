@@ -38,6 +38,57 @@ public partial class Commands
         public List<ObjectId> ids;
     }
 
+    /// <summary>
+    /// State of CollectLiveEntries: the calculation tables found stale and the table each placed
+    /// part belongs to. Both update actions of the report item read them.
+    /// </summary>
+    private sealed class StaleUpdater
+    {
+        public List<string> stale;
+        public Dictionary<ObjectId, string> NamesById;
+
+        /// <summary>Places every stale calculation table again.</summary>
+        internal void UpdateStale(Database db, ProjectSettings s, List<Ui.UpdateReport> reports, List<string> skipped) =>
+            RunUpdateAll(db, s, stale, reports, skipped);
+
+        /// <summary>Places again only the table the picked part belongs to; a part of no table does nothing.</summary>
+        internal void UpdateById(Database db, ProjectSettings s, ObjectId id, List<Ui.UpdateReport> reports, List<string> skipped)
+        {
+            if (NamesById.TryGetValue(id, out string name))
+                RunUpdateAll(db, s, new List<string> { name }, reports, skipped);
+        }
+    }
+
+    /// <summary>State of BuildDocEntries: the key of the document group the row updates.</summary>
+    private sealed class DocUpdateContext
+    {
+        public string key;
+
+        internal void RunKeyUpdate(Database db, ProjectSettings s, List<Ui.UpdateReport> reports, List<string> skipped) =>
+            UpdateSingleDoc(db, s, key, reports, skipped);
+    }
+
+    /// <summary>State of UpdateSingleDoc: the open transaction the placed tables are read in.</summary>
+    private sealed class ObjectGetter
+    {
+        public Transaction Transaction;
+
+        internal DBObject GetObject2(ObjectId id) => Transaction.GetObject(id, OpenMode.ForRead);
+    }
+
+    /// <summary>State of FilterMovedNotes: the rows already listed as moved out of the table.</summary>
+    private sealed class MovedFilter
+    {
+        public List<string[]> moved;
+
+        /// <summary>
+        /// A diff line that is not one of the moved rows. Diff lines give a row as its non-empty
+        /// cells joined the way TableDiffReporter writes them.
+        /// </summary>
+        internal bool NotMoved(string line) =>
+            !moved.Any(row => string.Join(" | ", row.Where(c => c.Length > 0)) == line);
+    }
+
     private sealed partial class DelegateCache
     {
         /// <summary>A support with one circuit.</summary>
