@@ -79,7 +79,7 @@ public static partial class Drawing
         }
 
         // A board that now stands further than its service span — a note, not a change.
-        foreach (var v in DistributionBoard.All(db, tr).Where(v => ((IEnumerable<ObjectId>)v.RouteIds).Contains(routeId))) {
+        foreach (var v in DistributionBoard.All(db, tr).Where(v => v.PoleId == fresh.Id)) {
             // A board without a service span is never checked.
             if (DistributionBoard.MaxServiceSpanM(v, s) is not double maxSpan) continue;
             // 0.05 m of slack keeps a board standing exactly at its span from raising a note.
@@ -107,7 +107,7 @@ public static partial class Drawing
             if (padEnds.Contains(end.Id)) continue;
             if (end.StrutManual is null && App.Reference.Supports.TryGetValue(end.Mark, out var sup)
                 && sup.StrutPlacement != "at-support") {
-                var st = RoutePlacer.StrutDirection(sup.StrutPlacement, Pt(end), Pt(nb), null);
+                var st = RoutePlacer.StrutDirection(sup.StrutPlacement, new Pt(end.Position.X, end.Position.Y), new Pt(nb.Position.X, nb.Position.Y), null);
                 if (st is not null) {
                     var br = (BlockReference)tr.GetObject(end.Id, OpenMode.ForRead);
                     // Angles are compared modulo 2π, so 0 and 2π count as equal and the block is
@@ -153,7 +153,7 @@ public static partial class Drawing
     {
         // With fewer than two poles there is no span to slide along.
         if (res.Poles.Count < 2) return;
-        List<Shape> shapes;
+        List<GeoShape> shapes;
         try { shapes = GeoScan.Shapes(db, tr, s, new[] { pts }, 12, out _); }
         catch (System.IO.IOException) { return; } // surroundings unavailable: placement stays as is
         var kerbs = Kerbs.All(db, tr, s);
@@ -161,14 +161,16 @@ public static partial class Drawing
         if (shapes.Count == 0 && kerbs.Count == 0) return; // nothing nearby
         // Offsets are measured from the axis when the settings ask for it; otherwise the
         // half-width of the first named pole type is used, or 0 when that type is unknown.
-        var half = s.ProximityFromAxis ? 0.0 : GeoScan.PostHalfM(res.Poles.Select(p => p.Type).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "") ?? 0.0;
-        var coord = res.Poles.Select(p => p.StationM).ToList();
+        var half = s.ProximityFromAxis ? 0.0 : GeoScan.PostHalfM(res.Poles.Select(p => p.Mark).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "") ?? 0.0;
         var scale = s.MetersPerUnit ?? 1.0;
-        var vertex = res.Poles.Select(p => p.IsVertex).ToList();
+        var near = new ProximityDescriber { half = half, shapes = shapes, kerbs = kerbs, RoadNorms = vli, Points = pts, kept = kept, Scale = scale };
+        var coord = res.Poles.Select(near.AxisOffset).ToList();
+        // Vertices and poles standing on a kept pole are fixed.
+        var vertex = res.Poles.Select(near.IsOnPoint).ToList();
         // The slides come back in the order of the poles, so index i of slides matches index i of
         // res.Poles.
         var slides = Ixdavel.Core.Geo.AvoidPlacement.All(coord, vertex, mpu,
-            m => GeoScan.ClearanceMark(m, "ℹ️")?.Glyph ?? "🔺", 0.25);
+            near.DescribePoint, 0.25);
         for (var i = 0; i < slides.Count; i++) {
             var pl = res.Poles[i]; var sl = slides[i];
             if (sl.Moved) {
@@ -186,14 +188,14 @@ public static partial class Drawing
     }
 
     /// <summary>
-    /// Orders poles by station. When a dead-zone pole is not first, the run up to it is reversed
-    /// and the rest follow, e.g. stations 1,2,3(dz),4 give 3,2,1,4.
+    /// Orders poles by station. When a feed-point pole is not first, the run up to it is reversed
+    /// and the rest follow, e.g. stations 1,2,3(feed),4 give 3,2,1,4.
     /// </summary>
     public static List<(PoleRecord rec, double at)> NumberingOrder(List<(PoleRecord rec, double at)> own)
     {
         var o = own.OrderBy(t => t.at).ToList();
-        var dz = o.FindIndex(t => t.rec.IsDeadZone);
-        // -1 (no dead zone) and 0 (already first) keep plain station order.
+        var dz = o.FindIndex(t => t.rec.FeedPoint);
+        // -1 (no feed point) and 0 (already first) keep plain station order.
         if (dz <= 0) return o;
         var res = new List<(PoleRecord, double)>();
         for (var i = dz; i >= 0; i--) res.Add(o[i]);

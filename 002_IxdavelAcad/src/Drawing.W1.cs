@@ -12,3 +12,16 @@ public static partial class Drawing
         return (circuits, App.Reference.PostOf(circuits)?.PostCode ?? "");
     }
 }
+
+/// <summary>Номера опор ответвления.</summary>
+public static class PoleMaker
+{
+    /// <summary>
+    /// Index of a branch pole number under its prefix: "3A-7" under "3A-" gives 7. A number
+    /// without the prefix, or with no plain integer after it, gives 0.
+    /// </summary>
+    public static int BranchIndex(string number, string prefix) =>
+        number != null && number.StartsWith(prefix, System.StringComparison.Ordinal)
+        && int.TryParse(number.Substring(prefix.Length), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var n)
+            ? n : 0;
+}
