@@ -42466,5 +42466,75 @@ namespace App.Text
 		{
 			return Cache[16773] ?? DecodeString(16773, 791579, 0);
 		}
+
+		public static string BracketDesignationPrefix()
+		{
+			return Cache[27048] ?? DecodeString(27048, 791579, 0);
+		}
+
+		public static string HouseCheckMarker()
+		{
+			return Cache[27049] ?? DecodeString(27049, 791579, 0);
+		}
+
+		public static string HouseRouteRowName()
+		{
+			return Cache[27050] ?? DecodeString(27050, 791579, 0);
+		}
+
+		public static string HouseTestLineName()
+		{
+			return Cache[27051] ?? DecodeString(27051, 791579, 0);
+		}
+
+		public static string InstallDesignationA()
+		{
+			return Cache[27052] ?? DecodeString(27052, 791579, 0);
+		}
+
+		public static string InstallDesignationB()
+		{
+			return Cache[27053] ?? DecodeString(27053, 791579, 0);
+		}
+
+		public static string InstallDesignationC()
+		{
+			return Cache[27054] ?? DecodeString(27054, 791579, 0);
+		}
+
+		public static string KcDocKeyPrefix()
+		{
+			return Cache[27055] ?? DecodeString(27055, 791579, 0);
+		}
+
+		public static string SeamEntryPrefix()
+		{
+			return Cache[27056] ?? DecodeString(27056, 791579, 0);
+		}
+
+		public static string SpigotRemarkMarkerA()
+		{
+			return Cache[27057] ?? DecodeString(27057, 791579, 0);
+		}
+
+		public static string SpigotRemarkMarkerB()
+		{
+			return Cache[27058] ?? DecodeString(27058, 791579, 0);
+		}
+
+		public static string StandardBracketMark()
+		{
+			return Cache[27059] ?? DecodeString(27059, 791579, 0);
+		}
+
+		public static string StandardPoleSeries()
+		{
+			return Cache[27060] ?? DecodeString(27060, 791579, 0);
+		}
+
+		public static string WorksCheckMarker()
+		{
+			return Cache[27061] ?? DecodeString(27061, 791579, 0);
+		}
 	}
 }
