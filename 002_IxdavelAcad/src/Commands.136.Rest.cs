@@ -85,8 +85,8 @@ namespace Ixdavel.Acad
                 d1 = widened.Item1;
                 d2 = widened.Item2;
             }
-            split.D1 = d1;
-            split.D2 = d2;
+            split.Distance1 = d1;
+            split.Distance2 = d2;
             Point3d mid = context.leadPl.GetPointAtDist((d1 + d2) / 2.0);
             Vector3d tangent = context.leadPl.GetFirstDerivative(context.leadPl.GetParameterAtPoint(mid));
             Vector3d normal = tangent.GetNormal();
@@ -174,28 +174,28 @@ namespace Ixdavel.Acad
                 filter.firstTrench = CableLayout.AllTrenches(db, tr, settings).FirstOrDefault(filter.TrenchContainsLead);
                 // Stretch only when the split range beats the trench by more than 0.5 m, e.g. 40
                 // units at 0.5 m per unit is 20 m against an 18 m trench.
-                if (filter.firstTrench != null && (split.D2 - split.D1) * filter.MetersPerUnit > filter.firstTrench.LengthM + 0.5)
+                if (filter.firstTrench != null && (split.Distance2 - split.Distance1) * filter.MetersPerUnit > filter.firstTrench.LengthM + 0.5)
                 {
                     var lead = (Polyline)tr.GetObject(split.Lead.Id, OpenMode.ForWrite);
                     // Vertices at both range ends let the stretched copy break exactly at D1 and
                     // D2.
-                    CableLayout.InsertVertex(lead, Math.Max(split.D1, split.D2));
-                    CableLayout.InsertVertex(lead, Math.Min(split.D1, split.D2));
+                    CableLayout.InsertVertex(lead, Math.Max(split.Distance1, split.Distance2));
+                    CableLayout.InsertVertex(lead, Math.Min(split.Distance1, split.Distance2));
                     // The temporary polyline is never added to the database; only its vertices are
                     // copied onto the trench.
                     using var stretched = new Polyline();
-                    foreach ((Point2d point, double bulge) in CableLayout.StretchVerts(lead, split.D1, split.D2))
+                    foreach ((Point2d point, double bulge) in CableLayout.StretchVerts(lead, split.Distance1, split.Distance2))
                     {
                         stretched.AddVertexAt(stretched.NumberOfVertices, point, bulge, 0.0, 0.0);
                     }
                     CableLayout.CopyVertices((Polyline)tr.GetObject(filter.firstTrench.Id, OpenMode.ForWrite), stretched);
                     report.Add(StringTable.GetString5852() + CableLayout.TrenchShown(db, tr, settings, filter.firstTrench)
                         + StringTable.GetString11416() + App.Num(filter.firstTrench.LengthM, StringTable.GetString1718())
-                        + StringTable.GetString1935() + App.Num((split.D2 - split.D1) * filter.MetersPerUnit, StringTable.GetString1718())
+                        + StringTable.GetString1935() + App.Num((split.Distance2 - split.Distance1) * filter.MetersPerUnit, StringTable.GetString1718())
                         + StringTable.GetString11417());
                     // Updated after the report line so the message shows both the old and the new
                     // length.
-                    filter.firstTrench.LengthM = (split.D2 - split.D1) * filter.MetersPerUnit;
+                    filter.firstTrench.LengthM = (split.Distance2 - split.Distance1) * filter.MetersPerUnit;
                 }
                 // Committed before the layout steps below, which work from the database.
                 tr.Commit();
@@ -210,8 +210,8 @@ namespace Ixdavel.Acad
                 if (filter.firstTrench == null)
                 {
                     List<KlLineRecord> layoutLines = new List<KlLineRecord> { split.Lead }.Concat(firstLines).ToList();
-                    text = DescribeLayout(db, settings, layoutLines, split.Lead, split.D1, split.D2,
-                        (split.D2 - split.D1) * filter.MetersPerUnit, true, null, out changed, 3.0, null, null, false, false);
+                    text = DescribeLayout(db, settings, layoutLines, split.Lead, split.Distance1, split.Distance2,
+                        (split.Distance2 - split.Distance1) * filter.MetersPerUnit, true, null, out changed, 3.0, null, null, false, false);
                 }
                 else
                 {
