@@ -43,7 +43,7 @@ public partial class Commands
                 if (node == null) continue;
                 // Takes the first segment starting at the line's node. A line with no plan entry,
                 // no node in this input or no outgoing segment is skipped.
-                var segment = calc.Segments.FirstOrDefault(s => s.From == node.Id);
+                var segment = calc.Segments.FirstOrDefault(s => s.FromId == node.Id);
                 if (segment == null) continue;
                 // A mode bucket is created only when a line matches, so a mode with no matched
                 // lines never appears as a key.
