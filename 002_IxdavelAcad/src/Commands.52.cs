@@ -146,7 +146,7 @@ public partial class Commands {
                     Math.Abs(reserved.Sum(DelegateCache.Instance.SegmentLengthW) - 4.11) > 0.25)
                     throw new InvalidOperationException(Txt.GetString6339() + string.Join(Txt.GetString525(),
                         plan2.Segments.Where(x => x.TrenchId == jointTr.TrenchId).Select(DelegateCache.Instance.SegmentDescription)));
-                if (reserved.Any(x => x.Crossing != usual[0].Crossing))
+                if (reserved.Any(x => x.AtCrossing != usual[0].AtCrossing))
                     throw new InvalidOperationException(Txt.GetString6340() + string.Join(Txt.GetString525(),
                         plan2.Segments.Where(x => x.TrenchId == jointTr.TrenchId).Select(DelegateCache.Instance.SegmentSectionText)));
                 if (!CableLayout.Trenches(db, tr, s).Rows.Any(DelegateCache.Instance.LastPartContainsDia))
@@ -217,7 +217,7 @@ public partial class Commands {
             // section.
             if (jointSecs.Count != 1 || !jointSecs[0].Segments.Any(DelegateCache.Instance.HasCrossingNote) ||
                 jointSecs[0].Segments.Where(DelegateCache.Instance.IsNotAtCrossing).Select(TrenchSizeLabel).Distinct().Count() != 1 ||
-                jointSecs[0].Segments.Where(DelegateCache.Instance.IsAtCrossing).Any(x => x.WidthMm < jointSecs[0].WidthMm))
+                jointSecs[0].Segments.Where(DelegateCache.Instance.IsAtCrossing).Any(x => x.WidthMm < jointSecs[0].Segments.Where(DelegateCache.Instance.IsNotAtCrossing).Max(y => y.WidthMm)))
                 throw new InvalidOperationException(Txt.GetString6360() + secText);
             if (CableLayout.FindTrenchSection(plan3, ksn.Id, 0.5) != Txt.GetString5271())
                 throw new InvalidOperationException(Txt.GetString6361() + secText);

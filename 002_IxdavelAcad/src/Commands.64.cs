@@ -48,7 +48,7 @@ public partial class Commands
             using (var scratch = new Database(true, true))
             {
                 var p1Layers = new List<string>();
-                string libPath = Labels.LibraryPath;
+                string libPath = AcadTools.BlockTools.FilePath;
                 if (libPath != null)
                 {
                     using (var lib = new Database(false, true))
@@ -88,7 +88,7 @@ public partial class Commands
                 log.AppendLine($"P1: [{string.Join(",", p1Layers)}] locked");
                 try
                 {
-                    bool inserted = Labels.EnsureBlock(scratch);
+                    bool inserted = EnsureLeaderBlock(scratch);
                     bool metered, hasMText;
                     using (var tr = scratch.TransactionManager.StartOpenCloseTransaction())
                     {
@@ -181,11 +181,11 @@ public partial class Commands
             {
                 case "trunkEntity":
                     RunLogged(db, log, bad, "ensure block", tr => EnsureBlockExists(db, tr), true);
-                    RunLogged(db, log, bad, "sync topology", tr => SyncTopology(db, tr, s), true);
+                    RunLogged(db, log, bad, "sync topology", tr => SyncTopology(db, tr, s, notes), true);
                     RunLogged(db, log, bad, "sync labels", tr => SyncLabels(db, tr, s), false);
                     RunLogged(db, log, bad, "fix sign labels", tr => FixSignLabels(db, tr, s), false);
-                    RunLogged(db, log, bad, "sync entities", tr => SyncEntities(db, tr, s), false);
-                    RunLogged(db, log, bad, "sync lines", tr => SyncLines(db, tr, s), false);
+                    RunLogged(db, log, bad, "sync entities", tr => SyncEntities(db, tr, s, notes), false);
+                    RunLogged(db, log, bad, "sync lines", tr => SyncLines(db, tr, s, notes), false);
                     RunLogged(db, log, bad, "sync label masks", tr => SyncLabelMasks(db, tr, s), false);
                     var skipped = AcadTools.LayerGuard.TakeSkippedSummary();
                     // A null summary means there is nothing to report.
@@ -238,7 +238,7 @@ public partial class Commands
             var polesA = CollectRouteInfo(db, s);
             using (var tr = db.TransactionManager.StartTransaction())
             {
-                var states = Topology.AnalyzeAll(db, tr, s).ToDictionary(r => r.Route);
+                var states = Topology.AnalyzeAll(db, tr, s).ToDictionary(r => r.RouteId);
                 int need = 0;
                 foreach (var kv in polesB)
                 {
@@ -341,8 +341,8 @@ public partial class Commands
                 var geo = string.Join(";", Enumerable.Range(0, pl.NumberOfVertices)
                     .Select(j => pl.GetPoint2dAt(j)).Select(p => $"{p.X:0.00},{p.Y:0.00}"));
                 var lp = new HashSet<string>(poles
-                    .Where(q => q.Route == id)
-                    .Select(q => q.Lp));
+                    .Where(q => q.RouteId == id)
+                    .Select(q => q.Number));
                 R[id] = (Drawing.LineTitle(db, tr, id, s, out _, 0), geo, lp);
             }
             tr.Commit();

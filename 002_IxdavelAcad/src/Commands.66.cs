@@ -37,7 +37,7 @@ public partial class Commands
 			.Select(id => Drawing.ReadRoute(tr, id, s)?.StartPoleId ?? ObjectId.Null)
 			.Where(id => id.IsValid).ToHashSet();
 		var existing  = Drawing.OwnPolesOnRoute(db, tr, pl, s);
-		var withVru   = DistributionBoard.All(db, tr).Select(v => v.AnchorId).ToHashSet();
+		var withVru   = DistributionBoard.All(db, tr).Select(v => v.PoleId).ToHashSet();
 
 		// A pole survives when this is a co-placement, when another route starts from it, or when
 		// a distribution board is anchored to it. Every other pole of this route is erased and
@@ -48,7 +48,7 @@ public partial class Commands
 		bool IsNear(PoleRecord pole, PlacedPole p) =>
 			SysMath.Abs(pole.Position.X * mpu - p.Point.X) < 0.01 && SysMath.Abs(pole.Position.Y * mpu - p.Point.Y) < 0.01;
 
-		var kept       = existing.Where(IsKept).Select(e => e.Pole).ToList();
+		var kept       = existing.Where(IsKept).Select(e => e.Po).ToList();
 		foreach (var (pole, _) in existing.Where(e => !IsKept(e)))
 			tr.GetObject(pole.Id, OpenMode.ForWrite).Erase();
 
@@ -214,7 +214,7 @@ public partial class Commands
 			spanM     = Drawing.MaxSpanFor(route, s)?.SpanM;
 			var existing = Drawing.OwnPolesOnRoute(db, tr, pl, s);
 			existingCount = existing.Count;
-			firstNum = existingCount > 0 && int.TryParse(existing[0].Pole.Number, out var n) ? n : 1;
+			firstNum = existingCount > 0 && int.TryParse(existing[0].Po.Number, out var n) ? n : 1;
 			tr.Commit();
 		}
 
