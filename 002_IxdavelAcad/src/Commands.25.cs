@@ -517,10 +517,10 @@ public partial class Commands
     public void DiagP159() => ErrorLog.Run(StringTable.aPU(), DelegateCache.Instance.ExportSpanReport);
 
     [CommandMethod("NZ_DIAG_P160")]
-    public void DiagP160() => ErrorLog.Run(StringTable.aPu(), DelegateCache.Instance.ExportPlanReport);
+    public void DiagP160() => ErrorLog.Run(StringTable.aPu(), ExportPlanReport);
 
     [CommandMethod("NZ_DIAG_GLYPHS")]
-    public void DiagGlyphs() => ErrorLog.Run(StringTable.aPV(), DelegateCache.Instance.ExportNameList);
+    public void DiagGlyphs() => ErrorLog.Run(StringTable.aPV(), ExportNameList);
 
     [CommandMethod("NZ_DIAG_P134")]
     public void DiagP134() => ErrorLog.Run(StringTable.aPv(), DelegateCache.Instance.ExportCableReport);

@@ -164,19 +164,19 @@ namespace Ixdavel.Acad
         [CommandMethod("NZ_DIAG_P140B")]
         public void DiagP140B()
         {
-            ErrorLog.Run(StringTable.apH(), DelegateCache.Instance.ExportSectionReport);
+            ErrorLog.Run(StringTable.apH(), ExportSectionReport);
         }
 
         [CommandMethod("NZ_DIAG_P141")]
         public void DiagP141()
         {
-            ErrorLog.Run(StringTable.aph(), DelegateCache.Instance.ExportTrenchReport);
+            ErrorLog.Run(StringTable.aph(), ExportTrenchReport);
         }
 
         [CommandMethod("NZ_DIAG_P165")]
         public void DiagP165()
         {
-            ErrorLog.Run(StringTable.apI(), DelegateCache.Instance.ExportPairingLog);
+            ErrorLog.Run(StringTable.apI(), ExportPairingLog);
         }
 
         [CommandMethod("NZ_DIAG_P167")]
@@ -194,7 +194,7 @@ namespace Ixdavel.Acad
         [CommandMethod("NZ_DIAG_BLOCK_EXPLODE")]
         public void DiagBlockExplode()
         {
-            ErrorLog.Run(StringTable.apj(), DelegateCache.Instance.ExportBlockReports);
+            ErrorLog.Run(StringTable.apj(), ExportBlockReports);
         }
 
         [CommandMethod("NZ_DIAG_BLOCK_STATES")]
@@ -242,13 +242,13 @@ namespace Ixdavel.Acad
         [CommandMethod("NZ_DIAG_P146")]
         public void DiagP146()
         {
-            ErrorLog.Run(StringTable.apn(), DelegateCache.Instance.RunMassPick);
+            ErrorLog.Run(StringTable.apn(), RunMassPick);
         }
 
         [CommandMethod("NZ_DIAG_P147")]
         public void DiagP147()
         {
-            ErrorLog.Run(StringTable.apO(), DelegateCache.Instance.RunVruUpdate);
+            ErrorLog.Run(StringTable.apO(), RunVruUpdate);
         }
 
         [CommandMethod("NZ_DIAG_CALC")]
