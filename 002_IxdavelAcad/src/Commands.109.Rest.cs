@@ -183,13 +183,13 @@ public partial class Commands
                     // The board grip aims 33° past the reference and must come back 33° off within
                     // 1e-6. The stamp aims 2° past and passes when the sine of its offset is near
                     // 0, so 0° and 180° both count.
-                    var (vruGripCount, vruGripAngle) = SymbolGrips.ApplyRotation(vruBlock, aligner.ReferenceAngle + ToRadians(33));
+                    var (vruGripCount, vruGripAngle) = SymbolGrips.Stock(vruBlock, aligner.ReferenceAngle + ToRadians(33));
                     var stampBlock = (BlockReference)tx.GetObject(stampId, OpenMode.ForRead);
-                    var (stampGripCount, stampGripAngle) = SymbolGrips.ApplyRotation(stampBlock, aligner.ReferenceAngle + ToRadians(2));
+                    var (stampGripCount, stampGripAngle) = SymbolGrips.Stock(stampBlock, aligner.ReferenceAngle + ToRadians(2));
                     stampBlock.DowngradeOpen();
                     // A third rotation of the stamp to reference + 40°. Its resulting angle is the
                     // target that every stamp attribute must be near.
-                    grip.TargetAngle = SymbolGrips.ApplyRotation(stampBlock, aligner.ReferenceAngle + ToRadians(40)).Item2;
+                    grip.TargetAngle = SymbolGrips.Stock(stampBlock, aligner.ReferenceAngle + ToRadians(40)).Item2;
                     var stampAttsNear = stampBlock.AttributeCollection.Cast<ObjectId>().Select(x => fetch.FetchAttribute(x)).All(a => grip.IsNearTargetAngle(a));
                     SymbolGrips.Apply(db, tx, settings);
                     var vruRecord = DistributionBoard.Read(tx, vruA);

@@ -89,6 +89,59 @@ public partial class Commands
             !moved.Any(row => string.Join(" | ", row.Where(c => c.Length > 0)) == line);
     }
 
+    /// <summary>
+    /// State of BuildBlockReport: the view angle the sample objects are placed under. An angle
+    /// counts as aligned when it runs in the same direction as that angle.
+    /// </summary>
+    private sealed class AngleAligner
+    {
+        public double ReferenceAngle;
+
+        /// <summary>The angle runs along the reference direction (not against it), within 1e-6 rad.</summary>
+        internal bool IsAxisAligned(double angle) =>
+            Math.Abs(Math.Sin(angle - ReferenceAngle)) < 1e-6 && Math.Cos(angle - ReferenceAngle) > 0;
+
+        /// <summary>A leader attribute that reads along the reference direction.</summary>
+        internal bool IsTextAxisAligned(AttributeReference attribute) => IsAxisAligned(attribute.Rotation);
+
+        /// <summary>A stamp attribute that reads along the reference direction.</summary>
+        internal bool IsTextAligned(AttributeReference attribute) => IsAxisAligned(attribute.Rotation);
+
+        /// <summary>
+        /// The angle from the reference direction in degrees, within (-180, 180]: a text turned
+        /// π from the reference gives 180, one turned -π/2 gives -90.
+        /// </summary>
+        internal double NormalizeDegrees(double angle)
+        {
+            double degrees = AcadTools.DrawingMath.NormalizeAngle(angle - ReferenceAngle) * 180 / Math.PI;
+            return degrees > 180 ? degrees - 360 : degrees;
+        }
+    }
+
+    /// <summary>State of BuildBlockReport: the transaction the sample objects are read in.</summary>
+    private sealed class AttributeFetcher2
+    {
+        public Transaction Tx;
+
+        internal AttributeReference GetAttribute(ObjectId id) => (AttributeReference)Tx.GetObject(id, OpenMode.ForRead);
+
+        internal AttributeReference GetAttributeRef(ObjectId id) => (AttributeReference)Tx.GetObject(id, OpenMode.ForRead);
+
+        internal AttributeReference FetchAttribute(ObjectId id) => (AttributeReference)Tx.GetObject(id, OpenMode.ForRead);
+
+        /// <summary>The rotation of the block reference, in radians.</summary>
+        internal double GetBlockRotation(ObjectId id) => ((BlockReference)Tx.GetObject(id, OpenMode.ForRead)).Rotation;
+    }
+
+    /// <summary>State of the grip check of BuildBlockReport: the angle the stamp was turned to.</summary>
+    private sealed class GripContext
+    {
+        public double TargetAngle;
+
+        /// <summary>An attribute standing at the target angle, either way round.</summary>
+        internal bool IsNearTargetAngle(AttributeReference attribute) => IsSameAngle(attribute.Rotation, TargetAngle);
+    }
+
     private sealed partial class DelegateCache
     {
         /// <summary>A support with one circuit.</summary>
