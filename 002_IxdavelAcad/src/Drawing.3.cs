@@ -114,7 +114,7 @@ public static partial class Drawing
                 var verts = VerticesM(headRoute, headMpu);
                 var headPt = new Pt(w.head.Position.X * headMpu, w.head.Position.Y * headMpu);
                 var projection = default((int, double, double));
-                RouteEditPlanner.Project(verts, headPt, ref projection);
+                RouteEditPlanner.Project(verts, headPt, out projection);
                 var dirs = new List<Vector3d>();
                 int vi = RouteEditPlanner.NearestVertex(verts, headPt, OnRouteToleranceM);
                 // If the head pole sits on a vertex of the trunk, the candidate directions are the
