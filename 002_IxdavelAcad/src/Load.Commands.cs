@@ -77,7 +77,7 @@ public partial class Commands
     internal static double ToDegrees(double angle) => AcadTools.DrawingMath.NormalizeAngle(angle) * 180d / Math.PI;
 
     private static double SumTrenchLength(Database db, ProjectSettings settings)
-    { using var tr = db.TransactionManager.StartTransaction(); double length = CableLayout.Plan(db, tr, settings).Segments.Sum(s => s.Length); tr.Commit(); return length; }
+    { using var tr = db.TransactionManager.StartTransaction(); double length = CableLayout.Plan(db, tr, settings).Segments.Sum(s => s.LengthM); tr.Commit(); return length; }
 
     internal static string AppendOnOffSuffix(double? v, string format = "0.#") => v.HasValue ? App.Num(v.Value, format) : StringTable.XD();
 
@@ -242,7 +242,7 @@ public partial class Commands
     }
 
     private static RowEntry? FindCandidateByPrefix(string prefix, ObjectId[] ids, List<RowEntry> candidates) =>
-        candidates.FirstOrDefault(e => e.Key.StartsWith(prefix) && ids.Contains(e.Id));
+        candidates.FirstOrDefault(e => e.Row.Key.StartsWith(prefix) && e.Show.Any(ids.Contains));
 
     /// <summary>
     /// Cycles BAc → BAD → BAd → BAc. Any other input restarts at BAc.
@@ -264,5 +264,5 @@ public partial class Commands
     /// 0 when the line runs through no section.
     /// </summary>
     private static int FindMinSectionIndex(ObjectId lineId, KlPlan plan) =>
-        plan.Sections.Where(s => s.Cables.Any(c => c.LineId == lineId)).Select(s => s.Number).DefaultIfEmpty(0).Min();
+        plan.Sections.Where(s => s.Segments.Any(g => g.Cables.Any(c => c.LineId == CableLayout.HandleOf(lineId)))).Select(s => s.Number).DefaultIfEmpty(0).Min();
 }
