@@ -23,7 +23,7 @@ public partial class Commands {
     CableSlots nb = ClassifySheets(my, mz, spare);
     UpdateReport nc = new UpdateReport { Title = "Aktualizacja przewodów" };
     string nd = string.Join("; ", spare.Select(A => A.Name).Distinct());
-    string ne = string.Join(", ", nb.Busy.Select(A => A.Name));
+    string ne = string.Join(", ", nb.Busy.Select(A => A.Item2));
     bool nf = false;
     if (nb.Empty.Count > 0) {
       if (App.IsConsole) {
@@ -37,16 +37,16 @@ public partial class Commands {
         // Only the button with index 1 deletes. Any other button or closing the dialog keeps the
         // poles.
         nf = Dialogs.Buttons("Aktualizacja przewodów",
-          SpareText(nd, FormatSheetNumbers(nb.Empty.Select(A => A.Name)), nb.Empty.Count, ne),
+          SpareText(nd, FormatSheetNumbers(nb.Empty.Select(A => A.Item2)), nb.Empty.Count, ne),
           SpareActions(nb.Empty.Count)) == 1;
       }
       if (nf) {
-        string nh = FormatSheetNumbers(nb.Empty.Select(A => A.Name));
+        string nh = FormatSheetNumbers(nb.Empty.Select(A => A.Item2));
         using (Transaction ni = my.TransactionManager.StartTransaction()) {
           foreach (var nk in nb.Empty) {
             // GetObject on an erased object throws, so ids that are already erased are skipped and
             // the rest of the batch still goes.
-            if (!nk.Ref.IsErased) ni.GetObject(nk.Ref, OpenMode.ForWrite).Erase();
+            if (!nk.Item1.IsErased) ni.GetObject(nk.Item1, OpenMode.ForWrite).Erase();
           }
           // The erase is committed before renumbering so that Renumber sees the poles already
           // gone.
@@ -63,8 +63,8 @@ public partial class Commands {
         nc.Lines.Add(new UpdateLine { Text = $"Delete: {nb.Empty.Count} empty pole(s): {nh}. Numbering question renumbered." });
         na.Add($"deleted {nb.Empty.Count}");
       } else if (nb.Empty.Count > 0) {
-        nc.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({nb.Empty.Count}): {FormatSheetNumbers(nb.Empty.Select(A => A.Name))}; {nd} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
-        na.Add($"{nd} -{FormatSheetNumbers(nb.Empty.Select(A => A.Name))}- pusty (bez przewodu)");
+        nc.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({nb.Empty.Count}): {FormatSheetNumbers(nb.Empty.Select(A => A.Item2))}; {nd} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
+        na.Add($"{nd} -{FormatSheetNumbers(nb.Empty.Select(A => A.Item2))}- pusty (bez przewodu)");
       }
     }
     if (nb.Busy.Count > 0) {
@@ -72,7 +72,7 @@ public partial class Commands {
         // Busy poles on N0_FLAGA, N0_ETYK or N0_OPIS are neither relayered nor listed. The others
         // get their recorded layer back, unless that layer is NrwLayer, and are always listed by
         // name.
-        List<string> np = nb.Busy.Where(A => A.Layer is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(A => { if (tr.GetObject(A.Ref, OpenMode.ForWrite) is Entity entity && A.Layer != Entities.NrwLayer) entity.Layer = A.Layer; return A.Name; }).ToList();
+        List<string> np = nb.Busy.Where(A => A.Item3 is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(A => { if (tr.GetObject(A.Item1, OpenMode.ForWrite) is Entity entity && A.Item3 != Entities.NrwLayer) entity.Layer = A.Item3; return A.Item2; }).ToList();
         tr.Commit();
         nc.Lines.Add(new UpdateLine { Text = "Busy poles (cable): "+ string.Join(", ", np), Warn = true });
         na.Add("busy: "+ string.Join(", ", np) +" - layer restored");
