@@ -95,7 +95,7 @@ namespace Ixdavel.Acad
             var lamps = Lighting.Places(db, tr, set, unplaced, unfilled);
             // Photometry from the settings wins. Otherwise the first lamp that carries its own
             // photometry is used. With neither, the load note explains the null result.
-            ph = Lighting.Load(set, out var loadNote) ?? lamps.Select(p => p.Photometry).FirstOrDefault(p => p != null);
+            ph = Lighting.Load(set, out var loadNote) ?? lamps.Select(p => p.Photo).FirstOrDefault(p => p != null);
             if (ph == null) { notes.Add(loadNote); return null; }
             foreach (var v in ph.Validate()) notes.Add("ИЭС: " + v + ".");
             if (unplaced.Count > 0) notes.Add("К опорам по плану не прицепились: нет высоты (заполните свойство «Высота опоры»): " + string.Join(", ", unplaced) + ".");
@@ -105,7 +105,7 @@ namespace Ixdavel.Acad
             var common = ph;
             // Lamps without their own photometry are counted under the common one. More than one
             // group is reported as mixed lighting.
-            var kinds = lamps.GroupBy(p => p.Photometry ?? common).Select(g => g.Key.Name).ToList();
+            var kinds = lamps.GroupBy(p => p.Photo ?? common).Select(g => g.Key.Name).ToList();
             if (kinds.Count > 1) notes.Add("В расчёт взято смешанное освещение: " + string.Join(", ", kinds) + ".");
             // The count is set before the empty check so the caller still gets it when the result
             // is null.
@@ -213,7 +213,7 @@ namespace Ixdavel.Acad
             finally { Tables.NotesSink = prev; }
             Tables.ToView(db, tr, before, at, width);
             string sig = ComputeTableHash(doc), laid = Tables.LastMode;
-            bool mult = (doc.Composite ?? [doc]).Any(d => d.IsSpread);
+            bool mult = (doc.Composite ?? [doc]).Any(d => d.Parts().Count > 1);
             var ids = new List<ObjectId>();
             var mspace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
             foreach (ObjectId id in mspace)
