@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using AcadTools;
 using Ixdavel.Core.Kl;
+using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -16,5 +18,47 @@ public partial class Commands
         public ProjectSettings Settings;
         public PairSplit split;
         public KlReference Reference;
+    }
+
+    /// <summary>Reads the cells of one row of a table for RowText.</summary>
+    private sealed class CellReader
+    {
+        public Table Table;
+        public int Row5;
+
+        /// <summary>The cell's text without its format codes.</summary>
+        internal string ReadCell(int column) => EntityTextHashing.StripFormatCodes(Table.Cells[Row5, column].TextString);
+    }
+
+    /// <summary>A document table's content as one value: equal content gives equal snapshots.</summary>
+    private sealed record TableBlock<TTitle, THead, TRows, TBold, TNotes>(TTitle Title, THead Head, TRows Rows, TBold Bold, TNotes Notes);
+
+    /// <summary>Bounds of points in a rotated frame: rot turns a point into the frame.</summary>
+    private struct BoundsAccumulator
+    {
+        public Matrix3d rot;
+        public double StartX, StartY, EndX, EndY;
+    }
+
+    /// <summary>State of DescribeRoute: the drawing and the route whose linked entities are checked.</summary>
+    private struct RouteBuildState
+    {
+        public Database db;
+        public ObjectId routeId;
+    }
+
+    private sealed partial class DelegateCache
+    {
+        /// <summary>A works row of the trench work whose amount depends on the soil group.</summary>
+        internal bool SecondColumnEqualsCb(string[] row) => row.Length > 1 && row[1] == RestMarkers.TrenchWorkRow;
+
+        /// <summary>The fifth cell of a row; null when the row is shorter.</summary>
+        internal string GetFifthOrDefault(string[] row) => row.ElementAtOrDefault(4);
+
+        /// <summary>The pole's grounding mode, or the empty-value text when none is set.</summary>
+        internal string GetGroundOrDefault(PoleRecord pole) =>
+            string.IsNullOrEmpty(pole?.GroundManual) ? StringTable.EmptyValue() : pole.GroundManual;
+
+        internal bool IsGrounded2(PoleRecord pole) => pole != null && pole.Grounded;
     }
 }
