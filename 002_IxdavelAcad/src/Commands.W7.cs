@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.GraphicsInterface;
+using Ixdavel.Core.Kl;
 using Ixdavel.Core.Reference;
 using StringTable = global::App.Text.StringTable;
 
@@ -140,6 +143,198 @@ public partial class Commands
 
         /// <summary>An attribute standing at the target angle, either way round.</summary>
         internal bool IsNearTargetAngle(AttributeReference attribute) => IsSameAngle(attribute.Rotation, TargetAngle);
+    }
+
+    /// <summary>
+    /// State of PickSections: the trench pieces offered for clicking, the groups of sections
+    /// clicked so far, and the transient marks that show them.
+    /// </summary>
+    private sealed class TrenchPicker
+    {
+        public List<(TkSection, Polyline)> pieces;
+        public ProjectSettings Settings;
+        public KlPlan plan;
+        public bool single;
+        public List<List<TkSection>> clicked;
+        public TransientManager TransientManager;
+        public List<Entity> marks;
+        public Entity hover;
+        public int hoverAt;
+        public double LineWidth;
+        public double TextHeight;
+
+        /// <summary>Keeps the entity in the list and shows it, when a transient manager is there.</summary>
+        internal void AddMark(Entity mark, List<Entity> list)
+        {
+            list.Add(mark);
+            try { TransientManager?.AddTransient(mark, TransientDrawingMode.DirectShortTerm, 128, new IntegerCollection()); } catch { }
+        }
+
+        /// <summary>Takes the marks of the list off the display, disposes them and empties the list.</summary>
+        internal void ClearMarks(List<Entity> list)
+        {
+            foreach (var mark in list)
+            {
+                try { TransientManager?.EraseTransient(mark, new IntegerCollection()); } catch { }
+                mark.Dispose();
+            }
+            list.Clear();
+        }
+
+        /// <summary>
+        /// Shows the clicked sections again: each piece thick in the colour of its group, with its
+        /// running number (the number it will get) at its middle.
+        /// </summary>
+        internal void DrawMarks()
+        {
+            ClearMarks(marks);
+            int n = 0;
+            for (int g = 0; g < clicked.Count; g++)
+                foreach (var section in clicked[g])
+                {
+                    n++;
+                    int at = pieces.FindIndex(p => p.Item1 == section);
+                    if (at < 0) continue;
+                    var line = (Polyline)pieces[at].Item2.Clone();
+                    line.ColorIndex = (short)(g % 2 == 0 ? 2 : 4);
+                    line.ConstantWidth = 2 * LineWidth;
+                    AddMark(line, marks);
+                    var number = new DBText { TextString = n.ToString(System.Globalization.CultureInfo.InvariantCulture), Height = TextHeight, ColorIndex = line.ColorIndex,
+                        Position = pieces[at].Item2.GetPointAtDist(pieces[at].Item2.Length / 2) };
+                    AddMark(number, marks);
+                }
+        }
+
+        /// <summary>Highlights the piece under the cursor; the mark moves when another piece comes under it.</summary>
+        internal void OnPointMonitor(object sender, PointMonitorEventArgs e)
+        {
+            var (idx, dist, _) = FindNearestPiece(e.Context.RawPoint);
+            int at = idx >= 0 && dist <= ComputeTolerance() ? idx : -1;
+            if (at == hoverAt) return;
+            if (hover != null)
+            {
+                try { TransientManager?.EraseTransient(hover, new IntegerCollection()); } catch { }
+                hover.Dispose();
+                hover = null;
+            }
+            hoverAt = at;
+            if (at < 0) return;
+            var line = (Polyline)pieces[at].Item2.Clone();
+            line.ColorIndex = 7;
+            line.ConstantWidth = 3 * LineWidth;
+            hover = line;
+            try { TransientManager?.AddTransient(hover, TransientDrawingMode.DirectShortTerm, 128, new IntegerCollection()); } catch { }
+        }
+
+        /// <summary>How many sections the clicked groups hold.</summary>
+        internal int CountSelected() => clicked.Sum(g => g.Count);
+
+        internal bool IsPieceUnclicked(int index) => IsNotClicked(pieces[index].Item1);
+
+        internal bool IsNotClicked(TkSection section) => !clicked.Any(g => g.Contains(section));
+
+        internal TkSection PieceSectionAt(int index) => pieces[index].Item1;
+
+        internal TkSection PieceSectionOf(int index) => pieces[index].Item1;
+
+        /// <summary>
+        /// The piece nearest the point (world coordinates): its index, the distance to it and the
+        /// distance along it to the nearest point; (-1, ∞, 0) when there are no pieces.
+        /// </summary>
+        internal (int, double, double) FindNearestPiece(Point3d point)
+        {
+            int best = -1; double bestDist = double.PositiveInfinity, bestAlong = 0;
+            for (int i = 0; i < pieces.Count; i++)
+            {
+                var line = pieces[i].Item2;
+                var near = line.GetClosestPointTo(new Point3d(point.X, point.Y, line.Elevation), false);
+                double d = new Point2d(near.X, near.Y).GetDistanceTo(new Point2d(point.X, point.Y));
+                if (d < bestDist) { best = i; bestDist = d; bestAlong = line.GetDistAtPoint(near); }
+            }
+            return (best, bestDist, bestAlong);
+        }
+
+        /// <summary>A click counts on a piece within one text height of the section labels.</summary>
+        internal double ComputeTolerance() => Math.Max(TextHeight, 3 * LineWidth);
+
+        /// <summary>
+        /// The row clicked: every section of the piece's trench at the clicked station, all slots
+        /// (the piece starts at its section's start).
+        /// </summary>
+        internal List<TkSection> GetSectionsAt(int index, double along)
+        {
+            var section = pieces[index].Item1;
+            double station = Math.Min(section.ToM, section.FromM + along * Settings.MetersPerUnit.GetValueOrDefault(1.0));
+            var row = CableLayout.SectionsAtStation(plan, section.TrenchId, station);
+            return row.Count > 0 ? row : new List<TkSection> { section };
+        }
+    }
+
+    /// <summary>State of PickSections: the sections already chosen, in order.</summary>
+    private sealed class SectionDescriber
+    {
+        public List<TkSection> flat;
+
+        /// <summary>A section left over, as a row of the question: its number, trench and length.</summary>
+        internal (string Rule, string What, string Size) DescribeSection(TkSection section) =>
+            (section.Name, section.TrenchName, App.Num(section.LengthM));
+    }
+
+    /// <summary>State of PickSections: where a group of left-over sections goes among the clicked ones.</summary>
+    private sealed class NeighbourFilter
+    {
+        public TkSection Anchor;
+        public TkSection Target;
+
+        /// <summary>A section of the anchor's trench that ends before the anchor starts.</summary>
+        internal bool IsBeforeAnchor(TkSection section) => section.TrenchId == Anchor.TrenchId && section.ToM <= Anchor.FromM;
+
+        internal bool ContainsTarget(List<TkSection> group) => group.Contains(Target);
+
+        /// <summary>A group holding a section of the anchor's trench that starts after the anchor ends.</summary>
+        internal bool AnyAfterAnchor(List<TkSection> group) => group.Any(s => s.TrenchId == Anchor.TrenchId && s.FromM >= Anchor.ToM);
+    }
+
+    /// <summary>State of BuildNumberingReport: every section of the chosen groups.</summary>
+    private sealed class PinnedFilter
+    {
+        public List<TkSection> all;
+
+        /// <summary>A section pinned by an earlier numbering that is not among the chosen ones.</summary>
+        internal bool IsPinnedOutside(TkSection section) => section.Pinned && !all.Contains(section);
+    }
+
+    /// <summary>State of RunTrenchNumbering: the handle of the trench picked.</summary>
+    private sealed class TrenchIdMatcher6
+    {
+        public string TrenchKey;
+
+        internal bool MatchesTrench(TkSection section) => section.TrenchId == TrenchKey;
+    }
+
+    /// <summary>State of RunTrenchNumbering: the plan and the sections being numbered.</summary>
+    private sealed class TrenchLabeler
+    {
+        public KlPlan plan;
+        public List<TkSection> Sections;
+
+        /// <summary>The name of the section's trench, or the name the section keeps when the trench is not in the plan.</summary>
+        internal string DescribeTrench(TkSection section) =>
+            plan.Trenches.FirstOrDefault(t => t.TrenchId == section.TrenchId)?.Name ?? section.TrenchName;
+
+        /// <summary>
+        /// The numbers the sections hold now that the wanted numbers leave free and no other
+        /// section holds, so that they would stay as gaps; empty when none does.
+        /// </summary>
+        internal string DescribeFreed(List<int> want)
+        {
+            var freed = Sections.Select(s => s.Number)
+                .Where(n => n > 0 && !want.Contains(n) && !plan.Sections.Any(o => !Sections.Contains(o) && o.Number == n))
+                .Distinct().OrderBy(n => n).ToList();
+            return freed.Count == 0
+                ? StringTable.GetString30()
+                : RestMarkers.FreedNumbersPrefix + string.Join(StringTable.GetString223(), freed);
+        }
     }
 
     private sealed partial class DelegateCache

@@ -18,4 +18,7 @@ public static class RestMarkers
 
     /// <summary>The name of the trench works row whose amount depends on the soil group.</summary>
     public static string TrenchWorkRow => string.Empty;
+
+    /// <summary>The hint of the trench numbering window before the numbers that would be left as gaps.</summary>
+    public static string FreedNumbersPrefix => string.Empty;
 }
