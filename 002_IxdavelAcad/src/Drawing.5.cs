@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core.Reference;
 using Ixdavel.Core.Placement;
+using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
@@ -25,7 +26,8 @@ public static partial class Drawing
     {
         var route = ReadRoute(tr, routeId, s) ?? throw new InvalidOperationException("לא נמצא מסלול ביסוס.");
         var multi = route.Circuits.Count > 1;
-        span = MaxSpanFor(route, s) ?? SpanLookup.Build(route.Section);
+        var state = new RouteEditState { multi = multi, Settings = s, route = route, routeId = routeId, Transaction = tr, moveAlso = moveAlso };
+        span = MaxSpanFor(route, s) ?? state.BuildSpanLookup(route.Section);
         // Zero-length segments are dropped before the polyline is read, so the vertex list used
         // for placement has no repeated points.
         DropZeroSegments(tr, routeId, s);
@@ -38,20 +40,21 @@ public static partial class Drawing
             throw new InvalidOperationException("מסלול המתארים כולל קשת — מבצעים אותו בקו ישר לפני המימוש.");
         }
 
-        var step = PlacementStep(route.Section, s, span, out stepText, multi ? SpanLookup.Build : null);
+        var step = PlacementStep(route.Section, s, span, out stepText, multi ? state.MaxSpanLookup : null);
 
         var mpu = s.MetersPerUnit ?? 1.0;
+        state.MetersPerUnit = mpu;
 
-        var heads = new HashSet<ObjectId>(
+        var heads = state.heads = new HashSet<ObjectId>(
             AllRoutes(db, tr).Where(p => p != routeId)
-                .Select(p => TransferHead(db, tr, p, s))
+                .Select(state.StartPoleOfRoute)
                 .Where(id => !id.IsNull));
 
         var existing = OwnPolesOnRoute(db, tr, pl, s);
-        var vru = Vru.All(db, tr);
-        var withVru = new HashSet<ObjectId>(vru.Select(v => v.PoleId));
-        var withMeter = new HashSet<ObjectId>(vru.Select(v => v.PoleId)
-                                                 .Where(DemandMeter.Has));
+        var vru = DistributionBoard.All(db, tr);
+        var withVru = state.withVru = new HashSet<ObjectId>(vru.Select(v => v.PoleId));
+        var withMeter = state.withMeter = new HashSet<ObjectId>(vru.Select(v => v.MeterPoleId)
+                                                 .Where(id => !id.IsNull));
         var atCable = new HashSet<ObjectId>();
         // Relies on existing being ordered along the route: a slack span ends at the next pole in
         // the list, so both ends of it are held.
@@ -83,6 +86,9 @@ public static partial class Drawing
         // The cable-end set is merged into keepAlso, so every keeper test below sees the same set;
         // a caller's set is copied, not changed.
         keepAlso = keepAlso == null ? atCable : new HashSet<ObjectId>(keepAlso.Concat(atCable));
+        state.keepAlso = keepAlso;
+        // A keeper is a pole the route state keeps in place, or a lamp pole when lamps are kept.
+        bool IsKeeper(PoleRecord po, bool lamps, List<string> notes, double m, HashSet<ObjectId> also) => state.ShouldKeep(po) || lamps && po.Lamp;
         var kept = existing.Where(x => IsKeeper(x.Po, keepLamps, lockedNotes, mpu, keepAlso))
                            .Select(x => x.Po).ToList();
         if (replaceExisting)
@@ -99,7 +105,7 @@ public static partial class Drawing
         // Removable poles are remembered before erasing so their numbers can be reused where a new
         // pole lands near them.
         var kept2 = replaceExisting ? existing.Where(x => !IsKeeper(x.Po, keepLamps, lockedNotes, mpu, keepAlso)).ToList()
-                                    : new List<(PoleRecord Po, double Along)>();
+                                    : new List<(PoleRecord Po, double Dist)>();
         if (replaceExisting)
         {
             foreach (var (po, _) in existing.Where(x => !IsKeeper(x.Po, keepLamps, lockedNotes, mpu, keepAlso)))
@@ -116,8 +122,8 @@ public static partial class Drawing
             var at = new Pt(po.Position.X * mpu, po.Position.Y * mpu);
             if (RouteEditPlanner.NearestVertex(verts, at, OnRouteToleranceM) < 0)
             {
-                RouteEditPlanner.Project(verts, at, out var seg, out _, out _);
-                verts.Insert(seg + 1, at);
+                RouteEditPlanner.Project(verts, at, out var hit);
+                verts.Insert(hit.Segment + 1, at);
             }
         }
 
@@ -135,7 +141,7 @@ public static partial class Drawing
         // When any pole starts a different section, each route segment gets its own maximum span.
         // A segment takes the last section change at or before its start distance, within the
         // on-route tolerance.
-        var sections = existing.Where(x => x.Po.SectionAfter != null).OrderBy(x => x.Along).ToList();
+        var sections = existing.Where(x => x.Po.SectionAfter != null).OrderBy(x => x.Dist).ToList();
         if (sections.Count > 0)
         {
             var segY = new List<double>();
@@ -147,14 +153,14 @@ public static partial class Drawing
                 var sec = route.Section;
                 foreach (var x in sections)
                 {
-                    if (x.Along <= at + OnRouteToleranceM)
+                    if (x.Dist <= at + OnRouteToleranceM)
                     {
                         sec = x.Po.SectionAfter!.Value;
                     }
                 }
-                var spanSeg = multi ? MaxSpanForRoute(route, sec, s) ?? SpanLookup.Build(sec)
-                                    : MaxSpanForSection(sec, s) ?? SpanLookup.Build(sec);
-                segY.Add(PlacementStep(sec, s, spanSeg, out var legend, multi ? SpanLookup.Build : null));
+                var spanSeg = multi ? MaxSpanForRoute(route, sec, s) ?? state.BuildSpanLookup(sec)
+                                    : MaxSpanForSection(sec, s) ?? state.BuildSpanLookup(sec);
+                segY.Add(PlacementStep(sec, s, spanSeg, out var legend, multi ? state.MaxSpanAlt : null));
                 // Only sections other than the route's own add a legend part, and each one is
                 // added once; the joined text replaces stepText.
                 if (sec != route.Section)
@@ -204,15 +210,16 @@ public static partial class Drawing
 
         var del = new List<PoleRecord>();
         var layer = (BlockTableRecord)tr.GetObject(pl.OwnerId, OpenMode.ForWrite);
-        var free = result.Poles.Where(q => !q.InPlace(kept)).ToList();
-        var assign = new Dictionary<PlacedPole, PoleRecord>();
+        state.KeptPoles = kept;
+        var free = state.FreePlacedPoles = result.Poles.Where(state.IsFarFromKept).ToList();
+        var assign = state.assign = new Dictionary<PlacedPole, PoleRecord>();
 
         // Each new pole takes the nearest removable pole within twice the geometry tolerance.
         // Closest pairs are taken first, and each side is used at most once.
         foreach (var (victim, p, _) in kept2
-                                                .SelectMany(v => free.Select(p => (V: v.Po, P: p, To: DistSq(v.Po.Position, Loc(v.Along))))
-                                                                     .Where(c => c.To < 4 * Geometry.ToleranceM * Geometry.ToleranceM))
-                                                .OrderBy(c => c.To))
+                                                .SelectMany(v => state.FreeCandidates(v)
+                                                                     .Where(c => c.Item3 < 2 * OnRouteToleranceM))
+                                                .OrderBy(c => c.Item3))
         {
             if (!assign.ContainsKey(p) && !assign.ContainsValue(victim))
             {
@@ -227,7 +234,7 @@ public static partial class Drawing
         // of the poles after it.
         foreach (var p in result.Poles)
         {
-            var reused = kept.FirstOrDefault(q => q.InPlace(p));
+            var reused = kept.FirstOrDefault(new PlacedNearMatcher { Owner = state, Target = p }.IsNearPlaced);
             if (reused != null)
             {
                 p.Mark = reused.Mark;
@@ -255,7 +262,7 @@ public static partial class Drawing
                     Lighting = route.Lighting,
                     RouteId = routeId,
                     Synced = pos,
-                    Shift = p.Warnings.FirstOrDefault(w => w.StartsWith(DemandMeter.WarnText)) ?? "",
+                    Shift = p.Warnings.FirstOrDefault(w => w.StartsWith(StringTable.brW(), StringComparison.Ordinal)) ?? "",
                 };
                 InsertPole(db, tr, layer, pos, p.StrutDirectionRad ?? 0, payload, s);
             }
@@ -263,7 +270,7 @@ public static partial class Drawing
         // Removable poles that no new position took are reported as parked.
         foreach (var (po, _) in kept2.Where(x => !assign.ContainsValue(x.Po)))
         {
-            parked.Add($"{Messages.VRq}{po.Number}{Messages.BrU}");
+            parked.Add($"{StringTable.VRq()}{po.Number}{StringTable.BrU()}");
         }
 
         placeNotes?.AddRange(parked);
@@ -275,8 +282,7 @@ public static partial class Drawing
         }
         UpdateRouteData(tr, pl, d =>
         {
-            d[RouteSpec.SpanKey] = pts.MaxSpanM.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            d[RouteSpec.CircuitsKey] = pts.Circuits.ToString();
+            d[StringTable.CKq()] = VertsText(pl);
         });
 
         foreach (var po in del)
@@ -289,7 +295,7 @@ public static partial class Drawing
         }
         // A strut on the route means the route is renumbered again from the first number once all
         // inserts are done.
-        if (OwnPolesOnRoute(db, tr, pl, s).Any(x => x.Po.IsStrut))
+        if (OwnPolesOnRoute(db, tr, pl, s).Any(x => x.Po.FeedPoint))
         {
             RenumberRoute(db, tr, routeId, s, pts.FirstNumber);
         }
@@ -305,16 +311,17 @@ public static partial class Drawing
     /// </summary>
     public static List<(PoleRecord Po, string Reason, bool Freed)> StayCandidates(Database db, Transaction tr, ObjectId routeId, ProjectSettings s)
     {
+        var starts = new RouteStartFilter { routeId = routeId, Transaction = tr };
         var heads = new HashSet<ObjectId>(
             AllRoutes(db, tr).Where(p => p != routeId)
-                .Select(p => TransferHead(db, tr, p, s))
+                .Select(starts.StartPoleOfRouteE)
                 .Where(id => !id.IsNull));
-        var vru = Vru.All(db, tr);
+        var vru = DistributionBoard.All(db, tr);
         var withVru = new HashSet<ObjectId>(vru.Select(v => v.PoleId));
-        var withMeter = new HashSet<ObjectId>(vru.Select(v => v.PoleId).Where(DemandMeter.Has));
+        var withMeter = new HashSet<ObjectId>(vru.Select(v => v.MeterPoleId).Where(id => !id.IsNull));
         var result = new List<(PoleRecord, string, bool)>();
         var pl = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
-        foreach (var (po, _) in OwnPolesOnRoute(db, tr, pl, s).OrderBy(x => x.Along))
+        foreach (var (po, _) in OwnPolesOnRoute(db, tr, pl, s).OrderBy(x => x.Dist))
         {
             var reason = po.PlaceLocked ? "לא מחומר מחדש — הוגדר ידנית"
                        : heads.Contains(po.Id) ? "ראש חיבור מסלול"

@@ -1,3 +1,5 @@
+using Autodesk.AutoCAD.DatabaseServices;
+
 namespace Ixdavel.Acad;
 
 public static partial class Drawing
@@ -24,4 +26,11 @@ public static class PoleMaker
         number != null && number.StartsWith(prefix, System.StringComparison.Ordinal)
         && int.TryParse(number.Substring(prefix.Length), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var n)
             ? n : 0;
+}
+
+public static partial class Drawing
+{
+    /// <summary>Where a point stands on a route: its distance along the route from the start, in metres.</summary>
+    static string Location(Polyline pl, Autodesk.AutoCAD.Geometry.Point3d p, double mpu) =>
+        App.Num(pl.GetDistAtPoint(pl.GetClosestPointTo(p, false)) * mpu, "0.#") + " м";
 }
