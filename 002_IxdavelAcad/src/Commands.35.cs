@@ -287,7 +287,7 @@ namespace Ixdavel.Acad
             editor.UpdateScreen();
             if (App.IsConsole)
             {
-                App.Message(log + Bqv.C5(29475) + string.Join(", ", remarks.Select(x => x.Caption)));
+                App.Message(log + Bqv.C5(29475) + string.Join(", ", remarks.Select(x => x.Text)));
                 return;
             }
             if (remarks.Count == 0) { Report(log + Bqv.C4(31222)); return; }
