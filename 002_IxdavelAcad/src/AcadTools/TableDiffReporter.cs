@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
-using Ixdavel.Acad.Windows2;
+using Ixdavel.Acad.Ui;
 
 namespace AcadTools;
 
