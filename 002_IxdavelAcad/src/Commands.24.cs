@@ -136,13 +136,13 @@ public partial class Commands
         // Only IOException is reported to the user here. Other exceptions go to the caller.
         try
         {
-            var book = new XlsxBook2
+            var book = new XlsxBook
             {
                 Title = StringTable.CtCalcBookTitle(),
                 HeaderLeft = name,
                 Program = StringTable.ProgramNamePrefix() + LicenseManager.VersionText,
             };
-            XlsxWriter.Write(path, new XlsxSheet2[] { CtCalcDocs.Sheet(report) }, book);
+            XlsxWriter.Write(path, new XlsxSheet[] { CtCalcDocs.Sheet(report) }, book);
             if (MessageBox.Show(owner, StringTable.ExportSavedPrefix() + path + StringTable.ExportOpenQuestion(), StringTable.ExportCaption(),
                     MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
@@ -175,10 +175,10 @@ public partial class Commands
     public void DemoEv() => ErrorLog.Run(StringTable.DemoEvTitle(), BuildSampleNetwork);
 
     [CommandMethod("NZ_DEMO_EN")]
-    public void DemoEn() => ErrorLog.Run(StringTable.DemoEnTitle(), InsertSummaryTables);
+    public void DemoEn() => ErrorLog.Run(StringTable.DemoEnTitle(), DelegateCache.Instance.InsertSummaryTables);
 
     [CommandMethod("NZ_VERNUT_OFORMLENIE", CommandFlags.UsePickSet | CommandFlags.Redraw)]
-    public void RestoreDesignCommand() => ErrorLog.Run(StringTable.RestoreDesignTitle(), SelectAndInsertTables);
+    public void RestoreDesignCommand() => ErrorLog.Run(StringTable.RestoreDesignTitle(), DelegateCache.Instance.SelectAndInsertTables);
 
     internal static string EraseRouteObjects(Database db, Transaction tr, ProjectSettings settings, IEnumerable<ObjectId> ids)
     {
@@ -234,9 +234,9 @@ public partial class Commands
         if (primaryIds.Count + routeIds.Count + secondaryIds.Count == 0)
             return StringTable.NothingToRestore();
 
-        HashSet<string> primaryKeys = primaryIds.Select<ObjectId, string>(GetHandle).ToHashSet();
-        HashSet<string> routeKeys = routeIds.Select<ObjectId, string>(FormatHandle).ToHashSet();
-        HashSet<string> secondaryKeys = secondaryIds.Select<ObjectId, string>(HandleToText).ToHashSet();
+        HashSet<string> primaryKeys = primaryIds.Select<ObjectId, string>(DelegateCache.Instance.GetHandle).ToHashSet();
+        HashSet<string> routeKeys = routeIds.Select<ObjectId, string>(DelegateCache.Instance.FormatHandle).ToHashSet();
+        HashSet<string> secondaryKeys = secondaryIds.Select<ObjectId, string>(DelegateCache.Instance.HandleToText).ToHashSet();
         // Hidden items keyed by the handle of any affected owner are shown again.
         int unhidden = SymbolEdits.Unhide(db, tr, key => primaryKeys.Contains(key) || routeKeys.Contains(key) || secondaryKeys.Contains(key));
 
@@ -316,5 +316,5 @@ public partial class Commands
     }
 
     [CommandMethod("NZ_PODPISI_PO_VIDU", CommandFlags.UsePickSet | CommandFlags.Redraw)]
-    public void AlignToViewCommand() => ErrorLog.Run(StringTable.AlignToViewTitle(), UpdateAngleLabel);
+    public void AlignToViewCommand() => ErrorLog.Run(StringTable.AlignToViewTitle(), DelegateCache.Instance.UpdateAngleLabel);
 }
