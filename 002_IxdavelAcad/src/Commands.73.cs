@@ -39,7 +39,7 @@ public partial class Commands
                 // keyed by the name exactly as passed.
                 var line = plan.Lines.FirstOrDefault(l => name.Equals(l.Name, System.StringComparison.OrdinalIgnoreCase));
                 if (line == null) continue;
-                var node = input.Nodes.FirstOrDefault(k => k.LineId == line.Id);
+                var node = input.Nodes.FirstOrDefault(k => k.Tag == "КЛ:" + CableLayout.HandleOf(line.Id));
                 if (node == null) continue;
                 // Takes the first segment starting at the line's node. A line with no plan entry,
                 // no node in this input or no outgoing segment is skipped.
@@ -125,7 +125,7 @@ public partial class Commands
                 NetCalc.CalculateAll(db, tr, ProjectSettings.Load(db));
                 participation = NetCalc.Substations.SelectMany(cs => cs.Consumers)
                     .FirstOrDefault(c => c.Name == StringTable.aIL())?.ParticipationK;
-                var allKp = string.Join(StringTable.Fc(), NetCalc.Substations.Select(cs => cs.Title));
+                var allKp = string.Join(StringTable.Fc(), NetCalc.Substations.Select(cs => cs.Name));
                 // The expectations depend on whether exactly one substation has consumers.
                 var one = NetCalc.Substations.Count(cs => cs.Consumers.Any()) == 1;
                 var flats = NetCalc.Substations.SelectMany(cs => cs.Consumers)
@@ -237,7 +237,7 @@ public partial class Commands
                 sb.Append(FormatPeakTable(CollectPeakLoads(db, tr, settings, allLines), allLines));
                 NetCalc.CalculateAll(db, tr, settings);
                 sb.AppendLine(StringTable.BYj() + string.Join(StringTable.Fc(),
-                    NetCalc.Substations.Select(cs => cs.Title)));
+                    NetCalc.Substations.Select(cs => cs.Name)));
 
                 // Each record is read again before it is edited, so the write starts from its
                 // current stored state.
@@ -258,7 +258,7 @@ public partial class Commands
                 kl2.Bus = 1; CableLayout.WriteLine(tr, kl2);
                 NetCalc.CalculateAll(db, tr, settings);
                 sb.AppendLine(StringTable.BYL() + string.Join(StringTable.Fc(),
-                    NetCalc.Substations.Select(cs => $"{cs.Title}:{cs.Location?.ConnectionMark}")));
+                    NetCalc.Substations.Select(cs => $"{cs.Name}:{cs.Location?.ConnectionMark}")));
                 tr.Abort();
                 // The success marker is written only after Abort, so an exception at any step
                 // leaves it out of the report.
@@ -331,7 +331,7 @@ public partial class Commands
                        + StringTable.Fc()
                        + string.Join(StringTable.GetString223(), list.Select(l => l.EndId).Distinct()
                                   .Select(id => DistributionBoard.Read(tr, id))
-                                  .Where(v => v != null).Select(v => v!.Title));
+                                  .Where(v => v != null).Select(v => DistributionBoard.Title(v!)));
             tr.Commit();
             return text;
         }
