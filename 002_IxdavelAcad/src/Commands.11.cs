@@ -190,7 +190,7 @@ public partial class Commands
             if (warnings.Count > 0)
                 sb.AppendLine($"{StringTable.WarningsPrefix()}{string.Join(StringTable.WarningsSeparator(), warnings)}{StringTable.WarningsSuffix()}");
             if (warningKeys.Count > 0)
-                sb.AppendLine(StringTable.KeysPrefix() + string.Join(StringTable.GetString63(), warningKeys.Select(PrefixVc)) + StringTable.KeysSuffix());
+                sb.AppendLine(StringTable.KeysPrefix() + string.Join(StringTable.GetString63(), warningKeys.Select(DelegateCache.Instance.PrefixVc)) + StringTable.KeysSuffix());
             // With more than one circuit the report lists circuit names and sections; otherwise it
             // shows a single span line.
             if (after.Circuits.Count > 1)
@@ -207,8 +207,8 @@ public partial class Commands
                 sb.AppendLine(StringTable.SingleCircuitNote());
             }
             sb.AppendLine(StringTable.PoleKindsPrefix() + string.Join(StringTable.GetString223(),
-                result.Poles.GroupBy(PoleMark).Select(GetGroupKey)));
-            foreach (string w in result.Warnings.Concat(result.Poles.SelectMany(PoleWarningLines)))
+                result.Poles.GroupBy(DelegateCache.Instance.PoleMark).Select(DelegateCache.Instance.GetGroupKey)));
+            foreach (string w in result.Warnings.Concat(result.Poles.SelectMany(DelegateCache.Instance.PoleWarningLines)))
                 sb.AppendLine(StringTable.WarningPrefix() + w);
             Report(sb.ToString().TrimEnd());
         }
@@ -238,8 +238,8 @@ public partial class Commands
         EnsureLabelBlock(db);
         // The chosen index maps back into this ordered list, so the options below must be built
         // from the same list in the same order.
-        context.supports = App.Reference.Supports.Values.OrderBy(SupportCircuits).ThenBy(SupportSheet).ToList();
-        var options = context.supports.Select(SupportLabel).ToList();
+        context.supports = App.Reference.Supports.Values.OrderBy(DelegateCache.Instance.SupportCircuits).ThenBy(DelegateCache.Instance.SupportSheet).ToList();
+        var options = context.supports.Select(DelegateCache.Instance.SupportLabel).ToList();
         int? picked = ChooseOption(
             StringTable.ChooseSupportTitle(),
             StringTable.ChooseSupportHeader(),
@@ -347,7 +347,7 @@ public partial class Commands
         // Default for a standalone pole: one above the highest parsed number among all poles; with
         // no poles this gives 1.
         string number = (Drawing.ReadPoles(db, tx, null)
-            .Select(PoleNumberParsed).DefaultIfEmpty(0).Max() + 1).ToString(CultureInfo.InvariantCulture);
+            .Select(DelegateCache.Instance.PoleNumberParsed).DefaultIfEmpty(0).Max() + 1).ToString(CultureInfo.InvariantCulture);
         bool lighting = settings.Lighting;
 
         BlockTableRecord dest;
@@ -372,7 +372,7 @@ public partial class Commands
             {
                 // Otherwise one above the route's highest own-pole value, so 1 when the route has
                 // no own poles.
-                number = (own.Select(GetTupleWeight).DefaultIfEmpty(0).Max() + 1)
+                number = (own.Select(DelegateCache.Instance.GetTupleWeight).DefaultIfEmpty(0).Max() + 1)
                     .ToString(CultureInfo.InvariantCulture);
             }
             // The pole goes into the route's owning block, so it shares the route's space.
@@ -414,8 +414,8 @@ public partial class Commands
                 return true;
             first = line.GetPoint3dAt(0);
             last = line.GetPoint3dAt(line.NumberOfVertices - 1);
-            hasPoles = Drawing.LinePoles(db, tx, line, settings).Any(FormatPoleTuple);
-            if (Drawing.LinePoles(db, tx, line, settings).Any(GetTupleDistance))
+            hasPoles = Drawing.LinePoles(db, tx, line, settings).Any(DelegateCache.Instance.FormatPoleTuple);
+            if (Drawing.LinePoles(db, tx, line, settings).Any(DelegateCache.Instance.GetTupleDistance))
             {
                 tx.Commit();
                 return true;
@@ -464,7 +464,7 @@ public partial class Commands
     [CommandMethod("NZ_NA_PLAN")]
     public void ToPlan()
     {
-        ErrorLog.Run(StringTable.ToPlanError(), ShowIfNoDocument);
+        ErrorLog.Run(StringTable.ToPlanError(), DelegateCache.Instance.ShowIfNoDocument);
     }
 
     [CommandMethod("NZ_PROVERKA")]
