@@ -642,7 +642,7 @@ namespace Ixdavel.Acad
                     if (tr.GetObject(id, OpenMode.ForRead) is not Polyline pl || NzStore.Kind(tr, pl) != StringTable.BSp())
                         continue;
                     var points = Enumerable.Range(0, pl.NumberOfVertices).Select(pl.GetPoint3dAt).ToList();
-                    RoadLightResult light = Commands.A(db, tr, s, points, out Photometry _, out int _, new List<string>());
+                    RoadLightResult light = Commands.CalculateRoadLighting(db, tr, s, points, out Photometry _, out int _, new List<string>());
                     // Results with zero or missing average illumination are dropped. This also
                     // keeps the Max/Avg ratio in Build well defined.
                     if (light != null && light.EAvg > 0)

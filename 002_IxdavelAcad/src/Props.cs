@@ -354,7 +354,7 @@ public static class Props
             return rows;
         var s = ProjectSettings.Load(db);
         App.Reference.Supports.TryGetValue(v.Mark, out var sup);
-        var place = Commands.A(db, tr, id, s, out _);
+        var place = Commands.GetRouteLines(db, tr, id, s, out _);
         var lines = place is null
             ? StringTable.GetString30()
             : string.Join(StringTable.GetString223(), place.Lines.Select(l => l.Item2).Where(t => t.Length > 0));
@@ -568,8 +568,8 @@ public static class Props
         id = Current(id);
         var db = id.Database;
         using var scope = OwnStyle.Scope(db);
-        // Commands.a(db) runs before settings are loaded and before the write transaction opens.
-        Commands.a(db);
+        // Commands.EnsureLabelBlock(db) runs before settings are loaded and before the write transaction opens.
+        Commands.EnsureLabelBlock(db);
         var s = ProjectSettings.Load(db);
         using var tr = db.TransactionManager.StartTransaction();
         var v = Drawing.ReadPole(tr, id);
@@ -587,7 +587,7 @@ public static class Props
         LockMarks.Sync(db, tr, s);
         if (!v.RouteId.IsNull && !v.RouteId.IsErased)
             Drawing.ApplyWidths(db, tr, v.RouteId, s);
-        var ask = Commands.A(db, tr, s, v.Number);
+        var ask = Commands.CollectNumberWarnings(db, tr, s, v.Number);
         tr.Commit();
         // The host is told about the new id only after Commit, so it never follows an id that was
         // rolled back.
@@ -690,7 +690,7 @@ public static class Props
             rows.Add(InfoRow(StringTable.cCW(), StringTable.cDB(),
                 $"{string.Join(StringTable.Fc(), spans)}{StringTable.cDb()}", StringTable.GetString30(), false));
         var multi = route.Circuits.Count > 1;
-        string CircuitTitle(int number) => Commands.a(db, tr, route, number, s);
+        string CircuitTitle(int number) => Commands.LineLabel(db, tr, route, number, s);
         if (multi)
             rows.Add(InfoRow(StringTable.cCW(), StringTable.bOX(),
                 $"{string.Join(StringTable.GetString223(), route.Circuits.Select(c => CircuitTitle(c.Number)))}{StringTable.mW()}{Ixdavel.Core.Placement.CircuitRules.CircuitsWord(route.Circuits.Count)}",
@@ -1576,14 +1576,14 @@ public static class Props
             using var tr = id.Database.TransactionManager.StartOpenCloseTransaction();
             using var guard = AcadTools.TransactionGuard.BeginCommitScope(tr);
             var rec = DistributionBoard.Read(tr, id);
-            return rec is null ? StringTable.GetString30() : Commands.A(rec);
+            return rec is null ? StringTable.GetString30() : Commands.DescribeLoad(rec);
         }
 
         var text = Refresh();
         var res = WriteHouse(id, set);
         if (Refresh() == text)
             return res;
-        var after = Commands.A(id.Database, (TpRecord)null, false);
+        var after = Commands.CollectWarnings(id.Database, (TpRecord)null, false);
         if (after is null)
             return res;
         // The write message and the recalculation message are joined when both exist.
