@@ -44,9 +44,9 @@ public partial class Commands
             var tm = sh.TrenchAt(mid);
             // No open-trench segment may straddle the crossing's station on this trench. The
             // crossing has to split the trench into separate segments.
-            if (plan.Segments.Any(c => c.TrenchId == sh.Trench.Id && c.FromM < tm && tm < c.ToM))
+            if (plan.Segments.Any(c => c.TrenchId == sh.Trench.TrenchId && c.FromM < tm && tm < c.ToM))
                 throw new InvalidOperationException(StringTable.Bld());
-            var precise = plan.Segments.Where(c => c.TrenchId == sh.Trench.Id).Sum(c => c.LengthM);
+            var precise = plan.Segments.Where(c => c.TrenchId == sh.Trench.TrenchId).Sum(c => c.LengthM);
             // The trench segments must cover the whole trench except the 10 m crossing. For
             // example, a 35 m trench must give 25 m ±0.05.
             if (Math.Abs(precise - (sh.Trench.LengthM - 10.0)) > 0.05)
@@ -63,19 +63,19 @@ public partial class Commands
             s.TrenchSections = true;
             var plan2 = CableLayout.Plan(db, tr, s);
             s.TrenchSections = false;
-            var secs = plan2.Sections.Where(c => c.TrenchId == sh.Trench.Id).OrderBy(c => c.FromM).ToList();
+            var secs = plan2.Sections.Where(c => c.TrenchId == sh.Trench.TrenchId).OrderBy(c => c.FromM).ToList();
             // The sections are sorted by start, so each adjacent pair can be compared. Exactly one
             // gap over 0.05 m must remain, where the crossing interrupts the trench. Math.Max
             // keeps the range empty when there are no sections. The section lengths must add up to
             // the segment total from above.
             if (Enumerable.Range(0, Math.Max(0, secs.Count - 1)).Count(i => secs[i + 1].FromM - secs[i].ToM > 0.05) != 1 || Math.Abs(secs.Sum(c => c.LengthM) - precise) > 0.05)
-                throw new InvalidOperationException(StringTable.BlJ() + string.Join(StringTable.Fc(), secs.Select(c => c.Text)));
-            report.AppendLine(StringTable.Blj() + string.Join(StringTable.Fc(), secs.Select(c => c.Text)));
+                throw new InvalidOperationException(StringTable.BlJ() + string.Join(StringTable.Fc(), secs.Select(c => c.Export())));
+            report.AppendLine(StringTable.Blj() + string.Join(StringTable.Fc(), secs.Select(c => c.Export())));
 
             var prof = new ClosedCrossing { Method = StringTable.BlB(), DepthM = 1.5, Reserve = 1, Cables = g.Cables, PitStart = new PitSize { LengthM = 2.0, WidthM = 2.0, DepthM = 1.8 }, PitEnd = new PitSize { LengthM = 1.5, WidthM = 1.5, DepthM = 1.8 } };
             // Only laying marks flagged as pipe work get the closed crossing profile. Each line is
             // read, changed and written back as a whole.
-            foreach (var r in g.Runs) { var l = CableLayout.ReadLine(tr, r.Line.Id); foreach (var o in l.Laying.Where(c => c.PipeWork)) o.Closed = prof.Serialize(); CableLayout.WriteLine(tr, l); }
+            foreach (var r in g.Runs) { var l = CableLayout.ReadLine(tr, r.Line.Id); foreach (var o in l.Laying.Where(c => LayingKinds.InPipe(c.Kind))) o.Closed = prof.Serialize(); CableLayout.WriteLine(tr, l); }
             CableLayout.Sync(db, tr, s);
             int pits = 0;
             foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
@@ -242,12 +242,12 @@ public partial class Commands
             // Column 1 holds the journal text. The fallback keeps StartsWith from failing on null
             // when the line has no row.
             string JournalText() => CableLayout.Journal(db, tr, s).Rows.FirstOrDefault(o => o.Contains(hv.Name))?[1] ?? StringTable.GetString30();
-            int MaxCableOccupancy() => planH.Segments.Select(c => c.Cables.Count(o => o.LineId == hv.Id)).DefaultIfEmpty().Max();
-            double SumCableRows() => SpecRows().Where(IsCableRow).Sum(o => o.Quantity);
+            int MaxCableOccupancy() => planH.Segments.Select(c => c.Cables.Count(o => o.LineId == CableLayout.HandleOf(hv.Id))).DefaultIfEmpty().Max();
+            double SumCableRows() => SpecRows().Where(IsCableRow).Sum(o => o.Qty ?? 0);
             var journal = JournalText();
             var cableWork = CrossingMarks.Works(db, tr, s, true).Rows.FirstOrDefault(o => o[1].Contains(StringTable.BMl()));
             var reason = CableLayout.NoCalcReason(tr, planH, CableLayout.ReadLine(tr, hv.Id));
-            var inCalc = CableLayout.BuildInputs(db, tr, s, planH).Any(o => o.Nodes.Any(c => c.LineId == hv.Id));
+            var inCalc = CableLayout.BuildInputs(db, tr, s, planH).Any(o => o.Nodes.Any(c => c.Tag.EndsWith(CableLayout.HandleOf(hv.Id), StringComparison.Ordinal)));
             var inChecks = CableLayout.Checks(db, tr, s).Rows.Any(o => o.Any(c => c.Contains(hv.Name)));
             var cableSum = SumCableRows();
             var occupancy = MaxCableOccupancy();
@@ -297,7 +297,7 @@ public partial class Commands
             var hasText = house.Any(o => GetDictionaryValue(o, StringTable.aI()) is string);
             var hasKind = house.Any(o => o.Count > 0);
             if (cableRow == null || !(GetDictionaryValue(cableRow, StringTable.aI()) as string ?? StringTable.GetString30()).StartsWith(lv.CableText(CableLayout.Reference), StringComparison.Ordinal) || hasFlag || !hasNamed || !hasText || !hasKind || !groundSaved)
-                throw new InvalidOperationException($"{StringTable.BMW()}{DescribeIdList(house)}{StringTable.BMw()}{groundSaved}");
+                throw new InvalidOperationException($"{StringTable.BMW()}{string.Join(StringTable.Fc(), house.Select(o => string.Join(StringTable.GetString223(), o.Select(kv => kv.Key + "=" + kv.Value))))}{StringTable.BMw()}{groundSaved}");
             var changed = CableLayout.ReadLine(tr, lv.Id);
             // The new section always differs from section0: 120 becomes 150, and any other value
             // becomes 120.
@@ -503,7 +503,7 @@ public partial class Commands
             var pr = KlProfile.Calc(loaded, bound);
             // The bored path must be longer than the straight group length. Each of the three
             // obstacles must get one check: two pass and at least one fails.
-            if (!pr.Built || pr.LengthM <= bound.LengthM || pr.Checks.Count != loaded.Obstacles.Count || pr.Checks.Count(o => o.Ok) != 2 || pr.Checks.Count(o => !o.Ok) < 1)
+            if (!pr.Built || pr.LengthM <= bound.LengthM || pr.Checks.Count != loaded.Obstacles.Count || pr.Checks.Count(o => o.Ok == true) != 2 || pr.Checks.Count(o => o.Ok != true) < 1)
                 throw new InvalidOperationException(StringTable.BNF() + string.Join(StringTable.Fc(), pr.Errors.Concat(pr.Checks.Select(o => o.Text))));
             var profileDrawing = KlProfile.Insert(db, tr, s, loaded, bound, pr, new Point3d(400, -700, 0), bound.Runs[0].FromM);
             if (KlProfile.Existing(db, tr, profile.Id).Count != 1 || NzStore.Kind(tr, tr.GetObject(profileDrawing, OpenMode.ForRead)) != StringTable.aPh())
@@ -578,4 +578,7 @@ public partial class Commands
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable(StringTable.UE()) ?? Path.GetTempPath(), StringTable.BNp()), report.ToString(), new UTF8Encoding(true));
         doc.Editor.WriteMessage(StringTable.BNQ() + (report.ToString().Contains(StringTable.Ur()) ? StringTable.GetString337() : StringTable.aKv()) + StringTable.GetString63());
     }
+    /// <summary>A trench segment for the self-test's messages: its title, its metres along the trench and the reason for its depth.</summary>
+    private static string TrenchDescription(TrenchSegment c) =>
+        c == null ? "—" : c.Title + " " + App.Num(c.FromM, "0.##") + "–" + App.Num(c.ToM, "0.##") + (c.DeepWhy.Length > 0 ? " (" + c.DeepWhy + ")" : "");
 }
