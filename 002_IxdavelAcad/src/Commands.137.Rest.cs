@@ -35,28 +35,28 @@ namespace Ixdavel.Acad
         {
             [Str.ButtonKey1()] = (Str.ButtonTitle1(), BuildSpecTable),
             [Str.ButtonKey2()] = (Str.ButtonTitle2(), BuildPoleListTable),
-            [Str.ButtonKey3()] = (Str.ButtonTitle3(), BuildWiresDocument),
-            [Str.ButtonKey4()] = (Str.ButtonTitle4(), BuildPolesDocument),
-            [Str.ButtonKey5()] = (Str.ButtonTitle5(), BuildSagDocument),
-            [Str.ButtonKey6()] = (Str.ButtonTitle6(), BuildAllWorksDocument),
+            [Str.ButtonKey3()] = (Str.ButtonTitle3(), DelegateCache.Instance.BuildWiresDocument),
+            [Str.ButtonKey4()] = (Str.ButtonTitle4(), DelegateCache.Instance.BuildPolesDocument),
+            [Str.ButtonKey5()] = (Str.ButtonTitle5(), DelegateCache.Instance.BuildSagDocument),
+            [Str.ButtonKey6()] = (Str.ButtonTitle6(), DelegateCache.Instance.BuildAllWorksDocument),
         };
 
         private void RunLabelPlacement()
         {
             var placer = new LabelPlacer();
             var doc = Doc;
-            placer.ed = doc.Editor;
-            placer.db = doc.Database;
-            placer.s = ProjectSettings.Load(placer.db);
+            placer.Editor = doc.Editor;
+            placer.Database = doc.Database;
+            placer.Settings = ProjectSettings.Load(placer.Database);
             // The command stops when the drawing scale is not confirmed, because label geometry
             // depends on meters per unit.
-            if (!EnsureMetersPerUnit(placer.s)) return;
-            EnsureLabelBlock(placer.db);
+            if (!EnsureMetersPerUnit(placer.Settings)) return;
+            EnsureLabelBlock(placer.Database);
             Dictionary<ObjectId, CableLayout.LabelItem> labels;
             List<LabelPickJig.Candidate> candidates;
-            using (var tr = placer.db.TransactionManager.StartTransaction())
+            using (var tr = placer.Database.TransactionManager.StartTransaction())
             {
-                labels = CableLayout.LabelCatalog(placer.db, tr, placer.s, null);
+                labels = CableLayout.LabelCatalog(placer.Database, tr, placer.Settings, null);
                 candidates = LabelPickJig.Candidates(tr, labels);
                 tr.Commit();
             }
@@ -66,7 +66,7 @@ namespace Ixdavel.Acad
                 return;
             }
             int count = 0;
-            var implied = placer.ed.SelectImplied();
+            var implied = placer.Editor.SelectImplied();
             // Only implied-selection ids present in the catalog are kept, so the labels[id] lookup
             // below cannot miss for them.
             placer.picked = implied.Status == PromptStatus.OK
@@ -80,15 +80,15 @@ namespace Ixdavel.Acad
                 if (pickedCandidates.Count > 0)
                 {
                     candidates = pickedCandidates;
-                    placer.ed.SetImpliedSelection(Array.Empty<ObjectId>());
+                    placer.Editor.SetImpliedSelection(Array.Empty<ObjectId>());
                 }
             }
             bool placeAll = false;
             if (placer.picked.Count > 0 && !App.IsConsole)
             {
                 var jig = new LabelPickJig(candidates,
-                    $"{Str.PickedPromptStart()}{placer.picked.Count}{Str.PickedPromptEnd()}", placer.s);
-                var result = placer.ed.Drag(jig);
+                    $"{Str.PickedPromptStart()}{placer.picked.Count}{Str.PickedPromptEnd()}", placer.Settings);
+                var result = placer.Editor.Drag(jig);
                 // Pressing Enter, or a drag that ends with status None, switches to placing labels
                 // for all picked objects at once. Any other non-OK status cancels with nothing
                 // placed.
@@ -111,11 +111,11 @@ namespace Ixdavel.Acad
             {
                 if (placer.picked.Count == 0)
                     placer.picked = labels.Where(BuildSummaryRow).Select(EntryKey).ToList();
-                using (var tr = placer.db.TransactionManager.StartTransaction())
+                using (var tr = placer.Database.TransactionManager.StartTransaction())
                 {
                     // Without the label block, no leader boxes are collected and null is passed
                     // on.
-                    var boxes = Labels.BlockAvailable(placer.db, tr) ? Labels.LeaderBoxes(placer.db, tr) : null;
+                    var boxes = Labels.BlockAvailable(placer.Database, tr) ? Labels.LeaderBoxes(placer.Database, tr) : null;
                     foreach (var id in placer.picked)
                     {
                         var item = labels[id];
@@ -129,12 +129,12 @@ namespace Ixdavel.Acad
                             tip = pl.GetPointAtDist(pl.Length / 2);
                         else
                             tip = tr.GetObject(id, OpenMode.ForRead) is BlockReference br ? br.Position : Point3d.Origin;
-                        CableLayout.CreateLabel(placer.db, tr, placer.s, id, tip, item, boxes, true, false);
+                        CableLayout.CreateLabel(placer.Database, tr, placer.Settings, id, tip, item, boxes, true, false);
                         count++;
                     }
                     // Masks are synced in the same transaction, so they commit together with the
                     // new labels.
-                    LabelMasks.Sync(placer.db, tr, placer.s);
+                    LabelMasks.Sync(placer.Database, tr, placer.Settings);
                     tr.Commit();
                     Report($"{Str.CreatedLabelsStart()}{count}{Str.CreatedLabelsEnd()}");
                 }
@@ -145,8 +145,8 @@ namespace Ixdavel.Acad
                 while (true)
                 {
                     var jig = new LabelPickJig(candidates,
-                        count == 0 ? Str.FirstPickPrompt() : Str.NextPickPrompt(), placer.s);
-                    if (placer.ed.Drag(jig).Status != PromptStatus.OK) break;
+                        count == 0 ? Str.FirstPickPrompt() : Str.NextPickPrompt(), placer.Settings);
+                    if (placer.Editor.Drag(jig).Status != PromptStatus.OK) break;
                     if (jig.Hit == null)
                         App.Message(Str.MissedLabelRetry());
                     else
@@ -157,9 +157,9 @@ namespace Ixdavel.Acad
                 }
                 // When nothing was placed, the mask sync is skipped.
                 if (count == 0) return;
-                using (var tr = placer.db.TransactionManager.StartTransaction())
+                using (var tr = placer.Database.TransactionManager.StartTransaction())
                 {
-                    LabelMasks.Sync(placer.db, tr, placer.s);
+                    LabelMasks.Sync(placer.Database, tr, placer.Settings);
                     tr.Commit();
                 }
                 App.Message($"{Str.PlacedLabelsStart()}{count}{Str.CreatedLabelsEnd()}");
@@ -169,7 +169,7 @@ namespace Ixdavel.Acad
         [CommandMethod("NZ_POVERNUT_ZNAK", CommandFlags.Modal | CommandFlags.UsePickSet)]
         public void TurnSymbol()
         {
-            ErrorLog.Run("Поворот знака", PickAndRotateBlock);
+            ErrorLog.Run("Поворот знака", DelegateCache.Instance.PickAndRotateBlock);
         }
 
         private static ObjectId HandleToObjectId(string handle, ref DatabaseHolderFm state)
@@ -218,7 +218,7 @@ namespace Ixdavel.Acad
             IReadOnlyList<Ixdavel.Core.Loads.TableRow> rows = state.IsSpecial
                 ? App.Tables.SpRows(consumer.SpDegree)
                 : App.Tables.StpRows;
-            return rows.Select(ToConnectionOption).ToList();
+            return rows.Select(DelegateCache.Instance.ToConnectionOption).ToList();
         }
 
         private static string GetConsumerRow(Ixdavel.Core.Loads.Consumer consumer, ref BuildState state)

@@ -61,4 +61,25 @@ public partial class Commands
 
         internal bool IsGrounded2(PoleRecord pole) => pole != null && pole.Grounded;
     }
+
+    /// <summary>State of HandleToObjectId: the drawing whose handles are resolved.</summary>
+    private struct DatabaseHolderFm
+    {
+        public Database db;
+    }
+
+    /// <summary>State of BuildConnectionItems: the line/substation filter, the calculation and the line of each element.</summary>
+    private struct BuildState
+    {
+        public string lineName;
+        public string tpName;
+        public List<Ixdavel.Core.Calc.CalcResult> results;
+        public Dictionary<string, string> lineOf;
+        public bool IsSpecial;
+    }
+
+    /// <summary>Labels placed in one batch: those the catalogue marks for automatic placement.</summary>
+    private static bool BuildSummaryRow(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Value.Auto;
+
+    private static ObjectId EntryKey(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Key;
 }
