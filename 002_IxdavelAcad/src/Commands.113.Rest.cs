@@ -4,11 +4,8 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Core.Cables;
-using Ixdavel.Core.Catalog;
 using Ixdavel.Core.Geometry;
 using Ixdavel.Core.Loads;
-using Ixdavel.Core.Topology;
 
 namespace Ixdavel.Acad;
 
@@ -22,7 +19,7 @@ public partial class Commands
         ObjectId vruId;
         using (var tr0 = db.TransactionManager.StartOpenCloseTransaction())
         {
-            pole = Drawing.ReadPoles(db, tr0, null).FirstOrDefault(HasRouteAndRnMark);
+            pole = Drawing.ReadPoles(db, tr0, null).FirstOrDefault(DelegateCache.Instance.HasRouteAndRnMark);
             // Snapshot of model space before any change, so that EraseUnlisted can remove every
             // object this run adds.
             membersBeforeRechain = new HashSet<ObjectId>(((BlockTableRecord)tr0.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>());
@@ -57,8 +54,10 @@ public partial class Commands
             // First throws if SyncLines produced no branch line for the new board.
             var b = DistributionBoard.BranchLines(db, tr, rec).First();
             var pl = (Polyline)tr.GetObject(b.Item2, OpenMode.ForRead);
+            // The board's branch label: a leader of the branch-label kind linked to the board.
+            bool IsVruBlock(BlockReference x) => NzStore.Kind(tr, x) == global::App.Text.StringTable.aPA() && NzStore.ReadLink(tr, x) == vruId;
             var lbl = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>()
-                .Where(IsFnEntityCopy).Select(x => tr.GetObject(x, OpenMode.ForRead)).OfType<BlockReference>().First(IsVruBlock);
+                .Where(DelegateCache.Instance.IsFnEntityCopy).Select(x => tr.GetObject(x, OpenMode.ForRead)).OfType<BlockReference>().First(IsVruBlock);
             // Drawing length becomes metres, taking one metre per unit when MetersPerUnit is
             // unset.
             var (d, dt) = HouseLabels.BranchTexts(rec, b.Item1, pl.Length * s.MetersPerUnit.GetValueOrDefault(1d), s);
@@ -69,6 +68,8 @@ public partial class Commands
 
         using (var tr = db.TransactionManager.StartTransaction()) { DistributionBoard.SyncLines(db, tr, s); tr.Commit(); }
 
+        // The length of the board's service line in metres (0 while it has none).
+        double CalculateVruDistance(Transaction t) => DistributionBoard.LengthM(db, t, DistributionBoard.Read(t, vruId), s) ?? 0d;
         string range;
         using (var tr = db.TransactionManager.StartOpenCloseTransaction()) range = App.Num(CalculateVruDistance(tr), App.Get(Ixdavel.Core.Texts.S.EditRange));
         using (var tr = db.TransactionManager.StartTransaction())
