@@ -118,5 +118,80 @@ public static partial class CableLayout
                 ? $"{string.Join(", ", Enumerable.Range(j, 4 - j).Select(SectionRangeText))}{StringTable.CWG()}{firstFail}{StringTable.CWg()}{3}−>{sections[^1]}{StringTable.mW()}{lastFail.Substring(lastFail.IndexOf(':') + 1).Trim()}{StringTable.CWH()}{3}{StringTable.CWh()}"
             : SectionRangeText(j) + StringTable.CWG() + firstFail + (j < 3 ? StringTable.GetString30() : $"{StringTable.CWH()}{3}{StringTable.CWI()}");
         return row;
+
+        // Trial of one run count: the allowed sections are tried in ascending order, each written to
+        // the line with the device fitted to it, and the first one whose checks pass is the answer:
+        // section, device and the number of checks left open. Failures named by later are left to
+        // the later pass. Null when no section passes; lastFail then holds the last failure.
+        (int, FeederData, int)? TryFindSection(int runs)
+        {
+            foreach (var k in sections)
+            {
+                var li = ReadLine(tr, lineId);
+                li.Mark = mark; li.Cores = cores; li.Section = k; li.Parallel = runs;
+                WriteLine(tr, li);
+                var ev = EvaluateLineChecks(db, tr, s, lineId);
+                var feeder = row.FeederLocked ? orig.Feeder.Clone() : FitFeeder(orig.Feeder, ev);
+                if (feeder == null)
+                {
+                    lastFail = $"{FormatPairLabel(runs, k)}: нет аппарата на {App.Num(ev.CurrentA, StringTable.eX())} А";
+                    continue;
+                }
+                if (unz == true) feeder.Unz = true;
+                li.Feeder = feeder;
+                WriteLine(tr, li);
+                ev = EvaluateLineChecks(db, tr, s, lineId);
+                var fails = ev.Fails.Where(f => later == null || !later(f)).ToList();
+                if (fails.Count == 0 && ev.OwnOpen.Count == 0) return (k, feeder, ev.Open.Count);
+                lastFail = FormatPairLabel(runs, k) + ": " + TrimDisplayName(fails.Count > 0 ? fails[0] : ev.OwnOpen[0], orig.Name);
+            }
+            return null;
+        }
+
+        // A line with a manually set ampacity keeps its current cable: the answer is reported as the
+        // current cable with the device found for it. Any other line gets no result here.
+        MassPickRow? ResultForOutcome((int, FeederData, int) ans) =>
+            countable ? ApplySectionResult(Math.Max(1, orig.Parallel), (orig.Section, ans.Item2, ans.Item3)) : null;
+
+        // Writes the chosen design to the line and fills the row from its checks.
+        MassPickRow ApplySectionResult(int runs, (int, FeederData, int) ans)
+        {
+            var li = ReadLine(tr, lineId);
+            li.Mark = mark; li.Cores = cores; li.Section = ans.Item1; li.Parallel = runs; li.Feeder = ans.Item2;
+            WriteLine(tr, li);
+            var ev = EvaluateLineChecks(db, tr, s, lineId);
+            row.Passes = true;
+            row.Mark = mark; row.Cores = cores; row.Section = ans.Item1; row.Parallel = runs; row.Feeder = ans.Item2;
+            row.CurrentA = ev.CurrentA; row.DeltaU = ev.DeltaU; row.Ik1 = ev.Ik1; row.Need = ev.Need;
+            row.Proposed = li.CableText(rf) + StringTable.aAL() + FeederText(li.Feeder);
+            row.Changes = mark != orig.Mark || cores != orig.Cores || ans.Item1 != orig.Section
+                          || runs != Math.Max(1, orig.Parallel) || !SameFeeder(ans.Item2, orig.Feeder);
+            if (ev.Open.Count > 0) row.Warn = string.Join(StringTable.Fc(), ev.Open);
+            return row;
+        }
+
+        // The line's own cable and device are written back.
+        void RestoreLineFields()
+        {
+            var li = ReadLine(tr, lineId);
+            li.Mark = orig.Mark; li.Cores = orig.Cores; li.Section = orig.Section; li.Parallel = orig.Parallel; li.Feeder = orig.Feeder;
+            WriteLine(tr, li);
+        }
+
+        // The sizes tried with a run count, e.g. "2×95–240".
+        string SectionRangeText(int runs) => $"{FormatPairLabel(runs, sections[0])}–{sections[^1]}";
+    }
+
+    /// <summary>
+    /// The device of the line's series for a trial cable: the smallest standard rating that carries
+    /// the line's current and does not exceed the cable's allowable current; the line's own device
+    /// when its series is not in the catalogue; null when no rating fits.
+    /// </summary>
+    private static FeederData FitFeeder(FeederData was, AmpacityEvaluation ev)
+    {
+        var series = SeriesOf(was);
+        if (series == null) return was.Clone();
+        var fit = SeriesRatings(series).Where(r => r >= ev.CurrentA - 1e-9 && (ev.AllowA == null || r <= ev.AllowA.Value + 1e-9)).ToList();
+        return fit.Count == 0 ? null : MakeFeeder(was, series, fit[0], was.Curve, null);
     }
 }
