@@ -338,11 +338,11 @@ public static class EkScheme
 			if (TickedSymbols.Contains(symbol)) RemoveTicks(tr, table[name]);
 			return table[name];
 		}
-		// Symbols with this prefix come from G.A instead of being drawn. Their texts are restyled
+		// Symbols with this prefix come from the graphics template instead of being drawn. Their texts are restyled
 		// and attribute definitions are added. A missing definition is an error.
 		if (symbol.StartsWith(Str.ClA(), StringComparison.Ordinal))
 		{
-			var artBtr = G.A(db, tr, name);
+			var artBtr = AcadTools.GraphicsCache.ImportBlock(db, tr, name);
 			if (artBtr.IsNull) throw new InvalidOperationException(Str.Cla() + name + Str.ClB());
 			var artRec = (BlockTableRecord)tr.GetObject(artBtr, OpenMode.ForWrite);
 			var artStyle = Labels.EnsureTextStyle(tr, db);

@@ -449,7 +449,7 @@ public static class LiveSync
                 // later cycle.
                 if (trenchErased.Count > 0 && !outsideCommand && !App.IsConsole)
                 {
-                    var debris = KlTrenchErase.RestoreErasedTrenches(db, ProjectSettings.Load(db), trenchErased, KlTrenchErase.CompareKinds);
+                    var debris = KlTrenchErase.RestoreErasedTrenches(db, ProjectSettings.Load(db), trenchErased, KlTrenchErase.AskRestore);
                     if (debris.Count > 0) App.Message(StringTable.MessagePrefix() + string.Join(StringTable.ListSeparator(), debris) + StringTable.GetString203());
                 }
                 // A null ask or info tells the generator to run without prompting the user.

@@ -177,7 +177,7 @@ public static class Protocol
             // circuits.
             if (info.Circuits.Count >= 3 && App.Reference.CircuitNotes.TryGetValue(3, out var c0))
                 AddPlainRemark($"{name}{StringTable.VE()}{c0.Item1}{StringTable.Text710()}{c0.Item2}{StringTable.Oj()}", rt);
-            foreach (var line in Commands.BundleMountingNotes(info, s))
+            foreach (var line in Commands.BuildRouteWarnings(info, s))
                 AddPlainRemark(line, rt);
             if (info.Circuits.Count > 1)
             {
@@ -279,7 +279,7 @@ public static class Protocol
         {
             if (id.IsErased || id.ObjectClass.DxfName != StringTable.fn()) continue;
             if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br && NzStore.Kind(tr, br) == StringTable.aPA()
-                && Commands.LinkedCount(db, tr, br) > 0)
+                && Commands.CountOverlappingBlocks(db, tr, br) > 0)
             {
                 var linked = DistributionBoard.Read(tr, NzStore.ReadLink(tr, br));
                 if (linked != null)
@@ -365,7 +365,7 @@ public static class Protocol
         {
             // An IOException from these checks is swallowed, so the remaining remarks are still
             // returned without them.
-            foreach (var remark in Commands.CheckRemarks(db, tr, s, false, out _, false, true))
+            foreach (var remark in Commands.BuildRemarks(db, tr, s, false, out _, false, true))
                 AddPlainRemark(remark.Text);
         }
         catch (IOException)

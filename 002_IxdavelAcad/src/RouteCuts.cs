@@ -141,7 +141,7 @@ public static class RouteCuts
 		SetVerts(aPl, plan.First);
 		SetVerts(bPl, plan.Second);
 		bPl.LayerId = aPl.LayerId;
-		Commands.Shorten(db, bPl);
+		Commands.ResetEntityStyle(db, bPl);
 		var aDict = NzStore.Read(tr, aPl);
 		aDict.Remove(Keys.WireArea); aDict.Remove(Keys.WireTurn);
 		aDict[Keys.RouteCutA] = Drawing.VertsText(aPl); aDict[Keys.Own] = aPl.Handle.ToString();
