@@ -23,12 +23,12 @@ namespace Ixdavel.Acad
                     foreach (ObjectId nh in ne.Value.GetObjectIds())
                     {
                         KlLineRecord ni = Kl.ReadLine(nd, nh);
-                        if (ni != null && En.IsLine(ni) == na) { nd.Commit(); return nh; }
+                        if (ni != null && PoleLayout.IsLine(ni) == na) { nd.Commit(); return nh; }
                         if (na)
                         {
                             // For power lines, a selected pole stands for the line it belongs to.
                             // Poles with no line are ignored.
-                            EnPoleRecord nj = En.ReadPole(nd, nh);
+                            EnPoleRecord nj = PoleLayout.ReadPole(nd, nh);
                             if (nj != null && !nj.LineId.IsNull) { nd.Commit(); return nj.LineId; }
                         }
                     }
@@ -44,10 +44,10 @@ namespace Ixdavel.Acad
             {
                 ObjectId nn = ObjectId.Null;
                 KlLineRecord no = Kl.ReadLine(nm, nc.ObjectId);
-                if (no != null && En.IsLine(no) == na) nn = nc.ObjectId;
+                if (no != null && PoleLayout.IsLine(no) == na) nn = nc.ObjectId;
                 else if (na)
                 {
-                    EnPoleRecord np = En.ReadPole(nm, nc.ObjectId);
+                    EnPoleRecord np = PoleLayout.ReadPole(nm, nc.ObjectId);
                     if (np != null && !np.LineId.IsNull) nn = np.LineId;
                 }
                 nm.Commit();
@@ -174,7 +174,7 @@ namespace Ixdavel.Acad
                 Polyline nl = ne.GetObject(nf.RouteId, OpenMode.ForRead) as Polyline;
                 if (nl != null)
                 {
-                    List<(PoleRecord P, double S)> nm = Drawing.OwnPolesOnRoute(my, ne, nl, mz).OrderBy(x => x.S).ToList();
+                    List<(PoleRecord P, double S)> nm = Drawing.OwnPolesOnRoute(my, ne, nl, mz).OrderBy(x => x.Dist).ToList();
                     // Extend in place only when this pole is the last own pole along the service
                     // route and the route's end vertex lies within 0.2 m of it. Otherwise a new
                     // branch is started.
@@ -196,7 +196,7 @@ namespace Ixdavel.Acad
                 if (ni is { ServiceBranch: true })
                     nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_REROUTE"), nf.Number));
                 nn = Network.CreateBranch(my, ne, nf, [end], mz, out string nm, 16, 2, false, true);
-                Drawing.UpdateRouteData(ne, (Polyline)ne.GetObject(nn, OpenMode.ForWrite), DelegateCache.Instance.DescribeDictionaryKeys);
+                Drawing.UpdateRouteData(ne, (Polyline)ne.GetObject(nn, OpenMode.ForWrite), DelegateCache.Instance.MarkServiceBranch);
                 // Only the last line of the branch message is appended.
                 nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_DONE_ROUTE"), nf.Number) + nm.Split('\n').Last());
             }
@@ -237,7 +237,7 @@ namespace Ixdavel.Acad
             nc.ActiveTransaction = mz;
             RouteInfo nd = Drawing.ReadRoute(mz, na, nb);
             ConnectionState ne = new();
-            TpRecord nf = Tp.Read(mz, nd.SourceId);
+            TpRecord nf = FeedChecks.Read(mz, nd.SourceId);
             if (nf != null)
             {
                 Polyline ng = (Polyline)mz.GetObject(na, OpenMode.ForRead);
@@ -256,9 +256,9 @@ namespace Ixdavel.Acad
                 CircuitFilter2 nl = new CircuitFilter2();
                 ne.Kind = RouteKind.Cable;
                 // The substation is taken from the first cable feed only.
-                ne.Tp = Tp.Read(mz, ne.Cables[0].Item3);
+                ne.Tp = FeedChecks.Read(mz, ne.Cables[0].Item3);
                 ne.Text = Nz.L("NZ_LINE_FEED_CABLE") + ne.Tp.Name + Nz.L("NZ_LINE_FEED_CLAMPTO") + string.Join(" i ", ne.Cables.Select(DelegateCache.Instance.HasSpans)) + ".";
-                nl.ExitedCables = Tp.ExitCables(my, mz, nd).Keys;
+                nl.ExitedCables = FeedChecks.ExitCables(my, mz, nd).Keys;
                 // Missing circuits are checked only when the route carries more than one.
                 List<string> bad = nd.Circuits.Count > 1
                     ? nd.Circuits.Where(nl.IsMissing).Select(DelegateCache.Instance.GetRouteLineName).ToList()
