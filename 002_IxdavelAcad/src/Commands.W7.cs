@@ -337,6 +337,74 @@ public partial class Commands
         }
     }
 
+    // Members of the leader self-test's state (Commands.114) that the test calls.
+    private sealed partial class LeaderContext
+    {
+        /// <summary>Brings the boards' service lines and their labels in line with the drawing.</summary>
+        internal void SyncLines()
+        {
+            using (var tr = Database.TransactionManager.StartTransaction())
+            {
+                DistributionBoard.SyncLines(Database, tr, Settings);
+                tr.Commit();
+            }
+        }
+
+        /// <summary>Moves a block reference by the vector.</summary>
+        internal void MoveBlock(ObjectId id, Vector3d shift)
+        {
+            using (var tr = Database.TransactionManager.StartTransaction())
+            {
+                ((Entity)tr.GetObject(id, OpenMode.ForWrite)).TransformBy(Matrix3d.Displacement(shift));
+                tr.Commit();
+            }
+        }
+
+        /// <summary>
+        /// The board's branches that have a line: the branch label (a leader of the branch-label
+        /// kind linked to the board and naming the branch's part; null when there is none) and the
+        /// line.
+        /// </summary>
+        internal List<(ObjectId, ObjectId)> GetHouseBranches(ObjectId vruId)
+        {
+            using (var tr = Database.TransactionManager.StartOpenCloseTransaction())
+            {
+                var labels = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Database), OpenMode.ForRead))
+                    .Cast<ObjectId>()
+                    .Where(id => !id.IsErased && NzStore.Kind(tr, id) == StringTable.aPA() && NzStore.ReadLink(tr, id) == vruId)
+                    .ToList();
+                return DistributionBoard.BranchLines(Database, tr, DistributionBoard.Read(tr, vruId))
+                    .Select(b => (labels.FirstOrDefault(id => NzStore.Read(tr, id)?.GetValueOrDefault(StringTable.BSz()) == b.Item1.Part), b.Item2))
+                    .ToList();
+            }
+        }
+
+        /// <summary>
+        /// How a branch label sits on its line: the label's position, the line's end at the board,
+        /// where the leader's tip lies along the line (0 at its start, 1 at its end), the tip's
+        /// distance from the line, the label's text (attributes top down), its side flag and its
+        /// stored data.
+        /// </summary>
+        internal (Point3d, Point3d, double, double, string, bool, Dictionary<string, string>) ReadBranchConnection(ObjectId labelId, ObjectId lineId)
+        {
+            using (var tr = Database.TransactionManager.StartOpenCloseTransaction())
+            {
+                var label = (BlockReference)tr.GetObject(labelId, OpenMode.ForRead);
+                var line = (Polyline)tr.GetObject(lineId, OpenMode.ForRead);
+                Point3d tip = Labels.GetTipPoint(label) ?? label.Position;
+                Point3d near = line.GetClosestPointTo(new Point3d(tip.X, tip.Y, line.Elevation), false);
+                double along = line.Length > 1e-9 ? line.GetDistAtPoint(near) / line.Length : 0;
+                double gap = new Point2d(tip.X, tip.Y).GetDistanceTo(new Point2d(near.X, near.Y));
+                string text = string.Join(" ", label.AttributeCollection.Cast<ObjectId>()
+                    .Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
+                    .OrderByDescending(a => a.Position.Y)
+                    .Select(a => a.TextString));
+                return (label.Position, line.EndPoint, along, gap, text, Labels.IsFlippedFlagSet(label),
+                    NzStore.Read(tr, label) ?? new Dictionary<string, string>());
+            }
+        }
+    }
+
     private sealed partial class DelegateCache
     {
         /// <summary>A support with one circuit.</summary>
