@@ -24,11 +24,12 @@ public static partial class CableLayout
         MassPickOptions massPickOptions)
     {
         var mpu = s.MetersPerUnit ?? 1;
+        branch = (db, tr, s, plan);
         foreach (var head in order.Where(l => l.StartId == tpId).ToList())
         {
             // Tails are the other lines with the same tag as the head. With no tails, or a head
             // row that is missing or skipped, the branch is left alone.
-            var tails = order.Where(l => l.Id != head.Id && l.Tag == head.Tag).ToList();
+            var tails = order.Where(l => l.Id != head.Id && FeederTag(plan, l) == FeederTag(plan, head)).ToList();
             if (tails.Count == 0 || !rows.TryGetValue(head.Id, out var ownRow) || ownRow.Skipped) continue;
             // A failed head is still tried when its only trouble is the "Круг замкнут." note,
             // since another size may resolve it.
@@ -165,6 +166,71 @@ public static partial class CableLayout
             .Select(n => n.Tag)
             .Where(t => !string.IsNullOrEmpty(t)));
         // Only lines whose tag appears among the nodes fed by this substation are returned.
-        return plan.Lines.Where(l => tags.Contains(l.Tag)).ToList();
+        return plan.Lines.Where(l => tags.Contains(FeederTag(plan, l))).ToList();
     }
+
+    /// <summary>The trial transaction and plan of the branch pass in <see cref="ApplyMassPickPlan"/>.</summary>
+    private static (Database Db, Transaction Tr, ProjectSettings S, KlPlan Plan) branch;
+
+    /// <summary>
+    /// Tag of the feeder a line belongs to: the calculation tag of the line at its head, found by
+    /// walking up through the lines that end where the line starts.
+    /// </summary>
+    private static string FeederTag(KlPlan plan, KlLineRecord line)
+    {
+        var head = line;
+        var seen = new HashSet<ObjectId> { line.Id };
+        while (!head.StartId.IsNull && plan.Lines.FirstOrDefault(x => x.EndId == head.StartId && !seen.Contains(x.Id)) is { } up)
+        {
+            seen.Add(up.Id);
+            head = up;
+        }
+        return "КЛ:" + HandleOf(head.Id);
+    }
+
+    /// <summary>Conductor metal of a line per square millimetre of section: route kilometres times cores.</summary>
+    private static double Metal(ObjectId lineId)
+    {
+        var line = branch.Plan.Line(lineId);
+        double km = branch.Plan.Layout.TryGetValue(lineId, out var lay) ? lay.LengthM / 1000 : 0;
+        return km * (line?.Cores ?? 0);
+    }
+
+    /// <summary>Checks of one line with its cable as now written.</summary>
+    private static AmpacityEvaluation ConductorSizeKa(KlLineRecord line) =>
+        EvaluateLineChecks(branch.Db, branch.Tr, branch.S, line.Id);
+
+    /// <summary>Conductor metal of a branch design (see <see cref="Metal"/>) and its text, line by line.</summary>
+    private static (double Operating, string Text) ConductorSizeKa(Dictionary<ObjectId, MassPickRow> rows) =>
+        (rows.Sum(r => Metal(r.Key) * r.Value.Section * Math.Max(1, r.Value.Parallel) / 1000),
+         string.Join(StringTable.GetString223(), rows.Select(r => r.Value.Name + " " + FormatPairLabel(r.Value.Cores, r.Value.Section) + (r.Value.Parallel > 1 ? "×" + r.Value.Parallel : ""))));
+
+    /// <summary>Writes the designs of the head and the given tails from the rows.</summary>
+    private static void ApplyBranch(ObjectId headId, List<KlLineRecord> tails, Dictionary<ObjectId, MassPickRow> rows) =>
+        ApplyBranch(headId, new[] { headId }.Concat(tails.Select(t => t.Id)).Where(rows.ContainsKey).ToDictionary(id => id, id => rows[id]));
+
+    /// <summary>
+    /// Writes the rows' designs to their lines in the trial transaction, the head first; a row
+    /// without a design (no section picked) puts back the line's cable and device from the plan.
+    /// </summary>
+    private static void ApplyBranch(ObjectId headId, Dictionary<ObjectId, MassPickRow> rows)
+    {
+        foreach (var id in new[] { headId }.Where(rows.ContainsKey).Concat(rows.Keys.Where(k => k != headId)))
+        {
+            var r = rows[id];
+            var li = ReadLine(branch.Tr, id);
+            if (li == null) continue;
+            var from = r.Section > 0 ? null : branch.Plan.Line(id);
+            li.Mark = from?.Mark ?? r.Mark;
+            li.Cores = from?.Cores ?? r.Cores;
+            li.Section = from?.Section ?? r.Section;
+            li.Parallel = Math.Max(1, from?.Parallel ?? r.Parallel);
+            if ((from?.Feeder ?? r.Feeder) is { } f) li.Feeder = f.Clone();
+            WriteLine(branch.Tr, li);
+        }
+    }
+
+    /// <summary>Failure texts naming a YJ or DVV cable, whatever the case; the head's first pick leaves them for later.</summary>
+    private static bool ContainsYjOrDvvIgnoreCase(string text) =>
+        text.IndexOf("YJ", StringComparison.OrdinalIgnoreCase) >= 0 || text.IndexOf("DVV", StringComparison.OrdinalIgnoreCase) >= 0;
 }
