@@ -34,11 +34,11 @@ namespace Ixdavel.Acad
                 var nj = new CircuitAssignment();
 
                 // Keys with no assignment or with a circuit below 1 are skipped. An unchanged
-                // circuit is rewritten only when the item is marked Stale.
+                // circuit is rewritten only when the circuit recorded at the object differs.
                 if (!nc.TryGetValue(ni.Key, out nj.circuit) ||
                     nj.circuit < 1)
                     continue;
-                if (nj.circuit == ni.Circuit && !ni.Stale)
+                if (nj.circuit == ni.Circuit && ni.Recorded == ni.Circuit)
                     continue;
 
                 // Key parts are separated by ':'. Part 1 is a handle. A cable key also has a third
@@ -47,7 +47,7 @@ namespace Ixdavel.Acad
 
                 switch (ni.Kind)
                 {
-                    case SplitKind.Cable:
+                    case SplitKind.Consumer:
                         // NumberStyles.None rejects signs and spaces, so "-1" fails here rather
                         // than at the range check.
                         if (nk.Length != 3 || !int.TryParse(nk[2], NumberStyles.None,
@@ -76,7 +76,7 @@ namespace Ixdavel.Acad
                         nf++;
                         continue;
 
-                    case SplitKind.Vru:
+                    case SplitKind.Building:
                     {
                         if (nk.Length != 2)
                             continue;
@@ -95,7 +95,7 @@ namespace Ixdavel.Acad
                         continue;
                     }
 
-                    case SplitKind.OffBranchLength:
+                    case SplitKind.Unmanaged:
                     {
                         if (nk.Length != 2)
                             continue;
@@ -112,7 +112,7 @@ namespace Ixdavel.Acad
                         continue;
                     }
 
-                    case SplitKind.SelectedSegment:
+                    case SplitKind.Lighting:
                         // This case ignores the key's handle and always writes to the route passed
                         // in as na.
                         Drawing.UpdateRouteData(mz, (Polyline)mz.GetObject(na, OpenMode.ForWrite), nj.WriteCircuitAlias);
