@@ -41,7 +41,7 @@ namespace Ixdavel.Acad
                     {
                         // No feeder may share this column, so feeder can be null and its fields
                         // print empty.
-                        var feeder = model.Feeders.FirstOrDefault(f => f.Line.ColumnId == l.ReserveId);
+                        var feeder = model.Feeders.FirstOrDefault(f => f.Id == CableLayout.HandleOf(l.ReserveId));
                         log.AppendLine($"  Л {l.Name}: → опора {plan.Line(l.ReserveId)?.Name ?? "—"} \"{l.EndText}\" Sн={l.Bus} Провод={l.CableText(CableLayout.Reference)} Ручн={l.SectionManual} | Ф {CableLayout.FeederText(l.Feeder)} [{l.Feeder.ApparatusType} {l.Feeder.NominalA} кат={l.Feeder.CatalogKey} Пр={l.Feeder.Unz}] Ручн={l.FeederManual} -> Защ.сек.{feeder?.Bus} {feeder?.Protection.Type} {feeder?.Protection.NominalA}");
                     }
                 }
@@ -67,7 +67,7 @@ namespace Ixdavel.Acad
                 log.AppendLine("Панели в чертеже: " + string.Join("; ", schemeCount.OrderBy(k => k.Key).Select(k => k.Key + "=" + k.Value)));
                 // Only the substation coded "ТП1" gets the trial insertion; without it this part
                 // is skipped.
-                var tp1 = FeedChecks.All(db, tr).FirstOrDefault(t => t.Code == "ТП1");
+                var tp1 = FeedChecks.All(db, tr).FirstOrDefault(t => t.Name == "ТП1");
                 if (tp1 != null)
                 {
                     var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
@@ -124,11 +124,11 @@ namespace Ixdavel.Acad
                 using var tr = db.TransactionManager.StartTransaction();
                 var plan = CableLayout.Plan(db, tr, s);
                 var calc = new NetworkCalculator(NetCalc.Reference);
-                foreach (var vid in plan.Lines.Where(l => l.Bus == 2).GroupBy(l => l.ColumnId).Select(g => g.Key).ToList())
+                foreach (var vid in plan.Lines.Where(l => l.Bus == 2).GroupBy(l => l.EndId).Select(g => g.Key).ToList())
                 {
                     var vru = DistributionBoard.Read(tr, vid); if (vru == null) continue;
-                    var up = plan.Lines.Where(l => l.ReserveId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
-                    var out_ = plan.Lines.Where(l => l.FromId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
+                    var up = plan.Lines.Where(l => l.EndId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
+                    var out_ = plan.Lines.Where(l => l.StartId == vid).OrderBy(l => l.Name, NaturalComparer.Instance).ToList();
                     log.AppendLine($"==== {DistributionBoard.Title(vru)} | вводы: {string.Join(", ", up.Select(l => l.Name))} | линии: {string.Join(", ", out_.Select(l => l.Name))}");
                     log.AppendLine($"ВРУ: {vru.Consumers.Count} нагр. {DescribeLoad(calc, vru.Consumers)} Режим={vru.LoadScope} Ко групп={vru.GroupKo}");
                     foreach (var l in out_)
@@ -158,6 +158,13 @@ namespace Ixdavel.Acad
                     log.AppendLine($"Расчёт {ci.LineName}: Idx а0={step0?.CurrentA:F1} Kw={step0?.Load.Kw:F1} maxKw={res.Segments.Select(x => x.Load.Kw).DefaultIfEmpty(0).Max():F1} idle={(ci.IdleText.Length > 0 ? ci.IdleText : "нет")}");
                 }
                 tr.Commit(); log.AppendLine("== ok ==");
+
+                // The load of a set of consumers by the project's method and growth.
+                string DescribeLoad(NetworkCalculator c, List<Consumer> list)
+                {
+                    var r = c.Load(list, s.LoadMethod, s.GrowthPercent);
+                    return $"{App.Num(r.Kw, "0.0")} кВт, {App.Num(r.Kvar, "0.0")} квар, cos {App.Num(r.CosPhi, "0.00")}";
+                }
             }
             catch (System.Exception ex) { log.AppendLine("ERROR " + ex); }
             File.WriteAllText(Path.Combine(System.Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath(), "nz_kl_diag2.txt"), log.ToString(), new UTF8Encoding(true));
