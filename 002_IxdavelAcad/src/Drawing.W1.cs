@@ -34,3 +34,18 @@ public static partial class Drawing
     static string Location(Polyline pl, Autodesk.AutoCAD.Geometry.Point3d p, double mpu) =>
         App.Num(pl.GetDistAtPoint(pl.GetClosestPointTo(p, false)) * mpu, "0.#") + " м";
 }
+
+public static partial class Drawing
+{
+    /// <summary>Title of the support (pole) card in the properties host.</summary>
+    public static string RuSupport => global::App.Text.StringTable.bLf();
+
+    /// <summary>Title of the cable-line card in the properties host (the card of kind "kl").</summary>
+    public static string RuKl => global::App.Text.StringTable.Pd();
+
+    /// <summary>Title of the building (distribution board) card in the properties host.</summary>
+    public static string RuEquipmentLegacy => global::App.Text.StringTable.bLg();
+
+    /// <summary>Layer-name prefix of the overhead line routes.</summary>
+    public const string RuL_ = LayerRoute;
+}
