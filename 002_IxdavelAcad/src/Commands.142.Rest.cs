@@ -40,7 +40,7 @@ namespace Ixdavel.Acad
             {
                 var caption = new HouseCaptionBuilder();
                 caption.logger = logger;
-                IxdavelPlugin.RegisterLayerLooks();
+                App.RegisterLayerLooks();
                 caption.projectSettings = ProjectSettings.Load(logger.database);
                 // Incomplete settings are replaced by defaults, saved, then loaded back, so later
                 // steps see the settings as the drawing stores them.
@@ -58,27 +58,27 @@ namespace Ixdavel.Acad
                 EnsureLabelBlock(logger.database);
 
                 logger.log.AppendLine(StringTable.SelfTestTitle());
-                logger.Section(StringTable.StepPlacement());
-                RunPlacementScenario(logger.database, caption.projectSettings, logger.Check, caption.ShouldStop);
-                logger.Section(StringTable.StepNetwork());
-                BuildNetworkAndReport(logger.database, caption.projectSettings, logger.Check, caption.ShouldStop);
-                logger.Section(StringTable.StepSubstation());
-                RunSubstationReport(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepHouseAtPole());
-                AddHouseAtPole(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepVruOnPole());
-                PlaceVruOnPole(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepPoleLayout());
-                BuildPoleLayout(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepPoleLabels());
-                CreatePoleLabels(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepPoleReport());
-                WritePoleReport(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepLampReport());
-                RunLampReport(logger.database, logger.Check);
-                logger.Section(StringTable.StepPoleHouses());
-                ConnectPoleHouses(logger.database, caption.projectSettings, logger.Check);
-                logger.Section(StringTable.StepTables());
+                logger.WriteProgress(StringTable.StepPlacement());
+                RunPlacementScenario(logger.database, caption.projectSettings, logger.LogRow, caption.SyncAll);
+                logger.WriteProgress(StringTable.StepNetwork());
+                BuildNetworkAndReport(logger.database, caption.projectSettings, logger.LogRow, caption.SyncAll);
+                logger.WriteProgress(StringTable.StepSubstation());
+                RunSubstationReport(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepHouseAtPole());
+                AddHouseAtPole(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepVruOnPole());
+                PlaceVruOnPole(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleLayout());
+                BuildPoleLayout(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleLabels());
+                CreatePoleLabels(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleReport());
+                WritePoleReport(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepLampReport());
+                RunLampReport(logger.database, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleHouses());
+                ConnectPoleHouses(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepTables());
 
                 // The settings are reloaded because the earlier scenarios may have changed what is
                 // stored in the drawing.
@@ -89,12 +89,12 @@ namespace Ixdavel.Acad
                 // saved to the drawing before it runs.
                 caption.projectSettings.Save(logger.database);
                 CalculateAndPlaceTables();
-                int firstTotal = logger.CountTables(out int firstPlaced);
+                int firstTotal = logger.CountEntries(out int firstPlaced);
                 // A second run on the same drawing is compared with the first, so repeating
                 // placement must not change the table and row counts.
                 CalculateAndPlaceTables();
-                int secondTotal = logger.CountTables(out int secondPlaced);
-                logger.Check(StringTable.GroupTables(), StringTable.CheckRepeatPlacement(),
+                int secondTotal = logger.CountEntries(out int secondPlaced);
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckRepeatPlacement(),
                     $"{StringTable.TablesPrefix()}{firstPlaced}{StringTable.RowsInfix()}{firstTotal}",
                     $"{StringTable.TablesPrefix()}{secondPlaced}{StringTable.RowsInfix()}{secondTotal}");
 
@@ -123,11 +123,11 @@ namespace Ixdavel.Acad
                     }
                     tr.Commit();
                 }
-                var keysBefore = logger.TableKeys();
+                var keysBefore = logger.ListTableHandles();
                 CalculateAndPlaceTables();
-                int movedTotal = logger.CountTables(out int movedPlaced);
-                var keysAfter = logger.TableKeys();
-                logger.Check(StringTable.GroupMovedTables(), StringTable.CheckMovedKept(),
+                int movedTotal = logger.CountEntries(out int movedPlaced);
+                var keysAfter = logger.ListTableHandles();
+                logger.LogRow(StringTable.GroupMovedTables(), StringTable.CheckMovedKept(),
                     $"{StringTable.TablesPrefix()}{firstPlaced}{StringTable.RowsInfix()}{firstTotal}{StringTable.MovedSuffix()}",
                     $"{StringTable.TablesPrefix()}{movedPlaced}{StringTable.RowsInfix()}{movedTotal}{StringTable.ListSeparator()}{(keysBefore.SequenceEqual(keysAfter) ? StringTable.SameKeys() : StringTable.ChangedKeysPrefix() + string.Join(StringTable.GetString53(), keysAfter) + StringTable.BeforeInfix() + string.Join(StringTable.GetString53(), keysBefore))}");
                 // Stale entries are listed only when the moved run's count differs from the first
@@ -140,9 +140,9 @@ namespace Ixdavel.Acad
                     query.transaction = logger.database.TransactionManager.StartOpenCloseTransaction();
                     try
                     {
-                        foreach (var entry in ScanPlacedTables(logger.database, query.transaction).Where(query.IsStale))
-                            logger.Check(StringTable.GroupMovedTables(), StringTable.CheckStaleEntry(), StringTable.Dash(),
-                                StringTable.GetString205() + entry.Key + StringTable.EntrySeparator() + string.Join(StringTable.Comma(), entry.Value.Item2.Select(query.HandleText)));
+                        foreach (var entry in ScanPlacedTables(logger.database, query.transaction).Where(query.HasNoTable))
+                            logger.LogRow(StringTable.GroupMovedTables(), StringTable.CheckStaleEntry(), StringTable.Dash(),
+                                StringTable.GetString205() + entry.Key + StringTable.EntrySeparator() + string.Join(StringTable.Comma(), entry.Value.Item2.Select(query.DescribeEntry)));
                     }
                     finally
                     {
@@ -156,31 +156,31 @@ namespace Ixdavel.Acad
                 caption.projectSettings.CalcTableKinds = StringTable.CalcKindsLocal();
                 caption.projectSettings.Save(logger.database);
                 CalculateAndPlaceTables();
-                logger.CountTables(out int localPlaced);
-                logger.Check(StringTable.GroupTables(), StringTable.CheckLocalKinds(),
+                logger.CountEntries(out int localPlaced);
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckLocalKinds(),
                     $"{StringTable.TablesPrefix()}{firstPlaced}",
                     $"{StringTable.TablesPrefix()}{localPlaced}");
                 // This check confirms the kinds setting survives a save and load through the
                 // drawing.
-                logger.Check(StringTable.GroupTables(), StringTable.CheckKindsSaved(), StringTable.CalcKindsLocal(), ProjectSettings.Load(logger.database).CalcTableKinds);
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckKindsSaved(), StringTable.CalcKindsLocal(), ProjectSettings.Load(logger.database).CalcTableKinds);
 
-                logger.Check(StringTable.GroupAddresses(), StringTable.CheckAddressFormat(), StringTable.ExpectedAddresses(),
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckAddressFormat(), StringTable.ExpectedAddresses(),
                     string.Join(StringTable.ListSeparator(), new[] { StringTable.SampleAddress1(), StringTable.SampleAddress2(), StringTable.SampleAddress3(), StringTable.SampleAddress4() }.Select(FormatAddress)));
-                logger.Check(StringTable.GroupAddresses(), StringTable.CheckJoinAddress(), StringTable.JoinedAddress(),
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckJoinAddress(), StringTable.JoinedAddress(),
                     DistributionBoard.JoinAddress(StringTable.SampleStreet(), StringTable.SampleHouse()));
 
                 var sampleVru = new VruRecord { Name = StringTable.SampleVruAddress(), End = StringTable.EndKindHouse() };
                 sampleVru.Consumers.Add(new Consumer { Kind = ConsumerKind.Household, Count = 1, StpRow = StringTable.DefaultStpRow() });
-                logger.Check(StringTable.GroupCaptions(), StringTable.CheckPlanCaption(), StringTable.ExpectedPlanCaption(),
+                logger.LogRow(StringTable.GroupCaptions(), StringTable.CheckPlanCaption(), StringTable.ExpectedPlanCaption(),
                     FormatAddress(StringTable.SampleVruAddress()) + StringTable.ListSeparator() + DistributionBoard.PlanCaption(sampleVru, new ProjectSettings()));
 
                 caption.house = new VruRecord { Name = StringTable.JoinedAddress(), End = StringTable.EndKindHouse() };
                 caption.house.Consumers.Add(new Consumer { Kind = ConsumerKind.Household, Count = 1, StpRow = StringTable.DefaultStpRow() });
                 var powerVru = new VruRecord { Name = StringTable.PowerVruName(), End = StringTable.EndKindHouse() };
                 powerVru.Consumers.Add(new Consumer { Kind = ConsumerKind.Power, Name = StringTable.PowerConsumerName(), PowerKw = 10, CosPhi = CoaxialDupShare, Source = StringTable.PowerSource(), Phases = 3 });
-                logger.Check(StringTable.GroupAddresses(), StringTable.CheckHouseCaption(), StringTable.ExpectedHouseCaption(),
-                    $"{DistributionBoard.PlanCaption(caption.house, new ProjectSettings())}{StringTable.CaptionSeparator()}{caption.Caption(StringTable.CaptionKeyA())}{StringTable.CaptionSeparator()}{caption.Caption(StringTable.CaptionKeyB())}{StringTable.CaptionSeparator()}{caption.Caption(StringTable.CaptionKeyC())}");
-                logger.Check(StringTable.GroupAddresses(), StringTable.CheckPowerCaption(), StringTable.ExpectedPowerCaption(),
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckHouseCaption(), StringTable.ExpectedHouseCaption(),
+                    $"{DistributionBoard.PlanCaption(caption.house, new ProjectSettings())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyA())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyB())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyC())}");
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckPowerCaption(), StringTable.ExpectedPowerCaption(),
                     DistributionBoard.PlanCaption(powerVru, new ProjectSettings()) + StringTable.ListSeparator() + SignLabels.VruItem(caption.house, new List<string>(), new ProjectSettings()).Top);
             }
             catch (System.Exception ex)

@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcadTools;
 using Ixdavel.Core.Kl;
+using Ixdavel.Core.Spec;
 using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
@@ -82,4 +83,50 @@ public partial class Commands
     private static bool BuildSummaryRow(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Value.Auto;
 
     private static ObjectId EntryKey(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Key;
+
+    /// <summary>State of PrefixFirstField: the prefix every field must start with.</summary>
+    private sealed class PrefixMatcher
+    {
+        public string Prefix;
+
+        internal bool StartsWithPrefix(string field) => field.StartsWith(Prefix, StringComparison.Ordinal);
+    }
+
+    /// <summary>State of SumBomCost: the bill of materials of the head pole.</summary>
+    private struct BomContext
+    {
+        public List<BomRow> bom;
+    }
+
+    /// <summary>A bill-of-materials line whose name starts with the given name.</summary>
+    private sealed class BomNamePrefixMatcher
+    {
+        public string name;
+
+        internal bool HasBomNamePrefix(BomRow row) => row.Name.StartsWith(name, StringComparison.Ordinal);
+    }
+
+    /// <summary>State of FindRowValue: the property rows of an object card.</summary>
+    private struct RowsHolder
+    {
+        public List<Dictionary<string, object>> rows;
+    }
+
+    /// <summary>A property row whose name is the given label.</summary>
+    private sealed class LabelMatcher
+    {
+        public string label;
+
+        internal bool HasLabel(Dictionary<string, object> row) =>
+            row.TryGetValue(StringTable.GetString67(), out object name) && name as string == label;
+    }
+
+    private sealed partial class DelegateCache
+    {
+        internal double GetBomQuantity(BomRow row) => row.Qty;
+
+        /// <summary>The row's value as text; null when the row has no value.</summary>
+        internal string GetValueAsString(Dictionary<string, object> row) =>
+            row.TryGetValue(StringTable.GetString68(), out object value) ? value?.ToString() : null;
+    }
 }
