@@ -211,7 +211,7 @@ public partial class Commands
                 // value.
                 vru.Consumers.Add(new Consumer
                 {
-                    Kind = ConsumerKind.Consumer, Name = Str.Text6490(),
+                    Kind = ConsumerKind.Production, Name = Str.Text6490(),
                     Phases = 3, PowerKw = 12, CosPhi = CoaxialDupShare,
                     Source = Str.Text3110(),
                 });
