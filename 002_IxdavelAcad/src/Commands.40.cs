@@ -79,10 +79,10 @@ public partial class Commands
         string nref = StringTable.GetString30();
         if (plan != null && plan.Layout.TryGetValue(line.Id, out LineLayout? ll))
         {
-            // Pieces with no tray are grouped under the ground label; each group lists its joined
-            // lengths.
+            // Pieces are grouped by laying kind (ground when none is set); each group lists its
+            // joined lengths.
             place = string.Join(StringTable.ListSeparator(), from seg in ll.Pieces
-                                            group seg by seg.Tray ?? Labels.Ground into g
+                                            group seg by seg.Laying.Kind ?? Ixdavel.Core.Kl.LayingKinds.Ground into g
                                             select g.Key + " " + JoinRanges(g.Select(s => s.Length)));
             string noCalc = CableLayout.NoCalcReason(mz, plan, line);
             // A no-calculation reason takes priority. Otherwise only the text after the first ':'

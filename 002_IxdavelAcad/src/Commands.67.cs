@@ -56,7 +56,7 @@ public partial class Commands
                     // "Ф1,Ф2".
                     if (caption.Split(',').Length != ph || !caption.StartsWith("Ф1", StringComparison.Ordinal))
                         failures.Add($"{angle}° фаза{ph}: ВРУ {caption}");
-                    var l2 = Labels.Label(tr, lbl, 0.2);
+                    var l2 = Labels.DescribeShelfConflict(tr, lbl, 0.2);
                     if (l2.Length > 0) failures.Add($"{angle}° фаза{ph}: этикетка {l2}");
                     result.AppendLine($"{angle}° фаза{ph}: {caption} → {Labels.GetShelfLength(lbl)}мм, подпись {Labels.GetAttributeTextWidth(tr, lbl, "ПОДПИСЬ")}, этикетка {(l2.Length == 0 ? "чиста" : l2)}");
                 }
@@ -66,10 +66,10 @@ public partial class Commands
                 // The shelf is shortened to 60% of its measured length so the label check has a
                 // defect to report. For example, a 10 mm anchor becomes 6 mm.
                 Labels.SetShelfLength(dp, 0.6 * anchor);
-                var fixed1 = Labels.Label(tr, dp, 0.2);
+                var fixed1 = Labels.DescribeShelfConflict(tr, dp, 0.2);
                 SignLabels.Fix(db, tr, s);
                 var dpEnt = FindBlockReference();
-                var dpMis = Labels.Label(tr, dpEnt, 0.2);
+                var dpMis = Labels.DescribeShelfConflict(tr, dpEnt, 0.2);
                 // An empty result here means the shortened shelf went undetected, which counts as
                 // a failure.
                 if (fixed1.Length == 0) failures.Add($"{angle}° ДПР-подпись не починена");
