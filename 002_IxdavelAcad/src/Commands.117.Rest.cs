@@ -88,7 +88,7 @@ public partial class Commands
         }
 
         // Kept to confirm after applying that the first row's value changed.
-        var firstPr = loader.rows[0].Pr;
+        var firstPr = loader.rows[0].Meter;
         var targets = new[] { Str.asw(), Str.bsG(), Str.bsg(), Str.aCa(), Str.aby() };
         for (var i = 0; i < targets.Length; i++)
             ConnectionsWindow.SetValue(loader.rows[i], Str.bsH(), targets[i]);
@@ -117,9 +117,9 @@ public partial class Commands
 
         var after = loader.LoadConnectionRows();
         // An empty reload shows a placeholder in place of the new value.
-        var firstCheck = after.Count > 0 && after[0].Pr != firstPr
+        var firstCheck = after.Count > 0 && after[0].Meter != firstPr
             ? Str.FA()
-            : Str.bOv() + firstPr + Str.sf() + (after.Count > 0 ? after[0].Pr : Str.qd());
+            : Str.bOv() + firstPr + Str.sf() + (after.Count > 0 ? after[0].Meter : Str.qd());
         show(Str.bsE(), Str.bsj(), Str.bsK() + rowChoice + Str.bsk(),
             $"{names}{Str.Fc()}{tail}{Str.Fc()}{firstCheck}{Str.Fc()}{(applied.StartsWith(Str.bsL(), StringComparison.Ordinal) ? Str.afM() : applied)}");
 

@@ -443,5 +443,43 @@ public partial class Commands
         internal ObjectId GetPoleObjectId2(PoleRecord pole) => pole.Id;
 
         internal string GetPoleNumber3(PoleRecord pole) => pole.Number;
+    
+        // Delegates of ConnectPoleHouses and AddHouseAtPole (Commands.117.Rest).
+        internal List<Ixdavel.Core.Calc.CalcNode> GetNodes(Ixdavel.Core.Calc.CalcInput input) => input.Nodes;
+
+        internal string GetNodeId(Ixdavel.Core.Calc.CalcNode node) => node.Id;
+
+        internal ObjectId GetPoleId(VruRecord vru) => vru.PoleId;
+
+        /// <summary>A connection row whose phases are set.</summary>
+        internal bool HasAllPhases(Ui.ConnectionsWindow.Item row) => row.Phases.Length > 0;
+
+        /// <summary>A connection row's phases, for listing the rows that miss them.</summary>
+        internal string JoinPhases(Ui.ConnectionsWindow.Item row) => row.Phases;
+
+        internal string GetOptKey(Ui.ConnectionsWindow.Opt option) => option.Key;
+
+        internal bool IsItemDirty(Ui.ConnectionsWindow.Item row) => row.Dirty;
+
+        internal bool HasDirtyFlag(Ui.ConnectionsWindow.Item row) => row.Dirty;
+
+        /// <summary>One of the six test boards, named with the test's prefix.</summary>
+        internal bool HasNamePrefix(VruRecord vru) => vru.Name.StartsWith(StringTable.bse(), StringComparison.Ordinal);
+
+        internal string GetVruName(VruRecord vru) => vru.Name;
+
+        /// <summary>A board's name and the heating power of its first consumer.</summary>
+        internal string FormatHeatingKw(VruRecord vru) =>
+            vru.Name + " " + App.Num(vru.Consumers.Count > 0 ? vru.Consumers[0].HeatingKw.GetValueOrDefault() : 0d);
+
+        /// <summary>The first test board.</summary>
+        internal bool IsVruNamed(VruRecord vru) => vru.Name == StringTable.bse() + "1";
+
+        /// <summary>The property row of the heating power.</summary>
+        internal bool HasStringEntry(Dictionary<string, object> row) =>
+            row.TryGetValue(StringTable.GetString67(), out object name) && name as string == StringTable.cER();
+
+        /// <summary>A pole that stands on a route and has a mark.</summary>
+        internal bool HasRouteMark(PoleRecord pole) => !pole.RouteId.IsNull && pole.Mark.Length > 0;
     }
 }
