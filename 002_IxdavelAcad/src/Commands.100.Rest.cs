@@ -24,7 +24,7 @@ public partial class Commands
         var problems = new List<string>();
         try
         {
-            IxdavelPlugin.ConfigureSheetHost();
+            App.ConfigureSheetHost();
             using (var tr = db.TransactionManager.StartTransaction())
             {
                 var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
@@ -132,7 +132,7 @@ public partial class Commands
         var problems = new List<string>();
         try
         {
-            IxdavelPlugin.ConfigureSheetHost();
+            App.ConfigureSheetHost();
             foreach (var host in new[] { Keys.Common, Keys.General, Keys.LoadCombos })
             {
                 var facts = Obvovio.Acad.Sheets.NotesHost.Read(host, db);

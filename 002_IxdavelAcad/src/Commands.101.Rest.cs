@@ -233,7 +233,7 @@ namespace Ixdavel.Acad
             run.RunStep(Strings.KlPole1, run.ScheduleSchemes);
             run.RunStep(Strings.ConsumerMenu, run.ExportXlsx);
             run.RunStep(Strings.Chains, run.UnifyTextStyles);
-            IxdavelPlugin.ConfigureSheetHost();
+            App.ConfigureSheetHost();
             run.RunStep(Strings.Rubber, run.ReportExtents);
             run.RunStep(Strings.SheetFrames, run.ReplaceSheetFrames);
             run.RunStep(Strings.SheetList, run.PlaceSheetList);

@@ -244,7 +244,7 @@ public partial class Commands
         NoteContext ctx = new NoteContext();
         ctx.Database = database;
         // The sheet host is configured before the note catalog is looked up.
-        IxdavelPlugin.ConfigureSheetHost();
+        App.ConfigureSheetHost();
         ctx.NoteCatalog = NoteCatalog.For(StringTable.GetString110());
         // Without a catalog, the check reports and returns before any project settings are
         // changed.
