@@ -9,7 +9,7 @@ namespace Ixdavel.Acad;
 /// <summary>
 /// Карточки объектов чертежа для палитры Свойств AutoCAD.
 /// </summary>
-public static class Props
+public static partial class Props
 {
     public const string General = "Общие";
     public const string Construction = "Конструкция";
@@ -25,6 +25,16 @@ public static class Props
 
     private const string PhasesNormText = "по норме";
     private const string PhasesManualText = "вручную";
+
+    /// <summary>Phase choices of a board's load row: three phases, one phase (as the card offers
+    /// them), or three phases by the norm.</summary>
+    public static string ThreePhase => StringTable.TC();
+    public static string SinglePhase => StringTable.GetString13();
+    public static string ThreePhaseAuto => PhasesNormText;
+
+    /// <summary>Keys of a property row: the row's name and its value.</summary>
+    public static string Type => StringTable.GetString67();
+    public static string Next => StringTable.GetString68();
 
     /// <summary>Карточка по виду объекта: название и команда.</summary>
     public static readonly System.Collections.Generic.Dictionary<string, (string, string)> Cards = new()
