@@ -33,14 +33,14 @@ public partial class Commands
                 // Without a consumer the labels describe the node. The first result holding a
                 // segment that ends at the node decides them, and results without such a segment
                 // are skipped.
-                SegmentResult segment = result.Segments.FirstOrDefault(item => item.ToNode == node);
+                SegmentResult segment = result.Segments.FirstOrDefault(item => item.ToId == node);
                 if (segment == null)
                 {
                     continue;
                 }
 
                 List<ServiceResult> calcServices = result.Services
-                                                         .Where(service => service.Node == node)
+                                                         .Where(service => service.NodeId == node)
                                                          .ToList();
 
                 // Adding the segment's own value keeps Max defined when no service hangs on the
@@ -69,7 +69,7 @@ public partial class Commands
             if (found == null)
             {
                 found = result.WithoutService.FirstOrDefault(
-                    service => service.Node == node && service.Consumer == consumer);
+                    service => service.NodeId == node && service.Consumer == consumer);
             }
 
             if (found != null)
@@ -162,7 +162,7 @@ public partial class Commands
                     TextString = FontSafe.Clean(state.tag),
                     Height     = state.Settings.U(state.Settings.TextHeightM) * 1.6,
                     Position   = state.Points[0] + new Vector3d(state.Settings.U(state.Settings.TextHeightM), state.Settings.U(state.Settings.TextHeightM), 0.0),
-                    ColorIndex = (int)state.color
+                    ColorIndex = state.color
                 };
                 currentTransientManager.AddTransient(state.label, TransientDrawingMode.DirectTopmost, 128, new IntegerCollection());
             }
@@ -173,7 +173,7 @@ public partial class Commands
 
             state.preview = new Polyline
             {
-                ColorIndex = (int)state.color
+                ColorIndex = state.color
             };
 
             for (int i = 0; i < state.Points.Count; i++)

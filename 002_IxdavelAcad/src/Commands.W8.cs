@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcadTools;
+using Ixdavel.Core.Calc;
 using Ixdavel.Core.Kl;
 using Ixdavel.Core.Spec;
 using StringTable = global::App.Text.StringTable;
@@ -128,5 +129,55 @@ public partial class Commands
         /// <summary>The row's value as text; null when the row has no value.</summary>
         internal string GetValueAsString(Dictionary<string, object> row) =>
             row.TryGetValue(StringTable.GetString68(), out object value) ? value?.ToString() : null;
+    }
+
+    /// <summary>State of ApplyConnectionItem: whether the project counts loads by the separate (SP) rows.</summary>
+    private struct ApplyState2
+    {
+        public bool spFlag;
+    }
+
+    /// <summary>State of the calculation sheet rows: the substation, the line voltage, the load table and the day/evening choice.</summary>
+    private struct CalcContext
+    {
+        public SubstationResult sub;
+        public double uLine;
+        public Ui.Dialogs.ReportBlock load;
+        public bool day;
+    }
+
+    /// <summary>The calculation table AddCalcRow writes into.</summary>
+    private struct ReportBlockHolder
+    {
+        public Ui.Dialogs.ReportBlock Block2;
+    }
+
+    /// <summary>Sort positions by key.</summary>
+    private struct DropOrderMap
+    {
+        public Dictionary<string, int> order;
+    }
+
+    /// <summary>State of FindRootRoute: the transaction, the settings and the roots found so far.</summary>
+    private struct RootCache
+    {
+        public Transaction tr;
+        public ProjectSettings s;
+        public Dictionary<ObjectId, ObjectId> rootOf;
+    }
+
+    /// <summary>The sheet the summary rows go to, its column widths and the label and left styles.</summary>
+    private struct SheetStyles
+    {
+        public Ixdavel.Core.Export.XlsxSheet Sheet;
+        public double[] Widths;
+        public Ixdavel.Core.Export.XlsxStyle label;
+        public Ixdavel.Core.Export.XlsxStyle left;
+    }
+
+    /// <summary>State of FindBomQty: the bill of materials looked up by name.</summary>
+    private struct BomLookup
+    {
+        public List<BomRow> bomD;
     }
 }
