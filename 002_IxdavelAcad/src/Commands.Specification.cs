@@ -65,14 +65,14 @@ namespace Ixdavel.Acad
             if (rows == null) { Report(StringTable.ZL()); return; }
 
             if (!App.IsConsole && !ShowPreview(poleNote, SpecPreviewHead,
-                MergeConnectedLines(rows), rows.Select(r => r.Authored).ToList(), notes)) return;
+                MergeConnectedLines(rows), rows.Select(r => notes.Contains(r.Number)).ToList(), notes)) return;
 
             PlaceDocTable(doc, s, Tables.SpecDoc(rows, poleNote), StringTable.kv(),
                 DescribeIdList(allPoles ? null : poles));
         }
 
         static List<string[]> MergeConnectedLines(IEnumerable<BomRow> rows) =>
-            rows.Select(r => new[] { r.Position, r.Designation, r.Name, r.Count.ToString(), r.GroupMass, r.UnitMass, r.TotalMass, r.Note }).ToList();
+            rows.Select(r => new[] { r.Number, r.Designation, r.Name, r.QtyText.Length > 0 ? r.QtyText : App.Num(r.Qty), r.Unit, r.MassKg is double m ? App.Num(m) : "", r.MassKg is double t ? App.Num(t * r.Qty) : "", r.Note }).ToList();
 
         static List<BomRow> CollectBomRows(Database db, Transaction tr, List<PoleRecord> poles, ProjectSettings s,
             out List<string> notes, out string poleNote)
@@ -89,7 +89,7 @@ namespace Ixdavel.Acad
             notes.AddRange(entryNotes.Where(n => !have.Contains(n)));
             if (poles.Count > 0) notes.Add(StringTable.Zm());
             if (s.SpecByPurpose) notes.Add(StringTable.ZN());
-            if (rows.Any(r => r.Name == Res.SpecNameNotInSheet)) notes.Add(StringTable.Zn());
+            if (rows.Any(r => r.Name == StringTable.ZO())) notes.Add(StringTable.Zn());
             return rows;
         }
 
@@ -105,7 +105,7 @@ namespace Ixdavel.Acad
             // Feeder order is the order substations are enumerated, then feeder handle in natural
             // order within each one; seq records that order for sorting the groups.
             foreach (TpRecord tp in FeedChecks.All(db, tr))
-                foreach (var g in FeedChecks.FeederLines(db, tr, tp.Id, s).GroupBy(l => l.Feeder).OrderBy(g => g.Key.Handle.ToString(), Core.Spec.NaturalComparer.Instance))
+                foreach (var g in FeedChecks.FeederLines(db, tr, tp.Id, s).GroupBy(l => l.RouteId).OrderBy(g => g.Key.Handle.ToString(), Core.Spec.NaturalComparer.Instance))
                 {
                     // Cables are collected before the duplicate check, so a feeder reached again
                     // from another substation still adds its cables. It keeps the title and seq
@@ -114,7 +114,7 @@ namespace Ixdavel.Acad
                         feederCables[g.Key] = cables = new HashSet<ObjectId>();
                     foreach (var l in g) if (l.Cable != null) cables.Add(l.Cable.Id);
                     if (feeders.ContainsKey(g.Key)) continue;
-                    var cIds = g.Select(l => l.CircuitId).Where(c => !string.IsNullOrEmpty(c))
+                    var cIds = g.Select(l => l.Name).Where(c => !string.IsNullOrEmpty(c))
                         .Distinct().OrderBy(c => c, Core.Spec.NaturalComparer.Instance).ToList();
                     // a feeder's title counts its route's circuits even when no line names a circuit
                     int n = Math.Max(cIds.Count, Drawing.ReadRoute(tr, g.Key, s)?.Circuits.Count ?? 1);
@@ -177,7 +177,7 @@ namespace Ixdavel.Acad
                 // out of exitAll and are counted by the trailing extra section.
                 if (chunk.Count == 0) continue;
                 if (cables.Count > 0)
-                { var exit = CableLayout.SpecEntry(db, tr, s, entryNotes, l => cables.Contains(l.Line.Id), false);
+                { var exit = CableLayout.SpecEntry(db, tr, s, entryNotes, l => cables.Contains(l.Id), false);
                   // Cables are marked as counted only when an exit entry was actually produced.
                   if (exit != null) { chunk.Add(exit); exitAll.UnionWith(cables); } }
                 // top carries the running position across sections, so numbering continues from
@@ -188,7 +188,7 @@ namespace Ixdavel.Acad
             }
             var extra = new List<PoleEntry>();
             // The trailing section takes every cable line not already counted under a feeder.
-            var extraRow = CableLayout.SpecEntry(db, tr, s, entryNotes, l => !exitAll.Contains(l.Line.Id), true);
+            var extraRow = CableLayout.SpecEntry(db, tr, s, entryNotes, l => !exitAll.Contains(l.Id), true);
             if (extraRow != null) extra.Add(extraRow);
             var pwr = GetPoleSpec(db, tr, s);
             if (pwr != null) extra.Add(pwr);
@@ -234,14 +234,14 @@ namespace Ixdavel.Acad
                 allPoles = poles.Count == Drawing.ReadPoles(db, tr, null).Count;
                 var st = States.PoleStatuses(db, tr, s);
                 // Only poles whose status is Exists go into the list.
-                poles = poles.Where(p => st[p.PoleId] == StringTable.ajD()).ToList();
+                poles = poles.Where(p => st[p.Id] == StringTable.ajD()).ToList();
                 tr.Commit();
             }
             if (poles.Count == 0) { Report(StringTable.ZS()); return; }
-            var rows = SpecBuilder.PoleList(poles.Select(p => new PoleEntry(p, s)), App.Reference);
+            var rows = SpecBuilder.PoleList(PoleEntriesOf(db, poles, s), App.Reference);
             string note = StringTable.Zs();
             if (!App.IsConsole && !ShowPreview(note, new[] { StringTable.ZT(), StringTable.Text735(), StringTable.Text926(), StringTable.Zt(), StringTable.ZU() },
-                rows.Select(r => new[] { r.Position, r.Svc, r.Leader, r.Line, r.UnitMass }).ToList(), rows.Select(r => !r.Planned).ToList(), new List<string>()))
+                rows.Select(r => new[] { r.Mark, r.Title, r.Drawing, r.Count.ToString(), r.Numbers }).ToList(), rows.Select(_ => true).ToList(), new List<string>()))
                 return;
             PlaceDocTable(doc, s, Tables.PoleListDoc(rows, note), StringTable.Zu(),
                 DescribeIdList(allPoles ? null : all));
@@ -255,7 +255,7 @@ namespace Ixdavel.Acad
             // whether there are warnings and how many notes.
             return Dialogs.Preview(d.Title, d.Head, d.Rows,
                 Enumerable.Range(0, d.Rows.Count).Select(_ => true).ToList(),
-                d.Notes.Concat(d.Warnings.Select(w => w.ToddCore())).ToList(),
+                d.Notes.Concat(d.Warnings).ToList(),
                 d.Warnings.Count > 0 ? (d.Notes.Count > 0 ? StringTable.Zw() : StringTable.ZW())
                                      : d.Notes.Count > 1 ? StringTable.Zv() : StringTable.ZV());
         }
@@ -344,6 +344,61 @@ namespace Ixdavel.Acad
         public void SagList()
         {
             ErrorLog.Run(StringTable.zd(), UpdateDocumentTables);
+        }
+
+        /// <summary>
+        /// Appends one section of specification rows: a heading row with the section's name when it
+        /// has one, then its rows with their positions moved on by <paramref name="top"/>, so that
+        /// numbering runs on from the sections before (1, 1.1 … of the section become top+1, top+1.1 …).
+        /// </summary>
+        static void AppendSection(List<BomRow> rows, ref int top, List<BomRow> section, string name)
+        {
+            if (name != null) rows.Add(new BomRow { Level = 1, Name = name });
+            int last = top;
+            foreach (var r in section)
+            {
+                var parts = r.Number.Split('.');
+                if (r.Number.Length > 0 && int.TryParse(parts[0], out int n))
+                {
+                    parts[0] = (top + n).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    r.Number = string.Join(".", parts);
+                    last = Math.Max(last, top + n);
+                }
+                rows.Add(r);
+            }
+            top = last;
+        }
+
+        /// <summary>The document a row is taken from (its designation); null for a row without one.</summary>
+        static string CircuitId(string designation) => string.IsNullOrWhiteSpace(designation) ? null : designation.Trim();
+
+        /// <summary>
+        /// Root route of a route: up through the routes starting at poles of other routes, at most
+        /// 64 steps, so routes starting from each other's poles cannot loop; cached per route.
+        /// </summary>
+        static ObjectId FindRootRoute(ObjectId routeId, Transaction tr, ProjectSettings s, Dictionary<ObjectId, ObjectId> rootOf)
+        {
+            if (rootOf.TryGetValue(routeId, out ObjectId cached)) return cached;
+            ObjectId current = routeId;
+            for (int step = 0; step < 64; step++)
+            {
+                RouteInfo route = Drawing.ReadRoute(tr, current, s);
+                if (route == null || route.StartPoleId.IsNull) break;
+                PoleRecord pole = Drawing.ReadPole(tr, route.StartPoleId);
+                if (pole == null || pole.RouteId.IsNull || pole.RouteId == current) break;
+                current = pole.RouteId;
+            }
+            rootOf[routeId] = current;
+            return current;
+        }
+
+        /// <summary>The specification entries of the poles, read in a transaction of their own.</summary>
+        static List<PoleEntry> PoleEntriesOf(Database db, List<PoleRecord> poles, ProjectSettings s)
+        {
+            using var tr = db.TransactionManager.StartTransaction();
+            var entries = Documents.Entries(db, tr, poles, s);
+            tr.Commit();
+            return entries;
         }
     }
 }
