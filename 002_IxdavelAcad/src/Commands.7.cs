@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Loads;
-using ALoad;
 using Ixdavel.Core.Spec;
 
 namespace Ixdavel.Acad;
@@ -41,7 +40,7 @@ public partial class Commands
         }
         // This flag is set once per build so that the label and option helpers can read it from
         // state instead of from the settings.
-        state.IsSpecial = proj.LoadMethod == AHouseLoad.Method.Separate;
+        state.IsSpecial = proj.LoadMethod == global::App.Text.StringTable.PJ();
         var rows = new List<Ui.ConnectionsWindow.Item>();
         foreach (var v in DistributionBoard.All(db, tr))
         {
@@ -83,7 +82,7 @@ public partial class Commands
                 var c = p.Consumers[i];
                 // Board consumers on a pole are skipped here because boards get their own rows
                 // from their own records above.
-                if (c.Kind == ConsumerKind.Vru) continue;
+                if (c.Kind == ConsumerKind.Service) continue;
                 var isHouse = c.Kind == ConsumerKind.House;
                 var which = c.Name.Length > 0 ? c.Name : ConsumerText.KindName(c.Kind);
                 var (pr, du, ik) = BuildConsumerLabels(poleId, which, ref state);
@@ -114,7 +113,7 @@ public partial class Commands
     internal static string ApplyConnectionChanges(Database db, ProjectSettings proj, List<Ui.ConnectionsWindow.Item> rows)
     {
         var state = default(ApplyState2);
-        state.spFlag = proj.LoadMethod == AHouseLoad.Method.Separate;
+        state.spFlag = proj.LoadMethod == global::App.Text.StringTable.PJ();
         int vru = 0, meter = 0;
         int count;
         using (var tr = db.TransactionManager.StartTransaction())
@@ -349,7 +348,7 @@ public partial class Commands
         };
         var calc = new ClosestDistanceCalculator { Picker = request };
         calc.transaction = db.TransactionManager.StartTransaction();
-        using (calc.Transaction2)
+        using (calc.transaction)
         {
             var plan = CableLayout.Plan(db, calc.transaction, proj);
             // A trench matching the picked line exactly wins. Otherwise the nearest trench that
