@@ -7,12 +7,9 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Model;
-using Ixdavel.Core.Schema;
 using Ixdavel.Core.Scheme;
 using Ixdavel.Acad.Ui;
-using Ixdavel.Acad.Scheme;
-using Ixdavel.Core.Xl;
+using static Ixdavel.Acad.Scheme;
 
 namespace Ixdavel.Acad;
 
@@ -222,8 +219,9 @@ public partial class Commands
             var station = CableLayout.DistAt(polyline, new Point2d(point.X, point.Y));
             if (plan.Layout.TryGetValue(lineId, out var layout))
             {
-                // The trench is taken from the layout piece that contains the picked station.
-                var shared = layout.Pieces.FirstOrDefault(p => p.Start <= station && p.End >= station)?.Shared;
+                // The trench is taken from the layout piece that contains the picked station
+                // (pieces are in metres, the station in drawing units).
+                var shared = layout.Pieces.FirstOrDefault(p => p.FromM <= station * (settings.MetersPerUnit ?? 1.0) && p.ToM >= station * (settings.MetersPerUnit ?? 1.0))?.Shared;
                 if (shared != null) trench = shared.Trench;
             }
             foreach (var otherId in otherIds)

@@ -21,7 +21,7 @@ public partial class Commands
         var log = new System.Text.StringBuilder();
         try
         {
-            IxdavelPlugin.ConfigureSheetHost();
+            App.ConfigureSheetHost();
             log.AppendLine($"project rural={s.Rural}; global loss={s.LossLimitPercent}");
             foreach (var handle in new[] { NotesHost.KlNotesHandle, NotesHost.KlDocsNotesHandle })
             {
@@ -75,7 +75,7 @@ public partial class Commands
                 WriteTableLog(db, s, log, "NZ_DIAG_EK1_VL", () => CableLayout.Journal(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK1_KL06", () => CableLayout.Checks(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK1_KL_DOCS", () => CableLayout.KlTable(db, tr, s));
-                WriteTableLog(db, s, log, "NZ_DIAG_EK2_SPEC", () => CableLayout.WorksAll(db, tr, s));
+                WriteTableLog(db, s, log, "NZ_DIAG_EK2_SPEC", () => CrossingMarks.WorksAll(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK3_JOURNAL", () => CableLayout.Pipes(db, tr, s));
                 tr.Commit();
             }
@@ -147,7 +147,7 @@ public partial class Commands
                 var lineA = CableLayout.ReadLine(tr, closedA.Id);
                 // This takes the first reference breaker of at least 125 A. The nominal is then
                 // forced to 125 whatever that breaker's own rating is.
-                var breaker = NetCalc.Reference.Breakers.First(b => b.NominalA >= 125);
+                var breaker = NetCalc.Reference.Breakers.First(b => b.InMaxA >= 125);
                 lineA.Feeder = new FeederData
                 {
                     ApparatusType = breaker.TypeText,

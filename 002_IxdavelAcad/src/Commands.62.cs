@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Ixdavel.Core;
-using Ixdavel.Core.Docs;
 using Ixdavel.Core.Lighting;
 using static Ixdavel.Acad.Ui.Dialogs;
 using Ax = Autodesk.AutoCAD.Runtime;
