@@ -29,7 +29,7 @@ public static class Protocol
     /// Строка о числе потребителей для протокола: по какой строке таблицы нагрузок
     /// они учтены; <paramref name="ok"/> — строка найдена.
     /// </summary>
-    static string BuildSummary(Database db, Transaction tr, ProjectSettings s, out bool ok)
+    internal static string BuildSummary(Database db, Transaction tr, ProjectSettings s, out bool ok)
     {
         ok = false;
         var consumers = 0;
@@ -417,6 +417,15 @@ public static class Protocol
         Sources.SelectMany(source => source(db, tr, s));
 
     /// <summary>Отметки принятых замечаний из словаря именованных объектов чертежа.</summary>
+    /// <summary>Makes the layer of the protocol's marks (the proximity marks) in the drawing.</summary>
+    public static ObjectId EnsureLayer(Database db)
+    {
+        using var tr = db.TransactionManager.StartTransaction();
+        var id = Drawing.EnsureLayer(db, tr, GeoScan.MarkLayer, 1);
+        tr.Commit();
+        return id;
+    }
+
     public static Dictionary<string, (string Note, string Date)> ReadMarks(Transaction tr, Database db)
     {
         var map = new Dictionary<string, (string, string)>(StringComparer.Ordinal);
