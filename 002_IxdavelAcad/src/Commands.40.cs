@@ -72,8 +72,9 @@ public partial class Commands
         KlLineRecord line = na;
         Polyline pl = (Polyline)mz.GetObject(line.Id, OpenMode.ForRead);
         CableLayout.BindEnds(my, mz, pl, line, nc, true);
-        // Candidate peers exclude this line and any line whose Br sequence equals this line's.
-        List<KlLineRecord> others = CableLayout.AllLines(my, mz).Where(x => x.Id != line.Id && !x.Br.SequenceEqual(line.Br)).ToList();
+        // Candidate peers exclude this line and any line whose name equals this line's, so the
+        // current name stays allowed.
+        List<KlLineRecord> others = CableLayout.AllLines(my, mz).Where(x => x.Id != line.Id && !x.Name.SequenceEqual(line.Name)).ToList();
         List<(string name, string cable)> peers = others.Select(x => (x.Name, x.CableText(CableLayout.Reference))).ToList();
         string place = StringTable.GetString30();
         string nref = StringTable.GetString30();
