@@ -49,3 +49,13 @@ public static partial class Drawing
     /// <summary>Layer-name prefix of the overhead line routes.</summary>
     public const string RuL_ = LayerRoute;
 }
+
+public static partial class Drawing
+{
+    /// <summary>
+    /// Table span of a route for the sections of its circuits (one section per circuit), by the
+    /// project's regions; null when the tables give none.
+    /// </summary>
+    public static Ixdavel.Core.Reference.SpanLookup SpanLookup(Database db, Transaction tr, ObjectId routeId,
+        System.Collections.Generic.IReadOnlyList<int> sections, ProjectSettings s) => MaxSpanForSections(sections, s);
+}
