@@ -61,7 +61,7 @@ namespace Ixdavel.Acad
 						Report("Справочник колодцев недоступен.");
 						return;
 					}
-					string layout = string.Join(", ", line.Lines.Select(DelegateCache.Instance.NameOf));
+					string layout = string.Join(", ", line.Lines.Select(x => CableLayout.ReadLine(trX, x)).Where(k => k != null).Select(DelegateCache.Instance.NameOf));
 					// The pipe length is read before the window can change the record. ApplyPipe
 					// then learns whether the length stayed the same (within 1e-6).
 					double geom = CrossingMarks.PipeLengthM(line);
@@ -69,13 +69,13 @@ namespace Ixdavel.Acad
 						.Select(x => CableLayout.ReadLine(trX, x))
 						.Where(k => k != null)
 						.SelectMany(k => k!.Laying)
-						.Where(m => m.State == LayingState.Done)
+						.Where(m => LayingKinds.InPipe(m.Kind))
 						.ToList();
 					// A pipe takes the largest reserve among the already laid marks of its lines.
 					if (line.Pipe && was.Count > 0) line.Reserve = was.Max(m => m.Reserve);
 					// In console runs the window is skipped and the record is written as read.
 					if (!App.IsConsole && Modal.Show(new CrossingWindow(line, cat, CableLayout.Reference.Pipes, layout,
-						    false, line.Lines.Sum(RunOf))) != true) return;
+						    false, line.Lines.Sum(x => CableLayout.ReadLine(trX, x)?.Cables(CableLayout.Reference) ?? 0))) != true) return;
 					CrossingMarks.Write(db, trX, line, set);
 					CrossingMarks.ApplyPipe(db, trX, line, set, geom > 0 && Math.Abs(CrossingMarks.PipeLengthM(line) - geom) < 1e-6, !App.IsConsole);
 					CrossingMarks.RefreshLeader(db, trX, line, set);
@@ -167,7 +167,7 @@ namespace Ixdavel.Acad
 				              (set.MetersPerUnit ?? 1);
 				if (EditTrench(tr2, tr3, out bool want))
 				{
-					CableLayout.WriteTrench(tr2, tr3, setSpacing: false);
+					CableLayout.WriteTrench(tr2, tr3, false);
 					List<string> ret = want ? CableLayout.LayMembersOnAxis(tr2, tr3, set) : new List<string>();
 					// A failed label refresh is only logged, so the trench edit still commits.
 					try { CableLayout.UpdateLabels(db, tr2, set, false); }
@@ -254,7 +254,7 @@ namespace Ixdavel.Acad
 				tren.LengthM = ((Polyline)tr.GetObject(id, OpenMode.ForRead)).Length *
 				               (set.MetersPerUnit ?? 1);
 				if (!EditTrench(tr, tren, out bool want)) return;
-				CableLayout.WriteTrench(tr, tren, setSpacing: false);
+				CableLayout.WriteTrench(tr, tren, false);
 				List<string> ret = want ? CableLayout.LayMembersOnAxis(tr, tren, set) : new List<string>();
 				try { CableLayout.UpdateLabels(db, tr, set, false); }
 				catch (Exception e) { ErrorLog.Note(e, "подпись после правки трассы", "Kl"); }
@@ -269,7 +269,7 @@ namespace Ixdavel.Acad
 				KlPlan pl = CableLayout.Plan(db, tr, set);
 				KlLineRecord shown = pl.Line(id) ?? l;
 				// Sums every plan segment that carries this line.
-				double run = pl.Segments.Where(s => s.Members.Contains(id)).Sum(s => s.LengthM);
+				double run = pl.Segments.Where(s => s.Cables.Any(c => c.LineId == CableLayout.HandleOf(id))).Sum(s => s.LengthM);
 				// Edits go to a clone, so cancelling the window leaves the line's settings
 				// untouched.
 				TrenchSettings ts = shown.Own.Clone();
@@ -307,7 +307,7 @@ namespace Ixdavel.Acad
 			(int borders, int areas, int renumbers) labelChanges;
 			using (Transaction tr = db.TransactionManager.StartTransaction())
 			{
-				labelChanges = CableLayout.UpdateLabels(db, tr, set, refresh: true, what: what);
+				labelChanges = CableLayout.UpdateLabels(db, tr, set, createNew: true, what: what);
 				// This environment switch is honoured only in console runs.
 				if (App.IsConsole && Environment.GetEnvironmentVariable("NZ_KL_LABEL_MASKS") == "1") set.LabelMasks = true;
 				LabelMasks.Sync(db, tr, set);
