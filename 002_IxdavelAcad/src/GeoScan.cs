@@ -80,20 +80,6 @@ public static class GeoScan
         return null;
     }
 
-    /// <summary>Метка зазора: чем отмечен объект на расстоянии <paramref name="m"/> от нормы.</summary>
-    public sealed class Clearance
-    {
-        public double DistanceM { get; set; }
-        public string Glyph { get; set; } = "";
-    }
-
-    /// <summary>
-    /// Метка для запаса до нормы, м: запас не меньше нуля — норма выдержана, метки нет (null);
-    /// меньше нуля — метка с данным знаком.
-    /// </summary>
-    public static Clearance ClearanceMark(double m, string glyph) =>
-        m >= -1e-9 ? null : new Clearance { DistanceM = m, Glyph = glyph };
-
     /// <summary>
     /// Слои модели с объектами подложки: имя, число объектов и цвет слоя. Собственные объекты
     /// (с данными) и метки не считаются.
