@@ -33,7 +33,7 @@ namespace Ixdavel.Acad
             {
                 var ctx = new LayoutContext3();
                 ctx.Report = report;
-                IxdavelPlugin.RegisterLayerLooks();
+                App.RegisterLayerLooks();
                 Props.Start();
                 var s = ctx.s = ProjectSettings.Load(db);
                 // An incomplete project gets fixed defaults. They are saved and then loaded again
