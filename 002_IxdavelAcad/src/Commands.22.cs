@@ -265,7 +265,7 @@ public partial class Commands
             tr.Commit();
             // The summary is built after the commit. A missing-layer message takes precedence, so
             // the page-count note appears only when no layers are missing.
-            var missing = Tables.BuildSheetSummary(title);
+            var missing = BuildSheetSummary(title);
             if (missing != null && missing.Length > 0)
                 App.Message("Нарузка: у таблиці плюс два аркуші відсутні шари: "
                     + missing);

@@ -4,7 +4,7 @@ using System.Linq;
 namespace Ixdavel.Acad;
 
 /// <summary>Таблица документа: тот же заголовок и те же правила обводки для PDF и Word.</summary>
-public sealed class DocTable
+public sealed partial class DocTable
 {
     public string Title = "";
     public string[] Head = [];
