@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Ixdavel.Core.Grounding;
 using Ixdavel.Core.Placement;
 using Ixdavel.Core.Spec;
 using ReportBlock = Ixdavel.Acad.Ui.Dialogs.ReportBlock;
@@ -48,7 +47,7 @@ namespace Ixdavel.Acad
                 // Counted after Grounding.Apply, so this reflects the recomputed state, not the
                 // values just written. Each id is re-read; non-pole ids drop out via the pattern,
                 // and poles with Ground set but GroundManual equal to ManNot are excluded.
-                int grounded = ids.Select(id => Drawing.ReadPole(tr, id)).Count(r => r is { Ground: true, GroundManual: not GroundRules.ManNot });
+                int grounded = ids.Select(id => Drawing.ReadPole(tr, id)).Count(r => r is { Grounded: true } && r.GroundManual != GroundRules.ManNot);
                 // Commits even when no pole was found. Labels, grounding and lock marks are still
                 // resynced and saved before the empty-selection message is returned.
                 tr.Commit();
@@ -197,14 +196,14 @@ namespace Ixdavel.Acad
                     var pl = (Polyline)tr.GetObject(kl.Id, OpenMode.ForRead);
                     sb.AppendLine($"КЛ-линия {kl.Id.Handle} «{kl.Name}»: {DescribeAssetLabel(tr, kl.StartId)} — {DescribeAssetLabel(tr, kl.EndId)}: ({pl.StartPoint.X:F2},{pl.StartPoint.Y:F2}) — ({pl.EndPoint.X:F2},{pl.EndPoint.Y:F2})");
                 }
-                foreach (var p in poles.Where(p => p.Source))
+                foreach (var p in poles.Where(p => p.FeedPoint))
                     sb.AppendLine($"Источник: №{p.Number} {p.Id.Handle} ({p.Position.X:F2},{p.Position.Y:F2}), pole={(p.RouteId.IsNull ? "∅" : p.RouteId.Handle.ToString())}");
                 var wl = Ixdavel.Acad.Documents.WireLengths(db, tr, s);
                 foreach (var kv in wl.Item1) sb.AppendLine($"Провод {kv.Key}: {kv.Value.Item1:F2} м");
                 foreach (var extra in wl.Item6) sb.AppendLine("  " + extra);
                 try
                 {
-                    var k = KlX.WorksAll(db, tr, s);
+                    var k = CrossingMarks.WorksAll(db, tr, s);
                     // Rows whose index is listed in Sections get the "[deriv]" prefix.
                     for (int i = 0; i < k.Rows.Count; i++) sb.AppendLine((k.Sections.Contains(i) ? "[deriv] " : "") + string.Join(" │ ", k.Rows[i]));
                     foreach (var n in k.Notes) sb.AppendLine("  " + n);
