@@ -206,7 +206,7 @@ namespace Ixdavel.Acad
         [CommandMethod("NZ_DIAG_TK")]
         public void DiagTk()
         {
-            ErrorLog.Run(StringTable.apk(), DelegateCache.Instance.ExportReport2);
+            ErrorLog.Run(StringTable.apk(), KlDump);
         }
 
         [CommandMethod("NZ_DIAG_UCSROT")]
