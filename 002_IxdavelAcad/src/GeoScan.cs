@@ -207,7 +207,7 @@ public static class GeoScan
         }
     }
 
-    /// <summary>Чужие объекты модели: без данных программы и не метки.</summary>
+    /// <summary>Чужие объекты модели: без данных программы, не метки и не кромки.</summary>
     static IEnumerable<Entity> Foreign(Database db, Transaction tr)
     {
         var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
@@ -215,6 +215,8 @@ public static class GeoScan
         {
             if (id.IsErased || tr.GetObject(id, OpenMode.ForRead) is not Entity e) continue;
             if (string.Equals(e.Layer, MarkLayer, StringComparison.OrdinalIgnoreCase)) continue;
+            // Kerbs are read on their own (Kerbs.All) with their road norms.
+            if (string.Equals(e.Layer, Kerbs.Layer, StringComparison.OrdinalIgnoreCase)) continue;
             if (NzStore.Read(tr, e) != null) continue;
             yield return e;
         }
