@@ -96,7 +96,7 @@ public partial class Commands
         sb.AppendLine($"схема ТП в файле: {(existing > 0 ? $"{existing} объектов" : "—")}, документов на чертеже: {GetPlacedTables(db).Count}");
         tr2.Abort();
 
-        ObjectId FindEndIdByName(string name) => plan.Lines.FirstOrDefault(line => line.Name == name)?.ToId ?? ObjectId.Null;
+        ObjectId FindEndIdByName(string name) => plan.Lines.FirstOrDefault(line => line.Name == name)?.EndId ?? ObjectId.Null;
         string TitleOf(ObjectId vruId) => DistributionBoard.Caption(DistributionBoard.Read(tr2, vruId));
     }
 
