@@ -88,9 +88,10 @@ namespace Ixdavel.Acad {
                     if (cover.Count == 0 || to - from < 0.1) continue;
                     string nm = CableLayout.TrenchLabelAt(plan, tid, mid);
                     string brd = "ТР (борт) " + (nm.Length > 0 ? nm : CableLayout.TrenchShown(plan, tRec)) + "аша";
-                    // Heights are in millimetres, converted to metres and then to units. For
-                    // example, 700 mm with mpu 0.001 gives 700.
-                    double zMm = cover.Min(s => s.OffsetMm + s.BedMm), tMm = cover.Max(s => s.OffsetMm + s.DepthMm);
+                    // The walls lie half a width either side of each segment's axis offset, in
+                    // millimetres, converted to metres and then to units. For example, 700 mm with
+                    // mpu 0.001 gives 700.
+                    double zMm = cover.Min(s => s.AxisOffsetMm - s.WidthMm / 2.0), tMm = cover.Max(s => s.AxisOffsetMm + s.WidthMm / 2.0);
                     all.Add((brd, SamplePoints(tp, from * k, to * k, zMm / 1000.0 / mpu)));
                     all.Add((brd, SamplePoints(tp, from * k, to * k, tMm / 1000.0 / mpu)));
                 }

@@ -11,7 +11,7 @@ namespace Ixdavel.Acad;
 /// Mutable state for one planning pass, keyed mostly by drawing ObjectId or by trench id string; it
 /// holds data and runs no planning itself.
 /// </summary>
-public sealed class KlPlan
+public sealed partial class KlPlan
 {
     /// <summary>Metres by which a section may lie farther than the closest one and still count as a candidate.</summary>
     public const double BandTol = 0.5;
