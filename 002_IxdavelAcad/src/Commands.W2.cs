@@ -1,57 +1,167 @@
-using System.Collections.Generic;
-using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Ixdavel.Core.Calc;
 
-namespace Ixdavel.Acad
+namespace Ixdavel.Acad;
+
+public partial class Commands
 {
-	public partial class Commands
-	{
-		/// <summary>
-		/// Sets or clears the "picked by hand" flags (section, device) of the cable lines among the
-		/// selected objects, so that mass selection leaves them as they are. A null flag is asked
-		/// for; with both null one choice sets or clears both. Returns null when the selection holds
-		/// no cable line (the caller goes on with its own handling), an empty string when nothing was
-		/// chosen, else the report of what was changed.
-		/// </summary>
-		internal static string SetManualFlags(Database db, ProjectSettings s, ObjectId[] ids, bool? section, bool? feeder)
-		{
-			List<KlLineRecord> lines;
-			using (Transaction tr = db.TransactionManager.StartTransaction())
-			{
-				lines = ids.Select(id => CableLayout.ReadLine(tr, id)).Where(l => l != null).ToList();
-				tr.Commit();
-			}
-			if (lines.Count == 0) return null;
-			if (section == null || feeder == null)
-			{
-				var options = new List<(string, int)>
-				{
-					("Сечение и аппарат — вручную", 0),
-					("Только сечение — вручную", 1),
-					("Только аппарат — вручную", 2),
-					("Снять ручные метки", 3),
-				};
-				int? pick = ChooseOption("Ручной подбор", "Линий выбрано: " + lines.Count + ". Что отметить?", "Отметить", options, null);
-				if (pick == null) return "";
-				section ??= pick == 0 || pick == 1;
-				feeder ??= pick == 0 || pick == 2;
-			}
-			var changed = new List<string>();
-			using (Transaction tr = db.TransactionManager.StartTransaction())
-			{
-				foreach (KlLineRecord l in lines)
-				{
-					var live = CableLayout.ReadLine(tr, l.Id);
-					if (live == null || (live.SectionManual == section.Value && live.FeederManual == feeder.Value)) continue;
-					live.SectionManual = section.Value;
-					live.FeederManual = feeder.Value;
-					CableLayout.WriteLine(tr, live);
-					changed.Add(live.Name);
-				}
-				tr.Commit();
-			}
-			return changed.Count == 0 ? ""
-				: "Ручные метки (сечение: " + (section.Value ? "да" : "нет") + ", аппарат: " + (feeder.Value ? "да" : "нет") + "): " + string.Join(", ", changed) + ".";
-		}
-	}
+    /// <summary>
+    /// The load table of the test substation and the index of its anchor row (-1 when missing);
+    /// GetNeighborRowText reads the rows around it.
+    /// </summary>
+    private struct NeighborRows
+    {
+        public Ui.Dialogs.ReportBlock t;
+        public int k;
+    }
+
+    /// <summary>The test substation inserted by RunSubstationReport.</summary>
+    private sealed class ReportState3
+    {
+        public ObjectId TransformerId;
+
+        /// <summary>A calculated substation is the test one when its id is the inserted block's handle.</summary>
+        internal bool IsTransformer(SubstationResult my) => my.Id == CableLayout.HandleOf(TransformerId);
+
+        internal bool IsTransformerById(SubstationResult my) => my.Id == CableLayout.HandleOf(TransformerId);
+    }
+
+    /// <summary>The drawing and settings of the trench-span diagnostic (ExportSpanReport).</summary>
+    private struct DbSettingsState
+    {
+        public Database db;
+        public ProjectSettings s;
+    }
+
+    /// <summary>A field of a property-card row (Props.Row); null when the row lacks it.</summary>
+    internal static object GetDictionaryValue(Dictionary<string, object> row, string key) =>
+        row != null && row.TryGetValue(key, out object value) ? value : null;
+
+    /// <summary>The editor kind of a property-card row (the key Props.Row stores the editor under).</summary>
+    internal static string DescribeChunkState(Dictionary<string, object> row) =>
+        GetDictionaryValue(row, global::App.Text.StringTable.Nw()) as string ?? "";
+
+    /// <summary>The drawing the library blocks are exploded from (Commands.139, 166).</summary>
+    private struct DatabaseContext2
+    {
+        public Database db;
+    }
+
+    /// <summary>The transaction the library blocks are read and exploded in (Commands.139, 166).</summary>
+    private struct TransactionContext2
+    {
+        public Transaction tr;
+    }
+
+    /// <summary>The block table of that drawing (Commands.139, 166).</summary>
+    private struct BlockTableHolder
+    {
+        public BlockTable bt;
+    }
+
+    // DatabaseSlot (the drawing whose pole labels are listed) stands in Commands.66.W5.cs.
+
+    /// <summary>
+    /// The first reference in model space to the block definition <paramref name="name"/>; a
+    /// dynamic block's anonymous references count as references to it. Throws when the drawing
+    /// has no such block or no reference to it.
+    /// </summary>
+    private static BlockReference FindBlockReferenceByName(string name, ref TransactionContext2 txContext, ref BlockTableHolder blocks)
+    {
+        var tr = txContext.tr;
+        if (!blocks.bt.Has(name))
+            throw new System.InvalidOperationException(name);
+        var definitionId = blocks.bt[name];
+        var modelSpace = (BlockTableRecord)tr.GetObject(blocks.bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+        foreach (ObjectId id in modelSpace)
+        {
+            if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br
+                && (br.BlockTableRecord == definitionId || br.DynamicBlockTableRecord == definitionId))
+                return br;
+        }
+        throw new System.InvalidOperationException(name);
+    }
+
+    /// <summary>A number of the library-sheet report (Commands.166) in the plug-in's number format.</summary>
+    private static string FormatDecimal(double value) => App.Num(value);
+
+    /// <summary>The lamp brackets by key (Lighting.Brackets), handed to DescribeBracket.</summary>
+    private struct BracketHolder
+    {
+        public Dictionary<string, Lighting.Bracket> br;
+    }
+
+    /// <summary>The read transaction of the object dump (Commands.161), handed to BuildAssetLabel.</summary>
+    private struct OpenCloseTransactionHolder
+    {
+        public Transaction tr;
+    }
+
+
+    /// <summary>
+    /// Sets or clears the "picked by hand" flags (section, device) of the cable lines among the
+    /// selected objects, so that mass selection leaves them as they are. A null flag is asked
+    /// for; with both null one choice sets or clears both. Returns null when the selection holds
+    /// no cable line (the caller goes on with its own handling), an empty string when nothing was
+    /// chosen, else the report of what was changed.
+    /// </summary>
+    internal static string SetManualFlags(Database db, ProjectSettings s, ObjectId[] ids, bool? section, bool? feeder)
+    {
+        List<KlLineRecord> lines;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            lines = ids.Select(id => CableLayout.ReadLine(tr, id)).Where(l => l != null).ToList();
+            tr.Commit();
+        }
+        if (lines.Count == 0) return null;
+        if (section == null || feeder == null)
+        {
+            var options = new List<(string, int)>
+            {
+                ("Сечение и аппарат — вручную", 0),
+                ("Только сечение — вручную", 1),
+                ("Только аппарат — вручную", 2),
+                ("Снять ручные метки", 3),
+            };
+            int? pick = ChooseOption("Ручной подбор", "Линий выбрано: " + lines.Count + ". Что отметить?", "Отметить", options, null);
+            if (pick == null) return "";
+            section ??= pick == 0 || pick == 1;
+            feeder ??= pick == 0 || pick == 2;
+        }
+        var changed = new List<string>();
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            foreach (KlLineRecord l in lines)
+            {
+                var live = CableLayout.ReadLine(tr, l.Id);
+                if (live == null || (live.SectionManual == section.Value && live.FeederManual == feeder.Value)) continue;
+                live.SectionManual = section.Value;
+                live.FeederManual = feeder.Value;
+                CableLayout.WriteLine(tr, live);
+                changed.Add(live.Name);
+            }
+            tr.Commit();
+        }
+        return changed.Count == 0 ? ""
+            : "Ручные метки (сечение: " + (section.Value ? "да" : "нет") + ", аппарат: " + (feeder.Value ? "да" : "нет") + "): " + string.Join(", ", changed) + ".";
+    }
+
+    private sealed partial class DelegateCache
+    {
+        /// <summary>An id that still stands for a live object (SortedHandleLabels, Commands.123).</summary>
+        internal bool IsObjectLive3(ObjectId id) => !id.IsNull && !id.IsErased;
+
+        /// <summary>An id that still stands for a live object (JoinDistinctLayers, Commands.123).</summary>
+        internal bool IsObjectLiveB(ObjectId id) => !id.IsNull && !id.IsErased;
+
+        /// <summary>The text itself, the sort key of SortedHandleLabels.</summary>
+        internal string PassThroughTextB2(string text) => text;
+
+        /// <summary>An entity's layer and colour index, the description JoinDistinctLayers collapses.</summary>
+        internal string DescribeEntityColor(Autodesk.AutoCAD.DatabaseServices.Entity entity) =>
+            entity.Layer + ":" + entity.ColorIndex.ToString(CultureInfo.InvariantCulture);
+    }
 }
