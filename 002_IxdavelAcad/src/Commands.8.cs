@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
-using Ixdavel.Core.Models;
 using Ixdavel.Core.Spec;
 
 namespace Ixdavel.Acad;
