@@ -212,7 +212,7 @@ public static partial class CableLayout
     /// <summary>
     /// Scales vertex coordinates by f; the Z and bulges are dropped.
     /// </summary>
-    private static List<RoutePoint> ToRoutePoints(Polyline d, double f)
+    internal static List<RoutePoint> ToRoutePoints(Polyline d, double f)
     {
         List<RoutePoint> list = new List<RoutePoint>();
         for (int i = 0; i < d.NumberOfVertices; i++)

@@ -24,17 +24,17 @@ namespace Ixdavel.Acad
                 var plan = usePlan ? CableLayout.Plan(db, t, settings) : null;
                 // Falls back to the handle when there is no plan or the plan has no name for the
                 // member.
-                string DescribeObject(ObjectId id) => plan?.NameMap.Name(id) ?? CableLayout.H(id);
+                string DescribeObject(ObjectId id) => plan?.Line(id)?.Name ?? CableLayout.H(id);
                 // Records with bad points are left out, so a line whose points go bad is later
                 // reported as removed.
-                foreach (var rec in CableLayout.AllLines(db, t).Where(r => !r.BadPoints))
-                    all[CableLayout.H(rec.Id)] = new CandidateGroup { Name = rec.Name, Points = CableLayout.P(t, rec.Id) };
-                foreach (var tr in CableLayout.AllTrenches(db, t, settings).Where(r => !r.BadPoints))
+                foreach (var rec in CableLayout.AllLines(db, t).Where(r => !HasBadPoints(t, r.Id)))
+                    all[CableLayout.H(rec.Id)] = new CandidateGroup { Name = rec.Name, Points = PointsOf(t, rec.Id) };
+                foreach (var tr in CableLayout.AllTrenches(db, t, settings).Where(r => !HasBadPoints(t, r.Id)))
                 {
                     all[CableLayout.H(tr.Id)] = new CandidateGroup { Trench = true,
                         Name = plan?.Trenches.FirstOrDefault(p => p.Id == tr.Id) is { } pt
                             ? CableLayout.TrenchShown(plan, pt) : tr.Name,
-                        Points = CableLayout.P(t, tr.Id), LengthM = tr.LengthM,
+                        Points = PointsOf(t, tr.Id), LengthM = tr.LengthM,
                         Members = string.Join(", ",
                             tr.Members.Select(DescribeObject)
                                 .OrderBy(n => n, Core.Spec.NaturalComparer.Instance))};
@@ -42,7 +42,7 @@ namespace Ixdavel.Acad
                 // LengthM under the sentinel holds the number of distinct section names, not
                 // metres; sections A, B, A give Name "A, B" and 2.
                 if (plan != null)
-                    all[Proto.SettingKey] = new CandidateGroup { Name = string.Join(", ", plan.Sections.Select(s => s.Name).Distinct()),
+                    all[SectionsKey] = new CandidateGroup { Name = string.Join(", ", plan.Sections.Select(s => s.Name).Distinct()),
                         LengthM = plan.Sections.Select(s => s.Name).Distinct().Count() };
                 t.Commit();
                 return all;
@@ -65,7 +65,7 @@ namespace Ixdavel.Acad
         {
             var lines = new List<string>();
             var trenches = new List<string>();
-            foreach (var kv in before.Where(k => k.Key != Proto.SettingKey))
+            foreach (var kv in before.Where(k => k.Key != SectionsKey))
             {
                 var b = kv.Value;
                 if (!after.TryGetValue(kv.Key, out var a))
@@ -115,7 +115,7 @@ namespace Ixdavel.Acad
                     }
                 }
             }
-            foreach (var kv in after.Where(k => !before.ContainsKey(k.Key) && k.Key != Proto.SettingKey))
+            foreach (var kv in after.Where(k => !before.ContainsKey(k.Key) && k.Key != SectionsKey))
             {
                 (kv.Value.Trench ? trenches : lines).Add(kv.Value.Trench
                     ? $"Нова траншея {kv.Value.Name}, {App.Num(kv.Value.LengthM, "0.0")} м.п., фірми: {kv.Value.Members}."
@@ -126,7 +126,7 @@ namespace Ixdavel.Acad
             // Trench entries keep their found order and are not sorted.
             result.AddRange(trenches);
             // The section summary lives under the sentinel key and is compared by name only.
-            if (before.TryGetValue(Proto.SettingKey, out var pb) && after.TryGetValue(Proto.SettingKey, out var pa)
+            if (before.TryGetValue(SectionsKey, out var pb) && after.TryGetValue(SectionsKey, out var pa)
                 && pb.Name != pa.Name)
                 result.Add($"Перелік фірм: {App.Num(pb.LengthM, "0")} → {App.Num(pa.LengthM, "0")}.");
             return result;
@@ -148,7 +148,7 @@ namespace Ixdavel.Acad
         {
             // With no scale set, one drawing unit counts as one metre.
             double mpu = settings.MetersPerUnit ?? 1.0;
-            var ts = CableLayout.AllTrenches(db, t, settings).Where(r => !r.BadPoints).ToList();
+            var ts = CableLayout.AllTrenches(db, t, settings).Where(r => !HasBadPoints(t, r.Id)).ToList();
             var L = ts.ToDictionary(r => r.Id, r => CableLayout.ToRoutePoints((Polyline)t.GetObject(r.Id, OpenMode.ForRead), mpu));
             var an = new List<(HashSet<ObjectId> Ids, double LengthM, bool DupFan)>();
             for (int i = 0; i < ts.Count; i++)
@@ -156,7 +156,7 @@ namespace Ixdavel.Acad
                 {
                     // A route with fewer than two points has no segment to compare.
                     if (L[ts[i].Id].Count < 2 || L[ts[j].Id].Count < 2) continue;
-                    double R = Core.Kl.RouteGeometry.RunsNear(L[ts[i].Id], L[ts[j].Id], 0.1, 1.0, 0.25).Sum(v => v.LenM);
+                    double R = Core.Kl.RouteGeometry.RunsNear(L[ts[i].Id], L[ts[j].Id], 0.1, 1.0, 0.25).Sum(v => v.Length);
                     if (R < 1) continue;
                     // A pair is a duplicate when the total shared run reaches CoaxialDupM, or
                     // reaches CoaxialDupShare times the route length of the shorter trench.
@@ -184,8 +184,8 @@ namespace Ixdavel.Acad
             double mpu = settings.MetersPerUnit ?? 1.0;
             var ids = new List<ObjectId>();
             var custom = new List<string>();
-            foreach (var r in only.Select(id => CableLayout.RecordAt(t, id) as TrenchRecord)
-                                  .Where(r => r != null && !r.BadPoints).ToList())
+            foreach (var r in only.Select(id => CableLayout.ReadTrench(t, id))
+                                  .Where(r => r != null && !HasBadPoints(t, r.Id)).ToList())
             {
                 // A custom section takes precedence over the drawn note; a trench with any note is
                 // reported and kept out of grouping.
@@ -199,7 +199,7 @@ namespace Ixdavel.Acad
             // one id comes back as the group.
             if (ids.Count < 2) return (ids, custom);
             // The seed is the trench with the most members, with ties going to the longer one.
-            var g = ids.Select(id => CableLayout.RecordAt(t, id) as TrenchRecord).ToList()
+            var g = ids.Select(id => CableLayout.ReadTrench(t, id)).ToList()
                        .OrderByDescending(r => r.Members.Count()).ThenByDescending(r => r.LengthM).First();
             var comp = new List<ObjectId> { g.Id };
             var L = ids.ToDictionary(id => id, id => CableLayout.ToRoutePoints((Polyline)t.GetObject(id, OpenMode.ForRead), mpu));
@@ -208,8 +208,32 @@ namespace Ixdavel.Acad
             // chains of near runs of 1 m or more.
             for (int i = 0; i < comp.Count; i++)
                 foreach (var id in ids.Where(id => !comp.Contains(id)).ToList())
-                    if (Core.Kl.RouteGeometry.RunsNear(L[comp[i]], L[id], 0.1, 1.0, 0.25).Sum(v => v.LenM) >= 1) comp.Add(id);
+                    if (Core.Kl.RouteGeometry.RunsNear(L[comp[i]], L[id], 0.1, 1.0, 0.25).Sum(v => v.Length) >= 1) comp.Add(id);
             return (comp, custom);
+        }
+        /// <summary>Key of the section summary in a snapshot; it cannot be a handle, so it never meets a real object.</summary>
+        const string SectionsKey = "#sections";
+
+        /// <summary>The plan vertices of a polyline, in order.</summary>
+        static List<Point2d> PointsOf(Transaction t, ObjectId id)
+        {
+            var pl = (Polyline)t.GetObject(id, OpenMode.ForRead);
+            return Enumerable.Range(0, pl.NumberOfVertices).Select(pl.GetPoint2dAt).ToList();
+        }
+
+        /// <summary>
+        /// A line or trench whose polyline cannot be measured: missing, erased, not a polyline,
+        /// fewer than two vertices or a vertex that is not a finite number.
+        /// </summary>
+        static bool HasBadPoints(Transaction t, ObjectId id)
+        {
+            if (id.IsNull || id.IsErased || t.GetObject(id, OpenMode.ForRead) is not Polyline pl || pl.NumberOfVertices < 2) return true;
+            for (int i = 0; i < pl.NumberOfVertices; i++)
+            {
+                var p = pl.GetPoint2dAt(i);
+                if (!double.IsFinite(p.X) || !double.IsFinite(p.Y)) return true;
+            }
+            return false;
         }
     }
 }
