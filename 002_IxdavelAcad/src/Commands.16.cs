@@ -61,8 +61,8 @@ public partial class Commands
 
             // This counts routes with no line assigned. The null-forgiving operator assumes
             // ReadRouteAcad returns a record for every id from AllRoutes.
-            dropInputs = Drawing.AllRoutes(db, tr).Select(id => Drawing.ReadRouteAcad(tr, id, s))
-                .Count(r => r!.Line == null);
+            dropInputs = Drawing.AllRoutes(db, tr).Select(id => Drawing.ReadRoute(tr, id, s))
+                .Count(r => r != null && r.LineName.Length == 0);
             tr.Commit();
         }
 
@@ -104,7 +104,7 @@ public partial class Commands
         var rep = chosen != null && NetCalc.LastAll.TryGetValue(chosen, out var blocks) && blocks.Count > 0
             ? blocks[0].Item2 : null;
         Modal.Show(new Ui.CalcSummaryWindow(results, NetCalc.Substations.ToList(),
-            r => CalcSheet.For(r, NetCalc.Substations), rep, dropInputs));
+            r => CalcReport(new List<CalcResult> { r }, s, false, true), rep, dropInputs));
     }
 
     private static void BuildReportItem(string text, List<Ui.Dialogs.ReportBlock> blocks)
@@ -172,7 +172,7 @@ public partial class Commands
         {
             TpName = tp.Name,
             Lines = NetCalc.BuildInputs(db, tr, s)
-                .Where(li => li.FromId == source).ToList(),
+                .Where(li => li.SourceId == source).ToList(),
             Options = NetCalc.OptimizeOptions(s),
             MinInSettlement = Math.Max(inSettl, reference.MinSectionSettlement),
             MinOutside = inSettl,
@@ -181,8 +181,8 @@ public partial class Commands
             NormLossSource = reference.VoltageLossSource,
             DeltaUTempC = s.DeltaUTempC,
             GrowthPercent = s.GrowthPercent,
-            FreeRoutes = Drawing.AllRoutes(db, tr).Select(id => Drawing.ReadRouteAcad(tr, id, s))
-                .Count(r => r!.Line == null),
+            FreeRoutes = Drawing.AllRoutes(db, tr).Select(id => Drawing.ReadRoute(tr, id, s))
+                .Count(r => r != null && r.LineName.Length == 0),
         };
     }
 
@@ -224,7 +224,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             var pairs = BuildSchemeLines(db, tr, s, tp);
-            lines0 = pairs.Select(t => (t.In.Name, t.Res.LineName)).ToList();
+            lines0 = pairs.Select(t => (t.In.LineName, t.Res.LineName)).ToList();
             var poleKeys = new HashSet<string>();
             foreach (var id in ids)
             {
@@ -236,7 +236,7 @@ public partial class Commands
             }
             // выбраны опоры или трассы — предлагаются линии, проходящие через них
             var fromSel = pairs.Where(t => t.In.Nodes.Any(n => poleKeys.Contains(n.Id)))
-                .Select(t => t.In.Name).ToList();
+                .Select(t => t.In.LineName).ToList();
             // The saved list is '|'-separated and empty entries are dropped, so an empty setting
             // excludes no line.
             var off = new HashSet<string>(s.SchemeLinesOff.Split('|').Where(x => x.Length > 0));
@@ -295,8 +295,9 @@ public partial class Commands
         List<(CalcInput In, CalcResult Res)> lines, ICollection<string> chosenLines, int kind,
         Autodesk.AutoCAD.Geometry.Point3d pt, bool compact = false)
     {
-        // Part is used when set, otherwise L. Duplicate line names make ToDictionary throw.
-        var names = lines.ToDictionary(t => t.In.Name, t => Scheme.CableLabel(tx, db, t.In.Part ?? t.In.L, s.CablecoreCount, s.ScreenCores));
+        // Each line is labelled with the wire of its first segment. Duplicate line names make
+        // ToDictionary throw.
+        var names = lines.ToDictionary(t => t.In.LineName, t => t.Res.Segments.FirstOrDefault()?.WireText ?? "");
         // The kind is split into two flags: 0 sets neither, 1 the first, 2 the second, 3 both.
         return Scheme.Draw(db, tx, s, tp, lines, kind is 1 or 3, pt, kind >= 2,
             null, null, chosenLines, names, false, "", compact);
@@ -306,8 +307,8 @@ public partial class Commands
     internal static string BuildReportText(CalcResult r, IEnumerable<CalcResult> all)
     {
         var parts = new List<string>();
-        // Only 0.4 kV results that have segments are compared.
-        foreach (var o in all.Where(o => o.TableTitle.Contains("0,4") && o.Segments.Count > 0))
+        // Only results that have segments are compared.
+        foreach (var o in all.Where(o => o.Segments.Count > 0))
         {
             // A segment counts as shared when another line has a segment ending at the same node.
             var segs = r.Segments.Where(x => o.Segments.Any(y => y.ToId == x.ToId)).ToList();
@@ -329,7 +330,7 @@ public partial class Commands
     {
         var calc = new NetworkCalculator(NetCalc.Reference);
         return NetCalc.BuildInputs(db, tr, s)
-            .Where(li => li.FromId == tp.Id.Handle.ToString())
+            .Where(li => li.SourceId == tp.Id.Handle.ToString())
             .Select(li => (li, calc.Calculate(li)))
             .ToList();
     }
@@ -355,7 +356,7 @@ public partial class Commands
     internal static string FormatSubstationLines(SubstationResult sub, IReadOnlyList<string> fallback)
     {
         // The fallback names are used only when no line has problems.
-        var names = sub.Lines.Where(l => l.Problems.Count > 0).Select(l => l.Name).Distinct().ToList();
+        var names = sub.Lines.Where(l => l.Load.Problems.Count > 0).Select(l => l.Name).Distinct().ToList();
         return "Линии: " + (names.Count > 0 ? string.Join(", ", names) : string.Join(", ", fallback));
     }
 }
