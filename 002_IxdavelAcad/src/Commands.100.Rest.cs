@@ -227,16 +227,16 @@ public partial class Commands
                     // A separate calculation in its own transaction, aborted below, so nothing it
                     // writes is kept.
                     var makeChecks = NetCalc.CalculateAll(db, tr, ProjectSettings.Load(db))
-                        .SelectMany(res => res.Lines)
-                        .Where(l => Ixdavel.Core.ProtocolBasis.IsMakeCheck(l.MakeKey))
+                        .SelectMany(res => res.Checks)
+                        .Where(l => IsWallCheck(l))
                         .ToList();
                     sb.AppendLine(Keys.DiagRuralChecksLine + makeChecks.Count
-                        + Keys.Bracket + string.Join(Keys.Small, makeChecks.Select(l => l.MakeKey).Distinct()));
+                        + Keys.Bracket + string.Join(Keys.Small, makeChecks.Select(l => l.Name).Distinct()));
                     if (makeChecks.Count > 0 && r)
-                        if (makeChecks.Any(l => l.BasisKeys.Contains(Keys.AnalogComparison)))
+                        if (makeChecks.Any(l => l.Source.Contains(Keys.AnalogComparison)))
                             problems.Add(Keys.DiagRuralShouldBeEmpty);
                     if (makeChecks.Count > 0 && !r)
-                        if (makeChecks.Any(l => l.BasisKeys.Contains(Keys.StrictOnly)))
+                        if (makeChecks.Any(l => l.Source.Contains(Keys.StrictOnly)))
                             problems.Add(Keys.DiagRuralHasStrict);
                     tr.Abort();
                 }
@@ -280,7 +280,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             // Several picked entities can share one outer object, so fid may be shorter than ids.
-            fid = ids.Select(id => Props.OuterFacet(id, tr)).Distinct().ToArray();
+            fid = ids.Select(id => Props.Owner(tr, Props.Current(id))).Distinct().ToArray();
             var kinds = fid.Select(id => Props.KindOf(tr, id)).Distinct().ToList();
             // Mixed kinds collapse to NoKind.
             kind = kinds.Count == 1 ? kinds[0] : Keys.NoKind;
@@ -302,7 +302,7 @@ public partial class Commands
         {
             // Cards open for a single object only.
             if (fid.Length > 1) { Report(Keys.HintOneComponent); return; }
-            Props.RunOn(fid, c.Open);
+            Props.RunOn(fid, c.Item2);
         }
         else
         {

@@ -129,7 +129,7 @@ public partial class Commands
     [CommandMethod("NZ_RU04_MAKELIB")]
     public void Ru04MakeLib()
     {
-        ErrorLog.Run("NZ_RU04_MAKELIB", () => Tu04.MakeLib());
+        ErrorLog.Run("NZ_RU04_MAKELIB", DelegateCache.Instance.ExportBlocks);
     }
 
 

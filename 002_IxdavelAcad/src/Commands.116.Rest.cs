@@ -202,10 +202,9 @@ public partial class Commands
     internal static List<(string Mark, int Cores)> ListRouteCircuits(Database db, Transaction tr, ProjectSettings ps, TpRecord tp, ObjectId id)
     {
         var r = Drawing.ReadRoute(tr, id, ps);
-        // Each circuit gives its mark and the cores of its first section, or 4 when it has no
-        // sections.
+        // Each circuit gives its line name and its section.
         if (r.Circuits.Count > 1)
-            return r.Circuits.Select(c => (c.Mark, c.Sections.Count == 0 ? 4 : c.Sections[0].Cores)).ToList();
+            return r.Circuits.Select(c => (c.LineName, c.Section)).ToList();
         // A single-circuit route yields one entry: the line name, or the first free name at the
         // substation, with 1 in Cores.
         return [(r.LineName.Length > 0 ? r.LineName : FeedChecks.FirstFreeLineName(db, tr, tp.Id, ps), 1)];

@@ -10,7 +10,7 @@ using Ixdavel.Core.Spec;
 
 namespace Ixdavel.Acad;
 
-public sealed class PoleRecord
+public sealed partial class PoleRecord
 {
     public const string LockMark = "mark";
     public const string LockPlace = "place";

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Ixdavel.Core.Calc;
+using Ixdavel.Core.Placement;
+using Ixdavel.Acad.Ui;
+using StringTable = global::App.Text.StringTable;
+
+namespace Ixdavel.Acad;
+
+// Members of the .Rest command files (Commands.100-128) that no file declared, written from their
+// callers.
+public partial class Commands
+{
+    /// <summary>
+    /// Applies the calculation summary of the update scan: the network is calculated again on the
+    /// drawing as it is now and the summary (line count, violations, unloaded nodes) is reported.
+    /// </summary>
+    private static void CalcApply(Database db, ProjectSettings s, List<UpdateReport> reports)
+    {
+        using Transaction tr = db.TransactionManager.StartTransaction();
+        List<CalcResult> results = NetCalc.CalculateAll(db, tr, s);
+        ReportItem summary = DescribeIdList(results);
+        UpdateReport report = new() { Title = summary.Title };
+        report.Lines.Add(new UpdateLine
+        {
+            Text = summary.Status,
+            Warn = results.Any(r => r.Violations.Count > 0 || r.UnderloadedNodes.Count > 0)
+        });
+        reports.Add(report);
+        tr.Commit();
+    }
+
+    /// <summary>
+    /// A check of the reinforced-concrete wall (NZ_DIAG_RURAL): its basis names the wall mode the
+    /// project summary reports.
+    /// </summary>
+    private static bool IsWallCheck(CheckLine l) => l.Source.Contains(Keys.WallMode);
+
+    /// <summary>
+    /// State of DrawCableRoutes: the lines (name, section) the new route carries, written into
+    /// the route's data as its circuits.
+    /// </summary>
+    private sealed class CircuitWriter
+    {
+        public List<(string, int)> lines;
+
+        /// <summary>A route of one line: the main circuit takes the line's name.</summary>
+        public void SetFirstLine(Dictionary<string, string> d)
+        {
+            var circuits = RouteCircuits.Read(d);
+            circuits[0].LineName = lines[0].Item1;
+            RouteCircuits.Write(d, circuits);
+        }
+
+        /// <summary>A route of several lines: one circuit a line, in order, with its section.</summary>
+        public void WriteCircuits(Dictionary<string, string> d)
+        {
+            RouteCircuits.Write(d, lines.Select((l, i) => new RouteCircuit
+            {
+                Number = i + 1, LineName = l.Item1, Section = l.Item2,
+            }).ToList());
+        }
+    }
+
+    /// <summary>State of BuildPaperLayout: the template block reference the check clones.</summary>
+    private sealed class SourceBlockHolder
+    {
+        public ObjectId TemplateId;
+
+        public bool IsTemplate(AcadTools.PaperModelSync.SyncItem item) => item.Id == TemplateId;
+    }
+
+    /// <summary>
+    /// State of BuildPaperLayout: the throwaway viewport (paper centre, twist, model target) and
+    /// the two objects the sync must find: the template's clone on paper and the stray point.
+    /// </summary>
+    private sealed class LayoutContext4
+    {
+        public double twist;
+        public Point3d center;
+        public Point3d tpAt;
+        public ObjectId paperTp;
+        public ObjectId stray;
+
+        public bool IsPaperTemplate(AcadTools.PaperModelSync.SyncItem item) => item.Id == paperTp;
+
+        public bool IsStrayTemplate(AcadTools.PaperModelSync.SyncItem item) => item.Id == stray;
+
+        public bool IsPaperOrStray(AcadTools.PaperModelSync.SyncItem item) => IsPaperTemplate(item) || IsStrayTemplate(item);
+
+        /// <summary>
+        /// The model point a paper point of the viewport shows: the viewport centre maps onto the
+        /// template, turned back by the twist at scale 1 (as PaperModelSync.GetViewportMatrix).
+        /// </summary>
+        public Point3d MapToPaper(double x, double y) =>
+            new Point3d(x - center.X + tpAt.X, y - center.Y + tpAt.Y, 0)
+                .TransformBy(Matrix3d.Rotation(-twist, Vector3d.ZAxis, new Point3d(tpAt.X, tpAt.Y, 0)));
+    }
+
+    /// <summary>
+    /// Session guard of the paper-space check: with a layout's paper space current (the viewport
+    /// variable at 1, no viewport active) the plug-in's commands would draw on paper, so they are
+    /// blocked; other commands stay allowed.
+    /// </summary>
+    private static class CommandVetoGuard
+    {
+        public static bool ShouldBlockCommands()
+        {
+            var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            if (doc is null || doc.Database.TileMode) return false;
+            return Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringTable.Text9708()),
+                System.Globalization.CultureInfo.InvariantCulture) == 1;
+        }
+
+        public static bool IsAllowedCommand(string name) =>
+            !ShouldBlockCommands() || !name.TrimStart('#').StartsWith(StringTable.CommandPrefix(), StringComparison.OrdinalIgnoreCase);
+    }
+}
