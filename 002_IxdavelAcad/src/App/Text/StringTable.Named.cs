@@ -42536,5 +42536,125 @@ namespace App.Text
 		{
 			return Cache[27061] ?? DecodeString(27061, 791579, 0);
 		}
+
+		public static string BrU()
+		{
+			return Cache[27062] ?? DecodeString(27062, 791579, 0);
+		}
+
+		public static string KtpBandCheck()
+		{
+			return Cache[27063] ?? DecodeString(27063, 791579, 0);
+		}
+
+		public static string KtpBandRelease()
+		{
+			return Cache[27064] ?? DecodeString(27064, 791579, 0);
+		}
+
+		public static string KtpBandTableRole()
+		{
+			return Cache[27065] ?? DecodeString(27065, 791579, 0);
+		}
+
+		public static string KtpBandTransformer()
+		{
+			return Cache[27066] ?? DecodeString(27066, 791579, 0);
+		}
+
+		public static string KtpBandUnz()
+		{
+			return Cache[27067] ?? DecodeString(27067, 791579, 0);
+		}
+
+		public static string KtpColumnTablePrefix()
+		{
+			return Cache[27068] ?? DecodeString(27068, 791579, 0);
+		}
+
+		public static string KtpCountedTextRole()
+		{
+			return Cache[27069] ?? DecodeString(27069, 791579, 0);
+		}
+
+		public static string KtpFitWarningPrefix()
+		{
+			return Cache[27070] ?? DecodeString(27070, 791579, 0);
+		}
+
+		public static string KtpFrameDeviceType()
+		{
+			return Cache[27071] ?? DecodeString(27071, 791579, 0);
+		}
+
+		public static string KtpInputBlockRole()
+		{
+			return Cache[27072] ?? DecodeString(27072, 791579, 0);
+		}
+
+		public static string KtpMultiSymbolPrefix()
+		{
+			return Cache[27073] ?? DecodeString(27073, 791579, 0);
+		}
+
+		public static string KtpNoteMarker()
+		{
+			return Cache[27074] ?? DecodeString(27074, 791579, 0);
+		}
+
+		public static string KtpNotePrefix()
+		{
+			return Cache[27075] ?? DecodeString(27075, 791579, 0);
+		}
+
+		public static string KtpOverrideMarker()
+		{
+			return Cache[27076] ?? DecodeString(27076, 791579, 0);
+		}
+
+		public static string KtpReleaseTablePrefix()
+		{
+			return Cache[27077] ?? DecodeString(27077, 791579, 0);
+		}
+
+		public static string KtpServiceRowType()
+		{
+			return Cache[27078] ?? DecodeString(27078, 791579, 0);
+		}
+
+		public static string KtpServiceTablePrefix()
+		{
+			return Cache[27079] ?? DecodeString(27079, 791579, 0);
+		}
+
+		public static string KtpTableRolePrefix()
+		{
+			return Cache[27080] ?? DecodeString(27080, 791579, 0);
+		}
+
+		public static string KtpUncheckedRolePrefix()
+		{
+			return Cache[27081] ?? DecodeString(27081, 791579, 0);
+		}
+
+		public static string KtpUncheckedTag()
+		{
+			return Cache[27082] ?? DecodeString(27082, 791579, 0);
+		}
+
+		public static string KtpUnfilledMarker()
+		{
+			return Cache[27083] ?? DecodeString(27083, 791579, 0);
+		}
+
+		public static string ShallowLinePrefix()
+		{
+			return Cache[27084] ?? DecodeString(27084, 791579, 0);
+		}
+
+		public static string VRq()
+		{
+			return Cache[27085] ?? DecodeString(27085, 791579, 0);
+		}
 	}
 }
