@@ -173,7 +173,7 @@ public static partial class CableLayout
     {
         var zones = new Dictionary<string, List<(double a, double b)>>(StringComparer.Ordinal);
         foreach (LineLayout lay in d.Layout.Values)
-            foreach (LinePiece p in lay.Pieces.Where(x => x.LayoutEnd))
+            foreach (LinePiece p in lay.Pieces.Where(x => IsLayoutEnd(lay, x)))
                 foreach (SharedSpan g in lay.Shared)
                 {
                     // Spans touching the layout-end piece within 1e-6 m count as overlapping.
@@ -260,7 +260,7 @@ public static partial class CableLayout
         var starts = new HashSet<ObjectId>();
         // Without a database there are no supply points, and ordering starts at pass 2.
         if (d.Db != null)
-            foreach (var t in FeedChecks.All(d.Db, tr).OrderBy(k => k.Context, cmp))
+            foreach (var t in FeedChecks.All(d.Db, tr).OrderBy(k => k.Name, cmp))
                 if (starts.Add(t.Id))
                 {
                     take(t.Id);
@@ -305,7 +305,7 @@ public static partial class CableLayout
 
             foreach (var p in lay.Pieces.Where(x => x.Shared == null))
             {
-                TkSection sec = TrenchPlanner.TkSections(new[] { d.Piece(p) })[0];
+                TkSection sec = TrenchPlanner.TkSections(new[] { OwnSegment(l, p) })[0];
                 sec.Segments.Clear();
                 // A piece overlapping, within near, a section already ordered for the same line is
                 // skipped so it is not listed twice.
@@ -325,20 +325,20 @@ public static partial class CableLayout
         {
             // the layout-end pieces lead on to the ends of their lines
             if (d.Layout.TryGetValue(id, out var lay))
-                foreach (var p in lay.Pieces.Where(x => x.Shared == null && x.LayoutEnd))
-                    if (starts.Add(p.Line.EndId))
-                        take(p.Line.EndId);
+                foreach (var p in lay.Pieces.Where(x => x.Shared == null && IsLayoutEnd(lay, x)))
+                    if (starts.Add(lay.Line.EndId))
+                        take(lay.Line.EndId);
 
-            foreach (var t in d.Trenches.Where(t => HandleOf(t.StartId) == HandleOf(id)))
+            foreach (var t in d.Trenches.Where(t => t.Members.Any(m => d.Line(m)?.StartId == id)))
             {
-                var extra = TrenchPlanner.TkSections(t.Segments).Where(x => !taken.Contains(x)).ToList();
+                var extra = sections.Where(x => !x.Own && x.TrenchId == t.TrenchId).Where(x => !taken.Contains(x)).ToList();
                 extra = extra.OrderBy(x => x.FromM).ToList();
-                bool or = extra.Any(x => d.Layout.TryGetValue(d.Span(x.Segments[0]).Line.Id, out var l) &&
-                                         l.Pieces.Any(p => p.LayoutEnd && p.Own && p.FromM < x.ToM &&
+                bool or = extra.Any(x => d.Layout.TryGetValue(LineOf(d, x.Segments[0]), out var l) &&
+                                         l.Pieces.Any(p => IsLayoutEnd(l, p) && p.Own && p.FromM < x.ToM &&
                                              x.FromM < p.ToM));
-                bool not = extra.Any(x => !d.Layout.TryGetValue(d.Span(x.Segments[0]).Line.Id, out var l) ||
+                bool not = extra.Any(x => !d.Layout.TryGetValue(LineOf(d, x.Segments[0]), out var l) ||
                                           l.Pieces.Any(p =>
-                                              p.LayoutEnd && !p.Own && p.FromM < x.ToM && x.FromM < p.ToM));
+                                              IsLayoutEnd(l, p) && !p.Own && p.FromM < x.ToM && x.FromM < p.ToM));
                 // tie holds when one section covers the whole trench while another, lying strictly
                 // inside it, is a dead fork.
                 bool tie = extra.Any(x => x.FromM <= 1e-6 && x.ToM >= x.LengthM - 1e-6) && extra.Any(x =>
@@ -376,7 +376,7 @@ public static partial class CableLayout
         string best = StringTable.GetString30();
         double bestGap = double.MaxValue;
         // Layout-end pieces never name a section.
-        foreach (LinePiece p in lay.Pieces.Where(x => !x.LayoutEnd))
+        foreach (LinePiece p in lay.Pieces.Where(x => !IsLayoutEnd(lay, x)))
         {
             double gap = at < p.FromM ? p.FromM - at : at > p.ToM ? at - p.ToM : 0;
             // On an equal gap the earlier piece wins.
