@@ -448,10 +448,12 @@ public partial class Commands
                 }
             }
             var unitsPerMm = settings.UnitsPerPaperMm;
+            // The frame widens by the calculation tables, which stand 12 paper mm right of the
+            // diagram (EkScheme places them so), by the widest of them.
             var jig = new EkSchemeJig(
                 drawing,
                 unitsPerMm,
-                tables.Count == 0 ? 0.0 : GeoCorridorM + tables.Max(t => t.Bottom),
+                tables.Count == 0 ? 0.0 : GeoCorridorM + tables.Max(t => t.Widths.Sum()),
                 settings.ToUnits(settings.TextHeightM),
                 "Схема кабельної мережі " + tp.Name,
                 AcadTools.DrawingMath.GetViewAngle(db));
