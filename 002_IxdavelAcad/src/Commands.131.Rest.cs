@@ -45,8 +45,9 @@ namespace Ixdavel.Acad
                 var hitU = my.FirstOrDefault(z => z.Ids.Intersect(picked).Any());
                 if (hitU == null) { Report(Strings.UpdNotZone); return; }
                 if (!hitU.Actionable) { Report(Strings.UpdItem + hitU.Title + Strings.UpdIs + hitU.Status + Strings.UpdManual); return; }
-                // In the console, out-of-scope and no-geometry items are built without asking.
-                if ((hitU.State == UpdateState.OutOfScope || hitU.State == UpdateState.NoGeometry) && !App.IsConsole
+                // In the console, old items and items carrying a hand-edit warning are built
+                // without asking.
+                if ((hitU.State == UpdateState.Old || hitU.HandWarn.Length > 0) && !App.IsConsole
                     && !Dialogs.Confirm(Strings.UpdItem + hitU.Title + Strings.UpdNotStocked +
                            (hitU.HandWarn.Length > 0 ? hitU.HandWarn : hitU.Status) + Strings.UpdBuildAnyway))
                     return;
@@ -64,16 +65,18 @@ namespace Ixdavel.Acad
                 // With no keys, every actionable item is taken. The changed keyword takes
                 // actionable changed items. Anything else is read as a list of state numbers.
                 chosen = keys == null ? my.Where(z => z.Actionable).ToList()
-                    : keys == Strings.UpdChanged ? my.Where(z => z.Actionable && z.Class == Drt.Chg).ToList()
+                    : keys == Strings.UpdChanged ? my.Where(z => z.Actionable && z.State == UpdateState.Stale).ToList()
                     : my.Where(z => keys.Split(',', ';', ' ').Select(t => t.Trim())
                                        .Contains(((int)z.State).ToString())).ToList();
             }
             else
             {
-                var rows = my.Select(z => new Ixdavel.Acad.Ui.UpdateDocsWindow.DocRow(
-                    z.Title + (z.Status.Length > 0 ? "  —  " + z.Status : ""),
-                    z.Class, z.Where, z.Actionable, z.BoundaryScenario)).ToList();
-                if (rows.All(r => !r.Actionable))
+                var rows = my.Select(z => new Ixdavel.Acad.Ui.UpdateDocsWindow.DocRow
+                {
+                    Group = z.Group, Title = z.Title, How = z.How, Status = z.Status, Kind = z.Kind,
+                    HandWarn = z.HandWarn, Checked = z.Checked, Enabled = z.Actionable
+                }).ToList();
+                if (rows.All(r => !r.Enabled))
                 {
                     Report(Strings.UpdNoneNow + (my.Count <= 2 ? Strings.UpdChooseAll : ""));
                     return;
@@ -91,9 +94,9 @@ namespace Ixdavel.Acad
 
             var report = new List<UpdateReport>();
             var notes = new List<string>();
-            // The first Ok item's Apply runs before the chosen items on every run that wasn't
+            // The first Info item's Apply (the calculation summary's) runs before the chosen items on every run that wasn't
             // started from a selection, whether or not it was chosen.
-            var corr = my.FirstOrDefault(z => z.State == UpdateState.Ok);
+            var corr = my.FirstOrDefault(z => z.State == UpdateState.Info);
             if (corr != null && corr.Apply != null && picked == null)
                 corr.Apply(db, set, report, notes);
             // Apply callbacks add leftover frames to this list. It is taken and reset in finally,
@@ -103,9 +106,9 @@ namespace Ixdavel.Acad
             try
             {
                 // Console state-number keys can select items that aren't actionable, so this
-                // filter applies on every path. Items run in Order, not in the order they were
+                // filter applies on every path. Items run by sort rank, not in the order they were
                 // chosen.
-                foreach (var d in chosen.Where(z => z.Actionable).OrderBy(z => z.Order))
+                foreach (var d in chosen.Where(z => z.Actionable).OrderBy(DelegateCache.Instance.GetSortRank))
                 {
                     int reportMark = report.Count;
                     try
@@ -144,20 +147,20 @@ namespace Ixdavel.Acad
                     }
             }
 
-            var manual = my.Where(z => z.Class == Drt.Manual).ToList();
+            var manual = my.Where(DelegateCache.Instance.IsHandOrUnknownState).ToList();
             if (manual.Count > 0 && picked == null)
                 report.Add(new UpdateReport { Title = Strings.UpdAlsoInTitle,
                     Lines = manual.Select(z => new UpdateLine { Text = z.Title + Strings.UpdColon + z.Status }).ToList() });
 
             // Counts are keyed per open database. A single-pick run lowers the previous count by
-            // one, never below zero. A full run recounts the manual items that have problems.
+            // one, never below zero. A full run recounts the manual items with hand edits.
             StaleCount[db.UnmanagedObject] = picked != null && StaleCount.TryGetValue(db.UnmanagedObject, out var was)
                 ? System.Math.Max(0, was - 1)
-                : manual.Count(z => z.Problem);
+                : manual.Count(z => z.State == UpdateState.Hand);
 
             var logPath = CopyLineRecords(db, report);
             // This counts chosen changed items, whether or not their Apply succeeded.
-            int fixedCount = chosen.Count(z => z.Class == Drt.Chg);
+            int fixedCount = chosen.Count(z => z.State == UpdateState.Stale);
             App.Message(Strings.UpdBoard + fixedCount
                 + (manual.Count <= 0 ? "" : Strings.UpdHandTail + manual.Count)
                 + Strings.UpdBoardEnd

@@ -187,4 +187,9 @@ public partial class Commands
         // The report is written even after a failure, with the issues appended.
         File.WriteAllText(EmptyReportPath, report.ToString(), new UTF8Encoding(true));
     }
+
+    // The empty-frames test looks for the specification's own update item ("NZ_SPEC", as inserted
+    // above) that is still open, i.e. would still be applied by the update window.
+    private static bool MatchesKey(ReportItem item)
+        => item.Key == App.Text.StringTable.GetString10698() + "NZ_SPEC" && item.Actionable;
 }

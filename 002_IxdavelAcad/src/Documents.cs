@@ -16,7 +16,7 @@ using Ixdavel.Core.Spec;
 namespace Ixdavel.Acad;
 
 /// <summary>Сборка таблиц документации по данным чертежа.</summary>
-public static class Documents
+public static partial class Documents
 {
     public const string AirExitOff = "68exit";
 

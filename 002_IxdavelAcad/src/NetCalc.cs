@@ -11,7 +11,7 @@ using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Acad {
-public static class NetCalc {
+public static partial class NetCalc {
   static CalcReference _reference;
   public static CalcReference Reference =>
     _reference ??= CalcReference.Load(Path.Combine(App.RootDir, StringTable.GetString190()));
