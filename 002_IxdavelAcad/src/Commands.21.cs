@@ -19,10 +19,10 @@ public partial class Commands
 {
     // ========== Common: compose the sheet set ==========
 
-    internal static List<XlsxSheet2> BuildSheets(Database db, Transaction tr, ProjectSettings settings)
+    internal static List<XlsxSheet> BuildSheets(Database db, Transaction tr, ProjectSettings settings)
     {
         ProjectSettings s = settings;
-        List<XlsxSheet2> sheets = new();
+        List<XlsxSheet> sheets = new();
         Dictionary<string, string> about = new(StringComparer.Ordinal);
 
         // Calculation for the whole drawing (every line with a route).
@@ -71,7 +71,7 @@ public partial class Commands
                 Head = [StringTable.uR(), StringTable.Text735(), StringTable.Text950(), StringTable.Zt(), StringTable.zs()],
                 Widths = [30.0, 85.0, 60.0, 60.0, CoaxialDupM],
                 Left = [1, 2, 3],
-                Rows = list.Select(r => new[] { r.No, r.Mark, r.Type, r.State, r.Length }).ToList(),
+                Rows = list.Select(r => new[] { r.Numbers, r.Mark, r.Title, r.Drawing, r.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) }).ToList(),
             }, StringTable.zT(), StringTable.zQ());
         }
 
@@ -158,18 +158,18 @@ public partial class Commands
 
         void AddSheet(string name, DocTable table, string description, string footer, bool independent = false)
         {
-            sheets.Add(Documents.Xl.Sheet(name, table, footer, independent));
+            sheets.Add(XlSheet(name, table, footer, independent));
             // The description is keyed by sheet name, so a repeated name would keep only the last
             // description, although both sheets stay in the list.
             about[name] = description;
         }
     }
 
-    private static XlsxSheet2 BuildCalcSummarySheet(Database db, ProjectSettings s, List<CalcResult> res, List<XlsxSheet2> names, Dictionary<string, string> about, bool wire, bool line)
+    private static XlsxSheet BuildCalcSummarySheet(Database db, ProjectSettings s, List<CalcResult> res, List<XlsxSheet> names, Dictionary<string, string> about, bool wire, bool line)
     {
         XlsxStyle cell = Documents.Xl.Cell;
         XlsxStyle left = Documents.Xl.Left, label = Documents.Xl.Label, head = Documents.Xl.Head;
-        XlsxSheet2 sh = new()
+        XlsxSheet sh = new()
         {
             Name = StringTable.aAg(),
         };
@@ -181,7 +181,7 @@ public partial class Commands
         AddMergedTextRow(StringTable.Em(), Path.GetFileName(db.Filename ?? StringTable.GetString30()));
         AddMergedTextRow(StringTable.aAJ(), DateTime.Now.ToString(StringTable.nZ(), App.Ru));
         AddMergedTextRow(StringTable.aAj(), StringTable.zm() + Obvovio.Core.Licensing.LicenseManager.VersionText);
-        if (res.Any(c => c.TotalHouses > 0))
+        if (res.Any(c => c.Total.Houses > 0))
             AddMergedTextRow(StringTable.aAK(), s.LoadMethod == StringTable.PJ() ? StringTable.xj() : s.LoadMethod == StringTable.xI() ? StringTable.xJ() : StringTable.GetString30());
         if (wire)
             AddMergedTextRow(StringTable.aAk(), (s.Wind ?? StringTable.XD()) + StringTable.aAL() + (s.Ice ?? StringTable.XD()));
@@ -221,21 +221,21 @@ public partial class Commands
                               : sh.AddRow(r.LineName, null, passed.Count + warned.Count + failed.Count, passed.Count, warned.Count, failed.Count, verdict);
                 sh.Merge(row, 0, 1, left);
                 for (int c = 2; c <= 5; c++) sh.Style(row, c, cell);
-                XlsxStyle fill = Documents.Xl.StatusFill(verdict);
+                string fill = Documents.Xl.StatusFill(verdict);
                 sh.Style(row, 6, left.With(f => f.Fill = fill));
                 // The name spans the two merged first columns and the verdict sits in the last
                 // one, so the row takes the taller of the two.
-                sh.RowHeights[row] = Math.Max(XlsxSheet2.HeightFor(r.LineName, w[0] + w[1]),
-                                              XlsxSheet2.HeightFor(verdict, w[6]));
+                sh.RowHeights[row] = Math.Max(XlsxSheet.HeightFor(r.LineName, w[0] + w[1]),
+                                              XlsxSheet.HeightFor(verdict, w[6]));
             }
             // Total row over all lines.
             if (res.Count > 1)
             {
                 string verdict = warn > 0 ? StringTable.aAo() : fail > 0 ? StringTable.aAQ() : StringTable.aAO();
-                XlsxStyle resFill = Documents.Xl.StatusFill(verdict);
+                string resFill = Documents.Xl.StatusFill(verdict);
                 XlsxStyle resLabel = label.With(f => f.Wrap = false);
                 int row = sh.AddRow(StringTable.aAq(), null, ok + warn + fail, ok, warn, fail, verdict);
-                sh.Merge(row, 0, 1, label.With(f => f.Align = "left"));
+                sh.Merge(row, 0, 1, label.With(f => f.HAlign = "left"));
                 for (int c = 2; c <= 5; c++) sh.Style(row, c, resLabel);
                 sh.Style(row, 6, label.With(f => f.Fill = resFill));
             }
@@ -255,7 +255,7 @@ public partial class Commands
             // This makes the name cell a link to the sheet of the same name, so sheet names must
             // stay unique.
             sh.Links[(row, 1)] = names[i].Name;
-            sh.RowHeights[row] = XlsxSheet2.HeightFor(what, w.Skip(2).Take(4).Sum());
+            sh.RowHeights[row] = XlsxSheet.HeightFor(what, w.Skip(2).Take(4).Sum());
         }
         Documents.Xl.Page(sh, w.Sum(), StringTable.aAG());
         // This is set after Page so the summary always prints portrait, whatever Page chose.
@@ -273,7 +273,7 @@ public partial class Commands
             int row = sh.AddRow(name, null, value);
             sh.Merge(row, 0, 1, label);
             sh.Merge(row, 2, w.Length - 1, left);
-            sh.RowHeights[row] = XlsxSheet2.HeightFor(value, w.Skip(2).Sum());
+            sh.RowHeights[row] = XlsxSheet.HeightFor(value, w.Skip(2).Sum());
         }
     }
 
@@ -296,7 +296,7 @@ public partial class Commands
         if (file is null) return;
         try
         {
-            List<XlsxSheet2> sheets;
+            List<XlsxSheet> sheets;
             using (Transaction tr = database.TransactionManager.StartTransaction())
             {
                 sheets = BuildSheets(database, tr, s);
@@ -359,10 +359,11 @@ public partial class Commands
         }
         if (pole is null) { Report(StringTable.Zh()); return; }
         // The pole's mark must exist in the reference supports, or no specification can be built.
-        if (!App.Reference.Supports.TryGetValue(pole.Mark, out SupportType? type))
+        if (!App.Reference.Supports.TryGetValue(pole.Mark, out Ixdavel.Core.Reference.SupportInfo? type))
         { Report(StringTable.aAZ() + pole.Mark + StringTable.aAz()); return; }
-        IReadOnlyList<BomRow> lines = SpecBuilder.ForPole(type, pole.ToEntry(s.Ice).Options, App.Reference);
-        PlaceLayoutTable(doc, s, target => Snapshot.OnePole(target, pole, lines), StringTable.GetString30());
+        // The pole's own bill of materials, built as for the whole specification.
+        IReadOnlyList<BomRow> lines = SpecBuilder.Bom(new[] { pole.ToEntry(s.Ice) }, App.Reference, out _);
+        PlaceLayoutTable(doc, s, target => Tables.Bom(target, lines.ToList(), pole.Mark + " " + pole.Number), StringTable.GetString30());
     }
 
     // ========== Label block library ==========
@@ -372,7 +373,9 @@ public partial class Commands
     /// </summary>
     internal static bool EnsureLabelBlock(Database db)
     {
-        if (Labels.EnsureBlock(db)) return true;
+        Labels.EnsureBlock(db);
+        using (var tr = db.TransactionManager.StartOpenCloseTransaction())
+            if (Labels.BlockAvailable(db, tr)) return true;
         // The flag is static, so the warning appears once per session. The method still returns
         // false on every call.
         if (!_labelWarned)
