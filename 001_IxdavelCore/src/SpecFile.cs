@@ -8,7 +8,7 @@ namespace Ixdavel.Core.Spec;
 /// <summary>
 /// One bill-of-materials row; Level gives the nesting depth.
 /// </summary>
-public sealed class BomRow
+public sealed partial class BomRow
 {
     public int Level { get; set; }
     public string Number { get; set; } = aea.ahu.C();

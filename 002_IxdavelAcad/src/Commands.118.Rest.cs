@@ -362,7 +362,7 @@ public partial class Commands
         try
         {
             ModelSpaceHolderMf space;
-            space.ms = (BlockTableRecord)holder.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(ctx.Database), OpenMode.ForWrite);
+            space.ModelSpace = (BlockTableRecord)holder.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(ctx.Database), OpenMode.ForWrite);
             // Only this first kerb polyline's id is kept. It is the source for the kerb added
             // below and for the erase check.
             kerbLineId = ctx.AppendPolyline(StringTable.Text10142(), false, new[] { ctx.ToPoint(0d, 0d), ctx.ToPoint(50d, 0d) }, ref holder, ref space);
@@ -380,7 +380,7 @@ public partial class Commands
                 Height = ctx.Settings.ToUnits(1d),
                 LayerId = ctx.EnsureLayerId(StringTable.Text10143(), ref holder)
             };
-            space.ms.AppendEntity(label);
+            space.ModelSpace.AppendEntity(label);
             holder.tr.AddNewlyCreatedDBObject(label, true);
             // Four collinear vertices on y = 60, one of them at CoaxialDupM.
             ctx.poly = ctx.AppendPolyline(StringTable.Text10145(), false, new[] { ctx.ToPoint(0d, 60d), ctx.ToPoint(10d, 60d), ctx.ToPoint(CoaxialDupM, 60d), ctx.ToPoint(30d, 60d) }, ref holder, ref space);

@@ -118,4 +118,74 @@ public partial class Commands
         public static bool IsAllowedCommand(string name) =>
             !ShouldBlockCommands() || !name.TrimStart('#').StartsWith(StringTable.CommandPrefix(), StringComparison.OrdinalIgnoreCase);
     }
+
+    /// <summary>
+    /// A table laid out as the specification (CollectSpecRows reads its columns 1..8: position,
+    /// name, designation, code, supplier, unit, quantity, mass, note); title and stamp tables of
+    /// the same group have fewer columns.
+    /// </summary>
+    private static bool IsSpecTable(Transaction tr, Table table) => table.Columns.Count >= 9;
+
+    /// <summary>
+    /// Ставит счётчик бортов на опору <paramref name="poleId"/>: всем щитам, висящим на той же
+    /// линии опор (с той же главной опорой цепочки ответвлений), опора счётчика — эта. Возвращает
+    /// сообщение с числом перенесённых щитов; пустое, если щитов нет.
+    /// </summary>
+    internal static string AssignMeterPole(Database db, ProjectSettings s, ObjectId poleId)
+    {
+        using Transaction tr = db.TransactionManager.StartTransaction();
+        ObjectId main = DistributionBoard.MainPoleOf(tr, poleId, s);
+        var boards = DistributionBoard.All(db, tr)
+            .Where(v => !v.PoleId.IsNull && DistributionBoard.MainPoleOf(tr, v.PoleId, s) == main)
+            .ToList();
+        foreach (var v in boards)
+        {
+            v.MeterPoleId = poleId;
+            DistributionBoard.Write(db, tr, v, s);
+        }
+        // The pole labels show the meter, so they are brought up to date in the same transaction.
+        if (boards.Count > 0) Labels.Sync(db, tr, s);
+        tr.Commit();
+        return boards.Count == 0 ? StringTable.GetString30() : StringTable.bve() + boards.Count;
+    }
+
+    private sealed partial class DelegateCache
+    {
+        /// <summary>A live block reference of model space (the labels BuildRoute counts are among them).</summary>
+        internal bool IsLiveEntityOfKind(ObjectId id) =>
+            !id.IsNull && !id.IsErased && id.ObjectClass.DxfName == NzStore.DxfInsert;
+
+        /// <summary>The information remark about a board added north of the line.</summary>
+        internal bool IsInfoRemarkWithMarkers(Remark r) => r.Info && r.Text.Contains(RestMarkers.NorthBoardRemark);
+
+        /// <summary>A remark that names the board as fed from the wrong side.</summary>
+        internal bool ContainsRemarkToken(Remark r) => r.Text.Contains(RestMarkers.WrongSideToken);
+
+        /// <summary>The remark about boards on both sides of the line at one pole.</summary>
+        internal bool IsMarkedRemark(Remark r) => r.Text.Contains(RestMarkers.BothSidesRemark);
+
+        /// <summary>The sync warning that a support's mark was changed by hand.</summary>
+        internal bool ContainsMarkerL(string warning) => warning.Contains(RestMarkers.ManualMarkWarning);
+    }
+
+    private sealed partial class DelegateCache
+    {
+        // Callbacks of the topology sync in the route-join check: every question is accepted,
+        // messages are dropped.
+        internal bool AcceptAllText(string text) => true;
+        internal void IgnoreTextA(string text) { }
+
+        /// <summary>The sync warning that pole numbers of a joined route are out of date.</summary>
+        internal bool ContainsTokenA(string warning) => warning.Contains(RestMarkers.StaleNumbersToken);
+
+        /// <summary>A calculation input of the line the joined route continues.</summary>
+        internal bool LineNameStartsWith(Ixdavel.Core.Calc.CalcInput input) =>
+            input.LineName.StartsWith(RestMarkers.JoinedLinePrefix, StringComparison.Ordinal);
+
+        /// <summary>Route-data edit of the span-note check: the route becomes a lighting line.</summary>
+        internal void IsThirdMarker(Dictionary<string, string> data) => data[NzStore.KeyIsLighting] = "true";
+
+        /// <summary>Route-data edit of the span-note check: the route becomes a service branch.</summary>
+        internal void ContainsTargetValue(Dictionary<string, string> data) => data[NzStore.KeyServiceBranch] = "true";
+    }
 }

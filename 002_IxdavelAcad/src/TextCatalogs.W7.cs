@@ -21,4 +21,22 @@ public static class RestMarkers
 
     /// <summary>The hint of the trench numbering window before the numbers that would be left as gaps.</summary>
     public static string FreedNumbersPrefix => string.Empty;
+
+    /// <summary>The information remark the protocol gives for a board added north of a pole line.</summary>
+    public static string NorthBoardRemark => string.Empty;
+
+    /// <summary>The token of a remark that a board is fed from the wrong side of the line.</summary>
+    public static string WrongSideToken => string.Empty;
+
+    /// <summary>The remark about boards on both sides of a line at one pole.</summary>
+    public static string BothSidesRemark => string.Empty;
+
+    /// <summary>The sync warning that a support's mark was set by hand.</summary>
+    public static string ManualMarkWarning => string.Empty;
+
+    /// <summary>The token of the sync warning that pole numbers are out of date.</summary>
+    public static string StaleNumbersToken => string.Empty;
+
+    /// <summary>The start of the line name a route joined onto another line is calculated under.</summary>
+    public static string JoinedLinePrefix => string.Empty;
 }
