@@ -187,10 +187,11 @@ public partial class Commands
             // another result whose first segment by Number starts at a substation network node. It
             // also has to be either not substation-fed, or have a name that contains its last
             // segment's start name or id.
+            var networks = fl ? null : Networks(results);
             foreach (var (ch, trunkC) in fl
                 ? []
                 : results.Where(c => c != r).Select(c => (c, f: c.Segments.OrderBy(s => s.Number).ToList())).Where(t => t.f.Count > 0
-                    && Networks(results).TryGetValue(t.f[0].FromId, out var fc) && fc.Kind == NSourceKindTp
+                    && networks.TryGetValue(t.f[0].FromId, out var fc) && fc.Kind == NSourceKindTp
                     && (t.c.Kind != NSourceKindTp || t.c.LineName.Contains(t.f[^1].FromName) || t.c.LineName.Contains(t.f[^1].FromId))))
             {
                 // The name is cut at the marker only when the marker is past position zero. If the
