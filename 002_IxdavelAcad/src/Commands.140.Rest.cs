@@ -191,7 +191,7 @@ public partial class Commands
                 var filter = new SectionOverlapFilter { Section = section };
                 KlLineRecord? line = plan.Lines.FirstOrDefault(filter.IsLineInSection);
                 string pieces = line != null && plan.Layout.TryGetValue(line.Id, out LineLayout layout)
-                    ? string.Join(StringTable.Fc(), layout.Pieces.Where(filter.OverlapsSection).Select(_ => _.Cable)) : StringTable.GetString30();
+                    ? string.Join(StringTable.Fc(), layout.Pieces.Where(filter.OverlapsSection).Select(_ => line.CableOne(CableLayout.Reference))) : StringTable.GetString30();
                 // End is tested before start, both with a 0.01 m tolerance. Without a layout the
                 // length is 0, so any section counts as reaching the end.
                 string edge = line == null ? StringTable.GetString30()
@@ -208,11 +208,11 @@ public partial class Commands
         finally { CableLayout.P177Off = false; }
     }
 
-    private static Dictionary<string, Dictionary<string, (double km, double k)>> LoadNamedValues(ref DatabaseState state, ref NamedValueKeyContext keys)
+    private static Dictionary<string, Dictionary<string, (double km, double k)>> LoadNamedValues(ref Database db, ref string[] names)
     {
-        using (Transaction tr = state.db.TransactionManager.StartTransaction())
+        using (Transaction tr = db.TransactionManager.StartTransaction())
         {
-            Dictionary<string, Dictionary<string, (double km, double k)>> values = CollectPeakLoads(state.db, tr, ProjectSettings.Load(state.db), keys.names);
+            Dictionary<string, Dictionary<string, (double km, double k)>> values = CollectPeakLoads(db, tr, ProjectSettings.Load(db), names);
             tr.Commit();
             return values;
         }
@@ -222,13 +222,13 @@ public partial class Commands
     /// Reads, changes and writes the board in one transaction, and settings are reloaded on every
     /// call.
     /// </summary>
-    private static void UpdateVruRecord(Action<VruRecord> change, ref DatabaseState state, ref NamedValueKeyContext keys)
+    private static void UpdateVruRecord(Action<VruRecord> change, ref Database db, ref ObjectId vid)
     {
-        using (Transaction tr = state.db.TransactionManager.StartTransaction())
+        using (Transaction tr = db.TransactionManager.StartTransaction())
         {
-            VruRecord record = DistributionBoard.Read(tr, keys.vid);
+            VruRecord record = DistributionBoard.Read(tr, vid);
             change(record);
-            DistributionBoard.Write(state.db, tr, record, ProjectSettings.Load(state.db));
+            DistributionBoard.Write(db, tr, record, ProjectSettings.Load(db));
             tr.Commit();
         }
     }
@@ -237,22 +237,23 @@ public partial class Commands
     /// Throws when no line matches. Names are compared case-insensitively here, but ordinally for
     /// boards.
     /// </summary>
-    private static KlLineRecord FindLineByName(string name, ref DatabaseFrame frame, ref DiagState state)
-        => CableLayout.AllLines(frame.db, state.tr).First(_ => string.Equals(_.Name, name, StringComparison.OrdinalIgnoreCase));
+    private static KlLineRecord FindLineByName(string name, ref Database db, ref Transaction tr)
+        => CableLayout.AllLines(db, tr).First(_ => string.Equals(_.Name, name, StringComparison.OrdinalIgnoreCase));
 
-    private static VruRecord FindVruByName(string name, ref DatabaseFrame frame, ref DiagState state)
-        => DistributionBoard.All(frame.db, state.tr).First(_ => string.Equals(_.Name, name, StringComparison.Ordinal));
+    private static VruRecord FindVruByName(string name, ref Database db, ref Transaction tr)
+        => DistributionBoard.All(db, tr).First(_ => string.Equals(_.Name, name, StringComparison.Ordinal));
 
-    private static string BuildBusSummary(int bus, SubstationResult result, ref BusSummaryContext context)
+    private static string BuildBusSummary(int bus, SubstationResult result, AcadTools.CableBalancer balancer,
+        IReadOnlyDictionary<ObjectId, int>? busOf, IReadOnlyList<int>? work)
     {
         // A missing transformer gives 0, and the percentage is then left out, which avoids
         // dividing by zero.
-        double ratedKva = context.bracketOwner.Tp.TransformerOf(bus)?.SnKva ?? 0;
+        double ratedKva = balancer.TransformerRecord.TransformerOf(bus)?.SnKva ?? 0;
         string problems = StringTable.GetString30();
         if (result.Total.Problems.Count > 0)
         {
             // Detailed problems need both bus and work. Otherwise only the first problem is shown.
-            List<string> details = context.bus != null && context.work != null ? context.bracketOwner.A(context.bus, context.work, bus) : [];
+            List<string> details = busOf != null && work != null ? balancer.BusLabels(busOf, work, bus) : [];
             problems = StringTable.CgZ() + (details.Count > 0 ? StringTable.Cgz() + string.Join(StringTable.GetString223(), details) : result.Total.Problems.Count > 0 ? StringTable.Cgz() + result.Total.Problems[0] : StringTable.GetString30()) + StringTable.dd();
         }
         return StringTable.wW() + $"{bus}" + StringTable.GetString53() + App.Num(result.BusKva, StringTable.qB()) + StringTable.Xp() + (ratedKva > 0 ? StringTable.GetString223() + App.Num(result.BusKva / ratedKva * 100, StringTable.GetString342()) + StringTable.Text1024() : StringTable.GetString30()) + problems;

@@ -191,5 +191,5 @@ public partial class Commands
     // The empty-frames test looks for the specification's own update item ("NZ_SPEC", as inserted
     // above) that is still open, i.e. would still be applied by the update window.
     private static bool MatchesKey(ReportItem item)
-        => item.Key == App.Text.StringTable.GetString10698() + "NZ_SPEC" && item.Actionable;
+        => item.Key == global::App.Text.StringTable.GetString10698() + "NZ_SPEC" && item.Actionable;
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Ixdavel.Core.Kl;
 using AcadTools;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -219,5 +221,44 @@ public partial class Commands
             reports.Add(report);
             tr.Commit();
         }
+    }
+
+    /// <summary>State of PlaceSectionOnLine: the diagnostic's log and drawing.</summary>
+    private struct DiagLogContext
+    {
+        public StringBuilder log;
+        public Database db;
+    }
+
+    /// <summary>
+    /// State of PlaceSectionOnLine: the plan and transaction, the settings with metres per unit,
+    /// the section scale k and text height h, and the point (x, y) the next section goes to.
+    /// </summary>
+    private struct PlanDiagState
+    {
+        public KlPlan plan;
+        public Transaction tr;
+        public ProjectSettings s;
+        public double mpu;
+        public double k;
+        public double h;
+        public double x;
+        public double y;
+    }
+
+    /// <summary>State of BuildPlanReport: one plan section and the line stretches lying in it.</summary>
+    private sealed class SectionOverlapFilter
+    {
+        public TkSection Section;
+
+        /// <summary>A line with a cable in one of the section's segments.</summary>
+        internal bool IsLineInSection(KlLineRecord line)
+        {
+            string id = CableLayout.HandleOf(line.Id);
+            return Section.Segments.Any(seg => seg.Cables.Any(c => c.LineId == id));
+        }
+
+        /// <summary>A piece of the line that overlaps the section's stretch.</summary>
+        internal bool OverlapsSection(LinePiece piece) => piece.FromM < Section.ToM && piece.ToM > Section.FromM;
     }
 }

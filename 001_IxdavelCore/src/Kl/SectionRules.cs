@@ -59,7 +59,7 @@ namespace Ixdavel.Core.Kl
     }
 
     /// <summary>A dimension of the section: a crosswise leader or a depth line.</summary>
-    public sealed class SectionDim
+    public sealed partial class SectionDim
     {
         public double X1 { get; set; }
         public double Y1 { get; set; }

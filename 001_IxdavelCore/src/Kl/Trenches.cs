@@ -8,7 +8,7 @@ using aea;
 namespace Ixdavel.Core.Kl
 {
     /// <summary>Odcinek kanału – część jednej nitki między dwoma kilometrażami.</summary>
-    public sealed class TrenchSegment
+    public sealed partial class TrenchSegment
     {
         public bool Own { get; set; }
         public int Slot { get; set; }
@@ -104,7 +104,7 @@ namespace Ixdavel.Core.Kl
         public List<string> Warnings { get; } = new List<string>();
     }
 
-    public sealed class TkSection
+    public sealed partial class TkSection
     {
         public int Number { get; set; }
         /// <summary>
