@@ -42656,5 +42656,550 @@ namespace App.Text
 		{
 			return Cache[27085] ?? DecodeString(27085, 791579, 0);
 		}
+
+		public static string AmBranchCablePrefix()
+		{
+			return Cache[27086] ?? DecodeString(27086, 791579, 0);
+		}
+
+		public static string AmBranchType()
+		{
+			return Cache[27087] ?? DecodeString(27087, 791579, 0);
+		}
+
+		public static string NA2()
+		{
+			return Cache[2] ?? DecodeString(2, 226, 41);
+		}
+
+		public static string NAddCoef()
+		{
+			return Cache[27088] ?? DecodeString(27088, 791579, 0);
+		}
+
+		public static string NAddResistance()
+		{
+			return Cache[27089] ?? DecodeString(27089, 791579, 0);
+		}
+
+		public static string NAmOverriddenNote()
+		{
+			return Cache[27090] ?? DecodeString(27090, 791579, 0);
+		}
+
+		public static string NAmpersand()
+		{
+			return Cache[27091] ?? DecodeString(27091, 791579, 0);
+		}
+
+		public static string NAssumptions()
+		{
+			return Cache[27092] ?? DecodeString(27092, 791579, 0);
+		}
+
+		public static string NBefore()
+		{
+			return Cache[27093] ?? DecodeString(27093, 791579, 0);
+		}
+
+		public static string NBranch()
+		{
+			return Cache[27094] ?? DecodeString(27094, 791579, 0);
+		}
+
+		public static string NBranchRow()
+		{
+			return Cache[27095] ?? DecodeString(27095, 791579, 0);
+		}
+
+		public static string NCalcSuffix()
+		{
+			return Cache[27096] ?? DecodeString(27096, 791579, 0);
+		}
+
+		public static string NCheckMethod()
+		{
+			return Cache[27097] ?? DecodeString(27097, 791579, 0);
+		}
+
+		public static string NCircuitFall()
+		{
+			return Cache[27098] ?? DecodeString(27098, 791579, 0);
+		}
+
+		public static string NCoefM()
+		{
+			return Cache[27099] ?? DecodeString(27099, 791579, 0);
+		}
+
+		public static string NConsidered3()
+		{
+			return Cache[3] ?? DecodeString(3, 267, 66);
+		}
+
+		public static string NConsumers()
+		{
+			return Cache[27100] ?? DecodeString(27100, 791579, 0);
+		}
+
+		public static string NCosKva()
+		{
+			return Cache[27101] ?? DecodeString(27101, 791579, 0);
+		}
+
+		public static string NCosPhi()
+		{
+			return Cache[27102] ?? DecodeString(27102, 791579, 0);
+		}
+
+		public static string NCosPhiEq()
+		{
+			return Cache[27103] ?? DecodeString(27103, 791579, 0);
+		}
+
+		public static string NCountPrefix()
+		{
+			return Cache[27104] ?? DecodeString(27104, 791579, 0);
+		}
+
+		public static string NCriterion()
+		{
+			return Cache[27105] ?? DecodeString(27105, 791579, 0);
+		}
+
+		public static string NDash()
+		{
+			return Cache[27106] ?? DecodeString(27106, 791579, 0);
+		}
+
+		public static string NDay()
+		{
+			return Cache[27107] ?? DecodeString(27107, 791579, 0);
+		}
+
+		public static string NDayOut()
+		{
+			return Cache[27108] ?? DecodeString(27108, 791579, 0);
+		}
+
+		public static string NDayTail()
+		{
+			return Cache[27109] ?? DecodeString(27109, 791579, 0);
+		}
+
+		public static string NEvening()
+		{
+			return Cache[27110] ?? DecodeString(27110, 791579, 0);
+		}
+
+		public static string NFewer()
+		{
+			return Cache[27111] ?? DecodeString(27111, 791579, 0);
+		}
+
+		public static string NFromSource()
+		{
+			return Cache[27112] ?? DecodeString(27112, 791579, 0);
+		}
+
+		public static string NGabarit()
+		{
+			return Cache[27113] ?? DecodeString(27113, 791579, 0);
+		}
+
+		public static string NIk1()
+		{
+			return Cache[1] ?? DecodeString(1, 791579, 0);
+		}
+
+		public static string NIkMinColumn()
+		{
+			return Cache[27114] ?? DecodeString(27114, 791579, 0);
+		}
+
+		public static string NImpedance()
+		{
+			return Cache[27115] ?? DecodeString(27115, 791579, 0);
+		}
+
+		public static string NIncluded()
+		{
+			return Cache[27116] ?? DecodeString(27116, 791579, 0);
+		}
+
+		public static string NInductReact()
+		{
+			return Cache[27117] ?? DecodeString(27117, 791579, 0);
+		}
+
+		public static string NKl()
+		{
+			return Cache[27118] ?? DecodeString(27118, 791579, 0);
+		}
+
+		public static string NKl2()
+		{
+			return Cache[2] ?? DecodeString(2, 226, 41);
+		}
+
+		public static string NKvaCurrent()
+		{
+			return Cache[27119] ?? DecodeString(27119, 791579, 0);
+		}
+
+		public static string NKvaTail()
+		{
+			return Cache[27120] ?? DecodeString(27120, 791579, 0);
+		}
+
+		public static string NKvzh()
+		{
+			return Cache[27121] ?? DecodeString(27121, 791579, 0);
+		}
+
+		public static string NKwCos()
+		{
+			return Cache[27122] ?? DecodeString(27122, 791579, 0);
+		}
+
+		public static string NKwm()
+		{
+			return Cache[27123] ?? DecodeString(27123, 791579, 0);
+		}
+
+		public static string NLegend1()
+		{
+			return Cache[1] ?? DecodeString(1, 791579, 0);
+		}
+
+		public static string NLegend3()
+		{
+			return Cache[3] ?? DecodeString(3, 267, 66);
+		}
+
+		public static string NLegend5HtMax()
+		{
+			return Cache[27124] ?? DecodeString(27124, 791579, 0);
+		}
+
+		public static string NLineType()
+		{
+			return Cache[27125] ?? DecodeString(27125, 791579, 0);
+		}
+
+		public static string NLoadLead()
+		{
+			return Cache[27126] ?? DecodeString(27126, 791579, 0);
+		}
+
+		public static string NLotsLead()
+		{
+			return Cache[27127] ?? DecodeString(27127, 791579, 0);
+		}
+
+		public static string NLotsTail()
+		{
+			return Cache[27128] ?? DecodeString(27128, 791579, 0);
+		}
+
+		public static string NMS0()
+		{
+			return Cache[0] ?? DecodeString(0, 791579, 0);
+		}
+
+		public static string NMissingTail()
+		{
+			return Cache[27129] ?? DecodeString(27129, 791579, 0);
+		}
+
+		public static string NNet2()
+		{
+			return Cache[2] ?? DecodeString(2, 226, 41);
+		}
+
+		public static string NNo()
+		{
+			return Cache[27130] ?? DecodeString(27130, 791579, 0);
+		}
+
+		public static string NNoData()
+		{
+			return Cache[27131] ?? DecodeString(27131, 791579, 0);
+		}
+
+		public static string NNoProject()
+		{
+			return Cache[27132] ?? DecodeString(27132, 791579, 0);
+		}
+
+		public static string NNoServices()
+		{
+			return Cache[27133] ?? DecodeString(27133, 791579, 0);
+		}
+
+		public static string NNormKw()
+		{
+			return Cache[27134] ?? DecodeString(27134, 791579, 0);
+		}
+
+		public static string NNotCountedLights()
+		{
+			return Cache[27135] ?? DecodeString(27135, 791579, 0);
+		}
+
+		public static string NNotStep()
+		{
+			return Cache[27136] ?? DecodeString(27136, 791579, 0);
+		}
+
+		public static string NNumValue()
+		{
+			return Cache[27137] ?? DecodeString(27137, 791579, 0);
+		}
+
+		public static string NOutdoorLightPrefix()
+		{
+			return Cache[27138] ?? DecodeString(27138, 791579, 0);
+		}
+
+		public static string NPhuDu20()
+		{
+			return Cache[20] ?? DecodeString(20, 1421, 27);
+		}
+
+		public static string NPoleType()
+		{
+			return Cache[27139] ?? DecodeString(27139, 791579, 0);
+		}
+
+		public static string NPowAssigned()
+		{
+			return Cache[27140] ?? DecodeString(27140, 791579, 0);
+		}
+
+		public static string NPower()
+		{
+			return Cache[27141] ?? DecodeString(27141, 791579, 0);
+		}
+
+		public static string NProtection()
+		{
+			return Cache[27142] ?? DecodeString(27142, 791579, 0);
+		}
+
+		public static string NRangeDash()
+		{
+			return Cache[27143] ?? DecodeString(27143, 791579, 0);
+		}
+
+		public static string NResActive()
+		{
+			return Cache[27144] ?? DecodeString(27144, 791579, 0);
+		}
+
+		public static string NResCoefK()
+		{
+			return Cache[27145] ?? DecodeString(27145, 791579, 0);
+		}
+
+		public static string NRs()
+		{
+			return Cache[27146] ?? DecodeString(27146, 791579, 0);
+		}
+
+		public static string NSameLots()
+		{
+			return Cache[27147] ?? DecodeString(27147, 791579, 0);
+		}
+
+		public static string NSavePoles()
+		{
+			return Cache[27148] ?? DecodeString(27148, 791579, 0);
+		}
+
+		public static string NSection3()
+		{
+			return Cache[3] ?? DecodeString(3, 267, 66);
+		}
+
+		public static string NSegment()
+		{
+			return Cache[27149] ?? DecodeString(27149, 791579, 0);
+		}
+
+		public static string NSegmentTp()
+		{
+			return Cache[27150] ?? DecodeString(27150, 791579, 0);
+		}
+
+		public static string NSegsLegend()
+		{
+			return Cache[27151] ?? DecodeString(27151, 791579, 0);
+		}
+
+		public static string NSep()
+		{
+			return Cache[27152] ?? DecodeString(27152, 791579, 0);
+		}
+
+		public static string NSepProj()
+		{
+			return Cache[27153] ?? DecodeString(27153, 791579, 0);
+		}
+
+		public static string NServicesForLast()
+		{
+			return Cache[27154] ?? DecodeString(27154, 791579, 0);
+		}
+
+		public static string NShortCircuit()
+		{
+			return Cache[27155] ?? DecodeString(27155, 791579, 0);
+		}
+
+		public static string NSop()
+		{
+			return Cache[27156] ?? DecodeString(27156, 791579, 0);
+		}
+
+		public static string NSource()
+		{
+			return Cache[27157] ?? DecodeString(27157, 791579, 0);
+		}
+
+		public static string NSp()
+		{
+			return Cache[27158] ?? DecodeString(27158, 791579, 0);
+		}
+
+		public static string NSpLegend()
+		{
+			return Cache[27159] ?? DecodeString(27159, 791579, 0);
+		}
+
+		public static string NSpMarker()
+		{
+			return Cache[27160] ?? DecodeString(27160, 791579, 0);
+		}
+
+		public static string NStepsSigma()
+		{
+			return Cache[27161] ?? DecodeString(27161, 791579, 0);
+		}
+
+		public static string NStpLine()
+		{
+			return Cache[27162] ?? DecodeString(27162, 791579, 0);
+		}
+
+		public static string NSubBalance()
+		{
+			return Cache[27163] ?? DecodeString(27163, 791579, 0);
+		}
+
+		public static string NSubBranch()
+		{
+			return Cache[27164] ?? DecodeString(27164, 791579, 0);
+		}
+
+		public static string NSubsidiaryLine()
+		{
+			return Cache[27165] ?? DecodeString(27165, 791579, 0);
+		}
+
+		public static string NSumS0()
+		{
+			return Cache[0] ?? DecodeString(0, 791579, 0);
+		}
+
+		public static string NSumm0()
+		{
+			return Cache[0] ?? DecodeString(0, 791579, 0);
+		}
+
+		public static string NSupportKva()
+		{
+			return Cache[27166] ?? DecodeString(27166, 791579, 0);
+		}
+
+		public static string NSvcCable()
+		{
+			return Cache[27167] ?? DecodeString(27167, 791579, 0);
+		}
+
+		public static string NSvcIkColumn()
+		{
+			return Cache[27168] ?? DecodeString(27168, 791579, 0);
+		}
+
+		public static string NSvcLegend()
+		{
+			return Cache[27169] ?? DecodeString(27169, 791579, 0);
+		}
+
+		public static string NSvcTable()
+		{
+			return Cache[27170] ?? DecodeString(27170, 791579, 0);
+		}
+
+		public static string NSvcTableNote()
+		{
+			return Cache[27171] ?? DecodeString(27171, 791579, 0);
+		}
+
+		public static string NTable2()
+		{
+			return Cache[2] ?? DecodeString(2, 226, 41);
+		}
+
+		public static string NThroughTable()
+		{
+			return Cache[27172] ?? DecodeString(27172, 791579, 0);
+		}
+
+		public static string NTrafo()
+		{
+			return Cache[27173] ?? DecodeString(27173, 791579, 0);
+		}
+
+		public static string NTransitPrefix()
+		{
+			return Cache[27174] ?? DecodeString(27174, 791579, 0);
+		}
+
+		public static string NUk()
+		{
+			return Cache[27175] ?? DecodeString(27175, 791579, 0);
+		}
+
+		public static string NUkKv()
+		{
+			return Cache[27176] ?? DecodeString(27176, 791579, 0);
+		}
+
+		public static string NVoltageFall()
+		{
+			return Cache[27177] ?? DecodeString(27177, 791579, 0);
+		}
+
+		public static string NXsr()
+		{
+			return Cache[27178] ?? DecodeString(27178, 791579, 0);
+		}
+
+		public static string NYes()
+		{
+			return Cache[27179] ?? DecodeString(27179, 791579, 0);
+		}
+
+		public static string NZph()
+		{
+			return Cache[27180] ?? DecodeString(27180, 791579, 0);
+		}
+
+		public static string NZphK()
+		{
+			return Cache[27181] ?? DecodeString(27181, 791579, 0);
+		}
 	}
 }
