@@ -348,4 +348,35 @@ public partial class Commands
         File.WriteAllText(Path.Combine(folder, "ixdavel-units.txt"), log.ToString(), new UTF8Encoding(true));
         App.Message("Отчёт: " + Path.Combine(folder, "ixdavel-units.txt"));
     }
+
+    /// <summary>Check rows (at least four columns) that name both lines of a pair.</summary>
+    private static bool ContainsBothNames(string[] row, KlLineRecord line, KlLineRecord pair)
+    {
+        if (row.Length < 4)
+            return false;
+        string text = string.Join(StringTable.FieldSeparator(), row);
+        return text.Contains(line.Name, StringComparison.Ordinal) && text.Contains(pair.Name, StringComparison.Ordinal);
+    }
+
+    /// <summary>The plan's name of a trench member; the handle when the plan has no such line.</summary>
+    private static string GetPlanLineName(KlPlan plan, ObjectId id) => plan.Line(id)?.Name ?? CableLayout.HandleOf(id);
+
+    private static string LoadLineName(Transaction tr, ObjectId id) => CableLayout.ReadLine(tr, id)?.Name ?? CableLayout.HandleOf(id);
+
+    /// <summary>
+    /// One measurement of the lead-snap state of the drawing, in its own transaction: count is the
+    /// number of trenches two or more lines share, reads the number of cable lines the plan reads,
+    /// probes the number of cable lines that lie in no trench. Returns the three counts as text.
+    /// </summary>
+    private static string BuildReport(Database db, ProjectSettings settings, out int count, out int reads, out int probes)
+    {
+        using Transaction tr = db.TransactionManager.StartTransaction();
+        KlPlan plan = CableLayout.Plan(db, tr, settings);
+        List<KlLineRecord> cables = plan.Lines.Where(l => l.IsCable).ToList();
+        count = plan.Trenches.Count(t => t.Members.Count > 1);
+        reads = cables.Count;
+        probes = cables.Count(l => !plan.Trenches.Any(t => t.Members.Contains(l.Id)));
+        tr.Commit();
+        return count + StringTable.ValueSeparator() + reads + StringTable.ValueSeparator() + probes;
+    }
 }
