@@ -149,6 +149,45 @@ public partial class Commands
             : "Ручные метки (сечение: " + (section.Value ? "да" : "нет") + ", аппарат: " + (feeder.Value ? "да" : "нет") + "): " + string.Join(", ", changed) + ".";
     }
 
+    /// <summary>
+    /// Sync step: the cable layout of every trench keeps pins only for its own live cables. A
+    /// trench holding a pin of an erased line or of a line that left it is written again, which
+    /// stores its pins for members only. Returns the number of trenches rewritten.
+    /// </summary>
+    internal static int NormalizeFormulaLayout(Database db, Transaction tr, ProjectSettings s)
+    {
+        int n = 0;
+        foreach (TrenchRecord t in CableLayout.AllTrenches(db, tr, s))
+        {
+            if (!t.Pins.Keys.Any(k => k.IsErased || !t.Members.Contains(k))) continue;
+            TrenchRecord live = CableLayout.ReadTrench(tr, t.Id);
+            if (live == null) continue;
+            CableLayout.WriteTrench(tr, live, false);
+            n++;
+        }
+        return n;
+    }
+
+    /// <summary>
+    /// Sync step: every trench lists as members only the lines still in the drawing. A trench
+    /// whose stored list names handles that no longer resolve, repeats one, or names an erased
+    /// line is written again, which stores its live members only. Returns the number of trenches
+    /// rewritten.
+    /// </summary>
+    internal static int AssignKlLines(Database db, Transaction tr, ProjectSettings s)
+    {
+        int n = 0;
+        foreach (TrenchRecord t in CableLayout.AllTrenches(db, tr, s))
+        {
+            if (t.Recorded <= t.Members.Count && !t.Members.Any(m => m.IsErased)) continue;
+            TrenchRecord live = CableLayout.ReadTrench(tr, t.Id);
+            if (live == null) continue;
+            CableLayout.WriteTrench(tr, live, false);
+            n++;
+        }
+        return n;
+    }
+
     private sealed partial class DelegateCache
     {
         /// <summary>An id that still stands for a live object (SortedHandleLabels, Commands.123).</summary>
