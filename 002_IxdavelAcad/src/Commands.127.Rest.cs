@@ -117,7 +117,7 @@ public partial class Commands
             }
         }
         var rf = CableLayout.Reference;
-        List<string> sections = rf.Cables.Where(c => c.Mounting == true).Select(c => c.Section).Distinct().ToList();
+        List<string> sections = rf.Cables.Where(c => c.HasElectrical).Select(c => c.Mark).Distinct().ToList();
         bool write;
         // There is no dialog in console mode, so nothing is written.
         if (App.IsConsole)
@@ -126,7 +126,9 @@ public partial class Commands
         }
         else
         {
-            Ixdavel.Acad.Ui.TpLinesWindow w = new Ixdavel.Acad.Ui.TpLinesWindow(tpName, rows, sections, CableAmpacityChoices, NetCalc.Reference.Breakers, NetCalc.Reference.StandardRatingsA, NetCalc.Reference.InstantOptions, EvaluateRows, ApplyMassPick, checks);
+            MassPickContext pick = new MassPickContext { Database = db, Settings = s, TransformerId = id, Reference = rf, rows = rows };
+            Ixdavel.Acad.Ui.TpLinesWindow w = new Ixdavel.Acad.Ui.TpLinesWindow(sections, pick.CableAmpacityChoices, NetCalc.Reference.Breakers, rows, pick.EvaluateRows, pick.ApplyMassPick, NetCalc.Reference.StandardRatingsA,
+                NetCalc.Reference.InstantOptions.ToDictionary(o => o.Key, o => o.Value.ToDictionary(v => v.Key, v => new List<double> { v.Value })));
             bool? ok = Modal.Show(w);
             write = ok == true;
             // Asking to show a line closes the dialog without writing. The rows and checked keys
@@ -205,7 +207,7 @@ public partial class Commands
         Pt after = verts[vi + 1];
         o.AngleDeg = RoutePlacer.TurnAngleDeg(a, verts[vi], after);
         (int, double, double) segHit = default;
-        Pt pt = RouteEditPlanner.Project(new List<Pt> { a, after }, verts[vi], ref segHit);
+        Pt pt = RouteEditPlanner.Project(new List<Pt> { a, after }, verts[vi], out segHit);
         o.ShiftM = pt.DistanceTo(verts[vi]);
         string oldMark = pole.Mark;
         // The turn support is swapped for the plain kind with the same circuits and post code.
@@ -239,7 +241,7 @@ public partial class Commands
         Drawing.UpdatePole(db, tr, pole, s);
         // Analysis runs on the already edited route, so the rejection and type changes reflect the
         // route without this turn.
-        Topology.RouteState ro = (from x in Topology.AnalyzeAll(db, tr, s) where x.Id == routeId select x).FirstOrDefault();
+        Topology.RouteState ro = (from x in Topology.AnalyzeAll(db, tr, s) where x.RouteId == routeId select x).FirstOrDefault();
         if (ro == null)
         {
             o.Refusal = StringTable.RouteNotAnalyzed();
@@ -346,10 +348,8 @@ public partial class Commands
         {
             return null;
         }
-        PoleStatuses st2 = States.PoleStatuses(db, tr, s);
-        List<PoleEntry> list = (from p in DeserializePoles(db, tr, m)
-                                where st2.Allows(p, StPart.Pole)
-                                select new PoleEntry(p.Number, p.Mark, p.Conn, p.Locks.ToList(), p.PlaceLocked)).ToList();
+        // Entries leaves out poles whose status is not the default one.
+        List<PoleEntry> list = Documents.Entries(db, tr, DeserializePoles(db, tr, m), s);
         return Tables.PoleListDoc(SpecBuilder.PoleList(list, App.Reference), StringTable.PoleListTitle());
     }
 

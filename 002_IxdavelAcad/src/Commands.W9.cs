@@ -188,4 +188,24 @@ public partial class Commands
         /// <summary>Route-data edit of the span-note check: the route becomes a service branch.</summary>
         internal void ContainsTargetValue(Dictionary<string, string> data) => data[NzStore.KeyServiceBranch] = "true";
     }
+
+    /// <summary>Where an object stands, for the frame lookup of report items.</summary>
+    private static class Preview
+    {
+        /// <summary>
+        /// A block (or table) by its insertion point, a text by its position, a leader by its
+        /// text, a curve by its start; any other entity by the centre of its extents; null when
+        /// the object has none of these.
+        /// </summary>
+        public static Point3d? ReadAnchor(DBObject o) => o switch
+        {
+            BlockReference br => br.Position,
+            DBText t => t.Position,
+            MText mt => mt.Location,
+            MLeader ml => ml.TextLocation,
+            Curve c => c.StartPoint,
+            Entity e when e.Bounds is Extents3d b => new Point3d((b.MinPoint.X + b.MaxPoint.X) / 2, (b.MinPoint.Y + b.MaxPoint.Y) / 2, (b.MinPoint.Z + b.MaxPoint.Z) / 2),
+            _ => null,
+        };
+    }
 }
