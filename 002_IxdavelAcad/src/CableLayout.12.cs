@@ -69,13 +69,13 @@ public static partial class CableLayout
         return bad;
     }
 
-    static string ClosedPipeIds(IEnumerable<KlLineRecord> ls, KlReference rf)
+    static string ClosedPipeIds(IEnumerable<KlLineRecord> ls, KlReference rf, KlPlan plan)
     {
         // Lines with the same cable text collapse into one entry, with cable counts and lengths
         // summed; for example two lines of the same cable with 2 and 3 cables and 40 and 25 m give
         // one entry showing 5 and 65.
         return string.Join(StringTable.Fc(), ls.GroupBy(l => l.CableText(rf)).Select(
-            g => $"{g.Key}×{g.Sum(l => l.CablesCount)}×{g.Sum(l => l.LengthM)}"));
+            g => $"{g.Key}×{g.Sum(l => l.Cables(rf))}×{g.Sum(l => RouteLengthM(plan, l.Id))}"));
     }
 
     /// <summary>Brings the labels in model space in line with the label catalog: erases labels whose
@@ -128,7 +128,7 @@ public static partial class CableLayout
                     bool done = false;
                     AcadTools.LayerGuard.TryRunTransaction(tr, locked,
                         StringTable.aoH() + (!string.IsNullOrEmpty(item.Title) ? item.Title : StringTable.Crf()),
-                        _ => done = Labels.Update(tr, (BlockReference)tr.GetObject(labelId, OpenMode.ForWrite), item));
+                        _ => done = RefreshLabel(db, tr, labelId, owner, item));
                     if (done) updated++;
                 }
                 // Owners that already have a label never get another one, even when the update
@@ -165,9 +165,9 @@ public static partial class CableLayout
         {
             // When the plan is by sections and this trench holds every section's route, the trench
             // shows the fixed text instead of its own designation.
-            var tops = plan.BySections && plan.Sections.All(x => t.MemberSet.Contains(x.RouteId))
+            var tops = plan.BySections && plan.Sections.All(x => x.TrenchId == t.TrenchId || t.Members.Any(m => plan.Line(m)?.TrenchId == x.TrenchId))
                 ? StringTable.arr() : TrenchShown(plan, t);
-            var coded = plan.Segments.Where(g => g.Id == t.Id).Select(g => g.Code).Distinct().ToList();
+            var coded = plan.Segments.Where(g => g.TrenchId == t.TrenchId).Select(g => g.Section).Distinct().ToList();
             // Null lines are dropped and names sorted naturally, so a name with 2 comes before one
             // with 10.
             var lines = t.Members.Select(plan.Line).Where(l => l != null).OrderBy(l => l!.Name, Core.Spec.NaturalComparer.Instance).ToList();
@@ -176,7 +176,7 @@ public static partial class CableLayout
             cat[t.Id] = new LabelItem
             {
                 Top = tops + StringTable.GetString223() + string.Join(StringTable.aAL(), coded),
-                Bottom = lines.Count == 0 ? StringTable.CRs() : ClosedPipeIds(lines!, rf),
+                Bottom = lines.Count == 0 ? StringTable.CRs() : ClosedPipeIds(lines!, rf, plan),
                 What = StringTable.Bzr(), Left = true, Rise = 5.5, Tip = pl.Length > 0 ? pl.GetPointAtDist(pl.Length / 2) : null,
                 Title = StringTable.TY() + TrenchShown(plan, t),
             };
@@ -217,16 +217,16 @@ public static partial class CableLayout
             int n = grp.Sum(r => r.Count);
             // The lamp count is shown only for open runs; closed runs take their texts and title
             // from their group instead.
-            int cols = top.Closed == null ? Math.Max(0, grp.Max(r => r.Lamps)) : 0;
+            int cols = top.Closed == null ? Math.Max(0, grp.Max(r => r.Reserve)) : 0;
             string cnt = n > 1 ? n.ToString(Inv) + StringTable.arp() : StringTable.GetString30();
-            string row = string.Join(StringTable.aAL(), grp.Select(r => r.Name).Distinct());
+            string row = string.Join(StringTable.aAL(), grp.Select(r => r.Line.Name).Distinct());
             string tag = cols > 0 ? $"{StringTable.Xk()}{cols}{StringTable.Crg()}" : StringTable.GetString30();
             string txt = cnt + row + tag;
-            string two = string.Join(StringTable.GetString223(), grp.Select(r => r.PipeName).Distinct()) + StringTable.CrH()
+            string two = string.Join(StringTable.GetString223(), grp.Select(r => r.Choice.Pipe?.Key ?? "").Distinct()) + StringTable.CrH()
                 + App.Num(top.LengthM, StringTable.qB()) + StringTable.SU();
             string title = StringTable.Crh() + txt;
             if (top.Closed != null
-                && closed.FirstOrDefault(g => top.Closed.Contains(g)) is { } gr) { (txt, two) = KlClosed.LabelTexts(gr); title = gr.Title; }
+                && closed.FirstOrDefault(g => g.Has(top)) is { } gr) { (txt, two) = KlClosed.LabelTexts(gr); title = gr.Title; }
             var pl = (Polyline)tr.GetObject(top.Line.Id, OpenMode.ForRead);
             cat[belId] = new LabelItem { Top = txt, Bottom = two, What = StringTable.agV(), Rise = 2.5,
                 Tip = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, (top.FromM + top.ToM) / 2 / k))), Title = title };
@@ -242,14 +242,14 @@ public static partial class CableLayout
             string cnt = (n > 1 ? n.ToString(Inv) + StringTable.arp() : StringTable.GetString30()) + StringTable.CrI();
             var pl = (Polyline)tr.GetObject(top.Line.Id, OpenMode.ForRead);
             cat[belId] = new LabelItem { Top = cnt,
-                Bottom = string.Join(StringTable.GetString223(), grp.Select(r => r.Name).Distinct()) + StringTable.CrH()
+                Bottom = string.Join(StringTable.GetString223(), grp.Select(r => r.Line.Name).Distinct()) + StringTable.CrH()
                     + App.Num(top.LengthM, StringTable.qB()) + StringTable.SU(), What = StringTable.agV(), Rise = 2.5,
                 Tip = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, (top.FromM + top.ToM) / 2 / k))), Title = StringTable.Crh() + cnt };
         }
 
         // These later entries overwrite any earlier item with the same owner id.
         foreach (var tp in FeedChecks.All(db, tr)) cat[tp.Id] = SignLabels.TpItem(tp);
-        foreach (var v in DistributionBoard.All(db, tr)) cat[v.Id] = SignLabels.VruItem(v, plan.Lines.Where(l => l.VruId.Equals(v.Id)).Select(l => l.Name).ToList(), s);
+        foreach (var v in DistributionBoard.All(db, tr)) cat[v.Id] = SignLabels.VruItem(v, GetLinesAtVru(plan, v.Id).Select(l => l.Name).ToList(), s);
         foreach (var po in PoleLayout.AllPoles(db, tr)) cat[po.Id] = PoleLayout.PoleItem(po);
         foreach (var o in EnOut.All(db, tr, null)) cat[o.Id] = EnOut.Item(o);
         return cat;

@@ -14,3 +14,12 @@ public sealed partial class LinePiece
     /// </summary>
     public bool BoxLike => Laying.Kind == Ixdavel.Core.Kl.LayingKinds.Floor;
 }
+
+public sealed partial class LinePiece
+{
+    /// <summary>
+    /// The drawn line here is not where the cable lies: the piece runs in a shared trench off that
+    /// trench's axis, so the cable is laid along the trench, not along this part of the polyline.
+    /// </summary>
+    public bool Phantom => Shared != null && !Shared.OnAxis;
+}
