@@ -81,5 +81,22 @@ namespace Ixdavel.Acad
             /// <summary>Marks a new route as a service branch (the branch of an extra pole).</summary>
             internal void MarkServiceBranch(Dictionary<string, string> data) => data[NzStore.KeySplitFromOne] = NzStore.ValueTrue;
         }
+
+        /// <summary>NZ_EN_PRODLIT: extends the picked power line by new points (poles are placed on the new part).</summary>
+        private void RunPickForward() => ExtendPickedLine(true);
+
+        /// <summary>NZ_KL_PRODLIT: extends the picked cable line by new points.</summary>
+        private void RunPickBackward() => ExtendPickedLine(false);
+
+        private void ExtendPickedLine(bool powerLine)
+        {
+            var doc = Doc;
+            var db = doc.Database;
+            // Lengths are reported in metres, so a missing scale stops the command.
+            if (!EnsureMetersPerUnit(ProjectSettings.Load(db))) return;
+            ObjectId id = PickLineId(doc.Editor, db, powerLine);
+            if (id.IsNull) return;
+            DrawNewSpan(id, null);
+        }
     }
 }

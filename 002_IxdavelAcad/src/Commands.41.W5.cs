@@ -87,5 +87,34 @@ namespace Ixdavel.Acad
                 && CableLayout.JointsOf(PlanHolder.plan, line).Any(j => layout.Shared.Any(
                     span => span.Trench.Id == trench.Id && j.AtM >= span.FromM && j.AtM <= span.ToM));
         }
+        /// <summary>NZ_KL_LINIA: the free-point snap. A picked point that falls within the pick
+        /// tolerance of an existing cable line is moved onto that line, so a new cable follows
+        /// the corridor of the cables already drawn; elsewhere the point stays.</summary>
+        private sealed class CorridorSnap
+        {
+            public Database Database;
+            public ProjectSettings Settings;
+
+            internal Point3d? SnapPoint(Point3d picked)
+            {
+                // The same tolerance as FindNearestLine: half a metre, or 0.75 of a pole diameter.
+                double tolerance = Math.Max(Settings.ToUnits(0.5), 0.75 * Settings.ToUnits(Settings.PoleDiameterM));
+                Point3d? best = null;
+                double bestD = tolerance;
+                using (Transaction tr = Database.TransactionManager.StartTransaction())
+                {
+                    foreach (KlLineRecord line in Kl.AllLines(Database, tr).Where(l => !PoleLayout.IsLine(l)))
+                    {
+                        if (tr.GetObject(line.Id, OpenMode.ForRead) is not Curve curve) continue;
+                        Point3d at = new Point3d(picked.X, picked.Y, curve.StartPoint.Z);
+                        Point3d on = curve.GetClosestPointTo(at, false);
+                        double d = on.DistanceTo(at);
+                        if (d <= bestD) { bestD = d; best = new Point3d(on.X, on.Y, picked.Z); }
+                    }
+                    tr.Commit();
+                }
+                return best;
+            }
+        }
     }
 }

@@ -316,9 +316,9 @@ public partial class Commands
         if (settings.MetersPerUnit.HasValue)
             foreach (var line in EkScheme.LinesOf(CableLayout.Plan(db, tr, settings), tp))
                 sections[line.Bus == 2 ? 2 : 1].Add(line.Feeder.NominalA);
-        // Only feeder lines with a positive BusIndex are counted.
+        // Only feeder lines whose feeder has a positive bus index are counted.
         if (settings.IsComplete)
-            foreach (var feederLine in FeedChecks.FeederLines(db, tr, tp.Id, settings).Where(l => l.BusIndex > 0))
+            foreach (var feederLine in FeedChecks.FeederLines(db, tr, tp.Id, settings).Where(l => FeedChecks.ReadFeeder(tr, l).Bus > 0))
             {
                 var feeder = FeedChecks.ReadFeeder(tr, feederLine);
                 sections[feeder.Bus == 2 ? 2 : 1].Add(feeder.NominalA);
