@@ -233,11 +233,11 @@ public partial class Commands
             new UTF8Encoding(true));
     }
 
-    private static string FormatOffsetFromPole(Point3d point, ref OffsetContext context)
+    private static string FormatOffsetFromPole(Point3d point, PoleRecord pole)
     {
         // With no pole the offset is taken from the origin, so absolute coordinates are printed.
-        double poleX = context.pole == null ? 0d : context.pole.Position.X;
-        double poleY = context.pole == null ? 0d : context.pole.Position.Y;
+        double poleX = pole == null ? 0d : pole.Position.X;
+        double poleY = pole == null ? 0d : pole.Position.Y;
         return $"({App.Num(point.X - poleX, "0.##")}; {App.Num(point.Y - poleY, "0.##")})";
     }
 
