@@ -26,7 +26,7 @@ public partial class Commands
         Action<string, string, string, string> step, Func<bool> redraw)
     {
         var fn = DelegateCache.Instance;
-        var ctx = new RouteCommandHelper { Settings = s, Database2 = db };
+        var ctx = new RouteCommandHelper { s = s, db = db };
         // The scenario is placed 3000 units to the right of everything already drawn. Math.Max
         // clamps a negative X extent, as in an empty drawing, to 0 so the origin is not pushed far
         // to the left.
@@ -36,11 +36,11 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-            ctx.trenchPointId = FeedChecks.Insert(db, tr, ms, ctx.At(0, 0), StringTable.Text9528(), s, false);
+            ctx.trenchPointId = FeedChecks.Insert(db, tr, ms, ctx.ToPoint(0, 0), StringTable.Text9528(), s, false);
             TpRecord tp = FeedChecks.Read(tr, ctx.trenchPointId);
             ctx.route = DrawCableRoutes(db, tr, tp,
-                new IReadOnlyList<Point3d>[] { new[] { tp.Position, ctx.At(10, -10), ctx.At(CoaxialDupM, -10) } },
-                new[] { ctx.At(CoaxialDupM, -10), ctx.At(320, -10) }, s,
+                new IReadOnlyList<Point3d>[] { new[] { tp.Position, ctx.ToPoint(10, -10), ctx.ToPoint(CoaxialDupM, -10) } },
+                new[] { ctx.ToPoint(CoaxialDupM, -10), ctx.ToPoint(320, -10) }, s,
                 new List<(string, int)> { (StringTable.Text3020(), 70) }, out _, null);
             Drawing.PlacePoles(db, tr, ctx.route, s, true, 1, out _, out _, false, null, null, null, null, null);
             tr.Commit();
@@ -78,7 +78,7 @@ public partial class Commands
             step(StringTable.Text9532(), StringTable.Text9533(), StringTable.Text9534(),
                 placed + StringTable.Text525() + (warning != null ? StringTable.Text9536() : StringTable.Text9535()));
             BuildRouteConnection(db, tr, s, ctx.route, tp, cutPole.Id,
-                new List<List<Point3d>> { new List<Point3d> { tp.Position, ctx.At(10, -14), cutPole.Position } },
+                new List<List<Point3d>> { new List<Point3d> { tp.Position, ctx.ToPoint(10, -14), cutPole.Position } },
                 new List<ObjectId> { ObjectId.Null },
                 new List<(string, int)> { (StringTable.Text3807(), 2) });
             // The ObjectId is kept past the transaction because PlanJointing and the later steps
@@ -97,7 +97,7 @@ public partial class Commands
         {
             var trenchContext = new TrenchContext();
             // The trench found is the first one that contains every exit cable.
-            trenchContext.exits = CableLayout.AllLines(db, tr).Where(ctx.IsExitCable).ToList();
+            trenchContext.exits = CableLayout.AllLines(db, tr).Where(ctx.StartsAtTpCable).ToList();
             trenchContext.trench = CableLayout.AllTrenches(db, tr, s).FirstOrDefault(trenchContext.AllExitsInTrench);
             string exitState = trenchContext.trench == null
                 ? $"{StringTable.Text9539()}{trenchContext.exits.Count}{StringTable.Text371()}"
@@ -226,7 +226,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartOpenCloseTransaction())
         {
             var remarks = Protocol.Collect(db, tr, s, out _);
-            var crossingRemarks = remarks.Where(ctx.IsCrossingRemark).ToList();
+            var crossingRemarks = remarks.Where(ctx.IsCrossRemark).ToList();
             step(StringTable.Text9532(), StringTable.Text9560(), StringTable.Text9561(),
                 $"{(crossingRemarks.Count == 0 ? StringTable.Text522() : crossingRemarks[0].Text)}{StringTable.Text525()}{remarks.Count(fn.HasNoBasis2)}");
         }
@@ -236,8 +236,8 @@ public partial class Commands
         var crossing = new CrossingState { RemarkNumber = ctx.crossNow.Number };
         // Both branch summaries are taken before renumbering; the "before" text at 217 and 229
         // depends on this order.
-        string leftSummary = ctx.DescribeBranch(leftBranch);
-        string downSummary = ctx.DescribeBranch(ctx.downB);
+        string leftSummary = ctx.PoleNumbers(leftBranch);
+        string downSummary = ctx.PoleNumbers(ctx.downB);
         step(StringTable.Text9532(), StringTable.Text9562(),
             crossing.RemarkNumber + StringTable.Text9563() + crossing.RemarkNumber + StringTable.Text9564(),
             PrefixFirstField(leftSummary, crossing.RemarkNumber + StringTable.Text775()) + StringTable.Text525()
@@ -248,10 +248,10 @@ public partial class Commands
             RenumberAllPoles(db, tr, s);
             tr.Commit();
         }
-        step(StringTable.Text9532(), StringTable.Text9566(), downSummary, ctx.DescribeBranch(ctx.downB));
-        ctx.SetNote(StringTable.Text9567());
-        string renumbered = PrefixFirstField(ctx.DescribeBranch(ctx.downB), crossing.RemarkNumber + StringTable.Text9568());
-        ctx.SetNote(StringTable.GetString30());
+        step(StringTable.Text9532(), StringTable.Text9566(), downSummary, ctx.PoleNumbers(ctx.downB));
+        ctx.MarkDoneCircuit(StringTable.Text9567());
+        string renumbered = PrefixFirstField(ctx.PoleNumbers(ctx.downB), crossing.RemarkNumber + StringTable.Text9568());
+        ctx.MarkDoneCircuit(StringTable.GetString30());
         string remarkState;
         using (var tr = db.TransactionManager.StartOpenCloseTransaction())
         {
@@ -259,9 +259,9 @@ public partial class Commands
                 ? StringTable.Text9569()
                 : StringTable.Text7907();
         }
-        ctx.SetNote(null);
+        ctx.MarkDoneCircuit(null);
         step(StringTable.Text9532(), StringTable.Text9570(), crossing.RemarkNumber + StringTable.Text9571() + downSummary,
-            $"{renumbered}{StringTable.Text525()}{remarkState}{StringTable.Text525()}{ctx.DescribeBranch(ctx.downB)}");
+            $"{renumbered}{StringTable.Text525()}{remarkState}{StringTable.Text525()}{ctx.PoleNumbers(ctx.downB)}");
 
         using (var tr = db.TransactionManager.StartTransaction())
         {
@@ -346,7 +346,7 @@ public partial class Commands
                 FeedChecks.WriteFeeder(tr, line, feeder);
             }
 
-            var results = NetCalc.CalculateAll(db, tr, s).Where(ctx.IsOwnResult).ToList();
+            var results = NetCalc.CalculateAll(db, tr, s).Where(ctx.IsFromTp).ToList();
             CalcResult primary = results.FirstOrDefault(fn.IsPrimaryResult);
             CalcResult secondary = results.FirstOrDefault(fn.IsSecondaryResult);
             step(StringTable.Text9532(), StringTable.Text9580(), StringTable.Text9581(),
@@ -354,7 +354,7 @@ public partial class Commands
                     ? $"{StringTable.Text9582()}{primary != null}{StringTable.Text9583()}{secondary != null}"
                     : StringTable.Text9581());
 
-            var inputs = NetCalc.BuildInputs(db, tr, s).Where(ctx.IsOwnInput).ToList();
+            var inputs = NetCalc.BuildInputs(db, tr, s).Where(ctx.IsInputFromTp).ToList();
             step(StringTable.Text9532(), StringTable.Text9584(), StringTable.Text9585(),
                 string.Join(StringTable.GetString223(), inputs.OrderBy(fn.GetLineName).Select(fn.FormatLineSpec)));
 
@@ -403,7 +403,7 @@ public partial class Commands
                     ? new List<string>()
                     : collector.Segment.Sections.OrderBy(fn.PassIndex).Select(collector.ReadSegmentCell).ToList();
                 step(StringTable.Text9532(), StringTable.Text9601(), StringTable.Text9602(),
-                    string.Join(StringTable.Text525(), sectionNames.Select(ctx.MarkSection)));
+                    string.Join(StringTable.Text525(), sectionNames.Select(ctx.ReplaceThirdPoleTag)));
                 // Rows[1] is read only when there are at least two rows. Its first cell is cut at
                 // the first space.
                 step(StringTable.Text9532(), StringTable.Text9603(), StringTable.Text9604(),
@@ -453,7 +453,7 @@ public partial class Commands
         // The tag is built from the trench point handle and is reused at 860 to find this scheme's
         // texts.
         string schemeTag = ctx.trenchPointId.Handle.ToString() + StringTable.Text9620();
-        ctx.DrawSchemes(new[] { StringTable.Text9600(), StringTable.Text9608() }, ref anchor);
+        ctx.DrawScheme(new[] { StringTable.Text9600(), StringTable.Text9608() }, ref anchor);
         step(StringTable.Text9532(), StringTable.Text9621(), StringTable.GetString342(),
             Scheme.LastCrossings.ToString(CultureInfo.InvariantCulture));
         // Scheme.LastTables and Scheme.LastTableOverlaps hold only the figures of the most recent
@@ -530,7 +530,7 @@ public partial class Commands
             lampScope.FedPoles = new HashSet<ObjectId>(lines
                 .SelectMany(fn.FirstOfPair)
                 .Where(fn.IsNonServiceChildNode)
-                .Select(ctx.NodePoleId)
+                .Select(ctx.NodeObjectId)
                 .Where(fn.IsNotNullId));
             foreach (PoleRecord pole in Drawing.ReadPoles(db, lampScope.Tx, null).Where(lampScope.IsFedUnlitPole))
             {
@@ -941,7 +941,7 @@ public partial class Commands
         using (lineScope.Tx)
         {
             outgoing = CableLayout.AllLines(db, lineScope.Tx)
-                .Where(ctx.IsOutgoingLine)
+                .Where(ctx.StartsAtTp)
                 .OrderBy(fn.KlLineName3, NaturalComparer.Instance)
                 .ToList();
             lineTexts = string.Join(StringTable.Text525(), outgoing.Select(lineScope.ReadLineText));
@@ -953,7 +953,7 @@ public partial class Commands
         bool warned;
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            warned = ctx.HasSectionWarning(tr, out _);
+            warned = ctx.FindBasis(tr, out _);
             tr.Commit();
         }
         // The first outgoing line's section is kept so that it can be written back after the
@@ -968,7 +968,7 @@ public partial class Commands
                 KlLineRecord first = CableLayout.ReadLine(tr, outgoing[0].Id);
                 first.Section = 25;
                 CableLayout.WriteLine(tr, first);
-                thinWarned = ctx.HasSectionWarning(tr, out thinWarning);
+                thinWarned = ctx.FindBasis(tr, out thinWarning);
                 first.Section = originalSection;
                 CableLayout.WriteLine(tr, first);
                 tr.Commit();
@@ -984,10 +984,10 @@ public partial class Commands
         int schemeTexts;
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var texts = ctx.SchemeTexts(tr, schemeTag);
+            var texts = ctx.TaggedTexts(tr, schemeTag);
             // The text count is saved so that the redraw at 871 with one part can be checked to
             // produce fewer texts.
-            schemeTexts = ctx.SchemeTextCount(tr, schemeTag);
+            schemeTexts = ctx.CountTagged(tr, schemeTag);
             int notes = texts.Count(fn.StartsWithNoteTag);
             int codes = texts.Count(fn.StartsWithAdcTag);
             string paired = !texts.Any(fn.StartsWithOqTag) || !texts.Any(fn.StartsWithOuTag)
@@ -997,11 +997,11 @@ public partial class Commands
                 $"{notes}{StringTable.Text525()}{codes}{StringTable.Text525()}{paired}{StringTable.Text525()}{(texts.Any(fn.ContainsDnuTag) ? StringTable.Text3300() : StringTable.Text522())}");
             tr.Commit();
         }
-        ctx.DrawSchemes(new[] { StringTable.Text9600() }, ref anchor);
+        ctx.DrawScheme(new[] { StringTable.Text9600() }, ref anchor);
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var texts = ctx.SchemeTexts(tr, schemeTag);
-            int count = ctx.SchemeTextCount(tr, schemeTag);
+            var texts = ctx.TaggedTexts(tr, schemeTag);
+            int count = ctx.CountTagged(tr, schemeTag);
             step(StringTable.Text9532(), StringTable.Text9678(), StringTable.Text9679(),
                 $"{texts.Count(fn.StartsWithAdcMarker)}{StringTable.Text525()}{(count < schemeTexts ? StringTable.Text522() : StringTable.Text3300())}");
             tr.Commit();
@@ -1020,7 +1020,7 @@ public partial class Commands
         }
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var texts = ctx.SchemeTexts(tr, schemeTag);
+            var texts = ctx.TaggedTexts(tr, schemeTag);
             step(StringTable.Text9532(), StringTable.Text9680(), StringTable.Text9681(),
                 $"{(texts.Any(fn.ContainsDnvTag) ? StringTable.Text6484() : StringTable.Text522())}{StringTable.Text525()}{(texts.Any(fn.ContainsDnvMarker) ? StringTable.Text6485() : StringTable.Text522())}{StringTable.Text525()}{(texts.Any(fn.StartsWithBeqTag) ? StringTable.Text3300() : StringTable.Text522())}");
             TpRecord tp = FeedChecks.Read(tr, ctx.trenchPointId);
@@ -1041,7 +1041,7 @@ public partial class Commands
         }
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var texts = ctx.SchemeTexts(tr, ctx.trenchPointId.Handle.ToString() + StringTable.Text9682());
+            var texts = ctx.TaggedTexts(tr, ctx.trenchPointId.Handle.ToString() + StringTable.Text9682());
             step(StringTable.Text9532(), StringTable.Text9683(), StringTable.Text9684(),
                 $"{texts.Count(fn.StartsWithNoteTagAlt)}{StringTable.Text525()}{texts.Count(fn.StartsWithAdcCode)}");
             tr.Commit();
@@ -1129,24 +1129,24 @@ public partial class Commands
         {
             var writer = new PolylineTextWriter();
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
-            ctx.secondTrenchPointId = FeedChecks.Insert(db, tr, ms, ctx.At(0, -400), StringTable.Text9700(), s, false);
+            ctx.secondTrenchPointId = FeedChecks.Insert(db, tr, ms, ctx.ToPoint(0, -400), StringTable.Text9700(), s, false);
             TpRecord second = FeedChecks.Read(tr, ctx.secondTrenchPointId);
             ObjectId secondRoute = DrawCableRoutes(db, tr, second,
-                new IReadOnlyList<Point3d>[] { new[] { second.Position, ctx.At(CoaxialDupM, -410) } },
-                new[] { ctx.At(CoaxialDupM, -410), ctx.At(220, -410) }, s,
+                new IReadOnlyList<Point3d>[] { new[] { second.Position, ctx.ToPoint(CoaxialDupM, -410) } },
+                new[] { ctx.ToPoint(CoaxialDupM, -410), ctx.ToPoint(220, -410) }, s,
                 new List<(string, int)> { (StringTable.Text3020(), 50) }, out _, null);
             Drawing.PlacePoles(db, tr, secondRoute, s, true, 1, out _, out _, false, null, null, null, null, null);
             writer.Boundary = (Polyline)tr.GetObject(secondRoute, OpenMode.ForWrite);
             // A vertex inserted at index 0 extends the route 5 units from the trench point and
             // shifts all other vertices up by one. UpdateRouteData then rewrites the stored route
             // data.
-            writer.Boundary.AddVertexAt(0, new Point2d(ctx.At(5, -410).X, ctx.At(5, -410).Y), 0, 0, 0);
+            writer.Boundary.AddVertexAt(0, new Point2d(ctx.ToPoint(5, -410).X, ctx.ToPoint(5, -410).Y), 0, 0, 0);
             Drawing.UpdateRouteData(tr, writer.Boundary, writer.WriteVertsText);
             tr.Commit();
         }
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            CalcResult result = NetCalc.CalculateAll(db, tr, s).FirstOrDefault(ctx.IsSecondTpResult);
+            CalcResult result = NetCalc.CalculateAll(db, tr, s).FirstOrDefault(ctx.IsFromSecondTp);
             string state;
             if (result != null)
             {

@@ -39,4 +39,16 @@ public static class RestMarkers
 
     /// <summary>The start of the line name a route joined onto another line is calculated under.</summary>
     public static string JoinedLinePrefix => string.Empty;
+
+    /// <summary>The route warning about the pole a cable was cut at.</summary>
+    public static string CutPoleWarning => string.Empty;
+
+    /// <summary>The tag of the sync warning about a crossing.</summary>
+    public static string CrossingWarningTag => string.Empty;
+
+    /// <summary>The start of the name of a line's protection check.</summary>
+    public static string ProtectionCheckPrefix => string.Empty;
+
+    /// <summary>The tag a crossing pole's mark carries in the specification.</summary>
+    public static string CrossingMarkTag => string.Empty;
 }
