@@ -51,4 +51,19 @@ public static class RestMarkers
 
     /// <summary>The tag a crossing pole's mark carries in the specification.</summary>
     public static string CrossingMarkTag => string.Empty;
+
+    /// <summary>The name of the scheme node that carries the street lamps.</summary>
+    public static string LampNodeName => string.Empty;
+
+    /// <summary>The pattern of a scheme text that shows a lamp load.</summary>
+    public static string LampTextPattern => string.Empty;
+
+    /// <summary>The end of a scheme node name of a service connection.</summary>
+    public static string ServiceNodeSuffix => string.Empty;
+
+    /// <summary>The title of a scheme's load table.</summary>
+    public static string LoadTableTitle => string.Empty;
+
+
+
 }
