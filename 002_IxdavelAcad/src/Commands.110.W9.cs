@@ -28,11 +28,12 @@ public partial class Commands
         public Point3d MapToModel(double x, double y) =>
             new Point3d(OriginX + Settings.ToUnits(x), OriginY + Settings.ToUnits(y), 0d);
 
-        /// <summary>The pole at <paramref name="index"/> along the route (negative: from the end, -1 the last).</summary>
+        /// <summary>The pole at <paramref name="index"/> in order along the route (negative: from the end, -1 the last).</summary>
         public PoleRecord FindPoleOnRoute(ObjectId routeId, int index)
         {
             using var tr = Database.TransactionManager.StartOpenCloseTransaction();
-            var poles = Drawing.OwnPolesOnRoute(Database, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), Settings);
+            var poles = Drawing.OwnPolesOnRoute(Database, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), Settings)
+                .OrderBy(p => p.Item2).ToList();
             return poles[index < 0 ? poles.Count + index : index].Item1;
         }
 
