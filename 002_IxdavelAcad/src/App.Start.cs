@@ -2,6 +2,7 @@ using Autodesk.AutoCAD.Runtime;
 
 [assembly: ExtensionApplication(typeof(Ixdavel.Acad.App))]
 [assembly: CommandClass(typeof(Ixdavel.Acad.Commands))]
+[assembly: CommandClass(typeof(Ixdavel.Acad.LibraryCommands))]
 [assembly: CommandClass(typeof(Ixdavel.Acad.LicenseGuard))]
 
 namespace Ixdavel.Acad;
@@ -21,9 +22,15 @@ public partial class App : IExtensionApplication
         if (!IsConsole) ErrorLog.HookUi();
         FeedbackService.Init();
         LicenseGuard.Initialize();
-        // Still to be started here once their files compile: GeneralFacts.Register(),
-        // PaletteHost.RegisterPages(), PaletteHost.RegisterPanel(), ContextMenus.Start(),
-        // LiveSync.Start().
+        GeneralFacts.Register();
+        LiveSync.Start();
+        // Palettes and context menus are windows: only where AutoCAD has a window.
+        if (!IsConsole)
+        {
+            Ui.PaletteHost.RegisterPages();
+            Ui.PaletteHost.RegisterPanel();
+            Ui.ContextMenus.Start();
+        }
     }
 
     /// <summary>Снимает то, что поставил Initialize.</summary>
