@@ -45,7 +45,7 @@ namespace Ixdavel.Acad
             ui.ClearMm = ts.ClearMm; ui.ClearMinMm = minClearMm; ui.ClearSource = norms.CableClearSource;
             ui.ClearHint = clearHint.Length > 0 ? clearHint
                 : existing != null ? "Клиренс траншеи: " + CableLayout.TrenchShown(plan, existing) : "Клиренс новой траншеи:";
-            var seg = TrenchPlanner.BuildSegment(all, ts);
+            var seg = BuildTrialSegment(all, ts);
             // This counts parallel cables over selected and existing lines, while the section
             // length below sums only the selected lines.
             int cables = all.Sum(l => l.Parallel);
@@ -59,7 +59,7 @@ namespace Ixdavel.Acad
                     + string.Join(", ", existing.Members.Select(plan.Line).Where(l => l != null).Select(l => l!.Name)));
             }
             string names = string.Join(", ", lines.Select(l => l.Name));
-            double section = lines.Sum(l => l.SectionM);
+            double section = lines.Sum(l => lengthM * Math.Max(1, l.Parallel));
             ui.One = $"Итого: {cables} кабеля в одном траншее, тип траншеи — {FormatTrenchType(seg)}, грунт — {norms.Document}; линии: {names}.\n"
                      + $"Длина траншеи: {App.Num(lengthM, "м")}, объём земли (грунт I): {App.Num(seg?.DigM3 ?? 0, "м")}, "
                      + $"длина кабелей: {App.Num(section, "м")}.\nТип работ — {Ixdavel.Core.Kl.ProtectionKinds.Title(seg?.Protection ?? "же")}.\n"
@@ -78,8 +78,8 @@ namespace Ixdavel.Acad
                     // Parallel is raised to at least 1, so a line with zero parallel cables is
                     // judged as one cable. "own" uses the line's own settings, and "one" uses the
                     // shared trench settings and the total cable count.
-                    var own = amp.Judge((double)Math.Max(1, line.Parallel) / line.Own.Section, cable, line.Own);
-                    var one = amp.Judge((double)cables / line.Own.Section, cable, ts);
+                    var own = JudgeAmpacity(amp, line, cable, Math.Max(1, line.Parallel), line.Own, settings);
+                    var one = JudgeAmpacity(amp, line, cable, cables, ts, settings);
                     // The allowed current is per cable and is multiplied by the parallel count.
                     // For example, 200 A with 3 parallel cables is reported as 600 A.
                     int m = Math.Max(1, line.Parallel);
@@ -173,7 +173,7 @@ namespace Ixdavel.Acad
                         if (trench != null)
                         {
                             trenchCount++;
-                            if (trench.Existing)
+                            if (trench.IsKl)
                             {
                                 existing = trench;
                                 foreach (ObjectId m in trench.Members)
