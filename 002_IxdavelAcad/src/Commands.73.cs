@@ -258,7 +258,7 @@ public partial class Commands
                 kl2.Bus = 1; CableLayout.WriteLine(tr, kl2);
                 NetCalc.CalculateAll(db, tr, settings);
                 sb.AppendLine(StringTable.BYL() + string.Join(StringTable.Fc(),
-                    NetCalc.Substations.Select(cs => $"{cs.Name}:{cs.Location?.ConnectionMark}")));
+                    NetCalc.Substations.Select(cs => $"{cs.Name}:{cs.BusSection}")));
                 tr.Abort();
                 // The success marker is written only after Abort, so an exception at any step
                 // leaves it out of the report.

@@ -220,7 +220,7 @@ public partial class Commands
                 {
                     // The token provider is injected into the dev module's shared entry before the
                     // switch, so the switch can use it.
-                    p[StringTable.GetString234()] = (Func<Database, Dictionary<string, string>>)(d => LayoutCache.Tokens(d).Item2);
+                    p[StringTable.GetString234()] = (Func<Database, Dictionary<string, string>>)(d => Ixdavel.Acad.ProjectCard.Load(d));
                 }
                 Sections.Switch(dev);
                 _ = log.AppendLine($"{StringTable.GetString8608()}{dev}{StringTable.GetString8609()}{string.Join(StringTable.GetString223(), Sections.Ids)}{StringTable.GetString371()}");

@@ -54,9 +54,9 @@ var nk=PoleLayout.Check(my,ne,nb);na(nh.Calculated&&ni.Count>0&&ni.All(A=>A.Phas
 var nl=ni.GroupBy(A=>A.Pole.Id).ToDictionary(A=>A.Key,A=>string.Join("+",A.Select(B=>B.Phase)));PoleLayout.AssignPhases(my,ne,firstLine,nb);var written=PoleLayout.Walk(ne,firstLine,PoleLayout.AllLines(my,ne),PoleLayout.AllPoles(my,ne),nb,null).ToDictionary(A=>A.Id,A=>A.Phase);int nn3=nl.Count(A=>(written.TryGetValue(A.Key,out string o2)?o2:StringTable.GetString30())!=A.Value);
 // Aborting discards the cleared and reassigned phases, leaving the drawing unchanged.
 na(nn3==0,$"{StringTable.bIw()}{nn3}{StringTable.BCU()}");nc=$"{StringTable.bIX()}{nh.AutoPhases.Count}{StringTable.bIx()}";ne.Abort();}
-// A 90 m line running south from the feed point with Pole 0, at a 30 m spacing, is why exactly 3
+// A 90 m line running south from the first feed point, at a 30 m spacing, is why exactly 3
 // poles are expected below.
-using(var nr=my.TransactionManager.StartTransaction()){double sik=0;var ns=FeedChecks.All(my,nr).First(A=>A.Pole==0);var line=CreateLine(my,nr,new[]{ns.Position,ns.Position+new Vector3d(0,-nb.ToUnits(90),0)},nb,out _,out _);
+using(var nr=my.TransactionManager.StartTransaction()){double sik=0;var ns=FeedChecks.All(my,nr).First();var line=CreateLine(my,nr,new[]{ns.Position,ns.Position+new Vector3d(0,-nb.ToUnits(90),0)},nb,out _,out _);
 var nv=PlacePolesOnLine(my,nr,line,new EnPoleRecord{Series=StringTable.aSZ(),HeightM=9,Bracket=StringTable.aSz(),LampW=84,CosPhi=.95,RiseM=1},30,false,false,nb).Count;na(nv==3&&line.StartId==ns.Id,$"{StringTable.bIY()}{nv}{StringTable.bIy()}{line.StartId==ns.Id}");
 // Expected supply current is phase voltage in volts over Zt3, e.g. 0.23 kV → 230 / 0.5 = 460. A
 // null Zt3 gives NaN, and the check below then fails through the nw>0 guard.

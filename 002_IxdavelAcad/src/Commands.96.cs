@@ -117,9 +117,9 @@ public partial class Commands
         {
             using (var tr3 = db.TransactionManager.StartTransaction())
             {
-                // First throws if no label for span "17/6" exists, and Parse must succeed on its
-                // contents.
-                var lab17 = labels.CollectLabels(tr3).First(t => t.Item1 is MText x && EnModel.Parse(x.Contents)!.Value.Span.Key == "17/6");
+                // The short span is the one labelled with MText (long spans get dimensions); First
+                // throws if it has no label.
+                var lab17 = labels.CollectLabels(tr3).First(t => t.Item1 is MText && spans.ToDictionary(s => s.Key).TryGetValue(t.Item2, out var sp) && labels.IsShortSpan(sp));
                 labels.RemovedLabel = lab17.Item2;
                 lab17.Item1.UpgradeOpen(); lab17.Item1.Erase();
                 tr3.Commit();
