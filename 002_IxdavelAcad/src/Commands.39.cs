@@ -129,7 +129,7 @@ public partial class Commands
             // transaction.
             if (picked is not Point3d p) break;
             using var btr = db.TransactionManager.StartTransaction();
-            var house = Vru.HouseAt(db, btr, new Point3d(p.X, p.Y, 0), s);
+            var house = DistributionBoard.HouseAt(db, btr, new Point3d(p.X, p.Y, 0), s);
             // A point inside a house places nothing. The transaction is disposed uncommitted and
             // the slot is not counted.
             if (house != null)
@@ -143,11 +143,11 @@ public partial class Commands
             // Each slot moves exactly one unit of the consumer.
             cons.Count = 1;
             // The pole's Z is kept; only X and Y come from the pick.
-            var v = new VruRecord { Position = new Point3d(p.X, p.Y, br.Position.Z), Name = consumer.Name, PoleId = pole.Id, End = Ixdavel.Core.Vru.End1, Circuit = consumer.Circuit, Meter = consumer.Meter, Phases = consumer.Phases, EntryGround = s.EntryGroundDefault };
+            var v = new VruRecord { Position = new Point3d(p.X, p.Y, br.Position.Z), Name = consumer.Name, PoleId = pole.Id, End = Ixdavel.Acad.Q.VruEnd.Name, Circuit = consumer.Circuit, Meter = consumer.Meter, Phases = consumer.Phases, EntryGround = s.EntryGroundDefault };
             if (consumer.ServiceSection is int sect) v.Section = sect;
             v.Consumers.Add(cons);
-            Vru.Insert(db, btr, btt, v, s);
-            Vru.SyncLines(db, btr, s);
+            DistributionBoard.Insert(db, btr, btt, v, s);
+            DistributionBoard.SyncLines(db, btr, s);
             btr.Commit();
             took[index] = took.TryGetValue(index, out int lost) ? lost + 1 : 1;
             done++;
@@ -217,7 +217,7 @@ public partial class Commands
                     // example, a 240-unit route of 120 m gives 2, so a joint at 40 m lies 80 units
                     // along.
                     double length = Ixdavel.Core.Kl.RouteGeometry.Length(lay.Points) / lay.LengthM;
-                    var crossings = plan.Crossings.Where(c => c.Item1 == lay.Line.Id).Select(c => c.Item3.At).ToList();
+                    var crossings = plan.Crossings.Where(c => c.Item1 == lay.Line.Id).Select(c => c.At).ToList();
                     foreach (var j in jointsOf)
                     {
                         checkedN++;
@@ -235,7 +235,7 @@ public partial class Commands
                         // The laying piece must start or end at the joint within 1 cm and be
                         // Parallel. Otherwise it is reported.
                         var laying = lay.Pieces.FirstOrDefault(p => Math.Abs(p.FromM - j.AtM) <= 0.01 || Math.Abs(p.ToM - j.AtM) <= 0.01);
-                        if (laying == null || laying.Laying.Kind != Laying.Parallel)
+                        if (laying == null || laying.Laying.Kind != Ixdavel.Core.Kl.LayingKinds.Ground)
                             mistakes.Add($"{lay.Line.Name}: муфта @{j.AtM:F2} не в признаки ({laying?.Laying.Kind ?? "нет данных"})");
                         foreach (var other in lay.Pieces.Where(HasNonDefaultLaying))
                         {
