@@ -31,8 +31,8 @@ public partial class Commands
         {
             var allLines = PoleLayout.AllLines(db, tr);
             var allPoles = PoleLayout.AllPoles(db, tr);
-            net0Id = allLines.First(l => l.Kind == EnKind.AxisKL04).Id;
-            net1Id = allLines.First(l => l.Kind == EnKind.LineKL01).Id;
+            net0Id = allLines.First(l => l.IsCable).Id;
+            net1Id = allLines.First(PoleLayout.IsLine).Id;
             foreach (var root in new[] { net0Id, net1Id })
             foreach (var net in EnDims.NetOf(tr, allLines, allLines.First(l => l.Id == root), allPoles, s))
                 EnDims.Draw(db, tr, net, allPoles, s, nc);
@@ -42,7 +42,7 @@ public partial class Commands
         {
             net0Before = nb.BuildReport(tr, net0Id, out var net0Ok);
             net1Text = nb.BuildReport(tr, net1Id, out var net1Ok);
-            var line1 = PoleLayout.AllLines(db, tr).First(l => l.Kind == EnKind.LineKL01);
+            var line1 = PoleLayout.AllLines(db, tr).First(PoleLayout.IsLine);
             var textCount = EnDims.Texts(db, tr, line1.Id).Count;
             var poleCount = PoleLayout.PolesOn(tr, line1, PoleLayout.AllPoles(db, tr), s).Count;
             // NET_1 must carry exactly one label per pole.
@@ -119,8 +119,8 @@ public partial class Commands
             var partial = table.Rows.Take(table.Rows.Count - 1).Any(x => x.Any(string.IsNullOrEmpty));
             check(!partial && warnings == table.Notes.Any(n => n.StartsWith("Причина:", StringComparison.Ordinal)) && warnings == PoleLayout.AllPoles(db, tr).Any(p => p.Number.Length > 0) && !table.Notes.Any(n => n.StartsWith("Ошибка:", StringComparison.Ordinal)) && warnings == table.Warnings.Any(n => n.StartsWith("Ошибка:", StringComparison.Ordinal)), $"partial={partial}; warnings={warnings}; причины={table.Notes.Any(n => n.StartsWith("Причина:", StringComparison.Ordinal))}");
             var numbers = PoleLayout.AllPoles(db, tr).Select(p => p.Number).Where(n => n.Length > 0).Distinct().OrderBy(x => x, StringComparer.Ordinal).ToList();
-            var columns = BuildDocTable(db, tr, s).Composite.First(c => c.Head.Length == 2).Rows.First(g => g[0] != Goreload.StatisticsPhaseName).Skip(1).Where(e => e.Length > 0).Distinct().OrderBy(e => e, StringComparer.Ordinal).ToList();
-            check(sections.SequenceEqual(new[] { "", "2", "3" }) && columns.All(e => e != Goreload.StatisticsPhaseName) && numbers.SequenceEqual(new[] { "1-1", "1-2b", "1-3 (2)" }) && PoleLayout.PhaseName("1-2b") == "2", $"участки={string.Join(", ", sections)}; столбцы={string.Join(", ", columns)}; номера={string.Join(", ", numbers)}.");
+            var columns = BuildDocTable(db, tr, s).Composite.First(c => c.Head.Length == 2).Rows.First(g => g[0] != SchemePhaseRow).Skip(1).Where(e => e.Length > 0).Distinct().OrderBy(e => e, StringComparer.Ordinal).ToList();
+            check(sections.SequenceEqual(new[] { "", "2", "3" }) && columns.All(e => e != SchemePhaseRow) && numbers.SequenceEqual(new[] { "1-1", "1-2b", "1-3 (2)" }) && PoleLayout.PhaseName("1-2b") == "2", $"участки={string.Join(", ", sections)}; столбцы={string.Join(", ", columns)}; номера={string.Join(", ", numbers)}.");
             tr.Commit();
         }
         log.AppendLine($"{poleNumber}: NET_1 {App.Num(spanBefore)} → {App.Num(spanAfter)}; {moveNote}");
