@@ -35,3 +35,10 @@ public static class PoleTestMarkers
     /// <summary>The start of the calculation report's note on the service line.</summary>
     public static string ServiceNotePrefix => string.Empty;
 }
+
+/// <summary>Names the walk-through diagnostic (NZ_WALK_STATE) runs on, beside the lines it walks.</summary>
+public static class WalkMarkers
+{
+    /// <summary>The name of the substation the walk-through diagnostic runs on.</summary>
+    public static string KtpName => string.Empty;
+}
