@@ -53,7 +53,7 @@ namespace Ixdavel.Acad
                         // duplicate them.
                         EkScheme.Erase(db, tr, clean);
                         EkScheme.Insert(db, tr, settings, clean, d1, new List<OneLineTable>(), origin1, null);
-                        int letters = d1.Elements.Count(e => e is OneLinePanelMark);
+                        int letters = d1.Elements.Count(IsPanelMark);
                         sb.AppendLine($"{tp.Name}: Т={model.Transformers.Count} ABC={model.Feeders.Count} буквы={letters} origin=({App.Num(origin1.X, "0.0")},{App.Num(origin1.Y, "0.0")}) size={App.Num(d1.Width, "0.0")}x{App.Num(d1.Height, "0.0")} мм");
                         // One panel mark is expected per feeder and per transformer.
                         if (letters != model.Feeders.Count + model.Transformers.Count) notes.Add($"{tp.Name}: букв {letters}, ABC {model.Feeders.Count}, Т {model.Transformers.Count}");
@@ -72,11 +72,12 @@ namespace Ixdavel.Acad
                             var origin2 = new DrawingPoint(area.X + 60.0 * u, y, 0);
                             EkScheme.Erase(db, tr, clean + "_2Т");
                             EkScheme.Insert(db, tr, settings, clean + "_2Т", d2, new List<OneLineTable>(), origin2, null);
-                            // Single throws unless exactly one table and one bus anchor exist. The
+                            // Single throws unless exactly one table and one bus anchor (the coupler between the
+                            // sections) exist. The
                             // outer catch then records the error and skips every remaining
                             // substation.
                             OneLineTable table = d2.Tables.Single();
-                            OneLineElement anchor = d2.Elements.Single(e => e is OneLineBusAnchor);
+                            OneLineElement anchor = d2.Elements.Single(e => e.Role == "coupler");
                             int terminalColumn = Array.IndexOf(table.Rows[0], "500кВА");
                             // Gives the centre of the found column: the table's left edge, plus
                             // the widths of the columns before it, plus half its own width. For
@@ -84,9 +85,9 @@ namespace Ixdavel.Acad
                             // the column is absent the result is NaN, so line 71 tests
                             // terminalColumn itself.
                             double terminalX = terminalColumn < 0 ? double.NaN : table.X + table.Widths.Take(terminalColumn).Sum() + table.Widths[terminalColumn] / 2.0;
-                            // Takes the largest spread of distinct cell X values among row indices
+                            // Takes the largest spread of distinct cell X values among column indices
                             // 1 to n-1. It is 0 when no index has more than one X.
-                            double maxBaseDelta = Enumerable.Range(1, table.Rows[0].Length - 1).Select(c => table.Cells.Where(g => g.Row == c).Select(g => g.X).Distinct().ToList()).Where(v => v.Count > 1).Select(v => v.Max() - v.Min()).DefaultIfEmpty(0).Max();
+                            double maxBaseDelta = Enumerable.Range(1, table.Rows[0].Length - 1).Select(c => table.Rows.Select(_ => table.X + table.Widths.Take(c).Sum()).Distinct().ToList()).Where(v => v.Count > 1).Select(v => v.Max() - v.Min()).DefaultIfEmpty(0).Max();
                             sb.AppendLine($"{tp.Name} 2Т: Б={model.Feeders.Count(f => f.Bus == 1)} Ш={model.Feeders.Count(f => f.Bus == 2)} столбцов={table.Widths.Count - 1} 500={terminalColumn} строки={string.Join("/", table.Rows.Select(r => r.ElementAtOrDefault(terminalColumn)))} terminal={App.Num(terminalX, "0.0")} anchor={App.Num(anchor.X, "0.0")} dBase={App.Num(maxBaseDelta, "0.0")} origin2=({App.Num(origin2.X, "0.0")},{App.Num(origin2.Y, "0.0")}) size2={App.Num(d2.Width, "0.0")}x{App.Num(d2.Height, "0.0")} мм");
                             if (terminalColumn < 0 || Math.Abs(terminalX - anchor.X) > 1e-6) notes.Add(tp.Name + " 2Т: бисекторная перемычка mid-500кВА опорной секции");
                             if (maxBaseDelta > 1e-6) notes.Add($"{tp.Name} 2Т: база бисекторной перемычки Δ={App.Num(maxBaseDelta, "0.0")}мм");
@@ -102,12 +103,12 @@ namespace Ixdavel.Acad
                         // This first layout only fixes the left-to-right feeder order. It picks
                         // the first two feeders and, when there are more than two, the last one.
                         // With five feeders that is indices 0, 1 and 4.
-                        List<OneLineFeeder> ordered = KtpSheetLayout.Build(ktpModel, EkScheme.Rules(), AcadTools.GraphicsCache.LoadGraphics()).Columns.Where(c => c.Kind == KtpColumnKind.Feeder).OrderBy(c => c.X).Select(c => c.Source).ToList();
+                        List<OneLineFeeder> ordered = KtpSheetLayout.Build(ktpModel, EkScheme.Rules(), AcadTools.GraphicsCache.LoadGraphics()).Columns.Where(c => c.Kind == KtpColumn.Line).OrderBy(c => c.X).Select(c => c.Feeder).ToList();
                         List<OneLineFeeder> visible = ordered.Take(2).Concat(ordered.Count > 2 ? new[] { ordered[^1] } : Array.Empty<OneLineFeeder>()).ToList();
                         foreach (OneLineFeeder mergedFeeder in visible) { mergedFeeder.Unz = true; mergedFeeder.UnzA = 100; }
                         // The layout is rebuilt after setting Unz, so the columns reflect the
                         // flag. The Single lookup at line 94 throws unless this build keeps the
-                        // same feeder instances as Source.
+                        // same feeder instances as Feeder.
                         KtpSheet ktp = KtpSheetLayout.Build(ktpModel, EkScheme.Rules(), AcadTools.GraphicsCache.LoadGraphics());
                         var origin3 = new DrawingPoint(area.X + 60.0 * u, y, 0);
                         string cleanK = SheetKey(tp) + "П202К" + sections;
@@ -117,9 +118,9 @@ namespace Ixdavel.Acad
                         sb.AppendLine($"{tp.Name} К{sections}: origin=({App.Num(origin3.X, "0.0")},{App.Num(origin3.Y, "0.0")}) size={App.Num(d3.Width, "0.0")}x{App.Num(d3.Height, "0.0")} мм");
                         foreach (OneLineFeeder f in visible)
                         {
-                            var col = ktp.Columns.Single(c => ReferenceEquals(c.Source, f));
-                            var breaker = d3.Elements.FirstOrDefault(e => ReferenceEquals(e.Panel, f));
-                            var bottom = d3.Elements.FirstOrDefault(e => ReferenceEquals(e.Panel, f));
+                            var col = ktp.Columns.Single(c => ReferenceEquals(c.Feeder, f));
+                            var breaker = d3.Elements.FirstOrDefault(e => Math.Abs(e.X - col.X) < 1e-6);
+                            var bottom = d3.Elements.FirstOrDefault(e => Math.Abs(e.X - col.X) < 1e-6);
                             if (breaker == null || bottom == null) { notes.Add($"{tp.Name} К{sections}: нет {f.Name}"); continue; }
                             double right = col.Left + col.Width;
                             sb.AppendLine($"  {f.Name}: пять черт={App.Num(col.X, "0.0")}…{App.Num(right, "0.0")} коридор={App.Num(breaker.X - CorridorGapM, "0.0")}…{App.Num(breaker.X + CorridorGapM, "0.0")} низ={App.Num(bottom.X, "0.0")},{App.Num(bottom.Y, "0.0")} tag=({App.Num(origin3.X + (col.Left - 2.0) * u, "0.0")};{App.Num(origin3.Y + (bottom.Y - 6) * u, "0.0")}) кадр=({App.Num(origin3.X + (right + col.Width + 2.0) * u, "0.0")};{App.Num(origin3.Y + (breaker.Y + 14) * u, "0.0")})");
