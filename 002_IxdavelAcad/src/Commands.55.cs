@@ -74,7 +74,7 @@ public partial class Commands
             {
                 WriteTableLog(db, s, log, "NZ_DIAG_EK1_VL", () => CableLayout.Journal(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK1_KL06", () => CableLayout.Checks(db, tr, s));
-                WriteTableLog(db, s, log, "NZ_DIAG_EK1_KL_DOCS", () => CableLayout.KlTable(db, tr, s));
+                WriteTableLog(db, s, log, "NZ_DIAG_EK1_KL_DOCS", () => CableLayout.Trenches(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK2_SPEC", () => CrossingMarks.WorksAll(db, tr, s));
                 WriteTableLog(db, s, log, "NZ_DIAG_EK3_JOURNAL", () => CableLayout.Pipes(db, tr, s));
                 tr.Commit();
@@ -105,8 +105,8 @@ public partial class Commands
                 var plan0 = CableLayout.Plan(db, tr, s);
                 // First throws when no line path contains 1 (or 2 below), so the prepared drawing
                 // must have both.
-                var closedA = plan0.Lines.First(x => x.Path.Contains(1));
-                var closedB = plan0.Lines.First(x => x.Path.Contains(2));
+                var closedA = plan0.Lines.First(x => LinePath(plan0, x).Contains(1));
+                var closedB = plan0.Lines.First(x => LinePath(plan0, x).Contains(2));
                 var candidates = CableLayout.SectionCandidates(db, tr, s, closedB.Id, out string best);
                 if (candidates.Count < 4)
                     throw new InvalidOperationException(
@@ -116,18 +116,18 @@ public partial class Commands
                 var expected = candidates.FirstOrDefault(c => c.Passes);
                 if (expected == null)
                     throw new InvalidOperationException("частные размеры ЭК-3: вычисленный вариант 2+1 не выбран. Сечения: "
-                                                      + string.Join("|", candidates.Select(c => $"{c.Section}: K{c.k}, I={c.CurrentA.ToString("0.##")}, u={c.DeltaUPercent};Ik1={c.Ik1A?.ToString("0.#") ?? "—"}")));
+                                                      + string.Join("|", candidates.Select(c => $"{c.Section}: K{c.Fails.Count}, I={c.CurrentA.ToString("0.##")}, u={c.DeltaUPercent};Ik1={c.Ik1A?.ToString("0.#") ?? "—"}")));
                 // Single throws unless exactly one candidate is marked selected.
-                if (candidates.Single(c => c.Selected).Section != expected.Section || closedB.Section != expected.Section)
+                if (candidates.Single(c => c.Current).Section != expected.Section || closedB.Section != expected.Section)
                     throw new InvalidOperationException(
                         $"частные размеры ЭК-3: линии ожидают вариант 2+1={expected.Section}, " +
                         $"а КЛ-ЭК-1={closedB.Section}");
                 // No candidate ordered before the expected one may overheat. For any neighbouring
                 // pair whose Ik1A differs by at most 0.05 A (e.g. 412.30 and 412.34), a larger
-                // Ik1W in the later candidate fails the test. Every candidate needs an Ik1A value,
+                // voltage drop in the later (larger) candidate fails the test. Every candidate needs an Ik1A value,
                 // or .Value throws.
-                if (candidates.TakeWhile(c => c != expected).Any(c => c.Overheat) ||
-                    candidates.Zip(candidates.Skip(1), (before, after) => Math.Abs(after.Ik1A!.Value - before.Ik1A!.Value) <= .05 && after.Ik1W > before.Ik1W)
+                if (candidates.TakeWhile(c => c != expected).Any(Overheats) ||
+                    candidates.Zip(candidates.Skip(1), (before, after) => Math.Abs(after.Ik1A!.Value - before.Ik1A!.Value) <= .05 && after.DeltaUPercent > before.DeltaUPercent)
                         .Any(worse => worse))
                     throw new InvalidOperationException("частные размеры ЭК-3 не прошли критерий Приложения 3.");
                 var current = CableLayout.ReadLine(tr, closedB.Id);
@@ -137,7 +137,7 @@ public partial class Commands
                 log.AppendLine("КЛ-ЭК-1 Приложения 3 по трём критериям: " + variants +
                                $"; выбран {expected.Cable}, I={expected.AllowableA:0} А, I_д={expected.CurrentA:0.#} А, ΔU={expected.DeltaUPercent:0.##}%, ТКЗ={expected.Ik1A:0.#} А");
                 var calc0 = ComputeCalcResult(db, tr, s, tp);
-                var ground0 = calc0.Checks.Where(c => c.Type == CheckType.Ground).ToList();
+                var ground0 = calc0.Checks.Where(c => KindOf(c) == CheckType.Ground).ToList();
                 // Exactly two ground checks are required, one of them Separate and none NotSource.
                 if (ground0.Count != 2 || !ground0.Any(c => c.Status == CheckStatus.Separate) || ground0.Any(c => c.Status == CheckStatus.NotSource))
                     throw new InvalidOperationException("раздельный PAS ожидался без ошибки заземления: " + string.Join(';', calc0.Checks.Select(c => $"{c.Status}/{c.Source}")));
@@ -159,7 +159,7 @@ public partial class Commands
                 // the old data.
                 CableLayout.WriteLine(tr, lineA);
                 var calc1 = ComputeCalcResult(db, tr, s, tp);
-                var breakerCheck = calc1.Checks.First(c => c.Type == CheckType.Breaker);
+                var breakerCheck = calc1.Checks.First(c => KindOf(c) == CheckType.Breaker);
                 if (!(breakerCheck.Status is CheckStatus.Ok or CheckStatus.Info) || !breakerCheck.Limit.Contains("125"))
                     throw new InvalidOperationException("проверка автомата 125 А не принята: " + breakerCheck.Limit + "; " + breakerCheck.Status);
                 var typeCheck = calc1.Checks.FirstOrDefault(c => c.Value.Contains(breaker.TypeText))
