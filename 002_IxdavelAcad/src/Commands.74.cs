@@ -8,8 +8,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Ixdavel.Core;
 using Ixdavel.Core.Calc;
-using Ixdavel.Core.Models;
-using Ixdavel.Core.Rules;
 
 namespace Ixdavel.Acad;
 
@@ -29,11 +27,11 @@ public partial class Commands
             var testIds = new List<string>();
             var set = ProjectSettings.Load(db);
             TpRecord tp;
-            // First throws when no substation has letter "1"; the catch below then logs the
+            // First throws when no substation is numbered "1"; the catch below then logs the
             // exception and the run counts as failed.
-            using (var t = db.TransactionManager.StartTransaction()) { tp = FeedChecks.All(db, t).First(x => x.Letter == "1"); t.Commit(); }
+            using (var t = db.TransactionManager.StartTransaction()) { tp = FeedChecks.All(db, t).First(x => TpNumber(x) == "1"); t.Commit(); }
             var s = CableBalancer.Build(db, set, tp);
-            log.AppendLine($"snapshot {s.BuildSeconds:F2} s; cables [{string.Join(",", s.Cables.Select(l => l.Name))}]; single [{string.Join(",", s.Cables.Where(l => s.Single.Contains(l.Id)).Select(l => l.Name))}]; works [{string.Join(",", s.Works.Select(w => $"{w.Name}={w.DesignKw}"))}]");
+            log.AppendLine($"snapshot {s.BuildSeconds:F2} s; cables [{string.Join(",", s.Cables.Select(l => l.Name))}]; single [{string.Join(",", s.Cables.Where(l => s.Single.Contains(l.Id)).Select(l => l.Name))}]; works [{string.Join(",", s.Works.Select(w => $"{w.Name}={WorkDesignKw(db, w)}"))}]");
             // The fixture must have exactly one single-feed cable, named КЛ-1, and exactly one
             // works item. The later probes assume both, including the single-entry works array at
             // 57.
@@ -41,7 +39,7 @@ public partial class Commands
 
             // The baseline puts every cable on bus 1 and keeps the current works buses.
             var testBus = s.Cables.ToDictionary(l => l.Id, l => 1);
-            var testWork = s.Works.Select(w => w.Vid).ToList();
+            var testWork = s.Works.Select(w => w.Current).ToList();
             var (a183, b183) = s.EvaluateFixedBuses(testBus, testWork);
             // This compares the balancer's own model with the full network calculation, allowing
             // 0.05 kVA per bus. The transaction is aborted, so the calculation leaves nothing in
@@ -49,7 +47,7 @@ public partial class Commands
             using (var t = db.TransactionManager.StartTransaction())
             {
                 NetCalc.CalculateAll(db, t, set);
-                var kl = NetCalc.Substations.Where(s.Same).OrderBy(z => z.Tp).ToList();
+                var kl = NetCalc.Substations.Where(s.Same).OrderBy(z => z.BusSection).ToList();
                 log.AppendLine($"[c2] {FormatComparison(s, a183, b183, null, null)}; ТП [{string.Join(",", kl.Select(z => $"{z.BusKva:F2}"))}]");
                 if (kl.Count != 2 || Math.Abs(kl[0].BusKva - a183.BusKva) > 0.05 || Math.Abs(kl[1].BusKva - b183.BusKva) > 0.05) testIds.Add("подбор c2");
                 t.Abort();
@@ -112,7 +110,7 @@ public partial class Commands
             using (var v = db.TransactionManager.StartTransaction())
             {
                 NetCalc.CalculateAll(db, v, set);
-                var kl2 = NetCalc.Substations.Where(s.Same).OrderBy(z => z.Tp).ToList();
+                var kl2 = NetCalc.Substations.Where(s.Same).OrderBy(z => z.BusSection).ToList();
                 log.AppendLine($"p.183: proposals={(proposals.Count == 0 ? "none" : string.Join(",", proposals))}; ТП [{string.Join(",", kl2.Select(z => $"{z.BusKva:F2}"))}] {DescribeSchemeLines(db, tp)}");
                 if (kl2.Count != 2 || Math.Abs(kl2[0].BusKva - bestA.BusKva) > 0.05 || Math.Abs(kl2[1].BusKva - bestB.BusKva) > 0.05) testIds.Add("плацкэт c2");
                 v.Commit();
@@ -140,7 +138,7 @@ public partial class Commands
         try
         {
             TpRecord tp;
-            using (var t = db.TransactionManager.StartTransaction()) { tp = FeedChecks.All(db, t).First(x => x.Letter == "1"); t.Commit(); }
+            using (var t = db.TransactionManager.StartTransaction()) { tp = FeedChecks.All(db, t).First(x => TpNumber(x) == "1"); t.Commit(); }
             var after = DescribeSchemeLines(db, tp);
             var ok = after == _p183Before;
             // Earlier "OK" markers are stripped first. The verdict passes only if the original log
@@ -164,8 +162,8 @@ public partial class Commands
         {
             var set = ProjectSettings.Load(db);
             List<TpRecord> tps;
-            // Only substations marked Include are diagnosed.
-            using (var t = db.TransactionManager.StartTransaction()) { tps = FeedChecks.All(db, t).Where(x => x.Include).ToList(); t.Commit(); }
+            // Every substation of the drawing is diagnosed.
+            using (var t = db.TransactionManager.StartTransaction()) { tps = FeedChecks.All(db, t).ToList(); t.Commit(); }
             log.AppendLine($"ТП для диагностики: {tps.Count}");
             foreach (var tp in tps)
             {

@@ -12,4 +12,7 @@ public sealed partial class KlLineRecord
             return start < end && int.TryParse(Name.Substring(start, end - start), out int n) ? n : 0;
         }
     }
+
+    /// <summary>The line is fed through a circuit breaker (КА), not a fuse.</summary>
+    public bool IsKa => !Feeder.IsFuse;
 }
