@@ -143,13 +143,13 @@ public partial class Commands
                 report.AppendLine($"prediction+automатic feeders {changed.Count} ({string.Join(", ", changed.Select(x => x.Name))}): recalc={sw.ElapsedMilliseconds}ms");
                 foreach (var r in rows.Where(x => roots.Contains(x.Name)))
                     report.AppendLine(DescribeLineRow(r));
-                if (changed.Any(x => x.Feeder.Breaker == UnaFeeders.Una.KISKII_020_630_PL))
+                if (changed.Any(x => FeederBreaker(x.Feeder)?.Key == KiskiiSeriesKey))
                     problems.Add("kIskII ділиться і на 20/0.630 А");
                 // This is read from the drawing before WriteTpRows, so it reflects the previously
                 // saved state.
                 var check = CableLayout.TpLines(db, p, tpId);
-                if (check.Any(x => x.Feeder.Breaker != null && x.Feeder.Breaker.Model.Contains("VA57-126"))
-                    || changed.Any(x => x.Feeder.Breaker != null && x.Feeder.Breaker.Model.Contains("VA57-126")))
+                if (check.Any(x => FeederBreaker(x.Feeder) != null && FeederBreaker(x.Feeder).Name.Contains("VA57-126"))
+                    || changed.Any(x => FeederBreaker(x.Feeder) != null && FeederBreaker(x.Feeder).Name.Contains("VA57-126")))
                     problems.Add("стежки з MVTK52 показують VA57-*");
                 var updated = CableLayout.WriteTpRows(db, rows).Item2;
                 SyncDrawingLayers(db, p);
