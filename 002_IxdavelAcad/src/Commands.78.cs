@@ -41,17 +41,17 @@ public partial class Commands
             var targets2 = targets.Select(name => (rec: before.Lines.FirstOrDefault(l => l.Name == name)
                                                    ?? throw new InvalidOperationException("Нет линии " + name),
                 trench: name.Contains('@') ? name.Split('@')[1] : "")).ToList();
-            if (targets2.Any(t => t.rec.WorkKind != "sip"))
+            if (targets2.Any(t => !PoleLayout.IsLine(t.rec)))
             {
                 // Only SIP lines are accepted, and the whole run fails before any line is touched.
                 // targets and targets2 share indexes because Select keeps order.
                 throw new InvalidOperationException("Команда служебно-проверочная: линия не СИП — "
-                                                    + string.Join("; ", targets.Where((n, i) => targets2[i].rec.WorkKind != "sip")));
+                                                    + string.Join("; ", targets.Where((n, i) => !PoleLayout.IsLine(targets2[i].rec))));
             }
 
             // Both sets are collected before any mark is drawn, so the before and after reports
             // cover the same trenches and lines.
-            var trenches = new HashSet<string>(targets2.SelectMany(t => t.rec.TrenchesOnLine));
+            var trenches = new HashSet<string>(targets2.SelectMany(t => TrenchesOnLine(before, t.rec)));
             var names = new HashSet<string>(targets2.Select(t => t.rec.Name));
             WriteReport(log, "ДО", before, trenches, names);
             foreach (var (rec, trench) in targets2)
@@ -62,7 +62,7 @@ public partial class Commands
                 // pieces on this line gives no segments, but the line is still rewritten.
                 var segments = trench.Length == 0
                     ? new List<(double, double)> { (0, before.Layout[rec.Id].LengthM) }
-                    : before.Layout[rec.Id].Pieces.Where(p => p.Trench == trench)
+                    : before.Layout[rec.Id].Pieces.Where(p => PieceTrench(p) == trench)
                         .Select(p => (p.FromM, p.ToM)).ToList();
                 foreach (var (fromM, toM) in segments)
                 {
@@ -172,7 +172,7 @@ public partial class Commands
                 var line = (Polyline)tr.GetObject(rec.Id, OpenMode.ForRead);
                 var segments = trench.Length == 0
                     ? new List<(double, double)> { (0, before.Layout[rec.Id].LengthM) }
-                    : before.Layout[rec.Id].Pieces.Where(p => p.Trench == trench)
+                    : before.Layout[rec.Id].Pieces.Where(p => PieceTrench(p) == trench)
                         .Select(p => (p.FromM, p.ToM)).ToList();
                 foreach (var (fromM, toM) in segments)
                 {
