@@ -40,6 +40,25 @@ public partial class Commands
             if (order.Count < 3) throw new InvalidOperationException(
                 "в чертеже меньше 3 линий Ф1 " + allL.Count);
             var failures = new List<string>();
+            // The board's block: its caption lists the phases of the lines bound to it.
+            BlockReference FindBlockReference() => (BlockReference)tr.GetObject(v.Id, OpenMode.ForRead);
+            // Binds the first ph test lines to the board and the others back to their own ends,
+            // then updates the board lines and labels.
+            void ResolveLineEnds(int ph)
+            {
+                for (int i = 0; i < order.Count; i++)
+                {
+                    var kl = CableLayout.ReadLine(tr, order[i].Id);
+                    var end = i < ph ? v.Id : ends[order[i].Id];
+                    if (kl.EndId != end) { kl.EndId = end; CableLayout.WriteLine(tr, kl); }
+                }
+                DistributionBoard.SyncLines(db, tr, s);
+                SignLabels.Fix(db, tr, s);
+            }
+            // The first non-empty attribute text of the block.
+            string ReadAttributeText(BlockReference br) => br.AttributeCollection.Cast<ObjectId>()
+                .Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<AttributeReference>()
+                .Select(a => a.TextString).FirstOrDefault(t => t.Length > 0) ?? "";
             foreach (var angle in new[] { 0.0, 56.5 })
             {
                 var line = FindBlockReference();
@@ -121,6 +140,11 @@ public partial class Commands
             double x = ext.MaxPoint.X + s.ToUnits(30), y = ext.MaxPoint.Y;
             // An unset or empty NZ_P172_RUN falls back to the built-in run name.
             string run = Environment.GetEnvironmentVariable("NZ_P172_RUN") is { Length: > 0 } r ? r : "20260714-022047";
+            var report = new DiagLogContext { log = log, db = db };
+            var state = new PlanDiagState { plan = plan, tr = tr0, s = s, mpu = mpu, k = guard, h = h, x = x, y = y };
+            // Each section is placed right of the previous one (PlaceSectionOnLine moves state.x).
+            void PlaceSectionOnLine(string caption, string spec, Action<Ixdavel.Core.Kl.TrenchSection>? change, bool withNeighbours) =>
+                Commands.PlaceSectionOnLine(caption, spec, change, withNeighbours, ref report, ref state);
             PlaceSectionOnLine("План ВРУ-2", run, ApplyZeroOffset, false);
             PlaceSectionOnLine("План СИЛ-4", run, ApplyHalfOffset, false);
             PlaceSectionOnLine("ВРУ-1 north стык", run, ApplyUnitOffset, false);
@@ -154,8 +178,8 @@ public partial class Commands
             double a0 = DrawingMath.GetViewAngle(db), a20 = 20 * Math.PI / 180;
             GroundGrips.Start(); using var tr = db.TransactionManager.StartTransaction();
             int reset = 0;
-            // At most four boards that have a RebuildLink get their entry grounding reset.
-            foreach (var id in DistributionBoard.All(db, tr).Where(v => v.RebuildLink != null).Take(4))
+            // At most four boards with an entry grounding (a ground line to rebuild) get it reset.
+            foreach (var id in DistributionBoard.All(db, tr).Where(v => v.EntryGround.Length > 0).Take(4))
             {
                 var v = DistributionBoard.Read(tr, id.Id); v.EntryGround = "ни земли";
                 DistributionBoard.Write(db, tr, v, s);
