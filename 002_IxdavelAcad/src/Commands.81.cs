@@ -54,11 +54,11 @@ namespace Ixdavel.Acad
                         int last = EkScheme.Insert(db, tr, s, SheetKey(tp), r.Drawing,
                             new System.Collections.Generic.List<OneLineTable>(), loc, null);
                         var drw = r.Drawing;
-                        var bars = drw.Elements.Where(e => e.Kind == ElementKind.BusSegment).ToList();
-                        var pens = drw.Wires.Where(w => w.Kind == WireKind.Other).ToList();
-                        int nD = r.Columns.Count(c => c.Kind == KtpColumnKind.D);
-                        int nE = r.Columns.Count(c => c.Kind == KtpColumnKind.E);
-                        log.AppendLine($"{tp.Name}{StringTable.bCF()}{m.Sections}{StringTable.bCf()}{m.Conductors}{StringTable.BiI()}{nD}{StringTable.bCG()}{nE}{StringTable.bCg()}{drw.Elements.Count(e => e.Kind == ElementKind.Arrow)}{StringTable.bCH()}{bars.Count}{StringTable.bCh()}{last}");
+                        var bars = drw.Wires.Where(w => w.Style == "bus").ToList();
+                        var pens = drw.Wires.Where(IsOtherWire).ToList();
+                        int nD = r.Columns.Count(c => c.Kind == KtpColumn.Line);
+                        int nE = r.Columns.Count(c => c.Kind.Length == 0);
+                        log.AppendLine($"{tp.Name}{StringTable.bCF()}{m.Sections}{StringTable.bCf()}{m.Conductors}{StringTable.BiI()}{nD}{StringTable.bCG()}{nE}{StringTable.bCg()}{drw.Elements.Count(e => e.Role == "arrow")}{StringTable.bCH()}{bars.Count}{StringTable.bCh()}{last}");
                         // Drawing sizes are in paper mm and scale by totalPad. A width of 100 with
                         // pad 2 puts the right edge 200 units from loc.X.
                         log.AppendLine($"{StringTable.bCI()}{App.Num(loc.X, StringTable.eY())}{StringTable.GetString149()}{App.Num(loc.Y, StringTable.eY())}{StringTable.GetString223()}{App.Num(drw.Width, StringTable.GetString342())}{StringTable.GetString343()}{App.Num(drw.Height, StringTable.GetString342())}{StringTable.bCi()}{App.Num(loc.X + drw.Width * totalPad, StringTable.eY())}{StringTable.GetString149()}{App.Num(loc.Y - drw.Height * totalPad, StringTable.eY())}");
@@ -72,7 +72,7 @@ namespace Ixdavel.Acad
                             int elsUnder = bars.Count(e => e.Points[0].X >= px1 - 1e-6 && e.Points[0].X <= px2 + 1e-6 && e.Points[0].Y > pyy + 1e-6);
                             log.AppendLine($"{StringTable.bCJ()}{App.Num(px1, StringTable.qB())}{StringTable.td()}{App.Num(px2, StringTable.qB())}{StringTable.bCj()}{App.Num(pyy, StringTable.qB())}{StringTable.bCK()}{elsUnder}");
                         }
-                        log.AppendLine(StringTable.bCk() + drw.Texts.Count(t => t.Kind == TextKind.Background));
+                        log.AppendLine(StringTable.bCk() + drw.Texts.Count(t => t.Role == "background"));
                         // Segments with equal start and end X are flagged.
                         if (AcadTools.GraphicsCache.LoadGraphics() != null && bars.Any(b => Math.Abs(b.Points[0].X - b.Points[1].X) < 1e-6)) anomalies.Add(tp.Name + StringTable.bCL());
                         // At least min(2, sections) pens are expected. One section needs 1 pen;
@@ -136,10 +136,10 @@ namespace Ixdavel.Acad
                             new System.Collections.Generic.List<OneLineTable>(), loc, null);
                         OneLineTableHolder tb = default;
                         tb.Table = drawing.Tables.FirstOrDefault();
-                        int fCapacitor = model.Feeders.Count(f => f.Kind == Ixdavel.Core.Engine.FeederKind.Capacitor);
+                        int fCapacitor = model.Feeders.Count(IsCapacitorFeeder);
                         // The table top is logged as the negated Y. With no table it logs 0.
                         log.AppendLine($"{tp.Name}{StringTable.GetString223()}{(pair ? StringTable.bCo() : StringTable.bCO())}{StringTable.bCF()}{model.Transformers.Count}{StringTable.Big()}{model.Feeders.Count}{StringTable.bCP()}{fCapacitor}{StringTable.Fc()}{StringTable.bCp()}{App.Num(drawing.Width, StringTable.GetString342())}{StringTable.GetString343()}{App.Num(drawing.Height, StringTable.GetString342())}{StringTable.bCQ()}{App.Num(-(tb.Table?.Y ?? 0), StringTable.GetString342())}{StringTable.bCq()}{App.Num(loc.X, StringTable.eY())}{StringTable.GetString149()}{App.Num(loc.Y, StringTable.eY())}");
-                        log.AppendLine(StringTable.bCR() + string.Join(StringTable.GetString53(), OneLineLayout.Order(model).Select(OneLineAcad.F)));
+                        log.AppendLine(StringTable.bCR() + string.Join(StringTable.GetString53(), OneLineLayout.Order(model).Select(f => f.Name)));
                         log.AppendLine(StringTable.bCr() + LookupRowText(StringTable.bCS(), ref tb));
                         log.AppendLine(StringTable.bCs() + LookupRowText(StringTable.bCT(), ref tb));
                         if (!pair)
@@ -147,7 +147,7 @@ namespace Ixdavel.Acad
                             singleTableTop = -(tb.Table?.Y ?? 0);
                             if (fCapacitor > 0 && (LookupRowText(StringTable.bCS(), ref tb) == StringTable.aHq() || LookupRowText(StringTable.bCT(), ref tb) == StringTable.aHq()))
                                 anomalies.Add(tp.Name + StringTable.bCt());
-                            int bars = drawing.Elements.Where(e => e.Layer == ElementLayer.Automats).Select(e => e.Points[0].X).Distinct().Count();
+                            int bars = drawing.Elements.Where(e => e.Role == "input").Select(e => e.X).Distinct().Count();
                             if (bars > 1) anomalies.Add($"{tp.Name}{StringTable.bCU()}{bars}{StringTable.bCu()}");
                         }
                         else if (singleTableTop.HasValue)
@@ -168,7 +168,7 @@ namespace Ixdavel.Acad
                         var plan0 = CableLayout.Plan(db, tr, s);
                         // With no matching cable, nothing is renamed and the empty transaction
                         // just commits.
-                        var cable = EkScheme.LinesOf(plan0, tp).FirstOrDefault(l => l.Tp == tp.Id);
+                        var cable = EkScheme.LinesOf(plan0, tp).FirstOrDefault(l => l.StartId == tp.Id);
                         if (cable != null)
                         {
                             var newLine = CableLayout.ReadLine(tr, cable.Id);
