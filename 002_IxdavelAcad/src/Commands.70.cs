@@ -59,7 +59,7 @@ public partial class Commands
 
             int ents = ((BlockTableRecord)tr.GetObject(
                 SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
-                .Cast<ObjectId>().Count(id => KlAudit.L.L(tr, id));
+                .Cast<ObjectId>().Count(id => IsAuditedEntity(tr, id));
             log.AppendLine(StringTable.Text7699() + ents + StringTable.Text7700());
 
             // Aborting discards anything the summaries may have opened or modified, so running
@@ -83,15 +83,14 @@ public partial class Commands
     }
 
     /// <summary>
-    /// Rebuilds each record in its own committed transaction. Only the second field is recomputed;
-    /// every other field is copied as is. Order is preserved, and an empty list gives an empty
-    /// list.
+    /// Reads each record again from the drawing in one committed transaction, so the copies carry
+    /// its current state (a record that can no longer be read is kept as is). Order is preserved,
+    /// and an empty list gives an empty list.
     /// </summary>
     private static List<KlLineRecord> CopyLineRecords(Database db, List<KlLineRecord> lines)
     {
         using var tr = db.TransactionManager.StartTransaction();
-        var kept = lines.Select(r => new KlLineRecord(r.Id, SpolygonLayer.L(tr, r.Id, KlAudit.L), r.Category,
-            r.CategoryValue, r.StartId, r.EndId, r.LengthM, r.Excluded, r.Terminals)).ToList();
+        var kept = lines.Select(r => CableLayout.ReadLine(tr, r.Id) ?? r).ToList();
         tr.Commit();
         return kept;
     }
@@ -155,9 +154,9 @@ public partial class Commands
                             + (lp.Shared != null ? StringTable.Text5818() + CableLayout.TrenchShown(plan, lp.Shared.Trench) : StringTable.Text7713()));
                 }
 
-                // Lists every trench whose Own matches the line's Own, whether or not the line
-                // uses it.
-                foreach (var trench in plan.Trenches.Where(r => r.Own == line.Own))
+                // Lists every trench whose settings match the line's own trench settings, whether
+                // or not the line uses it.
+                foreach (var trench in plan.Trenches.Where(r => SameTrenchSettings(r.Settings, line.Own)))
                     if (tr.GetObject(trench.Id, OpenMode.ForRead) is Polyline tp)
                         sb.AppendLine(StringTable.Text2107() + CableLayout.TrenchShown(plan, trench) + StringTable.Text2939()
                             + CableLayout.HandleOf(trench.Id) + StringTable.Text7714()
@@ -169,7 +168,7 @@ public partial class Commands
 
             // Only own sections are listed, ordered by slot. The slot is printed 1-based.
             foreach (var s in plan.Sections.Where(s => s.Own).OrderBy(s => s.Slot))
-                sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7716() + s.TrenchId + StringTable.Text1376() + (s.Own ? StringTable.Text7718() + s.TrenchName : StringTable.Text7717()) + StringTable.Text7719() + (s.Slot + 1) + StringTable.GetString223() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text710() + s.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7720() + string.Join(StringTable.GetString223(), s.Segments.SelectMany(g => g.AddCablesMinusDropped).Select(g => g.Category).Distinct()));
+                sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7716() + s.TrenchId + StringTable.Text1376() + (s.Own ? StringTable.Text7718() + s.TrenchName : StringTable.Text7717()) + StringTable.Text7719() + (s.Slot + 1) + StringTable.GetString223() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text710() + s.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7720() + string.Join(StringTable.GetString223(), s.Segments.SelectMany(g => LaidCables(g)).Select(g => g.Category).Distinct()));
             tr.Commit();
             sb.AppendLine(StringTable.Text2115());
         }
@@ -198,28 +197,28 @@ public partial class Commands
             var tk = Environment.GetEnvironmentVariable(StringTable.Text4337()) ?? StringTable.Text7723();
             sb.AppendLine(StringTable.Text7724() + plan.Sections.Count + StringTable.Text7725() + (stored.PairsCat2Apart ? StringTable.Text7692() : StringTable.Text5088()));
             foreach (var s in plan.Sections.Where(s => s.Own))
-                sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7716() + s.TrenchId + StringTable.Text1376() + (s.Own ? StringTable.Text7718() + s.TrenchName : StringTable.Text7717()) + StringTable.Text7719() + (s.Slot + 1) + StringTable.GetString53() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text7726() + s.Segments.Sum(g => g.AddCablesMinusDropped.Sum(c => c.Cables)) + StringTable.Text1342() + string.Join(StringTable.GetString223(), s.Segments.SelectMany(g => g.AddCablesMinusDropped).Select(g => $"{g.Cables}×{g.Category}").Distinct()) + StringTable.Text7727() + string.Join(StringTable.GetString53(), s.Segments.Select(g => $"[{g.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{g.ToM.ToString("F1", CultureInfo.InvariantCulture)}:{g.FreeSlots}]")));
+                sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7716() + s.TrenchId + StringTable.Text1376() + (s.Own ? StringTable.Text7718() + s.TrenchName : StringTable.Text7717()) + StringTable.Text7719() + (s.Slot + 1) + StringTable.GetString53() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text7726() + s.Segments.Sum(g => LaidCables(g).Sum(c => c.Cables)) + StringTable.Text1342() + string.Join(StringTable.GetString223(), s.Segments.SelectMany(g => LaidCables(g)).Select(g => $"{g.Cables}×{g.Category}").Distinct()) + StringTable.Text7727() + string.Join(StringTable.GetString53(), s.Segments.Select(g => $"[{g.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{g.ToM.ToString("F1", CultureInfo.InvariantCulture)}:{FreeSlots(g)}]")));
             foreach (var trench in plan.Trenches)
                 if (tr.GetObject(trench.Id, OpenMode.ForRead) is Polyline tp && tp.NumberOfVertices > 0)
                     sb.AppendLine(StringTable.Text2107() + CableLayout.TrenchShown(plan, trench) + StringTable.Text2939() + CableLayout.HandleOf(trench.Id) + StringTable.Text7714() + trench.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7728() + tp.StartPoint.X.ToString(StringTable.Text516()) + StringTable.GetString149() + tp.StartPoint.Y.ToString(StringTable.Text516()) + StringTable.Text7729() + trench.Drawn);
             foreach (var line in plan.Lines)
                 if (plan.Layout.TryGetValue(line.Id, out var lo))
                 {
-                    // Lines whose laying is entirely Free are skipped, and so is a line with an
+                    // Lines laid entirely in plain ground are skipped, and so is a line with an
                     // empty laying list.
-                    if (!lo.Laying.All(l => l.Kind == LayingKind.Free))
+                    if (!lo.Laying.All(l => l.Kind == Ixdavel.Core.Kl.LayingKinds.Ground))
                     {
                         // A null start id prints a fixed text and is never resolved as a terminal.
                         sb.AppendLine(StringTable.Text2883() + line.Name + StringTable.Text5492() + lo.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7730() + (line.StartId.IsNull ? StringTable.Text2398() : CableLayout.TerminalText(tr, line.StartId, StringTable.GetString30())));
                         sb.AppendLine(StringTable.Text7731() + string.Join(StringTable.Text525(), lo.Laying.Select(l => l.Kind.ToString())));
-                        // The override arrow is appended only when the piece's laying has a cable
-                        // override.
-                        sb.AppendLine(StringTable.Text7732() + string.Join(StringTable.Text525(), lo.Pieces.Select(p => $"[{p.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{p.ToM.ToString("F1", CultureInfo.InvariantCulture)}] {p.Laying.Kind}{(p.Laying.CablesOverride is { } o ? $" →{o}" : string.Empty)}")));
+                        // The override arrow is appended only when the piece's laying bundles more than
+                        // one cable.
+                        sb.AppendLine(StringTable.Text7732() + string.Join(StringTable.Text525(), lo.Pieces.Select(p => $"[{p.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{p.ToM.ToString("F1", CultureInfo.InvariantCulture)}] {p.Laying.Kind}{(p.Laying.BundleCount > 1 ? $" →{p.Laying.BundleCount}" : string.Empty)}")));
 
                         // The full list of own sections is repeated under every line reported
                         // here.
                         foreach (var s in plan.Sections.Where(s => s.Own))
-                            sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7733() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text710() + s.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7734() + string.Join(StringTable.GetString223(), s.Segments.Select(g => $"[{g.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{g.ToM.ToString("F1", CultureInfo.InvariantCulture)}:{g.FreeSlots}]")));
+                            sb.AppendLine(StringTable.Text1341() + s.Name + StringTable.Text7733() + s.FromM.ToString(StringTable.Text1574()) + StringTable.Text2035() + s.ToM.ToString(StringTable.Text1574()) + StringTable.Text710() + s.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7734() + string.Join(StringTable.GetString223(), s.Segments.Select(g => $"[{g.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{g.ToM.ToString("F1", CultureInfo.InvariantCulture)}:{FreeSlots(g)}]")));
                     }
                 }
             tr.Commit();
