@@ -26,17 +26,17 @@ public partial class Commands {
 		var lines = PoleLayout.AllLines(db, tr);
 		// Phases are assigned in the same transaction before the calculation, so the calculation
 		// sees them.
-		foreach(KlLineRecord line in lines.Where(l => !l.InService && l.Info("pit") is "en" or "el")) PoleLayout.AssignPhases(db, tr, line, settings);
-		// Only the calculation fed from an Ep source is checked; with To10kV each node also gets
-		// its current in the 10 kV base.
-		EnNetCalc calc = EnCalc.Calculate(db, tr, settings, id => To10kV ? (NetCalc.Convert(10000.0, NetCalc.Reference, id).IkA, "; узлы в базисе 10 кВ") : ((double?)null, "")).FirstOrDefault(c => c.Kind == EnNetCalc.SourceKind.Ep);
+		foreach(KlLineRecord line in lines.Where(PoleLayout.IsLine)) PoleLayout.AssignPhases(db, tr, line, settings);
+		// Only the calculation fed from an Ep source is checked; the supply fault current comes
+		// from the last network calculation.
+		EnNetCalc calc = EnCalc.Calculate(db, tr, settings, EnCalc.SupplyFromLast(tr)).FirstOrDefault(c => c.Kind == EnNetCalc.SourceKind.Ep);
 		check(calc != null && calc.Problems.Count == 0 && calc.Raw != null, "расчётная сеть (РасчетнаяСеть): " + (calc == null ? "строительный блок LEP_СпаренныйПровод_2_10кВ не найден" : string.Join("; ", calc.Problems)));
 		var ampacity = CableLayout.Reference.Ampacity;
 		var poles = PoleLayout.AllPoles(db, tr);
 		foreach(EnLineCalc lineCalc in calc.Lines) {
 			var segments = PoleLayout.Segments(tr, lineCalc.Line, poles, settings);
-			foreach(EnCalcRow row in lineCalc.Rows.Where(r => !r.Pole.InService)) {
-				check(segments.Any(s => (s.Kind == EnSegmentKind.Line || s.Kind == EnSegmentKind.WireLift) && s.StartHandle <= row.Pole.Handle && row.Pole.Handle <= s.EndHandle), "... РасчетнаяСеть: опора " + row.Pole.Number + " возвратной линии ВЛЗ не входит ни в один участок");
+			foreach(EnCalcRow row in lineCalc.Rows.Where(r => r.Pole != null)) {
+				check(segments.Any(s => SegmentHolds(s, row.Pole)), "... РасчетнаяСеть: опора " + row.Pole.Number + " возвратной линии ВЛЗ не входит ни в один участок");
 			}
 		}
 		double loadSum = calc.Lines.SelectMany(l => l.Rows).Sum(r => r.LoadW);
@@ -45,7 +45,7 @@ public partial class Commands {
 		check(Math.Abs(calc.PhaseW.Sum() - loadSum) < 1e-06 && loadSum > 0.0, "... РасчетнаяСеть (пересчёт): Wф=" + string.Join(" / ", calc.PhaseW) + "; потери баланса den/dur +" + loadSum + "%");
 		EnLineCalc firstLine = calc.Lines[0];
 		List<double> losses = firstLine.Rows.Select(r => r.DeltaUFromStartPercent).ToList();
-		check(losses.Count > 1 && losses.Max() >= losses[0] && calc.WorstRow.DeltaUFromStartPercent >= losses.Max() - 1e-09, "РасчетнаяСеть: проходной участок не даёт максимальной потери от ИТП: " + string.Join(" / ", losses.Select(v => NetCalc.Fmt(v, 2) + "%")));
+		check(losses.Count > 1 && losses.Max() >= losses[0] && calc.WorstRow.DeltaUFromStartPercent >= losses.Max() - 1e-09, "РасчетнаяСеть: проходной участок не даёт максимальной потери от ИТП: " + string.Join(" / ", losses.Select(v => FormatFixed(v, 2) + "%")));
 		foreach(EnLineCalc lineCalc in calc.Lines) {
 			var stopAt = lineCalc.Rows.Last().Pole;
 			double impedance = 0.0;
@@ -55,7 +55,7 @@ public partial class Commands {
 			// branch plus Л1 up to P. A line without FromPole ends the walk.
 			for(EnLineCalc current = lineCalc; current != null; current = calc.Lines.FirstOrDefault(l => l.Kind == EnNetCalc.SourceKind.En && l.ToPole == stopAt)) {
 				var currentSegments = PoleLayout.Segments(tr, current.Line, poles, settings);
-				int last = currentSegments.FindIndex(s => (s.Kind == EnSegmentKind.Line || s.Kind == EnSegmentKind.WireLift) && s.StartHandle <= stopAt.Handle && stopAt.Handle <= s.EndHandle);
+				int last = currentSegments.FindIndex(s => SegmentHolds(s, stopAt));
 				for(int i = 0; i <= last; i++) path.Add((current.Line, currentSegments[i]));
 				if(current.FromPole == null) break;
 				stopAt = current.FromPole;
@@ -75,24 +75,24 @@ public partial class Commands {
 		}
 		CalcResult result = EnCalc.ToResult(calc);
 		var blocks = CalcReport(new(){ result }, settings, false, false);
-		check(blocks.Count > 0 && result.Segments.Count == calc.Lines.Sum(l => l.Rows.Count) && result.Checks.Any(c => c.Fail), "... РасчетнаяСеть: СВОД ИТОГОВ: " + blocks.Count);
+		check(blocks.Count > 0 && result.Segments.Count == calc.Lines.Sum(l => l.Rows.Count) && result.Checks.Any(c => c.Status == CheckStatus.Fail), "... РасчетнаяСеть: СВОД ИТОГОВ: " + blocks.Count);
 		CalcSummaryWindow.Row summaryRow = CalcSummaryWindow.RowOf(result, null);
 		List<DocTable> composite = BuildDocTable(db, tr, settings).Composite ?? new List<DocTable>();
-		DocTable section = composite.FirstOrDefault(d => d.Kind == "Расчёт участка");
+		DocTable section = composite.FirstOrDefault(d => d.Title == "Расчёт участка");
 		EnLineCalc branch = calc.Lines.First(l => l.Line.Name == "Л2");
 		// One leading column, then two columns per pole, so pole index k maps to column 2k+2. This
 		// matches the head length 2·rows+1 checked below.
 		int column = 2 * firstLine.Rows.FindIndex(r => r.Pole == branch.FromPole) + 2;
 		check(section != null && section.Strip is { } strip && strip.Length == section.Head.Length && strip[0] == "1"
-			&& strip[column] == NetCalc.Fmt(loadSum, 2) + "%" && strip[^1] == NetCalc.Fmt(calc.WorstRow.DeltaUFromStartPercent, 2) + "%" && section.SegmentRows is { Count: 4 }, "... документ (РасчетнаяСеть): " + string.Join("\n", section?.Strip ?? []));
-		check(section != null && section.Head.Length == 2 * firstLine.Rows.Count + 1 && section.ColumnSplitByField != null && section.ColumnSplit == null && composite.Any(d => d.Kind.StartsWith("ЖС") && d.Kind.Contains("кабел")) && composite.Any(d => d.Rows.Any(r => r.Length == d.Head.Length)) && LiveDocs.ContainsKey(EnCalc.DocName + " (Расчёт спаренных сетей)"), "... ЖС/schedule (РасчетнаяСеть): " + string.Join(" / ", composite.Select(d => d.Kind + " (" + d.Head.Length + ")")));
+			&& strip[column] == FormatFixed(loadSum, 2) + "%" && strip[^1] == FormatFixed(calc.WorstRow.DeltaUFromStartPercent, 2) + "%" && section.SegmentRows is { Count: 4 }, "... документ (РасчетнаяСеть): " + string.Join("\n", section?.Strip ?? []));
+		check(section != null && section.Head.Length == 2 * firstLine.Rows.Count + 1 && section.ColumnSplitByField != null && section.ColumnSplit == null && composite.Any(d => d.Title.StartsWith("ЖС") && d.Title.Contains("кабел")) && composite.Any(d => d.Rows.Any(r => r.Length == d.Head.Length)) && LiveDocs.ContainsKey(EnCalc.DocName + " (Расчёт спаренных сетей)"), "... ЖС/schedule (РасчетнаяСеть): " + string.Join(" / ", composite.Select(d => d.Title + " (" + d.Head.Length + ")")));
 		var cables = section.Rows.First(r => r[0] == "КЛ1").Skip(1).Where(c => c != "").ToList();
 		// Column 9 of the cable journal holds the cable names that the КЛ1 row must match.
 		var journalCable = BuildCableTable(db, tr, settings).Rows.Select(r => r[9]).Where(c => c != "").ToList();
 		check(section.Rows.Any(r => Path.GetFileName(r[2]) is "2–10kВ_Росса.dwg" or "2–10kВ_Фора.dwg") && cables.Count > 0 && cables.All(c => journalCable.Contains(c)), "... ЖС (РасчетнаяСеть): " + string.Join(" / ", section.Rows.Select(r => r[2])) + ", КЛ1: " + string.Join(" / ", cables.Take(3)));
 		DocTable checks = CableLayout.Checks(db, tr, settings);
 		check(checks.Rows.Any(r => r[3] is "обрыв" or "опасное сближение") && !checks.Rows.Any(r => r[1] is "обрыв" or "опасное сближение"), "... ПроверкиСетей: " + string.Join(" / ", checks.Rows.Where(r => r[5] == "да").Select(r => r[1])));
-		report.AppendLine($"֎ РасчетнаяСеть: линий {calc.Lines.Count}; потеря участка {App.Num(calc.WorstRow.DeltaUFromStartPercent, "0.00")}%; опора {calc.WorstRow.Pole.Number}; Wф {string.Join(" / ", calc.PhaseW.Select(w => NetCalc.Fmt(w, CultureInfo.CurrentCulture)))} кВт·ч; {string.Join(", ", calc.Lines.Select(l => l.Line.Name))}; строки: {string.Join(" / ", summaryRow.Cells)}");
+		report.AppendLine($"֎ РасчетнаяСеть: линий {calc.Lines.Count}; потеря участка {App.Num(calc.WorstRow.DeltaUFromStartPercent, "0.00")}%; опора {calc.WorstRow.Pole.Number}; Wф {string.Join(" / ", calc.PhaseW.Select(w => FormatFixed(w, CultureInfo.CurrentCulture)))} кВт·ч; {string.Join(", ", calc.Lines.Select(l => l.Line.Name))}; строки: {string.Join(" / ", summaryRow.Cells)}");
 		tr.Abort();
 	}
 }
