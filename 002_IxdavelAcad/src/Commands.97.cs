@@ -44,7 +44,7 @@ public partial class Commands
             // Otherwise Last() or the [7] index throws.
             sb.AppendLine($"=== акт: {mine.Rows.Last()[7]}; сноски=[{string.Join(" | ", mine.Notes)}] Пр=[{string.Join(" | ", mine.Warnings)}");
             sb.AppendLine($"=== {CrossingMarks.WorksAll(db, tr, s).Title}");
-            foreach (var r in BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(r => r.Kind != InstallKind.AddNoCalc))
+            foreach (var r in BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(r => r.Qty != null))
                 sb.AppendLine($"    {r.Name} | {r.Designation} | {r.MassKg} | {r.Note}");
             tr.Commit();
         }
@@ -133,7 +133,7 @@ public partial class Commands
         // The board is written before Sync, so Sync sees the entry ground as "Drawn".
         DistributionBoard.Write(db, tr, w, s);
         GroundDevice.Sync(db, tr, s);
-        var pl = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead).Cast<ObjectId>().Where(GroundDevice.IsInPlan).Select(tr.GetObject<Autodesk.AutoCAD.DatabaseServices.Polyline>).FirstOrDefault(GroundSynchronizer.IsEntryGround) ?? throw new System.InvalidOperationException("нет полилинии входа ЗУ");
+        var pl = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Where(id => IsGroundDevice(tr, id)).Select(id => tr.GetObject(id, OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Polyline).FirstOrDefault(p => p != null && NzStore.ReadLink(tr, p) == vru.Id) ?? throw new System.InvalidOperationException("нет полилинии входа ЗУ");
         // Only an entry polyline with fewer than 3 vertices is extended. A new vertex is placed 5
         // project units (via ToUnits) past the last vertex, along the first-to-last direction. For
         // example, with (0,0)→(10,0), it goes at 10 + ToUnits(5) on X.
@@ -150,8 +150,8 @@ public partial class Commands
     private static List<nint> CheckEntityKinds(Database db, Autodesk.AutoCAD.DatabaseServices.Transaction tr, string where, bool writeBack, System.Text.StringBuilder log, List<string> problems)
     {
         var s = ProjectSettings.Load(db);
-        var all = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)
-            .Cast<ObjectId>().Where(CrossingMarks.HasSynch).Select(id => tr.GetObject<Entity>(id)).ToList();
+        var all = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+            .Cast<ObjectId>().Where(id => !id.IsErased && NzStore.Read(tr, id) != null).Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
         // This order fixes the order of report lines and of the returned pointers. A missing kind
         // adds a problem and is skipped.
         var plans = new[] { "RpGrs", "Def", "ShitZu", "Shit", "EntryGr" };
@@ -159,7 +159,7 @@ public partial class Commands
         foreach (var k in plans)
         {
             // Only the first entity of each kind is checked.
-            var e = all.FirstOrDefault(x => Driver.Of(x) == k);
+            var e = all.FirstOrDefault(x => NzStore.Kind(tr, x) == k);
             if (e is null)
             {
                 problems.Add(where + ": нет " + k);
