@@ -665,21 +665,12 @@ namespace Ixdavel.Acad
             }
         }
 
-        private sealed class CandidateTextBuilder
+        private sealed partial class CandidateTextBuilder
         {
             public Database DrawingDb;
             public ProjectSettings Settings;
             public List<RowEntry> cand;
             public Func<string> TextProvider;
-
-            /// <summary>
-            /// The candidate list is passed as it is, so rows added after this builder was filled
-            /// are also classified.
-            /// </summary>
-            internal string BuildText()
-            {
-                return Commands.ClassifySheets(DrawingDb, Settings, cand);
-            }
         }
 
         private sealed class TidyDialog
@@ -692,7 +683,7 @@ namespace Ixdavel.Acad
             }
         }
 
-        private sealed class RowVisibilityBuilder
+        private sealed partial class RowVisibilityBuilder
         {
             public Database DrawingDb;
             public ProjectSettings Settings;
@@ -710,11 +701,6 @@ namespace Ixdavel.Acad
                     && (row.Row.Key.StartsWith(StringTable.aws(), StringComparison.Ordinal)
                         || row.Row.Key.StartsWith(StringTable.BpH(), StringComparison.Ordinal)
                         || users1 == StringTable.BQr() && row.Row.Key.StartsWith(StringTable.awT(), StringComparison.Ordinal));
-            }
-
-            internal string BuildText()
-            {
-                return Commands.ClassifySheets(DrawingDb, Settings, cand);
             }
         }
 

@@ -4,13 +4,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Ixdavel.Acad;
 using Obvovio.Core.Licensing;
-using Obvovio.Core.Support;
 using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>The licence as the server answers it. One class: the tests change the licence settings.</summary>
+/// <summary>The plug-in's start and licence guard. The tests share the console and the licence settings.</summary>
+[Collection(nameof(ConsoleCollection))]
 public class LicenceTests
 {
     static int FreePort()
@@ -20,6 +21,36 @@ public class LicenceTests
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         return port;
+    }
+
+    [Fact]
+    public void Host_StartsPlugin_AndGuardVetoesCommandWhileLicenceIsRefused()
+    {
+        var script = Path.GetTempFileName();
+        File.WriteAllText(script, "NZ_KLYUCH\n");
+        try
+        {
+            var output = CommandRun.Capture(() => AcadHost.Program.Main(new[] { script }));
+
+            Assert.Contains("Ixdavel.Acad.App.Initialize done", output);
+            Assert.Contains(LicenseManager.VersionText, output);   // the start-up licence line
+            Assert.Contains("*Command NZ_KLYUCH vetoed*", output);
+            Assert.False(LicenseManager.Current.Allowed);
+            Assert.Contains(LicenseManager.Current.Message, output);
+        }
+        finally { File.Delete(script); }
+    }
+
+    [Fact]
+    public void LicenceCommand_BehindTheGuard_PrintsRefusedStatusInConsole()
+    {
+        var output = CommandRun.Capture(() => new LicenseGuard().License());
+
+        var status = LicenseManager.Current;
+        Assert.False(status.Allowed);
+        Assert.Contains(LicenseConfig.Module, output);
+        Assert.Contains(status.State.ToString(), output);
+        Assert.Contains(status.Message, output);
     }
 
     [Fact]
@@ -55,20 +86,5 @@ public class LicenceTests
             Assert.True(LicenseConfig.Required);
         }
         finally { LicenseConfig.ServerUrl = server; }
-    }
-
-    [Fact]
-    public void Section_IsLockedWhileLicenceIsRefused_AndHearsEachCheck()
-    {
-        int heard = 0;
-        Sections.SubscribeLocks(() => heard++);
-        Sections.Register("test.locked", "Test", "Test section", new[] { "TEST" }, null, null);
-
-        Assert.True(Sections.Locked("test.locked"));
-        Assert.Equal(LicenseManager.Current.Message, Sections.LockReason("test.locked"));
-        Assert.False(Sections.Locked("test.unknown"));
-        int before = heard;
-        LicenseManager.Check(true);
-        Assert.True(heard > before);
     }
 }

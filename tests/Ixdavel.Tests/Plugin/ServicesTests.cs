@@ -1,10 +1,23 @@
+using System;
+using System.IO;
+using Ixdavel.Acad;
 using Obvovio.Core.Support;
 using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
+[Collection(nameof(ConsoleCollection))]
 public class ServicesTests
 {
+    [Fact]
+    public void ErrorLogRun_ReportsFailingCommandToJournal_InsteadOfThrowing()
+    {
+        var mark = "boom-" + Guid.NewGuid();
+        ErrorLog.Run("TEST", () => throw new InvalidOperationException(mark));
+
+        Assert.Contains(mark, File.ReadAllText(ErrorJournal.LogPath));
+    }
+
     [Theory]
     [InlineData("1.10.0", "1.9.3", true)]    // numeric parts, not text order
     [InlineData("2.0", "2.0", false)]
