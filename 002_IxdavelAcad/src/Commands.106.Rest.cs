@@ -25,6 +25,7 @@ public partial class Commands
     [CommandMethod("NZ_DIAG_P119")] public void DiagP119() => ErrorLog.Run(StringTable.Text9524(), DelegateCache.Instance.ExportReport);
     [CommandMethod("NZ_DIAG_P125")] public void DiagP125() => ErrorLog.Run(StringTable.Text9525(), DelegateCache.Instance.WriteLabelReport);
     [CommandMethod("NZ_DIAG_P127")] public void DiagP127() => ErrorLog.Run(StringTable.Text9526(), DelegateCache.Instance.DrawSpanReport);
+    [CommandMethod("NZ_SELFTEST_DC")] public void SelfTestDc() => ErrorLog.Run(StringTable.Text9527(), RunReport2);
 
     /// <summary>
     /// Builds a test network to the right of the existing drawing and logs pole rotation rows after

@@ -15,6 +15,8 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
+    [CommandMethod("NZ_SELFTEST_UPD2")]
+    public void SelfTestUpd2() => ErrorLog.Run(StringTable.bwS(), RunUpdate);
 
 
     [CommandMethod("NZ_PEREMYCHKA_PROLET", CommandFlags.UsePickSet)]

@@ -248,6 +248,15 @@ public partial class Commands
         return group.ReadTables(query.transaction).Any(query.ContainsText);
     }
 
+    [CommandMethod("NZ_SELFTEST_UPD1")]
+    public void SelfTestUpd1() => ErrorLog.Run(StringTable.bwr(), DelegateCache.Instance.UpdateDocument2);
+
+    [CommandMethod("NZ_DIAG_UPD_REAL")]
+    public void DiagUpdReal() => ErrorLog.Run(StringTable.bws(), DelegateCache.Instance.RunUpdate2);
+
+    [CommandMethod("NZ_DIAG_UPD_SCAN")]
+    public void DiagUpdScan() => ErrorLog.Run(StringTable.bwT(), DelegateCache.Instance.CountTableEntities);
+
     [CommandMethod("NZ_SELFTEST_UPD3")]
     public void SelfTestUpd3() => ErrorLog.Run(StringTable.bwt(), DelegateCache.Instance.ApplyUpdates);
 

@@ -14,6 +14,21 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+        /// <summary>
+        /// Keys are compared ordinally and must match the keys in LiveNames exactly.
+        /// </summary>
+        internal static readonly Dictionary<string, Func<Database, Transaction,
+            ProjectSettings, DocTable>> LiveDocs = new(StringComparer.Ordinal)
+        {
+            ["Кабоз”Рж’"] = CableLayout.Journal,
+            ["Кпг”Рж’"] = CrossingMarks.Table,
+            ["Рабочие”Рж’"] = CrossingMarks.WorksAll,
+            ["Трубоз”Рж’"] = CableLayout.Pipes,
+            ["Траншоз”Рж’"] = CableLayout.Trenches,
+            ["Них”Рж’"] = BuildPoleTable,
+            ["Неы”Рж’"] = BuildCableTable,
+            ["Коо”Рж’"] = BuildDocTable,
+        };
 
         internal static readonly Dictionary<string, (string, Func<Database, Transaction,
             ProjectSettings, Dictionary<string, string>, DocTable>)> ButtonDocs = new(StringComparer.Ordinal)

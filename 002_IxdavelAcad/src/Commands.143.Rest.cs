@@ -167,6 +167,31 @@ public partial class Commands
         return string.Join(StringTable.CellSeparator(), Enumerable.Range(0, reader.Table.Columns.Count).Select(new Func<int, string>(reader.ReadCell)));
     }
 
+    private void ClearSelection()
+    {
+        this.RunUpdate((ObjectId[])null);
+    }
+
+    private void PickEntities()
+    {
+        ObjectId[] ids = SelectionHelper.GetImpliedSelection(Doc.Editor);
+        // The implied (pickfirst) selection is used when present. The prompt appears only when
+        // nothing is preselected, and a cancelled prompt skips the update.
+        if (ids.Length == 0)
+        {
+            PromptEntityResult promptEntityResult = Doc.Editor.GetEntity(new PromptEntityOptions(StringTable.SelectObjectPrompt()));
+            if (promptEntityResult.Status != PromptStatus.OK)
+            {
+                return;
+            }
+            ids = new ObjectId[]
+            {
+                promptEntityResult.ObjectId
+            };
+        }
+        this.RunUpdate(ids);
+    }
+
     internal static object SnapshotTable(DocTable table)
     {
         // Bold indices are sorted so equal sets give the same sequence whatever order they were

@@ -665,12 +665,21 @@ namespace Ixdavel.Acad
             }
         }
 
-        private sealed partial class CandidateTextBuilder
+        private sealed class CandidateTextBuilder
         {
             public Database DrawingDb;
             public ProjectSettings Settings;
             public List<RowEntry> cand;
             public Func<string> TextProvider;
+
+            /// <summary>
+            /// The candidate list is passed as it is, so rows added after this builder was filled
+            /// are also classified.
+            /// </summary>
+            internal string BuildText()
+            {
+                return Commands.ClassifySheets(DrawingDb, Settings, cand);
+            }
         }
 
         private sealed class TidyDialog
@@ -683,7 +692,7 @@ namespace Ixdavel.Acad
             }
         }
 
-        private sealed partial class RowVisibilityBuilder
+        private sealed class RowVisibilityBuilder
         {
             public Database DrawingDb;
             public ProjectSettings Settings;
@@ -701,6 +710,11 @@ namespace Ixdavel.Acad
                     && (row.Row.Key.StartsWith(StringTable.aws(), StringComparison.Ordinal)
                         || row.Row.Key.StartsWith(StringTable.BpH(), StringComparison.Ordinal)
                         || users1 == StringTable.BQr() && row.Row.Key.StartsWith(StringTable.awT(), StringComparison.Ordinal));
+            }
+
+            internal string BuildText()
+            {
+                return Commands.ClassifySheets(DrawingDb, Settings, cand);
             }
         }
 

@@ -213,7 +213,7 @@ public partial class Commands
     /// Holds the ids of the lead and follower polylines and reports how far the follower strays
     /// from the lead.
     /// </summary>
-    private sealed partial class DuplicateFinder
+    private sealed class DuplicateFinder
     {
         public Database Database;
 
@@ -271,6 +271,11 @@ public partial class Commands
             }
 
             return false;
+        }
+
+        internal string SummarizeCandidates()
+        {
+            return Commands.ClassifySheets(this.Database, Settings, cand);
         }
 
         internal bool NotInGroup((List<ObjectId>, double) g)

@@ -118,6 +118,11 @@ public partial class Commands
             }
         }
 
+        internal void LogSummary(ref ProjectContext2 context)
+        {
+            context.log.AppendLine(StringTable.DSK() + Commands.ClassifySheets(context.db, this.Settings, Commands.BuildTidyItems(context.db, this.Settings)));
+        }
+
         internal int RecordAnswer(string question, string answer)
         {
             // Only the first line of the answer is kept. The return value is always 1.

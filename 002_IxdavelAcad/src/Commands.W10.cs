@@ -106,7 +106,7 @@ public partial class Commands
     /// One old (unrecorded) table that matches a known document title, with its parts, frames and
     /// notes; ApplyNotes replaces it by the document generated now.
     /// </summary>
-    private sealed partial class TableUpdate
+    private sealed class TableUpdate
     {
         public SheetLookup SheetLookup;
         public Table Table;
@@ -160,6 +160,40 @@ public partial class Commands
         internal bool IsUnnotedNear(MText text) =>
             text != null && NzStore.Read(SheetLookup.Transaction, text) is null
             && text.Location.DistanceTo(under) <= 5 * Tolerance;
+
+        /// <summary>
+        /// Replaces the old table (its parts and notes) by the document generated now, inserted at
+        /// the first part's place under the table's key, in the frames if it stood in frames; the
+        /// report shows the rows before and after.
+        /// </summary>
+        internal void ApplyNotes(Database db, ProjectSettings s, List<Ui.UpdateReport> reports, List<string> warnings)
+        {
+            using Transaction tr = db.TransactionManager.StartTransaction();
+            List<Table> old = partIds.Where(id => !id.IsErased).Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Table>().ToList();
+            // The parts may have been deleted since the scan; then there is nothing to replace.
+            if (old.Count == 0)
+            {
+                tr.Commit();
+                return;
+            }
+            var pick = SheetLookup.titles.First(MatchesTitle);
+            var args = new Dictionary<string, string>(StringComparer.Ordinal) { [StringTable.GetString10644()] = StringTable.GetString5200() };
+            DocTable doc = ResolveDoc(db, tr, s, pick.Item1, args);
+            if (doc == null)
+            {
+                tr.Commit();
+                return;
+            }
+            List<string[]> before = TableDiffReporter.BuildTableRows(old);
+            Point3d at = old[0].Position;
+            foreach (ObjectId id in partIds.Concat(notes).Where(id => !id.IsErased))
+                tr.GetObject(id, OpenMode.ForWrite).Erase();
+            List<ObjectId> added = InsertDocument(db, tr, s, doc, key, at, null, mode);
+            List<Table> now = added.Where(id => !id.IsErased).Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Table>().ToList();
+            reports.Add(TableDiffReporter.BuildUpdateReport(doc.FrameTitle ?? doc.Title, StringTable.GetString30(), before,
+                TableDiffReporter.BuildTableRows(now), 40));
+            tr.Commit();
+        }
     }
 
     /// <summary>State of CollectSectionUpdates: the placed section an update item redraws.</summary>

@@ -63,9 +63,12 @@ public partial class Commands
     }
 
     /// <summary>State of BuildDocEntries: the key of the document group the row updates.</summary>
-    private sealed partial class DocUpdateContext
+    private sealed class DocUpdateContext
     {
         public string key;
+
+        internal void RunKeyUpdate(Database db, ProjectSettings s, List<Ui.UpdateReport> reports, List<string> skipped) =>
+            UpdateSingleDoc(db, s, key, reports, skipped);
     }
 
     /// <summary>State of UpdateSingleDoc: the open transaction the placed tables are read in.</summary>
