@@ -12,8 +12,6 @@ namespace Ixdavel.Acad;
 
 public static partial class CableLayout
 {
-    // Journal stays out of the build: it needs LinePiece.Kind/LayoutKind, LayoutResult.OfflineM
-    // and KlLineRecord.Phases, which stand nowhere (see left.txt).
     public static DocTable Journal(Database db, Transaction tr, ProjectSettings s)
     {
         var reference = Reference;
@@ -174,7 +172,7 @@ public static partial class CableLayout
             journal.Notes.Add(StringTable.Cta());
         }
         // Layouts lying off the drawn line by more than the snap tolerance add a warning note.
-        if (plan.Layouts.Values.Any(l => l.OfflineM > SnapMergeM))
+        if (plan.OffAxis.Any(o => o.Distance > SnapMergeM))
         {
             journal.Notes.Add(StringTable.aVZ());
         }
