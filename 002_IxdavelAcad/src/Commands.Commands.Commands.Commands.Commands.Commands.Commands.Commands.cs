@@ -34,12 +34,17 @@ public partial class Commands {
 
     //The plan is decided before anything is written, so a rejected route leaves the drawing as it was.
     var model = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(start, OpenMode.ForWrite);
-    Drawing.UpdateRouteData(tr, model, data => AddRouteCircuit(data, name, section, circuits));
-    var poles = Drawing.OwnPolesOnRoute(db, tr, model, s).ToDictionary(p => p.Item1.Number, p => p.Item1);
+    var request = new CircuitRequest { circuits = circuits, name = name, section = section, Transaction = tr };
+    Drawing.UpdateRouteData(tr, model, request.AddRouteCircuit);
+    // Keyed by the handle text, as the plan's mark changes name their poles.
+    var poles = Drawing.OwnPolesOnRoute(db, tr, model, s).ToDictionary(p => p.Item1.Id.Handle.ToString(), p => p.Item1);
     // This count comes from the route as it was read before the circuit was added. Only routes
     // that leave from a circuit above it are shifted.
     var linesBefore = route.Circuits.Count;
-    foreach (var consumer in DistributionBoard.All(db, tr).Where(c => c.RouteId == route.Id))
+    request.poles = poles;
+    request.linesBefore = linesBefore;
+    // Boards on this route's poles that name a circuit above the old count go back to circuit 1.
+    foreach (var consumer in DistributionBoard.All(db, tr).Where(request.IsNewCircuitPole))
     { consumer.Circuit = 1; DistributionBoard.Write(db, tr, consumer, s); }
 
     //Routes that start from one of this route's poles and leave it from a circuit after the existing ones.
@@ -61,8 +66,8 @@ public partial class Commands {
       // A planned mark with no matching pole on this route is skipped.
       if (!poles.TryGetValue(marked.Id, out var pole)) continue;
       var changed = false;
-      // Consumers with a negative line on the chosen section are moved to circuit 1.
-      foreach (var consumer in pole.Consumers.Where(c => c.Line < 0 && c.Circuit == section)) { consumer.Circuit = 1; changed = true; }
+      // Consumers that name a circuit above the old count are moved to circuit 1.
+      foreach (var consumer in pole.Consumers.Where(request.IsNewConsumer)) { consumer.Circuit = 1; changed = true; }
       //The mark follows the plan unless the pole's mark is locked.
       if (!marked.Missing && marked.To != pole.Mark && !pole.MarkLocked) { pole.Mark = marked.To; changed = true;
         // A variant index past the new mark's variant list drops back to 0. Variant 3 on a mark
@@ -70,7 +75,7 @@ public partial class Commands {
         if (App.Reference.Supports.TryGetValue(pole.Mark, out var newMark) && pole.Variant >= newMark.Variants.Count) pole.Variant = 0; }
       if (!string.IsNullOrEmpty(pole.MarkBefore) && App.Reference.Supports.TryGetValue(pole.MarkBefore, out var previous))
       {
-        var counterpart = Ixdavel.Core.Placement.CircuitRules.Counterpart(previous, circuits, App.Reference, ref note, null);
+        var counterpart = Ixdavel.Core.Placement.CircuitRules.Counterpart(previous, circuits, App.Reference, out note, null);
         if (counterpart is not null && counterpart.Mark != pole.MarkBefore) { pole.MarkBefore = counterpart.Mark; changed = true; }
       }
       // The pole is written only when a consumer, its mark or its earlier mark actually changed.
@@ -84,7 +89,7 @@ public partial class Commands {
     {
       // The head is the first exit-cable head that resolves to a pole. When there is none, the
       // standalone check is skipped.
-      var head = FeedChecks.ExitCables(db, tr, route).Values.Select(l => Drawing.ReadPole(tr, l.Head)).FirstOrDefault(p => p is not null);
+      var head = FeedChecks.ExitCables(db, tr, route).Values.Select(request.EndPole).FirstOrDefault(p => p is not null);
       if (head is not null)
       {
         var pole = Drawing.ReadPole(tr, head.Id);
@@ -145,7 +150,7 @@ public partial class Commands {
     }
     // Spans are refreshed after every pole change so that lengths match the final positions.
     RefreshRouteSpans(db, tr, start, s);
-    var spans = Drawing.Spans(db, tr, start, s).Count(sp => sp.ExitCableLength is not null);
+    var spans = Drawing.Spans(db, tr, start, s).Count(sp => sp.Max is not null);
     result.AppendLine(spans > 0 ? $"Габариты участков переписаны ({spans} пролёт.)." : "Габариты участков переписаны.");
     result.Append($"Описание столбов {line} и состав ТП {name} переписаны по общей процедуре. Если линия не развита до вершины-гасителя — компл. ТП {name} допишите вручную.");
     foreach (var w in BuildRouteWarnings(Drawing.ReadRoute(tr, start, s), s)) result.Append("\n" + w);
@@ -168,7 +173,7 @@ public partial class Commands {
     // The post code is passed to the plan only when no other circuit besides the first remains.
     var same = route.Circuits.Skip(1).Where(c => c.Number != circuit).Select(c => c.Number).ToList();
     return Ixdavel.Core.Placement.CircuitRules.Plan(
-      poles.Select(p => new Ixdavel.Core.Placement.CircuitPole(p.Item1.Mark, p.Item2)).ToList(), spans.Select(sp => sp.Length).ToList(), crossing, same,
+      poles.Select(DelegateCache.Instance.CalcResultOf).ToList(), spans.Select(DelegateCache.Instance.SpanSection3).ToList(), crossing, same,
       App.Reference, count => Drawing.SpanLookup(db, tr, route.Id, count, s),
       same.Count == 0 ? postCode : null);
   }
