@@ -173,9 +173,9 @@ namespace Ixdavel.Acad
                     // First throws if no trench has at least two members. The catch block then
                     // logs it as an error. Among the candidates, the trench with the most members
                     // wins, then the longest.
-                    var t = plan.Trenches.Where(x => x.Members.Count >= 2).OrderByDescending(x => x.Members.Count).ThenByDescending(x => x.Length).First();
+                    var t = plan.Trenches.Where(x => x.Members.Count >= 2).OrderByDescending(x => x.Members.Count).ThenByDescending(x => x.LengthM).First();
                     ctx.TrenchObjectId = t.Id; ctx.TrenchId = CableLayout.HandleOf(ctx.TrenchObjectId); ctx.members = t.Members.Count;
-                    var sec = plan.Sections.Where(ctx.MatchesTrenchId).OrderByDescending(q => q.Length).First();
+                    var sec = plan.Sections.Where(ctx.MatchesTrenchId).OrderByDescending(q => q.LengthM).First();
                     // The midpoint and slot are kept so the section can be found again after
                     // renumbering and rebuilding at line 165.
                     ctx.mid = (sec.FromM + sec.ToM) / 2;

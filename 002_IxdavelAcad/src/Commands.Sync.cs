@@ -28,15 +28,15 @@ public partial class Commands
         {
             // Only poles with RiseInstall equal to 1 count, sorted by natural number order; the
             // drawing needs at least two, or the indexing below throws.
-            var anchored = En.AllPoles(my, tr).Where(p => p.RiseInstall == 1).OrderBy(p => p.Number, Spec.NaturalComparer.Instance).ToList();
+            var anchored = PoleLayout.AllPoles(my, tr).Where(p => p.RiseInstall == 1).OrderBy(p => p.Number, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
             flag = anchored[0];
             j.Pole7 = anchored[1];
             // These totals are taken before anything is inserted, so the first check can show that
             // the sync changed none of them.
-            eoAll = En.AllPoles(my, tr).Count;
+            eoAll = PoleLayout.AllPoles(my, tr).Count;
             eoRows = BuildPoleTable(my, tr, ps).Rows.Count;
-            eoLen = BuildInstallationRows(En.AllPoles(my, tr)).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
-            pole = En.AllPoles(my, tr).Sum(PoleData => PoleData.RiseInstall ?? 0);
+            eoLen = BuildInstallationRows(PoleLayout.AllPoles(my, tr)).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
+            pole = PoleLayout.AllPoles(my, tr).Sum(PoleData => PoleData.RiseInstall ?? 0);
             tr.Commit();
         }
         // the lamp column stands beside the first pole, the line arm on the second
@@ -44,9 +44,9 @@ public partial class Commands
         EnOutLampRecord outRec, lineArm;
         using (var tr = my.TransactionManager.StartTransaction())
         {
-            outRec = new EnOutLampRecord { Position = flag.Position + new Vector3d(0, CoaxialDupM, 0), Rotation = -Math.PI / 2, Lamp = ps.Lamps[0].Key, Source = EnOut.OtherSource, HeightM = 6.0, ArmM = 0.5, TiltDeg = 10 };
+            outRec = new EnOutLampRecord { Position = flag.Position + new Vector3d(0, CoaxialDupM, 0), Rotation = -Math.PI / 2, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceExisting, HeightM = 6.0, ArmM = 0.5, TiltDeg = 10 };
             j.EntityId = EnOut.Insert(my, tr, outRec, ps);
-            lineArm = new EnOutLampRecord { Position = j.Pole7.Position, Rotation = rot, Lamp = ps.Lamps[0].Key, Source = EnOut.LinesSource, HeightM = 0 };
+            lineArm = new EnOutLampRecord { Position = j.Pole7.Position, Rotation = rot, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceEo, HeightM = 0 };
             twinId = EnOut.Insert(my, tr, lineArm, ps);
             tr.Commit();
         }
@@ -57,19 +57,19 @@ public partial class Commands
         {
             var match = new PoleLinkMatch { Parent = j, Transaction = tr };
             var sums = new EnRowsSum();
-            var poles = En.AllPoles(my, tr);
+            var poles = PoleLayout.AllPoles(my, tr);
             double eLen = BuildInstallationRows(poles).Where(PoleData => PoleData.Kind == "инлайн").Sum(PoleData => PoleData.MeasureLength);
             sh(poles.Count == eoAll && BuildPoleTable(my, tr, ps).Rows.Count == eoRows
                 && Math.Abs(eLen - eoLen) < 1e-9
                 && Math.Abs(poles.Sum(PoleData => PoleData.RiseInstall ?? 0) - pole) < 1e-9,
               $"poles {poles.Count}/{eoAll}, L07 {eLen}/{eoLen}, SUMIF {poles.Sum(PoleData => PoleData.RiseInstall ?? 0)}/{pole}");
 
-            sh(Props.KindOf(tr, j.EntityId) == EnOut.OutLamp, $"kind {Props.KindOf(tr, j.EntityId)}");
+            sh(Props.KindOf(tr, j.EntityId) == EnOut.Kind, $"kind {Props.KindOf(tr, j.EntityId)}");
             var works = new List<string>(); var ints = new List<string>();
-            var cells = Lighting.Places(my, tr, ps, works, ints).Where(p => p.Kind == EnOut.OutLamp).ToList();
+            var cells = EnOut.Places(my, tr, ps, works, ints).ToList();
             // With no scale set, drawing units count as metres.
             var ppu = ps.MetersPerUnit ?? 1;
-            bool cellOk = cells.Count == 1 && cells[0].Source == EnOut.OtherSource && Math.Abs(cells[0].Z - 6) < 1e-9
+            bool cellOk = cells.Count == 1 && cells[0].Source == EnOut.SourceExisting && Math.Abs(cells[0].Z - 6) < 1e-9
                 && Math.Abs(cells[0].TiltDeg - 10) < 1e-9
                 && Math.Abs(cells[0].X - flag.Position.X * ppu) < 1e-6
                 && Math.Abs(cells[0].Y - (flag.Position.Y + CoaxialDupM) * ppu + 0.5) < 1e-6
@@ -89,8 +89,8 @@ public partial class Commands
             // drawing.
             sh(used || !Labels.BlockAvailable(my, tr), "koshtorys block or its labels are missing");
 
-            var doc = KlX.WorksAll(my, tr, ps);
-            sums.StartIndex = doc.Rows.FindIndex(r => r[0] == KlX.EnBerth);
+            var doc = CrossingMarks.WorksAll(my, tr, ps);
+            sums.StartIndex = doc.Rows.FindIndex(r => r[0] == SyncMarkers.EnBerth);
             // With no later section, the end of the table bounds the block; with no header, the
             // block is empty.
             int sections = sums.StartIndex < 0 ? 0 : doc.Sections.Where(sums.IsAfterStart).DefaultIfEmpty(doc.Rows.Count).Min();
@@ -103,10 +103,10 @@ public partial class Commands
             double cableM = double.Parse(BuildCableTable(my, tr, ps).Rows.Last()[7], App.Ru);
             // For a branch whose first segment has no From pole, its start rise is removed from
             // the cable total before comparing with the works table.
-            foreach (var line in En.AllLines(my, tr).Where(l => l.IsBranch))
+            foreach (var line in PoleLayout.AllLines(my, tr).Where(l => l.IsBranch))
             {
-                var ls = En.Segments(tr, line, poles, ps).FirstOrDefault();
-                if (ls is not null && ls.From == null) cableM -= En.Data(line).RiseStartM;
+                var ls = PoleLayout.Segments(tr, line, poles, ps).FirstOrDefault();
+                if (ls is not null && ls.From == null) cableM -= PoleLayout.Data(line).RiseStartM;
             }
             sh(sums.StartIndex >= 0
                 && sums.SumRowsFrom(StringTable.aSN()) == eoLen
@@ -125,7 +125,7 @@ public partial class Commands
             sb.AppendLine($"Вуличне освітлення: {sums.SumRowsFrom(StringTable.aSN())}; {sums.SumRowsFrom(StringTable.bGX())}/{sums.SumRowsFrom(StringTable.bGY())}/{sums.SumRowsFrom(StringTable.bGy())}/{sums.SumRowsFrom(StringTable.bGZ())}; Л = {App.Num(cableM, StringTable.eX())} м");
             var qi = EnOut.Remarks(my, tr, ps, poles);
             // The remark must name the pole but must not expose the lamp's entity handle.
-            sh(qi.Any(p => p.Contains(KlX.Q1ClipRu)) && qi.Any(j.ContainsPoleNumber) && !qi.Any(j.ContainsEntityHandle),
+            sh(qi.Any(p => p.Contains(SyncMarkers.Q1ClipRu)) && qi.Any(j.ContainsPoleNumber) && !qi.Any(j.ContainsEntityHandle),
               "remark: " + string.Join("; ", qi));
             tr.Commit();
         }

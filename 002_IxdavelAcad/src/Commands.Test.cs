@@ -86,7 +86,7 @@ public partial class Commands
                         }
                     }
 
-                    Dictionary<string, (Point3d Mid, List<ObjectId> Ids)> placed = GetPlacedTables(db, tr);
+                    Dictionary<string, (Point3d Mid, List<ObjectId> Ids)> placed = GetPlacedTables(db);
                     report.AppendLine($"листы: калькул {s.CalcTableKinds}, внутри отмен {s.CalcTableOff}; линии {placed.Keys.Count}, а объектов контуров {placed.Values.Sum(entry => entry.Ids.Count)}");
                     foreach (Dialogs.ReportBlock? block in CalcReport(results, s, false, false).Where(b => b.Heading == null))
                     {
@@ -180,7 +180,7 @@ public partial class Commands
                 {
                     foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                     {
-                        if (!id.IsErased && id.ObjectClass.DxfName == Config.InsertDxf && tr.GetObject(id, OpenMode.ForRead) is BlockReference candidate &&
+                        if (!id.IsErased && id.ObjectClass.DxfName == "INSERT" && tr.GetObject(id, OpenMode.ForRead) is BlockReference candidate &&
                             NzStore.Kind(tr, candidate) == Config.KindStreetPlan)
                         {
                             planId = id;
@@ -207,7 +207,7 @@ public partial class Commands
                 {
                     // Sync is timed without an outer transaction, and the result is read back in a
                     // separate read-only transaction.
-                    long syncMs = MeasureElapsedMs(() => Labels.Sync(db, s));
+                    long syncMs = MeasureElapsedMs(() => { using Transaction syncTr = db.TransactionManager.StartTransaction(); Labels.Sync(db, syncTr, s); syncTr.Commit(); });
                     using (OpenCloseTransaction tr = db.TransactionManager.StartOpenCloseTransaction())
                     {
                         BlockReference plan = (BlockReference)tr.GetObject(planId, OpenMode.ForRead);
@@ -231,7 +231,7 @@ public partial class Commands
                     {
                         // The DXF name is checked first, so the object is opened only for inserts
                         // and polylines. Then its stored kind must be a house mark.
-                        if (!id.IsErased && id.ObjectClass.DxfName is Config.InsertDxf or Config.PolylineDxf && NzStore.Kind(tr, (Entity)tr.GetObject(id, OpenMode.ForRead)) == Config.KindHouseMark)
+                        if (!id.IsErased && id.ObjectClass.DxfName is "INSERT" or "LWPOLYLINE" && NzStore.Kind(tr, (Entity)tr.GetObject(id, OpenMode.ForRead)) == NzStore.HouseKind)
                         {
                             Entity house = (Entity)tr.GetObject(id, OpenMode.ForRead);
                             if (house is BlockReference flagged && Labels.Unseenable(tr, flagged))
