@@ -90,7 +90,7 @@ public static class NzStore
     public const string KeyHeads = "heads";
     public const string KeyHeadSt = "headst";
     public const string KeyPrimaryHandle = "primary";
-    public const string KeyFromCircuit = "fromcircuit";
+    public const string KeyFromCircuit = Ixdavel.Core.Placement.RouteCircuit.RouteCircuitKey;
     public const string KeyLightingCircuit = "lcircuit";
     public const string KeyPickedCircuit = "pcircuit";
 
