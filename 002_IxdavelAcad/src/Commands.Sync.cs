@@ -103,7 +103,7 @@ public partial class Commands
             double cableM = double.Parse(BuildCableTable(my, tr, ps).Rows.Last()[7], App.Ru);
             // For a branch whose first segment has no From pole, its start rise is removed from
             // the cable total before comparing with the works table.
-            foreach (var line in PoleLayout.AllLines(my, tr).Where(l => l.IsBranch))
+            foreach (var line in PoleLayout.AllLines(my, tr).Where(l => PoleLayout.Data(l).FromPole.Length > 0 && poles.Any(p => CableLayout.HandleOf(p.Id) == PoleLayout.Data(l).FromPole)))
             {
                 var ls = PoleLayout.Segments(tr, line, poles, ps).FirstOrDefault();
                 if (ls is not null && ls.From == null) cableM -= PoleLayout.Data(line).RiseStartM;

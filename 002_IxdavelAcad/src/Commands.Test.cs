@@ -38,10 +38,9 @@ public partial class Commands
                 foreach (TpRecord tp in FeedChecks.All(db, tr))
                 {
                     report.AppendLine($"  TP «{tp.Name}» #{tp.Id.Handle}: линии {string.Join(";", FeedChecks.FeederLines(db, tr, tp.Id, s).Select(DelegateCache.Instance.FormatTpLine))}");
-                    // A calculation input belongs to this TP only when its voltage matches and its
-                    // node ids are exactly the set of the TP's terminal handles. A partial overlap
-                    // does not count.
-                    foreach (CalcInput input in inputs.Where(candidate => candidate.VoltageKv == tp.Voltage && candidate.NodeIds.SetEquals(FeedChecks.HandleIds(tr, tp.TerminalHandles))))
+                    // A calculation input belongs to this TP when its source is the TP's handle
+                    // (as EkScheme.Calc picks a TP's inputs).
+                    foreach (CalcInput input in inputs.Where(candidate => candidate.SourceId == CableLayout.HandleOf(tp.Id)))
                     {
                         report.AppendLine($"    {input.LineName}: {input.Kind} ({input.Nodes.Count} уз.) от «{input.Nodes[0].Name}» ключ {input.LineKey}");
                     }
