@@ -24,4 +24,10 @@ public partial class Commands
         if (App.IsConsole) return;   // инспекция в консоли не стартует интерфейс
         Ui.PaletteHost.Show(5);
     }
+
+    [CommandMethod("NZ_SELFTEST_LOOK")]
+    public void SelfTestLook()
+    {
+        ErrorLog.Run("NZ_SELFTEST_LOOK", GenerateRouteReport);
+    }
 }
