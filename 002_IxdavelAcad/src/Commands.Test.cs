@@ -110,7 +110,7 @@ public partial class Commands
                         Extents3d markExtents = mark.GeometricExtents;
                         foreach (BlockReference? label in labelsByPole[poleId])
                         {
-                            if (Labels.SheetVisible(tr, label) is Extents3d sheetExtents)
+                            if (Labels.BlockExtents(tr, label) is Extents3d sheetExtents)
                             {
                                 if (ExtentsOverlap(markExtents, sheetExtents))
                                 {
@@ -180,7 +180,7 @@ public partial class Commands
                     foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                     {
                         if (!id.IsErased && id.ObjectClass.DxfName == "INSERT" && tr.GetObject(id, OpenMode.ForRead) is BlockReference candidate &&
-                            NzStore.Kind(tr, candidate) == Config.KindStreetPlan)
+                            NzStore.Kind(tr, candidate) == NzStore.LabelKind)
                         {
                             planId = id;
                             break;
@@ -249,7 +249,7 @@ public partial class Commands
                             report.AppendLine($"  дом {pole?.Number ?? "?"} {(house is BlockReference ? "блок" : "выноска")}: заговаривает {(label.HasValue ? label.Value.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).Length : 0)}");
                             if (house is BlockReference labelBlock)
                             {
-                                Extents3d? sheetExtents = Labels.SheetVisible(tr, labelBlock);
+                                Extents3d? sheetExtents = Labels.BlockExtents(tr, labelBlock);
                                 report.AppendLine($"    мир ({FormatOffsetFromPole(labelBlock.Position, pole)})/виден {Labels.IsFlippedFlagSet(labelBlock)}/" +
                                                   $"невид ({(Labels.GetTipPoint(labelBlock) is Point3d tip ? FormatOffsetFromPole(tip, pole) : "—")})/" +
                                                   $"лист {(sheetExtents is Extents3d sheet ? FormatOffsetFromPole(sheet.MinPoint, pole) + ".." + FormatOffsetFromPole(sheet.MaxPoint, pole) : "—")}");
