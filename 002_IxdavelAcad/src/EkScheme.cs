@@ -14,7 +14,7 @@ using Str = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-public static class EkScheme
+public static partial class EkScheme
 {
 	public const string Layer = "NZ_СХЕМА_ЭК";
 	public const string BlockPrefix = "NZ_SH_";
