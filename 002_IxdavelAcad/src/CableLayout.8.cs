@@ -237,7 +237,7 @@ namespace Ixdavel.Acad
 					// Only pieces laid in earth are tied to a trench; others keep Shared null even
 					// inside a shared span.
 					var sh = Ixdavel.Core.Kl.LayingKinds.InEarth(span.Kind) ? lay.Shared.FirstOrDefault(x => x.FromM <= mid && mid < x.ToM) : null;
-					lay.Pieces.Add(new LinePiece { FromM = kns[i], ToM = kns[i + 1], Laying = span, Shared = sh });
+					lay.Pieces.Add(new LinePiece { FromM = kns[i], ToM = kns[i + 1], Laying = span, Shared = sh, Layout = lay });
 				}
 
 				// A short piece in earth between pieces not in earth takes the laying of its neighbour.
