@@ -23,7 +23,12 @@ public partial class App : IExtensionApplication
         FeedbackService.Init();
         LicenseGuard.Initialize();
         GeneralFacts.Register();
+        Props.Start();
         LiveSync.Start();
+        // Grip overrules of cable lines, symbols and grounding polylines.
+        KlGripOverrule.Start();
+        SymbolGrips.Start();
+        GroundGrips.Start();
         // Palettes and context menus are windows: only where AutoCAD has a window.
         if (!IsConsole)
         {
