@@ -9,7 +9,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and the diagnostic command bodies of Commands.106.Rest.cs, written from their
+// Closure states and the diagnostic command bodies of Commands.106.cs, written from their
 // callers.
 public partial class Commands
 {

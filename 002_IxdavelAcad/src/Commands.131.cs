@@ -18,6 +18,167 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+        private void RunUpdate(ObjectId[] picked)
+        {
+            var doc = Doc;
+            var db = doc.Database;
+            var ed = doc.Editor;
+            var set = ProjectSettings.Load(db);
+
+            if (db.CurrentSpaceId != SymbolUtilityServices.GetBlockModelSpaceId(db))
+            {
+                Report(Strings.UpdNotMs);
+                return;
+            }
+
+            // Old frames are converted before the items are built, so the items see the converted
+            // frames.
+            Tables.ConvertOldSheetFrames(db);
+
+            var my = BuildItems(db, set);
+            ObjectId justOne = ObjectId.Null;
+            List<ReportItem> chosen;
+            if (picked != null)
+            {
+                // If the selection touches several items, the first in list order wins.
+                var hitU = my.FirstOrDefault(z => z.Ids.Intersect(picked).Any());
+                if (hitU == null) { Report(Strings.UpdNotZone); return; }
+                if (!hitU.Actionable) { Report(Strings.UpdItem + hitU.Title + Strings.UpdIs + hitU.Status + Strings.UpdManual); return; }
+                // In the console, old items and items carrying a hand-edit warning are built
+                // without asking.
+                if ((hitU.State == UpdateState.Old || hitU.HandWarn.Length > 0) && !App.IsConsole
+                    && !Dialogs.Confirm(Strings.UpdItem + hitU.Title + Strings.UpdNotStocked +
+                           (hitU.HandWarn.Length > 0 ? hitU.HandWarn : hitU.Status) + Strings.UpdBuildAnyway))
+                    return;
+
+                chosen = new List<ReportItem> { hitU };
+                if (hitU.ApplyOne != null)
+                    justOne = hitU.Ids.Intersect(picked).First();
+            }
+            else if (App.IsConsole)
+            {
+                // A one-shot override takes precedence over the environment variable. It is
+                // cleared right away so it affects only this run.
+                var keys = UpdKeysNext ?? Environment.GetEnvironmentVariable(Strings.UpdKeys);
+                UpdKeysNext = null;
+                // With no keys, every actionable item is taken. The changed keyword takes
+                // actionable changed items. Anything else is read as a list of state numbers.
+                chosen = keys == null ? my.Where(z => z.Actionable).ToList()
+                    : keys == Strings.UpdChanged ? my.Where(z => z.Actionable && z.State == UpdateState.Stale).ToList()
+                    : my.Where(z => keys.Split(',', ';', ' ').Select(t => t.Trim())
+                                       .Contains(((int)z.State).ToString())).ToList();
+            }
+            else
+            {
+                var rows = my.Select(z => new Ixdavel.Acad.Ui.UpdateDocsWindow.DocRow
+                {
+                    Group = z.Group, Title = z.Title, How = z.How, Status = z.Status, Kind = z.Kind,
+                    HandWarn = z.HandWarn, Checked = z.Checked, Enabled = z.Actionable
+                }).ToList();
+                if (rows.All(r => !r.Enabled))
+                {
+                    Report(Strings.UpdNoneNow + (my.Count <= 2 ? Strings.UpdChooseAll : ""));
+                    return;
+                }
+                var picker = new Ixdavel.Acad.Ui.UpdateDocsWindow(
+                    Strings.UpdWhatUpdate + Path.GetFileNameWithoutExtension(db.Filename) + Strings.UpdBracket, rows);
+                if (Modal.Show(picker) != true)
+                {
+                    // Rows map one-to-one onto my, so the row index is also an index into my.
+                    if (picker.ShowRow >= 0) ZoomToEntities(ed, db, my[picker.ShowRow]);
+                    return;
+                }
+                chosen = picker.Chosen.Select(i => my[i]).ToList();
+            }
+
+            var report = new List<UpdateReport>();
+            var notes = new List<string>();
+            // The first Info item's Apply (the calculation summary's) runs before the chosen items on every run that wasn't
+            // started from a selection, whether or not it was chosen.
+            var corr = my.FirstOrDefault(z => z.State == UpdateState.Info);
+            if (corr != null && corr.Apply != null && picked == null)
+                corr.Apply(db, set, report, notes);
+            // Apply callbacks add leftover frames to this list. It is taken and reset in finally,
+            // so the frames are still processed after a failure and the field is never left
+            // filled.
+            SpareFrames = new List<(string, ObjectId)>();
+            try
+            {
+                // Console state-number keys can select items that aren't actionable, so this
+                // filter applies on every path. Items run by sort rank, not in the order they were
+                // chosen.
+                foreach (var d in chosen.Where(z => z.Actionable).OrderBy(DelegateCache.Instance.GetSortRank))
+                {
+                    int reportMark = report.Count;
+                    try
+                    {
+                        if (!justOne.IsNull && d.ApplyOne != null)
+                            d.ApplyOne(db, set, justOne, report, notes);
+                        else
+                            d.Apply?.Invoke(db, set, report, notes);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        ErrorLog.Note(ex, Strings.UpdUpdateErr, Strings.UpdCrash);
+                        report.Add(new UpdateReport { Title = d.Title,
+                            Lines = { new UpdateLine { Text = Strings.UpdFailed + ex.Message, Warn = true } } });
+                    }
+                    // The item's location is copied in only when its Apply added exactly one
+                    // report and that report has no location of its own.
+                    if (report.Count == reportMark + 1 && report[reportMark].Where.Length == 0)
+                        report[reportMark].Where = d.Where;
+                }
+            }
+            finally
+            {
+                var spL = SpareFrames;
+                SpareFrames = null;
+                if (spL != null && spL.Count > 0)
+                    try
+                    {
+                        report.Add(ProcessSpares(db, set, spL, notes));
+                    }
+                    catch (System.Exception ex)
+                    {
+                        ErrorLog.Note(ex, Strings.UpdUpdateErr, Strings.UpdCrash);
+                        report.Add(new UpdateReport { Title = Strings.UpdStrayFrames,
+                            Lines = { new UpdateLine { Text = Strings.UpdCantFixShort + ex.Message, Warn = true } } });
+                    }
+            }
+
+            var manual = my.Where(DelegateCache.Instance.IsHandOrUnknownState).ToList();
+            if (manual.Count > 0 && picked == null)
+                report.Add(new UpdateReport { Title = Strings.UpdAlsoInTitle,
+                    Lines = manual.Select(z => new UpdateLine { Text = z.Title + Strings.UpdColon + z.Status }).ToList() });
+
+            // Counts are keyed per open database. A single-pick run lowers the previous count by
+            // one, never below zero. A full run recounts the manual items with hand edits.
+            StaleCount[db.UnmanagedObject] = picked != null && StaleCount.TryGetValue(db.UnmanagedObject, out var was)
+                ? System.Math.Max(0, was - 1)
+                : manual.Count(z => z.State == UpdateState.Hand);
+
+            var logPath = CopyLineRecords(db, report);
+            // This counts chosen changed items, whether or not their Apply succeeded.
+            int fixedCount = chosen.Count(z => z.State == UpdateState.Stale);
+            App.Message(Strings.UpdBoard + fixedCount
+                + (manual.Count <= 0 ? "" : Strings.UpdHandTail + manual.Count)
+                + Strings.UpdBoardEnd
+                + (logPath.Length > 0 ? Strings.UpdJournal + Path.GetFileName(logPath) + Strings.UpdJournalEnd : ""));
+            foreach (var n in notes) App.Message(Strings.UpdNote + n);
+
+            if (App.IsConsole)
+            {
+                var seedDir = Environment.GetEnvironmentVariable(Strings.UpdLogDir) ?? Path.GetTempPath();
+                // The file is overwritten on each console run.
+                File.WriteAllText(Path.Combine(seedDir, Strings.UpdTxt),
+                    string.Join(Environment.NewLine + Environment.NewLine, report.Select(r => r.Text())), new UTF8Encoding(true));
+                return;                                          
+            }
+            Modal.Show(new UpdateReportWindow(report,
+                (logPath.Length > 0 ? Strings.UpdFullReport + Path.GetFileName(logPath) + Strings.UpdInTitle
+                                    : Strings.UpdProtocolShort) + Strings.UpdDone));
+        }
+
         private static void ZoomToEntities(Editor ed, Database db, ReportItem z)
         {
             var picked = z.Ids.Where(id => !id.IsNull && !id.IsErased).ToArray();

@@ -309,6 +309,14 @@ namespace Ixdavel.Acad
       }
     }
 
+    private void EnableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), true);
+
+    private void DisableFirstFlag() => ApplyPoleLocks(StringTable.Vx(), false);
+
+    private void EnableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), true);
+
+    private void DisableSecondFlag() => ApplyPoleLocks(StringTable.Vo(), false);
+
     /// <summary>
     /// A null state returns an empty string, not the text.
     /// </summary>
@@ -325,6 +333,31 @@ namespace Ixdavel.Acad
       }
 
       return "";
+    }
+
+    private static List<string> CollectLabeledBlocks(Transaction tr, out int count, ref DatabaseSlot slot)
+    {
+      var lines = new List<string>();
+      count = 0;
+      var modelSpace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(slot.db), OpenMode.ForRead);
+      foreach (ObjectId id in modelSpace)
+      {
+        // The DXF class is checked before opening so other objects are never opened.
+        if (id.IsErased || id.ObjectClass.DxfName != StringTable.fn()) continue;
+        if (tr.GetObject(id, OpenMode.ForRead) is not BlockReference block) continue;
+        if (!Labels.GetShelfLength(block).HasValue) continue;
+
+        // Counted even when the label text is empty, so count can exceed the number of lines.
+        count++;
+        string text = Labels.DescribeShelfConflict(tr, block, 0.2);
+        if (!string.IsNullOrEmpty(text))
+        {
+          // Rotation is stored in radians; π/2 prints as 90.
+          lines.Add(id.Handle + StringTable.Text710() + (block.Rotation * 180.0 / Math.PI).ToString(StringTable.eX()) + StringTable.Cgq() + text);
+        }
+      }
+
+      return lines;
     }
 
     internal static string FormatNumber4(double value) => value.ToString(StringTable.eY(), CultureInfo.InvariantCulture);

@@ -15,10 +15,221 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
+        /// <summary>
+        /// Runs every scenario in a fixed order on the open drawing, then writes the report and
+        /// prints the result. An exception anywhere skips all remaining checks and counts as one
+        /// failure.
+        /// </summary>
+        private void RunReport2()
+        {
+            var logger = new ProjectLogger();
+            var doc = Doc;
+            logger.database = doc.Database;
+            logger.log = new StringBuilder();
+            logger.badRows = 0;
+            logger.rows = 0;
+            // The progress and report files go to the folder named by the debug environment
+            // variable, or the temp folder when it is unset.
+            logger.progress = Path.Combine(Environment.GetEnvironmentVariable(StringTable.DebugDirVariable()) ?? Path.GetTempPath(), StringTable.ProgressFileName());
+            // A failed progress write is swallowed so the self-test still runs when that folder
+            // cannot be written.
+            try
+            { File.WriteAllText(logger.progress, StringTable.GetString30()); }
+            catch { }
+            try
+            {
+                var caption = new HouseCaptionBuilder();
+                caption.logger = logger;
+                App.RegisterLayerLooks();
+                caption.projectSettings = ProjectSettings.Load(logger.database);
+                // Incomplete settings are replaced by defaults, saved, then loaded back, so later
+                // steps see the settings as the drawing stores them.
+                if (!caption.projectSettings.IsComplete)
+                {
+                    caption.projectSettings = new ProjectSettings
+                    {
+                        Wind = StringTable.DefaultWind(), Ice = StringTable.DefaultIce(), BuiltUp = true, MetersPerUnit = 1,
+                        Section = 35, LoadMethod = StringTable.DefaultLoadMethod()
+                    };
+                    caption.projectSettings.Save(logger.database);
+                    caption.projectSettings = ProjectSettings.Load(logger.database);
+                }
+                // The label block must exist before the pole label and caption scenarios run.
+                EnsureLabelBlock(logger.database);
+
+                logger.log.AppendLine(StringTable.SelfTestTitle());
+                logger.WriteProgress(StringTable.StepPlacement());
+                RunPlacementScenario(logger.database, caption.projectSettings, logger.LogRow, caption.SyncAll);
+                logger.WriteProgress(StringTable.StepNetwork());
+                BuildNetworkAndReport(logger.database, caption.projectSettings, logger.LogRow, caption.SyncAll);
+                logger.WriteProgress(StringTable.StepSubstation());
+                RunSubstationReport(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepHouseAtPole());
+                AddHouseAtPole(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepVruOnPole());
+                PlaceVruOnPole(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleLayout());
+                BuildPoleLayout(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleLabels());
+                CreatePoleLabels(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleReport());
+                WritePoleReport(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepLampReport());
+                RunLampReport(logger.database, logger.LogRow);
+                logger.WriteProgress(StringTable.StepPoleHouses());
+                ConnectPoleHouses(logger.database, caption.projectSettings, logger.LogRow);
+                logger.WriteProgress(StringTable.StepTables());
+
+                // The settings are reloaded because the earlier scenarios may have changed what is
+                // stored in the drawing.
+                caption.projectSettings = ProjectSettings.Load(logger.database);
+                caption.projectSettings.CalcTableKinds = StringTable.CalcKindsAll();
+                caption.projectSettings.CalcTableOff = StringTable.GetString30();
+                // CalculateAndPlaceTables takes no settings argument, so the table kinds must be
+                // saved to the drawing before it runs.
+                caption.projectSettings.Save(logger.database);
+                CalculateAndPlaceTables();
+                int firstTotal = logger.CountEntries(out int firstPlaced);
+                // A second run on the same drawing is compared with the first, so repeating
+                // placement must not change the table and row counts.
+                CalculateAndPlaceTables();
+                int secondTotal = logger.CountEntries(out int secondPlaced);
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckRepeatPlacement(),
+                    $"{StringTable.TablesPrefix()}{firstPlaced}{StringTable.RowsInfix()}{firstTotal}",
+                    $"{StringTable.TablesPrefix()}{secondPlaced}{StringTable.RowsInfix()}{secondTotal}");
+
+                // All placed tables are moved by 40 m and -25 m, converted to drawing units. The
+                // first group also loses its placement and position data and gets a rewritten key.
+                // The next placement run must keep the moved tables and keep the key list
+                // unchanged.
+                using (var tr = logger.database.TransactionManager.StartTransaction())
+                {
+                    var placed = GetPlacedTables(logger.database);
+                    var shift = Matrix3d.Displacement(new Vector3d(caption.projectSettings.ToUnits(40d), caption.projectSettings.ToUnits(-25d), 0d));
+                    foreach (var id in placed.Values.SelectMany(v => v.Item2))
+                        ((Entity)tr.GetObject(id, OpenMode.ForWrite)).TransformBy(shift);
+                    // First() throws when no tables were placed. The outer catch then records one
+                    // failure.
+                    var first = placed.First();
+                    var movedKey = first.Key.Replace(StringTable.GetString150(), StringTable.KeySeparatorReplacement()) + StringTable.MovedKeySuffix();
+                    foreach (var id in first.Value.Item2)
+                    {
+                        var obj = tr.GetObject(id, OpenMode.ForWrite);
+                        var data = NzStore.Read(tr, obj);
+                        data.Remove(StringTable.KeyPlacement());
+                        data.Remove(StringTable.KeyPosition());
+                        data[StringTable.GetString191()] = movedKey;
+                        NzStore.Write(tr, obj, StringTable.TableDataKind(), data, default(ObjectId));
+                    }
+                    tr.Commit();
+                }
+                var keysBefore = logger.ListTableHandles();
+                CalculateAndPlaceTables();
+                int movedTotal = logger.CountEntries(out int movedPlaced);
+                var keysAfter = logger.ListTableHandles();
+                logger.LogRow(StringTable.GroupMovedTables(), StringTable.CheckMovedKept(),
+                    $"{StringTable.TablesPrefix()}{firstPlaced}{StringTable.RowsInfix()}{firstTotal}{StringTable.MovedSuffix()}",
+                    $"{StringTable.TablesPrefix()}{movedPlaced}{StringTable.RowsInfix()}{movedTotal}{StringTable.ListSeparator()}{(keysBefore.SequenceEqual(keysAfter) ? StringTable.SameKeys() : StringTable.ChangedKeysPrefix() + string.Join(StringTable.GetString53(), keysAfter) + StringTable.BeforeInfix() + string.Join(StringTable.GetString53(), keysBefore))}");
+                // Stale entries are listed only when the moved run's count differs from the first
+                // run.
+                if (movedPlaced != firstPlaced)
+                {
+                    var query = new TableEntryQuery();
+                    // This open-close transaction is never committed. It only reads, and the
+                    // finally block disposes it even if the scan throws.
+                    query.transaction = logger.database.TransactionManager.StartOpenCloseTransaction();
+                    try
+                    {
+                        foreach (var entry in ScanPlacedTables(logger.database, query.transaction).Where(query.HasNoTable))
+                            logger.LogRow(StringTable.GroupMovedTables(), StringTable.CheckStaleEntry(), StringTable.Dash(),
+                                StringTable.GetString205() + entry.Key + StringTable.EntrySeparator() + string.Join(StringTable.Comma(), entry.Value.Item2.Select(query.DescribeEntry)));
+                    }
+                    finally
+                    {
+                        query.transaction?.Dispose();
+                    }
+                }
+
+                // Only the local kinds are enabled for this run, and its placed count is compared
+                // with the first full run.
+                caption.projectSettings = ProjectSettings.Load(logger.database);
+                caption.projectSettings.CalcTableKinds = StringTable.CalcKindsLocal();
+                caption.projectSettings.Save(logger.database);
+                CalculateAndPlaceTables();
+                logger.CountEntries(out int localPlaced);
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckLocalKinds(),
+                    $"{StringTable.TablesPrefix()}{firstPlaced}",
+                    $"{StringTable.TablesPrefix()}{localPlaced}");
+                // This check confirms the kinds setting survives a save and load through the
+                // drawing.
+                logger.LogRow(StringTable.GroupTables(), StringTable.CheckKindsSaved(), StringTable.CalcKindsLocal(), ProjectSettings.Load(logger.database).CalcTableKinds);
+
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckAddressFormat(), StringTable.ExpectedAddresses(),
+                    string.Join(StringTable.ListSeparator(), new[] { StringTable.SampleAddress1(), StringTable.SampleAddress2(), StringTable.SampleAddress3(), StringTable.SampleAddress4() }.Select(FormatAddress)));
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckJoinAddress(), StringTable.JoinedAddress(),
+                    DistributionBoard.JoinAddress(StringTable.SampleStreet(), StringTable.SampleHouse()));
+
+                var sampleVru = new VruRecord { Name = StringTable.SampleVruAddress(), End = StringTable.EndKindHouse() };
+                sampleVru.Consumers.Add(new Consumer { Kind = ConsumerKind.Household, Count = 1, StpRow = StringTable.DefaultStpRow() });
+                logger.LogRow(StringTable.GroupCaptions(), StringTable.CheckPlanCaption(), StringTable.ExpectedPlanCaption(),
+                    FormatAddress(StringTable.SampleVruAddress()) + StringTable.ListSeparator() + DistributionBoard.PlanCaption(sampleVru, new ProjectSettings()));
+
+                caption.house = new VruRecord { Name = StringTable.JoinedAddress(), End = StringTable.EndKindHouse() };
+                caption.house.Consumers.Add(new Consumer { Kind = ConsumerKind.Household, Count = 1, StpRow = StringTable.DefaultStpRow() });
+                var powerVru = new VruRecord { Name = StringTable.PowerVruName(), End = StringTable.EndKindHouse() };
+                powerVru.Consumers.Add(new Consumer { Kind = ConsumerKind.Power, Name = StringTable.PowerConsumerName(), PowerKw = 10, CosPhi = CoaxialDupShare, Source = StringTable.PowerSource(), Phases = 3 });
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckHouseCaption(), StringTable.ExpectedHouseCaption(),
+                    $"{DistributionBoard.PlanCaption(caption.house, new ProjectSettings())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyA())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyB())}{StringTable.CaptionSeparator()}{caption.CaptionWithStyle(StringTable.CaptionKeyC())}");
+                logger.LogRow(StringTable.GroupAddresses(), StringTable.CheckPowerCaption(), StringTable.ExpectedPowerCaption(),
+                    DistributionBoard.PlanCaption(powerVru, new ProjectSettings()) + StringTable.ListSeparator() + SignLabels.VruItem(caption.house, new List<string>(), new ProjectSettings()).Top);
+            }
+            catch (System.Exception ex)
+            {
+                logger.log.AppendLine(StringTable.ErrorPrefix() + ex?.ToString());
+                logger.badRows++;
+            }
+
+            logger.log.AppendLine($"{StringTable.TotalPrefix()}{logger.rows}{StringTable.FailedInfix()}{logger.badRows}");
+            logger.log.AppendLine(logger.badRows == 0 && logger.rows > 0 ? StringTable.AllPassed() : StringTable.SomeFailed());
+            // The report is written with a UTF-8 byte order mark. This write is outside the try,
+            // so a failure here ends the command before the editor message.
+            File.WriteAllText(
+                Path.Combine(Environment.GetEnvironmentVariable(StringTable.DebugDirVariable()) ?? Path.GetTempPath(), StringTable.ReportFileName()),
+                logger.log.ToString(), new UTF8Encoding(true));
+            doc.Editor.WriteMessage(StringTable.EditorMessagePrefix() + (logger.badRows == 0 ? StringTable.GetString337() : StringTable.FailMark()) + StringTable.GetString63());
+        }
+
         internal static string FormatAddress(string address)
         {
             var (street, house) = DistributionBoard.SplitAddress(address);
             return street + StringTable.GetString150() + house;
+        }
+
+        internal static string PrefixFirstField(string text, string prefix)
+        {
+            var matcher = new PrefixMatcher { Prefix = prefix };
+            // The text is returned unchanged unless every comma-separated field starts with the
+            // prefix and the first field is exactly the prefix plus the marker. Only then is the
+            // whole list collapsed to the prefix with the all-suffix. Fields are not trimmed.
+            if (!text.Split(',').All(matcher.StartsWithPrefix) || text.Split(',')[0] != matcher.Prefix + StringTable.GetString13())
+                return text;
+            return matcher.Prefix + StringTable.PrefixAllSuffix();
+        }
+
+        private static double SumBomCost(string name, ref BomContext context)
+        {
+            var matcher = new BomNamePrefixMatcher { name = name };
+            // Sums the quantity of every BOM line that the name matcher accepts. It gives 0 when
+            // none match.
+            return context.bom.Where(matcher.HasBomNamePrefix).Sum(DelegateCache.Instance.GetBomQuantity);
+        }
+
+        private static string FindRowValue(string label, ref RowsHolder holder)
+        {
+            var matcher = new LabelMatcher { label = label };
+            // Gives the first matching row's value, or the missing-value text when no row has the
+            // label.
+            return holder.rows.Where(matcher.HasLabel).Select(DelegateCache.Instance.GetValueAsString).FirstOrDefault() ?? StringTable.MissingValue();
         }
 
         internal static string GetCellText(Table table, int row, int column)

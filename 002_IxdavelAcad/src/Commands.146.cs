@@ -688,6 +688,10 @@ namespace Ixdavel.Acad
                 my.TopMedium = true;
             }
 
+            internal string SheetNameOf(XlsxSheet my)
+            {
+                return my.Name;
+            }
 
             internal bool IsDxfClass(ObjectId my)
             {

@@ -540,6 +540,10 @@ public partial class Commands
             return candidate.Usable;
         }
 
+        internal string LineNameWithKind2(KlLineRecord line)
+        {
+            return line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(line) ? StringTable.LoadString17100() : StringTable.GetString30()));
+        }
 
         internal Autodesk.AutoCAD.DatabaseServices.ObjectId LineIdForSet(KlLineRecord line)
         {
@@ -602,6 +606,10 @@ public partial class Commands
             return m.DistM;
         }
 
+        internal string GetCalcLineName((KlLineRecord Line, double F, double T, double DistM) m)
+        {
+            return m.Line.Name + ((Ixdavel.Acad.PoleLayout.IsLine(m.Line) ? StringTable.LoadString17100() : StringTable.GetString30()));
+        }
 
         internal double FirstItemMatches((KlLineRecord Line, double F, double T, double DistM) m)
         {
@@ -753,10 +761,30 @@ public partial class Commands
             return run.Line.Name + StringTable.GetString53() + run.LengthM.ToString(StringTable.GetString2051()) + StringTable.GetString1912();
         }
 
+        internal string SheetName2(Ixdavel.Core.Export.XlsxSheet sheet)
+        {
+            return sheet.Name;
+        }
 
+        internal bool IsSheetZu(Ixdavel.Core.Export.XlsxSheet sheet)
+        {
+            return sheet.Name == StringTable.GetString2693();
+        }
 
+        internal bool IsSheetZw(Ixdavel.Core.Export.XlsxSheet sheet)
+        {
+            return sheet.Name == StringTable.GetString2697();
+        }
 
+        internal bool IsSheetZk(Ixdavel.Core.Export.XlsxSheet sheet)
+        {
+            return sheet.Name == StringTable.GetString2621();
+        }
 
+        internal bool IsSheetZq(Ixdavel.Core.Export.XlsxSheet sheet)
+        {
+            return sheet.Name == StringTable.GetString2685();
+        }
 
         internal bool IsLiveNamed(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {

@@ -764,9 +764,35 @@ public partial class Commands
             Commands.SetSlope(section, 1.0);
         }
 
+        /// <summary>
+        /// Slope 0.5, then protection is applied.
+        /// </summary>
+        internal void ApplyHalfOffsetChecked(TrenchSection section)
+        {
+            Commands.SetSlope(section, 0.5);
+            Commands.ApplyProtection(section);
+        }
 
+        internal void ApplyHalfOffsetAndClear(TrenchSection section)
+        {
+            // Slope 0.5, then the sand top is reset.
+            Commands.SetSlope(section, 0.5);
+            Commands.ResetSandTop(section);
+        }
 
+        internal void ApplyZeroOffsetAndClear(TrenchSection section)
+        {
+            // Slope 0, then the sand top is reset.
+            Commands.SetSlope(section, 0.0);
+            Commands.ResetSandTop(section);
+        }
 
+        internal void ApplyZeroOffsetAndReset(TrenchSection section)
+        {
+            // Slope 0, then a sibling cable is added.
+            Commands.SetSlope(section, 0.0);
+            Commands.AddSiblingCable(section);
+        }
 
         internal bool LacksEntryGround(VruRecord vru)
         {

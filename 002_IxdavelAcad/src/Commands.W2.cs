@@ -15,6 +15,7 @@ public partial class Commands
     private struct NeighborRows
     {
         public Ui.Dialogs.ReportBlock t;
+
         public int k;
     }
 
@@ -33,6 +34,7 @@ public partial class Commands
     private struct DbSettingsState
     {
         public Database db;
+
         public ProjectSettings s;
     }
 
@@ -99,7 +101,6 @@ public partial class Commands
     {
         public Transaction tr;
     }
-
 
     /// <summary>
     /// Sets or clears the "picked by hand" flags (section, device) of the cable lines among the
@@ -202,5 +203,17 @@ public partial class Commands
         /// <summary>An entity's layer and colour index, the description JoinDistinctLayers collapses.</summary>
         internal string DescribeEntityColor(Autodesk.AutoCAD.DatabaseServices.Entity entity) =>
             entity.Layer + ":" + entity.ColorIndex.ToString(CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Recalculates the drawing with <paramref name="settings"/> and returns the result of the
+    /// line named like <paramref name="line"/> (null when it has none) and the substation that
+    /// feeds it.
+    /// </summary>
+    private static CalcResult CalculateLine(Database db, Transaction tr, CalcInput line, ProjectSettings settings, out SubstationResult substation)
+    {
+        var result = NetCalc.CalculateAll(db, tr, settings).FirstOrDefault(r => r.LineName == line.LineName);
+        substation = result == null ? null : NetCalc.Substations.FirstOrDefault(x => x.Lines.Any(l => l.Name == result.LineName));
+        return result;
     }
 }
