@@ -206,7 +206,8 @@ namespace AcadHost
         /// Runs one command as AutoCAD does: the document's lock-mode change first (a veto stops
         /// the command), CommandWillStart, a fresh instance of its class for an instance method,
         /// CommandEnded (or Cancelled/Failed), the lock's release, then the idle event. Text the
-        /// command queued with SendStringToExecute runs after it.
+        /// command queued with SendStringToExecute runs after it. An event handler that throws is
+        /// reported by the stand-in, and the run goes on.
         /// </summary>
         static void RunCommand(Document doc, Dictionary<string, MethodInfo> commands, string name, List<string> answers)
         {

@@ -33,7 +33,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static Autodesk.AutoCAD.Windows.Window MainWindow { get; } = new Autodesk.AutoCAD.Windows.Window();
 
-        /// <summary>Raised by the host when it has nothing to do (after each command).</summary>
+        /// <summary>Raised by the host when it has nothing to do (after each command); a handler that throws is reported.</summary>
         public static event EventHandler Idle;
 
         public static event SystemVariableChangedEventHandler SystemVariableChanged;
@@ -74,7 +74,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         internal static void RaiseIdle()
         {
-            Idle?.Invoke(null, EventArgs.Empty);
+            Handlers.Raise(Idle, nameof(Idle), h => h(null, EventArgs.Empty));
         }
     }
 }

@@ -57,22 +57,23 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal void RaiseCommandWillStart(string globalCommandName)
         {
             CommandInProgress = globalCommandName;
-            CommandWillStart?.Invoke(this, new CommandEventArgs(globalCommandName));
+            var e = new CommandEventArgs(globalCommandName);
+            Handlers.Raise(CommandWillStart, nameof(CommandWillStart), h => h(this, e));
         }
 
         /// <summary>The end of a command: CommandEnded, CommandCancelled or CommandFailed, then no command in progress.</summary>
         internal void RaiseCommandEnded(string globalCommandName, CommandEnd how)
         {
             var e = new CommandEventArgs(globalCommandName);
-            if (how == CommandEnd.Ended) CommandEnded?.Invoke(this, e);
-            else if (how == CommandEnd.Cancelled) CommandCancelled?.Invoke(this, e);
-            else CommandFailed?.Invoke(this, e);
+            if (how == CommandEnd.Ended) Handlers.Raise(CommandEnded, nameof(CommandEnded), h => h(this, e));
+            else if (how == CommandEnd.Cancelled) Handlers.Raise(CommandCancelled, nameof(CommandCancelled), h => h(this, e));
+            else Handlers.Raise(CommandFailed, nameof(CommandFailed), h => h(this, e));
             CommandInProgress = "";
         }
 
         internal void MarkDisposed() { IsDisposed = true; }
         internal void RaiseImpliedSelectionChanged() => ImpliedSelectionChanged?.Invoke(this, EventArgs.Empty);
-        internal void RaiseBeginClose() => BeginDocumentClose?.Invoke(this, new DocumentBeginCloseEventArgs());
+        internal void RaiseBeginClose() => Handlers.Raise(BeginDocumentClose, nameof(BeginDocumentClose), h => h(this, new DocumentBeginCloseEventArgs()));
     }
 
     /// <summary>How a command ended, for Document.RaiseCommandEnded.</summary>

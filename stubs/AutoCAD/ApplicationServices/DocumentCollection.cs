@@ -22,7 +22,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 if (value == null || !_documents.Contains(value)) throw new ArgumentException("not an open document");
                 _active = value;
                 HostApplicationServices.WorkingDatabase = value.Database;
-                DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
+                Handlers.Raise(DocumentActivated, nameof(DocumentActivated), h => h(this, new DocumentCollectionEventArgs(value)));
             }
         }
 
@@ -47,7 +47,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             var document = new Document(database, name);
             _documents.Add(document);
-            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs(document));
+            Handlers.Raise(DocumentCreated, nameof(DocumentCreated), h => h(this, new DocumentCollectionEventArgs(document)));
             MdiActiveDocument = document;
             return document;
         }
@@ -55,22 +55,22 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Closes a document: DocumentToBeDestroyed, its BeginDocumentClose, then DocumentDestroyed.</summary>
         internal void Close(Document document)
         {
-            DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(document));
+            Handlers.Raise(DocumentToBeDestroyed, nameof(DocumentToBeDestroyed), h => h(this, new DocumentCollectionEventArgs(document)));
             document.RaiseBeginClose();
             _documents.Remove(document);
             document.MarkDisposed();
             if (_active == document) _active = _documents.Count > 0 ? _documents[0] : null;
-            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs());
+            Handlers.Raise(DocumentDestroyed, nameof(DocumentDestroyed), h => h(this, new DocumentDestroyedEventArgs()));
         }
 
         /// <summary>
         /// Raised before a command runs, as AutoCAD locks the document for it; returns false when a
-        /// handler vetoed the command.
+        /// handler vetoed the command (a handler that throws is reported, and the others still run).
         /// </summary>
         internal bool RaiseLockModeChanged(string globalCommandName)
         {
             var e = new DocumentLockModeChangedEventArgs(globalCommandName);
-            DocumentLockModeChanged?.Invoke(this, e);
+            Handlers.Raise(DocumentLockModeChanged, nameof(DocumentLockModeChanged), h => h(this, e));
             return !e.IsVetoed;
         }
     }
