@@ -23,7 +23,7 @@ public partial class Commands
         // An implied selection that holds no selectable route is cleared, so the window prompt
         // starts empty instead of keeping it.
         if (res.Status == PromptStatus.OK &&
-            !res.Value.GetObjectIds().Any(IsSelectableRoute))
+            !res.Value.GetObjectIds().Any(IsSelectable))
         {
             // Nothing implied qualifies — drop it and ask again.
             ed.SetImpliedSelection(Array.Empty<ObjectId>());
@@ -34,18 +34,15 @@ public partial class Commands
             res = ed.GetSelection(
                 new PromptSelectionOptions { MessageForAdding = message }, filter);
         if (res.Status != PromptStatus.OK) return new List<ObjectId>();
-        // The DXF filter checks only the entity type, so IsSelectableRoute is applied again to the
+        // The DXF filter checks only the entity type, so IsSelectable is applied again to the
         // chosen ids.
-        return res.Value.GetObjectIds().Where(IsSelectableRoute).ToList();
+        return res.Value.GetObjectIds().Where(IsSelectable).ToList();
     }
 
-    /// <summary>A live route polyline of the drawing (a polyline stored as a line).</summary>
-    static bool IsSelectableRoute(ObjectId id)
-    {
-        if (id.IsNull || id.IsErased || id.ObjectClass.DxfName != DxfNames.Polyline) return false;
-        using var tr = id.Database.TransactionManager.StartOpenCloseTransaction();
-        return NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == NzStore.KindLine;
-    }
+    /// <summary>A live polyline of the drawing, whatever it stores: each caller reads its kind
+    /// (the converters take plain ones, the others lines and trenches).</summary>
+    static bool IsSelectable(ObjectId id) =>
+        !id.IsNull && !id.IsErased && id.ObjectClass.DxfName == DxfNames.Polyline;
 
     /// <summary>The route a marking attaches to: the pre-selection when it holds
     /// a ProjectLine, else the only route in the drawing, else asks — or

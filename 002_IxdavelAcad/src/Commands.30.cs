@@ -71,8 +71,8 @@ namespace Ixdavel.Acad
 
         /// <summary>
         /// The curves are clones, so they outlive the transaction. The caller must dispose every
-        /// LineView.Curve. Pole stations are converted to meters. Objects that are not polylines,
-        /// or that have fewer than two vertices, are skipped.
+        /// LineView.Curve. Pole stations are converted to drawing units. Objects that are not
+        /// polylines, or that have fewer than two vertices, are skipped.
         /// </summary>
         static List<PlaceEnPoleJig.LineView> BuildLineViews(Database db, ProjectSettings s)
         {
@@ -90,7 +90,7 @@ namespace Ixdavel.Acad
                             Name = k.Name,
                             Curve = (Polyline)pl.Clone(),
                             PoleStations = PoleLayout.PolesOn(tr, k, poles, s)
-                                .Select(t => t.OffsetM * mpu).ToList()
+                                .Select(t => t.OffsetM / mpu).ToList()
                         });
                 }
                 tr.Commit();

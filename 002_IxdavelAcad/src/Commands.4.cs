@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -70,8 +71,8 @@ namespace Ixdavel.Acad
                 // circuit, so unaffected branches stay untouched.
                 if (RouteCircuits.CircuitAfterRemoval(other.FromCircuit, circuit)
                     != other.FromCircuit)
-                    Drawing.UpdateRouteData(tr, pl,
-                        d => RouteCircuits.Remove(d, circuit));
+                    Drawing.UpdateRouteData(tr, pl, d => d[NzStore.KeyFromCircuit] =
+                        RouteCircuits.CircuitAfterRemoval(other.FromCircuit, circuit).ToString(CultureInfo.InvariantCulture));
             }
 
             foreach (var (pole, _) in linePoles)
