@@ -71,7 +71,7 @@ public partial class Commands
                 Head = [StringTable.uR(), StringTable.Text735(), StringTable.Text950(), StringTable.Zt(), StringTable.zs()],
                 Widths = [30.0, 85.0, 60.0, 60.0, CoaxialDupM],
                 Left = [1, 2, 3],
-                Rows = list.Select(r => new[] { r.Numbers, r.Mark, r.Title, r.Drawing, r.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) }).ToList(),
+                Rows = list.Select(DelegateCache.Instance.PoleListCells).ToList(),
             }, StringTable.zT(), StringTable.zQ());
         }
 

@@ -40,8 +40,9 @@ public partial class Commands
             if (order.Count < 3) throw new InvalidOperationException(
                 "в чертеже меньше 3 линий Ф1 " + allL.Count);
             var failures = new List<string>();
-            // The board's block: its caption lists the phases of the lines bound to it.
-            BlockReference FindBlockReference() => (BlockReference)tr.GetObject(v.Id, OpenMode.ForRead);
+            // The board's label, found as SignLabels finds the label of an owner: the leader whose
+            // shelf the test reads and sets, and which SignLabels.Fix repairs.
+            BlockReference FindBlockReference() => (BlockReference)tr.GetObject(SignLabels.Signs(db, tr, null)[v.Id], OpenMode.ForRead);
             // Binds the first ph test lines to the board and the others back to their own ends,
             // then updates the board lines and labels.
             void ResolveLineEnds(int ph)

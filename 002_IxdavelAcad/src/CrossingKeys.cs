@@ -23,8 +23,8 @@ public static class NzKeys
     public const string Role = "role";
     /// <summary>Role value of a repeated mark (a copy that repeats another mark's text).</summary>
     public const string RoleRepeat = "repeat";
-    /// <summary>Earthwork runs mode stored in the project record.</summary>
-    public const string CurrentZemRunsMode = "zemruns";
+    /// <summary>Earthwork runs mode in the project record: the key <see cref="ProjectSettings"/> saves <c>PairsCat2Apart</c> under.</summary>
+    public static string CurrentZemRunsMode => StringTable.GetString1651();
 
     /// <summary>Stored flag values.</summary>
     public const string T = "1";

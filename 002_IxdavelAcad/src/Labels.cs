@@ -75,7 +75,7 @@ public static partial class Labels
         var id = bt.Add(btr);
         tr.AddNewlyCreatedDBObject(btr, true);
         var style = EnsureTextStyle(tr, db);
-        void Add(Entity e) { btr.AppendEntity(e); tr.AddNewlyCreatedDBObject(e, true); }
+        void Add(Entity e) { e.Layer = "0"; e.ColorIndex = 0; btr.AppendEntity(e); tr.AddNewlyCreatedDBObject(e, true); }
         Add(new Line(Point3d.Origin, new Point3d(1, 0, 0)));
         Add(new AttributeDefinition(new Point3d(0.2, 0.3, 0), "", AttTop, AttTop, style) { Height = 1.0 });
         Add(new AttributeDefinition(new Point3d(0.2, -1.3, 0), "", AttBottom, AttBottom, style) { Height = 1.0 });

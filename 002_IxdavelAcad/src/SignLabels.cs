@@ -40,7 +40,7 @@ public static class SignLabels
         return true;
     }
 
-    static Dictionary<ObjectId, ObjectId> Signs(Database db, Transaction tr, List<ObjectId> orphans)
+    internal static Dictionary<ObjectId, ObjectId> Signs(Database db, Transaction tr, List<ObjectId> orphans)
     {
         var map = new Dictionary<ObjectId, ObjectId>();
         foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
