@@ -9,7 +9,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and the diagnostic command bodies of Commands.106.cs, written from their
+// Closure states and the NZ_DIAG_P119 diagnostic body of Commands.106.cs, written from their
 // callers.
 public partial class Commands
 {
@@ -92,25 +92,6 @@ public partial class Commands
     private sealed partial class DelegateCache
     {
         /// <summary>
-        /// NZ_DIAG_SHEMA: the scheme lines of every substation as the one-line scheme takes them:
-        /// each line with its segment count, total load and failed checks.
-        /// </summary>
-        internal void WriteReports() => WriteDiagRows("NZ_DIAG_SHEMA.txt", (db, s, row) =>
-        {
-            using Transaction tr = db.TransactionManager.StartTransaction();
-            foreach (TpRecord tp in FeedChecks.All(db, tr).ToList())
-                foreach (var (input, result) in BuildSchemeLines(db, tr, s, tp))
-                    row(tp.Name, input.LineName, result.Segments.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        $"{App.Num(result.Total.Kw, StringTable.Text1718())}{StringTable.Nm()}{result.Violations.Count}");
-            // The lines are only read: nothing of the calculation is kept.
-            tr.Abort();
-        });
-
-        /// <summary>NZ_DIAG_P118: the test network's pole rotations after each change (BuildTestNetwork).</summary>
-        internal void WriteReport2() => WriteDiagRows("NZ_DIAG_P118.txt", (db, s, row) =>
-            BuildTestNetwork(db, s, row, DiagSync(db, s)));
-
-        /// <summary>
         /// NZ_DIAG_P119: the test network, then the feeder, load, substation and optimization
         /// analysis of its second route at its first own pole (AnalyzeRouteAtPole).
         /// </summary>
@@ -127,11 +108,5 @@ public partial class Commands
             }
             AnalyzeRouteAtPole(db, s, row, tpId, routeId, pole);
         });
-
-        /// <summary>NZ_DIAG_P125: the span label checks (ReportSpanLabels).</summary>
-        internal void WriteLabelReport() => WriteDiagRows("NZ_DIAG_P125.txt", (db, s, row) => ReportSpanLabels(db, row));
-
-        /// <summary>NZ_DIAG_P127: the span label dimension drawn on a sample route (DrawSpanLabelDimension).</summary>
-        internal void DrawSpanReport() => WriteDiagRows("NZ_DIAG_P127.txt", (db, s, row) => DrawSpanLabelDimension(db, row));
     }
 }

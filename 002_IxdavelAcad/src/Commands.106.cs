@@ -17,14 +17,14 @@ public partial class Commands
     /// Each diagnostic command runs inside ErrorLog.Run with its own title string.
     /// </summary>
     [CommandMethod("NZ_DIAG_SPEED")] public void DiagSpeed() => ErrorLog.Run(StringTable.Text9519(), ExportDrawingReport);
-    [CommandMethod("NZ_DIAG_SHEMA")] public void DiagScheme() => ErrorLog.Run(StringTable.Text9520(), DelegateCache.Instance.WriteReports);
+    [CommandMethod("NZ_DIAG_SHEMA")] public void DiagScheme() => ErrorLog.Run(StringTable.Text9520(), WriteReports);
 
     [CommandMethod("NZ_DIAG_P103")] public void DiagP103() => ErrorLog.Run(StringTable.Text9521(), DelegateCache.Instance.RunSelfTestReport);
     [CommandMethod("NZ_DIAG_P100")] public void DiagP100() => ErrorLog.Run(StringTable.Text9522(), DelegateCache.Instance.WriteSchemeReport);
-    [CommandMethod("NZ_DIAG_P118")] public void DiagP118() => ErrorLog.Run(StringTable.Text9523(), DelegateCache.Instance.WriteReport2);
+    [CommandMethod("NZ_DIAG_P118")] public void DiagP118() => ErrorLog.Run(StringTable.Text9523(), WriteReport2);
     [CommandMethod("NZ_DIAG_P119")] public void DiagP119() => ErrorLog.Run(StringTable.Text9524(), DelegateCache.Instance.ExportReport);
-    [CommandMethod("NZ_DIAG_P125")] public void DiagP125() => ErrorLog.Run(StringTable.Text9525(), DelegateCache.Instance.WriteLabelReport);
-    [CommandMethod("NZ_DIAG_P127")] public void DiagP127() => ErrorLog.Run(StringTable.Text9526(), DelegateCache.Instance.DrawSpanReport);
+    [CommandMethod("NZ_DIAG_P125")] public void DiagP125() => ErrorLog.Run(StringTable.Text9525(), WriteLabelReport);
+    [CommandMethod("NZ_DIAG_P127")] public void DiagP127() => ErrorLog.Run(StringTable.Text9526(), DrawSpanReport);
     [CommandMethod("NZ_SELFTEST_DC")] public void SelfTestDc() => ErrorLog.Run(StringTable.Text9527(), RunReport2);
 
     /// <summary>

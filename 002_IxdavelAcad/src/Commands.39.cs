@@ -21,13 +21,13 @@ public partial class Commands
     // -------------------------------------------------------------------------
 
     [CommandMethod("NZ_DIAG_DEM")]
-    public void DiagDem() => ErrorLog.Run("Демонтируемая часть", ExportDrawingSummary);
+    public void DiagDem() => ErrorLog.Run("Демонтируемая часть", DelegateCache.Instance.ExportDrawingSummary);
 
     [CommandMethod("NZ_DIAG_VVOD")]
-    public void DiagService() => ErrorLog.Run("Ввод", RunSyncReport);
+    public void DiagService() => ErrorLog.Run("Ввод", DelegateCache.Instance.RunSyncReport);
 
     [CommandMethod("NZ_DIAG_FEED")]
-    public void DiagFeed() => ErrorLog.Run("Питание", ExportTextReport);
+    public void DiagFeed() => ErrorLog.Run("Питание", DelegateCache.Instance.ExportTextReport);
 
     [CommandMethod("NZ_DIAG_P53")]
     public void DiagP53() => ErrorLog.Run("Грани разметки", ExportPoleReport);
@@ -115,7 +115,7 @@ public partial class Commands
             Report("Опора " + pole.Number + " — нет потребителя, подбирать некуда.");
             return;
         }
-        var items = pole.Consumers.SelectMany((c, i) => ConsumerSlots(c, i)).ToList();
+        var items = pole.Consumers.SelectMany((c, i) => DelegateCache.Instance.ConsumerSlots(c, i)).ToList();
         int done = 0;
         // Keyed by consumer index in pole.Consumers; the value is how many single units were
         // moved.
@@ -237,7 +237,7 @@ public partial class Commands
                         var laying = lay.Pieces.FirstOrDefault(p => Math.Abs(p.FromM - j.AtM) <= 0.01 || Math.Abs(p.ToM - j.AtM) <= 0.01);
                         if (laying == null || laying.Laying.Kind != Ixdavel.Core.Kl.LayingKinds.Ground)
                             mistakes.Add($"{lay.Line.Name}: муфта @{j.AtM:F2} не в признаки ({laying?.Laying.Kind ?? "нет данных"})");
-                        foreach (var other in lay.Pieces.Where(HasNonDefaultLaying))
+                        foreach (var other in lay.Pieces.Where(DelegateCache.Instance.HasNonDefaultLaying))
                         {
                             // Gap from the joint to the piece's interval, 0 when the joint lies
                             // inside it. For example, piece 10…20 with the joint at 20.5 gives
@@ -304,17 +304,6 @@ public partial class Commands
             line.Parallel = seed.Value.Item4;
         }
         return line;
-    }
-
-    /// <summary>
-    /// One slot per single unit of a consumer (a count below 1 counts as 1): the consumer's index
-    /// on the pole, the slot's number from 1, the number of slots and the consumer.
-    /// </summary>
-    private static IEnumerable<(int Index, int Pass, int Total, Ixdavel.Core.Loads.Consumer Consumer)> ConsumerSlots(Ixdavel.Core.Loads.Consumer c, int index)
-    {
-        int total = Math.Max(1, c.Count);
-        for (int pass = 1; pass <= total; pass++)
-            yield return (index, pass, total, c);
     }
 
     /// <summary>
