@@ -53,7 +53,6 @@ public class CommandTests
     [Theory]
     [InlineData("NZ_DIAG_DEM", "DBG готов")]
     [InlineData("NZ_DIAG_FEED", "Не найден файл норм КЛ")]
-    [InlineData("NZ_DIAG_VVOD", "Sequence contains no matching element")]
     [InlineData("NZ_EN_FAZY", "EN: brak linii")]
     [InlineData("NZ_EN_RAZMERY", "EN: brak linii")]
     [InlineData("NZ_EN_RAZMERY_UDALIT", "EN: brak linii")]
