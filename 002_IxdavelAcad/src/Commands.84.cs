@@ -192,8 +192,10 @@ public partial class Commands
                     if (!unzText.StartsWith(Str.Text8486(), StringComparison.Ordinal)) bad.Add(Str.Text8487());
                     if (ru.SheetOverrides.Values.Any(cache.ContainsMarker2)) bad.Add(Str.Text8488());
                     var byRole = EkScheme.Existing(doc, tr, SheetKey(tp)).GroupBy(t => t.Item2).ToDictionary(g => g.Key, g => g.First().Item1);
-                    log.AppendLine($"{Str.Text8489()}{l3}{Str.Text8490()}{ReadAttribute(l3, Str.Text8470(), tr, byRole)}{Str.Text525()}{va}{Str.Text8491()}{ReadAttribute(va, Str.Text7218(), tr, byRole)}{Str.Text525()}{l4}{Str.Text8491()}{ReadAttribute(l4, Str.Text7218(), tr, byRole)}");
-                    if (ReadAttribute(l3, Str.Text8470(), tr, byRole) != Str.Text8471() || ReadAttribute(va, Str.Text7218(), tr, byRole) != Str.Text8472() || ReadAttribute(l4, Str.Text7218(), tr, byRole) != Str.Text8473()) bad.Add(Str.Text8492());
+                    var cellContext = new SheetCellContext { byRole = byRole, Context = new SheetMatchContext { sheet2 = sheet2 } };
+                    var acad = new AcadContext { tr = tr };
+                    log.AppendLine($"{Str.Text8489()}{l3}{Str.Text8490()}{cellContext.ReadAttribute(l3, Str.Text8470(), ref acad)}{Str.Text525()}{va}{Str.Text8491()}{cellContext.ReadAttribute(va, Str.Text7218(), ref acad)}{Str.Text525()}{l4}{Str.Text8491()}{cellContext.ReadAttribute(l4, Str.Text7218(), ref acad)}");
+                    if (cellContext.ReadAttribute(l3, Str.Text8470(), ref acad) != Str.Text8471() || cellContext.ReadAttribute(va, Str.Text7218(), ref acad) != Str.Text8472() || cellContext.ReadAttribute(l4, Str.Text7218(), ref acad) != Str.Text8473()) bad.Add(Str.Text8492());
                     var table2 = sheet2.Drawing.Tables.Single(cache.IsTableRole);
                     // FindIndex gives -1 when no row or column matches, and the indexer then
                     // throws into the catch.
@@ -212,10 +214,12 @@ public partial class Commands
                     {
                         var row = q.Tables.Where(cache.TableRoleHasPrefixC).SelectMany(t => t.Rows).FirstOrDefault(r => r.Contains(sheet2.Columns[ec].Pos));
                         var cells = row?.Select(NormalizeText).ToArray();
+                        cellContext.Table = table2;
+                        cellContext.CellColumn = ec;
                         // Reading cells 3, 5 and 6 assumes the matched row has at least seven
                         // cells.
-                        log.AppendLine($"{Str.Text8501()}{sheet2.Columns[ec].Pos}{Str.Text8502()}{LookupCell(Str.Text8503(), table2, sheet2, ec)}{Str.Text8504()}{LookupCell(Str.Text8505(), table2, sheet2, ec)}{Str.Text8506()}{LookupCell(Str.Text8507(), table2, sheet2, ec)}{Str.Text8508()}{(cells != null ? cells[3] : null)}{Str.Text8509()}{(cells != null ? cells[5] : null)}{Str.Text8510()}{(cells != null ? cells[6] : null)}{Str.Text644()}");
-                        if (LookupCell(Str.Text8503(), table2, sheet2, ec) != Str.Text8511() || LookupCell(Str.Text8505(), table2, sheet2, ec) != Str.Text8512() || !LookupCell(Str.Text8507(), table2, sheet2, ec).Contains(Str.Text8513()) || cells == null || cells[5] != Str.Text8511() || !cells[3].Contains(Str.Text8514())) bad.Add(Str.Text8515());
+                        log.AppendLine($"{Str.Text8501()}{sheet2.Columns[ec].Pos}{Str.Text8502()}{cellContext.LookupCell(Str.Text8503())}{Str.Text8504()}{cellContext.LookupCell(Str.Text8505())}{Str.Text8506()}{cellContext.LookupCell(Str.Text8507())}{Str.Text8508()}{(cells != null ? cells[3] : null)}{Str.Text8509()}{(cells != null ? cells[5] : null)}{Str.Text8510()}{(cells != null ? cells[6] : null)}{Str.Text644()}");
+                        if (cellContext.LookupCell(Str.Text8503()) != Str.Text8511() || cellContext.LookupCell(Str.Text8505()) != Str.Text8512() || !cellContext.LookupCell(Str.Text8507()).Contains(Str.Text8513()) || cells == null || cells[5] != Str.Text8511() || !cells[3].Contains(Str.Text8514())) bad.Add(Str.Text8515());
                     }
                     else bad.Add(Str.Text8516());
                     var frRow = table2.Rows[sheet2.Rows.FindIndex(cache.IsBandKeyC)];
