@@ -184,7 +184,7 @@ public partial class Commands {
             int at = ns == null ? -1 : nums.IndexOf(ns);
             PoleRecord? sk = at >= 0 && at + 1 < nums.Count ? nums[at + 1] : null;
             // Poles beyond the original count are the ones the extension added.
-            string added = string.Join(StringTable.GetString223(), nums.Skip(k.Count).Select(DelegateCache.Instance.GetPoleNumber3));
+            string added = string.Join(StringTable.GetString223(), nums.Skip(k.Count).Select(DelegateCache.Instance.GetPoleNumber2));
             row(StringTable.bUd() + App.Num(w, StringTable.eW()) + StringTable.SU(), StringTable.bUE(), StringTable.bUe(), na + StringTable.GetString223() + nb + StringTable.Fc() + (section.Owner.CountRoutes() - nn) + StringTable.Fc() + (ns?.SlackAfter == true ? StringTable.FA() : StringTable.FB()) + StringTable.Fc() + (ns == null ? StringTable.qd() : PoleTypeCode(ns)) + StringTable.GetString223() + (sk == null ? StringTable.qd() : PoleTypeCode(sk)) + StringTable.Fc() + added);
             List<string> notes = ns == null || sk == null ? new List<string>() : section.Owner.FindMatchingSlack(ns.Number, sk.Number);
             section.lenText = StringTable.afK() + App.Num(w, StringTable.qB()) + StringTable.aWg();

@@ -221,7 +221,7 @@ namespace Ixdavel.Acad
                 // sections of its first match cover every section matched in that trench.
                 if (secs == null && picked.Length == 1)
                 {
-                    var matcher = new TrenchIdMatcher6();
+                    var matcher = new LabelFilter();
                     matcher.TrenchKey = CableLayout.HandleOf(picked[0]);
                     var inSlot = labeler.plan.Sections.Where(matcher.MatchesTrench).ToList();
                     if (inSlot.Count > 0 && CableLayout.OrderedSectionsFor(labeler.plan, inSlot[0]).Count == inSlot.Count) secs = CableLayout.OrderedSectionsFor(labeler.plan, inSlot[0]);

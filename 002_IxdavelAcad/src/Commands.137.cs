@@ -247,7 +247,7 @@ namespace Ixdavel.Acad
             if (placeAll || App.IsConsole)
             {
                 if (placer.picked.Count == 0)
-                    placer.picked = labels.Where(BuildSummaryRow).Select(EntryKey).ToList();
+                    placer.picked = labels.Where(DelegateCache.Instance.BuildSummaryRow).Select(DelegateCache.Instance.EntryKey).ToList();
                 using (var tr = placer.Database.TransactionManager.StartTransaction())
                 {
                     // Without the label block, no leader boxes are collected and null is passed

@@ -571,14 +571,14 @@ public partial class Commands
 
         internal bool HasPoleOnRoute(RouteInfo route)
         {
-            RoutePoleFilter filter = new() { Route = route };
+            RouteInputCollector filter = new() { route = route };
             return Drawing.ReadPoles(Parent.Owner.Database, OpenTransaction, null).Any(filter.HasRouteConsumers);
         }
 
         internal bool HasPoleOnRouteAlt(RouteInfo route)
         {
-            RoutePoleConsumerFilter filter = new() { Route = route };
-            return Drawing.ReadPoles(Parent.Owner.Database, OpenTransaction, null).Any(filter.IsRouteConsumerPole);
+            RouteInputCollector filter = new() { route = route };
+            return Drawing.ReadPoles(Parent.Owner.Database, OpenTransaction, null).Any(filter.HasRouteConsumers);
         }
     }
 

@@ -77,7 +77,7 @@ public partial class Commands
                 var calc = Commands.BuildSchemeLines(Database, my, Settings, el);
                 if (calc.Count != 0)
                 {
-                    Commands.DrawSchemeAt(Database, my, Settings, el, calc, calc.Select(DelegateCache.Instance.GetCalcLineName).ToList(), 0, mz, false);
+                    Commands.DrawSchemeAt(Database, my, Settings, el, calc, calc.Select(DelegateCache.Instance.CalcLineName).ToList(), 0, mz, false);
                     Tables.ToView(Database, my, before, mz, null);
                     break;
                 }

@@ -179,8 +179,8 @@ public partial class Commands
                 var filter = new TrenchIdFilter3 { trenchId4 = trenchId };
                 var segments = holder.plan.Segments
                     .Where(filter.IsInTrench)
-                    .OrderBy(DelegateCache.Instance.GetStartM)
-                    .ThenBy(DelegateCache.Instance.GetSlotIndex)
+                    .OrderBy(DelegateCache.Instance.SegmentFromM)
+                    .ThenBy(DelegateCache.Instance.TrenchSlot)
                     .ToList();
                 context.log.AppendLine(StringTable.TrenchPrefixText() + filter.trenchId4 + StringTable.NameSeparatorText() +
                     (segments.Count == 0
@@ -228,9 +228,9 @@ public partial class Commands
             var spec = CableLayout.SpecEntry(context.db, tr, settings, null, null, true);
             // SpecEntry may return null, in which case an empty list is logged.
             var cableRows = spec?.Assemblies
-                .SelectMany(DelegateCache.Instance.GetInstallationRows3)
-                .Where(DelegateCache.Instance.IsCableRow)
-                .Select(DelegateCache.Instance.FormatRowQty)
+                .SelectMany(DelegateCache.Instance.GetInstallationRows2)
+                .Where(DelegateCache.Instance.HasCthPrefixName)
+                .Select(DelegateCache.Instance.DescribeInstallationRow)
                 .ToList() ?? new List<string>();
             context.log.AppendLine(StringTable.CableRowsPrefixText() + string.Join(StringTable.ListSeparator(), cableRows));
 
@@ -372,9 +372,9 @@ public partial class Commands
         {
             var spec = CableLayout.SpecEntry(holder.db, tr, s, null, null, true);
             var conduitRows = spec?.Assemblies
-                .SelectMany(DelegateCache.Instance.GetRowsList)
-                .Where(DelegateCache.Instance.IsConduitRow)
-                .Select(DelegateCache.Instance.FormatRowText) ?? Enumerable.Empty<string>();
+                .SelectMany(DelegateCache.Instance.InstallationRows)
+                .Where(DelegateCache.Instance.IsPrefixedRow)
+                .Select(DelegateCache.Instance.InstallationRowName) ?? Enumerable.Empty<string>();
             return string.Concat(
                 StringTable.GetString16804(),
                 string.Join(StringTable.ListSeparator(), conduitRows),

@@ -59,7 +59,7 @@ public partial class Commands
                 // text.
                 if (!pinned.Any(section => movedText.Text.Contains(section.Name)))
                 {
-                    problems.Add(StringTable.DSg() + movedText.Text + StringTable.DSH() + string.Join(StringTable.GetString223(), pinned.Select(DelegateCache.Instance.SectionName)));
+                    problems.Add(StringTable.DSg() + movedText.Text + StringTable.DSH() + string.Join(StringTable.GetString223(), pinned.Select(DelegateCache.Instance.TkSectionName2)));
                 }
             }
             if (full)

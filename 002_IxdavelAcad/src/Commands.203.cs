@@ -454,7 +454,7 @@ public partial class Commands
 			log.AppendLine(StringTable.DTF() + list.Count + StringTable.mV() + string.Join(StringTable.GetString223(), list.Select((Ixdavel.Core.Export.XlsxSheet x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
 			List<string> list2 = (from x in list
 				where DelegateCache.Instance.IsSheetNearlyEmpty(x)
-				select DelegateCache.Instance.SheetName(x)).ToList();
+				select DelegateCache.Instance.SheetName3(x)).ToList();
 			if (list2.Count > 0)
 			{
 				log.AppendLine(StringTable.DTG() + string.Join(StringTable.GetString223(), list2));

@@ -192,8 +192,8 @@ namespace Ixdavel.Acad
                         // Gives NaN when no segment has a numeric value.
                         double minIk = result.Segments
                             .Select(DelegateCache.Instance.Ik1AValue)
-                            .Where(DelegateCache.Instance.HasNumber)
-                            .Select(DelegateCache.Instance.NumberValue)
+                            .Where(DelegateCache.Instance.HasOptionalValue)
+                            .Select(DelegateCache.Instance.GetOptionalValue)
                             .DefaultIfEmpty(double.NaN)
                             .Min();
                         string failedText = failed.Count == 0 ? StringTable.GetString2398() : string.Join(StringTable.GetString223(), failed);

@@ -54,7 +54,7 @@ namespace Ixdavel.Acad
             public List<(Ixdavel.Core.Calc.CalcInput, Ixdavel.Core.Calc.CalcResult)> lines;
 
             internal string BuildLabel((Ixdavel.Core.Calc.CalcInput, Ixdavel.Core.Calc.CalcResult) l) {
-                return Commands.BuildReportText(l.Item2, lines.Select<(Ixdavel.Core.Calc.CalcInput, Ixdavel.Core.Calc.CalcResult), Ixdavel.Core.Calc.CalcResult>(DelegateCache.Instance.GetResult));
+                return Commands.BuildReportText(l.Item2, lines.Select<(Ixdavel.Core.Calc.CalcInput, Ixdavel.Core.Calc.CalcResult), Ixdavel.Core.Calc.CalcResult>(DelegateCache.Instance.CalcResultOf));
             }
         }
         private sealed class PoleLabelFormatter {
@@ -356,7 +356,7 @@ namespace Ixdavel.Acad
                     .Where<ObjectId>(DelegateCache.Instance.IsValidEntity2)
                     .Select<ObjectId, MText>(finder.GetMText)
                     .Where<MText>(finder.HasTag)
-                    .Select<MText, string>(DelegateCache.Instance.GetMTextContents)
+                    .Select<MText, string>(DelegateCache.Instance.MTextContents)
                     .ToList();
             }
             internal int CountTagged(Transaction transaction, string tag) {

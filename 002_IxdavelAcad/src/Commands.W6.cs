@@ -235,17 +235,11 @@ public partial class Commands
         internal string GetTrenchLabel(LinePiece piece) => piece.Shared?.Trench.Name ?? StringTable.GetString30();
         internal string GetSection(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Section;
         internal bool HasLength2(string text) => !string.IsNullOrEmpty(text);
-        internal double GetStartM(Ixdavel.Core.Kl.TrenchSegment segment) => segment.FromM;
-        internal int GetSlotIndex(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Slot;
         internal string FormatSegmentDetail(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Title + StringTable.GetString53() + FormatSegmentRange(segment);
         internal double GetTrenchLength(Ixdavel.Core.Kl.TrenchSegment segment) => segment.LengthM;
         /// <summary>Width a cable takes across the trench, mm: its diameter times its count.</summary>
         internal double GetOccupancyArea(Ixdavel.Core.Kl.CableOccupancy cable) => (cable.DiameterMm ?? 0) * cable.Count;
         internal bool IsCableLaying(LinePiece piece) => piece.Length > 0;
-        internal IEnumerable<Ixdavel.Core.Reference.InstallationRow> GetInstallationRows3(Ixdavel.Core.Reference.InstallationInfo info) => info.Rows;
-        internal IEnumerable<Ixdavel.Core.Reference.InstallationRow> GetRowsList(Ixdavel.Core.Reference.InstallationInfo info) => info.Rows;
-        internal string FormatRowQty(Ixdavel.Core.Reference.InstallationRow row) => row.Name + StringTable.GetString53() + (row.Qty.HasValue ? App.Num(row.Qty.Value, StringTable.qB()) : StringTable.GetString30());
-        internal string FormatRowText(Ixdavel.Core.Reference.InstallationRow row) => row.Name;
         internal string JoinTags(string[] row) => string.Join(StringTable.GetString53(), row);
         internal string JoinAllTags(string[] row) => string.Join(StringTable.GetString53(), row);
         internal string JoinRowValues(string[] row) => string.Join(StringTable.GetString149(), row);
@@ -253,7 +247,6 @@ public partial class Commands
         internal string GetLineLabel2(KlLineRecord line) => line.Name;
         internal bool IsValidEntity(ObjectId id) => !id.IsErased && id.IsValid;
         internal bool IsValidEntity2(ObjectId id) => !id.IsErased && id.IsValid;
-        internal string GetMTextContents(MText text) => text.Contents;
         internal bool IsTableValid(Table table) => table != null && !table.IsErased;
         internal double GetRowPositionY(Table table) => table.Position.Y;
         internal string FormatTablePosition(Table table) =>
@@ -264,7 +257,6 @@ public partial class Commands
         // Sections of a trench plan.
         internal bool IsSectionPinned(Ixdavel.Core.Kl.TkSection section) => !string.IsNullOrEmpty(section.Label);
         internal string SectionKey(Ixdavel.Core.Kl.TkSection section) => section.TrenchName + StringTable.GetString53() + section.Name;
-        internal string SectionName(Ixdavel.Core.Kl.TkSection section) => section.Name;
         internal string DescribeSection(Ixdavel.Core.Kl.TkSection section) =>
             section.Name + StringTable.GetString53() + App.Num(section.FromM, StringTable.qB()) + StringTable.td() + App.Num(section.ToM, StringTable.qB());
 
@@ -277,8 +269,6 @@ public partial class Commands
         internal string CheckName(Ixdavel.Core.Calc.CheckLine check) => check.Name;
         internal bool IsInfoCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Info;
         internal double? Ik1AValue(Ixdavel.Core.Calc.SegmentResult segment) => segment.Ik1A;
-        internal bool HasNumber(double? value) => value.HasValue;
-        internal double NumberValue(double? value) => value.GetValueOrDefault();
         internal string SubstationSummary(Ixdavel.Core.Calc.SubstationResult result) => result.Name + StringTable.GetString53() + App.Num(result.BusKva, StringTable.qB());
         internal string GetGroupKey2(IGrouping<string, (ObjectId, string)> group) => group.Key + StringTable.GetString53() + group.Count().ToString(CultureInfo.InvariantCulture);
         internal string PageSummary(Obvovio.Acad.Sheets.SheetPdf.Page page) => page.Number.ToString(CultureInfo.InvariantCulture) + StringTable.GetString53() + page.Title;
@@ -286,7 +276,6 @@ public partial class Commands
 
         // Workbook and text style surveys.
         internal string SheetSummary(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Name + StringTable.GetString53() + sheet.Rows.Count.ToString(CultureInfo.InvariantCulture);
-        internal string SheetName(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Name;
         /// <summary>A sheet with no more than its heading row.</summary>
         internal bool IsSheetNearlyEmpty(Ixdavel.Core.Export.XlsxSheet sheet) => sheet.Rows.Count <= 1;
         internal string StyleUseSummary(TextUnify.StyleUse use) => use.Name + StringTable.GetString53() + use.Count.ToString(CultureInfo.InvariantCulture);
@@ -295,7 +284,6 @@ public partial class Commands
         internal ObjectId StyleUseId(TextUnify.StyleUse use) => use.Id;
         internal double SpanToNext(Ixdavel.Core.Placement.PlacedPole pole) => pole.SpanToNextM;
         internal PoleRecord FirstCoordinate((PoleRecord, double) x) => x.Item1;
-        internal string GetCalcLineName((CalcInput, CalcResult) line) => line.Item1.LineName;
         /// <summary>A key counted at least once.</summary>
         internal bool GetPairKey(KeyValuePair<string, int> entry) => entry.Value > 0;
         internal string FormatKeyCount(KeyValuePair<string, int> entry) => entry.Key + StringTable.GetString53() + entry.Value.ToString(CultureInfo.InvariantCulture);
@@ -309,8 +297,6 @@ public partial class Commands
         internal bool ContainsMarkerJ(string note) => note.Contains(MarkerTexts.RouteStyleNote);
         internal bool ContainsMarkerS(string note) => note.Contains(MarkerTexts.SpanShortNote);
         internal bool ContainsMarkerW(string note) => note.Contains(MarkerTexts.SpanLongNote);
-        internal bool IsCableRow(Ixdavel.Core.Reference.InstallationRow row) => row.Name.Contains(MarkerTexts.CableRow);
-        internal bool IsConduitRow(Ixdavel.Core.Reference.InstallationRow row) => row.Name.Contains(MarkerTexts.ConduitRow);
         internal bool HasMarkerTag(string[] row) => row.Any(cell => cell.Contains(MarkerTexts.WorksTag));
         internal bool ContainsAnyKindC(string cell) => cell.Contains(MarkerTexts.SpecKind);
         internal bool ContainsAnyMarker4(string line) => line.Contains(MarkerTexts.StackFrame);
@@ -324,7 +310,6 @@ public partial class Commands
         internal double DeltaUPercent(SegmentResult segment) => segment.DeltaUPercent;
         /// <summary>Tables of loads are listed in the ordinal order of their names.</summary>
         internal string BuildSummaryRow(KeyValuePair<string, Dictionary<string, (double, double)>> entry) => entry.Key;
-        internal CalcResult GetResult((CalcInput, CalcResult) line) => line.Item2;
         internal string GetPoleNumber((PoleRecord, double) x) => x.Item1.Number;
         /// <summary>Lengths by line status are listed in the ordinal order of the status.</summary>
         internal string BuildSummaryRow(KeyValuePair<string, double> entry) => entry.Key;
@@ -843,22 +828,6 @@ public partial class Commands
         public CommandContext3 Owner;
         public ProjectSettings Settings;
         public List<string> tpWarnings = new List<string>();
-    }
-
-    /// <summary>Poles of one route that carry consumers.</summary>
-    private sealed class RoutePoleFilter
-    {
-        public RouteInfo Route;
-
-        internal bool HasRouteConsumers(PoleRecord pole) => pole.RouteId == Route.Id && pole.Consumers.Count > 0;
-    }
-
-    /// <summary>Poles of one route that carry consumers.</summary>
-    private sealed class RoutePoleConsumerFilter
-    {
-        public RouteInfo Route;
-
-        internal bool IsRouteConsumerPole(PoleRecord pole) => pole.RouteId == Route.Id && pole.Consumers.Count > 0;
     }
 
     /// <summary>A coordinate or offset of the drawing self-tests in the table number format.</summary>

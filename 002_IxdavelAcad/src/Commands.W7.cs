@@ -304,14 +304,6 @@ public partial class Commands
         internal bool IsPinnedOutside(TkSection section) => section.Pinned && !all.Contains(section);
     }
 
-    /// <summary>State of RunTrenchNumbering: the handle of the trench picked.</summary>
-    private sealed class TrenchIdMatcher6
-    {
-        public string TrenchKey;
-
-        internal bool MatchesTrench(TkSection section) => section.TrenchId == TrenchKey;
-    }
-
     /// <summary>State of RunTrenchNumbering: the plan and the sections being numbered.</summary>
     private sealed class TrenchLabeler
     {
@@ -441,8 +433,6 @@ public partial class Commands
         internal bool IsDiggableTrench(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Own && !segment.AtCrossing;
 
         internal ObjectId GetPoleObjectId2(PoleRecord pole) => pole.Id;
-
-        internal string GetPoleNumber3(PoleRecord pole) => pole.Number;
     
         // Delegates of ConnectPoleHouses and AddHouseAtPole (Commands.117.Rest).
         internal List<Ixdavel.Core.Calc.CalcNode> GetNodes(Ixdavel.Core.Calc.CalcInput input) => input.Nodes;

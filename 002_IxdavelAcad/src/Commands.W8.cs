@@ -80,11 +80,6 @@ public partial class Commands
         public bool IsSpecial;
     }
 
-    /// <summary>Labels placed in one batch: those the catalogue marks for automatic placement.</summary>
-    private static bool BuildSummaryRow(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Value.Auto;
-
-    private static ObjectId EntryKey(KeyValuePair<ObjectId, CableLayout.LabelItem> entry) => entry.Key;
-
     /// <summary>State of PrefixFirstField: the prefix every field must start with.</summary>
     private sealed class PrefixMatcher
     {

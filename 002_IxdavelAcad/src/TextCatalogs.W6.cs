@@ -19,8 +19,6 @@ public static class MarkerTexts
     public static string RouteStyleNote => string.Empty;
     public static string SpanShortNote => string.Empty;
     public static string SpanLongNote => string.Empty;
-    public static string CableRow => string.Empty;
-    public static string ConduitRow => string.Empty;
     public static string WorksTag => string.Empty;
     public static string SpecKind => string.Empty;
     public static string StackFrame => string.Empty;
