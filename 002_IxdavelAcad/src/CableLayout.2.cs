@@ -97,7 +97,7 @@ public static partial class CableLayout
                     // A vertex that exists only in the new line is placed halfway between the
                     // nearest anchors before and after it. With none before, the lower bound is 0,
                     // and with none after, the upper bound is the old line's full length.
-                    var low = edit.fixedPairs.Where(ordinal.IsBeforeOrdinal).Select(edit.IsHitEdit).DefaultIfEmpty(0).Max();
+                    var low = edit.fixedPairs.Where(ordinal.IsBeforeOrdinal).Select(edit.PairOldCoordinate).DefaultIfEmpty(0).Max();
                     var high = edit.fixedPairs.Where(ordinal.IsAfterOrdinal).Select(edit.PairOldCoordinateLookup).DefaultIfEmpty(edit.Offsets[^1]).Min();
                     edit.edits.Add(((low + high) / 2, false));
                 }
@@ -122,7 +122,7 @@ public static partial class CableLayout
                     }
                     continue;
                 }
-                edit.hit = edit.lineRuns.First(edit.IsEditInsideRun);
+                edit.hit = edit.lineRuns.First(edit.HasBlockingEdit);
                 edit.Distances = pairs.Select(edit.PairOldCoordinateSource).ToArray();
                 edit.Positions = pairs.Select(edit.PairNewCoordinate).ToArray();
                 var start = edit.hit.Item2;

@@ -123,18 +123,19 @@ public static partial class CableLayout
             // Adding vertices can change per-segment widths, so the constant width is saved first
             // and restored afterwards.
             double constantWidth = axis.ConstantWidth;
+            var overlap = new TrenchOverlapFilter { polyline = axis };
             // When the axis runs against the route direction, the low-distance extension belongs
             // at the axis end and the high one at its start. StretchVerts is then called with its
             // bounds reversed.
             if (num2 <= num3)
             {
-                if (flag) PrependVertices(axis, StretchVerts(path, val, num4));
-                if (flag2) AppendVertices(axis, StretchVerts(path, num5, val2));
+                if (flag) overlap.PrependVertices(StretchVerts(path, val, num4));
+                if (flag2) overlap.AppendVertices(StretchVerts(path, num5, val2));
             }
             else
             {
-                if (flag2) PrependVertices(axis, StretchVerts(path, val2, num5));
-                if (flag) AppendVertices(axis, StretchVerts(path, num4, val));
+                if (flag2) overlap.PrependVertices(StretchVerts(path, val2, num5));
+                if (flag) overlap.AppendVertices(StretchVerts(path, num4, val));
             }
             axis.ConstantWidth = constantWidth;
             // The log reports the gains in metres.

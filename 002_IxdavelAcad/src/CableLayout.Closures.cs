@@ -247,18 +247,6 @@ public static partial class CableLayout
         public Func<CalcNode, bool> CachedNodeTagPredicate;
     }
 
-    // ─── Перенос правок траншеи на линии ──────────────────────────────────
-
-    private sealed partial class RouteEditContext
-    {
-        /// <summary>Offset on the old route of a fixed pair's old vertex: a bound for a vertex inserted after it.</summary>
-        internal double IsHitEdit((int From, int To) pair) => Offsets[pair.From];
-
-        /// <summary>The run that holds every edit, as IsWithinNearRun counts it.</summary>
-        internal bool IsEditInsideRun((NearRun Run, double From, double To, bool Flag) run)
-            => edits.All(e => IsWithinNearRun(e, run));
-    }
-
     // ─── Подбор сечений по цепочке линий ──────────────────────────────────
 
     private sealed partial class MassPickContext

@@ -208,28 +208,6 @@ public static partial class CableLayout
     /// Wierzchołki (punkt, bulge) odcinka polilinii między odległościami <paramref name="d1"/> i <paramref name="d2"/>;
     /// gdy d2 &lt; d1 — w odwrotnej kolejności.
     /// </summary>
-    /// <summary>
-    /// Puts a stretch in front of the polyline's start: the stretch ends at the start, so every
-    /// vertex but its last goes in, in order, with its bulge.
-    /// </summary>
-    static void PrependVertices(Polyline pl, List<(Point2d Pt, double Bul)> stretch)
-    {
-        for (var i = stretch.Count - 2; i >= 0; i--)
-            pl.AddVertexAt(0, stretch[i].Pt, stretch[i].Bul, 0, 0);
-    }
-
-    /// <summary>
-    /// Adds a stretch after the polyline's end: the stretch starts at the end, whose bulge becomes
-    /// the stretch's first; the other vertices follow in order.
-    /// </summary>
-    static void AppendVertices(Polyline pl, List<(Point2d Pt, double Bul)> stretch)
-    {
-        if (stretch.Count == 0) return;
-        pl.SetBulgeAt(pl.NumberOfVertices - 1, stretch[0].Bul);
-        for (var i = 1; i < stretch.Count; i++)
-            pl.AddVertexAt(pl.NumberOfVertices, stretch[i].Pt, stretch[i].Bul, 0, 0);
-    }
-
     public static List<(Point2d Pt, double Bul)> StretchVerts(Polyline pl, double d1, double d2)
     {
         var len = pl.Length;
