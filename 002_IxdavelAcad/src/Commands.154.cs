@@ -42,9 +42,10 @@ public partial class Commands
                 KlLineRecord pairRec = plan.Line(line.ReserveId);
                 log.AppendLine(StringTable.PairPrefix() + line.Name + StringTable.PairSeparator() + pairRec.Name +
                     StringTable.GetString16617() + CableLayout.PairCatI(line, pairRec));
+                LinePairContext pairContext = new LinePairContext { line = line, pairRec = pairRec };
                 // Only check rows naming both lines are logged. Rows need at least four columns.
                 foreach (string[] row in CableLayout.Checks(db, tr, settings).Rows
-                    .Where(r => ContainsBothNames(r, line, pairRec)))
+                    .Where(pairContext.ContainsBothNames))
                 {
                     log.AppendLine(StringTable.GetString16618() + row[2] + StringTable.FieldSeparator() + row[3]);
                 }
@@ -196,10 +197,11 @@ public partial class Commands
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             KlPlan plan = CableLayout.Plan(db, tr, settings);
+            PlanHolder planHolder = new PlanHolder { plan = plan };
             foreach (TrenchRecord trench in plan.Trenches.Where(t => t.Members.Count > 0))
             {
                 log.AppendLine(StringTable.TrenchPrefix() + CableLayout.TrenchShown(plan, trench) +
-                    StringTable.NameSeparator() + string.Join(", ", trench.Members.Select(id => GetPlanLineName(plan, id))));
+                    StringTable.NameSeparator() + string.Join(", ", trench.Members.Select(planHolder.GetPlanLineName)));
             }
             foreach (string[] row in CableLayout.Checks(db, tr, settings).Rows
                 .Where(r => r[3].Contains(StringTable.GetString16632()) || r[3].Contains(StringTable.GetString16633())))
@@ -207,8 +209,9 @@ public partial class Commands
                 log.AppendLine(StringTable.CheckPrefix() + row[1] + StringTable.CheckSeparator() + row[2] +
                     StringTable.FieldSeparator() + row[3]);
             }
+            LineNameLoader nameLoader = new LineNameLoader { Transaction = tr };
             log.AppendLine(StringTable.GetString16628() +
-                string.Join(", ", CollectPairedLineIds(db, tr, settings).Select(id => LoadLineName(tr, id))));
+                string.Join(", ", CollectPairedLineIds(db, tr, settings).Select(nameLoader.LoadLineName)));
             // The ordinal handle comparison lists each line–reserve pair only from the side whose
             // handle string sorts first, not once per member.
             foreach (KlLineRecord line in plan.Lines.Where(l => !l.ReserveId.IsNull &&
@@ -285,19 +288,21 @@ public partial class Commands
             }
             checkedSets++;
             log.AppendLine("БЛИЗНЕЦ: " + string.Join(", ", set.Select(l => l.Name)) + " — стояк " + lead.Name);
+            LeadTrenchReporter reporter = new LeadTrenchReporter { set = set, lead = lead };
+            ExportState exportState = new ExportState { db = db, Settings = settings, Log = log };
             // This first measurement is the baseline. Its read count caps the reads of every later
             // run in the pass check.
-            log.AppendLine("замер: " + BuildReport(db, settings, out int axesCount, out int axesReads, out _));
+            log.AppendLine("замер: " + reporter.BuildReport(out int axesCount, out int axesReads, out _, ref exportState));
             // The timing includes the layer sync that follows the run.
             Stopwatch sw = Stopwatch.StartNew();
             string fit = DescribeLeadRun(db, settings, set.Select(l => l.Id).ToList(), lead.Id);
             SyncDrawingLayers(db, settings);
             log.AppendLine("дохват ВСЕ=" + sw.ElapsedMilliseconds + "мс " + fit);
-            log.AppendLine("замер: " + BuildReport(db, settings, out int fitCount, out int fitReads, out _));
+            log.AppendLine("замер: " + reporter.BuildReport(out int fitCount, out int fitReads, out _, ref exportState));
             sw.Restart();
             string link = BuildReserveNote(db, settings, new[] { lineId }, 1);
             log.AppendLine("дохват ТРАССА=" + sw.ElapsedMilliseconds + "мс " + link);
-            log.AppendLine("замер: " + BuildReport(db, settings, out int linkCount, out int linkReads, out int linkProbes));
+            log.AppendLine("замер: " + reporter.BuildReport(out int linkCount, out int linkReads, out int linkProbes, ref exportState));
             // The group is collected again after the two runs, so the third run works on the
             // drawing as it now stands.
             List<KlLineRecord> scoped;
@@ -315,7 +320,7 @@ public partial class Commands
             SyncDrawingLayers(db, settings);
             log.AppendLine("дохват ТРАССЫ=" + sw.ElapsedMilliseconds + "мс стояков=" + scoped.Count +
                 " стояк=" + scopedLead?.Name + StringTable.ResultSeparator() + scopedFit);
-            log.AppendLine("замер: " + BuildReport(db, settings, out int scopeCount, out int scopeReads, out _));
+            log.AppendLine("замер: " + reporter.BuildReport(out int scopeCount, out int scopeReads, out _, ref exportState));
             // Pass requires one result after the lead run and after the scoped run, two after the
             // note run, a non-empty note, zero probes, and no run reading more than the baseline.
             // axesCount is only reported.
@@ -347,36 +352,5 @@ public partial class Commands
         }
         File.WriteAllText(Path.Combine(folder, "ixdavel-units.txt"), log.ToString(), new UTF8Encoding(true));
         App.Message("Отчёт: " + Path.Combine(folder, "ixdavel-units.txt"));
-    }
-
-    /// <summary>Check rows (at least four columns) that name both lines of a pair.</summary>
-    private static bool ContainsBothNames(string[] row, KlLineRecord line, KlLineRecord pair)
-    {
-        if (row.Length < 4)
-            return false;
-        string text = string.Join(StringTable.FieldSeparator(), row);
-        return text.Contains(line.Name, StringComparison.Ordinal) && text.Contains(pair.Name, StringComparison.Ordinal);
-    }
-
-    /// <summary>The plan's name of a trench member; the handle when the plan has no such line.</summary>
-    private static string GetPlanLineName(KlPlan plan, ObjectId id) => plan.Line(id)?.Name ?? CableLayout.HandleOf(id);
-
-    private static string LoadLineName(Transaction tr, ObjectId id) => CableLayout.ReadLine(tr, id)?.Name ?? CableLayout.HandleOf(id);
-
-    /// <summary>
-    /// One measurement of the lead-snap state of the drawing, in its own transaction: count is the
-    /// number of trenches two or more lines share, reads the number of cable lines the plan reads,
-    /// probes the number of cable lines that lie in no trench. Returns the three counts as text.
-    /// </summary>
-    private static string BuildReport(Database db, ProjectSettings settings, out int count, out int reads, out int probes)
-    {
-        using Transaction tr = db.TransactionManager.StartTransaction();
-        KlPlan plan = CableLayout.Plan(db, tr, settings);
-        List<KlLineRecord> cables = plan.Lines.Where(l => l.IsCable).ToList();
-        count = plan.Trenches.Count(t => t.Members.Count > 1);
-        reads = cables.Count;
-        probes = cables.Count(l => !plan.Trenches.Any(t => t.Members.Contains(l.Id)));
-        tr.Commit();
-        return count + StringTable.ValueSeparator() + reads + StringTable.ValueSeparator() + probes;
     }
 }

@@ -170,7 +170,7 @@ public partial class Commands
             // below 1 is also flagged.
             if (_emptyNeed < 1 || _emptyTotal != _emptyNeed + 50)
                 issues.Add($"рамок {_emptyTotal}, ожидалось {_emptyNeed + 50}");
-            ReportItem check = BuildItems(db, ps).FirstOrDefault(MatchesKey);
+            ReportItem check = BuildItems(db, ps).FirstOrDefault(DelegateCache.Instance.MatchesKey);
             report.AppendLine($"проверка: {(check == null ? "нет" : check.Status)}");
             if (check != null)
                 issues.Add("найдена незакрытая проверка");
@@ -187,9 +187,4 @@ public partial class Commands
         // The report is written even after a failure, with the issues appended.
         File.WriteAllText(EmptyReportPath, report.ToString(), new UTF8Encoding(true));
     }
-
-    // The empty-frames test looks for the specification's own update item ("NZ_SPEC", as inserted
-    // above) that is still open, i.e. would still be applied by the update window.
-    private static bool MatchesKey(ReportItem item)
-        => item.Key == global::App.Text.StringTable.GetString10698() + "NZ_SPEC" && item.Actionable;
 }

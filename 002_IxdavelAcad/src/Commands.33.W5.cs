@@ -55,14 +55,6 @@ namespace Ixdavel.Acad
             internal void AddVertsEntry(Dictionary<string, string> data) => data[NzStore.KeyVerts] = Drawing.VertsText(Outline);
         }
 
-        /// <summary>DescribeRoute: keeps cable feeds whose other end is a substation.</summary>
-        private sealed class RouteReadState
-        {
-            public Transaction ActiveTransaction;
-
-            internal bool HasTpRecord((KlLineRecord, PoleRecord, ObjectId) feed) => FeedChecks.Read(ActiveTransaction, feed.Item3) != null;
-        }
-
         /// <summary>DescribeRoute: circuits of the route with no cable exit at the substation.</summary>
         private sealed class CircuitFilter2
         {

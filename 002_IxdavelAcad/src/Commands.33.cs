@@ -233,8 +233,8 @@ namespace Ixdavel.Acad
         /// <summary>Opiše napajanje trase: zračni priključak s trafostanice ili kabelski izvodi.</summary>
         internal static ConnectionState DescribeRoute(Database my, Transaction mz, ObjectId na, ProjectSettings nb)
         {
-            RouteReadState nc = new RouteReadState();
-            nc.ActiveTransaction = mz;
+            PoleReachFilter nc = new PoleReachFilter();
+            nc.Transaction = mz;
             RouteInfo nd = Drawing.ReadRoute(mz, na, nb);
             ConnectionState ne = new();
             TpRecord nf = FeedChecks.Read(mz, nd.SourceId);

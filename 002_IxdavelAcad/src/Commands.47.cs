@@ -172,10 +172,11 @@ public partial class Commands
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             KlPlan plan = CableLayout.Plan(db, tr, s);
+            PlanLineLabelFormatter formatter = new PlanLineLabelFormatter { plan = plan };
             found = plan.Unused.Distinct()
-                .Select(p => DoubledPairLabel(plan, p))
+                .Select(formatter.DoubledPairLabel)
                 .Concat(plan.Trenches.Where(DelegateCache.Instance.IsUnusedTrench2)
-                    .Select(x => CableLayout.TrenchShown(plan, x)))
+                    .Select(formatter.TrenchDisplayText))
                 .ToList();
             tr.Commit();
         }
@@ -521,16 +522,4 @@ public partial class Commands
 
     [CommandMethod("NZ_KL_NUMERA", CommandFlags.Modal)]
     public void KlRenumberCrossings() => ErrorLog.Run(Loc.KlRenumberCrossings, RenumberLines2);
-
-    /// <summary>
-    /// An unused pair of the plan (a line and the trench it runs along without being laid in
-    /// it): the line's name and the trench as shown.
-    /// </summary>
-    private static string DoubledPairLabel(KlPlan plan, (ObjectId Prim, ObjectId Run) p)
-    {
-        var line = plan.Line(p.Prim) ?? plan.Line(p.Run);
-        var trench = plan.Trenches.FirstOrDefault(t => t.Id == p.Run || t.Id == p.Prim);
-        string shown = trench != null ? CableLayout.TrenchShown(plan, trench) : Loc.NoText;
-        return (line?.Name ?? Loc.NoText) + Loc.KlTrMark + shown;
-    }
 }

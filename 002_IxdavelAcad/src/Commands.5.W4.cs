@@ -55,8 +55,6 @@ public partial class Commands
 
         internal bool IsCurrentCircuit(RouteCircuit c) => c.Number == circuit;
 
-        internal bool IsOtherCircuit(RouteCircuit c) => c.Number != circuit;
-
         /// <summary>
         /// Preview of the section change for the chosen circuit. The transaction is disposed
         /// without Commit, so the preview changes nothing in the drawing.

@@ -329,7 +329,7 @@ public partial class Commands
         sections = NetworkRules.SectionRow(App.Reference).Select(DelegateCache.Instance.NumberedLabel).ToList();
         string title = StringTable.SectionTitlePrefix() + namer.names[namer.circuit];
         string message = StringTable.LineWord() + namer.names[namer.circuit]
-            + StringTable.OtherCircuitsPrefix() + string.Join(StringTable.GetString223(), namer.route.Circuits.Where(namer.IsOtherCircuit).Select(namer.GetName))
+            + StringTable.OtherCircuitsPrefix() + string.Join(StringTable.GetString223(), namer.route.Circuits.Where(new CircuitFilter3 { circuit = namer.circuit }.IsOtherCircuit).Select(namer.GetName))
             + StringTable.CurrentSectionPrefix() + current.Section
             + StringTable.SpanTablesPrefix() + Drawing.SpanTablesText(namer.route)
             + StringTable.MessageEnd();

@@ -102,9 +102,10 @@ public partial class Commands
 		// A MaxCablesInTrench of zero or less falls back to 6.
 		int max = ((CableLayout.Reference.Norms.MaxCablesInTrench > 0) ? CableLayout.Reference.Norms.MaxCablesInTrench : 6);
 		List<RowEntry> list = na.Where((RowEntry cd) => cd.Row.Enabled).ToList();
+		SegmentStatistics stats = new SegmentStatistics { DrawingDb = my, Settings = mz, max = max };
 		// The baseline is computed only when some row is in section 2, because only those rows are
 		// compared against it.
-		double num = (list.Any((RowEntry cd) => cd.Row.Section == 2) ? ComputeTotals(my, mz, max, out _) : 0.0);
+		double num = (list.Any((RowEntry cd) => cd.Row.Section == 2) ? stats.ComputeTotals(out _) : 0.0);
 		foreach (RowEntry item in list)
 		{
 			try
@@ -114,7 +115,7 @@ public partial class Commands
 				SyncDrawingLayers(my, mz);
 				item.Row.DeltaM3 = TotalTrenchLength(my, mz) - nb;
 				int value = 0;
-				double num2 = ((item.Row.Section == 2) ? ComputeTotals(my, mz, max, out value) : 0.0);
+				double num2 = ((item.Row.Section == 2) ? stats.ComputeTotals(out value) : 0.0);
 				tr.Abort();
 				// Growth of more than 0.5 over the baseline disables the row. The out value is
 				// reported against max in the row text.
@@ -313,20 +314,5 @@ public partial class Commands
 	public void KlTidy()
 	{
 		ErrorLog.Run(Texts.TidyCommandTitle(), RunTrenchReport);
-	}
-
-
-	/// <summary>
-	/// Metres of trench segments that carry more cables than max, and (out) the largest cable
-	/// count of any segment; a row whose change makes the first grow is refused.
-	/// </summary>
-	private static double ComputeTotals(Database db, ProjectSettings s, int max, out int most)
-	{
-		using Transaction tr = db.TransactionManager.StartTransaction();
-		var segments = CableLayout.Plan(db, tr, s).Segments;
-		most = segments.Count == 0 ? 0 : segments.Max(x => x.CableCount);
-		double over = segments.Where(x => x.CableCount > max).Sum(x => x.LengthM);
-		tr.Commit();
-		return over;
 	}
 }

@@ -180,13 +180,14 @@ public partial class Commands
             switch (scenario)
             {
                 case "trunkEntity":
-                    RunLogged(db, log, bad, "ensure block", tr => EnsureBlockExists(db, tr), true);
-                    RunLogged(db, log, bad, "sync topology", tr => SyncTopology(db, tr, s, notes), true);
-                    RunLogged(db, log, bad, "sync labels", tr => SyncLabels(db, tr, s), false);
-                    RunLogged(db, log, bad, "fix sign labels", tr => FixSignLabels(db, tr, s), false);
-                    RunLogged(db, log, bad, "sync entities", tr => SyncEntities(db, tr, s, notes), false);
-                    RunLogged(db, log, bad, "sync lines", tr => SyncLines(db, tr, s, notes), false);
-                    RunLogged(db, log, bad, "sync label masks", tr => SyncLabelMasks(db, tr, s), false);
+                    var run = new LayerLockRun { settings = s, notes = notes, Runner = new LockReport { Log = log, database = db, failures = bad } };
+                    run.Runner.RunLogged("ensure block", run.Runner.EnsureBlockExists, true);
+                    run.Runner.RunLogged("sync topology", run.SyncTopology, true);
+                    run.Runner.RunLogged("sync labels", run.SyncLabels, false);
+                    run.Runner.RunLogged("fix sign labels", run.FixSignLabels, false);
+                    run.Runner.RunLogged("sync entities", run.SyncEntities, false);
+                    run.Runner.RunLogged("sync lines", run.SyncLines, false);
+                    run.Runner.RunLogged("sync label masks", run.SyncLabelMasks, false);
                     var skipped = AcadTools.LayerGuard.TakeSkippedSummary();
                     // A null summary means there is nothing to report.
                     if (skipped != null) notes.Add(skipped);

@@ -146,13 +146,13 @@ public partial class Commands
             // Each section is placed right of the previous one (PlaceSectionOnLine moves state.x).
             void PlaceSectionOnLine(string caption, string spec, Action<Ixdavel.Core.Kl.TrenchSection>? change, bool withNeighbours) =>
                 Commands.PlaceSectionOnLine(caption, spec, change, withNeighbours, ref report, ref state);
-            PlaceSectionOnLine("План ВРУ-2", run, ApplyZeroOffset, false);
-            PlaceSectionOnLine("План СИЛ-4", run, ApplyHalfOffset, false);
-            PlaceSectionOnLine("ВРУ-1 north стык", run, ApplyUnitOffset, false);
-            PlaceSectionOnLine("ВРУ-1 middle стык", run, ApplyHalfOffsetChecked, false);
-            PlaceSectionOnLine("СИЛ-2 стык", run, ApplyHalfOffsetAndClear, false);
-            PlaceSectionOnLine("СИЛ-6 взрыв (basePosition ~250мм до взрыва)", run, ApplyZeroOffsetAndClear, false);
-            PlaceSectionOnLine("ВРУ-1центр взрыв", run, ApplyZeroOffsetAndReset, false);
+            PlaceSectionOnLine("План ВРУ-2", run, DelegateCache.Instance.ApplyZeroOffset, false);
+            PlaceSectionOnLine("План СИЛ-4", run, DelegateCache.Instance.ApplyHalfOffset, false);
+            PlaceSectionOnLine("ВРУ-1 north стык", run, DelegateCache.Instance.ApplyUnitOffset, false);
+            PlaceSectionOnLine("ВРУ-1 middle стык", run, DelegateCache.Instance.ApplyHalfOffsetChecked, false);
+            PlaceSectionOnLine("СИЛ-2 стык", run, DelegateCache.Instance.ApplyHalfOffsetAndClear, false);
+            PlaceSectionOnLine("СИЛ-6 взрыв (basePosition ~250мм до взрыва)", run, DelegateCache.Instance.ApplyZeroOffsetAndClear, false);
+            PlaceSectionOnLine("ВРУ-1центр взрыв", run, DelegateCache.Instance.ApplyZeroOffsetAndReset, false);
             // The entries are separated by ';'. The caption uses the text before any '*', with the
             // folder prefix and ".dwg" removed, while the full entry is passed on.
             foreach (string f in (Environment.GetEnvironmentVariable("NZ_P172_EXTRA") ?? "..\\prj\\гост\\КЛ Листопадово\\КЛ-14 СИЛ-11-1-1.dwg;..\\prj\\гост\\КЛ Листопадово\\КЛ-3 СИЛ-3-2.dwg").Split(';'))

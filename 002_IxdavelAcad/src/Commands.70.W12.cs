@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Kl;
 
@@ -9,34 +7,6 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    /// <summary>A trench plan in short: a text line per trench segment and the cable count by segment key.</summary>
-    private sealed class TrenchSummary
-    {
-        public List<string> Lines { get; } = new();
-        public Dictionary<string, int> Points { get; } = new();
-    }
-
-    /// <summary>
-    /// Builds the trench plan split by sections or not (the stored settings otherwise) and sums it
-    /// up: per segment its title, stations, cable count and free slots; keyed by trench and
-    /// stations. The plan's warnings go to the log.
-    /// </summary>
-    private static TrenchSummary BuildTrenchSummary(bool bySections, Database db, Transaction tr, StringBuilder log)
-    {
-        var s = ProjectSettings.Load(db);
-        s.TrenchSections = bySections;
-        var plan = CableLayout.Plan(db, tr, s);
-        var summary = new TrenchSummary();
-        foreach (var g in plan.Segments)
-        {
-            string key = g.TrenchId + "@" + g.FromM.ToString("F2", CultureInfo.InvariantCulture) + "-" + g.ToM.ToString("F2", CultureInfo.InvariantCulture);
-            summary.Lines.Add($"{g.Title} {g.FromM.ToString("F2", CultureInfo.InvariantCulture)}..{g.ToM.ToString("F2", CultureInfo.InvariantCulture)}: {g.CableCount} ({FreeSlots(g)})");
-            summary.Points[key] = g.CableCount;
-        }
-        foreach (var w in plan.Warnings) log.AppendLine((bySections ? "[sections] " : "[plain] ") + w);
-        return summary;
-    }
-
     // An entity the cable-line tooling keeps data on.
     private static bool IsAuditedEntity(Transaction tr, ObjectId id) =>
         !id.IsErased && tr.GetObject(id, OpenMode.ForRead) is Entity e && NzStore.Read(tr, e) != null;

@@ -39,8 +39,10 @@ public partial class Commands
             log.AppendLine(StringTable.Text7689() + sel + StringTable.Text7690() + stored.TrenchSections
                 + StringTable.Text7691() + (stored.PairsCat2Apart ? StringTable.Text7692() : StringTable.Text5088()));
 
-            var a1 = BuildTrenchSummary(true, db, tr, log);
-            var b1 = BuildTrenchSummary(false, db, tr, log);
+            var holder = new TransactionHolder { ActiveTransaction = tr };
+            var state = new DatabaseLogState { db = db, log = log };
+            (List<string> Lines, Dictionary<string, string> Points) a1 = holder.BuildTrenchSummary(true, ref state);
+            (List<string> Lines, Dictionary<string, string> Points) b1 = holder.BuildTrenchSummary(false, ref state);
             // Runs to the longer of the two lists so that extra lines on either side are still
             // reported, with the missing side padded.
             var common = Math.Max(a1.Lines.Count, b1.Lines.Count);

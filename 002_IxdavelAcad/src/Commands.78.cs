@@ -51,9 +51,13 @@ public partial class Commands
 
             // Both sets are collected before any mark is drawn, so the before and after reports
             // cover the same trenches and lines.
-            var trenches = new HashSet<string>(targets2.SelectMany(t => TrenchesOnLine(before, t.rec)));
+            var runner = new CheckRunner { before = before, targets = targets2, settings = s, tr = tr };
+            var trenches = new HashSet<string>(targets2.SelectMany(runner.PieceLabels));
             var names = new HashSet<string>(targets2.Select(t => t.rec.Name));
-            WriteReport(log, "ДО", before, trenches, names);
+            runner.trenches = trenches;
+            runner.names = names;
+            var context = new DiagContext2 { db = db, log = log };
+            runner.WriteReport("ДО", before, ref context);
             foreach (var (rec, trench) in targets2)
             {
                 var inner = CableLayout.ReadLine(tr, rec.Id);
@@ -62,7 +66,7 @@ public partial class Commands
                 // pieces on this line gives no segments, but the line is still rewritten.
                 var segments = trench.Length == 0
                     ? new List<(double, double)> { (0, before.Layout[rec.Id].LengthM) }
-                    : before.Layout[rec.Id].Pieces.Where(p => PieceTrench(p) == trench)
+                    : before.Layout[rec.Id].Pieces.Where(new PieceTrenchMatcher { trench = trench }.IsOnTrench)
                         .Select(p => (p.FromM, p.ToM)).ToList();
                 foreach (var (fromM, toM) in segments)
                 {
@@ -84,7 +88,7 @@ public partial class Commands
                 CableLayout.WriteLine(tr, inner);
             }
 
-            WriteReport(log, "ПОСЛЕ", CableLayout.Plan(db, tr, s), trenches, names);
+            runner.WriteReport("ПОСЛЕ", CableLayout.Plan(db, tr, s), ref context);
             // Rolls back every laying mark written above, so the drawing is never changed. The
             // "ПОСЛЕ" report must be built from the plan before this abort.
             tr.Abort();
@@ -172,7 +176,7 @@ public partial class Commands
                 var line = (Polyline)tr.GetObject(rec.Id, OpenMode.ForRead);
                 var segments = trench.Length == 0
                     ? new List<(double, double)> { (0, before.Layout[rec.Id].LengthM) }
-                    : before.Layout[rec.Id].Pieces.Where(p => PieceTrench(p) == trench)
+                    : before.Layout[rec.Id].Pieces.Where(new PieceTrenchFilter { trench = trench }.IsOnNamedTrench)
                         .Select(p => (p.FromM, p.ToM)).ToList();
                 foreach (var (fromM, toM) in segments)
                 {
@@ -188,11 +192,13 @@ public partial class Commands
                 CableLayout.WriteLine(tr, inner);
             }
 
-            var recordsBefore = CollectPolylines(tr, ms).Count;
-            var checkBefore = DescribeProject(db);
+            var collector = new PolylineCollector { modelSpace = ms, tr = tr, s = s };
+            var holder = new DatabaseHolderJc { db = db };
+            var recordsBefore = collector.CollectPolylines().Count;
+            var checkBefore = collector.DescribeProject(ref holder);
             // Sync runs against a fresh plan that already includes the new pipe marks.
             var added = CableLayout.SyncPipeSymbols(db, tr, s, CableLayout.Plan(db, tr, s));
-            var symbolsAfter = CollectPolylines(tr, ms);
+            var symbolsAfter = collector.CollectPolylines();
             log.AppendLine($"ДО: КЛ-труб {recordsBefore}, вставлено {added}, осталось {symbolsAfter.Count}, слои: "
                            + $"{string.Join("; ", symbolsAfter.Select(p => p.Layer).Distinct())}");
             if (symbolsAfter.Count == 0)
@@ -205,7 +211,7 @@ public partial class Commands
                 problems.Add("есть стёртые знаки КЛ-труб");
             }
 
-            var checkAfter = DescribeProject(db);
+            var checkAfter = collector.DescribeProject(ref holder);
             log.AppendLine("ДО: сечение " + checkBefore);
             // Symbol sync must leave the project description unchanged.
             if (checkAfter != checkBefore)
@@ -255,13 +261,13 @@ public partial class Commands
             // indexed.
             var piecesOk2 = innerAfter != null && after2.Layout[linkedInner].Pieces.Any(p => p.Laying.ManualA > 0);
             var laying2 = innerAfter != null && innerAfter.Laying.Any(l => l.Kind == "pipe");
-            log.AppendLine($"ВТОРОЙ РАЗ: КЛ-трубы {CollectPolylines(tr, ms).Count} из {symbolsAfter.Count}, "
+            log.AppendLine($"ВТОРОЙ РАЗ: КЛ-трубы {collector.CollectPolylines().Count} из {symbolsAfter.Count}, "
                            + $"восстановлено {synced}; связанная линия {innerAfter?.Name}: "
                            + $"участки_восст={(piecesOk2 ? "да" : "нет")}, прокладка_восст={(laying2 ? "есть" : "нет")}");
             // The deleted symbol must stay gone. There must be exactly one fewer symbol and none
             // carrying the old key.
-            if (CollectPolylines(tr, ms).Count != symbolsAfter.Count - 1
-                || CollectPolylines(tr, ms).Any(p => NzStore.Read(tr, p).GetValueOrDefault("nz_key") == goneKeyBefore))
+            if (collector.CollectPolylines().Count != symbolsAfter.Count - 1
+                || collector.CollectPolylines().Any(p => NzStore.Read(tr, p).GetValueOrDefault("nz_key") == goneKeyBefore))
             {
                 problems.Add("стёртый знак КЛ-трубы не должен чиниться");
             }
@@ -271,7 +277,7 @@ public partial class Commands
             }
             // After deletion and re-sync, the description must match the state before the first
             // sync.
-            if (DescribeProject(db) != checkBefore)
+            if (collector.DescribeProject(ref holder) != checkBefore)
             {
                 problems.Add("второй цикл перерасчёта не воссоздал стёртый знак");
             }

@@ -127,7 +127,7 @@ namespace Ixdavel.Acad
                 }
 
             // every pole belongs to exactly one group: its feeder, its own route, or "not linked"
-            var rootOf = new Dictionary<ObjectId, ObjectId>();
+            var rootOf = new RootCache { tr = tr, s = s, rootOf = new Dictionary<ObjectId, ObjectId>() };
 
             var groups = new Dictionary<string, (int Seq, List<PoleRecord> Poles, HashSet<ObjectId> Cables)>();
             foreach (PoleRecord p in poles)
@@ -137,12 +137,12 @@ namespace Ixdavel.Acad
                 // (int.MaxValue).
                 if (p.RouteId.IsNull || p.RouteId.IsErased)
                 { key = StringTable.Zp(); groupSeq = int.MaxValue; }
-                else if (feeders.TryGetValue(FindRootRoute(p.RouteId, tr, s, rootOf), out var fd))
+                else if (feeders.TryGetValue(FindRootRoute(p.RouteId, ref rootOf), out var fd))
                 { key = fd.Title; groupSeq = fd.Seq; }
                 else
                 {
                     // a route outside every feeder — own group
-                    ObjectId lead = FindRootRoute(p.RouteId, tr, s, rootOf);
+                    ObjectId lead = FindRootRoute(p.RouteId, ref rootOf);
                     key = StringTable.ZQ() + DescribeRouteSource(db, tr, lead, s);
                     // Routes outside every feeder sort after all feeder groups as long as there
                     // are fewer than 100000 feeders, and before the unlinked group. For example,
@@ -156,7 +156,7 @@ namespace Ixdavel.Acad
                 g.Poles.Add(p);
                 // Only poles whose root route is a feeder contribute cables; own-route groups end
                 // up with none.
-                if (!p.RouteId.IsNull && !p.RouteId.IsErased && feederCables.TryGetValue(FindRootRoute(p.RouteId, tr, s, rootOf), out var cs))
+                if (!p.RouteId.IsNull && !p.RouteId.IsErased && feederCables.TryGetValue(FindRootRoute(p.RouteId, ref rootOf), out var cs))
                     g.Cables.UnionWith(cs);
             }
             return groups.OrderBy(g => g.Value.Seq).ThenBy(g => g.Key, Core.Spec.NaturalComparer.Instance)
@@ -371,26 +371,6 @@ namespace Ixdavel.Acad
 
         /// <summary>The document a row is taken from (its designation); null for a row without one.</summary>
         static string CircuitId(string designation) => string.IsNullOrWhiteSpace(designation) ? null : designation.Trim();
-
-        /// <summary>
-        /// Root route of a route: up through the routes starting at poles of other routes, at most
-        /// 64 steps, so routes starting from each other's poles cannot loop; cached per route.
-        /// </summary>
-        static ObjectId FindRootRoute(ObjectId routeId, Transaction tr, ProjectSettings s, Dictionary<ObjectId, ObjectId> rootOf)
-        {
-            if (rootOf.TryGetValue(routeId, out ObjectId cached)) return cached;
-            ObjectId current = routeId;
-            for (int step = 0; step < 64; step++)
-            {
-                RouteInfo route = Drawing.ReadRoute(tr, current, s);
-                if (route == null || route.StartPoleId.IsNull) break;
-                PoleRecord pole = Drawing.ReadPole(tr, route.StartPoleId);
-                if (pole == null || pole.RouteId.IsNull || pole.RouteId == current) break;
-                current = pole.RouteId;
-            }
-            rootOf[routeId] = current;
-            return current;
-        }
 
         /// <summary>The specification entries of the poles, read in a transaction of their own.</summary>
         static List<PoleEntry> PoleEntriesOf(Database db, List<PoleRecord> poles, ProjectSettings s)

@@ -217,6 +217,7 @@ namespace Ixdavel.Acad
                 Drawing.PlacePoles(db, tr, routeId, bd, true, 1, out _, out _, false, null, null, null, null, null);
                 tr.Commit();
             }
+            var routeState = new RouteBuildState { db = db, routeId = routeId };
             try
             {
                 // Non-default current colour and lineweight are in force while the title setter
@@ -225,7 +226,7 @@ namespace Ixdavel.Acad
                 db.Celweight = LineWeight.LineWeight100;
                 ((Func<ObjectId, object, string>)Props.DescribeRoute(routeId).First(row => row.ContainsKey(Str.Text3740()))[Str.Text3740()])
                     .Invoke(routeId, LineStatus.Title(Str.Text3665()));
-                check(Str.Text10448(), Str.Text10449(), Str.Text10450(), DescribeRoute(db, routeId));
+                check(Str.Text10448(), Str.Text10449(), Str.Text10450(), DescribeRoute(ref routeState));
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
                     // The stored part handles are hexadecimal and separated by semicolons.
@@ -249,7 +250,7 @@ namespace Ixdavel.Acad
                 db.Celweight = originalWeight;
                 // The sync accepts every item and ignores its progress and message callbacks.
                 Topology.SyncAll(db, bd, _ => true, _ => { }, _ => { });
-                check(Str.Text10451(), Str.Text9288(), Str.Text10450(), DescribeRoute(db, routeId));
+                check(Str.Text10451(), Str.Text9288(), Str.Text10450(), DescribeRoute(ref routeState));
             }
             finally
             {
