@@ -232,7 +232,7 @@ public partial class Commands
         }
 
         // Trench plan reports.
-        internal string GetTrenchLabel(LinePiece piece) => piece.Shared?.Trench.Name ?? StringTable.GetString30();
+        internal string GetTrenchLabel(LinePiece piece) => piece.Shared?.Trench.TrenchId ?? StringTable.GetString30();
         internal string GetSection(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Section;
         internal bool HasLength2(string text) => !string.IsNullOrEmpty(text);
         internal string FormatSegmentDetail(Ixdavel.Core.Kl.TrenchSegment segment) => segment.Title + StringTable.GetString53() + FormatSegmentRange(segment);
@@ -245,7 +245,7 @@ public partial class Commands
         internal string JoinRowValues(string[] row) => string.Join(StringTable.GetString149(), row);
         internal string FormatCheckRow(string[] row) => StringTable.GetString63() + string.Join(StringTable.Fc(), row);
         internal string GetLineLabel2(KlLineRecord line) => line.Name;
-        internal bool IsValidEntity(ObjectId id) => !id.IsErased && id.IsValid;
+        internal bool IsValidEntity(ObjectId id) => !id.IsErased && id.IsValid && id.ObjectClass.DxfName == NzStore.DxfLwPolyline;
         internal bool IsValidEntity2(ObjectId id) => !id.IsErased && id.IsValid;
         internal bool IsTableValid(Table table) => table != null && !table.IsErased;
         internal double GetRowPositionY(Table table) => table.Position.Y;
