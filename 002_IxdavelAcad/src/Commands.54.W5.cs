@@ -103,9 +103,4 @@ public partial class Commands
         /// <summary>A text warning (block name, separator, handle) raised on one of the sheet's own objects.</summary>
         internal bool IsOwnedLabel(string text) => own.Any(h => text.Contains(Str.Text775() + h));
     }
-
-    private sealed partial class DelegateCache
-    {
-        internal IEnumerable<double?> AsEnumerable(List<double?> sections) => sections;
-    }
 }

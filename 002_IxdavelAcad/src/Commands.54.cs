@@ -333,7 +333,7 @@ public partial class Commands
                 atsCase.ruBack = FeedChecks.Read(reader.Tx, tp.Id);
                 RuConfig ruBack = atsCase.ruBack.Ru ?? throw new InvalidOperationException(Str.Text6507());
                 Dictionary<int, List<double?>> feeders = CollectFeederSections(db, reader.Tx, cfg, atsCase.ruBack);
-                List<double?> allFeeders = feeders.Values.SelectMany(DelegateCache.Instance.AsEnumerable).ToList();
+                List<double?> allFeeders = feeders.Values.SelectMany(DelegateCache.Instance.AsSections).ToList();
                 // feeders must have keys 1 and 2, otherwise the indexer throws and the run fails.
                 RuReserve reserve1 = ruBack.ReserveOf(1, feeders[1], out reserve1Flag, allFeeders);
                 RuReserve reserve2 = ruBack.ReserveOf(2, feeders[2], out reserve2Flag, allFeeders);

@@ -99,8 +99,8 @@ public partial class Commands
                 // This picks the trench with the most members, then the longest one. A drawing
                 // with no multi-member trench makes First throw.
                 var mTr = plan.Trenches.Where(DelegateCache.Instance.HasMultipleMembers)
-                    .OrderByDescending(DelegateCache.Instance.MemberCount2)
-                    .ThenByDescending(DelegateCache.Instance.TrenchLength).First();
+                    .OrderByDescending(DelegateCache.Instance.CountTrenchMembers)
+                    .ThenByDescending(DelegateCache.Instance.TrenchLengthValue).First();
                 trenchId = mTr.Id;
                 foreach (var m in mTr.Members)
                 {
