@@ -44,7 +44,7 @@ public partial class Commands
             // Otherwise Last() or the [7] index throws.
             sb.AppendLine($"=== акт: {mine.Rows.Last()[7]}; сноски=[{string.Join(" | ", mine.Notes)}] Пр=[{string.Join(" | ", mine.Warnings)}");
             sb.AppendLine($"=== {CrossingMarks.WorksAll(db, tr, s).Title}");
-            foreach (var r in BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(r => r.Qty != null))
+            foreach (var r in BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(r => r.Kind != InstallKind.AddNoCalc))
                 sb.AppendLine($"    {r.Name} | {r.Designation} | {r.MassKg} | {r.Note}");
             tr.Commit();
         }
