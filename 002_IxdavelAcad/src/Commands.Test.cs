@@ -179,7 +179,7 @@ public partial class Commands
                 {
                     foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                     {
-                        if (!id.IsErased && id.ObjectClass.DxfName == "INSERT" && tr.GetObject(id, OpenMode.ForRead) is BlockReference candidate &&
+                        if (!id.IsErased && id.ObjectClass.DxfName == Config.InsertDxf && tr.GetObject(id, OpenMode.ForRead) is BlockReference candidate &&
                             NzStore.Kind(tr, candidate) == NzStore.LabelKind)
                         {
                             planId = id;
@@ -230,7 +230,7 @@ public partial class Commands
                     {
                         // The DXF name is checked first, so the object is opened only for inserts
                         // and polylines. Then its stored kind must be a house mark.
-                        if (!id.IsErased && id.ObjectClass.DxfName is "INSERT" or "LWPOLYLINE" && NzStore.Kind(tr, (Entity)tr.GetObject(id, OpenMode.ForRead)) == NzStore.HouseKind)
+                        if (!id.IsErased && id.ObjectClass.DxfName is Config.InsertDxf or Config.PolylineDxf && NzStore.Kind(tr, (Entity)tr.GetObject(id, OpenMode.ForRead)) == Config.KindHouseMark)
                         {
                             Entity house = (Entity)tr.GetObject(id, OpenMode.ForRead);
                             if (house is BlockReference flagged && Labels.Unseenable(tr, flagged))
