@@ -1,5 +1,3 @@
-using Ixdavel.Core.Lighting;
-
 namespace Ixdavel.Acad
 {
     // Helpers of the road-lighting report (Commands.62.cs).
@@ -11,12 +9,5 @@ namespace Ixdavel.Acad
             /// <summary>A computed value shown as it is, without a check: the plain text row.</summary>
             internal const int Out = 0;
         }
-
-        /// <summary>
-        /// A lamp of the project's own poles (route and power-line poles, which carry no source
-        /// record) lights the roadway; separate outdoor lamps (EnOut, with their source) stand
-        /// beside the route.
-        /// </summary>
-        private static bool IlluminatesRoad(LampPlace lamp) => string.IsNullOrEmpty(lamp.Source);
     }
 }

@@ -98,7 +98,7 @@ namespace Ixdavel.Acad
             if (ph == null) { notes.Add(loadNote); return null; }
             foreach (var v in ph.Validate()) notes.Add("ИЭС: " + v + ".");
             if (unplaced.Count > 0) notes.Add("К опорам по плану не прицепились: нет высоты (заполните свойство «Высота опоры»): " + string.Join(", ", unplaced) + ".");
-            int an = lamps.Count(IlluminatesRoad), bn = lamps.Count(p => !IlluminatesRoad(p));
+            int an = lamps.Count(p => p.Illuminates), bn = lamps.Count(p => !p.Illuminates);
             if (an + bn > 0) notes.Add($"Опор: {lamps.Count}; с односторонним освещением: {an + bn} (над проезжей частью по Лк/Км, {an} своих — возле и с освещением по одной стороне; сбоку от трассы — {bn} освещают проезжую часть, но не освещаются).");
             if (unfilled.Count > 0) notes.Add("В районе опоры без заполнения — в расчёт не вошли: " + string.Join(", ", unfilled) + ".");
             var common = ph;

@@ -1,4 +1,3 @@
-using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using Ixdavel.Core.Reference;
 
@@ -11,13 +10,6 @@ public partial class Commands
     {
         public Database db;
     }
-
-    /// <summary>
-    /// The post material of a catalogue support: "ж/б" for the vibrated reinforced-concrete
-    /// posts (post codes "СВ…"), else the post's own title.
-    /// </summary>
-    private static string SupportMaterial(SupportInfo support) =>
-        support.PostCode.StartsWith("СВ", StringComparison.OrdinalIgnoreCase) ? "ж/б" : support.Post;
 
     /// <summary>The largest line turn (degrees) the support takes up; 0 when its drawing gives none.</summary>
     private static int AngleElimination(SupportInfo support) => support.MaxLineAngleDeg ?? 0;

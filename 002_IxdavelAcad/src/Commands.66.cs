@@ -105,7 +105,7 @@ public partial class Commands
 			if (!App.Reference.Supports.TryGetValue(p.Mark, out var sup) || sup.TypeCode is not ("ОПС" or "ОПП") || p.TurnAngleDeg <= settings.StraightToleranceDeg)
 				continue;
 			var options = App.Reference.Supports.Values
-				.Where(r => SupportMaterial(r) == "ж/б" && r.Extra is null && r.TypeCode is "ОП" or "ОП2" or "ОПУ" or "ОП-1-4" && AngleElimination(r) >= p.TurnAngleDeg)
+				.Where(r => r.Material == "ж/б" && r.Extra is null && r.TypeCode is "ОП" or "ОП2" or "ОПУ" or "ОП-1-4" && AngleElimination(r) >= p.TurnAngleDeg)
 				.OrderBy(r => r.Mark == p.Mark ? 0 : 1).ThenBy(r => AngleElimination(r)).ThenBy(r => r.Mark).ToList();
 			// Options put the current mark first, so index 0 means no change. The user is asked
 			// only when there is a real alternative. A null pick or an out-of-range pick leaves

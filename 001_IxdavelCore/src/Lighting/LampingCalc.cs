@@ -249,6 +249,11 @@ namespace Ixdavel.Core.Lighting
         public Photometry Photo { get; set; }
         public double? FrontC { get; set; }
         public string Source { get; set; } = "";
+        /// <summary>
+        /// The lamp of one of the project's own poles, which carries no source record, lights the
+        /// roadway; a separate outdoor lamp (with its source) stands beside the route.
+        /// </summary>
+        public bool Illuminates => string.IsNullOrEmpty(Source);
     }
 
     /// <summary>

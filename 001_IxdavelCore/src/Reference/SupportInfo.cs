@@ -49,6 +49,9 @@ namespace Ixdavel.Core.Reference
 
         /// <summary>Источник: лист каталога опор.</summary>
         public string Source => Sheet > 0 ? "лист " + Sheet : "";
+
+        /// <summary>Материал стойки: «ж/б» у вибрированных железобетонных стоек (коды «СВ…»), иначе название стойки.</summary>
+        public string Material => PostCode.StartsWith("СВ", System.StringComparison.OrdinalIgnoreCase) ? "ж/б" : Post;
     }
 
     /// <summary>Вариант спецификации опоры: строки состава.</summary>
