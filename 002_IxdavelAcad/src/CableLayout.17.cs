@@ -243,7 +243,7 @@ public static partial class CableLayout
                         }
                     }
                 } else if (reference.InstantOptions.TryGetValue(trial.series.Name, out var byRating) &&
-                           byRating.TryGetValue(holder.nominal, out var candidateValue) && new List<double> { candidateValue } is var candidateValues &&
+                           byRating.TryGetValue(holder.nominal, out var candidateValues) &&
                            candidateValues.Count > 0) {
                     // Instantaneous settings are tried from the highest down. The loop below keeps
                     // the first one that passes, so the highest usable setting wins.

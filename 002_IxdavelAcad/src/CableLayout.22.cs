@@ -330,8 +330,7 @@ public static partial class CableLayout
 
     public static List<double> SeriesRatings(BreakerInfo series) => TpLineTools.Ratings(series, NetCalc.Reference.StandardRatingsA);
 
-    public static List<double> SeriesInstants(BreakerInfo series, double nominal) => TpLineTools.Instants(series, nominal,
-        NetCalc.Reference.InstantOptions.ToDictionary(o => o.Key, o => o.Value.ToDictionary(v => v.Key, v => new List<double> { v.Value })));
+    public static List<double> SeriesInstants(BreakerInfo series, double nominal) => TpLineTools.Instants(series, nominal, NetCalc.Reference.InstantOptions);
 
     public static FeederData MakeFeeder(FeederData was, BreakerInfo series, double nominal, string curve, double? instant) => TpLineTools.MakeFeeder(was, series, nominal, curve, instant);
 

@@ -128,7 +128,7 @@ public partial class Commands
         {
             MassPickContext pick = new MassPickContext { Database = db, Settings = s, TransformerId = id, Reference = rf, rows = rows };
             Ixdavel.Acad.Ui.TpLinesWindow w = new Ixdavel.Acad.Ui.TpLinesWindow(sections, pick.CableAmpacityChoices, NetCalc.Reference.Breakers, rows, pick.EvaluateRows, pick.ApplyMassPick, NetCalc.Reference.StandardRatingsA,
-                NetCalc.Reference.InstantOptions.ToDictionary(o => o.Key, o => o.Value.ToDictionary(v => v.Key, v => new List<double> { v.Value })));
+                NetCalc.Reference.InstantOptions);
             bool? ok = Modal.Show(w);
             write = ok == true;
             // Asking to show a line closes the dialog without writing. The rows and checked keys

@@ -72,7 +72,7 @@ public static partial class NetCalc {
     // The setting counts as a catalog value only when it matches a catalog option for this breaker
     // and nominal current within 1e-6. Any other value, or a missing setting or nominal current,
     // gives false.
-    return Math.Abs(options - ii) < 1e-6;
+    return options.Any(o => Math.Abs(o - ii) < 1e-6);
   }
   // Входы расчёта всей сети: линии от каждой ТП, затем кабельные линии к опорам.
   public static List<CalcInput> BuildInputs(Database db, Transaction tr, ProjectSettings s) {

@@ -129,9 +129,9 @@ namespace Ixdavel.Core.Calc
         public List<BreakerInfo> Breakers { get; } = new List<BreakerInfo>();
         /// <summary>Стандартный ряд номинальных токов, А.</summary>
         public List<double> StandardRatingsA { get; } = new List<double>();
-        /// <summary>Токи мгновенного расцепления по серии: номинал, А → ток, А.</summary>
-        public Dictionary<string, Dictionary<double, double>> InstantOptions { get; } =
-            new Dictionary<string, Dictionary<double, double>>(StringComparer.Ordinal);
+        /// <summary>Токи мгновенного расцепления по серии: номинал, А → токи, А.</summary>
+        public Dictionary<string, Dictionary<double, List<double>>> InstantOptions { get; } =
+            new Dictionary<string, Dictionary<double, List<double>>>(StringComparer.Ordinal);
         /// <summary>Разброс тока мгновенного расцепления по серии и его источник.</summary>
         public Dictionary<string, double> InstantSpreadOf { get; } = new Dictionary<string, double>(StringComparer.Ordinal);
         public Dictionary<string, string> InstantSpreadSourceOf { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
@@ -192,8 +192,8 @@ namespace Ixdavel.Core.Calc
         public int MaxSectionsPerSubstation { get; set; } = 3;
         /// <summary>Источник данных проводов.</summary>
         public string WireSource { get; set; } = "";
-        /// <summary>Время срабатывания мгновенного расцепителя, с.</summary>
-        public double InstantTripTimeS { get; set; }
+        /// <summary>Время срабатывания мгновенного расцепителя по серии, с.</summary>
+        public Dictionary<string, double> InstantTripTimeS { get; } = new Dictionary<string, double>(StringComparer.Ordinal);
         /// <summary>Сопротивление повторных заземлений: общее и каждого, Ом.</summary>
         public double GroundingResistanceTotalOhm { get; set; }
         public double GroundingResistanceEachOhm { get; set; }
@@ -330,7 +330,9 @@ namespace Ixdavel.Core.Calc
             if (root.TryGetProperty("InstantOptions", out var instant))
                 foreach (var series in instant.EnumerateObject())
                     r.InstantOptions[series.Name] = series.Value.EnumerateObject()
-                        .ToDictionary(x => double.Parse(x.Name, CultureInfo.InvariantCulture), x => x.Value.GetDouble());
+                        .ToDictionary(x => double.Parse(x.Name, CultureInfo.InvariantCulture), x => x.Value.EnumerateArray().Select(v => v.GetDouble()).ToList());
+            if (root.TryGetProperty("InstantTripTimeS", out var tripTimes) && tripTimes.ValueKind == JsonValueKind.Object)
+                foreach (var series in tripTimes.EnumerateObject()) r.InstantTripTimeS[series.Name] = series.Value.GetDouble();
             if (root.TryGetProperty("InstantSpread", out var spread))
                 foreach (var series in spread.EnumerateObject())
                 {

@@ -106,7 +106,7 @@ public sealed class FeederWindow : KlWindowBase
                 : series.TypeText + StringTable.cVA() + App.Num(series.BreakingKa, StringTable.eW()) + StringTable.cVa() +
                   series.Source + StringTable.qw() +
                   (_rf.InstantOptions.ContainsKey(series.Name) ? StringTable.dDq() : StringTable.cVB()) +
-                  (_rf.InstantTripTimeS is double tti && tti > 0 && _rf.SpreadFor(series.Name) is double sg
+                  (_rf.InstantTripTimeS.TryGetValue(series.Name, out double tti) && _rf.SpreadFor(series.Name) is double sg
                       ? StringTable.dDR() + App.Num(sg, StringTable.eW()) + StringTable.dDr() + App.Num(tti, StringTable.eW()) + StringTable.dDS() +
                         (_rf.InstantSpreadSourceOf.TryGetValue(series.Name, out string? sgs) ? sgs : _rf.InstantSpreadSource)
                             .Split(new[] { StringTable.vH() }, 2, StringSplitOptions.None)[0] + StringTable.dDs()
@@ -124,7 +124,7 @@ public sealed class FeederWindow : KlWindowBase
             && _rf.InstantOptions.TryGetValue(series.Name, out var options)
             && Number(_nominal.Text, out double ratingInst)
             && options.TryGetValue(ratingInst, out var opt)
-                ? new[] { App.Num(opt, StringTable.eW()) } : null;
+                ? opt.Select(v => App.Num(v, StringTable.eW())).ToArray() : null;
         _inst.Text = instant;
     }
     /// <summary>Reads the typed fields into the feeder data; false, with a note in the status line, when one of them is wrong.</summary>

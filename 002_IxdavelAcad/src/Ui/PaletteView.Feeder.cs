@@ -52,7 +52,7 @@ public partial class PaletteView
             && NetCalc.Reference.InstantOptions.TryGetValue(series.Name, out var byNominal)
             && double.TryParse(FeederNominal.Text.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var n)
             && byNominal.TryGetValue(n, out var instant)
-                ? new[] { App.Num(instant) } : null;
+                ? instant.Select(v => App.Num(v)).ToArray() : null;
         FeederInst.Text = typed;
     }
 
