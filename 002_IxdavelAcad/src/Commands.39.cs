@@ -235,7 +235,7 @@ public partial class Commands
                         // The laying piece must start or end at the joint within 1 cm and be
                         // Parallel. Otherwise it is reported.
                         var laying = lay.Pieces.FirstOrDefault(p => Math.Abs(p.FromM - j.AtM) <= 0.01 || Math.Abs(p.ToM - j.AtM) <= 0.01);
-                        if (laying == null || laying.Laying.Kind != Ixdavel.Core.Kl.LayingKinds.Ground)
+                        if (laying == null || laying.Laying.Kind != Laying.Parallel)
                             mistakes.Add($"{lay.Line.Name}: муфта @{j.AtM:F2} не в признаки ({laying?.Laying.Kind ?? "нет данных"})");
                         foreach (var other in lay.Pieces.Where(DelegateCache.Instance.HasNonDefaultLaying))
                         {

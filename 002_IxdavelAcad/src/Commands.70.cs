@@ -156,9 +156,9 @@ public partial class Commands
                             + (lp.Shared != null ? StringTable.Text5818() + CableLayout.TrenchShown(plan, lp.Shared.Trench) : StringTable.Text7713()));
                 }
 
-                // Lists every trench whose settings match the line's own trench settings, whether
-                // or not the line uses it.
-                foreach (var trench in plan.Trenches.Where(r => SameTrenchSettings(r.Settings, line.Own)))
+                // Lists every trench whose Own matches the line's Own, whether or not the line
+                // uses it.
+                foreach (var trench in plan.Trenches.Where(r => r.Own == line.Own))
                     if (tr.GetObject(trench.Id, OpenMode.ForRead) is Polyline tp)
                         sb.AppendLine(StringTable.Text2107() + CableLayout.TrenchShown(plan, trench) + StringTable.Text2939()
                             + CableLayout.HandleOf(trench.Id) + StringTable.Text7714()
@@ -206,16 +206,16 @@ public partial class Commands
             foreach (var line in plan.Lines)
                 if (plan.Layout.TryGetValue(line.Id, out var lo))
                 {
-                    // Lines laid entirely in plain ground are skipped, and so is a line with an
+                    // Lines whose laying is entirely Free are skipped, and so is a line with an
                     // empty laying list.
-                    if (!lo.Laying.All(l => l.Kind == Ixdavel.Core.Kl.LayingKinds.Ground))
+                    if (!lo.Laying.All(l => l.Kind == LayingKind.Free))
                     {
                         // A null start id prints a fixed text and is never resolved as a terminal.
                         sb.AppendLine(StringTable.Text2883() + line.Name + StringTable.Text5492() + lo.LengthM.ToString(StringTable.Text1574()) + StringTable.Text7730() + (line.StartId.IsNull ? StringTable.Text2398() : CableLayout.TerminalText(tr, line.StartId, StringTable.GetString30())));
                         sb.AppendLine(StringTable.Text7731() + string.Join(StringTable.Text525(), lo.Laying.Select(l => l.Kind.ToString())));
-                        // The override arrow is appended only when the piece's laying bundles more than
-                        // one cable.
-                        sb.AppendLine(StringTable.Text7732() + string.Join(StringTable.Text525(), lo.Pieces.Select(p => $"[{p.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{p.ToM.ToString("F1", CultureInfo.InvariantCulture)}] {p.Laying.Kind}{(p.Laying.BundleCount > 1 ? $" →{p.Laying.BundleCount}" : string.Empty)}")));
+                        // The override arrow is appended only when the piece's laying has a cable
+                        // override.
+                        sb.AppendLine(StringTable.Text7732() + string.Join(StringTable.Text525(), lo.Pieces.Select(p => $"[{p.FromM.ToString("F1", CultureInfo.InvariantCulture)}..{p.ToM.ToString("F1", CultureInfo.InvariantCulture)}] {p.Laying.Kind}{(p.Laying.CablesOverride is { } o ? $" →{o}" : string.Empty)}")));
 
                         // The full list of own sections is repeated under every line reported
                         // here.

@@ -35,4 +35,7 @@ public sealed partial class TrenchRecord
     public bool Needed { get; set; } = true;
 
     public bool OneTrench { get; set; }
+
+    /// <summary>The trench's own settings, as a line's Own holds those of its own trench.</summary>
+    public TrenchSettings Own => Settings;
 }

@@ -102,7 +102,8 @@ public sealed class LayingSpan
             Transport = m.Transport,
             ManualA = m.ManualA,
             FloorC = m.FloorC,
-            NoSign = m.NoSign
+            NoSign = m.NoSign,
+            CablesOverride = m.CablesOverride
         }).ToList();
 
         // The line ends are always boundaries, so the result covers the whole 0..lengthM even
@@ -139,7 +140,8 @@ public sealed class LayingSpan
                 Transport = cover?.Transport ?? "",
                 ManualA = cover?.ManualA ?? 0,
                 FloorC = cover?.FloorC,
-                NoSign = cover?.NoSign ?? false
+                NoSign = cover?.NoSign ?? false,
+                CablesOverride = cover?.CablesOverride
             };
             var last = result.Count > 0 ? result[result.Count - 1] : null;
             // All attributes except Reserve must match for a merge; a merged span keeps the first
@@ -147,7 +149,7 @@ public sealed class LayingSpan
             if (last != null && last.Kind == span.Kind && last.Pipe == span.Pipe
                 && last.Closed == span.Closed && last.Transport == span.Transport
                 && Math.Abs(last.ManualA - span.ManualA) < 1e-9 && last.FloorC == span.FloorC
-                && last.NoSign == span.NoSign
+                && last.NoSign == span.NoSign && last.CablesOverride == span.CablesOverride
                 // Пучок склеиваем ТОЛЬКО при том же числе жил — Ркон считается по длине жилы
                 // (порог 300 м), а ЦП ведёт каждый пучок отдельным монтажом; иначе расчёт
                 // потеряет линию на 295–304 м.
@@ -163,6 +165,9 @@ public sealed class LayingSpan
         }
         return result;
     }
+
+    /// <summary>Number of cables on the span when it is set by hand; null when none is set.</summary>
+    public int? CablesOverride { get; set; }
 }
 
 /// <summary>Условия прокладки ДЛИНЫ — для счёта длиннее и токовой нагрузки (РД 34.20.185)

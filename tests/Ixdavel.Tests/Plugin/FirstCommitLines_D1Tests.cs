@@ -1,0 +1,23 @@
+using System.Linq;
+using Ixdavel.Core.Kl;
+using Xunit;
+
+namespace Ixdavel.Tests.Plugin;
+
+/// <summary>First-commit lines put back with their members (issue #17, items 7, 12 and 15).</summary>
+public class FirstCommitLines_D1Tests
+{
+    // NZ_DIAG_P179 prints a piece's cable override from the resolved laying spans of its line
+    // (the command itself stops here on the cable-line norms and its hidden file name).
+    [Fact]
+    public void Resolve_KeepsAHandSetCableCountOnItsOwnSpan()
+    {
+        var spans = LayingSpan.Resolve(20, new[]
+        {
+            new LayingSpan { FromM = 0, ToM = 10 },
+            new LayingSpan { FromM = 10, ToM = 20, CablesOverride = 3 },
+        });
+
+        Assert.Equal(new int?[] { null, 3 }, spans.Select(s => s.CablesOverride));
+    }
+}
