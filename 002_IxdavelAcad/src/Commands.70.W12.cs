@@ -11,13 +11,6 @@ public partial class Commands
     private static bool IsAuditedEntity(Transaction tr, ObjectId id) =>
         !id.IsErased && tr.GetObject(id, OpenMode.ForRead) is Entity e && NzStore.Read(tr, e) != null;
 
-    // Two sets of trench settings that describe the same trench.
-    private static bool SameTrenchSettings(TrenchSettings a, TrenchSettings b) =>
-        a != null && b != null && a.CableDepthMm == b.CableDepthMm && a.TypeName == b.TypeName
-        && a.CustomWidthMm == b.CustomWidthMm && a.CustomDepthMm == b.CustomDepthMm && a.Protection == b.Protection
-        && a.Slab == b.Slab && a.Soil == b.Soil && a.ClearMm == b.ClearMm && a.TapeWidthMm == b.TapeWidthMm
-        && a.SoilGroup == b.SoilGroup && a.Slope == b.Slope;
-
     // The cables laid in a segment (occupancies with no cable dropped out), with their count and
     // supply category.
     private static IEnumerable<(int Cables, string Category)> LaidCables(TrenchSegment g) =>
