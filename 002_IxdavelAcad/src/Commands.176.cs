@@ -354,7 +354,7 @@ namespace Ixdavel.Acad
             internal Ixdavel.Core.Loads.Consumer ToConsumer(global::AcadTools.RateTablePicker.RateRow my)
             {
                 Ixdavel.Core.Loads.Consumer consumer = new Ixdavel.Core.Loads.Consumer();
-                consumer.Kind = Ixdavel.Core.Loads.ConsumerKind.Public;
+                consumer.Kind = Ixdavel.Core.Loads.ConsumerKind.LegacyEvening;
                 consumer.Name = my.Title;
                 consumer.PowerKw = my.EveningKw;
                 consumer.PowerDayKw = my.DayKw;

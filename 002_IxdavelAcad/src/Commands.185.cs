@@ -65,9 +65,9 @@ namespace Ixdavel.Acad
                     }
                     foreach (LineLayout lineLayout in context.plan.Layout.Values.Where(LayoutFilter ??= HasWatchedName))
                     {
-                        Log.AppendLine("  шнур " + lineLayout.Line.Name + ": " + string.Join(" / ", lineLayout.Pieces.Select((LinePiece piece) => piece.Shared?.Trench.Name ?? lineLayout.Line.Name)));
+                        Log.AppendLine("  шнур " + lineLayout.Line.Name + ": " + string.Join(" / ", lineLayout.Pieces.Select((LinePiece piece) => piece.NameSrc)));
                     }
-                    foreach (Ixdavel.Core.Kl.TrenchSegment flat in context.plan.Segments.Where((Ixdavel.Core.Kl.TrenchSegment s) => s.Own))
+                    foreach (Ixdavel.Core.Kl.TrenchSegment flat in context.plan.Segments.Where((Ixdavel.Core.Kl.TrenchSegment s) => s.Flat))
                     {
                         Log.AppendLine($"  укладные—линия {flat.Title} {flat.FromM:F1}-{flat.ToM:F1}");
                     }

@@ -15,4 +15,10 @@ public sealed partial class LinePiece
 
     /// <summary>Elevation of the piece: pieces lie in the drawing plane.</summary>
     public double Elevation => 0;
+
+    /// <summary>
+    /// Where the piece's name comes from: the shared trench it runs in, else its own line (null
+    /// while no layout is set).
+    /// </summary>
+    public string NameSrc => Shared?.Trench.Name ?? Layout?.Line.Name;
 }

@@ -102,6 +102,11 @@ namespace Ixdavel.Core.Kl
         public double? AmpacityK { get; set; }
         public string AmpacitySource { get; set; } = ahu.C();
         public List<string> Warnings { get; } = new List<string>();
+        /// <summary>
+        /// A segment of a line's own trench whose cables lie flat in earth, none in a pipe: the
+        /// trench under the pieces laid in the ground outside every shared trench.
+        /// </summary>
+        public bool Flat => Own && !Cables.Any(c => c.InPipe);
     }
 
     public sealed partial class TkSection

@@ -62,5 +62,7 @@ namespace Ixdavel.Core.Loads
         Power,
         /// <summary>Смешанная нагрузка.</summary>
         Mixed,
+        /// <summary>Нагрузка по строке прежней таблицы удельных нагрузок: вечерний максимум — основная мощность, дневной — дневная.</summary>
+        LegacyEvening,
     }
 }
