@@ -47,6 +47,6 @@ public static class KlKeys
     public const string Cf = "cf";
     /// <summary>The text the user wrote by hand; a label holding it counts as user-edited.</summary>
     public const string CfMan = "cfman";
-    /// <summary>Flag of a label whose hand-written number still waits to be applied (value <see cref="NzStore.Pm"/>).</summary>
-    public const string Nw = "nw";
+    /// <summary>The record kind: a label of kind <see cref="NzStore.Pm"/> whose text differs from <see cref="CfMan"/> waits to be applied.</summary>
+    public const string Nw = NzStore.FieldKind;
 }

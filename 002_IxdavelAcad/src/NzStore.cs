@@ -29,12 +29,12 @@ public static class NzStore
     public const string XListPit = "NZPIT";
     public const string Pm = "NZPM";
     public const string TitleData = "title";
-    public const string KDoc = "doc";
+    public const string KDoc = "kldoc";
     public const string KGridLux = "gridlux";
-    public const string KMsArea = "msarea";
-    public const string KindLine = "line";
-    public const string KindStartPole = "startpole";
-    public const string KindStrings = "strings";
+    public const string KMsArea = "1";
+    public const string KindLine = "lin";
+    public const string KindStartPole = Drawing.KindPole;
+    public const string KindStrings = "tp";
     public const string LabelKind = "label";
     public const string MlLabelKind = "mlabel";
     public const string HouseKind = "house";
@@ -53,7 +53,7 @@ public static class NzStore
     public const string Num = "num";
     public const string Designation = "desig";
     public const string Formatka = "frame";
-    public const string FArt = "art";
+    public const string FArt = FieldKind;
     public const string FieldLamp = "lamp";
     public const string FieldSource = "src";
     public const string FieldLeadMark = "leadmark";
@@ -67,10 +67,10 @@ public static class NzStore
     public const string Legacy34Marker = "v34";
     public const string PKGridH = "gridh";
     public const string KSrc = "src";
-    public const string KSig = "sig";
+    public const string KSig = "Nz-Doc";
     public const string KMulti = "multi";
     public const string KGroup = "group";
-    public const string KLaid = "laid";
+    public const string KLaid = "Nz-Doc-Mode";
     public const string KOwner = "owner";
     public const string KeyWho = "who";
     public const string KeyCode = "code";
@@ -81,18 +81,18 @@ public static class NzStore
     public const string KeyIsLine = "isline";
     public const string KeyServiceBranch = "svcbranch";
     public const string KeySplitFromOne = KeyServiceBranch;
-    public const string KeyBranch = "branch";
+    public const string KeyBranch = KeyStartSlack;
     public const string KeyBranchName = "bname";
-    public const string KeyRouteSection = "rsection";
+    public const string KeyRouteSection = KeySection;
     public const string KeyStartSlack = "sslack";
     public const string KeyVerts = "verts";
-    public const string KeyLineName = "lname";
+    public const string KeyLineName = Drawing.KName;
     public const string KeyHeads = "heads";
     public const string KeyHeadSt = "headst";
     public const string KeyPrimaryHandle = "primary";
     public const string KeyFromCircuit = Ixdavel.Core.Placement.RouteCircuit.RouteCircuitKey;
     public const string KeyLightingCircuit = "lcircuit";
-    public const string KeyPickedCircuit = "pcircuit";
+    public const string KeyPickedCircuit = "circuit";
 
     // значения
     public const string ValueTrue = "true";

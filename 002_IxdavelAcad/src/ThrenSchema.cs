@@ -44,7 +44,7 @@ internal static class ThrenSchema
     // prefixes of keyed groups
     public const string TrenchPfx = "tr.";
     public const string LayPfx = "lay";
-    public const string KlExtraPfx = "x.";
+    public const string KlExtraPfx = PoleLayout.KeyPrefix;
 
     // feeder apparatus
     public const string ApType = "aptype";

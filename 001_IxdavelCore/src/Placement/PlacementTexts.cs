@@ -43,7 +43,7 @@ namespace Ixdavel.Core.Placement
     /// <summary>Field keys of a route's own data.</summary>
     internal static class RouteLine
     {
-        public const string LineName = "lineName";
+        public const string LineName = "name";
         public const string CircuitsCount = "circuits";
     }
 

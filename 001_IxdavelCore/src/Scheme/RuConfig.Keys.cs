@@ -30,11 +30,11 @@ namespace Ixdavel.Core.Scheme
         private const string CfTelemechanics = RuPrefix + NameTelemechanics;
         private const string CfPanelType = RuPrefix + NamePanelType;
 
-        /// <summary>Вводы: «ru.inp.N.…», секционные: «ru.cou.N.…», резерв по секции: «ru.re.S.…», листы: «ru.sheet.…».</summary>
+        /// <summary>Вводы: «ru.inp.N.…», секционные: «ru.cou.N.…», резерв по секции: «ru.re.S.…», листы: «ru.sh.…».</summary>
         private const string InpPrefix = Prefix + "inp.";
         private const string CouPrefix = Prefix + "cou.";
         private const string RePrefix = Prefix + "re.";
-        private const string SheetPrefix = Prefix + "sheet.";
+        private const string SheetPrefix = Prefix + "sh.";
 
         private const string CfSuffixId = "id";
         private const string CfSuffixKind = "kind";

@@ -170,7 +170,7 @@ public partial class PaletteView
             if (tr.GetObject(_route.Id, OpenMode.ForWrite) is Polyline pl && NzStore.Read(tr, pl) is { } d)
             {
                 if (LineLock.IsChecked == true) d["bkn"] = NzStore.ValueTrue; else d.Remove("bkn");
-                NzStore.Write(tr, pl, NzStore.KindLine, d);
+                NzStore.Write(tr, pl, NzStore.KindLine, d, Drawing.LinkOf(tr, pl));
             }
             tr.Commit();
         }
