@@ -283,7 +283,7 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             // Several picked entities can share one outer object, so fid may be shorter than ids.
-            fid = ids.Select(id => Props.Owner(tr, Props.Current(id))).Distinct().ToArray();
+            fid = ids.Select(id => Props.OuterFacet(id, tr)).Distinct().ToArray();
             var kinds = fid.Select(id => Props.KindOf(tr, id)).Distinct().ToList();
             // Mixed kinds collapse to NoKind.
             kind = kinds.Count == 1 ? kinds[0] : Keys.NoKind;

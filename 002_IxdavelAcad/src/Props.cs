@@ -1691,4 +1691,16 @@ public static partial class Props
         }
         return rows;
     }
+
+    /// <summary>
+    /// The object a picked entity stands for: a designation or a mark goes to the object it belongs
+    /// to (<see cref="Owner"/>); any other object stands for itself.
+    /// </summary>
+    public static Autodesk.AutoCAD.DatabaseServices.ObjectId OuterFacet(
+        Autodesk.AutoCAD.DatabaseServices.ObjectId id,
+        Autodesk.AutoCAD.DatabaseServices.Transaction tr)
+    {
+        var kind = KindOf(tr, id);
+        return kind == StringTable.Vo() || kind == StringTable.Text860() ? Owner(tr, id) : id;
+    }
 }
