@@ -39,7 +39,7 @@ namespace Ixdavel.Core.Calc
             long evaluated = 0;
             var memo = new Dictionary<string, double>(StringComparer.Ordinal);
             // Clamps each current choice into the option range so it can be used as a start index;
-            // a group with no options still gets 0, which Eval would then index out of range.
+            // a group with no options still gets 0, which Eval then skips.
             var cur0 = groups.Select(g => Math.Max(0, Math.Min(g.Current, g.Options.Count - 1))).ToArray();
 
             double Eval(int[] choice)
@@ -52,6 +52,7 @@ namespace Ixdavel.Core.Calc
                 var p2 = new List<Consumer>(fixed2);
                 for (int g = 0; g < n; g++)
                 {
+                    if (groups[g].Options.Count == 0) continue;
                     var pair = groups[g].Options[choice[g]];
                     p1.AddRange(pair.Item1);
                     p2.AddRange(pair.Item2);
