@@ -79,7 +79,7 @@ namespace Ixdavel.Core.Calc
             for (int i = 1; i < Columns.Count; i++)
             {
                 int start = Columns[i].Min;
-                if (n == start) return c[i];
+                if (n >= start && n <= (Columns[i].Max ?? start)) return c[i];
                 if (n < start)
                 {
                     int prevEnd = Columns[i - 1].Max ?? Columns[i - 1].Min;
