@@ -20,8 +20,7 @@ public sealed partial class NetworkCalculator
         var outdoor = consumers.Where(x =>
                             !x.IsHouses && x.Kind == ConsumerKind.Lighting && !x.IsPublicLighting).ToList();
         var others = consumers.Where(x =>
-                         !x.IsHouses && !(x.Kind == ConsumerKind.Lighting && !x.IsPublicLighting)
-                         && x.InCategory1And2 == true).ToList();
+                         !x.IsHouses && !(x.Kind == ConsumerKind.Lighting && !x.IsPublicLighting)).ToList();
 
         var houseParts = new List<LoadGroup>();
         r.Houses = houses.Sum(h => h.Count);
