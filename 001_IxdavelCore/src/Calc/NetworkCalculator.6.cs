@@ -193,9 +193,10 @@ namespace Ixdavel.Core.Calc
             }
 
             // The largest non-motor current, scaled up by 1/0.7, is treated as the critical
-            // starter. If every consumer is a motor, the default tuple has a null c and the method
-            // stops after the motor placeholders.
-            var critical = consumers.Except(motors).Select(c => (c, v: ConsumerText.SAmCurrentA(c.Om, c.SAm, transformerNominalVoltage) / 0.7)).OrderByDescending(v => v.v).FirstOrDefault();
+            // starter. Only consumers with both a start ratio and a motor power are candidates. If
+            // there is none, the default tuple has a null c and the method stops after the motor
+            // placeholders.
+            var critical = consumers.Except(motors).Where(c => c.StartRatio != null && c.MotorKw != null).Select(c => (c, v: ConsumerText.SAmCurrentA(c.Om, c.SAm, transformerNominalVoltage) / 0.7)).OrderByDescending(v => v.v).FirstOrDefault();
             if (critical.c == null) return;
             var ikCurrent = critical.v;
             // StartRatio and MotorKw are read with .Value, so the critical consumer must have
