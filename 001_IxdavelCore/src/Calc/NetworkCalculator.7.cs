@@ -137,9 +137,9 @@ namespace Ixdavel.Core.Calc
                     if (beyond.Add(id) && children.TryGetValue(id, out var kids)) foreach (var k in kids) stack.Push(k);
                 }
             }
-            // Lowest Ik1 is the governing point. A missing Ik1 sorts last as MaxValue, but it is
-            // still picked if every candidate lacks it, and Ik1A.Value below would then throw.
-            var worstFeed = r.Segments.Where(s => !beyond.Contains(s.ToId)).OrderBy(s => s.Ik1A ?? double.MaxValue).FirstOrDefault();
+            // Lowest Ik1 is the governing point. Segments without Ik1 are not considered; a
+            // service with a missing Ik1 sorts last as MaxValue.
+            var worstFeed = r.Segments.Where(s => !beyond.Contains(s.ToId) && s.Ik1A.HasValue).OrderBy(s => s.Ik1A ?? double.MaxValue).FirstOrDefault();
             var worstScService = r.Services.Where(w => !beyond.Contains(w.NodeId)).OrderBy(w => w.Ik1A ?? double.MaxValue).FirstOrDefault();
             // A service point with lower Ik1 replaces the segment by a synthetic result that
             // carries only a name and the two currents.
