@@ -119,6 +119,10 @@ namespace Ixdavel.Core.En {
           }
         }
       }
+      // Nodes never reached from a feeder sit on a closed loop of parent links.
+      foreach( var n in byId.Values.Where( b => !on.Contains( b.Id ) ) ) {
+        r.Problems.Add( $"Цикл в сети у узла {n.Name} - полная загрузка не вычислена" );
+      }
       // Loads fold upstream - reversed order guarantees a node's contributions are all in.
       for( int oi = order.Count - 1; oi >= 0; oi-- ) {
         var n = order[ oi ];
