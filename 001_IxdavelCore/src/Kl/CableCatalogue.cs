@@ -152,7 +152,7 @@ public sealed class CableMark
             && s.ScreenByCores.TryGetValue(cores, out int screened)
             ? string.Format("жил {0}×{1}, медь {2}", cores, sectionMm2, screened)
             : string.Format("жил {0}×{1}", cores, sectionMm2);
-        return KlDocuments.Mark + " " + mat + (Armoured ? "-Б" : "") + " " + rows + ".";
+        return Mark + " " + mat + (Armoured ? "-Б" : "") + " " + rows + ".";
     }
 
     /// <summary>
