@@ -60,8 +60,8 @@ public sealed class JointMark
         }
         if (!Insulation.Intersect(InsulationOf(cable), System.StringComparer.OrdinalIgnoreCase).Any())
         {
-            reason = "изоляция {0}: муфта на {1}"
-                + string.Join("/", Insulation) + " (кабель {0})" + cable.Insulation;
+            reason = string.Format("изоляция {0}: муфта на {1}",
+                cable.Insulation, string.Join("/", Insulation));
             return false;
         }
         if (Cores != cores)
