@@ -109,8 +109,8 @@ public static class RoutePlacer
         if (s.MaxSpanM <= 0)
             throw new ArgumentException("Maximální rozpětí je povinný příkaz Sloupkovaní a musí být kladný.");
 
-        // Segment i runs from vertex i to i+1 of the de-duplicated points, so dropping a
-        // coincident vertex shifts which SegmentMaxSpanM entry later segments read.
+        // Segment i runs from input vertex i to i+1; de-duplicated segments are mapped back to
+        // the input segment ending at their end vertex.
         double SegmentSpan(int segment) =>
             s.SegmentMaxSpanM is not null && segment < s.SegmentMaxSpanM.Count
                 ? s.SegmentMaxSpanM[segment]
@@ -119,8 +119,11 @@ public static class RoutePlacer
         var result = new PlacementResult();
 
         var points = new List<Pt>();
+        var sourceIndex = new List<int>();
+        int inputIndex = -1;
         foreach (var p in routeVertices)
         {
+            inputIndex++;
             // Only consecutive points are compared, so a route that returns to an earlier vertex
             // is kept; the later of two coincident points is the one skipped.
             if (points.Count > 0 && points[points.Count - 1].DistanceTo(p) < CoincidentM)
@@ -129,13 +132,14 @@ public static class RoutePlacer
                 continue;
             }
             points.Add(p);
+            sourceIndex.Add(inputIndex);
         }
         // Checked after de-duplication, so two input points closer than CoincidentM also fail
         // here.
         if (points.Count < 2)
             throw new ArgumentException("Pro navržení podpěr je třeba mít nejméně dva různé body.");
 
-        var segSpan = Enumerable.Range(0, points.Count - 1).Select(SegmentSpan).ToList();
+        var segSpan = Enumerable.Range(0, points.Count - 1).Select(i => SegmentSpan(sourceIndex[i + 1] - 1)).ToList();
         // -1 marks a vertex that got no pole, such as a source-start first vertex or an end where
         // PlaceStartPole or PlaceEndPole is off; stretches then carry -1 as their pole index.
         var vertexPole = Enumerable.Repeat(-1, points.Count).ToArray();
