@@ -133,7 +133,7 @@ public static class OneLineCalcTables
                 {
                     k == 0 ? code : "",
                     s.WireText + (segs.Count > 1 ? " (" + s.FromName + "→" + s.ToName + ")" : ""),
-                    N(s.Phases == 1 ? rf.UPhaseKv : rf.ULineKv, "0.#"),
+                    N((s.Phases == 1 ? rf.UPhaseKv : rf.ULineKv) * 1000, "0.#"),
                     N(s.Load.Kw, "0.####"), N(s.Load.CosPhi, "0.##"), N(s.LengthM, "0.#"),
                     lenKm > 1e-9 ? N(s.ROhm / lenKm, "0.####") : "н/д", lenKm > 1e-9 ? N(s.XOhm / lenKm, "0.####") : "н/д",
                     N(s.DeltaUPercent, "0.##"), N(s.DeltaUFromSourcePercent, "0.##")
