@@ -336,7 +336,7 @@ namespace Ixdavel.Core.Spec
             if (!main.Success) return printedName;
             // The first version is the default one; the rest are listed in parentheses as
             // alternatives.
-            var versions = main.Groups[3].Value.Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToArray();
+            var versions = main.Groups[2].Value.Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToArray();
             // For the third and fourth ice regions the whole remaining text after the comma is
             // kept unsplit.
             if (iceRegion == IceRegion.Third || iceRegion == IceRegion.Fourth)
