@@ -160,6 +160,7 @@ namespace AcadTools
         {
             int n = 0;
             ObjectId modelSpace = SymbolUtilityServices.GetBlockModelSpaceId(db);
+            var relink = new Dictionary<ObjectId, ObjectId>();
             foreach (var grp in nums.Where(f => f.OnPaper && f.ToModel is not null).GroupBy(f => f.Layout))
             {
                 var list = grp.ToList();
@@ -177,7 +178,7 @@ namespace AcadTools
                 }
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    var relink = map.ToDictionary(m => m.Item1.Id, m => m.Item2);
+                    foreach (var m in map) relink[m.Item1.Id] = m.Item2;
                     foreach (var (f, np) in map)
                     {
                         // The original is erased only after its clone was committed. A failed
