@@ -219,8 +219,8 @@ public static partial class CableLayout
 	/// <summary>The cell without the route key prefix, cut at the tail marker.</summary>
 	internal static string NormalizeKey(string cell, string routeKey)
 	{
-		// Skips the route key plus the separator and one more character (length + 2).
-		string text = cell.StartsWith(routeKey + "|", StringComparison.Ordinal) ? cell.Substring(routeKey.Length + 2) : cell;
+		// Skips the route key plus the separator (length + 1).
+		string text = cell.StartsWith(routeKey + "|", StringComparison.Ordinal) ? cell.Substring(routeKey.Length + 1) : cell;
 		int cut = text.IndexOf(StringTable.KeyTailMarker(), StringComparison.Ordinal);
 		// A marker at position 0 would leave nothing, so the text is kept whole.
 		if (cut <= 0) return text;
