@@ -32,9 +32,10 @@ public static partial class CableLayout
         if (feeders.Count == 0 || context.vru.Consumers.Count == 0) return null;
         var calc = new NetworkCalculator(NetCalc.Reference);
         var fed = new List<Consumer>();
+        var passed = new HashSet<ObjectId> { context.vru.Id };
         foreach (var f in feeders)
             fed.AddRange(CollectConsumers(context.transaction, plan, f.EndId,
-                new HashSet<ObjectId> { context.vru.Id }, s));
+                passed, s));
         if (fed.Count == 0) return null;
         var ownKw = calc.Load(context.vru.Consumers, s.LoadMethod, 0).Kw;
         var fedKw = calc.Load(fed, s.LoadMethod, 0).Kw;
