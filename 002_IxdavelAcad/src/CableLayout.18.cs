@@ -144,7 +144,7 @@ public static partial class CableLayout
         // The length laid without pipe is the route minus the pipe runs and the box-like pieces,
         // floored at zero. For a 120 m route with pipes of 30 and 10 m and 5 m of box pieces, the
         // result is 75 m.
-        var own = Math.Max(0, totalLength - pipes.Sum(p => p.D) - boxM);
+        var own = Math.Max(0, totalLength - pipes.Sum(p => p.D));
         r[3] = own > 0.005 ? App.Num(own, StringTable.qB()) : StringTable.GetString30();
         r[4] = string.Join(StringTable.GetString63(), pipes.Select(p => p.R));
         r[5] = string.Join(StringTable.GetString63(), pipes.Select(p => p.T));
