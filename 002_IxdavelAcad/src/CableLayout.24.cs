@@ -92,7 +92,7 @@ public static partial class CableLayout
             {
                 Name = cm?.SpecName(g.Key.Cores, g.Key.Section) ?? $"{g.Key.Cable} {g.Key.Cores}x{g.Key.Section}",
                 Designation = cm == null ? "" : cm.SpecMark + " " + CableLayout.NormalizeText(cm.Standard),
-                Unit = "м", Qty = Math.Round(g.Sum(x => x.Meter) / 1000, 6), MassKg = cs?.MassKgPerKm, Note = ""
+                Unit = "км", Qty = Math.Round(g.Sum(x => x.Meter) / 1000, 6), MassKg = cs?.MassKgPerKm, Note = ""
             });
         }).Reverse();
     }
