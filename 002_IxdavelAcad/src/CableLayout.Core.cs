@@ -168,7 +168,7 @@ namespace Ixdavel.Acad
 
         /// <summary>Разделы ШР делят независимо, без резерва, — чужой ввод их не пометит.</summary>
         internal static bool HasInputLines(KlPlan d, VruRecord f) =>
-            f.InputMode.Length > 0 || d.Lines.Any(l => l.ReserveId == f.Id && l.VruFrom == f.Name);
+            f.InputMode.Length > 0 || d.Lines.Any(l => l.StartId == f.Id && l.VruFrom.Length > 0);
         internal static string ResolveVruFrom(KlPlan d, VruRecord f, KlLineRecord h) => h.VruFrom.Length > 0 ? h.VruFrom : DescribePhasing(d, f) == "раздел" ? "раздел" : "—";
         /// <summary>
         /// Each line is shown by the name of its reserve line when there is one.
