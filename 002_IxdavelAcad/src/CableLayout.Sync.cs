@@ -196,7 +196,7 @@ public static partial class CableLayout
                 }
 
         // Only segments lying wholly inside a zone go; one that sticks out is kept.
-        d.Segments.RemoveAll(g => zones.TryGetValue(g.Colors[0], out var z) &&
+        d.Segments.RemoveAll(g => zones.TryGetValue(g.TrenchId, out var z) &&
                                   z.Any(c => c.a <= g.FromM + 1e-6 && g.ToM <= c.b + 1e-6));
     }
 
