@@ -361,7 +361,8 @@ public static partial class CableLayout
         // marking it modified.
         if (noop) return;
         if (!line.IsWriteEnabled) line.UpgradeOpen();
-        var savedWidth = line.ConstantWidth;
+        double savedWidth = 0;
+        try { savedWidth = line.ConstantWidth; } catch { }
         var cnt = line.NumberOfVertices;
         for (var k = 0; k < merged.Count; k++)
             line.AddVertexAt(line.NumberOfVertices, merged[k].Pt, merged[k].Bul, 0, 0);
