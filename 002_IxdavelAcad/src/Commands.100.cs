@@ -207,11 +207,11 @@ public partial class Commands
                 bool rural =
                     o.Contains(Keys.NП_46ск) && o.Contains(Keys.NП_3p1) && o.Contains(Keys.NП_CapLit_CSh)
                     && o.Contains(Keys.NП_LowLit_CZd);
-                // With the mode on, all strict markers must appear and the four rural markers must
+                // With the mode on, all four rural markers must appear and the strict markers must
                 // not all appear. With it off, the reverse.
-                if (r && (!strict | rural))
+                if (r && (strict || !rural))
                     problems.Add(Keys.DiagRuralTurnedOn);
-                if (!r && (strict || !rural))
+                if (!r && (!strict || rural))
                     problems.Add(Keys.DiagRuralTurnedOff);
                 if (!o.Contains(Keys.WallMode))
                     problems.Add(Keys.DiagRuralNoBasis);
