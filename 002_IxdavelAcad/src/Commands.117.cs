@@ -31,9 +31,9 @@ public partial class Commands
                 .SelectMany(DelegateCache.Instance.GetNodes)
                 .Select(DelegateCache.Instance.GetNodeId));
             matcher.used = new HashSet<ObjectId>(DistributionBoard.All(loader.db, tr).Select(DelegateCache.Instance.GetPoleId));
-            // Takes the third pole that passes the calc-pole check, so with fewer than three
+            // Takes the first pole that passes the calc-pole check, so with no
             // candidates pole is null and the check reports and stops.
-            pole = Drawing.ReadPoles(loader.db, tr, null).Where(matcher.IsCalcPoleCandidate).Skip(2).FirstOrDefault();
+            pole = Drawing.ReadPoles(loader.db, tr, null).Where(matcher.IsCalcPoleCandidate).FirstOrDefault();
             // Snapshot of model space before anything is added; EraseUnlisted removes every entity
             // not in this set, so it must be taken before the insert transaction.
             before = new HashSet<ObjectId>(((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(loader.db), OpenMode.ForRead)).Cast<ObjectId>());
