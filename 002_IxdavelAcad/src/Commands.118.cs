@@ -265,6 +265,8 @@ public partial class Commands
         // stored settings.
         ctx.Settings.Save(ctx.Database);
         ObjectId firstRoute, secondRoute;
+        try
+        {
         RouteLookup lookup = new RouteLookup();
         lookup.Context = ctx;
         lookup.Transaction = lookup.Context.Database.TransactionManager.StartTransaction();
@@ -294,9 +296,13 @@ public partial class Commands
         ctx.Settings.Save(ctx.Database);
         report(StringTable.Text10122(), StringTable.Text10133(), StringTable.Text10124(),
             ctx.PhraseText(ctx.Database).Contains(StringTable.Text10125()) ? StringTable.Text10124() : StringTable.Text522());
-        ctx.Settings.SpanLabels = oldSpanLabels;
-        ctx.Settings.SpanLabelMeters = oldSpanLabelMeters;
-        ctx.Settings.Save(ctx.Database);
+        }
+        finally
+        {
+            ctx.Settings.SpanLabels = oldSpanLabels;
+            ctx.Settings.SpanLabelMeters = oldSpanLabelMeters;
+            ctx.Settings.Save(ctx.Database);
+        }
         // A separate in-memory drawing keeps these routes out of the user's drawing. Only the unit
         // scale and section are copied, so distances match the main drawing's settings.
         using (Database scratch = new Database(true, true))
