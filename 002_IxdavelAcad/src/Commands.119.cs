@@ -41,6 +41,7 @@ public partial class Commands {
         // The project group is kept in prev and restored at the end, because this check rewrites
         // the saved settings of the open drawing.
         ProjectSettings s0 = ProjectSettings.Load(context.db); int? prev = s0.SoilGroup; s0.SoilGroup = null; s0.Save(context.db);
+        try {
         List<string[]> noGroup = LoadRows(ref context); row(StringTable.btt(), StringTable.btU(), StringTable.aYM(), DescribeIdList(noGroup));
         s0.SoilGroup = 2; s0.Save(context.db);
         List<string[]> group2 = LoadRows(ref context); row(StringTable.btt(), StringTable.btu(), StringTable.btV(), DescribeIdList(group2));
@@ -61,7 +62,7 @@ public partial class Commands {
             // separately afterwards.
             KlLineRecord route_off = CableLayout.ReadLine(tmp_info, route_id); route_off.Own.SoilGroup = null; CableLayout.WriteLine(tmp_info, route_off); tmp_info.Commit();
         }
-        s0.SoilGroup = prev; s0.Save(context.db);
+        } finally { s0.SoilGroup = prev; s0.Save(context.db); }
     }
 
     private static void ReportCableClearance(Autodesk.AutoCAD.DatabaseServices.Database db, Action<string, string, string, string> row) {
