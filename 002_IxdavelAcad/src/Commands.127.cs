@@ -208,10 +208,11 @@ public partial class Commands
             return;
         }
         // In console mode the removal is applied without asking.
-        if (!App.IsConsole && !ChooseOption(StringTable.RemoveTurnCaption(), o.Question, StringTable.ApplyButton(), new List<(string, int)>
+        if (!App.IsConsole && (ChooseOption(StringTable.RemoveTurnCaption(), o.Question, StringTable.ApplyButton(), new List<(string, int)>
     {
+      (StringTable.RemoveTurnCaption(), 1),
       (StringTable.CancelOption(), 0)
-    }, null).HasValue)
+    }, null) ?? 0) == 0)
         {
             return;
         }
