@@ -119,10 +119,14 @@ public partial class Commands
             // The model layout has no sheet viewports and is skipped.
             if (tr.GetObject(lay.Value, OpenMode.ForRead) is not Layout la || la.ModelType) continue;
             var layBtr = (BlockTableRecord)tr.GetObject(la.BlockTableRecordId, OpenMode.ForRead);
+            // The first viewport of a sheet is its overall paper viewport, not a view of the model.
+            var sheetVps = la.GetViewports();
+            var paperVpId = sheetVps != null && sheetVps.Count > 0 ? sheetVps[0] : ObjectId.Null;
             foreach (var id in layBtr)
             {
                 // The class is checked from the id first, so only viewports get opened.
                 if (id.IsErased || id.ObjectClass.DxfName != StringTable.ViewportClassDxf()) continue;
+                if (id == paperVpId) continue;
                 if (tr.GetObject(id, OpenMode.ForRead) is not Viewport vp) continue;
                 // TwistAngle is in radians; π/6 becomes 30.
                 raw.Add((la.LayoutName, vp.TwistAngle * 180.0 / Math.PI));
