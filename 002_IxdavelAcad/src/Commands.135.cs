@@ -239,7 +239,7 @@ namespace Ixdavel.Acad
             {
                 PromptSelectionResult implied = ed.SelectImplied();
                 if (implied != null && implied.Status == PromptStatus.OK)
-                    kerbIds.AddRange(implied.Value.GetObjectIds().Where(id => NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) != null));
+                    kerbIds.AddRange(implied.Value.GetObjectIds().Where(id => NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == StringTable.KerbKind()));
                 tr.Commit();
             }
             ed.SetImpliedSelection(Array.Empty<ObjectId>());
