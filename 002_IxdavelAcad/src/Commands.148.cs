@@ -56,6 +56,7 @@ namespace Ixdavel.Acad
                         tr.GetObject(id, OpenMode.ForWrite).Erase();
                     }
                     Extents3d bounds = new Extents3d();
+                    bool firstExtents = true;
                     foreach (ObjectId id in modelSpace)
                     {
                         if (id.IsErased) continue;
@@ -65,7 +66,13 @@ namespace Ixdavel.Acad
                         if (e == null || NzStore.Kind(tr, e) == null) continue;
                         // GeometricExtents can throw for entities with no computable extents.
                         // Those entities are simply left out of the bounds.
-                        try { bounds.AddExtents(e.GeometricExtents); } catch { }
+                        try
+                        {
+                            Extents3d entityExtents = e.GeometricExtents;
+                            if (firstExtents) { bounds = entityExtents; firstExtents = false; }
+                            else bounds.AddExtents(entityExtents);
+                        }
+                        catch { }
                     }
                     created.Add(Commands.FormatBoundsLabel(StringTable.LookupString16456(), bounds, 6d));
                     // The cable table goes 30 units below the lower-left corner of the bounds.
