@@ -164,10 +164,10 @@ public partial class Commands
                         handler.AppendFormatted(item6 * num13, StringTable.qB());
                         stringBuilder4.AppendLine(ref handler);
                     }
-                    // This samples the reserve from 200 m to 216 m in 2 m steps, nine points in
-                    // all. Metres go back to drawing units by dividing by num13, so 200 m at 0.001
-                    // m per unit is 200000 units.
-                    for (double num14 = 200.0; num14 <= 216.0; num14 += 2.0)
+                    // This samples the reserve from 200 m to 216 m in 2 m steps, up to nine points,
+                    // stopping at the end of the reserve. Metres go back to drawing units by dividing
+                    // by num13, so 200 m at 0.001 m per unit is 200000 units.
+                    for (double num14 = 200.0; num14 <= 216.0 && num14 / num13 <= polyline.Length; num14 += 2.0)
                     {
                         Point3d pointLevel2 = polyline.GetPointAtDist(num14 / num13);
                         Point3d point = polyline2.GetClosestPointTo(pointLevel2, false);
