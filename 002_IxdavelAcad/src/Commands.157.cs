@@ -92,6 +92,7 @@ public partial class Commands
             // Splitting with a count of 2 keeps any further '=' as part of the value.
             foreach (var overr in spec.Split('@').Skip(1).Select(o => o.Split('=', 2)))
             {
+                if (overr.Length < 2) continue;
                 foreach (DynamicBlockReferenceProperty prp in br2.DynamicBlockReferencePropertyCollection)
                 {
                     if (prp.PropertyName != overr[0]) continue;
