@@ -90,6 +90,7 @@ public partial class Commands
         var issues = new List<string>();
         try
         {
+            using var docLock = Doc.LockDocument();
             ProjectSettings ps = ProjectSettings.Load(db);
             double u = ps.UnitsPerPaperMm;
             // The origin sits 400000 paper millimetres below zero, scaled by units per paper mm.
