@@ -153,7 +153,8 @@ public partial class Commands
                                 // was left behind by a removed field.
                                 if (def.TextString.Contains(StringTable.Dkt()))
                                 {
-                                    def.UpgradeOpen();
+                                    if (!def.IsWriteEnabled)
+                                        def.UpgradeOpen();
                                     def.TextString = StringTable.GetString30();
                                 }
                             }
