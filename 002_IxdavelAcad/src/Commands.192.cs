@@ -210,7 +210,12 @@ public partial class Commands
             // first one found.
             if (rows.Count(HasTrenchRow) != 1)
                 BadEntries.Add(name + StringTable.TrenchRowCountNote() + found + StringTable.NoteClose());
-            context.Trench4 = context.trenchHere.First(context.IsRowTrench);
+            context.Trench4 = context.trenchHere.FirstOrDefault(context.IsRowTrench);
+            if (context.Trench4 == null)
+            {
+                BadEntries.Add(name + StringTable.TrenchRowMismatchNote() + context.tRow.Item1 + StringTable.NoteClose());
+                return;
+            }
             Polyline trenchLine = (Polyline)OpenTransaction.GetObject(context.Trench4.Id, OpenMode.ForRead);
             double station = trenchLine.GetDistAtPoint(trenchLine.GetClosestPointTo(new Point3d(context.Point.X, context.Point.Y, trenchLine.Elevation), false)) * MetresPerUnit;
             string shown;
