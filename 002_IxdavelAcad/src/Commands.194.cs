@@ -107,7 +107,7 @@ public partial class Commands {
 
         internal bool WithinXYRange(Entity my) {
             var ext = my.GeometricExtents;
-            return ext.MinPoint.X >= part.XMin && ext.MaxPoint.X <= part.XMax && ext.MaxPoint.Y <= part.YMax;
+            return ext.MinPoint.X >= part.XMin && ext.MaxPoint.X <= part.XMax && ext.MinPoint.Y >= part.YMin && ext.MaxPoint.Y <= part.YMax;
         }
 
         internal bool WithinYBand(Entity my) {
