@@ -297,7 +297,9 @@ public partial class Commands
                 {
                     if (state.index[trench.Id] > trench.Members
                             .Where(state.index.ContainsKey)
-                            .Min(state.CachedIdSelector ??= new Func<ObjectId, int>(state.GetIndex)))
+                            .Select(state.CachedIdSelector ??= new Func<ObjectId, int>(state.GetIndex))
+                            .DefaultIfEmpty(int.MaxValue)
+                            .Min())
                         trenchesAbove++;
 
                     if (state.index[trench.Id] < secondPos)
