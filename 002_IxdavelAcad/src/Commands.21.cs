@@ -231,7 +231,7 @@ public partial class Commands
             // Total row over all lines.
             if (res.Count > 1)
             {
-                string verdict = warn > 0 ? StringTable.aAo() : fail > 0 ? StringTable.aAQ() : StringTable.aAO();
+                string verdict = fail > 0 ? StringTable.aAQ() : warn > 0 ? StringTable.aAo() : StringTable.aAO();
                 string resFill = Documents.Xl.StatusFill(verdict);
                 XlsxStyle resLabel = label.With(f => f.Wrap = false);
                 int row = sh.AddRow(StringTable.aAq(), null, ok + warn + fail, ok, warn, fail, verdict);
