@@ -172,9 +172,9 @@ public partial class Commands
                                         if (str1 == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, state.thickness))
                                         {
                                             dbText.UpgradeOpen();
-                                            // The text is turned about its alignment point, so
-                                            // that point stays put.
-                                            dbText.TransformBy(Matrix3d.Rotation(state.thickness - dbText.Rotation, Vector3d.ZAxis, dbText.AlignmentPoint));
+                                            // The text is turned about its alignment point (its
+                                            // position when left-justified), so that point stays put.
+                                            dbText.TransformBy(Matrix3d.Rotation(state.thickness - dbText.Rotation, Vector3d.ZAxis, dbText.IsDefaultAlignment ? dbText.Position : dbText.AlignmentPoint));
                                             ++nm;
                                         }
                                         break;
