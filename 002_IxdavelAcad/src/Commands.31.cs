@@ -193,8 +193,8 @@ namespace Ixdavel.Acad
                     FormatPositiveOrEmpty(ng.First().BracketInfo?.MassKg)
                 });
             }
-            // Reuses the installation rows of ranks 13, 14 and 15. A null Qty is written as 0.
-            foreach (Ixdavel.Core.Reference.InstallationRow ng in BuildInstallationRows(nc).Where(pd => pd.Rank == 13 || pd.Rank == 14 || pd.Rank == 15))
+            // Reuses the installation rows of rank 15. A null Qty is written as 0.
+            foreach (Ixdavel.Core.Reference.InstallationRow ng in BuildInstallationRows(nc).Where(pd => pd.Rank == 15))
             {
                 nb.Add(new string[]
                 {
