@@ -98,8 +98,8 @@ namespace Ixdavel.Acad
                             double sn = Math.Sin(-a2);
                             (double X, double Y) TransformToSheet(Point3d w)
                                 => ((w.X - p0.X) * cs - (w.Y - p0.Y) * sn, (w.X - p0.X) * sn + (w.Y - p0.Y) * cs);
-                            var a = TransformToSheet(ll);
-                            var b = TransformToSheet(ur);
+                            var a = (X: ll.X, Y: ll.Y);
+                            var b = (X: ur.X, Y: ur.Y);
                             // Min and Max order the corners whatever the rotation. The angle is
                             // logged in degrees, so a rotation of π/2 prints as 90.
                             log.AppendLine(string.Format(CultureInfo.InvariantCulture,
