@@ -150,7 +150,7 @@ namespace Ixdavel.Acad {
             // digit, a hyphen, then two to four digits. Group 1 holds the mark part.
             Match code = Regex.Match(support.Post, @"\b(\d{1,2}[.,]\d)-\d{2,4}\b");
             if (code == null || !code.Success) return null;
-            double mark = int.Parse(code.Groups[1].Value);
+            double mark = int.Parse(code.Groups[1].Value.Replace(".", "").Replace(",", ""));
             // The mark is in decimetres and the embedment in millimetres. For example, mark 95 and
             // embedment 2000 give 9.5 − 2.0 = 7.5 m.
             return mark / 10.0 - embed / 1000.0;
