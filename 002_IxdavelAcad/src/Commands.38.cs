@@ -128,7 +128,7 @@ namespace Ixdavel.Acad
             blocks.Add(rule);
             foreach (var (tp, d) in result)
             {
-                var b = new ReportBlock { Heading = $"{tp.Name}: баз {d.Count(x => x.Ground)}, проходов {d.Count - 1} шт." };
+                var b = new ReportBlock { Heading = $"{tp.Name}: баз {d.Count(x => x.Ground)}, проходов {d.Count(x => !x.Ground)} шт." };
                 b.Head = new[] { "опора", "итог", "до пред. базы, м", "почему" };
                 b.Wide = 3;
                 // Only decisions that carry reasons get a row, so the table can list fewer poles
