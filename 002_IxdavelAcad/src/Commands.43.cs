@@ -191,17 +191,17 @@ namespace Ixdavel.Acad
                 CollectLines();
 
                 // Линии, идущие с единственной выбранной линией в одной траншее или стыкующиеся с ней, добавляются к выбору.
-                if (trenchCount == 0 && picked.Count == 1)
+                if (trenchCount == 0 && lines.Count == 1)
                 {
                     List<KlLineRecord> under;
                     using (Transaction tr = db.TransactionManager.StartTransaction())
                     {
-                        under = FindNeighbourLines(db, tr, settings, plan, picked[0]);
+                        under = FindNeighbourLines(db, tr, settings, plan, lines[0]);
                         tr.Commit();
                     }
                     if (under.Count > 0)
                     {
-                        App.Message($"Под линией {picked[0].Name}: "
+                        App.Message($"Под линией {lines[0].Name}: "
                                     + string.Join(", ", under.Select(l => l.Name)) + " — найдены без своего траншэя в одной подтрассе с ней и включены в состав одного траншэя.");
                         ids = ids.Concat(under.Select(l => l.Id)).Distinct().ToList();
                         CollectLines();
@@ -218,7 +218,7 @@ namespace Ixdavel.Acad
                         : lines.Count == 1 ? "Выбрана только " + lines[0].Name + "— тракт с новой линией выбирают тем же путём. "
                             + "Добавьте линии кабелей к выбору." : "Выберите линии кабеля";
                     PromptSelectionResult r = ed.GetSelection(new PromptSelectionOptions { MessageForAdding = p },
-                        new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, "NZ_KL") }));
+                        new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, "LWPOLYLINE") }));
                     if (r.Status != PromptStatus.OK)
                     {
                         return;
