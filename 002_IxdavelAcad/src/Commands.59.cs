@@ -214,7 +214,7 @@ public partial class Commands
                 var snapshot = CaptureSnapshot(db, s, true);
                 report.Add(StringTable.Text7108() + ClassifySheets(db, s, my.cand));
                 List<string> mid = DescribeChanges(snapshot, CaptureSnapshot(db, s, true));
-                report.Add(StringTable.Text2103() + (mid.SequenceEqual(before) ? StringTable.Text520() : StringTable.Text7109() + string.Join(StringTable.Text1377(), mid)));
+                report.Add(StringTable.Text2103() + (mid.Count == 0 ? StringTable.Text520() : StringTable.Text7109() + string.Join(StringTable.Text1377(), mid)));
                 // The expected length is the starting total plus the deltas of the checked
                 // candidates. It is printed next to a fresh measurement so the two can be
                 // compared.
