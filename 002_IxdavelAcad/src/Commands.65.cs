@@ -197,7 +197,11 @@ namespace Ixdavel.Acad
             List<MarkOption> options = MarkChooser.Options(place, App.Reference);
             string picked;
             if (App.IsConsole)
-                picked = options.First(o => o.Fits).Support.Mark;
+            {
+                MarkOption fit = options.FirstOrDefault(o => o.Fits);
+                if (fit == null) return;
+                picked = fit.Support.Mark;
+            }
             else
             {
                 MarkWindow dialog = new MarkWindow(pole.Number, pole.Mark,
