@@ -57,7 +57,7 @@ public partial class Commands
             var onlyB = b1.Points.Count(kv => !a1.Points.ContainsKey(kv.Key));
             log.AppendLine(StringTable.Text7695() + a1.Points.Count + StringTable.Text7696() + b1.Points.Count
                 + StringTable.Text7697() + onlyB
-                + StringTable.Text7698() + (a1.Points.Count - onlyB));
+                + StringTable.Text7698() + a1.Points.Count(kv => b1.Points.ContainsKey(kv.Key)));
 
             int ents = ((BlockTableRecord)tr.GetObject(
                 SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
