@@ -38,7 +38,7 @@ public partial class Commands
                 // the table string turns it off.
                 bool separate = runsMode != StringTable.GetString342();
                 var b1 = BuildPlanReport(false, separate, ref state, ref trState);
-                var b2 = BuildPlanReport(false, false, ref state, ref trState);
+                var b2 = BuildPlanReport(false, true, ref state, ref trState);
                 var b3 = BuildPlanReport(true, false, ref state, ref trState);
                 log.AppendLine($"B.start zem-runs mode in project dictionary: {runsMode ?? "(missing)"}; S1 mode: {(separate ? "cat-2" : "cat1+cat2")}");
                 log.AppendLine($"B.S1 current state: wants={b1.Item3} found={b1.Item2}");
