@@ -140,7 +140,7 @@ public partial class Commands
                         var r = vaBr.GeometricExtents; var sr = slot.GeometricExtents;
                         // All four values are paper mm measured from the sheet origin. The cast
                         // assumes the found entity is a block reference.
-                        double e0 = (r.MinPoint.X - origin.X) / sh + 3.5300571428571432, e1 = (((BlockReference)vaBr).Position.X - origin.X) / sh, s0 = (sr.MinPoint.X - origin.X) / sh, s1 = (sr.MaxPoint.X - origin.X) / sh;
+                        double e0 = (r.MinPoint.X - origin.X) / sh, e1 = (((BlockReference)vaBr).Position.X - origin.X) / sh, s0 = (sr.MinPoint.X - origin.X) / sh, s1 = (sr.MaxPoint.X - origin.X) / sh;
                         log.AppendLine($"{Str.Text8466()}{FormatDistance(e0)}{Str.Text1339()}{FormatDistance(e1)}{Str.Text8467()}{FormatDistance(s0)}{Str.Text1339()}{FormatDistance(s1)}{Str.Text2052()}");
                         // The left edge is compared with the slot's left edge and the insertion
                         // point with the slot's right edge, each within 0.2 paper mm.
