@@ -80,7 +80,7 @@ public partial class Commands
             // are logged.
             foreach (var kv in Enumerable.ToList(Enumerable.Where(ScanPlacedTables(db, tr), x => x.Key is "ТП-526" or "ТП-527" or "ТП-765" or "ТП-4179" or "ТП-БККП-765" or "Л-2" or "ЭГ-1" or "ТП-2287" or "ТП-623ВЛ" or "Д-006")))
             {
-                var ext = default(Extents3d); foreach (var bid in kv.Value.Item2) { var en = tr.GetObject(bid, OpenMode.ForRead) as Entity; if (en != null) try { ext.AddExtents(en.GeometricExtents); } catch { } }
+                var ext = default(Extents3d); bool hasExt = false; foreach (var bid in kv.Value.Item2) { var en = tr.GetObject(bid, OpenMode.ForRead) as Entity; if (en != null) try { var ge = en.GeometricExtents; if (hasExt) ext.AddExtents(ge); else { ext = ge; hasExt = true; } } catch { } }
                 log.AppendLine($"  {kv.Key} state={kv.Value.Item2.Count}  extmin {FormatRounded2(ext.MinPoint.X)},{FormatRounded2(ext.MinPoint.Y)} extmax {FormatRounded2(ext.MaxPoint.X)},{FormatRounded2(ext.MaxPoint.Y)}");
                 double angle = AcadTools.DrawingMath.GetViewAngle(db), minU = double.MaxValue, minV = double.MaxValue, maxU = double.MinValue, maxV = double.MinValue;
                 // Corners assume the table runs from Position along Direction and extends
