@@ -78,7 +78,7 @@ public partial class Commands
                 int[] sections = { 16, 25, 35, 50, 70, 95, 120, 150, 185, 240 };
                 foreach (var r in prediction)
                 {
-                    int next = sections.FirstOrDefault(s => r.Feeder.Curve.Contains(s + "/"));
+                    int next = sections.FirstOrDefault(s => System.Text.RegularExpressions.Regex.IsMatch(r.Feeder.Curve, $@"(?<!\d){s}/"));
                     r.Section = next > 0 ? next : r.Section;
                     // Locked must survive the write: the check after WriteTpRows reports any
                     // changed row that comes back unlocked.
@@ -111,7 +111,7 @@ public partial class Commands
                 CableLayout.TpLineRow pair = null;
                 if (paired != null)
                 {
-                    int next = sections.FirstOrDefault(s => paired.Feeder.Curve.Contains(s + "/"));
+                    int next = sections.FirstOrDefault(s => System.Text.RegularExpressions.Regex.IsMatch(paired.Feeder.Curve, $@"(?<!\d){s}/"));
                     paired.Section = next > 0 ? next : paired.Section;
                     paired.Locked = true;
                     // The partner row is found by the suffix of its mark. It copies the cable
