@@ -84,6 +84,10 @@ namespace Ixdavel.Acad
                 // first two.
                 var polesB = Ixdavel.Acad.PoleLayout.AllPoles(pb, poleTx.tr).Where(p => !p.LineId.IsNull).OrderBy(p => p.Number, NaturalComparer.Instance).ToList();
                 ok(polesB.Count >= 2, StringTable.NoSecondPole());
+                if (polesB.Count < 2)
+                {
+                    return;
+                }
                 p1 = polesB[0].Id;
                 p2 = polesB[1].Id;
                 // Pole 1 is expected to end up with a manual 60 W; pole 2 is expected to keep the
@@ -112,6 +116,10 @@ namespace Ixdavel.Acad
             ProjectSettings psNew = ProjectSettings.Load(pb);
             // Raising the main lamp to 120 W should move only the non-manual pole 2; pole 1 must
             // stay at 60 W.
+            if (psNew.Lamps.Count == 0)
+            {
+                return;
+            }
             psNew.Lamps[0].PowerW = 120;
             psNew.Lamps.Add(new LampMark { Key = LampCatalog.NextKey(psNew.Lamps), Mark = StringTable.DuplicateLampMark(), PowerW = 60, CosPhi = CoaxialDupShare });
             using (var tr = pb.TransactionManager.StartTransaction())
