@@ -112,7 +112,7 @@ public partial class Commands
         {
             var table = BuildCableTable(db, tr, s);
             var col = Array.IndexOf(table.Head, "участок");
-            var sections = table.Rows.Where(r => col < r.Length && r[col].Length > 0).Select(r => r[col]).Distinct().OrderBy(x => x, StringComparer.Ordinal).ToList();
+            var sections = table.Rows.Where(r => col < r.Length).Select(r => r[col]).Distinct().OrderBy(x => x, StringComparer.Ordinal).ToList();
             var warnings = table.Rows.Any(x => !x.Any(string.IsNullOrEmpty));
             // Only the last row may have empty cells. On an empty table, Take(-1) yields nothing
             // and this stays false.
