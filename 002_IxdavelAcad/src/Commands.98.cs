@@ -29,9 +29,10 @@ public partial class Commands
         var doc = Doc!;
         state.db = doc.Database;
         var sb = new StringBuilder();
+        var pair = new LinePairState();
+        bool saved = false;
         try
         {
-            var pair = new LinePairState();
             var failures = new List<string>();
             ProjectSettings.Load(state.db);
             pair.names = new[] { StringTable.CenterLeft(), StringTable.CenterRight() };
@@ -71,6 +72,7 @@ public partial class Commands
                 // transactions.
                 tr.Commit();
             }
+            saved = true;
             pair.UpdateRecord(DelegateCache.Instance.ApplyDefaults, ref state);
             pair.Catalog = pair.LoadCatalog(ref state);
             sorted = string.Join(StringTable.GetString223(), pair.Catalog.Keys.Where(pair.HasName).Select<string, string>(pair.DescribeName));
@@ -161,6 +163,7 @@ public partial class Commands
             pair.UpdateRecord(DelegateCache.Instance.ResetInputAndEm, ref state);
             UpdateLine(pair.FirstReserveId, pair.ApplyFirstCategory, ref state);
             UpdateLine(pair.SecondReserveId, pair.ApplySecondCategory, ref state);
+            saved = false;
 
             // All failures are joined into one exception, so the catch writes them on a single
             // line after the fail prefix.
@@ -171,6 +174,19 @@ public partial class Commands
         catch (System.Exception ex)
         {
             sb.AppendLine(StringTable.FailPrefix() + ex);
+            if (saved)
+            {
+                try
+                {
+                    pair.UpdateRecord(DelegateCache.Instance.ResetInputAndEm, ref state);
+                    UpdateLine(pair.FirstReserveId, pair.ApplyFirstCategory, ref state);
+                    UpdateLine(pair.SecondReserveId, pair.ApplySecondCategory, ref state);
+                }
+                catch (System.Exception restoreEx)
+                {
+                    sb.AppendLine(StringTable.FailPrefix() + restoreEx);
+                }
+            }
         }
         // This runs after try/catch, so a report is written on success and on failure alike. If
         // the temp variable is unset, the system temp path is used instead.
