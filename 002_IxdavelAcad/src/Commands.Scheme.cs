@@ -261,13 +261,12 @@ namespace Ixdavel.Acad
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     ProjectSettings ps = ProjectSettings.Load(db);
-                    // The loop draws the table, then steps into the first child of Composite only.
+                    // The loop draws the table, then every table of its Composite in order.
                     // It ends where Composite is null.
-                    for (DocTable tb = BuildDocTable(db, tr, ps); tb != null; tb = tb.Composite == null ? null : tb.Composite.FirstOrDefault())
+                    foreach (DocTable tb in FlattenDocTables(BuildDocTable(db, tr, ps)))
                     {
-                        if (!App.Confirm(tb.FrameTitle + " - выбираем ступенчатую таблицу«Да», оренгенку «Нет».",
-                                "Схема ВЛ", showCancel: false))
-                            ps.SchemeTableStepped = true;
+                        ps.SchemeTableStepped = App.Confirm(tb.FrameTitle + " - выбираем ступенчатую таблицу«Да», оренгенку «Нет».",
+                                "Схема ВЛ", showCancel: false);
                         SchTable.Draw(tr, db.CurrentSpaceId, tb, ps.TextHeightM);
                     }
                     tr.Commit();
@@ -275,6 +274,16 @@ namespace Ixdavel.Acad
                     Report("Схема построена.");
                 }
             });
+        }
+
+        private static IEnumerable<DocTable> FlattenDocTables(DocTable tb)
+        {
+            if (tb == null) yield break;
+            yield return tb;
+            if (tb.Composite == null) yield break;
+            foreach (DocTable child in tb.Composite)
+                foreach (DocTable d in FlattenDocTables(child))
+                    yield return d;
         }
 
         internal static bool IsOpenEndNear(Transaction t, KlLineRecord l, Point3d p, double tol)
