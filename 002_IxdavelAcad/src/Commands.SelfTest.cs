@@ -219,6 +219,9 @@ public partial class Commands
             if (ResolveReservePair(db, tr, remote, s, null) || p175.FormatPolylineVertices(remote.Id) != remoteSignDetail || p175.FindTrench(fresh.Id, remote.Id, ref p175Db) != null)
                 errs.Add("P175 подмена прямой резервной линии от выводов: экранная подпись/изоляция мостика не выдержана");
             sb.AppendLine("P175 прямая резервная линия без соседства с сервисом — ok");
+            s.PairsCat2Apart = false;
+            s.Save(db);
+            SyncDrawingLayers(db, s);
 
             if (errs.Count > 0) throw new InvalidOperationException(string.Join("; ", errs));
             tr.Commit();
