@@ -58,7 +58,7 @@ public partial class Commands
             var match = new PoleLinkMatch { Parent = j, Transaction = tr };
             var sums = new EnRowsSum();
             var poles = PoleLayout.AllPoles(my, tr);
-            double eLen = BuildInstallationRows(poles).Where(PoleData => PoleData.Kind == "инлайн").Sum(PoleData => PoleData.MeasureLength);
+            double eLen = BuildInstallationRows(poles).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
             sh(poles.Count == eoAll && BuildPoleTable(my, tr, ps).Rows.Count == eoRows
                 && Math.Abs(eLen - eoLen) < 1e-9
                 && Math.Abs(poles.Sum(PoleData => PoleData.RiseInstall ?? 0) - pole) < 1e-9,
