@@ -98,7 +98,7 @@ public partial class Commands
                     report.AppendLine("выбросы подрядчика в сводке: " + string.Join(";", Drawing.ReadPoles(db, tr)
                         .Select(pole => pole.Number).Where(number => StreetTable.CandidateLine(number)).OrderBy(number => number, NaturalComparer.Instance)));
                     List<BlockReference> blocks = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>()
-                        .Where(id => !id.IsErased).Select(id => (BlockReference)tr.GetObject(id, OpenMode.ForRead)).ToList();
+                        .Where(id => !id.IsErased).Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().ToList();
                     var labelsByPole = blocks.Where(b => !b.IsErased).ToLookup(b => NzStore.ReadLink(tr, b), b => b);
                     int total, hits, overlaps;
                     total = hits = overlaps = 0;
@@ -108,7 +108,7 @@ public partial class Commands
                         total++;
                         ObjectId poleId = NzStore.ReadLink(tr, mark);
                         Extents3d markExtents = mark.GeometricExtents;
-                        foreach (BlockReference? label in labelsByPole[poleId])
+                        foreach (BlockReference? label in labelsByPole[poleId].Where(l => l.ObjectId != mark.ObjectId))
                         {
                             if (Labels.BlockExtents(tr, label) is Extents3d sheetExtents)
                             {
