@@ -120,7 +120,7 @@ public partial class Commands
                 KlLineRecord ls = CableLayout.ReadLine(tr, lineId);
                 // GetPointAtDist works in drawing units, so metres are divided by mpu.
                 Point3d o1 = pl.GetPointAtDist(placeFrom / mpu), o2 = pl.GetPointAtDist(placeTo / mpu);
-                ls.Laying.Add(new LayingMark { Start = new Point2d(o1.X, o1.Y), End = new Point2d(o2.X, o2.Y), Kind = "плещадка", Reserve = 1 });
+                ls.Laying.Add(new LayingMark { Start = new Point2d(o1.X, o1.Y), End = new Point2d(o2.X, o2.Y), Kind = "площадка", Reserve = 1 });
                 CableLayout.WriteLine(tr, ls);
                 int beforeOccupy = plan.Sections.Count;
                 CableLayout.Sync(db, tr, s);
