@@ -228,9 +228,9 @@ namespace Ixdavel.Acad
                     Commands.Report(StringTable.CachedString17807());
                     return;
                 }
-                // Confirmation is asked only when nothing was preselected. A preselection is taken
-                // as the user's consent.
-                if (selected.Length == 0 && !Commands.Confirm(StringTable.CachedString17808() + text))
+                // Confirmation is asked only when no preselected object is a duplicate. A
+                // preselection of duplicates is taken as the user's consent.
+                if (!selected.Any(context.dups.ContainsKey) && !Commands.Confirm(StringTable.CachedString17808() + text))
                 {
                     return;
                 }
