@@ -67,7 +67,7 @@ namespace Ixdavel.Acad
                     {
                         var ln2 = (Polyline)st0.GetObject(rid2, OpenMode.ForRead);
                         var r2 = Drawing.ReadRoute(st0, rid2, s);
-                        double l2 = AcadTools.PolylineMath.MaxWidth(ln2);
+                        double l2 = ln2.Length;
                         report.log.AppendLine("  МШ " + ln2.Handle + " '" + r2.LineName + "' слой " + ln2.Layer + " цв " + (ln2.Color.IsByLayer ? "bylayer" : ln2.Color.ColorIndex.ToString(CultureInfo.InvariantCulture)) + " вес " + (int)ln2.LineWeight + " длина " + l2.ToString(StringTable.eY()) + " секц " + r2.Section + " статус " + r2.Status + " дуг=" + (ln2.HasBulges ? "да" : "нет"));
                     }
                 }
