@@ -62,7 +62,7 @@ public sealed partial class DocTable
             // Each part keeps the fixed left and right columns and takes only its slice of the
             // middle.
             T[] Project<T>(T[] row) =>
-                row.Take(split.Left).Concat(cols.Select(column => row[column])).Concat(row.Skip(split.Left + middle)).ToArray();
+                row.Take(split.Left).Concat(cols.Where(column => column < row.Length).Select(column => row[column])).Concat(row.Skip(split.Left + middle)).ToArray();
 
             var page = new DocTable
             {
