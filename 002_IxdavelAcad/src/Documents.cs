@@ -136,7 +136,7 @@ public static partial class Documents
                 // and never goes below zero.
                 var own = Math.Max(0, route.LengthM - ovl.Item1);
                 Removed(route.Status, Drawing.WireText(route, route.Section, s), own, route.Lighting && route.LightingCircuit == 1); OtherCircuits(route.Status, own, route);
-                if (route.Status == StringTable.ajD()) { ++supports; removedNotes.Add(Drawing.LineTitle(db, tr, id, s, out _) + Lang.T(" — проектируемый демонтаж (не смета на строительство), длина ") + App.Num(route.LengthM, Lang.T("0.#")) + Lang.T(" м, в таблицу не включена (демонтаж — в разделе 8 КС)")); }
+                if (route.Status == StringTable.aDr()) { ++supports; removedNotes.Add(Drawing.LineTitle(db, tr, id, s, out _) + Lang.T(" — проектируемый демонтаж (не смета на строительство), длина ") + App.Num(route.LengthM, Lang.T("0.#")) + Lang.T(" м, в таблицу не включена (демонтаж — в разделе 8 КС)")); }
             }
             else
             {
