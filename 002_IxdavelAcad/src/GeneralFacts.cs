@@ -75,15 +75,24 @@ namespace Ixdavel.Acad
         {
             nint key = db.UnmanagedObject;
             // Handlers are attached only on the first sight of a database, so each edit bumps the
-            // counter once. Entries are never removed from Versions.
+            // counter once. An entry is removed when its database is about to be destroyed.
             if (!Versions.ContainsKey(key))
             {
                 Versions[key] = 0;
                 db.ObjectModified += Bump;
                 db.ObjectAppended += Bump;
                 db.ObjectErased += Bump;
+                db.DatabaseToBeDestroyed += Forget;
             }
             return Versions[key];
+
+            // Forget drops the counter and any snapshot for this pointer, so a later database at
+            // the same address is treated as new.
+            void Forget(object sender, EventArgs e)
+            {
+                Versions.Remove(key);
+                if (_cache is { } c && c.Db == key) _cache = null;
+            }
 
             // Bump is a local function that captures key, so every event from this database
             // increments only its own counter.

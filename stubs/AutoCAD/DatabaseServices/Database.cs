@@ -32,6 +32,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public event ObjectEventHandler ObjectAppended;
         public event ObjectEventHandler ObjectModified;
         public event ObjectErasedEventHandler ObjectErased;
+        public event EventHandler DatabaseToBeDestroyed;
+        protected override void DeleteUnmanagedObject() { Autodesk.AutoCAD.ApplicationServices.Handlers.Raise(DatabaseToBeDestroyed, nameof(DatabaseToBeDestroyed), h => h(this, EventArgs.Empty)); FreePointer(); }
         internal void RaiseModified(DBObject obj) => ObjectModified?.Invoke(this, new ObjectEventArgs(obj));
         internal void RaiseErased(DBObject obj, bool erased) => ObjectErased?.Invoke(this, new ObjectErasedEventArgs(obj, erased));
 

@@ -7,8 +7,13 @@ namespace Autodesk.AutoCAD.Runtime
     /// <summary>Base of the API's wrapper objects.</summary>
     public abstract class DisposableWrapper : IDisposable
     {
+        /// <summary>Pointers freed by disposed databases: a new wrapper takes the last one, as a native heap reuses an address.</summary>
+        static readonly ConcurrentStack<IntPtr> Freed = new();
+        static long lastPointer;
+        readonly IntPtr pointer = Freed.TryPop(out var p) ? p : (IntPtr)System.Threading.Interlocked.Increment(ref lastPointer);
         public bool IsDisposed { get; private set; }
-        public IntPtr UnmanagedObject => IntPtr.Zero;
+        public IntPtr UnmanagedObject => pointer;
+        protected void FreePointer() => Freed.Push(pointer);
         public void Dispose() { if (IsDisposed) return; IsDisposed = true; DeleteUnmanagedObject(); }
         protected virtual void DeleteUnmanagedObject() { }
     }
