@@ -151,7 +151,7 @@ public static class Geo
                     ? App.Num(pl.GetPoint2dAt(i + 1).GetDistanceTo(p) * k)
                     : "";
                 // название линии — в строке её первой точки
-                t.Rows.Add([i == 0 ? lname : "", nm, App.Num(gx), App.Num(gy), angle, len]);
+                t.Rows.Add([i == 0 ? lname : "", nm, App.Num(gy), App.Num(gx), angle, len]);
                 // The vertex keeps the polyline's elevation as Z, so labels sit in the line's
                 // plane.
                 points.Add((id, nm, new Point3d(p.X, p.Y, pl.Elevation)));
