@@ -237,14 +237,14 @@ public static class Grounding
 
         var poles = Drawing.ReadPoles(db, tr, null)
             .ToDictionary(p => p.Id);
-        // Boards enter with wanted false and isVru true. Poles carry their current Grounded flag.
+        // Boards enter with wanted true and isVru true. Poles carry their current Grounded flag.
         var want = poles.Values
             .Select(p => (p.Id, p.Position, p.Grounded,
                 false))
             .Concat(DistributionBoard.All(db, tr).Select(v =>
                 (v.Id, ((BlockReference)tr.GetObject(
                     v.Id, OpenMode.ForRead)).Position,
-                    false, true)))
+                    true, true)))
             .ToList();
 
         var blockId = ObjectId.Null;
