@@ -32,8 +32,9 @@ namespace Ixdavel.Acad
         public override void OnGripStatusChanged(Entity entity, GripStatus status)
         {
             base.OnGripStatusChanged(entity, status);
-            // Only GripEnd frees the entity; other statuses keep it held until editing finishes.
-            if (status == GripStatus.GripEnd)
+            // Only GripEnd or GripAbort frees the entity; other statuses keep it held until editing
+            // finishes.
+            if (status == GripStatus.GripEnd || status == GripStatus.GripAbort)
             {
                 _held.Remove(entity.UnmanagedObject);
             }
