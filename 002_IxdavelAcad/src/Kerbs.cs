@@ -242,6 +242,9 @@ public static class Kerbs
                         Point3d p = c.GetPointAtParameter(Math.Min(u, c.EndParam));
                         pts.Add(new Point2d(p.X, p.Y));
                     }
+                    Point3d end = c.GetPointAtParameter(c.EndParam);
+                    var endPt = new Point2d(end.X, end.Y);
+                    if (pts[^1].GetDistanceTo(endPt) > 1e-9) pts.Add(endPt);
                 }
                 catch { return null; }
                 break;
