@@ -165,7 +165,7 @@ public static class KlClosed
         var d = new Dictionary<string, ObjectId>(StringComparer.Ordinal);
         foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
         {
-            if (id.ObjectClass.DxfName != NzStore.XDataAppName) continue;
+            if (id.ObjectClass.DxfName != "LWPOLYLINE") continue;
             var xd = NzStore.Read(tr, tr.GetObject(id, OpenMode.ForRead));
             if (xd == null || NzStore.App(xd) != NzStore.XListPit) continue;
             string w = xd.GetValueOrDefault(NzStore.KeyWho) ?? "";
