@@ -241,7 +241,7 @@ public static partial class CableLayout
                 o.Erase();
             }
         }
-        var p = tr.GetObject(t.Id, OpenMode.ForWrite);
+        var p = tr.GetObject(t.Id, OpenMode.ForWrite, true);
         // The trench may already have been erased within this transaction, so the second erase is
         // guarded.
         if (!p.IsErased) p.Erase();
