@@ -153,11 +153,11 @@ public static partial class CableLayout
     }
     internal static bool IsReportableOpenCheck(Ixdavel.Core.Calc.CheckLine f, string h, string cj, bool ck)
     {
-        // Only warnings qualify, and exempt ones never do. Inside that, a name with an excluded
+        // Only warnings qualify, and exempt ones never do. Inside that, a name without an excluded
         // prefix is reported unless a later rule drops it.
         if (f.Status == Ixdavel.Core.Calc.CheckStatus.Warn && !IsExemptCheck(f))
         {
-            if (HasExcludedPrefix(f.Name.StartsWith(h + ": ", StringComparison.Ordinal) ? f.Name.Substring(h.Length + 2) : f.Name))
+            if (!HasExcludedPrefix(f.Name.StartsWith(h + ": ", StringComparison.Ordinal) ? f.Name.Substring(h.Length + 2) : f.Name))
             {
                 // A voltage-loss warning for this line's own network name, or an inter-line
                 // warning for this line, is always reported.
