@@ -635,7 +635,7 @@ public static class KlProfile
                     Put(new Ellipse(od, Vector3d.ZAxis, new Vector3d(0, ry, 0), rx / ry, 0, 2 * Math.PI), 3);
                 else
                     Put(new Ellipse(od, Vector3d.ZAxis, new Vector3d(rx, 0, 0), ry / rx, 0, 2 * Math.PI), 3);
-                text += $" — на глубине {FormatLength(c.ElevM.Value)} м, зазор {FormatLength(c.ClearM ?? 0)} м";
+                text += $" — на глубине {FormatLength(groundElev - c.ElevM.Value)} м, зазор {FormatLength(c.ClearM ?? 0)} м";
             }
             if (c.Ok == false) text += " — ЗАДЕВАНИЕ";
             Point3d shelf0 = new(o.StationM * kx,
