@@ -502,7 +502,7 @@ public static class KlSection
     {
         double len = pl.Length;
         double skip = s.ToUnits(5), w = s.ToUnits(2), tol = s.ToUnits(0.02);
-        if (Of2(st)) return null;
+        if (Of2(st)) return st;
         for (double d = s.ToUnits(0.5); d <= s.ToUnits(30); d += s.ToUnits(0.5))
         {
             if (Of2(st + d)) return st + d;
