@@ -259,8 +259,8 @@ public static partial class NetCalc {
     bool multi = route.Circuits.Count > 1;
     bool lamps = route.LightingCircuit <= 1;
     var index = poles.Select((x, i) => (x.Item1.Id, i)).ToDictionary(x => x.Id, x => x.i);
-    // A cut line, or one whose first span is cut, contributes nothing but a note.
-    if (route.Status == StringTable.aJm() && (spans.Count == 0 || spans[0].Status == StringTable.aJm())) {
+    // A cut line contributes nothing but a note; a cut first span is handled below as any cut.
+    if (route.Status == StringTable.aJm()) {
       input.Notes.Add((route.LineName.Length > 0 ? StringTable.Rr() + route.LineName : StringTable.Sz()) + StringTable.cBi());
       return;
     }
