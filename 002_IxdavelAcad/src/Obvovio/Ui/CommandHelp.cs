@@ -203,7 +203,7 @@ public static class CommandHelp {
             string t = (el as System.Windows.Controls.Primitives.ButtonBase)?.Tag as string;
             // Tags with the "f:" prefix have part of their start cut off before lookup. Tags on
             // non-buttons give null, and Get returns null for them.
-            if (t != null && t.StartsWith("f:", System.StringComparison.Ordinal)) t = t.Substring(4);
+            if (t != null && t.StartsWith("f:", System.StringComparison.Ordinal)) t = t.Substring(2);
             if (Get(t) is { } e) el.ToolTip = Tip(e);
             // The timing also covers tooltips set in markup, not just ones set here.
             Timing(el);
