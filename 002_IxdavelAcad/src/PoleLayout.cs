@@ -1108,7 +1108,7 @@ public static partial class PoleLayout
             SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
         {
             // Only overlay references that store the signature kind are compared.
-            if (id.ObjectClass.DxfName != "ACAD_XREFOVERLAY") continue;
+            if (id.ObjectClass.DxfName != BlockReferenceDxf) continue;
             var data = NzStore.Read(tr, tr.GetObject(id, OpenMode.ForRead));
             if (data is null || data.GetValueOrDefault(StoreKindKey) != StringTable.BSp())
                 continue;
