@@ -159,12 +159,14 @@ public static class Slack
         if (AnchorSupport(db, tr, pl, s) is var (pole, anchorDist))
         {
             var anchorPt = new Point3d(pole.Position.X, pole.Position.Y, pl.Elevation);
-            var svzPt = pl.GetPoint3dAt(1);
-            // A vertex is inserted only when vertex 1 is more than 0.2 m from the anchor, so a
-            // second run does not add a duplicate vertex.
-            if (svzPt.DistanceTo(anchorPt) * perMeters > 0.2)
+            var seg = (int)Math.Floor(pl.GetParameterAtPoint(pl.GetClosestPointTo(anchorPt, false)));
+            var svzPt = pl.GetPoint3dAt(Math.Min(seg + 1, pl.NumberOfVertices - 1));
+            // A vertex is inserted only when both ends of the segment holding the anchor are more
+            // than 0.2 m from it, so a second run does not add a duplicate vertex.
+            if (svzPt.DistanceTo(anchorPt) * perMeters > 0.2
+                && pl.GetPoint3dAt(seg).DistanceTo(anchorPt) * perMeters > 0.2)
             {
-                pl.AddVertexAt(1, new Point2d(anchorPt.X, anchorPt.Y), 0, 0, 0);
+                pl.AddVertexAt(seg + 1, new Point2d(anchorPt.X, anchorPt.Y), 0, 0, 0);
                 Drawing.UpdateRouteData(
                     tr, pl, d => d[NzStore.KeyVerts] = Drawing.VertsText(pl));
             }
