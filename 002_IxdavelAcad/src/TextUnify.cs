@@ -9,10 +9,10 @@ namespace Ixdavel.Acad;
 public static class TextUnify
 {
     private static readonly Regex InlineFont =
-        new(@"\\[Ff](arial|.|&#[0-9a-fA-F]+;)*(\|[^;]*;)", RegexOptions.Compiled);
+        new(@"\\[Ff](arial|[^|;]|&#[0-9a-fA-F]+;)*(\|[^;]*;)", RegexOptions.Compiled);
 
     private static readonly Regex InlineOblique =
-        new(@"\\[Ss][0-9.]+#", RegexOptions.Compiled);
+        new(@"\\Q-?[0-9.]+;", RegexOptions.Compiled);
     /// <summary>
     /// Font codes are removed before slant codes.
     /// </summary>
