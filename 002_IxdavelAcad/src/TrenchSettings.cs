@@ -48,7 +48,8 @@ public sealed class TrenchSettings
     /// <summary>Уклон траншеи — свой или уклон проекта.</summary>
     public double? SlopeFor(ProjectSettings s) =>
         Slope.Length > 0
-            ? double.TryParse(Slope, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) && v >= 0
+            ? Slope == StringTable.NoneValue() ? (double?)0
+            : double.TryParse(Slope, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) && v >= 0
                 ? v
                 : null
             : s.TrenchSlopeM;
@@ -78,10 +79,16 @@ public sealed class TrenchSettings
             d[prefix + StringTable.CustomWidthKey()] = CustomWidthMm.ToString(ci);
             d[prefix + StringTable.CustomDepthKey()] = CustomDepthMm.ToString(ci);
         }
+        else
+        {
+            d.Remove(prefix + StringTable.CustomWidthKey());
+            d.Remove(prefix + StringTable.CustomDepthKey());
+        }
         if (Slab.Length > 0) d[prefix + StringTable.SlabKey()] = Slab;
         if (Soil.Length > 0) d[prefix + StringTable.SoilKey()] = Soil;
         if (Slope.Length > 0) d[prefix + StringTable.SlopeKey()] = Slope;
         if (TapeWidthMm > 0) d[prefix + StringTable.TapeWidthKey()] = TapeWidthMm.ToString(ci);
+        else d.Remove(prefix + StringTable.TapeWidthKey());
         // The soil group key is removed when there is no own group, so that a group saved earlier
         // under the same prefix does not survive and override the project group on the next Load.
         if (SoilGroup is { } soil) d[prefix + StringTable.SoilGroupKey()] = soil.ToString(ci);
