@@ -164,8 +164,8 @@ public sealed class CalcTablesWindow : KlWindowBase
             // Confirming needs at least one table kind. On failure the handler sets a status
             // message and returns false.
             if (SelectedKinds.Count == 0) { Status.Text = "Оберіть хоча б один тип таблиць"; return false; }
-            // All() is true on an empty list, so with no groups at all this check always fails.
-            if (_parts.All(p => p.box.IsChecked != true)) { Status.Text = "Не залишилося жодної лінії-перемички"; return false; }
+            // With no groups at all there is nothing to untick, so this check is skipped.
+            if (_parts.Count > 0 && _parts.All(p => p.box.IsChecked != true)) { Status.Text = "Не залишилося жодної лінії-перемички"; return false; }
             return true;
         });
     }
