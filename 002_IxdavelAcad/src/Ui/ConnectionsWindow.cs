@@ -413,6 +413,9 @@ public sealed class ConnectionsWindow : Window
             int start = _grid.Items.IndexOf(items[0]);
             items = _grid.Items.Cast<Item>().Skip(start).Take(values.Count).ToList();
         }
+        // A cell still in edit mode is committed first, so the pasted values are not overwritten
+        // and the refresh below runs outside an edit transaction.
+        _grid.CommitEdit(DataGridEditingUnit.Row, true);
         int n = 0;
         for (int i = 0; i < items.Count; i++)
         {
@@ -456,8 +459,9 @@ public sealed class ConnectionsWindow : Window
 
     private void OnWindowKey(object sender, KeyEventArgs e)
     {
-        // Enter closes the window only when focus is outside the grid, so Enter inside a cell
-        // still commits the edit.
+        // Enter in the value box writes the value to the selected rows. Elsewhere Enter closes the
+        // window only when focus is outside the grid, so Enter inside a cell still commits the edit.
+        if (e.Key == Key.Enter && _value.IsKeyboardFocusWithin) { e.Handled = true; SetToSelected(); return; }
         if (e.Key == Key.Enter && !_grid.IsKeyboardFocusWithin) { e.Handled = true; Close(); }
     }
 
