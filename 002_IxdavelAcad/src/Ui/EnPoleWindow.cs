@@ -56,9 +56,9 @@ public sealed class EnPoleWindow : KlWindowBase
         Width = 560;
         MinHeight = 500;
         _number = new TextBox { Width = 140 };
-        _lampW = new TextBox { Width = 140 };
-        _cos = new TextBox { Width = 140 };
-        _rise = new TextBox { Width = 140 };
+        _lampW = new TextBox { Width = 140, Text = p.LampW is double w && w > 0 ? FormatOrDefault(w) : Empty };
+        _cos = new TextBox { Width = 140, Text = p.CosPhi is double k && k > 0 ? FormatOrDefault(k) : Empty };
+        _rise = new TextBox { Width = 140, Text = p.RiseM is double r ? FormatOrDefault(r) : Empty };
         _series = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
         _height = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 140 };
         _bracket = new ComboBox { DisplayMemberPath = nameof(Choice.Label), Width = 380 };
