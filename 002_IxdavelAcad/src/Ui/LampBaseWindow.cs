@@ -47,9 +47,9 @@ public sealed class LampBaseWindow : Window
         Title = "База светильников (csv)"; Width = 760; SizeToContent = SizeToContent.Height;
         ResizeMode = ResizeMode.NoResize; WindowStartupLocation = WindowStartupLocation.CenterScreen;
         ShowInTaskbar = false;
-        // The relative Uri is resolved against the application base; the brush and style lookups
-        // below need this dictionary to be merged first.
-        Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new System.Uri("Resources/Theme.xaml", System.UriKind.Relative) });
+        // The Uri names this assembly, so it resolves inside a host process too; the brush and
+        // style lookups below need this dictionary to be merged first.
+        Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new System.Uri("/" + typeof(LampBaseWindow).Assembly.GetName().Name + ";component/Resources/Theme.xaml", System.UriKind.Relative) });
         var bg = (Brush)Resources["BrushWindow"];
         var text = (Brush)Resources["BrushText"];
         var sub = (Brush)Resources["BrushTextMuted"];
