@@ -45,6 +45,7 @@ public sealed class LocksWindow : KlWindowBase
         box.Checked += delegate { ApplyCaption(box, text); };
         box.Unchecked += delegate { ApplyCaption(box, text); };
         box.Indeterminate += delegate { ApplyCaption(box, text); };
+        ApplyCaption(box, text);
         Body.Children.Add(box);
         return box;
     }
