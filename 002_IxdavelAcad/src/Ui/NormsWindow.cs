@@ -70,7 +70,7 @@ public sealed class NormsWindow : Window
         Title = "Нормативы";
         // The theme must be merged before the brush and style lookups below. A missing key throws
         // here, while the window is being built.
-        Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("Ui/Theme.xaml", UriKind.Relative) });
+        Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri($"/{typeof(NormsWindow).Assembly.GetName().Name};component/Ui/Theme.xaml", UriKind.Relative) });
         _text = (Brush)Resources["TextBrush"];
         _text2 = (Brush)Resources["Text2Brush"];
         _muted = (Brush)Resources["MutedBrush"];
