@@ -35,7 +35,7 @@ public partial class PaletteView : UserControl
         // Wind and ice share one array of choices. Both lists therefore list the same regions in
         // the same order.
         var regions = Ixdavel.Core.Reference.ReferenceData.Regions
-            .Select(r => new CircuitChoice(r, null)).ToArray();
+            .Select(r => new CircuitChoice(r, r)).ToArray();
         S.Wind.ItemsSource = regions;
         S.Ice.ItemsSource = regions;
         S.Terrain.ItemsSource = new[]
@@ -46,7 +46,7 @@ public partial class PaletteView : UserControl
         // The first entry carries a null value and stands for no fixed section. The collected span
         // ids follow it.
         S.Section.ItemsSource = new[] { new CircuitChoice(StringTable.Bis(), null) }
-            .Concat(CollectSpanIds().Select(s => new CircuitChoice(App.Num(s), null))).ToArray();
+            .Concat(CollectSpanIds().Select(s => new CircuitChoice(App.Num(s), s))).ToArray();
         S.Project.ItemsSource = new[] { new CircuitChoice(StringTable.ctn(), StringTable.Pf()) };
         S.Project.SelectedIndex = 0;
         // Supports are sorted by circuit count. Among supports with no circuits, those allowed only
