@@ -89,7 +89,7 @@ public partial class PaletteView
         _tp = null;
         _route = null;
         var doc = Doc;
-        if (doc is not null && IsPaletteVisible())
+        if (doc is not null && !IsPaletteVisible())
         {
             PoleCard.Visibility = TpCard.Visibility = LineCard.Visibility = VruCard.Visibility = Visibility.Collapsed;
             SummaryCard.Visibility = Visibility.Visible;

@@ -24,6 +24,8 @@ public static class SectionPalette
     {
         if (_set != null) return _set;
         _set = new PaletteSet("OBVOVIO", Id);
+        // The palette views ask for the set by this slot to know whether they are on the screen.
+        AppDomain.CurrentDomain.SetData("PaletteSetName", _set);
         _set.AddVisual("OBVOVIO", new PaletteFrame(Choose));
         return _set;
     }
