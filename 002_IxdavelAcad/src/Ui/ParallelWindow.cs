@@ -119,9 +119,9 @@ public sealed class LinesWindow : KlWindowBase
         Body.Children.Add(_list);
         Fill();
         _filter.TextChanged += (_, _) => Fill();
-        // Double-click behaves like "Открыть карточку": Go(false) is the same call that button
+        // Double-click behaves like "Открыть карточку": Go(true) is the same call that button
         // uses.
-        _list.MouseDoubleClick += (_, _) => { if (Go(false)) DialogResult = true; };
+        _list.MouseDoubleClick += (_, _) => { if (Go(true)) DialogResult = true; };
         Grid.Margin = new System.Windows.Thickness(0);
         Status.Text = "";
 
@@ -136,8 +136,8 @@ public sealed class LinesWindow : KlWindowBase
         var cancel = Button("Закрыть", false);
         open.IsDefault = true;
         cancel.IsCancel = true;
-        open.Click += (_, _) => { if (Go(false)) DialogResult = true; };
-        select.Click += (_, _) => { if (Go(true)) DialogResult = true; };
+        open.Click += (_, _) => { if (Go(true)) DialogResult = true; };
+        select.Click += (_, _) => { if (Go(false)) DialogResult = true; };
         buttons.Children.Add(open);
         buttons.Children.Add(select);
         buttons.Children.Add(cancel);
@@ -354,8 +354,8 @@ public sealed class CrossingWindow : KlWindowBase
         if (_inPipe.IsChecked == true)
         {
             if (!v.Pipe) lines.Add("В трубе: исполнение ленты — по отдельной формулировке.");
-            else if (Number(_width.Text, out var wv) && wv >= 0) lines.Add($"В трубе: не менее {App.Num(v.PipeLengthM(wv))} мм ({v.PipeLengthRule}).");
-            else lines.Add($"В трубе: {v.PipeLengthRule}; для {App.Num(v.PipeLengthM(0))} мм при указании размера сверху.");
+            else if (Number(_width.Text, out var wv) && wv >= 0) lines.Add($"В трубе: не менее {App.Num(v.PipeLengthM(wv))} м ({v.PipeLengthRule}).");
+            else lines.Add($"В трубе: {v.PipeLengthRule}; для {App.Num(v.PipeLengthM(0))} м при указании размера сверху.");
         }
         // Long notes are cut at 260 characters so the info block stays bounded.
         if (v.Note.Length > 0) lines.Add(v.Note.Length > 260 ? v.Note[..260] + "…" : v.Note);
