@@ -76,6 +76,10 @@ public sealed class SheetWindow : Window
         };
         _scroll.PreviewMouseLeftButtonDown += (_, e) =>
         {
+            if (!_img.IsMouseOver)
+            {
+                return;
+            }
             _drag = e.GetPosition(_scroll);
             _dragOffset = new Point(_scroll.HorizontalOffset, _scroll.VerticalOffset);
             _scroll.CaptureMouse();
