@@ -70,7 +70,7 @@ public sealed class TkNumberWindow : Window
 
 		Content = panel;
 		_rule.Checked += (_, _) => Refresh();
-		_own.Checked += (_, _) => { Refresh(); _box.Focus(); _box.SelectAll(); };
+		_own.Checked += (_, _) => { Refresh(); if (!_box.IsKeyboardFocusWithin) { _box.Focus(); _box.SelectAll(); } };
 		// Typing in the box switches to own numbers, so edits are never ignored while the leader
 		// option is checked.
 		_box.TextChanged += (_, _) => { if (_own.IsChecked != true) _own.IsChecked = true; Refresh(); };
