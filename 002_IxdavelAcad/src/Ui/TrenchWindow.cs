@@ -245,6 +245,7 @@ public sealed class TrenchWindow : KlWindowBase
         // Custom size is checked only for depth 0: width 100…5000 mm, depth 300…5000 mm.
         if (depth == 0 && (!Number(_cw.Text, out cw) || !Number(_ch.Text, out ch) || cw is < 100 or > 5000 || ch is < 300 or > 5000))
         { Status.Text = StringTable.dbg(); return false; }
+        if (depth != 0 && _mustHaveType && (Value<string>(_type) ?? StringTable.GetString30()).Length == 0) { Status.Text = StringTable.dbe(); return false; }
         _t.CableDepthMm = depth == 0 ? 700 : depth;  // «без плана» → 700 для документации
         // A type is kept only with a planned depth. With depth 0 it is cleared so the custom size
         // applies.
@@ -258,8 +259,8 @@ public sealed class TrenchWindow : KlWindowBase
         _t.ClearMm = (int)Math.Round(clear);
         _t.Slope = slope;
         _t.TapeWidthMm = Value<int>(_tape);
-        // Stores the chosen group value. Anything not backed by an int choice is stored as null.
-        _t.SoilGroup = _sgroup.SelectedItem is Choice cg && cg.Value is int gi ? gi : null;
+        // Stores the chosen group value. The unknown entry, or anything not backed by an int choice, is stored as null.
+        _t.SoilGroup = _sgroup.SelectedItem is Choice cg && cg.Value is int gi && gi > 0 ? gi : null;
         if (_name != null) NameText = _name.Text.Trim();
         Kept.Clear();
         // Only the members left checked are returned to the caller.
