@@ -50,6 +50,7 @@ public static class VliWorks
         foreach (var rid in Drawing.AllRoutes(db, tr))
         {
             var r = Drawing.ReadRoute(tr, rid, s);
+            if (r == null) continue;
             var spans = Drawing.Spans(db, tr, rid, s);
             // When a route has spans, only designed spans count, whatever the route status. A
             // route without spans counts in full only if the route itself is designed.
