@@ -178,7 +178,7 @@ public partial class Commands
             if (l.ReserveId == lineId) continue;
             if (line.Beside.Contains(l.Id)) continue;
             if (l.Beside.Contains(lineId)) continue;
-            if (segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.Id))) continue;
+            if (segment != null && segment.Cables.Any(c => c.LineId == CableLayout.HandleOf(l.Id))) continue;
             if (tr.GetObject(l.Id, OpenMode.ForRead) is not Polyline polyline) continue;
             // The point is projected to the polyline's elevation, so the distance is measured in
             // plan only, with a tolerance of 0.1 m.
