@@ -147,5 +147,27 @@ namespace Ixdavel.Tests.Core1
             Assert.True(combined.VolumeDm3 <= standard.VolumeDm3 + 1e-9);
             Assert.False(opt.Variants(new[] { Line(40, 200, 16) }, new OptimizeOptions { MinSection = 16, LossLimitPercent = 1 })[0].Feasible);
         }
+
+        [Fact]
+        public void Without_transformer_data_the_protection_check_has_no_data()
+        {
+            var input = Line(20);
+            input.Transformer = null;
+            var result = new NetworkCalculator(Reference()).Calculate(input);
+            Assert.All(result.Segments, s => Assert.Null(s.Ik1A));
+            Assert.Contains(result.Checks, c => c.Status == CheckStatus.NoData && c.Value == "Nem értékelhető.");
+        }
+
+        [Fact]
+        public void Count_table_takes_a_column_value_inside_its_range_and_interpolates_between_columns()
+        {
+            var t = new CountTable();
+            t.Columns.Add((1, null));
+            t.Columns.Add((5, 10));
+            t.Columns.Add((20, null));
+            t.Rows["r"] = new[] { 1.0, 0.8, 0.5 };
+            Assert.Equal(0.8, t.Value("r", 7), 9);
+            Assert.Equal(0.65, t.Value("r", 15), 9);
+        }
     }
 }

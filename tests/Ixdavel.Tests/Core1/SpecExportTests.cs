@@ -105,5 +105,11 @@ namespace Ixdavel.Tests.Core1
             Assert.True(back.Ats);
             Assert.Equal(1000, back.BusA);
         }
+
+        [Fact]
+        public void Post_name_names_the_first_version_and_lists_the_others_as_alternatives()
+        {
+            Assert.Equal("Стойка СВ95, СВ95-1 (СВ95-2)", SpecBuilder.PostName("Стойка СВ95 high, СВ95-1, СВ95-2", ReferenceData.Regions[0]));
+        }
     }
 }

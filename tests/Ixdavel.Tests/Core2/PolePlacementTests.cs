@@ -121,5 +121,18 @@ namespace Ixdavel.Tests.Core2
             Assert.Equal(2, plan.Warnings.Count(w => w.StartsWith("Пролёт")));
             Assert.True(plan.AnyChange);
         }
+
+        [Fact]
+        public void A_coincident_vertex_keeps_each_later_segment_on_its_own_span_limit()
+        {
+            var route = new List<Pt> { new(0, 0), new(100, 0), new(100, 0), new(100, 100) };
+            var s = Settings();
+            s.SegmentMaxSpanM = new List<double> { 40, 40, 25 };
+
+            var r = RoutePlacer.Place(route, s, Reference());
+
+            // 100 m at 40 m at most: three spans; 100 m at 25 m at most: four spans.
+            Assert.Equal(new[] { 3, 4 }, r.Stretches.Select(x => x.Spans));
+        }
     }
 }
