@@ -134,7 +134,7 @@ public partial class Commands
                         }
 
                         break;
-                    case DBText text when kind == T.Text() && collector.IsNearPole(text.AlignmentPoint):
+                    case DBText text when kind == T.Text() && collector.IsNearPole(text.IsDefaultAlignment ? text.Position : text.AlignmentPoint):
                         collector.AddTextRect(T.TextLabel(), text);
                         break;
                     case BlockReference textBlock when kind == T.Text() && collector.IsNearPole(textBlock.Position):
