@@ -34,9 +34,9 @@ public static partial class CableLayout
 		int count = 0;
 		foreach (var kv in have.ToList())
 		{
-			// A pipe symbol whose key is still wanted is only reused when it is a plain side-zero
-			// polyline with no arcs; otherwise it is rekeyed under a handle-based key so the erase
-			// pass removes it and a fresh outline is drawn.
+			// A pipe symbol whose key is still wanted is reused unless it is a side-zero polyline
+			// with arcs; such a one is rekeyed under a handle-based key so the erase pass removes it
+			// and a fresh outline is drawn.
 			if (!want.ContainsKey(kv.Key) || tr.GetObject(kv.Value, OpenMode.ForRead) is not Polyline pl) continue;
 			if (KlPlanEdits.Side(NzStore.Read(tr, pl)) != 0) continue;
 			if (!Enumerable.Range(0, pl.NumberOfVertices).Any(i => pl.GetBulgeAt(i) != 0.0)) continue;

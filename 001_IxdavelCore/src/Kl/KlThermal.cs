@@ -36,8 +36,8 @@ public static class KlThermal
         // as pure reactance.
         if (t.PkW is double pk && pk > 0)
         {
-            // Rт = pкз·U2²/Sn² with the unit factors reduced to ohms; e.g. pk 7.6 kW at 0.4 kV and
-            // 630 kVA gives 7.6·0.16·1000/(630²·1000) ≈ 0.0031 Ω.
+            // Rт = pкз·U2²/Sn² with the unit factors reduced to ohms; e.g. pk 7600 W at 0.4 kV and
+            // 630 kVA gives 7600·0.16·1000/(630²·1000) ≈ 0.0031 Ω.
             double rt = pk * t.U2Kv * t.U2Kv * 1000.0 / (t.SnKva * t.SnKva * 1000.0);
             // The square root is only real when Rт < Zт; otherwise the code falls back to Xт = Zт
             // and reports asReactance.
