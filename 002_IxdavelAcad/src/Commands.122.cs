@@ -191,7 +191,7 @@ public partial class Commands
                     if(T.AttributeLabel() == collector.rects[first].Item1 && T.AttributeLabel() == collector.rects[second].Item1 ||
                        collector.rects[first].Item1.StartsWith(T.SharedLabelPrefix(), StringComparison.Ordinal) &&
                        collector.rects[first].Item1 == collector.rects[second].Item1 ||
-                       RectanglesOverlap(collector.rects[first].Item2, collector.rects[second].Item2))
+                       RectanglesApart(collector.rects[first].Item2, collector.rects[second].Item2))
                     {
                         continue;
                     }

@@ -231,7 +231,7 @@ public partial class Commands
     }
 
     // SAT по осям всех рёбер.
-    internal static bool RectanglesOverlap(Point2d[] first, Point2d[] second)
+    internal static bool RectanglesApart(Point2d[] first, Point2d[] second)
     {
         foreach (Point2d[] polygon in new Point2d[][]
         {

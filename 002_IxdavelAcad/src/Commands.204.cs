@@ -183,7 +183,7 @@ namespace Ixdavel.Acad
                     foreach (CalcResult result in results.Take(8))
                     {
                         List<string> failed = result.Checks
-                            .Where(DelegateCache.Instance.IsOkCheck)
+                            .Where(DelegateCache.Instance.IsFailedCheck)
                             .Select(DelegateCache.Instance.CheckName)
                             .ToList();
                         int infoCount = result.Checks.Count(DelegateCache.Instance.IsInfoCheck);

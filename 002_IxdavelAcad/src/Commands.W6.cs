@@ -265,7 +265,7 @@ public partial class Commands
         internal string GetItemNumber(Ui.ConnectionsWindow.Item item) => item.Number;
 
         // Calculation summary of the sheet self-test.
-        internal bool IsOkCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Fail;
+        internal bool IsFailedCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Fail;
         internal string CheckName(Ixdavel.Core.Calc.CheckLine check) => check.Name;
         internal bool IsInfoCheck(Ixdavel.Core.Calc.CheckLine check) => check.Status == Ixdavel.Core.Calc.CheckStatus.Info;
         internal double? Ik1AValue(Ixdavel.Core.Calc.SegmentResult segment) => segment.Ik1A;
