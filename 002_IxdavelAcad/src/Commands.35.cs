@@ -83,7 +83,6 @@ namespace Ixdavel.Acad
                         bool homeNote = block != null && block.GetValueOrDefault(Q("ΞQ")) == Q("ɉᴳ");
                         log.AppendLine(Q("̲B@   «") + found.Block + Q("»@   «̜") + refe.Handle + Q("̞@") + GetAttributeText(Q("ͣ")) + Q("ͭ   ͯ") + GetAttributeText(Q("ͪ")) + Q("F   ͢") + GetAttributeText(Q("͢")) + Q("m   h2=") + h2 + Q("̳   usl=") + (homeNote ? Q("MS") : Q("͉")));
                         double a2 = refe.Rotation;
-                        Point3d p0 = refe.Position;
                         double bs = scale * 100.0;
                         var fb = SheetDrawing.Box(db, found.Id, bs);
                         if (fb != null)
@@ -94,10 +93,6 @@ namespace Ixdavel.Acad
                             // 7200.
                             Point3d ll = new Point3d((fw - 205) * bs, -2 * bs, 0);
                             Point3d ur = new Point3d((fw + 2) * bs, 72 * bs, 0);
-                            double cs = Math.Cos(-a2);
-                            double sn = Math.Sin(-a2);
-                            (double X, double Y) TransformToSheet(Point3d w)
-                                => ((w.X - p0.X) * cs - (w.Y - p0.Y) * sn, (w.X - p0.X) * sn + (w.Y - p0.Y) * cs);
                             var a = (X: ll.X, Y: ll.Y);
                             var b = (X: ur.X, Y: ur.Y);
                             // Min and Max order the corners whatever the rotation. The angle is

@@ -213,9 +213,8 @@ public partial class Commands
                     if (jointsOf.Count == 0)
                         continue;
                     var notes = plan.JointNotes.TryGetValue(lay.Line.Id, out List<string>? n) ? n : new List<string>();
-                    // Drawing units per metre, used to turn AtM into a point along the route. For
-                    // example, a 240-unit route of 120 m gives 2, so a joint at 40 m lies 80 units
-                    // along.
+                    // The points' length per metre of the line, used to turn AtM into a point along
+                    // the route. The points are already in metres, so it is about 1.
                     double length = Ixdavel.Core.Kl.RouteGeometry.Length(lay.Points) / lay.LengthM;
                     var crossings = plan.Crossings.Where(c => c.Item1 == lay.Line.Id).Select(c => c.At).ToList();
                     foreach (var j in jointsOf)
