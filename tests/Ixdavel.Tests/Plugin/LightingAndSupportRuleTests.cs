@@ -6,11 +6,11 @@ using Xunit;
 namespace Ixdavel.Tests.Plugin;
 
 /// <summary>
-/// First-commit lines put back with the members they call (issue #17, items 9-10). The commands
+/// Road lighting and the support choice. The commands
 /// themselves need the reference catalogues (App.Reference), which are not here, so the tests go
 /// through the core rules the lines rest on.
 /// </summary>
-public class FirstCommitLines_D2Tests
+public class LightingAndSupportRuleTests
 {
     [Fact]
     public void RoadLighting_OnlyTheLampOfAnOwnPoleLightsTheRoadway()

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>First-commit lines put back with their members (issue #17, items 7, 12 and 15).</summary>
-public class FirstCommitLines_D1Tests
+/// <summary>Laying spans as the cable-line diagnostics resolve them.</summary>
+public class LayingSpanTests
 {
     // NZ_DIAG_P179 prints a piece's cable override from the resolved laying spans of its line
     // (the command itself stops here on the cable-line norms and its hidden file name).

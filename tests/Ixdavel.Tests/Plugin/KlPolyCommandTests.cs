@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>Faults found by running the commands (issue #12, items 1-3).</summary>
+/// <summary>The cable-line polyline command, run on plain polylines.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class CommandFaultTests1
+public class KlPolyCommandTests
 {
     [Fact]
     public void KlPoly_TurnsPlainPolylinesIntoCableLines()

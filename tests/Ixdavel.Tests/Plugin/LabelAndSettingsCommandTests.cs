@@ -7,9 +7,9 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>Faults found by running the commands (issue #12, items 4-7), each job's rule.</summary>
+/// <summary>The label block's layer and a setting read back under its saved key, each job's rule.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class CommandFaultTests2
+public class LabelAndSettingsCommandTests
 {
     [Fact]
     public void Oformlenie_PutsTheLabelBlockContentsOnLayer0ByBlock_WhateverLayerIsCurrent()

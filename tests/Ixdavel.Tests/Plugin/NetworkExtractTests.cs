@@ -3,9 +3,9 @@ using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>Diagnostics that run the first commit's own report bodies.</summary>
+/// <summary>Diagnostics that write the network extract.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class FirstCommitCallersATests
+public class NetworkExtractTests
 {
     [Fact]
     public void DiagP118_WritesTheNetworkExtractBesideTheDrawing()

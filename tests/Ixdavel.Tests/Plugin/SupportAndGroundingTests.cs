@@ -8,7 +8,7 @@ namespace Ixdavel.Tests.Plugin;
 
 /// <summary>Faults of the command helpers, each shown on plain input.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class CommandTests4
+public class SupportAndGroundingTests
 {
     [Fact]
     public void SupportDepth_IsTheMarkFromThePostCodeLessTheEmbedment()

@@ -6,9 +6,9 @@ using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>First-commit lines of the network calculation, run on the members they call.</summary>
+/// <summary>The instantaneous settings of a breaker catalogue in the network calculation.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class FirstCommitLines_BTests
+public class CatalogInstantTests
 {
     [Fact]
     public void CatalogInstant_AcceptsAnyOfTheSettingsTheCatalogueHoldsForTheNominal()
