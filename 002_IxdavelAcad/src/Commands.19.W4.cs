@@ -20,7 +20,7 @@ public partial class Commands
     private static string NSubPrefix => StringTable.xK();
     private static string NLinePrefix => StringTable.Rr();
 
-    // Load method of the settings and the load rule named for it, as on the scheme (Scheme.2.cs).
+    // Load method of the settings and the load rule named for it, as on the scheme (Scheme.Draw.cs).
     private static string NLoadMethodDemand => StringTable.PJ();
     private static string NLoadMethodConnected => StringTable.xI();
     private static string NLoadRuleDemand => StringTable.xj();

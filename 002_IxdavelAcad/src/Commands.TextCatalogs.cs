@@ -2,7 +2,7 @@ namespace Ixdavel.Acad;
 
 // Texts the diagnostic and property commands of Commands.100 and the route commands of
 // Commands.103 (and a few names of Commands.101, and the groups of Cs in Commands.102) call by name from catalogues whose texts the first commit does not hold. Like the
-// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
+// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
 public partial class Commands

@@ -5,7 +5,7 @@ namespace Ixdavel.Acad;
 // Texts the checks of the sample-pole self-test (commands.116.2.cs) compare table rows with, which
 // the first commit holds only as calls by name: they are hidden texts with no accessor in
 // App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
-// TextCatalogs.W1.cs, TextCatalogs.W6.cs and TextCatalogs.W7.cs), no text stands in for them: each
+// TextCatalogs.CommandTexts.cs, TextCatalogs.MarkerTexts.cs and TextCatalogs.RestMarkers.cs), no text stands in for them: each
 // reads as the empty string.
 
 /// <summary>Row and note texts the sample-pole self-test looks for in the calculation tables.</summary>

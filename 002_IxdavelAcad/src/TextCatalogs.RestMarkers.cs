@@ -4,7 +4,7 @@ namespace Ixdavel.Acad;
 
 // Texts the self-check lambdas of Commands.100-129 compare with, which the first commit holds only
 // as calls by name: they are hidden texts with no accessor in App.Text.StringTable. Like
-// StringTable's missing entries (and the catalogues in TextCatalogs.W1.cs and TextCatalogs.W6.cs),
+// StringTable's missing entries (and the catalogues in TextCatalogs.CommandTexts.cs and TextCatalogs.MarkerTexts.cs),
 // no text stands in for them: each reads as the empty string.
 
 /// <summary>Marker and token texts the checks of the self-test commands 100-129 look for.</summary>
