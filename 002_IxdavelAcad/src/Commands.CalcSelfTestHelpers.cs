@@ -5,7 +5,7 @@ using Ixdavel.Core.Calc;
 
 namespace Ixdavel.Acad;
 
-// Helpers of the self-test NZ_SELFTEST_EK3 (Commands.55.cs).
+// Helpers of the self-test NZ_SELFTEST_EK3 (Commands.KlDocsAndCalcTests.cs).
 public partial class Commands
 {
     /// <summary>What a calculation check verifies, as the self-test tells them apart.</summary>

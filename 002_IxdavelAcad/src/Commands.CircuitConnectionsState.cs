@@ -7,7 +7,7 @@ using Ixdavel.Core.Reference;
 
 namespace Ixdavel.Acad;
 
-// State of the connection commands in Commands.6.cs (move consumers, line from TP, connections grid).
+// State of the connection commands in Commands.CircuitConnections.cs (move consumers, line from TP, connections grid).
 public partial class Commands
 {
     /// <summary>The text style the text-style command sets (Labels.EnsureTextStyle) and its font.</summary>

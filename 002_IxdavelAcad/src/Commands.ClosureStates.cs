@@ -166,7 +166,7 @@ public partial class Commands
         public ObjectId RecordId;
     }
 
-    /// <summary>The drawing, log and failures of the label self-test (Commands.79).</summary>
+    /// <summary>The drawing, log and failures of the label self-test (Commands.TrenchLabelsDiag.cs).</summary>
     internal struct CommandOptions
     {
         public Database Database2;
@@ -368,7 +368,7 @@ public partial class Commands
             piece.FromM - 1e-06 <= Station && Station <= piece.ToM + 1e-06;
     }
 
-    /// <summary>The settings and track name the draw-order report (Commands.72 NZ_DIAG_P180) hands in.</summary>
+    /// <summary>The settings and track name the draw-order report (Commands.LayingMarksSelfTest.cs NZ_DIAG_P180) hands in.</summary>
     private sealed partial class DiagRunner
     {
         public ProjectSettings Settings;
@@ -523,7 +523,7 @@ public partial class Commands
         return sb.ToString();
     }
 
-    // Holders of the self-test helpers in Commands.Helpers.cs, handed by ref (Commands.93/94/106).
+    // Holders of the self-test helpers in Commands.Helpers.cs, handed by ref (Commands.EnPoleCopyChecks.cs, Commands.EnLampLabelChecks.cs, Commands.106).
     internal struct BuildContext
     {
         public Database db;
@@ -959,7 +959,7 @@ public partial class Commands
             WithGroup(g => Ixdavel.Core.Kl.BoreProfile.SuggestBottomElev(KlProfile.Input(data, g), out _));
     }
 
-    /// <summary>Steps of the stage regression self-test (Commands_BASE.cs).</summary>
+    /// <summary>Steps of the stage regression self-test (Commands.VliDrawingSelfTest.cs).</summary>
     private sealed partial class LayoutContext3
     {
         /// <summary>A section heading in the report log.</summary>

@@ -5,7 +5,7 @@ using Ixdavel.Core.Kl;
 
 namespace Ixdavel.Acad
 {
-    // Helpers of the joint-laying window (BuildJointLayingInfo, Commands.43.cs).
+    // Helpers of the joint-laying window (BuildJointLayingInfo, Commands.KlTogether.cs).
     public partial class Commands
     {
         /// <summary>

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Ixdavel.Acad;
 
-// Helper of the KL documents diagnostic (Commands.55.cs, NZ_DIAG_KLDOCS).
+// Helper of the KL documents diagnostic (Commands.KlDocsAndCalcTests.cs, NZ_DIAG_KLDOCS).
 public partial class Commands
 {
     /// <summary>Writes one document table to the log: its title, rows and notes; a failure to

@@ -2,7 +2,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Bodies of NZ_KL_SPOSOB and NZ_KL_PEREHOD (Commands.45.cs): both run the laying command
+// Bodies of NZ_KL_SPOSOB and NZ_KL_PEREHOD (Commands.KlParallelLaying.cs): both run the laying command
 // (Commands.Wizard.cs), the second with the closed-crossing kind.
 public partial class Commands
 {

@@ -6,7 +6,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad
 {
-    // The body of NZ_KL_PODBOR_VSE (Commands.65.cs): the mass cable pick for the lines of one
+    // The body of NZ_KL_PODBOR_VSE (Commands.PoleLocks.cs): the mass cable pick for the lines of one
     // substation, with the pick options from the project settings.
     public partial class Commands
     {

@@ -6,7 +6,7 @@ using Txt = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// The laying step behind DescribeLayout (Commands.44.cs).
+// The laying step behind DescribeLayout (Commands.KlTogetherOptions.cs).
 public partial class Commands
 {
     /// <summary>

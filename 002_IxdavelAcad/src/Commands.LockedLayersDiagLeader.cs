@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Ixdavel.Acad;
 
-// The leader-block step of the locked-layers diagnostic (Commands.64.cs, NZ_DIAG_LOCKED).
+// The leader-block step of the locked-layers diagnostic (Commands.LockedLayersDiag.cs, NZ_DIAG_LOCKED).
 public partial class Commands
 {
     /// <summary>Ensures the leader block; true when the drawing has it afterwards.</summary>

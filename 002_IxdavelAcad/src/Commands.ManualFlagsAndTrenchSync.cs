@@ -64,7 +64,7 @@ public partial class Commands
         public BlockTable bt;
     }
 
-    // DatabaseSlot (the drawing whose pole labels are listed) stands in Commands.66.W5.cs.
+    // DatabaseSlot (the drawing whose pole labels are listed) stands in Commands.PolesAtNodesHelpers.cs.
 
     /// <summary>
     /// The first reference in model space to the block definition <paramref name="name"/>; a

@@ -5,7 +5,7 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    /// <summary>The drawing a label scan reads (Commands.66.cs diagnostic, CollectLabeledBlocks).</summary>
+    /// <summary>The drawing a label scan reads (Commands.PolesAtNodes.cs diagnostic, CollectLabeledBlocks).</summary>
     private struct DatabaseSlot
     {
         public Database db;

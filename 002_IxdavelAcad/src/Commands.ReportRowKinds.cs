@@ -1,6 +1,6 @@
 namespace Ixdavel.Acad
 {
-    // Helpers of the road-lighting report (Commands.62.cs).
+    // Helpers of the road-lighting report (Commands.Illuminance.cs).
     public partial class Commands
     {
         /// <summary>Row kinds of a report table (see Ui.Dialogs.ReportBlock.Kinds).</summary>

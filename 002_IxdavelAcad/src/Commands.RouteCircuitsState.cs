@@ -6,7 +6,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// State and helpers of the circuit commands in Commands.5.cs (route section, route pick, circuit split).
+// State and helpers of the circuit commands in Commands.RouteCircuits.cs (route section, route pick, circuit split).
 public partial class Commands
 {
     /// <summary>Finds the route circuit of one line by its name.</summary>

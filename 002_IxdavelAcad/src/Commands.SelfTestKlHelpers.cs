@@ -7,7 +7,7 @@ using Txt = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Helpers of the KL self-test (Commands.52.cs).
+// Helpers of the KL self-test (Commands.SelfTestKl.cs).
 public partial class Commands {
     /// <summary>The plan checks that report something, one a line; empty when the only row is the
     /// "no remarks" row.</summary>

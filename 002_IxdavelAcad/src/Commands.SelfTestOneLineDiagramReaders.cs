@@ -8,7 +8,7 @@ using Str = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closures of the single-line diagram self-test (Commands.54.cs, NZ_SELFTEST_EK2).
+// Closures of the single-line diagram self-test (Commands.SelfTestOneLineDiagram.cs, NZ_SELFTEST_EK2).
 public partial class Commands
 {
     /// <summary>The diagram objects of one substation (by role) and their attributes.</summary>

@@ -5,7 +5,7 @@ using Ixdavel.Core.Scheme;
 
 namespace Ixdavel.Acad;
 
-// Small state holders that the commands of Commands.2-99 keep in locals or hand to their helpers
+// Small state holders that the commands keep in locals or hand to their helpers
 // by ref; each holds only the fields its callers set and read.
 public partial class Commands
 {
@@ -15,7 +15,7 @@ public partial class Commands
         public double thickness;
     }
 
-    /// <summary>The angle found for the diagnosed axis or text (Commands.85).</summary>
+    /// <summary>The angle found for the diagnosed axis or text (Commands.SchemeStylesDiag.cs).</summary>
     private struct AngleState2
     {
         public double angle;
@@ -27,13 +27,13 @@ public partial class Commands
         public List<string> list;
     }
 
-    /// <summary>The layout rules of a sheet being built (Commands.60).</summary>
+    /// <summary>The layout rules of a sheet being built (Commands.KtpSheets.cs).</summary>
     private struct EntryListHolder
     {
         public List<LayoutSpec> list;
     }
 
-    /// <summary>The drawing, transaction and switchgear setup the override helpers share (Commands.60, 139).</summary>
+    /// <summary>The drawing, transaction and switchgear setup the override helpers share (Commands.KtpSheets.cs, Commands.139).</summary>
     private struct RuDbTxState
     {
         public Database db;
@@ -41,7 +41,7 @@ public partial class Commands
         public RuConfig ru;
     }
 
-    /// <summary>The first table of a one-line drawing (Commands.81).</summary>
+    /// <summary>The first table of a one-line drawing (Commands.SubstationSheetsDiag.cs).</summary>
     private struct OneLineTableHolder
     {
         public OneLineTable Table;
@@ -71,7 +71,7 @@ public partial class Commands
         internal string LineName(ObjectId id) => plan.Line(id)?.Name ?? id.Handle.ToString();
     }
 
-    /// <summary>The drawing a diagnostic works on (Commands.72).</summary>
+    /// <summary>The drawing a diagnostic works on (Commands.LayingMarksSelfTest.cs).</summary>
     private sealed class DatabaseHolderIs
     {
         public Database db;

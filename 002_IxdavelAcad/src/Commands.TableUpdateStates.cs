@@ -13,7 +13,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Lost lambdas of the sample-pole self-test (commands.116.2.cs), written from their call sites.
+// Lost lambdas of the sample-pole self-test (Commands.SamplePoleSelfTest.cs), written from their call sites.
 public partial class Commands
 {
     private sealed partial class DelegateCache

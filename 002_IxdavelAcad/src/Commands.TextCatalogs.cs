@@ -139,7 +139,7 @@ public partial class Commands
 
     /// <summary>
     /// Texts of the route and pole-numbering commands (Commands.102), by group, and the separators
-    /// Commands.8 reads (the same names as the top-level Cs catalogue, which this one hides inside
+    /// Commands.LeadLineRuns.cs reads (the same names as the top-level Cs catalogue, which this one hides inside
     /// Commands).
     /// </summary>
     private static class Cs

@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Ixdavel.Acad;
 
-// Reserve step of CreateSection (Commands.49.cs).
+// Reserve step of CreateSection (Commands.TrenchCrossSection.cs).
 public partial class Commands
 {
     /// <summary>

@@ -343,7 +343,7 @@ public static class Tpl
     public static string Legacy => string.Empty;
 }
 
-/// <summary>Texts, keys and file names of the cable-line diagnostics (Commands.72).</summary>
+/// <summary>Texts, keys and file names of the cable-line diagnostics (Commands.LayingMarksSelfTest.cs).</summary>
 public static class DiagTestLine
 {
     public static string BottomIssue => string.Empty;
@@ -401,7 +401,7 @@ public static class DiagTestLine
     public static string TooFewLines => string.Empty;
 }
 
-/// <summary>Texts of the route-marking commands (Commands.66).</summary>
+/// <summary>Texts of the route-marking commands (Commands.PolesAtNodes.cs).</summary>
 public static class Text
 {
     public static string ChooseSupportPrompt => string.Empty;
@@ -420,7 +420,7 @@ public static class Text
     public static string RouteHasArcs => string.Empty;
 }
 
-/// <summary>Texts and number format of the joint-laying plan (Commands.50).</summary>
+/// <summary>Texts and number format of the joint-laying plan (Commands.KlNeighboursAndScheme.cs).</summary>
 public static class At
 {
     public static string Wl => string.Empty;

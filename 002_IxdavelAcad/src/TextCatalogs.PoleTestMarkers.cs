@@ -2,7 +2,7 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts the checks of the sample-pole self-test (commands.116.2.cs) compare table rows with, which
+// Texts the checks of the sample-pole self-test (Commands.SamplePoleSelfTest.cs) compare table rows with, which
 // the first commit holds only as calls by name: they are hidden texts with no accessor in
 // App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
 // TextCatalogs.CommandTexts.cs, TextCatalogs.MarkerTexts.cs and TextCatalogs.RestMarkers.cs), no text stands in for them: each
