@@ -749,7 +749,7 @@ public partial class Commands
         internal bool IsTagged(ObjectId id) => !id.IsErased && NzStore.Kind(Tx, Tx.GetObject(id, OpenMode.ForRead)) == tag;
     }
 
-    /// <summary>The drawing, pole and branch line the leader self-test (Commands.114) works on.</summary>
+    /// <summary>The drawing, pole and branch line the leader self-test (Commands.SelfTestPoleLayout.cs) works on.</summary>
     private sealed partial class LeaderContext
     {
         public Database Database;
@@ -814,7 +814,7 @@ public partial class Commands
         public int BadCount;
     }
 
-    /// <summary>The drawing, log and last step of the walk-through self-test (Commands.132 NZ_WALK_P184).</summary>
+    /// <summary>The drawing, log and last step of the walk-through self-test (Commands.SheetViewAndWalk.cs NZ_WALK_P184).</summary>
     private sealed partial class CommandContext3
     {
         public Database Database;

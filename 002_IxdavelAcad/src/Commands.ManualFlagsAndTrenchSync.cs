@@ -46,19 +46,19 @@ public partial class Commands
     internal static string DescribeChunkState(Dictionary<string, object> row) =>
         GetDictionaryValue(row, global::App.Text.StringTable.Nw()) as string ?? "";
 
-    /// <summary>The drawing the library blocks are exploded from (Commands.139, 166).</summary>
+    /// <summary>The drawing the library blocks are exploded from (Commands.DynamicBlockExplode.cs, Commands.KtpLibraryBuild.cs).</summary>
     private struct DatabaseContext2
     {
         public Database db;
     }
 
-    /// <summary>The transaction the library blocks are read and exploded in (Commands.139, 166).</summary>
+    /// <summary>The transaction the library blocks are read and exploded in (Commands.DynamicBlockExplode.cs, Commands.KtpLibraryBuild.cs).</summary>
     private struct TransactionContext2
     {
         public Transaction tr;
     }
 
-    /// <summary>The block table of that drawing (Commands.139, 166).</summary>
+    /// <summary>The block table of that drawing (Commands.DynamicBlockExplode.cs, Commands.KtpLibraryBuild.cs).</summary>
     private struct BlockTableHolder
     {
         public BlockTable bt;
@@ -87,7 +87,7 @@ public partial class Commands
         throw new System.InvalidOperationException(name);
     }
 
-    /// <summary>A number of the library-sheet report (Commands.166) in the plug-in's number format.</summary>
+    /// <summary>A number of the library-sheet report (Commands.KtpLibraryBuild.cs) in the plug-in's number format.</summary>
     private static string FormatDecimal(double value) => App.Num(value);
 
     /// <summary>The lamp brackets by key (Lighting.Brackets), handed to DescribeBracket.</summary>
@@ -96,7 +96,7 @@ public partial class Commands
         public Dictionary<string, Lighting.Bracket> br;
     }
 
-    /// <summary>The read transaction of the object dump (Commands.161), handed to BuildAssetLabel.</summary>
+    /// <summary>The read transaction of the object dump (Commands.DrawingSummaryDiag.cs), handed to BuildAssetLabel.</summary>
     private struct OpenCloseTransactionHolder
     {
         public Transaction tr;
@@ -191,10 +191,10 @@ public partial class Commands
 
     private sealed partial class DelegateCache
     {
-        /// <summary>An id that still stands for a live object (SortedHandleLabels, Commands.123).</summary>
+        /// <summary>An id that still stands for a live object (SortedHandleLabels, Commands.VliSelfTestRouteSummaries.cs).</summary>
         internal bool IsObjectLive3(ObjectId id) => !id.IsNull && !id.IsErased;
 
-        /// <summary>An id that still stands for a live object (JoinDistinctLayers, Commands.123).</summary>
+        /// <summary>An id that still stands for a live object (JoinDistinctLayers, Commands.VliSelfTestRouteSummaries.cs).</summary>
         internal bool IsObjectLiveB(ObjectId id) => !id.IsNull && !id.IsErased;
 
         /// <summary>The text itself, the sort key of SortedHandleLabels.</summary>

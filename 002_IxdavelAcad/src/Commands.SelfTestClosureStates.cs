@@ -329,7 +329,7 @@ public partial class Commands
         }
     }
 
-    // Members of the leader self-test's state (Commands.114) that the test calls.
+    // Members of the leader self-test's state (Commands.SelfTestPoleLayout.cs) that the test calls.
     private sealed partial class LeaderContext
     {
         /// <summary>Brings the boards' service lines and their labels in line with the drawing.</summary>

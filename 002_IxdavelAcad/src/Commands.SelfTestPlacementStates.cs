@@ -14,7 +14,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and delegate members of the route self-test in Commands.107.cs, written
+// Closure states and delegate members of the route self-test in Commands.SelfTestPlacement.cs, written
 // from their callers.
 public partial class Commands
 {

@@ -47,7 +47,7 @@ public partial class Commands
         public OneLineTable Table;
     }
 
-    /// <summary>Warnings a topology sync hands back (Commands.10).</summary>
+    /// <summary>Warnings a topology sync hands back (Commands.RouteDrawing.cs).</summary>
     private sealed class RouteWarnings
     {
         public List<string> warnings;
@@ -63,7 +63,7 @@ public partial class Commands
         internal void AddWarningEntry(string text) => warnings.Add(text);
     }
 
-    /// <summary>Line names of a plan by id (Commands.10); a line the plan lacks shows its handle.</summary>
+    /// <summary>Line names of a plan by id (Commands.RouteDrawing.cs); a line the plan lacks shows its handle.</summary>
     private sealed class LineNameLookup3
     {
         public KlPlan plan;
@@ -87,8 +87,8 @@ public partial class Commands
     private static string CH(int id) => string.Empty;
 
     /// <summary>
-    /// A route being picked with a rubber-band preview (Commands.10 CollectRoutePoints, refreshed
-    /// by Commands.138 RefreshPreview): the picked points, the transient polyline and label, and
+    /// A route being picked with a rubber-band preview (Commands.RouteDrawing.cs CollectRoutePoints, refreshed
+    /// by Commands.CalcLabelsAndRows.cs RefreshPreview): the picked points, the transient polyline and label, and
     /// how they are drawn.
     /// </summary>
     private struct PreviewState
@@ -102,7 +102,7 @@ public partial class Commands
     }
 
     /// <summary>
-    /// State of the P190C diagnostic (Commands.10): the drawing, the line it follows by name, the
+    /// State of the P190C diagnostic (Commands.RouteDrawing.cs): the drawing, the line it follows by name, the
     /// chain of lines laid with it and their lead, and the steps it runs on them.
     /// </summary>
     private sealed class DiagContext4

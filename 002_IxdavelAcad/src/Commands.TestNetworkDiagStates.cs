@@ -9,7 +9,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and the NZ_DIAG_P119 diagnostic body of Commands.106.cs, written from their
+// Closure states and the NZ_DIAG_P119 diagnostic body of Commands.TestNetworkDiag.cs, written from their
 // callers.
 public partial class Commands
 {

@@ -1,8 +1,8 @@
 namespace Ixdavel.Acad;
 
-// Texts the diagnostic and property commands of Commands.100 and the route commands of
-// Commands.103 (and a few names of Commands.101, and the groups of Cs in Commands.102) call by name from catalogues whose texts the first commit does not hold. Like the
-// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
+// Texts the diagnostic and property commands of Commands.ProjectDiag.cs and the route commands of
+// Commands.RouteExtend.cs (and a few names of Commands.PropertiesAndRealSelfTest.cs, and the groups of Cs in Commands.RouteRenumber.cs) call by name from catalogues whose texts the first commit does not hold. Like the
+// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
 public partial class Commands
@@ -102,7 +102,7 @@ public partial class Commands
         public const string NП_Roman_II = "";
     }
 
-    /// <summary>Texts of the route extension and pole placement (Commands.103).</summary>
+    /// <summary>Texts of the route extension and pole placement (Commands.RouteExtend.cs).</summary>
     private static class RU
     {
         public static string CmdExtendRoute => string.Empty;
@@ -124,13 +124,13 @@ public partial class Commands
         public static string SpanSectionsSource => string.Empty;
     }
 
-    /// <summary>Command names of the property editor (Commands.101).</summary>
+    /// <summary>Command names of the property editor (Commands.PropertiesAndRealSelfTest.cs).</summary>
     private static class Domain
     {
         public static string PropertiesCommand => string.Empty;
     }
 
-    /// <summary>The two calculation methods the full recalculation of Commands.101 runs.</summary>
+    /// <summary>The two calculation methods the full recalculation of Commands.PropertiesAndRealSelfTest.cs runs.</summary>
     private static class LineMaterial
     {
         public static string Material => string.Empty;
@@ -138,8 +138,8 @@ public partial class Commands
     }
 
     /// <summary>
-    /// Texts of the route and pole-numbering commands (Commands.102), by group, and the separators
-    /// Commands.LeadLineRuns.cs reads (the same names as the top-level Cs catalogue, which this one hides inside
+    /// Texts of the route and pole-numbering commands (Commands.RouteRenumber.cs), by group, and the separators
+    /// Commands.8 reads (the same names as the top-level Cs catalogue, which this one hides inside
     /// Commands).
     /// </summary>
     private static class Cs

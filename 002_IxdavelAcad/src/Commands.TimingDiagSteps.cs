@@ -18,7 +18,7 @@ internal static class RegenPolicy
     public const string Polyline3dDxf = "POLYLINE";
 }
 
-// Lost closures of the debug timing pass (Commands.141.cs), written from their call sites:
+// Lost closures of the debug timing pass (Commands.TimingDiag.cs), written from their call sites:
 // each timed step runs the reading, sync, calculation or drawing its log line names.
 public partial class Commands
 {

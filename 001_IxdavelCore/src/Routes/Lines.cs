@@ -1,6 +1,6 @@
 namespace Ixdavel.Core.Routes
 {
-    // A text the first commit holds only as a call by name (Commands.174's diagnostic dump of
+    // A text the first commit holds only as a call by name (the diagnostic dump in Commands.BomDiag.cs of
     // insulated-line poles): like the hidden texts' missing entries, no text stands in for it and
     // it reads as the empty string.
 
