@@ -328,7 +328,7 @@ public partial class Commands
         public static Func<string, int> ParseCount;
     }
 
-    // Holders of the cable self-test steps (Commands.188), handed by ref.
+    // Holders of the cable self-test steps (Commands.CableSelfTestDrawing), handed by ref.
     internal struct OffsetHolder
     {
         public double Offset;
@@ -451,12 +451,12 @@ public partial class Commands
         public Dictionary<string, string> textMap;
     }
 
-    /// <summary>A section candidate of the cable check as one record (Commands.180).</summary>
+    /// <summary>A section candidate of the cable check as one record (Commands.DocRowAndLineDelegates).</summary>
     private sealed record CableCheckRecord<TSection, TCable, TCurrent, TCurrentA, TEmergencyA, TAllowableA, TDeltaU, TDeltaUEmergency, TIk1, TFails, TOpen>(
         TSection Section, TCable Cable, TCurrent Current, TCurrentA CurrentA, TEmergencyA CurrentEmergencyA, TAllowableA AllowableA,
         TDeltaU DeltaUPercent, TDeltaUEmergency DeltaUEmergencyPercent, TIk1 Ik1A, TFails Fails, TOpen Open);
 
-    /// <summary>A feeder candidate of the cable check as one record (Commands.180).</summary>
+    /// <summary>A feeder candidate of the cable check as one record (Commands.DocRowAndLineDelegates).</summary>
     private sealed record TextResult<TText, TFails, TOpen>(TText Text, TFails Fails, TOpen Open);
 
     /// <summary>Matches the picked row of a line the mass pick returned.</summary>
@@ -467,7 +467,7 @@ public partial class Commands
         internal bool MatchesLineId(CableLayout.TpLineRow row) => row.LineId == PickRow.LineId;
     }
 
-    // The drawing (and log) the check steps of Commands.195 are handed by ref.
+    // The drawing (and log) the check steps of Commands.VruLineEndHelpers are handed by ref.
     internal struct DatabaseBag
     {
         public Database db;
@@ -721,7 +721,7 @@ public partial class Commands
         return walk.pl.GetFirstDerivative(walk.pl.GetParameterAtDistance(d)).GetNormal();
     }
 
-    /// <summary>The drawing, log and failures of the trench-section self-test (Commands.200, P190).</summary>
+    /// <summary>The drawing, log and failures of the trench-section self-test (Commands.TrenchSectionSelfTest, P190).</summary>
     internal struct ProjectContext2
     {
         public Database db;
@@ -798,7 +798,7 @@ public partial class Commands
 
 
     /// <summary>
-    /// State of the table-placement sample report (Commands.186): the drawing, the report folder,
+    /// State of the table-placement sample report (Commands.TablePlacementSample): the drawing, the report folder,
     /// whether groups are only measured (report) or built fresh, the group angle, the metres
     /// factor of the bounds, the log and the count of problems found.
     /// </summary>
@@ -842,7 +842,7 @@ public partial class Commands
     /// <summary>A substation line row shown by its cable text.</summary>
     private static string SummarizeLineRow(CableLayout.TpLineRow row) => row.CableText;
 
-    /// <summary>The names the route placement preview (Commands.203) reads its state under.</summary>
+    /// <summary>The names the route placement preview (Commands.BatchCommandRunner) reads its state under.</summary>
     private sealed partial class PlacementApplier
     {
         internal ProjectSettings s => Settings;
@@ -910,13 +910,13 @@ public partial class Commands
         new NetworkLogWriter { Transaction = tr, Settings = s }.WriteSubstationLog(title, ref state);
     }
 
-    /// <summary>The trench self-test run a drawing context belongs to (Commands.189).</summary>
+    /// <summary>The trench self-test run a drawing context belongs to (Commands.TrenchSelfTestDrawing).</summary>
     private sealed class CommandContext
     {
         public RouteStateFilter Parent;
     }
 
-    /// <summary>The open transaction and plan the laying report reads (Commands.189).</summary>
+    /// <summary>The open transaction and plan the laying report reads (Commands.TrenchSelfTestDrawing).</summary>
     private sealed partial class LineLayingContext
     {
         public Transaction ActiveTransaction;

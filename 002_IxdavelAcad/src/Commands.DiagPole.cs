@@ -2,7 +2,7 @@ using System.Text;
 
 namespace Ixdavel.Acad;
 
-// Body of the NZ_DIAG_POLE diagnostic dump of Commands.39.cs.
+// Body of the NZ_DIAG_POLE diagnostic dump of Commands.ServiceLoadsDiag.cs.
 public partial class Commands
 {
     /// <summary>NZ_DIAG_POLE: the picked pole's record: mark, statuses, route and consumers.</summary>

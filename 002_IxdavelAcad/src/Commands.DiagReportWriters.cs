@@ -7,7 +7,7 @@ using App.Text;
 
 namespace Ixdavel.Acad
 {
-    // Diagnostic reports of Commands.26.cs. Each writes a UTF-8 text file (with BOM) to the
+    // Diagnostic reports of Commands.DiagScanCommands.cs. Each writes a UTF-8 text file (with BOM) to the
     // diagnostics folder of the environment, or the temp folder, and overwrites it on every run.
     public partial class Commands
     {

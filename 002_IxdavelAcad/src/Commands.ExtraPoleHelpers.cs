@@ -8,7 +8,7 @@ using Ixdavel.Core.Placement;
 
 namespace Ixdavel.Acad
 {
-    // Closures of Commands.33.cs (line lookup, extra pole, route feed description).
+    // Closures of Commands.ExtraPole.cs (line lookup, extra pole, route feed description).
     public partial class Commands
     {
         /// <summary>FindNearestLine: a cable or power line (as asked) passing within the tolerance of the point.</summary>

@@ -2,7 +2,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Bodies of the grounding commands (Commands.37.cs): the selected poles get the manual grounding
+// Bodies of the grounding commands (Commands.DrawingRemarks.cs): the selected poles get the manual grounding
 // mode — grounded, not grounded, or empty for the rule-based choice.
 public partial class Commands
 {

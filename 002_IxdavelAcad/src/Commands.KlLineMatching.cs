@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Ixdavel.Acad
 {
-    // Closures of Commands.41.cs (cable found beside a reserve pair, pairs laid too close).
+    // Closures of Commands.KlLine.cs (cable found beside a reserve pair, pairs laid too close).
     public partial class Commands
     {
         /// <summary>FindBestMatchingLine: the pair and the distance a found cable must keep from it.</summary>

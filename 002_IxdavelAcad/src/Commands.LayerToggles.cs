@@ -4,11 +4,11 @@ namespace Ixdavel.Acad
 {
     public partial class Commands
     {
-        /// <summary>A number in the plug-in's default format (the frame dump of Commands.35.cs).</summary>
+        /// <summary>A number in the plug-in's default format (the frame dump of Commands.ClearanceAndProximity.cs).</summary>
         internal static string FormatNumber(double value) => App.Num(value);
 
-        // Bodies of the layer toggles of Commands.35.cs: each switches its layer through
-        // ReportLayerState (Commands.36.cs) and reports the new state.
+        // Bodies of the layer toggles of Commands.ClearanceAndProximity.cs: each switches its layer through
+        // ReportLayerState (Commands.ProximityContours.cs) and reports the new state.
 
         /// <summary>NZ_SBLIZHENIYA_SKRYT: the proximity marks layer.</summary>
         private void AddTrenchSummaryRow() =>

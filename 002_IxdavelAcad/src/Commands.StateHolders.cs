@@ -9,7 +9,7 @@ namespace Ixdavel.Acad;
 // by ref; each holds only the fields its callers set and read.
 public partial class Commands
 {
-    /// <summary>The angle every label is turned to (Commands.25, RotateLabels).</summary>
+    /// <summary>The angle every label is turned to (Commands.RotateAndUnlink, RotateLabels).</summary>
     private struct AngleState
     {
         public double thickness;
@@ -21,7 +21,7 @@ public partial class Commands
         public double angle;
     }
 
-    /// <summary>The texts collected by a scan (Commands.25).</summary>
+    /// <summary>The texts collected by a scan (Commands.RotateAndUnlink).</summary>
     private struct TextCollector
     {
         public List<string> list;
@@ -55,7 +55,7 @@ public partial class Commands
         internal void AddWarning(string text) => warnings.Add(text);
     }
 
-    /// <summary>Warnings a topology sync hands back (Commands.33).</summary>
+    /// <summary>Warnings a topology sync hands back (Commands.ExtraPole).</summary>
     private sealed class BranchState
     {
         public List<string> warnings;
@@ -78,7 +78,7 @@ public partial class Commands
     }
 
     /// <summary>
-    /// Texts of the sheet-frame diagnostic (Commands.35) kept coded in the source; like the hidden
+    /// Texts of the sheet-frame diagnostic (Commands.ClearanceAndProximity) kept coded in the source; like the hidden
     /// string tables, they are not decoded here and read as the empty string.
     /// </summary>
     private static string Q(string coded) => string.Empty;
@@ -139,7 +139,7 @@ public partial class Commands
         internal string FormatPoint(Autodesk.AutoCAD.Geometry.Point2d p) => App.Num(p.X) + "," + App.Num(p.Y);
     }
 
-    /// <summary>The trench segment whose fixes are offered (Commands.42 ApplyTrenchSegment).</summary>
+    /// <summary>The trench segment whose fixes are offered (Commands.KlTrench ApplyTrenchSegment).</summary>
     private sealed class SegmentContext3
     {
         public Ixdavel.Core.Kl.TrenchSegment Segment;
@@ -152,7 +152,7 @@ public partial class Commands
             plan.Lines.FirstOrDefault(l => CableLayout.HandleOf(l.Id) == c.LineId);
     }
 
-    /// <summary>The trench settings window and its transaction (Commands.42 EditTrench).</summary>
+    /// <summary>The trench settings window and its transaction (Commands.KlTrench EditTrench).</summary>
     private sealed class TrenchEditContext
     {
         public Transaction tr;
