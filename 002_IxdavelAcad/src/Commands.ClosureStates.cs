@@ -523,7 +523,7 @@ public partial class Commands
         return sb.ToString();
     }
 
-    // Holders of the self-test helpers in Commands.Helpers.cs, handed by ref (Commands.EnPoleCopyChecks.cs, Commands.EnLampLabelChecks.cs, Commands.106).
+    // Holders of the self-test helpers in Commands.Helpers.cs, handed by ref (Commands.EnPoleCopyChecks.cs, Commands.EnLampLabelChecks.cs, Commands.TestNetworkDiag.cs).
     internal struct BuildContext
     {
         public Database db;

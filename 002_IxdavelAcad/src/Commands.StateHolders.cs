@@ -33,7 +33,7 @@ public partial class Commands
         public List<LayoutSpec> list;
     }
 
-    /// <summary>The drawing, transaction and switchgear setup the override helpers share (Commands.KtpSheets.cs, Commands.139).</summary>
+    /// <summary>The drawing, transaction and switchgear setup the override helpers share (Commands.KtpSheets.cs, Commands.DynamicBlockExplode.cs).</summary>
     private struct RuDbTxState
     {
         public Database db;

@@ -2,7 +2,7 @@ namespace Ixdavel.Acad;
 
 // Texts the diagnostic and property commands of Commands.ProjectDiag.cs and the route commands of
 // Commands.RouteExtend.cs (and a few names of Commands.PropertiesAndRealSelfTest.cs, and the groups of Cs in Commands.RouteRenumber.cs) call by name from catalogues whose texts the first commit does not hold. Like the
-// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.W1.cs,
+// hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
 public partial class Commands
@@ -139,7 +139,7 @@ public partial class Commands
 
     /// <summary>
     /// Texts of the route and pole-numbering commands (Commands.RouteRenumber.cs), by group, and the separators
-    /// Commands.8 reads (the same names as the top-level Cs catalogue, which this one hides inside
+    /// Commands.LeadLineRuns.cs reads (the same names as the top-level Cs catalogue, which this one hides inside
     /// Commands).
     /// </summary>
     private static class Cs
