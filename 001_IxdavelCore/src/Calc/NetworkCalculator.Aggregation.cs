@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Calc
 
@@ -35,8 +36,8 @@ namespace Ixdavel.Core.Calc
                 if (!_ref.StpA1.Rows.ContainsKey(first.StpRow))
                 {
                     k.Problems.Add(first.InstalledKw.HasValue
-                        ? aea.ahu.ZX()
-                        : aea.ahu.Zw());
+                        ? CoreStringTable.ZX()
+                        : CoreStringTable.Zw());
                     p = false;
                     continue;
                 }
@@ -63,14 +64,14 @@ namespace Ixdavel.Core.Calc
                     k.HouseGroups.Add(new HouseGroupInfo
                     {
                         Label = _ref.StpA1.Labels[first.StpRow]
-                            + aea.ahu.Zx()
-                            + Fmt(q, aea.ahu.Db()) + aea.ahu.OA()
+                            + CoreStringTable.Zx()
+                            + Fmt(q, CoreStringTable.Db()) + CoreStringTable.OA()
                             + ConsolidateNote(group),
                         Kind = _ref.StpA1.Names[first.StpRow]
-                            + aea.ahu.Zx() + Fmt(q, aea.ahu.Db())
-                            + aea.ahu.OA(),
+                            + CoreStringTable.Zx() + Fmt(q, CoreStringTable.Db())
+                            + CoreStringTable.OA(),
                         AtPoles = AnyAtPoles(group),
-                        Table = aea.ahu.ZY(),
+                        Table = CoreStringTable.ZY(),
                         DesignCount = group.Where(c => c.IsNew).Sum(c => c.Count),
                         ExistingCount = group.Where(IsExisting).Sum(c => c.Count),
                         TotalHouses = totalHouses,
@@ -80,20 +81,20 @@ namespace Ixdavel.Core.Calc
                     });
 
                     k.Steps.Add(string.Format(
-                        aea.ahu.Zy(),
-                        Fmt(q, aea.ahu.Db()),
+                        CoreStringTable.Zy(),
+                        Fmt(q, CoreStringTable.Db()),
                         ConsolidateNote(group),
                         s24,
                         totalHouses,
-                        Fmt(q, aea.ahu.Db()),
-                        Fmt(s, aea.ahu.cN()),
-                        Fmt(rr, aea.ahu.cN()),
+                        Fmt(q, CoreStringTable.Db()),
+                        Fmt(s, CoreStringTable.cN()),
+                        Fmt(rr, CoreStringTable.cN()),
                         s24,
-                        Fmt(t, aea.ahu.Db())));
+                        Fmt(t, CoreStringTable.Db())));
                     continue;
                 }
                 double unitKw = _ref.StpA1.Value(first.StpRow, l);
-                string zaTable = aea.ahu.C();
+                string zaTable = CoreStringTable.C();
                 if (_ref.StpNoKieRows.Contains(first.StpRow)
                     && first.AreaM2.HasValue
                     && first.AreaM2.Value > _ref.StpAreaBase)
@@ -103,8 +104,8 @@ namespace Ixdavel.Core.Calc
                         (first.AreaM2.Value - _ref.StpAreaBase) * _ref.StpAreaPercentPerM2);
                     // Example: a 20 % increase multiplies the unit load by 1.2.
                     unitKw *= 1.0 + pct / 100.0;
-                    zaTable = aea.ahu.ZZ() + Fmt(pct, aea.ahu.Db()) + aea.ahu.Zz()
-                            + Fmt(first.AreaM2.Value, aea.ahu.Db()) + aea.ahu.zA();
+                    zaTable = CoreStringTable.ZZ() + Fmt(pct, CoreStringTable.Db()) + CoreStringTable.Zz()
+                            + Fmt(first.AreaM2.Value, CoreStringTable.Db()) + CoreStringTable.zA();
                 }
                 double kw = unitKw * s24;
                 double cos = _ref.StpElectricRows.Contains(first.StpRow)
@@ -118,10 +119,10 @@ namespace Ixdavel.Core.Calc
                     Label = _ref.StpA1.Labels[first.StpRow] + ConsolidateNote(group),
                     Kind = _ref.StpA1.Names[first.StpRow]
                          + (first.AreaM2.HasValue
-                            ? aea.ahu.za() + Fmt(first.AreaM2.Value, aea.ahu.Db()) + aea.ahu.zA()
-                            : aea.ahu.C()),
+                            ? CoreStringTable.za() + Fmt(first.AreaM2.Value, CoreStringTable.Db()) + CoreStringTable.zA()
+                            : CoreStringTable.C()),
                     AtPoles = AnyAtPoles(group),
-                    Table = aea.ahu.zB(),
+                    Table = CoreStringTable.zB(),
                     DesignCount = group.Where(c => c.IsNew).Sum(c => c.Count),
                     ExistingCount = group.Where(IsExisting).Sum(c => c.Count),
                     TotalHouses = l,
@@ -132,16 +133,16 @@ namespace Ixdavel.Core.Calc
                 });
 
                 k.Steps.Add(string.Format(
-                    aea.ahu.zb(),
+                    CoreStringTable.zb(),
                     _ref.StpA1.Labels[first.StpRow],
                     ConsolidateNote(group),
                     s24,
                     l,
-                    Fmt(unitKw, aea.ahu.cN()),
+                    Fmt(unitKw, CoreStringTable.cN()),
                     zaTable,
-                    Fmt(unitKw, aea.ahu.cN()),
+                    Fmt(unitKw, CoreStringTable.cN()),
                     s24,
-                    Fmt(kw, aea.ahu.Db())));
+                    Fmt(kw, CoreStringTable.Db())));
             }
 
             double heatKw = 0.0;
@@ -158,11 +159,11 @@ namespace Ixdavel.Core.Calc
                 m += r;
                 o += r;
                 heatKw += r;
-                k.Steps.Add(aea.ahu.zC()
-                    + Fmt(r, aea.ahu.Db()) + aea.ahu.zc());
+                k.Steps.Add(CoreStringTable.zC()
+                    + Fmt(r, CoreStringTable.Db()) + CoreStringTable.zc());
                 if (j.Any(c => c.HeatingKw is not null && !HasHeating(c)))
                 {
-                    k.Steps.Add(aea.ahu.zD());
+                    k.Steps.Add(CoreStringTable.zD());
                 }
             }
             if (t2 > 0)
@@ -172,14 +173,14 @@ namespace Ixdavel.Core.Calc
                 o += t2 * fac;
                 heatKw += t2 * fac;
                 k.Steps.Add(string.Format(
-                    aea.ahu.zd(),
-                    Fmt(t2, aea.ahu.Db()),
-                    Fmt(fac, aea.ahu.Db()),
-                    Fmt(t2 * fac, aea.ahu.Db()),
+                    CoreStringTable.zd(),
+                    Fmt(t2, CoreStringTable.Db()),
+                    Fmt(fac, CoreStringTable.Db()),
+                    Fmt(t2 * fac, CoreStringTable.Db()),
                     s2));
                 if (j.Any(c => c.HotWaterKw is not null && !HasWater(c)))
                 {
-                    k.Steps.Add(aea.ahu.zE());
+                    k.Steps.Add(CoreStringTable.zE());
                 }
             }
             // Null is returned only when a group failed and nothing positive was counted. When
@@ -189,11 +190,11 @@ namespace Ixdavel.Core.Calc
             k.HouseHeatKw = heatKw;
             return new LoadGroup
             {
-                Name = string.Format(aea.ahu.ze(), l),
+                Name = string.Format(CoreStringTable.ze(), l),
                 Evening = m, Day = o, Heat = heatKw,
                 Tg = Ratio(n, m),
                 IsHouses = true,
-                Category = isHouses ? aea.ahu.zf() : aea.ahu.zF(),
+                Category = isHouses ? CoreStringTable.zf() : CoreStringTable.zF(),
                 DesignCount = j.Where(c => c.IsNew).Sum(c => c.Count),
                 ExistingCount = j.Where(IsExisting).Sum(c => c.Count),
             };
@@ -220,17 +221,17 @@ namespace Ixdavel.Core.Calc
                 int s24 = group.Sum(c => c.Count);
                 // Degree bH uses table Sp72, and every other degree uses Sp71. The check below
                 // rejects degrees outside the three known ones.
-                var table = first.SpDegree == aea.ahu.bH()
+                var table = first.SpDegree == CoreStringTable.bH()
                     ? _ref.Sp72 : _ref.Sp71;
                 var deg = first.SpDegree;
-                if (deg != aea.ahu.BX() && deg != aea.ahu.OE() && deg != aea.ahu.bH()
+                if (deg != CoreStringTable.BX() && deg != CoreStringTable.OE() && deg != CoreStringTable.bH()
                     || !table.Rows.ContainsKey(first.SpRow))
                 {
-                    k.Problems.Add(aea.ahu.zG());
+                    k.Problems.Add(CoreStringTable.zG());
                     p = false;
                     continue;
                 }
-                if (first.SpDegree == aea.ahu.bH()
+                if (first.SpDegree == CoreStringTable.bH()
                     && first.InstalledKw.HasValue)
                 {
                     // плита: нагрузка = Qv × КПВ × коэф. по табл. × count
@@ -238,7 +239,7 @@ namespace Ixdavel.Core.Calc
                     // Whether a stove is electric is taken from the row label text, not from a row
                     // list as in AggregateStp.
                     bool electric = table.Labels[first.SpRow]
-                        .Contains(aea.ahu.Ye());
+                        .Contains(CoreStringTable.Ye());
                     double s = CalcReference.ByPower(_ref.Sp74, q);
                     double rr = _ref.Sp75.Value(CalcReference.StoveRow(_ref.Sp75, electric), l);
                     // As in AggregateStp, the coefficient is looked up by the house total l.
@@ -253,14 +254,14 @@ namespace Ixdavel.Core.Calc
                     k.HouseGroups.Add(new HouseGroupInfo
                     {
                         Label = table.Labels[first.SpRow]
-                            + aea.ahu.zg()
-                            + Fmt(q, aea.ahu.Db()) + aea.ahu.OA()
+                            + CoreStringTable.zg()
+                            + Fmt(q, CoreStringTable.Db()) + CoreStringTable.OA()
                             + ConsolidateNote(group),
                         Kind = table.Names[first.SpRow]
-                            + aea.ahu.zg() + Fmt(q, aea.ahu.Db())
-                            + aea.ahu.OA(),
+                            + CoreStringTable.zg() + Fmt(q, CoreStringTable.Db())
+                            + CoreStringTable.OA(),
                         AtPoles = AnyAtPoles(group),
-                        Table = aea.ahu.zH(),
+                        Table = CoreStringTable.zH(),
                         DesignCount = group.Where(c => c.IsNew).Sum(c => c.Count),
                         ExistingCount = group.Where(IsExisting).Sum(c => c.Count),
                         TotalHouses = l,
@@ -269,19 +270,19 @@ namespace Ixdavel.Core.Calc
                         CosPhi = cosV,
                     });
                     k.Steps.Add(string.Format(
-                        aea.ahu.zh(),
-                        Fmt(q, aea.ahu.Db()),
+                        CoreStringTable.zh(),
+                        Fmt(q, CoreStringTable.Db()),
                         ConsolidateNote(group),
                         s24, l,
-                        Fmt(q, aea.ahu.Db()),
-                        Fmt(s, aea.ahu.cN()),
-                        Fmt(rr, aea.ahu.cN()),
-                        s24, Fmt(t, aea.ahu.Db())));
+                        Fmt(q, CoreStringTable.Db()),
+                        Fmt(s, CoreStringTable.cN()),
+                        Fmt(rr, CoreStringTable.cN()),
+                        s24, Fmt(t, CoreStringTable.Db())));
                     continue;
                 }
                 double unitKw = table.Value(first.SpRow, l);
                 double kw = unitKw * s24;
-                bool electric5 = table.Labels[first.SpRow].Contains(aea.ahu.Ye());
+                bool electric5 = table.Labels[first.SpRow].Contains(CoreStringTable.Ye());
                 double cos = electric5 ? _ref.SpCosElectric : _ref.SpCosGas;
                 m += kw;
                 n += kw * Math.Sqrt(1 - cos * cos) / cos;
@@ -293,9 +294,9 @@ namespace Ixdavel.Core.Calc
                         + ConsolidateNote(group),
                     Kind = table.Names[first.SpRow],
                     AtPoles = AnyAtPoles(group),
-                    Table = first.SpDegree == aea.ahu.bH()
-                        ? aea.ahu.zi()
-                        : aea.ahu.zI(),
+                    Table = first.SpDegree == CoreStringTable.bH()
+                        ? CoreStringTable.zi()
+                        : CoreStringTable.zI(),
                     DesignCount = group.Where(c => c.IsNew).Sum(c => c.Count),
                     ExistingCount = group.Where(IsExisting).Sum(c => c.Count),
                     TotalHouses = l,
@@ -307,21 +308,21 @@ namespace Ixdavel.Core.Calc
                 });
 
                 k.Steps.Add(string.Format(
-                    aea.ahu.zJ(),
+                    CoreStringTable.zJ(),
                     first.SpDegree,
                     table.Labels[first.SpRow],
                     ConsolidateNote(group),
                     s24, l,
-                    Fmt(unitKw, aea.ahu.cN()),
+                    Fmt(unitKw, CoreStringTable.cN()),
                     table.Name,
-                    Fmt(unitKw, aea.ahu.cN()), s24,
-                    Fmt(kw, aea.ahu.Db())));
+                    Fmt(unitKw, CoreStringTable.cN()), s24,
+                    Fmt(kw, CoreStringTable.Db())));
             }
 
             double heatKw = 0.0;
             var noStoveSp = j.Where(c => c.NoStoveMorning).ToList();
             if (j.Any(c => c.PressureEndp))
-                k.Steps.Add(aea.ahu.zj());
+                k.Steps.Add(CoreStringTable.zj());
             // Heating and hot water count only consumers flagged NoStoveMorning.
             double r = noStoveSp.Sum(c => c.NoStoveMorningKw);
             double t2 = noStoveSp.Sum(c => c.HotWaterNotHeatedKw);
@@ -333,11 +334,11 @@ namespace Ixdavel.Core.Calc
                 m += added;
                 o += added;
                 heatKw += added;
-                k.Steps.Add(aea.ahu.zC()
-                    + Fmt(r, aea.ahu.Db()) + aea.ahu.TB()
-                    + Fmt(_ref.SpHeatingKc, aea.ahu.Db()) + aea.ahu.TB()
-                    + Fmt(_ref.SpHeatingKo, aea.ahu.Db()) + aea.ahu.Ds()
-                    + Fmt(added, aea.ahu.Db()) + aea.ahu.zK());
+                k.Steps.Add(CoreStringTable.zC()
+                    + Fmt(r, CoreStringTable.Db()) + CoreStringTable.TB()
+                    + Fmt(_ref.SpHeatingKc, CoreStringTable.Db()) + CoreStringTable.TB()
+                    + Fmt(_ref.SpHeatingKo, CoreStringTable.Db()) + CoreStringTable.Ds()
+                    + Fmt(added, CoreStringTable.Db()) + CoreStringTable.zK());
             }
             if (t2 > 0)
             {
@@ -349,20 +350,20 @@ namespace Ixdavel.Core.Calc
                 o += t2 * fac;
                 heatKw += t2 * fac;
                 k.Steps.Add(string.Format(
-                    aea.ahu.zk(),
-                    Fmt(t2, aea.ahu.Db()), Fmt(fac, aea.ahu.Db()),
-                    Fmt(t2 * fac, aea.ahu.Db()), l));
+                    CoreStringTable.zk(),
+                    Fmt(t2, CoreStringTable.Db()), Fmt(fac, CoreStringTable.Db()),
+                    Fmt(t2 * fac, CoreStringTable.Db()), l));
             }
             if (!p && m <= 0) return null;
             var isHouses = j.All(IsSpSet);
             k.HouseHeatKw = heatKw;
             return new LoadGroup
             {
-                Name = string.Format(aea.ahu.ze(), l),
+                Name = string.Format(CoreStringTable.ze(), l),
                 Evening = m, Day = o, Heat = heatKw,
                 Tg = Ratio(n, m),
                 IsHouses = true,
-                Category = isHouses ? aea.ahu.zf() : aea.ahu.zF(),
+                Category = isHouses ? CoreStringTable.zf() : CoreStringTable.zF(),
                 DesignCount = j.Where(c => c.IsNew).Sum(c => c.Count),
                 ExistingCount = j.Where(IsExisting).Sum(c => c.Count),
             };
@@ -379,9 +380,9 @@ namespace Ixdavel.Core.Calc
         {
             // A missing transformer is an error, not a warning. Null tells the caller that no Zt
             // is available.
-            if (t == null) { j.Add(aea.ahu.zL()); return null; }
+            if (t == null) { j.Add(CoreStringTable.zL()); return null; }
             if (t.Connection.StartsWith(
-                aea.ahu.zl(), System.StringComparison.Ordinal))
+                CoreStringTable.zl(), System.StringComparison.Ordinal))
             {
                 // Zt from the short-circuit voltage: uk% / 100 × U2² × 1000 / Sn. Example: uk =
                 // 4.5 %, U2 = 0.4 kV, Sn = 250 kVA gives 0.045 × 0.16 × 1000 / 250 = 0.0288.
@@ -389,7 +390,7 @@ namespace Ixdavel.Core.Calc
                        * 1000.0 / t.SnKva;
             }
             if (t.Connection.StartsWith(
-                aea.ahu.zM(), System.StringComparison.Ordinal))
+                CoreStringTable.zM(), System.StringComparison.Ordinal))
             {
                 // For this connection group Zt is not computed. It is read from a table keyed by
                 // exact rated power, so a power missing from the table is reported below, not
@@ -400,26 +401,26 @@ namespace Ixdavel.Core.Calc
                     // the second list.
                     if (zv.Item2 < 2)
                     {
-                        k.Add(aea.ahu.zm() + Fmt(t.SnKva, aea.ahu.Db())
-                            + aea.ahu.zN());
+                        k.Add(CoreStringTable.zm() + Fmt(t.SnKva, CoreStringTable.Db())
+                            + CoreStringTable.zN());
                     }
                     return zv.Item1;
                 }
                 // Lists the rated powers that do exist, in ascending order, so the message shows
                 // what can be chosen. With an empty table this part is left out.
                 string have = _ref.Zt3StarStar.Count == 0
-                    ? aea.ahu.C()
-                    : aea.ahu.zn()
-                      + string.Join(aea.ahu.L(), _ref.Zt3StarStar.Keys
+                    ? CoreStringTable.C()
+                    : CoreStringTable.zn()
+                      + string.Join(CoreStringTable.L(), _ref.Zt3StarStar.Keys
                           .OrderBy(v => v).Select(x => x.ToString()))
-                      + aea.ahu.zO();
-                j.Add(aea.ahu.zo()
-                    + Fmt(t.SnKva, aea.ahu.Db())
-                    + aea.ahu.zP() + have + aea.ahu.zp());
+                      + CoreStringTable.zO();
+                j.Add(CoreStringTable.zo()
+                    + Fmt(t.SnKva, CoreStringTable.Db())
+                    + CoreStringTable.zP() + have + CoreStringTable.zp());
                 return null;
             }
             // Any other connection prefix is an error, and the result stays null.
-            j.Add(aea.ahu.zQ() + t.Connection + aea.ahu.zq());
+            j.Add(CoreStringTable.zQ() + t.Connection + CoreStringTable.zq());
             return null;
         }
 
@@ -431,7 +432,7 @@ namespace Ixdavel.Core.Calc
             if (System.Math.Abs(k - ColdTempC) < 1e-9) return j.R20;
             if (!j.R90.HasValue)
             {
-                string no = string.Format(aea.ahu.zR(),
+                string no = string.Format(CoreStringTable.zR(),
                     j.Section, m);
                 // The same message can arise for every line using this wire, so it is added only
                 // once per result.

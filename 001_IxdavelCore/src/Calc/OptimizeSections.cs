@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixdavel.Core.Loads;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Calc
 {
@@ -9,7 +10,7 @@ namespace Ixdavel.Core.Calc
     {
         public int MinSection { get; set; }
 
-        public string MinSectionSource { get; set; } = aea.ahu.C();
+        public string MinSectionSource { get; set; } = CoreStringTable.C();
 
         public double LossLimitPercent { get; set; }
 
@@ -18,7 +19,7 @@ namespace Ixdavel.Core.Calc
         /// </summary>
         public int MaxSections { get; set; } = 3;
 
-        public string MaxSectionsSource { get; set; } = aea.ahu.C();
+        public string MaxSectionsSource { get; set; } = CoreStringTable.C();
 
         public List<int> Row { get; set; } = new List<int>();
 
@@ -39,13 +40,13 @@ namespace Ixdavel.Core.Calc
     {
         public List<string> NodeIds { get; } = new List<string>();
 
-        public string Title { get; set; } = aea.ahu.C();
+        public string Title { get; set; } = CoreStringTable.C();
 
-        public string From { get; set; } = aea.ahu.C();
+        public string From { get; set; } = CoreStringTable.C();
 
-        public string To { get; set; } = aea.ahu.C();
+        public string To { get; set; } = CoreStringTable.C();
 
-        public string Reason { get; set; } = aea.ahu.C();
+        public string Reason { get; set; } = CoreStringTable.C();
 
         public int Phases { get; set; }
 
@@ -54,7 +55,7 @@ namespace Ixdavel.Core.Calc
 
     public sealed class OptimizedLine
     {
-        public string LineName { get; set; } = aea.ahu.C();
+        public string LineName { get; set; } = CoreStringTable.C();
 
         public CalcInput Input { get; set; } = new CalcInput();
 
@@ -72,11 +73,11 @@ namespace Ixdavel.Core.Calc
 
         public double MaxLossPercent { get; set; }
 
-        public string MaxLossAt { get; set; } = aea.ahu.C();
+        public string MaxLossAt { get; set; } = CoreStringTable.C();
 
         public double? MinIk1A { get; set; }
 
-        public string MinIk1At { get; set; } = aea.ahu.C();
+        public string MinIk1At { get; set; } = CoreStringTable.C();
 
         public double? MaxApparatusA { get; set; }
 
@@ -89,7 +90,7 @@ namespace Ixdavel.Core.Calc
 
     public sealed class OptimizedVariant
     {
-        public string Title { get; set; } = aea.ahu.C();
+        public string Title { get; set; } = CoreStringTable.C();
 
         public SectionChangeMode? Mode { get; set; }
 

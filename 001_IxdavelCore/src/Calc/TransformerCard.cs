@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Ixdavel.Core.Reference;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Calc;
 
@@ -32,17 +33,17 @@ public sealed class TransformerCardData
 /// <summary>Building the document card.</summary>
 public static class TransformerCard
 {
-    private static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(aea.ahu.f());
+    private static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
     public static readonly IReadOnlyDictionary<string, string> CatalogTitles = new Dictionary<string, string>(StringComparer.Ordinal)
     {
-        [aea.ahu.acZ()] = aea.ahu.acz(), [aea.ahu.aDA()] = aea.ahu.aDa(), [aea.ahu.aDB()] = aea.ahu.aDb(),
+        [CoreStringTable.acZ()] = CoreStringTable.acz(), [CoreStringTable.aDA()] = CoreStringTable.aDa(), [CoreStringTable.aDB()] = CoreStringTable.aDb(),
     };
 
     private static readonly HashSet<(string Catalog, int Page, string What)> NotOnSheet = new()
     {
-        (aea.ahu.aDB(), 9, aea.ahu.acB()),
-        (aea.ahu.aDB(), 9, aea.ahu.HJ()),
+        (CoreStringTable.aDB(), 9, CoreStringTable.acB()),
+        (CoreStringTable.aDB(), 9, CoreStringTable.HJ()),
     };
 
     public static TransformerCardData Build(TransformerInfo t, CalcReference cref)
@@ -51,16 +52,16 @@ public static class TransformerCard
         { int i = c.Sheets.FindIndex(s => f(s)); return i >= 0 ? i : null; }
 
         TransformerCardData c = new();
-        c.Title = t.Type + aea.ahu.aCY() + t.Connection;
-        c.Subtitle = aea.ahu.aCy() + (t.Execution.Length > 0 ? aea.ahu.aCY() + t.Execution.Split(';')[0].Trim() : "");
+        c.Title = t.Type + CoreStringTable.aCY() + t.Connection;
+        c.Subtitle = CoreStringTable.aCy() + (t.Execution.Length > 0 ? CoreStringTable.aCY() + t.Execution.Split(';')[0].Trim() : "");
         // Checked is true only when the card has sheets and no values were taken from the cited
         // source instead of a sheet.
         c.Checked = t.Sheets.Count > 0 && t.OnSheet.Count == 0;
 
-        int? chars = FindSheet(t, s => s.What == aea.ahu.aEu());
+        int? chars = FindSheet(t, s => s.What == CoreStringTable.aEu());
         // Falls back to the second sheet kind when the first one is absent.
-        int? extraSheet = FindSheet(t, s => s.What == aea.ahu.aEV()) ?? FindSheet(t, s => s.What == aea.ahu.aEv());
-        bool isDry = t.Insulation == aea.ahu.aCZ();
+        int? extraSheet = FindSheet(t, s => s.What == CoreStringTable.aEV()) ?? FindSheet(t, s => s.What == CoreStringTable.aEv());
+        bool isDry = t.Insulation == CoreStringTable.aCZ();
 
         // A fact counts as on the catalog only when a characteristics sheet exists and its
         // catalog, page and fact are not listed in NotOnSheet.
@@ -73,34 +74,34 @@ public static class TransformerCard
             // nothing.
             if (!c.OnSheet.TryGetValue(f, out var v))
                 return "";
-            string cited = Regex.Match(c.Source, aea.ahu.acX()).Groups[1].Value;
-            string book = chars is { } p && CatalogTitles.TryGetValue(c.Sheets[p].Catalog, out var title) ? Regex.Match(title, aea.ahu.acx()).Groups[1].Value : "";
-            return aea.ahu.acY() + cited + aea.ahu.acy() + book + aea.ahu.bz() + N(v, u == aea.ahu.cx() ? aea.ahu.eN() : aea.ahu.cN()) + u + aea.ahu.Bk();
+            string cited = Regex.Match(c.Source, CoreStringTable.acX()).Groups[1].Value;
+            string book = chars is { } p && CatalogTitles.TryGetValue(c.Sheets[p].Catalog, out var title) ? Regex.Match(title, CoreStringTable.acx()).Groups[1].Value : "";
+            return CoreStringTable.acY() + cited + CoreStringTable.acy() + book + CoreStringTable.bz() + N(v, u == CoreStringTable.cx() ? CoreStringTable.eN() : CoreStringTable.cN()) + u + CoreStringTable.Bk();
         }
 
-        Fact(c, aea.ahu.aCz(), N(t.SnKva, aea.ahu.cN()) + aea.ahu.acA(), chars);
-        Fact(c, aea.ahu.aca(), N(t.U1Kv, aea.ahu.cN()) + aea.ahu.S() + N(t.U2Kv, aea.ahu.cN()) + aea.ahu.CD(), OnCatalog(aea.ahu.acB()) ? chars : null);
-        Fact(c, aea.ahu.acb(), t.Connection, OnCatalog(aea.ahu.HJ()) ? chars : null);
+        Fact(c, CoreStringTable.aCz(), N(t.SnKva, CoreStringTable.cN()) + CoreStringTable.acA(), chars);
+        Fact(c, CoreStringTable.aca(), N(t.U1Kv, CoreStringTable.cN()) + CoreStringTable.S() + N(t.U2Kv, CoreStringTable.cN()) + CoreStringTable.CD(), OnCatalog(CoreStringTable.acB()) ? chars : null);
+        Fact(c, CoreStringTable.acb(), t.Connection, OnCatalog(CoreStringTable.HJ()) ? chars : null);
         // When the value comes from the cited source, the fact carries no sheet index, and the
         // catalog value is appended for comparison.
-        Fact(c, aea.ahu.acC(), N(t.UkPercent, aea.ahu.eN()) + aea.ahu.cx(), t.OnSheet.ContainsKey(aea.ahu.km()) ? null : chars,
-            CatalogCell(t, aea.ahu.km(), aea.ahu.cx(), chars));
+        Fact(c, CoreStringTable.acC(), N(t.UkPercent, CoreStringTable.eN()) + CoreStringTable.cx(), t.OnSheet.ContainsKey(CoreStringTable.km()) ? null : chars,
+            CatalogCell(t, CoreStringTable.km(), CoreStringTable.cx(), chars));
         double f;
         if (t.PkW is double pk)
-            Fact(c, t.PkRefTempC is double tr && isDry ? aea.ahu.acD() + N(tr, aea.ahu.cN()) + aea.ahu.acd() : aea.ahu.acc(), N(pk, aea.ahu.cN()) + aea.ahu.g(),
-                t.OnSheet.ContainsKey(aea.ahu.kN()) ? null : chars, CatalogCell(t, aea.ahu.kN(), aea.ahu.g(), chars));
+            Fact(c, t.PkRefTempC is double tr && isDry ? CoreStringTable.acD() + N(tr, CoreStringTable.cN()) + CoreStringTable.acd() : CoreStringTable.acc(), N(pk, CoreStringTable.cN()) + CoreStringTable.g(),
+                t.OnSheet.ContainsKey(CoreStringTable.kN()) ? null : chars, CatalogCell(t, CoreStringTable.kN(), CoreStringTable.g(), chars));
         if (t.P0W is double p0)
-            Fact(c, aea.ahu.acE(), N(p0, aea.ahu.cN()) + aea.ahu.g(), t.OnSheet.ContainsKey(aea.ahu.kn()) ? null : chars, CatalogCell(t, aea.ahu.kn(), aea.ahu.g(), chars));
+            Fact(c, CoreStringTable.acE(), N(p0, CoreStringTable.cN()) + CoreStringTable.g(), t.OnSheet.ContainsKey(CoreStringTable.kn()) ? null : chars, CatalogCell(t, CoreStringTable.kn(), CoreStringTable.g(), chars));
         if (t.MassKg is double mass)
-            Fact(c, t.OilMassKg is null ? aea.ahu.ace() : aea.ahu.acF(),
-                N(mass, aea.ahu.cN()) + (t.OilMassKg is double om ? aea.ahu.S() + N(om, aea.ahu.cN()) : "") + aea.ahu.acf(),
+            Fact(c, t.OilMassKg is null ? CoreStringTable.ace() : CoreStringTable.acF(),
+                N(mass, CoreStringTable.cN()) + (t.OilMassKg is double om ? CoreStringTable.S() + N(om, CoreStringTable.cN()) : "") + CoreStringTable.acf(),
                 t.OilMassKg is null ? extraSheet : chars);
         // Dimensions are shown only when all three keys are present.
-        if (t.Dims.TryGetValue(aea.ahu.OQ(), out f) && t.Dims.TryGetValue(aea.ahu.Xe(), out double hh) && t.Dims.TryGetValue(aea.ahu.acG(), out double ll))
-            Fact(c, aea.ahu.acg(), N(f, aea.ahu.cN()) + aea.ahu.Zd() + N(hh, aea.ahu.cN()) + aea.ahu.Zd() + N(ll, aea.ahu.cN()) + aea.ahu.J(), extraSheet);
-        if (t.Dims.TryGetValue(aea.ahu.XE(), out f))
-            Fact(c, t.Dims.TryGetValue(aea.ahu.acH(), out double wr) ? aea.ahu.acI() : aea.ahu.ach(),
-                t.Dims.TryGetValue(aea.ahu.acH(), out wr) ? N(f, aea.ahu.cN()) + aea.ahu.Zd() + N(wr, aea.ahu.cN()) + aea.ahu.J() : N(f, aea.ahu.cN()) + aea.ahu.J(),
+        if (t.Dims.TryGetValue(CoreStringTable.OQ(), out f) && t.Dims.TryGetValue(CoreStringTable.Xe(), out double hh) && t.Dims.TryGetValue(CoreStringTable.acG(), out double ll))
+            Fact(c, CoreStringTable.acg(), N(f, CoreStringTable.cN()) + CoreStringTable.Zd() + N(hh, CoreStringTable.cN()) + CoreStringTable.Zd() + N(ll, CoreStringTable.cN()) + CoreStringTable.J(), extraSheet);
+        if (t.Dims.TryGetValue(CoreStringTable.XE(), out f))
+            Fact(c, t.Dims.TryGetValue(CoreStringTable.acH(), out double wr) ? CoreStringTable.acI() : CoreStringTable.ach(),
+                t.Dims.TryGetValue(CoreStringTable.acH(), out wr) ? N(f, CoreStringTable.cN()) + CoreStringTable.Zd() + N(wr, CoreStringTable.cN()) + CoreStringTable.J() : N(f, CoreStringTable.cN()) + CoreStringTable.J(),
                 extraSheet);
 
         // Only u2 is converted from kilovolts to volts; u1 stays in kilovolts.
@@ -108,10 +109,10 @@ public static class TransformerCard
         // inhv needs no factor of 1000 because kVA divided by kV already gives amperes. inlv takes
         // S times 1000 over volts to give amperes.
         double inhv = sn / (Math.Sqrt(3) * u1), inlv = sn * 1000 / (Math.Sqrt(3) * u2);
-        c.Calc.Add(Calc(aea.ahu.aci() + N(u1, aea.ahu.cN()) + aea.ahu.CD(), Amps(inhv),
-            aea.ahu.acJ() + N(sn, aea.ahu.cN()) + aea.ahu.acj() + N(u1, aea.ahu.cN()) + aea.ahu.Zl() + Amps(inhv)));
-        c.Calc.Add(Calc(aea.ahu.aci() + N(t.U2Kv, aea.ahu.cN()) + aea.ahu.CD(), Amps(inlv),
-            aea.ahu.acJ() + N(sn, aea.ahu.cN()) + aea.ahu.acj() + N(t.U2Kv, aea.ahu.cN()) + aea.ahu.Zl() + Amps(inlv)));
+        c.Calc.Add(Calc(CoreStringTable.aci() + N(u1, CoreStringTable.cN()) + CoreStringTable.CD(), Amps(inhv),
+            CoreStringTable.acJ() + N(sn, CoreStringTable.cN()) + CoreStringTable.acj() + N(u1, CoreStringTable.cN()) + CoreStringTable.Zl() + Amps(inhv)));
+        c.Calc.Add(Calc(CoreStringTable.aci() + N(t.U2Kv, CoreStringTable.cN()) + CoreStringTable.CD(), Amps(inlv),
+            CoreStringTable.acJ() + N(sn, CoreStringTable.cN()) + CoreStringTable.acj() + N(t.U2Kv, CoreStringTable.cN()) + CoreStringTable.Zl() + Amps(inlv)));
 
         // Short-circuit impedance in milliohms referred to the low-voltage side: Uk/100 * U2² / S,
         // with U2 in volts and S in volt-amperes. For example, 4.5 %, 400 V and 630 kVA give 0.045
@@ -125,46 +126,46 @@ public static class TransformerCard
             // The difference is clamped at zero so that rk larger than zk yields xk = 0 rather
             // than NaN.
             double xk = Math.Sqrt(Math.Max(0, zk * zk - rk * rk));
-            c.Calc.Add(Calc(aea.ahu.acK(), N(zk, aea.ahu.eo()) + aea.ahu.Bv() + N(rk, aea.ahu.eo()) + aea.ahu.S() + N(xk, aea.ahu.eo()) + aea.ahu.ack(),
-                aea.ahu.acL() + N(t.UkPercent / 100.0, aea.ahu.cN()) + aea.ahu.aCY() + N(u2, aea.ahu.cN()) + aea.ahu.acl() + N(sn * 1000.0, aea.ahu.cN()) + aea.ahu.Ds() + N(zk, aea.ahu.eo()) + aea.ahu.acM() + N(rk, aea.ahu.eo()) + aea.ahu.acm() + N(xk, aea.ahu.eo()) + aea.ahu.acN()));
+            c.Calc.Add(Calc(CoreStringTable.acK(), N(zk, CoreStringTable.eo()) + CoreStringTable.Bv() + N(rk, CoreStringTable.eo()) + CoreStringTable.S() + N(xk, CoreStringTable.eo()) + CoreStringTable.ack(),
+                CoreStringTable.acL() + N(t.UkPercent / 100.0, CoreStringTable.cN()) + CoreStringTable.aCY() + N(u2, CoreStringTable.cN()) + CoreStringTable.acl() + N(sn * 1000.0, CoreStringTable.cN()) + CoreStringTable.Ds() + N(zk, CoreStringTable.eo()) + CoreStringTable.acM() + N(rk, CoreStringTable.eo()) + CoreStringTable.acm() + N(xk, CoreStringTable.eo()) + CoreStringTable.acN()));
         }
         else
-            c.Calc.Add(Calc(aea.ahu.acn(), N(zk, aea.ahu.eo()) + aea.ahu.acN(),
-                aea.ahu.acL() + N(t.UkPercent / 100.0, aea.ahu.cN()) + aea.ahu.aCY() + N(u2, aea.ahu.cN()) + aea.ahu.acl() + N(sn * 1000.0, aea.ahu.cN()) + aea.ahu.Ds() + N(zk, aea.ahu.eo()) + aea.ahu.acN()));
+            c.Calc.Add(Calc(CoreStringTable.acn(), N(zk, CoreStringTable.eo()) + CoreStringTable.acN(),
+                CoreStringTable.acL() + N(t.UkPercent / 100.0, CoreStringTable.cN()) + CoreStringTable.aCY() + N(u2, CoreStringTable.cN()) + CoreStringTable.acl() + N(sn * 1000.0, CoreStringTable.cN()) + CoreStringTable.Ds() + N(zk, CoreStringTable.eo()) + CoreStringTable.acN()));
 
         // Three-phase fault current at the low-voltage terminals behind the transformer impedance
         // alone. Because u2 is in volts and zk in milliohms, the result comes out in kiloamperes;
         // 400 / (1.732 * 11.43) ≈ 20.2.
         double ikz = u2 / (Math.Sqrt(3) * zk);
-        c.Calc.Add(Calc(aea.ahu.acO() + N(t.U2Kv, aea.ahu.cN()) + aea.ahu.CD(), aea.ahu.aco() + N(ikz, aea.ahu.eN()) + aea.ahu.dD(),
-            aea.ahu.acP() + N(u2, aea.ahu.cN()) + aea.ahu.acj() + N(zk, aea.ahu.eo()) + aea.ahu.Zl() + N(ikz, aea.ahu.eN()) + aea.ahu.acp() + N(u1, aea.ahu.cN()) + aea.ahu.acQ()));
+        c.Calc.Add(Calc(CoreStringTable.acO() + N(t.U2Kv, CoreStringTable.cN()) + CoreStringTable.CD(), CoreStringTable.aco() + N(ikz, CoreStringTable.eN()) + CoreStringTable.dD(),
+            CoreStringTable.acP() + N(u2, CoreStringTable.cN()) + CoreStringTable.acj() + N(zk, CoreStringTable.eo()) + CoreStringTable.Zl() + N(ikz, CoreStringTable.eN()) + CoreStringTable.acp() + N(u1, CoreStringTable.cN()) + CoreStringTable.acQ()));
 
         if (new NetworkCalculator(cref).TransformerZt3(t) is double z3)
         {
             // The first branch covers connections with that prefix. All other connections cite the
             // reference table by rated power, and an extra note is added when the table entry's
             // second item is below 2.
-            string z3Src = t.Connection.StartsWith(aea.ahu.zl(), StringComparison.Ordinal)
-                ? t.Connection + aea.ahu.acs() + N(z3 * 1000.0, aea.ahu.eo()) + aea.ahu.acN()
-                : t.Connection + aea.ahu.acq() + cref.Zt3StarStarSource + aea.ahu.acR() + N(sn, aea.ahu.cN()) + aea.ahu.acr() + N(z3 * 1000.0, aea.ahu.eN()) + aea.ahu.acN() + (cref.Zt3StarStar.TryGetValue(sn, out var r3) && r3.Item2 < 2 ? aea.ahu.acS() : "");
+            string z3Src = t.Connection.StartsWith(CoreStringTable.zl(), StringComparison.Ordinal)
+                ? t.Connection + CoreStringTable.acs() + N(z3 * 1000.0, CoreStringTable.eo()) + CoreStringTable.acN()
+                : t.Connection + CoreStringTable.acq() + cref.Zt3StarStarSource + CoreStringTable.acR() + N(sn, CoreStringTable.cN()) + CoreStringTable.acr() + N(z3 * 1000.0, CoreStringTable.eN()) + CoreStringTable.acN() + (cref.Zt3StarStar.TryGetValue(sn, out var r3) && r3.Item2 < 2 ? CoreStringTable.acS() : "");
             // Values below 10 mΩ get more decimal places.
-            c.Calc.Add(Calc(aea.ahu.acT(), N(z3 * 1000.0, z3 * 1000 < 10 ? aea.ahu.eo() : aea.ahu.eN()) + aea.ahu.acN(), z3Src));
+            c.Calc.Add(Calc(CoreStringTable.acT(), N(z3 * 1000.0, z3 * 1000 < 10 ? CoreStringTable.eo() : CoreStringTable.eN()) + CoreStringTable.acN(), z3Src));
         }
 
         // Groups pages by catalog and lists each page once, in order of first appearance.
-        string sheetsList = string.Join(aea.ahu.ac(), t.Sheets.GroupBy(s => s.Catalog).Select(g =>
-            (CatalogTitles.TryGetValue(g.Key, out var ct) ? ct : g.Key) + aea.ahu.aEW() + string.Join(aea.ahu.L(), g.Select(s => s.Page).Distinct())));
-        string legTv = Regex.Match(t.Source, aea.ahu.act()).Value;
-        c.Source = (t.Sheets.Count > 0 ? aea.ahu.acu() + sheetsList + aea.ahu.aCS() : aea.ahu.acU()) + aea.ahu.acV() +
-            (legTv.Length > 0 ? aea.ahu.acv() + legTv : t.Source) + (t.OnSheet.Count > 0 ? aea.ahu.acW() : "") + aea.ahu.n();
-        var urlM = Regex.Match(t.Source, aea.ahu.acw());
+        string sheetsList = string.Join(CoreStringTable.ac(), t.Sheets.GroupBy(s => s.Catalog).Select(g =>
+            (CatalogTitles.TryGetValue(g.Key, out var ct) ? ct : g.Key) + CoreStringTable.aEW() + string.Join(CoreStringTable.L(), g.Select(s => s.Page).Distinct())));
+        string legTv = Regex.Match(t.Source, CoreStringTable.act()).Value;
+        c.Source = (t.Sheets.Count > 0 ? CoreStringTable.acu() + sheetsList + CoreStringTable.aCS() : CoreStringTable.acU()) + CoreStringTable.acV() +
+            (legTv.Length > 0 ? CoreStringTable.acv() + legTv : t.Source) + (t.OnSheet.Count > 0 ? CoreStringTable.acW() : "") + CoreStringTable.n();
+        var urlM = Regex.Match(t.Source, CoreStringTable.acw());
         // OriginUrl stays null when no match is found in the source text.
         c.OriginUrl = urlM.Success ? urlM.Value : null;
         return c;
 
         static void Fact(TransformerCardData d, string l, string v, int? sheet, string ext = "") => d.Catalog.Add(new CardFact { Label = l, Value = v + ext, Sheet = sheet });
         static CardFact Calc(string l, string v, string f) => new() { Label = l, Value = v, Formula = f };
-        static string Amps(double v) => N(v, v < 100 ? aea.ahu.eN() : aea.ahu.H()) + aea.ahu.cp();
+        static string Amps(double v) => N(v, v < 100 ? CoreStringTable.eN() : CoreStringTable.H()) + CoreStringTable.cp();
     }
 
     /// <summary>Number in Russian notation: a decimal comma and a space between thousands (from 10000 up).</summary>

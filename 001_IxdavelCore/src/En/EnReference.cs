@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.IO;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.En
 {
@@ -14,54 +15,54 @@ namespace Ixdavel.Core.En
         public List<LightNorm> Norms { get; } = new List<LightNorm>();
         /// <summary>Max-to-average ranges: the limit applies above a normative illuminance, between two values inclusive, or below one.</summary>
         public List<(double? AboveLx, double? FromLx, double? ToLx, double? BelowLx, double Limit)> MaxToAvg { get; } = new List<(double? AboveLx, double? FromLx, double? ToLx, double? BelowLx, double Limit)>();
-        public string MaxToAvgSource { get; private set; } = En.aea.ahu.C();
+        public string MaxToAvgSource { get; private set; } = CoreStringTable.C();
         public double MaintenanceStreets14 { get; private set; }
         public double MaintenanceStreets56 { get; private set; }
         public double MaintenanceStreets7 { get; private set; }
         public double MaintenanceLedFactor { get; private set; } = 1.0;
-        public string MaintenanceSource { get; private set; } = En.aea.ahu.C();
-        public string MaintenanceNote { get; private set; } = En.aea.ahu.C();
+        public string MaintenanceSource { get; private set; } = CoreStringTable.C();
+        public string MaintenanceNote { get; private set; } = CoreStringTable.C();
         public double VoltageDropDefaultPercent { get; private set; }
-        public string VoltageDropSource { get; private set; } = En.aea.ahu.C();
-        public string VoltageDropNote { get; private set; } = En.aea.ahu.C();
-        public string VoltageDropDefaultNote { get; private set; } = En.aea.ahu.C();
+        public string VoltageDropSource { get; private set; } = CoreStringTable.C();
+        public string VoltageDropNote { get; private set; } = CoreStringTable.C();
+        public string VoltageDropDefaultNote { get; private set; } = CoreStringTable.C();
         public double CableRiseDefaultM { get; private set; }
-        public string CableRiseNote { get; private set; } = En.aea.ahu.C();
-        public string DefaultCableMark { get; private set; } = En.aea.ahu.C();
+        public string CableRiseNote { get; private set; } = CoreStringTable.C();
+        public string DefaultCableMark { get; private set; } = CoreStringTable.C();
         public int DefaultCableCores { get; private set; } = 4;
         public double DemandFactor { get; private set; } = 1.0;
-        public string DemandFactorSource { get; private set; } = En.aea.ahu.C();
+        public string DemandFactorSource { get; private set; } = CoreStringTable.C();
         public double PowerFactorMin { get; private set; }
-        public string PowerFactorSource { get; private set; } = En.aea.ahu.C();
+        public string PowerFactorSource { get; private set; } = CoreStringTable.C();
         public double RcdMa { get; private set; }
-        public string RcdSource { get; private set; } = En.aea.ahu.C();
-        public string RcdNote { get; private set; } = En.aea.ahu.C();
-        public string OneSectionSource { get; private set; } = En.aea.ahu.C();
-        public string OneSectionNote { get; private set; } = En.aea.ahu.C();
-        public string PhasesSource { get; private set; } = En.aea.ahu.C();
-        public string PhasesNote { get; private set; } = En.aea.ahu.C();
+        public string RcdSource { get; private set; } = CoreStringTable.C();
+        public string RcdNote { get; private set; } = CoreStringTable.C();
+        public string OneSectionSource { get; private set; } = CoreStringTable.C();
+        public string OneSectionNote { get; private set; } = CoreStringTable.C();
+        public string PhasesSource { get; private set; } = CoreStringTable.C();
+        public string PhasesNote { get; private set; } = CoreStringTable.C();
         public double PenMinCuMm2 { get; private set; }
         public double PenMinAlMm2 { get; private set; }
-        public string PenSource { get; private set; } = En.aea.ahu.C();
-        public string EndJointPlace { get; private set; } = En.aea.ahu.ww();
-        public string EndJointSource { get; private set; } = En.aea.ahu.C();
-        public string EndJointNote { get; private set; } = En.aea.ahu.C();
+        public string PenSource { get; private set; } = CoreStringTable.C();
+        public string EndJointPlace { get; private set; } = CoreStringTable.ww();
+        public string EndJointSource { get; private set; } = CoreStringTable.C();
+        public string EndJointNote { get; private set; } = CoreStringTable.C();
         public double PoleWireReserveM { get; private set; }
-        public string PoleWireName { get; private set; } = En.aea.ahu.C();
-        public string PoleWireMark { get; private set; } = En.aea.ahu.C();
-        public string PoleWireStandard { get; private set; } = En.aea.ahu.C();
+        public string PoleWireName { get; private set; } = CoreStringTable.C();
+        public string PoleWireMark { get; private set; } = CoreStringTable.C();
+        public string PoleWireStandard { get; private set; } = CoreStringTable.C();
         public double ConsoleTiltDeg { get; private set; }
-        public string ConsoleTiltSource { get; private set; } = En.aea.ahu.C();
+        public string ConsoleTiltSource { get; private set; } = CoreStringTable.C();
         public List<(string Kind, string Name, double DistanceM)> CurbDistance { get; } = new List<(string Kind, string Name, double DistanceM)>();
-        public string CurbDistanceSource { get; private set; } = En.aea.ahu.C();
+        public string CurbDistanceSource { get; private set; } = CoreStringTable.C();
         public List<ChecklistItem> Checklist { get; } = new List<ChecklistItem>();
         public List<PoleSeries> Series { get; } = new List<PoleSeries>();
         public List<Bracket> Brackets { get; } = new List<Bracket>();
         public List<InletPanel> Panels { get; } = new List<InletPanel>();
         public List<FoundationItem> Foundations { get; } = new List<FoundationItem>();
         /// <summary>Kinds the loader stamps on foundation items: the first and second foundation sections.</summary>
-        public static string KindOf => En.aea.ahu.wD();
-        public static string KindDf => En.aea.ahu.wQ();
+        public static string KindOf => CoreStringTable.wD();
+        public static string KindDf => CoreStringTable.wQ();
         /// <summary>Protection of an inlet panel with a residual-current device.</summary>
         public const string KindRcd = "uzo";
 
@@ -117,9 +118,9 @@ namespace Ixdavel.Core.En
             // Each file is optional. A missing file leaves the defaults in place: 0 for numbers,
             // the initializer value for strings, 1.0 and 4 where set.
             var r = new EnReference();
-            var norms = Path.Combine(referenceDir, Ixdavel.Core.En.aea.ahu.br());
-            var lighting = Path.Combine(norms, Ixdavel.Core.En.aea.ahu.Wb());
-            var remote = Path.Combine(norms, Ixdavel.Core.En.aea.ahu.WC());
+            var norms = Path.Combine(referenceDir, CoreStringTable.br());
+            var lighting = Path.Combine(norms, CoreStringTable.Wb());
+            var remote = Path.Combine(norms, CoreStringTable.WC());
             if (File.Exists(lighting))
             {
                 r.ParseLighting(lighting);
@@ -133,7 +134,7 @@ namespace Ixdavel.Core.En
                 // The ordinal sort makes the order of Series, Brackets, Panels and Foundations the
                 // same on every machine. Norm and SeriesByKey return the first match, so when keys
                 // repeat, the earlier file wins.
-                foreach (var file in Directory.GetFiles(norms, Ixdavel.Core.En.aea.ahu.Wc()).OrderBy(w => w, StringComparer.Ordinal))
+                foreach (var file in Directory.GetFiles(norms, CoreStringTable.Wc()).OrderBy(w => w, StringComparer.Ordinal))
                 {
                     r.ParseCatalogue(file);
                 }
@@ -149,9 +150,9 @@ namespace Ixdavel.Core.En
         {
             if (el.ValueKind != JsonValueKind.Object || !el.TryGetProperty(prop, out var v) || v.ValueKind != JsonValueKind.String)
             {
-                return En.aea.ahu.C();
+                return CoreStringTable.C();
             }
-            return v.GetString() ?? En.aea.ahu.C();
+            return v.GetString() ?? CoreStringTable.C();
         }
 
         /// <summary>
@@ -207,42 +208,42 @@ namespace Ixdavel.Core.En
             // string or double before the using block ends.
             using var doc = JsonDocument.Parse(File.ReadAllText(file));
             var root = doc.RootElement;
-            foreach (var group in JArray(root, Ixdavel.Core.En.aea.ahu.Lb()))
+            foreach (var group in JArray(root, CoreStringTable.Lb()))
             {
-                foreach (var row in JArray(group, Ixdavel.Core.En.aea.ahu.Ch()))
+                foreach (var row in JArray(group, CoreStringTable.Ch()))
                 {
                     Norms.Add(new LightNorm
                     {
-                        Key = JStr(row, Ixdavel.Core.En.aea.ahu.jx()),
-                        Group = JStr(group, Ixdavel.Core.En.aea.ahu.jx()),
-                        GroupTitle = JStr(group, Ixdavel.Core.En.aea.ahu.cC()),
-                        Name = JStr(row, Ixdavel.Core.En.aea.ahu.eu()),
-                        EAvgLx = JDouble(row, Ixdavel.Core.En.aea.ahu.WD()) ?? 0,
-                        LuminanceCdM2 = JDouble(row, Ixdavel.Core.En.aea.ahu.Wd()),
-                        Source = JStr(row, Ixdavel.Core.En.aea.ahu.CH()).Length > 0 ? JStr(row, Ixdavel.Core.En.aea.ahu.CH()) : JStr(group, Ixdavel.Core.En.aea.ahu.CH()),
-                        Note = JStr(row, Ixdavel.Core.En.aea.ahu.CL()).Length > 0 ? JStr(row, Ixdavel.Core.En.aea.ahu.CL()) : JStr(group, Ixdavel.Core.En.aea.ahu.CL()),
+                        Key = JStr(row, CoreStringTable.jx()),
+                        Group = JStr(group, CoreStringTable.jx()),
+                        GroupTitle = JStr(group, CoreStringTable.cC()),
+                        Name = JStr(row, CoreStringTable.eu()),
+                        EAvgLx = JDouble(row, CoreStringTable.WD()) ?? 0,
+                        LuminanceCdM2 = JDouble(row, CoreStringTable.Wd()),
+                        Source = JStr(row, CoreStringTable.CH()).Length > 0 ? JStr(row, CoreStringTable.CH()) : JStr(group, CoreStringTable.CH()),
+                        Note = JStr(row, CoreStringTable.CL()).Length > 0 ? JStr(row, CoreStringTable.CL()) : JStr(group, CoreStringTable.CL()),
                     });
                 }
             }
-            var mr = JObj(root, Ixdavel.Core.En.aea.ahu.WE());
-            MaxToAvgSource = JStr(mr, Ixdavel.Core.En.aea.ahu.CH());
-            foreach (var row in JArray(mr, Ixdavel.Core.En.aea.ahu.Ch()))
+            var mr = JObj(root, CoreStringTable.WE());
+            MaxToAvgSource = JStr(mr, CoreStringTable.CH());
+            foreach (var row in JArray(mr, CoreStringTable.Ch()))
             {
-                MaxToAvg.Add((JDouble(row, Ixdavel.Core.En.aea.ahu.We()), JDouble(row, Ixdavel.Core.En.aea.ahu.WF()), JDouble(row, Ixdavel.Core.En.aea.ahu.Wf()), JDouble(row, Ixdavel.Core.En.aea.ahu.WG()), JDouble(row, Ixdavel.Core.En.aea.ahu.Wg()) ?? 0));
+                MaxToAvg.Add((JDouble(row, CoreStringTable.We()), JDouble(row, CoreStringTable.WF()), JDouble(row, CoreStringTable.Wf()), JDouble(row, CoreStringTable.WG()), JDouble(row, CoreStringTable.Wg()) ?? 0));
             }
-            var mt = JObj(root, Ixdavel.Core.En.aea.ahu.WH());
-            MaintenanceSource = JStr(mt, Ixdavel.Core.En.aea.ahu.CH());
-            MaintenanceNote = JStr(mt, Ixdavel.Core.En.aea.ahu.CL());
-            MaintenanceLedFactor = JDouble(mt, Ixdavel.Core.En.aea.ahu.Wh()) ?? 1.0;
-            foreach (var row in JArray(mt, Ixdavel.Core.En.aea.ahu.Ch()))
+            var mt = JObj(root, CoreStringTable.WH());
+            MaintenanceSource = JStr(mt, CoreStringTable.CH());
+            MaintenanceNote = JStr(mt, CoreStringTable.CL());
+            MaintenanceLedFactor = JDouble(mt, CoreStringTable.Wh()) ?? 1.0;
+            foreach (var row in JArray(mt, CoreStringTable.Ch()))
             {
                 // Only the row with this key sets the three street factors. If several rows match,
                 // the last one wins.
-                if (JStr(row, Ixdavel.Core.En.aea.ahu.jx()) == Ixdavel.Core.En.aea.ahu.WI())
+                if (JStr(row, CoreStringTable.jx()) == CoreStringTable.WI())
                 {
-                    MaintenanceStreets14 = JDouble(row, Ixdavel.Core.En.aea.ahu.Wi()) ?? 0;
-                    MaintenanceStreets56 = JDouble(row, Ixdavel.Core.En.aea.ahu.WJ()) ?? 0;
-                    MaintenanceStreets7 = JDouble(row, Ixdavel.Core.En.aea.ahu.Wj()) ?? 0;
+                    MaintenanceStreets14 = JDouble(row, CoreStringTable.Wi()) ?? 0;
+                    MaintenanceStreets56 = JDouble(row, CoreStringTable.WJ()) ?? 0;
+                    MaintenanceStreets7 = JDouble(row, CoreStringTable.Wj()) ?? 0;
                 }
             }
         }
@@ -251,29 +252,29 @@ namespace Ixdavel.Core.En
         {
             using var doc = JsonDocument.Parse(File.ReadAllText(file));
             var root = doc.RootElement;
-            var vd = JObj(root, Ixdavel.Core.En.aea.ahu.WK());
-            VoltageDropDefaultPercent = JDouble(vd, Ixdavel.Core.En.aea.ahu.Wk()) ?? 0;
-            VoltageDropSource = JStr(vd, Ixdavel.Core.En.aea.ahu.CH());
-            VoltageDropNote = JStr(vd, Ixdavel.Core.En.aea.ahu.CL());
-            VoltageDropDefaultNote = JStr(vd, Ixdavel.Core.En.aea.ahu.WL());
-            CableRiseDefaultM = JDouble(JObj(root, Ixdavel.Core.En.aea.ahu.Wl()), Ixdavel.Core.En.aea.ahu.WM()) ?? 0;
-            CableRiseNote = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.Wl()), Ixdavel.Core.En.aea.ahu.CL());
-            DefaultCableMark = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.Wm()), Ixdavel.Core.En.aea.ahu.jF());
+            var vd = JObj(root, CoreStringTable.WK());
+            VoltageDropDefaultPercent = JDouble(vd, CoreStringTable.Wk()) ?? 0;
+            VoltageDropSource = JStr(vd, CoreStringTable.CH());
+            VoltageDropNote = JStr(vd, CoreStringTable.CL());
+            VoltageDropDefaultNote = JStr(vd, CoreStringTable.WL());
+            CableRiseDefaultM = JDouble(JObj(root, CoreStringTable.Wl()), CoreStringTable.WM()) ?? 0;
+            CableRiseNote = JStr(JObj(root, CoreStringTable.Wl()), CoreStringTable.CL());
+            DefaultCableMark = JStr(JObj(root, CoreStringTable.Wm()), CoreStringTable.jF());
             // Truncates toward zero rather than rounding, so 4.9 gives 4.
-            DefaultCableCores = (int)(JDouble(JObj(root, Ixdavel.Core.En.aea.ahu.Wm()), Ixdavel.Core.En.aea.ahu.Kt()) ?? 4);
-            DemandFactor = JDouble(JObj(root, Ixdavel.Core.En.aea.ahu.WN()), Ixdavel.Core.En.aea.ahu.LE()) ?? 1.0;
-            DemandFactorSource = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.WN()), Ixdavel.Core.En.aea.ahu.CH());
-            PowerFactorMin = JDouble(JObj(root, Ixdavel.Core.En.aea.ahu.Wn()), Ixdavel.Core.En.aea.ahu.LE()) ?? 0;
-            PowerFactorSource = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.Wn()), Ixdavel.Core.En.aea.ahu.CH());
-            RcdMa = JDouble(JObj(root, Ixdavel.Core.En.aea.ahu.WO()), Ixdavel.Core.En.aea.ahu.Wo()) ?? 0;
-            RcdSource = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.WO()), Ixdavel.Core.En.aea.ahu.CH());
-            RcdNote = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.WO()), Ixdavel.Core.En.aea.ahu.CL());
-            OneSectionSource = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.WP()), Ixdavel.Core.En.aea.ahu.CH());
-            OneSectionNote = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.WP()), Ixdavel.Core.En.aea.ahu.CL());
-            PhasesSource = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.Wp()), Ixdavel.Core.En.aea.ahu.CH());
-            PhasesNote = JStr(JObj(root, Ixdavel.Core.En.aea.ahu.Wp()), Ixdavel.Core.En.aea.ahu.CL());
-            var ej = JObj(root, Ixdavel.Core.En.aea.ahu.WQ());
-            var ejp = JStr(ej, Ixdavel.Core.En.aea.ahu.LJ());
+            DefaultCableCores = (int)(JDouble(JObj(root, CoreStringTable.Wm()), CoreStringTable.Kt()) ?? 4);
+            DemandFactor = JDouble(JObj(root, CoreStringTable.WN()), CoreStringTable.LE()) ?? 1.0;
+            DemandFactorSource = JStr(JObj(root, CoreStringTable.WN()), CoreStringTable.CH());
+            PowerFactorMin = JDouble(JObj(root, CoreStringTable.Wn()), CoreStringTable.LE()) ?? 0;
+            PowerFactorSource = JStr(JObj(root, CoreStringTable.Wn()), CoreStringTable.CH());
+            RcdMa = JDouble(JObj(root, CoreStringTable.WO()), CoreStringTable.Wo()) ?? 0;
+            RcdSource = JStr(JObj(root, CoreStringTable.WO()), CoreStringTable.CH());
+            RcdNote = JStr(JObj(root, CoreStringTable.WO()), CoreStringTable.CL());
+            OneSectionSource = JStr(JObj(root, CoreStringTable.WP()), CoreStringTable.CH());
+            OneSectionNote = JStr(JObj(root, CoreStringTable.WP()), CoreStringTable.CL());
+            PhasesSource = JStr(JObj(root, CoreStringTable.Wp()), CoreStringTable.CH());
+            PhasesNote = JStr(JObj(root, CoreStringTable.Wp()), CoreStringTable.CL());
+            var ej = JObj(root, CoreStringTable.WQ());
+            var ejp = JStr(ej, CoreStringTable.LJ());
             // The place is replaced only by a non-empty value, so an empty field keeps the
             // initializer default instead of blanking it. The other fields in this block take
             // whatever is read, including empty.
@@ -281,28 +282,28 @@ namespace Ixdavel.Core.En
             {
                 EndJointPlace = ejp;
             }
-            EndJointSource = JStr(ej, Ixdavel.Core.En.aea.ahu.CH());
-            EndJointNote = JStr(ej, Ixdavel.Core.En.aea.ahu.CL());
-            var pw = JObj(root, Ixdavel.Core.En.aea.ahu.Wq());
-            PoleWireName = JStr(pw, Ixdavel.Core.En.aea.ahu.eu());
-            PoleWireMark = JStr(pw, Ixdavel.Core.En.aea.ahu.jF());
-            PoleWireStandard = JStr(pw, Ixdavel.Core.En.aea.ahu.rm());
-            PoleWireReserveM = JDouble(pw, Ixdavel.Core.En.aea.ahu.WR()) ?? 0;
-            var pen = JObj(root, Ixdavel.Core.En.aea.ahu.Hw());
-            PenMinCuMm2 = JDouble(pen, Ixdavel.Core.En.aea.ahu.Wr()) ?? 0;
-            PenMinAlMm2 = JDouble(pen, Ixdavel.Core.En.aea.ahu.WS()) ?? 0;
-            PenSource = JStr(pen, Ixdavel.Core.En.aea.ahu.Ws());
-            var cr = JObj(root, Ixdavel.Core.En.aea.ahu.WT());
-            ConsoleTiltDeg = JDouble(cr, Ixdavel.Core.En.aea.ahu.Wt()) ?? 0;
-            ConsoleTiltSource = JStr(cr, Ixdavel.Core.En.aea.ahu.WU());
-            CurbDistanceSource = JStr(cr, Ixdavel.Core.En.aea.ahu.Wu());
-            foreach (var row in JArray(cr, Ixdavel.Core.En.aea.ahu.WV()))
+            EndJointSource = JStr(ej, CoreStringTable.CH());
+            EndJointNote = JStr(ej, CoreStringTable.CL());
+            var pw = JObj(root, CoreStringTable.Wq());
+            PoleWireName = JStr(pw, CoreStringTable.eu());
+            PoleWireMark = JStr(pw, CoreStringTable.jF());
+            PoleWireStandard = JStr(pw, CoreStringTable.rm());
+            PoleWireReserveM = JDouble(pw, CoreStringTable.WR()) ?? 0;
+            var pen = JObj(root, CoreStringTable.Hw());
+            PenMinCuMm2 = JDouble(pen, CoreStringTable.Wr()) ?? 0;
+            PenMinAlMm2 = JDouble(pen, CoreStringTable.WS()) ?? 0;
+            PenSource = JStr(pen, CoreStringTable.Ws());
+            var cr = JObj(root, CoreStringTable.WT());
+            ConsoleTiltDeg = JDouble(cr, CoreStringTable.Wt()) ?? 0;
+            ConsoleTiltSource = JStr(cr, CoreStringTable.WU());
+            CurbDistanceSource = JStr(cr, CoreStringTable.Wu());
+            foreach (var row in JArray(cr, CoreStringTable.WV()))
             {
-                CurbDistance.Add((JStr(row, Ixdavel.Core.En.aea.ahu.jx()), JStr(row, Ixdavel.Core.En.aea.ahu.eu()), JDouble(row, Ixdavel.Core.En.aea.ahu.Wv()) ?? 0));
+                CurbDistance.Add((JStr(row, CoreStringTable.jx()), JStr(row, CoreStringTable.eu()), JDouble(row, CoreStringTable.Wv()) ?? 0));
             }
-            foreach (var row in JArray(root, Ixdavel.Core.En.aea.ahu.WW()))
+            foreach (var row in JArray(root, CoreStringTable.WW()))
             {
-                Checklist.Add(new ChecklistItem { Key = JStr(row, Ixdavel.Core.En.aea.ahu.jx()), Text = JStr(row, Ixdavel.Core.En.aea.ahu.ix()), Source = JStr(row, Ixdavel.Core.En.aea.ahu.CH()) });
+                Checklist.Add(new ChecklistItem { Key = JStr(row, CoreStringTable.jx()), Text = JStr(row, CoreStringTable.ix()), Source = JStr(row, CoreStringTable.CH()) });
             }
         }
 
@@ -312,101 +313,101 @@ namespace Ixdavel.Core.En
             var root = doc.RootElement;
             // Manufacturer and pages come from the file root and are stamped on every item, so
             // each record keeps the source it was loaded from.
-            var manufacturer = JStr(root, Ixdavel.Core.En.aea.ahu.Ww());
-            var pages = JStr(root, Ixdavel.Core.En.aea.ahu.WX());
-            foreach (var item in JArray(root, Ixdavel.Core.En.aea.ahu.kk()))
+            var manufacturer = JStr(root, CoreStringTable.Ww());
+            var pages = JStr(root, CoreStringTable.WX());
+            foreach (var item in JArray(root, CoreStringTable.kk()))
             {
                 var series = new PoleSeries
                 {
-                    Key = JStr(item, Ixdavel.Core.En.aea.ahu.jx()),
-                    Name = JStr(item, Ixdavel.Core.En.aea.ahu.eu()),
-                    Designation = JStr(item, Ixdavel.Core.En.aea.ahu.jS()),
+                    Key = JStr(item, CoreStringTable.jx()),
+                    Name = JStr(item, CoreStringTable.eu()),
+                    Designation = JStr(item, CoreStringTable.jS()),
                     Manufacturer = manufacturer,
-                    Shape = JStr(item, Ixdavel.Core.En.aea.ahu.Wx()),
-                    Mount = JStr(item, Ixdavel.Core.En.aea.ahu.WY()),
+                    Shape = JStr(item, CoreStringTable.Wx()),
+                    Mount = JStr(item, CoreStringTable.WY()),
                     PagesDir = pages,
-                    Kind = JStr(item, Ixdavel.Core.En.aea.ahu.ie()),
-                    BracketGroup = JStr(item, Ixdavel.Core.En.aea.ahu.Wy()),
-                    BuiltinLuminaire = JStr(item, Ixdavel.Core.En.aea.ahu.WZ()),
-                    Tu = JStr(item, Ixdavel.Core.En.aea.ahu.Wz()),
-                    Page = JInt(item, Ixdavel.Core.En.aea.ahu.ks()),
-                    HatchMm = JStr(item, Ixdavel.Core.En.aea.ahu.wA()),
+                    Kind = JStr(item, CoreStringTable.ie()),
+                    BracketGroup = JStr(item, CoreStringTable.Wy()),
+                    BuiltinLuminaire = JStr(item, CoreStringTable.WZ()),
+                    Tu = JStr(item, CoreStringTable.Wz()),
+                    Page = JInt(item, CoreStringTable.ks()),
+                    HatchMm = JStr(item, CoreStringTable.wA()),
                 };
-                foreach (var note in JArray(item, Ixdavel.Core.En.aea.ahu.jN()))
+                foreach (var note in JArray(item, CoreStringTable.jN()))
                 {
                     if (note.ValueKind == JsonValueKind.String)
                     {
                         // Entries that are not strings are skipped instead of throwing.
-                        series.Notes.Add(note.GetString() ?? En.aea.ahu.C());
+                        series.Notes.Add(note.GetString() ?? CoreStringTable.C());
                     }
                 }
-                foreach (var size in JArray(item, Ixdavel.Core.En.aea.ahu.rt()))
+                foreach (var size in JArray(item, CoreStringTable.rt()))
                 {
                     series.Sizes.Add(new PoleSize
                     {
-                        HeightM = JDouble(size, Ixdavel.Core.En.aea.ahu.wa()) ?? 0,
-                        BuriedM = JDouble(size, Ixdavel.Core.En.aea.ahu.wB()),
-                        BottomDiameterMm = JDouble(size, Ixdavel.Core.En.aea.ahu.wb()),
-                        MassKg = JDouble(size, Ixdavel.Core.En.aea.ahu.jY()),
-                        WallMm = JStr(size, Ixdavel.Core.En.aea.ahu.wC()),
-                        Anchor = JStr(size, Ixdavel.Core.En.aea.ahu.wc()),
-                        Block = JStr(size, Ixdavel.Core.En.aea.ahu.wD()),
-                        Mark = JStr(size, Ixdavel.Core.En.aea.ahu.jF()),
+                        HeightM = JDouble(size, CoreStringTable.wa()) ?? 0,
+                        BuriedM = JDouble(size, CoreStringTable.wB()),
+                        BottomDiameterMm = JDouble(size, CoreStringTable.wb()),
+                        MassKg = JDouble(size, CoreStringTable.jY()),
+                        WallMm = JStr(size, CoreStringTable.wC()),
+                        Anchor = JStr(size, CoreStringTable.wc()),
+                        Block = JStr(size, CoreStringTable.wD()),
+                        Mark = JStr(size, CoreStringTable.jF()),
                     });
                 }
                 Series.Add(series);
             }
-            foreach (var group in JArray(root, Ixdavel.Core.En.aea.ahu.wd()))
+            foreach (var group in JArray(root, CoreStringTable.wd()))
             {
-                foreach (var model in JArray(group, Ixdavel.Core.En.aea.ahu.jX()))
+                foreach (var model in JArray(group, CoreStringTable.jX()))
                 {
                     Brackets.Add(new Bracket
                     {
-                        Group = JStr(group, Ixdavel.Core.En.aea.ahu.Ji()),
-                        ForSeries = JStr(group, Ixdavel.Core.En.aea.ahu.wE()),
-                        Page = JInt(group, Ixdavel.Core.En.aea.ahu.ks()),
+                        Group = JStr(group, CoreStringTable.Ji()),
+                        ForSeries = JStr(group, CoreStringTable.wE()),
+                        Page = JInt(group, CoreStringTable.ks()),
                         PagesDir = pages,
-                        TiltDeg = JDouble(group, Ixdavel.Core.En.aea.ahu.we()),
-                        Mark = JStr(model, Ixdavel.Core.En.aea.ahu.jF()),
-                        ReachM = (JDouble(model, Ixdavel.Core.En.aea.ahu.wF()) ?? JDouble(model, Ixdavel.Core.En.aea.ahu.wf()) ?? 0) / 1000.0,
-                        HeightM = (JDouble(model, Ixdavel.Core.En.aea.ahu.iw()) ?? 0) / 1000.0,
-                        MassKg = JDouble(model, Ixdavel.Core.En.aea.ahu.jY()) ?? 0,
-                        Arms = Math.Max(1, JInt(model, Ixdavel.Core.En.aea.ahu.wG())),
-                        TipMm = JDouble(model, Ixdavel.Core.En.aea.ahu.wg()),
-                        ArmsFromDrawing = JStr(model, Ixdavel.Core.En.aea.ahu.wH()) == Ixdavel.Core.En.aea.ahu.wh(),
+                        TiltDeg = JDouble(group, CoreStringTable.we()),
+                        Mark = JStr(model, CoreStringTable.jF()),
+                        ReachM = (JDouble(model, CoreStringTable.wF()) ?? JDouble(model, CoreStringTable.wf()) ?? 0) / 1000.0,
+                        HeightM = (JDouble(model, CoreStringTable.iw()) ?? 0) / 1000.0,
+                        MassKg = JDouble(model, CoreStringTable.jY()) ?? 0,
+                        Arms = Math.Max(1, JInt(model, CoreStringTable.wG())),
+                        TipMm = JDouble(model, CoreStringTable.wg()),
+                        ArmsFromDrawing = JStr(model, CoreStringTable.wH()) == CoreStringTable.wh(),
                     });
                 }
             }
-            foreach (var system in JArray(JObj(root, Ixdavel.Core.En.aea.ahu.wI()), Ixdavel.Core.En.aea.ahu.wi()))
+            foreach (var system in JArray(JObj(root, CoreStringTable.wI()), CoreStringTable.wi()))
             {
-                foreach (var model in JArray(system, Ixdavel.Core.En.aea.ahu.jX()))
+                foreach (var model in JArray(system, CoreStringTable.jX()))
                 {
                     Panels.Add(new InletPanel
                     {
-                        Family = JStr(system, Ixdavel.Core.En.aea.ahu.eu()),
-                        Mark = JStr(model, Ixdavel.Core.En.aea.ahu.jF()),
-                        Protection = JStr(model, Ixdavel.Core.En.aea.ahu.Pt()),
-                        Devices = Math.Max(1, JInt(model, Ixdavel.Core.En.aea.ahu.wJ()) + JInt(model, Ixdavel.Core.En.aea.ahu.wj())),
-                        RatedA = JDouble(model, Ixdavel.Core.En.aea.ahu.wK()),
-                        Terminals = JStr(system, Ixdavel.Core.En.aea.ahu.wk()),
-                        CableMaxCores = JInt(system, Ixdavel.Core.En.aea.ahu.wL()),
-                        CableMaxMm2 = JDouble(system, Ixdavel.Core.En.aea.ahu.wl()) ?? 0,
-                        CableMinMm2 = JDouble(system, Ixdavel.Core.En.aea.ahu.wM()),
-                        MassKg = JDouble(model, Ixdavel.Core.En.aea.ahu.jY()) ?? JDouble(system, Ixdavel.Core.En.aea.ahu.jY()),
-                        ForPoles = JStr(system, Ixdavel.Core.En.aea.ahu.wm()),
-                        BottomDiameterExactMm = JDouble(system, Ixdavel.Core.En.aea.ahu.wN()),
-                        BottomDiameterMinMm = JDouble(system, Ixdavel.Core.En.aea.ahu.wn()),
-                        InnerDiameterOverMm = JDouble(system, Ixdavel.Core.En.aea.ahu.wO()),
-                        Wide = model.ValueKind == JsonValueKind.Object && model.TryGetProperty(Ixdavel.Core.En.aea.ahu.wo(), out var wide) && wide.ValueKind == JsonValueKind.True,
-                        Page = JInt(system, Ixdavel.Core.En.aea.ahu.ks()),
+                        Family = JStr(system, CoreStringTable.eu()),
+                        Mark = JStr(model, CoreStringTable.jF()),
+                        Protection = JStr(model, CoreStringTable.Pt()),
+                        Devices = Math.Max(1, JInt(model, CoreStringTable.wJ()) + JInt(model, CoreStringTable.wj())),
+                        RatedA = JDouble(model, CoreStringTable.wK()),
+                        Terminals = JStr(system, CoreStringTable.wk()),
+                        CableMaxCores = JInt(system, CoreStringTable.wL()),
+                        CableMaxMm2 = JDouble(system, CoreStringTable.wl()) ?? 0,
+                        CableMinMm2 = JDouble(system, CoreStringTable.wM()),
+                        MassKg = JDouble(model, CoreStringTable.jY()) ?? JDouble(system, CoreStringTable.jY()),
+                        ForPoles = JStr(system, CoreStringTable.wm()),
+                        BottomDiameterExactMm = JDouble(system, CoreStringTable.wN()),
+                        BottomDiameterMinMm = JDouble(system, CoreStringTable.wn()),
+                        InnerDiameterOverMm = JDouble(system, CoreStringTable.wO()),
+                        Wide = model.ValueKind == JsonValueKind.Object && model.TryGetProperty(CoreStringTable.wo(), out var wide) && wide.ValueKind == JsonValueKind.True,
+                        Page = JInt(system, CoreStringTable.ks()),
                         PagesDir = pages,
                     });
                 }
             }
             // Three sections share one reader, and each is tagged with its own kind constant.
-            AddFoundations(JObj(root, Ixdavel.Core.En.aea.ahu.wP()), Ixdavel.Core.En.aea.ahu.wD(), pages);
-            AddFoundations(JObj(root, Ixdavel.Core.En.aea.ahu.wp()), Ixdavel.Core.En.aea.ahu.wQ(), pages);
-            AddFoundations(JObj(root, Ixdavel.Core.En.aea.ahu.wq()), Ixdavel.Core.En.aea.ahu.wc(), pages);
+            AddFoundations(JObj(root, CoreStringTable.wP()), CoreStringTable.wD(), pages);
+            AddFoundations(JObj(root, CoreStringTable.wp()), CoreStringTable.wQ(), pages);
+            AddFoundations(JObj(root, CoreStringTable.wq()), CoreStringTable.wc(), pages);
         }
 
         /// <summary>
@@ -416,39 +417,39 @@ namespace Ixdavel.Core.En
         /// </summary>
         public static string PageImage(string pagesDir, int page)
         {
-            return pagesDir.Length == 0 || page <= 0 ? En.aea.ahu.C() : pagesDir + Ixdavel.Core.En.aea.ahu.wR() + page.ToString(Ixdavel.Core.En.aea.ahu.wr(), CultureInfo.InvariantCulture) + Ixdavel.Core.En.aea.ahu.wS();
+            return pagesDir.Length == 0 || page <= 0 ? CoreStringTable.C() : pagesDir + CoreStringTable.wR() + page.ToString(CoreStringTable.wr(), CultureInfo.InvariantCulture) + CoreStringTable.wS();
         }
 
         void AddFoundations(JsonElement section, string kind, string pages)
         {
-            foreach (var model in JArray(section, Ixdavel.Core.En.aea.ahu.jX()))
+            foreach (var model in JArray(section, CoreStringTable.jX()))
             {
                 var item = new FoundationItem
                 {
                     Kind = kind,
-                    HeightFromM = JDouble(model, Ixdavel.Core.En.aea.ahu.ws()),
-                    HeightToM = JDouble(model, Ixdavel.Core.En.aea.ahu.wT()),
-                    HeightOverM = JDouble(model, Ixdavel.Core.En.aea.ahu.wt()),
-                    DepthMm = JDouble(model, Ixdavel.Core.En.aea.ahu.SR()),
-                    BoreDiameterMm = JDouble(model, Ixdavel.Core.En.aea.ahu.wU()),
-                    ConcreteM3 = JDouble(model, Ixdavel.Core.En.aea.ahu.wu()),
-                    ConcreteClass = JStr(section, Ixdavel.Core.En.aea.ahu.wV()),
-                    Page = JInt(section, Ixdavel.Core.En.aea.ahu.ks()),
+                    HeightFromM = JDouble(model, CoreStringTable.ws()),
+                    HeightToM = JDouble(model, CoreStringTable.wT()),
+                    HeightOverM = JDouble(model, CoreStringTable.wt()),
+                    DepthMm = JDouble(model, CoreStringTable.SR()),
+                    BoreDiameterMm = JDouble(model, CoreStringTable.wU()),
+                    ConcreteM3 = JDouble(model, CoreStringTable.wu()),
+                    ConcreteClass = JStr(section, CoreStringTable.wV()),
+                    Page = JInt(section, CoreStringTable.ks()),
                     PagesDir = pages,
-                    MassKg = JDouble(model, Ixdavel.Core.En.aea.ahu.jY()),
-                    MassNote = JStr(model, Ixdavel.Core.En.aea.ahu.wv()),
+                    MassKg = JDouble(model, CoreStringTable.jY()),
+                    MassNote = JStr(model, CoreStringTable.wv()),
                 };
                 // The single mark goes first, then any list of marks. Duplicates between the two
                 // are kept.
-                if (JStr(model, Ixdavel.Core.En.aea.ahu.jF()).Length > 0)
+                if (JStr(model, CoreStringTable.jF()).Length > 0)
                 {
-                    item.Marks.Add(JStr(model, Ixdavel.Core.En.aea.ahu.jF()));
+                    item.Marks.Add(JStr(model, CoreStringTable.jF()));
                 }
-                foreach (var mark in JArray(model, Ixdavel.Core.En.aea.ahu.wW()))
+                foreach (var mark in JArray(model, CoreStringTable.wW()))
                 {
                     if (mark.ValueKind == JsonValueKind.String)
                     {
-                        item.Marks.Add(mark.GetString() ?? En.aea.ahu.C());
+                        item.Marks.Add(mark.GetString() ?? CoreStringTable.C());
                     }
                 }
                 Foundations.Add(item);

@@ -1,4 +1,4 @@
-namespace Ixdavel.Core.Kl; using System.Collections.Generic; using aea;
+namespace Ixdavel.Core.Kl; using System.Collections.Generic; using Ixdavel.Core.Text;
 /// <summary>
 /// One stretch of a line laid along an axis, as from/to distances on the axis and on the line.
 /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl;
 
@@ -35,7 +36,7 @@ public static class BoreProfile
     /// </summary>
     const double Step = Math.PI / 180.0;
 
-    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(aea.ahu.f());
+    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
     static string F(double v, string fmt = "0.0#") => v.ToString(fmt, Ru);
 
@@ -117,16 +118,16 @@ public static class BoreProfile
     {
         var R = new BoreResult();
         double L = input.LengthM;
-        if (L <= 0) { R.Errors.Add(aea.ahu.oK()); return R; }
-        if (input.EntryDepthM < 0 || input.ExitDepthM < 0) { R.Errors.Add(aea.ahu.ok()); return R; }
+        if (L <= 0) { R.Errors.Add(CoreStringTable.oK()); return R; }
+        if (input.EntryDepthM < 0 || input.ExitDepthM < 0) { R.Errors.Add(CoreStringTable.ok()); return R; }
 
         double zen = GroundAt(input.Ground, 0) - input.EntryDepthM;
         double zex = GroundAt(input.Ground, L) - input.ExitDepthM;
-        if (BoreShapes.Normalize(input.Shape) == aea.ahu.oJ())
+        if (BoreShapes.Normalize(input.Shape) == CoreStringTable.oJ())
         {
             // A straight shape needs both end depths to be strictly positive. Other shapes accept
             // zero.
-            if (input.EntryDepthM <= 0 || input.ExitDepthM <= 0) { R.Errors.Add(aea.ahu.oL()); return R; }
+            if (input.EntryDepthM <= 0 || input.ExitDepthM <= 0) { R.Errors.Add(CoreStringTable.oL()); return R; }
 
             R.Axis.Add((0, zen));
             R.Axis.Add((L, zex));
@@ -134,10 +135,10 @@ public static class BoreProfile
             double ph = Math.Atan2(Math.Abs(zex - zen), L) * 180.0 / Math.PI;
             R.Segments.Add(new()
             {
-                Kind = aea.ahu.EA(), FromM = 0, ToM = L, LengthM = DL, AngleDeg = ph,
+                Kind = CoreStringTable.EA(), FromM = 0, ToM = L, LengthM = DL, AngleDeg = ph,
                 Text = ph < 0.05
-                    ? aea.ahu.om() + F(DL, aea.ahu.Nd()) + aea.ahu.gV()
-                    : aea.ahu.ol() + F(DL, aea.ahu.Nd()) + aea.ahu.oM() + F(ph, aea.ahu.G()) + aea.ahu.lp(),
+                    ? CoreStringTable.om() + F(DL, CoreStringTable.Nd()) + CoreStringTable.gV()
+                    : CoreStringTable.ol() + F(DL, CoreStringTable.Nd()) + CoreStringTable.oM() + F(ph, CoreStringTable.G()) + CoreStringTable.lp(),
             });
             R.LengthM = DL;
             R.MinPlanLengthM = 0;
@@ -145,17 +146,17 @@ public static class BoreProfile
         else
         {
             double R_ = input.RadiusM;
-            if (R_ <= 0) { R.Errors.Add(aea.ahu.oN()); return R; }
+            if (R_ <= 0) { R.Errors.Add(CoreStringTable.oN()); return R; }
             // Angles of 90° or more would make sin/cos fitting meaningless, so they are rejected.
             if (input.EntryAngleDeg < 0 || input.EntryAngleDeg >= 90 || input.ExitAngleDeg < 0 || input.ExitAngleDeg >= 90)
-            { R.Errors.Add(aea.ahu.on()); return R; }
+            { R.Errors.Add(CoreStringTable.on()); return R; }
             double bot = input.BottomElevM;
             double d0 = zen - bot, d1 = zex - bot;
             // A bottom level above either end point leaves no room to descend, so the profile is
             // rejected before any curves are fitted.
             if (d0 < -1e-9 || d1 < -1e-9)
             {
-                R.Errors.Add(aea.ahu.oO() + F(bot, aea.ahu.eo()) + aea.ahu.oo() + (d0 < 0 ? aea.ahu.op() : aea.ahu.oP()) + aea.ahu.oQ() + F(d0 < 0 ? zen : zex, aea.ahu.eo()) + aea.ahu.oq());
+                R.Errors.Add(CoreStringTable.oO() + F(bot, CoreStringTable.eo()) + CoreStringTable.oo() + (d0 < 0 ? CoreStringTable.op() : CoreStringTable.oP()) + CoreStringTable.oQ() + F(d0 < 0 ? zen : zex, CoreStringTable.eo()) + CoreStringTable.oq());
                 return R;
             }
 
@@ -170,7 +171,7 @@ public static class BoreProfile
                 {
                     if (dfe >= R_)
                     {
-                        R.Errors.Add(aea.ahu.adg() + F(R_, aea.ahu.G()) + aea.ahu.adH() + F(dfe, aea.ahu.Nd()) + aea.ahu.adh() + which + aea.ahu.adI());
+                        R.Errors.Add(CoreStringTable.adg() + F(R_, CoreStringTable.G()) + CoreStringTable.adH() + F(dfe, CoreStringTable.Nd()) + CoreStringTable.adh() + which + CoreStringTable.adI());
                         fail = true;
                         return (0, 0, 0);
                     }
@@ -186,7 +187,7 @@ public static class BoreProfile
                 if (fanchor > dfe + 1e-9)
                 {
                     double fmax = Math.Acos(1 - dfe / R_);
-                    R.Warnings.Add(aea.ahu.adi() + which + aea.ahu.adJ() + F(fmax * 180.0 / Math.PI, aea.ahu.G()) + aea.ahu.adj() + F(angleDeg, aea.ahu.G()) + aea.ahu.adK() + F(R_, aea.ahu.G()) + aea.ahu.adk() + F(angleDeg, aea.ahu.G()) + aea.ahu.adL() + F(fanchor, aea.ahu.Nd()) + aea.ahu.adl() + F(dfe, aea.ahu.Nd()) + aea.ahu.gV());
+                    R.Warnings.Add(CoreStringTable.adi() + which + CoreStringTable.adJ() + F(fmax * 180.0 / Math.PI, CoreStringTable.G()) + CoreStringTable.adj() + F(angleDeg, CoreStringTable.G()) + CoreStringTable.adK() + F(R_, CoreStringTable.G()) + CoreStringTable.adk() + F(angleDeg, CoreStringTable.G()) + CoreStringTable.adL() + F(fanchor, CoreStringTable.Nd()) + CoreStringTable.adl() + F(dfe, CoreStringTable.Nd()) + CoreStringTable.gV());
                     return (R_ * Math.Sin(fmax), 0, fmax);
                 }
                 // Straight part of the drop that remains after the curve, measured along the
@@ -194,8 +195,8 @@ public static class BoreProfile
                 double k = (dfe - fanchor) / Math.Sin(f);
                 return (k * Math.Cos(f) + R_ * Math.Sin(f), k, f);
             }
-            var (entryAlong, entryChord, entryAngle) = Side(d0, input.EntryAngleDeg, aea.ahu.op());
-            var (exitAlong, exitChord, exitAngle) = Side(d1, input.ExitAngleDeg, aea.ahu.oP());
+            var (entryAlong, entryChord, entryAngle) = Side(d0, input.EntryAngleDeg, CoreStringTable.op());
+            var (exitAlong, exitChord, exitAngle) = Side(d1, input.ExitAngleDeg, CoreStringTable.oP());
             // Both sides are evaluated first, so that errors from entry and exit are reported
             // together.
             if (fail) return R;
@@ -215,10 +216,10 @@ public static class BoreProfile
                 double Lmax = L / 2 < R_
                     ? R_ * (1 - Math.Cos(Math.Asin(L / (2 * R_))))
                     : R_;
-                R.Errors.Add(aea.ahu.oR() + F(L, aea.ahu.Nd()) + aea.ahu.@or() + F(R_, aea.ahu.G()) + aea.ahu.gV()
-                    + (ext ? aea.ahu.oS() + F(R.EntryAngleDeg, aea.ahu.G()) + aea.ahu.os() + F(R.ExitAngleDeg, aea.ahu.G()) + aea.ahu.lp() : aea.ahu.C())
-                    + aea.ahu.oT() + F(entryAlong + exitAlong, aea.ahu.Nd()) + aea.ahu.ot() + F(Lmax, aea.ahu.Nd()) + aea.ahu.oU()
-                    + (ext ? aea.ahu.ou() : aea.ahu.C()) + aea.ahu.oV());
+                R.Errors.Add(CoreStringTable.oR() + F(L, CoreStringTable.Nd()) + CoreStringTable.@or() + F(R_, CoreStringTable.G()) + CoreStringTable.gV()
+                    + (ext ? CoreStringTable.oS() + F(R.EntryAngleDeg, CoreStringTable.G()) + CoreStringTable.os() + F(R.ExitAngleDeg, CoreStringTable.G()) + CoreStringTable.lp() : CoreStringTable.C())
+                    + CoreStringTable.oT() + F(entryAlong + exitAlong, CoreStringTable.Nd()) + CoreStringTable.ot() + F(Lmax, CoreStringTable.Nd()) + CoreStringTable.oU()
+                    + (ext ? CoreStringTable.ou() : CoreStringTable.C()) + CoreStringTable.oV());
                 return R;
             }
             Lhol = Math.Max(0, Lhol);
@@ -230,9 +231,9 @@ public static class BoreProfile
                 R.Axis.Add((u, zen - entryChord * Math.Sin(entryAngle)));
                 R.Segments.Add(new()
                 {
-                    Kind = aea.ahu.EA(), FromM = 0,
+                    Kind = CoreStringTable.EA(), FromM = 0,
                     ToM = u, LengthM = entryChord, AngleDeg = R.EntryAngleDeg,
-                    Text = aea.ahu.ov() + F(R.EntryAngleDeg, aea.ahu.G()) + aea.ahu.oW() + F(entryChord, aea.ahu.Nd()) + aea.ahu.gV(),
+                    Text = CoreStringTable.ov() + F(R.EntryAngleDeg, CoreStringTable.G()) + CoreStringTable.oW() + F(entryChord, CoreStringTable.Nd()) + CoreStringTable.gV(),
                 });
             }
 
@@ -246,9 +247,9 @@ public static class BoreProfile
                 R.Axis.Add((plumb, bot));
                 R.Segments.Add(new()
                 {
-                    Kind = aea.ahu.ow(),
+                    Kind = CoreStringTable.ow(),
                     FromM = u, ToM = plumb, LengthM = R_ * entryAngle, AngleDeg = R.EntryAngleDeg, RadiusM = R_,
-                    Text = aea.ahu.oX() + F(R_, aea.ahu.G()) + aea.ahu.ox() + F(R.EntryAngleDeg, aea.ahu.G()) + aea.ahu.oW() + F(R_ * entryAngle, aea.ahu.Nd()) + aea.ahu.gV(),
+                    Text = CoreStringTable.oX() + F(R_, CoreStringTable.G()) + CoreStringTable.ox() + F(R.EntryAngleDeg, CoreStringTable.G()) + CoreStringTable.oW() + F(R_ * entryAngle, CoreStringTable.Nd()) + CoreStringTable.gV(),
                 });
                 u = plumb;
             }
@@ -258,9 +259,9 @@ public static class BoreProfile
                 R.Axis.Add((u + Lhol, bot));
                 R.Segments.Add(new()
                 {
-                    Kind = aea.ahu.EA(), FromM = u,
+                    Kind = CoreStringTable.EA(), FromM = u,
                     ToM = u + Lhol, LengthM = Lhol,
-                    Text = aea.ahu.om() + F(Lhol, aea.ahu.Nd()) + aea.ahu.gV(),
+                    Text = CoreStringTable.om() + F(Lhol, CoreStringTable.Nd()) + CoreStringTable.gV(),
                 });
                 u += Lhol;
             }
@@ -276,9 +277,9 @@ public static class BoreProfile
                 R.Axis.Add((plumb, bot + R_ * (1 - Math.Cos(exitAngle))));
                 R.Segments.Add(new()
                 {
-                    Kind = aea.ahu.ow(),
+                    Kind = CoreStringTable.ow(),
                     FromM = u, ToM = plumb, LengthM = R_ * exitAngle, AngleDeg = R.ExitAngleDeg, RadiusM = R_,
-                    Text = aea.ahu.oX() + F(R_, aea.ahu.G()) + aea.ahu.ox() + F(R.ExitAngleDeg, aea.ahu.G()) + aea.ahu.oW() + F(R_ * exitAngle, aea.ahu.Nd()) + aea.ahu.gV(),
+                    Text = CoreStringTable.oX() + F(R_, CoreStringTable.G()) + CoreStringTable.ox() + F(R.ExitAngleDeg, CoreStringTable.G()) + CoreStringTable.oW() + F(R_ * exitAngle, CoreStringTable.Nd()) + CoreStringTable.gV(),
                 });
                 u = plumb;
             }
@@ -288,9 +289,9 @@ public static class BoreProfile
                 R.Axis.Add((L, zex));
                 R.Segments.Add(new()
                 {
-                    Kind = aea.ahu.EA(),
+                    Kind = CoreStringTable.EA(),
                     FromM = u, ToM = L, LengthM = exitChord, AngleDeg = R.ExitAngleDeg,
-                    Text = aea.ahu.oY() + F(R.ExitAngleDeg, aea.ahu.G()) + aea.ahu.oW() + F(exitChord, aea.ahu.Nd()) + aea.ahu.gV(),
+                    Text = CoreStringTable.oY() + F(R.ExitAngleDeg, CoreStringTable.G()) + CoreStringTable.oW() + F(exitChord, CoreStringTable.Nd()) + CoreStringTable.gV(),
                 });
             }
 
@@ -310,8 +311,8 @@ public static class BoreProfile
             // Points within 1 cm of either end are ignored. Only one "above ground" warning is
             // added, and none at all if a warning with that prefix already exists.
             if (depth < -5e-3 && s > 1e-2 && s < L - 1e-2
-                && !R.Warnings.Any(w => w.StartsWith(aea.ahu.adG(), StringComparison.Ordinal)))
-                R.Warnings.Add(aea.ahu.oy() + F(s, aea.ahu.Nd()) + aea.ahu.oZ());
+                && !R.Warnings.Any(w => w.StartsWith(CoreStringTable.adG(), StringComparison.Ordinal)))
+                R.Warnings.Add(CoreStringTable.oy() + F(s, CoreStringTable.Nd()) + CoreStringTable.oZ());
         }
 
         // Bundle size in mm is converted to a radius in metres, so 300 mm gives 0.15. Negative
@@ -321,16 +322,16 @@ public static class BoreProfile
         {
             var chk = new ObstacleCheck { Obstacle = o, PipeElevM = AxisAt(R.Axis, o.StationM) };
             R.Checks.Add(chk);
-            string label = o.Name.Length > 0 ? o.Name : o.Kind.Length > 0 ? o.Kind : aea.ahu.oz();
+            string label = o.Name.Length > 0 ? o.Name : o.Kind.Length > 0 ? o.Kind : CoreStringTable.oz();
             // Obstacles more than 1 cm outside the crossing are listed without a clearance. The
             // same tolerance is applied in SuggestBottomElev.
             if (o.StationM < -0.01 || o.StationM > L + 0.01)
             {
-                chk.Text = label + aea.ahu.PA() + F(o.StationM, aea.ahu.Nd()) + aea.ahu.Pa() + F(L, aea.ahu.Nd()) + aea.ahu.PB();
+                chk.Text = label + CoreStringTable.PA() + F(o.StationM, CoreStringTable.Nd()) + CoreStringTable.Pa() + F(L, CoreStringTable.Nd()) + CoreStringTable.PB();
                 continue;
             }
 
-            if (!o.Known) { chk.Text = label + aea.ahu.Pb(); continue; }
+            if (!o.Known) { chk.Text = label + CoreStringTable.Pb(); continue; }
 
             double top = o.ByDepth ? GroundAt(input.Ground, o.StationM) - o.Value : o.Value;
             double size = Math.Max(0, o.SizeMm) / 1000.0;
@@ -346,8 +347,8 @@ public static class BoreProfile
             else
             {
                 string refPos = ObstacleRefs.Normalize(o.Ref);
-                double elev = refPos == aea.ahu.oH() ? top - size / 2
-                    : refPos == aea.ahu.og() ? top + size / 2 : top;
+                double elev = refPos == CoreStringTable.oH() ? top - size / 2
+                    : refPos == CoreStringTable.og() ? top + size / 2 : top;
                 chk.ElevM = elev;
                 chk.Under = chk.PipeElevM < elev;
                 // Buried obstacles are measured by the shortest distance to the axis polyline.
@@ -361,21 +362,21 @@ public static class BoreProfile
                 // A 1e-6 tolerance keeps a clearance that equals the required value exactly from
                 // failing through rounding.
                 chk.Ok = chk.ClearM.Value >= a - 1e-6;
-                chk.Text = label + aea.ahu.PC() + F(chk.ClearM.Value, aea.ahu.eo()) + aea.ahu.Pc() + F(a, aea.ahu.eo()) + aea.ahu.gV()
+                chk.Text = label + CoreStringTable.PC() + F(chk.ClearM.Value, CoreStringTable.eo()) + CoreStringTable.Pc() + F(a, CoreStringTable.eo()) + CoreStringTable.gV()
                     + (o.ClearanceSource.Length > 0
-                        ? aea.ahu.Bv() + o.ClearanceSource + aea.ahu.Bk()
-                        : aea.ahu.C())
+                        ? CoreStringTable.Bv() + o.ClearanceSource + CoreStringTable.Bk()
+                        : CoreStringTable.C())
                     + (chk.Ok!.Value
-                        ? aea.ahu.C()
-                        : aea.ahu.PD());
+                        ? CoreStringTable.C()
+                        : CoreStringTable.PD());
             }
             else
             {
-                chk.Text = label + aea.ahu.PC() + F(chk.ClearM.Value, aea.ahu.eo()) + aea.ahu.Pd();
+                chk.Text = label + CoreStringTable.PC() + F(chk.ClearM.Value, CoreStringTable.eo()) + CoreStringTable.Pd();
             }
 
             if (chk.ClearM < 0)
-                chk.Text += aea.ahu.PE();
+                chk.Text += CoreStringTable.PE();
         }
 
         return R;
@@ -387,7 +388,7 @@ public static class BoreProfile
     /// there is none.</summary>
     public static double? SuggestBottomElev(BoreInput input, out string basis)
     {
-        basis = aea.ahu.C();
+        basis = CoreStringTable.C();
         double L = input.LengthM;
         double half = Math.Max(0.0, input.BundleMm) / 2000.0;
         double ground = Math.Min(GroundAt(input.Ground, 0) - input.EntryDepthM,
@@ -405,8 +406,8 @@ public static class BoreProfile
             // For a buried pipe of 0.5 m with its top at 10.0 and 1.0 m clearance, using the
             // reference that subtracts the full size: 10.0 − 0.5 − 1.0 − half.
             double needElev = (o.Surface ? top
-                : reference == aea.ahu.oH() ? top - size
-                    : reference == aea.ahu.oG()
+                : reference == CoreStringTable.oH() ? top - size
+                    : reference == CoreStringTable.oG()
                         ? top - size / 2
                         : top) - o.ClearanceM.Value - half;
             any = true;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using aea;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl;
 
@@ -11,7 +11,7 @@ namespace Ixdavel.Core.Kl;
 /// </summary>
 public static class CableLinePlanner
 {
-    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(ahu.f());
+    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
     /// <summary>Zapas: zaproshennyy v predelah normativnogo diapazona, inache minimum.</summary>
     public static double SlackPercent(KlNorms n, double? wanted)
@@ -24,11 +24,11 @@ public static class CableLinePlanner
     /// <summary>Ravnye otrezki po stroitel'noy dline.</summary>
     public static List<JointPlan> Joints(double routeM, double slackPercent, double? constructionLengthM, out string warning)
     {
-        warning = ahu.C();
+        warning = CoreStringTable.C();
         var result = new List<JointPlan>();
         if (constructionLengthM is null or <= 0)
         {
-            warning = ahu.Pe();
+            warning = CoreStringTable.Pe();
             return result;
         }
 
@@ -102,7 +102,7 @@ public static class CableLinePlanner
         if (routeM <= 0) return null;
         // Norm row key depends on single-core versus multi-core and, for multi-core, on section up
         // to 95 mm2.
-        var key = cores == 1 ? ahu.PG() : sectionMm2 <= 95 ? ahu.Pf() : ahu.PF();
+        var key = cores == 1 ? CoreStringTable.PG() : sectionMm2 <= 95 ? CoreStringTable.Pf() : CoreStringTable.PF();
         var limit = n.JointsPerKm.FirstOrDefault(r => r.Item1.Contains(key));
         // A default tuple has a null label, meaning no row matched the key.
         if (limit.Item1 is null) return null;
@@ -110,7 +110,7 @@ public static class CableLinePlanner
         var actual = joints / (routeM / 1000d);
         return !(actual > limit.Item2 + 1e-9)
             ? null
-            : string.Format(ahu.Pg(), actual.ToString(ahu.G(), Ru),
+            : string.Format(CoreStringTable.Pg(), actual.ToString(CoreStringTable.G(), Ru),
                             limit.Item2,
                             limit.Item1,
                             n.Document);
@@ -134,7 +134,7 @@ public static class CableLinePlanner
                 {
                     VertexIndex = i,
                     TurnDeg = kink,
-                    Text = string.Format(ahu.PH(), kink.ToString(ahu.H(), Ru), i + 1, cableText),
+                    Text = string.Format(CoreStringTable.PH(), kink.ToString(CoreStringTable.H(), Ru), i + 1, cableText),
                 });
             else
                 result.Add(new BendIssue
@@ -142,8 +142,8 @@ public static class CableLinePlanner
                     VertexIndex = i,
                     TurnDeg = kink,
                     MinRadiusM = need,
-                    Text = string.Format(ahu.Ph(), kink.ToString(ahu.H(), Ru), i + 1, cableText,
-                                         need.ToString(ahu.eo(), Ru)),
+                    Text = string.Format(CoreStringTable.Ph(), kink.ToString(CoreStringTable.H(), Ru), i + 1, cableText,
+                                         need.ToString(CoreStringTable.eo(), Ru)),
                 });
         }
 
@@ -163,7 +163,7 @@ public static class CableLinePlanner
                     VertexIndex = i + 1,
                     TurnDeg = turn,
                     ActualRadiusM = radius,
-                    Text = string.Format(ahu.PI(), radius.ToString(ahu.eo(), Ru), i + 2, cableText),
+                    Text = string.Format(CoreStringTable.PI(), radius.ToString(CoreStringTable.eo(), Ru), i + 2, cableText),
                 });
             else if (radius < need - 1e-9)
                 result.Add(new BendIssue
@@ -172,8 +172,8 @@ public static class CableLinePlanner
                     TurnDeg = turn,
                     ActualRadiusM = radius,
                     MinRadiusM = need,
-                    Text = string.Format(ahu.Pi(), radius.ToString(ahu.eo(), Ru), i + 2,
-                                         need.ToString(ahu.eo(), Ru), cableText),
+                    Text = string.Format(CoreStringTable.Pi(), radius.ToString(CoreStringTable.eo(), Ru), i + 2,
+                                         need.ToString(CoreStringTable.eo(), Ru), cableText),
                 });
         }
         // Vertex turns and arc issues are merged into one list ordered along the route.
@@ -288,8 +288,8 @@ public static class CableLinePlanner
         var actual = turns / drums;
         return !(actual > n.TurnsPerDrumLengthMax + 1e-9)
             ? null
-            : string.Format(ahu.PJ(), turns, routeM.ToString(ahu.H(), Ru), n.TurnsPerDrumLengthMax,
-                            constructionLengthM.Value.ToString(ahu.H(), Ru), n.Document);
+            : string.Format(CoreStringTable.PJ(), turns, routeM.ToString(CoreStringTable.H(), Ru), n.TurnsPerDrumLengthMax,
+                            constructionLengthM.Value.ToString(CoreStringTable.H(), Ru), n.Document);
     }
 
     /// <summary>Bukva parallel'noy linii: А, Б ...</summary>

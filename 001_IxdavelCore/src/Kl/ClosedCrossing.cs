@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using aea;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl;
 
@@ -9,7 +9,7 @@ namespace Ixdavel.Core.Kl;
 public sealed class PitSize
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(ahu.f());
+    static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
     public double LengthM { get; set; }
     public double WidthM { get; set; }
@@ -25,20 +25,20 @@ public sealed class PitSize
 
     public string Text
         => Set
-            ? LengthM.ToString(ahu.Nd(), Ru) + ahu.Pm() + WidthM.ToString(ahu.Nd(), Ru) + ahu.Pm()
-              + DepthM.ToString(ahu.Nd(), Ru) + ahu.gV()
-            : ahu.C();
+            ? LengthM.ToString(CoreStringTable.Nd(), Ru) + CoreStringTable.Pm() + WidthM.ToString(CoreStringTable.Nd(), Ru) + CoreStringTable.Pm()
+              + DepthM.ToString(CoreStringTable.Nd(), Ru) + CoreStringTable.gV()
+            : CoreStringTable.C();
 
     public string Serialize()
         => Set
-            ? string.Join(ahu.PN(), new[] { LengthM, WidthM, DepthM }.Select(x => x.ToString(ahu.cN(), Inv)))
-            : ahu.C();
+            ? string.Join(CoreStringTable.PN(), new[] { LengthM, WidthM, DepthM }.Select(x => x.ToString(CoreStringTable.cN(), Inv)))
+            : CoreStringTable.C();
 
     public static PitSize Parse(string text)
     {
         // Sizes are parsed with invariant culture; anything other than exactly three numbers gives
         // an unset pit.
-        var parts = (text ?? ahu.C()).Split('x');
+        var parts = (text ?? CoreStringTable.C()).Split('x');
         var pit = new PitSize();
         if (parts.Length == 3
             && double.TryParse(parts[0], NumberStyles.Float, Inv, out var length)
@@ -58,23 +58,23 @@ public sealed class ClosedCrossing
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-    public string Method { get; set; } = ahu.PK();
+    public string Method { get; set; } = CoreStringTable.PK();
     public double? DepthM { get; set; }
     public int Reserve { get; set; }
     public PitSize PitStart { get; set; } = new PitSize();
     public PitSize PitEnd { get; set; } = new PitSize();
     public int Cables { get; set; } = 1;
-    public string ProfileId { get; set; } = ahu.C();
+    public string ProfileId { get; set; } = CoreStringTable.C();
 
     /// <summary>
     /// Fields are written in the fixed order Parse reads them; missing or non-positive depth is
     /// written empty, reserve is at least 0 and cables at least 1.
     /// </summary>
     public string Serialize()
-        => string.Join(ahu.FS(), new[]
+        => string.Join(CoreStringTable.FS(), new[]
         {
             ClosedMethods.Normalize(Method),
-            DepthM is { } depth && depth > 0 ? depth.ToString(ahu.cN(), Inv) : ahu.C(),
+            DepthM is { } depth && depth > 0 ? depth.ToString(CoreStringTable.cN(), Inv) : CoreStringTable.C(),
             Math.Max(0, Reserve).ToString(Inv),
             PitStart.Serialize(),
             PitEnd.Serialize(),
@@ -96,12 +96,12 @@ public sealed class ClosedCrossing
         crossing.Reserve = parts.Length > 2 && int.TryParse(parts[2], NumberStyles.None, Inv, out var reserve) && reserve > 0
             ? reserve
             : 0;
-        crossing.PitStart = PitSize.Parse(parts.Length > 3 ? parts[3] : ahu.C());
-        crossing.PitEnd = PitSize.Parse(parts.Length > 4 ? parts[4] : ahu.C());
+        crossing.PitStart = PitSize.Parse(parts.Length > 3 ? parts[3] : CoreStringTable.C());
+        crossing.PitEnd = PitSize.Parse(parts.Length > 4 ? parts[4] : CoreStringTable.C());
         crossing.Cables = parts.Length > 5 && int.TryParse(parts[5], NumberStyles.None, Inv, out var cables) && cables > 0
             ? cables
             : 1;
-        crossing.ProfileId = parts.Length > 6 ? parts[6] : ahu.C();
+        crossing.ProfileId = parts.Length > 6 ? parts[6] : CoreStringTable.C();
         return crossing;
     }
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using aea;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl;
 
@@ -13,29 +13,29 @@ namespace Ixdavel.Core.Kl;
 /// </summary>
 public sealed class CrossingVariant
 {
-    public string Sheet { get; set; } = ahu.C();
+    public string Sheet { get; set; } = CoreStringTable.C();
     public int VariantNo { get; set; }
-    public string Section { get; set; } = ahu.C();
-    public string Label { get; set; } = ahu.C();
-    public string TableName { get; set; } = ahu.C();
-    public string Position { get; set; } = ahu.C();
+    public string Section { get; set; } = CoreStringTable.C();
+    public string Label { get; set; } = CoreStringTable.C();
+    public string TableName { get; set; } = CoreStringTable.C();
+    public string Position { get; set; } = CoreStringTable.C();
     public double? VerticalMm { get; set; }
-    public string Protection { get; set; } = ahu.C();
+    public string Protection { get; set; } = CoreStringTable.C();
     public bool Pipe { get; set; }
-    public string WidthLabel { get; set; } = ahu.C();
+    public string WidthLabel { get; set; } = CoreStringTable.C();
     public double EachSideM { get; set; }
     public double FixedM { get; set; }
-    public string PipeLengthRule { get; set; } = ahu.C();
-    public string Note { get; set; } = ahu.C();
-    public string Norm { get; set; } = ahu.C();
-    public string Doc { get; set; } = ahu.C();
+    public string PipeLengthRule { get; set; } = CoreStringTable.C();
+    public string Note { get; set; } = CoreStringTable.C();
+    public string Norm { get; set; } = CoreStringTable.C();
+    public string Doc { get; set; } = CoreStringTable.C();
     public int MinDepthMm { get; set; }
-    public string MinDepthSource { get; set; } = ahu.C();
+    public string MinDepthSource { get; set; } = CoreStringTable.C();
 
     /// <summary>
     /// Lookup key for Find; sheet, variant number and section together identify a variant.
     /// </summary>
-    public string Key => string.Format(ahu.Pn(), Sheet, VariantNo, Section);
+    public string Key => string.Format(CoreStringTable.Pn(), Sheet, VariantNo, Section);
 
     /// <summary>
     /// Title prefers the explicit document text, then sheet with variant number, then sheet with
@@ -43,12 +43,12 @@ public sealed class CrossingVariant
     /// </summary>
     public string Title
         => Doc.Length > 0
-            ? Doc + (VariantNo > 0 ? string.Format(ahu.Pp(), VariantNo) : ahu.C())
+            ? Doc + (VariantNo > 0 ? string.Format(CoreStringTable.Pp(), VariantNo) : CoreStringTable.C())
             : VariantNo > 0
-                ? string.Format(ahu.PP(), Sheet, VariantNo)
+                ? string.Format(CoreStringTable.PP(), Sheet, VariantNo)
                 : Section.Length > 0
-                    ? ahu.PO() + Sheet + ahu.Po() + Section
-                    : ahu.PO() + Sheet;
+                    ? CoreStringTable.PO() + Sheet + CoreStringTable.Po() + Section
+                    : CoreStringTable.PO() + Sheet;
 
     /// <summary>Dlina truby: shirina + zapas po obe storony + fiksirovannaya dobavka; bez truby - 0.</summary>
     public double PipeLengthM(double widthM) => Pipe ? Math.Max(0, widthM) + 2 * EachSideM + FixedM : 0;
@@ -61,8 +61,8 @@ public sealed class CrossingVariant
 public sealed class CrossingCatalog
 {
     public List<CrossingVariant> Variants { get; } = [];
-    public string DocumentPrefix { get; private set; } = ahu.C();
-    public string TrenchTypeSheet { get; private set; } = ahu.C();
+    public string DocumentPrefix { get; private set; } = CoreStringTable.C();
+    public string TrenchTypeSheet { get; private set; } = CoreStringTable.C();
 
     /// <summary>
     /// Returns the first variant if keys repeat, or null if none matches.
@@ -74,7 +74,7 @@ public sealed class CrossingCatalog
     public string DocText(CrossingVariant v)
         => v.Doc.Length > 0
             ? v.Doc
-            : DocumentPrefix + v.Sheet + (v.VariantNo > 0 ? ahu.PQ() + v.VariantNo.ToString(CultureInfo.InvariantCulture) : ahu.C());
+            : DocumentPrefix + v.Sheet + (v.VariantNo > 0 ? CoreStringTable.PQ() + v.VariantNo.ToString(CultureInfo.InvariantCulture) : CoreStringTable.C());
 
     public string TrenchDocText => DocumentPrefix + TrenchTypeSheet;
 
@@ -85,36 +85,36 @@ public sealed class CrossingCatalog
         // empty.
         using var doc = JsonDocument.Parse(File.ReadAllText(path), new JsonDocumentOptions { AllowTrailingCommas = true });
         var root = doc.RootElement;
-        c.DocumentPrefix = Str(root, ahu.Pq());
-        c.TrenchTypeSheet = Str(root, ahu.PR());
-        if (root.TryGetProperty(ahu.jq(), out var items))
+        c.DocumentPrefix = Str(root, CoreStringTable.Pq());
+        c.TrenchTypeSheet = Str(root, CoreStringTable.PR());
+        if (root.TryGetProperty(CoreStringTable.jq(), out var items))
             foreach (var e in items.EnumerateArray())
                 c.Variants.Add(new CrossingVariant
                 {
-                    Sheet = Str(e, ahu.dp()),
-                    VariantNo = (int)Num(e, ahu.Pr()).GetValueOrDefault(),
-                    Section = Str(e, ahu.Mo()),
-                    Label = Str(e, ahu.Kp()),
-                    TableName = Str(e, ahu.PS()),
-                    Position = Str(e, ahu.Ps()),
-                    VerticalMm = Num(e, ahu.PT()),
-                    Protection = Str(e, ahu.Pt()),
-                    Pipe = e.TryGetProperty(ahu.PU(), out var p) && p.ValueKind == JsonValueKind.True,
-                    WidthLabel = Str(e, ahu.Pu()),
-                    EachSideM = Num(e, ahu.PV()).GetValueOrDefault() / 1000,
-                    FixedM = Num(e, ahu.Pv()).GetValueOrDefault() / 1000,
-                    PipeLengthRule = Str(e, ahu.PW()),
-                    Note = Str(e, ahu.CL()),
-                    Norm = Str(e, ahu.Pw()),
-                    Doc = Str(e, ahu.PX()),
-                    MinDepthMm = (int)Num(e, ahu.Px()).GetValueOrDefault(),
-                    MinDepthSource = Str(e, ahu.PY()),
+                    Sheet = Str(e, CoreStringTable.dp()),
+                    VariantNo = (int)Num(e, CoreStringTable.Pr()).GetValueOrDefault(),
+                    Section = Str(e, CoreStringTable.Mo()),
+                    Label = Str(e, CoreStringTable.Kp()),
+                    TableName = Str(e, CoreStringTable.PS()),
+                    Position = Str(e, CoreStringTable.Ps()),
+                    VerticalMm = Num(e, CoreStringTable.PT()),
+                    Protection = Str(e, CoreStringTable.Pt()),
+                    Pipe = e.TryGetProperty(CoreStringTable.PU(), out var p) && p.ValueKind == JsonValueKind.True,
+                    WidthLabel = Str(e, CoreStringTable.Pu()),
+                    EachSideM = Num(e, CoreStringTable.PV()).GetValueOrDefault() / 1000,
+                    FixedM = Num(e, CoreStringTable.Pv()).GetValueOrDefault() / 1000,
+                    PipeLengthRule = Str(e, CoreStringTable.PW()),
+                    Note = Str(e, CoreStringTable.CL()),
+                    Norm = Str(e, CoreStringTable.Pw()),
+                    Doc = Str(e, CoreStringTable.PX()),
+                    MinDepthMm = (int)Num(e, CoreStringTable.Px()).GetValueOrDefault(),
+                    MinDepthSource = Str(e, CoreStringTable.PY()),
                 });
         return c;
     }
 
     internal static string Str(JsonElement e, string name)
-        => e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? ahu.C() : ahu.C();
+        => e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? CoreStringTable.C() : CoreStringTable.C();
 
     internal static double? Num(JsonElement e, string name)
         => e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetDouble() : null;

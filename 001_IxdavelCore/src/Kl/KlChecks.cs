@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Globalization;
-using aea;
+using Ixdavel.Core.Text;
 namespace Ixdavel.Core.Kl; using System; using System.Linq;
 public static class KlChecks
 {
-	static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(ahu.f());
+	static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 	internal static string Fmt(double a, string b = "0.##") => a.ToString(b, Ru);
     /// Расстояние между траншеями двух линий: протяжённость участков ближе нормы
     /// и ближе предела для стеснённых условий.
@@ -44,8 +44,8 @@ public static class KlChecks
             }
         }
         // Stretches of half a metre or less are ignored so single sample hits do not warn.
-        if (crampedM > 0.5) warn.Add(ahu.Tv() + nameA + ahu.av() + nameB + ahu.TW() + Fmt(cramped, ahu.Db()) + ahu.Tw() + Fmt(crampedM, ahu.H()) + ahu.TX() + Fmt(worst, ahu.eo()) + ahu.Tx() + Fmt(min, ahu.Db()) + ahu.TY() + Fmt(cramped, ahu.Db()) + ahu.lK() + n.ReserveSource + ahu.Bk());
-        if (betweenM > 0.5) warn.Add(ahu.Tv() + nameA + ahu.av() + nameB + ahu.Ty() + Fmt(cramped, ahu.Db()) + ahu.Dv() + Fmt(min, ahu.Db()) + ahu.Tw() + Fmt(betweenM, ahu.H()) + ahu.TZ() + n.ReserveSource + ahu.Bk());
+        if (crampedM > 0.5) warn.Add(CoreStringTable.Tv() + nameA + CoreStringTable.av() + nameB + CoreStringTable.TW() + Fmt(cramped, CoreStringTable.Db()) + CoreStringTable.Tw() + Fmt(crampedM, CoreStringTable.H()) + CoreStringTable.TX() + Fmt(worst, CoreStringTable.eo()) + CoreStringTable.Tx() + Fmt(min, CoreStringTable.Db()) + CoreStringTable.TY() + Fmt(cramped, CoreStringTable.Db()) + CoreStringTable.lK() + n.ReserveSource + CoreStringTable.Bk());
+        if (betweenM > 0.5) warn.Add(CoreStringTable.Tv() + nameA + CoreStringTable.av() + nameB + CoreStringTable.Ty() + Fmt(cramped, CoreStringTable.Db()) + CoreStringTable.Dv() + Fmt(min, CoreStringTable.Db()) + CoreStringTable.Tw() + Fmt(betweenM, CoreStringTable.H()) + CoreStringTable.TZ() + n.ReserveSource + CoreStringTable.Bk());
         return warn;
     }
 }

@@ -1,9 +1,9 @@
-using aea;
+using Ixdavel.Core.Text;
 namespace Ixdavel.Core.Kl;
 /// Входные данные раскладки — кабельная линия.
 public sealed class LayoutLine {
-	public string Id  { get; set; } = ahu.C();
-	public string Name { get; set; } = ahu.C();
+	public string Id  { get; set; } = CoreStringTable.C();
+	public string Name { get; set; } = CoreStringTable.C();
 	/// <summary>
 	/// Cable count of the line; defaults to one.
 	/// </summary>
@@ -12,6 +12,6 @@ public sealed class LayoutLine {
     /// <summary>
     /// Id of a paired line.
     /// </summary>
-    public string PartnerId { get; set; } = ahu.C();
+    public string PartnerId { get; set; } = CoreStringTable.C();
     public double LengthM { get; set; }
 }

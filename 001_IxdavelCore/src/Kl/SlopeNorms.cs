@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using aea;
+using Ixdavel.Core.Text;
 using System.IO;
 using System.Text.Json;
 
@@ -13,22 +13,22 @@ namespace Ixdavel.Core.Kl;
 /// и крутизна по умолчанию, читаемые из JSON-файла норм.
 /// </summary>
 public sealed class SlopeNorms {
-	static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(ahu.f());
+	static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 	/// <summary>
 	/// The default soil row is matched without regard to case.
 	/// </summary>
 	bool IsDefaultRow((string Soil, double[] Run) r) => string.Equals(r.Soil, DefaultSoilRow, StringComparison.OrdinalIgnoreCase);
-    public string Document { get; private set; } = ahu.C();
-    public string VerticalSource { get; private set; } = ahu.C();
-    public string SteepnessSource { get; private set; } = ahu.C();
+    public string Document { get; private set; } = CoreStringTable.C();
+    public string VerticalSource { get; private set; } = CoreStringTable.C();
+    public string SteepnessSource { get; private set; } = CoreStringTable.C();
 	/// <summary>Материал → предельная высота вертикального откоса, м.</summary>
     public List<(string Soil, double Height)> VerticalLimits { get; } = new();
     public double[] DepthsUpToM { get; private set; } = System.Array.Empty<double>();
     public List<(string Soil, double[] Run)> Rows { get; } = new();
 	public double DefaultVerticalUpToM { get; private set; }
-    public string DefaultSoilRow { get; private set; } = ahu.C();
-    public string DefaultSource { get; private set; } = ahu.C();
-    public string VolumesNote { get; private set; } = ahu.C();
+    public string DefaultSoilRow { get; private set; } = CoreStringTable.C();
+    public string DefaultSource { get; private set; } = CoreStringTable.C();
+    public string VolumesNote { get; private set; } = CoreStringTable.C();
     /// <summary>
     /// Norms count as loaded only when both the soil rows and the depth columns are present.
     /// </summary>
@@ -36,13 +36,13 @@ public sealed class SlopeNorms {
 	/// <summary>
 	/// Zero or less means a vertical wall.
 	/// </summary>
-	public static string Text(double m) => m <= 0 ? ahu.tA() : ahu.Tz() + m.ToString(ahu.Db(), Ru);
+	public static string Text(double m) => m <= 0 ? CoreStringTable.tA() : CoreStringTable.Tz() + m.ToString(CoreStringTable.Db(), Ru);
     /// <summary>
     /// The smallest limit applies whatever the soil; zero when no limits are read.
     /// </summary>
     public double VerticalAnySoilM => VerticalLimits.Count > 0 ? VerticalLimits.Min(x => x.Height) : 0;
     public double VerticalMaxM => VerticalLimits.Count > 0 ? VerticalLimits.Max(x => x.Height) : 0;
-    public string VerticalLimitsText => string.Join(ahu.L(), VerticalLimits.Select(x => ahu.XD() + x.Height.ToString(ahu.Db(), Ru) + ahu.py() + x.Soil));
+    public string VerticalLimitsText => string.Join(CoreStringTable.L(), VerticalLimits.Select(x => CoreStringTable.XD() + x.Height.ToString(CoreStringTable.Db(), Ru) + CoreStringTable.py() + x.Soil));
     /// <summary>1:n для грунта и глубины.</summary>
     public double? Run(string soil, double depthM) {
         // An unknown soil gives a default tuple whose Run is null, which is then reported as null.
@@ -59,30 +59,30 @@ public sealed class SlopeNorms {
     /// глубже — по строке грунта по умолчанию.
     public double? Default(double depthM, out string why) {
         // With no norms the result is 0, a vertical wall, and the reason is left empty.
-        if (!Loaded) { why = ahu.C(); return 0; }
+        if (!Loaded) { why = CoreStringTable.C(); return 0; }
 		// Depths down to the vertical limit, inclusive within 1e-9, get vertical walls from the
 		// vertical-walls source.
 		if (DefaultVerticalUpToM > 0 && depthM <= DefaultVerticalUpToM + 1e-9) {
-            why = ahu.ta() + DefaultVerticalUpToM.ToString(ahu.Db(), Ru) + ahu.tB() + VerticalSource + ahu.tb();
+            why = CoreStringTable.ta() + DefaultVerticalUpToM.ToString(CoreStringTable.Db(), Ru) + CoreStringTable.tB() + VerticalSource + CoreStringTable.tb();
             return 0;
         }
         var a = Run(DefaultSoilRow, depthM);
         // Null means the depth is below the deepest column, and the reason names that depth.
-        if (a == null) { why = ahu.tC() + DepthsUpToM.Max().ToString(ahu.Db(), Ru) + ahu.tc(); return null; }
-        why = (DefaultVerticalUpToM > 0 ? ahu.tD() + DefaultVerticalUpToM.ToString(ahu.Db(), Ru) + ahu.td() : ahu.C()) + ahu.tE() + DefaultSoilRow + ahu.te() + SteepnessSource + ahu.tb();
+        if (a == null) { why = CoreStringTable.tC() + DepthsUpToM.Max().ToString(CoreStringTable.Db(), Ru) + CoreStringTable.tc(); return null; }
+        why = (DefaultVerticalUpToM > 0 ? CoreStringTable.tD() + DefaultVerticalUpToM.ToString(CoreStringTable.Db(), Ru) + CoreStringTable.td() : CoreStringTable.C()) + CoreStringTable.tE() + DefaultSoilRow + CoreStringTable.te() + SteepnessSource + CoreStringTable.tb();
         return a;
     }
     /// Подпись крутизны по умолчанию по строке грунта по умолчанию.
     public string DefaultTitle {
         get {
-            if (!Loaded) return ahu.tF();
+            if (!Loaded) return CoreStringTable.tF();
             var row = Rows.FirstOrDefault(r => IsDefaultRow(r));
-            if (row.Run == null || row.Run.Length == 0) return ahu.tF();
-            var shallow = Text(row.Run[0]) + ahu.tf() + DepthsUpToM[0].ToString(ahu.Db(), Ru) + ahu.gV();
-            var deep = row.Run.Length > 1 && DepthsUpToM.Length > 1 ? ahu.tG() + Text(row.Run[1]) : ahu.C();
+            if (row.Run == null || row.Run.Length == 0) return CoreStringTable.tF();
+            var shallow = Text(row.Run[0]) + CoreStringTable.tf() + DepthsUpToM[0].ToString(CoreStringTable.Db(), Ru) + CoreStringTable.gV();
+            var deep = row.Run.Length > 1 && DepthsUpToM.Length > 1 ? CoreStringTable.tG() + Text(row.Run[1]) : CoreStringTable.C();
             return DefaultVerticalUpToM > 0
-                ? ahu.tH() + DefaultVerticalUpToM.ToString(ahu.Db(), Ru) + ahu.th() + Text(Run(DefaultSoilRow, DefaultVerticalUpToM + 0.01) ?? 0)
-                : ahu.tg() + shallow + deep;
+                ? CoreStringTable.tH() + DefaultVerticalUpToM.ToString(CoreStringTable.Db(), Ru) + CoreStringTable.th() + Text(Run(DefaultSoilRow, DefaultVerticalUpToM + 0.01) ?? 0)
+                : CoreStringTable.tg() + shallow + deep;
         }
     }
     /// Все крутизны таблицы откоса, сгруппированные по значению 1:n.
@@ -91,7 +91,7 @@ public sealed class SlopeNorms {
         if (!Loaded) return res;
         // Soils are grouped by the first column's value only, in ascending order of steepness.
         foreach (var g in Rows.Where(r => r.Run.Length > 0).GroupBy(r => r.Run[0]).OrderBy(g => g.Key))
-            res.Add((g.Key, Text(g.Key) + ahu.tI() + string.Join(ahu.L(), g.Select(r => r.Soil.ToLower(Ru)))));
+            res.Add((g.Key, Text(g.Key) + CoreStringTable.tI() + string.Join(CoreStringTable.L(), g.Select(r => r.Soil.ToLower(Ru)))));
         return res;
     }
 
@@ -102,21 +102,21 @@ public sealed class SlopeNorms {
         using var j = JsonDocument.Parse(File.ReadAllText(path), new JsonDocumentOptions { AllowTrailingCommas = true });
         var root = j.RootElement;
         // Falls back to a second key when the first one gives no document name.
-        n.Document = Str(root, ahu.rL()); if (n.Document.Length == 0) n.Document = Str(root, ahu.KR());
-        if (root.TryGetProperty(ahu.ti(), out var v)) {
-            n.VerticalSource = Str(v, ahu.CH());
-			if (v.TryGetProperty(ahu.KL(), out var lim)) foreach (var c in lim.EnumerateArray()) n.VerticalLimits.Add((Str(c, ahu.SI()), Num(c, ahu.tJ())));
+        n.Document = Str(root, CoreStringTable.rL()); if (n.Document.Length == 0) n.Document = Str(root, CoreStringTable.KR());
+        if (root.TryGetProperty(CoreStringTable.ti(), out var v)) {
+            n.VerticalSource = Str(v, CoreStringTable.CH());
+			if (v.TryGetProperty(CoreStringTable.KL(), out var lim)) foreach (var c in lim.EnumerateArray()) n.VerticalLimits.Add((Str(c, CoreStringTable.SI()), Num(c, CoreStringTable.tJ())));
 		}
-        if (root.TryGetProperty(ahu.tj(), out var s)) {
-            n.SteepnessSource = Str(s, ahu.CH());
-            if (s.TryGetProperty(ahu.tK(), out var d)) n.DepthsUpToM = d.EnumerateArray().Select(x => x.GetDouble()).ToArray();
-            if (s.TryGetProperty(ahu.Ch(), out var rows)) foreach (var r in rows.EnumerateArray())
-                n.Rows.Add((Str(r, ahu.SI()), r.TryGetProperty(ahu.tk(), out var rr) ? rr.EnumerateArray().Select(x => x.GetDouble()).ToArray() : System.Array.Empty<double>()));
+        if (root.TryGetProperty(CoreStringTable.tj(), out var s)) {
+            n.SteepnessSource = Str(s, CoreStringTable.CH());
+            if (s.TryGetProperty(CoreStringTable.tK(), out var d)) n.DepthsUpToM = d.EnumerateArray().Select(x => x.GetDouble()).ToArray();
+            if (s.TryGetProperty(CoreStringTable.Ch(), out var rows)) foreach (var r in rows.EnumerateArray())
+                n.Rows.Add((Str(r, CoreStringTable.SI()), r.TryGetProperty(CoreStringTable.tk(), out var rr) ? rr.EnumerateArray().Select(x => x.GetDouble()).ToArray() : System.Array.Empty<double>()));
 			}
-        if (root.TryGetProperty(ahu.tL(), out var t)) {
-            n.DefaultVerticalUpToM = Num(t, ahu.tl()); n.DefaultSoilRow = Str(t, ahu.tM()); n.DefaultSource = Str(t, ahu.CH());
+        if (root.TryGetProperty(CoreStringTable.tL(), out var t)) {
+            n.DefaultVerticalUpToM = Num(t, CoreStringTable.tl()); n.DefaultSoilRow = Str(t, CoreStringTable.tM()); n.DefaultSource = Str(t, CoreStringTable.CH());
 			}
-        if (root.TryGetProperty(ahu.tm(), out var w)) n.VolumesNote = Str(w, ahu.ix());
+        if (root.TryGetProperty(CoreStringTable.tm(), out var w)) n.VolumesNote = Str(w, CoreStringTable.ix());
 		return n;
     }
 
@@ -124,6 +124,6 @@ public sealed class SlopeNorms {
     /// Missing keys or keys of the wrong kind read as empty text, or as 0 for numbers, so a partial
     /// file still loads.
     /// </summary>
-    internal static string Str(JsonElement o, string p) => o.TryGetProperty(p, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? ahu.C() : ahu.C();
+    internal static string Str(JsonElement o, string p) => o.TryGetProperty(p, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? CoreStringTable.C() : CoreStringTable.C();
     internal static double Num(JsonElement o, string p) => o.TryGetProperty(p, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetDouble() : 0;
 }

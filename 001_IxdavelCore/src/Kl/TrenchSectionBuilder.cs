@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl
 {
@@ -9,7 +10,7 @@ namespace Ixdavel.Core.Kl
     public static class TrenchSectionBuilder
     {
 
-        static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(aea.ahu.f());
+        static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
 
         static string Num(double b, string c = "0.#") => b.ToString(c, Ru);
@@ -23,22 +24,22 @@ namespace Ixdavel.Core.Kl
             {
                 WidthMm = seg.WidthMm,
                 DepthMm = seg.TrenchDepthMm,
-                Title = aea.ahu.uM() + seg.Title
-                    + (seg.Type != null ? aea.ahu.uN() + seg.Type.Name
-                    : seg.BaseType != null ? aea.ahu.uN() + seg.BaseType.Name + aea.ahu.un()
-                    : seg.Overfull ? aea.ahu.L() + seg.OverfullNote
-                    : seg.Custom ? aea.ahu.um()
-                    : aea.ahu.C())
+                Title = CoreStringTable.uM() + seg.Title
+                    + (seg.Type != null ? CoreStringTable.uN() + seg.Type.Name
+                    : seg.BaseType != null ? CoreStringTable.uN() + seg.BaseType.Name + CoreStringTable.un()
+                    : seg.Overfull ? CoreStringTable.L() + seg.OverfullNote
+                    : seg.Custom ? CoreStringTable.um()
+                    : CoreStringTable.C())
             };
             // With no width or depth there is nothing to lay out, so only the title and this
             // warning are returned.
             if (seg.WidthMm <= 0 || seg.TrenchDepthMm <= 0)
             {
-                s.Warnings.Add(aea.ahu.uO());
+                s.Warnings.Add(CoreStringTable.uO());
                 return s;
             }
             if (seg.Overfull && seg.TypeSource.Length > 0)
-                s.Notes.Add(char.ToUpper(seg.TypeSource[0], Ru) + seg.TypeSource.Substring(1) + aea.ahu.n());
+                s.Notes.Add(char.ToUpper(seg.TypeSource[0], Ru) + seg.TypeSource.Substring(1) + CoreStringTable.n());
 
             s.SlopeM = seg.SlopeM;
             s.SlopeSource = seg.SlopeSource;
@@ -53,7 +54,7 @@ namespace Ixdavel.Core.Kl
                     var sc = new SectionCable
                     {
                         Number = ++n,
-                        LineName = c.LineName + (c.Count > 1 ? CableLinePlanner.ParallelLetter(i) : aea.ahu.C()),
+                        LineName = c.LineName + (c.Count > 1 ? CableLinePlanner.ParallelLetter(i) : CoreStringTable.C()),
                         Text = c.CableText,
                         DiameterMm = c.DiameterMm ?? rules.FallbackDiameterMm,
                         DiameterAssumed = !c.DiameterMm.HasValue
@@ -65,9 +66,9 @@ namespace Ixdavel.Core.Kl
                         sc.PipeText = pp.Value.Text;
                     }
                     s.Cables.Add(sc);
-                    s.Legend.Add(string.Format(aea.ahu.uo(), sc.Number, sc.LineName, c.CableText)
-                        + (sc.PipeText.Length > 0 ? aea.ahu.up() + sc.PipeText : c.InPipe ? aea.ahu.uP() : aea.ahu.C())
-                        + (sc.DiameterAssumed ? aea.ahu.uQ() : aea.ahu.C()));
+                    s.Legend.Add(string.Format(CoreStringTable.uo(), sc.Number, sc.LineName, c.CableText)
+                        + (sc.PipeText.Length > 0 ? CoreStringTable.up() + sc.PipeText : c.InPipe ? CoreStringTable.uP() : CoreStringTable.C())
+                        + (sc.DiameterAssumed ? CoreStringTable.uQ() : CoreStringTable.C()));
                 }
             }
 
@@ -97,8 +98,8 @@ namespace Ixdavel.Core.Kl
                         var lift = sc.PipeYMm + outer / 2 - s.DepthMm;
                         sc.PipeYMm -= lift;
                         y -= lift;
-                        s.Warnings.Add(aea.ahu.uq() + sc.PipeText
-                            + aea.ahu.uR() + Num(topY) + aea.ahu.ur());
+                        s.Warnings.Add(CoreStringTable.uq() + sc.PipeText
+                            + CoreStringTable.uR() + Num(topY) + CoreStringTable.ur());
                     }
                 }
                 else
@@ -117,7 +118,7 @@ namespace Ixdavel.Core.Kl
                     var rc = new SectionCable
                     {
                         Number = ++n,
-                        LineName = aea.ahu.uS(),
+                        LineName = CoreStringTable.uS(),
                         Reserve = true,
                         PipeOuterMm = rOuter,
                         PipeInnerMm = rInner,
@@ -126,7 +127,7 @@ namespace Ixdavel.Core.Kl
                     rc.PipeYMm = Math.Min(baseY, s.DepthMm) - rOuter / 2;
                     rc.YMm = rc.PipeYMm;
                     s.Cables.Add(rc);
-                    s.Legend.Add(string.Format(aea.ahu.us(), rc.Number, rText));
+                    s.Legend.Add(string.Format(CoreStringTable.us(), rc.Number, rText));
                 }
             }
 
@@ -145,7 +146,7 @@ namespace Ixdavel.Core.Kl
             }
             // The 0.5 mm tolerance keeps rounding from raising an overflow warning.
             if (cableSum > s.WidthMm + 0.5)
-                s.Warnings.Add(aea.ahu.uT() + Num(rules.ClearMm) + aea.ahu.ut() + Num(cableSum) + aea.ahu.uU() + Num(s.WidthMm) + aea.ahu.uu());
+                s.Warnings.Add(CoreStringTable.uT() + Num(rules.ClearMm) + CoreStringTable.ut() + Num(cableSum) + CoreStringTable.uU() + Num(s.WidthMm) + CoreStringTable.uu());
 
             s.Protection = seg.Protection;
             if (s.Cables.Count > 0 && seg.Protection != "none")
@@ -155,28 +156,28 @@ namespace Ixdavel.Core.Kl
                 var cableTop = s.Cables.Min(h => h.TopMm);
                 var left = s.Cables.Min(h => h.XMm - h.OuterMm / 2);
                 var right = s.Cables.Max(h => h.XMm + h.OuterMm / 2);
-                if (seg.Protection == aea.ahu.tP())
+                if (seg.Protection == CoreStringTable.tP())
                 {
                     // Лента: НАД верхом кабеля → выступ к бокам.
                     s.ProtectionYMm = Math.Max(0.0, cableTop - rules.TapeAboveMm);
                     // Tape is clamped to the trench walls and to the surface.
                     s.ProtectionX1Mm = Math.Max(0.0, left - rules.TapeOverhangMm);
                     s.ProtectionX2Mm = Math.Min(s.WidthMm, right + rules.TapeOverhangMm);
-                    s.ProtectionText = norms.TapeName + (seg.TapeText.Length > 0 ? aea.ahu.L() + seg.TapeText : aea.ahu.C());
+                    s.ProtectionText = norms.TapeName + (seg.TapeText.Length > 0 ? CoreStringTable.L() + seg.TapeText : CoreStringTable.C());
                     s.Dims.Add(new SectionDim
                     {
                         X1 = s.ProtectionX1Mm, Y1 = s.ProtectionYMm, X2 = s.ProtectionX1Mm, Y2 = cableTop,
                         Vertical = true, LineAtMm = -1, Text = Num(cableTop - s.ProtectionYMm)
                     });
                     s.Notes.Add(norms.TapeName
-                        + aea.ahu.uV() + Num(rules.TapeAboveMm) + aea.ahu.uv() + Num(rules.TapeOverhangMm)
-                        + aea.ahu.Qe() + rules.TapeSource + aea.ahu.Ic());
+                        + CoreStringTable.uV() + Num(rules.TapeAboveMm) + CoreStringTable.uv() + Num(rules.TapeOverhangMm)
+                        + CoreStringTable.Qe() + rules.TapeSource + CoreStringTable.Ic());
                 }
                 else
                 {
                     // Плита/кирпич: по кровле песка, по ширине плиты, по центру траншеи. Таблица норм —
                     // список строк [типы…, ширина]: каждый типоразмер со своей шириной.
-                    var strips = seg.Protection == aea.ahu.sA() ? norms.SlabStripMm : norms.BrickStripMm;
+                    var strips = seg.Protection == CoreStringTable.sA() ? norms.SlabStripMm : norms.BrickStripMm;
                     var stripType = seg.Type ?? seg.BaseType;
                     // The argument is ignored; the width is always looked up by the segment's
                     // chosen type or base type. A missing type or no matching row gives 0.
@@ -194,12 +195,12 @@ namespace Ixdavel.Core.Kl
                     s.ProtectionX1Mm = (s.WidthMm - stripW) / 2;
                     s.ProtectionX2Mm = (s.WidthMm + stripW) / 2;
                     if (stripW < s.WidthMm - 0.5 && norms.SectionStripSource.Length > 0)
-                        s.Notes.Add(aea.ahu.uW() + Num(stripW) + aea.ahu.uH() + norms.SectionStripSource + aea.ahu.uw());
-                    s.ProtectionText = seg.Protection == aea.ahu.sA()
-                        ? aea.ahu.ux() + (seg.SlabSize.Length > 0 ? " " + seg.SlabSize : aea.ahu.C())
-                        : aea.ahu.uX();
+                        s.Notes.Add(CoreStringTable.uW() + Num(stripW) + CoreStringTable.uH() + norms.SectionStripSource + CoreStringTable.uw());
+                    s.ProtectionText = seg.Protection == CoreStringTable.sA()
+                        ? CoreStringTable.ux() + (seg.SlabSize.Length > 0 ? " " + seg.SlabSize : CoreStringTable.C())
+                        : CoreStringTable.uX();
                     if (seg.ProtectionSource.Length > 0)
-                        s.Notes.Add(aea.ahu.uY() + seg.ProtectionSource + aea.ahu.n());
+                        s.Notes.Add(CoreStringTable.uY() + seg.ProtectionSource + CoreStringTable.n());
                 }
             }
 
@@ -236,23 +237,23 @@ namespace Ixdavel.Core.Kl
 
             // Верх основного кабеля выше кровли песка — предупреждение.
             if (s.Cables.Any(h => !h.Reserve) && s.Cables.Where(h => !h.Reserve).Min(h => h.YMm - h.DiameterMm / 2) < s.SandTopMm - 0.5)
-                s.Warnings.Add(aea.ahu.uy() + Num(s.SandTopMm - s.Cables.Where(h => !h.Reserve).Min(h => h.YMm - h.DiameterMm / 2))
-                    + aea.ahu.uZ() + Num(rules.SandLayerMm) + aea.ahu.uz() + Num(topY) + aea.ahu.VA());
+                s.Warnings.Add(CoreStringTable.uy() + Num(s.SandTopMm - s.Cables.Where(h => !h.Reserve).Min(h => h.YMm - h.DiameterMm / 2))
+                    + CoreStringTable.uZ() + Num(rules.SandLayerMm) + CoreStringTable.uz() + Num(topY) + CoreStringTable.VA());
 
             if (rules.SandSource.Length > 0)
-                s.Notes.Add(aea.ahu.Va() + Num(rules.SandLayerMm) + aea.ahu.VB() + rules.SandSource + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.Va() + Num(rules.SandLayerMm) + CoreStringTable.VB() + rules.SandSource + CoreStringTable.n());
             // When the segment has a base type and its own reason for the depth, that reason is
             // used instead of the general depth source.
             if (seg.DepthM > 0 && seg.BaseType != null && seg.DeepWhy.Length > 0)
-                s.Notes.Add(aea.ahu.Vb() + Num(seg.DepthM * 1000) + aea.ahu.uH() + seg.DeepWhy + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.Vb() + Num(seg.DepthM * 1000) + CoreStringTable.uH() + seg.DeepWhy + CoreStringTable.n());
             else if (seg.DepthM > 0 && rules.DepthSource.Length > 0)
-                s.Notes.Add(aea.ahu.Vb() + Num(seg.DepthM * 1000) + aea.ahu.uH() + rules.DepthSource + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.Vb() + Num(seg.DepthM * 1000) + CoreStringTable.uH() + rules.DepthSource + CoreStringTable.n());
             if (reservePipes != null && reservePipes.Count > 0 && norms.ReserveRule.Length > 0)
-                s.Notes.Add(aea.ahu.VC() + norms.ReserveRule + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.VC() + norms.ReserveRule + CoreStringTable.n());
             if (rules.ClearSource.Length > 0 && s.Cables.Count > 1)
-                s.Notes.Add(aea.ahu.Vc() + Num(rules.ClearMm) + aea.ahu.uH() + rules.ClearSource + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.Vc() + Num(rules.ClearMm) + CoreStringTable.uH() + rules.ClearSource + CoreStringTable.n());
             if (seg.TypeSource.Length > 0)
-                s.Notes.Add(aea.ahu.VD() + seg.TypeSource + aea.ahu.n());
+                s.Notes.Add(CoreStringTable.VD() + seg.TypeSource + CoreStringTable.n());
             return s;
         }
     }

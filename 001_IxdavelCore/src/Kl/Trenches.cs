@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json;
-using aea;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Kl
 {
@@ -12,16 +12,16 @@ namespace Ixdavel.Core.Kl
     {
         public bool Own { get; set; }
         public int Slot { get; set; }
-        public string TrenchId { get; set; } = ahu.C();
-        public string TrenchName { get; set; } = ahu.C();
+        public string TrenchId { get; set; } = CoreStringTable.C();
+        public string TrenchName { get; set; } = CoreStringTable.C();
         public double AxisOffsetMm { get; set; }
         public int Slots { get; set; } = 1;
         public int SectionNo { get; set; }
         /// <summary>Ordering key of the section the segment belongs to: its section number.</summary>
         public int SectionGroup => SectionNo;
-        public string Section { get; set; } = ahu.C();
+        public string Section { get; set; } = CoreStringTable.C();
         /// <summary>Nagłówek: nazwa odcinka, a bez niej nazwa nitki.</summary>
-        public string Title => Section.Length > 0 ? Section : (Own ? ahu.tS() : ahu.C()) + TrenchName;
+        public string Title => Section.Length > 0 ? Section : (Own ? CoreStringTable.tS() : CoreStringTable.C()) + TrenchName;
         public double FromM { get; set; }
         public double ToM { get; set; }
         public double ExtraM { get; set; }
@@ -31,7 +31,7 @@ namespace Ixdavel.Core.Kl
         /// </summary>
         public double LengthM => Math.Max(0, ToM - FromM) + ExtraM;
         public bool AtCrossing { get; set; }
-        public string CrossingNote { get; set; } = ahu.C();
+        public string CrossingNote { get; set; } = CoreStringTable.C();
         public List<CableOccupancy> Cables { get; } = new List<CableOccupancy>();
         public int CableCount => Cables.Sum(b => b.Count);
         /// <summary>
@@ -47,7 +47,7 @@ namespace Ixdavel.Core.Kl
 
         public double? MaxDiameterMm { get; set; }
         public TrenchType? Type { get; set; }
-        public string TypeSource { get; set; } = ahu.C();
+        public string TypeSource { get; set; } = CoreStringTable.C();
         public bool Custom { get; set; }
         public int WidthMm { get; set; }
         public int TrenchDepthMm { get; set; }
@@ -56,31 +56,31 @@ namespace Ixdavel.Core.Kl
         public double BackfillM3 { get; set; }
         public double SandM3 { get; set; }
         public double SlopeM { get; set; }
-        public string SlopeSource { get; set; } = ahu.C();
+        public string SlopeSource { get; set; } = CoreStringTable.C();
         /// <summary>Szerokość u góry.</summary>
         public double TopWidthMm => WidthMm + 2 * SlopeM * TrenchDepthMm;
-        public string SlopeSoil { get; set; } = ahu.C();
+        public string SlopeSoil { get; set; } = CoreStringTable.C();
         /// <summary>What the slope rests on: the soil when one is named, else the source of the slope.</summary>
         public string SlopeNote => SlopeSoil.Length > 0 ? SlopeSoil : SlopeSource;
         /// <summary>Metres of the segment where a crossing stands in for the trench.</summary>
         public double CrossSubstitutedM { get; set; }
         public double BricksPcs { get; set; }
         public double SlabsPcs { get; set; }
-        public string Protection { get; set; } = ahu.HN();
-        public string ProtectionSource { get; set; } = ahu.C();
+        public string Protection { get; set; } = CoreStringTable.HN();
+        public string ProtectionSource { get; set; } = CoreStringTable.C();
         public int MinDepthMm { get; set; }
-        public string SlabSize { get; set; } = ahu.C();
+        public string SlabSize { get; set; } = CoreStringTable.C();
         public List<int> TapeWidthsMm { get; } = new List<int>();
         public double TapeM { get; set; }
 
         /// <summary>Szerokości taśm od najszerszej, z liczbą taśm przy powtórzeniach.</summary>
-        public string TapeText => TapeWidthsMm.Count == 0 ? ahu.C()
-            : string.Join(ahu.kx(), TapeWidthsMm.GroupBy(w => w)
+        public string TapeText => TapeWidthsMm.Count == 0 ? CoreStringTable.C()
+            : string.Join(CoreStringTable.kx(), TapeWidthsMm.GroupBy(w => w)
                 .OrderByDescending(g => g.Key)
-                .Select(g => (g.Count() > 1 ? g.Count().ToString() + ahu.Zd() : ahu.C()) + g.Key.ToString())) + ahu.J();
-        public string NoTapeWhy { get; set; } = ahu.C();
+                .Select(g => (g.Count() > 1 ? g.Count().ToString() + CoreStringTable.Zd() : CoreStringTable.C()) + g.Key.ToString())) + CoreStringTable.J();
+        public string NoTapeWhy { get; set; } = CoreStringTable.C();
         public double PipeM { get; set; }
-        public string DeepWhy { get; set; } = ahu.C();
+        public string DeepWhy { get; set; } = CoreStringTable.C();
         /// <summary>Długość taśmy każdej szerokości: liczba taśm × długość odcinka.</summary>
         public IEnumerable<(int Width, double LengthM)> TapeByWidth
             => TapeWidthsMm.GroupBy(w => w).Select(g => (g.Key, g.Count() * LengthM));
@@ -91,16 +91,16 @@ namespace Ixdavel.Core.Kl
         /// </summary>
         public bool Overfull => OverfullOver > 0;
         public int OverfullOver { get; set; }
-        public string OverfullNote => Overfull ? string.Format(ahu.ts(), OverfullOver) : ahu.C();
+        public string OverfullNote => Overfull ? string.Format(CoreStringTable.ts(), OverfullOver) : CoreStringTable.C();
         /// <summary>
         /// A set Type wins. Otherwise BaseType's name gets a suffix, and then Custom decides
         /// between two fixed texts.
         /// </summary>
         public string TypeTitle => Type?.Name
-                                   ?? (BaseType != null ? BaseType.Name + ahu.tt()
-                                   : Custom ? ahu.tT() : ahu.C());
+                                   ?? (BaseType != null ? BaseType.Name + CoreStringTable.tt()
+                                   : Custom ? CoreStringTable.tT() : CoreStringTable.C());
         public double? AmpacityK { get; set; }
-        public string AmpacitySource { get; set; } = ahu.C();
+        public string AmpacitySource { get; set; } = CoreStringTable.C();
         public List<string> Warnings { get; } = new List<string>();
         /// <summary>
         /// A segment of a line's own trench whose cables lie flat in earth, none in a pipe: the
@@ -115,10 +115,10 @@ namespace Ixdavel.Core.Kl
         /// <summary>
         /// Numbers of zero or below mean an unnumbered section, which gets an empty name.
         /// </summary>
-        public string Name => Number <= 0 ? ahu.C() : ahu.tU() + Number.ToString(CultureInfo.InvariantCulture);
+        public string Name => Number <= 0 ? CoreStringTable.C() : CoreStringTable.tU() + Number.ToString(CultureInfo.InvariantCulture);
         public bool Own { get; set; }
-        public string TrenchId { get; set; } = ahu.C();
-        public string TrenchName { get; set; } = ahu.C();
+        public string TrenchId { get; set; } = CoreStringTable.C();
+        public string TrenchName { get; set; } = CoreStringTable.C();
         /// <summary>The section lies in an existing trench.</summary>
         public bool Existing { get; set; }
         /// <summary>Label written on the plan by hand; null when the section shows its name.</summary>
@@ -152,6 +152,6 @@ namespace Ixdavel.Core.Kl
         public int Number { get; set; }
         public int Slot { get; set; }
         public double StationM { get; set; }
-        public string TrenchId { get; set; } = ahu.C();
+        public string TrenchId { get; set; } = CoreStringTable.C();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Loads
 {
@@ -140,18 +141,18 @@ namespace Ixdavel.Core.Loads
         public double HotWaterNotHeatedKw => (HotWaterKw ?? 0) * Count;
 
         private static string Esc(string s) => s
-            .Replace(aea.ahu.Nw(), aea.ahu.NX()).Replace(aea.ahu.FS(), aea.ahu.Nx()).Replace(aea.ahu.gT(), aea.ahu.NY())
-            .Replace(aea.ahu.Ny(), aea.ahu.NZ()).Replace(aea.ahu.ep(), aea.ahu.Nz()).Replace(aea.ahu.nA(), "");
+            .Replace(CoreStringTable.Nw(), CoreStringTable.NX()).Replace(CoreStringTable.FS(), CoreStringTable.Nx()).Replace(CoreStringTable.gT(), CoreStringTable.NY())
+            .Replace(CoreStringTable.Ny(), CoreStringTable.NZ()).Replace(CoreStringTable.ep(), CoreStringTable.Nz()).Replace(CoreStringTable.nA(), "");
 
         /// <summary>
         /// Reverses Esc in the opposite order, so an escape sequence produced by a later
         /// replacement is undone before the earlier ones.
         /// </summary>
         private static string Un(string s) => s
-            .Replace(aea.ahu.Nz(), aea.ahu.ep()).Replace(aea.ahu.NZ(), aea.ahu.Ny()).Replace(aea.ahu.NY(), aea.ahu.gT())
-            .Replace(aea.ahu.Nx(), aea.ahu.FS()).Replace(aea.ahu.NX(), aea.ahu.Nw());
+            .Replace(CoreStringTable.Nz(), CoreStringTable.ep()).Replace(CoreStringTable.NZ(), CoreStringTable.Ny()).Replace(CoreStringTable.NY(), CoreStringTable.gT())
+            .Replace(CoreStringTable.Nx(), CoreStringTable.FS()).Replace(CoreStringTable.NX(), CoreStringTable.Nw());
 
-        private static string Num(double v) => v.ToString(aea.ahu.It(), CultureInfo.InvariantCulture);
+        private static string Num(double v) => v.ToString(CoreStringTable.It(), CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Kind, count, phases and stage are always written; other fields are written only when
@@ -159,51 +160,51 @@ namespace Ixdavel.Core.Loads
         /// </summary>
         public string Serialize()
         {
-            var parts = new List<string> { aea.ahu.na() + Kind, aea.ahu.nB() + Count.ToString(CultureInfo.InvariantCulture), aea.ahu.nb() + Phases.ToString(CultureInfo.InvariantCulture), aea.ahu.nC() + Esc(Stage) };
+            var parts = new List<string> { CoreStringTable.na() + Kind, CoreStringTable.nB() + Count.ToString(CultureInfo.InvariantCulture), CoreStringTable.nb() + Phases.ToString(CultureInfo.InvariantCulture), CoreStringTable.nC() + Esc(Stage) };
 
             void AddText(string key, string value)
             {
-                if (!string.IsNullOrEmpty(value)) parts.Add(key + aea.ahu.gT() + Esc(value));
+                if (!string.IsNullOrEmpty(value)) parts.Add(key + CoreStringTable.gT() + Esc(value));
             }
 
             void AddNum(string key, double? value)
             {
-                if (value is double d) parts.Add(key + aea.ahu.gT() + Num(d));
+                if (value is double d) parts.Add(key + CoreStringTable.gT() + Num(d));
             }
 
-            AddText(aea.ahu.eu(), Name);
-            AddText(aea.ahu.nc(), SpDegree);
-            AddText(aea.ahu.nD(), SpRow);
-            AddText(aea.ahu.nd(), StpRow);
-            AddText(aea.ahu.nE(), Source);
-            AddText(aea.ahu.ne(), Category);
-            AddNum(aea.ahu.nF(), AreaM2);
-            AddNum(aea.ahu.bR(), InstalledKw);
-            AddNum(aea.ahu.nf(), HeatingKw);
-            AddNum(aea.ahu.nG(), HotWaterKw);
-            AddNum(aea.ahu.aG(), PowerKw);
-            AddNum(aea.ahu.iI(), PowerDayKw);
-            AddNum(aea.ahu.ng(), CosPhi);
-            AddNum(aea.ahu.nH(), ParticipationK);
-            AddNum(aea.ahu.nh(), ServiceLengthM);
-            if (ServiceSection is int w) parts.Add(aea.ahu.nI() + w.ToString(CultureInfo.InvariantCulture));
+            AddText(CoreStringTable.eu(), Name);
+            AddText(CoreStringTable.nc(), SpDegree);
+            AddText(CoreStringTable.nD(), SpRow);
+            AddText(CoreStringTable.nd(), StpRow);
+            AddText(CoreStringTable.nE(), Source);
+            AddText(CoreStringTable.ne(), Category);
+            AddNum(CoreStringTable.nF(), AreaM2);
+            AddNum(CoreStringTable.bR(), InstalledKw);
+            AddNum(CoreStringTable.nf(), HeatingKw);
+            AddNum(CoreStringTable.nG(), HotWaterKw);
+            AddNum(CoreStringTable.aG(), PowerKw);
+            AddNum(CoreStringTable.iI(), PowerDayKw);
+            AddNum(CoreStringTable.ng(), CosPhi);
+            AddNum(CoreStringTable.nH(), ParticipationK);
+            AddNum(CoreStringTable.nh(), ServiceLengthM);
+            if (ServiceSection is int w) parts.Add(CoreStringTable.nI() + w.ToString(CultureInfo.InvariantCulture));
             // Circuit 1 is the default and is omitted; Parse restores 1 when the key is absent.
-            if (Circuit != 1) parts.Add(aea.ahu.ni() + Circuit.ToString(CultureInfo.InvariantCulture));
+            if (Circuit != 1) parts.Add(CoreStringTable.ni() + Circuit.ToString(CultureInfo.InvariantCulture));
             // Writes the backing field rather than Meter, so a defaulted meter is not stored and
             // keeps following Kind after reading back.
-            if (_meter is not null) parts.Add(aea.ahu.nJ() + _meter);
+            if (_meter is not null) parts.Add(CoreStringTable.nJ() + _meter);
             // The default-cos flag is kept only alongside a stored cos value.
-            if (CosDefault && CosPhi is not null) parts.Add(aea.ahu.nj());
+            if (CosDefault && CosPhi is not null) parts.Add(CoreStringTable.nj());
             // The row-default flag is meaningful only for houses and is dropped for other kinds.
-            if (RowDefault && Kind == ConsumerKind.House) parts.Add(aea.ahu.nK());
-            if (SeparateProject) parts.Add(aea.ahu.nk());
-            if (OwnWire) parts.Add(aea.ahu.nL());
-            if (NoGrowth) parts.Add(aea.ahu.nl());
-            AddNum(aea.ahu.nM(), MotorKw);
-            AddNum(aea.ahu.nm(), MotorEff);
-            AddNum(aea.ahu.nN(), StartRatio);
-            if (HeavyStart) parts.Add(aea.ahu.nn());
-            return string.Join(aea.ahu.FS(), parts);
+            if (RowDefault && Kind == ConsumerKind.House) parts.Add(CoreStringTable.nK());
+            if (SeparateProject) parts.Add(CoreStringTable.nk());
+            if (OwnWire) parts.Add(CoreStringTable.nL());
+            if (NoGrowth) parts.Add(CoreStringTable.nl());
+            AddNum(CoreStringTable.nM(), MotorKw);
+            AddNum(CoreStringTable.nm(), MotorEff);
+            AddNum(CoreStringTable.nN(), StartRatio);
+            if (HeavyStart) parts.Add(CoreStringTable.nn());
+            return string.Join(CoreStringTable.FS(), parts);
         }
 
         /// <summary>
@@ -226,37 +227,37 @@ namespace Ixdavel.Core.Loads
                 // Only the first colon splits key from value, so values may contain further
                 // colons.
                 var v = Un(pair.Substring(i + 1));
-                if (key == aea.ahu.ie()) { if (Enum.TryParse<ConsumerKind>(v, out var k)) c.Kind = k; }
-                else if (key == aea.ahu.nO()) c.Circuit = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var ci) && ci > 0 ? ci : 1;
+                if (key == CoreStringTable.ie()) { if (Enum.TryParse<ConsumerKind>(v, out var k)) c.Kind = k; }
+                else if (key == CoreStringTable.nO()) c.Circuit = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var ci) && ci > 0 ? ci : 1;
                 else if (key == "n") c.Count = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) && n > 0 ? n : 1;
-                else if (key == aea.ahu.np()) c.Phases = v == aea.ahu.w() ? 3 : 1;
-                else if (key == aea.ahu.nR()) c.Stage = v;
-                else if (key == aea.ahu.eu()) c.Name = v;
-                else if (key == aea.ahu.nc()) c.SpDegree = v;
-                else if (key == aea.ahu.nD()) c.SpRow = v;
-                else if (key == aea.ahu.nd()) c.StpRow = v;
-                else if (key == aea.ahu.nE()) c.Source = v;
-                else if (key == aea.ahu.ne()) c.Category = v;
-                else if (key == aea.ahu.nF()) c.AreaM2 = D(v);
-                else if (key == aea.ahu.bR()) c.InstalledKw = D(v);
-                else if (key == aea.ahu.nf()) c.HeatingKw = D(v);
-                else if (key == aea.ahu.nG()) c.HotWaterKw = D(v);
+                else if (key == CoreStringTable.np()) c.Phases = v == CoreStringTable.w() ? 3 : 1;
+                else if (key == CoreStringTable.nR()) c.Stage = v;
+                else if (key == CoreStringTable.eu()) c.Name = v;
+                else if (key == CoreStringTable.nc()) c.SpDegree = v;
+                else if (key == CoreStringTable.nD()) c.SpRow = v;
+                else if (key == CoreStringTable.nd()) c.StpRow = v;
+                else if (key == CoreStringTable.nE()) c.Source = v;
+                else if (key == CoreStringTable.ne()) c.Category = v;
+                else if (key == CoreStringTable.nF()) c.AreaM2 = D(v);
+                else if (key == CoreStringTable.bR()) c.InstalledKw = D(v);
+                else if (key == CoreStringTable.nf()) c.HeatingKw = D(v);
+                else if (key == CoreStringTable.nG()) c.HotWaterKw = D(v);
                 else if (key == "p") c.PowerKw = D(v);
-                else if (key == aea.ahu.iI()) c.PowerDayKw = D(v);
-                else if (key == aea.ahu.ng()) c.CosPhi = D(v);
-                else if (key == aea.ahu.no()) c.CosDefault = v == aea.ahu.W();
-                else if (key == aea.ahu.nP()) c.RowDefault = v == aea.ahu.W();
-                else if (key == aea.ahu.ns()) c.SeparateProject = v == aea.ahu.W();
-                else if (key == aea.ahu.nQ()) c.OwnWire = v == aea.ahu.W();
-                else if (key == aea.ahu.nq()) c.NoGrowth = v == aea.ahu.W();
-                else if (key == aea.ahu.nH()) c.ParticipationK = D(v);
-                else if (key == aea.ahu.nh()) c.ServiceLengthM = D(v);
-                else if (key == aea.ahu.nM()) c.MotorKw = D(v);
-                else if (key == aea.ahu.nm()) c.MotorEff = D(v);
-                else if (key == aea.ahu.nN()) c.StartRatio = D(v);
-                else if (key == aea.ahu.nr()) c.HeavyStart = v == aea.ahu.W();
-                else if (key == aea.ahu.FL()) c.Meter = v;
-                else if (key == aea.ahu.nS()) c.ServiceSection = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var s) ? s : (int?)null;
+                else if (key == CoreStringTable.iI()) c.PowerDayKw = D(v);
+                else if (key == CoreStringTable.ng()) c.CosPhi = D(v);
+                else if (key == CoreStringTable.no()) c.CosDefault = v == CoreStringTable.W();
+                else if (key == CoreStringTable.nP()) c.RowDefault = v == CoreStringTable.W();
+                else if (key == CoreStringTable.ns()) c.SeparateProject = v == CoreStringTable.W();
+                else if (key == CoreStringTable.nQ()) c.OwnWire = v == CoreStringTable.W();
+                else if (key == CoreStringTable.nq()) c.NoGrowth = v == CoreStringTable.W();
+                else if (key == CoreStringTable.nH()) c.ParticipationK = D(v);
+                else if (key == CoreStringTable.nh()) c.ServiceLengthM = D(v);
+                else if (key == CoreStringTable.nM()) c.MotorKw = D(v);
+                else if (key == CoreStringTable.nm()) c.MotorEff = D(v);
+                else if (key == CoreStringTable.nN()) c.StartRatio = D(v);
+                else if (key == CoreStringTable.nr()) c.HeavyStart = v == CoreStringTable.W();
+                else if (key == CoreStringTable.FL()) c.Meter = v;
+                else if (key == CoreStringTable.nS()) c.ServiceSection = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var s) ? s : (int?)null;
             }
 
             // Non-house entries read without a degree keep it empty instead of the constructor

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Linq;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Loads
 {
@@ -46,16 +47,16 @@ namespace Ixdavel.Core.Loads
 
         public static string KindName(ConsumerKind kind) => kind switch
         {
-            ConsumerKind.House => aea.ahu.nt(),
-            ConsumerKind.Public => aea.ahu.nU(),
-            ConsumerKind.Production => aea.ahu.nu(),
-            ConsumerKind.Lighting => aea.ahu.nV(),
-            _ => aea.ahu.nv(),
+            ConsumerKind.House => CoreStringTable.nt(),
+            ConsumerKind.Public => CoreStringTable.nU(),
+            ConsumerKind.Production => CoreStringTable.nu(),
+            ConsumerKind.Lighting => CoreStringTable.nV(),
+            _ => CoreStringTable.nv(),
         };
 
-        public static string StageName(string stage) => stage == aea.ahu.nW() ? aea.ahu.nX()
-            : stage == aea.ahu.nw() ? aea.ahu.nx()
-            : aea.ahu.nY();
+        public static string StageName(string stage) => stage == CoreStringTable.nW() ? CoreStringTable.nX()
+            : stage == CoreStringTable.nw() ? CoreStringTable.nx()
+            : CoreStringTable.nY();
 
         /// <summary>
         /// One display line: name, kind, count when above one, phase marker, and power only for
@@ -64,22 +65,22 @@ namespace Ixdavel.Core.Loads
         public static string Line(Consumer c)
         {
             var sb = new StringBuilder();
-            if (c.Name.Length > 0) sb.Append(c.Name).Append(aea.ahu.bz());
+            if (c.Name.Length > 0) sb.Append(c.Name).Append(CoreStringTable.bz());
 
             sb.Append(KindName(c.Kind));
-            if (c.Count > 1) sb.Append(aea.ahu.ny()).Append(c.Count);
-            sb.Append(c.Phases == 3 ? aea.ahu.nz() : aea.ahu.nZ());
+            if (c.Count > 1) sb.Append(CoreStringTable.ny()).Append(c.Count);
+            sb.Append(c.Phases == 3 ? CoreStringTable.nz() : CoreStringTable.nZ());
 
             if (c.Kind != ConsumerKind.House)
             {
                 // Falls back to daytime power when the main power is absent.
                 var kw = c.PowerKw ?? c.PowerDayKw;
-                if (kw is double d) sb.Append(aea.ahu.L()).Append(d.ToString(aea.ahu.Db(), Ru)).Append(aea.ahu.OA());
+                if (kw is double d) sb.Append(CoreStringTable.L()).Append(d.ToString(CoreStringTable.Db(), Ru)).Append(CoreStringTable.OA());
             }
 
             // The existing stage is not shown; any other stage value is shown by name.
-            if (c.Stage != "existing") sb.Append(aea.ahu.L()).Append(StageName(c.Stage));
-            if (c.SeparateProject) sb.Append(aea.ahu.Oa());
+            if (c.Stage != "existing") sb.Append(CoreStringTable.L()).Append(StageName(c.Stage));
+            if (c.SeparateProject) sb.Append(CoreStringTable.Oa());
 
             return sb.ToString();
         }
@@ -94,14 +95,14 @@ namespace Ixdavel.Core.Loads
 
             var parts = new List<string>();
             int house = list.Where(c => c.Kind == ConsumerKind.House).Sum(c => c.Count);
-            if (house > 0) parts.Add(house == 1 ? aea.ahu.nt() : string.Format(aea.ahu.OB(), house));
+            if (house > 0) parts.Add(house == 1 ? CoreStringTable.nt() : string.Format(CoreStringTable.OB(), house));
 
             int shh = list.Where(c => c.Kind == ConsumerKind.Lighting).Sum(c => c.Count); var power = list.Where(c => c.Kind != ConsumerKind.House && (c.Kind != ConsumerKind.Lighting)).ToList();
             if (power.Count == 1) parts.Add(power[0].Name.Length > 0 ? power[0].Name : KindName(power[0].Kind));
-            else if (power.Count > 1) parts.Add(string.Format(aea.ahu.Ob(), power.Sum(c => c.Count)));
+            else if (power.Count > 1) parts.Add(string.Format(CoreStringTable.Ob(), power.Sum(c => c.Count)));
 
-            if (shh > 0) parts.Add(string.Format(aea.ahu.OC(), shh));
-            return string.Join(aea.ahu.ac(), parts);
+            if (shh > 0) parts.Add(string.Format(CoreStringTable.OC(), shh));
+            return string.Join(CoreStringTable.ac(), parts);
         }
 
         /// <summary>
@@ -112,35 +113,35 @@ namespace Ixdavel.Core.Loads
         {
             var missing = new List<string>();
 
-            if (c.Count < 1) missing.Add(aea.ahu.Oc());
+            if (c.Count < 1) missing.Add(CoreStringTable.Oc());
 
             if (c.Kind == ConsumerKind.House)
             {
-                if (method is null) missing.Add(aea.ahu.OD());
-                else if (method == aea.ahu.Od())
+                if (method is null) missing.Add(CoreStringTable.OD());
+                else if (method == CoreStringTable.Od())
                 {
                     var e = c.SpDegree;
                     // An unrecognised degree is reported before row lookup, so a wrong row is not
                     // also reported.
-                    if (e != "prozrach" && e != aea.ahu.OE() && e != aea.ahu.bH()) missing.Add(aea.ahu.Oe());
-                    else if (!tables.SpRows(c.SpDegree).Any(r => r.Key == c.SpRow)) missing.Add(c.SpDegree == aea.ahu.bH() ? aea.ahu.Of() : aea.ahu.OF());
+                    if (e != "prozrach" && e != CoreStringTable.OE() && e != CoreStringTable.bH()) missing.Add(CoreStringTable.Oe());
+                    else if (!tables.SpRows(c.SpDegree).Any(r => r.Key == c.SpRow)) missing.Add(c.SpDegree == CoreStringTable.bH() ? CoreStringTable.Of() : CoreStringTable.OF());
                 }
-                else if (!tables.StpRows.Any(r => r.Key == c.StpRow)) missing.Add(aea.ahu.OG());
+                else if (!tables.StpRows.Any(r => r.Key == c.StpRow)) missing.Add(CoreStringTable.OG());
             }
             else
             {
-                if ((c.PowerKw ?? c.PowerDayKw) is null) missing.Add(aea.ahu.Og());
-                if (c.CosPhi is null) missing.Add(aea.ahu.If());
-                else if (c.CosPhi is <= 0 or > 1) missing.Add(aea.ahu.OH());
+                if ((c.PowerKw ?? c.PowerDayKw) is null) missing.Add(CoreStringTable.Og());
+                if (c.CosPhi is null) missing.Add(CoreStringTable.If());
+                else if (c.CosPhi is <= 0 or > 1) missing.Add(CoreStringTable.OH());
 
                 // A source is required only when the main power is given; a daytime-only power
                 // does not need one.
                 if (c.PowerKw is not null && c.Source.Trim().Length == 0)
-                    missing.Add(c.IsMotor ? aea.ahu.OI() : aea.ahu.Oh());
+                    missing.Add(c.IsMotor ? CoreStringTable.OI() : CoreStringTable.Oh());
 
                 // Efficiency must be in (0, 1], matching the range MotorInputKw accepts.
-                if (c.IsMotor && (c.MotorEff is not > 0 or > 1)) missing.Add(aea.ahu.Oi());
-                if (c.IsMotor && (c.StartRatio is not > 0)) missing.Add(aea.ahu.OJ());
+                if (c.IsMotor && (c.MotorEff is not > 0 or > 1)) missing.Add(CoreStringTable.Oi());
+                if (c.IsMotor && (c.StartRatio is not > 0)) missing.Add(CoreStringTable.OJ());
             }
             return missing;
         }

@@ -2,6 +2,7 @@ namespace Ixdavel.Core.Scheme {
 using System;
 using System.Linq;
 using System.Globalization;
+using Ixdavel.Core.Text;
 
     /// <summary>Калькулятор проверки трансформатора тока.</summary>
     public static class CtCalculator {
@@ -9,7 +10,7 @@ using System.Globalization;
         /// <summary>
         /// All numbers are formatted with this fixed culture, regardless of the thread culture.
         /// </summary>
-        private static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(aea.ahu.f());
+        private static readonly CultureInfo Ru = CultureInfo.GetCultureInfo(CoreStringTable.f());
 
         private static string Fmt(double value, string format = "0.###") { return value.ToString(format, Ru); }
 
@@ -25,7 +26,7 @@ using System.Globalization;
             // A zero value here would cause division by zero in Ratio and PercentOfMeter. The
             // result then holds only this single NoData line.
             if (x.PrimaryA <= 0 || x.SecondaryA <= 0 || x.MeterNominalA <= 0) {
-                Add(aea.ahu.ci(), aea.ahu.cJ(), aea.ahu.cj(), aea.ahu.cK(), aea.ahu.C(), CtCheckState.NoData);
+                Add(CoreStringTable.ci(), CoreStringTable.cJ(), CoreStringTable.cj(), CoreStringTable.cK(), CoreStringTable.C(), CtCheckState.NoData);
                 return r;
             }
             r.Ratio = x.PrimaryA / x.SecondaryA;
@@ -33,18 +34,18 @@ using System.Globalization;
             var rule = rf.SecondaryRules.FirstOrDefault(b => b.CtClass == x.CtClass);
             // A missing rule for the CT class is reported but does not stop the check. The
             // secondary-current and minimum-load steps are simply skipped.
-            Add(aea.ahu.ck(), aea.ahu.cL(), x.CtClass, aea.ahu.cl(), rf.ClassRuleSource, rule != null ? CtCheckState.Ok : CtCheckState.Error);
+            Add(CoreStringTable.ck(), CoreStringTable.cL(), x.CtClass, CoreStringTable.cl(), rf.ClassRuleSource, rule != null ? CtCheckState.Ok : CtCheckState.Error);
 
             //  1. Режим работы
             double nom = rf.NearestNominal(x.LoadNormalA);
             double lim = rf.MaxWorking(x.PrimaryA);
-            Add(aea.ahu.cM(), aea.ahu.cm(), Fmt(x.LoadNormalA, aea.ahu.cN()) + aea.ahu.cn() + Fmt(x.PrimaryA, aea.ahu.cN()) + aea.ahu.cO() + Fmt(100 * x.LoadNormalA / x.PrimaryA, aea.ahu.G()) + aea.ahu.co(),
-                aea.ahu.cP() + Fmt(x.PrimaryA, aea.ahu.cN()) + aea.ahu.cp(), rf.PrimarySource,
+            Add(CoreStringTable.cM(), CoreStringTable.cm(), Fmt(x.LoadNormalA, CoreStringTable.cN()) + CoreStringTable.cn() + Fmt(x.PrimaryA, CoreStringTable.cN()) + CoreStringTable.cO() + Fmt(100 * x.LoadNormalA / x.PrimaryA, CoreStringTable.G()) + CoreStringTable.co(),
+                CoreStringTable.cP() + Fmt(x.PrimaryA, CoreStringTable.cN()) + CoreStringTable.cp(), rf.PrimarySource,
                 x.LoadNormalA <= 0 ? CtCheckState.NoData : (x.LoadNormalA <= x.PrimaryA + 1e-9 ? CtCheckState.Ok : CtCheckState.Error));
             // Repair-mode load is compared with the maximum working current derived from the
             // primary rating, not with the rating itself.
             if (x.LoadRepairA is double repair)
-                Add(aea.ahu.cM(), aea.ahu.cQ(), Fmt(repair, aea.ahu.cN()) + aea.ahu.cp(), aea.ahu.cq() + Fmt(lim, aea.ahu.cN()) + aea.ahu.cp(), rf.MaxWorkingSource,
+                Add(CoreStringTable.cM(), CoreStringTable.cQ(), Fmt(repair, CoreStringTable.cN()) + CoreStringTable.cp(), CoreStringTable.cq() + Fmt(lim, CoreStringTable.cN()) + CoreStringTable.cp(), rf.MaxWorkingSource,
                     repair <= lim + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
 
             //  1a. Завышение номинала ТТ относительно расчётной нагрузки
@@ -53,22 +54,22 @@ using System.Globalization;
             // voltage it is a Warning.
             if (r.Inflated) {
                 bool from1000 = x.VoltageKv >= rf.SecondaryFromKv - 1e-9;
-                Add(aea.ahu.cM(), aea.ahu.cR(), aea.ahu.cr() + Fmt(nom, aea.ahu.cN()) + aea.ahu.cS() + Fmt(x.PrimaryA, aea.ahu.cN()) + aea.ahu.cs(),
-                    from1000 ? aea.ahu.cU() : aea.ahu.cT() + Fmt(rf.SecondaryFromKv, aea.ahu.cN()) + aea.ahu.ct(), rf.SecondarySource, from1000 ? CtCheckState.Info : CtCheckState.Warning);
-            } else if (x.LoadNormalA > 0) Add(aea.ahu.cM(), aea.ahu.cR(), Fmt(x.PrimaryA, aea.ahu.cN()) + aea.ahu.cu() + Fmt(x.LoadNormalA, aea.ahu.cN()) + aea.ahu.cp(), aea.ahu.C(), rf.PrimarySource, CtCheckState.Ok);
+                Add(CoreStringTable.cM(), CoreStringTable.cR(), CoreStringTable.cr() + Fmt(nom, CoreStringTable.cN()) + CoreStringTable.cS() + Fmt(x.PrimaryA, CoreStringTable.cN()) + CoreStringTable.cs(),
+                    from1000 ? CoreStringTable.cU() : CoreStringTable.cT() + Fmt(rf.SecondaryFromKv, CoreStringTable.cN()) + CoreStringTable.ct(), rf.SecondarySource, from1000 ? CtCheckState.Info : CtCheckState.Warning);
+            } else if (x.LoadNormalA > 0) Add(CoreStringTable.cM(), CoreStringTable.cR(), Fmt(x.PrimaryA, CoreStringTable.cN()) + CoreStringTable.cu() + Fmt(x.LoadNormalA, CoreStringTable.cN()) + CoreStringTable.cp(), CoreStringTable.C(), rf.PrimarySource, CtCheckState.Ok);
 
             //  2. Ток вторичной цепи в нормальном и ремонтном режимах
             r.SecondaryAtNormalA = x.LoadNormalA / r.Ratio;
             if (rule != null && x.LoadNormalA > 0)
-                Add(aea.ahu.cV(), aea.ahu.cv(), Fmt(r.SecondaryAtNormalA, aea.ahu.cN()) + aea.ahu.cW() + Fmt(PercentOfMeter(r.SecondaryAtNormalA), aea.ahu.G()) + aea.ahu.cw(),
-                    aea.ahu.cX() + Fmt(rule.AtMaxPercent, aea.ahu.cN()) + aea.ahu.cx(), rf.SecondarySource,
+                Add(CoreStringTable.cV(), CoreStringTable.cv(), Fmt(r.SecondaryAtNormalA, CoreStringTable.cN()) + CoreStringTable.cW() + Fmt(PercentOfMeter(r.SecondaryAtNormalA), CoreStringTable.G()) + CoreStringTable.cw(),
+                    CoreStringTable.cX() + Fmt(rule.AtMaxPercent, CoreStringTable.cN()) + CoreStringTable.cx(), rf.SecondarySource,
                     PercentOfMeter(r.SecondaryAtNormalA) >= rule.AtMaxPercent - 1e-9 ? CtCheckState.Ok : (r.Inflated ? CtCheckState.Error : CtCheckState.Info));
             if (x.LoadRepairA is double repair2) {
                 // Repair-mode secondary current is limited by the meter's maximum current rather
                 // than its nominal current.
                 r.SecondaryAtRepairA = repair2 / r.Ratio;
-                Add(aea.ahu.cV(), aea.ahu.cY(), Fmt(r.SecondaryAtRepairA, aea.ahu.cN()) + aea.ahu.cp(), aea.ahu.cy() + Fmt(x.MeterMaxA, aea.ahu.cN()) + aea.ahu.cp(),
-                    aea.ahu.cZ(), r.SecondaryAtRepairA <= x.MeterMaxA + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
+                Add(CoreStringTable.cV(), CoreStringTable.cY(), Fmt(r.SecondaryAtRepairA, CoreStringTable.cN()) + CoreStringTable.cp(), CoreStringTable.cy() + Fmt(x.MeterMaxA, CoreStringTable.cN()) + CoreStringTable.cp(),
+                    CoreStringTable.cZ(), r.SecondaryAtRepairA <= x.MeterMaxA + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
             }
 
             //  3. Минимальная нагрузка относительно нормируемой точки
@@ -76,14 +77,14 @@ using System.Globalization;
                 // The primary current needed to reach the rule's minimum secondary point. For
                 // example, 5% of 5 A with ratio 200/5 = 40 gives 0.25 A·40 = 10 A.
                 r.RequiredMinPrimaryA = rule.AtMinPercent / 100.0 * x.MeterNominalA * r.Ratio;
-                var expr = aea.ahu.cX() + Fmt(rule.AtMinPercent, aea.ahu.cN()) + aea.ahu.cz() + Fmt(rule.AtMinPercent / 100.0 * x.MeterNominalA, aea.ahu.cN()) + aea.ahu.DA() + Fmt(r.RequiredMinPrimaryA, aea.ahu.cN()) + aea.ahu.Da();
+                var expr = CoreStringTable.cX() + Fmt(rule.AtMinPercent, CoreStringTable.cN()) + CoreStringTable.cz() + Fmt(rule.AtMinPercent / 100.0 * x.MeterNominalA, CoreStringTable.cN()) + CoreStringTable.DA() + Fmt(r.RequiredMinPrimaryA, CoreStringTable.cN()) + CoreStringTable.Da();
                 if (x.LoadMinA is double min) {
                     r.SecondaryAtMinA = min / r.Ratio;
-                    Add(aea.ahu.cV(), aea.ahu.DB(), Fmt(r.SecondaryAtMinA, aea.ahu.cN()) + aea.ahu.cW() + Fmt(PercentOfMeter(r.SecondaryAtMinA), aea.ahu.Db()) + aea.ahu.cw(), expr,
+                    Add(CoreStringTable.cV(), CoreStringTable.DB(), Fmt(r.SecondaryAtMinA, CoreStringTable.cN()) + CoreStringTable.cW() + Fmt(PercentOfMeter(r.SecondaryAtMinA), CoreStringTable.Db()) + CoreStringTable.cw(), expr,
                         rf.SecondarySource, PercentOfMeter(r.SecondaryAtMinA) >= rule.AtMinPercent - 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
                 }
                 else
-                    Add(aea.ahu.cV(), aea.ahu.DB(), aea.ahu.DC(), expr, rf.SecondarySource, CtCheckState.NoData);
+                    Add(CoreStringTable.cV(), CoreStringTable.DB(), CoreStringTable.DC(), expr, rf.SecondarySource, CtCheckState.NoData);
             }
 
             //  4. Класс точности счётчика
@@ -92,20 +93,20 @@ using System.Globalization;
                 // Start, NormedFrom and FullFrom are fractions of the meter nominal current. They
                 // are shown multiplied by 1000, that is, in mA.
                 double from1 = mc.Start * x.MeterNominalA, norm = mc.NormedFrom * x.MeterNominalA, full = mc.FullFrom * x.MeterNominalA;
-                string expr = aea.ahu.Dc() + Fmt(from1 * 1000, aea.ahu.cN()) + aea.ahu.DD() + Fmt(from1 * r.Ratio, aea.ahu.cN()) + aea.ahu.Dd() +
-                    Fmt(norm * 1000, aea.ahu.cN()) + aea.ahu.DD() + Fmt(norm * r.Ratio, aea.ahu.cN()) + aea.ahu.DE() + Fmt(mc.NormedError, aea.ahu.cN()) +
-                    aea.ahu.De() + Fmt(full, aea.ahu.cN()) + aea.ahu.cO() + Fmt(full * r.Ratio, aea.ahu.cN()) + aea.ahu.DE() + Fmt(mc.FullError, aea.ahu.cN()) + aea.ahu.cx();
+                string expr = CoreStringTable.Dc() + Fmt(from1 * 1000, CoreStringTable.cN()) + CoreStringTable.DD() + Fmt(from1 * r.Ratio, CoreStringTable.cN()) + CoreStringTable.Dd() +
+                    Fmt(norm * 1000, CoreStringTable.cN()) + CoreStringTable.DD() + Fmt(norm * r.Ratio, CoreStringTable.cN()) + CoreStringTable.DE() + Fmt(mc.NormedError, CoreStringTable.cN()) +
+                    CoreStringTable.De() + Fmt(full, CoreStringTable.cN()) + CoreStringTable.cO() + Fmt(full * r.Ratio, CoreStringTable.cN()) + CoreStringTable.DE() + Fmt(mc.FullError, CoreStringTable.cN()) + CoreStringTable.cx();
                 if (x.LoadMinA is double min) {
                     double secAtMin = min / r.Ratio;
                     // Below Start the load is an Error and below NormedFrom it is a Warning.
                     // Between NormedFrom and FullFrom it only changes which error limit the text
                     // quotes.
                     CtCheckState st = secAtMin < from1 ? CtCheckState.Error : (secAtMin < norm ? CtCheckState.Warning : CtCheckState.Ok);
-                    string meas = secAtMin < from1 ? aea.ahu.DG() : secAtMin < norm ? aea.ahu.Df() :
-                        secAtMin < full ? (aea.ahu.DF() + Fmt(mc.NormedError, aea.ahu.cN()) + aea.ahu.cx()) : (aea.ahu.DF() + Fmt(mc.FullError, aea.ahu.cN()) + aea.ahu.cx());
-                    Add(aea.ahu.Dg(), aea.ahu.DH() + x.MeterClass, Fmt(secAtMin * 1000, aea.ahu.G()) + aea.ahu.Dh() + meas, expr, mc.Source, st);
+                    string meas = secAtMin < from1 ? CoreStringTable.DG() : secAtMin < norm ? CoreStringTable.Df() :
+                        secAtMin < full ? (CoreStringTable.DF() + Fmt(mc.NormedError, CoreStringTable.cN()) + CoreStringTable.cx()) : (CoreStringTable.DF() + Fmt(mc.FullError, CoreStringTable.cN()) + CoreStringTable.cx());
+                    Add(CoreStringTable.Dg(), CoreStringTable.DH() + x.MeterClass, Fmt(secAtMin * 1000, CoreStringTable.G()) + CoreStringTable.Dh() + meas, expr, mc.Source, st);
                 } else
-                    Add(aea.ahu.Dg(), aea.ahu.DH() + x.MeterClass, aea.ahu.DC(), expr, mc.Source, CtCheckState.Info);
+                    Add(CoreStringTable.Dg(), CoreStringTable.DH() + x.MeterClass, CoreStringTable.DC(), expr, mc.Source, CtCheckState.Info);
             }
 
             //  5. Погрешности ТТ по току и углу
@@ -115,15 +116,15 @@ using System.Globalization;
                 // because ErrorAt looks up the CT class curve.
                 pointPercent = 100 * locMin / x.PrimaryA;
                 CtCalcReference.ClassPoint pt = rf.ErrorAt(x.CtClass, pointPercent);
-                Add(aea.ahu.Dg(), aea.ahu.DI() + x.CtClass, Fmt(pointPercent, aea.ahu.Db()) + aea.ahu.Di() + (pt != null ? aea.ahu.Dj() + Fmt(pt.Current, aea.ahu.cN()) + aea.ahu.DK() + Fmt(pt.Angle, aea.ahu.cN()) + aea.ahu.Dk() : aea.ahu.DJ()),
-                    aea.ahu.C(), rf.CtClassSource, pt != null ? CtCheckState.Ok : CtCheckState.Error);
+                Add(CoreStringTable.Dg(), CoreStringTable.DI() + x.CtClass, Fmt(pointPercent, CoreStringTable.Db()) + CoreStringTable.Di() + (pt != null ? CoreStringTable.Dj() + Fmt(pt.Current, CoreStringTable.cN()) + CoreStringTable.DK() + Fmt(pt.Angle, CoreStringTable.cN()) + CoreStringTable.Dk() : CoreStringTable.DJ()),
+                    CoreStringTable.C(), rf.CtClassSource, pt != null ? CtCheckState.Ok : CtCheckState.Error);
             }
             if (x.LoadNormalA > 0) {
                 CtCalcReference.ClassPoint pt = rf.ErrorAt(x.CtClass, 100 * x.LoadNormalA / x.PrimaryA);
                 // When no class point covers the normal load, no line is added at all.
                 if (pt != null)
-                    Add(aea.ahu.Dg(), aea.ahu.DL(), Fmt(100 * x.LoadNormalA / x.PrimaryA, aea.ahu.G()) + aea.ahu.Dl() + Fmt(pt.Current, aea.ahu.cN()) + aea.ahu.DK() + Fmt(pt.Angle, aea.ahu.cN()) + aea.ahu.Dk(),
-                        aea.ahu.C(), rf.CtClassSource, CtCheckState.Info);
+                    Add(CoreStringTable.Dg(), CoreStringTable.DL(), Fmt(100 * x.LoadNormalA / x.PrimaryA, CoreStringTable.G()) + CoreStringTable.Dl() + Fmt(pt.Current, CoreStringTable.cN()) + CoreStringTable.DK() + Fmt(pt.Angle, CoreStringTable.cN()) + CoreStringTable.Dk(),
+                        CoreStringTable.C(), rf.CtClassSource, CtCheckState.Info);
             }
 
             //  6. Нагрузка во вторичной цепи
@@ -141,42 +142,42 @@ using System.Globalization;
                 r.BurdenUpperVa = x.RatedBurdenVa * rf.BurdenUpperPercent / 100;
                 // A passport lower limit, when given, replaces the percentage-based lower bound.
                 r.BurdenLowerVa = x.PassportLowerBurdenVa ?? x.RatedBurdenVa * rf.BurdenLowerPercent / 100;
-                Add(aea.ahu.DM(), aea.ahu.Dm(), Fmt(x.WireSectionMm2, aea.ahu.cN()) + aea.ahu.DN(), aea.ahu.cX() + Fmt(rf.MinSectionMm2, aea.ahu.cN()) + aea.ahu.Dn(), rf.MinSectionSource,
+                Add(CoreStringTable.DM(), CoreStringTable.Dm(), Fmt(x.WireSectionMm2, CoreStringTable.cN()) + CoreStringTable.DN(), CoreStringTable.cX() + Fmt(rf.MinSectionMm2, CoreStringTable.cN()) + CoreStringTable.Dn(), rf.MinSectionSource,
                     x.WireSectionMm2 >= rf.MinSectionMm2 - 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
-                Add(aea.ahu.DM(), aea.ahu.DO(), aea.ahu.Do() + Fmt(r.WireOhm, aea.ahu.DP()) + aea.ahu.Dp() + Fmt(x.WireLengthFactor * x.WireLengthM, aea.ahu.Db()) + aea.ahu.DQ() +
-                    Fmt(r.MeterOhm, aea.ahu.Dq()) + aea.ahu.DR() + Fmt(x.ContactOhm, aea.ahu.cN()) + aea.ahu.Dr() + (x.ExtraBurdenVa > 0 ? aea.ahu.DS() + Fmt(x.ExtraBurdenVa / i2, aea.ahu.DP()) + aea.ahu.Dr() : aea.ahu.C()) +
-                    aea.ahu.Ds() + Fmt(r.TotalOhm, aea.ahu.DP()) + aea.ahu.Dr(), aea.ahu.C(), aea.ahu.C(), CtCheckState.Info);
+                Add(CoreStringTable.DM(), CoreStringTable.DO(), CoreStringTable.Do() + Fmt(r.WireOhm, CoreStringTable.DP()) + CoreStringTable.Dp() + Fmt(x.WireLengthFactor * x.WireLengthM, CoreStringTable.Db()) + CoreStringTable.DQ() +
+                    Fmt(r.MeterOhm, CoreStringTable.Dq()) + CoreStringTable.DR() + Fmt(x.ContactOhm, CoreStringTable.cN()) + CoreStringTable.Dr() + (x.ExtraBurdenVa > 0 ? CoreStringTable.DS() + Fmt(x.ExtraBurdenVa / i2, CoreStringTable.DP()) + CoreStringTable.Dr() : CoreStringTable.C()) +
+                    CoreStringTable.Ds() + Fmt(r.TotalOhm, CoreStringTable.DP()) + CoreStringTable.Dr(), CoreStringTable.C(), CoreStringTable.C(), CtCheckState.Info);
                 // Exceeding the upper bound is an Error. Falling below the lower bound is only a
                 // Warning plus an extra hint line.
                 bool low = r.BurdenVa < r.BurdenLowerVa - 1e-9, hi = r.BurdenVa > r.BurdenUpperVa + 1e-9;
-                Add(aea.ahu.DM(), aea.ahu.DT(), Fmt(r.BurdenVa, aea.ahu.Db()) + aea.ahu.Dt() + Fmt(100 * r.BurdenVa / x.RatedBurdenVa, aea.ahu.G()) + aea.ahu.DU() + Fmt(x.RatedBurdenVa, aea.ahu.cN()) + aea.ahu.Du(),
-                    aea.ahu.DV() + Fmt(r.BurdenLowerVa, aea.ahu.Db()) + aea.ahu.Dv() + Fmt(r.BurdenUpperVa, aea.ahu.Db()) + aea.ahu.Du() + (x.PassportLowerBurdenVa.HasValue ? aea.ahu.DW() : aea.ahu.C()),
+                Add(CoreStringTable.DM(), CoreStringTable.DT(), Fmt(r.BurdenVa, CoreStringTable.Db()) + CoreStringTable.Dt() + Fmt(100 * r.BurdenVa / x.RatedBurdenVa, CoreStringTable.G()) + CoreStringTable.DU() + Fmt(x.RatedBurdenVa, CoreStringTable.cN()) + CoreStringTable.Du(),
+                    CoreStringTable.DV() + Fmt(r.BurdenLowerVa, CoreStringTable.Db()) + CoreStringTable.Dv() + Fmt(r.BurdenUpperVa, CoreStringTable.Db()) + CoreStringTable.Du() + (x.PassportLowerBurdenVa.HasValue ? CoreStringTable.DW() : CoreStringTable.C()),
                     hi ? rf.BurdenUpperSource : rf.BurdenSource, hi ? CtCheckState.Error : (low ? CtCheckState.Warning : CtCheckState.Ok));
                 if (low)
-                    Add(aea.ahu.DM(), aea.ahu.Dw(), aea.ahu.DX() + Fmt(r.BurdenLowerVa - r.BurdenVa, aea.ahu.Db()) + aea.ahu.Du(), aea.ahu.Dx(), rf.BurdenLowerNote, CtCheckState.Info);
+                    Add(CoreStringTable.DM(), CoreStringTable.Dw(), CoreStringTable.DX() + Fmt(r.BurdenLowerVa - r.BurdenVa, CoreStringTable.Db()) + CoreStringTable.Du(), CoreStringTable.Dx(), rf.BurdenLowerNote, CtCheckState.Info);
             } else
-                Add(aea.ahu.DM(), aea.ahu.DT(), aea.ahu.DY(), aea.ahu.C(), rf.BurdenSource, CtCheckState.NoData);
+                Add(CoreStringTable.DM(), CoreStringTable.DT(), CoreStringTable.DY(), CoreStringTable.C(), rf.BurdenSource, CtCheckState.NoData);
 
             //  7. Стойкость к токам короткого замыкания (для сетей выше 1 кВ)
             if (x.VoltageKv <= 1) {
-                Add(aea.ahu.Dy(), aea.ahu.DZ(), aea.ahu.Dz(), aea.ahu.C(), rf.ShortCircuitApplySource, CtCheckState.Info);
+                Add(CoreStringTable.Dy(), CoreStringTable.DZ(), CoreStringTable.Dz(), CoreStringTable.C(), rf.ShortCircuitApplySource, CtCheckState.Info);
                 return r;
             }
             // Without a positive Ik none of the short-circuit values can be computed.
             if (x.ShortCircuitKa is not double ik || ik <= 0) {
-                Add(aea.ahu.Dy(), aea.ahu.DZ(), aea.ahu.dA(), aea.ahu.da(), rf.ShortCircuitApplySource, CtCheckState.NoData);
+                Add(CoreStringTable.Dy(), CoreStringTable.DZ(), CoreStringTable.dA(), CoreStringTable.da(), rf.ShortCircuitApplySource, CtCheckState.NoData);
                 return r;
             }
             // For example, Ik = 10 kA and Kud = 1.8 give √2·10·1.8 ≈ 25.46 kA.
             r.PeakKa = Math.Sqrt(2) * ik * x.Kud;                                   // iуд = √2·Iк·Kуд
             if (x.DynamicKa is double dyn2)
-                Add(aea.ahu.Dy(), aea.ahu.dB(), aea.ahu.db() + Fmt(r.PeakKa, aea.ahu.Db()) + aea.ahu.dC() + Fmt(x.Kud, aea.ahu.cN()) + aea.ahu.Bk(), aea.ahu.dc() + Fmt(dyn2, aea.ahu.cN()) + aea.ahu.dD(),
-                    rf.ShortCircuitFormulaSource + aea.ahu.ac() + rf.PeakSource, r.PeakKa <= dyn2 + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
+                Add(CoreStringTable.Dy(), CoreStringTable.dB(), CoreStringTable.db() + Fmt(r.PeakKa, CoreStringTable.Db()) + CoreStringTable.dC() + Fmt(x.Kud, CoreStringTable.cN()) + CoreStringTable.Bk(), CoreStringTable.dc() + Fmt(dyn2, CoreStringTable.cN()) + CoreStringTable.dD(),
+                    rf.ShortCircuitFormulaSource + CoreStringTable.ac() + rf.PeakSource, r.PeakKa <= dyn2 + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
             else
-                Add(aea.ahu.Dy(), aea.ahu.dB(), aea.ahu.db() + Fmt(r.PeakKa, aea.ahu.Db()) + aea.ahu.dD(), aea.ahu.dd(), rf.PeakSource, CtCheckState.NoData);
+                Add(CoreStringTable.Dy(), CoreStringTable.dB(), CoreStringTable.db() + Fmt(r.PeakKa, CoreStringTable.Db()) + CoreStringTable.dD(), CoreStringTable.dd(), rf.PeakSource, CtCheckState.NoData);
             // The dynamic check above is already recorded. Only the thermal part stops here.
             if (x.ThermalKa is not double kMax || x.ThermalTimeSec <= 0) {
-                Add(aea.ahu.Dy(), aea.ahu.df(), aea.ahu.dk(), aea.ahu.dL(), rf.ShortCircuitFormulaSource, CtCheckState.NoData);
+                Add(CoreStringTable.Dy(), CoreStringTable.df(), CoreStringTable.dk(), CoreStringTable.dL(), rf.ShortCircuitFormulaSource, CtCheckState.NoData);
                 return r;
             }
             // When no trip time is given, the reference default is used and its note is cited as
@@ -194,11 +195,11 @@ using System.Globalization;
             // This uses the rated time rather than tp, so it does not depend on the chosen trip
             // time.
             r.MaxTripTimeSec = MaxTripTime(ik, x.TaSec, kMax, x.ThermalTimeSec);
-            var tripExpr = x.TripTimeSec.HasValue ? aea.ahu.dE() + Fmt(tp, aea.ahu.cN()) + aea.ahu.dF() : aea.ahu.dE() + Fmt(tp, aea.ahu.cN()) + aea.ahu.de();
-            Add(aea.ahu.Dy(), aea.ahu.df(), aea.ahu.dG() + Fmt(r.JouleKa2s, aea.ahu.G()) + aea.ahu.dg() + tripExpr + aea.ahu.dH() + Fmt(r.ThermalEquivalentKa, aea.ahu.Db()) + aea.ahu.dD(),
-                aea.ahu.cP() + Fmt(limit, aea.ahu.G()) + aea.ahu.dh() + Fmt(kMax, aea.ahu.cN()) + aea.ahu.dI() + Fmt(x.ThermalTimeSec, aea.ahu.cN()) + aea.ahu.di(),
-                rf.ShortCircuitFormulaSource + (!x.TripTimeSec.HasValue ? aea.ahu.ac() + rf.TripTimeDefaultNote : aea.ahu.ac() + rf.TripTimeSource), r.JouleKa2s <= limit + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
-            Add(aea.ahu.Dy(), aea.ahu.dJ(), r.MaxTripTimeSec <= 0 ? aea.ahu.dK() : aea.ahu.dj() + Fmt(r.MaxTripTimeSec, aea.ahu.G()) + aea.ahu.dF(), aea.ahu.C(), rf.TripTimeSource, CtCheckState.Info);
+            var tripExpr = x.TripTimeSec.HasValue ? CoreStringTable.dE() + Fmt(tp, CoreStringTable.cN()) + CoreStringTable.dF() : CoreStringTable.dE() + Fmt(tp, CoreStringTable.cN()) + CoreStringTable.de();
+            Add(CoreStringTable.Dy(), CoreStringTable.df(), CoreStringTable.dG() + Fmt(r.JouleKa2s, CoreStringTable.G()) + CoreStringTable.dg() + tripExpr + CoreStringTable.dH() + Fmt(r.ThermalEquivalentKa, CoreStringTable.Db()) + CoreStringTable.dD(),
+                CoreStringTable.cP() + Fmt(limit, CoreStringTable.G()) + CoreStringTable.dh() + Fmt(kMax, CoreStringTable.cN()) + CoreStringTable.dI() + Fmt(x.ThermalTimeSec, CoreStringTable.cN()) + CoreStringTable.di(),
+                rf.ShortCircuitFormulaSource + (!x.TripTimeSec.HasValue ? CoreStringTable.ac() + rf.TripTimeDefaultNote : CoreStringTable.ac() + rf.TripTimeSource), r.JouleKa2s <= limit + 1e-9 ? CtCheckState.Ok : CtCheckState.Error);
+            Add(CoreStringTable.Dy(), CoreStringTable.dJ(), r.MaxTripTimeSec <= 0 ? CoreStringTable.dK() : CoreStringTable.dj() + Fmt(r.MaxTripTimeSec, CoreStringTable.G()) + CoreStringTable.dF(), CoreStringTable.C(), rf.TripTimeSource, CtCheckState.Info);
             return r;
         }
 

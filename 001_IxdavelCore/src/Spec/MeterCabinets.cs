@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Spec;
 
@@ -14,12 +15,12 @@ public static class MeterCabinets
     /// </summary>
     private const string Doc = "СТП 33243.20.262-17";
 
-    private static string PhaseCode(int phases) => phases == 3 ? aea.ahu.w() : aea.ahu.W();
+    private static string PhaseCode(int phases) => phases == 3 ? CoreStringTable.w() : CoreStringTable.W();
     /// <summary>
     /// Orders cabinet codes for the two-cabinet set key, so the key is the same whatever order
     /// Split returned them in; unknown codes sort last with rank 4.
     /// </summary>
-    private static int CabinetRank(string cabinet) => cabinet == aea.ahu.W() ? 0 : cabinet == aea.ahu.w() ? 1 : cabinet == aea.ahu.X() ? 2 : cabinet == aea.ahu.x() ? 3 : 4;
+    private static int CabinetRank(string cabinet) => cabinet == CoreStringTable.W() ? 0 : cabinet == CoreStringTable.w() ? 1 : cabinet == CoreStringTable.X() ? 2 : cabinet == CoreStringTable.x() ? 3 : 4;
 
     /// <summary>Размещение счётчиков по шкафам.</summary>
     public static List<string> Split(int single, int three)
@@ -28,26 +29,26 @@ public static class MeterCabinets
         int total = single + three;
         List<string> lows = new();
         if (total == 1)
-            lows.Add(single == 1 ? aea.ahu.W() : aea.ahu.w());
+            lows.Add(single == 1 ? CoreStringTable.W() : CoreStringTable.w());
         else if (total == 2)
-            lows.Add(single == 2 ? aea.ahu.X() : single == 1 ? aea.ahu.x() : aea.ahu.Y());
+            lows.Add(single == 2 ? CoreStringTable.X() : single == 1 ? CoreStringTable.x() : CoreStringTable.Y());
         else if (total == 3)
         {
             // With three meters, two single-phase meters share the first cabinet and the third
             // meter gets its own.
-            if (single >= 2) { lows.Add(aea.ahu.X()); lows.Add(single == 3 ? aea.ahu.W() : aea.ahu.w()); }
-            else if (single == 1) { lows.Add(aea.ahu.x()); lows.Add(aea.ahu.w()); }
-            else { lows.Add(aea.ahu.Y()); lows.Add(aea.ahu.w()); }
+            if (single >= 2) { lows.Add(CoreStringTable.X()); lows.Add(single == 3 ? CoreStringTable.W() : CoreStringTable.w()); }
+            else if (single == 1) { lows.Add(CoreStringTable.x()); lows.Add(CoreStringTable.w()); }
+            else { lows.Add(CoreStringTable.Y()); lows.Add(CoreStringTable.w()); }
         }
         else if (total >= 4)
         {
             // From four meters up, exactly two cabinets are always returned; callers cap the count
             // at four before calling.
-            if (single >= 4) { lows.Add(aea.ahu.X()); lows.Add(aea.ahu.X()); }
-            else if (single == 3) { lows.Add(aea.ahu.X()); lows.Add(aea.ahu.x()); }
-            else if (single == 2) { lows.Add(aea.ahu.x()); lows.Add(aea.ahu.x()); }
-            else if (single == 1) { lows.Add(aea.ahu.x()); lows.Add(aea.ahu.Y()); }
-            else { lows.Add(aea.ahu.Y()); lows.Add(aea.ahu.Y()); }
+            if (single >= 4) { lows.Add(CoreStringTable.X()); lows.Add(CoreStringTable.X()); }
+            else if (single == 3) { lows.Add(CoreStringTable.X()); lows.Add(CoreStringTable.x()); }
+            else if (single == 2) { lows.Add(CoreStringTable.x()); lows.Add(CoreStringTable.x()); }
+            else if (single == 1) { lows.Add(CoreStringTable.x()); lows.Add(CoreStringTable.Y()); }
+            else { lows.Add(CoreStringTable.Y()); lows.Add(CoreStringTable.Y()); }
         }
         return lows;
     }
@@ -57,7 +58,7 @@ public static class MeterCabinets
     public static List<InstallationInfo> Build(ReferenceData rf, IReadOnlyList<MeterAbonent> abonents, bool servicePole, string poleNumber, List<string>? warnings = null)
     {
         // Does nothing when no warnings list is passed, so callers may ignore warnings.
-        void Warn(string text) => warnings?.Add(aea.ahu.bO() + poleNumber + aea.ahu.aC() + text);
+        void Warn(string text) => warnings?.Add(CoreStringTable.bO() + poleNumber + CoreStringTable.aC() + text);
 
         List<InstallationInfo> result = new();
         // Without meter parts in the reference data, Parts.Add would throw on every key, so an
@@ -66,7 +67,7 @@ public static class MeterCabinets
             return result;
 
         // All pole-mounted meters share one cabinet assembly, added before the per-abonent ones.
-        List<MeterAbonent> onPole = abonents.Where(a => MeterKinds.Place(a.Kind) == aea.ahu.NQ()).ToList();
+        List<MeterAbonent> onPole = abonents.Where(a => MeterKinds.Place(a.Kind) == CoreStringTable.NQ()).ToList();
         if (onPole.Count > 0)
             result.Add(PoleCabinet(rf, onPole, servicePole, Warn));
 
@@ -75,11 +76,11 @@ public static class MeterCabinets
         foreach (MeterAbonent abonent in abonents)
         {
             string place = MeterKinds.Place(abonent.Kind);
-            if (place == aea.ahu.y())
+            if (place == CoreStringTable.y())
                 result.Add(BuildSingle(rf, abonent, Warn));
-            else if (place == aea.ahu.Z())
+            else if (place == CoreStringTable.Z())
                 result.Add(BuildPanel(rf, abonent, Warn));
-            else if (place == aea.ahu.z())
+            else if (place == CoreStringTable.z())
                 result.Add(BuildKit(rf, abonent));
         }
         return result;
@@ -90,8 +91,8 @@ public static class MeterCabinets
     {
         return new InstallationInfo
         {
-            Key = aea.ahu.C(), Title = title, Kind = aea.ahu.aA(), InstalledOn = aea.ahu.aa(),
-            Symbol = aea.ahu.aB(), Source = aea.ahu.ab() + (parts.Sources.Count > 0 ? aea.ahu.aC() + string.Join(aea.ahu.ac(), parts.Sources) : aea.ahu.C()), Note = note,
+            Key = CoreStringTable.C(), Title = title, Kind = CoreStringTable.aA(), InstalledOn = CoreStringTable.aa(),
+            Symbol = CoreStringTable.aB(), Source = CoreStringTable.ab() + (parts.Sources.Count > 0 ? CoreStringTable.aC() + string.Join(CoreStringTable.ac(), parts.Sources) : CoreStringTable.C()), Note = note,
         };
     }
 
@@ -110,15 +111,15 @@ public static class MeterCabinets
         // Only the first four meters are placed; the names of the rest go into the warning.
         if (meters.Count > 4)
         {
-            warn(string.Format(aea.ahu.aD(), meters.Count, aea.ahu.ab(),
-                string.Join(aea.ahu.L(), meters.Skip(4).Select(a => a.Who))));
+            warn(string.Format(CoreStringTable.aD(), meters.Count, CoreStringTable.ab(),
+                string.Join(CoreStringTable.L(), meters.Skip(4).Select(a => a.Who))));
             meters = meters.Take(4).ToList();
         }
 
         // A mix of plastic and other kinds is built as non-plastic and warned about.
         bool plastic = meters.All(a => MeterKinds.IsPlastic(a.Kind));
         if (!plastic && meters.Any(a => MeterKinds.IsPlastic(a.Kind)))
-            warn(aea.ahu.ad());
+            warn(CoreStringTable.ad());
 
         bool allCable = meters.All(a => a.Cable);
         bool mixedCable = !allCable && meters.Any(a => a.Cable);
@@ -130,85 +131,85 @@ public static class MeterCabinets
         bool twoCabinets = cabinets.Count == 2;
         Parts parts = new(rf);
         // Must be set before the Add calls below, since Swap is applied inside Add.
-        if (plastic) parts.Swap[aea.ahu.aE()] = aea.ahu.ae();            // основной корпус — пластиковый
+        if (plastic) parts.Swap[CoreStringTable.aE()] = CoreStringTable.ae();            // основной корпус — пластиковый
         foreach (string cabinet in cabinets)
-            parts.Add(aea.ahu.aF() + (plastic ? aea.ahu.aG() : aea.ahu.af()) + (cabinet.Contains(aea.ahu.ag()) ? aea.ahu.aH() : aea.ahu.W()), 1);
+            parts.Add(CoreStringTable.aF() + (plastic ? CoreStringTable.aG() : CoreStringTable.af()) + (cabinet.Contains(CoreStringTable.ag()) ? CoreStringTable.aH() : CoreStringTable.W()), 1);
 
         List<int> setsPerCabinet = new();
         foreach (string cabinet in cabinets)
         {
             // All-cable gives 1 set per cabinet and mixed gives 2; otherwise the count comes from
             // reference data, and 0 means missing and is warned.
-            int count = allCable ? 1 : mixedCable ? 2 : rf.MeterSets.TryGetValue(aea.ahu.ah(), out var entry) && entry.Item2.TryGetValue(cabinet, out var value) ? (int)value : 0;
-            if (count == 0) warn(aea.ahu.aI() + cabinet + aea.ahu.ai());
+            int count = allCable ? 1 : mixedCable ? 2 : rf.MeterSets.TryGetValue(CoreStringTable.ah(), out var entry) && entry.Item2.TryGetValue(cabinet, out var value) ? (int)value : 0;
+            if (count == 0) warn(CoreStringTable.aI() + cabinet + CoreStringTable.ai());
             setsPerCabinet.Add(count);
         }
 
         int sets = setsPerCabinet.Sum();
         // Example: two cabinets with counts 1 and 2 give sets = 3, so three of each part are
         // added.
-        if (sets > 0) parts.Add(plastic ? aea.ahu.aj() : aea.ahu.aJ(), sets);
-        if (plastic && sets > 0) parts.Add(aea.ahu.aK(), sets);
+        if (sets > 0) parts.Add(plastic ? CoreStringTable.aj() : CoreStringTable.aJ(), sets);
+        if (plastic && sets > 0) parts.Add(CoreStringTable.aK(), sets);
 
         int cabled = meters.Count(a => a.Cable);
         if (cabled > 0)
         {
             // Plastic cabinets take one part per cabinet, other cabinets one per cabled meter.
-            if (plastic) parts.Add(aea.ahu.ak(), cabinets.Count); else parts.Add(aea.ahu.aL(), cabled);
-            foreach (string cabinet in cabinets) parts.Add(cabinet.Contains(aea.ahu.ag()) ? aea.ahu.aM() : aea.ahu.al(), 1);
-            parts.Sources.Add(twoCabinets ? plastic ? aea.ahu.aO() : aea.ahu.an() : plastic ? aea.ahu.aN() : aea.ahu.am());
+            if (plastic) parts.Add(CoreStringTable.ak(), cabinets.Count); else parts.Add(CoreStringTable.aL(), cabled);
+            foreach (string cabinet in cabinets) parts.Add(cabinet.Contains(CoreStringTable.ag()) ? CoreStringTable.aM() : CoreStringTable.al(), 1);
+            parts.Sources.Add(twoCabinets ? plastic ? CoreStringTable.aO() : CoreStringTable.an() : plastic ? CoreStringTable.aN() : CoreStringTable.am());
         }
         else
-            parts.Sources.Add(twoCabinets ? plastic ? aea.ahu.aQ() : aea.ahu.ap() : plastic ? aea.ahu.aP() : aea.ahu.ao());
+            parts.Sources.Add(twoCabinets ? plastic ? CoreStringTable.aQ() : CoreStringTable.ap() : plastic ? CoreStringTable.aP() : CoreStringTable.ao());
 
-        parts.Add(aea.ahu.aq(), cabinets.Count);
+        parts.Add(CoreStringTable.aq(), cabinets.Count);
 
-        string placeCode = servicePole ? aea.ahu.ar() : aea.ahu.aR();
+        string placeCode = servicePole ? CoreStringTable.ar() : CoreStringTable.aR();
         bool found;
         // For mixed cable no kit is looked up; this warning replaces the not-found warning below.
         if (mixedCable)
         {
-            found = false; warn(aea.ahu.aS());
+            found = false; warn(CoreStringTable.aS());
         }
         else if (!allCable)
         {
-            found = twoCabinets ? parts.AddSet(aea.ahu.aT() + string.Join(aea.ahu.at(), cabinets.OrderBy(b => CabinetRank(b)))) : parts.AddSet(aea.ahu.@as() + placeCode + aea.ahu.n() + cabinets[0]);
+            found = twoCabinets ? parts.AddSet(CoreStringTable.aT() + string.Join(CoreStringTable.at(), cabinets.OrderBy(b => CabinetRank(b)))) : parts.AddSet(CoreStringTable.@as() + placeCode + CoreStringTable.n() + cabinets[0]);
         }
         else
         {
-            string phaseCode = three > 0 ? aea.ahu.w() : aea.ahu.W();
+            string phaseCode = three > 0 ? CoreStringTable.w() : CoreStringTable.W();
             // A two-cabinet kit is used only if every cabinet code has the marker and, with
             // three-phase meters present, no cabinet has code X.
             found = twoCabinets
-                ? cabinets.All(a => a.Contains(aea.ahu.ag())) && (three == 0 || !cabinets.Contains(aea.ahu.X())) && parts.AddSet(aea.ahu.au() + phaseCode)
-                : parts.AddSet(aea.ahu.aU() + placeCode + aea.ahu.n() + phaseCode);
+                ? cabinets.All(a => a.Contains(CoreStringTable.ag())) && (three == 0 || !cabinets.Contains(CoreStringTable.X())) && parts.AddSet(CoreStringTable.au() + phaseCode)
+                : parts.AddSet(CoreStringTable.aU() + placeCode + CoreStringTable.n() + phaseCode);
         }
 
-        if (!found && !mixedCable) warn(string.Format(aea.ahu.aV(), meters.Count, string.Join(aea.ahu.av(), cabinets), allCable ? aea.ahu.aw() : aea.ahu.aW(), aea.ahu.ab()));
+        if (!found && !mixedCable) warn(string.Format(CoreStringTable.aV(), meters.Count, string.Join(CoreStringTable.av(), cabinets), allCable ? CoreStringTable.aw() : CoreStringTable.aW(), CoreStringTable.ab()));
         // Bitwise & on bools evaluates both sides; the result is the same as &&.
-        if (twoCabinets & servicePole) warn(aea.ahu.aX());
-        parts.AddSet(twoCabinets ? aea.ahu.aY() : aea.ahu.ax(), 1);
+        if (twoCabinets & servicePole) warn(CoreStringTable.aX());
+        parts.AddSet(twoCabinets ? CoreStringTable.aY() : CoreStringTable.ax(), 1);
         // Only per-cabinet counts from 1 to 3 get an extra set.
-        foreach (int cabinetSets in setsPerCabinet.Where(a => a >= 1 && a <= 3)) parts.AddSet(aea.ahu.ay() + cabinetSets, 1);
-        parts.AddSet(twoCabinets ? aea.ahu.az() : aea.ahu.aZ(), 1);
-        if (!plastic && sets > 0) parts.AddSet(aea.ahu.BA(), sets);
+        foreach (int cabinetSets in setsPerCabinet.Where(a => a >= 1 && a <= 3)) parts.AddSet(CoreStringTable.ay() + cabinetSets, 1);
+        parts.AddSet(twoCabinets ? CoreStringTable.az() : CoreStringTable.aZ(), 1);
+        if (!plastic && sets > 0) parts.AddSet(CoreStringTable.BA(), sets);
 
-        string cabinetName = (twoCabinets ? aea.ahu.Bb() : cabinets[0].Contains(aea.ahu.ag()) ? aea.ahu.BB() : aea.ahu.Ba()) + aea.ahu.BC() + (plastic ? aea.ahu.BD() : aea.ahu.Bc()) + aea.ahu.Bd();
-        string title = string.Format(aea.ahu.BE(), cabinetName, meters.Count, string.Join(aea.ahu.av(), cabinets).Replace(aea.ahu.W(), aea.ahu.Be()).Replace(aea.ahu.w(), aea.ahu.BF()),
-            mixedCable ? aea.ahu.Bg() : allCable ? aea.ahu.BG() : aea.ahu.Bf(), sets);
-        return Fill(parts, NewInfo(parts, title, aea.ahu.BH()));
+        string cabinetName = (twoCabinets ? CoreStringTable.Bb() : cabinets[0].Contains(CoreStringTable.ag()) ? CoreStringTable.BB() : CoreStringTable.Ba()) + CoreStringTable.BC() + (plastic ? CoreStringTable.BD() : CoreStringTable.Bc()) + CoreStringTable.Bd();
+        string title = string.Format(CoreStringTable.BE(), cabinetName, meters.Count, string.Join(CoreStringTable.av(), cabinets).Replace(CoreStringTable.W(), CoreStringTable.Be()).Replace(CoreStringTable.w(), CoreStringTable.BF()),
+            mixedCable ? CoreStringTable.Bg() : allCable ? CoreStringTable.BG() : CoreStringTable.Bf(), sets);
+        return Fill(parts, NewInfo(parts, title, CoreStringTable.BH()));
     }
 
     /// <summary>Одиночный шкаф учёта; для счётчика без кабеля — предупреждение.</summary>
     private static InstallationInfo BuildSingle(ReferenceData rf, MeterAbonent abonent, Action<string> warn)
     {
         Parts parts = new(rf);
-        parts.Add(MeterKinds.IsPlastic(abonent.Kind) ? aea.ahu.BI() : aea.ahu.Bh(), 1);
-        parts.AddSet(aea.ahu.y(), 1);
+        parts.Add(MeterKinds.IsPlastic(abonent.Kind) ? CoreStringTable.BI() : CoreStringTable.Bh(), 1);
+        parts.AddSet(CoreStringTable.y(), 1);
         // A single cabinet with no cable is still built, only warned about.
         if (!abonent.Cable)
-            warn(aea.ahu.Bi() + abonent.Who + aea.ahu.BJ());
-        return Fill(parts, NewInfo(parts, aea.ahu.Bj() + (MeterKinds.IsPlastic(abonent.Kind) ? aea.ahu.BD() : aea.ahu.Bc()) + aea.ahu.BK() + abonent.Who + aea.ahu.Bk(), aea.ahu.BL()));
+            warn(CoreStringTable.Bi() + abonent.Who + CoreStringTable.BJ());
+        return Fill(parts, NewInfo(parts, CoreStringTable.Bj() + (MeterKinds.IsPlastic(abonent.Kind) ? CoreStringTable.BD() : CoreStringTable.Bc()) + CoreStringTable.BK() + abonent.Who + CoreStringTable.Bk(), CoreStringTable.BL()));
     }
 
     private static InstallationInfo BuildPanel(ReferenceData rf, MeterAbonent abonent, Action<string> warn)
@@ -216,27 +217,27 @@ public static class MeterCabinets
         Parts parts = new(rf);
         // A three-phase meter takes two boards; the second board adds one more set.
         int boards = abonent.Phases == 3 ? 2 : 1;
-        parts.Add(aea.ahu.Bh(), 1);                                              // корпус
-        parts.Add(aea.ahu.Bl(), boards);
-        parts.AddSet(aea.ahu.BM(), 1);
-        if (boards == 2) parts.AddSet(aea.ahu.Bm(), 1);
-        parts.AddSet(aea.ahu.BN(), 1);
-        parts.AddSet(aea.ahu.Bn(), 1);
+        parts.Add(CoreStringTable.Bh(), 1);                                              // корпус
+        parts.Add(CoreStringTable.Bl(), boards);
+        parts.AddSet(CoreStringTable.BM(), 1);
+        if (boards == 2) parts.AddSet(CoreStringTable.Bm(), 1);
+        parts.AddSet(CoreStringTable.BN(), 1);
+        parts.AddSet(CoreStringTable.Bn(), 1);
         // Here a cabled meter is the case that gets the warning, the opposite of BuildSingle.
         if (abonent.Cable)
-            warn(aea.ahu.BO() + abonent.Who + aea.ahu.Bo());
-        return Fill(parts, NewInfo(parts, string.Format(aea.ahu.BP(), boards, abonent.Who), aea.ahu.Bp()));
+            warn(CoreStringTable.BO() + abonent.Who + CoreStringTable.Bo());
+        return Fill(parts, NewInfo(parts, string.Format(CoreStringTable.BP(), boards, abonent.Who), CoreStringTable.Bp()));
     }
 
     private static InstallationInfo BuildKit(ReferenceData rf, MeterAbonent abonent)
     {
         Parts parts = new(rf);
         bool plastic = MeterKinds.IsPlastic(abonent.Kind);
-        parts.Add(plastic ? aea.ahu.BI() : aea.ahu.Bh(), 1);
+        parts.Add(plastic ? CoreStringTable.BI() : CoreStringTable.Bh(), 1);
         // The kit key is made from cable, material and phase codes; AddSet returns false if it is
         // missing, and that result is ignored.
-        parts.AddSet(aea.ahu.BQ() + (abonent.Cable ? aea.ahu.BR() : aea.ahu.Bq()) + aea.ahu.n() + (plastic ? aea.ahu.BS() : aea.ahu.Br()) + aea.ahu.n() + PhaseCode(abonent.Phases), 1);
-        return Fill(parts, NewInfo(parts, aea.ahu.Bj() + (plastic ? aea.ahu.BD() : aea.ahu.Bc()) + aea.ahu.Bs() + (abonent.Cable ? aea.ahu.Bt() : aea.ahu.BT()) + aea.ahu.BU() + (abonent.Phases == 3 ? aea.ahu.BV() : aea.ahu.Bu()) + aea.ahu.Bv() + abonent.Who + aea.ahu.Bk(), abonent.Cable ? aea.ahu.Bw() : aea.ahu.BW()));
+        parts.AddSet(CoreStringTable.BQ() + (abonent.Cable ? CoreStringTable.BR() : CoreStringTable.Bq()) + CoreStringTable.n() + (plastic ? CoreStringTable.BS() : CoreStringTable.Br()) + CoreStringTable.n() + PhaseCode(abonent.Phases), 1);
+        return Fill(parts, NewInfo(parts, CoreStringTable.Bj() + (plastic ? CoreStringTable.BD() : CoreStringTable.Bc()) + CoreStringTable.Bs() + (abonent.Cable ? CoreStringTable.Bt() : CoreStringTable.BT()) + CoreStringTable.BU() + (abonent.Phases == 3 ? CoreStringTable.BV() : CoreStringTable.Bu()) + CoreStringTable.Bv() + abonent.Who + CoreStringTable.Bk(), abonent.Cable ? CoreStringTable.Bw() : CoreStringTable.BW()));
     }
 
     /// <summary>Накопитель деталей сборки в порядке добавления.</summary>
@@ -262,7 +263,7 @@ public static class MeterCabinets
                 key = swapped;
             // An unknown part key throws, stopping the whole pole build.
             if (!_rf.MeterParts.ContainsKey(key))
-                throw new InvalidOperationException(aea.ahu.aDD() + key + aea.ahu.QR());
+                throw new InvalidOperationException(CoreStringTable.aDD() + key + CoreStringTable.QR());
             // The first add fixes the row position; later adds only increase the quantity.
             if (!_qty.ContainsKey(key))
             {
@@ -292,7 +293,7 @@ public static class MeterCabinets
             InstallationRow part = _rf.MeterParts[key];
             return new InstallationRow
             {
-                Pos = aea.ahu.C(), Designation = part.Designation, Name = part.Name, Qty = Math.Round(_qty[key], 3),
+                Pos = CoreStringTable.C(), Designation = part.Designation, Name = part.Name, Qty = Math.Round(_qty[key], 3),
                 Unit = part.Unit, MassKg = part.MassKg, Note = part.Note,
             };
         }

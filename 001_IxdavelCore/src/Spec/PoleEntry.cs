@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Ixdavel.Core.Reference;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Spec;
 
@@ -7,8 +8,8 @@ namespace Ixdavel.Core.Spec;
 public sealed class PoleEntry
 {
     public bool Branch { get; set; }                 // отпаечный столб
-    public string Number { get; set; } = aea.ahu.C();
-    public string Mark { get; set; } = aea.ahu.C();  // марка опоры
+    public string Number { get; set; } = CoreStringTable.C();
+    public string Mark { get; set; } = CoreStringTable.C();  // марка опоры
     public PoleOptions Options { get; set; } = new();
     /// <summary>
     /// Pairs of installation key and quantity; the list itself cannot be replaced.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ixdavel.Core.Text;
 
 namespace Ixdavel.Core.Spec;
 
@@ -18,7 +19,7 @@ public sealed class PoleOptions
     /// </summary>
     public int VariantIndex { get; set; }
 
-    public string IceRegion { get; set; } = aea.ahu.BX();
+    public string IceRegion { get; set; } = CoreStringTable.BX();
 
     /// <summary>
     /// Main and branch sections start empty, not null.

@@ -1,3 +1,5 @@
+using Ixdavel.Core.Text;
+
 namespace Ixdavel.Core.Spec;
 
 /// <summary>
@@ -5,17 +7,17 @@ namespace Ixdavel.Core.Spec;
 /// </summary>
 public sealed class SpecLine
 {
-    public string ItemKey { get; set; } = aea.ahu.C();
-    public string Name { get; set; } = aea.ahu.C();
-    public string Designation { get; set; } = aea.ahu.C();
-    public string Unit { get; set; } = aea.ahu.C();
-    public string Note { get; set; } = aea.ahu.C();
+    public string ItemKey { get; set; } = CoreStringTable.C();
+    public string Name { get; set; } = CoreStringTable.C();
+    public string Designation { get; set; } = CoreStringTable.C();
+    public string Unit { get; set; } = CoreStringTable.C();
+    public string Note { get; set; } = CoreStringTable.C();
     /// <summary>Источник (конструкторский документ).</summary>
-    public string Source { get; set; } = aea.ahu.C();
+    public string Source { get; set; } = CoreStringTable.C();
     public double Qty { get; set; }
     /// <summary>
     /// Null means the mass is unknown, not zero.
     /// </summary>
     public double? MassKg { get; set; }
-    public string ClampNote { get; set; } = aea.ahu.C();
+    public string ClampNote { get; set; } = CoreStringTable.C();
 }

@@ -1,9 +1,9 @@
-namespace aea {
+namespace Ixdavel.Core.Text {
     using System.Text;
     
     
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet=System.Runtime.InteropServices.CharSet.Auto)]
-    internal partial class ahu {
+    internal partial class CoreStringTable {
         
         /// <summary>
         /// Holds every entry's UTF-8 bytes back to back, read only through DecodeString. It must be
@@ -32,11 +32,11 @@ namespace aea {
         /// equal instances and must not compare them by reference.
         /// </summary>
         private static string DecodeString(int index, int offset, int length) {
-            string value = Encoding.UTF8.GetString(ahu.stringBytes, offset, length);
+            string value = Encoding.UTF8.GetString(CoreStringTable.stringBytes, offset, length);
             // Storing before returning is what makes each later call a single array read. Any
             // string, even an empty one, is non-null, so `??` never decodes the same slot twice on
             // one thread.
-            ahu.stringCache[index] = value;
+            CoreStringTable.stringCache[index] = value;
             return value;
         }
         
@@ -45,1433 +45,1433 @@ namespace aea {
             // in the file, and the offset equals the previous offset plus the previous length. For
             // example, a() starts at 0 + 166 = 166 and B() starts at 166 + 164 = 330. Changing one
             // entry's length means shifting the offset of every entry after it.
-            return ahu.stringCache[00] ?? DecodeString(00, 000, 166);
+            return CoreStringTable.stringCache[00] ?? DecodeString(00, 000, 166);
         }
         
         public static string a() {
-            return ahu.stringCache[01] ?? DecodeString(01, 166, 164);
+            return CoreStringTable.stringCache[01] ?? DecodeString(01, 166, 164);
         }
         
         public static string B() {
-            return ahu.stringCache[02] ?? DecodeString(02, 330, 137);
+            return CoreStringTable.stringCache[02] ?? DecodeString(02, 330, 137);
         }
         
         public static string b() {
-            return ahu.stringCache[03] ?? DecodeString(03, 467, 132);
+            return CoreStringTable.stringCache[03] ?? DecodeString(03, 467, 132);
         }
         
         public static string C() {
             // Length 0 decodes to the empty string, which is still non-null and so is cached.
             // Because nothing is consumed, c() starts at the same offset, 599.
-            return ahu.stringCache[04] ?? DecodeString(04, 599, 000);
+            return CoreStringTable.stringCache[04] ?? DecodeString(04, 599, 000);
         }
         
         public static string c() {
             // Shares offset 599 with C(), which takes no bytes, so this is the first entry after
             // B() that actually reads data: 467 + 132 = 599.
-            return ahu.stringCache[05] ?? DecodeString(05, 599, 69);
+            return CoreStringTable.stringCache[05] ?? DecodeString(05, 599, 69);
         }
         
         public static string D() {
-            return ahu.stringCache[06] ?? DecodeString(06, 668, 8);
+            return CoreStringTable.stringCache[06] ?? DecodeString(06, 668, 8);
         }
         
         public static string d() {
-            return ahu.stringCache[07] ?? DecodeString(07, 676, 19);
+            return CoreStringTable.stringCache[07] ?? DecodeString(07, 676, 19);
         }
         
         public static string E() {
-            return ahu.stringCache[08] ?? DecodeString(08, 695, 131);
+            return CoreStringTable.stringCache[08] ?? DecodeString(08, 695, 131);
         }
         
         public static string e() {
-            return ahu.stringCache[09] ?? DecodeString(09, 826, 14);
+            return CoreStringTable.stringCache[09] ?? DecodeString(09, 826, 14);
         }
         
         public static string F() {
-            return ahu.stringCache[10] ?? DecodeString(10, 840, 19);
+            return CoreStringTable.stringCache[10] ?? DecodeString(10, 840, 19);
         }
         
         public static string f() {
-            return ahu.stringCache[11] ?? DecodeString(11, 859, 5);
+            return CoreStringTable.stringCache[11] ?? DecodeString(11, 859, 5);
         }
         
         public static string G() {
-            return ahu.stringCache[12] ?? DecodeString(12, 864, 3);
+            return CoreStringTable.stringCache[12] ?? DecodeString(12, 864, 3);
         }
         
         public static string g() {
-            return ahu.stringCache[13] ?? DecodeString(13, 867, 5);
+            return CoreStringTable.stringCache[13] ?? DecodeString(13, 867, 5);
         }
         
         public static string H() {
-            return ahu.stringCache[14] ?? DecodeString(14, 872, 1);
+            return CoreStringTable.stringCache[14] ?? DecodeString(14, 872, 1);
         }
         
         public static string h() {
-            return ahu.stringCache[15] ?? DecodeString(15, 873, 5);
+            return CoreStringTable.stringCache[15] ?? DecodeString(15, 873, 5);
         }
         
         public static string I() {
-            return ahu.stringCache[16] ?? DecodeString(16, 878, 2);
+            return CoreStringTable.stringCache[16] ?? DecodeString(16, 878, 2);
         }
         
         public static string i() {
-            return ahu.stringCache[17] ?? DecodeString(17, 880, 3);
+            return CoreStringTable.stringCache[17] ?? DecodeString(17, 880, 3);
         }
         
         public static string J() {
-            return ahu.stringCache[18] ?? DecodeString(18, 883, 5);
+            return CoreStringTable.stringCache[18] ?? DecodeString(18, 883, 5);
         }
         
         public static string j() {
-            return ahu.stringCache[19] ?? DecodeString(19, 888, 3);
+            return CoreStringTable.stringCache[19] ?? DecodeString(19, 888, 3);
         }
         
         public static string K() {
-            return ahu.stringCache[20] ?? DecodeString(20, 891, 20);
+            return CoreStringTable.stringCache[20] ?? DecodeString(20, 891, 20);
         }
         
         public static string k() {
-            return ahu.stringCache[21] ?? DecodeString(21, 911, 45);
+            return CoreStringTable.stringCache[21] ?? DecodeString(21, 911, 45);
         }
         
         public static string L() {
-            return ahu.stringCache[22] ?? DecodeString(22, 956, 2);
+            return CoreStringTable.stringCache[22] ?? DecodeString(22, 956, 2);
         }
         
         public static string l() {
-            return ahu.stringCache[23] ?? DecodeString(23, 958, 5);
+            return CoreStringTable.stringCache[23] ?? DecodeString(23, 958, 5);
         }
         
         public static string M() {
-            return ahu.stringCache[24] ?? DecodeString(24, 963, 10);
+            return CoreStringTable.stringCache[24] ?? DecodeString(24, 963, 10);
         }
         
         public static string m() {
-            return ahu.stringCache[25] ?? DecodeString(25, 973, 8);
+            return CoreStringTable.stringCache[25] ?? DecodeString(25, 973, 8);
         }
         
         public static string N() {
-            return ahu.stringCache[26] ?? DecodeString(26, 981, 10);
+            return CoreStringTable.stringCache[26] ?? DecodeString(26, 981, 10);
         }
         
         public static string n() {
-            return ahu.stringCache[27] ?? DecodeString(27, 991, 1);
+            return CoreStringTable.stringCache[27] ?? DecodeString(27, 991, 1);
         }
         
         public static string O() {
-            return ahu.stringCache[28] ?? DecodeString(28, 992, 1);
+            return CoreStringTable.stringCache[28] ?? DecodeString(28, 992, 1);
         }
         
         public static string o() {
-            return ahu.stringCache[29] ?? DecodeString(29, 993, 4);
+            return CoreStringTable.stringCache[29] ?? DecodeString(29, 993, 4);
         }
         
         public static string P() {
-            return ahu.stringCache[30] ?? DecodeString(30, 997, 3);
+            return CoreStringTable.stringCache[30] ?? DecodeString(30, 997, 3);
         }
         
         public static string p() {
-            return ahu.stringCache[31] ?? DecodeString(31, 1000, 8);
+            return CoreStringTable.stringCache[31] ?? DecodeString(31, 1000, 8);
         }
         
         public static string Q() {
-            return ahu.stringCache[32] ?? DecodeString(32, 1008, 11);
+            return CoreStringTable.stringCache[32] ?? DecodeString(32, 1008, 11);
         }
         
         public static string q() {
-            return ahu.stringCache[33] ?? DecodeString(33, 1019, 12);
+            return CoreStringTable.stringCache[33] ?? DecodeString(33, 1019, 12);
         }
         
         public static string R() {
-            return ahu.stringCache[34] ?? DecodeString(34, 1031, 4);
+            return CoreStringTable.stringCache[34] ?? DecodeString(34, 1031, 4);
         }
         
         public static string r() {
-            return ahu.stringCache[35] ?? DecodeString(35, 1035, 18);
+            return CoreStringTable.stringCache[35] ?? DecodeString(35, 1035, 18);
         }
         
         public static string S() {
-            return ahu.stringCache[36] ?? DecodeString(36, 1053, 3);
+            return CoreStringTable.stringCache[36] ?? DecodeString(36, 1053, 3);
         }
         
         public static string s() {
-            return ahu.stringCache[37] ?? DecodeString(37, 1056, 6);
+            return CoreStringTable.stringCache[37] ?? DecodeString(37, 1056, 6);
         }
         
         public static string T() {
-            return ahu.stringCache[38] ?? DecodeString(38, 1062, 1);
+            return CoreStringTable.stringCache[38] ?? DecodeString(38, 1062, 1);
         }
         
         public static string t() {
-            return ahu.stringCache[39] ?? DecodeString(39, 1063, 14);
+            return CoreStringTable.stringCache[39] ?? DecodeString(39, 1063, 14);
         }
         
         public static string U() {
-            return ahu.stringCache[40] ?? DecodeString(40, 1077, 17);
+            return CoreStringTable.stringCache[40] ?? DecodeString(40, 1077, 17);
         }
         
         public static string u() {
-            return ahu.stringCache[41] ?? DecodeString(41, 1094, 20);
+            return CoreStringTable.stringCache[41] ?? DecodeString(41, 1094, 20);
         }
         
         public static string V() {
-            return ahu.stringCache[42] ?? DecodeString(42, 1114, 14);
+            return CoreStringTable.stringCache[42] ?? DecodeString(42, 1114, 14);
         }
         
         public static string v() {
-            return ahu.stringCache[43] ?? DecodeString(43, 1128, 7);
+            return CoreStringTable.stringCache[43] ?? DecodeString(43, 1128, 7);
         }
         
         public static string W() {
-            return ahu.stringCache[44] ?? DecodeString(44, 1135, 1);
+            return CoreStringTable.stringCache[44] ?? DecodeString(44, 1135, 1);
         }
         
         public static string w() {
-            return ahu.stringCache[45] ?? DecodeString(45, 1136, 1);
+            return CoreStringTable.stringCache[45] ?? DecodeString(45, 1136, 1);
         }
         
         public static string X() {
-            return ahu.stringCache[46] ?? DecodeString(46, 1137, 3);
+            return CoreStringTable.stringCache[46] ?? DecodeString(46, 1137, 3);
         }
         
         public static string x() {
-            return ahu.stringCache[47] ?? DecodeString(47, 1140, 3);
+            return CoreStringTable.stringCache[47] ?? DecodeString(47, 1140, 3);
         }
         
         public static string Y() {
-            return ahu.stringCache[48] ?? DecodeString(48, 1143, 3);
+            return CoreStringTable.stringCache[48] ?? DecodeString(48, 1143, 3);
         }
         
         public static string y() {
-            return ahu.stringCache[49] ?? DecodeString(49, 1146, 5);
+            return CoreStringTable.stringCache[49] ?? DecodeString(49, 1146, 5);
         }
         
         public static string Z() {
-            return ahu.stringCache[50] ?? DecodeString(50, 1151, 5);
+            return CoreStringTable.stringCache[50] ?? DecodeString(50, 1151, 5);
         }
         
         public static string z() {
-            return ahu.stringCache[51] ?? DecodeString(51, 1156, 4);
+            return CoreStringTable.stringCache[51] ?? DecodeString(51, 1156, 4);
         }
         
         public static string aA() {
-            return ahu.stringCache[52] ?? DecodeString(52, 1160, 8);
+            return CoreStringTable.stringCache[52] ?? DecodeString(52, 1160, 8);
         }
         
         public static string aa() {
-            return ahu.stringCache[53] ?? DecodeString(53, 1168, 26);
+            return CoreStringTable.stringCache[53] ?? DecodeString(53, 1168, 26);
         }
         
         public static string aB() {
-            return ahu.stringCache[54] ?? DecodeString(54, 1194, 6);
+            return CoreStringTable.stringCache[54] ?? DecodeString(54, 1194, 6);
         }
         
         public static string ab() {
-            return ahu.stringCache[55] ?? DecodeString(55, 1200, 22);
+            return CoreStringTable.stringCache[55] ?? DecodeString(55, 1200, 22);
         }
         
         public static string aC() {
-            return ahu.stringCache[56] ?? DecodeString(56, 1222, 2);
+            return CoreStringTable.stringCache[56] ?? DecodeString(56, 1222, 2);
         }
         
         public static string ac() {
-            return ahu.stringCache[57] ?? DecodeString(57, 1224, 2);
+            return CoreStringTable.stringCache[57] ?? DecodeString(57, 1224, 2);
         }
         
         public static string aD() {
             // One of the largest entries, 475 bytes. The next offset is 1226 + 475 = 1701.
-            return ahu.stringCache[58] ?? DecodeString(58, 1226, 475);
+            return CoreStringTable.stringCache[58] ?? DecodeString(58, 1226, 475);
         }
         
         public static string ad() {
-            return ahu.stringCache[59] ?? DecodeString(59, 1701, 321);
+            return CoreStringTable.stringCache[59] ?? DecodeString(59, 1701, 321);
         }
         
         public static string aE() {
-            return ahu.stringCache[60] ?? DecodeString(60, 2022, 5);
+            return CoreStringTable.stringCache[60] ?? DecodeString(60, 2022, 5);
         }
         
         public static string ae() {
-            return ahu.stringCache[61] ?? DecodeString(61, 2027, 6);
+            return CoreStringTable.stringCache[61] ?? DecodeString(61, 2027, 6);
         }
         
         public static string aF() {
-            return ahu.stringCache[62] ?? DecodeString(62, 2033, 4);
+            return CoreStringTable.stringCache[62] ?? DecodeString(62, 2033, 4);
         }
         
         public static string af() {
-            return ahu.stringCache[63] ?? DecodeString(63, 2037, 1);
+            return CoreStringTable.stringCache[63] ?? DecodeString(63, 2037, 1);
         }
         
         public static string aG() {
-            return ahu.stringCache[64] ?? DecodeString(64, 2038, 1);
+            return CoreStringTable.stringCache[64] ?? DecodeString(64, 2038, 1);
         }
         
         public static string ag() {
-            return ahu.stringCache[65] ?? DecodeString(65, 2039, 1);
+            return CoreStringTable.stringCache[65] ?? DecodeString(65, 2039, 1);
         }
         
         public static string aH() {
-            return ahu.stringCache[66] ?? DecodeString(66, 2040, 1);
+            return CoreStringTable.stringCache[66] ?? DecodeString(66, 2040, 1);
         }
         
         public static string ah() {
-            return ahu.stringCache[67] ?? DecodeString(67, 2041, 9);
+            return CoreStringTable.stringCache[67] ?? DecodeString(67, 2041, 9);
         }
         
         public static string aI() {
-            return ahu.stringCache[68] ?? DecodeString(68, 2050, 40);
+            return CoreStringTable.stringCache[68] ?? DecodeString(68, 2050, 40);
         }
         
         public static string ai() {
-            return ahu.stringCache[69] ?? DecodeString(69, 2090, 93);
+            return CoreStringTable.stringCache[69] ?? DecodeString(69, 2090, 93);
         }
         
         public static string aJ() {
-            return ahu.stringCache[70] ?? DecodeString(70, 2183, 12);
+            return CoreStringTable.stringCache[70] ?? DecodeString(70, 2183, 12);
         }
         
         public static string aj() {
-            return ahu.stringCache[71] ?? DecodeString(71, 2195, 9);
+            return CoreStringTable.stringCache[71] ?? DecodeString(71, 2195, 9);
         }
         
         public static string aK() {
-            return ahu.stringCache[72] ?? DecodeString(72, 2204, 11);
+            return CoreStringTable.stringCache[72] ?? DecodeString(72, 2204, 11);
         }
         
         public static string ak() {
-            return ahu.stringCache[73] ?? DecodeString(73, 2215, 10);
+            return CoreStringTable.stringCache[73] ?? DecodeString(73, 2215, 10);
         }
         
         public static string aL() {
-            return ahu.stringCache[74] ?? DecodeString(74, 2225, 6);
+            return CoreStringTable.stringCache[74] ?? DecodeString(74, 2225, 6);
         }
         
         public static string al() {
-            return ahu.stringCache[75] ?? DecodeString(75, 2231, 4);
+            return CoreStringTable.stringCache[75] ?? DecodeString(75, 2231, 4);
         }
         
         public static string aM() {
-            return ahu.stringCache[76] ?? DecodeString(76, 2235, 5);
+            return CoreStringTable.stringCache[76] ?? DecodeString(76, 2235, 5);
         }
         
         public static string am() {
-            return ahu.stringCache[77] ?? DecodeString(77, 2240, 11);
+            return CoreStringTable.stringCache[77] ?? DecodeString(77, 2240, 11);
         }
         
         public static string aN() {
-            return ahu.stringCache[78] ?? DecodeString(78, 2251, 11);
+            return CoreStringTable.stringCache[78] ?? DecodeString(78, 2251, 11);
         }
         
         public static string an() {
-            return ahu.stringCache[79] ?? DecodeString(79, 2262, 11);
+            return CoreStringTable.stringCache[79] ?? DecodeString(79, 2262, 11);
         }
         
         public static string aO() {
-            return ahu.stringCache[80] ?? DecodeString(80, 2273, 11);
+            return CoreStringTable.stringCache[80] ?? DecodeString(80, 2273, 11);
         }
         
         public static string ao() {
-            return ahu.stringCache[81] ?? DecodeString(81, 2284, 11);
+            return CoreStringTable.stringCache[81] ?? DecodeString(81, 2284, 11);
         }
         
         public static string aP() {
-            return ahu.stringCache[82] ?? DecodeString(82, 2295, 11);
+            return CoreStringTable.stringCache[82] ?? DecodeString(82, 2295, 11);
         }
         
         public static string ap() {
-            return ahu.stringCache[83] ?? DecodeString(83, 2306, 11);
+            return CoreStringTable.stringCache[83] ?? DecodeString(83, 2306, 11);
         }
         
         public static string aQ() {
-            return ahu.stringCache[84] ?? DecodeString(84, 2317, 11);
+            return CoreStringTable.stringCache[84] ?? DecodeString(84, 2317, 11);
         }
         
         public static string aq() {
-            return ahu.stringCache[85] ?? DecodeString(85, 2328, 9);
+            return CoreStringTable.stringCache[85] ?? DecodeString(85, 2328, 9);
         }
         
         public static string aR() {
-            return ahu.stringCache[86] ?? DecodeString(86, 2337, 4);
+            return CoreStringTable.stringCache[86] ?? DecodeString(86, 2337, 4);
         }
         
         public static string ar() {
-            return ahu.stringCache[87] ?? DecodeString(87, 2341, 2);
+            return CoreStringTable.stringCache[87] ?? DecodeString(87, 2341, 2);
         }
         
         public static string aS() {
             // 423 bytes. The next offset is 2343 + 423 = 2766.
-            return ahu.stringCache[88] ?? DecodeString(88, 2343, 423);
+            return CoreStringTable.stringCache[88] ?? DecodeString(88, 2343, 423);
         }
         
         /// <summary>
         /// The `@` prefix lets the C# keyword `as` be used as a method name. Callers write
-        /// ahu.@as().
+        /// CoreStringTable.@as().
         /// </summary>
         public static string @as() {
-            return ahu.stringCache[89] ?? DecodeString(89, 2766, 6);
+            return CoreStringTable.stringCache[89] ?? DecodeString(89, 2766, 6);
         }
         
         public static string aT() {
-            return ahu.stringCache[90] ?? DecodeString(90, 2772, 10);
+            return CoreStringTable.stringCache[90] ?? DecodeString(90, 2772, 10);
         }
         
         public static string at() {
-            return ahu.stringCache[91] ?? DecodeString(91, 2782, 1);
+            return CoreStringTable.stringCache[91] ?? DecodeString(91, 2782, 1);
         }
         
         public static string aU() {
-            return ahu.stringCache[92] ?? DecodeString(92, 2783, 6);
+            return CoreStringTable.stringCache[92] ?? DecodeString(92, 2783, 6);
         }
         
         public static string au() {
-            return ahu.stringCache[93] ?? DecodeString(93, 2789, 10);
+            return CoreStringTable.stringCache[93] ?? DecodeString(93, 2789, 10);
         }
         
         public static string aV() {
-            return ahu.stringCache[94] ?? DecodeString(94, 2799, 291);
+            return CoreStringTable.stringCache[94] ?? DecodeString(94, 2799, 291);
         }
         
         public static string av() {
-            return ahu.stringCache[95] ?? DecodeString(95, 3090, 4);
+            return CoreStringTable.stringCache[95] ?? DecodeString(95, 3090, 4);
         }
         
         public static string aW() {
-            return ahu.stringCache[96] ?? DecodeString(96, 3094, 18);
+            return CoreStringTable.stringCache[96] ?? DecodeString(96, 3094, 18);
         }
         
         public static string aw() {
-            return ahu.stringCache[97] ?? DecodeString(97, 3112, 18);
+            return CoreStringTable.stringCache[97] ?? DecodeString(97, 3112, 18);
         }
         
         public static string aX() {
-            return ahu.stringCache[98] ?? DecodeString(98, 3130, 353);
+            return CoreStringTable.stringCache[98] ?? DecodeString(98, 3130, 353);
         }
         
         public static string ax() {
-            return ahu.stringCache[99] ?? DecodeString(99, 3483, 6);
+            return CoreStringTable.stringCache[99] ?? DecodeString(99, 3483, 6);
         }
         
         public static string aY() {
-            return ahu.stringCache[100] ?? DecodeString(100, 3489, 6);
+            return CoreStringTable.stringCache[100] ?? DecodeString(100, 3489, 6);
         }
         
         public static string ay() {
-            return ahu.stringCache[101] ?? DecodeString(101, 3495, 8);
+            return CoreStringTable.stringCache[101] ?? DecodeString(101, 3495, 8);
         }
         
         public static string aZ() {
-            return ahu.stringCache[102] ?? DecodeString(102, 3503, 7);
+            return CoreStringTable.stringCache[102] ?? DecodeString(102, 3503, 7);
         }
         
         public static string az() {
-            return ahu.stringCache[103] ?? DecodeString(103, 3510, 7);
+            return CoreStringTable.stringCache[103] ?? DecodeString(103, 3510, 7);
         }
         
         public static string BA() {
-            return ahu.stringCache[104] ?? DecodeString(104, 3517, 6);
+            return CoreStringTable.stringCache[104] ?? DecodeString(104, 3517, 6);
         }
         
         public static string Ba() {
-            return ahu.stringCache[105] ?? DecodeString(105, 3523, 39);
+            return CoreStringTable.stringCache[105] ?? DecodeString(105, 3523, 39);
         }
         
         public static string BB() {
-            return ahu.stringCache[106] ?? DecodeString(106, 3562, 39);
+            return CoreStringTable.stringCache[106] ?? DecodeString(106, 3562, 39);
         }
         
         public static string Bb() {
-            return ahu.stringCache[107] ?? DecodeString(107, 3601, 17);
+            return CoreStringTable.stringCache[107] ?? DecodeString(107, 3601, 17);
         }
         
         public static string BC() {
-            return ahu.stringCache[108] ?? DecodeString(108, 3618, 4);
+            return CoreStringTable.stringCache[108] ?? DecodeString(108, 3618, 4);
         }
         
         public static string Bc() {
-            return ahu.stringCache[109] ?? DecodeString(109, 3622, 26);
+            return CoreStringTable.stringCache[109] ?? DecodeString(109, 3622, 26);
         }
         
         public static string BD() {
-            return ahu.stringCache[110] ?? DecodeString(110, 3648, 26);
+            return CoreStringTable.stringCache[110] ?? DecodeString(110, 3648, 26);
         }
         
         public static string Bd() {
-            return ahu.stringCache[111] ?? DecodeString(111, 3674, 31);
+            return CoreStringTable.stringCache[111] ?? DecodeString(111, 3674, 31);
         }
         
         public static string BE() {
-            return ahu.stringCache[112] ?? DecodeString(112, 3705, 131);
+            return CoreStringTable.stringCache[112] ?? DecodeString(112, 3705, 131);
         }
         
         public static string Be() {
-            return ahu.stringCache[113] ?? DecodeString(113, 3836, 3);
+            return CoreStringTable.stringCache[113] ?? DecodeString(113, 3836, 3);
         }
         
         public static string BF() {
-            return ahu.stringCache[114] ?? DecodeString(114, 3839, 3);
+            return CoreStringTable.stringCache[114] ?? DecodeString(114, 3839, 3);
         }
         
         public static string Bf() {
-            return ahu.stringCache[115] ?? DecodeString(115, 3842, 18);
+            return CoreStringTable.stringCache[115] ?? DecodeString(115, 3842, 18);
         }
         
         public static string BG() {
-            return ahu.stringCache[116] ?? DecodeString(116, 3860, 18);
+            return CoreStringTable.stringCache[116] ?? DecodeString(116, 3860, 18);
         }
         
         public static string Bg() {
-            return ahu.stringCache[117] ?? DecodeString(117, 3878, 40);
+            return CoreStringTable.stringCache[117] ?? DecodeString(117, 3878, 40);
         }
         
         public static string BH() {
-            return ahu.stringCache[118] ?? DecodeString(118, 3918, 264);
+            return CoreStringTable.stringCache[118] ?? DecodeString(118, 3918, 264);
         }
         
         public static string Bh() {
-            return ahu.stringCache[119] ?? DecodeString(119, 4182, 6);
+            return CoreStringTable.stringCache[119] ?? DecodeString(119, 4182, 6);
         }
         
         public static string BI() {
-            return ahu.stringCache[120] ?? DecodeString(120, 4188, 6);
+            return CoreStringTable.stringCache[120] ?? DecodeString(120, 4188, 6);
         }
         
         public static string Bi() {
-            return ahu.stringCache[121] ?? DecodeString(121, 4194, 47);
+            return CoreStringTable.stringCache[121] ?? DecodeString(121, 4194, 47);
         }
         
         public static string BJ() {
-            return ahu.stringCache[122] ?? DecodeString(122, 4241, 294);
+            return CoreStringTable.stringCache[122] ?? DecodeString(122, 4241, 294);
         }
         
         public static string Bj() {
-            return ahu.stringCache[123] ?? DecodeString(123, 4535, 32);
+            return CoreStringTable.stringCache[123] ?? DecodeString(123, 4535, 32);
         }
         
         public static string BK() {
-            return ahu.stringCache[124] ?? DecodeString(124, 4567, 109);
+            return CoreStringTable.stringCache[124] ?? DecodeString(124, 4567, 109);
         }
         
         public static string Bk() {
-            return ahu.stringCache[125] ?? DecodeString(125, 4676, 1);
+            return CoreStringTable.stringCache[125] ?? DecodeString(125, 4676, 1);
         }
         
         public static string BL() {
             // 403 bytes, so the next entry starts at 4677 + 403 = 5080.
-            return ahu.stringCache[126] ?? DecodeString(126, 4677, 403);
+            return CoreStringTable.stringCache[126] ?? DecodeString(126, 4677, 403);
         }
         
         public static string Bl() {
-            return ahu.stringCache[127] ?? DecodeString(127, 5080, 17);
+            return CoreStringTable.stringCache[127] ?? DecodeString(127, 5080, 17);
         }
         
         public static string BM() {
-            return ahu.stringCache[128] ?? DecodeString(128, 5097, 10);
+            return CoreStringTable.stringCache[128] ?? DecodeString(128, 5097, 10);
         }
         
         public static string Bm() {
-            return ahu.stringCache[129] ?? DecodeString(129, 5107, 7);
+            return CoreStringTable.stringCache[129] ?? DecodeString(129, 5107, 7);
         }
         
         public static string BN() {
-            return ahu.stringCache[130] ?? DecodeString(130, 5114, 8);
+            return CoreStringTable.stringCache[130] ?? DecodeString(130, 5114, 8);
         }
         
         public static string Bn() {
-            return ahu.stringCache[131] ?? DecodeString(131, 5122, 9);
+            return CoreStringTable.stringCache[131] ?? DecodeString(131, 5122, 9);
         }
         
         public static string BO() {
-            return ahu.stringCache[132] ?? DecodeString(132, 5131, 45);
+            return CoreStringTable.stringCache[132] ?? DecodeString(132, 5131, 45);
         }
         
         public static string Bo() {
-            return ahu.stringCache[133] ?? DecodeString(133, 5176, 278);
+            return CoreStringTable.stringCache[133] ?? DecodeString(133, 5176, 278);
         }
         
         public static string BP() {
-            return ahu.stringCache[134] ?? DecodeString(134, 5454, 216);
+            return CoreStringTable.stringCache[134] ?? DecodeString(134, 5454, 216);
         }
         
         public static string Bp() {
-            return ahu.stringCache[135] ?? DecodeString(135, 5670, 227);
+            return CoreStringTable.stringCache[135] ?? DecodeString(135, 5670, 227);
         }
         
         public static string BQ() {
-            return ahu.stringCache[136] ?? DecodeString(136, 5897, 5);
+            return CoreStringTable.stringCache[136] ?? DecodeString(136, 5897, 5);
         }
         
         public static string Bq() {
-            return ahu.stringCache[137] ?? DecodeString(137, 5902, 3);
+            return CoreStringTable.stringCache[137] ?? DecodeString(137, 5902, 3);
         }
         
         public static string BR() {
-            return ahu.stringCache[138] ?? DecodeString(138, 5905, 3);
+            return CoreStringTable.stringCache[138] ?? DecodeString(138, 5905, 3);
         }
         
         public static string Br() {
-            return ahu.stringCache[139] ?? DecodeString(139, 5908, 5);
+            return CoreStringTable.stringCache[139] ?? DecodeString(139, 5908, 5);
         }
         
         public static string BS() {
-            return ahu.stringCache[140] ?? DecodeString(140, 5913, 7);
+            return CoreStringTable.stringCache[140] ?? DecodeString(140, 5913, 7);
         }
         
         public static string Bs() {
-            return ahu.stringCache[141] ?? DecodeString(141, 5920, 61);
+            return CoreStringTable.stringCache[141] ?? DecodeString(141, 5920, 61);
         }
         
         public static string BT() {
-            return ahu.stringCache[142] ?? DecodeString(142, 5981, 18);
+            return CoreStringTable.stringCache[142] ?? DecodeString(142, 5981, 18);
         }
         
         public static string Bt() {
-            return ahu.stringCache[143] ?? DecodeString(143, 5999, 18);
+            return CoreStringTable.stringCache[143] ?? DecodeString(143, 5999, 18);
         }
         
         public static string BU() {
-            return ahu.stringCache[144] ?? DecodeString(144, 6017, 11);
+            return CoreStringTable.stringCache[144] ?? DecodeString(144, 6017, 11);
         }
         
         public static string Bu() {
-            return ahu.stringCache[145] ?? DecodeString(145, 6028, 20);
+            return CoreStringTable.stringCache[145] ?? DecodeString(145, 6028, 20);
         }
         
         public static string BV() {
-            return ahu.stringCache[146] ?? DecodeString(146, 6048, 20);
+            return CoreStringTable.stringCache[146] ?? DecodeString(146, 6048, 20);
         }
         
         public static string Bv() {
-            return ahu.stringCache[147] ?? DecodeString(147, 6068, 2);
+            return CoreStringTable.stringCache[147] ?? DecodeString(147, 6068, 2);
         }
         
         public static string BW() {
-            return ahu.stringCache[148] ?? DecodeString(148, 6070, 265);
+            return CoreStringTable.stringCache[148] ?? DecodeString(148, 6070, 265);
         }
         
         public static string Bw() {
-            return ahu.stringCache[149] ?? DecodeString(149, 6335, 49);
+            return CoreStringTable.stringCache[149] ?? DecodeString(149, 6335, 49);
         }
         
         public static string BX() {
-            return ahu.stringCache[150] ?? DecodeString(150, 6384, 1);
+            return CoreStringTable.stringCache[150] ?? DecodeString(150, 6384, 1);
         }
         
         public static string Bx() {
-            return ahu.stringCache[151] ?? DecodeString(151, 6385, 6);
+            return CoreStringTable.stringCache[151] ?? DecodeString(151, 6385, 6);
         }
         
         public static string BY() {
-            return ahu.stringCache[152] ?? DecodeString(152, 6391, 7);
+            return CoreStringTable.stringCache[152] ?? DecodeString(152, 6391, 7);
         }
         
         public static string By() {
-            return ahu.stringCache[153] ?? DecodeString(153, 6398, 51);
+            return CoreStringTable.stringCache[153] ?? DecodeString(153, 6398, 51);
         }
         
         public static string BZ() {
-            return ahu.stringCache[154] ?? DecodeString(154, 6449, 34);
+            return CoreStringTable.stringCache[154] ?? DecodeString(154, 6449, 34);
         }
         
         public static string Bz() {
-            return ahu.stringCache[155] ?? DecodeString(155, 6483, 151);
+            return CoreStringTable.stringCache[155] ?? DecodeString(155, 6483, 151);
         }
         
         public static string bA() {
-            return ahu.stringCache[156] ?? DecodeString(156, 6634, 131);
+            return CoreStringTable.stringCache[156] ?? DecodeString(156, 6634, 131);
         }
         
         public static string ba() {
-            return ahu.stringCache[157] ?? DecodeString(157, 6765, 63);
+            return CoreStringTable.stringCache[157] ?? DecodeString(157, 6765, 63);
         }
         
         public static string bB() {
-            return ahu.stringCache[158] ?? DecodeString(158, 6828, 34);
+            return CoreStringTable.stringCache[158] ?? DecodeString(158, 6828, 34);
         }
         
         public static string bb() {
-            return ahu.stringCache[159] ?? DecodeString(159, 6862, 103);
+            return CoreStringTable.stringCache[159] ?? DecodeString(159, 6862, 103);
         }
         
         public static string bC() {
-            return ahu.stringCache[160] ?? DecodeString(160, 6965, 1);
+            return CoreStringTable.stringCache[160] ?? DecodeString(160, 6965, 1);
         }
         
         public static string bc() {
-            return ahu.stringCache[161] ?? DecodeString(161, 6966, 9);
+            return CoreStringTable.stringCache[161] ?? DecodeString(161, 6966, 9);
         }
         
         public static string bD() {
-            return ahu.stringCache[162] ?? DecodeString(162, 6975, 9);
+            return CoreStringTable.stringCache[162] ?? DecodeString(162, 6975, 9);
         }
         
         public static string bd() {
-            return ahu.stringCache[163] ?? DecodeString(163, 6984, 11);
+            return CoreStringTable.stringCache[163] ?? DecodeString(163, 6984, 11);
         }
         
         public static string bE() {
-            return ahu.stringCache[164] ?? DecodeString(164, 6995, 14);
+            return CoreStringTable.stringCache[164] ?? DecodeString(164, 6995, 14);
         }
         
         public static string be() {
-            return ahu.stringCache[165] ?? DecodeString(165, 7009, 1);
+            return CoreStringTable.stringCache[165] ?? DecodeString(165, 7009, 1);
         }
         
         public static string bF() {
-            return ahu.stringCache[166] ?? DecodeString(166, 7010, 8);
+            return CoreStringTable.stringCache[166] ?? DecodeString(166, 7010, 8);
         }
         
         public static string bf() {
-            return ahu.stringCache[167] ?? DecodeString(167, 7018, 2);
+            return CoreStringTable.stringCache[167] ?? DecodeString(167, 7018, 2);
         }
         
         public static string bG() {
-            return ahu.stringCache[168] ?? DecodeString(168, 7020, 2);
+            return CoreStringTable.stringCache[168] ?? DecodeString(168, 7020, 2);
         }
         
         public static string bg() {
-            return ahu.stringCache[169] ?? DecodeString(169, 7022, 5);
+            return CoreStringTable.stringCache[169] ?? DecodeString(169, 7022, 5);
         }
         
         public static string bH() {
-            return ahu.stringCache[170] ?? DecodeString(170, 7027, 2);
+            return CoreStringTable.stringCache[170] ?? DecodeString(170, 7027, 2);
         }
         
         public static string bh() {
-            return ahu.stringCache[171] ?? DecodeString(171, 7029, 1);
+            return CoreStringTable.stringCache[171] ?? DecodeString(171, 7029, 1);
         }
         
         public static string bI() {
-            return ahu.stringCache[172] ?? DecodeString(172, 7030, 8);
+            return CoreStringTable.stringCache[172] ?? DecodeString(172, 7030, 8);
         }
         
         public static string bi() {
-            return ahu.stringCache[173] ?? DecodeString(173, 7038, 24);
+            return CoreStringTable.stringCache[173] ?? DecodeString(173, 7038, 24);
         }
         
         public static string bJ() {
-            return ahu.stringCache[174] ?? DecodeString(174, 7062, 4);
+            return CoreStringTable.stringCache[174] ?? DecodeString(174, 7062, 4);
         }
         
         public static string bj() {
-            return ahu.stringCache[175] ?? DecodeString(175, 7066, 4);
+            return CoreStringTable.stringCache[175] ?? DecodeString(175, 7066, 4);
         }
         
         public static string bK() {
-            return ahu.stringCache[176] ?? DecodeString(176, 7070, 18);
+            return CoreStringTable.stringCache[176] ?? DecodeString(176, 7070, 18);
         }
         
         public static string bk() {
-            return ahu.stringCache[177] ?? DecodeString(177, 7088, 20);
+            return CoreStringTable.stringCache[177] ?? DecodeString(177, 7088, 20);
         }
         
         public static string bL() {
-            return ahu.stringCache[178] ?? DecodeString(178, 7108, 26);
+            return CoreStringTable.stringCache[178] ?? DecodeString(178, 7108, 26);
         }
         
         public static string bl() {
-            return ahu.stringCache[179] ?? DecodeString(179, 7134, 43);
+            return CoreStringTable.stringCache[179] ?? DecodeString(179, 7134, 43);
         }
         
         public static string bM() {
-            return ahu.stringCache[180] ?? DecodeString(180, 7177, 37);
+            return CoreStringTable.stringCache[180] ?? DecodeString(180, 7177, 37);
         }
         
         public static string bm() {
-            return ahu.stringCache[181] ?? DecodeString(181, 7214, 35);
+            return CoreStringTable.stringCache[181] ?? DecodeString(181, 7214, 35);
         }
         
         public static string bN() {
-            return ahu.stringCache[182] ?? DecodeString(182, 7249, 20);
+            return CoreStringTable.stringCache[182] ?? DecodeString(182, 7249, 20);
         }
         
         public static string bn() {
-            return ahu.stringCache[183] ?? DecodeString(183, 7269, 36);
+            return CoreStringTable.stringCache[183] ?? DecodeString(183, 7269, 36);
         }
         
         public static string bO() {
-            return ahu.stringCache[184] ?? DecodeString(184, 7305, 15);
+            return CoreStringTable.stringCache[184] ?? DecodeString(184, 7305, 15);
         }
         
         public static string bo() {
-            return ahu.stringCache[185] ?? DecodeString(185, 7320, 15);
+            return CoreStringTable.stringCache[185] ?? DecodeString(185, 7320, 15);
         }
         
         public static string bP() {
-            return ahu.stringCache[186] ?? DecodeString(186, 7335, 75);
+            return CoreStringTable.stringCache[186] ?? DecodeString(186, 7335, 75);
         }
         
         public static string bp() {
-            return ahu.stringCache[187] ?? DecodeString(187, 7410, 23);
+            return CoreStringTable.stringCache[187] ?? DecodeString(187, 7410, 23);
         }
         
         public static string bQ() {
-            return ahu.stringCache[188] ?? DecodeString(188, 7433, 21);
+            return CoreStringTable.stringCache[188] ?? DecodeString(188, 7433, 21);
         }
         
         public static string bq() {
-            return ahu.stringCache[189] ?? DecodeString(189, 7454, 50);
+            return CoreStringTable.stringCache[189] ?? DecodeString(189, 7454, 50);
         }
         
         public static string bR() {
-            return ahu.stringCache[190] ?? DecodeString(190, 7504, 4);
+            return CoreStringTable.stringCache[190] ?? DecodeString(190, 7504, 4);
         }
         
         public static string br() {
-            return ahu.stringCache[191] ?? DecodeString(191, 7508, 2);
+            return CoreStringTable.stringCache[191] ?? DecodeString(191, 7508, 2);
         }
         
         public static string bS() {
-            return ahu.stringCache[192] ?? DecodeString(192, 7510, 2);
+            return CoreStringTable.stringCache[192] ?? DecodeString(192, 7510, 2);
         }
         
         public static string bs() {
-            return ahu.stringCache[193] ?? DecodeString(193, 7512, 3);
+            return CoreStringTable.stringCache[193] ?? DecodeString(193, 7512, 3);
         }
         
         public static string bT() {
-            return ahu.stringCache[194] ?? DecodeString(194, 7515, 4);
+            return CoreStringTable.stringCache[194] ?? DecodeString(194, 7515, 4);
         }
         
         public static string bt() {
-            return ahu.stringCache[195] ?? DecodeString(195, 7519, 6);
+            return CoreStringTable.stringCache[195] ?? DecodeString(195, 7519, 6);
         }
         
         public static string bU() {
-            return ahu.stringCache[196] ?? DecodeString(196, 7525, 22);
+            return CoreStringTable.stringCache[196] ?? DecodeString(196, 7525, 22);
         }
         
         public static string bu() {
-            return ahu.stringCache[197] ?? DecodeString(197, 7547, 12);
+            return CoreStringTable.stringCache[197] ?? DecodeString(197, 7547, 12);
         }
         
         public static string bV() {
-            return ahu.stringCache[198] ?? DecodeString(198, 7559, 7);
+            return CoreStringTable.stringCache[198] ?? DecodeString(198, 7559, 7);
         }
         
         public static string bv() {
-            return ahu.stringCache[199] ?? DecodeString(199, 7566, 48);
+            return CoreStringTable.stringCache[199] ?? DecodeString(199, 7566, 48);
         }
         
         public static string bW() {
-            return ahu.stringCache[200] ?? DecodeString(200, 7614, 29);
+            return CoreStringTable.stringCache[200] ?? DecodeString(200, 7614, 29);
         }
         
         public static string bw() {
-            return ahu.stringCache[201] ?? DecodeString(201, 7643, 27);
+            return CoreStringTable.stringCache[201] ?? DecodeString(201, 7643, 27);
         }
         
         public static string bX() {
-            return ahu.stringCache[202] ?? DecodeString(202, 7670, 29);
+            return CoreStringTable.stringCache[202] ?? DecodeString(202, 7670, 29);
         }
         
         public static string bx() {
-            return ahu.stringCache[203] ?? DecodeString(203, 7699, 38);
+            return CoreStringTable.stringCache[203] ?? DecodeString(203, 7699, 38);
         }
         
         public static string bY() {
-            return ahu.stringCache[204] ?? DecodeString(204, 7737, 76);
+            return CoreStringTable.stringCache[204] ?? DecodeString(204, 7737, 76);
         }
         
         public static string by() {
-            return ahu.stringCache[205] ?? DecodeString(205, 7813, 67);
+            return CoreStringTable.stringCache[205] ?? DecodeString(205, 7813, 67);
         }
         
         public static string bZ() {
-            return ahu.stringCache[206] ?? DecodeString(206, 7880, 7);
+            return CoreStringTable.stringCache[206] ?? DecodeString(206, 7880, 7);
         }
         
         public static string bz() {
-            return ahu.stringCache[207] ?? DecodeString(207, 7887, 5);
+            return CoreStringTable.stringCache[207] ?? DecodeString(207, 7887, 5);
         }
         
         public static string CA() {
-            return ahu.stringCache[208] ?? DecodeString(208, 7892, 18);
+            return CoreStringTable.stringCache[208] ?? DecodeString(208, 7892, 18);
         }
         
         public static string Ca() {
-            return ahu.stringCache[209] ?? DecodeString(209, 7910, 36);
+            return CoreStringTable.stringCache[209] ?? DecodeString(209, 7910, 36);
         }
         
         public static string CB() {
-            return ahu.stringCache[210] ?? DecodeString(210, 7946, 64);
+            return CoreStringTable.stringCache[210] ?? DecodeString(210, 7946, 64);
         }
         
         public static string Cb() {
-            return ahu.stringCache[211] ?? DecodeString(211, 8010, 22);
+            return CoreStringTable.stringCache[211] ?? DecodeString(211, 8010, 22);
         }
         
         public static string CC() {
-            return ahu.stringCache[212] ?? DecodeString(212, 8032, 153);
+            return CoreStringTable.stringCache[212] ?? DecodeString(212, 8032, 153);
         }
         
         public static string Cc() {
-            return ahu.stringCache[213] ?? DecodeString(213, 8185, 5);
+            return CoreStringTable.stringCache[213] ?? DecodeString(213, 8185, 5);
         }
         
         public static string CD() {
-            return ahu.stringCache[214] ?? DecodeString(214, 8190, 5);
+            return CoreStringTable.stringCache[214] ?? DecodeString(214, 8190, 5);
         }
         
         public static string Cd() {
-            return ahu.stringCache[215] ?? DecodeString(215, 8195, 61);
+            return CoreStringTable.stringCache[215] ?? DecodeString(215, 8195, 61);
         }
         
         public static string CE() {
-            return ahu.stringCache[216] ?? DecodeString(216, 8256, 20);
+            return CoreStringTable.stringCache[216] ?? DecodeString(216, 8256, 20);
         }
         
         public static string Ce() {
-            return ahu.stringCache[217] ?? DecodeString(217, 8276, 58);
+            return CoreStringTable.stringCache[217] ?? DecodeString(217, 8276, 58);
         }
         
         public static string CF() {
-            return ahu.stringCache[218] ?? DecodeString(218, 8334, 7);
+            return CoreStringTable.stringCache[218] ?? DecodeString(218, 8334, 7);
         }
         
         public static string Cf() {
-            return ahu.stringCache[219] ?? DecodeString(219, 8341, 5);
+            return CoreStringTable.stringCache[219] ?? DecodeString(219, 8341, 5);
         }
         
         public static string CG() {
-            return ahu.stringCache[220] ?? DecodeString(220, 8346, 12);
+            return CoreStringTable.stringCache[220] ?? DecodeString(220, 8346, 12);
         }
         
         public static string Cg() {
-            return ahu.stringCache[221] ?? DecodeString(221, 8358, 17);
+            return CoreStringTable.stringCache[221] ?? DecodeString(221, 8358, 17);
         }
         
         public static string CH() {
-            return ahu.stringCache[222] ?? DecodeString(222, 8375, 6);
+            return CoreStringTable.stringCache[222] ?? DecodeString(222, 8375, 6);
         }
         
         public static string Ch() {
-            return ahu.stringCache[223] ?? DecodeString(223, 8381, 4);
+            return CoreStringTable.stringCache[223] ?? DecodeString(223, 8381, 4);
         }
         
         public static string CI() {
-            return ahu.stringCache[224] ?? DecodeString(224, 8385, 8);
+            return CoreStringTable.stringCache[224] ?? DecodeString(224, 8385, 8);
         }
         
         public static string Ci() {
-            return ahu.stringCache[225] ?? DecodeString(225, 8393, 4);
+            return CoreStringTable.stringCache[225] ?? DecodeString(225, 8393, 4);
         }
         
         public static string CJ() {
-            return ahu.stringCache[226] ?? DecodeString(226, 8397, 9);
+            return CoreStringTable.stringCache[226] ?? DecodeString(226, 8397, 9);
         }
         
         public static string Cj() {
-            return ahu.stringCache[227] ?? DecodeString(227, 8406, 5);
+            return CoreStringTable.stringCache[227] ?? DecodeString(227, 8406, 5);
         }
         
         public static string CK() {
-            return ahu.stringCache[228] ?? DecodeString(228, 8411, 6);
+            return CoreStringTable.stringCache[228] ?? DecodeString(228, 8411, 6);
         }
         
         public static string Ck() {
-            return ahu.stringCache[229] ?? DecodeString(229, 8417, 12);
+            return CoreStringTable.stringCache[229] ?? DecodeString(229, 8417, 12);
         }
         
         public static string CL() {
-            return ahu.stringCache[230] ?? DecodeString(230, 8429, 4);
+            return CoreStringTable.stringCache[230] ?? DecodeString(230, 8429, 4);
         }
         
         public static string Cl() {
-            return ahu.stringCache[231] ?? DecodeString(231, 8433, 2);
+            return CoreStringTable.stringCache[231] ?? DecodeString(231, 8433, 2);
         }
         
         public static string CM() {
-            return ahu.stringCache[232] ?? DecodeString(232, 8435, 11);
+            return CoreStringTable.stringCache[232] ?? DecodeString(232, 8435, 11);
         }
         
         public static string Cm() {
-            return ahu.stringCache[233] ?? DecodeString(233, 8446, 9);
+            return CoreStringTable.stringCache[233] ?? DecodeString(233, 8446, 9);
         }
         
         public static string CN() {
-            return ahu.stringCache[234] ?? DecodeString(234, 8455, 11);
+            return CoreStringTable.stringCache[234] ?? DecodeString(234, 8455, 11);
         }
         
         public static string Cn() {
-            return ahu.stringCache[235] ?? DecodeString(235, 8466, 12);
+            return CoreStringTable.stringCache[235] ?? DecodeString(235, 8466, 12);
         }
         
         public static string CO() {
-            return ahu.stringCache[236] ?? DecodeString(236, 8478, 12);
+            return CoreStringTable.stringCache[236] ?? DecodeString(236, 8478, 12);
         }
         
         public static string Co() {
-            return ahu.stringCache[237] ?? DecodeString(237, 8490, 16);
+            return CoreStringTable.stringCache[237] ?? DecodeString(237, 8490, 16);
         }
         
         public static string CP() {
-            return ahu.stringCache[238] ?? DecodeString(238, 8506, 13);
+            return CoreStringTable.stringCache[238] ?? DecodeString(238, 8506, 13);
         }
         
         public static string Cp() {
-            return ahu.stringCache[239] ?? DecodeString(239, 8519, 11);
+            return CoreStringTable.stringCache[239] ?? DecodeString(239, 8519, 11);
         }
         
         public static string CQ() {
-            return ahu.stringCache[240] ?? DecodeString(240, 8530, 6);
+            return CoreStringTable.stringCache[240] ?? DecodeString(240, 8530, 6);
         }
         
         public static string Cq() {
-            return ahu.stringCache[241] ?? DecodeString(241, 8536, 7);
+            return CoreStringTable.stringCache[241] ?? DecodeString(241, 8536, 7);
         }
         
         public static string CR() {
-            return ahu.stringCache[242] ?? DecodeString(242, 8543, 12);
+            return CoreStringTable.stringCache[242] ?? DecodeString(242, 8543, 12);
         }
         
         public static string Cr() {
-            return ahu.stringCache[243] ?? DecodeString(243, 8555, 12);
+            return CoreStringTable.stringCache[243] ?? DecodeString(243, 8555, 12);
         }
         
         public static string CS() {
-            return ahu.stringCache[244] ?? DecodeString(244, 8567, 12);
+            return CoreStringTable.stringCache[244] ?? DecodeString(244, 8567, 12);
         }
         
         public static string Cs() {
-            return ahu.stringCache[245] ?? DecodeString(245, 8579, 5);
+            return CoreStringTable.stringCache[245] ?? DecodeString(245, 8579, 5);
         }
         
         public static string CT() {
-            return ahu.stringCache[246] ?? DecodeString(246, 8584, 10);
+            return CoreStringTable.stringCache[246] ?? DecodeString(246, 8584, 10);
         }
         
         public static string Ct() {
-            return ahu.stringCache[247] ?? DecodeString(247, 8594, 11);
+            return CoreStringTable.stringCache[247] ?? DecodeString(247, 8594, 11);
         }
         
         public static string CU() {
-            return ahu.stringCache[248] ?? DecodeString(248, 8605, 8);
+            return CoreStringTable.stringCache[248] ?? DecodeString(248, 8605, 8);
         }
         
         public static string Cu() {
-            return ahu.stringCache[249] ?? DecodeString(249, 8613, 9);
+            return CoreStringTable.stringCache[249] ?? DecodeString(249, 8613, 9);
         }
         
         public static string CV() {
-            return ahu.stringCache[250] ?? DecodeString(250, 8622, 6);
+            return CoreStringTable.stringCache[250] ?? DecodeString(250, 8622, 6);
         }
         
         public static string Cv() {
-            return ahu.stringCache[251] ?? DecodeString(251, 8628, 4);
+            return CoreStringTable.stringCache[251] ?? DecodeString(251, 8628, 4);
         }
         
         public static string CW() {
-            return ahu.stringCache[252] ?? DecodeString(252, 8632, 9);
+            return CoreStringTable.stringCache[252] ?? DecodeString(252, 8632, 9);
         }
         
         public static string Cw() {
-            return ahu.stringCache[253] ?? DecodeString(253, 8641, 16);
+            return CoreStringTable.stringCache[253] ?? DecodeString(253, 8641, 16);
         }
         
         public static string CX() {
-            return ahu.stringCache[254] ?? DecodeString(254, 8657, 7);
+            return CoreStringTable.stringCache[254] ?? DecodeString(254, 8657, 7);
         }
         
         public static string Cx() {
-            return ahu.stringCache[255] ?? DecodeString(255, 8664, 5);
+            return CoreStringTable.stringCache[255] ?? DecodeString(255, 8664, 5);
         }
         
         public static string CY() {
-            return ahu.stringCache[256] ?? DecodeString(256, 8669, 16);
+            return CoreStringTable.stringCache[256] ?? DecodeString(256, 8669, 16);
         }
         
         public static string Cy() {
-            return ahu.stringCache[257] ?? DecodeString(257, 8685, 13);
+            return CoreStringTable.stringCache[257] ?? DecodeString(257, 8685, 13);
         }
         
         public static string CZ() {
-            return ahu.stringCache[258] ?? DecodeString(258, 8698, 16);
+            return CoreStringTable.stringCache[258] ?? DecodeString(258, 8698, 16);
         }
         
         public static string Cz() {
-            return ahu.stringCache[259] ?? DecodeString(259, 8714, 15);
+            return CoreStringTable.stringCache[259] ?? DecodeString(259, 8714, 15);
         }
         
         public static string cA() {
-            return ahu.stringCache[260] ?? DecodeString(260, 8729, 15);
+            return CoreStringTable.stringCache[260] ?? DecodeString(260, 8729, 15);
         }
         
         public static string ca() {
-            return ahu.stringCache[261] ?? DecodeString(261, 8744, 11);
+            return CoreStringTable.stringCache[261] ?? DecodeString(261, 8744, 11);
         }
         
         public static string cB() {
-            return ahu.stringCache[262] ?? DecodeString(262, 8755, 7);
+            return CoreStringTable.stringCache[262] ?? DecodeString(262, 8755, 7);
         }
         
         public static string cb() {
-            return ahu.stringCache[263] ?? DecodeString(263, 8762, 2);
+            return CoreStringTable.stringCache[263] ?? DecodeString(263, 8762, 2);
         }
         
         public static string cC() {
-            return ahu.stringCache[264] ?? DecodeString(264, 8764, 5);
+            return CoreStringTable.stringCache[264] ?? DecodeString(264, 8764, 5);
         }
         
         public static string cc() {
-            return ahu.stringCache[265] ?? DecodeString(265, 8769, 12);
+            return CoreStringTable.stringCache[265] ?? DecodeString(265, 8769, 12);
         }
         
         public static string cD() {
-            return ahu.stringCache[266] ?? DecodeString(266, 8781, 12);
+            return CoreStringTable.stringCache[266] ?? DecodeString(266, 8781, 12);
         }
         
         public static string cd() {
-            return ahu.stringCache[267] ?? DecodeString(267, 8793, 11);
+            return CoreStringTable.stringCache[267] ?? DecodeString(267, 8793, 11);
         }
         
         public static string cE() {
-            return ahu.stringCache[268] ?? DecodeString(268, 8804, 13);
+            return CoreStringTable.stringCache[268] ?? DecodeString(268, 8804, 13);
         }
         
         public static string ce() {
-            return ahu.stringCache[269] ?? DecodeString(269, 8817, 10);
+            return CoreStringTable.stringCache[269] ?? DecodeString(269, 8817, 10);
         }
         
         public static string cF() {
-            return ahu.stringCache[270] ?? DecodeString(270, 8827, 14);
+            return CoreStringTable.stringCache[270] ?? DecodeString(270, 8827, 14);
         }
         
         public static string cf() {
-            return ahu.stringCache[271] ?? DecodeString(271, 8841, 18);
+            return CoreStringTable.stringCache[271] ?? DecodeString(271, 8841, 18);
         }
         
         public static string cG() {
-            return ahu.stringCache[272] ?? DecodeString(272, 8859, 19);
+            return CoreStringTable.stringCache[272] ?? DecodeString(272, 8859, 19);
         }
         
         public static string cg() {
-            return ahu.stringCache[273] ?? DecodeString(273, 8878, 4);
+            return CoreStringTable.stringCache[273] ?? DecodeString(273, 8878, 4);
         }
         
         public static string cH() {
-            return ahu.stringCache[274] ?? DecodeString(274, 8882, 3);
+            return CoreStringTable.stringCache[274] ?? DecodeString(274, 8882, 3);
         }
         
         public static string ch() {
-            return ahu.stringCache[275] ?? DecodeString(275, 8885, 5);
+            return CoreStringTable.stringCache[275] ?? DecodeString(275, 8885, 5);
         }
         
         public static string cI() {
-            return ahu.stringCache[276] ?? DecodeString(276, 8890, 4);
+            return CoreStringTable.stringCache[276] ?? DecodeString(276, 8890, 4);
         }
         
         public static string ci() {
-            return ahu.stringCache[277] ?? DecodeString(277, 8894, 29);
+            return CoreStringTable.stringCache[277] ?? DecodeString(277, 8894, 29);
         }
         
         public static string cJ() {
-            return ahu.stringCache[278] ?? DecodeString(278, 8923, 53);
+            return CoreStringTable.stringCache[278] ?? DecodeString(278, 8923, 53);
         }
         
         public static string cj() {
-            return ahu.stringCache[279] ?? DecodeString(279, 8976, 17);
+            return CoreStringTable.stringCache[279] ?? DecodeString(279, 8976, 17);
         }
         
         public static string cK() {
-            return ahu.stringCache[280] ?? DecodeString(280, 8993, 46);
+            return CoreStringTable.stringCache[280] ?? DecodeString(280, 8993, 46);
         }
         
         public static string ck() {
-            return ahu.stringCache[281] ?? DecodeString(281, 9039, 27);
+            return CoreStringTable.stringCache[281] ?? DecodeString(281, 9039, 27);
         }
         
         public static string cL() {
-            return ahu.stringCache[282] ?? DecodeString(282, 9066, 52);
+            return CoreStringTable.stringCache[282] ?? DecodeString(282, 9066, 52);
         }
         
         public static string cl() {
-            return ahu.stringCache[283] ?? DecodeString(283, 9118, 18);
+            return CoreStringTable.stringCache[283] ?? DecodeString(283, 9118, 18);
         }
         
         public static string cM() {
-            return ahu.stringCache[284] ?? DecodeString(284, 9136, 25);
+            return CoreStringTable.stringCache[284] ?? DecodeString(284, 9136, 25);
         }
         
         public static string cm() {
-            return ahu.stringCache[285] ?? DecodeString(285, 9161, 31);
+            return CoreStringTable.stringCache[285] ?? DecodeString(285, 9161, 31);
         }
         
         public static string cN() {
-            return ahu.stringCache[286] ?? DecodeString(286, 9192, 5);
+            return CoreStringTable.stringCache[286] ?? DecodeString(286, 9192, 5);
         }
         
         public static string cn() {
-            return ahu.stringCache[287] ?? DecodeString(287, 9197, 34);
+            return CoreStringTable.stringCache[287] ?? DecodeString(287, 9197, 34);
         }
         
         public static string cO() {
-            return ahu.stringCache[288] ?? DecodeString(288, 9231, 5);
+            return CoreStringTable.stringCache[288] ?? DecodeString(288, 9231, 5);
         }
         
         public static string co() {
-            return ahu.stringCache[289] ?? DecodeString(289, 9236, 3);
+            return CoreStringTable.stringCache[289] ?? DecodeString(289, 9236, 3);
         }
         
         public static string cP() {
-            return ahu.stringCache[290] ?? DecodeString(290, 9239, 16);
+            return CoreStringTable.stringCache[290] ?? DecodeString(290, 9239, 16);
         }
         
         public static string cp() {
-            return ahu.stringCache[291] ?? DecodeString(291, 9255, 3);
+            return CoreStringTable.stringCache[291] ?? DecodeString(291, 9255, 3);
         }
         
         public static string cQ() {
-            return ahu.stringCache[292] ?? DecodeString(292, 9258, 60);
+            return CoreStringTable.stringCache[292] ?? DecodeString(292, 9258, 60);
         }
         
         public static string cq() {
-            return ahu.stringCache[293] ?? DecodeString(293, 9318, 65);
+            return CoreStringTable.stringCache[293] ?? DecodeString(293, 9318, 65);
         }
         
         public static string cR() {
-            return ahu.stringCache[294] ?? DecodeString(294, 9383, 60);
+            return CoreStringTable.stringCache[294] ?? DecodeString(294, 9383, 60);
         }
         
         public static string cr() {
-            return ahu.stringCache[295] ?? DecodeString(295, 9443, 71);
+            return CoreStringTable.stringCache[295] ?? DecodeString(295, 9443, 71);
         }
         
         public static string cS() {
-            return ahu.stringCache[296] ?? DecodeString(296, 9514, 20);
+            return CoreStringTable.stringCache[296] ?? DecodeString(296, 9514, 20);
         }
         
         public static string cs() {
-            return ahu.stringCache[297] ?? DecodeString(297, 9534, 45);
+            return CoreStringTable.stringCache[297] ?? DecodeString(297, 9534, 45);
         }
         
         public static string cT() {
-            return ahu.stringCache[298] ?? DecodeString(298, 9579, 70);
+            return CoreStringTable.stringCache[298] ?? DecodeString(298, 9579, 70);
         }
         
         public static string ct() {
-            return ahu.stringCache[299] ?? DecodeString(299, 9649, 17);
+            return CoreStringTable.stringCache[299] ?? DecodeString(299, 9649, 17);
         }
         
         public static string cU() {
-            return ahu.stringCache[300] ?? DecodeString(300, 9666, 100);
+            return CoreStringTable.stringCache[300] ?? DecodeString(300, 9666, 100);
         }
         
         public static string cu() {
-            return ahu.stringCache[301] ?? DecodeString(301, 9766, 58);
+            return CoreStringTable.stringCache[301] ?? DecodeString(301, 9766, 58);
         }
         
         public static string cV() {
-            return ahu.stringCache[302] ?? DecodeString(302, 9824, 25);
+            return CoreStringTable.stringCache[302] ?? DecodeString(302, 9824, 25);
         }
         
         public static string cv() {
-            return ahu.stringCache[303] ?? DecodeString(303, 9849, 80);
+            return CoreStringTable.stringCache[303] ?? DecodeString(303, 9849, 80);
         }
         
         public static string cW() {
-            return ahu.stringCache[304] ?? DecodeString(304, 9929, 8);
+            return CoreStringTable.stringCache[304] ?? DecodeString(304, 9929, 8);
         }
         
         public static string cw() {
-            return ahu.stringCache[305] ?? DecodeString(305, 9937, 53);
+            return CoreStringTable.stringCache[305] ?? DecodeString(305, 9937, 53);
         }
         
         public static string cX() {
-            return ahu.stringCache[306] ?? DecodeString(306, 9990, 16);
+            return CoreStringTable.stringCache[306] ?? DecodeString(306, 9990, 16);
         }
         
         public static string cx() {
-            return ahu.stringCache[307] ?? DecodeString(307, 10006, 2);
+            return CoreStringTable.stringCache[307] ?? DecodeString(307, 10006, 2);
         }
         
         public static string cY() {
-            return ahu.stringCache[308] ?? DecodeString(308, 10008, 34);
+            return CoreStringTable.stringCache[308] ?? DecodeString(308, 10008, 34);
         }
         
         public static string cy() {
-            return ahu.stringCache[309] ?? DecodeString(309, 10042, 69);
+            return CoreStringTable.stringCache[309] ?? DecodeString(309, 10042, 69);
         }
         
         public static string cZ() {
-            return ahu.stringCache[310] ?? DecodeString(310, 10111, 31);
+            return CoreStringTable.stringCache[310] ?? DecodeString(310, 10111, 31);
         }
         
         public static string cz() {
-            return ahu.stringCache[311] ?? DecodeString(311, 10142, 7);
+            return CoreStringTable.stringCache[311] ?? DecodeString(311, 10142, 7);
         }
         
         public static string DA() {
-            return ahu.stringCache[312] ?? DecodeString(312, 10149, 19);
+            return CoreStringTable.stringCache[312] ?? DecodeString(312, 10149, 19);
         }
         
         public static string Da() {
-            return ahu.stringCache[313] ?? DecodeString(313, 10168, 17);
+            return CoreStringTable.stringCache[313] ?? DecodeString(313, 10168, 17);
         }
         
         public static string DB() {
-            return ahu.stringCache[314] ?? DecodeString(314, 10185, 59);
+            return CoreStringTable.stringCache[314] ?? DecodeString(314, 10185, 59);
         }
         
         public static string Db() {
-            return ahu.stringCache[315] ?? DecodeString(315, 10244, 4);
+            return CoreStringTable.stringCache[315] ?? DecodeString(315, 10244, 4);
         }
         
         public static string DC() {
-            return ahu.stringCache[316] ?? DecodeString(316, 10248, 55);
+            return CoreStringTable.stringCache[316] ?? DecodeString(316, 10248, 55);
         }
         
         public static string Dc() {
-            return ahu.stringCache[317] ?? DecodeString(317, 10303, 26);
+            return CoreStringTable.stringCache[317] ?? DecodeString(317, 10303, 26);
         }
         
         public static string DD() {
-            return ahu.stringCache[318] ?? DecodeString(318, 10329, 7);
+            return CoreStringTable.stringCache[318] ?? DecodeString(318, 10329, 7);
         }
         
         public static string Dd() {
-            return ahu.stringCache[319] ?? DecodeString(319, 10336, 71);
+            return CoreStringTable.stringCache[319] ?? DecodeString(319, 10336, 71);
         }
         
         public static string DE() {
-            return ahu.stringCache[320] ?? DecodeString(320, 10407, 8);
+            return CoreStringTable.stringCache[320] ?? DecodeString(320, 10407, 8);
         }
         
         public static string De() {
-            return ahu.stringCache[321] ?? DecodeString(321, 10415, 9);
+            return CoreStringTable.stringCache[321] ?? DecodeString(321, 10415, 9);
         }
         
         public static string DF() {
-            return ahu.stringCache[322] ?? DecodeString(322, 10424, 58);
+            return CoreStringTable.stringCache[322] ?? DecodeString(322, 10424, 58);
         }
         
         public static string Df() {
-            return ahu.stringCache[323] ?? DecodeString(323, 10482, 122);
+            return CoreStringTable.stringCache[323] ?? DecodeString(323, 10482, 122);
         }
         
         public static string DG() {
-            return ahu.stringCache[324] ?? DecodeString(324, 10604, 88);
+            return CoreStringTable.stringCache[324] ?? DecodeString(324, 10604, 88);
         }
         
         public static string Dg() {
-            return ahu.stringCache[325] ?? DecodeString(325, 10692, 83);
+            return CoreStringTable.stringCache[325] ?? DecodeString(325, 10692, 83);
         }
         
         public static string DH() {
-            return ahu.stringCache[326] ?? DecodeString(326, 10775, 28);
+            return CoreStringTable.stringCache[326] ?? DecodeString(326, 10775, 28);
         }
         
         public static string Dh() {
-            return ahu.stringCache[327] ?? DecodeString(327, 10803, 7);
+            return CoreStringTable.stringCache[327] ?? DecodeString(327, 10803, 7);
         }
         
         public static string DI() {
-            return ahu.stringCache[328] ?? DecodeString(328, 10810, 49);
+            return CoreStringTable.stringCache[328] ?? DecodeString(328, 10810, 49);
         }
         
         public static string Di() {
-            return ahu.stringCache[329] ?? DecodeString(329, 10859, 57);
+            return CoreStringTable.stringCache[329] ?? DecodeString(329, 10859, 57);
         }
         
         public static string DJ() {
-            return ahu.stringCache[330] ?? DecodeString(330, 10916, 58);
+            return CoreStringTable.stringCache[330] ?? DecodeString(330, 10916, 58);
         }
         
         public static string Dj() {
-            return ahu.stringCache[331] ?? DecodeString(331, 10974, 43);
+            return CoreStringTable.stringCache[331] ?? DecodeString(331, 10974, 43);
         }
         
         public static string DK() {
-            return ahu.stringCache[332] ?? DecodeString(332, 11017, 8);
+            return CoreStringTable.stringCache[332] ?? DecodeString(332, 11017, 8);
         }
         
         public static string Dk() {
-            return ahu.stringCache[333] ?? DecodeString(333, 11025, 3);
+            return CoreStringTable.stringCache[333] ?? DecodeString(333, 11025, 3);
         }
         
         public static string DL() {
-            return ahu.stringCache[334] ?? DecodeString(334, 11028, 80);
+            return CoreStringTable.stringCache[334] ?? DecodeString(334, 11028, 80);
         }
         
         public static string Dl() {
-            return ahu.stringCache[335] ?? DecodeString(335, 11108, 45);
+            return CoreStringTable.stringCache[335] ?? DecodeString(335, 11108, 45);
         }
         
         public static string DM() {
-            return ahu.stringCache[336] ?? DecodeString(336, 11153, 35);
+            return CoreStringTable.stringCache[336] ?? DecodeString(336, 11153, 35);
         }
         
         public static string Dm() {
-            return ahu.stringCache[337] ?? DecodeString(337, 11188, 47);
+            return CoreStringTable.stringCache[337] ?? DecodeString(337, 11188, 47);
         }
         
         public static string DN() {
-            return ahu.stringCache[338] ?? DecodeString(338, 11235, 17);
+            return CoreStringTable.stringCache[338] ?? DecodeString(338, 11235, 17);
         }
         
         public static string Dn() {
-            return ahu.stringCache[339] ?? DecodeString(339, 11252, 7);
+            return CoreStringTable.stringCache[339] ?? DecodeString(339, 11252, 7);
         }
         
         public static string DO() {
-            return ahu.stringCache[340] ?? DecodeString(340, 11259, 35);
+            return CoreStringTable.stringCache[340] ?? DecodeString(340, 11259, 35);
         }
         
         public static string Do() {
-            return ahu.stringCache[341] ?? DecodeString(341, 11294, 15);
+            return CoreStringTable.stringCache[341] ?? DecodeString(341, 11294, 15);
         }
         
         public static string DP() {
-            return ahu.stringCache[342] ?? DecodeString(342, 11309, 6);
+            return CoreStringTable.stringCache[342] ?? DecodeString(342, 11309, 6);
         }
         
         public static string Dp() {
-            return ahu.stringCache[343] ?? DecodeString(343, 11315, 37);
+            return CoreStringTable.stringCache[343] ?? DecodeString(343, 11315, 37);
         }
         
         public static string DQ() {
-            return ahu.stringCache[344] ?? DecodeString(344, 11352, 22);
+            return CoreStringTable.stringCache[344] ?? DecodeString(344, 11352, 22);
         }
         
         public static string Dq() {
-            return ahu.stringCache[345] ?? DecodeString(345, 11374, 7);
+            return CoreStringTable.stringCache[345] ?? DecodeString(345, 11374, 7);
         }
         
         public static string DR() {
-            return ahu.stringCache[346] ?? DecodeString(346, 11381, 25);
+            return CoreStringTable.stringCache[346] ?? DecodeString(346, 11381, 25);
         }
         
         public static string Dr() {
-            return ahu.stringCache[347] ?? DecodeString(347, 11406, 5);
+            return CoreStringTable.stringCache[347] ?? DecodeString(347, 11406, 5);
         }
         
         public static string DS() {
-            return ahu.stringCache[348] ?? DecodeString(348, 11411, 43);
+            return CoreStringTable.stringCache[348] ?? DecodeString(348, 11411, 43);
         }
         
         public static string Ds() {
-            return ahu.stringCache[349] ?? DecodeString(349, 11454, 3);
+            return CoreStringTable.stringCache[349] ?? DecodeString(349, 11454, 3);
         }
         
         public static string DT() {
-            return ahu.stringCache[350] ?? DecodeString(350, 11457, 31);
+            return CoreStringTable.stringCache[350] ?? DecodeString(350, 11457, 31);
         }
         
         public static string Dt() {
-            return ahu.stringCache[351] ?? DecodeString(351, 11488, 12);
+            return CoreStringTable.stringCache[351] ?? DecodeString(351, 11488, 12);
         }
         
         public static string DU() {
-            return ahu.stringCache[352] ?? DecodeString(352, 11500, 26);
+            return CoreStringTable.stringCache[352] ?? DecodeString(352, 11500, 26);
         }
         
         public static string Du() {
             // Last entry. Its end, 11526 + 7 = 11533, is the minimum length stringBytes must have.
             // Adding an entry means appending a slot 354 to stringCache, starting the new entry at
             // offset 11533, and extending the buffer to match.
-            return ahu.stringCache[353] ?? DecodeString(353, 11526, 7);
+            return CoreStringTable.stringCache[353] ?? DecodeString(353, 11526, 7);
         }
     }
 }
