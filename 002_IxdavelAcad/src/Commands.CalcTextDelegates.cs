@@ -38,9 +38,9 @@ namespace Ixdavel.Acad
                 return x.Item1;
             }
 
-            internal string NumberedLabel2(int my)
+            internal string NumberedLabel2(int number)
             {
-                return StringTable.LabelPrefix() + my.ToString();
+                return StringTable.LabelPrefix() + number.ToString();
             }
 
             internal CalcResult HasSpans((CalcInput, CalcResult) y)
@@ -53,9 +53,9 @@ namespace Ixdavel.Acad
                 return x.Item1.LineName;
             }
 
-            internal bool HasText(string my)
+            internal bool HasText(string text)
             {
-                return my.Length > 0;
+                return text.Length > 0;
             }
 
             internal string HasSpans((string, string) x)
@@ -83,41 +83,41 @@ namespace Ixdavel.Acad
                 return y.Item2;
             }
 
-            internal bool HasLoadProblems(SubstationLine my)
+            internal bool HasLoadProblems(SubstationLine line)
             {
-                return my.Load.Problems.Count > 0;
+                return line.Load.Problems.Count > 0;
             }
 
-            internal string SubstationLabel(SubstationLine my)
+            internal string SubstationLabel(SubstationLine line)
             {
                 // With no Target, the label is the part of Name before the first space, for
                 // example "T5" from "T5 north". Empty entries are kept, so a Name that starts with
                 // a space, or an empty Name, gives an empty label.
-                if (my.Target.Length <= 0)
-                    return my.Name.Split(' ', StringSplitOptions.None)[0];
-                return my.Target;
+                if (line.Target.Length <= 0)
+                    return line.Name.Split(' ', StringSplitOptions.None)[0];
+                return line.Target;
             }
 
-            internal bool HasHouses(SubstationLine my)
+            internal bool HasHouses(SubstationLine line)
             {
-                return my.Load.Houses > 0;
+                return line.Load.Houses > 0;
             }
 
-            internal bool HasExplicitK(LoadPartInfo my)
+            internal bool HasExplicitK(LoadPartInfo part)
             {
                 // Counts as explicit only when K is set and its source is not LookupString16330().
                 // HasExplicitKValue repeats this test, so keep the two in step.
-                return my.K.HasValue && my.KSource != StringTable.LookupString16330();
+                return part.K.HasValue && part.KSource != StringTable.LookupString16330();
             }
 
-            internal bool IsPrefixed(string my)
+            internal bool IsPrefixed(string text)
             {
-                return my.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
             }
 
-            internal bool IsHouseholdPart(LoadPartInfo my)
+            internal bool IsHouseholdPart(LoadPartInfo part)
             {
-                return my.IsHouses;
+                return part.IsHouses;
             }
 
             /// <summary>
@@ -132,14 +132,14 @@ namespace Ixdavel.Acad
                     x.Item2.Sum(SumAtPolesFunc ?? (SumAtPolesFunc = Instance.AtPolesOf)));
             }
 
-            internal int DesignCountOf(HouseGroupInfo my)
+            internal int DesignCountOf(HouseGroupInfo group)
             {
-                return my.DesignCount;
+                return group.DesignCount;
             }
 
-            internal int AtPolesOf(HouseGroupInfo my)
+            internal int AtPolesOf(HouseGroupInfo group)
             {
-                return my.AtPoles ? 1 : 0;
+                return group.AtPoles ? 1 : 0;
             }
 
             /// <summary>
@@ -156,60 +156,60 @@ namespace Ixdavel.Acad
                 return x.Item2;
             }
 
-            internal bool IsNotHouseholdPart(LoadPartInfo my)
+            internal bool IsNotHouseholdPart(LoadPartInfo part)
             {
-                return !my.IsHouses;
+                return !part.IsHouses;
             }
 
-            internal bool HasExplicitKValue(LoadPartInfo my)
+            internal bool HasExplicitKValue(LoadPartInfo part)
             {
                 // Same rule as HasExplicitK; a change to one must be made to the other.
-                return my.K.HasValue && my.KSource != StringTable.LookupString16330();
+                return part.K.HasValue && part.KSource != StringTable.LookupString16330();
             }
 
-            internal bool IsPrefixedText(string my)
+            internal bool IsPrefixedText(string text)
             {
-                return my.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
             }
 
             /// <summary>
-            /// The input must hold at least one character, because my[0] throws
+            /// The input must hold at least one character, because text[0] throws
             /// IndexOutOfRangeException on an empty string. GetString203() is appended only when
             /// the text does not already end with it, so the suffix appears once.
             /// </summary>
-            internal string CapitalizeLabel(string my)
+            internal string CapitalizeLabel(string text)
             {
-                return StringTable.CapitalPrefix() + char.ToUpper(my[0]) + my.Substring(1)
-                    + (my.EndsWith(StringTable.GetString203()) ? StringTable.GetString30() : StringTable.GetString203());
+                return StringTable.CapitalPrefix() + char.ToUpper(text[0]) + text.Substring(1)
+                    + (text.EndsWith(StringTable.GetString203()) ? StringTable.GetString30() : StringTable.GetString203());
             }
 
-            internal string FormatLength(SegmentResult my)
+            internal string FormatLength(SegmentResult segment)
             {
-                return App.Num(my.LengthM, StringTable.LengthFormat());
+                return App.Num(segment.LengthM, StringTable.LengthFormat());
             }
 
-            internal string FormatDistance(SegmentResult my)
+            internal string FormatDistance(SegmentResult segment)
             {
-                return App.Num(my.DistanceM, StringTable.GetString342());
+                return App.Num(segment.DistanceM, StringTable.GetString342());
             }
 
             /// <summary>
             /// Only text that starts with WirePrefix() is shortened. The cut is always the first
             /// six characters, whatever the length of that prefix.
             /// </summary>
-            internal string WireTextTrimmed(SegmentResult my)
+            internal string WireTextTrimmed(SegmentResult segment)
             {
-                if (!my.WireText.StartsWith(StringTable.WirePrefix(), StringComparison.Ordinal))
-                    return my.WireText;
-                return my.WireText.Substring(6);
+                if (!segment.WireText.StartsWith(StringTable.WirePrefix(), StringComparison.Ordinal))
+                    return segment.WireText;
+                return segment.WireText.Substring(6);
             }
 
-            internal string HouseCountText(SegmentResult my)
+            internal string HouseCountText(SegmentResult segment)
             {
                 // Zero or negative house counts are shown as EmptyMark(), not as "0".
-                if (my.Load.Houses <= 0)
+                if (segment.Load.Houses <= 0)
                     return StringTable.EmptyMark();
-                return my.Load.Houses.ToString(App.Ru);
+                return segment.Load.Houses.ToString(App.Ru);
             }
 
             /// <summary>
@@ -217,130 +217,130 @@ namespace Ixdavel.Acad
             /// EmptyMark() instead of dividing by zero. Example: 30 kW over 12 houses gives 2.5 per
             /// house.
             /// </summary>
-            internal string HouseholdKwPerHouse(SegmentResult my)
+            internal string HouseholdKwPerHouse(SegmentResult segment)
             {
-                if (my.Load.Houses <= 0)
+                if (segment.Load.Houses <= 0)
                     return StringTable.EmptyMark();
-                return App.Num(my.Load.HouseholdKw / my.Load.Houses, StringTable.ValueFormat());
+                return App.Num(segment.Load.HouseholdKw / segment.Load.Houses, StringTable.ValueFormat());
             }
 
-            internal string HouseholdKwText(SegmentResult my)
+            internal string HouseholdKwText(SegmentResult segment)
             {
-                return Commands.FormatPositive(my.Load.HouseholdKw);
+                return Commands.FormatPositive(segment.Load.HouseholdKw);
             }
 
-            internal string HeatingKwText(SegmentResult my)
+            internal string HeatingKwText(SegmentResult segment)
             {
-                return Commands.FormatPositive(my.Load.HeatingKw);
+                return Commands.FormatPositive(segment.Load.HeatingKw);
             }
 
-            internal string PublicKwText(SegmentResult my)
+            internal string PublicKwText(SegmentResult segment)
             {
-                return Commands.FormatPositive(my.Load.PublicKw);
+                return Commands.FormatPositive(segment.Load.PublicKw);
             }
 
-            internal string ProductionKwText(SegmentResult my)
+            internal string ProductionKwText(SegmentResult segment)
             {
                 // Production and other loads share one column, so their sum is formatted once.
-                return Commands.FormatPositive(my.Load.ProductionKw + my.Load.OtherKw);
+                return Commands.FormatPositive(segment.Load.ProductionKw + segment.Load.OtherKw);
             }
 
-            internal string LightWireKwText(SegmentResult my)
+            internal string LightWireKwText(SegmentResult segment)
             {
-                return Commands.FormatPositive(my.LightWireKw);
+                return Commands.FormatPositive(segment.LightWireKw);
             }
 
-            internal string LightingKwText(SegmentResult my)
+            internal string LightingKwText(SegmentResult segment)
             {
-                return Commands.FormatPositive(my.Load.LightingKw);
+                return Commands.FormatPositive(segment.Load.LightingKw);
             }
 
-            internal string KwText(SegmentResult my)
+            internal string KwText(SegmentResult segment)
             {
-                return App.Num(my.Load.Kw, StringTable.ValueFormat());
+                return App.Num(segment.Load.Kw, StringTable.ValueFormat());
             }
 
-            internal string LoadDayText(SegmentResult my)
+            internal string LoadDayText(SegmentResult segment)
             {
                 // Loads at or below 1e-09 kW count as no load, so floating-point residue does not
                 // get a day or evening label. DayMax selects LookupString16333(); otherwise
                 // LookupString16332() is used.
-                if (my.Load.Kw <= 1e-09)
+                if (segment.Load.Kw <= 1e-09)
                     return StringTable.EmptyMark();
                 // LookupString16333() marks a day maximum.
-                return my.Load.DayMax ? StringTable.LookupString16333() : StringTable.LookupString16332();
+                return segment.Load.DayMax ? StringTable.LookupString16333() : StringTable.LookupString16332();
             }
 
-            internal string KvarText(SegmentResult my)
+            internal string KvarText(SegmentResult segment)
             {
-                return App.Num(my.Load.Kvar, StringTable.ValueFormat());
+                return App.Num(segment.Load.Kvar, StringTable.ValueFormat());
             }
 
-            internal string CosPhiText(SegmentResult my)
+            internal string CosPhiText(SegmentResult segment)
             {
-                return App.Num(my.Load.CosPhi, StringTable.ValueFormat());
+                return App.Num(segment.Load.CosPhi, StringTable.ValueFormat());
             }
 
-            internal string KvaText(SegmentResult my)
+            internal string KvaText(SegmentResult segment)
             {
-                return App.Num(my.Load.Kva, StringTable.ValueFormat());
+                return App.Num(segment.Load.Kva, StringTable.ValueFormat());
             }
 
-            internal string CurrentAText(SegmentResult my)
+            internal string CurrentAText(SegmentResult segment)
             {
-                return App.Num(my.CurrentA, StringTable.LengthFormat());
+                return App.Num(segment.CurrentA, StringTable.LengthFormat());
             }
 
-            internal string AllowableAText(SegmentResult my)
+            internal string AllowableAText(SegmentResult segment)
             {
                 // A missing allowable current is shown as EmptyMark(), not as 0.
-                if (my.AllowableA.HasValue)
-                    return App.Num(my.AllowableA.Value, StringTable.WholeFormat());
+                if (segment.AllowableA.HasValue)
+                    return App.Num(segment.AllowableA.Value, StringTable.WholeFormat());
                 return StringTable.EmptyMark();
             }
 
-            internal string ROhmText(SegmentResult my)
+            internal string ROhmText(SegmentResult segment)
             {
-                return App.Num(my.ROhm, StringTable.OhmFormat());
+                return App.Num(segment.ROhm, StringTable.OhmFormat());
             }
 
-            internal string XOhmText(SegmentResult my)
+            internal string XOhmText(SegmentResult segment)
             {
-                return App.Num(my.XOhm, StringTable.OhmFormat());
+                return App.Num(segment.XOhm, StringTable.OhmFormat());
             }
 
-            internal string DeltaUVText(SegmentResult my)
+            internal string DeltaUVText(SegmentResult segment)
             {
                 // Single-phase segments get an extra mark after the voltage drop. Other phase
                 // counts get GetString30().
-                return App.Num(my.DeltaUV, StringTable.LengthFormat()) + (my.Phases == 1 ? StringTable.LookupString16334() : StringTable.GetString30());
+                return App.Num(segment.DeltaUV, StringTable.LengthFormat()) + (segment.Phases == 1 ? StringTable.LookupString16334() : StringTable.GetString30());
             }
 
-            internal string DeltaUPercentText(SegmentResult my)
+            internal string DeltaUPercentText(SegmentResult segment)
             {
-                return App.Num(my.DeltaUPercent, StringTable.ValueFormat());
+                return App.Num(segment.DeltaUPercent, StringTable.ValueFormat());
             }
 
-            internal string DeltaUSourceText(SegmentResult my)
+            internal string DeltaUSourceText(SegmentResult segment)
             {
                 // The approximate mark is added only when Method equals ApproxMethod() exactly,
                 // because string == compares ordinally.
-                return App.Num(my.DeltaUFromSourcePercent, StringTable.ValueFormat())
-                    + (my.Method == StringTable.ApproxMethod() ? StringTable.ApproxMark() : StringTable.GetString30());
+                return App.Num(segment.DeltaUFromSourcePercent, StringTable.ValueFormat())
+                    + (segment.Method == StringTable.ApproxMethod() ? StringTable.ApproxMark() : StringTable.GetString30());
             }
 
-            internal string Ik1AText(SegmentResult my)
+            internal string Ik1AText(SegmentResult segment)
             {
                 // Short-circuit currents that were not computed are shown as EmptyMark().
-                if (my.Ik1A.HasValue)
-                    return App.Num(my.Ik1A.Value, StringTable.GetString342());
+                if (segment.Ik1A.HasValue)
+                    return App.Num(segment.Ik1A.Value, StringTable.GetString342());
                 return StringTable.EmptyMark();
             }
 
-            internal string Ik1HotAText(SegmentResult my)
+            internal string Ik1HotAText(SegmentResult segment)
             {
-                if (my.Ik1HotA.HasValue)
-                    return App.Num(my.Ik1HotA.Value, StringTable.GetString342());
+                if (segment.Ik1HotA.HasValue)
+                    return App.Num(segment.Ik1HotA.Value, StringTable.GetString342());
                 return StringTable.EmptyMark();
             }
 
@@ -354,24 +354,24 @@ namespace Ixdavel.Acad
                 return c.Item3;
             }
 
-            internal string FromIdOf(SegmentResult my)
+            internal string FromIdOf(SegmentResult segment)
             {
-                return my.FromId;
+                return segment.FromId;
             }
 
-            internal string GetGroupKey(IGrouping<string, SegmentResult> my)
+            internal string GetGroupKey(IGrouping<string, SegmentResult> group)
             {
-                return my.Key;
+                return group.Key;
             }
 
-            internal List<SegmentResult> CountOfGroup(IGrouping<string, SegmentResult> my)
+            internal List<SegmentResult> CountOfGroup(IGrouping<string, SegmentResult> group)
             {
-                return my.ToList();
+                return group.ToList();
             }
 
-            internal bool IsPlaceOne(SegmentResult my)
+            internal bool IsPlaceOne(SegmentResult segment)
             {
-                return my.Place == 1;
+                return segment.Place == 1;
             }
 
             internal bool HasSpans((CalcResult, List<SegmentResult>) x)
@@ -379,48 +379,48 @@ namespace Ixdavel.Acad
                 return x.Item2.Count > 0;
             }
 
-            internal bool IsSinglePhase(SegmentResult my)
+            internal bool IsSinglePhase(SegmentResult segment)
             {
-                return my.Phases == 1;
+                return segment.Phases == 1;
             }
 
-            internal bool IsPlaceTwo(SegmentResult my)
+            internal bool IsPlaceTwo(SegmentResult segment)
             {
-                return my.Place == 2;
+                return segment.Place == 2;
             }
 
-            internal string ToIdOf(SegmentResult my)
+            internal string ToIdOf(SegmentResult segment)
             {
-                return my.ToId;
+                return segment.ToId;
             }
 
-            internal string GroupKeyText(IGrouping<string, SegmentResult> my)
+            internal string GroupKeyText(IGrouping<string, SegmentResult> group)
             {
-                return my.Key;
+                return group.Key;
             }
 
-            internal SegmentResult FirstInGroup(IGrouping<string, SegmentResult> my)
+            internal SegmentResult FirstInGroup(IGrouping<string, SegmentResult> group)
             {
-                return my.First();
+                return group.First();
             }
 
-            internal string WireTextKey(SegmentResult my)
+            internal string WireTextKey(SegmentResult segment)
             {
-                return Commands.StripSixCharPrefix(my.WireText);
+                return Commands.StripSixCharPrefix(segment.WireText);
             }
 
-            internal double LengthOf(SegmentResult my)
+            internal double LengthOf(SegmentResult segment)
             {
-                return my.LengthM;
+                return segment.LengthM;
             }
 
             /// <summary>
             /// Pairs each element with its position, so the source order can be restored after
             /// sorting or grouping.
             /// </summary>
-            internal ((int, string[]), int) PairWithIndex((int, string[]) x, int my)
+            internal ((int, string[]), int) PairWithIndex((int, string[]) x, int index)
             {
-                return (x, my);
+                return (x, index);
             }
 
             internal int HasSpans(((int, string[]), int) x)
@@ -438,14 +438,14 @@ namespace Ixdavel.Acad
                 return x.Item1;
             }
 
-            internal bool IsSeparateProject(ServiceResult my)
+            internal bool IsSeparateProject(ServiceResult service)
             {
-                return my.SeparateProject;
+                return service.SeparateProject;
             }
 
-            internal string PrefixedText(string my)
+            internal string PrefixedText(string text)
             {
-                return StringTable.CapitalPrefix() + my;
+                return StringTable.CapitalPrefix() + text;
             }
 
             internal string LabelText((int, string) l)
@@ -467,91 +467,91 @@ namespace Ixdavel.Acad
             /// The numeric index travels with the text key, so entries can be sorted by number
             /// instead of by text. For example, 10 then sorts after 9.
             /// </summary>
-            internal (string, int) NumberedKey(int my)
+            internal (string, int) NumberedKey(int number)
             {
-                return (StringTable.KeyPrefix() + my.ToString(), my);
+                return (StringTable.KeyPrefix() + number.ToString(), number);
             }
 
-            internal string NumberedPrefixText(int my)
+            internal string NumberedPrefixText(int number)
             {
-                return StringTable.NumberPrefix() + my.ToString();
+                return StringTable.NumberPrefix() + number.ToString();
             }
 
-            internal (string, int) NumberedEntry(int my)
+            internal (string, int) NumberedEntry(int number)
             {
-                return (StringTable.KeyPrefix() + my.ToString(), my);
+                return (StringTable.KeyPrefix() + number.ToString(), number);
             }
 
-            internal bool HasBomLevel(BomRow my)
+            internal bool HasBomLevel(BomRow row)
             {
-                return my.Level != 0;
+                return row.Level != 0;
             }
 
-            internal string[] BomRowCells(BomRow my)
+            internal string[] BomRowCells(BomRow row)
             {
                 // Only level-0 rows show a quantity; grouped rows at other levels leave that cell
                 // as GetString30(). A missing mass also gives GetString30(). The cell order must
                 // match the table's column order.
                 return new[]
                 {
-                    my.Number,
-                    my.Name,
-                    my.Designation,
-                    my.Unit,
-                    my.Level != 0 ? StringTable.GetString30() : Commands.GetBomQty(my),
-                    !my.MassKg.HasValue ? StringTable.GetString30() : App.Num(my.MassKg.Value, StringTable.MassFormat()),
-                    my.Note
+                    row.Number,
+                    row.Name,
+                    row.Designation,
+                    row.Unit,
+                    row.Level != 0 ? StringTable.GetString30() : Commands.GetBomQty(row),
+                    !row.MassKg.HasValue ? StringTable.GetString30() : App.Num(row.MassKg.Value, StringTable.MassFormat()),
+                    row.Note
                 };
             }
 
-            internal bool IsBomLevelOneNamed(BomRow my)
+            internal bool IsBomLevelOneNamed(BomRow row)
             {
-                return my.Level == 1 && my.Name == StringTable.BomGroupName();
+                return row.Level == 1 && row.Name == StringTable.BomGroupName();
             }
 
-            internal bool IsBomRootNamed(BomRow my)
+            internal bool IsBomRootNamed(BomRow row)
             {
                 // A root row matches either of two name prefixes, both compared ordinally.
-                return my.Level == 0 && (my.Name.StartsWith(StringTable.BomRootPrefix(), StringComparison.Ordinal)
-                    || my.Name.StartsWith(StringTable.LookupString16335(), StringComparison.Ordinal));
+                return row.Level == 0 && (row.Name.StartsWith(StringTable.BomRootPrefix(), StringComparison.Ordinal)
+                    || row.Name.StartsWith(StringTable.LookupString16335(), StringComparison.Ordinal));
             }
 
-            internal bool IsBomLevelOneOther(BomRow my)
+            internal bool IsBomLevelOneOther(BomRow row)
             {
-                return my.Level == 1 && my.Name == StringTable.LookupString16336();
+                return row.Level == 1 && row.Name == StringTable.LookupString16336();
             }
 
-            internal ObjectId RouteIdOf(FeedChecks.TpLine my)
+            internal ObjectId RouteIdOf(FeedChecks.TpLine line)
             {
-                return my.RouteId;
+                return line.RouteId;
             }
 
-            internal string GetGroupKey(IGrouping<ObjectId, FeedChecks.TpLine> my)
+            internal string GetGroupKey(IGrouping<ObjectId, FeedChecks.TpLine> group)
             {
                 // The group is keyed by the smallest line name for its route, so the key does not
                 // depend on the order in which lines were found. Groups from GroupBy are never
                 // empty, so Min always has a value.
-                return my.Min(TpLineNameSelector ?? (TpLineNameSelector = Instance.TpLineName));
+                return group.Min(TpLineNameSelector ?? (TpLineNameSelector = Instance.TpLineName));
             }
 
-            internal string TpLineName(FeedChecks.TpLine my)
+            internal string TpLineName(FeedChecks.TpLine line)
             {
-                return my.Name;
+                return line.Name;
             }
 
-            internal string TpLineNameText(FeedChecks.TpLine my)
+            internal string TpLineNameText(FeedChecks.TpLine line)
             {
-                return my.Name;
+                return line.Name;
             }
 
-            internal bool HasNonEmptyText(string my)
+            internal bool HasNonEmptyText(string text)
             {
-                return my.Length > 0;
+                return text.Length > 0;
             }
 
-            internal string IdentityText4(string my)
+            internal string IdentityText4(string text)
             {
-                return my;
+                return text;
             }
 
             internal int BuildSummaryRow(KeyValuePair<string, (int, List<PoleRecord>, HashSet<ObjectId>)> x)
@@ -569,19 +569,19 @@ namespace Ixdavel.Acad
                 return (x.Key, x.Value.Item2, x.Value.Item3);
             }
 
-            internal string[] PoleListCells(PoleListRow my)
+            internal string[] PoleListCells(PoleListRow row)
             {
-                return new[] { my.Mark, my.Title, my.Drawing, my.Numbers, my.Count.ToString(App.Ru) };
+                return new[] { row.Mark, row.Title, row.Drawing, row.Numbers, row.Count.ToString(App.Ru) };
             }
 
-            internal bool IsNeverPoleRow(PoleListRow my)
+            internal bool IsNeverPoleRow(PoleListRow row)
             {
                 return false;
             }
 
-            internal string PrefixedLabel(string my)
+            internal string PrefixedLabel(string text)
             {
-                return StringTable.LookupString16337() + my;
+                return StringTable.LookupString16337() + text;
             }
 
             internal string HasSpans((string, string, DocTable) p)
@@ -608,24 +608,24 @@ namespace Ixdavel.Acad
                 return x.Item3 == null;
             }
 
-            internal IEnumerable<string> ExpandText(string my)
+            internal IEnumerable<string> ExpandText(string text)
             {
-                return Commands.BuildLineLabels(my);
+                return Commands.BuildLineLabels(text);
             }
 
-            internal bool IsNotNullText(string my)
+            internal bool IsNotNullText(string text)
             {
-                return my != null;
+                return text != null;
             }
 
-            internal bool IsNotErased7(ObjectId my)
+            internal bool IsNotErased7(ObjectId id)
             {
-                return !my.IsErased;
+                return !id.IsErased;
             }
 
-            internal bool IsNonEmpty4(string my)
+            internal bool IsNonEmpty4(string text)
             {
-                return my.Length > 0;
+                return text.Length > 0;
             }
 
             internal bool LabelText(((string, string, DocTable), string, string) x)
@@ -650,213 +650,213 @@ namespace Ixdavel.Acad
                 return x.Item3 != null;
             }
 
-            internal string[] PoleListRowCells(PoleListRow my)
+            internal string[] PoleListRowCells(PoleListRow row)
             {
-                return new[] { my.Mark, my.Title, my.Drawing, my.Numbers, my.Count.ToString(App.Ru) };
+                return new[] { row.Mark, row.Title, row.Drawing, row.Numbers, row.Count.ToString(App.Ru) };
             }
 
-            internal bool HasTotalHouses(CalcResult my)
+            internal bool HasTotalHouses(CalcResult result)
             {
-                return my.Total.Houses > 0;
+                return result.Total.Houses > 0;
             }
 
-            internal bool IsStatusOk(CheckLine my)
+            internal bool IsStatusOk(CheckLine check)
             {
-                return my.Status == CheckStatus.Ok;
+                return check.Status == CheckStatus.Ok;
             }
 
-            internal bool IsStatusWarning(CheckLine my)
+            internal bool IsStatusWarning(CheckLine check)
             {
-                return my.Status == CheckStatus.Warning;
+                return check.Status == CheckStatus.Warning;
             }
 
-            internal bool IsStatusError(CheckLine my)
+            internal bool IsStatusError(CheckLine check)
             {
-                return my.Status == CheckStatus.Error;
+                return check.Status == CheckStatus.Error;
             }
 
-            internal void ApplyHeaderStyle(XlsxStyle my)
+            internal void ApplyHeaderStyle(XlsxStyle style)
             {
                 // Header cells are centred and get a medium top border. ApplyTopBorder sets the
                 // border only.
-                my.HAlign = StringTable.CenterAlign();
-                my.TopMedium = true;
+                style.HAlign = StringTable.CenterAlign();
+                style.TopMedium = true;
             }
 
-            internal void ApplyTopBorder(XlsxStyle my)
+            internal void ApplyTopBorder(XlsxStyle style)
             {
-                my.TopMedium = true;
+                style.TopMedium = true;
             }
 
-            internal string SheetNameOf(XlsxSheet my)
+            internal string SheetNameOf(XlsxSheet sheet)
             {
-                return my.Name;
+                return sheet.Name;
             }
 
-            internal bool IsDxfClass(ObjectId my)
+            internal bool IsDxfClass(ObjectId id)
             {
                 // Compares the DXF class name with DimensionDxfName(), so no object has to be
                 // opened.
-                return my.ObjectClass.DxfName == StringTable.DimensionDxfName();
+                return id.ObjectClass.DxfName == StringTable.DimensionDxfName();
             }
 
-            internal bool IsSameDxfClass(ObjectId my)
+            internal bool IsSameDxfClass(ObjectId id)
             {
-                return my.ObjectClass.DxfName == StringTable.DimensionDxfName();
+                return id.ObjectClass.DxfName == StringTable.DimensionDxfName();
             }
 
-            internal double TotalWidth(DocTable my)
+            internal double TotalWidth(DocTable table)
             {
-                return my.Widths.Sum();
+                return table.Widths.Sum();
             }
 
-            internal double EstimatedHeight(DocTable my)
+            internal double EstimatedHeight(DocTable table)
             {
                 // Rough table height: 10 + header + 8 for a group row if any + 8 per row + 8.
                 // Example: header 15, groups present and 4 rows give 10 + 15 + 8 + 32 + 8 = 73.
-                return 10d + my.HeaderHeight + (my.Groups != null ? 8 : 0) + my.Rows.Count * 8 + 8d;
+                return 10d + table.HeaderHeight + (table.Groups != null ? 8 : 0) + table.Rows.Count * 8 + 8d;
             }
 
-            internal string PoleNumberText2(PoleRecord my)
+            internal string PoleNumberText2(PoleRecord pole)
             {
-                return my.Number;
+                return pole.Number;
             }
 
-            internal bool HasLighting(PoleRecord my)
+            internal bool HasLighting(PoleRecord pole)
             {
-                return my.Lighting;
+                return pole.Lighting;
             }
 
-            internal bool IsTooLong2(SpanRecord my)
+            internal bool IsTooLong2(SpanRecord span)
             {
-                return my.TooLong;
+                return span.TooLong;
             }
 
-            internal double SpanLength(SpanRecord my)
+            internal double SpanLength(SpanRecord span)
             {
-                return my.LengthM;
+                return span.LengthM;
             }
 
-            internal bool IsEditableProperty(DynamicBlockReferenceProperty my)
+            internal bool IsEditableProperty(DynamicBlockReferenceProperty property)
             {
                 // A property is editable only when it is writable and is not the one named by
                 // ExcludedPropertyName().
-                return !my.ReadOnly && my.PropertyName != StringTable.ExcludedPropertyName();
+                return !property.ReadOnly && property.PropertyName != StringTable.ExcludedPropertyName();
             }
 
-            internal string FormatPropertyText(DynamicBlockReferenceProperty my)
+            internal string FormatPropertyText(DynamicBlockReferenceProperty property)
             {
                 // Double values are formatted with WholeFormat(). Any other value is concatenated
                 // as an object, so a null value adds nothing after the separator.
-                object value = my.Value is double number ? number.ToString(StringTable.WholeFormat()) : my.Value;
-                return my.PropertyName + StringTable.NameValueSeparator() + value;
+                object value = property.Value is double number ? number.ToString(StringTable.WholeFormat()) : property.Value;
+                return property.PropertyName + StringTable.NameValueSeparator() + value;
             }
 
-            internal bool IsSpecialPole2(PoleRecord my)
+            internal bool IsSpecialPole2(PoleRecord pole)
             {
-                return my.Number == StringTable.SpecialPoleNumber();
+                return pole.Number == StringTable.SpecialPoleNumber();
             }
 
-            internal bool ContentMatches(MText my)
+            internal bool ContentMatches(MText text)
             {
-                return Regex.IsMatch(my.Contents, StringTable.LookupString16338());
+                return Regex.IsMatch(text.Contents, StringTable.LookupString16338());
             }
 
-            internal bool IsNearlyHorizontal(MText my)
+            internal bool IsNearlyHorizontal(MText text)
             {
                 // Accepts any rotation whose cosine is not negative, which is the range from -90°
                 // to 90° (modulo 360°), and so rejects upside-down text. The -1e-09 tolerance lets
                 // exactly ±π/2 pass even though Math.Cos returns a tiny value there. Examples: 0
                 // gives 1 and passes, π/2 gives about 6e-17 and passes, π gives -1 and fails.
-                return Math.Cos(my.Rotation) > -1e-09;
+                return Math.Cos(text.Rotation) > -1e-09;
             }
 
-            internal string ContentsText(MText my)
+            internal string ContentsText(MText text)
             {
-                return my.Contents;
+                return text.Contents;
             }
 
-            internal bool EndsWithSuffix(string my)
+            internal bool EndsWithSuffix(string text)
             {
-                return my.EndsWith(StringTable.MarkerSuffix(), StringComparison.Ordinal);
+                return text.EndsWith(StringTable.MarkerSuffix(), StringComparison.Ordinal);
             }
 
-            internal string TextContents(MText my)
+            internal string TextContents(MText text)
             {
-                return my.Contents;
+                return text.Contents;
             }
 
-            internal string PlainContents(MText my)
+            internal string PlainContents(MText text)
             {
-                return my.Contents;
+                return text.Contents;
             }
 
-            internal bool IsLiveDimension(AlignedDimension my)
+            internal bool IsLiveDimension(AlignedDimension dimension)
             {
-                return !my.IsErased;
+                return !dimension.IsErased;
             }
 
-            internal string OptionTitle(Ui.PlacementWindow.Option my)
+            internal string OptionTitle(Ui.PlacementWindow.Option option)
             {
-                return my.Title;
+                return option.Title;
             }
 
-            internal bool IsMarkedPole(PoleRecord my)
+            internal bool IsMarkedPole(PoleRecord pole)
             {
-                return my.Number == StringTable.MarkedPoleNumber();
+                return pole.Number == StringTable.MarkedPoleNumber();
             }
 
-            internal bool IsOverlong(SpanRecord my)
+            internal bool IsOverlong(SpanRecord span)
             {
-                return my.TooLong;
+                return span.TooLong;
             }
 
-            internal string SpanSummary(SpanRecord my)
+            internal string SpanSummary(SpanRecord span)
             {
                 // ToString with a format but no provider uses the current culture, unlike App.Num
                 // calls that pass App.Ru.
-                return my.From.Number + StringTable.GetString163() + my.To.Number + StringTable.LengthSeparator()
-                    + my.LengthM.ToString(StringTable.ValueFormat());
+                return span.From.Number + StringTable.GetString163() + span.To.Number + StringTable.LengthSeparator()
+                    + span.LengthM.ToString(StringTable.ValueFormat());
             }
 
-            internal bool IsTerminalPole(PoleRecord my)
+            internal bool IsTerminalPole(PoleRecord pole)
             {
-                return my.Number == StringTable.TerminalPoleNumber();
+                return pole.Number == StringTable.TerminalPoleNumber();
             }
 
-            internal bool IsBomLevelOne(BomRow my)
+            internal bool IsBomLevelOne(BomRow row)
             {
-                return my.Level == 1;
+                return row.Level == 1;
             }
 
-            internal string BomRowName(BomRow my)
+            internal string BomRowName(BomRow row)
             {
-                return my.Name;
+                return row.Name;
             }
 
-            internal double BomRowQty2(BomRow my)
+            internal double BomRowQty2(BomRow row)
             {
-                return my.Qty;
+                return row.Qty;
             }
 
-            internal bool IsBomRoot(BomRow my)
+            internal bool IsBomRoot(BomRow row)
             {
-                return my.Level == 0;
+                return row.Level == 0;
             }
 
-            internal string BomRowNameText(BomRow my)
+            internal string BomRowNameText(BomRow row)
             {
-                return my.Name;
+                return row.Name;
             }
 
-            internal bool IsBomChild(BomRow my)
+            internal bool IsBomChild(BomRow row)
             {
-                return my.Level == 1;
+                return row.Level == 1;
             }
 
-            internal bool IsEndPole(PoleRecord my)
+            internal bool IsEndPole(PoleRecord pole)
             {
-                return my.Number == StringTable.MarkedPoleNumber();
+                return pole.Number == StringTable.MarkedPoleNumber();
             }
 
             internal string HasSpans((string, int) o)
@@ -877,12 +877,12 @@ namespace Ixdavel.Acad
                 return x.Item1.Number + StringTable.GetString53() + x.Item1.Mark;
             }
 
-            internal int CardCount(Ui.RefGroup my)
+            internal int CardCount(Ui.RefGroup group)
             {
-                return my.Cards.Count;
+                return group.Cards.Count;
             }
 
-            internal bool AlwaysTrueText(string my)
+            internal bool AlwaysTrueText(string text)
             {
                 return true;
             }
@@ -892,12 +892,12 @@ namespace Ixdavel.Acad
                 return x.Item1.Number;
             }
 
-            internal int SpanSection2(SpanRecord my)
+            internal int SpanSection2(SpanRecord span)
             {
-                return my.Section;
+                return span.Section;
             }
 
-            internal bool AlwaysAcceptText(string my)
+            internal bool AlwaysAcceptText(string text)
             {
                 return true;
             }
@@ -907,62 +907,62 @@ namespace Ixdavel.Acad
                 return x.Item1.Number + StringTable.SpaceSeparator() + x.Item1.Mark;
             }
 
-            internal string SpanLabel(SpanRecord my)
+            internal string SpanLabel(SpanRecord span)
             {
-                return my.From.Number + StringTable.GetString163() + my.To.Number + StringTable.SpaceSeparator()
-                    + my.Section.ToString() + (my.TooLong ? StringTable.TooLongMark() : StringTable.GetString30());
+                return span.From.Number + StringTable.GetString163() + span.To.Number + StringTable.SpaceSeparator()
+                    + span.Section.ToString() + (span.TooLong ? StringTable.TooLongMark() : StringTable.GetString30());
             }
 
-            internal IEnumerable<string> RouteWarnings2(Topology.RouteState my)
+            internal IEnumerable<string> RouteWarnings2(Topology.RouteState state)
             {
-                return my.Plan.Warnings;
+                return state.Plan.Warnings;
             }
 
-            internal bool IsNotPrefixed(string my)
+            internal bool IsNotPrefixed(string text)
             {
-                return !my.StartsWith(StringTable.LookupString16322());
+                return !text.StartsWith(StringTable.LookupString16322());
             }
 
-            internal string DxfNameOf(ObjectId my)
+            internal string DxfNameOf(ObjectId id)
             {
-                return my.ObjectClass.DxfName;
+                return id.ObjectClass.DxfName;
             }
 
-            internal string GetGroupKey(IGrouping<string, ObjectId> my)
+            internal string GetGroupKey(IGrouping<string, ObjectId> group)
             {
                 // Key and count joined by the separator. Example: a key with three ids gives the
                 // key, the separator, then "3".
-                return my.Key + StringTable.NameValueSeparator() + my.Count().ToString();
+                return group.Key + StringTable.NameValueSeparator() + group.Count().ToString();
             }
 
-            internal string AttributeText(AttributeReference my)
+            internal string AttributeText(AttributeReference attribute)
             {
-                return my.Tag + StringTable.LookupString16340() + my.TextString + StringTable.LookupString16341()
-                    + my.Height.ToString(StringTable.WholeFormat());
+                return attribute.Tag + StringTable.LookupString16340() + attribute.TextString + StringTable.LookupString16341()
+                    + attribute.Height.ToString(StringTable.WholeFormat());
             }
 
-            internal bool AlwaysTrueKey(string my)
+            internal bool AlwaysTrueKey(string key)
             {
                 return true;
             }
 
-            internal void NoOp(string my)
+            internal void NoOp(string text)
             {
             }
 
-            internal bool ContainsMarker6(string my)
+            internal bool ContainsMarker6(string text)
             {
-                return my.Contains(StringTable.LookupString16342());
+                return text.Contains(StringTable.LookupString16342());
             }
 
-            internal IEnumerable<string> RouteWarningItems(Topology.RouteState my)
+            internal IEnumerable<string> RouteWarningItems(Topology.RouteState state)
             {
-                return my.Plan.Warnings;
+                return state.Plan.Warnings;
             }
 
-            internal bool StartsWithMarker(string my)
+            internal bool StartsWithMarker(string text)
             {
-                return my.StartsWith(StringTable.LookupString16343());
+                return text.StartsWith(StringTable.LookupString16343());
             }
 
             internal double GetHandleId((PoleRecord, double) x)
@@ -970,14 +970,14 @@ namespace Ixdavel.Acad
                 return x.Item2;
             }
 
-            internal bool IsFitting(MarkOption my)
+            internal bool IsFitting(MarkOption option)
             {
-                return my.Fits;
+                return option.Fits;
             }
 
-            internal string SupportMark(MarkOption my)
+            internal string SupportMark(MarkOption option)
             {
-                return my.Support.Mark;
+                return option.Support.Mark;
             }
 
             internal PoleRecord GetSegmentsFromTuple((PoleRecord, double) x)
@@ -985,114 +985,114 @@ namespace Ixdavel.Acad
                 return x.Item1;
             }
 
-            internal bool FitsOption(MarkOption my)
+            internal bool FitsOption(MarkOption option)
             {
-                return my.Fits;
+                return option.Fits;
             }
 
-            internal string SupportMarkText(MarkOption my)
+            internal string SupportMarkText(MarkOption option)
             {
-                return my.Support.Mark;
+                return option.Support.Mark;
             }
 
-            internal bool IsTagMatch(AttributeReference my)
+            internal bool IsTagMatch(AttributeReference attribute)
             {
-                return my.Tag == StringTable.LabelTag();
+                return attribute.Tag == StringTable.LabelTag();
             }
 
-            internal bool IsNamedProperty(DynamicBlockReferenceProperty my)
+            internal bool IsNamedProperty(DynamicBlockReferenceProperty property)
             {
-                return my.PropertyName == StringTable.NamedPropertyName();
+                return property.PropertyName == StringTable.NamedPropertyName();
             }
 
-            internal IEnumerable<string> MissingConsumerItems(Consumer my)
+            internal IEnumerable<string> MissingConsumerItems(Consumer consumer)
             {
-                return ConsumerText.Missing(my, StringTable.MissingContext(), App.Tables);
+                return ConsumerText.Missing(consumer, StringTable.MissingContext(), App.Tables);
             }
 
-            internal IEnumerable<string> MissingConsumerAll(Consumer my)
+            internal IEnumerable<string> MissingConsumerAll(Consumer consumer)
             {
-                return ConsumerText.Missing(my, null, App.Tables);
+                return ConsumerText.Missing(consumer, null, App.Tables);
             }
 
-            internal bool IsNamedRecord(TpRecord my)
+            internal bool IsNamedRecord(TpRecord tp)
             {
-                return my.Name == StringTable.DefaultTpName();
+                return tp.Name == StringTable.DefaultTpName();
             }
 
-            internal IEnumerable<CalcNode> CalcNodes(CalcInput my)
+            internal IEnumerable<CalcNode> CalcNodes(CalcInput input)
             {
-                return my.Nodes;
+                return input.Nodes;
             }
 
-            internal bool HasParent(CalcNode my)
+            internal bool HasParent(CalcNode node)
             {
-                return my.ParentId != null;
+                return node.ParentId != null;
             }
 
-            internal string NodeDescription(CalcNode my)
+            internal string NodeDescription(CalcNode node)
             {
                 // An int.MaxValue step limit means no limit, so nothing is appended. Any other
                 // value is written after Text775().
-                return my.Name + StringTable.SpaceSeparator() + my.Joint.ToString()
-                    + (my.JointNeedsAnchor ? StringTable.LookupString16344() : StringTable.GetString30())
-                    + (my.JointMaxSteps == int.MaxValue ? StringTable.GetString30() : StringTable.Text775() + my.JointMaxSteps.ToString())
-                    + (my.IsService ? StringTable.LookupString16345() : StringTable.GetString30());
+                return node.Name + StringTable.SpaceSeparator() + node.Joint.ToString()
+                    + (node.JointNeedsAnchor ? StringTable.LookupString16344() : StringTable.GetString30())
+                    + (node.JointMaxSteps == int.MaxValue ? StringTable.GetString30() : StringTable.Text775() + node.JointMaxSteps.ToString())
+                    + (node.IsService ? StringTable.LookupString16345() : StringTable.GetString30());
             }
 
-            internal bool HasMode(OptimizedVariant my)
+            internal bool HasMode(OptimizedVariant variant)
             {
-                return my.Mode.HasValue;
+                return variant.Mode.HasValue;
             }
 
-            internal bool IsFeasibleMode(OptimizedVariant my)
+            internal bool IsFeasibleMode(OptimizedVariant variant)
             {
-                return my.Mode.HasValue && my.Feasible;
+                return variant.Mode.HasValue && variant.Feasible;
             }
 
-            internal int SpanSectionOf(SpanRecord my)
+            internal int SpanSectionOf(SpanRecord span)
             {
-                return my.Section;
+                return span.Section;
             }
 
-            internal int SectionOfSpan(SpanRecord my)
+            internal int SectionOfSpan(SpanRecord span)
             {
-                return my.Section;
+                return span.Section;
             }
 
-            internal double MaxDeltaU(CalcResult my)
+            internal double MaxDeltaU(CalcResult result)
             {
                 // The first argument needs at least one segment, because Max on an empty sequence
                 // throws InvalidOperationException. Services may be empty; they then count as 0
                 // through DefaultIfEmpty. Example: segment maximum 3.2 and service maximum 4.1
                 // give 4.1.
                 return Math.Max(
-                    my.Segments.Max(SegmentDeltaUFunc ?? (SegmentDeltaUFunc = Instance.SegmentDeltaU)),
-                    my.Services.Select(ServiceDeltaUFunc ?? (ServiceDeltaUFunc = Instance.ServiceDeltaU)).DefaultIfEmpty(0d).Max());
+                    result.Segments.Max(SegmentDeltaUFunc ?? (SegmentDeltaUFunc = Instance.SegmentDeltaU)),
+                    result.Services.Select(ServiceDeltaUFunc ?? (ServiceDeltaUFunc = Instance.ServiceDeltaU)).DefaultIfEmpty(0d).Max());
             }
 
-            internal double SegmentDeltaU(SegmentResult my)
+            internal double SegmentDeltaU(SegmentResult segment)
             {
-                return my.DeltaUFromSourcePercent;
+                return segment.DeltaUFromSourcePercent;
             }
 
-            internal double ServiceDeltaU(ServiceResult my)
+            internal double ServiceDeltaU(ServiceResult service)
             {
-                return my.DeltaUFromSourcePercent;
+                return service.DeltaUFromSourcePercent;
             }
 
             /// <summary>
             /// The default decision id counts as having no decision.
             /// </summary>
-            internal bool HasDecisionId(GroundDecision my)
+            internal bool HasDecisionId(GroundDecision decision)
             {
-                return my.Id != StringTable.DefaultDecisionId();
+                return decision.Id != StringTable.DefaultDecisionId();
             }
 
-            internal string DecisionLabel(GroundDecision my)
+            internal string DecisionLabel(GroundDecision decision)
             {
                 // The Ground flag selects between two suffixes after the number.
-                return my.Number + (my.Ground ? StringTable.Text1012() : StringTable.GetString163());
+                return decision.Number + (decision.Ground ? StringTable.Text1012() : StringTable.GetString163());
             }
 
             internal IEnumerable<GroundDecision> HasSpans((TpRecord, List<GroundDecision>) g)
@@ -1100,20 +1100,20 @@ namespace Ixdavel.Acad
                 return g.Item2;
             }
 
-            internal bool IsGround(GroundDecision my)
+            internal bool IsGround(GroundDecision decision)
             {
                 // The default decision id is never reported as grounded, even when Ground is set.
-                return my.Ground && my.Id != StringTable.DefaultDecisionId();
+                return decision.Ground && decision.Id != StringTable.DefaultDecisionId();
             }
 
-            internal double SubstationKw(SubstationLine my)
+            internal double SubstationKw(SubstationLine line)
             {
-                return my.Load.Kw;
+                return line.Load.Kw;
             }
 
-            internal bool IsDefaultRecord(TpRecord my)
+            internal bool IsDefaultRecord(TpRecord tp)
             {
-                return my.Name == StringTable.DefaultTpName();
+                return tp.Name == StringTable.DefaultTpName();
             }
 
             internal PoleRecord FormatPairCoords((PoleRecord, double) x)

@@ -20,115 +20,115 @@ namespace Ixdavel.Acad
         /// Returns how many assignments were written. The route's spans are refreshed only when
         /// that count is above zero.
         /// </summary>
-        internal static int ApplyCircuitSplits(Database my, Transaction mz, ObjectId na, IReadOnlyList<SplitItem> nb, IReadOnlyDictionary<string, int> nc, ProjectSettings nd)
+        internal static int ApplyCircuitSplits(Database db, Transaction tr, ObjectId routeId, IReadOnlyList<SplitItem> items, IReadOnlyDictionary<string, int> circuitByKey, ProjectSettings settings)
         {
-            DatabaseHolderFm ne;
-            ne.db = my;
-            var nf = 0;
+            DatabaseHolderFm dbHolder;
+            dbHolder.db = db;
+            var written = 0;
             // Poles are cached by id, so several consumers on one pole all edit the same record,
             // and each pole is written back once after the loop.
-            var ng = new Dictionary<ObjectId, PoleRecord>();
+            var poles = new Dictionary<ObjectId, PoleRecord>();
 
-            foreach (var ni in nb)
+            foreach (var item in items)
             {
-                var nj = new CircuitAssignment();
+                var assignment = new CircuitAssignment();
 
                 // Keys with no assignment or with a circuit below 1 are skipped. An unchanged
                 // circuit is rewritten only when the circuit recorded at the object differs.
-                if (!nc.TryGetValue(ni.Key, out nj.circuit) ||
-                    nj.circuit < 1)
+                if (!circuitByKey.TryGetValue(item.Key, out assignment.circuit) ||
+                    assignment.circuit < 1)
                     continue;
-                if (nj.circuit == ni.Circuit && ni.Recorded == ni.Circuit)
+                if (assignment.circuit == item.Circuit && item.Recorded == item.Circuit)
                     continue;
 
                 // Key parts are separated by ':'. Part 1 is a handle. A cable key also has a third
                 // part, the consumer index on the pole.
-                var nk = ni.Key.Split(':');
+                var keyParts = item.Key.Split(':');
 
-                switch (ni.Kind)
+                switch (item.Kind)
                 {
                     case SplitKind.Consumer:
                         // NumberStyles.None rejects signs and spaces, so "-1" fails here rather
                         // than at the range check.
-                        if (nk.Length != 3 || !int.TryParse(nk[2], NumberStyles.None,
-                                CultureInfo.InvariantCulture, out var nl))
+                        if (keyParts.Length != 3 || !int.TryParse(keyParts[2], NumberStyles.None,
+                                CultureInfo.InvariantCulture, out var consumerIndex))
                             continue;
 
-                        var nn = HandleToObjectId(nk[1], ref ne);
+                        var poleId = HandleToObjectId(keyParts[1], ref dbHolder);
 
-                        if (nn.IsNull)
+                        if (poleId.IsNull)
                             continue;
-                        if (!ng.TryGetValue(nn, out var no))
+                        if (!poles.TryGetValue(poleId, out var pole))
                         {
-                            var np = Drawing.ReadPole(mz, nn);
+                            var loadedPole = Drawing.ReadPole(tr, poleId);
 
-                            if (np == null)
+                            if (loadedPole == null)
                                 continue;
-                            ng[nn] = no = np;
+                            poles[poleId] = pole = loadedPole;
                         }
 
                         // An index outside the pole's consumer list is skipped, so a key made
                         // before the pole lost consumers changes nothing.
-                        if (nl < 0 || nl >= no.Consumers.Count)
+                        if (consumerIndex < 0 || consumerIndex >= pole.Consumers.Count)
                             continue;
 
-                        no.Consumers[nl].Circuit = nj.circuit;
-                        nf++;
+                        pole.Consumers[consumerIndex].Circuit = assignment.circuit;
+                        written++;
                         continue;
 
                     case SplitKind.Building:
                     {
-                        if (nk.Length != 2)
+                        if (keyParts.Length != 2)
                             continue;
 
-                        var nq = HandleToObjectId(nk[1], ref ne);
+                        var boardId = HandleToObjectId(keyParts[1], ref dbHolder);
 
-                        if (nq.IsNull)
+                        if (boardId.IsNull)
                             continue;
 
-                        if (DistributionBoard.Read(mz, nq) is not { } nr)
+                        if (DistributionBoard.Read(tr, boardId) is not { } board)
                             continue;
 
-                        nr.Circuit = nj.circuit;
-                        DistributionBoard.Write(ne.db, mz, nr, nd);
-                        nf++;
+                        board.Circuit = assignment.circuit;
+                        DistributionBoard.Write(dbHolder.db, tr, board, settings);
+                        written++;
                         continue;
                     }
 
                     case SplitKind.Unmanaged:
                     {
-                        if (nk.Length != 2)
+                        if (keyParts.Length != 2)
                             continue;
 
-                        var ns = HandleToObjectId(nk[1], ref ne);
+                        var unmanagedRouteId = HandleToObjectId(keyParts[1], ref dbHolder);
 
-                        if (ns.IsNull || Drawing.ReadRoute(mz, ns, nd) == null)
+                        if (unmanagedRouteId.IsNull || Drawing.ReadRoute(tr, unmanagedRouteId, settings) == null)
                             continue;
 
                         // The route is re-read first so that only entities that still parse as a
                         // route get rewritten.
-                        Drawing.UpdateRouteData(mz, (Polyline)mz.GetObject(ns, OpenMode.ForWrite), nj.WriteCircuitKey);
-                        nf++;
+                        Drawing.UpdateRouteData(tr, (Polyline)tr.GetObject(unmanagedRouteId, OpenMode.ForWrite), assignment.WriteCircuitKey);
+                        written++;
                         continue;
                     }
 
                     case SplitKind.Lighting:
                         // This case ignores the key's handle and always writes to the route passed
-                        // in as na.
-                        Drawing.UpdateRouteData(mz, (Polyline)mz.GetObject(na, OpenMode.ForWrite), nj.WriteCircuitAlias);
-                        nf++;
+                        // in as routeId.
+                        Drawing.UpdateRouteData(tr, (Polyline)tr.GetObject(routeId, OpenMode.ForWrite), assignment.WriteCircuitAlias);
+                        written++;
                         continue;
                 }
             }
 
             // Poles are written only after every item is applied, so a pole is never saved
             // half-updated.
-            foreach (var nu in ng.Values)
-                Drawing.WritePole(mz, (BlockReference)mz.GetObject(nu.Id, OpenMode.ForWrite), nu);
-            if (nf > 0)
-                RefreshRouteSpans(ne.db, mz, na, nd);
+            foreach (var pole in poles.Values)
+                Drawing.WritePole(tr, (BlockReference)tr.GetObject(pole.Id, OpenMode.ForWrite), pole);
+            if (written > 0)
+                RefreshRouteSpans(dbHolder.db, tr, routeId, settings);
 
-            return nf;
+            return written;
         }
 
 
@@ -140,68 +140,68 @@ namespace Ixdavel.Acad
 
         private void RunSplitConnections()
         {
-            var my = new LineSplitService();
-            var mz = Doc;
-            var na = mz.Editor;
-            var nb = mz.Database;
+            var split = new LineSplitService();
+            var doc = Doc;
+            var ed = doc.Editor;
+            var db = doc.Database;
 
 
             // These dialogs need the interactive UI, so the console run does nothing.
             if (App.IsConsole)
                 return;
 
-            var nc = ProjectSettings.Load(nb);
+            var settings = ProjectSettings.Load(db);
 
-            if (!CheckSettingsComplete(nc))
+            if (!CheckSettingsComplete(settings))
                 return;
 
-            EnsureLabelBlock(nb);
+            EnsureLabelBlock(db);
 
-            var nd = PickRouteEntity(mz, nc, true, "Выбери распределительную сеть, потребителей которой нужно разнести по линиям");
-            if (nd.IsNull)
+            var routeId = PickRouteEntity(doc, settings, true, "Выбери распределительную сеть, потребителей которой нужно разнести по линиям");
+            if (routeId.IsNull)
                 return;
 
-            string ne;
-            List<(int, string)> nf;
-            List<SplitWindow.Item> ng;
-            int ni;
-            using (var nj = nb.TransactionManager.StartTransaction())
+            string sourceText;
+            List<(int, string)> circuits;
+            List<SplitWindow.Item> rows;
+            int applied;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                var nk = Drawing.ReadRoute(nj, nd, nc);
+                var route = Drawing.ReadRoute(tr, routeId, settings);
                 // A route with one circuit or fewer has nothing to split across lines, so the
                 // command stops before building the split.
-                if (nk.Circuits.Count <= 1)
+                if (route.Circuits.Count <= 1)
                 {
                     Report("Это не распределительная сеть: получателя больше одного только на ветках. В линии разносить нечего.");
                     return;
                 }
 
-                my.lines = NetCalc.BuildSplit(nb, nj, nc, nd, out my.items);
-                ne = DescribeRouteSource(nb, nj, nd, nc);
-                nf = nk.Circuits.Select(DelegateCache.Instance.NumberAndLine).ToList();
-                ng = SplitRows(my.lines, my.items, nc.LoadMethod);
+                split.lines = NetCalc.BuildSplit(db, tr, settings, routeId, out split.items);
+                sourceText = DescribeRouteSource(db, tr, routeId, settings);
+                circuits = route.Circuits.Select(DelegateCache.Instance.NumberAndLine).ToList();
+                rows = SplitRows(split.lines, split.items, settings.LoadMethod);
                 // The read transaction is committed before the modal window opens, so no
                 // transaction stays open while the user works. Changes go in a second transaction
                 // after OK.
-                nj.Commit();
+                tr.Commit();
             }
-            my.calc = new NetworkCalculator(NetCalc.Reference);
+            split.calc = new NetworkCalculator(NetCalc.Reference);
 
-            var nh = new SplitWindow(ne, nf, ng, my.SummarizeSplits, my.SuggestSplit);
+            var window = new SplitWindow(sourceText, circuits, rows, split.SummarizeSplits, split.SuggestSplit);
             // Cancel or close leaves the drawing untouched.
-            if (Modal.Show(nh) != true) return;
-            using (var nm = nb.TransactionManager.StartTransaction())
+            if (Modal.Show(window) != true) return;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                ni = ApplyCircuitSplits(nb, nm, nd, my.items, nh.Assignment, nc);
-                nm.Commit();
+                applied = ApplyCircuitSplits(db, tr, routeId, split.items, window.Assignment, settings);
+                tr.Commit();
             }
-            na.UpdateScreen();
+            ed.UpdateScreen();
             // Zero means every consumer already had its chosen circuit, so nothing was rewritten.
-            var nq = ni != 0
-                ? "Распределено: " + ni + ". Перерасчет, карты, спецификация и подключения обновятся."
+            var message = applied != 0
+                ? "Распределено: " + applied + ". Перерасчет, карты, спецификация и подключения обновятся."
                 : "Потребители распределены по уже заданным линиям. Все данные актуальны, перерисовывать нечего.";
 
-            Report(nq);
+            Report(message);
         }
 
         [CommandMethod("NZ_CEP_PEREVESTI", CommandFlags.UsePickSet)]
@@ -212,46 +212,46 @@ namespace Ixdavel.Acad
 
         private void RunMoveConnections()
         {
-            var my = new MoveState();
-            var mz = Doc;
-            var na = mz.Editor;
-            var nb = mz.Database;
+            var move = new MoveState();
+            var doc = Doc;
+            var ed = doc.Editor;
+            var db = doc.Database;
 
 
             if (App.IsConsole)
                 return;
 
-            var nc = ProjectSettings.Load(nb);
+            var settings = ProjectSettings.Load(db);
 
-            if (!CheckSettingsComplete(nc))
+            if (!CheckSettingsComplete(settings))
                 return;
 
-            EnsureLabelBlock(nb);
+            EnsureLabelBlock(db);
 
-            var nd = CollectPoles(mz, true);
+            var poles = CollectPoles(doc, true);
 
-            if (nd.Count == 0)
+            if (poles.Count == 0)
             {
                 Report("Выбери опоры или распределительные сети, потребителей которых нужно перевесить.");
                 return;
             }
 
-            var ne = ObjectId.Null;
-            my.names = [];
-            var nf = new List<SplitItem>();
+            var routeId = ObjectId.Null;
+            move.names = [];
+            var items = new List<SplitItem>();
 
-            using (var ni = nb.TransactionManager.StartTransaction())
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                foreach (var nk in nd)
+                foreach (var pole in poles)
                 {
                     // Poles with no supplying route are skipped. All others must belong to the
                     // same route.
-                    if (GetRouteLines(nb, ni, nk.Id, nc, out var nl) == null)
+                    if (GetRouteLines(db, tr, pole.Id, settings, out var poleRouteId) == null)
                         continue;
 
-                    if (ne.IsNull)
-                        ne = nl;
-                    else if (ne != nl)
+                    if (routeId.IsNull)
+                        routeId = poleRouteId;
+                    else if (routeId != poleRouteId)
                     {
                         Report("Выбранные опоры относятся к разным сетям. Перевешивай потребителей одной сети за раз.");
                         return;
@@ -259,21 +259,21 @@ namespace Ixdavel.Acad
                 }
 
                 // Still null means none of the selected objects resolved to a route.
-                if (ne.IsNull)
+                if (routeId.IsNull)
                 {
                     Report("Не нашел среди выбранного линейных опор и распределительных сетей снабжающих линий.");
                     return;
                 }
 
-                my.names = Drawing.ReadRoute(ni, ne, nc).Circuits.Select(DelegateCache.Instance.NumberAndLineAlt).ToList();
-                NetCalc.BuildSplit(nb, ni, nc, ne, out nf);
-                ni.Commit();
+                move.names = Drawing.ReadRoute(tr, routeId, settings).Circuits.Select(DelegateCache.Instance.NumberAndLineAlt).ToList();
+                NetCalc.BuildSplit(db, tr, settings, routeId, out items);
+                tr.Commit();
             }
-            my.handles = new HashSet<string>(nd.Select(DelegateCache.Instance.PoleHandle));
+            move.handles = new HashSet<string>(poles.Select(DelegateCache.Instance.PoleHandle));
             // Only split items tied to the selected pole handles are moved.
-            my.mine = nf.Where(my.IsConnected).ToList();
+            move.mine = items.Where(move.IsConnected).ToList();
 
-            if (my.mine.Count == 0)
+            if (move.mine.Count == 0)
             {
                 Report("У выбранных опор нет потребителей: их перевешивать некуда.");
                 return;
@@ -281,73 +281,73 @@ namespace Ixdavel.Acad
 
             // Lists only the poles that actually have items to move, ordered naturally so that "2"
             // comes before "10".
-            var ng = string.Join(", ",
-                nd.Where(my.HasSplitItem).Select(DelegateCache.Instance.PoleNumber)
+            var poleNumbers = string.Join(", ",
+                poles.Where(move.HasSplitItem).Select(DelegateCache.Instance.PoleNumber)
                     .OrderBy(DelegateCache.Instance.Identity2, NaturalComparer.Instance));
 
             var oa = "НЗ_ПЕРЕВЕС";
 
-            var nh = ChooseOption(oa,
-                "С опор " + ng + " перевешиваем потребителей: " + my.mine.Count + ".",
-                "Перевесить в карту", my.names.Select(DelegateCache.Instance.HasSpans).ToList(), my.BuildSummary);
-            if (nh == null) return;
-            my.line = nh.Value;
-            int nm;
-            using (var no = nb.TransactionManager.StartTransaction())
+            var chosen = ChooseOption(oa,
+                "С опор " + poleNumbers + " перевешиваем потребителей: " + move.mine.Count + ".",
+                "Перевесить в карту", move.names.Select(DelegateCache.Instance.HasSpans).ToList(), move.BuildSummary);
+            if (chosen == null) return;
+            move.line = chosen.Value;
+            int moved;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
                 // Every item in mine maps to the same chosen line. ToDictionary throws if two
                 // items share a SplitKey.
-                nm = ApplyCircuitSplits(nb, no, ne, my.mine, my.mine.ToDictionary(DelegateCache.Instance.SplitKey, my.LineOf), nc);
+                moved = ApplyCircuitSplits(db, tr, routeId, move.mine, move.mine.ToDictionary(DelegateCache.Instance.SplitKey, move.LineOf), settings);
                 // Runs in the same transaction as the moves, so the circuit change and the route
                 // update commit together.
-                SetRouteCircuit(no, ne, my.line);
-                no.Commit();
+                SetRouteCircuit(tr, routeId, move.line);
+                tr.Commit();
             }
-            na.UpdateScreen();
+            ed.UpdateScreen();
 
-            string nn;
-            if (nm != 0)
-                nn =
-                    "Перевешено в «" + my.names.First(my.MatchesLine).Item2 + "» потребителей: " + nm +
+            string message;
+            if (moved != 0)
+                message =
+                    "Перевешено в «" + move.names.First(move.MatchesLine).Item2 + "» потребителей: " + moved +
                     ". Перерасчет, карты, спецификация и подключения обновятся.";
             else
-                nn =
+                message =
                     "Потребители уже перевешаны. Карта и спецификация актуальны.";
 
-            Report(nn);
+            Report(message);
         }
 
 
         /// <summary>
         /// Same as the full overload, with the cable specs from the dialog discarded.
         /// </summary>
-        private static List<(string, int)> SelectTpLines(Database my, ProjectSettings mz, TpRecord na, out bool nb)
+        private static List<(string, int)> SelectTpLines(Database db, ProjectSettings settings, TpRecord tp, out bool cableExit)
         {
-            return SelectTpLines(my, mz, na, out nb, out _);
+            return SelectTpLines(db, settings, tp, out cableExit, out _);
         }
 
-        private static List<(string, int)> SelectTpLines(Database my, ProjectSettings mz, TpRecord na, out bool nb, out List<(string, int)> cableSpecs)
+        private static List<(string, int)> SelectTpLines(Database db, ProjectSettings settings, TpRecord tp, out bool cableExit, out List<(string, int)> cableSpecs)
         {
-            var nc = new LineSelectionState();
-            nc.Settings = mz;
+            var selection = new LineSelectionState();
+            selection.Settings = settings;
             cableSpecs = [];
-            List<string> nd, ne;
-            using (var nm = my.TransactionManager.StartTransaction())
+            List<string> takenNames, freeNames;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                nd = FeedChecks.TakenNames(my, nm, na.Id, nc.Settings).ToList();
-                ne = FeedChecks.FreeLineNames(my, nm, na.Id, nc.Settings, 3);
-                nm.Commit();
+                takenNames = FeedChecks.TakenNames(db, tr, tp.Id, selection.Settings).ToList();
+                freeNames = FeedChecks.FreeLineNames(db, tr, tp.Id, selection.Settings, 3);
+                tr.Commit();
             }
 
-            var nf = NetworkRules.SectionRow(App.Reference);
+            var sections = NetworkRules.SectionRow(App.Reference);
 
             // Empty when the reference has no note for circuit 3. Otherwise the two parts are
             // joined with a space and a final period.
-            var ng = App.Reference.CircuitNotes.TryGetValue(3, out var nh)
-                ? nh.Item1 + " " + nh.Item2 + "."
+            var circuitNote = App.Reference.CircuitNotes.TryGetValue(3, out var noteParts)
+                ? noteParts.Item1 + " " + noteParts.Item2 + "."
                 : "";
 
-            var ni = CableLayout.Reference.Cables
+            var cableSeries = CableLayout.Reference.Cables
                 .Where(DelegateCache.Instance.IsSingleCoreCable)
                 .Select(DelegateCache.Instance.CableSeriesPair)
                 .Where(DelegateCache.Instance.HasSpans)
@@ -355,14 +355,14 @@ namespace Ixdavel.Acad
 
             // The saved section is preselected only if the current section row offers it.
             // Otherwise the row's first entry is used.
-            var nj = new LineFromTpWindow(na.Name, nd, ne, nf, nc.Settings.Section.HasValue && nf.Contains(nc.Settings.Section.Value) ? nc.Settings.Section.Value : nf[0], nc.SpanFor, ng, ni,
-                ResolveExitCableMark(nc.Settings), nc.Settings.ExitCableStepUp);
-            var nk = Modal.Show(nj) is true;
-            nb = nk && nj.CableExit;
-            if (nk) cableSpecs = nj.CableSpecs;
+            var window = new LineFromTpWindow(tp.Name, takenNames, freeNames, sections, selection.Settings.Section.HasValue && sections.Contains(selection.Settings.Section.Value) ? selection.Settings.Section.Value : sections[0], selection.SpanFor, circuitNote, cableSeries,
+                ResolveExitCableMark(selection.Settings), selection.Settings.ExitCableStepUp);
+            var accepted = Modal.Show(window) is true;
+            cableExit = accepted && window.CableExit;
+            if (accepted) cableSpecs = window.CableSpecs;
             // Null means the dialog was cancelled. CableExit and cableSpecs then stay false and
             // empty.
-            return nk ? nj.Lines : null;
+            return accepted ? window.Lines : null;
         }
 
 
@@ -374,56 +374,56 @@ namespace Ixdavel.Acad
 
         private void RunTextStyleUnify()
         {
-            var my = Doc;
-            var mz = my.Database;
-            List<TextUnify.StyleUse> na;
-            using (var ne = mz.TransactionManager.StartTransaction())
+            var doc = Doc;
+            var db = doc.Database;
+            List<TextUnify.StyleUse> styleUses;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                na = TextUnify.Survey(mz, ne);
-                ne.Commit();
+                styleUses = TextUnify.Survey(db, tr);
+                tr.Commit();
             }
 
             // Console default is to restyle every style that is not already the target. The
             // interactive path replaces this list with the user's choice.
-            var nb = na.Where(DelegateCache.Instance.IsNotTarget).Select(DelegateCache.Instance.StyleObjectId).ToList();
+            var styleIds = styleUses.Where(DelegateCache.Instance.IsNotTarget).Select(DelegateCache.Instance.StyleObjectId).ToList();
 
             if (!App.IsConsole)
             {
-                var nf = new TextStyleState();
-                var ng = na.Select(DelegateCache.Instance.ToStyleRow).ToList();
-                nf.Window = new TextStyleWindow(ng, GostStyles.Tss, GostStyles.Proj);
-                var nh = Modal.Show(nf.Window);
-                if (nh != true)
+                var styleState = new TextStyleState();
+                var rows = styleUses.Select(DelegateCache.Instance.ToStyleRow).ToList();
+                styleState.Window = new TextStyleWindow(rows, GostStyles.Tss, GostStyles.Proj);
+                var dialogResult = Modal.Show(styleState.Window);
+                if (dialogResult != true)
                     return;
 
-                nb = na.Where(nf.IsChosenUnused).Select(DelegateCache.Instance.StyleObjectIdAlt).ToList();
+                styleIds = styleUses.Where(styleState.IsChosenUnused).Select(DelegateCache.Instance.StyleObjectIdAlt).ToList();
             }
 
-            int nc;
-            int nd;
-            using (var ni = mz.TransactionManager.StartTransaction())
+            int changed;
+            int skipped;
+            using (var tr = db.TransactionManager.StartTransaction())
             {
-                nc = TextUnify.Apply(mz, ni, nb, out nd);
+                changed = TextUnify.Apply(db, tr, styleIds, out skipped);
                 // Also makes the ensured label style the drawing's current text style, so new
                 // texts use it.
-                mz.Textstyle = Labels.EnsureTextStyle(ni, mz);
-                ni.Commit();
+                db.Textstyle = Labels.EnsureTextStyle(tr, db);
+                tr.Commit();
             }
 
             // Layers are synced only when some text actually changed style.
-            if (nc > 0)
-                SyncDrawingLayers(mz, ProjectSettings.Load(mz));
-            my.Editor.Regen();
+            if (changed > 0)
+                SyncDrawingLayers(db, ProjectSettings.Load(db));
+            doc.Editor.Regen();
 
-            var ns = (nc != 0
-                ? "Проставил стиль «" + GostStyles.Tss + "» / «" + GostStyles.Proj + "» у текстов не по ГОСТу: " + nc + "."
+            var message = (changed != 0
+                ? "Проставил стиль «" + GostStyles.Tss + "» / «" + GostStyles.Proj + "» у текстов не по ГОСТу: " + changed + "."
                 : "У всех текстов уже стиль «" + GostStyles.Tss + "» — ничего не меняю.") +
-                     (nd > 0 ? " Стилей шрифтов: " + nd + "." : "") +
-                     (nc > 0
+                     (skipped > 0 ? " Стилей шрифтов: " + skipped + "." : "") +
+                     (changed > 0
                          ? " Подписи снимают ключами (это материал, вы им такой собирали); линии по ТУ перерисовал, если они были."
                          : "");
 
-            Report(ns);
+            Report(message);
         }
 
         [CommandMethod("NZ_CVETA")]
@@ -446,84 +446,84 @@ namespace Ixdavel.Acad
 
         private void RunConnectionsGrid()
         {
-            var my = new ConnectionsLoader();
-            var mz = Doc;
-            var na = mz.Editor;
-            my.Db2 = mz.Database;
-            my.Settings = ProjectSettings.Load(my.Db2);
-            if (!CheckSettingsComplete(my.Settings))
+            var loader = new ConnectionsLoader();
+            var doc = Doc;
+            var ed = doc.Editor;
+            loader.Db2 = doc.Database;
+            loader.Settings = ProjectSettings.Load(loader.Db2);
+            if (!CheckSettingsComplete(loader.Settings))
                 return;
 
-            my.tpName = null;
-            my.line = null;
+            loader.tpName = null;
+            loader.line = null;
 
             // Open-close transaction used only to inspect the pick set. Nothing is written, so it
             // is not committed.
-            using (var nd = my.Db2.TransactionManager.StartOpenCloseTransaction())
+            using (var tr = loader.Db2.TransactionManager.StartOpenCloseTransaction())
             {
-                var ne = na.SelectImplied();
-                if (ne.Status == PromptStatus.OK && ne.Value.Count >= 1)
+                var implied = ed.SelectImplied();
+                if (implied.Status == PromptStatus.OK && implied.Value.Count >= 1)
                 {
                     // Only the first preselected object decides the filter.
-                    var nf = ne.Value.GetObjectIds()[0];
-                    var ng = nd.GetObject(nf, OpenMode.ForRead);
+                    var pickedId = implied.Value.GetObjectIds()[0];
+                    var picked = tr.GetObject(pickedId, OpenMode.ForRead);
                     // A route label with a line name narrows the grid to that line.
-                    if (NzStore.Read(nd, ng) is { } ni &&
-                        ni.GetValueOrDefault("vid") == "rv" &&
-                        ni.GetValueOrDefault("lname") is { } nh &&
-                        (nh.StartsWith("lv:", StringComparison.Ordinal) ||
-                         nh.StartsWith("lng:", StringComparison.Ordinal)))
-                        my.line = nh.Substring(nh.IndexOf('|') + 5).Split('#')[0];
-                    else if (FeedChecks.Read(nd, nf) is { } nj)
-                        my.tpName = nj.Name;
+                    if (NzStore.Read(tr, picked) is { } data &&
+                        data.GetValueOrDefault("vid") == "rv" &&
+                        data.GetValueOrDefault("lname") is { } lineName &&
+                        (lineName.StartsWith("lv:", StringComparison.Ordinal) ||
+                         lineName.StartsWith("lng:", StringComparison.Ordinal)))
+                        loader.line = lineName.Substring(lineName.IndexOf('|') + 5).Split('#')[0];
+                    else if (FeedChecks.Read(tr, pickedId) is { } tp)
+                        loader.tpName = tp.Name;
                     else
                     {
-                        var np = Drawing.ReadPole(nd, nf);
+                        var pole = Drawing.ReadPole(tr, pickedId);
 
                         // A pole resolves through its route. An object of kind "lin" is itself the
                         // route.
-                        var nk = np?.RouteId ?? (NzStore.Kind(nd, ng) == "lin" ? nf : ObjectId.Null);
+                        var routeId = pole?.RouteId ?? (NzStore.Kind(tr, picked) == "lin" ? pickedId : ObjectId.Null);
 
-                        if (!nk.IsNull)
+                        if (!routeId.IsNull)
                         {
                             // The grid is narrowed to the TP that feeds that route, if one is
                             // found.
-                            var nl = Drawing.FeedingTp(my.Db2, nd, nk, my.Settings);
+                            var tpId = Drawing.FeedingTp(loader.Db2, tr, routeId, loader.Settings);
 
-                            if (!nl.IsNull)
-                                my.tpName = FeedChecks.Read(nd, nl)?.Name;
+                            if (!tpId.IsNull)
+                                loader.tpName = FeedChecks.Read(tr, tpId)?.Name;
                         }
                     }
                 }
             }
 
-            List<ConnectionsWindow.Item> nb;
-            using (var nd = my.Db2.TransactionManager.StartTransaction())
+            List<ConnectionsWindow.Item> items;
+            using (var tr = loader.Db2.TransactionManager.StartTransaction())
             {
                 // A line filter wins over a TP filter. With neither, the whole drawing is listed.
-                nb = BuildConnectionItems(my.Db2, nd, my.Settings, my.tpName, my.line);
-                nd.Commit();
+                items = BuildConnectionItems(loader.Db2, tr, loader.Settings, loader.tpName, loader.line);
+                tr.Commit();
             }
 
-            if (nb.Count == 0)
+            if (items.Count == 0)
             {
-                Report("В " + (my.line != null ? (object)my.line : my.tpName != null ? (object)("линии " + my.tpName) : (object)"чертеже") +
+                Report("В " + (loader.line != null ? (object)loader.line : loader.tpName != null ? (object)("линии " + loader.tpName) : (object)"чертеже") +
                   " нет линий сетей, снабжения и пунктов учета. Перевязь перевязи, полоски, выводы ТП и коммерческие щиты в список не входят.");
                 return;
             }
 
-            var nc = my.line != null ? "перевязи " + my.line
-                : my.tpName != null ? "перевязи ТП " + my.tpName
+            var scope = loader.line != null ? "перевязи " + loader.line
+                : loader.tpName != null ? "перевязи ТП " + loader.tpName
                 : "сетей снабжения и пунктов учета";
 
             // The console has no window, so it reports only the count.
             if (App.IsConsole)
             {
-                App.Message("Встретил учетных точек на " + nc + ": " + nb.Count + ".");
+                App.Message("Встретил учетных точек на " + scope + ": " + items.Count + ".");
                 return;
             }
 
-            Modal.Show(new ConnectionsWindow(nc, nb, my.LoadConnections));
+            Modal.Show(new ConnectionsWindow(scope, items, loader.LoadConnections));
         }
     }
 }
