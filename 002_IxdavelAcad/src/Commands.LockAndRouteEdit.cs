@@ -11,38 +11,38 @@ namespace Ixdavel.Acad;
 
 public partial class Commands {
     private sealed partial class LinePieceLabeler {
-        internal string Describe(LinePiece my) {
+        internal string Describe(LinePiece piece) {
             // A piece without a shared trench shows fixed text instead of a trench name.
-            return $"{StringTable.eg()}{App.Num(my.FromM, StringTable.qB())}{StringTable.td()}{App.Num(my.ToM, StringTable.qB())}{StringTable.GetString53()}{(my.Shared == null ? StringTable.Text879() : CableLayout.TrenchShown(Plan, my.Shared.Trench))}{StringTable.eH()}";
+            return $"{StringTable.eg()}{App.Num(piece.FromM, StringTable.qB())}{StringTable.td()}{App.Num(piece.ToM, StringTable.qB())}{StringTable.GetString53()}{(piece.Shared == null ? StringTable.Text879() : CableLayout.TrenchShown(Plan, piece.Shared.Trench))}{StringTable.eH()}";
         }
     }
 
     private sealed class CheckPlanScope {
         public KlPlan Plan;
 
-        internal string Describe(TrenchRecord my) {
-            return $"{CableLayout.TrenchShown(Plan, my)}{StringTable.GetString53()}{CableLayout.HandleOf(my.Id)}{StringTable.Text710()}{string.Join(StringTable.GetString223(), my.Members.Select(LineNameOf))}{StringTable.LookupString16585()}{App.Num(my.LengthM, StringTable.qB())}{StringTable.SU()}";
+        internal string Describe(TrenchRecord trench) {
+            return $"{CableLayout.TrenchShown(Plan, trench)}{StringTable.GetString53()}{CableLayout.HandleOf(trench.Id)}{StringTable.Text710()}{string.Join(StringTable.GetString223(), trench.Members.Select(LineNameOf))}{StringTable.LookupString16585()}{App.Num(trench.LengthM, StringTable.qB())}{StringTable.SU()}";
         }
 
-        internal string LineNameOf(ObjectId my) {
+        internal string LineNameOf(ObjectId id) {
             // Returns null for a line missing from the plan. string.Join then writes it as empty
             // text.
-            return Plan.Line(my)?.Name;
+            return Plan.Line(id)?.Name;
         }
     }
 
     private sealed class FreeSegmentFilter {
         public KlPlan Plan;
 
-        internal bool IsFreeSegment(Ixdavel.Core.Kl.TrenchSegment my) {
-            var matcher = new SegmentTrenchMatcher { segment = my };
+        internal bool IsFreeSegment(Ixdavel.Core.Kl.TrenchSegment trenchSegment) {
+            var matcher = new SegmentTrenchMatcher { segment = trenchSegment };
             // A segment is free only when it is not own, carries no cables or reserve pipes, and
             // an undrawn trench with members has its handle.
-            return !my.Own && my.CableCount == 0 && my.ReservePipes == 0 && Plan.Trenches.Any(matcher.MatchesSegment);
+            return !trenchSegment.Own && trenchSegment.CableCount == 0 && trenchSegment.ReservePipes == 0 && Plan.Trenches.Any(matcher.MatchesSegment);
         }
 
-        internal bool IsSectionClear(Ixdavel.Core.Kl.TkSection my) {
-            var matcher = new SectionMatcher { Section = my };
+        internal bool IsSectionClear(Ixdavel.Core.Kl.TkSection section) {
+            var matcher = new SectionMatcher { Section = section };
             return Plan.Segments.Where(matcher.MatchesSection).All(DelegateCache.Instance.HasNoCables)
                 && Plan.Trenches.Any(matcher.IsUndrawnInSection);
         }
@@ -51,16 +51,16 @@ public partial class Commands {
     private sealed class SegmentTrenchMatcher {
         public Ixdavel.Core.Kl.TrenchSegment segment;
 
-        internal bool MatchesSegment(TrenchRecord my) {
-            return CableLayout.HandleOf(my.Id) == segment.TrenchId && my.Members.Count > 0 && !my.Drawn;
+        internal bool MatchesSegment(TrenchRecord trench) {
+            return CableLayout.HandleOf(trench.Id) == segment.TrenchId && trench.Members.Count > 0 && !trench.Drawn;
         }
     }
 
     private sealed class ArrayMerger {
         public string[] over;
 
-        internal bool IsNotOverridden(string my) {
-            var matcher = new KeyMatcher { key3 = my };
+        internal bool IsNotOverridden(string item) {
+            var matcher = new KeyMatcher { key3 = item };
             // Keeps a base entry only when no override entry has the same key.
             return !over.Any(matcher.SameKeyAs);
         }
@@ -69,49 +69,49 @@ public partial class Commands {
     private sealed class KeyMatcher {
         public string key3;
 
-        internal bool SameKeyAs(string my) {
+        internal bool SameKeyAs(string overrideItem) {
             // Compares only the text before the first '=', so "a=1" and "a=2" share a key. A
             // string without '=' is compared whole.
-            return my.Split('=')[0] == key3.Split('=')[0];
+            return overrideItem.Split('=')[0] == key3.Split('=')[0];
         }
     }
 
     private sealed class PropertyRow {
         public string[] ValueParts;
 
-        internal bool ValueEquals(object my) {
+        internal bool ValueEquals(object value) {
             // ValueParts needs at least two elements, otherwise indexing throws. The invariant
             // culture makes 1.5 compare as "1.5" in any locale.
-            return Convert.ToString(my, CultureInfo.InvariantCulture) == ValueParts[1];
+            return Convert.ToString(value, CultureInfo.InvariantCulture) == ValueParts[1];
         }
     }
 
     private sealed class PolylineDescriber {
         public Polyline Line23;
 
-        internal string FormatVertex(int my) {
+        internal string FormatVertex(int index) {
             // Writes X, Y and bulge of one vertex with the same separator between them.
-            return FormatCoordinate(Line23.GetPoint2dAt(my).X) + StringTable.GetString149()
-                + FormatCoordinate(Line23.GetPoint2dAt(my).Y) + StringTable.GetString149()
-                + FormatCoordinate(Line23.GetBulgeAt(my));
+            return FormatCoordinate(Line23.GetPoint2dAt(index).X) + StringTable.GetString149()
+                + FormatCoordinate(Line23.GetPoint2dAt(index).Y) + StringTable.GetString149()
+                + FormatCoordinate(Line23.GetBulgeAt(index));
         }
     }
 
     private sealed class ExtentsRangeFilter {
         public LayoutSpec part;
 
-        internal bool WithinYRange(Entity my) {
-            var ext = my.GeometricExtents;
+        internal bool WithinYRange(Entity entity) {
+            var ext = entity.GeometricExtents;
             return ext.MinPoint.Y >= part.YMin && ext.MaxPoint.Y <= part.YMax;
         }
 
-        internal bool WithinXYRange(Entity my) {
-            var ext = my.GeometricExtents;
+        internal bool WithinXYRange(Entity entity) {
+            var ext = entity.GeometricExtents;
             return ext.MinPoint.X >= part.XMin && ext.MaxPoint.X <= part.XMax && ext.MinPoint.Y >= part.YMin && ext.MaxPoint.Y <= part.YMax;
         }
 
-        internal bool WithinYBand(Entity my) {
-            var ext = my.GeometricExtents;
+        internal bool WithinYBand(Entity entity) {
+            var ext = entity.GeometricExtents;
             return ext.MinPoint.Y >= part.YMin && ext.MaxPoint.Y <= part.YMax;
         }
     }
@@ -119,97 +119,97 @@ public partial class Commands {
     private sealed class ClearanceCheck {
         public double Threshold;
 
-        internal bool IsBeyondClearance(Entity my) {
+        internal bool IsBeyondClearance(Entity entity) {
             // Anything that is not a vertical line counts as beyond clearance. With Threshold 100,
             // a line at x 100.3 is not beyond, and one at 100.5 is.
-            return !TryGetVerticalLine(my, out var x, out _, out _) || !(Math.Abs(x - Threshold) < 0.5);
+            return !TryGetVerticalLine(entity, out var x, out _, out _) || !(Math.Abs(x - Threshold) < 0.5);
         }
     }
 
     private sealed class SubstationFilter {
         public string substationId;
 
-        internal bool MatchesId(Ixdavel.Core.Calc.SubstationResult my) {
-            return my.Id == substationId;
+        internal bool MatchesId(Ixdavel.Core.Calc.SubstationResult substation) {
+            return substation.Id == substationId;
         }
     }
 
     private sealed class ConvergeState {
         public List<KlLineRecord> lines;
 
-        internal bool HasEarlierReserve(KlLineRecord my) {
-            var matcher = new ReserveIdMatcher2 { Line25 = my };
+        internal bool HasEarlierReserve(KlLineRecord line) {
+            var matcher = new ReserveIdMatcher2 { Line25 = line };
             // Passes only when the reserve line is in lines and this line's handle sorts before
             // the reserve's handle by ordinal comparison. If two lines name each other as reserve,
             // only one of the pair passes.
-            return !my.ReserveId.IsNull && lines.Any(matcher.IsReserveOf)
-                && string.CompareOrdinal(CableLayout.HandleOf(my.Id), CableLayout.HandleOf(my.ReserveId)) < 0;
+            return !line.ReserveId.IsNull && lines.Any(matcher.IsReserveOf)
+                && string.CompareOrdinal(CableLayout.HandleOf(line.Id), CableLayout.HandleOf(line.ReserveId)) < 0;
         }
 
-        internal string ReserveLinkName(KlLineRecord my) {
-            var matcher = new ReserveTargetMatcher { Source2 = my };
+        internal string ReserveLinkName(KlLineRecord line) {
+            var matcher = new ReserveTargetMatcher { Source2 = line };
             // Expects the reserve line to be in lines. First throws InvalidOperationException when
             // it is not.
-            return my.Name + StringTable.Text775() + lines.First(matcher.IsReserveTarget).Name;
+            return line.Name + StringTable.Text775() + lines.First(matcher.IsReserveTarget).Name;
         }
     }
 
     private sealed class ReserveIdMatcher2 {
         public KlLineRecord Line25;
 
-        internal bool IsReserveOf(KlLineRecord my) {
-            return my.Id == Line25.ReserveId;
+        internal bool IsReserveOf(KlLineRecord line) {
+            return line.Id == Line25.ReserveId;
         }
     }
 
     private sealed class ReserveTargetMatcher {
         public KlLineRecord Source2;
 
-        internal bool IsReserveTarget(KlLineRecord my) {
-            return my.Id == Source2.ReserveId;
+        internal bool IsReserveTarget(KlLineRecord line) {
+            return line.Id == Source2.ReserveId;
         }
     }
 
     private sealed class RoleContext {
         public string role;
 
-        internal bool MatchesRole(Ixdavel.Core.Scheme.RuSource my) {
+        internal bool MatchesRole(Ixdavel.Core.Scheme.RuSource source) {
             // Drops the first four characters and the last three of role. A role of length 10
             // yields the three characters at index 4 to 6. A role shorter than 7 characters makes
             // Substring throw ArgumentOutOfRangeException.
-            return my.Id == role.Substring(4, role.Length - 7);
+            return source.Id == role.Substring(4, role.Length - 7);
         }
     }
 
     private sealed class NotUnderNameFilter {
         public string name;
 
-        internal bool NotUnderName(string my) {
-            return !my.StartsWith(name + StringTable.QU(), StringComparison.Ordinal);
+        internal bool NotUnderName(string candidate) {
+            return !candidate.StartsWith(name + StringTable.QU(), StringComparison.Ordinal);
         }
     }
 
     private sealed class NameOutsidePrefixFilter {
         public string name;
 
-        internal bool NameOutsidePrefix(string my) {
-            return !my.StartsWith(name + StringTable.QU(), StringComparison.Ordinal);
+        internal bool NameOutsidePrefix(string candidate) {
+            return !candidate.StartsWith(name + StringTable.QU(), StringComparison.Ordinal);
         }
     }
 
     private sealed class LineReadableCheck {
         public Transaction transaction;
 
-        internal bool IsLineReadable(ObjectId my) {
-            return CableLayout.ReadLine(transaction, my) != null;
+        internal bool IsLineReadable(ObjectId id) {
+            return CableLayout.ReadLine(transaction, id) != null;
         }
     }
 
     private sealed class TrenchMemberLineCheck {
         public List<ObjectId> lines;
 
-        internal bool HasLinkedMember(TrenchRecord my) {
-            return my.Members.Any(lines.Contains);
+        internal bool HasLinkedMember(TrenchRecord trench) {
+            return trench.Members.Any(lines.Contains);
         }
     }
 
@@ -219,19 +219,19 @@ public partial class Commands {
         public double maxM;
         public List<(Point2d, double)> verts;
 
-        internal bool IsWithinSpan(LayingMark my) {
-            double start = CableLayout.DistAt(polyline, my.Start);
-            double end = CableLayout.DistAt(polyline, my.End);
+        internal bool IsWithinSpan(LayingMark mark) {
+            double start = CableLayout.DistAt(polyline, mark.Start);
+            double end = CableLayout.DistAt(polyline, mark.End);
             double mid = (start + end) / 2d;
             // Strict bounds with a 1e-6 margin exclude marks centred on an end. A mark from 10 to
             // 20 has mid 15 and is rejected when maxM is 15.
             return mid > minM + 1e-06 && mid < maxM - 1e-06;
         }
 
-        internal bool IsDistinctVertex((Point2d, double) v, int my) {
+        internal bool IsDistinctVertex((Point2d, double) v, int index) {
             // The first vertex is always kept. A later one is dropped when it lies within 1e-6 of
             // the preceding entry in verts.
-            return my == 0 || v.Item1.GetDistanceTo(verts[my - 1].Item1) > 1e-06;
+            return index == 0 || v.Item1.GetDistanceTo(verts[index - 1].Item1) > 1e-06;
         }
     }
 
@@ -239,22 +239,22 @@ public partial class Commands {
         public Ixdavel.Core.Lighting.Photometry common;
         public double metersPerUnit;
 
-        internal Ixdavel.Core.Lighting.Photometry PhotometryOf(Ixdavel.Core.Lighting.LampPlace my) {
+        internal Ixdavel.Core.Lighting.Photometry PhotometryOf(Ixdavel.Core.Lighting.LampPlace lamp) {
             // A lamp's own photometry overrides the common one.
-            return my.Photo ?? common;
+            return lamp.Photo ?? common;
         }
 
-        internal (double, double) ScaledXY(Point3d my) {
+        internal (double, double) ScaledXY(Point3d point) {
             // Converts drawing units to metres.
-            return (my.X * metersPerUnit, my.Y * metersPerUnit);
+            return (point.X * metersPerUnit, point.Y * metersPerUnit);
         }
     }
 
     private sealed class PolylineHolder3 {
         public Polyline polyline;
 
-        internal Point3d PointAt3d(int my) {
-            return polyline.GetPoint3dAt(my);
+        internal Point3d PointAt3d(int index) {
+            return polyline.GetPoint3dAt(index);
         }
     }
 
@@ -262,30 +262,30 @@ public partial class Commands {
         public Transaction transaction;
         public double rotation;
 
-        internal BlockReference ToBlockReference(ObjectId my) {
-            return (BlockReference)transaction.GetObject(my, OpenMode.ForRead);
+        internal BlockReference ToBlockReference(ObjectId id) {
+            return (BlockReference)transaction.GetObject(id, OpenMode.ForRead);
         }
 
-        internal double OriginXOffset(BlockReference my) {
-            return AcadTools.DrawingMath.RelativeRotatedPoint(my.Position, Point3d.Origin, rotation).X;
+        internal double OriginXOffset(BlockReference br) {
+            return AcadTools.DrawingMath.RelativeRotatedPoint(br.Position, Point3d.Origin, rotation).X;
         }
 
-        internal string LabelOf(BlockReference my) {
-            return GetAttributeValue(transaction, my);
+        internal string LabelOf(BlockReference br) {
+            return GetAttributeValue(transaction, br);
         }
     }
 
     private sealed class TableOffsetHelper {
         public double rotation;
 
-        internal double RoundedYOffset(Table my) {
+        internal double RoundedYOffset(Table table) {
             // Rounding to 6 decimals lets tables on the same rotated row compare equal despite
             // floating-point noise.
-            return Math.Round(AcadTools.DrawingMath.RelativeRotatedPoint(my.Position, Point3d.Origin, rotation).Y, 6);
+            return Math.Round(AcadTools.DrawingMath.RelativeRotatedPoint(table.Position, Point3d.Origin, rotation).Y, 6);
         }
 
-        internal double XOffset(Table my) {
-            return AcadTools.DrawingMath.RelativeRotatedPoint(my.Position, Point3d.Origin, rotation).X;
+        internal double XOffset(Table table) {
+            return AcadTools.DrawingMath.RelativeRotatedPoint(table.Position, Point3d.Origin, rotation).X;
         }
     }
 
@@ -320,7 +320,7 @@ public partial class Commands {
             }
         }
 
-        internal void EnsureBlockExists(Transaction my) {
+        internal void EnsureBlockExists(Transaction tr) {
             Labels.EnsureBlock(database);
         }
     }
@@ -332,44 +332,44 @@ public partial class Commands {
         public Dictionary<string, (bool, string)> after;
         public LockReport Runner;
 
-        internal void SyncTopology(Transaction my) {
+        internal void SyncTopology(Transaction tr) {
             Topology.SyncAll(Runner.database, settings, DelegateCache.Instance.AcceptAll4, DelegateCache.Instance.Ignore, AddNote);
         }
 
-        internal void AddNote(string my) {
-            notes.Add(my);
+        internal void AddNote(string note) {
+            notes.Add(note);
         }
 
-        internal void SyncLabels(Transaction my) {
-            Labels.Sync(Runner.database, my, settings);
+        internal void SyncLabels(Transaction tr) {
+            Labels.Sync(Runner.database, tr, settings);
         }
 
-        internal void FixSignLabels(Transaction my) {
-            SignLabels.Fix(Runner.database, my, settings);
+        internal void FixSignLabels(Transaction tr) {
+            SignLabels.Fix(Runner.database, tr, settings);
         }
 
-        internal void SyncEntities(Transaction my) {
-            notes.AddRange(PoleLayout.Sync(Runner.database, my, settings));
+        internal void SyncEntities(Transaction tr) {
+            notes.AddRange(PoleLayout.Sync(Runner.database, tr, settings));
         }
 
-        internal void SyncLines(Transaction my) {
-            notes.AddRange(CableLayout.Sync(Runner.database, my, settings));
+        internal void SyncLines(Transaction tr) {
+            notes.AddRange(CableLayout.Sync(Runner.database, tr, settings));
         }
 
-        internal void SyncLabelMasks(Transaction my) {
-            LabelMasks.Sync(Runner.database, my, settings);
+        internal void SyncLabelMasks(Transaction tr) {
+            LabelMasks.Sync(Runner.database, tr, settings);
         }
 
-        internal void AddNoteText(string my) {
-            notes.Add(my);
+        internal void AddNoteText(string note) {
+            notes.Add(note);
         }
 
-        internal bool NotInBefore(string my) {
-            return !before.ContainsKey(my);
+        internal bool NotInBefore(string key) {
+            return !before.ContainsKey(key);
         }
 
-        internal bool NotBeforeKey(string my) {
-            return !before.ContainsKey(my);
+        internal bool NotBeforeKey(string key) {
+            return !before.ContainsKey(key);
         }
 
         internal bool ChangedFromBefore(KeyValuePair<string, (bool, string)> x) {
@@ -382,9 +382,9 @@ public partial class Commands {
     private sealed class ExcludedNameFilter {
         public (string, string, HashSet<string>) Set;
 
-        internal bool NotInExcludedSet(string my) {
+        internal bool NotInExcludedSet(string name) {
             // A null set excludes nothing.
-            return Set.Item3 == null || !Set.Item3.Contains(my);
+            return Set.Item3 == null || !Set.Item3.Contains(name);
         }
     }
 
@@ -392,35 +392,35 @@ public partial class Commands {
         public OpenCloseTransaction transaction;
         public LayerLockRun syncState;
 
-        internal bool IsLayerLocked(string my) {
+        internal bool IsLayerLocked(string layerName) {
             var layers = (LayerTable)transaction.GetObject(syncState.Runner.database.LayerTableId, OpenMode.ForRead);
             // The Has check must come first, because the LayerTable indexer throws for a name that
             // is not in the table.
-            return layers.Has(my) && ((LayerTableRecord)transaction.GetObject(layers[my], OpenMode.ForRead)).IsLocked;
+            return layers.Has(layerName) && ((LayerTableRecord)transaction.GetObject(layers[layerName], OpenMode.ForRead)).IsLocked;
         }
     }
 
     private sealed class RouteEntry {
         public ObjectId routeId2;
 
-        internal bool MatchesRoute(PoleRecord my) {
-            return my.RouteId == routeId2;
+        internal bool MatchesRoute(PoleRecord pole) {
+            return pole.RouteId == routeId2;
         }
     }
 
     private sealed class PolylinePointReader {
         public Polyline polyline;
 
-        internal Point2d Point2dAt(int my) {
-            return polyline.GetPoint2dAt(my);
+        internal Point2d Point2dAt(int index) {
+            return polyline.GetPoint2dAt(index);
         }
     }
 
     private sealed class RouteLockChecker {
         public ObjectId routeId;
 
-        internal bool HasRouteLocks(PoleRecord my) {
-            return my.RouteId == routeId && my.Locks.Count > 0;
+        internal bool HasRouteLocks(PoleRecord pole) {
+            return pole.RouteId == routeId && pole.Locks.Count > 0;
         }
     }
 
@@ -428,12 +428,12 @@ public partial class Commands {
         public ObjectId picked;
         public Point3d pickPoint;
 
-        internal bool IsPicked(TrenchRecord my) {
-            return my.Id == picked;
+        internal bool IsPicked(TrenchRecord trench) {
+            return trench.Id == picked;
         }
 
-        internal bool ContainsPicked(TrenchRecord my) {
-            return my.Members.Contains(picked);
+        internal bool ContainsPicked(TrenchRecord trench) {
+            return trench.Members.Contains(picked);
         }
     }
 
@@ -441,33 +441,33 @@ public partial class Commands {
         public Transaction transaction;
         public LayoutRequest Picker;
 
-        internal double DistanceToPicked(ObjectId my) {
+        internal double DistanceToPicked(ObjectId id) {
             // Non-polylines get double.MaxValue, so they never win a nearest-object search.
-            if (transaction.GetObject(my, OpenMode.ForRead) is not Polyline pl) return double.MaxValue;
+            if (transaction.GetObject(id, OpenMode.ForRead) is not Polyline pl) return double.MaxValue;
             // The pick point is moved to the polyline's elevation, so a Z difference does not
             // inflate the distance.
             var at = new Point3d(Picker.pickPoint.X, Picker.pickPoint.Y, pl.Elevation);
             return pl.GetClosestPointTo(at, false).DistanceTo(at);
         }
 
-        internal double DistanceToTrench(TrenchRecord my) {
-            return DistanceToPicked(my.Id);
+        internal double DistanceToTrench(TrenchRecord trench) {
+            return DistanceToPicked(trench.Id);
         }
     }
 
     private sealed class LayoutLineMatcher {
         public Ixdavel.Core.Kl.LayoutLine Layout;
 
-        internal bool MatchesLayoutLine(KlLineRecord my) {
-            return CableLayout.HandleOf(my.Id) == Layout.Id;
+        internal bool MatchesLayoutLine(KlLineRecord line) {
+            return CableLayout.HandleOf(line.Id) == Layout.Id;
         }
     }
 
     private sealed class MarkOptionMatcher {
         public string picked;
 
-        internal bool MatchesMark(Ixdavel.Core.Placement.MarkOption my) {
-            return my.Support.Mark == picked;
+        internal bool MatchesMark(Ixdavel.Core.Placement.MarkOption option) {
+            return option.Support.Mark == picked;
         }
     }
 
@@ -488,32 +488,32 @@ public partial class Commands {
         public List<ObjectId> all;
         public string tpName;
 
-        internal bool IsSelected(KlLineRecord my) {
-            return selected.Contains(my.Id);
+        internal bool IsSelected(KlLineRecord line) {
+            return selected.Contains(line.Id);
         }
 
-        internal List<CableLayout.MassPickRow> RunMassPick(CableLayout.MassPickOptions my, bool scopedOnly) {
-            return CableLayout.MassPick(database, settings, templateId, scopedOnly ? inScope : all, my);
+        internal List<CableLayout.MassPickRow> RunMassPick(CableLayout.MassPickOptions options, bool scopedOnly) {
+            return CableLayout.MassPick(database, settings, templateId, scopedOnly ? inScope : all, options);
         }
 
-        internal void ShowMassPick(System.Windows.Window my, List<CableLayout.MassPickRow> rows) {
-            ExportMassPickXlsx(my, database, tpName, rows);
+        internal void ShowMassPick(System.Windows.Window owner, List<CableLayout.MassPickRow> rows) {
+            ExportMassPickXlsx(owner, database, tpName, rows);
         }
     }
 
     private sealed class LineReader2 {
         public Transaction transaction;
 
-        internal KlLineRecord ReadLine(ObjectId my) {
-            return CableLayout.ReadLine(transaction, my);
+        internal KlLineRecord ReadLine(ObjectId id) {
+            return CableLayout.ReadLine(transaction, id);
         }
     }
 
     private sealed class TrenchContext4 {
         public ObjectId trenchId;
 
-        internal bool MatchesTrench(TrenchRecord my) {
-            return my.Id == trenchId;
+        internal bool MatchesTrench(TrenchRecord trench) {
+            return trench.Id == trenchId;
         }
     }
 
@@ -523,12 +523,12 @@ public partial class Commands {
         public ObjectId main;
         public ObjectId poleId;
 
-        internal bool IsMisplacedVru(VruRecord my) {
+        internal bool IsMisplacedVru(VruRecord vru) {
             // Flags a board that has a pole, keeps its meter on a pole, belongs to the same main
             // pole, and whose meter pole differs from poleId.
-            return !my.PoleId.IsNull && DistributionBoard.MeterOnPole(my.Meter) && my.Meter != StringTable.pp()
-                && DistributionBoard.MainPoleOf(transaction, my.PoleId, settings) == main
-                && DistributionBoard.MeterPole(transaction, my, settings) != poleId;
+            return !vru.PoleId.IsNull && DistributionBoard.MeterOnPole(vru.Meter) && vru.Meter != StringTable.pp()
+                && DistributionBoard.MainPoleOf(transaction, vru.PoleId, settings) == main
+                && DistributionBoard.MeterPole(transaction, vru, settings) != poleId;
         }
     }
 
@@ -543,19 +543,19 @@ public partial class Commands {
         public double metersPerUnit;
         public Polyline polyline;
 
-        internal bool IsOtherRoute(ObjectId my) {
-            return my != routeId;
+        internal bool IsOtherRoute(ObjectId id) {
+            return id != routeId;
         }
 
-        internal ObjectId StartPoleOf(ObjectId my) {
-            return Drawing.StartPoleOf(transaction, (Polyline)transaction.GetObject(my, OpenMode.ForRead));
+        internal ObjectId StartPoleOf(ObjectId id) {
+            return Drawing.StartPoleOf(transaction, (Polyline)transaction.GetObject(id, OpenMode.ForRead));
         }
 
-        internal bool ShouldKeepPole(PoleRecord my) {
+        internal bool ShouldKeepPole(PoleRecord pole) {
             // keepExisting keeps every pole. Otherwise any lock, head role, section, consumer or
             // board keeps it.
-            return keepExisting || my.PlaceLocked || heads.Contains(my.Id)
-                || my.SectionAfter.HasValue || my.Consumers.Count > 0 || withVru.Contains(my.Id);
+            return keepExisting || pole.PlaceLocked || heads.Contains(pole.Id)
+                || pole.SectionAfter.HasValue || pole.Consumers.Count > 0 || withVru.Contains(pole.Id);
         }
 
         internal bool IsKept((PoleRecord, double) x) {
@@ -566,22 +566,22 @@ public partial class Commands {
             return !ShouldKeepPole(x.Item1);
         }
 
-        internal void InsertVertex(Ixdavel.Core.Placement.Pt my) {
+        internal void InsertVertex(Ixdavel.Core.Placement.Pt point) {
             // A point within 0.2 of an existing vertex adds nothing, so repeated poles do not
             // create duplicate vertices.
-            if (Ixdavel.Core.Placement.RouteEditPlanner.NearestVertex(points, my, 0.2) >= 0) return;
+            if (Ixdavel.Core.Placement.RouteEditPlanner.NearestVertex(points, point, 0.2) >= 0) return;
             var segment = default((int, double, double));
-            var projected = Ixdavel.Core.Placement.RouteEditPlanner.Project(points, my, out segment);
+            var projected = Ixdavel.Core.Placement.RouteEditPlanner.Project(points, point, out segment);
             // Points far from the route are ignored. With a pole diameter of 0.3 the limit is
             // 0.45.
-            if (projected.DistanceTo(my) > 1.5 * settings.PoleDiameterM) return;
+            if (projected.DistanceTo(point) > 1.5 * settings.PoleDiameterM) return;
             // Inserts right after the start vertex of the segment the point projects onto, which
             // keeps vertex order along the route.
             points.Insert(segment.Item1 + 1, projected);
         }
 
-        internal void WriteVertsText(Dictionary<string, string> my) {
-            my[StringTable.CKq()] = Drawing.VertsText(polyline);
+        internal void WriteVertsText(Dictionary<string, string> data) {
+            data[StringTable.CKq()] = Drawing.VertsText(polyline);
         }
     }
 
@@ -589,16 +589,16 @@ public partial class Commands {
         public Ixdavel.Core.Placement.PlacedPole placed2;
         public RouteEditContext Context;
 
-        internal bool IsNearPlaced(PoleRecord my) {
+        internal bool IsNearPlaced(PoleRecord pole) {
             // Pole positions are scaled from drawing units to metres before the 0.2 tolerance is
             // applied.
-            return new Ixdavel.Core.Placement.Pt(my.Position.X * Context.metersPerUnit, my.Position.Y * Context.metersPerUnit).DistanceTo(placed2.Point) <= 0.2;
+            return new Ixdavel.Core.Placement.Pt(pole.Position.X * Context.metersPerUnit, pole.Position.Y * Context.metersPerUnit).DistanceTo(placed2.Point) <= 0.2;
         }
 
-        internal int MarkMismatchCost(Ixdavel.Core.Reference.SupportInfo my) {
+        internal int MarkMismatchCost(Ixdavel.Core.Reference.SupportInfo support) {
             // Returns 0 for the same mark and 1 otherwise, so it can serve as a sort key that puts
             // matching marks first.
-            return my.Mark != placed2.Mark ? 1 : 0;
+            return support.Mark != placed2.Mark ? 1 : 0;
         }
     }
 
@@ -607,22 +607,22 @@ public partial class Commands {
         public List<Ixdavel.Core.Reference.SupportInfo> options;
         public NearPlacedPoleFilter Placed;
 
-        internal bool IsCompatible(Ixdavel.Core.Reference.SupportInfo my) {
+        internal bool IsCompatible(Ixdavel.Core.Reference.SupportInfo option) {
             // Circuits must match exactly. The post code may differ only when concreting is
             // required.
-            bool ok = my.Circuits == support2.Circuits && (my.PostCode == support2.PostCode || my.ConcretingRequired);
+            bool ok = option.Circuits == support2.Circuits && (option.PostCode == support2.PostCode || option.ConcretingRequired);
             if (ok) {
-                var type = my.TypeCode;
+                var type = option.TypeCode;
                 ok = type == StringTable.Vw() || type == StringTable.VX();
             }
             // A null MaxLineAngleDeg rejects the option. The 1e-9 slack accepts an option whose
             // limit equals the turn angle despite rounding.
-            if (ok && my.MaxLineAngleDeg is int maxAngle) return maxAngle >= Placed.placed2.TurnAngleDeg - 1e-09;
+            if (ok && option.MaxLineAngleDeg is int maxAngle) return maxAngle >= Placed.placed2.TurnAngleDeg - 1e-09;
             return false;
         }
 
-        internal string DescribeOption(int my) {
-            var option = options[my];
+        internal string DescribeOption(int index) {
+            var option = options[index];
             var parts = new List<string> {
                 option.Title,
                 StringTable.DRT() + App.Num(option.MaxLineAngleDeg.Value, StringTable.eW()) + StringTable.ahK(),
@@ -639,8 +639,8 @@ public partial class Commands {
         public Ixdavel.Core.Placement.PlacedPole placed3;
         public RouteEditContext routeState;
 
-        internal bool IsNearPoint(PoleRecord my) {
-            return new Ixdavel.Core.Placement.Pt(my.Position.X * routeState.metersPerUnit, my.Position.Y * routeState.metersPerUnit).DistanceTo(placed3.Point) <= 0.2;
+        internal bool IsNearPoint(PoleRecord pole) {
+            return new Ixdavel.Core.Placement.Pt(pole.Position.X * routeState.metersPerUnit, pole.Position.Y * routeState.metersPerUnit).DistanceTo(placed3.Point) <= 0.2;
         }
     }
 }

@@ -44,87 +44,87 @@ namespace Ixdavel.Acad
             /// <summary>
             /// Sums Qty over the group. An empty group gives 0.
             /// </summary>
-            internal double GetGroupKey3(IGrouping<string, Ixdavel.Core.Spec.BomRow> my)
+            internal double GetGroupKey3(IGrouping<string, Ixdavel.Core.Spec.BomRow> group)
             {
-                return System.Linq.Enumerable.Sum(my, BomQtySelector ?? (BomQtySelector = BomRowQty));
+                return System.Linq.Enumerable.Sum(group, BomQtySelector ?? (BomQtySelector = BomRowQty));
             }
 
-            internal double BomRowQty(Ixdavel.Core.Spec.BomRow my)
+            internal double BomRowQty(Ixdavel.Core.Spec.BomRow row)
             {
-                return my.Qty;
+                return row.Qty;
             }
 
-            internal bool IsLevelZeroRow(Ixdavel.Core.Spec.BomRow my)
+            internal bool IsLevelZeroRow(Ixdavel.Core.Spec.BomRow row)
             {
-                return my.Level == 0;
+                return row.Level == 0;
             }
 
-            internal string GetFirstId(IGrouping<string, Ixdavel.Core.Spec.BomRow> my)
+            internal string GetFirstId(IGrouping<string, Ixdavel.Core.Spec.BomRow> group)
             {
-                return my.Key;
+                return group.Key;
             }
 
-            internal double SumGroupQty(IGrouping<string, Ixdavel.Core.Spec.BomRow> my)
+            internal double SumGroupQty(IGrouping<string, Ixdavel.Core.Spec.BomRow> group)
             {
-                return System.Linq.Enumerable.Sum(my, BomQtyTotalSelector ?? (BomQtyTotalSelector = BomRowQuantity));
+                return System.Linq.Enumerable.Sum(group, BomQtyTotalSelector ?? (BomQtyTotalSelector = BomRowQuantity));
             }
 
-            internal double BomRowQuantity(Ixdavel.Core.Spec.BomRow my)
+            internal double BomRowQuantity(Ixdavel.Core.Spec.BomRow row)
             {
-                return my.Qty;
+                return row.Qty;
             }
 
-            internal bool IsTopLevelItem(Ixdavel.Core.Spec.BomRow my)
+            internal bool IsTopLevelItem(Ixdavel.Core.Spec.BomRow row)
             {
                 // A top-level item is at level 1 with no dot in its number: "3" qualifies, "3.1"
                 // does not.
-                return my.Level == 1 && !my.Number.Contains('.');
+                return row.Level == 1 && !row.Number.Contains('.');
             }
 
-            internal string BomRowName2(Ixdavel.Core.Spec.BomRow my)
+            internal string BomRowName2(Ixdavel.Core.Spec.BomRow row)
             {
-                return my.Name;
+                return row.Name;
             }
 
-            internal bool MatchesPrefixAndInfix(string my)
+            internal bool MatchesPrefixAndInfix(string text)
             {
-                return my.StartsWith(StringTable.GetString17612(), StringComparison.Ordinal) && my.Contains(StringTable.GetString1707());
+                return text.StartsWith(StringTable.GetString17612(), StringComparison.Ordinal) && text.Contains(StringTable.GetString1707());
             }
 
-            internal bool MatchesPrefixAndSuffix(string my)
+            internal bool MatchesPrefixAndSuffix(string text)
             {
-                return my.StartsWith(StringTable.GetString2630(), StringComparison.Ordinal) && my.EndsWith(StringTable.CachedString17613(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString2630(), StringComparison.Ordinal) && text.EndsWith(StringTable.CachedString17613(), StringComparison.Ordinal);
             }
 
-            internal bool IsRootRow(Ixdavel.Core.Spec.BomRow my)
+            internal bool IsRootRow(Ixdavel.Core.Spec.BomRow row)
             {
-                return my.Level == 0;
+                return row.Level == 0;
             }
 
-            internal bool HasDotInNumber(Ixdavel.Core.Spec.BomRow my)
+            internal bool HasDotInNumber(Ixdavel.Core.Spec.BomRow row)
             {
                 // At least one dot is needed: "2.1" passes, "2" fails. Number must not be null.
-                return System.Linq.Enumerable.Count(my.Number, DotCharPredicate ?? (DotCharPredicate = IsDotChar)) >= 1;
+                return System.Linq.Enumerable.Count(row.Number, DotCharPredicate ?? (DotCharPredicate = IsDotChar)) >= 1;
             }
 
-            internal bool IsDotChar(char my)
+            internal bool IsDotChar(char c)
             {
-                return my == '.';
+                return c == '.';
             }
 
-            internal bool ContainsDbvMarker(string my)
+            internal bool ContainsDbvMarker(string text)
             {
-                return my.Contains(StringTable.LookupString16422());
+                return text.Contains(StringTable.LookupString16422());
             }
 
-            internal bool ContainsAisMarker(string my)
+            internal bool ContainsAisMarker(string text)
             {
-                return my.Contains(StringTable.GetString3572());
+                return text.Contains(StringTable.GetString3572());
             }
 
-            internal bool ContainsNtMarker(string my)
+            internal bool ContainsNtMarker(string text)
             {
-                return my.Contains(StringTable.CachedString17614());
+                return text.Contains(StringTable.CachedString17614());
             }
 
             internal bool FirstItemMatches((string, string, DocTable) p)
@@ -132,9 +132,9 @@ namespace Ixdavel.Acad
                 return p.Item1 == StringTable.GetString2522();
             }
 
-            internal bool HeadingIsYn(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool HeadingIsYn(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                return my.Heading == StringTable.GetString2522();
+                return block.Heading == StringTable.GetString2522();
             }
 
             internal bool DescribeCountedItem((string, string, DocTable) p)
@@ -167,9 +167,9 @@ namespace Ixdavel.Acad
                 return !System.Linq.Enumerable.Contains(p.Item3.Head, StringTable.GetString2516());
             }
 
-            internal bool HeadContainsYk(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool HeadContainsYk(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                return System.Linq.Enumerable.Contains(my.Head, StringTable.GetString2516());
+                return System.Linq.Enumerable.Contains(block.Head, StringTable.GetString2516());
             }
 
             internal bool HeadColumnsAllMatch((string, string, DocTable) p)
@@ -204,135 +204,135 @@ namespace Ixdavel.Acad
                 return App.Num(System.Linq.Enumerable.Sum(p.Item3.Widths), StringTable.GetString1718());
             }
 
-            internal string KlLineName3(KlLineRecord my)
+            internal string KlLineName3(KlLineRecord line)
             {
-                return my.Name;
+                return line.Name;
             }
 
-            internal bool RemarkHasMarker(Remark my)
+            internal bool RemarkHasMarker(Remark remark)
             {
-                return my.Text.Contains(StringTable.CachedString17615());
+                return remark.Text.Contains(StringTable.CachedString17615());
             }
 
-            internal bool StartsWithNoteTag(string my)
+            internal bool StartsWithNoteTag(string text)
             {
-                return my.StartsWith(StringTable.CachedString17616(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.CachedString17616(), StringComparison.Ordinal);
             }
 
-            internal bool StartsWithAdcTag(string my)
+            internal bool StartsWithAdcTag(string text)
             {
-                return my.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
             }
 
-            internal bool StartsWithOqTag(string my)
+            internal bool StartsWithOqTag(string text)
             {
-                return my.StartsWith(StringTable.GetString9600(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString9600(), StringComparison.Ordinal);
             }
 
-            internal bool StartsWithOuTag(string my)
+            internal bool StartsWithOuTag(string text)
             {
-                return my.StartsWith(StringTable.GetString9608(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString9608(), StringComparison.Ordinal);
             }
 
-            internal bool ContainsDnuTag(string my)
+            internal bool ContainsDnuTag(string text)
             {
-                return my.Contains(StringTable.CachedString17617());
+                return text.Contains(StringTable.CachedString17617());
             }
 
-            internal bool StartsWithAdcMarker(string my)
+            internal bool StartsWithAdcMarker(string text)
             {
-                return my.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
             }
 
-            internal bool IsTransformer250Kva(Ixdavel.Core.Reference.TransformerInfo my)
+            internal bool IsTransformer250Kva(Ixdavel.Core.Reference.TransformerInfo transformer)
             {
                 // This is an exact double comparison, so only a rating stored exactly as 250
                 // matches.
-                return my.SnKva == 250.0;
+                return transformer.SnKva == 250.0;
             }
 
-            internal bool ContainsDnvTag(string my)
+            internal bool ContainsDnvTag(string text)
             {
-                return my.Contains(StringTable.CachedString17618());
+                return text.Contains(StringTable.CachedString17618());
             }
 
-            internal bool ContainsDnvMarker(string my)
+            internal bool ContainsDnvMarker(string text)
             {
-                return my.Contains(StringTable.CachedString17619());
+                return text.Contains(StringTable.CachedString17619());
             }
 
-            internal bool StartsWithBeqTag(string my)
+            internal bool StartsWithBeqTag(string text)
             {
-                return my.StartsWith(StringTable.GetString8560(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString8560(), StringComparison.Ordinal);
             }
 
-            internal bool StartsWithNoteTagAlt(string my)
+            internal bool StartsWithNoteTagAlt(string text)
             {
-                return my.StartsWith(StringTable.CachedString17616(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.CachedString17616(), StringComparison.Ordinal);
             }
 
-            internal bool StartsWithAdcCode(string my)
+            internal bool StartsWithAdcCode(string text)
             {
-                return my.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString3021(), StringComparison.Ordinal);
             }
 
-            internal bool IsLiveWpEntity(ObjectId my)
+            internal bool IsLiveWpEntity(ObjectId id)
             {
                 // Erased ids are rejected before the class name is compared. Only live objects
                 // with this DXF name pass.
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString2319();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString2319();
             }
 
-            internal bool ContainsDnwTag(string my)
+            internal bool ContainsDnwTag(string text)
             {
-                return my.Contains(StringTable.CachedString17620());
+                return text.Contains(StringTable.CachedString17620());
             }
 
-            internal string MTextAfterMarker(MText my)
+            internal string MTextAfterMarker(MText mtext)
             {
-                if (!my.Contents.Contains(StringTable.GetString313()))
+                if (!mtext.Contents.Contains(StringTable.GetString313()))
                 {
-                    return my.Contents;
+                    return mtext.Contents;
                 }
 
                 // Everything up to the marker is dropped, plus the next three characters counted
                 // from where the marker starts. Contents without the marker come back whole.
-                return my.Contents.Substring(my.Contents.IndexOf(StringTable.GetString313(), StringComparison.Ordinal) + 3);
+                return mtext.Contents.Substring(mtext.Contents.IndexOf(StringTable.GetString313(), StringComparison.Ordinal) + 3);
             }
 
-            internal string LeaderTextOrDefault(MLeader my)
+            internal string LeaderTextOrDefault(MLeader leader)
             {
                 // A leader without MText yields the fixed default string instead of throwing.
-                return my.MText?.Text ?? StringTable.GetString30();
+                return leader.MText?.Text ?? StringTable.GetString30();
             }
 
-            internal bool StartsWithBplAndContains(string my)
+            internal bool StartsWithBplAndContains(string text)
             {
-                return my.StartsWith(StringTable.GetString9694(), StringComparison.Ordinal) && my.Contains(StringTable.CachedString17621());
+                return text.StartsWith(StringTable.GetString9694(), StringComparison.Ordinal) && text.Contains(StringTable.CachedString17621());
             }
 
-            internal bool PlaceIsZero(Ixdavel.Core.Calc.SegmentResult my)
+            internal bool PlaceIsZero(Ixdavel.Core.Calc.SegmentResult segment)
             {
                 // Together with PlaceIsNonZero, this splits segment results into place 0 and every
                 // other place.
-                return my.Place == 0;
+                return segment.Place == 0;
             }
 
-            internal bool PlaceIsNonZero(Ixdavel.Core.Calc.SegmentResult my)
+            internal bool PlaceIsNonZero(Ixdavel.Core.Calc.SegmentResult segment)
             {
-                return my.Place != 0;
+                return segment.Place != 0;
             }
 
-            internal bool HasDayAndEveningPower(global::AcadTools.RateTablePicker.RateRow my)
+            internal bool HasDayAndEveningPower(global::AcadTools.RateTablePicker.RateRow row)
             {
                 // Only rows from the one named table qualify. Day and evening power must both be
                 // present and above zero; a null or zero in either gives false.
-                if (my.Table == StringTable.CachedString17622())
+                if (row.Table == StringTable.CachedString17622())
                 {
-                    double? dayKw = my.DayKw;
+                    double? dayKw = row.DayKw;
                     if (dayKw.HasValue && dayKw.GetValueOrDefault() > 0.0)
                     {
-                        dayKw = my.EveningKw;
+                        dayKw = row.EveningKw;
                         if (dayKw.HasValue)
                         {
                             return dayKw.GetValueOrDefault() > 0.0;
@@ -351,16 +351,16 @@ namespace Ixdavel.Acad
             /// Evening power becomes the main PowerKw and day power goes to PowerDayKw. cos φ is
             /// fixed at 0.8 and three phases are assumed, whatever the row says.
             /// </summary>
-            internal Ixdavel.Core.Loads.Consumer ToConsumer(global::AcadTools.RateTablePicker.RateRow my)
+            internal Ixdavel.Core.Loads.Consumer ToConsumer(global::AcadTools.RateTablePicker.RateRow row)
             {
                 Ixdavel.Core.Loads.Consumer consumer = new Ixdavel.Core.Loads.Consumer();
                 consumer.Kind = Ixdavel.Core.Loads.ConsumerKind.LegacyEvening;
-                consumer.Name = my.Title;
-                consumer.PowerKw = my.EveningKw;
-                consumer.PowerDayKw = my.DayKw;
+                consumer.Name = row.Title;
+                consumer.PowerKw = row.EveningKw;
+                consumer.PowerDayKw = row.DayKw;
                 consumer.CosPhi = 0.8;
                 consumer.Phases = 3;
-                consumer.Source = my.Source;
+                consumer.Source = row.Source;
                 return consumer;
             }
 
@@ -428,27 +428,27 @@ namespace Ixdavel.Acad
                 }
             }
 
-            internal bool HasNonEmptyText(AttributeReference my)
+            internal bool HasNonEmptyText(AttributeReference attribute)
             {
-                return my.TextString.Length > 0;
+                return attribute.TextString.Length > 0;
             }
 
             /// <summary>
             /// Accepts -90 to 90 with 1e-6 slack at both ends: -90 and 90 pass, -90.001 fails.
             /// </summary>
-            internal bool IsLatitudeRange(double my)
+            internal bool IsLatitudeRange(double latitude)
             {
-                if (my > -90.000001)
+                if (latitude > -90.000001)
                 {
-                    return my <= 90.000001;
+                    return latitude <= 90.000001;
                 }
 
                 return false;
             }
 
-            internal string FormatCoordinate(double my)
+            internal string FormatCoordinate(double value)
             {
-                return my.ToString(StringTable.GetString514());
+                return value.ToString(StringTable.GetString514());
             }
 
             internal double SecondItemValue((PoleRecord, double) x)
@@ -456,9 +456,9 @@ namespace Ixdavel.Acad
                 return x.Item2;
             }
 
-            internal bool IsSpecialPoleKey(PoleInstallation my)
+            internal bool IsSpecialPoleKey(PoleInstallation installation)
             {
-                string key = my.Key;
+                string key = installation.Key;
                 // True for any one of the four listed keys; all other keys give false.
                 if (key != StringTable.GetString3637() && key != StringTable.CachedString17625() && key != StringTable.GetString9797())
                 {
@@ -468,45 +468,45 @@ namespace Ixdavel.Acad
                 return true;
             }
 
-            internal string PoleKeyOf(PoleInstallation my)
+            internal string PoleKeyOf(PoleInstallation installation)
             {
-                return my.Key;
+                return installation.Key;
             }
 
-            internal void IsFlagSet(Dictionary<string, string> my)
+            internal void IsFlagSet(Dictionary<string, string> data)
             {
                 // The indexer overwrites an existing entry, so calling this twice does not throw.
-                my[StringTable.GetString11894()] = StringTable.GetString13();
+                data[StringTable.GetString11894()] = StringTable.GetString13();
             }
 
-            internal bool IsLiveFnEntity(ObjectId my)
+            internal bool IsLiveFnEntity(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString599();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal bool HasKeyBqk(PoleInstallation my)
+            internal bool HasKeyBqk(PoleInstallation installation)
             {
-                return my.Key == StringTable.GetString9797();
+                return installation.Key == StringTable.GetString9797();
             }
 
-            internal bool HasWpDxfName(ObjectId my)
+            internal bool HasWpDxfName(ObjectId id)
             {
-                return my.ObjectClass.DxfName == StringTable.GetString2319();
+                return id.ObjectClass.DxfName == StringTable.GetString2319();
             }
 
-            internal IEnumerable<Ixdavel.Core.Reference.InstallationInfo> PoleAssemblies(Ixdavel.Core.Spec.PoleEntry my)
+            internal IEnumerable<Ixdavel.Core.Reference.InstallationInfo> PoleAssemblies(Ixdavel.Core.Spec.PoleEntry entry)
             {
-                return my.Assemblies;
+                return entry.Assemblies;
             }
 
-            internal bool TitleStartsWithCpx(Ixdavel.Core.Reference.InstallationInfo my)
+            internal bool TitleStartsWithCpx(Ixdavel.Core.Reference.InstallationInfo installation)
             {
-                return my.Title.StartsWith(StringTable.GetString12423(), StringComparison.Ordinal);
+                return installation.Title.StartsWith(StringTable.GetString12423(), StringComparison.Ordinal);
             }
 
-            internal IEnumerable<(string, int)> PoleInstallations(Ixdavel.Core.Spec.PoleEntry my)
+            internal IEnumerable<(string, int)> PoleInstallations(Ixdavel.Core.Spec.PoleEntry entry)
             {
-                return my.Installations;
+                return entry.Installations;
             }
 
             internal bool FirstItemIsBql((string, int) i)
@@ -514,352 +514,352 @@ namespace Ixdavel.Acad
                 return i.Item1 == StringTable.GetString9809();
             }
 
-            internal bool SecondFieldStartsDnz(string[] my)
+            internal bool SecondFieldStartsDnz(string[] fields)
             {
                 // Expects at least two fields; a shorter array throws when index 1 is read.
-                return my[1].StartsWith(StringTable.CachedString17627(), StringComparison.Ordinal);
+                return fields[1].StartsWith(StringTable.CachedString17627(), StringComparison.Ordinal);
             }
 
-            internal bool NoteIsBqr(PoleInstallation my)
+            internal bool NoteIsBqr(PoleInstallation installation)
             {
-                return my.Note == StringTable.GetString9810();
+                return installation.Note == StringTable.GetString9810();
             }
 
-            internal bool SecondFieldStartsDna(string[] my)
+            internal bool SecondFieldStartsDna(string[] fields)
             {
-                return my[1].StartsWith(StringTable.CachedString17628(), StringComparison.Ordinal);
+                return fields[1].StartsWith(StringTable.CachedString17628(), StringComparison.Ordinal);
             }
 
-            internal bool KeyIsBqw(PoleInstallation my)
+            internal bool KeyIsBqw(PoleInstallation installation)
             {
-                return my.Key == StringTable.GetString9820();
+                return installation.Key == StringTable.GetString9820();
             }
 
-            internal bool SecondFieldEquals(string[] my)
+            internal bool SecondFieldEquals(string[] fields)
             {
-                return my[1] == StringTable.GetString14542();
+                return fields[1] == StringTable.GetString14542();
             }
 
-            internal bool AnyFieldMatchesCodeKeyword(string[] my)
+            internal bool AnyFieldMatchesCodeKeyword(string[] fields)
             {
-                return System.Linq.Enumerable.Any(my, CodeKeywordPredicate ?? (CodeKeywordPredicate = ContainsAnyCode2));
+                return System.Linq.Enumerable.Any(fields, CodeKeywordPredicate ?? (CodeKeywordPredicate = ContainsAnyCode2));
             }
 
-            internal bool ContainsAnyCode2(string my)
+            internal bool ContainsAnyCode2(string text)
             {
-                if (!my.Contains(StringTable.CachedString17629()) && !my.Contains(StringTable.CachedString17630()))
+                if (!text.Contains(StringTable.CachedString17629()) && !text.Contains(StringTable.CachedString17630()))
                 {
-                    return my.Contains(StringTable.GetString13976());
+                    return text.Contains(StringTable.GetString13976());
                 }
 
                 return true;
             }
 
-            internal bool ContainsDnb(string my)
+            internal bool ContainsDnb(string text)
             {
-                return my.Contains(StringTable.CachedString17631());
+                return text.Contains(StringTable.CachedString17631());
             }
 
-            internal bool IsActiveWpEntity(ObjectId my)
+            internal bool IsActiveWpEntity(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString2319();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString2319();
             }
 
-            internal bool IsActiveWpEntityCopy(ObjectId my)
+            internal bool IsActiveWpEntityCopy(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString2319();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString2319();
             }
 
-            internal bool HasFnDxfName(ObjectId my)
+            internal bool HasFnDxfName(ObjectId id)
             {
-                return my.ObjectClass.DxfName == StringTable.GetString599();
+                return id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal bool IsVisibleNonEmptyText(AttributeReference my)
+            internal bool IsVisibleNonEmptyText(AttributeReference attribute)
             {
                 // Invisible attributes are skipped even when they hold text.
-                if (!my.Invisible)
+                if (!attribute.Invisible)
                 {
-                    return my.TextString.Length > 0;
+                    return attribute.TextString.Length > 0;
                 }
 
                 return false;
             }
 
-            internal double TextPositionY(AttributeReference my)
+            internal double TextPositionY(AttributeReference attribute)
             {
-                return my.Position.Y;
+                return attribute.Position.Y;
             }
 
-            internal string TextValue(AttributeReference my)
+            internal string TextValue(AttributeReference attribute)
             {
-                return my.TextString;
+                return attribute.TextString;
             }
 
-            internal bool IsTransformer160Kva(Ixdavel.Core.Reference.TransformerInfo my)
+            internal bool IsTransformer160Kva(Ixdavel.Core.Reference.TransformerInfo transformer)
             {
-                return my.SnKva == 160.0;
+                return transformer.SnKva == 160.0;
             }
 
-            internal bool IsTransformer250KvaStrict(Ixdavel.Core.Reference.TransformerInfo my)
+            internal bool IsTransformer250KvaStrict(Ixdavel.Core.Reference.TransformerInfo transformer)
             {
-                return my.SnKva == 250.0;
+                return transformer.SnKva == 250.0;
             }
 
-            internal bool BusSectionIsTwo(Ixdavel.Core.Calc.SubstationResult my)
+            internal bool BusSectionIsTwo(Ixdavel.Core.Calc.SubstationResult substation)
             {
-                return my.BusSection == 2;
+                return substation.BusSection == 2;
             }
 
-            internal bool BusSectionIsOne(Ixdavel.Core.Calc.SubstationResult my)
+            internal bool BusSectionIsOne(Ixdavel.Core.Calc.SubstationResult substation)
             {
-                return my.BusSection == 1;
+                return substation.BusSection == 1;
             }
 
-            internal bool IsTransformerRated250(Ixdavel.Core.Reference.TransformerInfo my)
+            internal bool IsTransformerRated250(Ixdavel.Core.Reference.TransformerInfo transformer)
             {
-                return my.SnKva == 250.0;
+                return transformer.SnKva == 250.0;
             }
 
-            internal bool ContainsDnC(string my)
+            internal bool ContainsDnC(string text)
             {
-                return my.Contains(StringTable.CachedString17632());
+                return text.Contains(StringTable.CachedString17632());
             }
 
-            internal bool ContainsDncMarker(string my)
+            internal bool ContainsDncMarker(string text)
             {
-                return my.Contains(StringTable.CachedString17633());
+                return text.Contains(StringTable.CachedString17633());
             }
 
-            internal bool StartsWithDbbTag(string my)
+            internal bool StartsWithDbbTag(string text)
             {
-                return my.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
             }
 
             /// <summary>
             /// Expects at least one field; an empty array throws when index 0 is read.
             /// </summary>
-            internal bool FirstFieldIsDnD(string[] my)
+            internal bool FirstFieldIsDnD(string[] fields)
             {
-                return my[0] == StringTable.CachedString17634();
+                return fields[0] == StringTable.CachedString17634();
             }
 
-            internal bool FirstFieldIsDnd(string[] my)
+            internal bool FirstFieldIsDnd(string[] fields)
             {
-                return my[0] == StringTable.CachedString17635();
+                return fields[0] == StringTable.CachedString17635();
             }
 
-            internal bool StartsWithDbbPrefix(string my)
+            internal bool StartsWithDbbPrefix(string text)
             {
-                return my.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.LookupString16331(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldContainsDnE(string[] my)
+            internal bool FirstFieldContainsDnE(string[] fields)
             {
-                return my[0].Contains(StringTable.CachedString17636());
+                return fields[0].Contains(StringTable.CachedString17636());
             }
 
-            internal bool FirstFieldStartsWithXx(string[] my)
+            internal bool FirstFieldStartsWithXx(string[] fields)
             {
-                return my[0].StartsWith(StringTable.GetString2438(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.GetString2438(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldIsDne(string[] my)
+            internal bool FirstFieldIsDne(string[] fields)
             {
-                return my[0] == StringTable.CachedString17637();
+                return fields[0] == StringTable.CachedString17637();
             }
 
-            internal bool FirstFieldStartsWithDnF(string[] my)
+            internal bool FirstFieldStartsWithDnF(string[] fields)
             {
-                return my[0].StartsWith(StringTable.CachedString17638(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.CachedString17638(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldStartsWithXxAlt(string[] my)
+            internal bool FirstFieldStartsWithXxAlt(string[] fields)
             {
-                return my[0].StartsWith(StringTable.GetString2438(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.GetString2438(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldContainsBhb(string[] my)
+            internal bool FirstFieldContainsBhb(string[] fields)
             {
-                return my[0].Contains(StringTable.GetString8895());
+                return fields[0].Contains(StringTable.GetString8895());
             }
 
-            internal bool FirstFieldStartsWithAdq(string[] my)
+            internal bool FirstFieldStartsWithAdq(string[] fields)
             {
-                return my[0].StartsWith(StringTable.GetString3049(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.GetString3049(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldStartsWithDnFAlt(string[] my)
+            internal bool FirstFieldStartsWithDnFAlt(string[] fields)
             {
-                return my[0].StartsWith(StringTable.CachedString17639(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.CachedString17639(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldStartsWithAsx(string[] my)
+            internal bool FirstFieldStartsWithAsx(string[] fields)
             {
-                return my[0].StartsWith(StringTable.GetString4623(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.GetString4623(), StringComparison.Ordinal);
             }
 
-            internal bool FirstFieldStartsWithDnG(string[] my)
+            internal bool FirstFieldStartsWithDnG(string[] fields)
             {
-                return my[0].StartsWith(StringTable.CachedString17640(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.CachedString17640(), StringComparison.Ordinal);
             }
 
-            internal bool IsCalcInputWithFourNodes(Ixdavel.Core.Calc.CalcInput my)
+            internal bool IsCalcInputWithFourNodes(Ixdavel.Core.Calc.CalcInput input)
             {
-                if (my.Kind != StringTable.GetString2491() && my.LineName.Contains(StringTable.GetString1707()))
+                if (input.Kind != StringTable.GetString2491() && input.LineName.Contains(StringTable.GetString1707()))
                 {
-                    return my.Nodes.Count >= 4;
+                    return input.Nodes.Count >= 4;
                 }
 
                 return false;
             }
 
-            internal bool IsLampPole(PoleRecord my)
+            internal bool IsLampPole(PoleRecord pole)
             {
-                return my.Lamp;
+                return pole.Lamp;
             }
 
-            internal bool RemarkContainsDng(Remark my)
+            internal bool RemarkContainsDng(Remark remark)
             {
-                return my.Text.Contains(StringTable.CachedString17641());
+                return remark.Text.Contains(StringTable.CachedString17641());
             }
 
-            internal bool AnyOfFirstTwoStartsWithAsx(string[] my)
+            internal bool AnyOfFirstTwoStartsWithAsx(string[] fields)
             {
                 // Only the first two fields are tested. Arrays shorter than two are fine, since
                 // Take stops early.
-                return System.Linq.Enumerable.Any(System.Linq.Enumerable.Take(my, 2), AsxPrefixPredicate ?? (AsxPrefixPredicate = StartsWithAsx));
+                return System.Linq.Enumerable.Any(System.Linq.Enumerable.Take(fields, 2), AsxPrefixPredicate ?? (AsxPrefixPredicate = StartsWithAsx));
             }
 
-            internal bool StartsWithAsx(string my)
+            internal bool StartsWithAsx(string text)
             {
-                return my.StartsWith(StringTable.GetString4623(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString4623(), StringComparison.Ordinal);
             }
 
-            internal bool YnBlockHasRemarkNote(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool YnBlockHasRemarkNote(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                if (my.Heading == StringTable.GetString2522())
+                if (block.Heading == StringTable.GetString2522())
                 {
                     // Notes are searched only in blocks with this heading; other blocks give false
                     // at once.
-                    return System.Linq.Enumerable.Any(my.Notes, RemarkNotePredicate ?? (RemarkNotePredicate = ContainsDngMarker));
+                    return System.Linq.Enumerable.Any(block.Notes, RemarkNotePredicate ?? (RemarkNotePredicate = ContainsDngMarker));
                 }
 
                 return false;
             }
 
-            internal bool ContainsDngMarker(string my)
+            internal bool ContainsDngMarker(string text)
             {
-                return my.Contains(StringTable.CachedString17641());
+                return text.Contains(StringTable.CachedString17641());
             }
 
-            internal bool YtBlockHasRowStartingXg(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool YtBlockHasRowStartingXg(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                if (my.Heading == StringTable.GetString2534())
+                if (block.Heading == StringTable.GetString2534())
                 {
                     // Only blocks with this heading have their rows checked, and every row needs a
                     // first field.
-                    return System.Linq.Enumerable.Any(my.Rows, RowStartsWithXgPredicate ?? (RowStartsWithXgPredicate = FirstFieldStartsWithXg));
+                    return System.Linq.Enumerable.Any(block.Rows, RowStartsWithXgPredicate ?? (RowStartsWithXgPredicate = FirstFieldStartsWithXg));
                 }
 
                 return false;
             }
 
-            internal bool FirstFieldStartsWithXg(string[] my)
+            internal bool FirstFieldStartsWithXg(string[] fields)
             {
-                return my[0].StartsWith(StringTable.GetString2457(), StringComparison.Ordinal);
+                return fields[0].StartsWith(StringTable.GetString2457(), StringComparison.Ordinal);
             }
 
-            internal bool CheckFailedWithDnh(Ixdavel.Core.Calc.CheckLine my)
+            internal bool CheckFailedWithDnh(Ixdavel.Core.Calc.CheckLine check)
             {
                 // A check counts only when it failed and its name has the prefix. Passing checks
                 // with the same name are ignored.
-                if (my.Status == Ixdavel.Core.Calc.CheckStatus.Fail)
+                if (check.Status == Ixdavel.Core.Calc.CheckStatus.Fail)
                 {
-                    return my.Name.StartsWith(StringTable.CachedString17642(), StringComparison.Ordinal);
+                    return check.Name.StartsWith(StringTable.CachedString17642(), StringComparison.Ordinal);
                 }
 
                 return false;
             }
 
-            internal bool InfoRemarkContainsDnh(Remark my)
+            internal bool InfoRemarkContainsDnh(Remark remark)
             {
-                if (my.Info)
+                if (remark.Info)
                 {
-                    return my.Text.Contains(StringTable.CachedString17643());
+                    return remark.Text.Contains(StringTable.CachedString17643());
                 }
 
                 return false;
             }
 
-            internal ObjectId ReturnObjectId(ObjectId my)
+            internal ObjectId ReturnObjectId(ObjectId id)
             {
-                return my;
+                return id;
             }
 
-            internal void IsSecondMarker(Dictionary<string, string> my)
+            internal void IsSecondMarker(Dictionary<string, string> data)
             {
-                my[StringTable.GetString1598()] = StringTable.GetString13();
+                data[StringTable.GetString1598()] = StringTable.GetString13();
             }
 
-            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodes(Ixdavel.Core.Calc.CalcInput my)
+            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodes(Ixdavel.Core.Calc.CalcInput input)
             {
-                return my.Nodes;
+                return input.Nodes;
             }
 
-            internal bool NodeHasWireLessConsumer(Ixdavel.Core.Calc.CalcNode my)
+            internal bool NodeHasWireLessConsumer(Ixdavel.Core.Calc.CalcNode node)
             {
-                return System.Linq.Enumerable.Any(my.Consumers, ConsumerNeedsWirePredicate ?? (ConsumerNeedsWirePredicate = IsSpareConsumer));
+                return System.Linq.Enumerable.Any(node.Consumers, ConsumerNeedsWirePredicate ?? (ConsumerNeedsWirePredicate = IsSpareConsumer));
             }
 
-            internal bool IsSpareConsumer(Ixdavel.Core.Loads.Consumer my)
+            internal bool IsSpareConsumer(Ixdavel.Core.Loads.Consumer consumer)
             {
                 // Only outdoor lights without their own wire count; all other kinds are false.
-                if (my.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight)
+                if (consumer.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight)
                 {
-                    return !my.OwnWire;
+                    return !consumer.OwnWire;
                 }
 
                 return false;
             }
 
-            internal string NodeLabel(Ixdavel.Core.Calc.CalcNode my)
+            internal string NodeLabel(Ixdavel.Core.Calc.CalcNode node)
             {
                 // Name, then the branch suffix for service branches, then separator and tag when
                 // the tag is not empty. For example, a non-branch node with an empty tag gives
                 // just its name.
-                return my.Name + (my.ServiceBranch ? StringTable.CachedString17644() : StringTable.GetString30()) + ((my.Tag.Length > 0) ? (StringTable.GetString53() + my.Tag) : StringTable.GetString30());
+                return node.Name + (node.ServiceBranch ? StringTable.CachedString17644() : StringTable.GetString30()) + ((node.Tag.Length > 0) ? (StringTable.GetString53() + node.Tag) : StringTable.GetString30());
             }
 
-            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodeList(Ixdavel.Core.Calc.CalcInput my)
+            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodeList(Ixdavel.Core.Calc.CalcInput input)
             {
-                return my.Nodes;
+                return input.Nodes;
             }
 
-            internal int CountSpareConsumers(Ixdavel.Core.Calc.CalcNode my)
+            internal int CountSpareConsumers(Ixdavel.Core.Calc.CalcNode node)
             {
-                return System.Linq.Enumerable.Count(my.Consumers, SpareConsumerCountPredicate ?? (SpareConsumerCountPredicate = IsUnwiredSpare));
+                return System.Linq.Enumerable.Count(node.Consumers, SpareConsumerCountPredicate ?? (SpareConsumerCountPredicate = IsUnwiredSpare));
             }
 
-            internal bool IsUnwiredSpare(Ixdavel.Core.Loads.Consumer my)
+            internal bool IsUnwiredSpare(Ixdavel.Core.Loads.Consumer consumer)
             {
-                if (my.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight)
+                if (consumer.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight)
                 {
-                    return !my.OwnWire;
+                    return !consumer.OwnWire;
                 }
 
                 return false;
             }
 
-            internal bool IsLampPoleCheck(PoleRecord my)
+            internal bool IsLampPoleCheck(PoleRecord pole)
             {
-                return my.Lamp;
+                return pole.Lamp;
             }
 
             /// <summary>
             /// A fixed outdoor light of 0.05 kW (50 W) at cos φ 0.95, one unit.
             /// </summary>
-            internal Ixdavel.Core.Loads.Consumer MakeSpareConsumer(int my)
+            internal Ixdavel.Core.Loads.Consumer MakeSpareConsumer(int index)
             {
                 Ixdavel.Core.Loads.Consumer consumer = new Ixdavel.Core.Loads.Consumer();
                 consumer.Kind = Ixdavel.Core.Loads.ConsumerKind.OutdoorLight;
@@ -870,221 +870,221 @@ namespace Ixdavel.Acad
                 return consumer;
             }
 
-            internal double DeltaUPercent2(Ixdavel.Core.Calc.SegmentResult my)
+            internal double DeltaUPercent2(Ixdavel.Core.Calc.SegmentResult segment)
             {
-                return my.DeltaUFromSourcePercent;
+                return segment.DeltaUFromSourcePercent;
             }
 
-            internal double DeltaUPercentCopy(Ixdavel.Core.Calc.SegmentResult my)
+            internal double DeltaUPercentCopy(Ixdavel.Core.Calc.SegmentResult segment)
             {
-                return my.DeltaUFromSourcePercent;
+                return segment.DeltaUFromSourcePercent;
             }
 
-            internal bool YnBlockHasNoteStartingDni(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool YnBlockHasNoteStartingDni(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                if (my.Heading == StringTable.GetString2522())
+                if (block.Heading == StringTable.GetString2522())
                 {
-                    return System.Linq.Enumerable.Any(my.Notes, DniNotePredicate ?? (DniNotePredicate = NoteStartsWithDniAndContains));
+                    return System.Linq.Enumerable.Any(block.Notes, DniNotePredicate ?? (DniNotePredicate = NoteStartsWithDniAndContains));
                 }
 
                 return false;
             }
 
-            internal bool NoteStartsWithDniAndContains(string my)
+            internal bool NoteStartsWithDniAndContains(string text)
             {
-                if (my.StartsWith(StringTable.CachedString17645(), StringComparison.Ordinal))
+                if (text.StartsWith(StringTable.CachedString17645(), StringComparison.Ordinal))
                 {
-                    return my.Contains(StringTable.CachedString17646());
+                    return text.Contains(StringTable.CachedString17646());
                 }
 
                 return false;
             }
 
-            internal bool CheckPendingDnj(Ixdavel.Core.Calc.CheckLine my)
+            internal bool CheckPendingDnj(Ixdavel.Core.Calc.CheckLine check)
             {
                 // The name prefix is checked first, and only a status of Ok counts.
-                if (my.Name.StartsWith(StringTable.CachedString17647(), StringComparison.Ordinal))
+                if (check.Name.StartsWith(StringTable.CachedString17647(), StringComparison.Ordinal))
                 {
-                    return my.Status == Ixdavel.Core.Calc.CheckStatus.Ok;
+                    return check.Status == Ixdavel.Core.Calc.CheckStatus.Ok;
                 }
 
                 return false;
             }
 
-            internal bool IsYnBlock(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool IsYnBlock(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                return my.Heading == StringTable.GetString2522();
+                return block.Heading == StringTable.GetString2522();
             }
 
-            internal IEnumerable<string> BlockNotes(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal IEnumerable<string> BlockNotes(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                return my.Notes;
+                return block.Notes;
             }
 
-            internal bool ContainsDnK(string my)
+            internal bool ContainsDnK(string text)
             {
-                return my.Contains(StringTable.CachedString17648());
+                return text.Contains(StringTable.CachedString17648());
             }
 
-            internal bool IsLampPoleFlag(PoleRecord my)
+            internal bool IsLampPoleFlag(PoleRecord pole)
             {
-                return my.Lamp;
+                return pole.Lamp;
             }
 
-            internal bool IsBqwInstallation(PoleRecord my)
+            internal bool IsBqwInstallation(PoleRecord pole)
             {
-                return Lighting.InstallationKey(my) == StringTable.GetString9820();
+                return Lighting.InstallationKey(pole) == StringTable.GetString9820();
             }
 
-            internal bool IsBroInstallation(PoleRecord my)
+            internal bool IsBroInstallation(PoleRecord pole)
             {
-                return Lighting.InstallationKey(my) == StringTable.GetString9909();
+                return Lighting.InstallationKey(pole) == StringTable.GetString9909();
             }
 
-            internal string LampTiltText(Ixdavel.Core.Lighting.LampPlace my)
+            internal string LampTiltText(Ixdavel.Core.Lighting.LampPlace lamp)
             {
                 // The tilt in degrees is formatted with the fixed pattern and followed by the unit
                 // suffix.
-                return App.Num(my.TiltDeg, StringTable.GetString512()) + StringTable.GetString3504();
+                return App.Num(lamp.TiltDeg, StringTable.GetString512()) + StringTable.GetString3504();
             }
 
-            internal string ReturnString(string my)
+            internal string ReturnString(string text)
             {
-                return my;
+                return text;
             }
 
-            internal ObjectId VruPoleId3(VruRecord my)
+            internal ObjectId VruPoleId3(VruRecord vru)
             {
-                return my.PoleId;
+                return vru.PoleId;
             }
 
-            internal bool IsGroundedWithReason(PoleRecord my)
+            internal bool IsGroundedWithReason(PoleRecord pole)
             {
                 // The reason is inspected only on grounded poles; ungrounded poles give false
                 // whatever their reason text.
-                if (my.Grounded)
+                if (pole.Grounded)
                 {
-                    return my.GroundReason.Contains(StringTable.CachedString17649());
+                    return pole.GroundReason.Contains(StringTable.CachedString17649());
                 }
 
                 return false;
             }
 
-            internal string GroundedLabel(PoleRecord my)
+            internal string GroundedLabel(PoleRecord pole)
             {
                 // The pole number and the grounding reason, joined and closed by the fixed table
                 // texts.
-                return my.Number + StringTable.Text710() + my.GroundReason + StringTable.GetString371();
+                return pole.Number + StringTable.Text710() + pole.GroundReason + StringTable.GetString371();
             }
 
-            internal int CountKindThreeConsumers(Ixdavel.Core.Calc.CalcNode my)
+            internal int CountKindThreeConsumers(Ixdavel.Core.Calc.CalcNode node)
             {
-                return System.Linq.Enumerable.Count(my.Consumers, KindThreeConsumerPredicate ?? (KindThreeConsumerPredicate = IsKindThree3));
+                return System.Linq.Enumerable.Count(node.Consumers, KindThreeConsumerPredicate ?? (KindThreeConsumerPredicate = IsKindThree3));
             }
 
-            internal bool IsKindThree3(Ixdavel.Core.Loads.Consumer my)
+            internal bool IsKindThree3(Ixdavel.Core.Loads.Consumer consumer)
             {
-                return my.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight;
+                return consumer.Kind == Ixdavel.Core.Loads.ConsumerKind.OutdoorLight;
             }
 
-            internal bool IsYnBlockAlias(Ixdavel.Acad.Ui.Dialogs.ReportBlock my)
+            internal bool IsYnBlockAlias(Ixdavel.Acad.Ui.Dialogs.ReportBlock block)
             {
-                return my.Heading == StringTable.GetString2522();
+                return block.Heading == StringTable.GetString2522();
             }
 
-            internal bool StartsWithYpTag(string my)
+            internal bool StartsWithYpTag(string text)
             {
-                return my.StartsWith(StringTable.GetString2526(), StringComparison.Ordinal);
+                return text.StartsWith(StringTable.GetString2526(), StringComparison.Ordinal);
             }
 
-            internal bool HasRouteAndRnMark(PoleRecord my)
+            internal bool HasRouteAndRnMark(PoleRecord pole)
             {
-                if (!my.RouteId.IsNull)
+                if (!pole.RouteId.IsNull)
                 {
-                    return my.Mark.StartsWith(StringTable.GetString1847(), StringComparison.Ordinal);
+                    return pole.Mark.StartsWith(StringTable.GetString1847(), StringComparison.Ordinal);
                 }
 
                 return false;
             }
 
-            internal bool IsFnEntityAlt(ObjectId my)
+            internal bool IsFnEntityAlt(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString599();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal bool IsFnEntityCopy(ObjectId my)
+            internal bool IsFnEntityCopy(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString599();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal bool HasRouteAndRn(PoleRecord my)
+            internal bool HasRouteAndRn(PoleRecord pole)
             {
-                if (!my.RouteId.IsNull)
+                if (!pole.RouteId.IsNull)
                 {
-                    return my.Mark.StartsWith(StringTable.GetString1847(), StringComparison.Ordinal);
+                    return pole.Mark.StartsWith(StringTable.GetString1847(), StringComparison.Ordinal);
                 }
 
                 return false;
             }
 
-            internal bool IsFnEntityB(ObjectId my)
+            internal bool IsFnEntityB(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString599();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal double TextPositionYAlt(AttributeReference my)
+            internal double TextPositionYAlt(AttributeReference attribute)
             {
-                return my.Position.Y;
+                return attribute.Position.Y;
             }
 
-            internal double TextPositionYB(AttributeReference my)
+            internal double TextPositionYB(AttributeReference attribute)
             {
-                return my.Position.Y;
+                return attribute.Position.Y;
             }
 
-            internal string TextStringAlt(AttributeReference my)
+            internal string TextStringAlt(AttributeReference attribute)
             {
-                return my.TextString;
+                return attribute.TextString;
             }
 
-            internal bool IsFnEntityC(ObjectId my)
+            internal bool IsFnEntityC(ObjectId id)
             {
-                return !my.IsErased && my.ObjectClass.DxfName == StringTable.GetString599();
+                return !id.IsErased && id.ObjectClass.DxfName == StringTable.GetString599();
             }
 
-            internal bool TextStartsCffContainsDnl(Remark my)
+            internal bool TextStartsCffContainsDnl(Remark remark)
             {
-                if (my.Text.StartsWith(StringTable.GetString14050(), StringComparison.Ordinal))
+                if (remark.Text.StartsWith(StringTable.GetString14050(), StringComparison.Ordinal))
                 {
-                    return my.Text.Contains(StringTable.CachedString17650());
+                    return remark.Text.Contains(StringTable.CachedString17650());
                 }
 
                 return false;
             }
 
-            internal ObjectId VruPoleIdAlt(VruRecord my)
+            internal ObjectId VruPoleIdAlt(VruRecord vru)
             {
-                return my.PoleId;
+                return vru.PoleId;
             }
 
-            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodesB(Ixdavel.Core.Calc.CalcInput my)
+            internal IEnumerable<Ixdavel.Core.Calc.CalcNode> CalcInputNodesB(Ixdavel.Core.Calc.CalcInput input)
             {
-                return my.Nodes;
+                return input.Nodes;
             }
 
-            internal string NodeId2(Ixdavel.Core.Calc.CalcNode my)
+            internal string NodeId2(Ixdavel.Core.Calc.CalcNode node)
             {
-                return my.Id;
+                return node.Id;
             }
 
-            internal ObjectId VruPoleIdB(VruRecord my)
+            internal ObjectId VruPoleIdB(VruRecord vru)
             {
-                return my.PoleId;
+                return vru.PoleId;
             }
 
-            internal bool TagIsCzh(AttributeReference my)
+            internal bool TagIsCzh(AttributeReference attribute)
             {
-                return my.Tag == StringTable.GetString13430();
+                return attribute.Tag == StringTable.GetString13430();
             }
 
             /// <summary>
@@ -1092,7 +1092,7 @@ namespace Ixdavel.Acad
             /// afterwards, so it overrides any value the defaults supplied. Always returns true, so
             /// used as a predicate it adds one consumer to every pole it visits.
             /// </summary>
-            internal bool AddDefaultConsumer(PoleRecord my)
+            internal bool AddDefaultConsumer(PoleRecord pole)
             {
                 Ixdavel.Core.Loads.Consumer consumer = App.Tables.HouseDefaults(new Ixdavel.Core.Loads.Consumer
                 {
@@ -1102,73 +1102,73 @@ namespace Ixdavel.Acad
                     Name = StringTable.GetString10012()
                 });
                 consumer.InstalledKw = 10;
-                my.Consumers.Add(consumer);
+                pole.Consumers.Add(consumer);
                 return true;
             }
 
-            internal bool AlwaysFalsePoleA(PoleRecord my)
+            internal bool AlwaysFalsePoleA(PoleRecord pole)
             {
                 return false;
             }
 
-            internal bool AlwaysFalsePoleB(PoleRecord my)
+            internal bool AlwaysFalsePoleB(PoleRecord pole)
             {
                 return false;
             }
 
-            internal IEnumerable<Ixdavel.Core.Calc.CheckLine> CheckLines(Ixdavel.Core.Calc.CalcResult my)
+            internal IEnumerable<Ixdavel.Core.Calc.CheckLine> CheckLines(Ixdavel.Core.Calc.CalcResult result)
             {
-                return my.Checks;
+                return result.Checks;
             }
 
-            internal bool NameStartsYj(Ixdavel.Core.Calc.CheckLine my)
+            internal bool NameStartsYj(Ixdavel.Core.Calc.CheckLine check)
             {
-                return my.Name.StartsWith(StringTable.GetString2515(), StringComparison.Ordinal);
+                return check.Name.StartsWith(StringTable.GetString2515(), StringComparison.Ordinal);
             }
 
-            internal bool CheckHasBadMarker(Ixdavel.Core.Calc.CheckLine my)
+            internal bool CheckHasBadMarker(Ixdavel.Core.Calc.CheckLine check)
             {
                 // True if the name holds any of three markers or the value holds any of three
                 // others. Only when all six are absent is it false.
-                if (!my.Name.Contains(StringTable.CachedString17651()) && !my.Name.Contains(StringTable.CachedString17652()) && !my.Name.Contains(StringTable.GetString11465()) && !my.Value.Contains(StringTable.GetString9588()) && !my.Value.Contains(StringTable.CachedString17653()))
+                if (!check.Name.Contains(StringTable.CachedString17651()) && !check.Name.Contains(StringTable.CachedString17652()) && !check.Name.Contains(StringTable.GetString11465()) && !check.Value.Contains(StringTable.GetString9588()) && !check.Value.Contains(StringTable.CachedString17653()))
                 {
-                    return my.Value.Contains(StringTable.CachedString17654());
+                    return check.Value.Contains(StringTable.CachedString17654());
                 }
 
                 return true;
             }
 
-            internal string CheckNameAndValue(Ixdavel.Core.Calc.CheckLine my)
+            internal string CheckNameAndValue(Ixdavel.Core.Calc.CheckLine check)
             {
-                return my.Name + StringTable.GetString1377() + my.Value;
+                return check.Name + StringTable.GetString1377() + check.Value;
             }
 
-            internal System.Text.RegularExpressions.Match MatchCheckValue(Ixdavel.Core.Calc.CheckLine my)
+            internal System.Text.RegularExpressions.Match MatchCheckValue(Ixdavel.Core.Calc.CheckLine check)
             {
-                return System.Text.RegularExpressions.Regex.Match(my.Value, StringTable.CachedString17655());
+                return System.Text.RegularExpressions.Regex.Match(check.Value, StringTable.CachedString17655());
             }
 
-            internal bool MatchSucceeded(System.Text.RegularExpressions.Match my)
+            internal bool MatchSucceeded(System.Text.RegularExpressions.Match match)
             {
-                return my.Success;
+                return match.Success;
             }
 
-            internal bool SumsBalanced(System.Text.RegularExpressions.Match my)
+            internal bool SumsBalanced(System.Text.RegularExpressions.Match match)
             {
                 // Checks that group 2 plus group 3 equals group 1 within 0.011, which absorbs
                 // rounding of two-decimal figures. For example, 12.35 + 7.66 = 20.01 against 20.00
                 // differs by 0.01 and passes; against 19.99 it differs by 0.02 and fails.
-                return Math.Abs(Commands.ParseInvariant(my.Groups[2].Value) + Commands.ParseInvariant(my.Groups[3].Value) - Commands.ParseInvariant(my.Groups[1].Value)) <= 0.011000000000000001;
+                return Math.Abs(Commands.ParseInvariant(match.Groups[2].Value) + Commands.ParseInvariant(match.Groups[3].Value) - Commands.ParseInvariant(match.Groups[1].Value)) <= 0.011000000000000001;
             }
 
-            internal IEnumerable<Ixdavel.Core.Calc.CheckLine> CheckLinesAlt(Ixdavel.Core.Calc.CalcResult my)
+            internal IEnumerable<Ixdavel.Core.Calc.CheckLine> CheckLinesAlt(Ixdavel.Core.Calc.CalcResult result)
             {
-                return my.Checks;
+                return result.Checks;
             }
 
-            internal bool NameIsDnO(Ixdavel.Core.Calc.CheckLine my)
+            internal bool NameIsDnO(Ixdavel.Core.Calc.CheckLine check)
             {
-                return my.Name == StringTable.CachedString17656();
+                return check.Name == StringTable.CachedString17656();
             }
 
             internal IEnumerable<(Ixdavel.Core.Calc.SegmentResult, string)> AsEnumerable(List<(Ixdavel.Core.Calc.SegmentResult, string)> l)
@@ -1176,23 +1176,23 @@ namespace Ixdavel.Acad
                 return l;
             }
 
-            internal bool AnySubstationLineMatch(Ixdavel.Core.Calc.SubstationResult my)
+            internal bool AnySubstationLineMatch(Ixdavel.Core.Calc.SubstationResult substation)
             {
-                return System.Linq.Enumerable.Any(my.Lines, SubstationHouseGroupPredicate ?? (SubstationHouseGroupPredicate = AnyHouseGroupMatch));
+                return System.Linq.Enumerable.Any(substation.Lines, SubstationHouseGroupPredicate ?? (SubstationHouseGroupPredicate = AnyHouseGroupMatch));
             }
 
             /// <summary>
             /// A line matches when any of its house groups has at least one house at poles. AtPoles
             /// of zero or less does not count.
             /// </summary>
-            internal bool AnyHouseGroupMatch(Ixdavel.Core.Calc.SubstationLine my)
+            internal bool AnyHouseGroupMatch(Ixdavel.Core.Calc.SubstationLine line)
             {
-                return System.Linq.Enumerable.Any(my.Load.HouseGroups, HouseGroupAtPolesPredicate ?? (HouseGroupAtPolesPredicate = HasAtPoles));
+                return System.Linq.Enumerable.Any(line.Load.HouseGroups, HouseGroupAtPolesPredicate ?? (HouseGroupAtPolesPredicate = HasAtPoles));
             }
 
-            internal bool HasAtPoles(Ixdavel.Core.Calc.HouseGroupInfo my)
+            internal bool HasAtPoles(Ixdavel.Core.Calc.HouseGroupInfo group)
             {
-                return my.AtPoles;
+                return group.AtPoles;
             }
         }
     }
