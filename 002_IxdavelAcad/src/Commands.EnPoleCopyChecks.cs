@@ -16,60 +16,60 @@ namespace Ixdavel.Acad
     /// rise, 6 rotation. Returns null unless the panel is refused; then the target keeps its own
     /// panel and the text lists the allowed marks.
     /// </summary>
-    internal static string? ApplyChanges(Transaction my, EnPoleRecord mz, EnPoleRecord na, bool[] nb)
+    internal static string? ApplyChanges(Transaction tr, EnPoleRecord source, EnPoleRecord target, bool[] flags)
     {
-      string? nd = null;
+      string? refusal = null;
       // Series and height are copied before the panel step, so the catalogue check below sees the
       // target's new series and height.
-      if (nb[0])
+      if (flags[0])
       {
-        na.Series = mz.Series;
-        na.HeightM = mz.HeightM;
+        target.Series = source.Series;
+        target.HeightM = source.HeightM;
       }
-      if (nb[1])
-        na.Bracket = mz.Bracket;
-      if (nb[2])
-        na.Foundation = mz.Foundation;
-      if (nb[3] && mz.Panel != na.Panel)
+      if (flags[1])
+        target.Bracket = source.Bracket;
+      if (flags[2])
+        target.Foundation = source.Foundation;
+      if (flags[3] && source.Panel != target.Panel)
       {
-        KlLineRecord? ne = CableLayout.ReadLine(my, na.LineId);
-        Ixdavel.Core.En.PoleSeries? nf = na.SeriesInfo; Ixdavel.Core.En.PoleSize? ng;
+        KlLineRecord? line = CableLayout.ReadLine(tr, target.LineId);
+        Ixdavel.Core.En.PoleSeries? series = target.SeriesInfo; Ixdavel.Core.En.PoleSize? size;
         // The panel is copied unchecked when the source panel is empty, the target series is
         // unknown, or the series has no size for this height.
-        if (!(mz.Panel.Length == 0 || nf == null || (ng = nf.Size(na.HeightM)) == null))
+        if (!(source.Panel.Length == 0 || series == null || (size = series.Size(target.HeightM)) == null))
         {
           // With no cable line read, cores and section are passed as 0.
-          var nh = Ixdavel.Core.En.PoleCatalogRules.Panels(PoleLayout.Reference, nf, ng, ne?.Cores ?? 0, ne?.Section ?? 0);
-          var ni = nh.FirstOrDefault(new PanelSelector { what = nb, Pole8 = mz }.PanelMarkMatches);
+          var choices = Ixdavel.Core.En.PoleCatalogRules.Panels(PoleLayout.Reference, series, size, line?.Cores ?? 0, line?.Section ?? 0);
+          var choice = choices.FirstOrDefault(new PanelSelector { what = flags, Pole8 = source }.PanelMarkMatches);
 
           // A mark with no catalogue choice is copied as well; only a matching choice that does
           // not fit is refused.
-          if (ni != null && !ni.Fits)
+          if (choice != null && !choice.Fits)
           {
-            var nj = nh.Where(DelegateCache.Instance.IsChoiceFitting).Select(DelegateCache.Instance.GetChoiceMark).Distinct().ToList();
-            nd = $"{StringTable.PanelRejectedPole()}{(na.Number.Length > 0 ? na.Number : na.Mark)}{StringTable.PanelRejectedPanel()}{mz.Panel}{StringTable.PanelRejectedLine()}{ne?.Name}{StringTable.GetString53()}{ne?.CableOne(CableLayout.Reference)}{StringTable.Text710()}{ni.Remark}{StringTable.PanelRejectedKept()}{(na.Panel.Length > 0 ? na.Panel : StringTable.PanelNone())}" +
-              (nj.Count > 0 ? StringTable.PanelAllowedPrefix() + string.Join(StringTable.GetString223(), nj) + StringTable.PanelAllowedSuffix() : StringTable.PanelNoneAllowed());
+            var allowedMarks = choices.Where(DelegateCache.Instance.IsChoiceFitting).Select(DelegateCache.Instance.GetChoiceMark).Distinct().ToList();
+            refusal = $"{StringTable.PanelRejectedPole()}{(target.Number.Length > 0 ? target.Number : target.Mark)}{StringTable.PanelRejectedPanel()}{source.Panel}{StringTable.PanelRejectedLine()}{line?.Name}{StringTable.GetString53()}{line?.CableOne(CableLayout.Reference)}{StringTable.Text710()}{choice.Remark}{StringTable.PanelRejectedKept()}{(target.Panel.Length > 0 ? target.Panel : StringTable.PanelNone())}" +
+              (allowedMarks.Count > 0 ? StringTable.PanelAllowedPrefix() + string.Join(StringTable.GetString223(), allowedMarks) + StringTable.PanelAllowedSuffix() : StringTable.PanelNoneAllowed());
           }
           else
-            na.Panel = mz.Panel;
+            target.Panel = source.Panel;
         }
         else
-          na.Panel = mz.Panel;
+          target.Panel = source.Panel;
       }
-      if (nb[4])
+      if (flags[4])
       {
-        na.Lamp = mz.Lamp;
-        na.LampInfo = mz.LampInfo;
-        na.LampW = mz.LampW;
-        na.CosPhi = mz.CosPhi;
-        na.LampWManual = mz.LampWManual;
-        na.CosManual = mz.CosManual;
+        target.Lamp = source.Lamp;
+        target.LampInfo = source.LampInfo;
+        target.LampW = source.LampW;
+        target.CosPhi = source.CosPhi;
+        target.LampWManual = source.LampWManual;
+        target.CosManual = source.CosManual;
       }
-      if (nb[5])
-        na.RiseM = mz.RiseM;
-      if (nb[6])
-        na.Rotation = ComputeRotation(my, mz, na);
-      return nd;
+      if (flags[5])
+        target.RiseM = source.RiseM;
+      if (flags[6])
+        target.Rotation = ComputeRotation(tr, source, target);
+      return refusal;
     }
 
     /// <summary>
@@ -77,134 +77,134 @@ namespace Ixdavel.Acad
     /// line. Example: source rotation 0 with its direction (-1,0,0) gives sign -1; a target
     /// direction (0,1,0) then gives (0,-1,0), so -π/2.
     /// </summary>
-    internal static double ComputeRotation(Transaction my, EnPoleRecord mz, EnPoleRecord na)
+    internal static double ComputeRotation(Transaction tr, EnPoleRecord source, EnPoleRecord target)
     {
       LineContext5 context;
-      context.tr = my;
-      Vector3d? ne = GetPoleDirection(mz, ref context);
+      context.tr = tr;
+      Vector3d? sourceDir = GetPoleDirection(source, ref context);
       // The target direction is only looked up when the source has one.
-      Vector3d? nf = ne.HasValue ? GetPoleDirection(na, ref context) : null;
-      int ng;
+      Vector3d? targetDir = sourceDir.HasValue ? GetPoleDirection(target, ref context) : null;
+      int sign;
       // Without both directions the source rotation is returned as is.
-      if (!ne.HasValue || !nf.HasValue)
-        return mz.Rotation;
-      ng = new Vector3d(Math.Cos(mz.Rotation), Math.Sin(mz.Rotation), 0).DotProduct(ne.Value) >= 0 ? 1 : -1;
-      Vector3d nh = nf.Value * ng;
-      return Math.Atan2(nh.Y, nh.X);
+      if (!sourceDir.HasValue || !targetDir.HasValue)
+        return source.Rotation;
+      sign = new Vector3d(Math.Cos(source.Rotation), Math.Sin(source.Rotation), 0).DotProduct(sourceDir.Value) >= 0 ? 1 : -1;
+      Vector3d facing = targetDir.Value * sign;
+      return Math.Atan2(facing.Y, facing.X);
     }
 
-    internal static void RunCheck(Database my, StringBuilder mz, Action<bool, string> na)
+    internal static void RunCheck(Database db, StringBuilder report, Action<bool, string> check)
     {
-      PoleFinder nb = new PoleFinder();
-      using Transaction nc = my.TransactionManager.StartTransaction();
-      nb.poles = PoleLayout.AllPoles(my, nc);
-      nb.Pole9 = nb.FindPoleByNumber(StringTable.CopySourcePoleNumber());
-      EnPoleRecord nd = nb.FindPoleByNumber(StringTable.CopyFirstPoleNumber());
-      EnPoleRecord ne = nb.FindPoleByNumber(StringTable.CopySecondPoleNumber());
+      PoleFinder finder = new PoleFinder();
+      using Transaction tr = db.TransactionManager.StartTransaction();
+      finder.poles = PoleLayout.AllPoles(db, tr);
+      finder.Pole9 = finder.FindPoleByNumber(StringTable.CopySourcePoleNumber());
+      EnPoleRecord firstPole = finder.FindPoleByNumber(StringTable.CopyFirstPoleNumber());
+      EnPoleRecord secondPole = finder.FindPoleByNumber(StringTable.CopySecondPoleNumber());
 
-      nb.Pole9.RiseM = 1.7;
-      nb.Pole9.LampW = 150;
-      nb.Pole9.LampWManual = true;
+      finder.Pole9.RiseM = 1.7;
+      finder.Pole9.LampW = 150;
+      finder.Pole9.LampWManual = true;
       // Aligning the pole with its own line and adding π turns it to the other side, so the copy
       // must carry a side change.
-      nb.Pole9.Rotation = ComputeRotation(nc, nb.Pole9, nb.Pole9) + Math.PI;
+      finder.Pole9.Rotation = ComputeRotation(tr, finder.Pole9, finder.Pole9) + Math.PI;
       // Keys taken before copying; line 98 compares them afterwards to show the copy left them
       // unchanged.
-      List<(string, string, ObjectId)> ng = new[] { nd, ne }.Select(DelegateCache.Instance.GetPoleKeyA).ToList();
-      bool[] nh = EnCopyItems.Select(DelegateCache.Instance.AlwaysTrueText2).ToArray();
-      string? ni = ApplyChanges(nc, nb.Pole9, nd, nh);
-      string? nj = ApplyChanges(nc, nb.Pole9, ne, nh);
-      bool nk = new[] { nd, ne }.Select(DelegateCache.Instance.GetPoleKeyB).SequenceEqual(ng);
-      bool nl = new[] { nd, ne }.All(nb.MatchesStandardPole);
-      Vector3d nm = new(Math.Cos(nb.Pole9.Rotation), Math.Sin(nb.Pole9.Rotation), 0);
+      List<(string, string, ObjectId)> keysBefore = new[] { firstPole, secondPole }.Select(DelegateCache.Instance.GetPoleKeyA).ToList();
+      bool[] allFlags = EnCopyItems.Select(DelegateCache.Instance.AlwaysTrueText2).ToArray();
+      string? firstRefusal = ApplyChanges(tr, finder.Pole9, firstPole, allFlags);
+      string? secondRefusal = ApplyChanges(tr, finder.Pole9, secondPole, allFlags);
+      bool keysKept = new[] { firstPole, secondPole }.Select(DelegateCache.Instance.GetPoleKeyB).SequenceEqual(keysBefore);
+      bool allStandard = new[] { firstPole, secondPole }.All(finder.MatchesStandardPole);
+      Vector3d sourceDir = new(Math.Cos(finder.Pole9.Rotation), Math.Sin(finder.Pole9.Rotation), 0);
       // Angles are normalised first so that values differing by a full turn compare equal.
-      bool nn = Math.Abs(NormalizeAngle(nd.Rotation) - NormalizeAngle(nb.Pole9.Rotation)) < 1E-6;
-      Polyline no = (Polyline)nc.GetObject(ne.LineId, OpenMode.ForRead);
-      Vector3d np = (no.EndPoint - no.StartPoint).GetNormal();
+      bool sameRotation = Math.Abs(NormalizeAngle(firstPole.Rotation) - NormalizeAngle(finder.Pole9.Rotation)) < 1E-6;
+      Polyline secondPolyline = (Polyline)tr.GetObject(secondPole.LineId, OpenMode.ForRead);
+      Vector3d secondLineDir = (secondPolyline.EndPoint - secondPolyline.StartPoint).GetNormal();
       // Left normal of the second pole's line, taken from its first to its last point.
-      Vector3d nq = new(-np.Y, np.X, 0);
-      Polyline nr = (Polyline)nc.GetObject(nb.Pole9.LineId, OpenMode.ForRead);
-      Vector3d ns = (nr.EndPoint - nr.StartPoint).GetNormal();
-      Vector3d nt = new(-ns.Y, ns.X, 0);
-      bool nu = nm.DotProduct(nt) < 0;
-      Vector3d nv = new(Math.Cos(ne.Rotation), Math.Sin(ne.Rotation), 0);
+      Vector3d secondLeft = new(-secondLineDir.Y, secondLineDir.X, 0);
+      Polyline sourcePolyline = (Polyline)tr.GetObject(finder.Pole9.LineId, OpenMode.ForRead);
+      Vector3d sourceLineDir = (sourcePolyline.EndPoint - sourcePolyline.StartPoint).GetNormal();
+      Vector3d sourceLeft = new(-sourceLineDir.Y, sourceLineDir.X, 0);
+      bool sourceFacesRight = sourceDir.DotProduct(sourceLeft) < 0;
+      Vector3d secondDir = new(Math.Cos(secondPole.Rotation), Math.Sin(secondPole.Rotation), 0);
       // The second pole must face the same side of its line as the source and stand square to it
       // (|dot| within 1E-6 of 1).
-      bool nw = nv.DotProduct(nq) < 0 == nu && Math.Abs(Math.Abs(nv.DotProduct(nq)) - 1) < 1E-6;
-      na(ni == null && nj == null && nk && nl && nn && nw, $"{StringTable.CopyReportFirst()}{ni}{StringTable.CopyReportSecond()}{nj}{StringTable.CopyReportMarksKept()}{nk}{StringTable.CopyReportStandard()}{nl}{StringTable.CopyReportRotation()}{nn}{StringTable.CopyReportSide()}{nw}");
+      bool secondSideOk = secondDir.DotProduct(secondLeft) < 0 == sourceFacesRight && Math.Abs(Math.Abs(secondDir.DotProduct(secondLeft)) - 1) < 1E-6;
+      check(firstRefusal == null && secondRefusal == null && keysKept && allStandard && sameRotation && secondSideOk, $"{StringTable.CopyReportFirst()}{firstRefusal}{StringTable.CopyReportSecond()}{secondRefusal}{StringTable.CopyReportMarksKept()}{keysKept}{StringTable.CopyReportStandard()}{allStandard}{StringTable.CopyReportRotation()}{sameRotation}{StringTable.CopyReportSide()}{secondSideOk}");
 
       // Section 95 is written so that the line read inside ApplyChanges matches the 4 cores and
       // section 95 used for the expectation at line 120.
-      KlLineRecord nx = CableLayout.ReadLine(nc, ne.LineId)!;
-      nx.Section = 95;
-      CableLayout.WriteLine(nc, nx);
+      KlLineRecord secondLine = CableLayout.ReadLine(tr, secondPole.LineId)!;
+      secondLine.Section = 95;
+      CableLayout.WriteLine(tr, secondLine);
 
-      EnPoleRecord ny = nb.FindPoleByNumber(StringTable.PanelTestPoleNumber());
-      string nz = ny.Panel; nb.Pole9.Panel = nz.Length > 0 ? nz : nb.Pole9.Panel;
-      Ixdavel.Core.En.PoleSize? oa = ny.SeriesInfo?.Size(ny.HeightM);
-      var ob = ny.SeriesInfo != null && oa != null
-        ? Ixdavel.Core.En.PoleCatalogRules.Panels(PoleLayout.Reference, ny.SeriesInfo, oa, 4, 95).FirstOrDefault(nb.PanelMarkMatches) : null;
+      EnPoleRecord panelPole = finder.FindPoleByNumber(StringTable.PanelTestPoleNumber());
+      string panel = panelPole.Panel; finder.Pole9.Panel = panel.Length > 0 ? panel : finder.Pole9.Panel;
+      Ixdavel.Core.En.PoleSize? panelSize = panelPole.SeriesInfo?.Size(panelPole.HeightM);
+      var panelChoice = panelPole.SeriesInfo != null && panelSize != null
+        ? Ixdavel.Core.En.PoleCatalogRules.Panels(PoleLayout.Reference, panelPole.SeriesInfo, panelSize, 4, 95).FirstOrDefault(finder.PanelMarkMatches) : null;
       // A known target panel lets a refusal show as the panel staying unchanged.
-      ny.Panel = StringTable.GetString30();
-      string? oc = ApplyChanges(nc, nb.Pole9, ny, new[] { false, false, false, true, false, false, false });
+      panelPole.Panel = StringTable.GetString30();
+      string? panelRefusal = ApplyChanges(tr, finder.Pole9, panelPole, new[] { false, false, false, true, false, false, false });
       // No choice, or a fitting one, means the panel must be copied; otherwise the message must
       // carry the refusal marker and the panel must stay.
-      bool od = ob == null || ob.Fits ? ny.Panel == nb.Pole9.Panel : oc != null && oc.Contains(StringTable.PanelRejectedMarker()) && ny.Panel == StringTable.GetString30();
-      na(od, $"{StringTable.PanelReportPrefix()}{(ob == null ? StringTable.PanelNoChoiceText() : ob.Fits ? StringTable.PanelFitsText() : StringTable.PanelNotFitsPrefix() + ob.Remark)}{StringTable.PanelReportPanel()}{ny.Panel}{StringTable.PanelReportMessage()}{oc}{StringTable.ReportSuffix()}");
+      bool panelOk = panelChoice == null || panelChoice.Fits ? panelPole.Panel == finder.Pole9.Panel : panelRefusal != null && panelRefusal.Contains(StringTable.PanelRejectedMarker()) && panelPole.Panel == StringTable.GetString30();
+      check(panelOk, $"{StringTable.PanelReportPrefix()}{(panelChoice == null ? StringTable.PanelNoChoiceText() : panelChoice.Fits ? StringTable.PanelFitsText() : StringTable.PanelNotFitsPrefix() + panelChoice.Remark)}{StringTable.PanelReportPanel()}{panelPole.Panel}{StringTable.PanelReportMessage()}{panelRefusal}{StringTable.ReportSuffix()}");
 
-      string oe = BuildReportItem(nb.Pole9.Number, new List<EnPoleRecord> { nd, nb.FindPoleByNumber(StringTable.ItemThirdPoleNumber()), nb.FindPoleByNumber(StringTable.ItemFourthPoleNumber()), ne });
-      na(oe.Contains(StringTable.ItemMarker()) && oe.Contains(StringTable.CopyFirstPoleNumber()), StringTable.ItemReportPrefix() + oe);
+      string itemText = BuildReportItem(finder.Pole9.Number, new List<EnPoleRecord> { firstPole, finder.FindPoleByNumber(StringTable.ItemThirdPoleNumber()), finder.FindPoleByNumber(StringTable.ItemFourthPoleNumber()), secondPole });
+      check(itemText.Contains(StringTable.ItemMarker()) && itemText.Contains(StringTable.CopyFirstPoleNumber()), StringTable.ItemReportPrefix() + itemText);
 
-      mz.AppendLine($"{StringTable.RunCheckSummaryPrefix()}{(ob != null && !ob.Fits ? StringTable.RunCheckSummaryRejected() : StringTable.RunCheckSummaryAccepted())}{StringTable.RunCheckSummaryItem()}{oe}{StringTable.SummaryTail()}");
+      report.AppendLine($"{StringTable.RunCheckSummaryPrefix()}{(panelChoice != null && !panelChoice.Fits ? StringTable.RunCheckSummaryRejected() : StringTable.RunCheckSummaryAccepted())}{StringTable.RunCheckSummaryItem()}{itemText}{StringTable.SummaryTail()}");
       // Aborting undoes every edit made by this check.
-      nc.Abort();
+      tr.Abort();
     }
 
-    internal static void RunSpecReport(Database my, StringBuilder mz, Action<bool, string> na)
+    internal static void RunSpecReport(Database db, StringBuilder report, Action<bool, string> check)
     {
-      string nc;
-      List<string> nr;
-      LineSegmentCounter nb = new LineSegmentCounter();
-      nb.Settings = ProjectSettings.Load(my);
-      nb.OpenTx = my.TransactionManager.StartTransaction();
+      string summary;
+      List<string> warnings;
+      LineSegmentCounter segmentCounter = new LineSegmentCounter();
+      segmentCounter.Settings = ProjectSettings.Load(db);
+      segmentCounter.OpenTx = db.TransactionManager.StartTransaction();
       try
       {
-        nb.poles = PoleLayout.AllPoles(my, nb.OpenTx);
-        int nd = PoleLayout.AllLines(my, nb.OpenTx).Sum(nb.CountSegments);
-        Ixdavel.Core.Spec.PoleEntry ne = GetPoleSpec(my, nb.OpenTx, nb.Settings);
-        var rows = ne.Assemblies[0].Rows;
-        double nf = rows.Where(DelegateCache.Instance.IsInstallationPrefixC).Sum(DelegateCache.Instance.GetInstallationQtyD);
-        double ng = rows.Where(DelegateCache.Instance.IsInstallationPrefixD).Sum(DelegateCache.Instance.GetInstallationQtyE);
-        bool nh = rows.Where(DelegateCache.Instance.IsInstallationPrefixE).All(DelegateCache.Instance.NoteContainsEndJoint);
+        segmentCounter.poles = PoleLayout.AllPoles(db, segmentCounter.OpenTx);
+        int segmentCount = PoleLayout.AllLines(db, segmentCounter.OpenTx).Sum(segmentCounter.CountSegments);
+        Ixdavel.Core.Spec.PoleEntry poleSpec = GetPoleSpec(db, segmentCounter.OpenTx, segmentCounter.Settings);
+        var rows = poleSpec.Assemblies[0].Rows;
+        double jointQty = rows.Where(DelegateCache.Instance.IsInstallationPrefixC).Sum(DelegateCache.Instance.GetInstallationQtyD);
+        double otherQty = rows.Where(DelegateCache.Instance.IsInstallationPrefixD).Sum(DelegateCache.Instance.GetInstallationQtyE);
+        bool notesOk = rows.Where(DelegateCache.Instance.IsInstallationPrefixE).All(DelegateCache.Instance.NoteContainsEndJoint);
         // Two joints are expected per segment, one at each end; 3 segments give 6.
-        na(nf == 2 * nd && ng == 0 && nh && PoleLayout.Reference.EndJointPlace == StringTable.EndJointPlaceExpected(), $"{StringTable.SpecReportJoints()}{nf}{StringTable.SpecReportSegments()}{nd}{StringTable.SpecReportOther()}{ng}{StringTable.SpecReportNotes()}{nh}{StringTable.SpecReportPlace()}{PoleLayout.Reference.EndJointPlace}{StringTable.SummaryTail()}");
+        check(jointQty == 2 * segmentCount && otherQty == 0 && notesOk && PoleLayout.Reference.EndJointPlace == StringTable.EndJointPlaceExpected(), $"{StringTable.SpecReportJoints()}{jointQty}{StringTable.SpecReportSegments()}{segmentCount}{StringTable.SpecReportOther()}{otherQty}{StringTable.SpecReportNotes()}{notesOk}{StringTable.SpecReportPlace()}{PoleLayout.Reference.EndJointPlace}{StringTable.SummaryTail()}");
 
         List<Ixdavel.Core.Spec.PoleEntry> entries = new();
-        Ixdavel.Core.Spec.PoleEntry? kl = CableLayout.SpecEntry(my, nb.OpenTx, nb.Settings, null, null, true);
+        Ixdavel.Core.Spec.PoleEntry? kl = CableLayout.SpecEntry(db, segmentCounter.OpenTx, segmentCounter.Settings, null, null, true);
         if (kl != null)
           entries.Add(kl);
 
-        entries.Add(ne);
-        var bom = Ixdavel.Core.Spec.SpecBuilder.Bom(entries, App.Reference, out nr, false);
+        entries.Add(poleSpec);
+        var bom = Ixdavel.Core.Spec.SpecBuilder.Bom(entries, App.Reference, out warnings, false);
 
-        string nk = StringTable.GetString30(); double nl = 0, nm = 0;
+        string header = StringTable.GetString30(); double headerJoints = 0, otherJoints = 0;
         foreach (var r in bom)
         {
           // Level-1 rows are section headers; the joint rows after them are counted against that
           // header.
           if (r.Level == 1)
-            nk = r.Name;
+            header = r.Name;
           else if (r.Name.StartsWith(StringTable.JointNamePrefix(), StringComparison.Ordinal))
           {
-            if (nk == StringTable.JointSectionName())
-              nl += r.Qty;
+            if (header == StringTable.JointSectionName())
+              headerJoints += r.Qty;
             else
-              nm += r.Qty;
+              otherJoints += r.Qty;
           }
         }
-        na(nl == nf && nm > 0, $"{StringTable.BomReportPrefix()}{StringTable.JointSectionName()}{StringTable.BomReportCount()}{nl}{StringTable.ExpectedLabel()}{nf}{StringTable.BomReportOther()}{nm}");
+        check(headerJoints == jointQty && otherJoints > 0, $"{StringTable.BomReportPrefix()}{StringTable.JointSectionName()}{StringTable.BomReportCount()}{headerJoints}{StringTable.ExpectedLabel()}{jointQty}{StringTable.BomReportOther()}{otherJoints}");
 
-        DocTable works = CrossingMarks.WorksAll(my, nb.OpenTx, nb.Settings);
+        DocTable works = CrossingMarks.WorksAll(db, segmentCounter.OpenTx, segmentCounter.Settings);
         // The block starts after the first row with a non-empty second field and ends at the next
         // section index; with no such row the loop does not run and the check fails.
         int guy = works.Rows.FindIndex(DelegateCache.Instance.IsSecondFieldNonEmpty);
@@ -214,67 +214,67 @@ namespace Ixdavel.Acad
           if (works.Rows[gr][1].StartsWith(StringTable.JointNamePrefix(), StringComparison.Ordinal))
             ht += double.Parse(works.Rows[gr][3], App.Ru);
         }
-        na(guy >= 0 && ht == nf, $"{StringTable.WorksReportPrefix()}{ht}{StringTable.ExpectedLabel()}{nf}{StringTable.WorksReportSuffix()}");
+        check(guy >= 0 && ht == jointQty, $"{StringTable.WorksReportPrefix()}{ht}{StringTable.ExpectedLabel()}{jointQty}{StringTable.WorksReportSuffix()}");
 
-        nc = $"{StringTable.SummaryJoints()}{nf}{StringTable.SummarySegments()}{nd}{StringTable.SummaryOther()}{nm}{StringTable.SummaryWorks()}{ht}";
-        nb.OpenTx.Abort();
+        summary = $"{StringTable.SummaryJoints()}{jointQty}{StringTable.SummarySegments()}{segmentCount}{StringTable.SummaryOther()}{otherJoints}{StringTable.SummaryWorks()}{ht}";
+        segmentCounter.OpenTx.Abort();
       }
       finally
       {
-        nb.OpenTx?.Dispose();
+        segmentCounter.OpenTx?.Dispose();
       }
 
-      using (Transaction nv = my.TransactionManager.StartTransaction())
+      using (Transaction tr = db.TransactionManager.StartTransaction())
       {
-        JointCounter nw = new JointCounter();
-        VruRecord vh = DistributionBoard.All(my, nv).First(DelegateCache.Instance.IsVruNamedA);
+        JointCounter jointCounter = new JointCounter();
+        VruRecord vh = DistributionBoard.All(db, tr).First(DelegateCache.Instance.IsVruNamedA);
         // A straight line 1250 drawing units long running down from the board.
-        nw.line = CreateLine(my, nv, new[] { vh.Position, vh.Position + new Vector3d(0, -nb.Settings.ToUnits(1250), 0) }, nb.Settings, out Polyline _, out nr);
-        int ss = PlacePolesOnLine(my, nv, nw.line, new EnPoleRecord { Series = StringTable.TestPoleSeries(), HeightM = 9, Bracket = StringTable.TestPoleBracket(), LampW = 84, CosPhi = 0.95, RiseM = 1 }, 1200, false, false, nb.Settings).Count;
+        jointCounter.line = CreateLine(db, tr, new[] { vh.Position, vh.Position + new Vector3d(0, -segmentCounter.Settings.ToUnits(1250), 0) }, segmentCounter.Settings, out Polyline _, out warnings);
+        int ss = PlacePolesOnLine(db, tr, jointCounter.line, new EnPoleRecord { Series = StringTable.TestPoleSeries(), HeightM = 9, Bracket = StringTable.TestPoleBracket(), LampW = 84, CosPhi = 0.95, RiseM = 1 }, 1200, false, false, segmentCounter.Settings).Count;
         Ixdavel.Core.Reference.InstallationInfo sb = new();
-        AddCableRows(sb, nv, nw.line, PoleLayout.AllPoles(my, nv), nb.Settings);
-        List<PoleLayout.Segment> sc = PoleLayout.Segments(nv, nw.line, PoleLayout.AllPoles(my, nv), nb.Settings);
-        nw.built = CableLayout.Reference.Cable(nw.line.Mark)?.Size(nw.line.Section, nw.line.Cores)?.ConstructionLengthM;
-        int se = sc.Sum(nw.CountJoints);
+        AddCableRows(sb, tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
+        List<PoleLayout.Segment> sc = PoleLayout.Segments(tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
+        jointCounter.built = CableLayout.Reference.Cable(jointCounter.line.Mark)?.Size(jointCounter.line.Section, jointCounter.line.Cores)?.ConstructionLengthM;
+        int se = sc.Sum(jointCounter.CountJoints);
         double sf = sb.Rows.Where(DelegateCache.Instance.IsInstallationPrefixF).Sum(DelegateCache.Instance.GetInstallationQtyF);
         double sg = sb.Rows.Where(DelegateCache.Instance.IsInstallationPrefixG).Sum(DelegateCache.Instance.GetInstallationQtyG);
         // Every segment must be longer than the cable construction length, so it needs at least
         // one joint; cable rows must equal the joints, with two ends per segment.
-        na(ss == sc.Count && nw.built > 0 && sc.All(nw.IsBeyondBuilt) && se >= sc.Count && sf == se && sg == 2 * sc.Count, $"{StringTable.LineReportPoles()}{ss}{StringTable.LineReportSegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanA))}{StringTable.LineReportBuilt()}{nw.built}{StringTable.LineReportCable()}{sf}{StringTable.LineReportJoints()}{se}{StringTable.LineReportEnds()}{sg}");
+        check(ss == sc.Count && jointCounter.built > 0 && sc.All(jointCounter.IsBeyondBuilt) && se >= sc.Count && sf == se && sg == 2 * sc.Count, $"{StringTable.LineReportPoles()}{ss}{StringTable.LineReportSegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanA))}{StringTable.LineReportBuilt()}{jointCounter.built}{StringTable.LineReportCable()}{sf}{StringTable.LineReportJoints()}{se}{StringTable.LineReportEnds()}{sg}");
 
-        nc += $"{StringTable.LineSummarySegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanB))}{StringTable.LineReportBuilt()}{App.Num(nw.built.Value, StringTable.GetString342())}{StringTable.LineReportCable()}{sf}{StringTable.LineSummaryEnds()}{sg}";
-        nv.Abort();
+        summary += $"{StringTable.LineSummarySegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanB))}{StringTable.LineReportBuilt()}{App.Num(jointCounter.built.Value, StringTable.GetString342())}{StringTable.LineReportCable()}{sf}{StringTable.LineSummaryEnds()}{sg}";
+        tr.Abort();
       }
-      mz.AppendLine(StringTable.SpecSummaryPrefix() + nc);
+      report.AppendLine(StringTable.SpecSummaryPrefix() + summary);
     }
 
     [CommandMethod("NZ_DIAG_P223")]
     public void DiagP223() => ErrorLog.Run(StringTable.DiagP223Title(), DelegateCache.Instance.ExportReport4);
 
-    internal static void RunFarLampTest(Database my, StringBuilder mz, Action<bool, string> na)
+    internal static void RunFarLampTest(Database db, StringBuilder report, Action<bool, string> check)
     {
-      FarEndTextFilter nb = new FarEndTextFilter();
-      string nc = BuildTestReport(my, null);
-      na(!nc.Contains(StringTable.ReportForbiddenFirst()) && nc.Contains(StringTable.ReportRequired()) && !nc.Contains(StringTable.ReportForbiddenSecond()) && !nc.Contains(StringTable.ReportForbiddenThird()), StringTable.FarLampReportPrefix() + nc);
+      FarEndTextFilter filter = new FarEndTextFilter();
+      string testReport = BuildTestReport(db, null);
+      check(!testReport.Contains(StringTable.ReportForbiddenFirst()) && testReport.Contains(StringTable.ReportRequired()) && !testReport.Contains(StringTable.ReportForbiddenSecond()) && !testReport.Contains(StringTable.ReportForbiddenThird()), StringTable.FarLampReportPrefix() + testReport);
 
-      ProjectSettings nd = ProjectSettings.Load(my);
-      Transaction ne = my.TransactionManager.StartTransaction();
+      ProjectSettings settings = ProjectSettings.Load(db);
+      Transaction tr = db.TransactionManager.StartTransaction();
       try
       {
-        EnPoleRecord nf = PoleLayout.AllPoles(my, ne).First();
+        EnPoleRecord pole = PoleLayout.AllPoles(db, tr).First();
         // A lamp placed 10000 units along X from the first pole, to act as the far end.
-        nb.FarEnd = EnOut.Insert(my, ne, new EnOutLampRecord { Position = nf.Position + new Vector3d(nd.ToUnits(10000), 0, 0), HeightM = 6 }, nd);
-        List<string> ng = EnOut.Remarks(my, ne, nd, PoleLayout.AllPoles(my, ne));
+        filter.FarEnd = EnOut.Insert(db, tr, new EnOutLampRecord { Position = pole.Position + new Vector3d(settings.ToUnits(10000), 0, 0), HeightM = 6 }, settings);
+        List<string> remarks = EnOut.Remarks(db, tr, settings, PoleLayout.AllPoles(db, tr));
         // The remark carrying the tag must name the far end, and no remark may carry the tag
         // without it.
-        na(ng.Any(nb.ContainsFarEndAndTag) && !ng.Any(nb.ContainsTagWithoutFar), StringTable.FarLampRemarksPrefix() + string.Join(StringTable.LineSeparator(), ng));
-        ne.Abort();
+        check(remarks.Any(filter.ContainsFarEndAndTag) && !remarks.Any(filter.ContainsTagWithoutFar), StringTable.FarLampRemarksPrefix() + string.Join(StringTable.LineSeparator(), remarks));
+        tr.Abort();
 
-        mz.AppendLine(StringTable.FarLampSummary());
+        report.AppendLine(StringTable.FarLampSummary());
       }
       finally
       {
-        ne?.Dispose();
+        tr?.Dispose();
       }
     }
   }

@@ -15,10 +15,10 @@ public partial class Commands
 {
     private sealed partial class ExportContext
     {
-        internal IEnumerable<ObjectId> InsertJournalAndCollect(Transaction my, Point3d mz)
+        internal IEnumerable<ObjectId> InsertJournalAndCollect(Transaction tr, Point3d at)
         {
             var matcher = new KeyMatcher2();
-            matcher.Transaction = my;
+            matcher.Transaction = tr;
             matcher.key = StringTable.GetString6134();
             // When the journal built for the drawing has no rows, a second key replaces the first.
             // That key then selects the LiveDocs builder, tags the insert and filters the result.
@@ -27,7 +27,7 @@ public partial class Commands
             // MatchesKey use it to leave out entities that already existed.
             matcher.before = Tables.Snapshot(Database, matcher.Transaction);
             Commands.InsertDocument(Database, matcher.Transaction, Settings, Commands.LiveDocs[matcher.key](Database, matcher.Transaction, Settings),
-                matcher.key, mz, null, null, 0, null, StringTable.GetString2786());
+                matcher.key, at, null, null, 0, null, StringTable.GetString2786());
             // Each new entity gets one value set and three entries removed, then is written back
             // under the same tag that was passed to InsertDocument.
             foreach (var id in GetAddedEntityIds(matcher.Transaction, matcher.before))
@@ -48,41 +48,41 @@ public partial class Commands
             // point.
             return modelSpace.Cast<ObjectId>().Where(matcher.MatchesKey).ToList();
         }
-        internal IEnumerable<ObjectId> PlaceSchemeAndCollect(Transaction my, Point3d mz)
+        internal IEnumerable<ObjectId> PlaceSchemeAndCollect(Transaction tr, Point3d at)
         {
-            var before = Tables.Snapshot(Database, my);
-            var plan = Ixdavel.Acad.CableLayout.Plan(Database, my, Settings);
+            var before = Tables.Snapshot(Database, tr);
+            var plan = Ixdavel.Acad.CableLayout.Plan(Database, tr, Settings);
             // Only the first substation that starts at least one planned line is used. If there is
             // none, nothing is inserted and an empty list is returned, even though the snapshot
             // was already taken.
-            var tp = FeedChecks.All(Database, my).FirstOrDefault(x => plan.Lines.Any(l => l.StartId == x.Id));
+            var tp = FeedChecks.All(Database, tr).FirstOrDefault(x => plan.Lines.Any(l => l.StartId == x.Id));
             if (tp == null) { return new List<ObjectId>(); }
-            var calc = EkScheme.Calc(Database, my, Settings, tp, plan);
+            var calc = EkScheme.Calc(Database, tr, Settings, tp, plan);
             // The tag is one of two prefixes plus the substation handle. The prefix depends on
             // whether the insertion X exceeds 100000, so a point at X = 150000 takes the first
             // prefix and one at X = 0 the second.
-            EkScheme.Insert(Database, my, Settings, (mz.X > 100000d ? StringTable.GetString17937() : StringTable.GetString16840()) + Ixdavel.Acad.CableLayout.HandleOf(tp.Id),
-                OneLineLayout.Build(EkScheme.Model(Database, my, Settings, tp, plan, calc), EkScheme.Rules()),
-                EkScheme.CalcTables(tp, plan, calc), mz, null);
-            Tables.ToView(Database, my, before, mz, null);
-            return GetAddedEntityIds(my, before);
+            EkScheme.Insert(Database, tr, Settings, (at.X > 100000d ? StringTable.GetString17937() : StringTable.GetString16840()) + Ixdavel.Acad.CableLayout.HandleOf(tp.Id),
+                OneLineLayout.Build(EkScheme.Model(Database, tr, Settings, tp, plan, calc), EkScheme.Rules()),
+                EkScheme.CalcTables(tp, plan, calc), at, null);
+            Tables.ToView(Database, tr, before, at, null);
+            return GetAddedEntityIds(tr, before);
         }
-        internal IEnumerable<ObjectId> InsertFirstCalculatedScheme(Transaction my, Point3d mz)
+        internal IEnumerable<ObjectId> InsertFirstCalculatedScheme(Transaction tr, Point3d at)
         {
-            var before = Tables.Snapshot(Database, my);
+            var before = Tables.Snapshot(Database, tr);
             // Only the first substation whose scheme lines come out non-empty is drawn and moved
             // into view. The break stops the rest.
-            foreach (var el in FeedChecks.All(Database, my))
+            foreach (var el in FeedChecks.All(Database, tr))
             {
-                var calc = Commands.BuildSchemeLines(Database, my, Settings, el);
+                var calc = Commands.BuildSchemeLines(Database, tr, Settings, el);
                 if (calc.Count != 0)
                 {
-                    Commands.DrawSchemeAt(Database, my, Settings, el, calc, calc.Select(DelegateCache.Instance.CalcLineName).ToList(), 0, mz, false);
-                    Tables.ToView(Database, my, before, mz, null);
+                    Commands.DrawSchemeAt(Database, tr, Settings, el, calc, calc.Select(DelegateCache.Instance.CalcLineName).ToList(), 0, at, false);
+                    Tables.ToView(Database, tr, before, at, null);
                     break;
                 }
             }
-            return GetAddedEntityIds(my, before);
+            return GetAddedEntityIds(tr, before);
         }
     }
 
@@ -95,13 +95,13 @@ public partial class Commands
         {
         }
 
-        internal void CollectExtents(Entity my)
+        internal void CollectExtents(Entity entity)
         {
             try
             {
                 // The transformed copy is disposed after use. Only its extents are needed, and the
                 // source entity is not modified.
-                using var c = my.GetTransformedCopy(back);
+                using var c = entity.GetTransformedCopy(back);
                 // GeometricExtents can throw for entities without extents. The catch below skips
                 // such entities, so each entity adds either two corner points or none.
                 var e = c.GeometricExtents;
@@ -114,7 +114,7 @@ public partial class Commands
         /// <summary>
         /// Z is dropped. The point (105, 210, 5) with pivot (100, 200, 0) gives (5, 10).
         /// </summary>
-        internal Point2d ToPivotOffset(Point3d my) => new Point2d(my.X - pivot.X, my.Y - pivot.Y);
+        internal Point2d ToPivotOffset(Point3d point) => new Point2d(point.X - pivot.X, point.Y - pivot.Y);
     }
 
     private sealed class LinePlanFilter
@@ -125,11 +125,11 @@ public partial class Commands
         {
         }
 
-        internal bool HasLineStartingAt(TpRecord my)
+        internal bool HasLineStartingAt(TpRecord tp)
         {
-            var mz = new LineStartMatcher();
-            mz.Record = my;
-            return plan.Lines.Any(mz.StartsAt);
+            var matcher = new LineStartMatcher();
+            matcher.Record = tp;
+            return plan.Lines.Any(matcher.StartsAt);
         }
     }
 
@@ -140,7 +140,7 @@ public partial class Commands
         {
         }
 
-        internal bool StartsAt(KlLineRecord my) => my.StartId == Record.Id;
+        internal bool StartsAt(KlLineRecord line) => line.StartId == Record.Id;
     }
 
     private sealed class SchemeTagScope
@@ -152,28 +152,28 @@ public partial class Commands
         {
         }
 
-        internal Table FindTableByRole(string my)
+        internal Table FindTableByRole(string role)
         {
-            var mz = new RoleMatcher();
-            mz.role = my;
+            var matcher = new RoleMatcher();
+            matcher.role = role;
             // Returns the first non-erased entry with this role that is a Table and passes
             // IsTableValid, or null.
             return EkScheme.Existing(LinePlanFilter.TableResolver.Owner.Database, LinePlanFilter.TableResolver.Transaction, tag)
-                .Where(mz.IsActiveRole).Select(LinePlanFilter.TableResolver.GetTable).FirstOrDefault(DelegateCache.Instance.IsTableValid);
+                .Where(matcher.IsActiveRole).Select(LinePlanFilter.TableResolver.GetTable).FirstOrDefault(DelegateCache.Instance.IsTableValid);
         }
 
         /// <summary>
         /// This assumes a valid table with the role exists. A null result makes the Position access
         /// throw.
         /// </summary>
-        internal Point3d GetPosition(string my) => ((BlockReference)this.FindTableByRole(my)).Position;
+        internal Point3d GetPosition(string role) => ((BlockReference)this.FindTableByRole(role)).Position;
 
-        internal bool IsChanged(string my)
+        internal bool IsChanged(string role)
         {
-            var d = this.FindTableByRole(my);
+            var d = this.FindTableByRole(role);
             // A missing table, or a move of more than 1e-6 from the stored position, counts as a
             // change. The role must be a key in OriginalPositions, or the lookup throws.
-            if (d == null || ((BlockReference)d).Position.DistanceTo(OriginalPositions[my]) > 1e-6) { return true; }
+            if (d == null || ((BlockReference)d).Position.DistanceTo(OriginalPositions[role]) > 1e-6) { return true; }
             // The rotation is read from the table's direction vector and normalised before it is
             // compared with the owner's angle, using the same 1e-6 tolerance.
             return Math.Abs(global::AcadTools.DrawingMath.NormalizeAngle(Math.Atan2(d.Direction.Y, d.Direction.X)) - LinePlanFilter.TableResolver.Owner.Angle2) > 1e-6;
@@ -212,7 +212,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsNew(ObjectId my) => !before.Contains(my);
+        internal bool IsNew(ObjectId id) => !before.Contains(id);
     }
 
     private sealed class IndexedLabeler
@@ -223,9 +223,9 @@ public partial class Commands
         }
 
         /// <summary>
-        /// For Index = 3 and my = 7 the label is "3", the separator, then "7".
+        /// For Index = 3 and number = 7 the label is "3", the separator, then "7".
         /// </summary>
-        internal string FormatLabel(int my) => $"{Index}{StringTable.GetString203()}{my}";
+        internal string FormatLabel(int number) => $"{Index}{StringTable.GetString203()}{number}";
     }
 
     private sealed class DocumentInserter
@@ -236,14 +236,14 @@ public partial class Commands
         {
         }
 
-        internal IEnumerable<ObjectId> InsertAndCollect(Transaction my, Point3d mz)
+        internal IEnumerable<ObjectId> InsertAndCollect(Transaction tr, Point3d at)
         {
             // Snapshot, insert, move into view, and collect must run in this order, so that only
             // the entities this insert added are returned.
-            var before = Tables.Snapshot(Parent.Database, my);
-            Tables.InsertDoc(Parent.Database, my, Document, mz, Parent.Settings, out _, null, 0);
-            Tables.ToView(Parent.Database, my, before, mz, null);
-            return Parent.GetAddedEntityIds(my, before);
+            var before = Tables.Snapshot(Parent.Database, tr);
+            Tables.InsertDoc(Parent.Database, tr, Document, at, Parent.Settings, out _, null, 0);
+            Tables.ToView(Parent.Database, tr, before, at, null);
+            return Parent.GetAddedEntityIds(tr, before);
         }
     }
 
@@ -256,12 +256,12 @@ public partial class Commands
         {
         }
 
-        internal bool MatchesKey(ObjectId my)
+        internal bool MatchesKey(ObjectId id)
         {
             // Erased ids and ids present before the insert never match, whatever their records
             // hold.
-            if (my.IsErased || before.Contains(my)) { return false; }
-            var record = NzStore.Read(Transaction, Transaction.GetObject(my, OpenMode.ForRead));
+            if (id.IsErased || before.Contains(id)) { return false; }
+            var record = NzStore.Read(Transaction, Transaction.GetObject(id, OpenMode.ForRead));
             // An entity without a record yields null here and is compared as such.
             return record?.GetValueOrDefault(StringTable.GetString191()) == key;
         }
@@ -274,11 +274,11 @@ public partial class Commands
         {
         }
 
-        internal bool HasLineStartingAt(TpRecord my)
+        internal bool HasLineStartingAt(TpRecord tp)
         {
-            var mz = new TpLineMatcher();
-            mz.Record = my;
-            return plan.Lines.Any(mz.StartsAt);
+            var matcher = new TpLineMatcher();
+            matcher.Record = tp;
+            return plan.Lines.Any(matcher.StartsAt);
         }
     }
 
@@ -289,7 +289,7 @@ public partial class Commands
         {
         }
 
-        internal bool StartsAt(KlLineRecord my) => my.StartId == Record.Id;
+        internal bool StartsAt(KlLineRecord line) => line.StartId == Record.Id;
     }
 
     private sealed class SchemeSession2
@@ -313,7 +313,7 @@ public partial class Commands
         {
         }
 
-        internal bool MatchesMaker(BreakerInfo my) => string.Equals(my.Maker, maker, StringComparison.OrdinalIgnoreCase);
+        internal bool MatchesMaker(BreakerInfo breaker) => string.Equals(breaker.Maker, maker, StringComparison.OrdinalIgnoreCase);
     }
 
     private sealed class NamePairMatcher
@@ -328,9 +328,9 @@ public partial class Commands
         /// FirstNames needs at least one element, and SecondNames below needs at least two, since
         /// index 1 is read.
         /// </summary>
-        internal bool NameMatchesFirst(Ixdavel.Acad.CableLayout.MassPickRow my) => my.Name == this.FirstNames[0];
+        internal bool NameMatchesFirst(Ixdavel.Acad.CableLayout.MassPickRow row) => row.Name == this.FirstNames[0];
 
-        internal bool NameMatchesSecond(Ixdavel.Acad.CableLayout.MassPickRow my) => my.Name == SecondNames[1];
+        internal bool NameMatchesSecond(Ixdavel.Acad.CableLayout.MassPickRow row) => row.Name == SecondNames[1];
     }
 
     private sealed class NameMatcher2
@@ -340,7 +340,7 @@ public partial class Commands
         {
         }
 
-        internal bool NameEquals(Ixdavel.Acad.CableLayout.MassPickRow my) => my.Name == Name6;
+        internal bool NameEquals(Ixdavel.Acad.CableLayout.MassPickRow row) => row.Name == Name6;
     }
 
     private sealed class TitleMatcher
@@ -351,7 +351,7 @@ public partial class Commands
         {
         }
 
-        internal bool TitleContains(VruRecord my) => DistributionBoard.Title(my).Contains(want);
+        internal bool TitleContains(VruRecord vru) => DistributionBoard.Title(vru).Contains(want);
     }
 
     private sealed class PlanContext4
@@ -361,7 +361,7 @@ public partial class Commands
         {
         }
 
-        internal Ixdavel.Core.Reference.SpanLookup ResolveSpan(IReadOnlyList<int> my) => Drawing.MaxSpanForSections(my, Settings);
+        internal Ixdavel.Core.Reference.SpanLookup ResolveSpan(IReadOnlyList<int> sections) => Drawing.MaxSpanForSections(sections, Settings);
     }
 
     private sealed class DiagOptions
@@ -376,9 +376,9 @@ public partial class Commands
         /// An empty want matches every record that is not a line. Otherwise the name must equal
         /// want exactly.
         /// </summary>
-        internal bool IsNamedNonLine(KlLineRecord my) => !Ixdavel.Acad.PoleLayout.IsLine(my) && (want.Length == 0 || my.Name == want);
+        internal bool IsNamedNonLine(KlLineRecord line) => !Ixdavel.Acad.PoleLayout.IsLine(line) && (want.Length == 0 || line.Name == want);
 
-        internal bool HasName(KlLineRecord my) => my.Name == want;
+        internal bool HasName(KlLineRecord line) => line.Name == want;
     }
 
     private sealed class DocRow2
@@ -388,7 +388,7 @@ public partial class Commands
         {
         }
 
-        internal bool MatchesValue(KlLineRecord my) => Ixdavel.Acad.CableLayout.HandleOf(my.Id) == Values.GetValueOrDefault(StringTable.GetString3483());
+        internal bool MatchesValue(KlLineRecord line) => Ixdavel.Acad.CableLayout.HandleOf(line.Id) == Values.GetValueOrDefault(StringTable.GetString3483());
     }
 
     private sealed class LineHandleFilter
@@ -398,7 +398,7 @@ public partial class Commands
         {
         }
 
-        internal bool HasKey(KlLineRecord my) => Ixdavel.Acad.CableLayout.HandleOf(my.Id) == Key5;
+        internal bool HasKey(KlLineRecord line) => Ixdavel.Acad.CableLayout.HandleOf(line.Id) == Key5;
     }
 
     private sealed class LineNameFilter3
@@ -412,17 +412,17 @@ public partial class Commands
 
         internal IEnumerable<string> SelectRows((string tag, string lineName, DocTable table) p)
         {
-            var my = new RowFilter();
-            my.Owner = this;
-            my.Parts2 = p;
-            return my.Parts2.table.Rows.Where(my.KeepRow).Select(my.JoinRow);
+            var rowFilter = new RowFilter();
+            rowFilter.Owner = this;
+            rowFilter.Parts2 = p;
+            return rowFilter.Parts2.table.Rows.Where(rowFilter.KeepRow).Select(rowFilter.JoinRow);
         }
 
-        internal bool ContainsLineName(string my) => my.Contains(lineName);
+        internal bool ContainsLineName(string cell) => cell.Contains(lineName);
 
-        internal bool RowHasLine(string[] my) => my.Any(CellContainsLine ?? (CellContainsLine = new Func<string, bool>(CellHasLine)));
+        internal bool RowHasLine(string[] row) => row.Any(CellContainsLine ?? (CellContainsLine = new Func<string, bool>(CellHasLine)));
 
-        internal bool CellHasLine(string my) => my.Contains(lineName);
+        internal bool CellHasLine(string cell) => cell.Contains(lineName);
     }
 
     private sealed class RowFilter
@@ -438,12 +438,12 @@ public partial class Commands
         /// only rows where some cell contains the line name. The delegate is cached on the owner so
         /// it is created once.
         /// </summary>
-        internal bool KeepRow(string[] my) => Parts2.tag.Contains(StringTable.GetString17938()) || my.Any(Owner.LineNameMatcher ?? (Owner.LineNameMatcher = new Func<string, bool>(Owner.ContainsLineName)));
+        internal bool KeepRow(string[] row) => Parts2.tag.Contains(StringTable.GetString17938()) || row.Any(Owner.LineNameMatcher ?? (Owner.LineNameMatcher = new Func<string, bool>(Owner.ContainsLineName)));
 
         /// <summary>
         /// The output row is the tag, a separator, then the cells joined with a second separator.
         /// </summary>
-        internal string JoinRow(string[] my) => Parts2.tag + StringTable.GetString1342() + string.Join(StringTable.GetString1377(), my);
+        internal string JoinRow(string[] row) => Parts2.tag + StringTable.GetString1342() + string.Join(StringTable.GetString1377(), row);
     }
 
     private sealed class CircuitRequest
@@ -460,32 +460,32 @@ public partial class Commands
         {
         }
 
-        internal void AddRouteCircuit(Dictionary<string, string> my)
+        internal void AddRouteCircuit(Dictionary<string, string> data)
         {
             // The new circuit is appended after the entries already read from the dictionary, and
             // the whole list is written back.
-            var mz = Ixdavel.Core.Placement.RouteCircuits.Read(my);
-            mz.Add(new Ixdavel.Core.Placement.RouteCircuit
+            var circuitList = Ixdavel.Core.Placement.RouteCircuits.Read(data);
+            circuitList.Add(new Ixdavel.Core.Placement.RouteCircuit
             {
                 Number = circuits,
                 LineName = name,
                 Section = section
             });
-            Ixdavel.Core.Placement.RouteCircuits.Write(my, mz);
+            Ixdavel.Core.Placement.RouteCircuits.Write(data, circuitList);
         }
 
-        internal bool IsNewCircuitPole(VruRecord my)
+        internal bool IsNewCircuitPole(VruRecord vru)
         {
-            var mz = new VruPoleMatcher();
-            mz.Vru = my;
+            var matcher = new VruPoleMatcher();
+            matcher.Vru = vru;
             // Circuits numbered above linesBefore count as new. With linesBefore = 2, circuit 3
             // qualifies if its pole is among the poles.
-            return mz.Vru.Circuit > linesBefore && poles.Values.Any(mz.IsVruPole);
+            return matcher.Vru.Circuit > linesBefore && poles.Values.Any(matcher.IsVruPole);
         }
 
-        internal bool IsNewConsumer(Consumer my) => my.Circuit > linesBefore;
+        internal bool IsNewConsumer(Consumer consumer) => consumer.Circuit > linesBefore;
 
-        internal PoleRecord EndPole(KlLineRecord my) => Ixdavel.Acad.CableLayout.PoleEnd(Transaction, my.EndId);
+        internal PoleRecord EndPole(KlLineRecord line) => Ixdavel.Acad.CableLayout.PoleEnd(Transaction, line.EndId);
     }
 
     private sealed class VruPoleMatcher
@@ -495,7 +495,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsVruPole(PoleRecord my) => my.Id == Vru.PoleId;
+        internal bool IsVruPole(PoleRecord pole) => pole.Id == Vru.PoleId;
     }
 
     private sealed class PoleHeadMatcher
@@ -505,7 +505,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsHead(PoleRecord my) => my.Id == head;
+        internal bool IsHead(PoleRecord pole) => pole.Id == head;
     }
 
     private sealed class PoleNumberLabeler
@@ -518,7 +518,7 @@ public partial class Commands
         /// <summary>
         /// The pole number goes between a fixed prefix and a separator before the given text.
         /// </summary>
-        internal string PrefixedLabel(string my) => StringTable.GetString1751() + PlacedPole.Number + StringTable.GetString1342() + my;
+        internal string PrefixedLabel(string text) => StringTable.GetString1751() + PlacedPole.Number + StringTable.GetString1342() + text;
     }
 
     private sealed class DisconnectState
@@ -529,12 +529,12 @@ public partial class Commands
         {
         }
 
-        internal Ixdavel.Acad.RouteInfo ReadRoute(ObjectId my) => Drawing.ReadRoute(Transaction, my, Settings);
+        internal Ixdavel.Acad.RouteInfo ReadRoute(ObjectId id) => Drawing.ReadRoute(Transaction, id, Settings);
 
-        internal bool IsUnlinkedStart(Ixdavel.Acad.RouteInfo my)
+        internal bool IsUnlinkedStart(Ixdavel.Acad.RouteInfo route)
         {
             // True for a route that holds a stored link but has no start pole.
-            return !NzStore.ReadLink(Transaction, Transaction.GetObject(my.Id, OpenMode.ForRead)).IsNull && my.StartPoleId.IsNull;
+            return !NzStore.ReadLink(Transaction, Transaction.GetObject(route.Id, OpenMode.ForRead)).IsNull && route.StartPoleId.IsNull;
         }
     }
 
@@ -545,7 +545,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsRoute(Ixdavel.Acad.RouteInfo my) => my.Id == this.RouteId3;
+        internal bool IsRoute(Ixdavel.Acad.RouteInfo route) => route.Id == this.RouteId3;
     }
 
     private sealed class RouteSourceMatcher
@@ -555,7 +555,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsFromTemplate(Ixdavel.Acad.RouteInfo my) => my.SourceId == Template.Id;
+        internal bool IsFromTemplate(Ixdavel.Acad.RouteInfo route) => route.SourceId == Template.Id;
     }
 
     private sealed class ReconnectState
@@ -565,7 +565,7 @@ public partial class Commands
         {
         }
 
-        internal void AddWarning(string my) => warnings.Add(my);
+        internal void AddWarning(string warning) => warnings.Add(warning);
     }
 
     private sealed class FrameSpaceMatcher
@@ -575,7 +575,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsInSpace(Obvovio.Acad.Sheets.FoundFrame my) => my.SpaceId == this.ModelSpace;
+        internal bool IsInSpace(Obvovio.Acad.Sheets.FoundFrame frame) => frame.SpaceId == this.ModelSpace;
     }
 
     private sealed class FrameIdMatcher
@@ -598,7 +598,7 @@ public partial class Commands
         {
         }
 
-        internal Point3d MapToPoint((double X, double Y) my) => Commands.ToDrawingPoint(FrameBox, my.X, my.Y);
+        internal Point3d MapToPoint((double X, double Y) point) => Commands.ToDrawingPoint(FrameBox, point.X, point.Y);
     }
 
     private sealed class CircuitFilter3
@@ -609,9 +609,9 @@ public partial class Commands
         {
         }
 
-        internal bool IsOtherCircuit(Ixdavel.Core.Placement.RouteCircuit my) => my.Number != circuit;
+        internal bool IsOtherCircuit(Ixdavel.Core.Placement.RouteCircuit routeCircuit) => routeCircuit.Number != circuit;
 
-        internal Ixdavel.Core.Reference.SpanLookup ResolveSpan(IReadOnlyList<int> my) => Drawing.MaxSpanForSections(my, Settings);
+        internal Ixdavel.Core.Reference.SpanLookup ResolveSpan(IReadOnlyList<int> sections) => Drawing.MaxSpanForSections(sections, Settings);
     }
 
     private sealed class CommitScope
@@ -621,15 +621,15 @@ public partial class Commands
         {
         }
 
-        internal string ReadLabel(ObjectId my)
+        internal string ReadLabel(ObjectId id)
         {
-            var mz = Commands.GetAttributeValue((Transaction)this.Transaction, (BlockReference)((Transaction)this.Transaction).GetObject(my, OpenMode.ForRead));
+            var label = Commands.GetAttributeValue((Transaction)this.Transaction, (BlockReference)((Transaction)this.Transaction).GetObject(id, OpenMode.ForRead));
             // An empty attribute value is replaced by a fixed fallback label.
-            if (mz.Length <= 0)
+            if (label.Length <= 0)
             {
                 return StringTable.GetString1723();
             }
-            return mz;
+            return label;
         }
 
         internal string BuildLabel((ObjectId target, string role, string number) b)
@@ -650,44 +650,44 @@ public partial class Commands
         /// This never matches when circuit is 1 or less, so removing circuit 1 finds no duplicates
         /// here.
         /// </summary>
-        internal bool IsDuplicateOfCircuit(Ixdavel.Core.Placement.RouteCircuit my) => my.Number == circuit && circuit > 1;
+        internal bool IsDuplicateOfCircuit(Ixdavel.Core.Placement.RouteCircuit routeCircuit) => routeCircuit.Number == circuit && circuit > 1;
 
-        internal void ShiftCircuitKey(Dictionary<string, string> my, string mz)
+        internal void ShiftCircuitKey(Dictionary<string, string> data, string key)
         {
-            int na;
+            int oldNumber;
             // NumberStyles.None rejects signs and surrounding whitespace. Such values, like a
             // missing key, leave the entry untouched.
-            if (!int.TryParse(my.GetValueOrDefault(mz), NumberStyles.None, CultureInfo.InvariantCulture, out na))
+            if (!int.TryParse(data.GetValueOrDefault(key), NumberStyles.None, CultureInfo.InvariantCulture, out oldNumber))
             {
                 return;
             }
             // A result of 1 or less removes the key, so circuit 1 is stored as the absence of the
             // key.
-            int nb = Ixdavel.Core.Placement.RouteCircuits.CircuitAfterRemoval(na, circuit);
-            if (nb <= 1)
+            int newNumber = Ixdavel.Core.Placement.RouteCircuits.CircuitAfterRemoval(oldNumber, circuit);
+            if (newNumber <= 1)
             {
-                my.Remove(mz);
+                data.Remove(key);
                 return;
             }
-            my[mz] = nb.ToString(CultureInfo.InvariantCulture);
+            data[key] = newNumber.ToString(CultureInfo.InvariantCulture);
         }
 
-        internal void RemoveCircuit(Dictionary<string, string> my)
+        internal void RemoveCircuit(Dictionary<string, string> data)
         {
-            Ixdavel.Core.Placement.RouteCircuits.Remove(my, circuit);
+            Ixdavel.Core.Placement.RouteCircuits.Remove(data, circuit);
             // Entries for the circuit are removed first, and then the two numbered keys are
             // renumbered against the removed circuit.
-            this.ShiftCircuitKey(my, StringTable.GetString3908());
-            this.ShiftCircuitKey(my, StringTable.GetString3909());
+            this.ShiftCircuitKey(data, StringTable.GetString3908());
+            this.ShiftCircuitKey(data, StringTable.GetString3909());
         }
 
-        internal void ShiftCircuitKeys(Dictionary<string, string> my) => this.ShiftCircuitKey(my, StringTable.GetString11893());
+        internal void ShiftCircuitKeys(Dictionary<string, string> data) => this.ShiftCircuitKey(data, StringTable.GetString11893());
 
-        internal bool HasPoleOf(VruRecord my)
+        internal bool HasPoleOf(VruRecord vru)
         {
-            var mz = new VruPoleCircuitMatcher();
-            mz.Vru = my;
-            return poles.Values.Any(mz.IsVruPole);
+            var matcher = new VruPoleCircuitMatcher();
+            matcher.Vru = vru;
+            return poles.Values.Any(matcher.IsVruPole);
         }
     }
 
@@ -708,7 +708,7 @@ public partial class Commands
         {
         }
 
-        internal bool IsVruPole(PoleRecord my) => my.Id == Vru.PoleId;
+        internal bool IsVruPole(PoleRecord pole) => pole.Id == Vru.PoleId;
     }
 
     private sealed class ReferenceNameReader
@@ -718,7 +718,7 @@ public partial class Commands
         {
         }
 
-        internal string ReadReferenceName(ObjectId my) => Commands.GetAttributeValue(Transaction, (BlockReference)Transaction.GetObject(my, OpenMode.ForRead));
+        internal string ReadReferenceName(ObjectId id) => Commands.GetAttributeValue(Transaction, (BlockReference)Transaction.GetObject(id, OpenMode.ForRead));
     }
 
     private sealed class LinePoleReader
@@ -728,12 +728,12 @@ public partial class Commands
         {
         }
 
-        internal bool HasLine(ObjectId my) => Ixdavel.Acad.CableLayout.ReadLine(Transaction, my) != null;
+        internal bool HasLine(ObjectId id) => Ixdavel.Acad.CableLayout.ReadLine(Transaction, id) != null;
 
         /// <summary>
         /// Returns ObjectId.Null when the id does not read as a pole or the pole has no line id.
         /// </summary>
-        internal ObjectId GetLineId(ObjectId my) => Ixdavel.Acad.PoleLayout.ReadPole(Transaction, my)?.LineId ?? ObjectId.Null;
+        internal ObjectId GetLineId(ObjectId id) => Ixdavel.Acad.PoleLayout.ReadPole(Transaction, id)?.LineId ?? ObjectId.Null;
     }
 
     private sealed class LampSource

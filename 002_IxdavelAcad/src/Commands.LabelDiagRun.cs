@@ -14,37 +14,37 @@ public partial class Commands
 {
     private sealed partial class DiagRun
     {
-        internal bool MatchesLabelFilter(DBObject my)
+        internal bool MatchesLabelFilter(DBObject obj)
         {
-            Dictionary<string, string> mz = NzStore.Read(Transaction, my);
-            string na;
-            if (mz == null)
+            Dictionary<string, string> record = NzStore.Read(Transaction, obj);
+            string storedValue;
+            if (record == null)
             {
-                na = null;
+                storedValue = null;
             }
             else
             {
-                na = mz.GetValueOrDefault(StringTable.Text786());
+                storedValue = record.GetValueOrDefault(StringTable.Text786());
             }
 
             // A label passes either when its stored Text786 value equals GetString41 or when its
             // link is one of lineIds. If nothing is stored, only the link test can pass.
-            return na == StringTable.GetString41() || lineIds.Contains(NzStore.ReadLink(Transaction, my));
+            return storedValue == StringTable.GetString41() || lineIds.Contains(NzStore.ReadLink(Transaction, obj));
         }
 
-        internal string ReadLabelText(ObjectId my)
+        internal string ReadLabelText(ObjectId labelId)
         {
-            DBObject mz = Transaction.GetObject(my, OpenMode.ForRead);
-            MText na = mz as MText;
-            if (na == null)
+            DBObject obj = Transaction.GetObject(labelId, OpenMode.ForRead);
+            MText mtext = obj as MText;
+            if (mtext == null)
             {
-                BlockReference nb = mz as BlockReference;
-                if (nb == null)
+                BlockReference block = obj as BlockReference;
+                if (block == null)
                 {
                     return StringTable.GetString30();
                 }
 
-                return string.Join(StringTable.Bzx(), from id in nb.AttributeCollection.Cast<ObjectId>()
+                return string.Join(StringTable.Bzx(), from id in block.AttributeCollection.Cast<ObjectId>()
                     select GetAttribute(id)
                     into a
                     select a.Tag + StringTable.GetString159() + a.TextString into item
@@ -52,43 +52,43 @@ public partial class Commands
                     select item);
             }
 
-            return na.Text.Replace(StringTable.GetString159(), StringTable.GetString30()).Replace(StringTable.GetString63(), StringTable.Bzx());
+            return mtext.Text.Replace(StringTable.GetString159(), StringTable.GetString30()).Replace(StringTable.GetString63(), StringTable.Bzx());
         }
 
-        internal AttributeReference GetAttribute(ObjectId my)
+        internal AttributeReference GetAttribute(ObjectId id)
         {
-            return (AttributeReference)Transaction.GetObject(my, OpenMode.ForRead);
+            return (AttributeReference)Transaction.GetObject(id, OpenMode.ForRead);
         }
 
-        internal string PositionText(ObjectId my)
+        internal string PositionText(ObjectId id)
         {
-            BlockReference mz = Transaction.GetObject(my, OpenMode.ForRead) as BlockReference;
-            MText na;
+            BlockReference block = Transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
+            MText mtext;
             // Block references take priority, and MText is tried only when the object is not a
             // block. Any other kind gives the GetString30 text.
-            if ((object)mz == null)
+            if ((object)block == null)
             {
-                na = Transaction.GetObject(my, OpenMode.ForRead) as MText;
-                if ((object)na == null)
+                mtext = Transaction.GetObject(id, OpenMode.ForRead) as MText;
+                if ((object)mtext == null)
                 {
                     return StringTable.GetString30();
                 }
 
-                return $"{na.Location.X.ToString(StringTable.eY())}{StringTable.eu()}{na.Location.Y.ToString(StringTable.eY())}";
+                return $"{mtext.Location.X.ToString(StringTable.eY())}{StringTable.eu()}{mtext.Location.Y.ToString(StringTable.eY())}";
             }
 
             return
-                $"{mz.Position.X.ToString(StringTable.eY())}{StringTable.eu()}{mz.Position.Y.ToString(StringTable.eY())}";
+                $"{block.Position.X.ToString(StringTable.eY())}{StringTable.eu()}{block.Position.Y.ToString(StringTable.eY())}";
         }
 
-        internal string ValueText(ObjectId my)
+        internal string ValueText(ObjectId id)
         {
-            BlockReference mz = Transaction.GetObject(my, OpenMode.ForRead) as BlockReference;
-            if (mz != null)
+            BlockReference block = Transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
+            if (block != null)
             {
                 // A block without a shelf length falls through to the same XD text as any other
                 // kind of object.
-                double? num = Labels.GetShelfLength(mz);
+                double? num = Labels.GetShelfLength(block);
                 if (num.HasValue)
                 {
                     return App.Num(num.GetValueOrDefault(), StringTable.eY());
@@ -98,35 +98,35 @@ public partial class Commands
             return StringTable.XD();
         }
 
-        internal string LabelText(ObjectId my)
+        internal string LabelText(ObjectId id)
         {
-            BlockReference mz = Transaction.GetObject(my, OpenMode.ForRead) as BlockReference;
+            BlockReference block = Transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
             // Only block references that have a shelf length are checked. Everything else gives
             // the GetString30 text, which the caller treats as "no problem" when it is empty.
-            if (mz == null || !Labels.GetShelfLength(mz).HasValue)
+            if (block == null || !Labels.GetShelfLength(block).HasValue)
             {
                 return StringTable.GetString30();
             }
 
-            return Labels.DescribeShelfConflict(Transaction, mz, 0.2);
+            return Labels.DescribeShelfConflict(Transaction, block, 0.2);
         }
 
-        internal Dictionary<ObjectId, string> RunLabelUpdate(bool my, ref CommandOptions mz)
+        internal Dictionary<ObjectId, string> RunLabelUpdate(bool namesOnly, ref CommandOptions options)
         {
             // The mode is set on the shared Settings before UpdateLabels reads it, and it stays
             // set after this method returns.
-            Settings.KlLabelNamesOnly = my;
-            (int num, int num2, int num3) tuple = CableLayout.UpdateLabels(mz.Database2, Transaction, Settings);
+            Settings.KlLabelNamesOnly = namesOnly;
+            (int num, int num2, int num3) tuple = CableLayout.UpdateLabels(options.Database2, Transaction, Settings);
             int item = tuple.Item1;
             int item2 = tuple.Item2;
             int item3 = tuple.Item3;
-            mz.Log.AppendLine(
-                $"{StringTable.abl()}{((!my) ? StringTable.bac() : StringTable.baD())}{StringTable.DrU()}{item}{StringTable.GetString10853()}{item2}{StringTable.GetString10676()}{item3}");
+            options.Log.AppendLine(
+                $"{StringTable.abl()}{((!namesOnly) ? StringTable.bac() : StringTable.baD())}{StringTable.DrU()}{item}{StringTable.GetString10853()}{item2}{StringTable.GetString10676()}{item3}");
             // Only the first and third counts from UpdateLabels mark the whole run as bad. The
             // second count is only logged.
             if (item != 0 || item3 != 0)
             {
-                mz.BadLabels.Add((my ? StringTable.Dru() : StringTable.bjT()) + StringTable.DrV());
+                options.BadLabels.Add((namesOnly ? StringTable.Dru() : StringTable.bjT()) + StringTable.DrV());
             }
 
             Dictionary<ObjectId, string> dictionary = new Dictionary<ObjectId, string>();
@@ -134,48 +134,48 @@ public partial class Commands
             foreach (ObjectId item4 in labels.Where((ObjectId id) => id.IsValid))
             {
                 Dictionary<string, string> dictionary2 = NzStore.Read(Transaction, Transaction.GetObject(item4, OpenMode.ForRead));
-                string nv;
+                string storedValue;
                 if (dictionary2 == null)
                 {
-                    nv = null;
+                    storedValue = null;
                 }
                 else
                 {
-                    nv = dictionary2.GetValueOrDefault(StringTable.Text786());
+                    storedValue = dictionary2.GetValueOrDefault(StringTable.Text786());
                 }
 
-                bool ni = nv == StringTable.GetString41();
-                string nj = ReadLabelText(item4);
-                string nk = LabelText(item4);
+                bool hasMarker = storedValue == StringTable.GetString41();
+                string text = ReadLabelText(item4);
+                string problem = LabelText(item4);
                 dictionary[item4] = PositionText(item4);
-                mz.Log.AppendLine(
-                    $"{StringTable.mu()}{(ni ? StringTable.Drv() : StringTable.Cjb())}{StringTable.GetString53()}{CableLayout.HandleOf(item4)}{StringTable.Text815()}{nj}{StringTable.DrW()}{PositionText(item4)}{StringTable.LoadString17085()}{ValueText(item4)}"
-                    + ((nk.Length > 0) ? (StringTable.Drw() + nk) : StringTable.GetString30()));
+                options.Log.AppendLine(
+                    $"{StringTable.mu()}{(hasMarker ? StringTable.Drv() : StringTable.Cjb())}{StringTable.GetString53()}{CableLayout.HandleOf(item4)}{StringTable.Text815()}{text}{StringTable.DrW()}{PositionText(item4)}{StringTable.LoadString17085()}{ValueText(item4)}"
+                    + ((problem.Length > 0) ? (StringTable.Drw() + problem) : StringTable.GetString30()));
                 // A non-empty LabelText result is the problem text for that label, and it is both
                 // logged and reported.
-                if (nk.Length > 0)
+                if (problem.Length > 0)
                 {
-                    mz.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrX() + nk + StringTable.dd());
+                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrX() + problem + StringTable.dd());
                 }
 
-                bool nl = nj.Contains(StringTable.SU()) && (nj.Contains(StringTable.Drx()) || nj.Contains(StringTable.Drx()));
+                bool nl = text.Contains(StringTable.SU()) && (text.Contains(StringTable.Drx()) || text.Contains(StringTable.Drx()));
                 // This check applies only in names-only mode. The check below applies only in the
                 // other mode.
-                if (my && (nl || nj.Contains(StringTable.mW())))
+                if (namesOnly && (nl || text.Contains(StringTable.mW())))
                 {
-                    mz.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrY() + nj);
+                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrY() + text);
                 }
 
-                if (!my && !nj.Contains(StringTable.Drx()))
+                if (!namesOnly && !text.Contains(StringTable.Drx()))
                 {
-                    mz.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.Dry() + nj);
+                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.Dry() + text);
                 }
 
                 // Looks at each '⏎'-separated line of the label text separately, and only for
                 // labels that carry the GetString41 marker.
-                if (my && ni && nj.Split('⏎').Any((string part) => part.Contains(StringTable.Drw())))
+                if (namesOnly && hasMarker && text.Split('⏎').Any((string part) => part.Contains(StringTable.Drw())))
                 {
-                    mz.BadLabels.Add(
+                    options.BadLabels.Add(
                         $"{CableLayout.HandleOf(item4)}{StringTable.DrZ()}{4}{StringTable.Drz()}");
                 }
             }
@@ -196,16 +196,16 @@ public partial class Commands
 
         public DiagRun Owner;
 
-        internal Point3d PointAtFraction(int my)
+        internal Point3d PointAtFraction(int tenths)
         {
             // Takes the position in tenths of the route length, so 0 is the start and 10 is the
-            // end. For example, my = 3 on a route 50 units long gives the point at 15 units.
-            return Route.GetPointAtDist(Route.Length * my / 10.0);
+            // end. For example, tenths = 3 on a route 50 units long gives the point at 15 units.
+            return Route.GetPointAtDist(Route.Length * tenths / 10.0);
         }
 
-        internal (TrenchRecord, Point3d, List<KlLineRecord>) LinesAtPoint(Point3d my)
+        internal (TrenchRecord, Point3d, List<KlLineRecord>) LinesAtPoint(Point3d point)
         {
-            return (Trench11, my, CableLayout.LinesAt(Owner.Transaction, Owner.plan, my, Owner.Settings));
+            return (Trench11, point, CableLayout.LinesAt(Owner.Transaction, Owner.plan, point, Owner.Settings));
         }
     }
 
@@ -231,15 +231,15 @@ public partial class Commands
 
         internal string LengthSummary()
         {
-            DistanceScaler my = new DistanceScaler();
-            my.Owner = this;
+            DistanceScaler scaler = new DistanceScaler();
+            scaler.Owner = this;
             using Transaction tr = this.Database.TransactionManager.StartTransaction();
-            my.Lead2 = (Polyline)tr.GetObject(leadId, OpenMode.ForRead);
-            my.Folder = (Polyline)tr.GetObject(folId, OpenMode.ForRead);
+            scaler.Lead2 = (Polyline)tr.GetObject(leadId, OpenMode.ForRead);
+            scaler.Folder = (Polyline)tr.GetObject(folId, OpenMode.ForRead);
             // Checks only the inner vertices of the follower. A polyline with 5 vertices checks
             // vertices 1, 2 and 3. Math.Max keeps the count at zero for polylines with fewer than
             // 2 vertices, because Enumerable.Range throws on a negative count.
-            List<double> na = (from d in Enumerable.Range(1, Math.Max(0, my.Folder.NumberOfVertices - 2)).Select(my.ScaledDistance)
+            List<double> gaps = (from d in Enumerable.Range(1, Math.Max(0, scaler.Folder.NumberOfVertices - 2)).Select(scaler.ScaledDistance)
                 where d > 1.0
                 select d).ToList();
             // Nothing is written here, but the transaction is committed anyway, because disposing
@@ -247,8 +247,8 @@ public partial class Commands
             tr.Commit();
             // Min and max are reported multiplied by 1000. When no gap passes the threshold, the
             // GetString30 text is returned instead of a range.
-            return (na.Count != 0)
-                ? $"{na.Count}{StringTable.DSA()}{App.Num(na.Min() * 1000.0, StringTable.qB())}{StringTable.td()}{App.Num(na.Max() * 1000.0, StringTable.qB())}{StringTable.tM()}"
+            return (gaps.Count != 0)
+                ? $"{gaps.Count}{StringTable.DSA()}{App.Num(gaps.Min() * 1000.0, StringTable.qB())}{StringTable.td()}{App.Num(gaps.Max() * 1000.0, StringTable.qB())}{StringTable.tM()}"
                 : StringTable.GetString30();
         }
 
@@ -261,13 +261,13 @@ public partial class Commands
             }, leadId);
         }
 
-        internal bool MatchesDuplicate(Commands.RowEntry my)
+        internal bool MatchesDuplicate(Commands.RowEntry entry)
         {
             // Only rows whose key starts with the Blw prefix, compared ordinally, can match. All
             // other rows never match.
-            if (my.Row.Key.StartsWith(StringTable.Blw(), StringComparison.Ordinal))
+            if (entry.Row.Key.StartsWith(StringTable.Blw(), StringComparison.Ordinal))
             {
-                return my.Show.Contains(dupId);
+                return entry.Show.Contains(dupId);
             }
 
             return false;
@@ -292,9 +292,9 @@ public partial class Commands
 
         public Func<ObjectId, bool> Predicate;
 
-        internal bool IsNotSelf(ObjectId my)
+        internal bool IsNotSelf(ObjectId id)
         {
-            return my != self;
+            return id != self;
         }
     }
 
@@ -306,11 +306,11 @@ public partial class Commands
 
         public ExcludeSelfFilter Owner;
 
-        internal bool IsNearLead(int my)
+        internal bool IsNearLead(int index)
         {
             // A vertex counts as lying on the lead when its distance is below ToUnits(0.001).
             // Passing false means the lead is not extended past its ends.
-            return Lead3.GetClosestPointTo(Folder.GetPoint3dAt(my), false).DistanceTo(Folder.GetPoint3dAt(my)) <
+            return Lead3.GetClosestPointTo(Folder.GetPoint3dAt(index), false).DistanceTo(Folder.GetPoint3dAt(index)) <
                    Owner.Finder.Settings.ToUnits(0.001);
         }
     }
@@ -323,11 +323,11 @@ public partial class Commands
 
         public DuplicateFinder Owner;
 
-        internal bool IsNearFolder(int my)
+        internal bool IsNearFolder(int index)
         {
             // Uses the same tolerance and the same no-extension rule as
             // LeadProximityTest.IsNearLead.
-            return Lead4.GetClosestPointTo(Folder.GetPoint3dAt(my), false).DistanceTo(Folder.GetPoint3dAt(my)) <
+            return Lead4.GetClosestPointTo(Folder.GetPoint3dAt(index), false).DistanceTo(Folder.GetPoint3dAt(index)) <
                    Owner.Settings.ToUnits(0.001);
         }
     }
@@ -340,12 +340,12 @@ public partial class Commands
 
         public DuplicateFinder Owner;
 
-        internal double ScaledDistance(int my)
+        internal double ScaledDistance(int index)
         {
             // Converts the gap from drawing units with MetersPerUnit. For example, a gap of 2.5
             // units at 0.4 per unit gives 1.0, which does not pass the "d > 1.0" test in
             // LengthSummary.
-            return Lead2.GetClosestPointTo(Folder.GetPoint3dAt(my), false).DistanceTo(Folder.GetPoint3dAt(my)) * Owner.MetersPerUnit;
+            return Lead2.GetClosestPointTo(Folder.GetPoint3dAt(index), false).DistanceTo(Folder.GetPoint3dAt(index)) * Owner.MetersPerUnit;
         }
     }
 
@@ -355,48 +355,48 @@ public partial class Commands
 
         public ProjectSettings Settings;
 
-        internal string BuildLayerSummary(string my)
+        internal string BuildLayerSummary(string title)
         {
-            LinetypeDescriber mz = new LinetypeDescriber();
-            mz.Owner = this;
+            LinetypeDescriber describer = new LinetypeDescriber();
+            describer.Owner = this;
             using Transaction tr = this.Database.TransactionManager.StartTransaction();
-            mz.Transaction = tr;
-            BlockTableRecord nl =
+            describer.Transaction = tr;
+            BlockTableRecord modelSpace =
                 (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(this.Database),
                     OpenMode.ForRead);
             List<Polyline> na = new List<Polyline>();
             List<Polyline> nb = new List<Polyline>();
-            foreach (ObjectId ng in nl)
+            foreach (ObjectId id in modelSpace)
             {
                 // Only entities whose DXF name equals aaj are opened, and the Polyline cast relies
                 // on that. Polylines of any other kind are ignored.
-                if (!(ng.ObjectClass.DxfName != StringTable.aaj()))
+                if (!(id.ObjectClass.DxfName != StringTable.aaj()))
                 {
-                    Polyline nh = (Polyline)tr.GetObject(ng, OpenMode.ForRead);
-                    switch (NzStore.Kind(tr, nh))
+                    Polyline polyline = (Polyline)tr.GetObject(id, OpenMode.ForRead);
+                    switch (NzStore.Kind(tr, polyline))
                     {
-                        case var ni when ni == StringTable.bjb():
-                            na.Add(nh);
+                        case var kind when kind == StringTable.bjb():
+                            na.Add(polyline);
                             break;
-                        case var ni when ni == StringTable.CoS():
-                            nb.Add(nh);
+                        case var kind when kind == StringTable.CoS():
+                            nb.Add(polyline);
                             break;
                     }
                 }
             }
 
-            LayerTable nc =
+            LayerTable layerTable =
                 (LayerTable)tr.GetObject(this.Database.LayerTableId, OpenMode.ForRead);
             // Falls back to DSa text when the layer is missing or its record cannot be read as a
             // LayerTableRecord.
-            string nd = (!nc.Has(StringTable.Cou())
-                         || !(tr.GetObject(nc[StringTable.Cou()], OpenMode.ForRead) is LayerTableRecord ne))
+            string layerText = (!layerTable.Has(StringTable.Cou())
+                         || !(tr.GetObject(layerTable[StringTable.Cou()], OpenMode.ForRead) is LayerTableRecord layer))
                 ? StringTable.DSa()
-                : $"{StringTable.DSB()}{((LinetypeTableRecord)tr.GetObject(ne.LinetypeObjectId, OpenMode.ForRead)).Name}{StringTable.aJT()}{ne.LineWeight}";
+                : $"{StringTable.DSB()}{((LinetypeTableRecord)tr.GetObject(layer.LinetypeObjectId, OpenMode.ForRead)).Name}{StringTable.aJT()}{layer.LineWeight}";
             // The length list is capped at 30 entries and the start points at 3. In the second
             // grouping, the linetype shown comes from the first polyline of each scale group only.
-            string ny = $"{my}{StringTable.mV()}{nd}{StringTable.DSb()}{na.Count}{StringTable.DSC()}"
-                        + string.Join(StringTable.GetString223(), from a in na.GroupBy(mz.DescribeStyle)
+            string summary = $"{title}{StringTable.mV()}{layerText}{StringTable.DSb()}{na.Count}{StringTable.DSC()}"
+                        + string.Join(StringTable.GetString223(), from a in na.GroupBy(describer.DescribeStyle)
                             select a.Key + StringTable.YV() + a.First().LinetypeScale.ToString(StringTable.bjg()))
                         + StringTable.Fc() + StringTable.BGQ() + nb.Count + StringTable.bwm()
                         + string.Join(StringTable.GetString223(),
@@ -407,14 +407,14 @@ public partial class Commands
                         + StringTable.Fc() + StringTable.DSD() + string.Join(StringTable.GetString53(), from pl in na.Take(3)
                             select pl.StartPoint.ToString());
             tr.Commit();
-            return ny;
+            return summary;
         }
 
-        internal string DescribeLength(Polyline my)
+        internal string DescribeLength(Polyline pl)
         {
             // When MetersPerUnit is not set, lengths are taken as already in metres (a factor of
             // 1.0).
-            return App.Num(my.Length * Settings.MetersPerUnit.GetValueOrDefault(1.0), StringTable.eX());
+            return App.Num(pl.Length * Settings.MetersPerUnit.GetValueOrDefault(1.0), StringTable.eX());
         }
 
         /// <summary>
@@ -422,10 +422,10 @@ public partial class Commands
         /// </summary>
         internal int SyncGround()
         {
-            using Transaction my = this.Database.TransactionManager.StartTransaction();
-            int na = GroundDevice.Sync(this.Database, my, Settings);
-            my.Commit();
-            return na;
+            using Transaction tr = this.Database.TransactionManager.StartTransaction();
+            int count = GroundDevice.Sync(this.Database, tr, Settings);
+            tr.Commit();
+            return count;
         }
     }
 
@@ -435,18 +435,18 @@ public partial class Commands
 
         public LayerSummaryBuilder Owner;
 
-        internal string LinetypeName(Polyline my)
+        internal string LinetypeName(Polyline pl)
         {
             // ByLayer polylines get the bMx text without opening a linetype record.
-            return ((Entity)my).LinetypeId == this.Owner.Database.ByLayerLinetype
+            return ((Entity)pl).LinetypeId == this.Owner.Database.ByLayerLinetype
                 ? StringTable.bMx()
-                : ((LinetypeTableRecord)this.Transaction.GetObject(((Entity)my).LinetypeId, OpenMode.ForRead)).Name;
+                : ((LinetypeTableRecord)this.Transaction.GetObject(((Entity)pl).LinetypeId, OpenMode.ForRead)).Name;
         }
 
-        internal string DescribeStyle(Polyline my)
+        internal string DescribeStyle(Polyline pl)
         {
             return
-                $"{this.LinetypeName(my)}{StringTable.YV()}{((Entity)my).LinetypeScale.ToString(StringTable.bjg())}{StringTable.DSd()}{my.Plinegen}";
+                $"{this.LinetypeName(pl)}{StringTable.YV()}{((Entity)pl).LinetypeScale.ToString(StringTable.bjg())}{StringTable.DSd()}{pl.Plinegen}";
         }
     }
 
@@ -458,24 +458,24 @@ public partial class Commands
         public ObjectId TrenchId;
         public Func<LinePiece, bool> PieceFilter;
 
-        internal bool MatchesTrench(TrenchRecord my)
+        internal bool MatchesTrench(TrenchRecord trench)
         {
-            return my.Id == this.TrenchId;
+            return trench.Id == this.TrenchId;
         }
 
-        internal IEnumerable<string> PieceDescriptions(LineLayout my)
+        internal IEnumerable<string> PieceDescriptions(LineLayout layout)
         {
-            PieceLabeler mz = new PieceLabeler();
-            mz.Layout = my;
+            PieceLabeler labeler = new PieceLabeler();
+            labeler.Layout = layout;
             // The default filter is created on the first call and kept in PieceFilter. A filter
             // that was set beforehand is used as it is.
-            return mz.Layout.Pieces.Where(this.PieceFilter ?? (this.PieceFilter = this.IsSharedWithTrench))
-                .Select(mz.DescribePiece);
+            return labeler.Layout.Pieces.Where(this.PieceFilter ?? (this.PieceFilter = this.IsSharedWithTrench))
+                .Select(labeler.DescribePiece);
         }
 
-        internal bool IsSharedWithTrench(LinePiece my)
+        internal bool IsSharedWithTrench(LinePiece piece)
         {
-            SharedSpan shared = my.Shared;
+            SharedSpan shared = piece.Shared;
             if (shared == null)
             {
                 return false;
@@ -489,15 +489,15 @@ public partial class Commands
     {
         public LineLayout Layout;
 
-        internal string DescribePiece(LinePiece my)
+        internal string DescribePiece(LinePiece piece)
         {
             // Shared must not be null here. The default filter guarantees this, but a
             // caller-supplied PieceFilter must as well. Min and Max make the range read low to
             // high whichever way the piece runs.
             return $"{Layout.Line.Name}{StringTable.GetString53()}"
-                   + $"{App.Num(Math.Min(my.Shared.TrenchAt(my.FromM), my.Shared.TrenchAt(my.ToM)), StringTable.tl())}{StringTable.td()}"
-                   + $"{App.Num(Math.Max(my.Shared.TrenchAt(my.FromM), my.Shared.TrenchAt(my.ToM)), StringTable.tl())}{StringTable.GetString53()}"
-                   + $"{Ixdavel.Core.Kl.LayingKinds.Title(my.Laying.Kind)}";
+                   + $"{App.Num(Math.Min(piece.Shared.TrenchAt(piece.FromM), piece.Shared.TrenchAt(piece.ToM)), StringTable.tl())}{StringTable.td()}"
+                   + $"{App.Num(Math.Max(piece.Shared.TrenchAt(piece.FromM), piece.Shared.TrenchAt(piece.ToM)), StringTable.tl())}{StringTable.GetString53()}"
+                   + $"{Ixdavel.Core.Kl.LayingKinds.Title(piece.Laying.Kind)}";
         }
     }
 
@@ -537,18 +537,18 @@ public partial class Commands
 
         public string asked;
 
-        internal bool MatchesTrenchId(Ixdavel.Core.Kl.TkSection my)
+        internal bool MatchesTrenchId(Ixdavel.Core.Kl.TkSection section)
         {
-            return my.TrenchId == this.TrenchId;
+            return section.TrenchId == this.TrenchId;
         }
 
-        internal bool MatchesTrenchSlotAtMid(Ixdavel.Core.Kl.TkSection my)
+        internal bool MatchesTrenchSlotAtMid(Ixdavel.Core.Kl.TkSection section)
         {
             // Both ends are inclusive, so a mid that falls exactly on a boundary matches the
             // sections on both sides of it.
-            if (my.TrenchId == this.TrenchId && my.Slot == this.slot && my.FromM <= this.mid)
+            if (section.TrenchId == this.TrenchId && section.Slot == this.slot && section.FromM <= this.mid)
             {
-                return this.mid <= my.ToM;
+                return this.mid <= section.ToM;
             }
 
             return false;

@@ -33,9 +33,9 @@ public partial class Commands
         public Transaction Transaction;
         public RouteStateFilter RouteContext;
 
-        internal IEnumerable<PoleRecord> GetOwnPolesOnRoute(RouteInfo my) =>
+        internal IEnumerable<PoleRecord> GetOwnPolesOnRoute(RouteInfo route) =>
             Drawing.OwnPolesOnRoute(RouteContext.Context.Context.db, Transaction,
-                    (Polyline)Transaction.GetObject(my.Id, OpenMode.ForRead), RouteContext.Context.Settings)
+                    (Polyline)Transaction.GetObject(route.Id, OpenMode.ForRead), RouteContext.Context.Settings)
                 .Select(DelegateCache.Instance.FirstCoordinate);
     }
 
@@ -48,20 +48,20 @@ public partial class Commands
         /// <summary>
         /// Items absent from the hint's assignment never count as changed.
         /// </summary>
-        internal bool HasChangedAssignment(SplitItem my) =>
-            hint.Assignment.TryGetValue(my.Key, out var circuit) && circuit != my.Circuit;
+        internal bool HasChangedAssignment(SplitItem item) =>
+            hint.Assignment.TryGetValue(item.Key, out var circuit) && circuit != item.Circuit;
 
         /// <summary>
         /// Non-lighting items always pass; lighting items pass only on a route that has lighting.
         /// </summary>
-        internal bool IsLightingItem(SplitItem my) =>
-            my.Kind != SplitKind.Lighting || route.Lighting;
+        internal bool IsLightingItem(SplitItem item) =>
+            item.Kind != SplitKind.Lighting || route.Lighting;
 
-        internal bool MatchesWireText(string[] my) =>
-            my[2] == Drawing.CircuitWireText(route, 2, 70, Context.Context.Settings);
+        internal bool MatchesWireText(string[] row) =>
+            row[2] == Drawing.CircuitWireText(route, 2, 70, Context.Context.Settings);
 
-        internal bool MatchesLineKey(CalcInput my) =>
-            my.LineKey == route.LineKey(1);
+        internal bool MatchesLineKey(CalcInput input) =>
+            input.LineKey == route.LineKey(1);
     }
 
     private sealed class CableFeedContext
@@ -76,16 +76,16 @@ public partial class Commands
     {
         public CtCalcWindow window;
 
-        internal void ShowReport(CtCalcReport my) =>
-            ExportReportToXlsx(window, my);
+        internal void ShowReport(CtCalcReport report) =>
+            ExportReportToXlsx(window, report);
     }
 
     private sealed class ObjectOpener
     {
         public OpenCloseTransaction Transaction;
 
-        internal DBObject OpenObject(ObjectId my) =>
-            ((Transaction)Transaction).GetObject(my, OpenMode.ForRead);
+        internal DBObject OpenObject(ObjectId id) =>
+            ((Transaction)Transaction).GetObject(id, OpenMode.ForRead);
     }
 
     private sealed class LayerKeyFilter
@@ -94,11 +94,11 @@ public partial class Commands
         public HashSet<string> SecondaryKeys;
         public HashSet<string> TertiaryKeys;
 
-        internal bool IsAllowedKey(string my)
+        internal bool IsAllowedKey(string key)
         {
             // Keys have the form kind|value. Only the second segment is checked, later segments
             // are ignored, and a key without a separator is rejected.
-            string[] parts = my.Split('|', StringSplitOptions.None);
+            string[] parts = key.Split('|', StringSplitOptions.None);
             if (parts.Length < 2) return false;
             string kind = parts[0];
             if (kind == StringTable.GetString67() || kind == StringTable.Ckb() || kind == StringTable.cIA())
@@ -115,18 +115,18 @@ public partial class Commands
         public Transaction Transaction;
         public Func<KlLineRecord, string> NameFormatter;
 
-        internal string FormatVruLabel(VruRecord my)
+        internal string FormatVruLabel(VruRecord vru)
         {
-            var block = (BlockReference)Transaction.GetObject(my.Id, OpenMode.ForRead);
-            string mark = SignLabels.HasLabel(Database, Transaction, my.Id) ? StringTable.afM() : StringTable.FB();
-            return $"{block.Handle}{StringTable.GN()}{DistributionBoard.Caption(my)}{StringTable.CachedString17900()}{mark}";
+            var block = (BlockReference)Transaction.GetObject(vru.Id, OpenMode.ForRead);
+            string mark = SignLabels.HasLabel(Database, Transaction, vru.Id) ? StringTable.afM() : StringTable.FB();
+            return $"{block.Handle}{StringTable.GN()}{DistributionBoard.Caption(vru)}{StringTable.CachedString17900()}{mark}";
         }
 
-        internal string FormatLineLabel(KlLineRecord my)
+        internal string FormatLineLabel(KlLineRecord line)
         {
-            var pl = (Polyline)Transaction.GetObject(my.Id, OpenMode.ForRead);
+            var pl = (Polyline)Transaction.GetObject(line.Id, OpenMode.ForRead);
             // The label shows the polyline's last vertex.
-            return my.Name + StringTable.GetString53() + FormatPoint2(pl.GetPoint3dAt(pl.NumberOfVertices - 1));
+            return line.Name + StringTable.GetString53() + FormatPoint2(pl.GetPoint3dAt(pl.NumberOfVertices - 1));
         }
     }
 
@@ -138,8 +138,8 @@ public partial class Commands
         /// <summary>
         /// The line must end at owner and must resolve to a Polyline.
         /// </summary>
-        internal bool IsOwnedPolyline(KlLineRecord my) =>
-            my.EndId == owner && Formatter.Transaction.GetObject(my.Id, OpenMode.ForRead) is Polyline;
+        internal bool IsOwnedPolyline(KlLineRecord line) =>
+            line.EndId == owner && Formatter.Transaction.GetObject(line.Id, OpenMode.ForRead) is Polyline;
     }
 
     private sealed class ExportContext4
@@ -152,9 +152,9 @@ public partial class Commands
         /// <summary>
         /// Falls back to the handle, with a different prefix for erased and live objects.
         /// </summary>
-        internal string ResolveName(ObjectId my)
+        internal string ResolveName(ObjectId id)
         {
-            var matcher = new LineIdMatcher2 { Id7 = my };
+            var matcher = new LineIdMatcher2 { Id7 = id };
             string name = lines.FirstOrDefault(matcher.MatchesId)?.Name;
             if (name != null) return name;
             if (!matcher.Id7.IsErased)
@@ -167,7 +167,7 @@ public partial class Commands
     {
         public ObjectId Id7;
 
-        internal bool MatchesId(KlLineRecord my) => my.Id == Id7;
+        internal bool MatchesId(KlLineRecord line) => line.Id == Id7;
     }
 
     private sealed class SharedSpanCollector
@@ -180,13 +180,13 @@ public partial class Commands
         /// The default filter is cached in SpanFilter on first use. A line without a layout entry
         /// yields an empty list instead of failing.
         /// </summary>
-        internal (KlLineRecord, List<SharedSpan>) CollectSharedSpans(KlLineRecord my) =>
-            (my, NameResolver.plan.Layout.TryGetValue(my.Id, out LineLayout layout)
+        internal (KlLineRecord, List<SharedSpan>) CollectSharedSpans(KlLineRecord line) =>
+            (line, NameResolver.plan.Layout.TryGetValue(line.Id, out LineLayout layout)
                 ? layout.Shared.Where(SpanFilter ??= IsOnTrenchAxis).ToList()
                 : new List<SharedSpan>());
 
-        internal bool IsOnTrenchAxis(SharedSpan my) =>
-            my.Trench.Id == Trench15.Id && my.OnAxis;
+        internal bool IsOnTrenchAxis(SharedSpan span) =>
+            span.Trench.Id == Trench15.Id && span.OnAxis;
     }
 
     private sealed class TargetLineMatcher
@@ -194,7 +194,7 @@ public partial class Commands
         public ObjectId LineId;
         public ExportContext4 NameResolver;
 
-        internal bool MatchesLineId(KlLineRecord my) => my.Id == LineId;
+        internal bool MatchesLineId(KlLineRecord line) => line.Id == LineId;
     }
 
     private sealed class CoaxialOffsetMeasure
@@ -204,20 +204,20 @@ public partial class Commands
         public KlLineRecord Line36;
         public TargetLineMatcher Context;
 
-        internal double MeasureOffset(int my)
+        internal double MeasureOffset(int step)
         {
-            // my is a step index, so the probe sits at my/CoaxialDupM of TopPolyline's length.
+            // step is a step index, so the probe sits at step/CoaxialDupM of TopPolyline's length.
             // Steps 0..CoaxialDupM run from start to end, and the gap is converted with
             // MetersPerUnit.
-            Point3d probe = TopPolyline.GetPointAtDist(TopPolyline.Length * my / CoaxialDupM);
+            Point3d probe = TopPolyline.GetPointAtDist(TopPolyline.Length * step / CoaxialDupM);
             return LinePolyline.GetClosestPointTo(probe, false).DistanceTo(probe) * Context.NameResolver.MetersPerUnit;
         }
 
-        internal string FormatOffset(int my)
+        internal string FormatOffset(int step)
         {
             var reserve = (Polyline)Context.NameResolver.Transaction.GetObject(Line36.ReserveId, OpenMode.ForRead);
-            // Uses a fixed ten steps: on a 50-unit line, my = 3 probes at 15 units along.
-            Point3d probe = LinePolyline.GetPointAtDist(LinePolyline.Length * my / 10d);
+            // Uses a fixed ten steps: on a 50-unit line, step = 3 probes at 15 units along.
+            Point3d probe = LinePolyline.GetPointAtDist(LinePolyline.Length * step / 10d);
             return (reserve.GetClosestPointTo(probe, false).DistanceTo(probe) * Context.NameResolver.MetersPerUnit)
                 .ToString(StringTable.tl(), CultureInfo.InvariantCulture);
         }
@@ -227,25 +227,25 @@ public partial class Commands
     {
         public KlLineRecord Line37;
 
-        internal bool ContainsLine(TrenchRecord my) => my.Members.Contains(Line37.Id);
+        internal bool ContainsLine(TrenchRecord trench) => trench.Members.Contains(Line37.Id);
 
-        internal bool IsReserveOf(KlLineRecord my) => my.Id == Line37.ReserveId;
+        internal bool IsReserveOf(KlLineRecord line) => line.Id == Line37.ReserveId;
     }
 
     private sealed class NameFilterState
     {
         public List<string> names;
 
-        internal bool HasFirstName(KlLineRecord my) => my.Name == names[0];
+        internal bool HasFirstName(KlLineRecord line) => line.Name == names[0];
     }
 
     private sealed class LineIdByName
     {
         public List<KlLineRecord> all;
 
-        internal ObjectId FindLineId(string my)
+        internal ObjectId FindLineId(string name)
         {
-            var matcher = new LineNameMatcher { Name3 = my };
+            var matcher = new LineNameMatcher { Name3 = name };
             // First throws when no line carries the name.
             return all.First(matcher.HasName).Id;
         }
@@ -255,7 +255,7 @@ public partial class Commands
     {
         public string Name3;
 
-        internal bool HasName(KlLineRecord my) => my.Name == Name3;
+        internal bool HasName(KlLineRecord line) => line.Name == Name3;
     }
 
     private sealed class SubstationMatcher
@@ -267,23 +267,23 @@ public partial class Commands
         /// Matches either on the transformer's handle or on a name that starts with the
         /// transformer's name, compared ordinally.
         /// </summary>
-        internal bool MatchesSubstation(SubstationResult my) =>
-            my.Id == CableLayout.HandleOf(Transformer.Id) || my.Name.StartsWith(Transformer.Name, StringComparison.Ordinal);
+        internal bool MatchesSubstation(SubstationResult substation) =>
+            substation.Id == CableLayout.HandleOf(Transformer.Id) || substation.Name.StartsWith(Transformer.Name, StringComparison.Ordinal);
     }
 
     private sealed class SourceLabelFormatter
     {
         public TpRecord back;
 
-        internal string FormatSourceLabel(RuSource my)
+        internal string FormatSourceLabel(RuSource source)
         {
             // Generators show their power. Otherwise the transformer type is used: index 2 for one
             // particular source id, 1 for every other. A missing transformer leaves this part
             // empty.
-            string kind = my.IsGenerator
-                ? FormatNumber(my.SnKva.GetValueOrDefault(), StringTable.eX()) + StringTable.Xp()
-                : back.TransformerOf(my.Id == StringTable.BRN() ? 2 : 1)?.Type;
-            return $"{my.Designation}{StringTable.Text710()}{kind}{StringTable.BYN()}{my.Section}{StringTable.BXf()}";
+            string kind = source.IsGenerator
+                ? FormatNumber(source.SnKva.GetValueOrDefault(), StringTable.eX()) + StringTable.Xp()
+                : back.TransformerOf(source.Id == StringTable.BRN() ? 2 : 1)?.Type;
+            return $"{source.Designation}{StringTable.Text710()}{kind}{StringTable.BYN()}{source.Section}{StringTable.BXf()}";
         }
     }
 
@@ -295,15 +295,15 @@ public partial class Commands
         /// For MText and block references the stored matrix must be non-null, since Value on an
         /// empty Nullable throws. Any other object is reported as unchanged.
         /// </summary>
-        internal bool IsTransformChanged(KeyValuePair<ObjectId, Matrix3d?> my)
+        internal bool IsTransformChanged(KeyValuePair<ObjectId, Matrix3d?> entry)
         {
-            if (Transaction.GetObject(my.Key, OpenMode.ForRead) is not Entity entity) return false;
+            if (Transaction.GetObject(entry.Key, OpenMode.ForRead) is not Entity entity) return false;
             // MText only holds a rotation and a location, so its transform is rebuilt as a
             // rotation about Z at the location before comparing.
             if (entity is MText text)
-                return !Matrix3d.Rotation(text.Rotation, Vector3d.ZAxis, text.Location).IsEqualTo(my.Value.Value);
+                return !Matrix3d.Rotation(text.Rotation, Vector3d.ZAxis, text.Location).IsEqualTo(entry.Value.Value);
             if (entity is BlockReference block)
-                return !block.BlockTransform.IsEqualTo(my.Value.Value);
+                return !block.BlockTransform.IsEqualTo(entry.Value.Value);
             return false;
         }
     }
@@ -324,15 +324,15 @@ public partial class Commands
         /// test rejects the opposite direction, which IsAxisParallel still accepts, e.g.
         /// Threshold+π.
         /// </summary>
-        internal bool IsAlignedToAxis(double my) =>
-            Math.Abs(Math.Sin(my - Threshold)) < 1e-06 && Math.Cos(my - Threshold) > 0d;
+        internal bool IsAlignedToAxis(double angle) =>
+            Math.Abs(Math.Sin(angle - Threshold)) < 1e-06 && Math.Cos(angle - Threshold) > 0d;
 
-        internal bool IsAxisParallel(double my) =>
-            Math.Abs(Math.Sin(my - Threshold)) < 1e-06;
+        internal bool IsAxisParallel(double angle) =>
+            Math.Abs(Math.Sin(angle - Threshold)) < 1e-06;
 
-        internal bool IsWithinRightHalfPlane(double my)
+        internal bool IsWithinRightHalfPlane(double angle)
         {
-            double delta = my - Threshold;
+            double delta = angle - Threshold;
             while (delta > Math.PI) delta -= 2 * Math.PI;
             while (delta <= -Math.PI) delta += 2 * Math.PI;
             // The difference is first wrapped into (-π, π], then accepted on (-π/2, π/2] with both
@@ -341,34 +341,34 @@ public partial class Commands
             return delta > -1.5707963257948965 && delta <= 1.5707963277948966;
         }
 
-        internal void RecordStatistic(string my, bool aligned, ObjectId id)
+        internal void RecordStatistic(string key, bool aligned, ObjectId id)
         {
             // The tuple is copied by value, so the counters only persist through the write-back to
             // stat below; the handle list is shared by reference. Item1 counts every call, Item2
             // counts aligned calls, and Item3 keeps at most the first five unaligned handles.
-            var entry = stat.TryGetValue(my, out var old) ? old : (0, 0, new List<string>());
+            var entry = stat.TryGetValue(key, out var old) ? old : (0, 0, new List<string>());
             entry.Item1++;
             if (aligned)
                 entry.Item2++;
             else if (entry.Item3.Count < 5)
                 entry.Item3.Add(id.Handle.ToString());
             // Only the first id seen per key is kept. A null samples map disables this.
-            if (samples != null && !samples.ContainsKey(my))
-                samples[my] = id;
-            stat[my] = entry;
+            if (samples != null && !samples.ContainsKey(key))
+                samples[key] = id;
+            stat[key] = entry;
         }
 
-        internal AttributeReference LookupAttributeReference(ObjectId my) =>
-            (AttributeReference)Transaction.GetObject(my, OpenMode.ForRead);
+        internal AttributeReference LookupAttributeReference(ObjectId id) =>
+            (AttributeReference)Transaction.GetObject(id, OpenMode.ForRead);
 
-        internal bool IsAttributeHorizontal(AttributeReference my) =>
-            IsAlignedToAxis(my.Rotation);
+        internal bool IsAttributeHorizontal(AttributeReference attribute) =>
+            IsAlignedToAxis(attribute.Rotation);
 
-        internal AttributeReference LookupAttributeReferenceAgain(ObjectId my) =>
-            (AttributeReference)Transaction.GetObject(my, OpenMode.ForRead);
+        internal AttributeReference LookupAttributeReferenceAgain(ObjectId id) =>
+            (AttributeReference)Transaction.GetObject(id, OpenMode.ForRead);
 
-        internal bool IsAttributeRotated(AttributeReference my) =>
-            IsAlignedToAxis(my.Rotation);
+        internal bool IsAttributeRotated(AttributeReference attribute) =>
+            IsAlignedToAxis(attribute.Rotation);
     }
 
     private sealed class LineNameLookup
@@ -377,16 +377,16 @@ public partial class Commands
         public Func<ObjectId, string> NameSelector;
         public Func<ObjectId, string> HandleNameSelector;
 
-        internal string GetLineName(ObjectId my) => plan.Line(my)?.Name;
+        internal string GetLineName(ObjectId id) => plan.Line(id)?.Name;
 
-        internal string GetLineNameOrHandle(ObjectId my) => plan.Line(my)?.Name ?? my.Handle.ToString();
+        internal string GetLineNameOrHandle(ObjectId id) => plan.Line(id)?.Name ?? id.Handle.ToString();
     }
 
     private sealed class LineNameOf
     {
         public KlPlan plan;
 
-        internal string GetRequiredLineName(ObjectId my) => plan.Line(my).Name;
+        internal string GetRequiredLineName(ObjectId id) => plan.Line(id).Name;
     }
 
     private sealed class LineProbe
@@ -397,7 +397,7 @@ public partial class Commands
         /// <summary>
         /// Excludes both the line and its reserve.
         /// </summary>
-        internal bool IsNotLine(KlLineRecord my) => my.Id != Line11.Id && my.Id != Line11.ReserveId;
+        internal bool IsNotLine(KlLineRecord line) => line.Id != Line11.Id && line.Id != Line11.ReserveId;
     }
 
     private sealed class ReportState
@@ -406,8 +406,8 @@ public partial class Commands
         public ObjectId third;
         public Func<TrenchRecord, bool> Filter;
 
-        internal bool ContainsBothMembers(TrenchRecord my) =>
-            my.Members.Contains(First2) && my.Members.Contains(third);
+        internal bool ContainsBothMembers(TrenchRecord trench) =>
+            trench.Members.Contains(First2) && trench.Members.Contains(third);
     }
 
     private sealed class LineCursor
@@ -415,14 +415,14 @@ public partial class Commands
         public KlLineRecord Line12;
         public Func<KlLineRecord, bool> Filter;
 
-        internal bool IsNotPairLine(KlLineRecord my) => my.Id != Line12.Id && my.Id != Line12.ReserveId;
+        internal bool IsNotPairLine(KlLineRecord line) => line.Id != Line12.Id && line.Id != Line12.ReserveId;
     }
 
     private sealed class CheckContext
     {
         public Transaction Transaction;
 
-        internal string ReadLineName(ObjectId my) => CableLayout.ReadLine(Transaction, my).Name;
+        internal string ReadLineName(ObjectId id) => CableLayout.ReadLine(Transaction, id).Name;
     }
 
     private sealed class PlanContext
@@ -430,11 +430,11 @@ public partial class Commands
         public KlPlan plan;
         public Func<ObjectId, string> MemberNameSelector;
 
-        internal string DescribeTrench(TrenchRecord my) =>
-            my.Name + StringTable.mV() + string.Join(StringTable.GetString223(),
-                my.Members.Select(MemberNameSelector ??= GetLineNameOf));
+        internal string DescribeTrench(TrenchRecord trench) =>
+            trench.Name + StringTable.mV() + string.Join(StringTable.GetString223(),
+                trench.Members.Select(MemberNameSelector ??= GetLineNameOf));
 
-        internal string GetLineNameOf(ObjectId my) => plan.Line(my)?.Name;
+        internal string GetLineNameOf(ObjectId id) => plan.Line(id)?.Name;
     }
 
     private sealed class LinePairContext
@@ -446,15 +446,15 @@ public partial class Commands
         /// <summary>
         /// Substring test on column 1: both names only need to occur somewhere in it.
         /// </summary>
-        internal bool ContainsBothNames(string[] my) =>
-            my[1].Contains(line.Name) && my[1].Contains(pairRec.Name);
+        internal bool ContainsBothNames(string[] row) =>
+            row[1].Contains(line.Name) && row[1].Contains(pairRec.Name);
     }
 
     private sealed class LineNameLoader
     {
         public Transaction Transaction;
 
-        internal string LoadLineName(ObjectId my) => CableLayout.ReadLine(Transaction, my).Name;
+        internal string LoadLineName(ObjectId id) => CableLayout.ReadLine(Transaction, id).Name;
     }
 
     private sealed class PlanHolder
@@ -462,7 +462,7 @@ public partial class Commands
         public KlPlan plan;
         public Func<ObjectId, string> NameSelector;
 
-        internal string GetPlanLineName(ObjectId my) => plan.Line(my)?.Name;
+        internal string GetPlanLineName(ObjectId id) => plan.Line(id)?.Name;
     }
 
     private sealed class LeadTrenchReporter
@@ -471,11 +471,11 @@ public partial class Commands
         public KlLineRecord lead;
 
         /// <summary>
-        /// True when my's reserve line is itself in the set.
+        /// True when line's reserve line is itself in the set.
         /// </summary>
-        internal bool IsInSet(KlLineRecord my)
+        internal bool IsInSet(KlLineRecord line)
         {
-            var matcher = new ReserveIdMatcher { Line13 = my };
+            var matcher = new ReserveIdMatcher { Line13 = line };
             return set.Any(matcher.IsReserveMatch);
         }
 
@@ -546,27 +546,27 @@ public partial class Commands
     {
         public KlLineRecord Line13;
 
-        internal bool IsReserveMatch(KlLineRecord my) => my.Id == Line13.ReserveId;
+        internal bool IsReserveMatch(KlLineRecord line) => line.Id == Line13.ReserveId;
     }
 
     private sealed class ReportRowFilter
     {
         public List<string> names;
 
-        internal bool IsNamedRow(string[] my)
+        internal bool IsNamedRow(string[] row)
         {
-            var matcher = new CommaFieldMatcher { Fields = my };
+            var matcher = new CommaFieldMatcher { Fields = row };
             return names.Any(matcher.ContainsField);
         }
 
         /// <summary>
         /// Needs at least three columns; IsRowStartingWithPrefix reads column 3, so it needs four.
         /// </summary>
-        internal bool IsSpecialRow(string[] my) =>
-            my[2] == StringTable.aXS() && (my[1] == StringTable.BFf() || IsNamedRow(my));
+        internal bool IsSpecialRow(string[] row) =>
+            row[2] == StringTable.aXS() && (row[1] == StringTable.BFf() || IsNamedRow(row));
 
-        internal bool IsRowStartingWithPrefix(string[] my) =>
-            my[3].StartsWith(StringTable.LoadString16960(), StringComparison.Ordinal) && IsNamedRow(my);
+        internal bool IsRowStartingWithPrefix(string[] row) =>
+            row[3].StartsWith(StringTable.LoadString16960(), StringComparison.Ordinal) && IsNamedRow(row);
     }
 
     private sealed class PieceRangeMatcher
@@ -578,10 +578,10 @@ public partial class Commands
         /// Bounds are inclusive with a 1e-6 tolerance, so a station on the joint of two pieces
         /// matches both, and FirstOrDefault takes the earlier piece.
         /// </summary>
-        internal bool CoversStation(LinePiece my) =>
-            my.FromM - 1e-06 <= Station && Station <= my.ToM + 1e-06;
+        internal bool CoversStation(LinePiece piece) =>
+            piece.FromM - 1e-06 <= Station && Station <= piece.ToM + 1e-06;
 
-        internal bool IsTrenchMatch(TrenchRecord my) => my.Id == TrenchId;
+        internal bool IsTrenchMatch(TrenchRecord trench) => trench.Id == TrenchId;
     }
 
     private sealed class CommaFieldMatcher
@@ -592,8 +592,8 @@ public partial class Commands
         /// Field 1 is a comma list. Each item goes through TrimText7 and must equal the name as a
         /// whole, unlike the substring test in ContainsBothNames.
         /// </summary>
-        internal bool ContainsField(string my) =>
-            Fields[1].Split(',', StringSplitOptions.None).Select(DelegateCache.Instance.TrimText7).Contains(my);
+        internal bool ContainsField(string name) =>
+            Fields[1].Split(',', StringSplitOptions.None).Select(DelegateCache.Instance.TrimText7).Contains(name);
     }
 
     private sealed partial class ReportBuilder
