@@ -282,7 +282,7 @@ namespace Ixdavel.Acad
 
 			// Crossings over each line and the no-tape zones around them.
 			var zones = new List<(string, double, double, string)>();
-			var nm = reference.Norms;
+			var norms = reference.Norms;
 			var allx = CrossingMarks.All(db, tr);
 			foreach (var lay in plan.Layout.Values)
 			{
@@ -295,8 +295,8 @@ namespace Ixdavel.Acad
 					double xM = DistAt(pl, new Point2d(x.Position.X, x.Position.Y)) * mpu;
 					plan.Crossings.Add((lin.Id, xM, x));
 					// No-tape zones around crossings are skipped when tape is laid everywhere.
-					if (nm.TapeForbiddenAroundCrossingsM > 0 && !ps.TapeEverywhere)
-						AddZones(lay, xM - nm.TapeForbiddenAroundCrossingsM, xM + nm.TapeForbiddenAroundCrossingsM, StringTable.BOZ() + x.Number.ToString(Inv));
+					if (norms.TapeForbiddenAroundCrossingsM > 0 && !ps.TapeEverywhere)
+						AddZones(lay, xM - norms.TapeForbiddenAroundCrossingsM, xM + norms.TapeForbiddenAroundCrossingsM, StringTable.BOZ() + x.Number.ToString(Inv));
 				}
 			}
 
@@ -306,21 +306,21 @@ namespace Ixdavel.Acad
 			foreach (var lay in plan.Layout.Values)
 			{
 				var lin = lay.Line;
-				if (nm.TapeForbiddenAroundJointsM > 0)
+				if (norms.TapeForbiddenAroundJointsM > 0)
 				{
 					foreach (var jnt in JointsOf(plan, lin))
-						AddZones(lay, jnt.AtM - nm.TapeForbiddenAroundJointsM, jnt.AtM + nm.TapeForbiddenAroundJointsM, StringTable.CPS());
+						AddZones(lay, jnt.AtM - norms.TapeForbiddenAroundJointsM, jnt.AtM + norms.TapeForbiddenAroundJointsM, StringTable.CPS());
 				}
-				if (nm.TapeForbiddenNearSwitchgearM > 0)
+				if (norms.TapeForbiddenNearSwitchgearM > 0)
 				{
 					string distro = TerminalText(tr, lin.StartId, StringTable.GetString30());
 					// A switchgear zone is added at a line end only when that end has terminal
 					// text.
 					if (distro != null && distro.Length > 0)
-						AddZones(lay, 0, nm.TapeForbiddenNearSwitchgearM, StringTable.CRI() + distro);
+						AddZones(lay, 0, norms.TapeForbiddenNearSwitchgearM, StringTable.CRI() + distro);
 					string distro2 = TerminalText(tr, lin.EndId, StringTable.GetString30());
 					if (distro2 != null && distro2.Length > 0)
-						AddZones(lay, lay.LengthM - nm.TapeForbiddenNearSwitchgearM, lay.LengthM, StringTable.CRI() + distro2);
+						AddZones(lay, lay.LengthM - norms.TapeForbiddenNearSwitchgearM, lay.LengthM, StringTable.CRI() + distro2);
 				}
 			}
 
@@ -356,14 +356,14 @@ namespace Ixdavel.Acad
 					}
 				}
 
-				if (nm.StreetDepthM > 0)
+				if (norms.StreetDepthM > 0)
 				{
 					foreach (var isStreetSpan in lin.Laying.Where(mk => mk.Street))
 					{
 						double sa = DistAt(pl, isStreetSpan.Start) * mpu, sb = DistAt(pl, isStreetSpan.End) * mpu;
 						// The street depth is kept in metres and passed on as whole millimetres,
 						// e.g. 1.2 m gives 1200.
-						AddDeepZones(lay, Math.Min(sa, sb), Math.Max(sa, sb), (int)Math.Round(nm.StreetDepthM * 1000), StringTable.CRJ());
+						AddDeepZones(lay, Math.Min(sa, sb), Math.Max(sa, sb), (int)Math.Round(norms.StreetDepthM * 1000), StringTable.CRJ());
 					}
 				}
 			}

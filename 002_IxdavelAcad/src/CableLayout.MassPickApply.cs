@@ -120,7 +120,7 @@ public static partial class CableLayout
                 // so a closed option wins even when it uses more metal; the cost in metal only
                 // breaks ties within each group.
                 var best = cand.OrderBy(c => c.hasOpen).ThenBy(c => c.m).First();
-                string na = null; var sm = 0d;
+                string limitText = null; var sm = 0d;
                 var allPass = brRows.Values.Where(v => !v.Skipped).All(v => v.Passes);
                 var hard = allPass ? ConductorSizeKa(brRows).Text : null;
                 // The current layout is reported as the branch limit only when it fully passes and
@@ -128,13 +128,13 @@ public static partial class CableLayout
                 // role.
                 if (allPass && hard != best.text)
                 {
-                    na = hard;
+                    limitText = hard;
                     sm = ConductorSizeKa(brRows).Operating;
                 }
                 else
                 {
                     var any = cand.Where(c => c.hasOpen).OrderBy(c => c.m).FirstOrDefault();
-                    if (any.r is not null) { na = any.text; sm = any.m; }
+                    if (any.r is not null) { limitText = any.text; sm = any.m; }
                 }
 
                 ApplyBranch(head.Id, best.r);
@@ -150,7 +150,7 @@ public static partial class CableLayout
                 final.InsertRange(0, tailMsgs);
                 var cheaper = best.hasOpen ? default : cand.Where(c => c.hasOpen).OrderBy(c => c.m).FirstOrDefault();
                 final.Add(StringTable.ChosenPrefix() + best.text + StringTable.ChosenMetalPrefix() + App.Num(best.m, StringTable.NumberFormat()) + StringTable.ChosenSuffix()
-                    + (na is null ? StringTable.GetString30() : StringTable.BranchLimitPrefix() + na + StringTable.Text710() + App.Num(sm, StringTable.NumberFormat()) + StringTable.BranchLimitSuffix())
+                    + (limitText is null ? StringTable.GetString30() : StringTable.BranchLimitPrefix() + limitText + StringTable.Text710() + App.Num(sm, StringTable.NumberFormat()) + StringTable.BranchLimitSuffix())
                     + (best.hasOpen ? StringTable.OpenCheckNote() : StringTable.GetString30())
                     + (!best.hasOpen && cheaper.r is not null ? StringTable.CheaperPrefix() + cheaper.text + StringTable.Text710() + App.Num(cheaper.m, StringTable.NumberFormat()) + StringTable.CheaperSuffix() : StringTable.GetString30()));
             }

@@ -191,9 +191,9 @@ public static partial class CableLayout
         // Width is read first because adding or moving vertices can disturb it; it is restored at
         // the end.
         double width = d.ConstantWidth;
-        int nf = f.NumberOfVertices;
-        while (d.NumberOfVertices > Math.Max(nf, 2)) d.RemoveVertexAt(d.NumberOfVertices - 1);
-        for (int i = 0; i < nf; i++)
+        int count = f.NumberOfVertices;
+        while (d.NumberOfVertices > Math.Max(count, 2)) d.RemoveVertexAt(d.NumberOfVertices - 1);
+        for (int i = 0; i < count; i++)
         {
             // Existing vertices are overwritten in place and only the missing tail is appended, so
             // d keeps its identity and properties.

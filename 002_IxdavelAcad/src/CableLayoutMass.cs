@@ -176,11 +176,11 @@ public static partial class CableLayout
             // fields with a positive number and a non-empty trench id are skipped without notice.
             if (tv.Value is not string s) continue;
             var f = s.Split('|');
-            if (f.Length == 5 && int.TryParse(f[0], NumberStyles.None, Inv, out int nr) && nr > 0 && f[1].Length > 0
+            if (f.Length == 5 && int.TryParse(f[0], NumberStyles.None, Inv, out int number) && number > 0 && f[1].Length > 0
                 && int.TryParse(f[2], NumberStyles.None, Inv, out int slot)
                 && double.TryParse(f[3], NumberStyles.Float, Inv, out double x)
                 && double.TryParse(f[4], NumberStyles.Float, Inv, out double y))
-                rt.Add(new ExistingTkMark { Number = nr, TrenchId = f[1], Slot = slot, X = x, Y = y });
+                rt.Add(new ExistingTkMark { Number = number, TrenchId = f[1], Slot = slot, X = x, Y = y });
         }
         return rt;
     }

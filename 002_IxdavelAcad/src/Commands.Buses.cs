@@ -234,7 +234,7 @@ namespace Ixdavel.Acad
 
                 var w1 = new KlLineRecord { Name = "X-1" };
                 var w2 = new KlLineRecord { Name = "X-2" };
-                var nm = new KlLineRecord { Name = "X-9" };
+                var w3 = new KlLineRecord { Name = "X-9" };
 
                 var settings = ProjectSettings.Load(db);
 
@@ -261,12 +261,12 @@ namespace Ixdavel.Acad
                 // Rows are passed in reverse order. The check below expects seeded[0] on bus 1 and
                 // seeded[1] on bus 2 regardless of order.
                 var works = BuildInstallationRows(new[] { seeded[1], seeded[0] });
-                var inc = BuildInstallationRows(new[] { w1, w2, nm });
-                report.AppendLine($"{StringTable.WeightsCaption()}{seeded[0].Name}{StringTable.Text775()}{seeded[1].Name}{StringTable.NameSeparator()}{seeded[0].Name}{StringTable.BusArrow()}{works[seeded[0]]}{StringTable.GetString223()}{seeded[1].Name}{StringTable.BusArrow()}{works[seeded[1]]}; кабели {inc[w1]}(1) {inc[w2]}(2) {inc[nm]}");
+                var inc = BuildInstallationRows(new[] { w1, w2, w3 });
+                report.AppendLine($"{StringTable.WeightsCaption()}{seeded[0].Name}{StringTable.Text775()}{seeded[1].Name}{StringTable.NameSeparator()}{seeded[0].Name}{StringTable.BusArrow()}{works[seeded[0]]}{StringTable.GetString223()}{seeded[1].Name}{StringTable.BusArrow()}{works[seeded[1]]}; кабели {inc[w1]}(1) {inc[w2]}(2) {inc[w3]}");
 
-                // Unlinked cables are expected to alternate in order: w1 goes to 1, w2 to 2 and nm
+                // Unlinked cables are expected to alternate in order: w1 goes to 1, w2 to 2 and w3
                 // to 1.
-                if (works[seeded[0]] != 1 || works[seeded[1]] != 2 || inc[w1] != 1 || inc[w2] != 2 || inc[nm] != 1)
+                if (works[seeded[0]] != 1 || works[seeded[1]] != 2 || inc[w1] != 1 || inc[w2] != 2 || inc[w3] != 1)
                     problems.Add("продольные (+5) не переехали за перегляд или перегляд передался не парой, а ватошной");
 
                 // Put every seeded line on bus 1 in the drawing so the substation counts as fresh.

@@ -240,8 +240,8 @@ public partial class Commands
         /// <summary>
         /// The count suffix appears only when there is more than one, e.g. "K1×2" but plain "K1".
         /// </summary>
-        internal string FormatCableLabel(Ixdavel.Core.Kl.CableOccupancy my)
-            => $"{my.LineName}{(my.Count > 1 ? "×" + my.Count : "")}";
+        internal string FormatCableLabel(Ixdavel.Core.Kl.CableOccupancy occupancy)
+            => $"{occupancy.LineName}{(occupancy.Count > 1 ? "×" + occupancy.Count : "")}";
 
         /// <summary>
         /// Length of one interval, B minus A, summed per pair for the report.

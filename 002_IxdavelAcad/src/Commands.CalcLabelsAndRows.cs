@@ -74,11 +74,11 @@ public partial class Commands
 
             if (found != null)
             {
-                string my     = FormatNumber(found.Kw, "0.0");
+                string kw     = FormatNumber(found.Kw, "0.0");
                 string my1    = FormatNumber(found.DeltaUFromSourcePercent, "0.0") + (flag ? "*" : "");
                 double? ik1_a = found.Ik1A;
                 string ik1_a_ = ik1_a.HasValue ? FormatNumber(ik1_a.GetValueOrDefault(), "0") : "-";
-                return (my, my1, ik1_a_ + (flag ? "*" : ""));
+                return (kw, my1, ik1_a_ + (flag ? "*" : ""));
             }
         }
         // Dashes are returned when no result holds the node or consumer.

@@ -317,9 +317,9 @@ public partial class Commands
             // The line name is cut at the first " на ". A match at position 0 keeps the whole
             // name.
             var i0 = nm0.IndexOf(" на ", System.StringComparison.Ordinal);
-            var nm = i0 > 0 ? nm0.Substring(0, i0) : nm0;
+            var shortName = i0 > 0 ? nm0.Substring(0, i0) : nm0;
             // The first and last shared segments are taken in the order of r.
-            parts.Add(nm + ": " + StripShortPrefix(segs[0].ToName) + "…" + StripShortPrefix(segs[segs.Count - 1].ToName));
+            parts.Add(shortName + ": " + StripShortPrefix(segs[0].ToName) + "…" + StripShortPrefix(segs[segs.Count - 1].ToName));
         }
         // An empty string means no shared sections.
         return parts.Count > 0 ? "участки " + string.Join("; ", parts) : "";

@@ -190,10 +190,10 @@ namespace Ixdavel.Acad
                     }
                     string hm = row.Mark;
                     row.Mark = alt.Mark;
-                    ObjectId np = Drawing.UpdatePole(db, tr, row, settings);
+                    ObjectId newId = Drawing.UpdatePole(db, tr, row, settings);
                     // UpdatePole can return a different id. PropertyHost is told about the
                     // replacement so data tied to the old id follows the new object.
-                    if (np != id) { PropertyHost.Replaced(id, np); }
+                    if (newId != id) { PropertyHost.Replaced(id, newId); }
                     fixedMarks.Add("№" + row.Number + ": " + hm + Bqv.C5(29341) + alt.Mark);
                 }
                 // Labels and lock marks are resynced once, after every pole is updated, and

@@ -155,7 +155,7 @@ public partial class Commands {
                 Table firstTable = group.ReadTables(tr).FirstOrDefault();
                 string heading = firstTable != null ? EntityTextHashing.StripFormatCodes(firstTable.Cells[0, 0].TextString).Trim() : null;
                 if (heading is { Length: > 0 }) row.Title = heading;
-                else row.Title = LiveNames.TryGetValue(root, out string nm) ? nm : ButtonDocs.TryGetValue(root, out var sq) ? sq.Item1 : root;
+                else row.Title = LiveNames.TryGetValue(root, out string liveName) ? liveName : ButtonDocs.TryGetValue(root, out var sq) ? sq.Item1 : root;
                 row.State = UpdateState.Info; row.Status = StringTable.GetString10699();
                 items.Add(row); continue;
             }

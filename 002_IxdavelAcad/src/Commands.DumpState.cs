@@ -21,7 +21,7 @@ public partial class Commands
     public void DumpState()
     {
         var db = Doc!.Database;
-        var ns = ProjectSettings.Load(db);
+        var settings = ProjectSettings.Load(db);
         // A missing variable becomes an empty string, which lists all poles.
         string want = Environment.GetEnvironmentVariable(
             "NZ_DUMP_FILTER") ?? "";
@@ -88,7 +88,7 @@ public partial class Commands
                 // 1000, that is 10000 units down in Y.
                 if (picks.Count > 0)
                     ApplyLampsToPoles(db, tr, picks, true,
-                        picks[0].Position + new Vector3d(0, -ns.ToUnits(10), 0), ns);
+                        picks[0].Position + new Vector3d(0, -settings.ToUnits(10), 0), settings);
                 // This line is written even when no pole number matches.
                 sb.AppendLine("=опоры={"
                               + string.Join(';', picks.Select(x => x.Number + ":маркировка№" + x.Mark)));
@@ -112,7 +112,7 @@ public partial class Commands
                     // reported.
                     for (int i = 0; i < route.NumberOfVertices; i++)
                         if (route.GetPoint2dAt(i).GetDistanceTo(
-                                new Point2d(p.Position.X, p.Position.Y)) <= ns.ToUnits(0.2))
+                                new Point2d(p.Position.X, p.Position.Y)) <= settings.ToUnits(0.2))
                             idx = i;
                     // Only the first and last vertex count as edges. On a 5-vertex route, a match
                     // at index 0 or 4 is an edge, and a match at 1 to 3 is internal and gets a
@@ -121,7 +121,7 @@ public partial class Commands
                     before = idx >= 0
                         ? idx != 0 && idx != route.NumberOfVertices - 1
                             ? " внутренняя[" + idx + StringTable.LoadString6769()
-                              + App.Num(Network.PoleTurnAngle(route, p, ns), "N0")
+                              + App.Num(Network.PoleTurnAngle(route, p, settings), "N0")
                               + StringTable.LoadString3504()
                             : " краевая[" + idx
                         : " вершиной нет";
@@ -160,8 +160,8 @@ public partial class Commands
                         // PoleDiameterM is zero, the ratio below becomes Infinity or NaN rather
                         // than throwing.
                         double dinm = Math.Max(ex.MaxPoint.X - ex.MinPoint.X,
-                            ex.MaxPoint.Y - ex.MinPoint.Y) / ns.ToUnits(1);
-                        sb.AppendLine($"  блок {((BlockTableRecord)tr.GetObject(blk.BlockTableRecord, OpenMode.ForRead)).Name} масштаб={blk.ScaleFactors.X:F4} кабельСм={dinm:F2} диаметрСтойкиСм={ns.PoleDiameterM:F2} коэффициент={dinm / ns.PoleDiameterM:F3}"
+                            ex.MaxPoint.Y - ex.MinPoint.Y) / settings.ToUnits(1);
+                        sb.AppendLine($"  блок {((BlockTableRecord)tr.GetObject(blk.BlockTableRecord, OpenMode.ForRead)).Name} масштаб={blk.ScaleFactors.X:F4} кабельСм={dinm:F2} диаметрСтойкиСм={settings.PoleDiameterM:F2} коэффициент={dinm / settings.PoleDiameterM:F3}"
                                       + StringTable.LoadString17078());
                     }
                     // Labels are matched through their link to a board on this pole, not through a
@@ -218,12 +218,12 @@ public partial class Commands
                             string tip = Labels.GetTipPoint(br) is Point3d tp
                                 ? (tp.Y < br.Position.Y ? StringTable.LoadString17088() : StringTable.LoadString17087())
                                   + StringTable.LoadString17089()
-                                  + App.Num(br.Position.DistanceTo(tp) / ns.ToUnits(1), "F3")
+                                  + App.Num(br.Position.DistanceTo(tp) / settings.ToUnits(1), "F3")
                                   + StringTable.Text1912()
                                 : "?";
                             string shelf = Labels.DescribeShelfConflict(tr, br, 0.2);
                             var crossings = Labels.CountLabelCollisions(db, tr, br,
-                                ns.ToUnits(ns.TextHeightM), HouseLabels.CollectRouteSegments(db, tr));
+                                settings.ToUnits(settings.TextHeightM), HouseLabels.CollectRouteSegments(db, tr));
                             line = StringTable.LoadString17084()
                                    + attrs
                                    + StringTable.LoadString17085() + flip
@@ -260,19 +260,19 @@ public partial class Commands
                         // A wide block that covers the pole is reported by name, width in metres
                         // and layer. It is then left out of the text and curve counts below.
                         if (ent3 is BlockReference br4 && covers &&
-                            ex.MaxPoint.X - ex.MinPoint.X > ns.ToUnits(50))
+                            ex.MaxPoint.X - ex.MinPoint.X > settings.ToUnits(50))
                         {
                             sb.AppendLine("тРаспахнутые["
                                           + ((BlockTableRecord)tr.GetObject(br4.BlockTableRecord, OpenMode.ForRead)).Name
                                           + "] масштаб="
-                                          + ((ex.MaxPoint.X - ex.MinPoint.X) / ns.ToUnits(1)).ToString(StringTable.GetString342())
+                                          + ((ex.MaxPoint.X - ex.MinPoint.X) / settings.ToUnits(1)).ToString(StringTable.GetString342())
                                           + " слой=" + br4.Layer);
                             continue;
                         }
                         // Closeness is measured from the minimum corner of the extents, not from
                         // their centre. A large object near the pole can therefore fall outside
                         // the CoaxialDupM radius.
-                        if (ex.MinPoint.DistanceTo(p.Position) < ns.ToUnits(CoaxialDupM))
+                        if (ex.MinPoint.DistanceTo(p.Position) < settings.ToUnits(CoaxialDupM))
                         {
                             if (ent3 is DBText or MText) texts++;
                             else if (ent3 is Curve) curves++;
@@ -281,7 +281,7 @@ public partial class Commands
                     sb.AppendLine(StringTable.LoadString17095() + texts
                                   + StringTable.LoadString6305() + curves);
                     // окно вида вокруг опоры
-                    double half = ns.ToUnits(30);
+                    double half = settings.ToUnits(30);
                     string viewDir = Environment.GetEnvironmentVariable("NZ_NETWLOG");
                     // The file name does not depend on the pole, so each examined pole overwrites
                     // the previous window. Only the last one is kept.

@@ -220,14 +220,14 @@ public partial class Commands
 	/// outer diameter, rounded and never below 1. For example, 0.1 m with a 38.2 mm cable gives 100
 	/// − 38.2 = 61.8, so 62 mm. With no known diameter, the clearance is the whole spacing.
 	/// </summary>
-	internal static (int mm, string why) CableSizeInfo(KlLineRecord my, double meters)
+	internal static (int mm, string why) CableSizeInfo(KlLineRecord line, double meters)
 	{
 		double mm = meters * 1000.0;
-		double? od = CableLayout.Reference.Cable(my.Mark)?.Size(my.Section, my.Cores)?.DiameterMm;
+		double? od = CableLayout.Reference.Cable(line.Mark)?.Size(line.Section, line.Cores)?.DiameterMm;
 		int min = (int)Math.Round(Math.Max(1.0, mm - (od ?? 0)));
 		string why = od.HasValue
-			? $"{StringTable.SpacingNoteStart()}{App.Num(mm, StringTable.GetString342())}{StringTable.SpacingNoteCable()}{my.CableOne(CableLayout.Reference)}{StringTable.GetString53()}{App.Num(od.Value, StringTable.DiameterFormat())}{StringTable.SpacingNoteClearance()}{min}{StringTable.SpacingNoteEnd()}"
-			: $"{StringTable.SpacingNoteStart()}{App.Num(mm, StringTable.GetString342())}{StringTable.SpacingNoteNoSize()}{my.Mark}{StringTable.SpacingNoteNoSizeEnd()}";
+			? $"{StringTable.SpacingNoteStart()}{App.Num(mm, StringTable.GetString342())}{StringTable.SpacingNoteCable()}{line.CableOne(CableLayout.Reference)}{StringTable.GetString53()}{App.Num(od.Value, StringTable.DiameterFormat())}{StringTable.SpacingNoteClearance()}{min}{StringTable.SpacingNoteEnd()}"
+			: $"{StringTable.SpacingNoteStart()}{App.Num(mm, StringTable.GetString342())}{StringTable.SpacingNoteNoSize()}{line.Mark}{StringTable.SpacingNoteNoSizeEnd()}";
 		return (min, why);
 	}
 

@@ -22,7 +22,7 @@ public partial class Commands
     {
         Database db = Doc.Database;
         ProjectSettings s = ProjectSettings.Load(db);
-        RowVisibilityBuilder my = new RowVisibilityBuilder { DrawingDb = db, Settings = s };
+        RowVisibilityBuilder builder = new RowVisibilityBuilder { DrawingDb = db, Settings = s };
         // Without a usable meters-per-unit value nothing is reported and the command stops.
         if (!EnsureMetersPerUnit(s))
         {
@@ -50,7 +50,7 @@ public partial class Commands
             // TidySkipLog is a fresh list only while BuildTidyItems runs. It is then detached and
             // nulled, and skipLog keeps its entries for the report.
             TidySkipLog = [];
-            my.cand = BuildTidyItems(db, s);
+            builder.cand = BuildTidyItems(db, s);
             // The build time is captured so the report can give ApplyRows and length measurement
             // separately, as elapsed time minus this value.
             var tTidyOptimize = sw.ElapsedMilliseconds;
@@ -59,9 +59,9 @@ public partial class Commands
             var totalLength = TotalTrenchLength(db, s);
             // Only candidates within the section limit are applied, but all candidates are listed
             // in the report below.
-            ApplyRows(db, s, my.cand.Where(DelegateCache.Instance.IsSectionWithinLimit), totalLength);
+            ApplyRows(db, s, builder.cand.Where(DelegateCache.Instance.IsSectionWithinLimit), totalLength);
             List<string> report = [$"{StringTable.Text7076()}{App.Num(totalLength, StringTable.Text1718())}{StringTable.Text7077()}{tTidyOptimize}{StringTable.Text7078()}{sw.ElapsedMilliseconds - tTidyOptimize}{StringTable.Text3918()}"];
-            report.AddRange(my.cand.Select(DelegateCache.Instance.DescribeRow));
+            report.AddRange(builder.cand.Select(DelegateCache.Instance.DescribeRow));
             report.AddRange(skipLog.Select(DelegateCache.Instance.PrependFirstLabel));
             using (Transaction tD = db.TransactionManager.StartTransaction())
             {
@@ -197,33 +197,33 @@ public partial class Commands
                 report.Add(s.TkAlong ? $"{StringTable.Text7102()}{nShow}{StringTable.Text7104()}" : $"{StringTable.Text7102()}{nShow}{StringTable.Text7103()}");
                 tD.Commit();
             }
-            my.users1 = AcadApp.GetSystemVariable(StringTable.Text7105()) as string ?? StringTable.GetString30();
+            builder.users1 = AcadApp.GetSystemVariable(StringTable.Text7105()) as string ?? StringTable.GetString30();
             // The deeper audit runs only when the system variable holds one of these two values. A
             // missing value falls back to the default text.
-            if (my.users1 == StringTable.Text7106() || my.users1 == StringTable.Text7107())
+            if (builder.users1 == StringTable.Text7106() || builder.users1 == StringTable.Text7107())
             {
                 // Every visible candidate is checked before the names are collected and the sheets
                 // are classified.
-                foreach (RowEntry c in my.cand.Where(my.IsVisibleRow))
+                foreach (RowEntry c in builder.cand.Where(builder.IsVisibleRow))
                 {
                     c.Row.Checked = true;
                 }
 
-                List<string> before = CollectLayoutNames(db, s, my.BuildText).Item1;
+                List<string> before = CollectLayoutNames(db, s, builder.BuildText).Item1;
                 report.Add($"{StringTable.Text2099()}{before.Count}{StringTable.Text2243()}" + string.Join(StringTable.Text1377(), before));
                 var snapshot = CaptureSnapshot(db, s, true);
-                report.Add(StringTable.Text7108() + ClassifySheets(db, s, my.cand));
+                report.Add(StringTable.Text7108() + ClassifySheets(db, s, builder.cand));
                 List<string> mid = DescribeChanges(snapshot, CaptureSnapshot(db, s, true));
                 report.Add(StringTable.Text2103() + (mid.Count == 0 ? StringTable.Text520() : StringTable.Text7109() + string.Join(StringTable.Text1377(), mid)));
                 // The expected length is the starting total plus the deltas of the checked
                 // candidates. It is printed next to a fresh measurement so the two can be
                 // compared.
-                report.Add($"{StringTable.Text7110()}{ListUnusedItems(db, s)}{StringTable.Text7111()}{App.Num(TotalTrenchLength(db, s), StringTable.Text1718())}{StringTable.Text7112()}{App.Num(totalLength + my.cand.Where(DelegateCache.Instance.HasCheckedDelta).Sum(c => DelegateCache.Instance.GetDeltaM3(c)), StringTable.Text1718())}{StringTable.Text7113()}");
+                report.Add($"{StringTable.Text7110()}{ListUnusedItems(db, s)}{StringTable.Text7111()}{App.Num(TotalTrenchLength(db, s), StringTable.Text1718())}{StringTable.Text7112()}{App.Num(totalLength + builder.cand.Where(DelegateCache.Instance.HasCheckedDelta).Sum(c => DelegateCache.Instance.GetDeltaM3(c)), StringTable.Text1718())}{StringTable.Text7113()}");
                 // The skip log stays open until after the per-candidate pass, so skips from the
                 // rebuild and from that pass are both collected.
                 TidySkipLog = [];
                 // The rows are rebuilt because ClassifySheets may have changed the drawing since
-                // my.cand was built.
+                // builder.cand was built.
                 List<RowEntry> rows = BuildTidyItems(db, s);
                 double rowsLength = TotalTrenchLength(db, s);
                 ApplyRows(db, s, rows.Where(DelegateCache.Instance.HasKeyPrefix), rowsLength);

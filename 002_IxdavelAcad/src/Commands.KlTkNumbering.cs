@@ -215,8 +215,8 @@ namespace Ixdavel.Acad
                 labeler.plan = CableLayout.Plan(db, tr, settings);
                 // 1) labels already selected (pre-select / current selection)
                 foreach (var id in picked)
-                    if (tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.MText t && NzStore.Read(tr, t) is { } nz && nz.GetValueOrDefault(StringTable.KindKey()) == StringTable.TkLabelKind())
-                    { secs = CableLayout.FindNearestSections(tr, labeler.plan, nz.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30(), m, nz.GetValueOrDefault(StringTable.LabelTextKey()) ?? t.Text.Trim()); break; }
+                    if (tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.MText t && NzStore.Read(tr, t) is { } data && data.GetValueOrDefault(StringTable.KindKey()) == StringTable.TkLabelKind())
+                    { secs = CableLayout.FindNearestSections(tr, labeler.plan, data.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30(), m, data.GetValueOrDefault(StringTable.LabelTextKey()) ?? t.Text.Trim()); break; }
                 // A single picked object is tried as a trench. It is used only when the ordered
                 // sections of its first match cover every section matched in that trench.
                 if (secs == null && picked.Length == 1)
@@ -273,15 +273,15 @@ namespace Ixdavel.Acad
                 // The DXF class name is checked before opening, so only MText entities are opened.
                 if (id.IsErased || id.ObjectClass.DxfName != StringTable.MTextDxfName()) continue;
                 if (tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) is not Autodesk.AutoCAD.DatabaseServices.MText t) continue;
-                var nz = NzStore.Read(tr, t);
-                if (nz == null || nz.GetValueOrDefault(StringTable.KindKey()) != StringTable.TkLabelKind()) continue;
+                var data = NzStore.Read(tr, t);
+                if (data == null || data.GetValueOrDefault(StringTable.KindKey()) != StringTable.TkLabelKind()) continue;
                 string text = string.Join(StringTable.GetString223(),
-                    CableLayout.FindNearestSections(tr, plan, nz.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30(), m, nz.GetValueOrDefault(StringTable.LabelTextKey()) ?? t.Text.Trim())
+                    CableLayout.FindNearestSections(tr, plan, data.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30(), m, data.GetValueOrDefault(StringTable.LabelTextKey()) ?? t.Text.Trim())
                         .Select(DelegateCache.Instance.GetSectionCaption).Distinct());
                 // A label is listed when either its drawn text or its stored text differs from the
                 // distinct captions recomputed from the plan.
-                if (t.Text.Trim() != text || nz.GetValueOrDefault(StringTable.LabelTextKey()) != text)
-                    stale.Add(StringTable.GetString205() + t.Text + StringTable.StaleLabelMiddle() + nz.GetValueOrDefault(StringTable.LabelTextKey())
+                if (t.Text.Trim() != text || data.GetValueOrDefault(StringTable.LabelTextKey()) != text)
+                    stale.Add(StringTable.GetString205() + t.Text + StringTable.StaleLabelMiddle() + data.GetValueOrDefault(StringTable.LabelTextKey())
                         + StringTable.StaleLabelArrow() + text + StringTable.StaleLabelEnd());
             }
             return stale;

@@ -54,7 +54,7 @@ public partial class Commands
             var ext = db.Extmax;
             // Layout starts 500 paper mm right of the drawing extents, or right of the origin when
             // the extents lie at negative X.
-            double xc = Math.Max(ext.X, 0) + 500 * k; double cy = ext.Y; int ni = 0;
+            double xc = Math.Max(ext.X, 0) + 500 * k; double cy = ext.Y; int docNo = 0;
             foreach (var (_, title, tbl) in docs)
             {
                 // A null Sheet makes the lifted comparison false, so a missing sheet counts as
@@ -74,7 +74,7 @@ public partial class Commands
                 sb.AppendLine($"{title}{StringTable.CachedString17588()}{(narrow ? StringTable.CachedString17590() : StringTable.CachedString17589())}{StringTable.CachedString17591()}{tbl.Head.Length}{StringTable.vd()}{string.Join(StringTable.Nm(), tbl.Head)}{StringTable.LoadString11014()}{added.Count}{StringTable.mV()}{types}{StringTable.CachedString17592()}{App.Num(ver / k, StringTable.qB())}{StringTable.tM()}");
                 sb.AppendLine($"{StringTable.CachedString17593()}{tbl.MinWidthWhy}");
                 sb.AppendLine($"{StringTable.CachedString17594()}{App.Num(tbl.MinWidthMm, StringTable.qB())}{StringTable.CachedString17595()}{string.Join(StringTable.GetString53(), tbl.Widths.Select(x => App.Num(x, StringTable.qB())))}{StringTable.aTe()}{string.Join(StringTable.aAL(), tbl.Notes)}{StringTable.CachedString17596()}{tbl.BoldLine}");
-                string name = $"{StringTable.CachedString17597()}{++ni}";
+                string name = $"{StringTable.CachedString17597()}{++docNo}";
                 // The box spans one sheet width per added table, and at least one sheet when
                 // nothing was added.
                 boxes.AppendLine(string.Format(CultureInfo.InvariantCulture, StringTable.aoX(), name, xc - 2 * k, cy - H - 2 * k, xc + W * Math.Max(1, added.Count) + 2 * k, cy + 2 * k));

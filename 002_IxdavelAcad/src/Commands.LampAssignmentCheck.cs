@@ -14,21 +14,21 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    private static void AssignLampsAndReport(Database my, StringBuilder data, Action<bool, string> add, string jmax)
+    private static void AssignLampsAndReport(Database db, StringBuilder data, Action<bool, string> add, string jmax)
     {
         LampMarkMatch pole = new LampMarkMatch();
-        ProjectSettings project = ProjectSettings.Load(my);
+        ProjectSettings project = ProjectSettings.Load(db);
         // All lamp checks in the first transaction compare against the first lamp in the project.
         pole.Lamp = project.Lamps[0];
         ObjectId id;
         ObjectId id2;
-        using (Transaction readTransaction = my.TransactionManager.StartTransaction())
+        using (Transaction readTransaction = db.TransactionManager.StartTransaction())
         {
-            List<EnPoleRecord> standardPoles = PoleLayout.AllPoles(my, readTransaction).Where(DelegateCache.Instance.IsStandardPole).ToList();
+            List<EnPoleRecord> standardPoles = PoleLayout.AllPoles(db, readTransaction).Where(DelegateCache.Instance.IsStandardPole).ToList();
             // At least two standard poles are required, and every one of them must have a lamp
             // key.
             add(standardPoles.Count >= 2 && standardPoles.All(DelegateCache.Instance.HasLampKey), $"{StringTable.bfZ()}{standardPoles.Count}");
-            List<EnPoleRecord> poles = PoleLayout.AllPoles(my, readTransaction);
+            List<EnPoleRecord> poles = PoleLayout.AllPoles(db, readTransaction);
             List<InstallationRow> rows = BuildInstallationRows(poles);
             InstallationRow lampRow = rows.FirstOrDefault(pole.MatchesInstallation);
             InstallationRow prefixedRow = rows.FirstOrDefault(DelegateCache.Instance.DesignationHasPrefix);
@@ -46,9 +46,9 @@ public partial class Commands
                 && rowB != null && rowB.Name == StringTable.aSF()
                 && rowC != null && rowC.Name.StartsWith(StringTable.bGb(), StringComparison.Ordinal);
             add(bracketRowsOk, $"{StringTable.bGC()}{prefixedRow?.Designation}{StringTable.GetString53()}{prefixedRow?.MassKg}{StringTable.bGc()}{prefixedRow?.Supplier}{StringTable.bGD()}{rowA?.Qty}{StringTable.bGd()}{rowA?.MassKg}{StringTable.bGE()}{rowB?.Name}{StringTable.bGe()}{rowC?.Name}{StringTable.GK()}");
-            List<BomRow> bom = SpecBuilder.Bom(new PoleEntry[] { GetPoleSpec(my, readTransaction, project) }, App.Reference, out List<string> bomNotes, false);
+            List<BomRow> bom = SpecBuilder.Bom(new PoleEntry[] { GetPoleSpec(db, readTransaction, project) }, App.Reference, out List<string> bomNotes, false);
             add(bom.Any(pole.MatchesBom) && bom.Any(DelegateCache.Instance.IsPrefixedBySupplier), StringTable.bGF());
-            DocTable table = BuildPoleTable(my, readTransaction, project);
+            DocTable table = BuildPoleTable(db, readTransaction, project);
             int rowIndex = table.Rows.FindIndex(pole.MatchesRowEnd);
             // The width limit sits a hair above 185 so that rounding in the floating-point sum
             // cannot fail a table that adds up to exactly 185.
@@ -60,14 +60,14 @@ public partial class Commands
         // the remarks are read.
         project.Lamps[0].SpigotMinMm = 60.0;
         project.Lamps[0].SpigotMaxMm = 60.0;
-        using (Transaction saveTransaction = my.TransactionManager.StartTransaction())
+        using (Transaction saveTransaction = db.TransactionManager.StartTransaction())
         {
-            LampList.Save(my, saveTransaction, project.Lamps);
+            LampList.Save(db, saveTransaction, project.Lamps);
             saveTransaction.Commit();
         }
-        using (Transaction remarkTransaction = my.TransactionManager.StartTransaction())
+        using (Transaction remarkTransaction = db.TransactionManager.StartTransaction())
         {
-            List<string> remarks = PoleLayout.LampRemarks(my, remarkTransaction, PoleLayout.AllPoles(my, remarkTransaction));
+            List<string> remarks = PoleLayout.LampRemarks(db, remarkTransaction, PoleLayout.AllPoles(db, remarkTransaction));
             add(remarks.Any(DelegateCache.Instance.ContainsBothMarkers2), StringTable.bGI() + string.Join(";", remarks));
             remarkTransaction.Commit();
         }
@@ -87,12 +87,12 @@ public partial class Commands
         project.Lamps.Add(lamp);
         List<string> parameters = new List<string>();
         StringBuilder arg;
-        using (Transaction transaction = my.TransactionManager.StartTransaction())
+        using (Transaction transaction = db.TransactionManager.StartTransaction())
         {
             MarkerBuilder marker = new MarkerBuilder();
-            LampList.Save(my, transaction, project.Lamps);
+            LampList.Save(db, transaction, project.Lamps);
             // First throws if no pole has a line. The natural ordering puts pole "2" before "10".
-            EnPoleRecord enPoleRecord = PoleLayout.AllPoles(my, transaction, project.Lamps).Where(DelegateCache.Instance.PoleHasLine).OrderBy(DelegateCache.Instance.PoleNumber3, NaturalComparer.Instance).First();
+            EnPoleRecord enPoleRecord = PoleLayout.AllPoles(db, transaction, project.Lamps).Where(DelegateCache.Instance.PoleHasLine).OrderBy(DelegateCache.Instance.PoleNumber3, NaturalComparer.Instance).First();
             id = enPoleRecord.Id;
             pole.poleNo = enPoleRecord.Number;
             // The value CAT-0 must match the mark given to the catalogue lamp added above.
@@ -101,8 +101,8 @@ public partial class Commands
             enPoleRecord.LampWManual = false;
             enPoleRecord.CosManual = false;
             PoleLayout.Resolve(enPoleRecord, project.Lamps);
-            PoleLayout.Update(my, transaction, enPoleRecord);
-            BlockTableRecord obj = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my), OpenMode.ForWrite);
+            PoleLayout.Update(db, transaction, enPoleRecord);
+            BlockTableRecord obj = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
             // Draws a closed 30 by 30 square centred on the pole. A pole at (100, 200) gives
             // corners (85, 185), (115, 185), (115, 215) and (85, 215), in that order.
             marker.Line50 = new Polyline
@@ -123,21 +123,21 @@ public partial class Commands
             Photometry photometry;
             // Settings are loaded again here, after the lamp list with CAT-0 was saved in this
             // transaction, instead of reusing the earlier copy.
-            RoadLightResult roadLightResult = CalculateRoadLighting(my, transaction, ProjectSettings.Load(my), points, out photometry, out lampTotal, parameters);
+            RoadLightResult roadLightResult = CalculateRoadLighting(db, transaction, ProjectSettings.Load(db), points, out photometry, out lampTotal, parameters);
             add(roadLightResult != null && roadLightResult.EAvg > 0.0 && parameters.Any(DelegateCache.Instance.IsFirstPrefixMatch), "D: light calculated result=" + ((roadLightResult == null) ? "none" : App.Num(roadLightResult.EAvg, StringTable.qB()) + ":lx") + StringTable.Fc() + string.Join(";", parameters));
-            WriteResultLabels(my, transaction, project, id2, roadLightResult);
-            add(!PoleLayout.LampRemarks(my, transaction, PoleLayout.AllPoles(my, transaction)).Any(DelegateCache.Instance.IsSecondPrefixMatch), "F: side remark prevented");
+            WriteResultLabels(db, transaction, project, id2, roadLightResult);
+            add(!PoleLayout.LampRemarks(db, transaction, PoleLayout.AllPoles(db, transaction)).Any(DelegateCache.Instance.IsSecondPrefixMatch), "F: side remark prevented");
             transaction.Commit();
         }
-        using (Transaction transaction2 = my.TransactionManager.StartTransaction())
+        using (Transaction transaction2 = db.TransactionManager.StartTransaction())
         {
             // The pole is read again by the id kept from the previous transaction, because records
             // from that transaction are no longer usable.
             EnPoleRecord enPoleRecord2 = PoleLayout.ReadPole(transaction2, id);
             enPoleRecord2.Lamp = "1";
             PoleLayout.Resolve(enPoleRecord2, project.Lamps);
-            PoleLayout.Update(my, transaction2, enPoleRecord2);
-            List<string> vs = PoleLayout.LampRemarks(my, transaction2, PoleLayout.AllPoles(my, transaction2));
+            PoleLayout.Update(db, transaction2, enPoleRecord2);
+            List<string> vs = PoleLayout.LampRemarks(db, transaction2, PoleLayout.AllPoles(db, transaction2));
             add(vs.Any(pole.MatchesPoleRef), "G: manual edit prevented control:" + pole.poleNo + StringTable.bGO() + string.Join(";", vs));
             transaction2.Commit();
         }

@@ -173,12 +173,12 @@ public partial class Commands
     }
 
     /// <summary>Обновляет на месте уже расставленные таблицы, удаляет
-    /// неактуальные и вставляет новые под точкой <paramref name="nb"/>.</summary>
+    /// неактуальные и вставляет новые под точкой <paramref name="insertAt"/>.</summary>
     internal static int PlaceTables(
         Database db, Transaction tr, ProjectSettings settings,
         List<((string File, string Line, DocTable Doc) Table, string Key, string PlacedKey)> known,
         Dictionary<string, (Point3d Origin, List<ObjectId> Ids)> placed,
-        List<((string File, string Line, DocTable Doc) Table, string Key, string PlacedKey)> fresh, Point3d nb,
+        List<((string File, string Line, DocTable Doc) Table, string Key, string PlacedKey)> fresh, Point3d insertAt,
         ICollection<string> only = null,
         List<UpdateReport> report = null, List<string> messages = null)
     {
@@ -229,9 +229,9 @@ public partial class Commands
         // Old line tables are erased only after all placed tables are updated. A key that some
         // placed entry already owns is never erased. The IsErased check lets several entries name
         // the same line without erasing an object twice.
-        foreach (var nf in known.Concat(fresh).Where(x => Documents.KlCovered.ContainsKey(x.Table.Line)))
+        foreach (var entry in known.Concat(fresh).Where(x => Documents.KlCovered.ContainsKey(x.Table.Line)))
         {
-            foreach (string key in Documents.KlCovered[nf.Table.Line].SelectMany(BuildLineLabels))
+            foreach (string key in Documents.KlCovered[entry.Table.Line].SelectMany(BuildLineLabels))
             {
                 if (!placedLines.Contains(key) && placed.TryGetValue(key, out var h))
                 {
@@ -241,14 +241,14 @@ public partial class Commands
             }
         }
         double angle = DrawingMath.GetViewAngle(db);
-        foreach (var nf in fresh)
+        foreach (var entry in fresh)
         {
-            InsertDocumentWithLength(db, tr, settings, nf.Table.Doc, nf.Key, nb, out double pHeight, null, null, 0,
-                BuildCoordinateMap(nb), StringTable.sW());
+            InsertDocumentWithLength(db, tr, settings, entry.Table.Doc, entry.Key, insertAt, out double pHeight, null, null, 0,
+                BuildCoordinateMap(insertAt), StringTable.sW());
             // Each new table goes below the previous one, by its height plus a 10 paper-mm gap,
             // turned by the view angle. For example, with a height of 50 and UnitsPerPaperMm of 2,
             // the point moves 70 units down along the rotated vertical.
-            nb += DrawingMath.RotateOffset(0d, -(pHeight + 10d * settings.UnitsPerPaperMm), angle);
+            insertAt += DrawingMath.RotateOffset(0d, -(pHeight + 10d * settings.UnitsPerPaperMm), angle);
         }
         return n;
     }

@@ -38,22 +38,22 @@ public partial class Commands
                 sb.AppendLine($"  coupler = {DescribeDevice(model.Coupler)}");
                 // Feeders are ordered by bus, then by natural name order, so "F2" comes before
                 // "F10".
-                foreach (OneLineFeeder f in model.Feeders.OrderBy(my => my.Bus).ThenBy(my => my.Name, NaturalComparer.Instance))
+                foreach (OneLineFeeder f in model.Feeders.OrderBy(feeder => feeder.Bus).ThenBy(feeder => feeder.Name, NaturalComparer.Instance))
                     sb.AppendLine($"  feeder \"{f.Name}\" (bus {f.Bus}) protection {DescribeDevice(f.Protection)}  switch {DescribeDevice(f.Switch)}  cable \"{f.Cable}\" {AppendOnOffSuffix(f.LengthM, "0.0")} m  | {AppendOnOffSuffix(f.Kw, "0.0")} kW  cosphi {AppendOnOffSuffix(f.CosPhi, "0.00")}  {AppendOnOffSuffix(f.CurrentA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUPercent, "0.00")}%  Ik1 {AppendOnOffSuffix(f.Ik1A, "0")} A  | at {AppendOnOffSuffix(f.KwEmergency, "0.0")} kW  {AppendOnOffSuffix(f.CurrentEmergencyA, "0.0")} A  dU {AppendOnOffSuffix(f.DeltaUEmergencyPercent, "0.00")}%  | meter {f.Meter.Place} ТТ {f.Meter.CtRatio}  | target \"{f.TargetName}\"{(f.NoCalc.Length > 0 ? "  | NO-CALC" + f.NoCalc : "")}");
                 foreach (string note in model.Notes)
                     sb.AppendLine($"  NOTE: {note}");
 
                 RuConfig ruPv = tp.RuOrDefault();
                 var reservePv = CollectFeederSections(db, tr, ps, tp);
-                sb.AppendLine($"  | RU-PV base ({(tp.Ru == null ? "starter" : "stored")})  sections {ruPv.Sections}  sources {string.Join(", ", ruPv.Sources.Select(my => my.Designation + "/" + my.Section))}  couplers {ruPv.Couplers.Count}, {ruPv.AtsText}");
+                sb.AppendLine($"  | RU-PV base ({(tp.Ru == null ? "starter" : "stored")})  sections {ruPv.Sections}  sources {string.Join(", ", ruPv.Sources.Select(src => src.Designation + "/" + src.Section))}  couplers {ruPv.Couplers.Count}, {ruPv.AtsText}");
                 for (int sec = 1; sec <= 2; sec++)
                 {
                     // Each section's rule gets that section's values and the values of all
                     // sections together.
                     RuReserve rule = RuConfig.ReserveRule(sec,
                         reservePv[sec],
-                        reservePv.Values.SelectMany(my => my));
-                    sb.AppendLine($"  | RU-PV układy s.{sec}  wolnostojące/skrajne {rule.Count}  potrzebna {(rule.NominalA == null ? "brak poboru" : AppendOnOffSuffix(rule.NominalA, "0.0") + " A")}  PEŁNA kolumna {reservePv[sec].Count}: {string.Join(", ", reservePv[sec].Select(my => AppendOnOffSuffix(my, "0.0")))}");
+                        reservePv.Values.SelectMany(list => list));
+                    sb.AppendLine($"  | RU-PV układy s.{sec}  wolnostojące/skrajne {rule.Count}  potrzebna {(rule.NominalA == null ? "brak poboru" : AppendOnOffSuffix(rule.NominalA, "0.0") + " A")}  PEŁNA kolumna {reservePv[sec].Count}: {string.Join(", ", reservePv[sec].Select(amps => AppendOnOffSuffix(amps, "0.0")))}");
                 }
                 // The trial and its report line read tp.Transformer, so substations without a
                 // transformer skip it.
@@ -78,7 +78,7 @@ public partial class Commands
                     // Reads the record back so the line below shows what Write stored, not the
                     // in-memory config.
                     TpRecord pvTp = FeedChecks.Read(tr, tp.Id);
-                    sb.AppendLine($"  | RU-PV +generator 630kVA  trn {AppendOnOffSuffix(tp.Transformer.SnKva, "0.0")}  ATS {pvTp.Ru?.AtsText}  sources {string.Join(", ", pvTp.Ru.Sources.Select(my => my.Designation + "/" + my.Section))}  remarks {(pvTp.Ru.Remarks().Count == 0 ? "none" : string.Join(" · ", pvTp.Ru.Remarks()))}  (ComEd: {AppendOnOffSuffix(RuConfig.TransformerCurrentA(tp.Transformer.SnKva, tp.Transformer.U2Kv), "0.0")} A)");
+                    sb.AppendLine($"  | RU-PV +generator 630kVA  trn {AppendOnOffSuffix(tp.Transformer.SnKva, "0.0")}  ATS {pvTp.Ru?.AtsText}  sources {string.Join(", ", pvTp.Ru.Sources.Select(src => src.Designation + "/" + src.Section))}  remarks {(pvTp.Ru.Remarks().Count == 0 ? "none" : string.Join(" · ", pvTp.Ru.Remarks()))}  (ComEd: {AppendOnOffSuffix(RuConfig.TransformerCurrentA(tp.Transformer.SnKva, tp.Transformer.U2Kv), "0.0")} A)");
                 }
             }
             // Aborting rolls back the trial write below and anything the calculation steps

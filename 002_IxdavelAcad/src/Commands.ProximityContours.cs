@@ -86,8 +86,8 @@ namespace Ixdavel.Acad {
                     // covers the whole sub-interval.
                     var cover = segs.Where(s => s.FromM <= mid && mid <= s.ToM).ToList();
                     if (cover.Count == 0 || to - from < 0.1) continue;
-                    string nm = CableLayout.TrenchLabelAt(plan, tid, mid);
-                    string brd = "ТР (борт) " + (nm.Length > 0 ? nm : CableLayout.TrenchShown(plan, tRec)) + "аша";
+                    string label = CableLayout.TrenchLabelAt(plan, tid, mid);
+                    string brd = "ТР (борт) " + (label.Length > 0 ? label : CableLayout.TrenchShown(plan, tRec)) + "аша";
                     // The walls lie half a width either side of each segment's axis offset, in
                     // millimetres, converted to metres and then to units. For example, 700 mm with
                     // mpu 0.001 gives 700.

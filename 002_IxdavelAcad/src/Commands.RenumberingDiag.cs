@@ -267,11 +267,11 @@ namespace Ixdavel.Acad
                         foreach (ObjectId ai in br.AttributeCollection)
                         { var at = letr.GetObject(ai, OpenMode.ForRead) as AttributeReference; if (at != null) attrs[at.Tag] = at.TextString; }
                         sb.AppendLine(car + StringTable.LabelSeparator() + string.Join(StringTable.ListSeparator(), attrs.Where(DelegateCache.Instance.HasPairValue).Select(DelegateCache.Instance.PairToText)));
-                        string nn = attrs.TryGetValue(StringTable.StageKey(), out var sv) ? sv : StringTable.GetString30();
+                        string stage = attrs.TryGetValue(StringTable.StageKey(), out var sv) ? sv : StringTable.GetString30();
                         // The frame must show the card's stage, and the sheet must show its own
                         // sheet stage value.
                         string want = car == StringTable.FrameLabel() ? StringTable.StageValue() : StringTable.SheetStageValue();
-                        if (nn != want) bad.Add($"{car}{StringTable.StageMismatch()}{nn}{StringTable.StageExpected()}{want}{StringTable.ClosingSuffix()}");
+                        if (stage != want) bad.Add($"{car}{StringTable.StageMismatch()}{stage}{StringTable.StageExpected()}{want}{StringTable.ClosingSuffix()}");
                         // Each card value must appear in some attribute of the block, whatever its
                         // tag.
                         foreach (string k in new[] { exp[StringTable.CardKey1()], exp[StringTable.CardKey3()], StringTable.DesignationValue(), StringTable.CardValue6(), StringTable.CardValue7(), StringTable.CardValue8(), StringTable.CardValue9(), StringTable.CardValue10() })

@@ -115,16 +115,16 @@ namespace Ixdavel.Acad
             /// open transaction with modelSpace open for write.
             /// </summary>
             internal void AddRectangle(double x, double y, double width, double height) {
-                Polyline nc = new Polyline();
-                nc.AddVertexAt(0, new Point2d(x, y), 0.0, 0.0, 0.0);
-                nc.AddVertexAt(1, new Point2d(x + width, y), 0.0, 0.0, 0.0);
-                nc.AddVertexAt(2, new Point2d(x + width, y - height), 0.0, 0.0, 0.0);
-                nc.AddVertexAt(3, new Point2d(x, y - height), 0.0, 0.0, 0.0);
-                nc.Closed = true;
-                modelSpace.AppendEntity(nc);
+                Polyline rect = new Polyline();
+                rect.AddVertexAt(0, new Point2d(x, y), 0.0, 0.0, 0.0);
+                rect.AddVertexAt(1, new Point2d(x + width, y), 0.0, 0.0, 0.0);
+                rect.AddVertexAt(2, new Point2d(x + width, y - height), 0.0, 0.0, 0.0);
+                rect.AddVertexAt(3, new Point2d(x, y - height), 0.0, 0.0, 0.0);
+                rect.Closed = true;
+                modelSpace.AppendEntity(rect);
                 // The new polyline must be appended to model space before it is registered with
                 // the transaction. It is saved only when the caller commits.
-                tr.AddNewlyCreatedDBObject(nc, true);
+                tr.AddNewlyCreatedDBObject(rect, true);
             }
             internal Table GetTable(ObjectId id) => (Table)tr.GetObject(id, OpenMode.ForRead);
         }

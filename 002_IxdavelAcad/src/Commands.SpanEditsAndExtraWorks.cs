@@ -160,14 +160,14 @@ public partial class Commands
         // The new section follows the highest top-level ordinal; with none it is 1. Ordinals 1..4
         // give section 5 with items 5.1, 5.2, ...
         int n = rows.Where(BomRow.IsFile).Select(BomRow.Ordinal).DefaultIfEmpty(0).Max() + 1;
-        string ns = n.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        rows.Add(new BomRow { Level = 1, Number = ns, Name = LL.Get("bom.work") });
+        string sectionNo = n.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        rows.Add(new BomRow { Level = 1, Number = sectionNo, Name = LL.Get("bom.work") });
         // Each stored row is expected to have at least seven columns: name, designation, supplier,
         // unit, quantity, mass, note.
         int k = 0;
         foreach (var w in work)
         {
-            var row = new BomRow { Number = ns + "." + (++k).ToString(System.Globalization.CultureInfo.InvariantCulture),
+            var row = new BomRow { Number = sectionNo + "." + (++k).ToString(System.Globalization.CultureInfo.InvariantCulture),
                 Name = w[0], Designation = w[1], Supplier = w[2], Unit = w[3], Note = w[6] };
             // A quantity that is not a plain number is kept as raw text and shown as is by
             // GetBomQty.

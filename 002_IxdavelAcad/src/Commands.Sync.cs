@@ -15,58 +15,58 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
 
-    internal static void BuildReport(Database my, StringBuilder sb, Action<bool, string> sh)
+    internal static void BuildReport(Database db, StringBuilder sb, Action<bool, string> sh)
     {
         var j = new LampLink();
-        ProjectSettings ps = ProjectSettings.Load(my);
+        ProjectSettings ps = ProjectSettings.Load(db);
         int eoAll, eoRows;
         double pole, eoLen;
         EnPoleRecord flag;
         ObjectId twinId;
         double rot;
-        using (var tr = my.TransactionManager.StartTransaction())
+        using (var tr = db.TransactionManager.StartTransaction())
         {
             // Only poles with RiseInstall equal to 1 count, sorted by natural number order; the
             // drawing needs at least two, or the indexing below throws.
-            var anchored = PoleLayout.AllPoles(my, tr).Where(p => p.RiseInstall == 1).OrderBy(p => p.Number, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
+            var anchored = PoleLayout.AllPoles(db, tr).Where(p => p.RiseInstall == 1).OrderBy(p => p.Number, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
             flag = anchored[0];
             j.Pole7 = anchored[1];
             // These totals are taken before anything is inserted, so the first check can show that
             // the sync changed none of them.
-            eoAll = PoleLayout.AllPoles(my, tr).Count;
-            eoRows = BuildPoleTable(my, tr, ps).Rows.Count;
-            eoLen = BuildInstallationRows(PoleLayout.AllPoles(my, tr)).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
-            pole = PoleLayout.AllPoles(my, tr).Sum(PoleData => PoleData.RiseInstall ?? 0);
+            eoAll = PoleLayout.AllPoles(db, tr).Count;
+            eoRows = BuildPoleTable(db, tr, ps).Rows.Count;
+            eoLen = BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
+            pole = PoleLayout.AllPoles(db, tr).Sum(PoleData => PoleData.RiseInstall ?? 0);
             tr.Commit();
         }
         // the lamp column stands beside the first pole, the line arm on the second
         rot = 0;
         EnOutLampRecord outRec, lineArm;
-        using (var tr = my.TransactionManager.StartTransaction())
+        using (var tr = db.TransactionManager.StartTransaction())
         {
             outRec = new EnOutLampRecord { Position = flag.Position + new Vector3d(0, CoaxialDupM, 0), Rotation = -Math.PI / 2, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceExisting, HeightM = 6.0, ArmM = 0.5, TiltDeg = 10 };
-            j.EntityId = EnOut.Insert(my, tr, outRec, ps);
+            j.EntityId = EnOut.Insert(db, tr, outRec, ps);
             lineArm = new EnOutLampRecord { Position = j.Pole7.Position, Rotation = rot, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceEo, HeightM = 0 };
-            twinId = EnOut.Insert(my, tr, lineArm, ps);
+            twinId = EnOut.Insert(db, tr, lineArm, ps);
             tr.Commit();
         }
         // Runs only after the insert transaction has committed, so the sync sees both new lamps.
-        SyncProject(my, ps);
+        SyncProject(db, ps);
 
-        using (var tr = my.TransactionManager.StartTransaction())
+        using (var tr = db.TransactionManager.StartTransaction())
         {
             var match = new PoleLinkMatch { Parent = j, Transaction = tr };
             var sums = new EnRowsSum();
-            var poles = PoleLayout.AllPoles(my, tr);
+            var poles = PoleLayout.AllPoles(db, tr);
             double eLen = BuildInstallationRows(poles).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
-            sh(poles.Count == eoAll && BuildPoleTable(my, tr, ps).Rows.Count == eoRows
+            sh(poles.Count == eoAll && BuildPoleTable(db, tr, ps).Rows.Count == eoRows
                 && Math.Abs(eLen - eoLen) < 1e-9
                 && Math.Abs(poles.Sum(PoleData => PoleData.RiseInstall ?? 0) - pole) < 1e-9,
               $"poles {poles.Count}/{eoAll}, L07 {eLen}/{eoLen}, SUMIF {poles.Sum(PoleData => PoleData.RiseInstall ?? 0)}/{pole}");
 
             sh(Props.KindOf(tr, j.EntityId) == EnOut.Kind, $"kind {Props.KindOf(tr, j.EntityId)}");
             var works = new List<string>(); var ints = new List<string>();
-            var cells = EnOut.Places(my, tr, ps, works, ints).ToList();
+            var cells = EnOut.Places(db, tr, ps, works, ints).ToList();
             // With no scale set, drawing units count as metres.
             var ppu = ps.MetersPerUnit ?? 1;
             bool cellOk = cells.Count == 1 && cells[0].Source == EnOut.SourceExisting && Math.Abs(cells[0].Z - 6) < 1e-9
@@ -76,20 +76,20 @@ public partial class Commands
                 && cells[0].Photo is not null && works.Any(w => w.StartsWith("Не запитанные цоколи"));
             sh(cellOk, $"lamp col {cells.Count}: {string.Join(";", cells.Select(c => $"{c.Source} z={c.Z} tilt={c.TiltDeg} d=({c.X},{c.Y})"))} / unfed: {string.Join(",", works)}");
 
-            var labels = Kl.LabelCatalog(my, tr, ps);
+            var labels = Kl.LabelCatalog(db, tr, ps);
             Kl.LabelItem tw, clone;
 
             sh(labels.TryGetValue(j.EntityId, out tw) && tw.Top == "кл.0,4" && tw.Bottom == "6м-10° Я2-82"
                 && labels.TryGetValue(twinId, out clone) && clone.Top == "Л = 1212м",
               $"clone header {(labels.TryGetValue(j.EntityId, out var t) ? t.Top : "-")}");
 
-            bool used = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my), OpenMode.ForRead))
+            bool used = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                 .Cast<ObjectId>().Any(match.IsLinkedEntity);
             // Passes when a linked entity is in model space, or when the block is absent from the
             // drawing.
-            sh(used || !Labels.BlockAvailable(my, tr), "koshtorys block or its labels are missing");
+            sh(used || !Labels.BlockAvailable(db, tr), "koshtorys block or its labels are missing");
 
-            var doc = CrossingMarks.WorksAll(my, tr, ps);
+            var doc = CrossingMarks.WorksAll(db, tr, ps);
             sums.StartIndex = doc.Rows.FindIndex(r => r[0] == SyncMarkers.EnBerth);
             // With no later section, the end of the table bounds the block; with no header, the
             // block is empty.
@@ -100,10 +100,10 @@ public partial class Commands
             sums.spec = BuildInstallationRows(poles);
             // Column 7 of the last cable-table row is parsed in the App.Ru culture and throws if
             // that cell is not a number.
-            double cableM = double.Parse(BuildCableTable(my, tr, ps).Rows.Last()[7], App.Ru);
+            double cableM = double.Parse(BuildCableTable(db, tr, ps).Rows.Last()[7], App.Ru);
             // For a branch whose first segment has no From pole, its start rise is removed from
             // the cable total before comparing with the works table.
-            foreach (var line in PoleLayout.AllLines(my, tr).Where(l => PoleLayout.Data(l).FromPole.Length > 0 && poles.Any(p => CableLayout.HandleOf(p.Id) == PoleLayout.Data(l).FromPole)))
+            foreach (var line in PoleLayout.AllLines(db, tr).Where(l => PoleLayout.Data(l).FromPole.Length > 0 && poles.Any(p => CableLayout.HandleOf(p.Id) == PoleLayout.Data(l).FromPole)))
             {
                 var ls = PoleLayout.Segments(tr, line, poles, ps).FirstOrDefault();
                 if (ls is not null && ls.From == null) cableM -= PoleLayout.Data(line).RiseStartM;
@@ -123,7 +123,7 @@ public partial class Commands
               + $", {sums.SumRowsFrom(StringTable.bGZ())}/{sums.SumByPrefix(StringTable.aSF())}"
               + $", geometry {sums.SumRowsFrom(StringTable.bGz())}/{cableM}");
             sb.AppendLine($"Вуличне освітлення: {sums.SumRowsFrom(StringTable.aSN())}; {sums.SumRowsFrom(StringTable.bGX())}/{sums.SumRowsFrom(StringTable.bGY())}/{sums.SumRowsFrom(StringTable.bGy())}/{sums.SumRowsFrom(StringTable.bGZ())}; Л = {App.Num(cableM, StringTable.eX())} м");
-            var qi = EnOut.Remarks(my, tr, ps, poles);
+            var qi = EnOut.Remarks(db, tr, ps, poles);
             // The remark must name the pole but must not expose the lamp's entity handle.
             sh(qi.Any(p => p.Contains(SyncMarkers.Q1ClipRu)) && qi.Any(j.ContainsPoleNumber) && !qi.Any(j.ContainsEntityHandle),
               "remark: " + string.Join("; ", qi));

@@ -62,10 +62,10 @@ namespace Ixdavel.Acad
                         Point3d? ptPt = CableLayout.SectionPoint(t, plan, ln, mpu);
                         // Own sections have no trench lookup; trench ids are matched
                         // case-sensitively.
-                        var np = ln.Own ? null : plan.Trenches.FirstOrDefault(tr => string.Equals(tr.TrenchId, ln.TrenchId, StringComparison.Ordinal));
+                        var trench = ln.Own ? null : plan.Trenches.FirstOrDefault(tr => string.Equals(tr.TrenchId, ln.TrenchId, StringComparison.Ordinal));
                         string members = ln.Own
                             ? "wlasny:" + (plan.Lines.FirstOrDefault(x => StringTable.Cfi() + x.Handle == ln.TrenchId)?.Name ?? "n/a")
-                            : string.Join(",", (np?.Members ?? new List<ObjectId>()).Select(m => plan.Lines.FirstOrDefault(l => l.Id == m)?.Name ?? m.Handle.ToString()));
+                            : string.Join(",", (trench?.Members ?? new List<ObjectId>()).Select(m => plan.Lines.FirstOrDefault(l => l.Id == m)?.Name ?? m.Handle.ToString()));
                         sb.AppendLine($"{ln.Name}|{(ln.Pinned ? "PIN" : "auto")}|{ln.TrenchId}|{ln.Slot}|{ln.FromM:0.###}-{ln.ToM:0.###}|{members}|pt={(ptPt.HasValue ? ptPt.Value.X.ToString("0.000") + "," + ptPt.Value.Y.ToString("0.000") : "n/a")}|link={string.Join(",", CableLayout.OrderedSectionsFor(plan, ln).Select(s => s.Name))}");
                     }
                     sb.AppendLine("ORPHAN:" + string.Join(",", CableLayout.ReadTkMarks(db, t).Select(m => m.Number)));

@@ -140,10 +140,10 @@ public partial class Commands
                     // Rotating the tangent by 90° gives the normal. For example, a tangent (3,4)
                     // gives (-4,3), which normalises to (-0.8,0.6).
                     var rW = new Vector2d(-tan.Y, tan.X);
-                    var nw = rW.GetNormal();
+                    var normal = rW.GetNormal();
                     // The follower vertex is shifted sideways by 0.019 m, converted to drawing
                     // units.
-                    fix.Folder.SetPointAt(vi, cur + nw * finder.Settings.ToUnits(0.019));
+                    fix.Folder.SetPointAt(vi, cur + normal * finder.Settings.ToUnits(0.019));
                     log.AppendLine(StringTable.baI() + folLbl + StringTable.bai() + vi + StringTable.baJ() + leadLbl);
                     tr.Commit();
                 }

@@ -167,11 +167,11 @@ namespace Ixdavel.Acad
                     // Both trenches already sit in the same group, so only its longest run and
                     // duplicate flag are updated.
                     if (ai >= 0 && ai == bi) { var a = an[ai]; an[ai] = (a.Ids, Math.Max(a.LengthM, R), a.DupFan || dup); continue; }
-                    var m = new HashSet<ObjectId> { ts[i].Id, ts[j].Id }; double mx = R; bool dd = dup;
+                    var m = new HashSet<ObjectId> { ts[i].Id, ts[j].Id }; double longest = R; bool dd = dup;
                     // Indexes are removed highest first, so removing one does not shift the other
                     // before it is removed; the two groups and the new pair become one group.
-                    foreach (int h in new[] { ai, bi }.Where(h => h >= 0).OrderByDescending(h => h)) { m.UnionWith(an[h].Ids); mx = Math.Max(mx, an[h].LengthM); dd |= an[h].DupFan; an.RemoveAt(h); }
-                    an.Add((m, mx, dd));
+                    foreach (int h in new[] { ai, bi }.Where(h => h >= 0).OrderByDescending(h => h)) { m.UnionWith(an[h].Ids); longest = Math.Max(longest, an[h].LengthM); dd |= an[h].DupFan; an.RemoveAt(h); }
+                    an.Add((m, longest, dd));
                 }
             return an.Select(a => (a.Ids.ToList(), a.LengthM, a.DupFan)).ToList();
         }

@@ -93,9 +93,9 @@ public partial class Commands
             update.key = pick.Item1;
             // Keys must be unique across model-space groups and earlier tables. The first clash
             // gets the separator and 2, then 3, and so on.
-            int nw = 2;
+            int suffix = 2;
             while (keys.Contains(update.key))
-                update.key = pick.Item1 + StringTable.GetString10710() + nw++;
+                update.key = pick.Item1 + StringTable.GetString10710() + suffix++;
             keys.Add(update.key);
             string hint = StringTable.GetString30();
             var moved = new List<string[]>();

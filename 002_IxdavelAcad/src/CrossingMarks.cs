@@ -395,7 +395,7 @@ public static class CrossingMarks
     public static DocTable Works(Database db, Transaction tr, ProjectSettings s, bool rises = true)
     {
         var rf = CableLayout.Reference;
-        var nm = rf.Norms;
+        var norms = rf.Norms;
         var cat = rf.Crossings;
         var plan = CableLayout.Plan(db, tr, s);
         var t = new DocTable
@@ -442,8 +442,8 @@ public static class CrossingMarks
         var reserved = new HashSet<string>(StringComparer.Ordinal);
         var crossings = All(db, tr);
         var poleRises = CollectPoleRises(db, tr, plan.Lines);
-        var doc = nm.Document + Msg.Get("P.60");
-        var trenchDoc = cat?.TrenchDocText ?? nm.Document;
+        var doc = norms.Document + Msg.Get("P.60");
+        var trenchDoc = cat?.TrenchDocText ?? norms.Document;
         var nets = plan.Lines.Select(CableDescription).Concat(plan.Segments.Select(TrenchKindText)).Distinct().ToList();
         // Sections whose names start with the P.62 prefix come first in descending order, then the
         // poles section, then P.61, each only if present.
@@ -560,14 +560,14 @@ public static class CrossingMarks
             // кирпич, лента, плиты
             var bricks = segs.Sum(x => x.BricksPcs);
             foreach (var grp in segs.SelectMany(x => x.TapeByWidth).GroupBy(x => x.Item1).OrderBy(x => x.Key))
-                Row($"{Msg.Get("P.100")}{grp.Key}{Msg.Get("P.101")}", Msg.Get("P.66"), FormatMeters(grp.Sum(x => x.Item2)), nm.TapeDesignation, "");
+                Row($"{Msg.Get("P.100")}{grp.Key}{Msg.Get("P.101")}", Msg.Get("P.66"), FormatMeters(grp.Sum(x => x.Item2)), norms.TapeDesignation, "");
             var tape = segs.Where(x => x.TapeWidthsMm.Count == 0).Sum(x => x.TapeM);
             if (tape > 0)
-                Row(Msg.Get("P.102"), Msg.Get("P.66"), FormatMeters(tape), nm.TapeDesignation, "");
+                Row(Msg.Get("P.102"), Msg.Get("P.66"), FormatMeters(tape), norms.TapeDesignation, "");
             if (bricks > 0)
-                Row(Msg.Get("P.103"), Msg.Get("P.104"), App.Num(bricks, "0"), nm.Document + Msg.Get("P.105"), "");
+                Row(Msg.Get("P.103"), Msg.Get("P.104"), App.Num(bricks, "0"), norms.Document + Msg.Get("P.105"), "");
             foreach (var grp in segs.Where(x => x.SlabsPcs > 0).GroupBy(x => x.SlabSize))
-                Row(Msg.Get("P.106") + grp.Key, Msg.Get("P.104"), App.Num(grp.Sum(x => x.SlabsPcs), "0"), nm.Document + Msg.Get("P.107"), "");
+                Row(Msg.Get("P.106") + grp.Key, Msg.Get("P.104"), App.Num(grp.Sum(x => x.SlabsPcs), "0"), norms.Document + Msg.Get("P.107"), "");
 
             // трубы вне закрытых переходов, с резервом
             foreach (var grp in runs.Where(x => x.Choice.Pipe != null && x.Closed == null && CableDescription(x.Line) == net).GroupBy(x => x.Choice.Pipe.Key))

@@ -63,8 +63,8 @@ public static partial class Drawing
                 {
                     // Same 0.005 margin as in Spans, so a span listed here as over the branch
                     // maximum matches the TooLong flag.
-                    var nk = group.Where(sp => sp.LengthM > exceeded + 0.005).Select(sp => sp.From.Number).ToList();
-                    note += $"{StringTable.Ckl()}{group.Key}{StringTable.CkM()}{route.Cores}{StringTable.Pk()}{group.Key}{StringTable.GetString223()}{s.Ice}{StringTable.Ckm()}{App.Num(exceeded, StringTable.eW())}{StringTable.UO()}{(nk.Count > 0 ? StringTable.Ckn() + string.Join(StringTable.GetString223(), nk) + StringTable.GetString203() : StringTable.CkN())}";
+                    var tooLongFrom = group.Where(sp => sp.LengthM > exceeded + 0.005).Select(sp => sp.From.Number).ToList();
+                    note += $"{StringTable.Ckl()}{group.Key}{StringTable.CkM()}{route.Cores}{StringTable.Pk()}{group.Key}{StringTable.GetString223()}{s.Ice}{StringTable.Ckm()}{App.Num(exceeded, StringTable.eW())}{StringTable.UO()}{(tooLongFrom.Count > 0 ? StringTable.Ckn() + string.Join(StringTable.GetString223(), tooLongFrom) + StringTable.GetString203() : StringTable.CkN())}";
                 }
                 else
                 {

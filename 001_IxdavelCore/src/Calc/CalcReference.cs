@@ -371,7 +371,7 @@ namespace Ixdavel.Core.Calc
             {
                 t.Rows[row.Name] = row.Value.GetProperty("Values").EnumerateArray().Select(x => x.GetDouble()).ToArray();
                 t.Labels[row.Name] = row.Value.TryGetProperty("Label", out var l) ? l.GetString() : row.Name;
-                t.Names[row.Name] = row.Value.TryGetProperty("Name", out var nm) ? nm.GetString() : t.Labels[row.Name];
+                t.Names[row.Name] = row.Value.TryGetProperty("Name", out var name) ? name.GetString() : t.Labels[row.Name];
             }
             return t;
         }

@@ -432,11 +432,11 @@ namespace Ixdavel.Core.Calc
             if (System.Math.Abs(k - ColdTempC) < 1e-9) return j.R20;
             if (!j.R90.HasValue)
             {
-                string no = string.Format(CoreStringTable.zR(),
+                string problem = string.Format(CoreStringTable.zR(),
                     j.Section, m);
                 // The same message can arise for every line using this wire, so it is added only
                 // once per result.
-                if (!l.Problems.Contains(no)) l.Problems.Add(no);
+                if (!l.Problems.Contains(problem)) l.Problems.Add(problem);
                 // Without a hot value the cold resistance is used, which gives a lower resistance
                 // and so a higher fault current.
                 return j.R20;

@@ -195,10 +195,10 @@ namespace Ixdavel.Core.Calc
                         && (j.InstantaneousA == null || j.InstantFromCatalog);
                     // Thresholds are tried in order: standard curve letter, given instantaneous
                     // current, maker-curve upper bound, then a time read from the maker curve.
-                    if (_ref.Curve5sMultiple(j.Curve) is double c5 && j.NominalA is double na)
+                    if (_ref.Curve5sMultiple(j.Curve) is double c5 && j.NominalA is double nominalA)
                     {
-                        threshold = instMargin * c5 * na;
-                        limitExpr = "Követelmény: Ik1 ≥ " + Num(instMargin, "0.##") + " × " + Num(c5, "0.##") + " × " + Num(na, "0.##") + " = " + Num(threshold.Value, "0") + " A, a(z) " + j.Curve.Trim().ToUpperInvariant() + " jelleggörbe szerint. A " + Num(_ref.DisconnectionTimeS, "0.##") + " s-hoz tartozó szorzó " + Num(c5, "0.##") + ", biztonsági tényező " + Num(instMargin, "0.##") + ".";
+                        threshold = instMargin * c5 * nominalA;
+                        limitExpr = "Követelmény: Ik1 ≥ " + Num(instMargin, "0.##") + " × " + Num(c5, "0.##") + " × " + Num(nominalA, "0.##") + " = " + Num(threshold.Value, "0") + " A, a(z) " + j.Curve.Trim().ToUpperInvariant() + " jelleggörbe szerint. A " + Num(_ref.DisconnectionTimeS, "0.##") + " s-hoz tartozó szorzó " + Num(c5, "0.##") + ", biztonsági tényező " + Num(instMargin, "0.##") + ".";
                     }
                     else if (!curveFallback && j.InstantaneousA is double cat)
                     {
@@ -212,7 +212,7 @@ namespace Ixdavel.Core.Calc
                         {
                             // The default spread depends on whether In is above 100 A. No safety
                             // margin is applied in this case.
-                            double spread = j.NominalA is double nn && nn > 100 ? _ref.InstantSpreadDefaultOver100A : _ref.InstantSpreadDefaultUpTo100A;
+                            double spread = j.NominalA is double ratedA && ratedA > 100 ? _ref.InstantSpreadDefaultOver100A : _ref.InstantSpreadDefaultUpTo100A;
                             threshold = spread * cat;
                             limitExpr = "Követelmény: Ik1 ≥ " + Num(spread, "0.##") + " × " + Num(cat, "0.##") + " = " + Num(threshold.Value, "0")
                                         + " A, a pillanatkioldó áram " + Num(cat, "0.##") + " A, alapértelmezett szórás " + Num(spread, "0.##") + ". Leválasztási idő " + Num(_ref.DisconnectionTimeS, "0.##") + " s.";
@@ -261,7 +261,7 @@ namespace Ixdavel.Core.Calc
                         bool heatOk2 = worstFeed.Ik1HotA == null || worstFeed.Ik1HotA.Value >= threshold.Value - 1e-9;
                         r.Checks.Add(new CheckLine
                         {
-                            Name = timeName + ", " + (j.ApparatusType.Length > 0 ? j.ApparatusType + " " : "kapcsolókészülék ") + (j.NominalA is double nm ? Num(nm, "0.##") + " A." : ""),
+                            Name = timeName + ", " + (j.ApparatusType.Length > 0 ? j.ApparatusType + " " : "kapcsolókészülék ") + (j.NominalA is double ratedA ? Num(ratedA, "0.##") + " A." : ""),
                             Value = valueExpr,
                             Limit = limitExpr,
                             Status = ok2 ? CheckStatus.Pass : CheckStatus.Fail,

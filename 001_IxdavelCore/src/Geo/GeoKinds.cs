@@ -60,7 +60,7 @@ namespace Ixdavel.Core.Geo
                     if (e.TryGetProperty("words", out var ws)) foreach (var w in ws.EnumerateArray()) g.Words.Add(w.GetString() ?? "");
                     k.Kinds.Add(g);
                 }
-                if (root.TryGetProperty("notNetwork", out var nn)) foreach (var w in nn.EnumerateArray()) k.NotNetwork.Add(w.GetString() ?? "");
+                if (root.TryGetProperty("notNetwork", out var notNetwork)) foreach (var w in notNetwork.EnumerateArray()) k.NotNetwork.Add(w.GetString() ?? "");
                 return k;
             }
         }

@@ -197,8 +197,8 @@ public sealed partial class KlReference
                     };
                     if (s.TryGetProperty(KlFields.ByCores, out var byCores) && byCores.ValueKind == JsonValueKind.Object)
                         foreach (var kv in byCores.EnumerateObject())
-                            if (int.TryParse(kv.Name, out var nc))
-                                rec.ByCores[nc] = (Num(kv.Value, KlFields.Diameter), Num(kv.Value, KlFields.Mass));
+                            if (int.TryParse(kv.Name, out var cores))
+                                rec.ByCores[cores] = (Num(kv.Value, KlFields.Diameter), Num(kv.Value, KlFields.Mass));
                     cd.Sizes.Add(rec);
                 }
                 cd.StandardSource = Str(c, KlFields.StandardSource);

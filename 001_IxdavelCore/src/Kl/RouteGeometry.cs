@@ -128,12 +128,12 @@ namespace Ixdavel.Core.Kl
             if (near.Count > 0)
             {
                 // промежутки между близкими участками внутри одного участка с допуском max(gapM, tolM)
-                foreach (var nr in RunsNear(axis, line, Math.Max(gapM, tolM), 0.5, 0.25))
+                foreach (var loose in RunsNear(axis, line, Math.Max(gapM, tolM), 0.5, 0.25))
                 {
                     // These are the tight (tolM) runs that fall inside one loose run, with 0.25 of
                     // slack for sample rounding. Each gap between consecutive tight runs becomes a
                     // span, widened by up to 0.5 into each run.
-                    var segs = near.Where(r => r.FromM >= nr.FromM - 0.25 && r.ToM <= nr.ToM + 0.25).OrderBy(r => r.FromM).ToList();
+                    var segs = near.Where(r => r.FromM >= loose.FromM - 0.25 && r.ToM <= loose.ToM + 0.25).OrderBy(r => r.FromM).ToList();
                     for (int i = 1; i < segs.Count; i++)
                         spans.Add((Math.Max(segs[i - 1].FromM, segs[i - 1].ToM - 0.5), Math.Min(segs[i].ToM, segs[i].FromM + 0.5), false));
                 }
@@ -245,13 +245,13 @@ namespace Ixdavel.Core.Kl
             for (int i = 0; i <= n; i++)
             {
                 if (along[i] != 2) continue;
-                double nb = double.MaxValue;
-                for (int k = 1; k <= slack && nb == double.MaxValue; k++)
+                double nearGap = double.MaxValue;
+                for (int k = 1; k <= slack && nearGap == double.MaxValue; k++)
                 {
-                    if (i - k >= 0 && along[i - k] == 1) nb = gapS[i - k];
-                    if (i + k <= n && along[i + k] == 1) nb = Math.Min(nb, gapS[i + k]);
+                    if (i - k >= 0 && along[i - k] == 1) nearGap = gapS[i - k];
+                    if (i + k <= n && along[i + k] == 1) nearGap = Math.Min(nearGap, gapS[i + k]);
                 }
-                if (nb == double.MaxValue || gapS[i] > 1.5 * nb + 0.1) vic[i] = 0;
+                if (nearGap == double.MaxValue || gapS[i] > 1.5 * nearGap + 0.1) vic[i] = 0;
             }
             var runs = new List<(double f, double t)>();
             int start = -1, last = -1;

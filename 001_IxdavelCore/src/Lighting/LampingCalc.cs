@@ -189,12 +189,12 @@ namespace Ixdavel.Core.Lighting
 
             int isym = I(2), mc = I(3), ng = I(5);
             // A negative lamp-set count is treated as none.
-            int nb = Math.Max(0, I(25));
+            int setCount = Math.Max(0, I(25));
             var lamps = new List<LampSet>();
             int idx = 26;
-            for (int i = 0; i < nb; i++)
-                lamps.Add(new LampSet { Count = I(idx + i), Type = S(idx + nb + i), FluxLm = At(idx + 2 * nb + i), PowerW = At(idx + 5 * nb + i) });
-            idx += 6 * nb;
+            for (int i = 0; i < setCount; i++)
+                lamps.Add(new LampSet { Count = I(idx + i), Type = S(idx + setCount + i), FluxLm = At(idx + 2 * setCount + i), PowerW = At(idx + 5 * setCount + i) });
+            idx += 6 * setCount;
             // Ten more fixed entries come before the C angles.
             idx += 10;
             var stored = new double[Math.Max(0, mc)];

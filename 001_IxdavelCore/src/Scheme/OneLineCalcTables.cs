@@ -35,10 +35,10 @@ public static class OneLineCalcTables
         // Walks from the target up to the root, which has no ParentId. Inserting at index 0 puts
         // the segment nearest the source first. A node with no segment is skipped, but the walk
         // still continues to its parent. A cycle in ParentId would never end.
-        while (cur != null && nodes.TryGetValue(cur, out var nd) && nd.ParentId != null)
+        while (cur != null && nodes.TryGetValue(cur, out var node) && node.ParentId != null)
         {
             if (segs.TryGetValue(cur, out var sg)) path.Insert(0, sg);
-            cur = nd.ParentId;
+            cur = node.ParentId;
         }
         return path;
     }

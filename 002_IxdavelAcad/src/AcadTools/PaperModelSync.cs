@@ -179,12 +179,12 @@ namespace AcadTools
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     foreach (var m in map) relink[m.Item1.Id] = m.Item2;
-                    foreach (var (f, np) in map)
+                    foreach (var (f, cloneId) in map)
                     {
                         // The original is erased only after its clone was committed. A failed
                         // clone therefore never loses the object.
                         tr.GetObject(f.Id, OpenMode.ForWrite).Erase();
-                        MoveEntity(tr, (Entity)tr.GetObject(np, OpenMode.ForWrite), f.ToModel!.Value); n++;
+                        MoveEntity(tr, (Entity)tr.GetObject(cloneId, OpenMode.ForWrite), f.ToModel!.Value); n++;
                     }
                     // Relinking runs after erasing and moving, in the same transaction, so
                     // references never end up pointing at erased originals in the saved state.
@@ -223,14 +223,14 @@ namespace AcadTools
                 var buf = new List<TypedValue>();
                 foreach (TypedValue tv in xr.Data)
                 {
-                    if (tv.TypeCode == (int)DxfCode.SoftPointerId && tv.Value is ObjectId oi && map.TryGetValue(oi, out ObjectId np))
-                    { buf.Add(new TypedValue((int)tv.TypeCode, np)); changed = true; continue; }
+                    if (tv.TypeCode == (int)DxfCode.SoftPointerId && tv.Value is ObjectId oi && map.TryGetValue(oi, out ObjectId newId))
+                    { buf.Add(new TypedValue((int)tv.TypeCode, newId)); changed = true; continue; }
                     // Only text of the form "key=value" with a non-empty key is relinked.
                     // Everything after the first '=' must match a handle exactly, ignoring case;
                     // otherwise the entry is copied unchanged.
                     if (tv.TypeCode == (int)DxfCode.Text && tv.Value is string s && s.IndexOf('=') is int k and > 0
-                        && emap.TryGetValue(s.Substring(k + 1), out string? ns))
-                    { buf.Add(new TypedValue((int)tv.TypeCode, s.Substring(0, k + 1) + ns)); changed = true; continue; }
+                        && emap.TryGetValue(s.Substring(k + 1), out string? newHandle))
+                    { buf.Add(new TypedValue((int)tv.TypeCode, s.Substring(0, k + 1) + newHandle)); changed = true; continue; }
                     buf.Add(tv);
                 }
                 // The xrecord is opened for write only when something actually changed, so
