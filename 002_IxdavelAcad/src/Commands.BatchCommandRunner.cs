@@ -20,30 +20,30 @@ public partial class Commands
 {
 	private sealed partial class PlacementApplier
 	{
-		internal Ixdavel.Acad.Ui.PlacementWindow.Result PlaceRoute(Ixdavel.Acad.Ui.PlacementWindow.Option my, double mz)
+		internal Ixdavel.Acad.Ui.PlacementWindow.Result PlaceRoute(Ixdavel.Acad.Ui.PlacementWindow.Option option, double manualM)
 		{
 			// These three settings are changed by ApplySelection just below. They are saved here
 			// and restored in the finally block, so a preview never leaves the project settings
 			// changed, even when placement throws.
-			bool na = s.ManualStep;
-			double nb = s.ManualStepM;
-			int? nc = s.StepSection;
-			Commands.ApplySelection(s, my, mz);
+			bool savedManualStep = s.ManualStep;
+			double savedManualStepM = s.ManualStepM;
+			int? savedStepSection = s.StepSection;
+			Commands.ApplySelection(s, option, manualM);
 			try
 			{
-				List<string> nd = new List<string>();
-				List<string> ne = new List<string>();
-				List<string> nf = new List<string>();
+				List<string> lockedNotes = new List<string>();
+				List<string> avoidNotes = new List<string>();
+				List<string> placeNotes = new List<string>();
 				List<Autodesk.AutoCAD.Geometry.Point3d> points;
-				PlacementResult nh;
-				List<string> ni;
+				PlacementResult placed;
+				List<string> lines;
 				using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
 				{
 					Commands.PoleToPointContext kY = new Commands.PoleToPointContext();
 					kY.context = this;
 					kY.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
-					nh = Drawing.PlacePoles(db, tr, routeId, s, true, first, out Ixdavel.Core.Reference.SpanLookup _, out string _, false, CollectAllKeptIds(), nd, ne, nf, CollectKeptIds());
-					points = nh.Poles.Select(kY.ToPoint3d).ToList();
+					placed = Drawing.PlacePoles(db, tr, routeId, s, true, first, out Ixdavel.Core.Reference.SpanLookup _, out string _, false, CollectAllKeptIds(), lockedNotes, avoidNotes, placeNotes, CollectKeptIds());
+					points = placed.Poles.Select(kY.ToPoint3d).ToList();
 					// The placement transaction is always aborted, so PlacePoles never leaves
 					// changes in the drawing. Only the computed points survive. They must be built
 					// before this line because ToPoint3d reads the polyline opened in this
@@ -91,23 +91,23 @@ public partial class Commands
 					tr2.Commit();
 				}
 				doc.Editor.UpdateScreen();
-				// Messages from nf come first. After them come one summary line for nd and one for
-				// ne, each added only when that list is not empty.
-				ni = new List<string>(nf);
-				if (nd.Count > 0)
+				// Messages from placeNotes come first. After them come one summary line for lockedNotes and one for
+				// avoidNotes, each added only when that list is not empty.
+				lines = new List<string>(placeNotes);
+				if (lockedNotes.Count > 0)
 				{
-					ni.Add(StringTable.DsR() + string.Join(StringTable.Fc(), nd) + StringTable.GetString203());
+					lines.Add(StringTable.DsR() + string.Join(StringTable.Fc(), lockedNotes) + StringTable.GetString203());
 				}
-				if (ne.Count > 0)
+				if (avoidNotes.Count > 0)
 				{
-					ni.Add(StringTable.ul() + string.Join(StringTable.GetString63(), from v in ne
+					lines.Add(StringTable.ul() + string.Join(StringTable.GetString63(), from v in avoidNotes
 						select DelegateCache.Instance.PrefixedText2(v)));
 				}
 				return new PlacementWindow.Result
 				{
-					Poles = nh.Poles.Count,
-					MaxSpanM = ((nh.Poles.Count > 1) ? nh.Poles.Max((PlacedPole v) => DelegateCache.Instance.SpanToNext(v)) : 0.0),
-					Text = string.Join(StringTable.GetString63(), ni)
+					Poles = placed.Poles.Count,
+					MaxSpanM = ((placed.Poles.Count > 1) ? placed.Poles.Max((PlacedPole v) => DelegateCache.Instance.SpanToNext(v)) : 0.0),
+					Text = string.Join(StringTable.GetString63(), lines)
 				};
 			}
 			catch (InvalidOperationException ex)
@@ -122,9 +122,9 @@ public partial class Commands
 			}
 			finally
 			{
-				s.ManualStep = na;
-				s.ManualStepM = nb;
-				s.StepSection = nc;
+				s.ManualStep = savedManualStep;
+				s.ManualStepM = savedManualStepM;
+				s.StepSection = savedStepSection;
 			}
 		}
 	}
@@ -135,12 +135,12 @@ public partial class Commands
 
 		public Commands.PlacementApplier context;
 
-		internal Autodesk.AutoCAD.Geometry.Point3d ToPoint3d(PlacedPole my)
+		internal Autodesk.AutoCAD.Geometry.Point3d ToPoint3d(PlacedPole pole)
 		{
 			// Pole coordinates are divided by context.mpu. For example, X = 12.5 with mpu 0.001
 			// gives 12500. Z is taken from the route's elevation, so the circles lie in the
 			// route's plane.
-			return new Autodesk.AutoCAD.Geometry.Point3d(my.Point.X / context.mpu, my.Point.Y / context.mpu, polyline.Elevation);
+			return new Autodesk.AutoCAD.Geometry.Point3d(pole.Point.X / context.mpu, pole.Point.Y / context.mpu, polyline.Elevation);
 		}
 	}
 
@@ -165,9 +165,9 @@ public partial class Commands
 	{
 		public PoleRecord pole3;
 
-		internal bool IsDifferentPole(PoleRecord my)
+		internal bool IsDifferentPole(PoleRecord pole)
 		{
-			return my.Id != pole3.Id;
+			return pole.Id != pole3.Id;
 		}
 	}
 
@@ -191,32 +191,32 @@ public partial class Commands
 
 		public Obvovio.Core.Sheets.NoteFacts facts;
 
-		internal bool IsUnmatchedSub(string my)
+		internal bool IsUnmatchedSub(string subKey)
 		{
-			Commands.KeyMatcher3 mz = new Commands.KeyMatcher3();
-			mz.key2 = my;
+			Commands.KeyMatcher3 matcher = new Commands.KeyMatcher3();
+			matcher.key2 = subKey;
 			// A sub with no catalog key counts as unmatched, except the eB key, which is never
 			// reported.
-			if (!catalog.Subs.Keys.Any(mz.MatchesKey))
+			if (!catalog.Subs.Keys.Any(matcher.MatchesKey))
 			{
-				return mz.key2 != StringTable.eB();
+				return matcher.key2 != StringTable.eB();
 			}
 			return false;
 		}
 
-		internal bool IsUnflagged(string my)
+		internal bool IsUnflagged(string key)
 		{
-			return !catalog.Flags.ContainsKey(my);
+			return !catalog.Flags.ContainsKey(key);
 		}
 
-		internal bool HoldsFor(Obvovio.Core.Sheets.NotePhrase my)
+		internal bool HoldsFor(Obvovio.Core.Sheets.NotePhrase phrase)
 		{
-			return Obvovio.Core.Sheets.Notes.Holds(my.When, facts);
+			return Obvovio.Core.Sheets.Notes.Holds(phrase.When, facts);
 		}
 
-		internal bool IsUnknownSub(string my)
+		internal bool IsUnknownSub(string subKey)
 		{
-			return !facts.Subs.ContainsKey(my);
+			return !facts.Subs.ContainsKey(subKey);
 		}
 	}
 
@@ -224,11 +224,11 @@ public partial class Commands
 	{
 		public string key2;
 
-		internal bool MatchesKey(string my)
+		internal bool MatchesKey(string catalogKey)
 		{
 			// Braces at either end are stripped before comparing, so a catalog key written as
 			// "{x}" matches "x".
-			return my.Trim('{', '}') == key2;
+			return catalogKey.Trim('{', '}') == key2;
 		}
 	}
 
@@ -236,21 +236,21 @@ public partial class Commands
 	{
 		public Autodesk.AutoCAD.DatabaseServices.Transaction transaction;
 
-		internal Autodesk.AutoCAD.DatabaseServices.ObjectId ResolveOwner(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+		internal Autodesk.AutoCAD.DatabaseServices.ObjectId ResolveOwner(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
 		{
-			string kind = Props.KindOf(transaction, my);
+			string kind = Props.KindOf(transaction, id);
 			// Objects of these two kinds are replaced by their owner. All other ids are returned
 			// unchanged.
 			if (kind != StringTable.Vo() && kind != StringTable.Text860())
 			{
-				return my;
+				return id;
 			}
-			return Props.Owner(transaction, my);
+			return Props.Owner(transaction, id);
 		}
 
-		internal string KindOfObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+		internal string KindOfObject(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
 		{
-			return Props.KindOf(transaction, my);
+			return Props.KindOf(transaction, id);
 		}
 	}
 
@@ -283,23 +283,23 @@ public partial class Commands
 			}
 		}
 
-		internal void RunStep(string my, Action mz)
+		internal void RunStep(string title, Action action)
 		{
-			Stopwatch na = Stopwatch.StartNew();
-			log.AppendLine(StringTable.afu() + my);
+			Stopwatch watch = Stopwatch.StartNew();
+			log.AppendLine(StringTable.afu() + title);
 			// The report is saved before the step runs as well as after it. If the step brings the
 			// host down, the file still names the step that was running.
 			SaveReport();
 			try
 			{
-				mz();
-				log.AppendLine(StringTable.DsS() + na.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + my + StringTable.DsT());
+				action();
+				log.AppendLine(StringTable.DsS() + watch.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + title + StringTable.DsT());
 			}
 			catch (System.Exception ex)
 			{
 				int num = failed;
 				failed = num + 1;
-				log.AppendLine(StringTable.DsS() + na.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + my + StringTable.Dst() + ex.GetType().Name + StringTable.mV() + ex.Message + StringTable.GetString63() + ex.StackTrace?.Split('\n').FirstOrDefault((string x) => DelegateCache.Instance.ContainsAnyMarker4(x))?.Trim());
+				log.AppendLine(StringTable.DsS() + watch.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + title + StringTable.Dst() + ex.GetType().Name + StringTable.mV() + ex.Message + StringTable.GetString63() + ex.StackTrace?.Split('\n').FirstOrDefault((string x) => DelegateCache.Instance.ContainsAnyMarker4(x))?.Trim());
 			}
 			SaveReport();
 		}

@@ -41,15 +41,15 @@ public partial class Commands
                 if (tr.GetObject(entId, OpenMode.ForRead) is not BlockReference br) continue;
                 // A modified dynamic block points to an anonymous record, so its name is taken
                 // from the dynamic definition to match the name the user gave.
-                var nm = ((BlockTableRecord)tr.GetObject(
+                var blockName = ((BlockTableRecord)tr.GetObject(
                     br.IsDynamicBlock ? br.DynamicBlockTableRecord : br.BlockTableRecord, OpenMode.ForRead)).Name;
-                if (!fwNames.Contains(nm)) continue;
+                if (!fwNames.Contains(blockName)) continue;
                 try
                 {
                     // GeometricExtents can throw, for example on an empty block. Such references
                     // are skipped.
                     var ge = br.GeometricExtents;
-                    sb.AppendLine($"FWBLOCK {nm} layout={((Layout)tr.GetObject(btr.LayoutId, OpenMode.ForRead)).LayoutName} size={FormatWithDigits(ge.MaxPoint.X - ge.MinPoint.X)}x{FormatWithDigits(ge.MaxPoint.Y - ge.MinPoint.Y)}mm scale={FormatWithDigits(br.ScaleFactors.X)}");
+                    sb.AppendLine($"FWBLOCK {blockName} layout={((Layout)tr.GetObject(btr.LayoutId, OpenMode.ForRead)).LayoutName} size={FormatWithDigits(ge.MaxPoint.X - ge.MinPoint.X)}x{FormatWithDigits(ge.MaxPoint.Y - ge.MinPoint.Y)}mm scale={FormatWithDigits(br.ScaleFactors.X)}");
                 }
                 catch { }
             }
@@ -72,11 +72,11 @@ public partial class Commands
                 {
                     if (entId.ObjectClass.DxfName != StringTable.BlockReferenceDxfName()) continue;
                     if (tr.GetObject(entId, OpenMode.ForRead) is not BlockReference br) continue;
-                    var nm = ((BlockTableRecord)tr.GetObject(
+                    var blockName = ((BlockTableRecord)tr.GetObject(
                         br.IsDynamicBlock ? br.DynamicBlockTableRecord : br.BlockTableRecord, OpenMode.ForRead)).Name;
                     // The first match in block-table order is used. Other instances with the same
                     // name are ignored.
-                    if (nm != name) continue;
+                    if (blockName != name) continue;
                     best = br; bestLayout = ((Layout)tr.GetObject(btr.LayoutId, OpenMode.ForRead)).LayoutName;
                     break;
                 }

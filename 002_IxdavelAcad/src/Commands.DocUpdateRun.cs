@@ -35,13 +35,13 @@ namespace Ixdavel.Acad
             // frames.
             Tables.ConvertOldSheetFrames(db);
 
-            var my = BuildItems(db, set);
+            var items = BuildItems(db, set);
             ObjectId justOne = ObjectId.Null;
             List<ReportItem> chosen;
             if (picked != null)
             {
                 // If the selection touches several items, the first in list order wins.
-                var hitU = my.FirstOrDefault(z => z.Ids.Intersect(picked).Any());
+                var hitU = items.FirstOrDefault(z => z.Ids.Intersect(picked).Any());
                 if (hitU == null) { Report(Strings.UpdNotZone); return; }
                 if (!hitU.Actionable) { Report(Strings.UpdItem + hitU.Title + Strings.UpdIs + hitU.Status + Strings.UpdManual); return; }
                 // In the console, old items and items carrying a hand-edit warning are built
@@ -63,39 +63,39 @@ namespace Ixdavel.Acad
                 UpdKeysNext = null;
                 // With no keys, every actionable item is taken. The changed keyword takes
                 // actionable changed items. Anything else is read as a list of state numbers.
-                chosen = keys == null ? my.Where(z => z.Actionable).ToList()
-                    : keys == Strings.UpdChanged ? my.Where(z => z.Actionable && z.State == UpdateState.Stale).ToList()
-                    : my.Where(z => keys.Split(',', ';', ' ').Select(t => t.Trim())
+                chosen = keys == null ? items.Where(z => z.Actionable).ToList()
+                    : keys == Strings.UpdChanged ? items.Where(z => z.Actionable && z.State == UpdateState.Stale).ToList()
+                    : items.Where(z => keys.Split(',', ';', ' ').Select(t => t.Trim())
                                        .Contains(((int)z.State).ToString())).ToList();
             }
             else
             {
-                var rows = my.Select(z => new Ixdavel.Acad.Ui.UpdateDocsWindow.DocRow
+                var rows = items.Select(z => new Ixdavel.Acad.Ui.UpdateDocsWindow.DocRow
                 {
                     Group = z.Group, Title = z.Title, How = z.How, Status = z.Status, Kind = z.Kind,
                     HandWarn = z.HandWarn, Checked = z.Checked, Enabled = z.Actionable
                 }).ToList();
                 if (rows.All(r => !r.Enabled))
                 {
-                    Report(Strings.UpdNoneNow + (my.Count <= 2 ? Strings.UpdChooseAll : ""));
+                    Report(Strings.UpdNoneNow + (items.Count <= 2 ? Strings.UpdChooseAll : ""));
                     return;
                 }
                 var picker = new Ixdavel.Acad.Ui.UpdateDocsWindow(
                     Strings.UpdWhatUpdate + Path.GetFileNameWithoutExtension(db.Filename) + Strings.UpdBracket, rows);
                 if (Modal.Show(picker) != true)
                 {
-                    // Rows map one-to-one onto my, so the row index is also an index into my.
-                    if (picker.ShowRow >= 0) ZoomToEntities(ed, db, my[picker.ShowRow]);
+                    // Rows map one-to-one onto items, so the row index is also an index into items.
+                    if (picker.ShowRow >= 0) ZoomToEntities(ed, db, items[picker.ShowRow]);
                     return;
                 }
-                chosen = picker.Chosen.Select(i => my[i]).ToList();
+                chosen = picker.Chosen.Select(i => items[i]).ToList();
             }
 
             var report = new List<UpdateReport>();
             var notes = new List<string>();
             // The first Info item's Apply (the calculation summary's) runs before the chosen items on every run that wasn't
             // started from a selection, whether or not it was chosen.
-            var corr = my.FirstOrDefault(z => z.State == UpdateState.Info);
+            var corr = items.FirstOrDefault(z => z.State == UpdateState.Info);
             if (corr != null && corr.Apply != null && picked == null)
                 corr.Apply(db, set, report, notes);
             // Apply callbacks add leftover frames to this list. It is taken and reset in finally,
@@ -146,7 +146,7 @@ namespace Ixdavel.Acad
                     }
             }
 
-            var manual = my.Where(DelegateCache.Instance.IsHandOrUnknownState).ToList();
+            var manual = items.Where(DelegateCache.Instance.IsHandOrUnknownState).ToList();
             if (manual.Count > 0 && picked == null)
                 report.Add(new UpdateReport { Title = Strings.UpdAlsoInTitle,
                     Lines = manual.Select(z => new UpdateLine { Text = z.Title + Strings.UpdColon + z.Status }).ToList() });

@@ -366,24 +366,24 @@ public partial class Commands
 			return x.First().Item1;
 		}
 
-		internal bool IsNamedLine(KlLineRecord my)
+		internal bool IsNamedLine(KlLineRecord line)
 		{
-			return my.Name == StringTable.aIK();
+			return line.Name == StringTable.aIK();
 		}
 
-		internal bool ContainsMarker5(string my)
+		internal bool ContainsMarker5(string text)
 		{
-			return my.Contains(StringTable.CachedString17731());
+			return text.Contains(StringTable.CachedString17731());
 		}
 
-		internal bool HasKeyPrefix(ReportItem my)
+		internal bool HasKeyPrefix(ReportItem item)
 		{
-			return my.Key.StartsWith(StringTable.bXC(), StringComparison.Ordinal);
+			return item.Key.StartsWith(StringTable.bXC(), StringComparison.Ordinal);
 		}
 
-		internal bool IsOldKey(ReportItem my)
+		internal bool IsOldKey(ReportItem item)
 		{
-			return my.Key == _updOldKey;
+			return item.Key == _updOldKey;
 		}
 	}
 }

@@ -19,9 +19,9 @@ public partial class Commands
     /// </summary>
     internal static void RunCheckReport(Database db, StringBuilder log, Action<bool, string> check)
     {
-        var nb = new CableReportBuilder { SourceDatabase = db, Settings = ProjectSettings.Load(db) };
-        var s = nb.Settings;
-        var nc = s.ToUnits(4);
+        var builder = new CableReportBuilder { SourceDatabase = db, Settings = ProjectSettings.Load(db) };
+        var s = builder.Settings;
+        var offset = s.ToUnits(4);
         ObjectId net0Id, net1Id;
         string net0Before, net1Text;
         string poleNumber;
@@ -35,13 +35,13 @@ public partial class Commands
             net1Id = allLines.First(PoleLayout.IsLine).Id;
             foreach (var root in new[] { net0Id, net1Id })
             foreach (var net in EnDims.NetOf(tr, allLines, allLines.First(l => l.Id == root), allPoles, s))
-                EnDims.Draw(db, tr, net, allPoles, s, nc);
+                EnDims.Draw(db, tr, net, allPoles, s, offset);
             tr.Commit();
         }
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            net0Before = nb.BuildReport(tr, net0Id, out var net0Ok);
-            net1Text = nb.BuildReport(tr, net1Id, out var net1Ok);
+            net0Before = builder.BuildReport(tr, net0Id, out var net0Ok);
+            net1Text = builder.BuildReport(tr, net1Id, out var net1Ok);
             var line1 = PoleLayout.AllLines(db, tr).First(PoleLayout.IsLine);
             var textCount = EnDims.Texts(db, tr, line1.Id).Count;
             var poleCount = PoleLayout.PolesOn(tr, line1, PoleLayout.AllPoles(db, tr), s).Count;
@@ -74,10 +74,10 @@ public partial class Commands
         {
             var poles = PoleLayout.PolesOn(tr, CableLayout.ReadLine(tr, net1Id), PoleLayout.AllPoles(db, tr), s);
             spanAfter = poles[5].Item2 - poles[4].Item2;
-            var labels = nb.BuildReport(tr, net1Id, out var ok);
+            var labels = builder.BuildReport(tr, net1Id, out var ok);
             // The 4–5 span must shrink by exactly 4 m, and the rebuilt labels must show the new
             // 4–5 and 5–6 spans.
-            check(ok && Math.Abs(spanBefore - spanAfter - 4) < 1e-06 && nb.CollectSortedTexts(tr, net1Id).Contains(App.Num(spanAfter)) && nb.CollectSortedTexts(tr, net1Id).Contains(App.Num(poles[6].Item2 - poles[5].Item2)), $"{poleNumber}: предельные габариты очищены (NET_1: {App.Num(spanBefore)} → {App.Num(spanAfter)}); подписи перестроены: {labels}");
+            check(ok && Math.Abs(spanBefore - spanAfter - 4) < 1e-06 && builder.CollectSortedTexts(tr, net1Id).Contains(App.Num(spanAfter)) && builder.CollectSortedTexts(tr, net1Id).Contains(App.Num(poles[6].Item2 - poles[5].Item2)), $"{poleNumber}: предельные габариты очищены (NET_1: {App.Num(spanBefore)} → {App.Num(spanAfter)}); подписи перестроены: {labels}");
             tr.Commit();
         }
         using (var tr = db.TransactionManager.StartTransaction())
@@ -92,7 +92,7 @@ public partial class Commands
         SyncProject(db, s);
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var after = nb.BuildReport(tr, net0Id, out var ok);
+            var after = builder.BuildReport(tr, net0Id, out var ok);
             check(ok && after != net0Before, "тесты не меняют габариты: перестроена только разметка — " + moveNote + " NET_0: " + net0Before + " → " + after);
             moveNote = moveNote + " " + after;
             tr.Commit();
@@ -103,7 +103,7 @@ public partial class Commands
         SyncSpanMarks(db, !spanLabels);
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var text = nb.BuildReport(tr, net0Id, out var ok);
+            var text = builder.BuildReport(tr, net0Id, out var ok);
             check(ok, "без подписей пролётов размеры по своим форматам: " + text);
             tr.Commit();
         }

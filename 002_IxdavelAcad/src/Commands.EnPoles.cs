@@ -20,32 +20,32 @@ namespace Ixdavel.Acad
         /// on). Position, rotation, line, number and phase are left unset, so the copy can serve as
         /// a template for new poles.
         /// </summary>
-        static EnPoleRecord ClonePole(EnPoleRecord my) => new()
+        static EnPoleRecord ClonePole(EnPoleRecord source) => new()
         {
-            Series = my.Series,
-            HeightM = my.HeightM,
-            Bracket = my.Bracket,
-            Foundation = my.Foundation,
-            Panel = my.Panel,
-            LampW = my.LampW,
-            CosPhi = my.CosPhi,
-            RiseM = my.RiseM,
-            Lamp = my.Lamp,
-            LampWManual = my.LampWManual,
-            CosManual = my.CosManual,
-            LampInfo = my.LampInfo
+            Series = source.Series,
+            HeightM = source.HeightM,
+            Bracket = source.Bracket,
+            Foundation = source.Foundation,
+            Panel = source.Panel,
+            LampW = source.LampW,
+            CosPhi = source.CosPhi,
+            RiseM = source.RiseM,
+            Lamp = source.Lamp,
+            LampWManual = source.LampWManual,
+            CosManual = source.CosManual,
+            LampInfo = source.LampInfo
         };
 
         /// <summary>
         /// Returns null when the dialog is cancelled. Otherwise the result becomes the template
         /// that the next call pre-fills.
         /// </summary>
-        static EnPoleRecord CreatePole(ProjectSettings s, KlLineRecord my)
+        static EnPoleRecord CreatePole(ProjectSettings s, KlLineRecord line)
         {
             // The first call in a session starts from a blank pole with the reference cable rise.
             // Later calls start from the last confirmed design.
             var d = ClonePole(_enTemplate ?? new EnPoleRecord { RiseM = PoleLayout.Reference.CableRiseDefaultM });
-            if (!ShowPoleDialog(d, 0, my, s)) return null;
+            if (!ShowPoleDialog(d, 0, line, s)) return null;
             // A separate copy is stored so that later edits to the returned record do not change
             // the stored template.
             _enTemplate = ClonePole(d);

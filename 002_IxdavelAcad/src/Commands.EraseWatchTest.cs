@@ -47,8 +47,8 @@ public partial class Commands
         /// </summary>
         internal void Run()
         {
-            Point3d my, mz;
-            double na;
+            Point3d groundPos, polePos;
+            double lampRotation;
             using (var tr = Database.TransactionManager.StartTransaction())
             {
                 var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Database), OpenMode.ForWrite);
@@ -88,12 +88,12 @@ public partial class Commands
                     StringTable.LoadString17070() + (lampC.IsNull ? StringTable.FB() : StringTable.afM()));
 
                 var moved = (BlockReference)tr.GetObject(groundC, OpenMode.ForWrite);
-                // Offsets the ground label from where the sync placed it. my and mz keep the label
+                // Offsets the ground label from where the sync placed it. groundPos and polePos keep the label
                 // and pole positions so a later pass can check that this offset survives a pole
                 // move.
                 moved.Position += new Vector3d(2 * Height, Height, 0);
-                my = moved.Position;
-                mz = ((BlockReference)tr.GetObject(poleId, OpenMode.ForRead)).Position;
+                groundPos = moved.Position;
+                polePos = ((BlockReference)tr.GetObject(poleId, OpenMode.ForRead)).Position;
                 ((BlockReference)tr.GetObject(lampC, OpenMode.ForWrite)).Rotation += Math.PI / 6;
                 tr.Commit();
             }
@@ -106,7 +106,7 @@ public partial class Commands
                 var ep = Drawing.ReadPole(tr, poleId);
                 // Kept so the pass after erase and restore can check that the lamp label keeps
                 // this rotation.
-                na = lb.Rotation;
+                lampRotation = lb.Rotation;
                 // The lamp label sits 90 degrees off the lamp direction. IEEERemainder folds the
                 // difference into [-pi, pi], so rotation 5pi/2 with LampDir 2pi gives 0.
                 var dr = Math.Abs(Math.IEEERemainder(
@@ -114,7 +114,7 @@ public partial class Commands
                 // After reporting, the pole moves 2 units along X so the next pass can test
                 // whether the ground label follows.
                 row(StringTable.Dtp(), StringTable.Dtr(), StringTable.DtS(),
-                    (gb.Position.DistanceTo(my) < 1e-6 ? StringTable.Dla() : StringTable.Dts()) +
+                    (gb.Position.DistanceTo(groundPos) < 1e-6 ? StringTable.Dla() : StringTable.Dts()) +
                     StringTable.Fc() + (dr < 1e-6 ? StringTable.Dtt() : StringTable.DtT()));
                 ((BlockReference)tr.GetObject(poleId, OpenMode.ForWrite)).Position
                     += new Vector3d(Settings.ToUnits(2), 0, 0);
@@ -129,12 +129,12 @@ public partial class Commands
                 // dv is the label offset before the pole move and dp the offset after. Equal
                 // offsets mean the label followed and kept the manual offset, e.g. dv (4, 2) with
                 // dp (4, 2).
-                var dv = my - mz;
+                var dv = groundPos - polePos;
                 var dp = gb.Position - pb;
                 string result;
                 // An unmoved pole is reported on its own, since comparing offsets would then prove
                 // nothing.
-                if (pb.DistanceTo(mz) < 1e-6)
+                if (pb.DistanceTo(polePos) < 1e-6)
                     result = StringTable.DtV();
                 else if ((dv - dp).Length < 1e-6)
                     result = StringTable.Dtu();
@@ -225,7 +225,7 @@ public partial class Commands
                     StringTable.Fc() + ground +
                     StringTable.Fc() + (up.Lamp ? StringTable.afM() : StringTable.FB()) +
                     StringTable.DUb() + (lb != null && Math.Abs(Math.IEEERemainder(
-                        lb.Rotation - na, Math.PI * 2)) < 1e-6 ? StringTable.bVq() : StringTable.DUC()) +
+                        lb.Rotation - lampRotation, Math.PI * 2)) < 1e-6 ? StringTable.bVq() : StringTable.DUC()) +
                     StringTable.Fc() + (up.Installations.Any(i => i.Key == StringTable.bQW())
                         ? StringTable.afM() : StringTable.FB()) +
                     StringTable.Fc() + (notes.Any(DelegateCache.Instance.ContainsMarkerG)

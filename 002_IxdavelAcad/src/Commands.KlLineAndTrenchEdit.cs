@@ -173,10 +173,10 @@ namespace Ixdavel.Acad
 					try { CableLayout.UpdateLabels(db, tr2, set, false); }
 					catch (Exception e) { ErrorLog.Note(e, "подпись после правки трассы", "Kl"); }
 					// The shown name is taken inside the transaction, before commit.
-					string nm = CableLayout.TrenchShown(db, tr2, set, tr3);
+					string trenchName = CableLayout.TrenchShown(db, tr2, set, tr3);
 					tr2.Commit();
-					App.Message("Траншея " + nm + " записана." + (ret.Count > 0 ? " Уложены по ВОЛС: " + string.Join(", ", ret) + "." : ""));
-					if (ret.Count > 0) Report($"Траншея {nm}: ВОЛС {string.Join(", ", ret)} уложены по свойству ВОЛС в значение ВОЛС приказа 339 п. 30б — проверьте разводку ТА.");
+					App.Message("Траншея " + trenchName + " записана." + (ret.Count > 0 ? " Уложены по ВОЛС: " + string.Join(", ", ret) + "." : ""));
+					if (ret.Count > 0) Report($"Траншея {trenchName}: ВОЛС {string.Join(", ", ret)} уложены по свойству ВОЛС в значение ВОЛС приказа 339 п. 30б — проверьте разводку ТА.");
 				}
 				return;
 			}
@@ -258,9 +258,9 @@ namespace Ixdavel.Acad
 				List<string> ret = want ? CableLayout.LayMembersOnAxis(tr, tren, set) : new List<string>();
 				try { CableLayout.UpdateLabels(db, tr, set, false); }
 				catch (Exception e) { ErrorLog.Note(e, "подпись после правки трассы", "Kl"); }
-				string nm = CableLayout.TrenchShown(db, tr, set, tren);
+				string trenchName = CableLayout.TrenchShown(db, tr, set, tren);
 				tr.Commit();
-				App.Message($"Траншея {nm} записана: {tren.Settings.Summary(set, CableLayout.Reference.Norms)}." + (ret.Count > 0 ? " Уложены по ВОЛС: " + string.Join(", ", ret) + "." : ""));
+				App.Message($"Траншея {trenchName} записана: {tren.Settings.Summary(set, CableLayout.Reference.Norms)}." + (ret.Count > 0 ? " Уложены по ВОЛС: " + string.Join(", ", ret) + "." : ""));
 			}
 			else
 			{

@@ -14,41 +14,41 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    private static string GroundDepthNote(double? my)
+    private static string GroundDepthNote(double? requested)
     {
         // A null depth falls back to the reference ground value when it is a positive integer,
         // otherwise to 15; a negative value gets the empty-string prefix instead of the normal
         // one.
-        double mz = my ?? (CableLayout.Reference.Ampacity?.GroundC is double na && na > 0 && na % 1 == 0 ? na : 15);
-        return (mz >= 0 ? StringTable.Text1012() : StringTable.GetString30()) + App.Num(mz, StringTable.UnitSuffix());
+        double depth = requested ?? (CableLayout.Reference.Ampacity?.GroundC is double groundC && groundC > 0 && groundC % 1 == 0 ? groundC : 15);
+        return (depth >= 0 ? StringTable.Text1012() : StringTable.GetString30()) + App.Num(depth, StringTable.UnitSuffix());
     }
 
-    private static void SyncDrawingLayers(Db.Database my, ProjectSettings mz)
+    private static void SyncDrawingLayers(Db.Database db, ProjectSettings settings)
     {
         try
         {
             // The label block is ensured only when no transaction is open, before this method
             // starts its own.
-            if (my.TransactionManager.NumberOfActiveTransactions == 0)
+            if (db.TransactionManager.NumberOfActiveTransactions == 0)
             {
-                Labels.EnsureBlock(my);
+                Labels.EnsureBlock(db);
             }
 
-            using Transaction na = my.TransactionManager.StartTransaction();
+            using Transaction tr = db.TransactionManager.StartTransaction();
             // In console runs, the environment flag turns label masks on in the caller's settings
             // object, not a copy, so the change outlives this call.
             if (App.IsConsole && Environment.GetEnvironmentVariable(StringTable.ConsoleFlagVariable()) == StringTable.GetString13())
             {
-                mz.LabelMasks = true;
+                settings.LabelMasks = true;
             }
 
             // The sync steps share one transaction and commit together. Mask sync runs last, after
             // the steps that place or fix labels.
-            CableLayout.Sync(my, na, mz);
-            GroundDevice.Sync(my, na, mz);
-            SignLabels.Fix(my, na, mz);
-            LabelMasks.Sync(my, na, mz);
-            na.Commit();
+            CableLayout.Sync(db, tr, settings);
+            GroundDevice.Sync(db, tr, settings);
+            SignLabels.Fix(db, tr, settings);
+            LabelMasks.Sync(db, tr, settings);
+            tr.Commit();
         }
         catch (System.Exception ex)
         {
@@ -58,10 +58,10 @@ public partial class Commands
         }
     }
 
-    private static List<string> BindLineEnds(Db.Database my, Db.Transaction mz, Polyline na, KlLineRecord nb, ProjectSettings nc) => CableLayout.BindEnds(my, mz, na, nb, nc, false);
+    private static List<string> BindLineEnds(Db.Database db, Db.Transaction tr, Polyline pl, KlLineRecord line, ProjectSettings settings) => CableLayout.BindEnds(db, tr, pl, line, settings, false);
 
-    private static bool EditLineSettings(Db.Database my, Db.Transaction mz, KlLineRecord na, double nb,
-        ProjectSettings nc, KlPlan? plan)
+    private static bool EditLineSettings(Db.Database db, Db.Transaction tr, KlLineRecord lineRecord, double lengthM,
+        ProjectSettings settings, KlPlan? plan)
     {
         // In console runs no dialog is shown and the edit counts as accepted.
         if (App.IsConsole)
@@ -69,12 +69,12 @@ public partial class Commands
             return true;
         }
 
-        KlLineRecord line = na;
-        Polyline pl = (Polyline)mz.GetObject(line.Id, OpenMode.ForRead);
-        CableLayout.BindEnds(my, mz, pl, line, nc, true);
+        KlLineRecord line = lineRecord;
+        Polyline pl = (Polyline)tr.GetObject(line.Id, OpenMode.ForRead);
+        CableLayout.BindEnds(db, tr, pl, line, settings, true);
         // Candidate peers exclude this line and any line whose name equals this line's, so the
         // current name stays allowed.
-        List<KlLineRecord> others = CableLayout.AllLines(my, mz).Where(x => x.Id != line.Id && !x.Name.SequenceEqual(line.Name)).ToList();
+        List<KlLineRecord> others = CableLayout.AllLines(db, tr).Where(x => x.Id != line.Id && !x.Name.SequenceEqual(line.Name)).ToList();
         List<(string name, string cable)> peers = others.Select(x => (x.Name, x.CableText(CableLayout.Reference))).ToList();
         string place = StringTable.GetString30();
         string nref = StringTable.GetString30();
@@ -85,34 +85,34 @@ public partial class Commands
             place = string.Join(StringTable.ListSeparator(), from seg in ll.Pieces
                                             group seg by seg.Laying.Kind ?? Ixdavel.Core.Kl.LayingKinds.Ground into g
                                             select g.Key + " " + JoinRanges(g.Select(s => s.Length)));
-            string noCalc = CableLayout.NoCalcReason(mz, plan, line);
+            string noCalc = CableLayout.NoCalcReason(tr, plan, line);
             // A no-calculation reason takes priority. Otherwise only the text after the first ':'
             // of the wire is kept, so "A: B" gives "B". Without a ':' the whole string is kept.
             nref = noCalc.Length > 0
                 ? StringTable.NoCalcPrefix() + noCalc + StringTable.NoCalcSuffix()
-                : CableLayout.WireFor(plan, line, nc, out string wire) is { } wn
+                : CableLayout.WireFor(plan, line, settings, out string wire) is { } wn
                     ? wire[(wire.IndexOf(':') + 1)..].Trim() : wire;
         }
 
         List<string> gaps = new();
-        double? gapA = CableLayout.EndGapM(my, mz, pl, line.StartId, true, nc);
+        double? gapA = CableLayout.EndGapM(db, tr, pl, line.StartId, true, settings);
         if (gapA is { } ga)
         {
-            gaps.Add(StringTable.StartGapPrefix() + App.Num(ga, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()));
+            gaps.Add(StringTable.StartGapPrefix() + App.Num(ga, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(tr, line.StartId, StringTable.GetString30()));
         }
 
-        double? gapB = CableLayout.EndGapM(my, mz, pl, line.EndId, false, nc);
+        double? gapB = CableLayout.EndGapM(db, tr, pl, line.EndId, false, settings);
         if (gapB is { } gb)
         {
-            gaps.Add(StringTable.EndGapPrefix() + App.Num(gb, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()));
+            gaps.Add(StringTable.EndGapPrefix() + App.Num(gb, StringTable.GapUnit()) + StringTable.PartSeparator() + CableLayout.TerminalText(tr, line.EndId, StringTable.GetString30()));
         }
 
         Ui.KlLineWindow wnd = new(
             line,
             CableLayout.Reference,
-            CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()),
-            CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()),
-            nb,
+            CableLayout.TerminalText(tr, line.StartId, StringTable.GetString30()),
+            CableLayout.TerminalText(tr, line.EndId, StringTable.GetString30()),
+            lengthM,
             peers,
             CableLayout.HandleOf(line.ReserveId),
             place,
@@ -120,8 +120,8 @@ public partial class Commands
             string.Join(StringTable.ListSeparator(), gaps));
         if (plan != null)
         {
-            VruRecord? v1 = DistributionBoard.Read(mz, line.EndId);
-            VruRecord? v2 = DistributionBoard.Read(mz, line.StartId);
+            VruRecord? v1 = DistributionBoard.Read(tr, line.EndId);
+            VruRecord? v2 = DistributionBoard.Read(tr, line.StartId);
             int slots = v1 != null ? CableLayout.GetLinesAtVru(plan, v1.Id).Count : 0;
             int auto = 0;
             // The automatic slot matters only when two or more lines meet at the end board.
@@ -154,7 +154,7 @@ public partial class Commands
         {
             // Warnings are collected only when the board input, its source or the cable text
             // changed.
-            string? vru = CollectWarnings(my, null, cableChanged);
+            string? vru = CollectWarnings(db, null, cableChanged);
             if (vru != null)
             {
                 App.Message(vru);
@@ -169,7 +169,7 @@ public partial class Commands
         // pair is category I.
         if (!line.ReserveId.IsNull && (line.ReserveId != oldReserve || CableLayout.PairCatI(line, partner)))
         {
-            ResolveReservePair(my, mz, line, nc);
+            ResolveReservePair(db, tr, line, settings);
         }
 
         if (wnd.ClearLaying)
@@ -179,11 +179,11 @@ public partial class Commands
 
         if (wnd.Rebind)
         {
-            List<string> rebound = CableLayout.BindEnds(my, mz, pl, line, nc, false);
+            List<string> rebound = CableLayout.BindEnds(db, tr, pl, line, settings, false);
             App.Message(StringTable.RebindPrefix() + line.Name + StringTable.RebindAfterName()
-                + (line.StartId.IsNull ? StringTable.StartUnbound() : StringTable.StartBoundPrefix() + CableLayout.TerminalText(mz, line.StartId, StringTable.GetString30()))
+                + (line.StartId.IsNull ? StringTable.StartUnbound() : StringTable.StartBoundPrefix() + CableLayout.TerminalText(tr, line.StartId, StringTable.GetString30()))
                 + StringTable.GetString223()
-                + (line.EndId.IsNull ? StringTable.EndUnbound() : StringTable.EndBoundPrefix() + CableLayout.TerminalText(mz, line.EndId, StringTable.GetString30()))
+                + (line.EndId.IsNull ? StringTable.EndUnbound() : StringTable.EndBoundPrefix() + CableLayout.TerminalText(tr, line.EndId, StringTable.GetString30()))
                 + StringTable.GetString203()
                 + (rebound.Count > 0 ? StringTable.GetString53() + string.Join(StringTable.ListSeparator(), rebound) + StringTable.GetString203() : StringTable.GetString30()));
         }
@@ -191,11 +191,11 @@ public partial class Commands
         return true;
     }
 
-    internal static void ReassignTrenchPins(Db.Database my, ProjectSettings mz, ObjectId na, ObjectId nb)
+    internal static void ReassignTrenchPins(Db.Database db, ProjectSettings settings, ObjectId pinnedId, ObjectId addedId)
     {
-        using Transaction tr = my.TransactionManager.StartTransaction();
-        KlPlan plan = CableLayout.Plan(my, tr, mz);
-        foreach (TrenchRecord n1 in CableLayout.AllTrenches(my, tr, mz).Where(t => t.Pins.ContainsKey(na)))
+        using Transaction tr = db.TransactionManager.StartTransaction();
+        KlPlan plan = CableLayout.Plan(db, tr, settings);
+        foreach (TrenchRecord n1 in CableLayout.AllTrenches(db, tr, settings).Where(t => t.Pins.ContainsKey(pinnedId)))
         {
             TrenchRecord? tp2 = CableLayout.ReadTrench(tr, n1.Id);
             if (tp2 == null)
@@ -203,32 +203,32 @@ public partial class Commands
                 continue;
             }
 
-            // The slot comes from the freshly read trench. If it no longer pins na, the plan's
-            // slot is used, and nb gets the same slot as na.
-            int slot = tp2.Pins.TryGetValue(na, out int s) ? s : plan.SlotOf(CableLayout.HandleOf(n1.Id), CableLayout.HandleOf(na));
-            tp2.Pins[na] = slot;
-            tp2.Pins[nb] = slot;
+            // The slot comes from the freshly read trench. If it no longer pins pinnedId, the plan's
+            // slot is used, and addedId gets the same slot as pinnedId.
+            int slot = tp2.Pins.TryGetValue(pinnedId, out int s) ? s : plan.SlotOf(CableLayout.HandleOf(n1.Id), CableLayout.HandleOf(pinnedId));
+            tp2.Pins[pinnedId] = slot;
+            tp2.Pins[addedId] = slot;
             CableLayout.WriteTrench(tr, tp2, false);
         }
 
         tr.Commit();
     }
 
-    internal static bool ResolveReservePair(Db.Database my, Db.Transaction mz, KlLineRecord na, ProjectSettings nb,
-        int? nc = null)
+    internal static bool ResolveReservePair(Db.Database db, Db.Transaction tr, KlLineRecord lineRecord, ProjectSettings settings,
+        int? presetChoice = null)
     {
-        KlLineRecord line = na;
-        KlLineRecord? pair = CableLayout.ReadLine(mz, line.ReserveId);
+        KlLineRecord line = lineRecord;
+        KlLineRecord? pair = CableLayout.ReadLine(tr, line.ReserveId);
         if (pair == null
-            || mz.GetObject(line.Id, OpenMode.ForRead) is not Polyline pl
-            || mz.GetObject(pair.Id, OpenMode.ForRead) is not Polyline pp)
+            || tr.GetObject(line.Id, OpenMode.ForRead) is not Polyline pl
+            || tr.GetObject(pair.Id, OpenMode.ForRead) is not Polyline pp)
         {
             return false;
         }
 
         Ixdavel.Core.Kl.KlNorms norms = CableLayout.Reference.Norms;
         // Lengths in drawing units are multiplied by f to get metres; a missing factor means 1.
-        double f = nb.MetersPerUnit ?? 1;
+        double f = settings.MetersPerUnit ?? 1;
         // Norm distances that are unset or non-positive fall back to 1 m and 0.5 m for cramped
         // conditions.
         double hc = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
@@ -237,41 +237,41 @@ public partial class Commands
         // reserve, sampled every 0.25 m; the 5 m at either end, where the pair meets anyway, are
         // skipped and stretches under 1 m are dropped.
         List<(double aLo, double aHi)> NearSamples(double m) =>
-            KlStack.Near(pl, pp, nb.ToUnits(m), nb.ToUnits(0.25), nb.ToUnits(1), nb.ToUnits(5));
+            KlStack.Near(pl, pp, settings.ToUnits(m), settings.ToUnits(0.25), settings.ToUnits(1), settings.ToUnits(5));
         List<(double aLo, double aHi)> bespokeSegs = NearSamples(hc);
         // Obstacles are trenches that pin neither the line nor its reserve.
-        List<TrenchRecord> obstacles = CableLayout.AllTrenches(my, mz, nb).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();
+        List<TrenchRecord> obstacles = CableLayout.AllTrenches(db, tr, settings).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();
         if (bespokeSegs.Count == 0 && obstacles.Count == 0)
         {
             return false;
         }
 
-        bool fullStack = obstacles.Count == 0 && KlStack.Near(pl, pp, nb.ToUnits(0.1), nb.ToUnits(0.25), nb.ToUnits(5), nb.ToUnits(5)).Count > 0;
+        bool fullStack = obstacles.Count == 0 && KlStack.Near(pl, pp, settings.ToUnits(0.1), settings.ToUnits(0.25), settings.ToUnits(5), settings.ToUnits(5)).Count > 0;
         // With no preset choice, obstacles or a full stack skip the question. The pair is kept as
         // is and only reported. The result is true only for a full stack with a non-empty lead
         // description.
-        if (nc == null && (obstacles.Count > 0 || fullStack))
+        if (presetChoice == null && (obstacles.Count > 0 || fullStack))
         {
-            CableLayout.WriteLine(mz, line);
-            string fence = fullStack ? DescribeLeadRun(my, nb, new List<ObjectId> { pair.Id, line.Id }, pair.Id) : StringTable.GetString30();
+            CableLayout.WriteLine(tr, line);
+            string fence = fullStack ? DescribeLeadRun(db, settings, new List<ObjectId> { pair.Id, line.Id }, pair.Id) : StringTable.GetString30();
             if (fullStack)
             {
-                SyncDrawingLayers(my, nb);
+                SyncDrawingLayers(db, settings);
             }
 
-            KlPlan p4 = CableLayout.Plan(my, mz, nb);
-            string nr = CableLayout.BuildPairLabel(p4, p4.Line(line.Id) ?? line, p4.Line(pair.Id) ?? pair, nb)
+            KlPlan p4 = CableLayout.Plan(db, tr, settings);
+            string label = CableLayout.BuildPairLabel(p4, p4.Line(line.Id) ?? line, p4.Line(pair.Id) ?? pair, settings)
                 ?? line.Name + StringTable.PairSeparator() + pair.Name + StringTable.PairFallbackSuffix();
             App.Message(StringTable.ReserveMessagePrefix()
-                + (fullStack ? line.Name + StringTable.StackBetween() + pair.Name + StringTable.StackSuffix() : StringTable.GetString30()) + nr);
-            LastReserveNote = nr;
+                + (fullStack ? line.Name + StringTable.StackBetween() + pair.Name + StringTable.StackSuffix() : StringTable.GetString30()) + label);
+            LastReserveNote = label;
             return fullStack && fence.Length > 0;
         }
 
         // Required length in metres: ranges (0,10) and (20,25) with f = 1 give 15.
         double need2 = bespokeSegs.Sum(s => s.aHi - s.aLo) * f;
         double tightest = bespokeSegs.Count > 0
-            ? KlStack.MinDistance(pl, pp, bespokeSegs, nb.ToUnits(0.25)) * f : 0;
+            ? KlStack.MinDistance(pl, pp, bespokeSegs, settings.ToUnits(0.25)) * f : 0;
         // Under 0.05 m the lines are reported as touching. A NaN distance fails the comparison and
         // takes the first branch.
         string ws = bespokeSegs.Count == 0
@@ -292,7 +292,7 @@ public partial class Commands
             + CableLayout.ReserveBasis(CableLayout.PairCatI(line, pair))
             + StringTable.LineBreak()
             + StringTable.DistancePrefix() + line.Name + StringTable.DistanceBetween() + pair.Name + StringTable.DistanceRule()
-            + (nb.PairsCat2Apart ? StringTable.ApartRule() : StringTable.TogetherRule())
+            + (settings.PairsCat2Apart ? StringTable.ApartRule() : StringTable.TogetherRule())
             + StringTable.RuleEnd()
             + StringTable.ChoicePrefix() + line.Name + StringTable.ChoiceBetween() + pair.Name + StringTable.ChoiceLine() + line.Name + StringTable.ChoiceEnd()
             + StringTable.NoteSeparator()
@@ -306,8 +306,8 @@ public partial class Commands
         // own option.
         foreach (double d in new[] { hc, hc2 })
         {
-            KlLineRecord? nearCable = FindBestMatchingLine(my, mz, line, pair, pl, pp,
-                bespokeSegs.Count > 0 ? bespokeSegs : NearSamples(hc + 0.5), d, nb);
+            KlLineRecord? nearCable = FindBestMatchingLine(db, tr, line, pair, pl, pp,
+                bespokeSegs.Count > 0 ? bespokeSegs : NearSamples(hc + 0.5), d, settings);
             if (nearCable != null)
             {
                 results.Add((d, nearCable));
@@ -321,7 +321,7 @@ public partial class Commands
         for (int i = 0; i < results.Count; i++)
         {
             ms.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveToCable() + results[i].l!.Name
-                + DescribeTrenchForLine(my, mz, nb, results[i].l!.Id) + StringTable.AtDistance()
+                + DescribeTrenchForLine(db, tr, settings, results[i].l!.Id) + StringTable.AtDistance()
                 + App.Num(results[i].d, StringTable.UnitSuffix()) + StringTable.PartSeparator() + pair.Name, 10 + i));
         }
 
@@ -338,9 +338,9 @@ public partial class Commands
         ms.Add((StringTable.CancelOption(), 0));
         int? choice;
         // A preset choice bypasses the dialog. Console runs pick 0, which cancels.
-        if (nc != null)
+        if (presetChoice != null)
         {
-            choice = nc.Value;
+            choice = presetChoice.Value;
         }
         else if (App.IsConsole)
         {
@@ -354,21 +354,21 @@ public partial class Commands
 
         if (choice == 3)
         {
-            CableLayout.WriteLine(mz, line);
-            string fence = DescribeLeadRun(my, nb, new List<ObjectId> { pair.Id, line.Id }, pair.Id);
-            SyncDrawingLayers(my, nb);
-            KlPlan p5 = CableLayout.Plan(my, mz, nb);
-            string nr = CableLayout.BuildPairLabel(p5, p5.Line(line.Id) ?? line, p5.Line(pair.Id) ?? pair, nb) ?? fence;
-            App.Message(StringTable.ReserveMessagePrefix() + nr);
-            LastReserveNote = nr;
+            CableLayout.WriteLine(tr, line);
+            string fence = DescribeLeadRun(db, settings, new List<ObjectId> { pair.Id, line.Id }, pair.Id);
+            SyncDrawingLayers(db, settings);
+            KlPlan p5 = CableLayout.Plan(db, tr, settings);
+            string label = CableLayout.BuildPairLabel(p5, p5.Line(line.Id) ?? line, p5.Line(pair.Id) ?? pair, settings) ?? fence;
+            App.Message(StringTable.ReserveMessagePrefix() + label);
+            LastReserveNote = label;
             return true;
         }
 
         // Code 5 is honoured only when it was offered.
         if (choice == 5 && throughInputOffer)
         {
-            string line5 = DescribeLineConnection(my, nb, pair.Id, line.Id, true, 1);
-            ReassignTrenchPins(my, nb, line.Id, pair.Id);
+            string line5 = DescribeLineConnection(db, settings, pair.Id, line.Id, true, 1);
+            ReassignTrenchPins(db, settings, line.Id, pair.Id);
             App.Message(StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name +
                         StringTable.ThroughInputDone() + line5);
             return true;
@@ -386,9 +386,9 @@ public partial class Commands
         // The last argument shrinks as the distance grows but never drops below 0.5 m: 1 m gives
         // 3.5 m, 4.5 m gives 0.5 m.
         List<(double aLo, double aHi)> nearSegs = KlStack.Near(pl, pp,
-            nb.ToUnits(hcs - 0.01), nb.ToUnits(0.25), nb.ToUnits(0.5), nb.ToUnits(Math.Max(0.5, 5 - hcs - 0.5)));
+            settings.ToUnits(hcs - 0.01), settings.ToUnits(0.25), settings.ToUnits(0.5), settings.ToUnits(Math.Max(0.5, 5 - hcs - 0.5)));
         Point3d? target = null;
-        if (near != null && mz.GetObject(near.Id, OpenMode.ForRead) is Polyline npl)
+        if (near != null && tr.GetObject(near.Id, OpenMode.ForRead) is Polyline npl)
         {
             // The move is aimed at the point of the chosen cable closest to the middle of this
             // line, measured along its length.
@@ -397,17 +397,17 @@ public partial class Commands
         }
 
         int moved = nearSegs.Count > 0
-            ? KlStack.MoveApart(my, mz, pl, pp, nearSegs, hcs, nb, out _, target)
+            ? KlStack.MoveApart(db, tr, pl, pp, nearSegs, hcs, settings, out _, target)
             : 0;
         List<string> boundCat2 = new();
         foreach (TrenchRecord t in obstacles)
         {
             // The line leaves every obstacle trench first. Messages from that step and from the
             // rebuild are gathered into one report.
-            CableLayout.RemoveMembers(my, mz, t, new[] { line.Id }, boundCat2, null);
+            CableLayout.RemoveMembers(db, tr, t, new[] { line.Id }, boundCat2, null);
         }
 
-        boundCat2.AddRange(CableLayout.RebuildTrenches(my, mz, nb, new HashSet<ObjectId> { line.Id, pair.Id }));
+        boundCat2.AddRange(CableLayout.RebuildTrenches(db, tr, settings, new HashSet<ObjectId> { line.Id, pair.Id }));
         if (boundCat2.Count > 0)
         {
             App.Message(StringTable.ReserveMessagePrefix()
@@ -416,7 +416,7 @@ public partial class Commands
 
         if (near != null)
         {
-            string fence = DescribeLineConnection(my, nb, near.Id, line.Id, false, SameAxisM);
+            string fence = DescribeLineConnection(db, settings, near.Id, line.Id, false, SameAxisM);
             App.Message(StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name +
                         StringTable.MessageSeparator() + line.Name + StringTable.NearCableBetween() +
                         near.Name + StringTable.LineBreak() + fence);

@@ -58,11 +58,11 @@ public partial class Commands
     }
 
     // Свой кабель на ВРУ-20: размеры и метки пролётов, их скрытие, восстановление и повторный Sync.
-    internal static void RunLineTest(Database my, System.Text.StringBuilder mz, System.Action<bool, string> na)
+    internal static void RunLineTest(Database database, System.Text.StringBuilder report, System.Action<bool, string> result)
     {
         var labels = new DimensionLabelBuilder();
-        labels.Database2 = my;
-        var db = labels.Database2; var pass = na;
+        labels.Database2 = database;
+        var db = labels.Database2; var pass = result;
         var em = ProjectSettings.Load(db);
         bool labsWas = em.SpanLabels;
         // Span labels are switched off for the test and switched back on at the end only if they
@@ -217,12 +217,12 @@ public partial class Commands
         }
         if (labsWas) SyncSpanMarks(db, true);
         SyncProject(db, em);
-        mz.AppendLine($"Итоги: факт {keyList}, после сдвига опоры {nameList}.");
+        report.AppendLine($"Итоги: факт {keyList}, после сдвига опоры {nameList}.");
     }
 
-    internal static void RunTableLayoutTest(Database my, StringBuilder mz, Action<bool, string> na)
+    internal static void RunTableLayoutTest(Database database, StringBuilder report, Action<bool, string> check)
     {
-        var db = my; var sb = mz; var pass = na;
+        var db = database; var sb = report; var pass = check;
         var set = ProjectSettings.Load(db);
         var stretched = new List<string>();
         using (var tr = db.TransactionManager.StartTransaction())

@@ -15,20 +15,20 @@ public partial class Commands
 	/// Joins the lines to the trench of the longest one, preferring the trench with most members,
 	/// then the longest. Without such a trench it falls back to measuring the shared span.
 	/// </summary>
-	private static string ApplyConnectionChanges(Database my, ProjectSettings mz, List<ObjectId> na)
+	private static string ApplyConnectionChanges(Database db, ProjectSettings settings, List<ObjectId> ids)
 	{
-		List<KlLineRecord> nc;
+		List<KlLineRecord> lines;
 		TrenchRecord target;
-		using (Transaction tr = my.TransactionManager.StartTransaction())
+		using (Transaction tr = db.TransactionManager.StartTransaction())
 		{
-			nc = (from ni in na
-				select CableLayout.ReadLine(tr, ni) into nh
-				where nh != null
-				select nh).ToList();
-			KlLineRecord lead = (from ne in nc
-				orderby ((Polyline)tr.GetObject(ne.Id, OpenMode.ForRead)).Length descending
-				select ne).FirstOrDefault();
-			target = lead == null ? null : (from t in CableLayout.AllTrenches(my, tr, mz)
+			lines = (from id in ids
+				select CableLayout.ReadLine(tr, id) into line
+				where line != null
+				select line).ToList();
+			KlLineRecord lead = (from line in lines
+				orderby ((Polyline)tr.GetObject(line.Id, OpenMode.ForRead)).Length descending
+				select line).FirstOrDefault();
+			target = lead == null ? null : (from t in CableLayout.AllTrenches(db, tr, settings)
 				where t.Members.Contains(lead.Id)
 				orderby t.Members.Count descending, t.LengthM descending
 				select t).FirstOrDefault();
@@ -36,15 +36,15 @@ public partial class Commands
 		}
 		if (target == null)
 		{
-			return MeasureSpan(my, mz, na, false);
+			return MeasureSpan(db, settings, ids, false);
 		}
-		var nd = nc.Where(nh => !target.Members.Contains(nh.Id)).ToList();
+		var added = lines.Where(line => !target.Members.Contains(line.Id)).ToList();
 		// Every line is already in the target trench.
-		if (nd.Count == 0)
+		if (added.Count == 0)
 		{
 			return Texts.GetString30();
 		}
-		return DescribeLayout(my, mz, nd, nd[0], 0.0, 0.0, target.LengthM, true, target, out _, 1.1, null, null, false, false);
+		return DescribeLayout(db, settings, added, added[0], 0.0, 0.0, target.LengthM, true, target, out _, 1.1, null, null, false, false);
 	}
 
 	/// <summary>
@@ -52,33 +52,33 @@ public partial class Commands
 	/// The span in metres is (value2 - value) * MetersPerUnit, with 1.0 when that is unset, e.g. 40
 	/// to 95 gives 55.
 	/// </summary>
-	private static string MeasureSpan(Database my, ProjectSettings mz, List<ObjectId> na, bool nb)
+	private static string MeasureSpan(Database db, ProjectSettings settings, List<ObjectId> ids, bool checkPairs)
 	{
 		KlLineRecord lead;
 		List<KlLineRecord> list;
 		double value = double.MaxValue;
 		double value2 = double.MinValue;
-		using (Transaction tr = my.TransactionManager.StartTransaction())
+		using (Transaction tr = db.TransactionManager.StartTransaction())
 		{
 			Polyline GetPolyline(KlLineRecord r) => (Polyline)tr.GetObject(r.Id, OpenMode.ForRead);
 
-			list = (from ni in na
-				select CableLayout.ReadLine(tr, ni) into nd
-				where nd != null
-				select nd).ToList();
+			list = (from id in ids
+				select CableLayout.ReadLine(tr, id) into line
+				where line != null
+				select line).ToList();
 			// Fewer than two readable lines cannot run together.
 			if (list.Count < 2)
 			{
 				tr.Commit();
 				return Texts.GetString30();
 			}
-			lead = list.OrderByDescending(nd => GetPolyline(nd).Length).First();
-			foreach (KlLineRecord nd in list.Where((KlLineRecord nd) => nd != lead))
+			lead = list.OrderByDescending(line => GetPolyline(line).Length).First();
+			foreach (KlLineRecord line in list.Where((KlLineRecord line) => line != lead))
 			{
-				foreach (var (nm, nn) in KlStack.Near(GetPolyline(lead), GetPolyline(nd), mz.ToUnits(1.05), mz.ToUnits(0.25), mz.ToUnits(5.0), 0.0))
+				foreach (var (lo, hi) in KlStack.Near(GetPolyline(lead), GetPolyline(line), settings.ToUnits(1.05), settings.ToUnits(0.25), settings.ToUnits(5.0), 0.0))
 				{
-					value = Math.Min(value, nm);
-					value2 = Math.Max(value2, nn);
+					value = Math.Min(value, lo);
+					value2 = Math.Max(value2, hi);
 				}
 			}
 			tr.Commit();
@@ -89,7 +89,7 @@ public partial class Commands
 		{
 			return Texts.GetString30();
 		}
-		return DescribeLayout(my, mz, list, lead, value, value2, (value2 - value) * mz.MetersPerUnit.GetValueOrDefault(1.0), true, null, out _, 1.1, null, null, nb, false);
+		return DescribeLayout(db, settings, list, lead, value, value2, (value2 - value) * settings.MetersPerUnit.GetValueOrDefault(1.0), true, null, out _, 1.1, null, null, checkPairs, false);
 	}
 
 	/// <summary>
@@ -97,12 +97,12 @@ public partial class Commands
 	/// DeltaM3, Enabled, Checked and What change. A row that throws is logged and the rest still
 	/// run.
 	/// </summary>
-	internal static void ApplyRows(Database my, ProjectSettings mz, IEnumerable<RowEntry> na, double nb)
+	internal static void ApplyRows(Database db, ProjectSettings settings, IEnumerable<RowEntry> rows, double baseTotal)
 	{
 		// A MaxCablesInTrench of zero or less falls back to 6.
 		int max = ((CableLayout.Reference.Norms.MaxCablesInTrench > 0) ? CableLayout.Reference.Norms.MaxCablesInTrench : 6);
-		List<RowEntry> list = na.Where((RowEntry cd) => cd.Row.Enabled).ToList();
-		SegmentStatistics stats = new SegmentStatistics { DrawingDb = my, Settings = mz, max = max };
+		List<RowEntry> list = rows.Where((RowEntry cd) => cd.Row.Enabled).ToList();
+		SegmentStatistics stats = new SegmentStatistics { DrawingDb = db, Settings = settings, max = max };
 		// The baseline is computed only when some row is in section 2, because only those rows are
 		// compared against it.
 		double num = (list.Any((RowEntry cd) => cd.Row.Section == 2) ? stats.ComputeTotals(out _) : 0.0);
@@ -110,10 +110,10 @@ public partial class Commands
 		{
 			try
 			{
-				using Transaction tr = my.TransactionManager.StartTransaction();
+				using Transaction tr = db.TransactionManager.StartTransaction();
 				item.Apply();
-				SyncDrawingLayers(my, mz);
-				item.Row.DeltaM3 = TotalTrenchLength(my, mz) - nb;
+				SyncDrawingLayers(db, settings);
+				item.Row.DeltaM3 = TotalTrenchLength(db, settings) - baseTotal;
 				int value = 0;
 				double num2 = ((item.Row.Section == 2) ? stats.ComputeTotals(out value) : 0.0);
 				tr.Abort();
@@ -157,11 +157,11 @@ public partial class Commands
 	/// the changed drawing. Rows with the key of an unchecked section 1 row are left out. Section 3
 	/// rows are kept only when tied to a checked row by key or by shared objects.
 	/// </summary>
-	internal static string ClassifySheets(Database my, ProjectSettings mz, IEnumerable<RowEntry> na)
+	internal static string ClassifySheets(Database db, ProjectSettings settings, IEnumerable<RowEntry> rows)
 	{
-		double num = TotalTrenchLength(my, mz);
+		double num = TotalTrenchLength(db, settings);
 		var done = new List<string>();
-		List<RowEntry> list2 = na.ToList();
+		List<RowEntry> list2 = rows.ToList();
 		HashSet<string> idle = new HashSet<string>(StringComparer.Ordinal);
 		foreach (RowEntry item in from cd in list2
 			where cd.Row.Enabled && cd.Row.Checked
@@ -170,7 +170,7 @@ public partial class Commands
 		{
 			RunStep(item);
 		}
-		SyncDrawingLayers(my, mz);
+		SyncDrawingLayers(db, settings);
 		HashSet<string> declined = new HashSet<string>(from cd in list2
 			where !cd.Row.Checked && cd.Row.Section == 1
 			select cd.Row.Key);
@@ -180,25 +180,25 @@ public partial class Commands
 		List<HashSet<ObjectId>> joinedSets = list2.Where((RowEntry cd) => cd.Row.Checked && cd.Row.Section >= 2).Select((RowEntry cd) => new HashSet<ObjectId>(cd.Show)).ToList();
 		for (int num2 = 0; num2 < 3; num2++)
 		{
-			List<RowEntry> list3 = BuildTidyItems(my, mz).Where((RowEntry cd) => cd.Row.Enabled && !declined.Contains(cd.Row.Key) && (cd.Row.Section != 3 || joined.Contains(cd.Row.Key) || joinedSets.Any((HashSet<ObjectId> js) => js.Overlaps(cd.Show)))).ToList();
+			List<RowEntry> list3 = BuildTidyItems(db, settings).Where((RowEntry cd) => cd.Row.Enabled && !declined.Contains(cd.Row.Key) && (cd.Row.Section != 3 || joined.Contains(cd.Row.Key) || joinedSets.Any((HashSet<ObjectId> js) => js.Overlaps(cd.Show)))).ToList();
 			if (list3.Count == 0)
 			{
 				break;
 			}
-			double num3 = TotalTrenchLength(my, mz);
+			double num3 = TotalTrenchLength(db, settings);
 			foreach (RowEntry item2 in list3.OrderBy((RowEntry cd) => cd.Row.Section))
 			{
 				RunStep(item2);
 			}
-			SyncDrawingLayers(my, mz);
+			SyncDrawingLayers(db, settings);
 			// Stops early when a pass held only section 2 rows and shortened the trenches by no
 			// more than 0.05.
-			if (list3.All((RowEntry cd) => cd.Row.Section == 2) && TotalTrenchLength(my, mz) > num3 - 0.05)
+			if (list3.All((RowEntry cd) => cd.Row.Section == 2) && TotalTrenchLength(db, settings) > num3 - 0.05)
 			{
 				break;
 			}
 		}
-		double num4 = TotalTrenchLength(my, mz);
+		double num4 = TotalTrenchLength(db, settings);
 		string idleText = (idle.Count <= 0)
 			? Texts.GetString30()
 			: $"{Texts.IdleRowsPrefix()}{idle.Count}{Texts.IdleCountSuffix()}{string.Join(Texts.ListSeparator(), from cd in list2 where idle.Contains(cd.Row.Key) select cd.Row.What)}{Texts.GetString203()}";
@@ -233,14 +233,14 @@ public partial class Commands
 		}
 	}
 
-	internal static string RunTidyWindow(Database my, ProjectSettings mz)
+	internal static string RunTidyWindow(Database db, ProjectSettings settings)
 	{
 		Editor editor = Doc.Editor;
-		List<RowEntry> list = BuildTidyItems(my, mz);
-		double num = TotalTrenchLength(my, mz);
+		List<RowEntry> list = BuildTidyItems(db, settings);
+		double num = TotalTrenchLength(db, settings);
 		// Only the first ten rows of section 2 or lower are pre-measured, to fill their deltas
 		// before the first dialog.
-		ApplyRows(my, mz, list.Where((RowEntry x) => x.Row.Section <= 2).Take(10), num);
+		ApplyRows(db, settings, list.Where((RowEntry x) => x.Row.Section <= 2).Take(10), num);
 		while (true)
 		{
 			Ui.TidyWindow w = new Ui.TidyWindow(list.Select((RowEntry x) => x.Row).ToList(), num);
@@ -251,12 +251,12 @@ public partial class Commands
 			RowEntry cand = list.FirstOrDefault((RowEntry cd) => cd.Row.Key == w.Key);
 			if (w.Result == Ui.TidyWindow.Act.Measure && cand != null)
 			{
-				ApplyRows(my, mz, new RowEntry[1] { cand }, num);
+				ApplyRows(db, settings, new RowEntry[1] { cand }, num);
 				continue;
 			}
 			if (w.Result == Ui.TidyWindow.Act.Show && cand != null)
 			{
-				using (Transaction tr = my.TransactionManager.StartTransaction())
+				using (Transaction tr = db.TransactionManager.StartTransaction())
 				{
 					Extents3d? extents3d = null;
 					foreach (ObjectId show in cand.Show.Where((ObjectId i) => !i.IsNull))
@@ -299,7 +299,7 @@ public partial class Commands
 			{
 				continue;
 			}
-			List<string> list3 = CollectLayoutNames(my, mz, () => ClassifySheets(my, mz, list)).Item1;
+			List<string> list3 = CollectLayoutNames(db, settings, () => ClassifySheets(db, settings, list)).Item1;
 			// An empty name list skips the prompt. The prompt lists at most 30 names and a count
 			// of the rest. Declining returns to the dialog.
 			if (list3.Count <= 0 || Ui.Dialogs.Confirm($"{Texts.ConfirmPrefix()}{list3.Count}{Texts.ConfirmCountSuffix()}" + string.Join(Texts.ConfirmJoin(), list3.Take(30)) + ((list3.Count > 30) ? $"{Texts.MoreSuffix()}{list3.Count - 30}" : Texts.GetString30()) + Texts.ConfirmQuestion()))
@@ -307,7 +307,7 @@ public partial class Commands
 				break;
 			}
 		}
-		return ClassifySheets(my, mz, list);
+		return ClassifySheets(db, settings, list);
 	}
 
 	[CommandMethod("NZ_KL_PORYADOK", CommandFlags.Modal)]

@@ -90,7 +90,7 @@ public partial class Commands {
       File.WriteAllText(Path.Combine(string.IsNullOrEmpty(diag) ? Path.GetTempPath() : diag, Txt.LookupString16503()), sb.ToString(), new UTF8Encoding(true));
     }
 
-    internal long GetHandleValue(TrenchRecord my) => my.Id.Handle.Value;
+    internal long GetHandleValue(TrenchRecord trench) => trench.Id.Handle.Value;
 
     internal bool HasSpans((KlLineRecord, List<SharedSpan>) x) => x.Item2.Count > 0;
 
@@ -100,14 +100,14 @@ public partial class Commands {
     /// <summary>
     /// Min and Max print the range in ascending order whichever way the span runs along the trench.
     /// </summary>
-    internal string FormatSpanRange(SharedSpan my) =>
-      $"{Txt.LookupString16504()}{Math.Min(my.TrenchFromM, my.TrenchToM).ToString(Txt.GetString1718())}{Txt.GetString2035()}{Math.Max(my.TrenchFromM, my.TrenchToM).ToString(Txt.GetString1718())}{Txt.GetString482()}";
+    internal string FormatSpanRange(SharedSpan span) =>
+      $"{Txt.LookupString16504()}{Math.Min(span.TrenchFromM, span.TrenchToM).ToString(Txt.GetString1718())}{Txt.GetString2035()}{Math.Max(span.TrenchFromM, span.TrenchToM).ToString(Txt.GetString1718())}{Txt.GetString482()}";
 
-    internal string FormatMeters(double my) => my.ToString(Txt.GetString2051(), CultureInfo.InvariantCulture);
+    internal string FormatMeters(double meters) => meters.ToString(Txt.GetString2051(), CultureInfo.InvariantCulture);
 
-    internal string GetLineName3(KlLineRecord my) => my.Name;
+    internal string GetLineName3(KlLineRecord line) => line.Name;
 
-    internal string FormatTrench(TrenchRecord my) => $"{my.Id.Handle}{Txt.GetString650()}{my.Name}{Txt.GetString644()}";
+    internal string FormatTrench(TrenchRecord trench) => $"{trench.Id.Handle}{Txt.GetString650()}{trench.Name}{Txt.GetString644()}";
 
     internal void ExportSpanReport() {
       DbSettingsState state = default;
@@ -176,13 +176,13 @@ public partial class Commands {
       File.WriteAllText(Path.Combine(string.IsNullOrEmpty(diag) ? Path.GetTempPath() : diag, Txt.LookupString16515()), sb.ToString(), new UTF8Encoding(true));
     }
 
-    internal double GetDigM3(Ixdavel.Core.Kl.TrenchSegment my) => my.DigM3;
+    internal double GetDigM3(Ixdavel.Core.Kl.TrenchSegment segment) => segment.DigM3;
 
-    internal bool HasMembers3(TrenchRecord my) => my.Members.Count > 0;
+    internal bool HasMembers3(TrenchRecord trench) => trench.Members.Count > 0;
 
-    internal string TrimText6(string my) => my.Trim();
+    internal string TrimText6(string text) => text.Trim();
 
-    internal bool IsNonEmpty6(string my) => my.Length > 0;
+    internal bool IsNonEmpty6(string text) => text.Length > 0;
 
     /// <summary>
     /// This is the range length, and it is negative if the bounds are reversed.

@@ -25,9 +25,9 @@ public partial class Commands
         public ObjectId TransformerId;
 
         /// <summary>A calculated substation is the test one when its id is the inserted block's handle.</summary>
-        internal bool IsTransformer(SubstationResult my) => my.Id == CableLayout.HandleOf(TransformerId);
+        internal bool IsTransformer(SubstationResult substation) => substation.Id == CableLayout.HandleOf(TransformerId);
 
-        internal bool IsTransformerById(SubstationResult my) => my.Id == CableLayout.HandleOf(TransformerId);
+        internal bool IsTransformerById(SubstationResult substation) => substation.Id == CableLayout.HandleOf(TransformerId);
     }
 
     /// <summary>The drawing and settings of the trench-span diagnostic (ExportSpanReport).</summary>

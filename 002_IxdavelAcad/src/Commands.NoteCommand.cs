@@ -27,9 +27,9 @@ public partial class Commands
         public ProjectSettings Settings;
         public ProjectSettings OutputSettings;
 
-        internal string PhraseText(Database my)
+        internal string PhraseText(Database db)
         {
-            var filter = new PhraseFilter { Owner = this, facts = NotesHost.Facts(StringTable.GetString106(), my) };
+            var filter = new PhraseFilter { Owner = this, facts = NotesHost.Facts(StringTable.GetString106(), db) };
             // A phrase must carry one of the state flags and its condition must hold, so an empty
             // stateFlags array yields no phrases.
             var lines = NoteCatalog.Phrases.Where(filter.IsApplicable)
@@ -38,9 +38,9 @@ public partial class Commands
             return lines.Count == 0 ? StringTable.EmptyNotesText() : string.Join("\n", lines);
         }
 
-        internal string ReferenceText(Database my)
+        internal string ReferenceText(Database db)
         {
-            NoteFacts facts = NotesHost.Facts(StringTable.GetString106(), my);
+            NoteFacts facts = NotesHost.Facts(StringTable.GetString106(), db);
             var sel = new NoteSelection();
             foreach (var p in NoteCatalog.Phrases)
                 if (Notes.Holds(p.When, facts)) sel.Chosen[p.Id] = null;
@@ -68,9 +68,9 @@ public partial class Commands
         public NoteFacts facts;
         public NoteContext Owner;
 
-        internal bool IsApplicable(NotePhrase my)
+        internal bool IsApplicable(NotePhrase phrase)
         {
-            var matcher = new StateFlagMatcher { Phrase = my };
+            var matcher = new StateFlagMatcher { Phrase = phrase };
             // Any short-circuits, so the condition is evaluated only for phrases that carry a
             // matching flag.
             return Owner.stateFlags.Any(matcher.ContainsFlag) && Notes.Holds(matcher.Phrase.When, facts);

@@ -11,26 +11,26 @@ namespace Ixdavel.Acad
 {
 	public partial class Commands
 	{
-		internal static string FormatWithPluralForm(int my)
+		internal static string FormatWithPluralForm(int count)
 		{
-			string mz;
-			string ne = $"{my}{StringTable.GetString53()}";
+			string form;
+			string prefix = $"{count}{StringTable.GetString53()}";
 			// Ends in 1 but not 11 (1, 21, 101; not 11, 111). C# keeps the remainder's sign, so
 			// negative counts always take the many form.
-			if (my % 10 == 1 && my % 100 != 11)
+			if (count % 10 == 1 && count % 100 != 11)
 			{
-				mz = StringTable.PluralFormOne();
+				form = StringTable.PluralFormOne();
 			}
-			else if (my % 10 >= 2 && my % 10 <= 4 && !(my % 100 >= 12 && my % 100 <= 14))
+			else if (count % 10 >= 2 && count % 10 <= 4 && !(count % 100 >= 12 && count % 100 <= 14))
 			{
-				mz = StringTable.PluralFormFew();
+				form = StringTable.PluralFormFew();
 			}
 			else
 			{
-				mz = StringTable.PluralFormMany();
+				form = StringTable.PluralFormMany();
 			}
 
-			return ne + mz;
+			return prefix + form;
 		}
 	}
 }

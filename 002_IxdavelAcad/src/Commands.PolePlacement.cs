@@ -143,8 +143,8 @@ public partial class Commands
             tx.Commit();
             // The start number comes from the first own pole when its number parses as an integer,
             // otherwise numbering starts at 1.
-            int startNumber = mine.Count > 0 && int.TryParse(mine[0].Item1.Number, out int nt)
-                ? nt : 1;
+            int startNumber = mine.Count > 0 && int.TryParse(mine[0].Item1.Number, out int parsedStart)
+                ? parsedStart : 1;
             if (!RunPlacementDialog(doc, settings, routeId, startNumber, null,
                 mine.Count > 0 ? StringTable.OwnPolesQuestion() : StringTable.NoOwnPolesQuestion(),
                 badSpanRouteIds, badSpanPoleIds))
@@ -159,8 +159,8 @@ public partial class Commands
         // Re-read in the saving transaction.
         var line = (Polyline)tx2.GetObject(routeId, OpenMode.ForRead);
         var mine2 = Drawing.OwnPolesOnRoute(db, tx2, line, settings);
-        int start = mine2.Count > 0 && int.TryParse(mine2[0].Item1.Number, out int nu)
-            ? nu : 1;
+        int start = mine2.Count > 0 && int.TryParse(mine2[0].Item1.Number, out int firstNumber)
+            ? firstNumber : 1;
         // If placement throws InvalidOperationException, tx2 is disposed without a commit, so none
         // of its changes are saved and only the message is reported.
         try

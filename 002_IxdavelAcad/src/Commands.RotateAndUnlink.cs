@@ -15,35 +15,35 @@ public partial class Commands
 
     // Поворачивает подписи, символы и тексты пространства модели под угол вида;
     // chosen ограничивает набор объектов (null — весь чертёж).
-    internal static string RotateLabels(Database my, Transaction mz, ProjectSettings na,
-        System.Collections.Generic.ICollection<ObjectId> chosen, double nb)
+    internal static string RotateLabels(Database db, Transaction tr, ProjectSettings settings,
+        System.Collections.Generic.ICollection<ObjectId> chosen, double angle)
     {
-        // The target angle nb is kept in state and passed by ref to every IsAxisAligned check.
+        // The target angle angle is kept in state and passed by ref to every IsAxisAligned check.
         // Every rotation aims at state.thickness.
         AngleState state;
-        state.thickness = nb;
-        // With no selection both sets stay null and the filter lets every object through. ni is
-        // only read when ne is not null.
-        var ne = chosen == null ? null : new System.Collections.Generic.HashSet<ObjectId>((System.Collections.Generic.IEnumerable<ObjectId>)chosen);
+        state.thickness = angle;
+        // With no selection both sets stay null and the filter lets every object through. chosenHandles is
+        // only read when chosenSet is not null.
+        var chosenSet = chosen == null ? null : new System.Collections.Generic.HashSet<ObjectId>((System.Collections.Generic.IEnumerable<ObjectId>)chosen);
         // Handles are held as text to match annotations that store the handle of a chosen object
         // instead of a link.
-        var ni = ne == null ? null : new System.Collections.Generic.HashSet<string>(ne.Select<ObjectId, string>((Func<ObjectId, string>)((nh) => nh.Handle.ToString())));
-        var nj = 0;
-        var nk = 0;
-        var nl = 0;
-        var nm = 0;
+        var chosenHandles = chosenSet == null ? null : new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
+        var leaders = 0;
+        var blocks = 0;
+        var flipped = 0;
+        var texts = 0;
         // The ids are copied into a list first, so the loop walks a fixed set while entities are
         // opened for write and transformed.
-        System.Collections.Generic.IEnumerator<ObjectId> enumerator1 = mz.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my), OpenMode.ForRead) is BlockTableRecord cast1
+        System.Collections.Generic.IEnumerator<ObjectId> enumerator1 = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead) is BlockTableRecord cast1
             ? cast1.Cast<ObjectId>().ToList().GetEnumerator()
             : null;
         try {
             while (enumerator1 != null && enumerator1.MoveNext())
             {
                 var objectId = enumerator1.Current;
-                if (!objectId.IsErased && mz.GetObject(objectId, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                if (!objectId.IsErased && tr.GetObject(objectId, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
                 {
-                    var dictionary = NzStore.Read(mz, dbObject1);
+                    var dictionary = NzStore.Read(tr, dbObject1);
                     if (dictionary != null)
                     {
                         // A missing type reads as GetString30 instead of null, so the comparisons
@@ -52,22 +52,22 @@ public partial class Commands
                         // Objects tagged lI or aPg are never turned.
                         if (!(str1 == StringTable.lI() || str1 == StringTable.aPg()))
                         {
-                            var objectId1 = NzStore.ReadLink(mz, dbObject1);
+                            var objectId1 = NzStore.ReadLink(tr, dbObject1);
                             // An object passes when nothing was chosen, when it or its linked
                             // object was chosen, or when it is tagged ph and its stored handle
                             // text names a chosen object.
-                            if (ne == null || ne.Contains(objectId) || ne.Contains(objectId1) ||
-                                str1 == StringTable.ph() && ni.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30()))
+                            if (chosenSet == null || chosenSet.Contains(objectId) || chosenSet.Contains(objectId1) ||
+                                str1 == StringTable.ph() && chosenHandles.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30()))
                             {
                                 switch (dbObject1)
                                 {
                                     case BlockReference blockReference1:
                                         // Leaders are handled whole by Labels.A and counted apart
                                         // from other blocks. Only a true result counts.
-                                        if (Labels.IsLeader(mz, blockReference1))
+                                        if (Labels.IsLeader(tr, blockReference1))
                                         {
-                                            if (Labels.A(mz, blockReference1, state.thickness))
-                                                ++nj;
+                                            if (Labels.A(tr, blockReference1, state.thickness))
+                                                ++leaders;
                                         }
                                         else
                                         {
@@ -80,7 +80,7 @@ public partial class Commands
                                                     // The block is turned only when a feed record exists
                                                     // and its rotation was not set by hand. The record
                                                     // is written back after the turn.
-                                                    if ((tpRecord1 = FeedChecks.Read(mz, objectId)) != null && !tpRecord1.ManualRotation)
+                                                    if ((tpRecord1 = FeedChecks.Read(tr, objectId)) != null && !tpRecord1.ManualRotation)
                                                     {
                                                         br.UpgradeOpen();
                                                         // Rotating by the difference about the insertion
@@ -88,18 +88,18 @@ public partial class Commands
                                                         // moving it. Example: with rotation 0.3 and target
                                                         // 1.0, the block turns by 0.7.
                                                         br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
-                                                        FeedChecks.Write(my, mz, tpRecord1, na);
-                                                        ++nk;
+                                                        FeedChecks.Write(db, tr, tpRecord1, settings);
+                                                        ++blocks;
                                                     }
                                                 }
                                             }
                                             else if (str1 == StringTable.aif())
                                             {
-                                                var vruRecord = DistributionBoard.Read(mz, objectId);
+                                                var vruRecord = DistributionBoard.Read(tr, objectId);
                                                 if (vruRecord != null)
                                                 {
                                                     var viewAngle = vruRecord.ViewAngle;
-                                                    var nt = vruRecord.SymbolRotation ?? 0.0;
+                                                    var symbolRotation = vruRecord.SymbolRotation ?? 0.0;
                                                     // pg means the stored view angle already points the
                                                     // same way as the target. Testing sin alone would
                                                     // also accept the opposite direction, so cos must be
@@ -109,7 +109,7 @@ public partial class Commands
                                                     // (parallel either way, not set by hand). flag3
                                                     // means the symbol is already parallel to the
                                                     // target, either way.
-                                                    var flag2 = !vruRecord.ManualRotation && Math.Abs(Math.Sin(br.Rotation - nt)) < 9.9999999999999995E-07;
+                                                    var flag2 = !vruRecord.ManualRotation && Math.Abs(Math.Sin(br.Rotation - symbolRotation)) < 9.9999999999999995E-07;
                                                     var flag3 = Math.Abs(Math.Sin(br.Rotation - state.thickness)) < 9.9999999999999995E-07;
                                                     // Nothing is done when the view angle already
                                                     // matches and the symbol is either parallel or not
@@ -125,7 +125,7 @@ public partial class Commands
                                                             // flipped. Example: with target 0.5 and a rotation
                                                             // of SymbolRotation + π, the result is 0.5 + π,
                                                             // normalized.
-                                                            var flag4 = Math.Cos(br.Rotation - nt) < 0.0;
+                                                            var flag4 = Math.Cos(br.Rotation - symbolRotation) < 0.0;
                                                             br.UpgradeOpen();
                                                             br.Rotation = DrawingMath.NormalizeAngle(state.thickness + (flag4 ? Math.PI : 0.0));
                                                             vruRecord.SymbolRotation = state.thickness;
@@ -133,8 +133,8 @@ public partial class Commands
                                                         // The record is written and counted even when only
                                                         // the view angle changed.
                                                         vruRecord.ViewAngle = state.thickness;
-                                                        DistributionBoard.Write(my, mz, vruRecord, na);
-                                                        ++nk;
+                                                        DistributionBoard.Write(db, tr, vruRecord, settings);
+                                                        ++blocks;
                                                     }
                                                 }
                                             }
@@ -144,7 +144,7 @@ public partial class Commands
                                                 {
                                                     br.UpgradeOpen();
                                                     ((Entity) br).TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
-                                                    ++nk;
+                                                    ++blocks;
                                                 }
                                             }
                                             else if ((str1 == StringTable.aoz() || str1 == StringTable.aPi()) && !IsAxisAligned(br.Rotation, state.thickness))
@@ -153,7 +153,7 @@ public partial class Commands
                                                 // These labels turn about the position of their
                                                 // linked block reference. Without a live linked
                                                 // block, they turn about their own position.
-                                                switch (objectId1.IsNull || objectId1.IsErased ? (DBObject)null : mz.GetObject(objectId1, OpenMode.ForRead)) {
+                                                switch (objectId1.IsNull || objectId1.IsErased ? (DBObject)null : tr.GetObject(objectId1, OpenMode.ForRead)) {
                                                     case BlockReference linked:
                                                         point3d = linked.Position;
                                                         break;
@@ -164,7 +164,7 @@ public partial class Commands
                                                 var position = point3d;
                                                 br.UpgradeOpen();
                                                 br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, position));
-                                                ++nk;
+                                                ++blocks;
                                             }
                                         }
                                         break;
@@ -175,7 +175,7 @@ public partial class Commands
                                             // The text is turned about its alignment point (its
                                             // position when left-justified), so that point stays put.
                                             dbText.TransformBy(Matrix3d.Rotation(state.thickness - dbText.Rotation, Vector3d.ZAxis, dbText.IsDefaultAlignment ? dbText.Position : dbText.AlignmentPoint));
-                                            ++nm;
+                                            ++texts;
                                         }
                                         break;
                                     case MLeader mleader:
@@ -197,7 +197,7 @@ public partial class Commands
                                                 // takes the new angle.
                                                 mleader.MText = mtext;
                                                 mleader.TextLocation = textLocation;
-                                                ++nm;
+                                                ++texts;
                                             }
                                         }
                                         break;
@@ -207,7 +207,7 @@ public partial class Commands
                                             // The cable polyline is the linked object. A missing,
                                             // erased or non-polyline link gives null, and the text
                                             // is then turned to the plain target.
-                                            var polyline = !objectId1.IsNull && !objectId1.IsErased ? mz.GetObject(objectId1, OpenMode.ForRead) as Polyline : null;
+                                            var polyline = !objectId1.IsNull && !objectId1.IsErased ? tr.GetObject(objectId1, OpenMode.ForRead) as Polyline : null;
                                             Point3d location;
                                             // GeometricExtents can throw. The insertion point then
                                             // stands in as the centre.
@@ -225,7 +225,7 @@ public partial class Commands
                                             var pt = polyline == null
                                                 ? location
                                                 : ((Curve) polyline).GetClosestPointTo(new Point3d(location.X, location.Y, polyline.Elevation), false);
-                                            var th1 = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, na) : state.thickness;
+                                            var th1 = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, settings) : state.thickness;
                                             // Unlike IsAxisAligned, this test needs the same
                                             // direction, so a text lying at th1 + π is still
                                             // turned.
@@ -237,20 +237,20 @@ public partial class Commands
                                                     // With a polyline, the text is anchored at its
                                                     // middle and placed by TkPlace at angle th1.
                                                     mtext1.Attachment = AttachmentPoint.MiddleCenter;
-                                                    mtext1.Location = CableLayout.TkPlace(polyline, pt, mtext1.Text, state.thickness, na, mtext1.TextHeight, th1);
+                                                    mtext1.Location = CableLayout.TkPlace(polyline, pt, mtext1.Text, state.thickness, settings, mtext1.TextHeight, th1);
                                                 }
                                                 DrawingMath.SetTextAngle(mtext1, th1);
                                                 // The record is rewritten with the same tag and
                                                 // link. It keeps the GetString191 value and stores
                                                 // th1 in invariant culture, so it reads back the
                                                 // same on any locale.
-                                                NzStore.Write(mz, (DBObject) mtext1, StringTable.aPj(),
+                                                NzStore.Write(tr, (DBObject) mtext1, StringTable.aPj(),
                                                     new System.Collections.Generic.Dictionary<string, string>
                                                     {
                                                         [StringTable.GetString191()] = dictionary.GetValueOrDefault<string, string>(StringTable.GetString191()) ?? StringTable.GetString30(),
                                                         [StringTable.aPK()] = th1.ToString(StringTable.Qm(), (IFormatProvider) CultureInfo.InvariantCulture)
                                                     }, objectId1);
-                                                ++nm;
+                                                ++texts;
                                             }
                                         }
                                         else if (str1 == StringTable.ph())
@@ -283,7 +283,7 @@ public partial class Commands
                                                 }
                                                 ((Entity) mtext1).UpgradeOpen();
                                                 ((Entity) mtext1).TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, point3d));
-                                                ++nl;
+                                                ++flipped;
                                             }
                                         }
                                         else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext1), state.thickness))
@@ -292,7 +292,7 @@ public partial class Commands
                                             // Any other tagged MText is set straight to the target
                                             // angle.
                                             DrawingMath.SetTextAngle(mtext1, state.thickness);
-                                            ++nm;
+                                            ++texts;
                                         }
                                         break;
                                     case Dimension dimension:
@@ -302,7 +302,7 @@ public partial class Commands
                                         {
                                             dimension.UpgradeOpen();
                                             dimension.TextRotation = state.thickness;
-                                            ++nm;
+                                            ++texts;
                                         }
                                         break;
                                 }
@@ -318,7 +318,7 @@ public partial class Commands
                 enumerator1.Dispose();
         }
         // The empty message differs between a selection and the whole drawing.
-        if (nj + nk + nl + nm == 0)
+        if (leaders + blocks + flipped + texts == 0)
         {
             if (chosen != null)
                 return StringTable.aPk();
@@ -328,14 +328,14 @@ public partial class Commands
         // out.
         var list = new System.Collections.Generic.List<string>();
         string str2;
-        if (nj > 0)
-            list.Add($"{StringTable.aPl()}{nj}");
-        if (nk > 0)
-            list.Add($"{StringTable.aPM()}{nk}");
-        if (nm > 0)
-            list.Add($"{StringTable.aPm()}{nm}");
-        if (nl > 0)
-            list.Add($"{StringTable.aPN()}{nl}");
+        if (leaders > 0)
+            list.Add($"{StringTable.aPl()}{leaders}");
+        if (blocks > 0)
+            list.Add($"{StringTable.aPM()}{blocks}");
+        if (texts > 0)
+            list.Add($"{StringTable.aPm()}{texts}");
+        if (flipped > 0)
+            list.Add($"{StringTable.aPN()}{flipped}");
         str2 = StringTable.aPn() + string.Join(StringTable.GetString223(), (System.Collections.Generic.IEnumerable<string>)list) + StringTable.aPO();
         return str2;
     }
@@ -347,46 +347,46 @@ public partial class Commands
     public void UnlinkCommand()
         => ErrorLog.Run(StringTable.aPo(), DelegateCache.Instance.ExportSelectedLabels);
 
-    // Удаляет запись данных у всех объектов листов (nb) или у выбранных объектов
+    // Удаляет запись данных у всех объектов листов (all) или у выбранных объектов
     // и у подписей, связанных с ними.
-    internal static string EraseLabelData(Database my, Transaction mz,
-        System.Collections.Generic.IEnumerable<ObjectId> na, bool nb)
+    internal static string EraseLabelData(Database db, Transaction tr,
+        System.Collections.Generic.IEnumerable<ObjectId> ids, bool all)
     {
         // Erased ids are dropped, and duplicates collapse in the set.
-        var ne = new System.Collections.Generic.HashSet<ObjectId>(na.Where<ObjectId>((Func<ObjectId, bool>)((id) => !id.IsErased)));
-        var ni = new System.Collections.Generic.HashSet<string>(ne.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
-        var nj = 0;
-        var nk = 0;
+        var chosenSet = new System.Collections.Generic.HashSet<ObjectId>(ids.Where<ObjectId>((Func<ObjectId, bool>)((id) => !id.IsErased)));
+        var chosenHandles = new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
+        var direct = 0;
+        var linkedCount = 0;
         var list = new System.Collections.Generic.List<ObjectId>();
         // Only layout records (model space and sheets) are scanned, so entities inside block
         // definitions keep their records.
         foreach (
-            ObjectId objectId in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+            ObjectId objectId in (SymbolTable) tr.GetObject(db.BlockTableId, OpenMode.ForRead))
         {
-            var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId, OpenMode.ForRead);
+            var blockTableRecord = (BlockTableRecord) tr.GetObject(objectId, OpenMode.ForRead);
             if (blockTableRecord.IsLayout)
                 list.Add(objectId);
         }
         using (SymbolEdits.Program()) {
             foreach (var current1 in list)
             {
-                foreach (ObjectId current2 in (BlockTableRecord) mz.GetObject(current1, OpenMode.ForRead))
+                foreach (ObjectId current2 in (BlockTableRecord) tr.GetObject(current1, OpenMode.ForRead))
                 {
-                    if (!current2.IsErased && mz.GetObject(current2, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                    if (!current2.IsErased && tr.GetObject(current2, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
                     {
-                        var dictionary1 = NzStore.Read(mz, dbObject1);
+                        var dictionary1 = NzStore.Read(tr, dbObject1);
                         if (dictionary1 != null)
                         {
                             // flag is set when the record goes for the object's own sake, either
                             // because all were asked for or because it was chosen.
-                            var flag = nb || ne.Contains(current2);
+                            var flag = all || chosenSet.Contains(current2);
                             var linked = false;
                             if (!flag)
                             {
                                 // A linked object qualifies only when its type is in this list.
                                 // Other types keep their records even when their link target is
                                 // chosen.
-                                linked = ne.Contains(NzStore.ReadLink(mz, dbObject1));
+                                linked = chosenSet.Contains(NzStore.ReadLink(tr, dbObject1));
                                 if (linked)
                                 {
                                     var a = dictionary1.GetValueOrDefault<string, string>(StringTable.Nw());
@@ -399,24 +399,24 @@ public partial class Commands
                                 // stored handle text names a chosen object.
                                 linked = linked ||
                                          dictionary1.GetValueOrDefault<string, string>(StringTable.Nw()) == StringTable.ph() &&
-                                         ni.Contains(dictionary1.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30());
+                                         chosenHandles.Contains(dictionary1.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30());
                             }
                             if (flag || linked)
                             {
-                                var str = (DBDictionary) mz.GetObject(dbObject1.ExtensionDictionary, OpenMode.ForWrite);
+                                var str = (DBDictionary) tr.GetObject(dbObject1.ExtensionDictionary, OpenMode.ForWrite);
                                 if (str.Contains(StringTable.Qu()))
                                 {
                                     // The stored object is erased before its entry is removed from
                                     // the extension dictionary. An object with a record but no Qu
                                     // entry is not counted.
-                                    mz.GetObject(str.GetAt(StringTable.Qu()), OpenMode.ForWrite).Erase();
+                                    tr.GetObject(str.GetAt(StringTable.Qu()), OpenMode.ForWrite).Erase();
                                     str.Remove(StringTable.Qu());
                                     // Direct and linked removals are counted separately for the
                                     // message.
                                     if (flag)
-                                        ++nj;
+                                        ++direct;
                                     else
-                                        ++nk;
+                                        ++linkedCount;
                                 }
                             }
                         }
@@ -424,24 +424,24 @@ public partial class Commands
                 }
             }
         }
-        if (nj + nk == 0)
+        if (direct + linkedCount == 0)
             return StringTable.aPp();
-        var str1 = $"{StringTable.aPQ()}{nj + nk}";
+        var str1 = $"{StringTable.aPQ()}{direct + linkedCount}";
         // The split is shown only when some linked records were removed.
-        var str3 = nk <= 0
+        var str3 = linkedCount <= 0
             ? StringTable.GetString30()
-            : $"{StringTable.aPq()}{nj}{StringTable.aPR()}{nk}{StringTable.dd()}";
+            : $"{StringTable.aPq()}{direct}{StringTable.aPR()}{linkedCount}{StringTable.dd()}";
         return str1 + str3 + StringTable.aPr();
     }
 
     // Собирает тексты всех блоков чертежа: тексты, выноски, ячейки таблиц и атрибуты.
-    internal static System.Collections.Generic.List<string> CollectDrawingTexts(Database my, Transaction mz)
+    internal static System.Collections.Generic.List<string> CollectDrawingTexts(Database db, Transaction tr)
     {
-        TextCollector na;
-        na.list = new System.Collections.Generic.List<string>();
-        foreach (ObjectId objectId1 in (SymbolTable) mz.GetObject(my.BlockTableId, OpenMode.ForRead))
+        TextCollector collector;
+        collector.list = new System.Collections.Generic.List<string>();
+        foreach (ObjectId objectId1 in (SymbolTable) tr.GetObject(db.BlockTableId, OpenMode.ForRead))
         {
-            var blockTableRecord = (BlockTableRecord) mz.GetObject(objectId1, OpenMode.ForRead);
+            var blockTableRecord = (BlockTableRecord) tr.GetObject(objectId1, OpenMode.ForRead);
             // Xref blocks and their dependent records are skipped. All other blocks, layouts
             // included, are scanned, so text nested in a block definition is reached through the
             // definition itself.
@@ -453,13 +453,13 @@ public partial class Commands
                     {
                         // The location is the block name, a separator, then the entity handle.
                         var str = $"{((SymbolTableRecord) blockTableRecord).Name}{StringTable.Text775()}{objectId2.Handle}";
-                        switch (mz.GetObject(objectId2, OpenMode.ForRead))
+                        switch (tr.GetObject(objectId2, OpenMode.ForRead))
                         {
                             case MText mtext:
-                                AddUnsafeCharWarning(str, mtext.Text, na.list);
+                                AddUnsafeCharWarning(str, mtext.Text, collector.list);
                                 continue;
                             case DBText dbText:
-                                AddUnsafeCharWarning(str, dbText.TextString, na.list);
+                                AddUnsafeCharWarning(str, dbText.TextString, collector.list);
                                 continue;
                             case MLeader mleader:
                                 // Leaders with block content are skipped. A null MText passes null
@@ -468,7 +468,7 @@ public partial class Commands
                                     continue;
                                 using (var mtext = mleader.MText)
                                 {
-                                    AddUnsafeCharWarning(str, mtext?.Text, na.list);
+                                    AddUnsafeCharWarning(str, mtext?.Text, collector.list);
                                     continue;
                                 }
                             case Table table:
@@ -479,19 +479,19 @@ public partial class Commands
                                         // Each cell gets its own location with row and column,
                                         // both counted from 0.
                                         AddUnsafeCharWarning($"{str}{StringTable.aPS()}{row}{StringTable.GetString149()}{column}",
-                                            table.Cells[row, column].TextString, na.list);
+                                            table.Cells[row, column].TextString, collector.list);
                                     }
                                 }
                                 continue;
                             case BlockReference blockReference:
-                                foreach (ObjectId nh in blockReference.AttributeCollection)
+                                foreach (ObjectId attId in blockReference.AttributeCollection)
                                 {
-                                    if (mz.GetObject(nh, OpenMode.ForRead) is AttributeReference attr0)
+                                    if (tr.GetObject(attId, OpenMode.ForRead) is AttributeReference attr0)
                                     {
                                         // All attributes of one block reference share one location
                                         // string.
                                         AddUnsafeCharWarning(str + StringTable.aPs(),
-                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, na.list);
+                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, collector.list);
                                     }
                                 }
                                 continue;
@@ -500,8 +500,8 @@ public partial class Commands
                 }
             }
         }
-        // The list holds only what AddUnsafeCharWarning added to na.
-        return na.list;
+        // The list holds only what AddUnsafeCharWarning added to collector.
+        return collector.list;
     }
 
     /// <summary>

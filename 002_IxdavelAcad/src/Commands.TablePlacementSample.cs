@@ -12,10 +12,10 @@ public partial class Commands
     {
         private sealed partial class Dz
         {
-            internal (string Desc, double MinX, double MinY, double MaxX, double MaxY, bool IsTable) BuildEntityRecord(Transaction my, ObjectId mz, Point3d na, double nb)
+            internal (string Desc, double MinX, double MinY, double MaxX, double MaxY, bool IsTable) BuildEntityRecord(Transaction tr, ObjectId id, Point3d basePoint, double angle)
             {
-                var pivot = na;
-                var ent = (Entity)my.GetObject(mz, OpenMode.ForRead);
+                var pivot = basePoint;
+                var ent = (Entity)tr.GetObject(id, OpenMode.ForRead);
                 var pts = new List<Point3d>();
                 // Tables are recomputed only when building a fresh sample; in report mode they are
                 // measured as they stand in the drawing. RecomputeTableBlock changes the table, so
@@ -26,9 +26,9 @@ public partial class Commands
                     tbl.RecomputeTableBlock(true);
                 }
 
-                // Rotating back by −nb about the pivot lines the geometry up with the axes, so the
+                // Rotating back by −angle about the pivot lines the geometry up with the axes, so the
                 // axis-aligned extents are measured in the group's own frame.
-                var back = Matrix3d.Rotation(-nb, Vector3d.ZAxis, pivot);
+                var back = Matrix3d.Rotation(-angle, Vector3d.ZAxis, pivot);
 
                 void CollectExtents(Entity e)
                 {
@@ -95,26 +95,26 @@ public partial class Commands
                 return (desc, pp.Min(p => p.X), pp.Min(p => p.Y), pp.Max(p => p.X), pp.Max(p => p.Y), ent is Table);
             }
 
-            internal void WriteReport(string my, Point3d mz, global::System.Func<Transaction, Point3d, IEnumerable<ObjectId>> na, bool nb, bool nc)
+            internal void WriteReport(string title, Point3d basePoint, global::System.Func<Transaction, Point3d, IEnumerable<ObjectId>> place, bool checkOverlap, bool schemeMode)
             {
-                var scheme = nc;
+                var scheme = schemeMode;
                 // The file name comes from the Y band, truncated toward zero. Y = 2500 gives
                 // o2.txt and Y = −2500 gives o-2.txt, so two groups in the same 1000-unit band
                 // share and overwrite one file.
-                var path = Path.Combine(dir, $"o{(int)(mz.Y / 1000)}.txt");
+                var path = Path.Combine(dir, $"o{(int)(basePoint.Y / 1000)}.txt");
                 var before = new List<(string Desc, double MinX, double MinY, double MaxX, double MaxY, bool IsTable)>();
                 var after = new List<(string Desc, double MinX, double MinY, double MaxX, double MaxY, bool IsTable)>();
                 if (!report)
                 {
                     // The zero-angle reference copy is placed 200000 units along X and measured
                     // about its own base point with no rotation.
-                    var qz = mz + new Vector3d(200000, 0, 0);
+                    var qz = basePoint + new Vector3d(200000, 0, 0);
                     global::AcadTools.DrawingMath.Override = 0.0;
                     try
                     {
                         using (var qT = this.Database.TransactionManager.StartTransaction())
                         {
-                            foreach (var qb in na(qT, qz).Where(q => !q.IsErased).ToList())
+                            foreach (var qb in place(qT, qz).Where(q => !q.IsErased).ToList())
                             {
                                 after.Add(this.BuildEntityRecord(qT, qb, qz, 0));
                             }
@@ -148,19 +148,19 @@ public partial class Commands
                     }
                     else
                     {
-                        ids = na(tr, mz).Where(i => !i.IsErased).ToList();
+                        ids = place(tr, basePoint).Where(i => !i.IsErased).ToList();
                         File.WriteAllLines(path, ids.Select(i => i.Handle.ToString()));
                     }
 
                     foreach (var i in ids)
                     {
-                        before.Add(this.BuildEntityRecord(tr, i, mz, Angle2));
+                        before.Add(this.BuildEntityRecord(tr, i, basePoint, Angle2));
                     }
                     tr.Commit();
                 }
 
                 var sb = log;
-                sb.AppendLine($"--- {my} (до {before.Count})");
+                sb.AppendLine($"--- {title} (до {before.Count})");
                 if (before.Count == 0)
                 {
                     // An empty group returns here, because the Min and Max calls in FormatBounds
@@ -183,7 +183,7 @@ public partial class Commands
                     log.AppendLine($"    сирот-таблиц без блока (её разложила автоматика — пересчёт/обработка): {orphans}");
                 }
 
-                if (nb)
+                if (checkOverlap)
                 {
                     var ds = before.Where(q => !q.IsTable).ToList();
                     var ol = 0;
@@ -257,18 +257,18 @@ public partial class Commands
                 => this.AreClose(a, b);
 
             // объекты пространства модели, которых не было в снимке до вставки
-            internal IEnumerable<ObjectId> GetAddedEntityIds(Transaction my, HashSet<ObjectId> mz)
+            internal IEnumerable<ObjectId> GetAddedEntityIds(Transaction tr, HashSet<ObjectId> before)
             {
-                var ms = (BlockTableRecord)my.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(this.Database), OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(this.Database), OpenMode.ForRead);
                 // ToList finishes the enumeration while the transaction is still open.
-                return ms.Cast<ObjectId>().Where(id => !mz.Contains(id)).ToList();
+                return ms.Cast<ObjectId>().Where(id => !before.Contains(id)).ToList();
             }
 
-            internal IEnumerable<ObjectId> BuildSampleTables(Transaction my, Point3d mz)
+            internal IEnumerable<ObjectId> BuildSampleTables(Transaction tr, Point3d basePoint)
             {
                 // Taking the snapshot before placement means that only entities created by
                 // PlaceTables are returned.
-                var before = Tables.Snapshot(this.Database, my);
+                var before = Tables.Snapshot(this.Database, tr);
                 var defs = new List<((string Layer, string Cola, DocTable Table) Def, string Cur, string Bot)>();
                 // Three sample sizes are used, with 12, 20 and 8 rows.
                 foreach (var n in new[] { 12, 20, 8 })
@@ -293,8 +293,8 @@ public partial class Commands
                     defs.Add((("ПЕРЕМЫЧКИ ДОЗВУКОВЫЕ", "табл " + n, dt), "ВЕРХ. " + n, null));
                 }
 
-                Commands.PlaceTables(this.Database, my, this.Settings, new List<((string, string, DocTable), string, string)>(), new Dictionary<string, (Point3d, List<ObjectId>)>(), defs, mz, null, null, null);
-                return this.GetAddedEntityIds(my, before);
+                Commands.PlaceTables(this.Database, tr, this.Settings, new List<((string, string, DocTable), string, string)>(), new Dictionary<string, (Point3d, List<ObjectId>)>(), defs, basePoint, null, null, null);
+                return this.GetAddedEntityIds(tr, before);
             }
         }
     }

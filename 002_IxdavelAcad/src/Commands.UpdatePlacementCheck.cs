@@ -186,47 +186,47 @@ public partial class Commands {
       System.IO.File.WriteAllText(System.IO.Path.Combine(Environment.GetEnvironmentVariable(StringTable.OutputDirEnvVar()) ?? System.IO.Path.GetTempPath(), StringTable.CachedString17789()), sb.ToString(), new UTF8Encoding(true));
     }
 
-    internal bool IsNotErasedId(ObjectId my)
+    internal bool IsNotErasedId(ObjectId id)
     {
-      return !my.IsErased;
+      return !id.IsErased;
     }
 
-    internal bool KeyStartsWithPrefix(ReportItem my)
+    internal bool KeyStartsWithPrefix(ReportItem item)
     {
-      return my.Key.StartsWith(StringTable.GetString10711(), StringComparison.Ordinal);
+      return item.Key.StartsWith(StringTable.GetString10711(), StringComparison.Ordinal);
     }
 
-    internal bool IsNotErased5(ObjectId my)
+    internal bool IsNotErased5(ObjectId id)
     {
-      return !my.IsErased;
+      return !id.IsErased;
     }
 
-    internal bool IsOfDxfClass(ObjectId my)
+    internal bool IsOfDxfClass(ObjectId id)
     {
-      return !my.IsErased && my.ObjectClass.DxfName == StringTable.TableDxfName();
+      return !id.IsErased && id.ObjectClass.DxfName == StringTable.TableDxfName();
     }
 
-    internal bool IsActionable(ReportItem my)
+    internal bool IsActionable(ReportItem item)
     {
       // Items without Apply are never run. The always-apply key runs even when the item is not
       // marked actionable.
-      return my.Apply != null && (my.Actionable || my.Key == StringTable.AlwaysApplyKey());
+      return item.Apply != null && (item.Actionable || item.Key == StringTable.AlwaysApplyKey());
     }
 
-    internal int GetSortRank(ReportItem my)
+    internal int GetSortRank(ReportItem item)
     {
-      return !my.Key.StartsWith(StringTable.FirstOrderPrefix(), StringComparison.Ordinal) ? 1 : 0;
+      return !item.Key.StartsWith(StringTable.FirstOrderPrefix(), StringComparison.Ordinal) ? 1 : 0;
     }
 
-    internal bool MatchesSpecKey(DocGroup my)
+    internal bool MatchesSpecKey(DocGroup group)
     {
-      return Commands.StripHashSuffix(my.Key) == StringTable.SpecKind();
+      return Commands.StripHashSuffix(group.Key) == StringTable.SpecKind();
     }
 
-    internal string FormatSpecRow(string[] my)
+    internal string FormatSpecRow(string[] row)
     {
       // Rows need at least five columns, or indexing throws.
-      return $"{my[0]}{StringTable.SpecRowSeparator()}{my[4]}{StringTable.GetString53()}{my[3]}";
+      return $"{row[0]}{StringTable.SpecRowSeparator()}{row[4]}{StringTable.GetString53()}{row[3]}";
     }
 
     internal string BuildSummaryRow(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> k)

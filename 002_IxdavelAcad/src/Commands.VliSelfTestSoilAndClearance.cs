@@ -158,18 +158,18 @@ public partial class Commands {
             // This is the last pole of the new route. The route must have at least two poles,
             // because k[1] is read below.
             section.ReferencePole = k[k.Count - 1];
-            string na, nb;
+            string lastEnd, innerEnd;
             using (var tr = section.Owner.Database.TransactionManager.StartOpenCloseTransaction()) {
                 var end = FindRouteEnd(tr, section.ReferencePole, section.Owner.Settings);
                 // The last pole is expected to be found as a route end that is not at the start of
                 // the route.
-                na = end != null && !end.AtStart ? StringTable.bUc() : StringTable.FB();
+                lastEnd = end != null && !end.AtStart ? StringTable.bUc() : StringTable.FB();
                 // The second pole lies inside the route, so no route end is expected there.
-                nb = FindRouteEnd(tr, k[1], section.Owner.Settings) == null ? StringTable.bUD() : StringTable.bUc();
+                innerEnd = FindRouteEnd(tr, k[1], section.Owner.Settings) == null ? StringTable.bUD() : StringTable.bUc();
             }
             // The route count is taken before the extension, so the row can report how many routes
             // the extension created.
-            int nn = section.Owner.CountRoutes();
+            int routesBefore = section.Owner.CountRoutes();
             string occ;
             using (var tr_num = section.Owner.Database.TransactionManager.StartTransaction()) {
                 // The extension points lie w, w+28 and w+56 past the old end at 60. For w = 18
@@ -181,13 +181,13 @@ public partial class Commands {
             // Runs after the extension is committed and before the poles are read again.
             Topology.SyncAll(section.Owner.Database, section.Owner.Settings, _ => true, _ => { }, _ => { });
             List<PoleRecord> nums = section.Owner.RoutePoles(o);
-            PoleRecord? ns = nums.FirstOrDefault(section.IsNearReference);
-            int at = ns == null ? -1 : nums.IndexOf(ns);
+            PoleRecord? nearPole = nums.FirstOrDefault(section.IsNearReference);
+            int at = nearPole == null ? -1 : nums.IndexOf(nearPole);
             PoleRecord? sk = at >= 0 && at + 1 < nums.Count ? nums[at + 1] : null;
             // Poles beyond the original count are the ones the extension added.
             string added = string.Join(StringTable.GetString223(), nums.Skip(k.Count).Select(DelegateCache.Instance.GetPoleNumber2));
-            row(StringTable.bUd() + App.Num(w, StringTable.eW()) + StringTable.SU(), StringTable.bUE(), StringTable.bUe(), na + StringTable.GetString223() + nb + StringTable.Fc() + (section.Owner.CountRoutes() - nn) + StringTable.Fc() + (ns?.SlackAfter == true ? StringTable.FA() : StringTable.FB()) + StringTable.Fc() + (ns == null ? StringTable.qd() : PoleTypeCode(ns)) + StringTable.GetString223() + (sk == null ? StringTable.qd() : PoleTypeCode(sk)) + StringTable.Fc() + added);
-            List<string> notes = ns == null || sk == null ? new List<string>() : section.Owner.FindMatchingSlack(ns.Number, sk.Number);
+            row(StringTable.bUd() + App.Num(w, StringTable.eW()) + StringTable.SU(), StringTable.bUE(), StringTable.bUe(), lastEnd + StringTable.GetString223() + innerEnd + StringTable.Fc() + (section.Owner.CountRoutes() - routesBefore) + StringTable.Fc() + (nearPole?.SlackAfter == true ? StringTable.FA() : StringTable.FB()) + StringTable.Fc() + (nearPole == null ? StringTable.qd() : PoleTypeCode(nearPole)) + StringTable.GetString223() + (sk == null ? StringTable.qd() : PoleTypeCode(sk)) + StringTable.Fc() + added);
+            List<string> notes = nearPole == null || sk == null ? new List<string>() : section.Owner.FindMatchingSlack(nearPole.Number, sk.Number);
             section.lenText = StringTable.afK() + App.Num(w, StringTable.qB()) + StringTable.aWg();
             row(StringTable.bUd() + App.Num(w, StringTable.eW()) + StringTable.SU(), StringTable.bUF(), w > 15 ? StringTable.afM() : StringTable.FB(), notes.Any(section.ContainsLengthText) ? StringTable.afM() : notes.Any(section.ContainsLength) ? StringTable.FB() : StringTable.bUf() + occ.Replace(StringTable.af(), StringTable.Nm()));
         }

@@ -11,10 +11,10 @@ namespace Ixdavel.Acad;
 
 public partial class Commands
 {
-    private static void ReportSpanLabels(Database my, Action<string,string,string,string> mz)
+    private static void ReportSpanLabels(Database db, Action<string,string,string,string> row)
     {
         var summary=new RouteSummary();
-        summary.db=my;
+        summary.db=db;
         summary.s=ProjectSettings.Load(summary.db);
         bool saved=summary.s.SpanLabels;
         var pick=new RouteHasManyPoles();
@@ -36,17 +36,17 @@ public partial class Commands
         // sees what the sync stored, not the copy changed in memory.
         string snapOn=summary.BuildSummary();bool wasOff=!ProjectSettings.Load(summary.db).SpanLabels;
         int af=SyncSpanMarks(summary.db,true);string editOn=summary.BuildSummary();int n=int.Parse(Regex.Match(firstList,StringTable.buU()).Groups[1].Value,System.Globalization.CultureInfo.InvariantCulture);
-        mz(StringTable.buu(),StringTable.buV(),$"{StringTable.buv()}{n}{StringTable.buW()}",snapOn+(wasOff?StringTable.buX():StringTable.buw())+(be>0?StringTable.GetString30():StringTable.bux()));
-        mz(StringTable.buY(),StringTable.buy(),firstList,editOn+(af>0?StringTable.GetString30():StringTable.bux()));
+        row(StringTable.buu(),StringTable.buV(),$"{StringTable.buv()}{n}{StringTable.buW()}",snapOn+(wasOff?StringTable.buX():StringTable.buw())+(be>0?StringTable.GetString30():StringTable.bux()));
+        row(StringTable.buY(),StringTable.buy(),firstList,editOn+(af>0?StringTable.GetString30():StringTable.bux()));
         // Settings are reloaded before the saved flag is put back, so other values the syncs wrote
         // are kept and only SpanLabels is restored.
         summary.s=ProjectSettings.Load(summary.db);summary.s.SpanLabels=saved;summary.s.Save(summary.db);
     }
 
-    private static void ReportPoleSupports(Database my, Action<string,string,string,string> mz)
+    private static void ReportPoleSupports(Database db, Action<string,string,string,string> row)
     {
         var poles   = new PoleIdResolver();
-        poles.db    = my;
+        poles.db    = db;
         var s       = ProjectSettings.Load(poles.db);
         // Test geometry starts right of the drawing extents, and never left of the origin, so it
         // does not overlap existing content.
@@ -68,37 +68,37 @@ public partial class Commands
         // Only poles 1 and 2 are synced here; the locked pole 3 is left out of this pass.
         string before=string.Join(StringTable.GetString223(),poles.GetMarks(new[]{1,2}));SyncPoleMarks(poles.db,s,ids,null);
         string after=string.Join(StringTable.GetString223(),poles.GetMarks(new[]{1,2}));
-        mz(StringTable.buZ()+before,StringTable.buz(),StringTable.bVA(),after);
+        row(StringTable.buZ()+before,StringTable.buz(),StringTable.bVA(),after);
         bool? ok;
         using(var tr=poles.db.TransactionManager.StartOpenCloseTransaction()){ok=CheckAllPolesValid(tr,poles.GetPoleIds());}
         // A null result prints as an empty value in the mismatch text.
-        mz(StringTable.bVa(),StringTable.bVB(),StringTable.bVb(),ok.GetValueOrDefault()?StringTable.bVb():$"{StringTable.boE()}{ok}{StringTable.dd()}");
+        row(StringTable.bVa(),StringTable.bVB(),StringTable.bVb(),ok.GetValueOrDefault()?StringTable.bVb():$"{StringTable.boE()}{ok}{StringTable.dd()}");
         string aey=SyncPoleMarks(poles.db,s,poles.GetPoleIds(),null);
-        mz(StringTable.bVC(),StringTable.bVc(),StringTable.bVD()+sup0.Mark,string.Join(StringTable.GetString223(),poles.GetMarks(new[]{1,2,3})));
-        mz(StringTable.bVd(),StringTable.bVE(),StringTable.bVe(),aey.Contains(sup0.Mark)&&aey.Contains(StringTable.bVF())?StringTable.bVe():aey);
-        mz(StringTable.bVf(),StringTable.bVG(),StringTable.bVg(),Props.MarkWithType(StringTable.bVH()));
+        row(StringTable.bVC(),StringTable.bVc(),StringTable.bVD()+sup0.Mark,string.Join(StringTable.GetString223(),poles.GetMarks(new[]{1,2,3})));
+        row(StringTable.bVd(),StringTable.bVE(),StringTable.bVe(),aey.Contains(sup0.Mark)&&aey.Contains(StringTable.bVF())?StringTable.bVe():aey);
+        row(StringTable.bVf(),StringTable.bVG(),StringTable.bVg(),Props.MarkWithType(StringTable.bVH()));
     }
 
-    private static void ReportBlockScaling(Database my, Action<string,string,string,string> mz)
+    private static void ReportBlockScaling(Database db, Action<string,string,string,string> row)
     {
-        var scale = new PoleScaleContext{Settings=ProjectSettings.Load(my)};
-        double x0 = Math.Max(my.Extmax.X,0)+scale.Settings.U(15000.0);
+        var scale = new PoleScaleContext{Settings=ProjectSettings.Load(db)};
+        double x0 = Math.Max(db.Extmax.X,0)+scale.Settings.U(15000.0);
         ObjectId b;
         var link=new PoleLinkFilter();
-        link.tr=my.TransactionManager.StartTransaction();
+        link.tr=db.TransactionManager.StartTransaction();
         try
         {
-            var ms=(BlockTableRecord)link.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my),OpenMode.ForWrite);
-            var route=new Polyline{LayerId=Drawing.EnsureLayer(my,link.tr,StringTable.Qy(),5)};route.AddVertexAt(0,new Point2d(x0,0),0,0,0);route.AddVertexAt(1,new Point2d(x0+scale.Settings.U(60),0.0),0,0,0);
+            var ms=(BlockTableRecord)link.tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db),OpenMode.ForWrite);
+            var route=new Polyline{LayerId=Drawing.EnsureLayer(db,link.tr,StringTable.Qy(),5)};route.AddVertexAt(0,new Point2d(x0,0),0,0,0);route.AddVertexAt(1,new Point2d(x0+scale.Settings.U(60),0.0),0,0,0);
             var rid=ms.AppendEntity(route);link.tr.AddNewlyCreatedDBObject(route,true);
             Drawing.MarkRoute(link.tr,route,50,false,default,4);
-            Drawing.PlacePoles(my,link.tr,rid,scale.Settings,true,1,out _,out _,false,null,null,null,null,null);
+            Drawing.PlacePoles(db,link.tr,rid,scale.Settings,true,1,out _,out _,false,null,null,null,null,null);
             // Index 1 is the second pole; lamps are applied to it alone.
-            link.pole=Drawing.OwnPolesOnRoute(my,link.tr,route,scale.Settings)[1].Item1;
-            ApplyLampsToPoles(my,link.tr,new[]{link.pole},true,link.pole.Position+new Vector3d(0,-scale.Settings.U(10.0),0),scale.Settings);
+            link.pole=Drawing.OwnPolesOnRoute(db,link.tr,route,scale.Settings)[1].Item1;
+            ApplyLampsToPoles(db,link.tr,new[]{link.pole},true,link.pole.Position+new Vector3d(0,-scale.Settings.U(10.0),0),scale.Settings);
             // First throws if no model-space block is linked to that pole.
             b=ms.Cast<ObjectId>().First(link.IsLinkedToPole);
-            mz(StringTable.bVh(),StringTable.bVI(),StringTable.bVi(),App.Num(ComputeScale(link.tr,b,ref scale),StringTable.aSK()));
+            row(StringTable.bVh(),StringTable.bVI(),StringTable.bVi(),App.Num(ComputeScale(link.tr,b,ref scale),StringTable.aSK()));
             var br=(BlockReference)link.tr.GetObject(b,OpenMode.ForWrite);
             // The Scale3d(double) overload sets all three axes alike, so the block stays uniform
             // at twice its size.
@@ -107,18 +107,18 @@ public partial class Commands
         }finally{link.tr?.Dispose();}
         // This runs after the commit so the sync sees the doubled scale. Both rows expect the same
         // text, so the sync should bring the scale back.
-        Topology.SyncAll(my,scale.Settings,DelegateCache.Instance.AcceptAllTextD,DelegateCache.Instance.IgnoreTextF,DelegateCache.Instance.IgnoreTextG);
-        using(var tr=my.TransactionManager.StartOpenCloseTransaction())
+        Topology.SyncAll(db,scale.Settings,DelegateCache.Instance.AcceptAllTextD,DelegateCache.Instance.IgnoreTextF,DelegateCache.Instance.IgnoreTextG);
+        using(var tr=db.TransactionManager.StartOpenCloseTransaction())
         {
-            mz(StringTable.bVJ(),StringTable.bVI(),StringTable.bVi(),App.Num(ComputeScale(tr,b,ref scale),StringTable.aSK()));
+            row(StringTable.bVJ(),StringTable.bVI(),StringTable.bVi(),App.Num(ComputeScale(tr,b,ref scale),StringTable.aSK()));
         }
     }
 
-    private static void ReportErasedObjects(Database my, Action<string,string,string,string> mz)
+    private static void ReportErasedObjects(Database db, Action<string,string,string,string> row)
     {
         var watch=new EraseWatchContext();
-        watch.Database=my;
-        watch.row=mz;
+        watch.Database=db;
+        watch.row=row;
         watch.Settings=ProjectSettings.Load(watch.Database);
         watch.StartX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.ToUnits(15000.0);
         watch.Height=watch.Settings.ToUnits(watch.Settings.TextHeightM);
@@ -134,11 +134,11 @@ public partial class Commands
         finally{watch.Database.ObjectErased-=handler;}
     }
 
-    private static void ReportErasedRoutes(Database my, Action<string,string,string,string> mz)
+    private static void ReportErasedRoutes(Database db, Action<string,string,string,string> row)
     {
         var watch=new EditWatcher();
-        watch.Database=my;
-        watch.row=mz;
+        watch.Database=db;
+        watch.row=row;
         watch.Settings=ProjectSettings.Load(watch.Database);
         watch.OriginX=Math.Max(watch.Database.Extmax.X,0)+watch.Settings.ToUnits(15000.0);
         watch.routeId=ObjectId.Null;
@@ -152,16 +152,16 @@ public partial class Commands
         finally{watch.Database.ObjectErased-=handler;}
     }
 
-    private static void DrawSpanLabelDimension(Database my, Action<string,string,string,string> mz)
+    private static void DrawSpanLabelDimension(Database db, Action<string,string,string,string> row)
     {
         // state is a value type and starts as default. It is passed by ref to FindSpanText so
         // changes made there stay in state.
         RouteDbState state=default;
-        state.db=my;
+        state.db=db;
         var s=ProjectSettings.Load(state.db);
         if(!s.SpanLabels)
         {
-            mz(StringTable.bVj(),StringTable.bVK(),StringTable.bVk(),StringTable.bVL());
+            row(StringTable.bVj(),StringTable.bVK(),StringTable.bVk(),StringTable.bVL());
             return;
         }
         double x0=Math.Max(state.db.Extmax.X,0)+s.ToUnits(15000.0);
@@ -183,7 +183,7 @@ public partial class Commands
             Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
             at=FindSpanText(tr,ref state).Location;
             // Deviations are divided by U(1.0) so they are reported in metres.
-            mz(StringTable.bVl(),StringTable.bVM(),StringTable.bVm(),Math.Abs(at.X-expected)<1e-06?StringTable.bVm():StringTable.bUO()+App.Num((at.X-expected)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
+            row(StringTable.bVl(),StringTable.bVM(),StringTable.bVm(),Math.Abs(at.X-expected)<1e-06?StringTable.bVm():StringTable.bUO()+App.Num((at.X-expected)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
             var ms=(BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(state.db),OpenMode.ForWrite);
             // The text starts 2h left of the label and is centred on its baseline, so it overlaps
             // the label before the redraw.
@@ -197,13 +197,13 @@ public partial class Commands
             bool clear=le.MaxPoint.X<=bx.MinPoint.X||bx.MaxPoint.X<=le.MinPoint.X||le.MaxPoint.Y<=bx.MinPoint.Y||bx.MaxPoint.Y<=le.MinPoint.Y;
             // The label may move along the route by SameAxisM times the span length.
             bool onAxis=Math.Abs(label.Location.X-expected)<=SameAxisM*s.ToUnits(CoaxialDupM)+1e-06;
-            mz(StringTable.bVn(),StringTable.bVO(),StringTable.bVo(),clear&onAxis?StringTable.bVo():$"{StringTable.bVP()}{!clear}{StringTable.bVp()}{App.Num((label.Location.X-expected)/s.ToUnits(1.0),StringTable.tl())}{StringTable.SU()}");
+            row(StringTable.bVn(),StringTable.bVO(),StringTable.bVo(),clear&onAxis?StringTable.bVo():$"{StringTable.bVP()}{!clear}{StringTable.bVp()}{App.Num((label.Location.X-expected)/s.ToUnits(1.0),StringTable.tl())}{StringTable.SU()}");
             var moved=(MText)tr.GetObject(label.ObjectId,OpenMode.ForWrite);
             // The label is moved 2 m up; the redraw should keep this placement.
             Point3d target=moved.Location+new Vector3d(0,s.ToUnits(2.0),0);
             moved.Location=target;
             Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
-            mz(StringTable.bVQ(),StringTable.bVM(),StringTable.bVq(),FindSpanText(tr,ref state).Location.DistanceTo(target)<1e-06?StringTable.bVq():StringTable.bVR()+App.Num(FindSpanText(tr,ref state).Location.DistanceTo(target)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
+            row(StringTable.bVQ(),StringTable.bVM(),StringTable.bVq(),FindSpanText(tr,ref state).Location.DistanceTo(target)<1e-06?StringTable.bVq():StringTable.bVR()+App.Num(FindSpanText(tr,ref state).Location.DistanceTo(target)/s.ToUnits(1.0),StringTable.tl())+StringTable.SU());
             Drawing.DeleteSpanDimensions(state.db,tr,state.routeId);
             // Walls 3 m above and below the route, starting 5 m before it, block both sides. The
             // label should then stay on the axis and leave a note.
@@ -216,7 +216,7 @@ public partial class Commands
             Drawing.TakeSpanLabelNotes();
             Drawing.DrawSpanDimensions(state.db,tr,state.routeId,s,s.ToUnits(3.0));
             var notes=Drawing.TakeSpanLabelNotes();
-            mz(StringTable.bVr(),StringTable.bVS(),StringTable.bVs(),(Math.Abs(FindSpanText(tr,ref state).Location.X-expected)<1e-06?StringTable.bVm():StringTable.bpy())+StringTable.Fc()+(notes.Any(DelegateCache.Instance.ContainsMarkerK)?StringTable.bVT():StringTable.aGN()));
+            row(StringTable.bVr(),StringTable.bVS(),StringTable.bVs(),(Math.Abs(FindSpanText(tr,ref state).Location.X-expected)<1e-06?StringTable.bVm():StringTable.bpy())+StringTable.Fc()+(notes.Any(DelegateCache.Instance.ContainsMarkerK)?StringTable.bVT():StringTable.aGN()));
             tr.Commit();
         }
     }

@@ -49,8 +49,8 @@ public static partial class Drawing
         if ((b - a).Length < 1e-9) return null;
         var mid = a + (b - a) * 0.5;
         var dir = (b - a).GetNormal();
-        if (ParseNumber(d, StringTable.MidXKey()) is double mx && ParseNumber(d, StringTable.MidYKey()) is double my)
-            mid = new Point3d(mx, my, mid.Z);
+        if (ParseNumber(d, StringTable.MidXKey()) is double midX && ParseNumber(d, StringTable.MidYKey()) is double midY)
+            mid = new Point3d(midX, midY, mid.Z);
         if (ParseNumber(d, StringTable.DirXKey()) is double dx && ParseNumber(d, StringTable.DirYKey()) is double dy
             && new Vector3d(dx, dy, 0).Length > 1e-9)
             dir = new Vector3d(dx, dy, 0).GetNormal();

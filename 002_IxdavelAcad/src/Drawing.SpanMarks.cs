@@ -242,21 +242,21 @@ public static partial class Drawing
                 placement.text.BackgroundScaleFactor = 1.2;
                 w.space.AppendEntity(placement.text);
                 tr.AddNewlyCreatedDBObject(placement.text, true);
-                var nm = d.GetNormal();
+                var unit = d.GetNormal();
                 var leftn = LeftNormal(d);
-                var p = new Dictionary<string, string> { [StringTable.Text1033()] = w.routeHandle, [StringTable.SpanKey()] = cin, [StringTable.MidXKey()] = FormatNumber(mid.X), [StringTable.MidYKey()] = FormatNumber(mid.Y), [StringTable.DirXKey()] = FormatNumber(nm.X), [StringTable.DirYKey()] = FormatNumber(nm.Y) };
+                var p = new Dictionary<string, string> { [StringTable.Text1033()] = w.routeHandle, [StringTable.SpanKey()] = cin, [StringTable.MidXKey()] = FormatNumber(mid.X), [StringTable.MidYKey()] = FormatNumber(mid.Y), [StringTable.DirXKey()] = FormatNumber(unit.X), [StringTable.DirYKey()] = FormatNumber(unit.Y) };
                 if (labelTexts.TryGetValue(cin, out var lab))
                 {
                     // A previous manual position is reapplied relative to the new midpoint and
                     // direction, and it is flagged as placed so it is not searched again.
-                    placement.text.Location = mid + nm * lab.Along + leftn * lab.Normal;
+                    placement.text.Location = mid + unit * lab.Along + leftn * lab.Normal;
                     p[StringTable.PlacedKey()] = StringTable.GetString13();
                 }
                 else
                 {
                     // When no free spot is found, the span is listed in the notes and the text is
                     // left at the default side offset.
-                    var moved = FindFreeSpot(db, tr, placement.text, mid, nm, leftn * side, d.Length);
+                    var moved = FindFreeSpot(db, tr, placement.text, mid, unit, leftn * side, d.Length);
                     if (moved is null) SpanLabelNotes.Add($"{StringTable.SpanNotePrefix()}{w.PoleOffsets[i].Item1.Number}{StringTable.SpanNoteSeparator()}{w.PoleOffsets[i + 1].Item1.Number}{StringTable.SpanNoteSuffix()}");
                     placement.text.Location = moved ?? mid + leftn * side;
                 }

@@ -131,7 +131,7 @@ public static class Geo
             {
                 Point2d p = pl.GetPoint2dAt(i);
                 // Numbering runs on across all lines, so every point name in the table is unique.
-                string nm = StringTable.aMd() + (++n).ToString(Inv);
+                string pointName = StringTable.aMd() + (++n).ToString(Inv);
                 var (gx, gy) = Of(s, p.X, p.Y);
                 // угол поворота (°) при вершине; у концов линии пусто
                 string angle = "";
@@ -151,10 +151,10 @@ public static class Geo
                     ? App.Num(pl.GetPoint2dAt(i + 1).GetDistanceTo(p) * k)
                     : "";
                 // название линии — в строке её первой точки
-                t.Rows.Add([i == 0 ? lname : "", nm, App.Num(gy), App.Num(gx), angle, len]);
+                t.Rows.Add([i == 0 ? lname : "", pointName, App.Num(gy), App.Num(gx), angle, len]);
                 // The vertex keeps the polyline's elevation as Z, so labels sit in the line's
                 // plane.
-                points.Add((id, nm, new Point3d(p.X, p.Y, pl.Elevation)));
+                points.Add((id, pointName, new Point3d(p.X, p.Y, pl.Elevation)));
             }
         }
 
@@ -174,8 +174,8 @@ public static class Geo
             var rec = Kl.ReadLine(tr, pl.ObjectId);
             if (rec != null) return rec.Name;
         }
-        string nm = NzStore.Read(tr, pl)?.GetValueOrDefault(NzStore.K_Name) ?? "";
-        if (nm.Length > 0) return nm;
+        string name = NzStore.Read(tr, pl)?.GetValueOrDefault(NzStore.K_Name) ?? "";
+        if (name.Length > 0) return name;
         return kind switch { "profline" => "Профиль", "csecline" => "Разрез", _ => "Линия" };
     }
 

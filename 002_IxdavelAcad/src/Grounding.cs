@@ -343,20 +343,20 @@ public static class Grounding
                     poleId, OpenMode.ForRead);
                 var owner = (BlockTableRecord)tr.GetObject(
                     pole.OwnerId, OpenMode.ForWrite);
-                var nr = new BlockReference(pos0, blockId)
+                var blockRef = new BlockReference(pos0, blockId)
                 {
                     ScaleFactors = new Scale3d(uzH),
                     Rotation = ang,
                     LayerId = Drawing.EnsureLayer(db, tr,
                         StringTable.CPE(), 4)
                 };
-                owner.AppendEntity(nr);
-                tr.AddNewlyCreatedDBObject(nr, true);
+                owner.AppendEntity(blockRef);
+                tr.AddNewlyCreatedDBObject(blockRef, true);
                 // Created on the owner of the pole, so the symbol lives in the same space as its
                 // pole.
-                SymbolEdits.SyncBlockOrigin(tr, nr, pos0,
+                SymbolEdits.SyncBlockOrigin(tr, blockRef, pos0,
                     StringTable.aoz(), poleId, null);
-                SymbolEdits.RecordAlias(db, nr.ObjectId,
+                SymbolEdits.RecordAlias(db, blockRef.ObjectId,
                     StringTable.aoz(), poleId);
             }
             else

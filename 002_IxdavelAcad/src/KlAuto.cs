@@ -97,8 +97,8 @@ public static class KlAuto
             if (!(tr.GetObject(id, OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.Curve cv)) continue;
             if (!layerName.TryGetValue(cv.LayerId, out var lay))
                 layerName[cv.LayerId] = lay = ((LayerTableRecord)tr.GetObject(cv.LayerId, OpenMode.ForRead)).Name;
-            var nm = lay.ToLowerInvariant();
-            if (_ignore.Any(nm.Contains)) continue;
+            var lowerLayer = lay.ToLowerInvariant();
+            if (_ignore.Any(lowerLayer.Contains)) continue;
             // Objects that already carry this add-in's stored data are skipped, so its own drawing
             // output is not reported as a foreign utility.
             if (!cv.ExtensionDictionary.IsNull && NzStore.Read(tr, cv) != null) continue;
@@ -194,8 +194,8 @@ public static class KlAuto
             if (!(tr.GetObject(id, OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.Curve cv)) continue;
             if (!layerName.TryGetValue(cv.LayerId, out var layer))
                 layerName[cv.LayerId] = layer = ((LayerTableRecord)tr.GetObject(cv.LayerId, OpenMode.ForRead)).Name;
-            var nm = layer.ToLowerInvariant();
-            if (_ignore.Any(nm.Contains)) continue;
+            var lowerLayer = layer.ToLowerInvariant();
+            if (_ignore.Any(lowerLayer.Contains)) continue;
             if (!cv.ExtensionDictionary.IsNull && NzStore.Read(tr, cv) != null) continue;   // своё — не дублируем
             var rule = FindRule(_rules, layer);
             var mn = rule == null ? FindRule(_manual, layer) : null;

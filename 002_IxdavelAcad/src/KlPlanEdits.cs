@@ -343,10 +343,10 @@ public static class KlPlanEdits
                     double ta = ReferenceEquals(l, line)
                         ? t
                         : CableLayout.DistAt(lp2, P(lp.GetPointAtDist(Clamp(t, lp.Length))));
-                    var na = lp2.GetPointAtDist(Clamp(Math.Min(fa, ta), lp2.Length));
-                    var nb = lp2.GetPointAtDist(Clamp(Math.Max(fa, ta), lp2.Length));
-                    mk.Start = P(na);
-                    mk.End = P(nb);
+                    var startPt = lp2.GetPointAtDist(Clamp(Math.Min(fa, ta), lp2.Length));
+                    var endPt = lp2.GetPointAtDist(Clamp(Math.Max(fa, ta), lp2.Length));
+                    mk.Start = P(startPt);
+                    mk.End = P(endPt);
                     touched.Add(l);
                     moved++;
                 }

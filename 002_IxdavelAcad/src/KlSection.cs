@@ -564,9 +564,9 @@ public static class KlSection
         var layerId = Drawing.EnsureLayer(db, tr, CYz(), 7);
         var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
         string blockName;
-        int nr = 1;
+        int counter = 1;
         // The block name takes the first free numeric suffix starting at 1.
-        do blockName = CyA() + (nr++).ToString(Inv);
+        do blockName = CyA() + (counter++).ToString(Inv);
         while (bt.Has(blockName));
         var btr = new BlockTableRecord { Name = blockName, Origin = Point3d.Origin };
         var btrId = bt.Add(btr);

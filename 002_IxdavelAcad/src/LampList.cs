@@ -136,14 +136,14 @@ public static class LampList
         for (int i = 0; i < marks.Count; i++)
         {
             LampMark m = marks[i];
-            var nz = new Dictionary<string, string>
+            var fields = new Dictionary<string, string>
             {
                 [PublicRes.key193883ba] = m.Mark.Replace(PublicRes.key114781a8, PublicRes.key08b30712),
                 [PublicRes.keyfa7295a4] = i.ToString(Inv)
             };
-            Set(nz, PublicRes.keya391f578, m.Maker); Set(nz, PublicRes.key530a362a, m.FileName); Set(nz, PublicRes.key484b7b4b, m.Sha);
-            Set(nz, PublicRes.key62776d9a, m.PowerW); Set(nz, PublicRes.keyd54e7544, m.CosPhi); Set(nz, PublicRes.key41fee0c9, m.SpigotMinMm); Set(nz, PublicRes.key8c80bb2f, m.SpigotMaxMm);
-            Put(dict, tr, m.Key, NzStore.Build(PublicRes.key3923eb4c, nz));
+            Set(fields, PublicRes.keya391f578, m.Maker); Set(fields, PublicRes.key530a362a, m.FileName); Set(fields, PublicRes.key484b7b4b, m.Sha);
+            Set(fields, PublicRes.key62776d9a, m.PowerW); Set(fields, PublicRes.keyd54e7544, m.CosPhi); Set(fields, PublicRes.key41fee0c9, m.SpigotMinMm); Set(fields, PublicRes.key8c80bb2f, m.SpigotMaxMm);
+            Put(dict, tr, m.Key, NzStore.Build(PublicRes.key3923eb4c, fields));
 
             // Lines are present only for a freshly read file; otherwise an existing "#ldt" record
             // is kept while the lamp still reports photometry.
@@ -331,11 +331,11 @@ public static class LampList
         dict.SetAt(key, fresh); tr.AddNewlyCreatedDBObject(fresh, true);
     }
 
-    private static void Set(Dictionary<string, string> nz, string key, string v) { if (v.Length > 0) nz[key] = v.Replace(PublicRes.key114781a8, PublicRes.key08b30712); }
+    private static void Set(Dictionary<string, string> fields, string key, string v) { if (v.Length > 0) fields[key] = v.Replace(PublicRes.key114781a8, PublicRes.key08b30712); }
     /// <summary>
     /// Only positive values are written, so zero means "unset" both here and in Load.
     /// </summary>
-    private static void Set(Dictionary<string, string> nz, string key, double? v) { if (v is { } x && x > 0) nz[key] = x.ToString(PublicRes.keyd358d8c1, Inv); }
+    private static void Set(Dictionary<string, string> fields, string key, double? v) { if (v is { } x && x > 0) fields[key] = x.ToString(PublicRes.keyd358d8c1, Inv); }
 
     /// <summary>Имя для файла по имени светильника (запрещённые символы — в «_»).</summary>
     internal static string SanitizeFileName(string s) => new string(s.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray()).Trim();

@@ -412,13 +412,13 @@ public static partial class Props
                     rec.Locks.Add(StringTable.Vo());
                 });
             }));
-        var nr = sup is null ? null : Ixdavel.Acad.Ui.PaletteView.FindAlternateSupport(sup);
+        var alternate = sup is null ? null : Ixdavel.Acad.Ui.PaletteView.FindAlternateSupport(sup);
         rows.Add(Row(StringTable.cCW(), StringTable.aiz(), StringTable.Text1038(),
             sup?.PostCode == StringTable.GY(), StringTable.GetString30(),
-            nr is not null
-                ? string.Concat(StringTable.cCY(), sup.Mark, StringTable.cCy(), nr.Mark, StringTable.cCZ())
+            alternate is not null
+                ? string.Concat(StringTable.cCY(), sup.Mark, StringTable.cCy(), alternate.Mark, StringTable.cCZ())
                 : StringTable.cCz(),
-            read: nr is null, set: (k, x) =>
+            read: alternate is null, set: (k, x) =>
         {
             return EditPole(k, rec =>
             {

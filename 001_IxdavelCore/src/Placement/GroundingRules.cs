@@ -51,30 +51,30 @@ namespace Ixdavel.Core.Placement
                 .GroupBy(n => n.ParentId!)
                 .ToDictionary(g => g.Key, g => g.ToList());
             Dictionary<string, string> result = new Dictionary<string, string>();
-            foreach (GroundNode nd in nodes)
+            foreach (GroundNode node in nodes)
             {
-                if (nd.ParentId == null || nd.IsServicePole)
+                if (node.ParentId == null || node.IsServicePole)
                 {
                     continue;
                 }
-                if (nd.IsFirstFromTp)
+                if (node.IsFirstFromTp)
                 {
-                    result[nd.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(19);
+                    result[node.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(19);
                 }
-                else if (nd.Crossing)
+                else if (node.Crossing)
                 {
-                    result[nd.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(18);
+                    result[node.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(18);
                 }
-                else if (LeavesNoGroundedFeed(nd))
+                else if (LeavesNoGroundedFeed(node))
                 {
-                    result[nd.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(20);
+                    result[node.Id] = Ixdavel.Core.Reference.Ntd.Mark141713(20);
                 }
             }
             return result;
 
-            bool LeavesNoGroundedFeed(GroundNode nd)
+            bool LeavesNoGroundedFeed(GroundNode node)
             {
-                return !children.TryGetValue(nd.Id, out List<GroundNode>? ch)
+                return !children.TryGetValue(node.Id, out List<GroundNode>? ch)
                     || ch.All(c => c.IsServicePole);
             }
         }
@@ -96,57 +96,57 @@ namespace Ixdavel.Core.Placement
                 Id = n.Id, Number = n.Number,
             });
 
-            foreach (GroundNode nd in nodes)
+            foreach (GroundNode node in nodes)
             {
-                if (nd.ParentId == null)
+                if (node.ParentId == null)
                 {
-                    dec[nd.Id].Ground = true;
-                    dec[nd.Id].Reasons.Add("заземление трансформаторной подстанции (ЗТП)");
+                    dec[node.Id].Ground = true;
+                    dec[node.Id].Reasons.Add("заземление трансформаторной подстанции (ЗТП)");
                     continue;
                 }
-                if (nd.Manual == "заземлить")
+                if (node.Manual == "заземлить")
                 {
-                    dec[nd.Id].Ground = true;
-                    dec[nd.Id].Reasons.Add("решение проектировщика");
+                    dec[node.Id].Ground = true;
+                    dec[node.Id].Reasons.Add("решение проектировщика");
                 }
-                if (nd.IsFirstFromTp && o.GroundFirstPole)
+                if (node.IsFirstFromTp && o.GroundFirstPole)
                 {
-                    Ground(nd, "первый опорный столб линии");
+                    Ground(node, "первый опорный столб линии");
                 }
-                if (nd.ImportantBuilding)
+                if (node.ImportantBuilding)
                 {
-                    Ground(nd, SrcImportant);
+                    Ground(node, SrcImportant);
                 }
-                if (nd.Crossing)
+                if (node.Crossing)
                 {
-                    Ground(nd, SrcCrossing);
+                    Ground(node, SrcCrossing);
                 }
                 // Only leaf poles (no children, or only service-pole children) go on to the end
                 // checks below; inner and service poles stop here.
-                if (!Grounded(nd) || nd.IsServicePole)
+                if (!Grounded(node) || node.IsServicePole)
                 {
                     continue;
                 }
                 // A leaf that is not a branch end is a main-line end and is grounded with the
                 // combined interval, important-building and end references.
-                if (!nd.IsBranchEnd)
+                if (!node.IsBranchEnd)
                 {
-                    Ground(nd, SrcInterval + SrcImportant + SrcEnd + Norms385.CrossRef());
+                    Ground(node, SrcInterval + SrcImportant + SrcEnd + Norms385.CrossRef());
                     continue;
                 }
                 // The 0.005 m slack keeps a branch that measures exactly the limit from tripping
                 // the rule through rounding; the same margin is used for every distance check
                 // here.
-                if (nd.BranchLengthM > o.BranchRepeatLengthM + 0.005)
+                if (node.BranchLengthM > o.BranchRepeatLengthM + 0.005)
                 {
-                    Ground(nd, "длина ответвления " + A(nd.BranchLengthM) + " м превышает "
+                    Ground(node, "длина ответвления " + A(node.BranchLengthM) + " м превышает "
                         + A(o.BranchRepeatLengthM) + " м - в конце ответвления и в промежутках его "
                         + "основной магистрали по заземляемым столбам " + SrcEnd + Norms385.CrossRef());
                     continue;
                 }
-                if (nd.HasServiceDrops)
+                if (node.HasServiceDrops)
                 {
-                    Ground(nd, SrcImportant);
+                    Ground(node, SrcImportant);
                 }
             }
 
@@ -157,17 +157,17 @@ namespace Ixdavel.Core.Placement
                 DistanceAlong(s, 0);
             }
 
-            foreach (GroundNode nd in nodes.Where(n => n.ParentId != null))
+            foreach (GroundNode node in nodes.Where(n => n.ParentId != null))
             {
-                if (!Grounded(nd) || !nd.HasServiceDrops || nd.IsServicePole)
+                if (!Grounded(node) || !node.HasServiceDrops || node.IsServicePole)
                 {
                     continue;
                 }
                 double toEnd = 0;
-                GroundNode from = byId[nd.ParentId!];
+                GroundNode from = byId[node.ParentId!];
                 GroundNode? anchor = null;
                 double anchorDist = 0;
-                GroundNode last = nd;
+                GroundNode last = node;
                 // Walks toward the root, adding spans until a grounded pole is reached; anchor
                 // keeps the farthest ungrounded pole still within EndDistanceM. Example: spans of
                 // 20, 25 and 30 m with a 50 m limit give an anchor at 45 m.
@@ -198,26 +198,26 @@ namespace Ixdavel.Core.Placement
                 }
                 if (anchor != null)
                 {
-                    Ground(anchor, "в пределах " + A(o.EndDistanceM) + " м от опоры " + nd.Number
+                    Ground(anchor, "в пределах " + A(o.EndDistanceM) + " м от опоры " + node.Number
                         + " с вводами в здания (фактически " + A(anchorDist) + " м) " + SrcEndService);
                 }
                 else
                 {
                     // No pole within reach can be grounded, so only a note is left for the
                     // designer and Ground stays unchanged.
-                    dec[nd.Id].Reasons.Add("ответвление с вводами: в "
+                    dec[node.Id].Reasons.Add("ответвление с вводами: в "
                         + A(o.EndDistanceM) + " м от его столба нет заземляемого - проверьте трассу");
                 }
             }
 
-            foreach (GroundNode nd in nodes.Where(n => n.IsServicePole))
+            foreach (GroundNode node in nodes.Where(n => n.IsServicePole))
             {
-                if (dec[nd.Id].Ground)
+                if (dec[node.Id].Ground)
                 {
                     continue;
                 }
                 double toGround = 0;
-                GroundNode cur = nd;
+                GroundNode cur = node;
                 // Sums spans up to the nearest grounded ancestor, or up to the root, which is
                 // always grounded.
                 while (cur.ParentId != null)
@@ -231,7 +231,7 @@ namespace Ixdavel.Core.Placement
                 }
                 if (toGround > o.ServicePoleDistanceM + 0.005)
                 {
-                    Ground(nd, "служебный столб (заходит в РУ) - ближайший заземляемый столб находится на "
+                    Ground(node, "служебный столб (заходит в РУ) - ближайший заземляемый столб находится на "
                         + A(toGround) + " м, не ближе " + A(o.ServicePoleDistanceM) + " м " + SrcServicePole);
                 }
             }
@@ -245,18 +245,18 @@ namespace Ixdavel.Core.Placement
 
             return nodes.Select(n => dec[n.Id]).ToList();
 
-            bool Grounded(GroundNode nd)
+            bool Grounded(GroundNode node)
             {
-                return !children.TryGetValue(nd.Id, out List<GroundNode>? ch)
+                return !children.TryGetValue(node.Id, out List<GroundNode>? ch)
                     || ch.All(c => c.IsServicePole);
             }
 
-            void Ground(GroundNode nd, string reason)
+            void Ground(GroundNode node, string reason)
             {
-                GroundDecision d = dec[nd.Id];
+                GroundDecision d = dec[node.Id];
                 // A manual "do not ground" always wins: the rule is kept only as a proposal text
                 // and Ground stays false.
-                if (nd.Manual == "не заземлять")
+                if (node.Manual == "не заземлять")
                 {
                     // Repeated calls for the same rule, such as from both distance passes, add its
                     // reason only once.
@@ -275,14 +275,14 @@ namespace Ixdavel.Core.Placement
 
             // Runs depth-first from a root, carrying the distance since the last grounded pole; a
             // grounded pole resets it to 0.
-            void DistanceAlong(GroundNode nd, double d)
+            void DistanceAlong(GroundNode node, double d)
             {
-                if (dec[nd.Id].Ground)
+                if (dec[node.Id].Ground)
                 {
                     d = 0;
                 }
-                dec[nd.Id].DistanceToPreviousM = d;
-                if (!children.TryGetValue(nd.Id, out List<GroundNode>? ch))
+                dec[node.Id].DistanceToPreviousM = d;
+                if (!children.TryGetValue(node.Id, out List<GroundNode>? ch))
                 {
                     return;
                 }
@@ -290,17 +290,17 @@ namespace Ixdavel.Core.Placement
                 {
                     // Grounds the parent when the next span would push the ungrounded run past
                     // IntervalM. Service-pole children and the root are skipped.
-                    if (!dec[nd.Id].Ground && nd.ParentId != null
+                    if (!dec[node.Id].Ground && node.ParentId != null
                         && d + child.LengthM > o.IntervalM + 0.005 && !child.IsServicePole)
                     {
-                        Ground(nd, "пролёт от предыдущего не заземляемого столба составил "
+                        Ground(node, "пролёт от предыдущего не заземляемого столба составил "
                             + A(o.IntervalM) + " м и больше " + A(d + child.LengthM) + " м " + SrcCrossing);
                         // Reset only if grounding took effect; a manual veto leaves the
                         // accumulated distance running on.
-                        if (dec[nd.Id].Ground)
+                        if (dec[node.Id].Ground)
                         {
                             d = 0;
-                            dec[nd.Id].DistanceToPreviousM = 0;
+                            dec[node.Id].DistanceToPreviousM = 0;
                         }
                     }
                     DistanceAlong(child, d + child.LengthM);

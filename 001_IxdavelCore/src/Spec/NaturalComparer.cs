@@ -33,9 +33,9 @@ public sealed class NaturalComparer : IComparer<string>
             // Numeric comparison needs both parts to be digit runs and to fit in long; a run too
             // long for long falls back to text comparison.
             if (char.IsDigit(pa[0]) && char.IsDigit(pb[0])
-                && long.TryParse(pa, out var na)
-                && long.TryParse(pb, out var nb))
-                cmp = na.CompareTo(nb);
+                && long.TryParse(pa, out var numA)
+                && long.TryParse(pb, out var numB))
+                cmp = numA.CompareTo(numB);
             else
                 cmp = string.Compare(pa, pb, StringComparison.CurrentCultureIgnoreCase);
             if (cmp != 0) return cmp;

@@ -67,9 +67,9 @@ public sealed class LampBaseWindow : Window
         search.Children.Add(lbl); search.Children.Add(_search);
         body.Children.Add(search); body.Children.Add(_list); body.Children.Add(_status);
         var ok = new Button { Content = "К опорам", Height = 28, Padding = new Thickness(16, 0, 16, 0), Margin = new Thickness(0, 0, 8, 0), IsDefault = true, Style = (Style)Resources["BtnAccent"] };
-        var no = new Button { Content = "Отмена", Height = 28, Padding = new Thickness(16, 0, 16, 0), IsCancel = true, Style = (Style)Resources["BtnSecondary"] };
+        var cancel = new Button { Content = "Отмена", Height = 28, Padding = new Thickness(16, 0, 16, 0), IsCancel = true, Style = (Style)Resources["BtnSecondary"] };
         var bar = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-        bar.Children.Add(ok); bar.Children.Add(no);
+        bar.Children.Add(ok); bar.Children.Add(cancel);
         body.Children.Add(bar);
         Content = new Border { Padding = new Thickness(16), Background = bg, Child = body };
         _all = items;
