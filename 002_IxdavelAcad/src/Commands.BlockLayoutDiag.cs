@@ -27,46 +27,46 @@ namespace Ixdavel.Acad
             public static Func<KeyValuePair<string, int>, string> PairTextSelector;
             public static Func<KeyValuePair<string, int>, string> PairFormatSelector;
 
-            internal string TrimText8(string my)
+            internal string TrimText8(string s)
             {
-                return my.Trim();
+                return s.Trim();
             }
 
-            internal bool IsNonEmpty5(string my)
+            internal bool IsNonEmpty5(string s)
             {
-                return my.Length > 0;
+                return s.Length > 0;
             }
 
-            internal IEnumerable<string> SkipFirstToken(string my)
+            internal IEnumerable<string> SkipFirstToken(string s)
             {
                 // StringSplitOptions.None keeps empty tokens. "A  B" yields an empty string and
                 // "B" after the first token is skipped.
-                return my.Split(' ', StringSplitOptions.None).Skip(1);
+                return s.Split(' ', StringSplitOptions.None).Skip(1);
             }
 
-            internal IEnumerable<string> SplitByComma(string my)
+            internal IEnumerable<string> SplitByComma(string s)
             {
-                return my.Split(',', StringSplitOptions.None);
+                return s.Split(',', StringSplitOptions.None);
             }
 
-            internal string TrimInput(string my)
+            internal string TrimInput(string s)
             {
-                return my.Trim();
+                return s.Trim();
             }
 
-            internal bool HasContent2(string my)
+            internal bool HasContent2(string s)
             {
-                return my.Length > 0;
+                return s.Length > 0;
             }
 
-            internal ObjectId GetLineId5(KlLineRecord my)
+            internal ObjectId GetLineId5(KlLineRecord line)
             {
-                return my.Id;
+                return line.Id;
             }
 
-            internal string GetLineName5(KlLineRecord my)
+            internal string GetLineName5(KlLineRecord line)
             {
-                return my.Name;
+                return line.Name;
             }
 
             internal bool HasSpans((string, List<SharedSpan>) x)
@@ -80,119 +80,119 @@ namespace Ixdavel.Acad
                     + string.Join(StringTable.GetString53(), x.Item2.Select(SpanTextSelector ??= Instance.FormatTrenchRange));
             }
 
-            internal string FormatTrenchRange(SharedSpan my)
+            internal string FormatTrenchRange(SharedSpan span)
             {
                 // Min and Max print the range ascending whatever the trench direction. From 40 to
                 // 15 prints 15 first, then 40.
                 return StringTable.GetString481()
-                    + Math.Min(my.TrenchFromM, my.TrenchToM).ToString(StringTable.GetString1718())
+                    + Math.Min(span.TrenchFromM, span.TrenchToM).ToString(StringTable.GetString1718())
                     + StringTable.GetString2035()
-                    + Math.Max(my.TrenchFromM, my.TrenchToM).ToString(StringTable.GetString1718())
+                    + Math.Max(span.TrenchFromM, span.TrenchToM).ToString(StringTable.GetString1718())
                     + StringTable.GetString482();
             }
 
-            internal int BuildSummaryRow(KeyValuePair<string, int> my)
+            internal int BuildSummaryRow(KeyValuePair<string, int> kv)
             {
-                return my.Value;
+                return kv.Value;
             }
 
-            internal double GetFromM3(TrenchSegment my)
+            internal double GetFromM3(TrenchSegment seg)
             {
-                return my.FromM;
+                return seg.FromM;
             }
 
-            internal int GetSlot(TrenchSegment my)
+            internal int GetSlot(TrenchSegment seg)
             {
-                return my.Slot;
+                return seg.Slot;
             }
 
-            internal string GetOccupancyLineName(CableOccupancy my)
+            internal string GetOccupancyLineName(CableOccupancy occ)
             {
-                return my.LineName;
+                return occ.LineName;
             }
 
-            internal string FormatLinePiece(LinePiece my)
+            internal string FormatLinePiece(LinePiece piece)
             {
-                return my.FromM.ToString(StringTable.GetString1718())
+                return piece.FromM.ToString(StringTable.GetString1718())
                     + StringTable.GetString2035()
-                    + my.ToM.ToString(StringTable.GetString1718())
+                    + piece.ToM.ToString(StringTable.GetString1718())
                     + StringTable.GetString53()
-                    + my.Laying.Kind
-                    + (my.Shared != null ? StringTable.GetString5818() + my.Shared.Trench.Name : StringTable.GetString30());
+                    + piece.Laying.Kind
+                    + (piece.Shared != null ? StringTable.GetString5818() + piece.Shared.Trench.Name : StringTable.GetString30());
             }
 
-            internal bool IsFreeSegment(TrenchSegment my)
+            internal bool IsFreeSegment(TrenchSegment seg)
             {
                 // A segment counts as free only when it carries no cables and is not marked Own.
-                return my.CableCount == 0 && !my.Own;
+                return seg.CableCount == 0 && !seg.Own;
             }
 
-            internal bool HasMarkerAtIndexTwo(string[] my)
+            internal bool HasMarkerAtIndexTwo(string[] parts)
             {
                 // The array must have at least three elements, or indexing throws.
-                return my[2] == StringTable.GetString5132();
+                return parts[2] == StringTable.GetString5132();
             }
 
-            internal string TrimLabel(string my)
+            internal string TrimLabel(string s)
             {
-                return my.Trim();
+                return s.Trim();
             }
 
-            internal bool IsValidId(ObjectId my)
+            internal bool IsValidId(ObjectId id)
             {
-                return !my.IsNull;
+                return !id.IsNull;
             }
 
-            internal string ReadLineName(KlLineRecord my)
+            internal string ReadLineName(KlLineRecord line)
             {
-                return my.Name;
+                return line.Name;
             }
 
-            internal ObjectId ReadLineId(KlLineRecord my)
+            internal ObjectId ReadLineId(KlLineRecord line)
             {
-                return my.Id;
+                return line.Id;
             }
 
-            internal bool StartsWithPrefix3(string my)
+            internal bool StartsWithPrefix3(string s)
             {
-                return my.StartsWith(StringTable.GetString16693());
+                return s.StartsWith(StringTable.GetString16693());
             }
 
-            internal string BuildSummaryRow(KeyValuePair<string, SubstationResult> my)
+            internal string BuildSummaryRow(KeyValuePair<string, SubstationResult> kv)
             {
-                return my.Key;
+                return kv.Key;
             }
 
-            internal SubstationResult EntryKey(KeyValuePair<string, SubstationResult> my)
+            internal SubstationResult EntryKey(KeyValuePair<string, SubstationResult> kv)
             {
-                return my.Value;
+                return kv.Value;
             }
 
-            internal string DescribePointGroup(KeyValuePair<string, string> my)
+            internal string DescribePointGroup(KeyValuePair<string, string> kv)
             {
-                return my.Key;
+                return kv.Key;
             }
 
-            internal string FormatCountEntry(KeyValuePair<string, string> my)
+            internal string FormatCountEntry(KeyValuePair<string, string> kv)
             {
-                return my.Value;
+                return kv.Value;
             }
 
-            internal double ParseInvariant(string my)
+            internal double ParseInvariant(string s)
             {
                 // Parsing uses the invariant culture, so a dot is the decimal separator.
                 // Non-numeric text throws FormatException.
-                return double.Parse(my, CultureInfo.InvariantCulture);
+                return double.Parse(s, CultureInfo.InvariantCulture);
             }
 
-            internal bool LacksMarker(string my)
+            internal bool LacksMarker(string s)
             {
-                return !my.Contains(StringTable.GetString8368());
+                return !s.Contains(StringTable.GetString8368());
             }
 
-            internal bool LacksToken(string my)
+            internal bool LacksToken(string s)
             {
-                return !my.Contains(StringTable.GetString8368());
+                return !s.Contains(StringTable.GetString8368());
             }
 
             internal double GetInstallationName((double, double) p)
@@ -208,52 +208,52 @@ namespace Ixdavel.Acad
                 return p.Item2 - p.Item1;
             }
 
-            internal string FormatSectionRange(TkSection my)
+            internal string FormatSectionRange(TkSection section)
             {
-                return my.Name
+                return section.Name
                     + StringTable.GetString53()
-                    + my.FromM.ToString(StringTable.GetString1718())
+                    + section.FromM.ToString(StringTable.GetString1718())
                     + StringTable.GetString2035()
-                    + my.ToM.ToString(StringTable.GetString1718());
+                    + section.ToM.ToString(StringTable.GetString1718());
             }
 
-            internal Point2d ToPoint2d(Point3d my)
+            internal Point2d ToPoint2d(Point3d pt)
             {
-                return new Point2d(my.X, my.Y);
+                return new Point2d(pt.X, pt.Y);
             }
 
-            internal bool RemarkMatches2(Remark my)
+            internal bool RemarkMatches2(Remark remark)
             {
-                return my.Text.Contains(StringTable.GetString16694());
+                return remark.Text.Contains(StringTable.GetString16694());
             }
 
-            internal string PrefixRemarkText(Remark my)
+            internal string PrefixRemarkText(Remark remark)
             {
-                return StringTable.GetString1377() + my.Text;
+                return StringTable.GetString1377() + remark.Text;
             }
 
-            internal bool IsLeft(KlSection.Pair my)
+            internal bool IsLeft(KlSection.Pair pair)
             {
-                return my.Left;
+                return pair.Left;
             }
 
-            internal bool IsRight(KlSection.Pair my)
+            internal bool IsRight(KlSection.Pair pair)
             {
-                return !my.Left;
+                return !pair.Left;
             }
 
-            internal string FormatCableLabel2(SectionCable my)
+            internal string FormatCableLabel2(SectionCable cable)
             {
-                return my.Number.ToString() + StringTable.GetString53() + my.LineName;
+                return cable.Number.ToString() + StringTable.GetString53() + cable.LineName;
             }
 
-            internal string FormatPairCaption(KlSection.Pair my)
+            internal string FormatPairCaption(KlSection.Pair pair)
             {
-                return my.Caption
+                return pair.Caption
                     + StringTable.GetString53()
-                    + (my.Left ? StringTable.GetString5822() : StringTable.GetString5821())
+                    + (pair.Left ? StringTable.GetString5822() : StringTable.GetString5821())
                     + StringTable.GetString53()
-                    + my.AxisMm.ToString(StringTable.GetString342())
+                    + pair.AxisMm.ToString(StringTable.GetString342())
                     + StringTable.GetString2052();
             }
 
@@ -376,19 +376,19 @@ namespace Ixdavel.Acad
                 File.WriteAllText(Path.Combine(string.IsNullOrEmpty(tempDir) ? Path.GetTempPath() : tempDir, StringTable.GetString16702()), sb.ToString(), new UTF8Encoding(true));
             }
 
-            internal string ToInvariantString(object my)
+            internal string ToInvariantString(object value)
             {
-                return Convert.ToString(my, CultureInfo.InvariantCulture);
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
 
-            internal string EntryKey(KeyValuePair<string, int> my)
+            internal string EntryKey(KeyValuePair<string, int> kv)
             {
-                return my.Key + StringTable.GetString343() + my.Value.ToString();
+                return kv.Key + StringTable.GetString343() + kv.Value.ToString();
             }
 
-            internal string DescribePointGroup(KeyValuePair<string, int> my)
+            internal string DescribePointGroup(KeyValuePair<string, int> kv)
             {
-                return my.Key + StringTable.GetString343() + my.Value;
+                return kv.Key + StringTable.GetString343() + kv.Value;
             }
         }
     }

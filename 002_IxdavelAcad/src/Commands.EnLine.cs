@@ -19,66 +19,66 @@ public partial class Commands {
   /// <summary>Splits spare poles into empty and busy ones. Empty poles are erased after confirmation
   ///   (console: EmptyDeleteNext or IXDAVEL_EMPTY_DELETE=yes) and question numbers are renumbered;
   ///   busy poles are reported.</summary>
-  private static Ui.UpdateReport ProcessSpares(Database my, ProjectSettings mz, List<(string Name, ObjectId Ref)> spare, List<string> na) {
-    CableSlots nb = ClassifySheets(my, mz, spare);
-    UpdateReport nc = new UpdateReport { Title = "Aktualizacja przewodów" };
-    string nd = string.Join("; ", spare.Select(A => A.Name).Distinct());
-    string ne = string.Join(", ", nb.Busy.Select(A => A.Item2));
-    bool nf = false;
-    if (nb.Empty.Count > 0) {
+  private static Ui.UpdateReport ProcessSpares(Database db, ProjectSettings settings, List<(string Name, ObjectId Ref)> spare, List<string> notes) {
+    CableSlots slots = ClassifySheets(db, settings, spare);
+    UpdateReport report = new UpdateReport { Title = "Aktualizacja przewodów" };
+    string spareNames = string.Join("; ", spare.Select(A => A.Name).Distinct());
+    string busyNames = string.Join(", ", slots.Busy.Select(A => A.Item2));
+    bool delete = false;
+    if (slots.Empty.Count > 0) {
       if (App.IsConsole) {
         // Console mode has no prompt. The one-shot EmptyDeleteNext flag or
         // IXDAVEL_EMPTY_DELETE=yes authorizes deletion, and any other value keeps the poles.
-        nf = EmptyDeleteNext || Environment.GetEnvironmentVariable("IXDAVEL_EMPTY_DELETE") == "yes";
+        delete = EmptyDeleteNext || Environment.GetEnvironmentVariable("IXDAVEL_EMPTY_DELETE") == "yes";
         // The flag is consumed here, so it authorizes only this one call and the next console run
         // must set it again.
         EmptyDeleteNext = false;
       } else {
         // Only the button with index 1 deletes. Any other button or closing the dialog keeps the
         // poles.
-        nf = Dialogs.Buttons("Aktualizacja przewodów",
-          SpareText(nd, FormatSheetNumbers(nb.Empty.Select(A => A.Item2)), nb.Empty.Count, ne),
-          SpareActions(nb.Empty.Count)) == 1;
+        delete = Dialogs.Buttons("Aktualizacja przewodów",
+          SpareText(spareNames, FormatSheetNumbers(slots.Empty.Select(A => A.Item2)), slots.Empty.Count, busyNames),
+          SpareActions(slots.Empty.Count)) == 1;
       }
-      if (nf) {
-        string nh = FormatSheetNumbers(nb.Empty.Select(A => A.Item2));
-        using (Transaction ni = my.TransactionManager.StartTransaction()) {
-          foreach (var nk in nb.Empty) {
+      if (delete) {
+        string emptyNumbers = FormatSheetNumbers(slots.Empty.Select(A => A.Item2));
+        using (Transaction tr = db.TransactionManager.StartTransaction()) {
+          foreach (var pole in slots.Empty) {
             // GetObject on an erased object throws, so ids that are already erased are skipped and
             // the rest of the batch still goes.
-            if (!nk.Item1.IsErased) ni.GetObject(nk.Item1, OpenMode.ForWrite).Erase();
+            if (!pole.Item1.IsErased) tr.GetObject(pole.Item1, OpenMode.ForWrite).Erase();
           }
           // The erase is committed before renumbering so that Renumber sees the poles already
           // gone.
-          ni.Commit();
+          tr.Commit();
         }
         // A renumbering failure does not undo the erase. It only becomes a warning line that tells
         // the user how to renumber by hand.
         try {
-          Obvovio.Acad.Sheets.SheetDrawing.Renumber(my, Tables.ReadStamp(my));
-        } catch (System.Exception nm) {
-          ErrorLog.Note(nm, "Obvovio", "renumbering Q numbers after removal");
-          nc.Lines.Add(new UpdateLine { Text = "Question numbers: " + nm.Message +". Run IXDAVEL or click in the table.", Warn = true });
+          Obvovio.Acad.Sheets.SheetDrawing.Renumber(db, Tables.ReadStamp(db));
+        } catch (System.Exception ex) {
+          ErrorLog.Note(ex, "Obvovio", "renumbering Q numbers after removal");
+          report.Lines.Add(new UpdateLine { Text = "Question numbers: " + ex.Message +". Run IXDAVEL or click in the table.", Warn = true });
         }
-        nc.Lines.Add(new UpdateLine { Text = $"Delete: {nb.Empty.Count} empty pole(s): {nh}. Numbering question renumbered." });
-        na.Add($"deleted {nb.Empty.Count}");
-      } else if (nb.Empty.Count > 0) {
-        nc.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({nb.Empty.Count}): {FormatSheetNumbers(nb.Empty.Select(A => A.Item2))}; {nd} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
-        na.Add($"{nd} -{FormatSheetNumbers(nb.Empty.Select(A => A.Item2))}- pusty (bez przewodu)");
+        report.Lines.Add(new UpdateLine { Text = $"Delete: {slots.Empty.Count} empty pole(s): {emptyNumbers}. Numbering question renumbered." });
+        notes.Add($"deleted {slots.Empty.Count}");
+      } else if (slots.Empty.Count > 0) {
+        report.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({slots.Empty.Count}): {FormatSheetNumbers(slots.Empty.Select(A => A.Item2))}; {spareNames} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
+        notes.Add($"{spareNames} -{FormatSheetNumbers(slots.Empty.Select(A => A.Item2))}- pusty (bez przewodu)");
       }
     }
-    if (nb.Busy.Count > 0) {
-      using (OpenCloseTransaction tr = my.TransactionManager.StartOpenCloseTransaction()) {
+    if (slots.Busy.Count > 0) {
+      using (OpenCloseTransaction tr = db.TransactionManager.StartOpenCloseTransaction()) {
         // Busy poles on N0_FLAGA, N0_ETYK or N0_OPIS are neither relayered nor listed. The others
         // get their recorded layer back, unless that layer is NrwLayer, and are always listed by
         // name.
-        List<string> np = nb.Busy.Where(A => A.Item3 is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(A => { if (tr.GetObject(A.Item1, OpenMode.ForWrite) is Entity entity && A.Item3 != Entities.NrwLayer) entity.Layer = A.Item3; return A.Item2; }).ToList();
+        List<string> listed = slots.Busy.Where(A => A.Item3 is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(A => { if (tr.GetObject(A.Item1, OpenMode.ForWrite) is Entity entity && A.Item3 != Entities.NrwLayer) entity.Layer = A.Item3; return A.Item2; }).ToList();
         tr.Commit();
-        nc.Lines.Add(new UpdateLine { Text = "Busy poles (cable): "+ string.Join(", ", np), Warn = true });
-        na.Add("busy: "+ string.Join(", ", np) +" - layer restored");
+        report.Lines.Add(new UpdateLine { Text = "Busy poles (cable): "+ string.Join(", ", listed), Warn = true });
+        notes.Add("busy: "+ string.Join(", ", listed) +" - layer restored");
       }
     }
-    return nc;
+    return report;
   }
 
   /// <summary>
@@ -87,10 +87,10 @@ public partial class Commands {
   private static string EmptyReportPath
     => IoPath.Combine(Environment.GetEnvironmentVariable("TEMP") ?? IoPath.GetTempPath(), "Ixdavel_empty.txt");
 
-  private static List<ObjectId> GetFrameIds(Database my, Transaction mz) {
+  private static List<ObjectId> GetFrameIds(Database db, Transaction tr) {
     // A drawing without an "OPRY" group yields an empty list.
-    if (!GroupModelSpaceByKey(my, mz).TryGetValue("OPRY", out DocGroup na)) return [];
-    return na.Frames.Where(A => !A.IsErased).ToList();
+    if (!GroupModelSpaceByKey(db, tr).TryGetValue("OPRY", out DocGroup docGroup)) return [];
+    return docGroup.Frames.Where(A => !A.IsErased).ToList();
   }
 
   /// <summary>Empty-pole deletion: confirmation Yes.</summary>
@@ -99,11 +99,11 @@ public partial class Commands {
     => ErrorLog.Run("NZ_SELFTEST_EMPTY1",
       () => {
         // An unsaved drawing has an empty Filename and is shown with a placeholder.
-        string na = Doc.Database.Filename is { Length: > 0 } nb ? nb : "(niezapisany)";
-        Ui.UpdateReport nc = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
+        string drawingName = Doc.Database.Filename is { Length: > 0 } fileName ? fileName : "(niezapisany)";
+        Ui.UpdateReport report = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
           [("P_A", ObjectId.Null)], []);
-        App.Message($"NZ_SELFTEST_EMPTY1: 1/0 (empty pole deleted)\r\rTab: {na}\rLines:\r  "
-          + string.Join("\r  ", nc.Lines.Select(A => A.Text)));
+        App.Message($"NZ_SELFTEST_EMPTY1: 1/0 (empty pole deleted)\r\rTab: {drawingName}\rLines:\r  "
+          + string.Join("\r  ", report.Lines.Select(A => A.Text)));
       });
 
   /// <summary>Empty-pole deletion: Decline.</summary>
@@ -111,12 +111,12 @@ public partial class Commands {
   public void SelfTestEmpty2()
     => ErrorLog.Run("NZ_SELFTEST_EMPTY2",
       () => {
-        string na = Doc.Database.Filename is { Length: > 0 } nb ? nb : "(niezapisany)";
-        Ui.UpdateReport nc = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
+        string drawingName = Doc.Database.Filename is { Length: > 0 } fileName ? fileName : "(niezapisany)";
+        Ui.UpdateReport report = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
           [("P_B", ObjectId.Null)], []);
-        string nd = File.Exists(EmptyReportPath) ? File.ReadAllText(EmptyReportPath).Trim() : "(brak pliku)";
-        App.Message($"NZ_SELFTEST_EMPTY2: 0/1 (empty pole left)\r\rEmpty: {nd}\rTab: {na}\rLines:\r  "
-          + string.Join("\r  ", nc.Lines.Select(A => A.Text)));
+        string emptyText = File.Exists(EmptyReportPath) ? File.ReadAllText(EmptyReportPath).Trim() : "(brak pliku)";
+        App.Message($"NZ_SELFTEST_EMPTY2: 0/1 (empty pole left)\r\rEmpty: {emptyText}\rTab: {drawingName}\rLines:\r  "
+          + string.Join("\r  ", report.Lines.Select(A => A.Text)));
       });
 
   /// <summary>Mixed empty+busy poles - warning only.</summary>
@@ -124,89 +124,89 @@ public partial class Commands {
   public void SelfTestEmpty3()
     => ErrorLog.Run("NZ_SELFTEST_EMPTY3",
       () => {
-        Ui.UpdateReport na = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
+        Ui.UpdateReport report = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
           [("P_B", ObjectId.Null)], []);
-        string nb = File.Exists(EmptyReportPath) ? File.ReadAllText(EmptyReportPath).Trim() : "(brak pliku)";
-        App.Message($"NZ_SELFTEST_EMPTY3: 0/1 (mixed empty+busy - both end up with) empty: {nb}\rLine: {na.Lines[0].Text}");
+        string emptyText = File.Exists(EmptyReportPath) ? File.ReadAllText(EmptyReportPath).Trim() : "(brak pliku)";
+        App.Message($"NZ_SELFTEST_EMPTY3: 0/1 (mixed empty+busy - both end up with) empty: {emptyText}\rLine: {report.Lines[0].Text}");
       });
 
   /// <summary>Syncs the lighting data of the drawing, then the drawing layers.</summary>
-  private static void SyncProject(Database my, ProjectSettings mz) {
+  private static void SyncProject(Database db, ProjectSettings settings) {
     try {
       // The label block is only created outside an active transaction.
-      if (my.TransactionManager.NumberOfActiveTransactions == 0) {
-        Labels.EnsureBlock(my);
+      if (db.TransactionManager.NumberOfActiveTransactions == 0) {
+        Labels.EnsureBlock(db);
       }
       // The style scope is declared before the transaction, so it is disposed only after the
       // transaction ends.
-      using var enStyle = OwnStyle.Scope(my);
-      using Transaction tr = my.TransactionManager.StartTransaction();
-      PoleLayout.Sync(my, tr, mz);
+      using var enStyle = OwnStyle.Scope(db);
+      using Transaction tr = db.TransactionManager.StartTransaction();
+      PoleLayout.Sync(db, tr, settings);
       tr.Commit();
-    } catch (System.Exception na) {
-      ErrorLog.Note(na, "EN: synchro", "bring down ends/cable text");
+    } catch (System.Exception ex) {
+      ErrorLog.Note(ex, "EN: synchro", "bring down ends/cable text");
     }
 
-    SyncDrawingLayers(my, mz);
+    SyncDrawingLayers(db, settings);
   }
 
   /// <summary>
   ///   Creates a lighting cable polyline through the points, binds its ends and writes the line record.
   /// </summary>
   internal static KlLineRecord CreateLine(
-    Database my, Transaction mz, IReadOnlyList<Point3d> na, ProjectSettings nb,
-    out Polyline nc, out List<string> nd) {
+    Database db, Transaction tr, IReadOnlyList<Point3d> points, ProjectSettings settings,
+    out Polyline pl, out List<string> bindNotes) {
     // Z is dropped and each vertex has bulge 0, so every segment is straight.
-    nc = new Polyline();
-    for (int ne = 0; ne < na.Count; ne++)
-      nc.AddVertexAt(ne, new Point2d(na[ne].X, na[ne].Y), 0.0, 0.0, 0.0);
-    nc.LayerId = Drawing.EnsureLayer(my, mz, "NZL_LINIA_KABLA", 6);
-    nc.ConstantWidth = CableLayout.LineWidth(nb);
-    BlockTableRecord blockTableRecord = (BlockTableRecord)mz.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(my), OpenMode.ForWrite);
-    EnReference nf = PoleLayout.Reference;
-    KlLineRecord ng = new() {
-      Name = PoleLayout.NextLineName(my, mz),
-      Mark = nf.DefaultCableMark.Length > 0 ? nf.DefaultCableMark : "YAKY",
-      Cores = nf.DefaultCableCores,
-      Section = (int)Math.Round(nf.PenMinAlMm2)
+    pl = new Polyline();
+    for (int i = 0; i < points.Count; i++)
+      pl.AddVertexAt(i, new Point2d(points[i].X, points[i].Y), 0.0, 0.0, 0.0);
+    pl.LayerId = Drawing.EnsureLayer(db, tr, "NZL_LINIA_KABLA", 6);
+    pl.ConstantWidth = CableLayout.LineWidth(settings);
+    BlockTableRecord blockTableRecord = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+    EnReference enRef = PoleLayout.Reference;
+    KlLineRecord line = new() {
+      Name = PoleLayout.NextLineName(db, tr),
+      Mark = enRef.DefaultCableMark.Length > 0 ? enRef.DefaultCableMark : "YAKY",
+      Cores = enRef.DefaultCableCores,
+      Section = (int)Math.Round(enRef.PenMinAlMm2)
     };
-    EnLineData nh = new() { RiseStartM = nf.CableRiseDefaultM };
+    EnLineData data = new() { RiseStartM = enRef.CableRiseDefaultM };
     // The values from the last accepted line card, stored by EditLineData, override the reference
     // defaults for the next line.
     if (_enLastLine is (string mark, int cores, int section, bool three)) {
-      ng.Mark = mark;
-      ng.Cores = cores;
-      ng.Section = section;
-      nh.ThreePhase = three;
+      line.Mark = mark;
+      line.Cores = cores;
+      line.Section = section;
+      data.ThreePhase = three;
     }
     // The polyline must be in model space and the record must have its Id before BindEnds and
     // WriteLine use them.
-    ng.Id = blockTableRecord.AppendEntity(nc);
-    mz.AddNewlyCreatedDBObject(nc, add: true);
-    nd = CableLayout.BindEnds(my, mz, nc, ng, nb, false);
-    PoleLayout.SetData(ng, nh);
-    CableLayout.WriteLine(mz, ng);
-    return ng;
+    line.Id = blockTableRecord.AppendEntity(pl);
+    tr.AddNewlyCreatedDBObject(pl, add: true);
+    bindNotes = CableLayout.BindEnds(db, tr, pl, line, settings, false);
+    PoleLayout.SetData(line, data);
+    CableLayout.WriteLine(tr, line);
+    return line;
   }
 
   /// <summary>Line card dialog; in the console the data stays unchanged. Returns true when accepted.</summary>
-  private static bool EditLineData(Transaction my, KlLineRecord mz, double na) {
+  private static bool EditLineData(Transaction tr, KlLineRecord line, double lengthM) {
     if (App.IsConsole) {
       // In the console the card counts as accepted and the record data is left unchanged.
       return true;
     }
 
-    EnLineData nb = PoleLayout.Data(mz);
+    EnLineData data = PoleLayout.Data(line);
     if (Modal.Show(
-      new EnLineWindow(mz, nb, CableLayout.Reference, PoleLayout.Reference,
-        PoleLayout.StartText(my, mz, nb), na)) != true) {
+      new EnLineWindow(line, data, CableLayout.Reference, PoleLayout.Reference,
+        PoleLayout.StartText(tr, line, data), lengthM)) != true) {
       return false;
     }
 
-    PoleLayout.SetData(mz, nb);
+    PoleLayout.SetData(line, data);
     // These values are remembered only when the card is accepted, and CreateLine uses them for the
     // next line.
-    _enLastLine = (mz.Mark, mz.Cores, mz.Section, nb.ThreePhase);
+    _enLastLine = (line.Mark, line.Cores, line.Section, data.ThreePhase);
     return true;
   }
 
@@ -312,11 +312,11 @@ public partial class Commands {
   }
 
   /// <summary>Selects an existing lighting line. → ObjectId.Null when nothing suitable was picked.</summary>
-  private static ObjectId PickLineObject(Editor my, Database mz, string na = "\nУкажите линию освещения: ") {
-    using Transaction transaction = mz.TransactionManager.StartTransaction();
+  private static ObjectId PickLineObject(Editor ed, Database db, string prompt = "\nУкажите линию освещения: ") {
+    using Transaction transaction = db.TransactionManager.StartTransaction();
     // A preselection is tried first. The first object that is an EN line, or a pole bound to a
     // line, decides the result.
-    PromptSelectionResult promptSelectionResult = my.SelectImplied();
+    PromptSelectionResult promptSelectionResult = ed.SelectImplied();
     if (promptSelectionResult.Status == PromptStatus.OK) {
       ObjectId[] objectIds = promptSelectionResult.Value.GetObjectIds();
       foreach (ObjectId objectId in objectIds) {
@@ -334,7 +334,7 @@ public partial class Commands {
       }
     }
 
-    List<KlLineRecord> list = PoleLayout.AllLines(mz, transaction);
+    List<KlLineRecord> list = PoleLayout.AllLines(db, transaction);
     if (list.Count == 1) {
       // When the drawing holds exactly one line, it is used without prompting.
       return list[0].Id;
@@ -346,10 +346,10 @@ public partial class Commands {
       return ObjectId.Null;
     }
 
-    PromptEntityOptions promptEntityOptions = new(na);
+    PromptEntityOptions promptEntityOptions = new(prompt);
     promptEntityOptions.SetRejectMessage("To nie line.");
     promptEntityOptions.AddAllowedClass(typeof(Polyline), exactMatch: true);
-    PromptEntityResult entity = my.GetEntity(promptEntityOptions);
+    PromptEntityResult entity = ed.GetEntity(promptEntityOptions);
     if (entity.Status != PromptStatus.OK) {
       return ObjectId.Null;
     }
@@ -438,11 +438,11 @@ public partial class Commands {
   }
 
   /// <summary>Pole card dialog. Console: no UI, accepted as is.</summary>
-  private static bool ShowPoleDialog(EnPoleRecord my, int mz, KlLineRecord? line, ProjectSettings na) {
+  private static bool ShowPoleDialog(EnPoleRecord pole, int count, KlLineRecord? line, ProjectSettings settings) {
     if (App.IsConsole) {
       return true;
     }
     string text = (line == null) ? "без cable" : $"связан с {line.Name} ({line.CableText(CableLayout.Reference)})";
-    return Modal.Show(new EnPoleWindow(my, PoleLayout.Reference, mz, line?.Cores ?? 0, line?.Section ?? 0, text, na.Lamps, () => na.Lamps)) == true;
+    return Modal.Show(new EnPoleWindow(pole, PoleLayout.Reference, count, line?.Cores ?? 0, line?.Section ?? 0, text, settings.Lamps, () => settings.Lamps)) == true;
   }
 }

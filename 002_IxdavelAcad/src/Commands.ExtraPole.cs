@@ -12,49 +12,49 @@ namespace Ixdavel.Acad
     public partial class Commands
     {
         /// <summary>Traži ili označuje elektroopskrbnu liniju na dokumentu i vraća njezin Id.</summary>
-        private static ObjectId PickLineId(Editor my, Database mz, bool na)
+        private static ObjectId PickLineId(Editor ed, Database db, bool powerLine)
         {
-            using (Transaction nd = mz.TransactionManager.StartTransaction())
+            using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 // The pick set is tried first, and the first qualifying object wins. If nothing
                 // qualifies, the user is prompted.
-                PromptSelectionResult ne = my.SelectImplied();
-                if (ne.Status == PromptStatus.OK)
-                    foreach (ObjectId nh in ne.Value.GetObjectIds())
+                PromptSelectionResult selection = ed.SelectImplied();
+                if (selection.Status == PromptStatus.OK)
+                    foreach (ObjectId id in selection.Value.GetObjectIds())
                     {
-                        KlLineRecord ni = Kl.ReadLine(nd, nh);
-                        if (ni != null && PoleLayout.IsLine(ni) == na) { nd.Commit(); return nh; }
-                        if (na)
+                        KlLineRecord line = Kl.ReadLine(tr, id);
+                        if (line != null && PoleLayout.IsLine(line) == powerLine) { tr.Commit(); return id; }
+                        if (powerLine)
                         {
                             // For power lines, a selected pole stands for the line it belongs to.
                             // Poles with no line are ignored.
-                            EnPoleRecord nj = PoleLayout.ReadPole(nd, nh);
-                            if (nj != null && !nj.LineId.IsNull) { nd.Commit(); return nj.LineId; }
+                            EnPoleRecord pole = PoleLayout.ReadPole(tr, id);
+                            if (pole != null && !pole.LineId.IsNull) { tr.Commit(); return pole.LineId; }
                         }
                     }
-                nd.Commit();
+                tr.Commit();
             }
-            PromptEntityOptions nb = new PromptEntityOptions(na ? Nz.L("NZ_EN_PRODLIT_PICK_LINE") : Nz.L("NZ_KL_PRODLIT_PICK_LINE"));
-            nb.SetRejectMessage(Nz.L("NZ_PRODLIT_REJECT"));
-            nb.AddAllowedClass(typeof(Polyline), true);
-            nb.AddAllowedClass(typeof(BlockReference), true);
-            PromptEntityResult nc = my.GetEntity(nb);
-            if (nc.Status != PromptStatus.OK) return ObjectId.Null;
-            using (Transaction nm = mz.TransactionManager.StartTransaction())
+            PromptEntityOptions options = new PromptEntityOptions(powerLine ? Nz.L("NZ_EN_PRODLIT_PICK_LINE") : Nz.L("NZ_KL_PRODLIT_PICK_LINE"));
+            options.SetRejectMessage(Nz.L("NZ_PRODLIT_REJECT"));
+            options.AddAllowedClass(typeof(Polyline), true);
+            options.AddAllowedClass(typeof(BlockReference), true);
+            PromptEntityResult picked = ed.GetEntity(options);
+            if (picked.Status != PromptStatus.OK) return ObjectId.Null;
+            using (Transaction pickTr = db.TransactionManager.StartTransaction())
             {
-                ObjectId nn = ObjectId.Null;
-                KlLineRecord no = Kl.ReadLine(nm, nc.ObjectId);
-                if (no != null && PoleLayout.IsLine(no) == na) nn = nc.ObjectId;
-                else if (na)
+                ObjectId lineId = ObjectId.Null;
+                KlLineRecord line = Kl.ReadLine(pickTr, picked.ObjectId);
+                if (line != null && PoleLayout.IsLine(line) == powerLine) lineId = picked.ObjectId;
+                else if (powerLine)
                 {
-                    EnPoleRecord np = PoleLayout.ReadPole(nm, nc.ObjectId);
-                    if (np != null && !np.LineId.IsNull) nn = np.LineId;
+                    EnPoleRecord pole = PoleLayout.ReadPole(pickTr, picked.ObjectId);
+                    if (pole != null && !pole.LineId.IsNull) lineId = pole.LineId;
                 }
-                nm.Commit();
+                pickTr.Commit();
                 // Reported only when a picked object did not qualify. Cancelling returns Null
                 // silently.
-                if (nn.IsNull) Report(na ? Nz.L("NZ_EN_PRODLIT_NOT_EN") : Nz.L("NZ_KL_PRODLIT_NOT_KL"));
-                return nn;
+                if (lineId.IsNull) Report(powerLine ? Nz.L("NZ_EN_PRODLIT_NOT_EN") : Nz.L("NZ_KL_PRODLIT_NOT_KL"));
+                return lineId;
             }
         }
 
@@ -65,18 +65,18 @@ namespace Ixdavel.Acad
         public void KlExtend() => ErrorLog.Run(Nz.L("NZ_KL_PRODLIT"), RunPickBackward);
 
         /// <summary>Prva linija koja odgovara zadanoj točki.</summary>
-        internal static ObjectId FindNearestLine(Database my, Point3d mz, ProjectSettings na, bool nb)
+        internal static ObjectId FindNearestLine(Database db, Point3d point, ProjectSettings settings, bool wantLine)
         {
-            LineOrArcFilter nc = new LineOrArcFilter { WantLine = nb, Point = mz };
-            using (Transaction tr = my.TransactionManager.StartTransaction())
+            LineOrArcFilter filter = new LineOrArcFilter { WantLine = wantLine, Point = point };
+            using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                nc.ActiveTransaction = tr;
+                filter.ActiveTransaction = tr;
                 // At least half a metre, or 0.75 of a pole diameter when that is larger. The first
                 // match in Kl.AllLines order is returned, not the closest one.
-                nc.Tolerance = Math.Max(na.ToUnits(0.5), 0.75 * na.ToUnits(na.PoleDiameterM));
-                KlLineRecord ne = Kl.AllLines(my, tr).FirstOrDefault(nc.MatchesLineOrArc);
+                filter.Tolerance = Math.Max(settings.ToUnits(0.5), 0.75 * settings.ToUnits(settings.PoleDiameterM));
+                KlLineRecord line = Kl.AllLines(db, tr).FirstOrDefault(filter.MatchesLineOrArc);
                 tr.Commit();
-                return ne?.Id ?? ObjectId.Null;
+                return line?.Id ?? ObjectId.Null;
             }
         }
 
@@ -150,130 +150,130 @@ namespace Ixdavel.Acad
         /// <summary>
         ///     Postavlja novi stup na odredišnu točku uz postojeći stup: ako je stup kraj uslužne grane,
         ///     grana se produljuje, inače se od stupa provodi nova grana trase.
-        ///     Ako je nd &gt; 1, raspon se razdijeli na toliko jednakih dijelova s novim stupovima;
-        ///     nc vraća zadnji postavljeni stup.
+        ///     Ako je count &gt; 1, raspon se razdijeli na toliko jednakih dijelova s novim stupovima;
+        ///     lastPoleId vraća zadnji postavljeni stup.
         /// </summary>
-        internal static string BuildPoleBranch(Database my, ProjectSettings mz, ObjectId na, Point3d nb, out ObjectId nc, int nd = 1)
+        internal static string BuildPoleBranch(Database db, ProjectSettings settings, ObjectId poleId, Point3d target, out ObjectId lastPoleId, int count = 1)
         {
-            using Transaction ne = my.TransactionManager.StartTransaction();
+            using Transaction tr = db.TransactionManager.StartTransaction();
             // The transaction is disposed without Commit when anything throws, so a rejected
             // placement leaves the drawing unchanged.
-            PoleRecord nf = Drawing.ReadPole(ne, na) ?? throw new InvalidOperationException(Nz.L("XD_NET_DIG_001"));
-            Ixdavel.Core.Reference.SupportInfo ng = App.Reference.FindSupport(Nz.L("NZ_SUPPORT_KIND_POLE"), 1, Nz.L("NZ_SUPPORT_KIND_NONE"))
+            PoleRecord pole = Drawing.ReadPole(tr, poleId) ?? throw new InvalidOperationException(Nz.L("XD_NET_DIG_001"));
+            Ixdavel.Core.Reference.SupportInfo support = App.Reference.FindSupport(Nz.L("NZ_SUPPORT_KIND_POLE"), 1, Nz.L("NZ_SUPPORT_KIND_NONE"))
                                                     ?? throw new InvalidOperationException(Nz.L("NZ_DOP_OPORA_NO_TYPE"));
-            double s = mz.MetersPerUnit ?? 1;
-            Point3d end = new Point3d(nb.X, nb.Y, nf.Position.Z);
-            double nh = nf.Position.DistanceTo(end) * s;
+            double s = settings.MetersPerUnit ?? 1;
+            Point3d end = new Point3d(target.X, target.Y, pole.Position.Z);
+            double dist = pole.Position.DistanceTo(end) * s;
             // A target closer than one pole diameter would put the new pole on top of the old one.
-            if (nh < mz.PoleDiameterM) throw new InvalidOperationException(Nz.L("NZ_DOP_OPORA_CLOSE"));
-            RouteInfo ni = nf.RouteId.IsNull ? null : Drawing.ReadRoute(ne, nf.RouteId, mz);
-            List<string> nj = new List<string>();
-            bool nk = false;
-            if (ni is { ServiceBranch: true })
+            if (dist < settings.PoleDiameterM) throw new InvalidOperationException(Nz.L("NZ_DOP_OPORA_CLOSE"));
+            RouteInfo route = pole.RouteId.IsNull ? null : Drawing.ReadRoute(tr, pole.RouteId, settings);
+            List<string> messages = new List<string>();
+            bool extend = false;
+            if (route is { ServiceBranch: true })
             {
-                Polyline nl = ne.GetObject(nf.RouteId, OpenMode.ForRead) as Polyline;
-                if (nl != null)
+                Polyline routePl = tr.GetObject(pole.RouteId, OpenMode.ForRead) as Polyline;
+                if (routePl != null)
                 {
-                    List<(PoleRecord P, double S)> nm = Drawing.OwnPolesOnRoute(my, ne, nl, mz).OrderBy(x => x.Dist).ToList();
+                    List<(PoleRecord P, double S)> ownPoles = Drawing.OwnPolesOnRoute(db, tr, routePl, settings).OrderBy(x => x.Dist).ToList();
                     // Extend in place only when this pole is the last own pole along the service
                     // route and the route's end vertex lies within 0.2 m of it. Otherwise a new
                     // branch is started.
-                    nk = nm.Count > 0 && nm[^1].P.Id == nf.Id && nl.EndPoint.DistanceTo(new Point3d(nf.Position.X, nf.Position.Y, nl.Elevation)) <= mz.ToUnits(0.2);
+                    extend = ownPoles.Count > 0 && ownPoles[^1].P.Id == pole.Id && routePl.EndPoint.DistanceTo(new Point3d(pole.Position.X, pole.Position.Y, routePl.Elevation)) <= settings.ToUnits(0.2);
                 }
             }
-            ObjectId nn;
-            if (nk)
+            ObjectId routeId;
+            if (extend)
             {
                 RouteUpdateState upd = new RouteUpdateState();
-                upd.Outline = (Polyline)ne.GetObject(nf.RouteId, OpenMode.ForWrite);
-                upd.Outline.AddVertexAt(upd.Outline.NumberOfVertices, new Point2d(nb.X, nb.Y), 0, 0, 0);
-                Drawing.UpdateRouteData(ne, upd.Outline, upd.AddVertsEntry);
-                nn = nf.RouteId;
-                nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_DONE_SERVICE"), nf.Number));
+                upd.Outline = (Polyline)tr.GetObject(pole.RouteId, OpenMode.ForWrite);
+                upd.Outline.AddVertexAt(upd.Outline.NumberOfVertices, new Point2d(target.X, target.Y), 0, 0, 0);
+                Drawing.UpdateRouteData(tr, upd.Outline, upd.AddVertsEntry);
+                routeId = pole.RouteId;
+                messages.Add(string.Format(Nz.L("NZ_DOP_OPORA_DONE_SERVICE"), pole.Number));
             }
             else
             {
-                if (ni is { ServiceBranch: true })
-                    nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_REROUTE"), nf.Number));
-                nn = Network.CreateBranch(my, ne, nf, [end], mz, out string nm, 16, 2, false, true);
-                Drawing.UpdateRouteData(ne, (Polyline)ne.GetObject(nn, OpenMode.ForWrite), DelegateCache.Instance.MarkServiceBranch);
+                if (route is { ServiceBranch: true })
+                    messages.Add(string.Format(Nz.L("NZ_DOP_OPORA_REROUTE"), pole.Number));
+                routeId = Network.CreateBranch(db, tr, pole, [end], settings, out string branchMsg, 16, 2, false, true);
+                Drawing.UpdateRouteData(tr, (Polyline)tr.GetObject(routeId, OpenMode.ForWrite), DelegateCache.Instance.MarkServiceBranch);
                 // Only the last line of the branch message is appended.
-                nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_DONE_ROUTE"), nf.Number) + nm.Split('\n').Last());
+                messages.Add(string.Format(Nz.L("NZ_DOP_OPORA_DONE_ROUTE"), pole.Number) + branchMsg.Split('\n').Last());
             }
 
-            Polyline pl = (Polyline)ne.GetObject(nn, OpenMode.ForRead);
-            // Zero or negative counts become one pole, which also keeps the divisions by nd below
+            Polyline pl = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
+            // Zero or negative counts become one pole, which also keeps the divisions by count below
             // away from zero.
-            nd = Math.Max(1, nd);
+            count = Math.Max(1, count);
             // All new poles share the direction from the start pole to the target.
-            double q = Math.Atan2(nb.Y - nf.Position.Y, nb.X - nf.Position.X);
-            nc = ObjectId.Null;
-            for (int r = 1; r <= nd; r++)
+            double q = Math.Atan2(target.Y - pole.Position.Y, target.X - pole.Position.X);
+            lastPoleId = ObjectId.Null;
+            for (int r = 1; r <= count; r++)
             {
-                // Poles go at r/nd of the way from the start pole, so the start itself is skipped
-                // and r = nd lands on the target. For nd = 3 that is 1/3, 2/3 and the end.
-                Point3d v = nf.Position + (end - nf.Position) * ((double)r / nd);
-                nc = AddPole(my, ne, mz, ng.Mark, new Point3d(v.X, v.Y, pl.Elevation), nn, q);
+                // Poles go at r/count of the way from the start pole, so the start itself is skipped
+                // and r = count lands on the target. For count = 3 that is 1/3, 2/3 and the end.
+                Point3d v = pole.Position + (end - pole.Position) * ((double)r / count);
+                lastPoleId = AddPole(db, tr, settings, support.Mark, new Point3d(v.X, v.Y, pl.Elevation), routeId, q);
             }
-            Drawing.ApplyWidths(my, ne, nn, mz);
-            PoleRecord nr = Drawing.ReadPole(ne, nc);
+            Drawing.ApplyWidths(db, tr, routeId, settings);
+            PoleRecord lastPole = Drawing.ReadPole(tr, lastPoleId);
             // Re-read from the route actually used. The warning compares the per-span length, not
             // the whole distance.
-            double? maxm = App.Tables.BranchMaxSpanM(Drawing.ReadRoute(ne, nn, mz)?.Cores ?? 2, Drawing.ReadRoute(ne, nn, mz)?.Section ?? 16, mz.Ice);
-            double ns = nh / nd;
-            nj.Insert(0, (nd <= 1
-                             ? string.Format(Nz.L("NZ_DOP_OPORA_DONE_SPAN"), nr.Number, nr.Mark, nf.Number, App.Num(nh, Nz.L("NZ_NUM_FMT_A")))
-                             : string.Format(Nz.L("NZ_DOP_OPORA_DONE_SPAN_SPLIT"), nr.Mark, nd, App.Num(ns, Nz.L("NZ_NUM_FMT_A")), nf.Number, nr.Number))
-                      + (maxm.HasValue && ns > maxm.Value + 0.005 ? Nz.L("XD_NET_DIG_002") + App.Num(maxm.Value, Nz.L("NZ_NUM_FMT_B")) + "m" : ""));
-            nj.Add(string.Format(Nz.L("NZ_DOP_OPORA_SYNC"), nr.Number));
-            ne.Commit();
-            return string.Join(" ", nj);
+            double? maxm = App.Tables.BranchMaxSpanM(Drawing.ReadRoute(tr, routeId, settings)?.Cores ?? 2, Drawing.ReadRoute(tr, routeId, settings)?.Section ?? 16, settings.Ice);
+            double spanM = dist / count;
+            messages.Insert(0, (count <= 1
+                             ? string.Format(Nz.L("NZ_DOP_OPORA_DONE_SPAN"), lastPole.Number, lastPole.Mark, pole.Number, App.Num(dist, Nz.L("NZ_NUM_FMT_A")))
+                             : string.Format(Nz.L("NZ_DOP_OPORA_DONE_SPAN_SPLIT"), lastPole.Mark, count, App.Num(spanM, Nz.L("NZ_NUM_FMT_A")), pole.Number, lastPole.Number))
+                      + (maxm.HasValue && spanM > maxm.Value + 0.005 ? Nz.L("XD_NET_DIG_002") + App.Num(maxm.Value, Nz.L("NZ_NUM_FMT_B")) + "m" : ""));
+            messages.Add(string.Format(Nz.L("NZ_DOP_OPORA_SYNC"), lastPole.Number));
+            tr.Commit();
+            return string.Join(" ", messages);
         }
 
         /// <summary>Opiše napajanje trase: zračni priključak s trafostanice ili kabelski izvodi.</summary>
-        internal static ConnectionState DescribeRoute(Database my, Transaction mz, ObjectId na, ProjectSettings nb)
+        internal static ConnectionState DescribeRoute(Database db, Transaction tr, ObjectId routeId, ProjectSettings settings)
         {
-            PoleReachFilter nc = new PoleReachFilter();
-            nc.Transaction = mz;
-            RouteInfo nd = Drawing.ReadRoute(mz, na, nb);
-            ConnectionState ne = new();
-            TpRecord nf = FeedChecks.Read(mz, nd.SourceId);
-            if (nf != null)
+            PoleReachFilter reachFilter = new PoleReachFilter();
+            reachFilter.Transaction = tr;
+            RouteInfo route = Drawing.ReadRoute(tr, routeId, settings);
+            ConnectionState state = new();
+            TpRecord tp = FeedChecks.Read(tr, route.SourceId);
+            if (tp != null)
             {
-                Polyline ng = (Polyline)mz.GetObject(na, OpenMode.ForRead);
+                Polyline routePl = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
                 // An air feed is described by its first segment. It is 0 when the route has fewer
                 // than two vertices.
-                double nh = ng.NumberOfVertices > 1 ? ng.GetPoint3dAt(0).DistanceTo(ng.GetPoint3dAt(1)) * (nb.MetersPerUnit ?? 1d) : 0;
-                ne.Kind = RouteKind.Air;
-                ne.Tp = nf;
-                ne.Text = string.Format(Nz.L("NZ_LINE_FEED_AIR"), nf.Name, App.Num(nh, Nz.L("NZ_NUM_FMT_A")));
-                return ne;
+                double firstSpanM = routePl.NumberOfVertices > 1 ? routePl.GetPoint3dAt(0).DistanceTo(routePl.GetPoint3dAt(1)) * (settings.MetersPerUnit ?? 1d) : 0;
+                state.Kind = RouteKind.Air;
+                state.Tp = tp;
+                state.Text = string.Format(Nz.L("NZ_LINE_FEED_AIR"), tp.Name, App.Num(firstSpanM, Nz.L("NZ_NUM_FMT_A")));
+                return state;
             }
 
-            ne.Cables = Kl.CableFeeds(my, mz, na).Where(nc.HasTpRecord).ToList();
-            if (ne.Cables.Count > 0)
+            state.Cables = Kl.CableFeeds(db, tr, routeId).Where(reachFilter.HasTpRecord).ToList();
+            if (state.Cables.Count > 0)
             {
-                CircuitFilter2 nl = new CircuitFilter2();
-                ne.Kind = RouteKind.Cable;
+                CircuitFilter2 circuitFilter = new CircuitFilter2();
+                state.Kind = RouteKind.Cable;
                 // The substation is taken from the first cable feed only.
-                ne.Tp = FeedChecks.Read(mz, ne.Cables[0].Item3);
-                ne.Text = Nz.L("NZ_LINE_FEED_CABLE") + ne.Tp.Name + Nz.L("NZ_LINE_FEED_CLAMPTO") + string.Join(" i ", ne.Cables.Select(DelegateCache.Instance.HasSpans)) + ".";
-                nl.ExitedCables = FeedChecks.ExitCables(my, mz, nd).Keys;
+                state.Tp = FeedChecks.Read(tr, state.Cables[0].Item3);
+                state.Text = Nz.L("NZ_LINE_FEED_CABLE") + state.Tp.Name + Nz.L("NZ_LINE_FEED_CLAMPTO") + string.Join(" i ", state.Cables.Select(DelegateCache.Instance.HasSpans)) + ".";
+                circuitFilter.ExitedCables = FeedChecks.ExitCables(db, tr, route).Keys;
                 // Missing circuits are checked only when the route carries more than one.
-                List<string> bad = nd.Circuits.Count > 1
-                    ? nd.Circuits.Where(nl.IsMissing).Select(DelegateCache.Instance.GetRouteLineName).ToList()
+                List<string> bad = route.Circuits.Count > 1
+                    ? route.Circuits.Where(circuitFilter.IsMissing).Select(DelegateCache.Instance.GetRouteLineName).ToList()
                     : [];
                 if (bad.Count > 0)
-                    ne.Text += string.Format(Nz.L("NZ_LINE_FEED_MISSING"),
+                    state.Text += string.Format(Nz.L("NZ_LINE_FEED_MISSING"),
                                              bad.Count > 1 ? Nz.L("NZ_LINE_FEED_MISSING_PL") : Nz.L("NZ_LINE_FEED_MISSING_SG"),
                                              string.Join(", ", bad),
                                              bad.Count > 1 ? Nz.L("NZ_LINE_FEED_MISSING_OUT_PL") : Nz.L("NZ_LINE_FEED_MISSING_OUT_SG")) + ".";
-                return ne;
+                return state;
             }
 
             // Kind is left at its default when neither an air nor a cable feed is found.
-            ne.Text = Nz.L("NZ_LINE_FEED_NONE");
-            return ne;
+            state.Text = Nz.L("NZ_LINE_FEED_NONE");
+            return state;
         }
 
         [CommandMethod("NZ_PITANIE", CommandFlags.UsePickSet)]

@@ -12,72 +12,72 @@ namespace Ixdavel.Acad
         /// <summary>
         /// Табличная часть ведомости монтажных работ: столбы, кронштейны, фундаменты, вводные панели.
         /// </summary>
-        internal static List<Ixdavel.Core.Reference.InstallationRow> BuildInstallationRows(IReadOnlyList<EnPoleRecord> my)
+        internal static List<Ixdavel.Core.Reference.InstallationRow> BuildInstallationRows(IReadOnlyList<EnPoleRecord> poles)
         {
-            Ixdavel.Core.En.EnReference mz = Ixdavel.Acad.PoleLayout.Reference;
-            List<Ixdavel.Core.Reference.InstallationRow> na = new List<Ixdavel.Core.Reference.InstallationRow>();
+            Ixdavel.Core.En.EnReference enRef = Ixdavel.Acad.PoleLayout.Reference;
+            List<Ixdavel.Core.Reference.InstallationRow> rows = new List<Ixdavel.Core.Reference.InstallationRow>();
             // Only poles without LampInfo are counted here. Groups are keyed by Mark and ordered
             // by ascending total Count.
-            foreach (IGrouping<string, EnPoleRecord> nb in my.Where(pd => pd.LampInfo == null).GroupBy(pd => pd.Mark).OrderBy(pd => pd.Sum(pe => pe.LampInfo == null ? pe.Count : 0)))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.LampInfo == null).GroupBy(pd => pd.Mark).OrderBy(pd => pd.Sum(pe => pe.LampInfo == null ? pe.Count : 0)))
             {
-                int nc = nb.Sum(pd => pd.LampInfo == null ? pd.Count : 0);
+                int count = poleGroup.Sum(pd => pd.LampInfo == null ? pd.Count : 0);
                 // A group whose Count values sum to zero adds no row.
-                if (nc != 0)
+                if (count != 0)
                 {
-                    Ixdavel.Core.Lighting.LampMark nd = nb.First().LampInfo;
-                    na.Add(nd == null
-                        ? CreateInstallationRow(13, StringTable.arX(), "", "", nc, null, "Опора для оттяжки/службы")
-                        : CreateInstallationRow(13, StringTable.arX() + (nd.PowerW > 0.0 ? " " + App.Num(nd.PowerW, StringTable.eX()) + StringTable.arY() : ""), nd.Mark, nd.Maker, nc, null, ""));
+                    Ixdavel.Core.Lighting.LampMark lamp = poleGroup.First().LampInfo;
+                    rows.Add(lamp == null
+                        ? CreateInstallationRow(13, StringTable.arX(), "", "", count, null, "Опора для оттяжки/службы")
+                        : CreateInstallationRow(13, StringTable.arX() + (lamp.PowerW > 0.0 ? " " + App.Num(lamp.PowerW, StringTable.eX()) + StringTable.arY() : ""), lamp.Mark, lamp.Maker, count, null, ""));
                 }
             }
             // One row per lamp-less pole with a series, for each pair of series marking and
             // height. The first record of the group supplies the series and size for the whole
             // row.
-            foreach (IGrouping<(string, double), EnPoleRecord> nf in from pd in my
+            foreach (IGrouping<(string, double), EnPoleRecord> poleGroup in from pd in poles
                 where pd.LampInfo == null && pd.SeriesInfo != null
                 group pd by (pd.SeriesInfo.Marking, pd.SizeInfo.HeightM))
             {
-                EnPoleRecord ng = nf.First();
-                Ixdavel.Core.En.PoleSeries nh = ng.SeriesInfo;
-                Ixdavel.Core.En.PoleSize ni = ng.SizeInfo;
-                string nj = nh.Builtin ? "со встроенным кронштейном" : nh.Kind == "vorsha" ? "с приварной вилкой" : "";
-                na.Add(CreateInstallationRow(
+                EnPoleRecord first = poleGroup.First();
+                Ixdavel.Core.En.PoleSeries series = first.SeriesInfo;
+                Ixdavel.Core.En.PoleSize size = first.SizeInfo;
+                string bracketText = series.Builtin ? "со встроенным кронштейном" : series.Kind == "vorsha" ? "с приварной вилкой" : "";
+                rows.Add(CreateInstallationRow(
                     11,
-                    $"Опора {nh.Shape} {(nh.Flange ? "фланцевая" : "свариваемая")}{nj}{StringTable.aSa()}{App.Num(ni.HeightM, StringTable.eX())} м",
-                    nh.MarkOf(ni) + ((nh.Tu.Length > 0) ? StringTable.GetString63() + nh.Tu : ""),
-                    nh.Manufacturer,
-                    nf.Count(),
-                    ni.MassKg,
-                    $"шт.  СТО {nh.Page}"));
+                    $"Опора {series.Shape} {(series.Flange ? "фланцевая" : "свариваемая")}{bracketText}{StringTable.aSa()}{App.Num(size.HeightM, StringTable.eX())} м",
+                    series.MarkOf(size) + ((series.Tu.Length > 0) ? StringTable.GetString63() + series.Tu : ""),
+                    series.Manufacturer,
+                    poleGroup.Count(),
+                    size.MassKg,
+                    $"шт.  СТО {series.Page}"));
             }
-            foreach (IGrouping<string, EnPoleRecord> ng in my.Where(pd => pd.BracketInfo != null).GroupBy(pd => pd.Mark))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.BracketInfo != null).GroupBy(pd => pd.Mark))
             {
-                EnPoleRecord nh = ng.First();
-                Ixdavel.Core.En.Bracket ni = nh.BracketInfo;
-                string name = (ni == null) ? "Строительство без кронштейна" : $"Кронштейн {((ni.Arms == 1) ? "одинарный" : ni.Arms + "-х рожковый")} для консоли {App.Num(ni.ReachM, StringTable.eW())} м";
-                string note = (ni == null || ni.Page <= 0) ? "" : $"шт.  СТО {ni.Page}";
-                na.Add(CreateInstallationRow(12, name, ng.Key, nh.SeriesInfo?.Manufacturer ?? "", ng.Count(), ni?.MassKg, note));
+                EnPoleRecord first = poleGroup.First();
+                Ixdavel.Core.En.Bracket bracket = first.BracketInfo;
+                string name = (bracket == null) ? "Строительство без кронштейна" : $"Кронштейн {((bracket.Arms == 1) ? "одинарный" : bracket.Arms + "-х рожковый")} для консоли {App.Num(bracket.ReachM, StringTable.eW())} м";
+                string note = (bracket == null || bracket.Page <= 0) ? "" : $"шт.  СТО {bracket.Page}";
+                rows.Add(CreateInstallationRow(12, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), bracket?.MassKg, note));
             }
             // Groups are keyed by foundation Type, but the reference entry comes from the Id of
             // the group's first record. Any kind other than the three listed, or a missing entry,
             // falls to the last text.
-            foreach (IGrouping<string, EnPoleRecord> ng in from pd in my
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in from pd in poles
                 where pd.FoundationInfo != null
                 group pd by pd.FoundationInfo.Type)
             {
-                EnPoleRecord nh = ng.First();
-                Ixdavel.Core.En.FoundationItem ni = mz.Foundations.FirstOrDefault(pi => pi.Id == nh.FoundationInfo.Id);
-                string nk = ni?.Kind;
+                EnPoleRecord first = poleGroup.First();
+                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(pi => pi.Id == first.FoundationInfo.Id);
+                string kind = foundation?.Kind;
                 string item;
-                if (nk == "buronabivnoy")
+                if (kind == "buronabivnoy")
                 {
                     item = "фундамент буронабивной (грунты II-III кат.)";
                 }
-                else if (nk == "zhbzavorn")
+                else if (kind == "zhbzavorn")
                 {
                     item = StringTable.aSf();
                 }
-                else if (nk == "zhbroliki")
+                else if (kind == "zhbroliki")
                 {
                     item = StringTable.aSG();
                 }
@@ -85,62 +85,62 @@ namespace Ixdavel.Acad
                 {
                     item = StringTable.aSg();
                 }
-                string item2 = ((ni != null) && (ni.Page > 0)) ? $"шт.  СТО {ni.Page}" : "";
+                string item2 = ((foundation != null) && (foundation.Page > 0)) ? $"шт.  СТО {foundation.Page}" : "";
                 // The mass note is appended only when the mass is positive and the note is
                 // non-empty. It is joined to the page note with ". ".
-                if (ni is { MassKg: > 0.0 } && !string.IsNullOrEmpty(ni.MassNote))
+                if (foundation is { MassKg: > 0.0 } && !string.IsNullOrEmpty(foundation.MassNote))
                 {
-                    item2 = ((item2.Length > 0) ? (item2 + ". " + ni.MassNote) : ni.MassNote);
+                    item2 = ((item2.Length > 0) ? (item2 + ". " + foundation.MassNote) : foundation.MassNote);
                 }
-                na.Add(CreateInstallationRow(14, item, ng.Key, nh.SeriesInfo?.Manufacturer ?? "", ng.Count(), ni?.MassKg, item2));
+                rows.Add(CreateInstallationRow(14, item, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), foundation?.MassKg, item2));
             }
-            foreach (IGrouping<string, EnPoleRecord> ng in my.Where(pd => pd.PanelInfo != null).GroupBy(pd => pd.Mark))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.PanelInfo != null).GroupBy(pd => pd.Mark))
             {
-                EnPoleRecord nh = ng.First();
+                EnPoleRecord first = poleGroup.First();
                 // The panel is looked up in the reference by Mark. If it is missing, the name is
                 // just the prefix and the mass is null.
-                Ixdavel.Core.En.InletPanel ni = mz.Panels.FirstOrDefault(pi => pi.Mark == nh.PanelInfo.Mark);
-                string nj;
-                if (ni != null)
+                Ixdavel.Core.En.InletPanel panel = enRef.Panels.FirstOrDefault(pi => pi.Mark == first.PanelInfo.Mark);
+                string panelText;
+                if (panel != null)
                 {
-                    string nk = ((ni.Protection == "kalitka") ? "калитка" : "окно");
-                    double? ra = ni.RatedA;
-                    string nw = ra.HasValue
+                    string protection = ((panel.Protection == "kalitka") ? "калитка" : "окно");
+                    double? ra = panel.RatedA;
+                    string ratingText = ra.HasValue
                         ? StringTable.GetString53() + App.Num(ra.GetValueOrDefault(), StringTable.eX()) + " А"
                         : "";
                     // The device count is shown only when there is more than one device.
-                    string ny = (ni.Devices > 1) ? $"{StringTable.arp()}{ni.Devices}" : "";
-                    nj = nk + nw + ny;
+                    string devicesText = (panel.Devices > 1) ? $"{StringTable.arp()}{panel.Devices}" : "";
+                    panelText = protection + ratingText + devicesText;
                 }
                 else
                 {
-                    nj = "";
+                    panelText = "";
                 }
-                string item3 = nj;
-                na.Add(CreateInstallationRow(15, "Вводная панель " + item3, ng.Key, nh.SeriesInfo?.Manufacturer ?? "", ng.Count(), ni?.MassKg, ((ni != null) && (ni.Page > 0)) ? $"шт.  СТО {ni.Page}" : ""));
+                string item3 = panelText;
+                rows.Add(CreateInstallationRow(15, "Вводная панель " + item3, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), panel?.MassKg, ((panel != null) && (panel.Page > 0)) ? $"шт.  СТО {panel.Page}" : ""));
             }
             // The total is zero when the reference has no pole wire mark, so no wire row is added.
             // The quantity is rounded to one decimal.
-            double num = SumPoleWireM(my);
+            double num = SumPoleWireM(poles);
             if (num > 0.0)
             {
-                na.Add(new Ixdavel.Core.Reference.InstallationRow
+                rows.Add(new Ixdavel.Core.Reference.InstallationRow
                 {
                     Rank = 16,
-                    Name = mz.PoleWireName,
-                    Designation = mz.PoleWireMark + ((mz.PoleWireStandard.Length > 0) ? (StringTable.GetString63() + mz.PoleWireStandard) : ""),
+                    Name = enRef.PoleWireName,
+                    Designation = enRef.PoleWireMark + ((enRef.PoleWireStandard.Length > 0) ? (StringTable.GetString63() + enRef.PoleWireStandard) : ""),
                     Unit = "м",
                     Qty = Math.Round(num, 1),
                     Note = ReserveNote()
                 });
             }
-            return na;
+            return rows;
         }
-        internal static double SumPoleWireM(IReadOnlyList<EnPoleRecord> my)
+        internal static double SumPoleWireM(IReadOnlyList<EnPoleRecord> poles)
         {
             // Sum of wire per record times Count. For example, 2.5 m times 4 poles plus 1.2 m
             // times 1 pole gives 11.2 m.
-            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? my.Sum((EnPoleRecord pd) => pd.PoleWireM * (double)pd.Count) : 0.0;
+            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? poles.Sum((EnPoleRecord pd) => pd.PoleWireM * (double)pd.Count) : 0.0;
         }
         private static string ReserveNote()
         {
@@ -150,122 +150,122 @@ namespace Ixdavel.Acad
         /// Each row has five columns: name, unit, quantity, designation or standard, and mass or
         /// note.
         /// </summary>
-        internal static List<string[]> BuildBillOfMaterials(Database my, Transaction mz, ProjectSettings na)
+        internal static List<string[]> BuildBillOfMaterials(Database db, Transaction tr, ProjectSettings settings)
         {
-            List<string[]> nb = new List<string[]>();
-            List<EnPoleRecord> nc = Ixdavel.Acad.PoleLayout.AllPoles(my, mz);
+            List<string[]> rows = new List<string[]>();
+            List<EnPoleRecord> poles = Ixdavel.Acad.PoleLayout.AllPoles(db, tr);
             // With no poles, the list stays empty, and the earthing rows from cable lines are
             // skipped as well.
-            if (nc.Count == 0)
+            if (poles.Count == 0)
             {
-                return nb;
+                return rows;
             }
-            Ixdavel.Core.En.EnReference nd = Ixdavel.Acad.PoleLayout.Reference;
+            Ixdavel.Core.En.EnReference enRef = Ixdavel.Acad.PoleLayout.Reference;
             // Groups are ordered naturally by marking. Heights under the same marking keep their
             // grouping order because OrderBy is stable.
-            foreach (IGrouping<(string, double), EnPoleRecord> ni in nc
+            foreach (IGrouping<(string, double), EnPoleRecord> poleGroup in poles
                 .Where(pd => pd.SeriesInfo != null)
                 .GroupBy(pd => (pd.SeriesInfo.Marking, pd.SizeInfo.HeightM))
                 .OrderBy(pd => pd.Key.Marking, NaturalComparer.Instance))
             {
-                EnPoleRecord nj = ni.First();
-                Ixdavel.Core.En.PoleSeries nk = nj.SeriesInfo;
-                nb.Add(new string[]
+                EnPoleRecord first = poleGroup.First();
+                Ixdavel.Core.En.PoleSeries series = first.SeriesInfo;
+                rows.Add(new string[]
                 {
-                    $"Опора {nj.Mark}{(nk.Flange ? " фланц." : "")}",
+                    $"Опора {first.Mark}{(series.Flange ? " фланц." : "")}",
                     "шт.",
-                    FormatDefault(ni.Count()),
-                    nk.Tu,
-                    FormatPositiveOrEmpty(nj.SizeInfo.MassKg)
+                    FormatDefault(poleGroup.Count()),
+                    series.Tu,
+                    FormatPositiveOrEmpty(first.SizeInfo.MassKg)
                 });
             }
-            foreach (IGrouping<string, EnPoleRecord> ng in nc
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
                 .Where(pd => pd.BracketInfo != null)
                 .GroupBy(pd => pd.BracketInfo.Key)
                 .OrderBy(pd => pd.Key, NaturalComparer.Instance))
             {
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
-                    $"Кронштейн {ng.Key}{StringTable.aSm()}",
+                    $"Кронштейн {poleGroup.Key}{StringTable.aSm()}",
                     "шт.",
-                    FormatDefault(ng.Count()),
+                    FormatDefault(poleGroup.Count()),
                     "",
-                    FormatPositiveOrEmpty(ng.First().BracketInfo?.MassKg)
+                    FormatPositiveOrEmpty(poleGroup.First().BracketInfo?.MassKg)
                 });
             }
             // Reuses the installation rows of rank 15. A null Qty is written as 0.
-            foreach (Ixdavel.Core.Reference.InstallationRow ng in BuildInstallationRows(nc).Where(pd => pd.Rank == 15))
+            foreach (Ixdavel.Core.Reference.InstallationRow row in BuildInstallationRows(poles).Where(pd => pd.Rank == 15))
             {
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
-                    "Вводная панель " + ((ng.Designation.Length > 0) ? (StringTable.GetString53() + ng.Designation) : "") + " с авт. выключателями",
+                    "Вводная панель " + ((row.Designation.Length > 0) ? (StringTable.GetString53() + row.Designation) : "") + " с авт. выключателями",
                     "шт.",
-                    FormatDefault(ng.Qty ?? 0.0),
+                    FormatDefault(row.Qty ?? 0.0),
                     "",
-                    ng.Note
+                    row.Note
                 });
             }
-            foreach (IGrouping<string, EnPoleRecord> ng in nc
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
                 .Where(pd => pd.FoundationInfo != null)
                 .GroupBy(pd => pd.FoundationInfo.Type)
                 .OrderBy(pd => pd.Key, NaturalComparer.Instance))
             {
                 // As in the installation list, the reference entry is found by the Id of the
                 // group's first record.
-                Ixdavel.Core.En.FoundationItem nh = nd.Foundations.FirstOrDefault(pi => pi.Id == ng.First().FoundationInfo.Id);
-                string nj = nh?.Kind;
+                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(pi => pi.Id == poleGroup.First().FoundationInfo.Id);
+                string kind = foundation?.Kind;
                 string item;
-                if (nj == "buronabivnoy")
+                if (kind == "buronabivnoy")
                 {
-                    item = StringTable.aSO() + ng.Key + StringTable.aSo();
+                    item = StringTable.aSO() + poleGroup.Key + StringTable.aSo();
                 }
-                else if (nj == "zhbzavorn")
+                else if (kind == "zhbzavorn")
                 {
-                    item = StringTable.aSP() + ng.Key + StringTable.aSp();
+                    item = StringTable.aSP() + poleGroup.Key + StringTable.aSp();
                 }
-                else if (nj == "zhbroliki")
+                else if (kind == "zhbroliki")
                 {
-                    item = StringTable.aSQ() + ng.Key;
+                    item = StringTable.aSQ() + poleGroup.Key;
                 }
                 else
                 {
-                    item = StringTable.aSq() + ng.Key;
+                    item = StringTable.aSq() + poleGroup.Key;
                 }
-                string massNote = (nh is { MassKg: > 0.0 } && !string.IsNullOrEmpty(nh.MassNote))
-                    ? StringTable.Text710() + nh.MassNote + "."
+                string massNote = (foundation is { MassKg: > 0.0 } && !string.IsNullOrEmpty(foundation.MassNote))
+                    ? StringTable.Text710() + foundation.MassNote + "."
                     : "";
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
                     item,
                     "шт.",
-                    FormatDefault(ng.Count()),
+                    FormatDefault(poleGroup.Count()),
                     "",
-                    FormatPositiveOrEmpty(nh?.MassKg) + massNote
+                    FormatPositiveOrEmpty(foundation?.MassKg) + massNote
                 });
             }
-            foreach (IGrouping<string, EnPoleRecord> ng in nc
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
                 .Where(pd => pd.PanelInfo != null)
                 .GroupBy(pd => pd.PanelInfo.Mark)
                 .OrderBy(pd => pd.Key, NaturalComparer.Instance))
             {
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
-                    StringTable.aSR() + ng.Key + StringTable.aSr(),
+                    StringTable.aSR() + poleGroup.Key + StringTable.aSr(),
                     "шт.",
-                    FormatDefault(ng.Count()),
+                    FormatDefault(poleGroup.Count()),
                     "",
                     ""
                 });
             }
-            double num = SumPoleWireM(nc);
+            double num = SumPoleWireM(poles);
             if (num > 0.0)
             {
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
                     "Электрический (бронзовый) провод (считан по опорам)",
                     "м",
                     App.Num(Math.Round(num, 1), StringTable.eX()),
-                    nd.PoleWireMark,
+                    enRef.PoleWireMark,
                     ReserveNote()
                 });
             }
@@ -273,10 +273,10 @@ namespace Ixdavel.Acad
             // pole nor a FromPole mark, and it appears only in the note.
             double num2 = 0.0;
             double num3 = 0.0;
-            foreach (KlLineRecord nh in Ixdavel.Acad.PoleLayout.AllLines(my, mz))
+            foreach (KlLineRecord line in Ixdavel.Acad.PoleLayout.AllLines(db, tr))
             {
-                EnLineData pd = Ixdavel.Acad.PoleLayout.Data(nh);
-                foreach (Ixdavel.Acad.PoleLayout.Segment na2 in Ixdavel.Acad.PoleLayout.Segments(mz, nh, nc, na))
+                EnLineData pd = Ixdavel.Acad.PoleLayout.Data(line);
+                foreach (Ixdavel.Acad.PoleLayout.Segment na2 in Ixdavel.Acad.PoleLayout.Segments(tr, line, poles, settings))
                 {
                     // Each segment start adds one rise: the From pole's own, else the line's start
                     // rise when a start pole is named, else it is counted as a local-earthing
@@ -300,7 +300,7 @@ namespace Ixdavel.Acad
             }
             if (num2 > 0.0)
             {
-                nb.Add(new string[]
+                rows.Add(new string[]
                 {
                     "Временный заземляющий проводник (приближник по эстакадам/зданиям)",
                     "м",
@@ -309,56 +309,56 @@ namespace Ixdavel.Acad
                     "нормативный запас по эстакадам и входам в оборудование " + ((num3 > 0.0) ? ("; пролёт от местного заземлителя КТП " + App.Num(num3, StringTable.eX()) + " м (в подвале/эстакадах)") : "")
                 });
             }
-            return nb;
+            return rows;
         }
         /// <summary>
         /// Appends joint rows (rank 26) and end-termination rows (rank 25) for one cable line to
-        /// my.Rows.
+        /// info.Rows.
         /// </summary>
-        internal static void AddCableRows(Ixdavel.Core.Reference.InstallationInfo my, Transaction mz, KlLineRecord na, List<EnPoleRecord> nb, ProjectSettings nc)
+        internal static void AddCableRows(Ixdavel.Core.Reference.InstallationInfo info, Transaction tr, KlLineRecord line, List<EnPoleRecord> poles, ProjectSettings settings)
         {
-            Ixdavel.Core.Kl.KlReference nd = Ixdavel.Acad.CableLayout.Reference;
-            Ixdavel.Core.Kl.CableMark ne = nd.Cable(na.Mark);
-            List<Ixdavel.Acad.PoleLayout.Segment> nf = Ixdavel.Acad.PoleLayout.Segments(mz, na, nb, nc);
+            Ixdavel.Core.Kl.KlReference klRef = Ixdavel.Acad.CableLayout.Reference;
+            Ixdavel.Core.Kl.CableMark cable = klRef.Cable(line.Mark);
+            List<Ixdavel.Acad.PoleLayout.Segment> segments = Ixdavel.Acad.PoleLayout.Segments(tr, line, poles, settings);
             // A line with no segments adds no rows at all, not even end terminations.
-            if (nf.Count == 0)
+            if (segments.Count == 0)
             {
                 return;
             }
             // Slack percent is resolved from the norms and the line's own setting, then used for
             // every segment.
-            double ng = Ixdavel.Core.Kl.CableLinePlanner.SlackPercent(nd.Norms, na.SlackPercent);
-            int nh = 0;
-            double? ni = null;
-            foreach (Ixdavel.Acad.PoleLayout.Segment item in nf)
+            double slackPercent = Ixdavel.Core.Kl.CableLinePlanner.SlackPercent(klRef.Norms, line.SlackPercent);
+            int joints = 0;
+            double? constructionM = null;
+            foreach (Ixdavel.Acad.PoleLayout.Segment item in segments)
             {
-                Ixdavel.Core.Kl.CableSize ne2 = ne?.Size(item.Section, na.Cores);
+                Ixdavel.Core.Kl.CableSize ne2 = cable?.Size(item.Section, line.Cores);
                 // The construction length shown in the note comes from the first segment whose
                 // size is found. Later segments do not replace it.
-                ni ??= ne2?.ConstructionLengthM;
-                nh += Ixdavel.Core.Kl.CableLinePlanner.Joints(item.PlanM, ng, ne2?.ConstructionLengthM, out string _).Count;
+                constructionM ??= ne2?.ConstructionLengthM;
+                joints += Ixdavel.Core.Kl.CableLinePlanner.Joints(item.PlanM, slackPercent, ne2?.ConstructionLengthM, out string _).Count;
             }
             // The row count before appending marks where the new rows start, so only they get
             // re-ranked.
-            int nj = my.Rows.Count;
+            int rowIndex = info.Rows.Count;
             // Joint rows need a positive count, a known cable mark and a construction length.
-            if (nh > 0 && ne != null && ni.HasValue)
+            if (joints > 0 && cable != null && constructionM.HasValue)
             {
-                Ixdavel.Acad.CableLayout.AddCableRows(my, nd, na, ne, "Кабель.2", "", nh, $"с.д. {App.Num(ni.Value, StringTable.GetString342())} м  те{ne.ConstructionLengthSource}.", nc.JointMaker, "");
+                Ixdavel.Acad.CableLayout.AddCableRows(info, klRef, line, cable, "Кабель.2", "", joints, $"с.д. {App.Num(constructionM.Value, StringTable.GetString342())} м  те{cable.ConstructionLengthSource}.", settings.JointMaker, "");
                 // Every row added by the joint call is given rank 26.
-                for (; nj < my.Rows.Count; my.Rows[nj].Rank = 26, nj++)
+                for (; rowIndex < info.Rows.Count; info.Rows[rowIndex].Rank = 26, rowIndex++)
                 {
                 }
             }
             // Two end terminations per segment, so 3 segments give 6. These rows are added even
             // when the cable mark is unknown.
-            Ixdavel.Acad.CableLayout.AddCableRows(my, nd, na, ne, "Болты и зажимы", Ixdavel.Acad.PoleLayout.Reference.EndJointPlace, 2 * nf.Count, "", nc.JointMaker, Ixdavel.Acad.PoleLayout.Reference.EndJointNote);
-            // nj continues from the end of the joint rows, so only the termination rows get rank
+            Ixdavel.Acad.CableLayout.AddCableRows(info, klRef, line, cable, "Болты и зажимы", Ixdavel.Acad.PoleLayout.Reference.EndJointPlace, 2 * segments.Count, "", settings.JointMaker, Ixdavel.Acad.PoleLayout.Reference.EndJointNote);
+            // rowIndex continues from the end of the joint rows, so only the termination rows get rank
             // 25.
-            while (nj < my.Rows.Count)
+            while (rowIndex < info.Rows.Count)
             {
-                my.Rows[nj].Rank = 25;
-                nj++;
+                info.Rows[rowIndex].Rank = 25;
+                rowIndex++;
             }
         }
     }

@@ -15,16 +15,16 @@ public partial class Commands
     {
         public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
 
-        internal Autodesk.AutoCAD.DatabaseServices.DBObject GetDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject GetDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
             // ActiveTransaction must be set before the call. The object is opened for read and
             // stays usable only while that transaction is open.
-            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+            return ActiveTransaction.GetObject(id, OpenMode.ForRead);
         }
 
-        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadDbObject(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
-            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+            return ActiveTransaction.GetObject(id, OpenMode.ForRead);
         }
     }
     private sealed class TrenchSegmentFilter2
@@ -32,46 +32,46 @@ public partial class Commands
         public string TrenchKey;
         public string[] mine;
 
-        internal bool MatchesTrench(Ixdavel.Core.Kl.TrenchSegment my)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TrenchSegment seg)
         {
             // Segments with no cables are excluded.
-            return my.TrenchId == TrenchKey && my.CableCount > 0;
+            return seg.TrenchId == TrenchKey && seg.CableCount > 0;
         }
 
-        internal bool IsMatchingRow(string[] my)
+        internal bool IsMatchingRow(string[] row)
         {
             Commands.RowColumnFilter ep = new Commands.RowColumnFilter();
-            ep.Row2 = my;
+            ep.Row2 = row;
             // The row must have at least three columns. It matches when column 2 equals "В" and
             // column 1 contains any of the suffixes in mine.
             return ep.Row2[2] == "В" && Enumerable.Any(this.mine, new Func<string, bool>(ep.ColumnContains));
         }
 
-        internal bool MatchesSection(Ixdavel.Core.Kl.TkSection my)
+        internal bool MatchesSection(Ixdavel.Core.Kl.TkSection section)
         {
-            return my.TrenchId == this.TrenchKey;
+            return section.TrenchId == this.TrenchKey;
         }
     }
     private sealed class RowColumnFilter
     {
         public string[] Row2;
 
-        internal bool ColumnContains(string my)
+        internal bool ColumnContains(string suffix)
         {
-            return Row2[1].Contains(my);
+            return Row2[1].Contains(suffix);
         }
     }
     private sealed class RowValueSelector
     {
         public string[] ReferenceRow;
 
-        internal double RowLength(string[] my)
+        internal double RowLength(string[] row)
         {
             // This is a reference comparison, not a content comparison. Only the exact reference
             // array counts as zero, so it drops out of a sum.
-            if (my != this.ReferenceRow)
+            if (row != this.ReferenceRow)
             {
-                return Commands.SumLineValues(my[10]);
+                return Commands.SumLineValues(row[10]);
             }
 
             return 0d;
@@ -81,9 +81,9 @@ public partial class Commands
     {
         public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
 
-        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
-            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+            return ActiveTransaction.GetObject(id, OpenMode.ForRead);
         }
     }
 
@@ -91,9 +91,9 @@ public partial class Commands
     {
         public Autodesk.AutoCAD.DatabaseServices.Transaction ActiveTransaction;
 
-        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal Autodesk.AutoCAD.DatabaseServices.DBObject ReadObject(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
-            return ActiveTransaction.GetObject(my, OpenMode.ForRead);
+            return ActiveTransaction.GetObject(id, OpenMode.ForRead);
         }
     }
 
@@ -104,9 +104,9 @@ public partial class Commands
         public List<string> names5;
         public ObjectLoader Owner;
 
-        internal bool MatchesTrench(Ixdavel.Core.Kl.TkSection my)
+        internal bool MatchesTrench(Ixdavel.Core.Kl.TkSection section)
         {
-            return my.TrenchId == TrenchKey;
+            return section.TrenchId == TrenchKey;
         }
     }
 
@@ -116,10 +116,10 @@ public partial class Commands
         /// Returns the X range of the first laying mark accepted by f, projected onto the line.
         /// Returns null when no mark matches.
         /// </summary>
-        internal (double, double)? FindLayingRange(Autodesk.AutoCAD.DatabaseServices.ObjectId my, System.Func<LayingMark, bool> f)
+        internal (double, double)? FindLayingRange(Autodesk.AutoCAD.DatabaseServices.ObjectId lineId, System.Func<LayingMark, bool> f)
         {
-            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)ActiveTransaction.GetObject(my, OpenMode.ForRead);
-            LayingMark layingMark = Enumerable.FirstOrDefault<LayingMark>(CableLayout.ReadLine(ActiveTransaction, my).Laying, f);
+            Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)ActiveTransaction.GetObject(lineId, OpenMode.ForRead);
+            LayingMark layingMark = Enumerable.FirstOrDefault<LayingMark>(CableLayout.ReadLine(ActiveTransaction, lineId).Laying, f);
             if (layingMark == null)
             {
                 return null;
@@ -139,11 +139,11 @@ public partial class Commands
             return null;
         }
 
-        internal string DescribeLine(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal string DescribeLine(Autodesk.AutoCAD.DatabaseServices.ObjectId lineId)
         {
             // Unlike LineNameOf, there is no null check here, so the id must be a line known to
             // plan.
-            return $"{plan.Line(my).Name}|{this.DescribePoleStation(my)}";
+            return $"{plan.Line(lineId).Name}|{this.DescribePoleStation(lineId)}";
         }
     }
 
@@ -151,13 +151,13 @@ public partial class Commands
     {
         public double StationValue;
 
-        internal bool IsWithinPiece(LinePiece my)
+        internal bool IsWithinPiece(LinePiece piece)
         {
             // Both bounds are inclusive with a 1e-6 tolerance, so a station on a shared boundary
             // matches both neighbouring pieces.
-            if (my.FromM - 1E-06 <= StationValue)
+            if (piece.FromM - 1E-06 <= StationValue)
             {
-                return StationValue <= my.ToM + 1E-06;
+                return StationValue <= piece.ToM + 1E-06;
             }
 
             return false;
@@ -168,10 +168,10 @@ public partial class Commands
     {
         public KlPlan plan;
 
-        internal string LineNameOf(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal string LineNameOf(Autodesk.AutoCAD.DatabaseServices.ObjectId lineId)
         {
             // Returns null when plan has no line for this id.
-            return plan.Line(my)?.Name;
+            return plan.Line(lineId)?.Name;
         }
     }
 
@@ -195,7 +195,7 @@ public partial class Commands
         /// Draws a test cable polyline in model space and registers it as a four-core, 95 section
         /// cable under the given name. Returns its id.
         /// </summary>
-        internal Autodesk.AutoCAD.DatabaseServices.ObjectId CreateMarkerPolyline(string my, double mz, double na)
+        internal Autodesk.AutoCAD.DatabaseServices.ObjectId CreateMarkerPolyline(string name, double yOffset, double xExtra)
         {
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Owner.Parent.Context.Context.db), OpenMode.ForWrite);
@@ -203,12 +203,12 @@ public partial class Commands
             {
                 LayerId = Drawing.EnsureLayer(Owner.Parent.Context.Context.db, transaction, StringTable.qJ(), 6)
             };
-            // The marker runs horizontally at BaseY + mz to X = 60 + na, then turns to a fixed
-            // BaseY + 25. For example, mz = 10 and na = 5 give (0, BaseY+10), (65, BaseY+10), (65,
+            // The marker runs horizontally at BaseY + yOffset to X = 60 + xExtra, then turns to a fixed
+            // BaseY + 25. For example, yOffset = 10 and xExtra = 5 give (0, BaseY+10), (65, BaseY+10), (65,
             // BaseY+25).
-            polyline.AddVertexAt(0, new Autodesk.AutoCAD.Geometry.Point2d(0.0, BaseY + mz), 0.0, 0.0, 0.0);
-            polyline.AddVertexAt(1, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + na, BaseY + mz), 0.0, 0.0, 0.0);
-            polyline.AddVertexAt(2, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + na, BaseY + 25.0), 0.0, 0.0, 0.0);
+            polyline.AddVertexAt(0, new Autodesk.AutoCAD.Geometry.Point2d(0.0, BaseY + yOffset), 0.0, 0.0, 0.0);
+            polyline.AddVertexAt(1, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + xExtra, BaseY + yOffset), 0.0, 0.0, 0.0);
+            polyline.AddVertexAt(2, new Autodesk.AutoCAD.Geometry.Point2d(60.0 + xExtra, BaseY + 25.0), 0.0, 0.0, 0.0);
             Autodesk.AutoCAD.DatabaseServices.ObjectId result = blockTableRecord.AppendEntity(polyline);
             transaction.AddNewlyCreatedDBObject(polyline, true);
             // The cable record is written in the same transaction as the entity, so both commit
@@ -216,7 +216,7 @@ public partial class Commands
             CableLayout.WriteLine(transaction, new KlLineRecord
             {
                 Id = result,
-                Name = my,
+                Name = name,
                 Mark = StringTable.aeQ(),
                 Cores = 4,
                 Section = 95
@@ -230,28 +230,28 @@ public partial class Commands
         /// the main and pair trenches share a trench. The returned text lists the trench members
         /// and those rows.
         /// </summary>
-        internal string BuildSummary(out double my, out int mz, out bool na)
+        internal string BuildSummary(out double lengthM, out int rowCount, out bool sharedTrench)
         {
             using Autodesk.AutoCAD.DatabaseServices.Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             var plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings);
             // The length is converted to metres. A missing MetersPerUnit is treated as 1.
-            my = ((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(PolylineId, OpenMode.ForRead)).Length * (Owner.Parent.Context.Settings.MetersPerUnit ?? 1.0);
+            lengthM = ((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(PolylineId, OpenMode.ForRead)).Length * (Owner.Parent.Context.Settings.MetersPerUnit ?? 1.0);
             TrenchRecord trenchRecord = Enumerable.FirstOrDefault<TrenchRecord>(plan.Trenches, ContainsMainTrench);
             // This is true only when the trench holding the main trench also lists the pair
             // trench.
-            na = trenchRecord != null && trenchRecord.Members.Contains(PairTrenchId);
+            sharedTrench = trenchRecord != null && trenchRecord.Members.Contains(PairTrenchId);
             List<string> list = Enumerable.ToList<string>(Enumerable.Select<string[], string>(Enumerable.Where(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings).Rows, (string[] row) => row[2] == "В" || row[2] == "В"), (string[] row) => row[0]));
-            mz = list.Count;
+            rowCount = list.Count;
             // "Т-" marks that no trench holds the main trench. Members unknown to the plan give a
             // null name, which string.Join writes as empty.
-            string text = $"К={my:F}{Environment.NewLine}" + (trenchRecord == null ? "Т-" : string.Join("|", Enumerable.Select<Autodesk.AutoCAD.DatabaseServices.ObjectId, string>(trenchRecord.Members, (Autodesk.AutoCAD.DatabaseServices.ObjectId id) => plan.Line(id)?.Name))) + $"{Environment.NewLine}" + string.Join(Environment.NewLine, list);
+            string text = $"К={lengthM:F}{Environment.NewLine}" + (trenchRecord == null ? "Т-" : string.Join("|", Enumerable.Select<Autodesk.AutoCAD.DatabaseServices.ObjectId, string>(trenchRecord.Members, (Autodesk.AutoCAD.DatabaseServices.ObjectId id) => plan.Line(id)?.Name))) + $"{Environment.NewLine}" + string.Join(Environment.NewLine, list);
             transaction.Commit();
             return text;
         }
 
-        internal bool ContainsMainTrench(TrenchRecord my)
+        internal bool ContainsMainTrench(TrenchRecord trench)
         {
-            return my.Members.Contains(MainTrenchId);
+            return trench.Members.Contains(MainTrenchId);
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ public partial class Commands
         /// fragments, the matching check rows, whether any paired line is a test cable, and the
         /// segment at station 50.
         /// </summary>
-        internal string BuildSectionReport(out int my, out int mz, out int na, out bool nb, out string nc)
+        internal string BuildSectionReport(out int layoutCount, out int axisCount, out int rowCount, out bool pairedTest, out string segmentText)
         {
             Commands.TrenchSegmentFilter2 ep = new Commands.TrenchSegmentFilter2();
             using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
@@ -270,72 +270,72 @@ public partial class Commands
                 TrenchRecord trenchRecord = Enumerable.First(plan.Trenches, HasLineOne);
                 ep.TrenchKey = CableLayout.HandleOf(trenchRecord.Id);
                 // Here too, a missing layout entry counts as one fragment.
-                my = (plan.Layouts.TryGetValue(ep.TrenchKey, out Ixdavel.Core.Kl.LayoutResult value) ? value.Count : 1);
+                layoutCount = (plan.Layouts.TryGetValue(ep.TrenchKey, out Ixdavel.Core.Kl.LayoutResult value) ? value.Count : 1);
                 // Only segments of this trench that carry at least one cable count, and each axis
                 // index is counted once.
-                mz = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisOffsetMm)));
+                axisCount = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisOffsetMm)));
                 // mine must be assigned before IsMatchingRow runs on the next line. TrenchKey is
                 // already set above for MatchesTrench and MatchesSection.
                 ep.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
-                na = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, ep.IsMatchingRow);
-                nb = Enumerable.Any(Commands.CollectPairedLineIds(Owner.Parent.Context.Context.db, transaction, projectSettings), this.IsCableLine);
+                rowCount = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, ep.IsMatchingRow);
+                pairedTest = Enumerable.Any(Commands.CollectPairedLineIds(Owner.Parent.Context.Context.db, transaction, projectSettings), this.IsCableLine);
                 // The segment lookup is at station 50 on CableLineOne. Slot is shown one-based.
                 Ixdavel.Core.Kl.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
-                nc = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
-                string result = $"Z-12_В_2слоя={my}  фрагментов={mz}  планИК/анал={na} планИК_ос50_споростомС={nb}  сечEdit={nc} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Name))}";
+                segmentText = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
+                string result = $"Z-12_В_2слоя={layoutCount}  фрагментов={axisCount}  планИК/анал={rowCount} планИК_ос50_споростомС={pairedTest}  сечEdit={segmentText} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Name))}";
                 transaction.Commit();
                 return result;
             }
         }
 
-        internal bool HasLineOne(TrenchRecord my)
+        internal bool HasLineOne(TrenchRecord trench)
         {
-            return my.Members.Contains(this.CableLineOne);
+            return trench.Members.Contains(this.CableLineOne);
         }
 
-        internal bool IsCableLine(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal bool IsCableLine(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
             // True for any of the four test cable lines.
-            if (!(my == this.CableLineOne) && !(my == this.CableLineTwo) && !(my == this.CableLineThree))
+            if (!(id == this.CableLineOne) && !(id == this.CableLineTwo) && !(id == this.CableLineThree))
             {
-                return my == this.CableLineFour;
+                return id == this.CableLineFour;
             }
 
             return true;
         }
 
-        internal bool IncludesLineOne(TrenchRecord my)
+        internal bool IncludesLineOne(TrenchRecord trench)
         {
-            return my.Members.Contains(this.CableLineOne);
+            return trench.Members.Contains(this.CableLineOne);
         }
 
-        internal bool ListsLineOne(TrenchRecord my)
+        internal bool ListsLineOne(TrenchRecord trench)
         {
-            return my.Members.Contains(this.CableLineOne);
+            return trench.Members.Contains(this.CableLineOne);
         }
 
-        internal bool ContainsSideTrench(TrenchRecord my)
+        internal bool ContainsSideTrench(TrenchRecord trench)
         {
-            return my.Members.Contains(this.SideTrenchId);
+            return trench.Members.Contains(this.SideTrenchId);
         }
 
-        internal bool ContainsLineOne(TrenchRecord my)
+        internal bool ContainsLineOne(TrenchRecord trench)
         {
-            return my.Members.Contains(this.CableLineOne);
+            return trench.Members.Contains(this.CableLineOne);
         }
 
-        internal double MeasureOffset(Autodesk.AutoCAD.DatabaseServices.ObjectId my, double mz)
+        internal double MeasureOffset(Autodesk.AutoCAD.DatabaseServices.ObjectId lineId, double station)
         {
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
-            // Projecting along Y from a point at X = mz reads the curve's height at that X. The
+            // Projecting along Y from a point at X = station reads the curve's height at that X. The
             // result is that height minus BaseElevation.
-            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(my, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(mz, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(lineId, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(station, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
             double result = point3d.Y - this.BaseElevation;
             transaction.Commit();
             return result;
         }
 
-        internal void NudgeAxisVertices(double my)
+        internal void NudgeAxisVertices(double dy)
         {
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(axisT, OpenMode.ForWrite);
@@ -346,7 +346,7 @@ public partial class Commands
                 // axis is left unchanged.
                 if (Math.Abs(point2dAt.X - 50.0) < 0.5)
                 {
-                    polyline.SetPointAt(i, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + my));
+                    polyline.SetPointAt(i, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + dy));
                 }
             }
             transaction.Commit();
@@ -354,13 +354,13 @@ public partial class Commands
 
         /// <summary>
         /// Edits the axis, re-runs the layout following trench edits, then requires every cable to
-        /// follow the axis at each station in na.
+        /// follow the axis at each station in stations.
         /// </summary>
-        internal string CheckOffsets(string my, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> mz, double[] na)
+        internal string CheckOffsets(string label, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> edit, double[] stations)
         {
             using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
             {
-                mz((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(axisT, OpenMode.ForWrite));
+                edit((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(axisT, OpenMode.ForWrite));
                 transaction.Commit();
             }
             // The flag is set only around the layout sync. The finally block clears it again, so a
@@ -378,7 +378,7 @@ public partial class Commands
             double num;
             ObjectId item;
             string item2;
-            foreach (double item3 in na)
+            foreach (double item3 in stations)
             {
                 num = this.MeasureOffset(axisT, item3);
                 string text = "Z-12аСтСвлой";
@@ -423,7 +423,7 @@ public partial class Commands
                 item4 = plan.Warnings.Any((string w) => w.Contains("конфликт") && w.Contains("дальше"));
                 transaction.Commit();
             }
-            string text3 = $"{my}: {((list.Count == 0) ? "OK" : string.Join("; ", list))} аналитика={text2} фрагментов={num2} (норма=2) осталось=не_вписывается_в_запас:{item4}";
+            string text3 = $"{label}: {((list.Count == 0) ? "OK" : string.Join("; ", list))} аналитика={text2} фрагментов={num2} (норма=2) осталось=не_вписывается_в_запас:{item4}";
             // A clean run needs four things: no cable off the axis, an empty analytics text,
             // exactly two layout fragments, and no warning containing both "конфликт" and
             // "дальше".
@@ -431,38 +431,38 @@ public partial class Commands
             return text3;
         }
 
-        internal void AddVertexAtOffset(Autodesk.AutoCAD.DatabaseServices.Polyline my, double mz, double na)
+        internal void AddVertexAtOffset(Autodesk.AutoCAD.DatabaseServices.Polyline pl, double x, double dy)
         {
-            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)my).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(mz, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
-            // GetClosestPointTo with a Y direction finds the curve at drawing X = mz. Taking the
+            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(x, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            // GetClosestPointTo with a Y direction finds the curve at drawing X = x. Taking the
             // floor of its parameter plus one inserts the vertex after the segment holding that
             // point. For example, parameter 1.4 gives index 2, between vertices 1 and 2.
-            int num = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)my).GetParameterAtPoint(point3d)) + 1;
-            // The new vertex is shifted na in Y from the curve, so it puts a kink of that height
+            int num = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetParameterAtPoint(point3d)) + 1;
+            // The new vertex is shifted dy in Y from the curve, so it puts a kink of that height
             // into the polyline.
-            my.AddVertexAt(num, new Autodesk.AutoCAD.Geometry.Point2d(point3d.X, point3d.Y + na), 0.0, 0.0, 0.0);
+            pl.AddVertexAt(num, new Autodesk.AutoCAD.Geometry.Point2d(point3d.X, point3d.Y + dy), 0.0, 0.0, 0.0);
         }
 
-        internal void AddStandardVertex(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        internal void AddStandardVertex(Autodesk.AutoCAD.DatabaseServices.Polyline pl)
         {
-            AddVertexAtOffset(my, 75.0, 3.0);
+            AddVertexAtOffset(pl, 75.0, 3.0);
         }
 
-        internal void AddPairedVertices(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        internal void AddPairedVertices(Autodesk.AutoCAD.DatabaseServices.Polyline pl)
         {
-            AddVertexAtOffset(my, 88.0, -2.0);
-            AddVertexAtOffset(my, 25.0, 2.0);
+            AddVertexAtOffset(pl, 88.0, -2.0);
+            AddVertexAtOffset(pl, 25.0, 2.0);
         }
 
         /// <summary>
         /// Edits CableLineFour rather than the axis, re-runs the layout, then checks the axis shift
-        /// at na and cable-to-axis alignment around it.
+        /// at station and cable-to-axis alignment around it.
         /// </summary>
-        internal string CheckSpacedOffsets(string my, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> mz, double na, double nb)
+        internal string CheckSpacedOffsets(string label, Action<Autodesk.AutoCAD.DatabaseServices.Polyline> edit, double station, double shift)
         {
             using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
             {
-                mz((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(CableLineFour, OpenMode.ForWrite));
+                edit((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(CableLineFour, OpenMode.ForWrite));
                 transaction.Commit();
             }
             // A fresh log collects entries during the sync. It is taken and reset to null
@@ -480,15 +480,15 @@ public partial class Commands
             List<string> obj = CableLayout.FollowLog;
             CableLayout.FollowLog = null;
             List<string> list = new List<string>();
-            double num = MeasureOffset(axisT, na);
-            // The axis at station na must have moved by nb from OffsetReference, within 0.05.
-            if (Math.Abs(num - OffsetReference - nb) > 0.05)
+            double num = MeasureOffset(axisT, station);
+            // The axis at station must have moved by shift from OffsetReference, within 0.05.
+            if (Math.Abs(num - OffsetReference - shift) > 0.05)
             {
-                list.Add($"осьНиз@{na}={num - OffsetReference:F1} (отдаю {nb:F1}");
+                list.Add($"осьНиз@{station}={num - OffsetReference:F1} (отдаю {shift:F1}");
             }
             // Every cable is compared with the axis 5 units before, at, and 5 units after the
             // edited station.
-            double[] array = new[] { na - 5.0, na, na + 5.0 };
+            double[] array = new[] { station - 5.0, station, station + 5.0 };
             foreach (double num2 in array)
             {
                 string text = "Z-12аСтСвлой";
@@ -521,27 +521,27 @@ public partial class Commands
                 }
             }
             string text2 = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
-            string text3 = $"{my}: {((list.Count == 0) ? "полка=В_осемьИзмен /2" : string.Join("; ", list))} аналитика={text2}";
+            string text3 = $"{label}: {((list.Count == 0) ? "полка=В_осемьИзмен /2" : string.Join("; ", list))} аналитика={text2}";
             Commands.Require(list.Count == 0 && text2.Length == 0, "полка≈4 см ждалась при спуске конца осьНиз+5: " + text3 + $" журнал={this.DescribeVertices(CableLineFour)};{this.DescribeVertices(axisT)} журнал=" + string.Join("|", Enumerable.Where(obj, (string s) => s.Contains("инсты"))));
             return text3;
         }
 
 
-        internal string DescribeVertices(Autodesk.AutoCAD.DatabaseServices.ObjectId my)
+        internal string DescribeVertices(Autodesk.AutoCAD.DatabaseServices.ObjectId id)
         {
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
-            Autodesk.AutoCAD.DatabaseServices.Polyline p = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(my, OpenMode.ForRead);
-            string result = string.Join(" ", Enumerable.Select(Enumerable.Range(0, p.NumberOfVertices), (int mz) => $"({p.GetPoint2dAt(mz).X:F1},{p.GetPoint2dAt(mz).Y:F1})"));
+            Autodesk.AutoCAD.DatabaseServices.Polyline p = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(id, OpenMode.ForRead);
+            string result = string.Join(" ", Enumerable.Select(Enumerable.Range(0, p.NumberOfVertices), (int i) => $"({p.GetPoint2dAt(i).X:F1},{p.GetPoint2dAt(i).Y:F1})"));
             transaction.Commit();
             return result;
         }
 
-        internal void AddSixtyVertex(Autodesk.AutoCAD.DatabaseServices.Polyline my)
+        internal void AddSixtyVertex(Autodesk.AutoCAD.DatabaseServices.Polyline pl)
         {
-            AddVertexAtOffset(my, 60.0, 1.5);
+            AddVertexAtOffset(pl, 60.0, 1.5);
         }
 
-        internal void OffsetLastVertex(double my)
+        internal void OffsetLastVertex(double dy)
         {
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             Autodesk.AutoCAD.DatabaseServices.Polyline polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(CableLineFour, OpenMode.ForWrite);
@@ -549,7 +549,7 @@ public partial class Commands
             // Y.
             int index = polyline.NumberOfVertices - 1;
             Autodesk.AutoCAD.Geometry.Point2d point2dAt = polyline.GetPoint2dAt(index);
-            polyline.SetPointAt(index, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + my));
+            polyline.SetPointAt(index, new Autodesk.AutoCAD.Geometry.Point2d(point2dAt.X, point2dAt.Y + dy));
             transaction.Commit();
         }
     }
