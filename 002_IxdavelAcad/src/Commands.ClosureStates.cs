@@ -10,7 +10,9 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states of the commands in Commands.170 and up that no file declared.
+// Closure states and small helpers of the commands' lambdas and delegate caches, used by the
+// command files that call them (Commands.CableSelfTestDrawing.cs, Commands.Modification.cs,
+// Commands.VliSelfTestConnections.cs and others).
 public partial class Commands
 {
     /// <summary>State of RemoveDuplicateRoutes: the open transaction and the duplicates found.</summary>

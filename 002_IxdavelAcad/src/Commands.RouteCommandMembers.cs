@@ -10,8 +10,9 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Members of the .Rest command files (Commands.100-128) that no file declared, written from their
-// callers.
+// Members the document-update, route and self-test commands call (Commands.DocUpdateScan.cs,
+// Commands.ConstantsAndFeederRoutes.cs, Commands.SelfTestPaperLayout.cs,
+// Commands.VliSelfTestServiceBranch.cs, Commands.VliSelfTestConnections.cs and a few others).
 public partial class Commands
 {
     /// <summary>

@@ -11,8 +11,10 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and delegate members of the self-test commands in Commands.100-129 (.Rest files)
-// that no file declared, written from their callers.
+// Closure states and delegate members of the self-test, document-update and trench-numbering
+// commands (Commands.VliSelfTestSpanLabels.cs, Commands.VliSelfTestSoilAndClearance.cs,
+// Commands.DocUpdateEntries.cs, Commands.SelfTestRotatedView.cs, Commands.KlTkNumbering.cs,
+// Commands.SelfTestPoleLayout.cs, Commands.SelfTestPoleHouses.cs).
 public partial class Commands
 {
     /// <summary>State of ReportBlockScaling: the settings the pole scale is measured with.</summary>
@@ -434,7 +436,7 @@ public partial class Commands
 
         internal ObjectId GetPoleObjectId2(PoleRecord pole) => pole.Id;
     
-        // Delegates of ConnectPoleHouses and AddHouseAtPole (Commands.117.Rest).
+        // Delegates of ConnectPoleHouses and AddHouseAtPole (Commands.SelfTestPoleHouses.cs).
         internal List<Ixdavel.Core.Calc.CalcNode> GetNodes(Ixdavel.Core.Calc.CalcInput input) => input.Nodes;
 
         internal string GetNodeId(Ixdavel.Core.Calc.CalcNode node) => node.Id;

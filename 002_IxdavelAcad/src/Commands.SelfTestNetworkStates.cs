@@ -8,7 +8,7 @@ using Texts = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states of BuildNetworkAndReport (Commands.SelfTestNetwork.cs), written from their callers.
+// Closure states of BuildNetworkAndReport (Commands.SelfTestNetwork.cs), their only user.
 public partial class Commands
 {
     /// <summary>
