@@ -23,7 +23,7 @@ namespace Ixdavel.Acad
             ReportLayerState(StringTable.LockLayerName(), LayerToggleTexts.LocksHeading, LayerToggleTexts.LocksMissing, LayerToggleTexts.LocksBlock);
     }
 
-    /// <summary>Texts of the three layer toggles (hidden in the first commit: they read as empty).</summary>
+    /// <summary>Texts of the three layer toggles (hidden; no text stands in: they read as empty).</summary>
     public static class LayerToggleTexts
     {
         public static string ProximityHeading => string.Empty;

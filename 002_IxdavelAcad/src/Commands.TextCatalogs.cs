@@ -1,7 +1,8 @@
 namespace Ixdavel.Acad;
 
 // Texts the diagnostic and property commands of Commands.ProjectDiag.cs and the route commands of
-// Commands.RouteExtend.cs (and a few names of Commands.PropertiesAndRealSelfTest.cs, and the groups of Cs in Commands.RouteRenumber.cs) call by name from catalogues whose texts the first commit does not hold. Like the
+// Commands.RouteExtend.cs (and a few names of Commands.PropertiesAndRealSelfTest.cs, and the groups
+// of Cs in Commands.RouteRenumber.cs) call by name from catalogues whose texts are hidden. Like the
 // hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
 // MessageCatalogs.cs), no text stands in for them: every name reads as the empty string.
 

@@ -1,8 +1,9 @@
 namespace Ixdavel.Acad;
 
-// Cable marks the self-test NZ_SELFTEST_KL2 (Commands.SelfTestLineCopy.cs) finds its two fixture lines by. The
-// first commit holds them only as calls by name: like the catalogues in TextCatalogs.CommandTexts.cs and
-// TextCatalogs.RestMarkers.cs, no text stands in for them and each reads as the empty string.
+// Cable marks the self-test NZ_SELFTEST_KL2 (Commands.SelfTestLineCopy.cs) finds its two fixture
+// lines by. They are hidden texts the test calls by name: like the catalogues in
+// TextCatalogs.CommandTexts.cs and TextCatalogs.RestMarkers.cs, no text stands in for them and each
+// reads as the empty string.
 
 /// <summary>Marks of the self-test's fixture cable lines.</summary>
 public static class ExcelGkmMatcher

@@ -2,9 +2,10 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts looked up by key ("P.8", "Slack.Make.H-1795", ...) from message catalogues whose texts
-// the first commit does not hold. Like the hidden string tables (App.Text.StringTable) and
-// Ixdavel.Core.Text.StringPool, no text stands in for them: every key reads as the empty string.
+// Texts CrossingMarks.cs (Msg) and Slack.cs (LS) look up by key ("P.8", "Slack.Make.H-1795", ...)
+// from message catalogues whose texts are hidden. Like the hidden string tables
+// (App.Text.StringTable) and Ixdavel.Core.Text.StringPool, no text stands in for them: every key
+// reads as the empty string.
 
 /// <summary>Texts of the crossing marks and crossing table, by key.</summary>
 public static class Msg

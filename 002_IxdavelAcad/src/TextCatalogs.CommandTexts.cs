@@ -2,8 +2,8 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts called by name from catalogues whose texts the first commit does not hold (the cable-line command
-// files and a few others). Like the hidden string tables (App.Text.StringTable,
+// Texts called by name from catalogues whose texts are hidden (the cable-line command files and a
+// few others). Like the hidden string tables (App.Text.StringTable,
 // Ixdavel.Core.Text.StringPool) and the key catalogues in MessageCatalogs.cs, no text stands in
 // for them: every name and key reads as the empty string.
 

@@ -1,8 +1,8 @@
 namespace Ixdavel.Acad;
 
 // Texts the jigs (RuText), the lamp list (PublicRes: keys of the lamp records) and the 5/9 sheet
-// rules (Autos.Ka) call by name from catalogues whose texts the first commit does not hold. Like
-// the hidden string tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
+// rules (Autos.Ka) call by name from catalogues whose texts are hidden. Like the hidden string
+// tables (App.Text.StringTable) and the other catalogues (TextCatalogs.CommandTexts.cs,
 // Commands.TextCatalogs.cs), no text stands in for them: every name reads as the empty string.
 
 /// <summary>Prompt and label texts of the pole and board placement jigs.</summary>

@@ -2,11 +2,12 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts of Commands.170 and up whose lambdas the first commit holds only as calls by name: the
-// marker and key texts they compare with are hidden texts with no accessor in
-// App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
-// MessageCatalogs.cs and TextCatalogs.CommandTexts.cs), no text stands in for them: each reads as the empty
-// string.
+// Marker and key texts the checks of the diagnostic and self-test commands compare with, through
+// the DelegateCache members of Commands.ClosureStates.cs (called from Commands.EraseWatchTest.cs,
+// Commands.SpanLabelSearch.cs, Commands.TrenchCheckRunner.cs, Commands.PolePlacementSelfTest.cs and
+// others): they are hidden texts with no accessor in App.Text.StringTable. Like StringTable's
+// missing entries (and the catalogues in MessageCatalogs.cs and TextCatalogs.CommandTexts.cs), no
+// text stands in for them: each reads as the empty string.
 
 /// <summary>Marker, prefix and key texts the checks of the diagnostic commands look for.</summary>
 public static class MarkerTexts

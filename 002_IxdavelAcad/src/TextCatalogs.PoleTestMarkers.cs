@@ -2,11 +2,11 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts the checks of the sample-pole self-test (Commands.SamplePoleSelfTest.cs) compare table rows with, which
-// the first commit holds only as calls by name: they are hidden texts with no accessor in
-// App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
-// TextCatalogs.CommandTexts.cs, TextCatalogs.MarkerTexts.cs and TextCatalogs.RestMarkers.cs), no text stands in for them: each
-// reads as the empty string.
+// Texts the checks of the sample-pole self-test (Commands.SamplePoleSelfTest.cs, through the
+// delegates of Commands.TableUpdateStates.cs) compare table rows with: they are hidden texts with
+// no accessor in App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
+// TextCatalogs.CommandTexts.cs, TextCatalogs.MarkerTexts.cs and TextCatalogs.RestMarkers.cs), no
+// text stands in for them: each reads as the empty string.
 
 /// <summary>Row and note texts the sample-pole self-test looks for in the calculation tables.</summary>
 public static class PoleTestMarkers

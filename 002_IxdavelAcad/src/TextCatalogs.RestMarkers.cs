@@ -2,12 +2,15 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts the self-check lambdas of Commands.100-129 compare with, which the first commit holds only
-// as calls by name: they are hidden texts with no accessor in App.Text.StringTable. Like
-// StringTable's missing entries (and the catalogues in TextCatalogs.CommandTexts.cs and TextCatalogs.MarkerTexts.cs),
-// no text stands in for them: each reads as the empty string.
+// Texts the checks of the self-test commands (Commands.SelfTestPlacement.cs,
+// Commands.VliSelfTestSpanLabels.cs, Commands.VliSelfTestSoilAndClearance.cs,
+// Commands.VliSelfTestServiceBranch.cs and Commands.VliSelfTestConnections.cs, through their
+// DelegateCache members) and the trench numbering window (Commands.KlTkNumbering.cs) compare with:
+// they are hidden texts with no accessor in App.Text.StringTable. Like StringTable's missing entries
+// (and the catalogues in TextCatalogs.CommandTexts.cs and TextCatalogs.MarkerTexts.cs), no text
+// stands in for them: each reads as the empty string.
 
-/// <summary>Marker and token texts the checks of the self-test commands 100-129 look for.</summary>
+/// <summary>Marker and token texts the checks of the self-test commands look for.</summary>
 public static class RestMarkers
 {
     /// <summary>The note the span label draw leaves when both sides of the route are blocked.</summary>

@@ -2,10 +2,10 @@ using System;
 
 namespace Ixdavel.Acad;
 
-// Texts the lighting sync self-check of Commands.Sync.cs compares with, which the first commit holds
-// only as calls by name: they are hidden texts with no accessor in App.Text.StringTable. Like
-// StringTable's missing entries (and the catalogues in TextCatalogs.RestMarkers.cs and TextCatalogs.PoleTestMarkers.cs),
-// no text stands in for them: each reads as the empty string.
+// Texts the lighting sync self-check of Commands.Sync.cs compares with: they are hidden texts with
+// no accessor in App.Text.StringTable. Like StringTable's missing entries (and the catalogues in
+// TextCatalogs.RestMarkers.cs and TextCatalogs.PoleTestMarkers.cs), no text stands in for them:
+// each reads as the empty string.
 
 /// <summary>Marker texts the lighting sync self-check looks for.</summary>
 public static class SyncMarkers

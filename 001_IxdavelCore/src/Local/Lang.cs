@@ -3,7 +3,7 @@ namespace Ixdavel.Core.Local;
 /// <summary>
 /// Texts of the extra-works and span commands by key. Like the hidden string tables
 /// (App.Text.StringTable, Ixdavel.Core.Text.CoreStringTable) and the other key catalogues
-/// (Msg.Get, LS.Get), the first commit does not hold their texts and no text stands in for them:
+/// (Msg.Get, LS.Get), their texts are hidden and no text stands in for them:
 /// every key reads as the empty string.
 /// </summary>
 public static class Lang

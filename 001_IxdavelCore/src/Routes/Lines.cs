@@ -1,8 +1,8 @@
 namespace Ixdavel.Core.Routes
 {
-    // A text the first commit holds only as a call by name (the diagnostic dump in Commands.BomDiag.cs of
-    // insulated-line poles): like the hidden texts' missing entries, no text stands in for it and
-    // it reads as the empty string.
+    // A hidden text the diagnostic dump of insulated-line poles (Commands.BomDiag.cs) calls by
+    // name: like the hidden texts' missing entries, no text stands in for it and it reads as the
+    // empty string.
 
     /// <summary>Texts of line kinds.</summary>
     public static class Lines
