@@ -107,14 +107,14 @@ public static partial class Scheme
 
 	private static List<CalcNode> GetNonServiceChildren(CalcNode node, ref BuildState state)
 	{
-		List<CalcNode> list;
-		return (state.children.TryGetValue(node.Id, out list) ? list.Where((CalcNode n) => !n.IsService).ToList() : new List<CalcNode>());
+		List<CalcNode> children;
+		return (state.children.TryGetValue(node.Id, out children) ? children.Where((CalcNode n) => !n.IsService).ToList() : new List<CalcNode>());
 	}
 
 	private static List<CalcNode> GetServiceChildren(CalcNode node, ref BuildState state)
 	{
-		List<CalcNode> list;
-		return (state.children.TryGetValue(node.Id, out list) ? list.Where((CalcNode n) => n.IsService).ToList() : new List<CalcNode>());
+		List<CalcNode> children;
+		return (state.children.TryGetValue(node.Id, out children) ? children.Where((CalcNode n) => n.IsService).ToList() : new List<CalcNode>());
 	}
 
 	/// <summary>
@@ -124,43 +124,43 @@ public static partial class Scheme
 	/// </summary>
 	private static LayoutNode BuildLayoutNode(CalcNode node, double lengthM, int spans, List<string> grounds, int lamps, ref BuildState state)
 	{
-		List<CalcNode> list = GetNonServiceChildren(node, ref state);
-		List<CalcNode> list2 = GetServiceChildren(node, ref state);
-		PoleRecord value;
-		state.poles.TryGetValue(node.Id, out value);
-		string text = DescribeNodeStatus(node, list, list2, value);
-		if (state.collapsed && text.Length == 0)
+		List<CalcNode> children = GetNonServiceChildren(node, ref state);
+		List<CalcNode> services = GetServiceChildren(node, ref state);
+		PoleRecord pole;
+		state.poles.TryGetValue(node.Id, out pole);
+		string status = DescribeNodeStatus(node, children, services, pole);
+		if (state.collapsed && status.Length == 0)
 		{
-			if (value?.Grounded == true)
+			if (pole?.Grounded == true)
 			{
 				grounds.Add(node.Name.Replace(StringTable.CGm(), StringTable.GetString30()));
 			}
 			int lampCount = node.Consumers.Where((Consumer consumer) => consumer.Kind == ConsumerKind.TPLighting).Sum((Consumer consumer) => Math.Max(1, consumer.Count));
-			// Uses only list[0]; this depends on an empty status text meaning exactly one
+			// Uses only children[0]; this depends on an empty status text meaning exactly one
 			// non-service child, which this method does not check itself.
-			return BuildLayoutNode(list[0], lengthM + node.LengthM, spans + 1, grounds, lamps + lampCount, ref state);
+			return BuildLayoutNode(children[0], lengthM + node.LengthM, spans + 1, grounds, lamps + lampCount, ref state);
 		}
 		LayoutNode layoutNode = new LayoutNode
 		{
 			Node = node,
 			LengthM = lengthM + node.LengthM,
 			Spans = spans + ((node.ParentId != null) ? 1 : 0),
-			Services = list2,
-			Pole = value,
+			Services = services,
+			Pole = pole,
 			Grounds = grounds,
-			Why = text,
+			Why = status,
 			LampsInside = lamps
 		};
-		SegmentResult value2;
-		if (node.ParentId != null && state.segs.TryGetValue(node.Id, out value2))
+		SegmentResult seg;
+		if (node.ParentId != null && state.segs.TryGetValue(node.Id, out seg))
 		{
-			layoutNode.Seg = value2;
+			layoutNode.Seg = seg;
 		}
-		foreach (CalcNode item in list)
+		foreach (CalcNode child in children)
 		{
 			// Each real child starts a fresh run with zero length, zero spans and a new grounds
 			// list, so folded data never leaks between branches.
-			layoutNode.Children.Add(BuildLayoutNode(item, 0.0, 0, new List<string>(), 0, ref state));
+			layoutNode.Children.Add(BuildLayoutNode(child, 0.0, 0, new List<string>(), 0, ref state));
 		}
 		return layoutNode;
 	}
@@ -172,13 +172,13 @@ public static partial class Scheme
 	/// </summary>
 	private static void AssignLayoutPositions(LayoutNode root, double x, int row, int direction, ref LayoutState state)
 	{
-		List<LayoutNode> list = new List<LayoutNode>();
+		List<LayoutNode> chain = new List<LayoutNode>();
 		LayoutNode current = root;
 		while (true)
 		{
 			current.X = x;
 			current.Row = row;
-			list.Add(current);
+			chain.Add(current);
 			if (current.Children.Count == 0)
 			{
 				break;
@@ -186,19 +186,19 @@ public static partial class Scheme
 			x += state.advance(current, current.Children[0]);
 			current = current.Children[0];
 		}
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int index = chain.Count - 1; index >= 0; index--)
 		{
-			for (int i = 1; i < list[num].Children.Count; i++)
+			for (int i = 1; i < chain[index].Children.Count; i++)
 			{
-				LayoutNode child = list[num].Children[i];
+				LayoutNode child = chain[index].Children[i];
 				// Only branches leaving row 0 pick a direction; Climb may send them upward (-1).
 				// Deeper branches keep their parent's direction.
-				int childDirection = ((row == 0 && state.Climb != null && state.Climb(list[num], child)) ? (-1) : ((row == 0) ? 1 : direction));
+				int childDirection = ((row == 0 && state.Climb != null && state.Climb(chain[index], child)) ? (-1) : ((row == 0) ? 1 : direction));
 				// Downward rows count 1, 2, 3… from state.rows; upward rows count -1, -2… from
 				// UpCount. Both counters are shared across the whole recursion, so rows never
 				// repeat.
 				int childRow = ((childDirection > 0) ? (state.rows++) : (-(++state.UpCount)));
-				AssignLayoutPositions(child, list[num].X + state.advance(list[num], child), childRow, childDirection, ref state);
+				AssignLayoutPositions(child, chain[index].X + state.advance(chain[index], child), childRow, childDirection, ref state);
 			}
 		}
 	}
@@ -209,8 +209,8 @@ public static partial class Scheme
 	/// </summary>
 	private static double ComputeTurnSide(LayoutNode node, ref PoleLink link)
 	{
-		Point3d point3d = node.Pole?.Position ?? link.Pole2.Position;
-		return Math.Sign((link.next.Position.X - link.Pole2.Position.X) * (point3d.Y - link.Pole2.Position.Y) - (link.next.Position.Y - link.Pole2.Position.Y) * (point3d.X - link.Pole2.Position.X));
+		Point3d point = node.Pole?.Position ?? link.Pole2.Position;
+		return Math.Sign((link.next.Position.X - link.Pole2.Position.X) * (point.Y - link.Pole2.Position.Y) - (link.next.Position.Y - link.Pole2.Position.Y) * (point.X - link.Pole2.Position.X));
 	}
 
 	internal static string FormatLength(double length)
@@ -236,12 +236,12 @@ public static partial class Scheme
 	internal static (string, string) SplitStreetAddress(string address)
 	{
 		(string, string) parts = DistributionBoard.SplitAddress(address);
-		var (text, text2) = parts;
+		var (streetPart, numberPart) = parts;
 		// When the split gives no second part, the street is empty and the whole cleaned address
 		// is used as the number.
-		string item = ((text2.Length > 0) ? text : StringTable.GetString30());
-		string item2 = ((text2.Length > 0) ? text2 : DistributionBoard.CleanAddress(address));
-		return (item, item2);
+		string street = ((numberPart.Length > 0) ? streetPart : StringTable.GetString30());
+		string number = ((numberPart.Length > 0) ? numberPart : DistributionBoard.CleanAddress(address));
+		return (street, number);
 	}
 
 	internal static (string, bool) ParseHeadBlock(string data)
@@ -273,10 +273,9 @@ public static partial class Scheme
 
 	internal static string SummarizeMeters(IEnumerable<(string name, int count)> items)
 	{
-		IEnumerable<(string name, int count)> items2 = items;
 		// Sums counts per name and orders the names ordinally, so the output does not depend on
 		// input order. For example, (A,2),(B,1),(A,3) gives A with 5, then B with 1.
-		return string.Join(StringTable.GetString223(), from g in items2.GroupBy(((string name, int count) i) => i.name).OrderBy((IGrouping<string, (string name, int count)> @group) => @group.Key, StringComparer.Ordinal)
+		return string.Join(StringTable.GetString223(), from g in items.GroupBy(((string name, int count) i) => i.name).OrderBy((IGrouping<string, (string name, int count)> @group) => @group.Key, StringComparer.Ordinal)
 			select $"{g.Key}{StringTable.mW()}{g.Sum(((string name, int count) i) => i.count)}");
 	}
 
@@ -287,18 +286,18 @@ public static partial class Scheme
 
 	internal static List<string> WrapToWidth(string text, int width)
 	{
-		List<string> list = new List<string>();
+		List<string> lines = new List<string>();
 		string line = StringTable.GetString30();
 		string source = text;
 		char[] separator = new char[1] { ' ' };
-		string[] array = source.Split(separator);
-		foreach (string word in array)
+		string[] words = source.Split(separator);
+		foreach (string word in words)
 		{
 			string candidate = ((line.Length > 0) ? (line + StringTable.GetString53() + word) : word);
 			// A single word longer than width is never split; it stays on its own line.
 			if (candidate.Length > width && line.Length > 0)
 			{
-				list.Add(line);
+				lines.Add(line);
 				line = word;
 			}
 			else
@@ -308,9 +307,9 @@ public static partial class Scheme
 		}
 		if (line.Length > 0)
 		{
-			list.Add(line);
+			lines.Add(line);
 		}
-		return list;
+		return lines;
 	}
 
 	internal static string NormalizeKindName(string kind)
@@ -330,10 +329,10 @@ public static partial class Scheme
 	{
 		// Each lighting consumer counts at least once, even with Count 0. The pole's Lamp flag is
 		// used only when there are no such consumers.
-		int num = node.Node.Consumers.Where((Consumer consumer) => consumer.Kind == ConsumerKind.TPLighting).Sum((Consumer consumer) => Math.Max(1, consumer.Count));
-		if (num > 0)
+		int lampCount = node.Node.Consumers.Where((Consumer consumer) => consumer.Kind == ConsumerKind.TPLighting).Sum((Consumer consumer) => Math.Max(1, consumer.Count));
+		if (lampCount > 0)
 		{
-			return num;
+			return lampCount;
 		}
 		return (node.Pole?.Lamp ?? false) ? 1 : 0;
 	}
@@ -342,12 +341,12 @@ public static partial class Scheme
 	{
 		// Takes the first non-empty installation target. With no pole or no target, the label is
 		// empty.
-		string text = node.Pole?.Installations.Select((PoleInstallation i) => i.To).FirstOrDefault((string t) => t.Length > 0);
-		if (text == null)
+		string target = node.Pole?.Installations.Select((PoleInstallation i) => i.To).FirstOrDefault((string t) => t.Length > 0);
+		if (target == null)
 		{
 			return StringTable.GetString30();
 		}
-		return StringTable.cGs() + text;
+		return StringTable.cGs() + target;
 	}
 
 	internal static bool BoxesOverlap(Extents3d first, Extents3d second)
@@ -363,17 +362,17 @@ public static partial class Scheme
 
 	internal static bool SegmentsCross(Point3d start1, Point3d end1, Point3d start2, Point3d end2)
 	{
-		double num = CrossProduct2D(start2, end2, start1);
-		double num2 = CrossProduct2D(start2, end2, end1);
-		double num3 = CrossProduct2D(start1, end1, start2);
-		double num4 = CrossProduct2D(start1, end1, end2);
+		double start1Side = CrossProduct2D(start2, end2, start1);
+		double end1Side = CrossProduct2D(start2, end2, end1);
+		double start2Side = CrossProduct2D(start1, end1, start2);
+		double end2Side = CrossProduct2D(start1, end1, end2);
 		// Strict crossing: each segment's ends must lie on opposite sides of the other segment by
 		// more than 1E-09. Touching, collinear or endpoint contacts return false.
-		if ((!(num > 1E-09) || !(num2 < -1E-09)) && (!(num < -1E-09) || !(num2 > 1E-09)))
+		if ((!(start1Side > 1E-09) || !(end1Side < -1E-09)) && (!(start1Side < -1E-09) || !(end1Side > 1E-09)))
 		{
 			return false;
 		}
-		if ((!(num3 > 1E-09) || !(num4 < -1E-09)) && (!(num3 < -1E-09) || !(num4 > 1E-09)))
+		if ((!(start2Side > 1E-09) || !(end2Side < -1E-09)) && (!(start2Side < -1E-09) || !(end2Side > 1E-09)))
 		{
 			return false;
 		}
@@ -387,11 +386,11 @@ public static partial class Scheme
 
 	internal static double DistanceToSegment(Point3d point, Point3d start, Point3d end)
 	{
-		Vector3d vector3d = end - start;
-		double num = vector3d.DotProduct(vector3d);
+		Vector3d direction = end - start;
+		double lengthSquared = direction.DotProduct(direction);
 		// The projection is clamped to [0,1] so the nearest point stays on the segment. A segment
 		// of near-zero length is treated as its start point.
-		double num2 = ((num < 1E-12) ? 0.0 : Math.Max(0.0, Math.Min(1.0, (point - start).DotProduct(vector3d) / num)));
-		return point.DistanceTo(start + vector3d * num2);
+		double fraction = ((lengthSquared < 1E-12) ? 0.0 : Math.Max(0.0, Math.Min(1.0, (point - start).DotProduct(direction) / lengthSquared)));
+		return point.DistanceTo(start + direction * fraction);
 	}
 }
