@@ -88,28 +88,28 @@ public partial class Commands
                 tr.Commit();
             }
 
-            var m80 = LoadNamedValues(ref db, ref names);
-            sb.AppendLine(StringTable.BxQ() + LookupValue(m80, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
-                          + StringTable.Bxq() + LookupValue(m80, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
+            var normalLoads = LoadNamedValues(ref db, ref names);
+            sb.AppendLine(StringTable.BxQ() + LookupValue(normalLoads, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
+                          + StringTable.Bxq() + LookupValue(normalLoads, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
                           + StringTable.BxR() + emKw.ToString(StringTable.qB()) + StringTable.Bxr());
             // In the normal state the first line must carry the whole board load emKw and the
             // second must carry nothing.
-            if (!IsNearlyEqual(LookupValue(m80, StringTable.GetString30(), StringTable.aIK()), emKw) ||
-                !IsNearlyEqual(LookupValue(m80, StringTable.GetString30(), StringTable.BIW()), 0)) problems.Add(StringTable.BxS());
+            if (!IsNearlyEqual(LookupValue(normalLoads, StringTable.GetString30(), StringTable.aIK()), emKw) ||
+                !IsNearlyEqual(LookupValue(normalLoads, StringTable.GetString30(), StringTable.BIW()), 0)) problems.Add(StringTable.BxS());
 
             UpdateVruRecord(v => { v.InputMode = StringTable.GetString65(); v.WorkInput = 2; }, ref db, ref vruId);
-            var m60 = LoadNamedValues(ref db, ref names);
-            sb.AppendLine(StringTable.Bxs() + LookupValue(m60, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
-                          + StringTable.BxT() + LookupValue(m60, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
-                          + StringTable.Bxt() + LookupValue(m60, StringTable.BIW(), StringTable.aIK()).ToString(StringTable.qB())
-                          + StringTable.BxU() + LookupValue(m60, StringTable.aIK(), StringTable.BIW()).ToString(StringTable.qB())
+            var input2Loads = LoadNamedValues(ref db, ref names);
+            sb.AppendLine(StringTable.Bxs() + LookupValue(input2Loads, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
+                          + StringTable.BxT() + LookupValue(input2Loads, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
+                          + StringTable.Bxt() + LookupValue(input2Loads, StringTable.BIW(), StringTable.aIK()).ToString(StringTable.qB())
+                          + StringTable.BxU() + LookupValue(input2Loads, StringTable.aIK(), StringTable.BIW()).ToString(StringTable.qB())
                           + StringTable.Xj());
             // After switching to work input 2, the load moves to the second line. Each
             // post-emergency mode keyed by the other line's name must show the full emKw.
-            if (!IsNearlyEqual(LookupValue(m60, StringTable.GetString30(), StringTable.aIK()), 0) ||
-                !IsNearlyEqual(LookupValue(m60, StringTable.GetString30(), StringTable.BIW()), emKw) ||
-                !IsNearlyEqual(LookupValue(m60, StringTable.BIW(), StringTable.aIK()), emKw) ||
-                !IsNearlyEqual(LookupValue(m60, StringTable.aIK(), StringTable.BIW()), emKw)) problems.Add(StringTable.Bxu());
+            if (!IsNearlyEqual(LookupValue(input2Loads, StringTable.GetString30(), StringTable.aIK()), 0) ||
+                !IsNearlyEqual(LookupValue(input2Loads, StringTable.GetString30(), StringTable.BIW()), emKw) ||
+                !IsNearlyEqual(LookupValue(input2Loads, StringTable.BIW(), StringTable.aIK()), emKw) ||
+                !IsNearlyEqual(LookupValue(input2Loads, StringTable.aIK(), StringTable.BIW()), emKw)) problems.Add(StringTable.Bxu());
 
             var stg = ProjectSettings.Load(db);
             var oldG = stg.GrowthPercent;
@@ -118,7 +118,7 @@ public partial class Commands
             // Emergency figures are 20 and 15 kW per input and 30 kW in total. The check below
             // expects 15 on the second line and 30 in each post-emergency mode.
             UpdateVruRecord(v => { v.InputMode = StringTable.GetString300(); v.Em1Kw = 20; v.Em2Kw = 15; v.EmTotalKw = 30; }, ref db, ref vruId);
-            var m30 = LoadNamedValues(ref db, ref names);
+            var emergencyLoads = LoadNamedValues(ref db, ref names);
             double? participation;
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -137,23 +137,23 @@ public partial class Commands
                 if (failed) problems.Add(StringTable.BxX());
                 tr.Commit();
             }
-            sb.AppendLine(StringTable.Bxx() + LookupValue(m30, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
-                          + StringTable.BxT() + LookupValue(m30, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
-                          + StringTable.BxU() + LookupValue(m30, StringTable.aIK(), StringTable.BIW()).ToString(StringTable.qB())
-                          + StringTable.Bxt() + LookupValue(m30, StringTable.BIW(), StringTable.aIK()).ToString(StringTable.qB())
+            sb.AppendLine(StringTable.Bxx() + LookupValue(emergencyLoads, StringTable.GetString30(), StringTable.aIK()).ToString(StringTable.qB())
+                          + StringTable.BxT() + LookupValue(emergencyLoads, StringTable.GetString30(), StringTable.BIW()).ToString(StringTable.qB())
+                          + StringTable.BxU() + LookupValue(emergencyLoads, StringTable.aIK(), StringTable.BIW()).ToString(StringTable.qB())
+                          + StringTable.Bxt() + LookupValue(emergencyLoads, StringTable.BIW(), StringTable.aIK()).ToString(StringTable.qB())
                           + StringTable.BxY() + participation);
-            if (!IsNearlyEqual(LookupValue(m30, StringTable.GetString30(), StringTable.aIK()), CoaxialDupM) ||
-                !IsNearlyEqual(LookupValue(m30, StringTable.GetString30(), StringTable.BIW()), 15) ||
-                !IsNearlyEqual(LookupValue(m30, StringTable.aIK(), StringTable.BIW()), 30) ||
-                !IsNearlyEqual(LookupValue(m30, StringTable.BIW(), StringTable.aIK()), 30) ||
+            if (!IsNearlyEqual(LookupValue(emergencyLoads, StringTable.GetString30(), StringTable.aIK()), CoaxialDupM) ||
+                !IsNearlyEqual(LookupValue(emergencyLoads, StringTable.GetString30(), StringTable.BIW()), 15) ||
+                !IsNearlyEqual(LookupValue(emergencyLoads, StringTable.aIK(), StringTable.BIW()), 30) ||
+                !IsNearlyEqual(LookupValue(emergencyLoads, StringTable.BIW(), StringTable.aIK()), 30) ||
                 participation.GetValueOrDefault() != 0.8) problems.Add(StringTable.Bxy());
             stg = ProjectSettings.Load(db); stg.GrowthPercent = oldG; stg.Save(db);
 
             // EmProblem returns null when there is no problem. With inputs of 20 and 15, totals of
             // 40 and 10 must be reported and 30 must pass.
-            var em40 = DistributionBoard.EmProblem(20, 15, 40, true);
-            var em10 = DistributionBoard.EmProblem(20, 15, 10, true);
-            var em30 = DistributionBoard.EmProblem(20, 15, 30, true);
+            var tooHighTotalProblem = DistributionBoard.EmProblem(20, 15, 40, true);
+            var tooLowTotalProblem = DistributionBoard.EmProblem(20, 15, 10, true);
+            var inRangeTotalProblem = DistributionBoard.EmProblem(20, 15, 30, true);
             // The emergency figures are cleared before the check table is read, and the test
             // expects a matching row in column 3.
             UpdateVruRecord(v => { v.Em1Kw = null; v.Em2Kw = null; v.EmTotalKw = null; v.EmCos = null; }, ref db, ref vruId);
@@ -163,9 +163,9 @@ public partial class Commands
                 unambig = CableLayout.Checks(db, tr, ProjectSettings.Load(db)).Rows.Any(r => r[3] == StringTable.UM());
                 tr.Commit();
             }
-            sb.AppendLine(StringTable.BxZ() + em40 + StringTable.Bxz() + em10 + StringTable.BYA()
-                          + (em30 ?? StringTable.BYa()) + StringTable.BYB() + (unambig ? StringTable.BYC() : StringTable.BYb()));
-            if (em40 == null || em10 == null || em30 != null || !unambig) problems.Add(StringTable.BYc());
+            sb.AppendLine(StringTable.BxZ() + tooHighTotalProblem + StringTable.Bxz() + tooLowTotalProblem + StringTable.BYA()
+                          + (inRangeTotalProblem ?? StringTable.BYa()) + StringTable.BYB() + (unambig ? StringTable.BYC() : StringTable.BYb()));
+            if (tooHighTotalProblem == null || tooLowTotalProblem == null || inRangeTotalProblem != null || !unambig) problems.Add(StringTable.BYc());
 
             // Only InputMode is reset. The bus numbers and work input set earlier stay in the
             // drawing.

@@ -85,15 +85,15 @@ public partial class Commands {
                 CableLayout.PipeRuns(plan).Any(r => r.Choice.Pipe == null))
                 throw new InvalidOperationException($"{Txt.GetString6304()}{cr.Count}{Txt.GetString6305()}{cr.FirstOrDefault()?.Lines.Count}{Txt.GetString6306()}{string.Join(Txt.GetString223(), CableLayout.PipeRuns(plan).Select(DelegateCache.Instance.PipeRunLabel))}");
             log.AppendLine($"{Txt.GetString6307()}{cr[0].Number}{Txt.GetString650()}{cr[0].Title}{Txt.GetString6308()}{cr[0].Lines.Count}{Txt.GetString6309()}{CableLayout.PipeRuns(plan)[0].Choice.Pipe?.Key}{Txt.GetString6310()}{CableLayout.PipeRuns(plan)[0].LengthM.ToString(Txt.GetString2051())}{Txt.GetString1912()}");
-            var doc3 = BuildSheets(db, tr, s);
-            var flat = string.Join(Txt.GetString223(), doc3.Select(DelegateCache.Instance.SheetName2));
-            if (!doc3.Any(DelegateCache.Instance.IsSheetZu) || !doc3.Any(DelegateCache.Instance.IsSheetZw) || !doc3.Any(DelegateCache.Instance.IsSheetZk) || doc3.Any(DelegateCache.Instance.IsSheetZq))
+            var sheets = BuildSheets(db, tr, s);
+            var flat = string.Join(Txt.GetString223(), sheets.Select(DelegateCache.Instance.SheetName2));
+            if (!sheets.Any(DelegateCache.Instance.IsSheetZu) || !sheets.Any(DelegateCache.Instance.IsSheetZw) || !sheets.Any(DelegateCache.Instance.IsSheetZk) || sheets.Any(DelegateCache.Instance.IsSheetZq))
                 throw new InvalidOperationException(Txt.GetString6311() + flat);
             // Output goes to the folder named by the environment variable, or to the temp folder
             // when the variable is unset.
             XlsxWriter.Write(Path.Combine(
                 Environment.GetEnvironmentVariable(Txt.GetString2088()) ?? Path.GetTempPath(),
-                Txt.GetString6312()), doc3, CreateWorkbook(db, s));
+                Txt.GetString6312()), sheets, CreateWorkbook(db, s));
             int lblNow = ms.Cast<ObjectId>().Count(id => id.ObjectClass.Name == "AcDbLeader");
             if (lblNow < 4) throw new InvalidOperationException($"{Txt.GetString6313()}{lblNow}{Txt.GetString6314()}");
             var tags = ms.Cast<ObjectId>().Where(DelegateCache.Instance.IsLiveNamed).Select(id => ReadData(tr, id))
