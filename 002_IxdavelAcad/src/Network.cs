@@ -124,9 +124,9 @@ public static class Network
             // that has a check record is handled.
             if (Drawing.ReadRoute(tr, id, s) is not { } r || r.StartPoleId.IsNull || r.ServiceBranch)
                 continue;
-            var f = CableLayout.CableFeeds(db, tr, id).FirstOrDefault(x => FeedChecks.Read(tr, x.Item3) != null);
-            if (f.Item1 == null) continue;
-            if (FeedChecks.Read(tr, f.Item3) is not { } tp) continue;
+            var feed = CableLayout.CableFeeds(db, tr, id).FirstOrDefault(x => FeedChecks.Read(tr, x.Item3) != null);
+            if (feed.Item1 == null) continue;
+            if (FeedChecks.Read(tr, feed.Item3) is not { } tp) continue;
             var pole = Drawing.ReadPole(tr, r.StartPoleId);
             var pl = (Polyline)tr.GetObject(id, OpenMode.ForWrite);
             var data = NzStore.Read(tr, pl) ?? new Dictionary<string, string>();
@@ -135,8 +135,8 @@ public static class Network
             data.Remove(NzStore.KeyHeads);
             data.Remove(NzStore.KeyHeadSt);
             NzStore.Write(tr, pl, NzStore.KindLine, data, ObjectId.Null);
-            list.Add("Опора " + f.Item1.Name + ": кабель НН от " + tp.Name + " (опора " +
-                (pole?.Number ?? "—") + ") через её плечо — схема заземления " + tp.Name + " к линии № " + f.Item2.Number + ", тупиковый тип опоры");
+            list.Add("Опора " + feed.Item1.Name + ": кабель НН от " + tp.Name + " (опора " +
+                (pole?.Number ?? "—") + ") через её плечо — схема заземления " + tp.Name + " к линии № " + feed.Item2.Number + ", тупиковый тип опоры");
         }
         return list;
     }
@@ -149,8 +149,8 @@ public static class Network
         {
             if (Drawing.ReadRoute(tr, id, s) is not { } r || r.StartPoleId.IsNull)
                 continue;
-            if (!rsByStart.TryGetValue(r.StartPoleId, out var list2)) rsByStart[r.StartPoleId] = list2 = [];
-            list2.Add(r);
+            if (!rsByStart.TryGetValue(r.StartPoleId, out var routes)) rsByStart[r.StartPoleId] = routes = [];
+            routes.Add(r);
         }
         foreach (var pair in rsByStart)
         {
@@ -191,10 +191,10 @@ public static class Network
             if (pl.NumberOfVertices < 2) continue;
             var p0 = pl.GetPoint2dAt(0);
             var p1 = pl.GetPoint2dAt(1);
-            if (!map.TryGetValue(r.StartPoleId, out var a)) map[r.StartPoleId] = a = [];
+            if (!map.TryGetValue(r.StartPoleId, out var poleAngles)) map[r.StartPoleId] = poleAngles = [];
             // The head angle is the bearing of the route's first segment in degrees, range -180 to
             // 180.
-            a.Add(Math.Atan2(p1.Y - p0.Y, p1.X - p0.X) * 180 / Math.PI);
+            poleAngles.Add(Math.Atan2(p1.Y - p0.Y, p1.X - p0.X) * 180 / Math.PI);
         }
         return map;
     }
@@ -220,7 +220,7 @@ public static class Network
             if (!App.Reference.Supports.TryGetValue(pole.Mark, out var sp))
                 continue;
             if (tr.GetObject(pole.RouteId, OpenMode.ForRead) is not Polyline pl) continue;
-            var ang = angles.TryGetValue(pid, out var a) ? a : [];
+            var ang = angles.TryGetValue(pid, out var poleAngles) ? poleAngles : [];
             double turn = PoleTurnAngle(pl, pole, s), bearing = PoleBearingDeg(pl, pole);
             var key = NetworkRules.CrossingSupport(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference, out why);
             if (key != null && key.Mark != pole.Mark)
@@ -237,13 +237,13 @@ public static class Network
             else if (key == null && sp.TypeCode == NetworkRules.BranchCode && ang.Count > 0)
             {
                 var branch = Slack.FindSupportByAngle(sp, turn, BranchObstacle(tr, pole, s) != null);
-                var key2 = branch == null ? null : NetworkRules.BranchSupport(branch, turn, App.Reference, out why);
-                if (key2 == null || key2.Mark == pole.Mark)
+                var branchKey = branch == null ? null : NetworkRules.BranchSupport(branch, turn, App.Reference, out why);
+                if (branchKey == null || branchKey.Mark == pole.Mark)
                     continue;
                 var ch = NetworkRules.CheckCrossing(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference);
-                list.Add("Опора " + pole.Number + ": марка " + pole.Mark + " заменена на " + key2.Mark + " — триминг отпаечной без оттяжки на базовой: " +
+                list.Add("Опора " + pole.Number + ": марка " + pole.Mark + " заменена на " + branchKey.Mark + " — триминг отпаечной без оттяжки на базовой: " +
                     (ch != null ? string.Join("; ", ch.Reasons) : ang.Count + " отпаеч."));
-                pole.Mark = key2.Mark;
+                pole.Mark = branchKey.Mark;
                 Drawing.UpdatePole(db, tr, pole, s);
             }
         }
@@ -277,14 +277,14 @@ public static class Network
                 continue;
             if (pole.RouteId.IsNull || pole.RouteId.IsErased)
                 continue;
-            if (!App.Reference.Supports.TryGetValue(pole.Mark, out var m) || m.TypeCode == NetworkRules.BranchCode)
+            if (!App.Reference.Supports.TryGetValue(pole.Mark, out var sp) || sp.TypeCode == NetworkRules.BranchCode)
                 continue;
             if (tr.GetObject(pole.RouteId, OpenMode.ForRead) is not Polyline pl) continue;
-            var ch = NetworkRules.CheckCrossing(m, PoleTurnAngle(pl, pole, s), PoleBearingDeg(pl, pole), ang, pole.SectionAfter != null, App.Reference);
+            var ch = NetworkRules.CheckCrossing(sp, PoleTurnAngle(pl, pole, s), PoleBearingDeg(pl, pole), ang, pole.SectionAfter != null, App.Reference);
             // A miss is reported only for supports with no Extra and an existing branch-type
             // support of the same circuits and post.
-            if (ch is { Fits: false } && m.Extra == null &&
-                App.Reference.FindSupport(NetworkRules.BranchCode, m.Circuits, m.PostCode) is { } need)
+            if (ch is { Fits: false } && sp.Extra == null &&
+                App.Reference.FindSupport(NetworkRules.BranchCode, sp.Circuits, sp.PostCode) is { } need)
                 list.Add((pole, need, ch));
         }
         return list;
@@ -300,21 +300,21 @@ public static class Network
                 continue;
             if (pole.RouteId.IsNull || pole.RouteId.IsErased)
                 continue;
-            if (!App.Reference.Supports.TryGetValue(pole.Mark, out var m))
+            if (!App.Reference.Supports.TryGetValue(pole.Mark, out var sp))
                 continue;
             if (tr.GetObject(pole.RouteId, OpenMode.ForRead) is not Polyline pl) continue;
-            double az = PoleTurnAngle(pl, pole, s), tn = PoleBearingDeg(pl, pole);
+            double turn = PoleTurnAngle(pl, pole, s), bearing = PoleBearingDeg(pl, pole);
             // A branch-type pole with exactly one head is reported as needing a dead-end type
             // instead of running the crossing check.
-            if (m.TypeCode == NetworkRules.BranchCode && ang.Count == 1)
+            if (sp.TypeCode == NetworkRules.BranchCode && ang.Count == 1)
             {
-                var dead = App.Reference.FindSupport(NetworkRules.DeadendCode, m.Circuits, m.PostCode);
+                var dead = App.Reference.FindSupport(NetworkRules.DeadendCode, sp.Circuits, sp.PostCode);
                 list.Add(("Опора " + pole.Number + " (" + pole.Mark + "): одна отпаечная под углом — на тупиковый тип " +
                     (dead != null ? "«" + dead.Mark + "» " : "") + "(набор «Тупиковые типы» по вводимым, см. УСЛ ~6,27)", pole.Id));
             }
-            else if (NetworkRules.CheckCrossing(m, az, tn, ang, pole.SectionAfter != null, App.Reference) is { } ch)
+            else if (NetworkRules.CheckCrossing(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference) is { } ch)
             {
-                if (m.TypeCode == NetworkRules.BranchCode)
+                if (sp.TypeCode == NetworkRules.BranchCode)
                 {
                     if (!ch.Fits)
                         list.Add(("Опора " + pole.Number + " (" + pole.Mark + ", тупиковая по ссылке): " +
@@ -322,13 +322,13 @@ public static class Network
                 }
                 else if (!ch.Fits)
                 {
-                    var deg = m.Extra == null && App.Reference.FindSupport(NetworkRules.BranchCode, m.Circuits, m.PostCode) != null;
+                    var hasBranchType = sp.Extra == null && App.Reference.FindSupport(NetworkRules.BranchCode, sp.Circuits, sp.PostCode) != null;
                     list.Add(("Опора " + pole.Number + " (" + pole.Mark + "): " + string.Join("; ", ch.Reasons) +
-                        " (углы " + ch.Angles + ")" + (deg && !pole.MarkLocked ? " — подбор по сближению сводит к марке без троса" : ""), pole.Id));
+                        " (углы " + ch.Angles + ")" + (hasBranchType && !pole.MarkLocked ? " — подбор по сближению сводит к марке без троса" : ""), pole.Id));
                 }
                 else
                 {
-                    var key = NetworkRules.CrossingSupport(m, az, tn, ang, pole.SectionAfter != null, App.Reference, out why);
+                    var key = NetworkRules.CrossingSupport(sp, turn, bearing, ang, pole.SectionAfter != null, App.Reference, out why);
                     // Locked poles are only reported; their mark is never changed here.
                     if (key != null && pole.MarkLocked)
                         list.Add(("Опора " + pole.Number + " (" + pole.Mark + "): угол к левой " + ch.Angles +
@@ -416,31 +416,31 @@ public static class Network
             message = ServiceToBranch(db, tr, vru, s);
             return DistributionBoard.Read(tr, vru.Id).PoleId;
         }
-        var id = CreateBranch(db, tr, pole, [new Point3d(at.X, at.Y, pole.Position.Z)], s, out var br, vru.Section, vru.Phases == 3 ? 4 : 2, service: true);
+        var id = CreateBranch(db, tr, pole, [new Point3d(at.X, at.Y, pole.Position.Z)], s, out var branchMessage, vru.Section, vru.Phases == 3 ? 4 : 2, service: true);
         Drawing.UpdateRouteData(tr, (Polyline)tr.GetObject(id, OpenMode.ForWrite), d => d[NzStore.KeyServiceBranch] = NzStore.ValTrue);
         var pl = (Polyline)tr.GetObject(id, OpenMode.ForRead); var p0 = pl.GetPoint3dAt(0); var p1 = pl.GetPoint3dAt(1);
         // A chosen type 10 or 15 support without Extra is swapped for the type 36 support with the
         // same circuits and post code.
-        if (App.Reference.Supports.TryGetValue(mark, out var s0) && s0.TypeCode is ("10" or "15") && s0.Extra == null &&
-            App.Reference.FindSupport("36", s0.Circuits, s0.PostCode) is { } m) mark = m.Mark;
+        if (App.Reference.Supports.TryGetValue(mark, out var chosen) && chosen.TypeCode is ("10" or "15") && chosen.Extra == null &&
+            App.Reference.FindSupport("36", chosen.Circuits, chosen.PostCode) is { } support36) mark = support36.Mark;
         var bndAt = new Point3d(at.X, at.Y, pl.Elevation);
         var bnd = Drawing.InsertPole(db, tr, (BlockTableRecord)tr.GetObject(pl.OwnerId, OpenMode.ForWrite), bndAt, Math.Atan2(p1.Y - p0.Y, p1.X - p0.X),
             new PoleRecord { Mark = mark, RouteId = id, Position = bndAt }, s);
         // Type 36 poles get the three-phase variant 1 or single-phase variant 0 to match the
         // service entry.
-        if (Drawing.ReadPole(tr, bnd) is { } op && op.Mark.StartsWith("36"))
+        if (Drawing.ReadPole(tr, bnd) is { } bndPole && bndPole.Mark.StartsWith("36"))
         {
-            op.Variant = vru.Phases == 3 ? 1 : 0;
-            Drawing.UpdatePole(db, tr, op, s);
+            bndPole.Variant = vru.Phases == 3 ? 1 : 0;
+            Drawing.UpdatePole(db, tr, bndPole, s);
         }
         var updated = DistributionBoard.Read(tr, vru.Id);
         updated.PoleId = bnd;
         DistributionBoard.Write(db, tr, updated, s);
         Labels.Sync(db, tr, s);
         DistributionBoard.SyncLines(db, tr, s);
-        double m1 = s.MetersPerUnit ?? 1;
-        message = DistributionBoard.Title(updated) + " встык на вурезе опоры " + pole.Number + ": " + App.Num(p0.DistanceTo(p1) * m1, "0.00") + " м по линии (кронштейн 230 мм, нормы пролётов — межфазный промежуток, 6.2 не больше 0,11 м), развязка " +
-            App.Num(new Point3d(at.X, at.Y, pole.Position.Z).DistanceTo(vru.Position) * m1, "0.00") + " м до вурезной опоры; " + br;
+        double mpu = s.MetersPerUnit ?? 1;
+        message = DistributionBoard.Title(updated) + " встык на вурезе опоры " + pole.Number + ": " + App.Num(p0.DistanceTo(p1) * mpu, "0.00") + " м по линии (кронштейн 230 мм, нормы пролётов — межфазный промежуток, 6.2 не больше 0,11 м), развязка " +
+            App.Num(new Point3d(at.X, at.Y, pole.Position.Z).DistanceTo(vru.Position) * mpu, "0.00") + " м до вурезной опоры; " + branchMessage;
         return bnd;
     }
 
