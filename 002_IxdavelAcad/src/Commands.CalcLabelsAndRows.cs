@@ -63,9 +63,9 @@ public partial class Commands
             }
 
             ServiceResult found = result.Services.FirstOrDefault(service => service.Consumer == consumer);
-            // flag marks a consumer found only in WithoutService. Its dU and Ik1 labels get an
+            // onlyWithoutService marks a consumer found only in WithoutService. Its dU and Ik1 labels get an
             // asterisk.
-            bool flag = found == null;
+            bool onlyWithoutService = found == null;
             if (found == null)
             {
                 found = result.WithoutService.FirstOrDefault(
@@ -75,10 +75,10 @@ public partial class Commands
             if (found != null)
             {
                 string kw     = FormatNumber(found.Kw, "0.0");
-                string my1    = FormatNumber(found.DeltaUFromSourcePercent, "0.0") + (flag ? "*" : "");
+                string deltaU = FormatNumber(found.DeltaUFromSourcePercent, "0.0") + (onlyWithoutService ? "*" : "");
                 double? ik1_a = found.Ik1A;
-                string ik1_a_ = ik1_a.HasValue ? FormatNumber(ik1_a.GetValueOrDefault(), "0") : "-";
-                return (kw, my1, ik1_a_ + (flag ? "*" : ""));
+                string ik1Text = ik1_a.HasValue ? FormatNumber(ik1_a.GetValueOrDefault(), "0") : "-";
+                return (kw, deltaU, ik1Text + (onlyWithoutService ? "*" : ""));
             }
         }
         // Dashes are returned when no result holds the node or consumer.
@@ -91,7 +91,7 @@ public partial class Commands
 
     /// <summary>Запись подключений на потребителя (строка СП/СТП и мощности).</summary>
     private static void ApplyConnectionItem(
-        Consumer consumer, ConnectionsWindow.Item item, ref ApplyState2 gkL
+        Consumer consumer, ConnectionsWindow.Item item, ref ApplyState2 state
     )
     {
         // Only consumers of the default kind take connection data; all others are left untouched.
@@ -99,15 +99,15 @@ public partial class Commands
         {
             return;
         }
-        string  left = gkL.spFlag
+        string  currentRow = state.spFlag
                           ? consumer.SpRow
                           : consumer.StpRow;
 
-        // gkL.spFlag chooses between SpRow and StpRow. An empty row leaves the stored one alone,
+        // state.spFlag chooses between SpRow and StpRow. An empty row leaves the stored one alone,
         // and RowDefault is cleared only when the row actually changes.
-        if (item.Row.Length > 0 && item.Row != left)
+        if (item.Row.Length > 0 && item.Row != currentRow)
         {
-            if (gkL.spFlag)
+            if (state.spFlag)
             {
                 consumer.SpRow = item.Row;
             }
@@ -124,26 +124,26 @@ public partial class Commands
     }
 
     /// <summary>Расстояние точки до ломаной (проекция на каждый сегмент).</summary>
-    internal static double DistanceToPolyline(Point2d point2d, List<Point2d> points2d)
+    internal static double DistanceToPolyline(Point2d point, List<Point2d> points)
     {
         // A single point gives the plain distance to it. With no points the loop never runs and
         // double.MaxValue is returned.
-        double num = points2d.Count == 1 ? point2d.GetDistanceTo(points2d[0]) : double.MaxValue;
+        double minDistance = points.Count == 1 ? point.GetDistanceTo(points[0]) : double.MaxValue;
 
-        for (int index = 1; index < points2d.Count; ++index)
+        for (int index = 1; index < points.Count; ++index)
         {
-            Point2d    point2d1  = points2d[index - 1];
-            Vector2d   vector2d  = points2d[index] - point2d1;
-            double     num1      = vector2d.DotProduct(vector2d);
+            Point2d    start         = points[index - 1];
+            Vector2d   segment       = points[index] - start;
+            double     lengthSquared = segment.DotProduct(segment);
             // The projection parameter is clamped to [0, 1] so the nearest point stays between the
             // segment's ends. A segment with squared length below 1E-18 uses its start point,
             // which avoids dividing by zero. Example: for segment (0,0)–(10,0) and point (15,3),
             // the raw value 1.5 clamps to 1, giving a distance to (10,0) of about 5.83.
-            double     num2      = num1 < 1E-18 ? 0.0 : Math.Max(0.0, Math.Min(1.0, (point2d - point2d1).DotProduct(vector2d) / num1));
-            Point2d    point2d2  = point2d1 + vector2d * num2;
-            num = Math.Min(num, point2d.GetDistanceTo(point2d2));
+            double     fraction      = lengthSquared < 1E-18 ? 0.0 : Math.Max(0.0, Math.Min(1.0, (point - start).DotProduct(segment) / lengthSquared));
+            Point2d    nearest       = start + segment * fraction;
+            minDistance = Math.Min(minDistance, point.GetDistanceTo(nearest));
         }
-        return num;
+        return minDistance;
     }
 
     /// <summary>
@@ -243,10 +243,10 @@ public partial class Commands
     /// <summary>Часть имени до разделителя.</summary>
     internal static string TrimAfterMarker(string text)
     {
-        int num = text.IndexOf("\x00A0\x00A0\x00A0\x00A0", StringComparison.Ordinal);
+        int index = text.IndexOf("\x00A0\x00A0\x00A0\x00A0", StringComparison.Ordinal);
         // With no marker, or a marker at index 0, the whole text is returned. A prefixed name is
         // therefore never cut to empty.
-        return num <= 0 ? text : text.Substring(0, num);
+        return index <= 0 ? text : text.Substring(0, index);
     }
 
     /// <summary>Участок «к абоненту»: цель либо число домов; для нулевой нагрузки — пометка холостого участка.</summary>
@@ -286,9 +286,9 @@ public partial class Commands
     }
 
     /// <summary>Загрузка трансформатора, %.</summary>
-    private static string FormatTransformerLoadPercent(double kva, ref CalcContext dwpL)
+    private static string FormatTransformerLoadPercent(double kva, ref CalcContext context)
     {
-        TransformerInfo transformer = dwpL.sub.Transformer;
+        TransformerInfo transformer = context.sub.Transformer;
 
         // A missing transformer or a non-positive rating gives an empty cell instead of a division
         // by zero.
@@ -301,77 +301,72 @@ public partial class Commands
     }
 
     /// <summary>Ток = мощность / (√3 · U линии).</summary>
-    private static string FormatCurrentPerPhase(double kva, ref CalcContext dwpL)
+    private static string FormatCurrentPerPhase(double kva, ref CalcContext context)
     {
         // uLine must be non-zero. Example: kva 100 and uLine 0.4 give 100 / (1.732 · 0.4) ≈ 144.
-        return App.Num(kva / (Math.Sqrt(3) * dwpL.uLine), "0");
+        return App.Num(kva / (Math.Sqrt(3) * context.uLine), "0");
     }
 
     /// <summary>Строка ведомости расчёта (семь колонок).</summary>
     private static void AddCalcRow(
         string name,
         string note,
-        double? ref1,
-        double? ref2,
-        double? ref3,
-        bool    flag,
-        ref CalcContext dwpL,
-        ref ReportBlockHolder dwqL
+        double? kw,
+        double? cos,
+        double? kva,
+        bool    withLoading,
+        ref CalcContext context,
+        ref ReportBlockHolder reportHolder
     )
     {
-        List<string[]> rows = dwqL.Block2.Rows;
-        string[] strArray = new string[7];
-        strArray[0] = name;
-        strArray[1] = note;
-        string my1     = (ref1.HasValue
-                              ? App.Num(ref1.GetValueOrDefault(), "0")
+        List<string[]> rows = reportHolder.Block2.Rows;
+        string[] cells = new string[7];
+        cells[0] = name;
+        cells[1] = note;
+        cells[2] = (kw.HasValue
+                              ? App.Num(kw.GetValueOrDefault(), "0")
                               : "");
-        strArray[2]    = my1;
-        string my2     = (ref2.HasValue
-                              ? App.Num(ref2.GetValueOrDefault(), "0.0")
+        cells[3] = (cos.HasValue
+                              ? App.Num(cos.GetValueOrDefault(), "0.0")
                               : "");
-        strArray[3]    = my2;
-        string my3     = (ref3.HasValue
-                              ? App.Num(ref3.GetValueOrDefault(), "0")
+        cells[4] = (kva.HasValue
+                              ? App.Num(kva.GetValueOrDefault(), "0")
                               : "");
-        strArray[4]    = my3;
-        // The current column, and the loading column when flag is set, are both derived from ref3,
-        // so they stay empty without it.
-        string my4     = (ref3.HasValue
-                              ? FormatCurrentPerPhase(ref3.GetValueOrDefault(), ref dwpL)
+        // The current column, and the loading column when withLoading is set, are both derived from
+        // kva, so they stay empty without it.
+        cells[5] = (kva.HasValue
+                              ? FormatCurrentPerPhase(kva.GetValueOrDefault(), ref context)
                               : "");
-        strArray[5]    = my4;
-        string my5     = ((flag && ref3.HasValue)
-                              ? FormatTransformerLoadPercent(ref3.GetValueOrDefault(), ref dwpL)
+        cells[6] = ((withLoading && kva.HasValue)
+                              ? FormatTransformerLoadPercent(kva.GetValueOrDefault(), ref context)
                               : "");
-        strArray[6] = my5;
-        rows.Add(strArray);
+        rows.Add(cells);
         // Kinds gets one entry per row so it stays index-aligned with Rows.
-        dwqL.Block2.Kinds.Add(0);
+        reportHolder.Block2.Kinds.Add(0);
     }
 
     /// <summary>Заголовок секции ведомости расчёта.</summary>
     private static void AddSectionHeader(
         string text,
-        ref         CalcContext dwpL,
-        ref         ReportBlockHolder dwqL
+        ref         CalcContext context,
+        ref         ReportBlockHolder reportHolder
     )
     {
         // The index is recorded before the header row is added, so it points at the header itself.
-        dwqL.Block2.Sections.Add(dwqL.Block2.Rows.Count);
-        AddCalcRow(text, "", null, null, null, false, ref dwpL, ref dwqL);
+        reportHolder.Block2.Sections.Add(reportHolder.Block2.Rows.Count);
+        AddCalcRow(text, "", null, null, null, false, ref context, ref reportHolder);
     }
 
     /// <summary>Ток = мощность / (√3 · U линии) (колонка нагрузок).</summary>
-    private static string FormatPhaseCurrent(double kva, ref CalcContext dwpL)
+    private static string FormatPhaseCurrent(double kva, ref CalcContext context)
     {
-        return App.Num(kva / (Math.Sqrt(3) * dwpL.uLine), "0");
+        return App.Num(kva / (Math.Sqrt(3) * context.uLine), "0");
     }
 
     /// <summary>Загрузка трансформатора, % (колонка нагрузок).</summary>
-    private static string FormatTransformerPercent(double kva, ref CalcContext dwpL)
+    private static string FormatTransformerPercent(double kva, ref CalcContext context)
     {
-        TransformerInfo transformer = dwpL.sub.Transformer;
+        TransformerInfo transformer = context.sub.Transformer;
 
         if (transformer == null || !(transformer.SnKva > 0.0))
         {
