@@ -47,9 +47,9 @@ public partial class Commands
                 return string.Join(StringTable.Bzx(), from id in block.AttributeCollection.Cast<ObjectId>()
                     select GetAttribute(id)
                     into a
-                    select a.Tag + StringTable.GetString159() + a.TextString into item
-                    where !string.IsNullOrWhiteSpace(item)
-                    select item);
+                    select a.Tag + StringTable.GetString159() + a.TextString into entry
+                    where !string.IsNullOrWhiteSpace(entry)
+                    select entry);
             }
 
             return mtext.Text.Replace(StringTable.GetString159(), StringTable.GetString30()).Replace(StringTable.GetString63(), StringTable.Bzx());
@@ -88,10 +88,10 @@ public partial class Commands
             {
                 // A block without a shelf length falls through to the same XD text as any other
                 // kind of object.
-                double? num = Labels.GetShelfLength(block);
-                if (num.HasValue)
+                double? shelfLength = Labels.GetShelfLength(block);
+                if (shelfLength.HasValue)
                 {
-                    return App.Num(num.GetValueOrDefault(), StringTable.eY());
+                    return App.Num(shelfLength.GetValueOrDefault(), StringTable.eY());
                 }
             }
 
@@ -116,46 +116,46 @@ public partial class Commands
             // The mode is set on the shared Settings before UpdateLabels reads it, and it stays
             // set after this method returns.
             Settings.KlLabelNamesOnly = namesOnly;
-            (int num, int num2, int num3) tuple = CableLayout.UpdateLabels(options.Database2, Transaction, Settings);
-            int item = tuple.Item1;
-            int item2 = tuple.Item2;
-            int item3 = tuple.Item3;
+            (int created, int updated, int removed) tuple = CableLayout.UpdateLabels(options.Database2, Transaction, Settings);
+            int createdCount = tuple.Item1;
+            int updatedCount = tuple.Item2;
+            int removedCount = tuple.Item3;
             options.Log.AppendLine(
-                $"{StringTable.abl()}{((!namesOnly) ? StringTable.bac() : StringTable.baD())}{StringTable.DrU()}{item}{StringTable.GetString10853()}{item2}{StringTable.GetString10676()}{item3}");
+                $"{StringTable.abl()}{((!namesOnly) ? StringTable.bac() : StringTable.baD())}{StringTable.DrU()}{createdCount}{StringTable.GetString10853()}{updatedCount}{StringTable.GetString10676()}{removedCount}");
             // Only the first and third counts from UpdateLabels mark the whole run as bad. The
             // second count is only logged.
-            if (item != 0 || item3 != 0)
+            if (createdCount != 0 || removedCount != 0)
             {
                 options.BadLabels.Add((namesOnly ? StringTable.Dru() : StringTable.bjT()) + StringTable.DrV());
             }
 
-            Dictionary<ObjectId, string> dictionary = new Dictionary<ObjectId, string>();
+            Dictionary<ObjectId, string> positions = new Dictionary<ObjectId, string>();
             // Invalid ids are skipped. Each id gets one position entry, and the last write wins.
-            foreach (ObjectId item4 in labels.Where((ObjectId id) => id.IsValid))
+            foreach (ObjectId labelId in labels.Where((ObjectId id) => id.IsValid))
             {
-                Dictionary<string, string> dictionary2 = NzStore.Read(Transaction, Transaction.GetObject(item4, OpenMode.ForRead));
+                Dictionary<string, string> record = NzStore.Read(Transaction, Transaction.GetObject(labelId, OpenMode.ForRead));
                 string storedValue;
-                if (dictionary2 == null)
+                if (record == null)
                 {
                     storedValue = null;
                 }
                 else
                 {
-                    storedValue = dictionary2.GetValueOrDefault(StringTable.Text786());
+                    storedValue = record.GetValueOrDefault(StringTable.Text786());
                 }
 
                 bool hasMarker = storedValue == StringTable.GetString41();
-                string text = ReadLabelText(item4);
-                string problem = LabelText(item4);
-                dictionary[item4] = PositionText(item4);
+                string text = ReadLabelText(labelId);
+                string problem = LabelText(labelId);
+                positions[labelId] = PositionText(labelId);
                 options.Log.AppendLine(
-                    $"{StringTable.mu()}{(hasMarker ? StringTable.Drv() : StringTable.Cjb())}{StringTable.GetString53()}{CableLayout.HandleOf(item4)}{StringTable.Text815()}{text}{StringTable.DrW()}{PositionText(item4)}{StringTable.LoadString17085()}{ValueText(item4)}"
+                    $"{StringTable.mu()}{(hasMarker ? StringTable.Drv() : StringTable.Cjb())}{StringTable.GetString53()}{CableLayout.HandleOf(labelId)}{StringTable.Text815()}{text}{StringTable.DrW()}{PositionText(labelId)}{StringTable.LoadString17085()}{ValueText(labelId)}"
                     + ((problem.Length > 0) ? (StringTable.Drw() + problem) : StringTable.GetString30()));
                 // A non-empty LabelText result is the problem text for that label, and it is both
                 // logged and reported.
                 if (problem.Length > 0)
                 {
-                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrX() + problem + StringTable.dd());
+                    options.BadLabels.Add(CableLayout.HandleOf(labelId) + StringTable.DrX() + problem + StringTable.dd());
                 }
 
                 bool nl = text.Contains(StringTable.SU()) && (text.Contains(StringTable.Drx()) || text.Contains(StringTable.Drx()));
@@ -163,12 +163,12 @@ public partial class Commands
                 // other mode.
                 if (namesOnly && (nl || text.Contains(StringTable.mW())))
                 {
-                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.DrY() + text);
+                    options.BadLabels.Add(CableLayout.HandleOf(labelId) + StringTable.DrY() + text);
                 }
 
                 if (!namesOnly && !text.Contains(StringTable.Drx()))
                 {
-                    options.BadLabels.Add(CableLayout.HandleOf(item4) + StringTable.Dry() + text);
+                    options.BadLabels.Add(CableLayout.HandleOf(labelId) + StringTable.Dry() + text);
                 }
 
                 // Looks at each '⏎'-separated line of the label text separately, and only for
@@ -176,11 +176,11 @@ public partial class Commands
                 if (namesOnly && hasMarker && text.Split('⏎').Any((string part) => part.Contains(StringTable.Drw())))
                 {
                     options.BadLabels.Add(
-                        $"{CableLayout.HandleOf(item4)}{StringTable.DrZ()}{4}{StringTable.Drz()}");
+                        $"{CableLayout.HandleOf(labelId)}{StringTable.DrZ()}{4}{StringTable.Drz()}");
                 }
             }
 
-            return dictionary;
+            return positions;
         }
     }
 
