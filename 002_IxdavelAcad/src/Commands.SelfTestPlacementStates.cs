@@ -14,8 +14,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and delegate members of the route self-test in Commands.SelfTestPlacement.cs, written
-// from their callers.
+// Closure states and delegate members of the route self-test in Commands.SelfTestPlacement.cs.
 public partial class Commands
 {
     private sealed partial class TrenchContext

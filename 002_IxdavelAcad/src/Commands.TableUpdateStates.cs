@@ -13,7 +13,7 @@ using StringTable = App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Lost lambdas of the sample-pole self-test (Commands.SamplePoleSelfTest.cs), written from their call sites.
+// Lambdas of the sample-pole self-test (Commands.SamplePoleSelfTest.cs).
 public partial class Commands
 {
     private sealed partial class DelegateCache

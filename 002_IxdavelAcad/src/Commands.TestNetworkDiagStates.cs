@@ -9,8 +9,7 @@ using StringTable = global::App.Text.StringTable;
 
 namespace Ixdavel.Acad;
 
-// Closure states and the NZ_DIAG_P119 diagnostic body of Commands.TestNetworkDiag.cs, written from their
-// callers.
+// Closure states and the NZ_DIAG_P119 diagnostic body of Commands.TestNetworkDiag.cs.
 public partial class Commands
 {
     /// <summary>State of BuildTestNetwork's cable edit: the polyline whose vertex list is written back.</summary>

@@ -18,7 +18,7 @@ internal static class RegenPolicy
     public const string Polyline3dDxf = "POLYLINE";
 }
 
-// Lost closures of the debug timing pass (Commands.TimingDiag.cs), written from their call sites:
+// Closures of the debug timing pass (Commands.TimingDiag.cs):
 // each timed step runs the reading, sync, calculation or drawing its log line names.
 public partial class Commands
 {
