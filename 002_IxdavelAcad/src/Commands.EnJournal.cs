@@ -47,7 +47,7 @@ namespace Ixdavel.Acad
             }
             foreach (var item in grouper.BuildRows(reference))
             {
-                item.Item2.Rank = 21;
+                item.Item2.Rank = Core.Spec.SpecBuilder.RankEnCable;
                 // Each row goes in at index 0, so grouped rows end up in reverse BuildRows order,
                 // ahead of the per-line cable rows.
                 info.Rows.Insert(0, item.Item2);

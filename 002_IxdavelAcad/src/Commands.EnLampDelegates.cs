@@ -929,7 +929,7 @@ public partial class Commands
 
         internal bool IsRankSixteen(InstallationRow row)
         {
-            return row.Rank == 16;
+            return row.Rank == SpecBuilder.RankEnWire;
         }
 
         internal bool IsDesignationEqual(InstallationRow row)
