@@ -40,20 +40,20 @@ public partial class Commands
 				KlPlan plan = lineNames.plan;
 				// Only lines with a reserve that are not pole lines are probed. The delegate is
 				// created once and cached in the static field.
-				foreach (KlLineRecord item in plan.Lines.Where(LineFilter ?? (LineFilter = Instance.IsPlaceableLine)))
+				foreach (KlLineRecord record in plan.Lines.Where(LineFilter ?? (LineFilter = Instance.IsPlaceableLine)))
 				{
 					LineProbe probe = new LineProbe();
-					probe.Line11 = item;
-					adb.Polyline line = (adb.Polyline)transaction.GetObject(item.Id, adb.OpenMode.ForRead);
-					foreach (KlLineRecord item2 in plan.Lines.Where(probe.IsNotLine))
+					probe.Line11 = record;
+					adb.Polyline line = (adb.Polyline)transaction.GetObject(record.Id, adb.OpenMode.ForRead);
+					foreach (KlLineRecord other in plan.Lines.Where(probe.IsNotLine))
 					{
 						// Each hit is a pair of distances along the probed line where the other
 						// line runs close. Thresholds are given in metres and converted to drawing
 						// units.
-						List<(double, double)> near = KlStack.Near(line, (adb.Polyline)transaction.GetObject(item2.Id, adb.OpenMode.ForRead), ps.ToUnits(0.1), ps.ToUnits(0.25), ps.ToUnits(5.0), 0.0);
+						List<(double, double)> near = KlStack.Near(line, (adb.Polyline)transaction.GetObject(other.Id, adb.OpenMode.ForRead), ps.ToUnits(0.1), ps.ToUnits(0.25), ps.ToUnits(5.0), 0.0);
 						if (near.Count != 0)
 						{
-							id = item.Id;
+							id = record.Id;
 							// Takes the midpoint of the first close stretch; a stretch from 10 to
 							// 14 gives a point at 12.
 							p = line.GetPointAtDist((near[0].Item1 + near[0].Item2) / 2.0);
@@ -88,9 +88,9 @@ public partial class Commands
 				using adb.Transaction transaction2 = database.TransactionManager.StartTransaction();
 				KlPlan klPlan = CableLayout.Plan(database, transaction2, ps);
 				adb.Polyline line = (adb.Polyline)transaction2.GetObject(id, adb.OpenMode.ForRead);
-				double num = CableLayout.DistAt(line, new agg.Point2d(p.X, p.Y));
+				double dist = CableLayout.DistAt(line, new agg.Point2d(p.X, p.Y));
 				double? mpu = ps.MetersPerUnit;
-				CoreLabels.TrenchSegment trenchSegment = KlSection.SegmentAt(klPlan, id, num * (mpu ?? 1.0), out TrenchSettings settings, out string why);
+				CoreLabels.TrenchSegment trenchSegment = KlSection.SegmentAt(klPlan, id, dist * (mpu ?? 1.0), out TrenchSettings settings, out string why);
 				// With no segment, only the reason is reported and nothing is drawn.
 				if (trenchSegment == null)
 				{
@@ -99,24 +99,24 @@ public partial class Commands
 				else
 				{
 					CoreLabels.TrenchSection sec = KlSection.Build(transaction2, klPlan, trenchSegment, settings, p, ps, default(ObjectId));
-					KlSection.Pair item3 = KlSection.PairAt(transaction2, klPlan, id, p, trenchSegment, ps, 3.0, out string item4);
+					KlSection.Pair pair = KlSection.PairAt(transaction2, klPlan, id, p, trenchSegment, ps, 3.0, out string pairWarning);
 					// An empty string means the pair lookup raised no warning.
-					if (item4.Length > 0)
+					if (pairWarning.Length > 0)
 					{
-						sec.Warnings.Add(item4);
+						sec.Warnings.Add(pairWarning);
 					}
 					// An empty drawing has Extmax.X not greater than Extmin.X, so a 0 to 100 box
 					// stands in for the extents.
-					adb.Extents3d extents3d = ((database.Extmax.X > database.Extmin.X) ? new adb.Extents3d(database.Extmin, database.Extmax) : new adb.Extents3d(agg.Point3d.Origin, new agg.Point3d(100.0, 100.0, 0.0)));
+					adb.Extents3d drawingExtents = ((database.Extmax.X > database.Extmin.X) ? new adb.Extents3d(database.Extmin, database.Extmax) : new adb.Extents3d(agg.Point3d.Origin, new agg.Point3d(100.0, 100.0, 0.0)));
 					// The section goes to the right of the drawing, top-aligned with it.
-					agg.Point3d origin = new agg.Point3d(extents3d.MaxPoint.X + ps.ToUnits(CoaxialDupM), extents3d.MaxPoint.Y, 0.0);
+					agg.Point3d origin = new agg.Point3d(drawingExtents.MaxPoint.X + ps.ToUnits(CoaxialDupM), drawingExtents.MaxPoint.Y, 0.0);
 					double height = ps.ToUnits(0.001) * KlSection.PlanScale(ps) / CoaxialDupM;
 					// The override holds only during the insert and is cleared in finally, even if
 					// the insert throws.
 					global::AcadTools.DrawingMath.Override = 0.0;
 					try
 					{
-						KlSection.Insert(database, transaction2, sec, origin, height, 20, ps, trenchSegment.TrenchId, true, item3, default(agg.Point3d?), default(ObjectId), null);
+						KlSection.Insert(database, transaction2, sec, origin, height, 20, ps, trenchSegment.TrenchId, true, pair, default(agg.Point3d?), default(ObjectId), null);
 					}
 					finally
 					{
@@ -134,28 +134,28 @@ public partial class Commands
 					catch
 					{
 					}
-					(double West, double East, double Up, double Dn) tuple2 = KlSection.Extents(sec, height, ps.ToUnits(ps.TextHeightM));
-					double item = tuple2.West;
-					double item2 = tuple2.East;
-					double item5 = tuple2.Up;
-					double item6 = tuple2.Dn;
+					(double West, double East, double Up, double Dn) extents = KlSection.Extents(sec, height, ps.ToUnits(ps.TextHeightM));
+					double west = extents.West;
+					double east = extents.East;
+					double up = extents.Up;
+					double down = extents.Dn;
 					// A paired section widens the box on both sides by its width plus axis offset,
 					// converted from millimetres by height. Without a pair, nothing is added.
-					double num2 = ((item3 != null) ? ((double)item3.Sec.WidthMm + item3.AxisMm) * height : 0.0);
-					adb.Extents3d extents3d2 = new adb.Extents3d(origin + new agg.Vector3d(0.0 - item - num2, 0.0 - item6, 0.0), origin + new agg.Vector3d(item2 + num2, item5, 0.0));
-					stringBuilder.AppendLine(global::App.Text.StringTable.apR() + sec.Title + global::App.Text.StringTable.LookupString16595() + string.Join(global::App.Text.StringTable.GetString223(), sec.Cables.Select(SectionCableNameSelector ?? (SectionCableNameSelector = Instance.DescribeCable))) + global::App.Text.StringTable.LoadString11216() + ((item3 == null) ? global::App.Text.StringTable.FB() : item3.Caption) + global::App.Text.StringTable.BMC() + string.Join(global::App.Text.StringTable.Nm(), sec.Warnings));
+					double pairWidth = ((pair != null) ? ((double)pair.Sec.WidthMm + pair.AxisMm) * height : 0.0);
+					adb.Extents3d box = new adb.Extents3d(origin + new agg.Vector3d(0.0 - west - pairWidth, 0.0 - down, 0.0), origin + new agg.Vector3d(east + pairWidth, up, 0.0));
+					stringBuilder.AppendLine(global::App.Text.StringTable.apR() + sec.Title + global::App.Text.StringTable.LookupString16595() + string.Join(global::App.Text.StringTable.GetString223(), sec.Cables.Select(SectionCableNameSelector ?? (SectionCableNameSelector = Instance.DescribeCable))) + global::App.Text.StringTable.LoadString11216() + ((pair == null) ? global::App.Text.StringTable.FB() : pair.Caption) + global::App.Text.StringTable.BMC() + string.Join(global::App.Text.StringTable.Nm(), sec.Warnings));
 					// Adds a 2 m margin on every side of the reported box.
-					stringBuilder.AppendLine(global::App.Text.StringTable.Cgu() + Commands.FormatOffset(extents3d2.MinPoint.X - ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString149() + Commands.FormatOffset(extents3d2.MinPoint.Y - ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString150() + Commands.FormatOffset(extents3d2.MaxPoint.X + ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString149() + Commands.FormatOffset(extents3d2.MaxPoint.Y + ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString16596());
+					stringBuilder.AppendLine(global::App.Text.StringTable.Cgu() + Commands.FormatOffset(box.MinPoint.X - ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString149() + Commands.FormatOffset(box.MinPoint.Y - ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString150() + Commands.FormatOffset(box.MaxPoint.X + ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString149() + Commands.FormatOffset(box.MaxPoint.Y + ps.ToUnits(2.0)) + global::App.Text.StringTable.GetString16596());
 				}
 				transaction2.Commit();
 			}
 			string envDir = Environment.GetEnvironmentVariable(global::App.Text.StringTable.UE());
 			// A non-empty environment value overrides the output folder; otherwise the temp folder
 			// is used.
-			string text = envDir != null && envDir.Length > 0 ? envDir : Path.GetTempPath();
+			string outDir = envDir != null && envDir.Length > 0 ? envDir : Path.GetTempPath();
 			// Written as UTF-8 with a byte order mark.
-			File.WriteAllText(Path.Combine(text, global::App.Text.StringTable.GetString16597()), stringBuilder.ToString(), new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
-			App.Message(global::App.Text.StringTable.GetString16598() + Path.Combine(text, global::App.Text.StringTable.GetString16597()));
+			File.WriteAllText(Path.Combine(outDir, global::App.Text.StringTable.GetString16597()), stringBuilder.ToString(), new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
+			App.Message(global::App.Text.StringTable.GetString16598() + Path.Combine(outDir, global::App.Text.StringTable.GetString16597()));
 		}
 
 		internal bool IsPlaceableLine(KlLineRecord line)
