@@ -207,16 +207,16 @@ namespace Ixdavel.Acad
         DocTable works = CrossingMarks.WorksAll(db, segmentCounter.OpenTx, segmentCounter.Settings);
         // The block starts after the first row with a non-empty second field and ends at the next
         // section index; with no such row the loop does not run and the check fails.
-        int guy = works.Rows.FindIndex(DelegateCache.Instance.IsSecondFieldNonEmpty);
-        double ht = 0;
-        for (int gr = guy + 1; guy >= 0 && gr < works.Rows.Count && !works.Sections.Contains(gr); gr++)
+        int blockStart = works.Rows.FindIndex(DelegateCache.Instance.IsSecondFieldNonEmpty);
+        double worksJoints = 0;
+        for (int row = blockStart + 1; blockStart >= 0 && row < works.Rows.Count && !works.Sections.Contains(row); row++)
         {
-          if (works.Rows[gr][1].StartsWith(StringTable.JointNamePrefix(), StringComparison.Ordinal))
-            ht += double.Parse(works.Rows[gr][3], App.Ru);
+          if (works.Rows[row][1].StartsWith(StringTable.JointNamePrefix(), StringComparison.Ordinal))
+            worksJoints += double.Parse(works.Rows[row][3], App.Ru);
         }
-        check(guy >= 0 && ht == jointQty, $"{StringTable.WorksReportPrefix()}{ht}{StringTable.ExpectedLabel()}{jointQty}{StringTable.WorksReportSuffix()}");
+        check(blockStart >= 0 && worksJoints == jointQty, $"{StringTable.WorksReportPrefix()}{worksJoints}{StringTable.ExpectedLabel()}{jointQty}{StringTable.WorksReportSuffix()}");
 
-        summary = $"{StringTable.SummaryJoints()}{jointQty}{StringTable.SummarySegments()}{segmentCount}{StringTable.SummaryOther()}{otherJoints}{StringTable.SummaryWorks()}{ht}";
+        summary = $"{StringTable.SummaryJoints()}{jointQty}{StringTable.SummarySegments()}{segmentCount}{StringTable.SummaryOther()}{otherJoints}{StringTable.SummaryWorks()}{worksJoints}";
         segmentCounter.OpenTx.Abort();
       }
       finally
@@ -227,22 +227,22 @@ namespace Ixdavel.Acad
       using (Transaction tr = db.TransactionManager.StartTransaction())
       {
         JointCounter jointCounter = new JointCounter();
-        VruRecord vh = DistributionBoard.All(db, tr).First(DelegateCache.Instance.IsVruNamedA);
+        VruRecord board = DistributionBoard.All(db, tr).First(DelegateCache.Instance.IsVruNamedA);
         // A straight line 1250 drawing units long running down from the board.
-        jointCounter.line = CreateLine(db, tr, new[] { vh.Position, vh.Position + new Vector3d(0, -segmentCounter.Settings.ToUnits(1250), 0) }, segmentCounter.Settings, out Polyline _, out warnings);
-        int ss = PlacePolesOnLine(db, tr, jointCounter.line, new EnPoleRecord { Series = StringTable.TestPoleSeries(), HeightM = 9, Bracket = StringTable.TestPoleBracket(), LampW = 84, CosPhi = 0.95, RiseM = 1 }, 1200, false, false, segmentCounter.Settings).Count;
-        Ixdavel.Core.Reference.InstallationInfo sb = new();
-        AddCableRows(sb, tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
-        List<PoleLayout.Segment> sc = PoleLayout.Segments(tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
+        jointCounter.line = CreateLine(db, tr, new[] { board.Position, board.Position + new Vector3d(0, -segmentCounter.Settings.ToUnits(1250), 0) }, segmentCounter.Settings, out Polyline _, out warnings);
+        int poleCount = PlacePolesOnLine(db, tr, jointCounter.line, new EnPoleRecord { Series = StringTable.TestPoleSeries(), HeightM = 9, Bracket = StringTable.TestPoleBracket(), LampW = 84, CosPhi = 0.95, RiseM = 1 }, 1200, false, false, segmentCounter.Settings).Count;
+        Ixdavel.Core.Reference.InstallationInfo installation = new();
+        AddCableRows(installation, tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
+        List<PoleLayout.Segment> segments = PoleLayout.Segments(tr, jointCounter.line, PoleLayout.AllPoles(db, tr), segmentCounter.Settings);
         jointCounter.built = CableLayout.Reference.Cable(jointCounter.line.Mark)?.Size(jointCounter.line.Section, jointCounter.line.Cores)?.ConstructionLengthM;
-        int se = sc.Sum(jointCounter.CountJoints);
-        double sf = sb.Rows.Where(DelegateCache.Instance.IsInstallationPrefixF).Sum(DelegateCache.Instance.GetInstallationQtyF);
-        double sg = sb.Rows.Where(DelegateCache.Instance.IsInstallationPrefixG).Sum(DelegateCache.Instance.GetInstallationQtyG);
+        int jointCount = segments.Sum(jointCounter.CountJoints);
+        double cableQty = installation.Rows.Where(DelegateCache.Instance.IsInstallationPrefixF).Sum(DelegateCache.Instance.GetInstallationQtyF);
+        double endQty = installation.Rows.Where(DelegateCache.Instance.IsInstallationPrefixG).Sum(DelegateCache.Instance.GetInstallationQtyG);
         // Every segment must be longer than the cable construction length, so it needs at least
         // one joint; cable rows must equal the joints, with two ends per segment.
-        check(ss == sc.Count && jointCounter.built > 0 && sc.All(jointCounter.IsBeyondBuilt) && se >= sc.Count && sf == se && sg == 2 * sc.Count, $"{StringTable.LineReportPoles()}{ss}{StringTable.LineReportSegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanA))}{StringTable.LineReportBuilt()}{jointCounter.built}{StringTable.LineReportCable()}{sf}{StringTable.LineReportJoints()}{se}{StringTable.LineReportEnds()}{sg}");
+        check(poleCount == segments.Count && jointCounter.built > 0 && segments.All(jointCounter.IsBeyondBuilt) && jointCount >= segments.Count && cableQty == jointCount && endQty == 2 * segments.Count, $"{StringTable.LineReportPoles()}{poleCount}{StringTable.LineReportSegments()}{string.Join(StringTable.ListSeparator(), segments.Select(DelegateCache.Instance.FormatSegmentPlanA))}{StringTable.LineReportBuilt()}{jointCounter.built}{StringTable.LineReportCable()}{cableQty}{StringTable.LineReportJoints()}{jointCount}{StringTable.LineReportEnds()}{endQty}");
 
-        summary += $"{StringTable.LineSummarySegments()}{string.Join(StringTable.ListSeparator(), sc.Select(DelegateCache.Instance.FormatSegmentPlanB))}{StringTable.LineReportBuilt()}{App.Num(jointCounter.built.Value, StringTable.GetString342())}{StringTable.LineReportCable()}{sf}{StringTable.LineSummaryEnds()}{sg}";
+        summary += $"{StringTable.LineSummarySegments()}{string.Join(StringTable.ListSeparator(), segments.Select(DelegateCache.Instance.FormatSegmentPlanB))}{StringTable.LineReportBuilt()}{App.Num(jointCounter.built.Value, StringTable.GetString342())}{StringTable.LineReportCable()}{cableQty}{StringTable.LineSummaryEnds()}{endQty}";
         tr.Abort();
       }
       report.AppendLine(StringTable.SpecSummaryPrefix() + summary);
