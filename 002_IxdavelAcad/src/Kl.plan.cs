@@ -15,159 +15,159 @@ namespace Ixdavel.Acad;
 
 public static partial class CableLayout
 {
-    private static AmpacityEvaluation EvaluateLineChecks(Database d, Transaction f, ProjectSettings cj, ObjectId ck)
+    private static AmpacityEvaluation EvaluateLineChecks(Database db, Transaction tr, ProjectSettings ps, ObjectId lineId)
     {
-        var cm = new AmpacityEvaluation();
-        var cn = Plan(d, f, cj);
-        var co = cn.Line(ck);
-        if (co == null)
+        var evaluation = new AmpacityEvaluation();
+        var plan = Plan(db, tr, ps);
+        var line = plan.Line(lineId);
+        if (line == null)
         {
-            return cm;
+            return evaluation;
         }
 
         // Nodes of the calculation are tagged "LINE_" plus the entity handle; this tag is how
         // results are matched back to the line.
-        string cp = "LINE_" + HandleOf(ck);
-        var cq = new Ixdavel.Core.Calc.NetworkCalculator(NetCalc.Reference);
-        var cr = BuildInputsFor(d, f, cj, cn, ck);
+        string lineTag = "LINE_" + HandleOf(lineId);
+        var calculator = new Ixdavel.Core.Calc.NetworkCalculator(NetCalc.Reference);
+        var inputs = BuildInputsFor(db, tr, ps, plan, lineId);
         // Only inputs that contain this line are evaluated; if none do, InCalc stays false and the
         // result is empty.
-        foreach (var cs in cr.Where(ct => ct.Nodes.Any(cw => cw.Tag == cp)))
+        foreach (var input in inputs.Where(candidate => candidate.Nodes.Any(node => node.Tag == lineTag)))
         {
-            cm.InCalc = true;
-            var ct = cq.Calculate(cs);
-            AddProtectionChecks(f, d, cs, ct, cn);
-            var cu = cs.Nodes.First(cw => cw.Tag == cp);
-            var cv = ct.Segments.FirstOrDefault(cw => cw.ToTag == cp);
-            if (cv != null)
+            evaluation.InCalc = true;
+            var result = calculator.Calculate(input);
+            AddProtectionChecks(tr, db, input, result, plan);
+            var lineNode = input.Nodes.First(node => node.Tag == lineTag);
+            var lineSegment = result.Segments.FirstOrDefault(segment => segment.ToTag == lineTag);
+            if (lineSegment != null)
             {
-                cm.CurrentA = System.Math.Max(cm.CurrentA, cv.CurrentA);
-                double? da = cv.Ik1A;
-                if (da != null)
+                evaluation.CurrentA = System.Math.Max(evaluation.CurrentA, lineSegment.CurrentA);
+                double? ik1 = lineSegment.Ik1A;
+                if (ik1 != null)
                 {
-                    double cx = da!.Value;
-                    cm.Ik1 = !cm.Ik1.HasValue ? cx : System.Math.Min(cm.Ik1.Value, cx);
+                    double ik1Value = ik1!.Value;
+                    evaluation.Ik1 = !evaluation.Ik1.HasValue ? ik1Value : System.Math.Min(evaluation.Ik1.Value, ik1Value);
                 }
 
-                double? db = cv.AllowableA;
-                if (db != null)
+                double? allowable = lineSegment.AllowableA;
+                if (allowable != null)
                 {
-                    double cy = db!.Value;
-                    cm.AllowA = !cm.AllowA.HasValue ? cy : System.Math.Min(cm.AllowA.Value, cy);
+                    double allowableValue = allowable!.Value;
+                    evaluation.AllowA = !evaluation.AllowA.HasValue ? allowableValue : System.Math.Min(evaluation.AllowA.Value, allowableValue);
                 }
             }
 
-            if (ct.Segments.Count > 0)
+            if (result.Segments.Count > 0)
             {
                 // The overall drop is the largest drop from source over any segment of any input,
                 // not just this line's segment.
-                cm.DeltaU = System.Math.Max(cm.DeltaU ?? 0.0, ct.Segments.Max(cz => cz.DeltaUFromSourcePercent));
+                evaluation.DeltaU = System.Math.Max(evaluation.DeltaU ?? 0.0, result.Segments.Max(segment => segment.DeltaUFromSourcePercent));
             }
 
-            cm.Limit = cs.LossLimitPercent ?? NetCalc.Reference.VoltageLossLimitPercent;
-            var cw = ct.Segments.FirstOrDefault(cx => cx.ToTag == cp);
-            if (cw != null && (!cm.UpDu.HasValue || cw.DeltaUFromSourcePercent > cm.UpDu!.Value))
+            evaluation.Limit = input.LossLimitPercent ?? NetCalc.Reference.VoltageLossLimitPercent;
+            var inbound = result.Segments.FirstOrDefault(segment => segment.ToTag == lineTag);
+            if (inbound != null && (!evaluation.UpDu.HasValue || inbound.DeltaUFromSourcePercent > evaluation.UpDu!.Value))
             {
-                cm.UpDu = cw.DeltaUFromSourcePercent;
-                cm.UpAt = cw.ToName;
+                evaluation.UpDu = inbound.DeltaUFromSourcePercent;
+                evaluation.UpAt = inbound.ToName;
                 // The upstream node is the one this segment starts from; only a
                 // "LINE_" tag maps back to a drawing line, and Substring(5) strips that prefix to
                 // get the handle.
-                var cx = cs.Nodes.FirstOrDefault(cy => cy.Id == cw.FromId)?.Tag ?? "";
-                cm.UpLine = cx.StartsWith("LINE_", StringComparison.Ordinal)
-                    ? cn.Line(HandleToId(d, cx.Substring(5)))?.Name ?? ""
+                var upTag = input.Nodes.FirstOrDefault(node => node.Id == inbound.FromId)?.Tag ?? "";
+                evaluation.UpLine = upTag.StartsWith("LINE_", StringComparison.Ordinal)
+                    ? plan.Line(HandleToId(db, upTag.Substring(5)))?.Name ?? ""
                     : "";
             }
 
-            bool cx2 = cs.Nodes.Any(cy => cy.Tag == cp);
+            bool hasLineNode = input.Nodes.Any(node => node.Tag == lineTag);
             // Need is taken from the first input that has a check for this line and is never
             // overwritten after that.
-            if (cm.Need.Length == 0)
+            if (evaluation.Need.Length == 0)
             {
-                var cy = ct.Checks.FirstOrDefault(cz => cz.ToTag == cp);
-                if (cy != null)
+                var lineCheck = result.Checks.FirstOrDefault(check => check.ToTag == lineTag);
+                if (lineCheck != null)
                 {
-                    cm.Need = cy.Limit;
+                    evaluation.Need = lineCheck.Limit;
                 }
             }
 
             // The line counts as fed if some node leads into it or its start has stored feed
             // checks; this decides whether untagged warnings are reported as its own.
-            bool cy3 = cx2 || FeedChecks.Read(f, co.StartId) != null;
-            foreach (var cz in ct.Checks.Where(cx => cx.ToTag == cp))
+            bool isFed = hasLineNode || FeedChecks.Read(tr, line.StartId) != null;
+            foreach (var check in result.Checks.Where(c => c.ToTag == lineTag))
             {
-                if (cz.Status == Ixdavel.Core.Calc.CheckStatus.Fail)
+                if (check.Status == Ixdavel.Core.Calc.CheckStatus.Fail)
                 {
-                    cm.KzFail = true;
+                    evaluation.KzFail = true;
                     // A failed check whose name contains "5-жил" sets Kz5Fail; every other failure
                     // sets Kz3Fail.
-                    if (cz.Name.IndexOf("5-жил", StringComparison.Ordinal) >= 0)
+                    if (check.Name.IndexOf("5-жил", StringComparison.Ordinal) >= 0)
                     {
-                        cm.Kz5Fail = true;
+                        evaluation.Kz5Fail = true;
                     }
                     else
                     {
-                        cm.Kz3Fail = true;
+                        evaluation.Kz3Fail = true;
                     }
                 }
-                else if (cz.Status == Ixdavel.Core.Calc.CheckStatus.Warn)
+                else if (check.Status == Ixdavel.Core.Calc.CheckStatus.Warn)
                 {
-                    cm.KzOpen = true;
+                    evaluation.KzOpen = true;
                 }
-                else if (cz.Status == Ixdavel.Core.Calc.CheckStatus.Ok)
+                else if (check.Status == Ixdavel.Core.Calc.CheckStatus.Ok)
                 {
-                    cm.KzPass = true;
+                    evaluation.KzPass = true;
                 }
             }
 
             // Post-emergency inputs add " ПАВ" to the texts, so the same check from normal and
             // post-emergency inputs stays as two entries.
-            string cz2 = cs.PostEmergency ? " ПАВ" : "";
-            foreach (var da in ct.Checks.Where(cx => cx.Status == Ixdavel.Core.Calc.CheckStatus.Fail))
+            string suffix = input.PostEmergency ? " ПАВ" : "";
+            foreach (var fail in result.Checks.Where(c => c.Status == Ixdavel.Core.Calc.CheckStatus.Fail))
             {
                 // Fails and Open collect failures and warnings from the whole input, not only this
                 // line's, with duplicate texts skipped.
-                string db = $"{da.Name}{cz2}: {da.Value}<{da.Limit}";
-                if (!cm.Fails.Contains(db))
+                string failText = $"{fail.Name}{suffix}: {fail.Value}<{fail.Limit}";
+                if (!evaluation.Fails.Contains(failText))
                 {
-                    cm.Fails.Add(db);
+                    evaluation.Fails.Add(failText);
                 }
             }
 
-            foreach (var db in ct.Checks.Where(cx => cx.Status == Ixdavel.Core.Calc.CheckStatus.Warn))
+            foreach (var warn in result.Checks.Where(c => c.Status == Ixdavel.Core.Calc.CheckStatus.Warn))
             {
-                string dc = db.Name + cz2 + ": " + db.Limit;
-                if (!cm.Open.Contains(dc))
+                string openText = warn.Name + suffix + ": " + warn.Limit;
+                if (!evaluation.Open.Contains(openText))
                 {
-                    cm.Open.Add(dc);
+                    evaluation.Open.Add(openText);
                 }
 
-                if (IsReportableOpenCheck(db, co.Name, ct.Segments.FirstOrDefault(dd => dd.ToTag == cp)?.ToName ?? "", cy3) && !cm.OwnOpen.Contains(dc))
+                if (IsReportableOpenCheck(warn, line.Name, result.Segments.FirstOrDefault(segment => segment.ToTag == lineTag)?.ToName ?? "", isFed) && !evaluation.OwnOpen.Contains(openText))
                 {
-                    cm.OwnOpen.Add(dc);
+                    evaluation.OwnOpen.Add(openText);
                 }
             }
         }
 
-        return cm;
+        return evaluation;
     }
-    internal static bool IsReportableOpenCheck(Ixdavel.Core.Calc.CheckLine f, string h, string cj, bool ck)
+    internal static bool IsReportableOpenCheck(Ixdavel.Core.Calc.CheckLine check, string lineName, string networkName, bool isFed)
     {
         // Only warnings qualify, and exempt ones never do. Inside that, a name without an excluded
         // prefix is reported unless a later rule drops it.
-        if (f.Status == Ixdavel.Core.Calc.CheckStatus.Warn && !IsExemptCheck(f))
+        if (check.Status == Ixdavel.Core.Calc.CheckStatus.Warn && !IsExemptCheck(check))
         {
-            if (!HasExcludedPrefix(f.Name.StartsWith(h + ": ", StringComparison.Ordinal) ? f.Name.Substring(h.Length + 2) : f.Name))
+            if (!HasExcludedPrefix(check.Name.StartsWith(lineName + ": ", StringComparison.Ordinal) ? check.Name.Substring(lineName.Length + 2) : check.Name))
             {
                 // A voltage-loss warning for this line's own network name, or an inter-line
                 // warning for this line, is always reported.
-                if (cj.Length <= 0 || !f.Name.StartsWith("Потер.напр ", StringComparison.Ordinal) || !f.Name.Contains(" в сети " + cj + "."))
+                if (networkName.Length <= 0 || !check.Name.StartsWith("Потер.напр ", StringComparison.Ordinal) || !check.Name.Contains(" в сети " + networkName + "."))
                 {
-                    if (!f.Name.StartsWith(h + " — между.", StringComparison.Ordinal))
+                    if (!check.Name.StartsWith(lineName + " — между.", StringComparison.Ordinal))
                     {
                         // Other warnings are reported only for a fed line, and only when they name
                         // no object and are not low-voltage-loss ones.
-                        return ck && !f.Name.Contains(": ") && !f.Name.StartsWith("Потер.нижк.", StringComparison.Ordinal);
+                        return isFed && !check.Name.Contains(": ") && !check.Name.StartsWith("Потер.нижк.", StringComparison.Ordinal);
                     }
                 }
 
@@ -178,66 +178,66 @@ public static partial class CableLayout
         return false;
     }
 
-    private static bool HasExcludedPrefix(string f)
+    private static bool HasExcludedPrefix(string name)
     {
-        return f.StartsWith("Ин.", StringComparison.Ordinal)
-            || f.StartsWith("Iр(K)=", StringComparison.Ordinal)
-            || f.StartsWith("Ip=", StringComparison.Ordinal);
+        return name.StartsWith("Ин.", StringComparison.Ordinal)
+            || name.StartsWith("Iр(K)=", StringComparison.Ordinal)
+            || name.StartsWith("Ip=", StringComparison.Ordinal);
     }
-    internal static bool IsExemptCheck(Ixdavel.Core.Calc.CheckLine f)
+    internal static bool IsExemptCheck(Ixdavel.Core.Calc.CheckLine check)
     {
-        return f.Name.IndexOf("Ток КЗ от известного источника", StringComparison.Ordinal) >= 0
-            || f.Name.IndexOf("Советская подстанция — неизвестный источник", StringComparison.Ordinal) >= 0
-            || !(f.Limit.IndexOf("~", StringComparison.Ordinal) < 0);
+        return check.Name.IndexOf("Ток КЗ от известного источника", StringComparison.Ordinal) >= 0
+            || check.Name.IndexOf("Советская подстанция — неизвестный источник", StringComparison.Ordinal) >= 0
+            || !(check.Limit.IndexOf("~", StringComparison.Ordinal) < 0);
     }
-    internal static string FormatCheckLabel(string f, string h)
+    internal static string FormatCheckLabel(string name, string lineName)
     {
-        if (f.IndexOf("Ток КЗ от известного источника", StringComparison.Ordinal) < 0
-            && f.IndexOf(" токовая ступень больше", StringComparison.Ordinal) < 0
-            && f.IndexOf("Советская подстанция — неизвестный источник", StringComparison.Ordinal) < 0
-            && f.IndexOf(" по вн.провод", StringComparison.Ordinal) < 0)
+        if (name.IndexOf("Ток КЗ от известного источника", StringComparison.Ordinal) < 0
+            && name.IndexOf(" токовая ступень больше", StringComparison.Ordinal) < 0
+            && name.IndexOf("Советская подстанция — неизвестный источник", StringComparison.Ordinal) < 0
+            && name.IndexOf(" по вн.провод", StringComparison.Ordinal) < 0)
         {
-            return "Проверка — " + TrimDisplayName(f, h);
+            return "Проверка — " + TrimDisplayName(name, lineName);
         }
 
         return "Превышение токовых РКЗ по 514.13330 (ТУ 1.7.03) — перетрассировать на L3";
     }
-    private static string TrimDisplayName(string f, string h)
+    private static string TrimDisplayName(string name, string lineName)
     {
-        string cj = f.StartsWith(h + ": ", StringComparison.Ordinal) ? f.Substring(h.Length + 2) : f;
+        string trimmed = name.StartsWith(lineName + ": ", StringComparison.Ordinal) ? name.Substring(lineName.Length + 2) : name;
         // Long names are cut to 167 characters plus "...", so the result is never longer than 170.
-        if (cj.Length <= 170)
+        if (trimmed.Length <= 170)
         {
-            return cj;
+            return trimmed;
         }
 
-        return cj.Substring(0, 167).TrimEnd() + "...";
+        return trimmed.Substring(0, 167).TrimEnd() + "...";
     }
 
     /// <summary>Источник таблицы допустимых токов: часть строки до первого двоеточия.</summary>
     private static string GetAmpacitySource()
     {
-        string? cj = Reference.Ampacity?.MixedSource.Split(':')[0];
-        return (cj == null || cj.Length <= 0) ? "РД" : cj;
+        string? source = Reference.Ampacity?.MixedSource.Split(':')[0];
+        return (source == null || source.Length <= 0) ? "РД" : source;
     }
-    internal static bool MatchesBreakerMaker(BreakerInfo f, string h)
+    internal static bool MatchesBreakerMaker(BreakerInfo breaker, string maker)
     {
         // An empty maker name matches any breaker.
-        return h.Length == 0 || string.Equals(f.Maker, h, StringComparison.OrdinalIgnoreCase);
+        return maker.Length == 0 || string.Equals(breaker.Maker, maker, StringComparison.OrdinalIgnoreCase);
     }
-    private static List<int> GetAllowedCableSizes(string f, int h, MassPickOptions cj)
+    private static List<int> GetAllowedCableSizes(string mark, int cores, MassPickOptions options)
     {
-        var ck = Reference;
-        var cl = ck.Cable(f);
-        var cm = ck.Ampacity;
-        if (cl == null || cm == null || !cl.HasElectrical)
+        var reference = Reference;
+        var cable = reference.Cable(mark);
+        var ampacity = reference.Ampacity;
+        if (cable == null || ampacity == null || !cable.HasElectrical)
         {
             // An unknown mark, missing ampacity table or cable without electrical data gives an
             // empty list.
             return new List<int>();
         }
 
-        return cl.Sizes.Select(cn => cn.SectionMm2).Distinct().Where(cn => cj.FeederAllows(cn)).OrderBy(cn => cn)
+        return cable.Sizes.Select(size => size.SectionMm2).Distinct().Where(section => options.FeederAllows(section)).OrderBy(section => section)
             .ToList();
     }
 
@@ -246,64 +246,64 @@ public static partial class CableLayout
     /// повторяет его в режиме петли и берёт этот вариант, когда он лучше; иначе записывает
     /// в линию подобранное (или прежнее) исполнение.
     /// </summary>
-    private static MassPickRow PickBestFeederRow(Database d, Txn f, ProjectSettings h, ObjectId cj, MassPickOptions ck, bool cl, System.Func<string, bool> later = null)
+    private static MassPickRow PickBestFeederRow(Database db, Txn tr, ProjectSettings ps, ObjectId lineId, MassPickOptions options, bool unlock, System.Func<string, bool> later = null)
     {
-        var cm = ReadLine(f, cj);
-        var cn = BuildRow(d, f, h, cj, ck, cl, later, null);
+        var original = ReadLine(tr, lineId);
+        var row = BuildRow(db, tr, ps, lineId, options, unlock, later, null);
         // A manual feeder can still be reworked when the caller allows it or the options leave
         // this line's feeder free.
-        bool co = cl || ck.FeederFree(HandleOf(cj));
+        bool feederUnlocked = unlock || options.FeederFree(HandleOf(lineId));
         // Loop mode is skipped when it is off, when a deferred callback is given, when Unz is
         // already set, when the row was skipped, when the feeder is manual and locked, or when the
         // start has no feed checks.
-        if (!ck.WithUnz || later != null || cm.Feeder.Unz
-            || cn.Skipped || (cm.FeederManual && !co) || FeedChecks.Read(f, cm.StartId) == null)
+        if (!options.WithUnz || later != null || original.Feeder.Unz
+            || row.Skipped || (original.FeederManual && !feederUnlocked) || FeedChecks.Read(tr, original.StartId) == null)
         {
-            return cn;
+            return row;
         }
 
-        bool cp = cn.Passes && cn.Warn.StartsWith("Кзал в обоих ", StringComparison.Ordinal);
+        bool doubtful = row.Passes && row.Warn.StartsWith("Кзал в обоих ", StringComparison.Ordinal);
         // A retry is needed only after a failure, a doubtful pass, or a reason starting with
         // "Pkl=".
-        if (!(!cn.Passes || cp || cn.Why.Any(cq => cq.StartsWith("Pkl=", StringComparison.Ordinal))))
+        if (!(!row.Passes || doubtful || row.Why.Any(reason => reason.StartsWith("Pkl=", StringComparison.Ordinal))))
         {
-            return cn;
+            return row;
         }
 
-        MassPickRow cq = BuildRow(d, f, h, cj, ck, cl, null, true);
-        bool cr = cp || (cn.Passes && cn.Why.Any(cs => cs.Contains(" пкл<")));
+        MassPickRow loopRow = BuildRow(db, tr, ps, lineId, options, unlock, null, true);
+        bool loseOnEqual = doubtful || (row.Passes && row.Why.Any(reason => reason.Contains(" пкл<")));
         // The loop row wins when the first pick failed, or when its total section is smaller (for
         // example 2×95=190 < 240). A doubtful first pick also loses on an equal total.
-        if (cq.Passes && cq.Feeder != null
-            && (!cn.Passes || cq.Section * cq.Parallel < cn.Section * cn.Parallel
-                || (cr && cq.Section * cq.Parallel <= cn.Section * cn.Parallel)))
+        if (loopRow.Passes && loopRow.Feeder != null
+            && (!row.Passes || loopRow.Section * loopRow.Parallel < row.Section * row.Parallel
+                || (loseOnEqual && loopRow.Section * loopRow.Parallel <= row.Section * row.Parallel)))
         {
-            cq.Why.Insert(0, "Петля ИТБ: " + (cn.Passes ? cn.Proposed : "противоречие " + cn.Reason)
-                + " → " + cq.Proposed + " (РДУ за " + App.Num(NetCalc.Reference.DisconnectionTimeS) + " с)"
-                + (cq.Feeder.UnzData ? "" : "; Unz = 0, полоса — чтобы схема прозвонилась"));
-            return cq;
+            loopRow.Why.Insert(0, "Петля ИТБ: " + (row.Passes ? row.Proposed : "противоречие " + row.Reason)
+                + " → " + loopRow.Proposed + " (РДУ за " + App.Num(NetCalc.Reference.DisconnectionTimeS) + " с)"
+                + (loopRow.Feeder.UnzData ? "" : "; Unz = 0, полоса — чтобы схема прозвонилась"));
+            return loopRow;
         }
 
         // The line is read again so that the fields changed inside BuildRow are kept and only the
         // chosen design is overwritten.
-        var cs = ReadLine(f, cj);
-        if (cn.Passes && cn.Feeder != null)
+        var stored = ReadLine(tr, lineId);
+        if (row.Passes && row.Feeder != null)
         {
-            cs.Mark = cn.Mark;
-            cs.Cores = cn.Cores;
-            cs.Section = cn.Section;
-            cs.Parallel = cn.Parallel;
-            cs.Feeder = cn.Feeder;
+            stored.Mark = row.Mark;
+            stored.Cores = row.Cores;
+            stored.Section = row.Section;
+            stored.Parallel = row.Parallel;
+            stored.Feeder = row.Feeder;
         }
         else
         {
-            cs.Mark = cm.Mark;
-            cs.Cores = cm.Cores;
-            cs.Section = cm.Section;
-            cs.Parallel = cm.Parallel;
-            cs.Feeder = cm.Feeder;
+            stored.Mark = original.Mark;
+            stored.Cores = original.Cores;
+            stored.Section = original.Section;
+            stored.Parallel = original.Parallel;
+            stored.Feeder = original.Feeder;
         }
-        WriteLine(f, cs);
-        return cn;
+        WriteLine(tr, stored);
+        return row;
     }
 }
