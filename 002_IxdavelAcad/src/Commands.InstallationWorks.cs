@@ -18,9 +18,9 @@ namespace Ixdavel.Acad
             List<Ixdavel.Core.Reference.InstallationRow> rows = new List<Ixdavel.Core.Reference.InstallationRow>();
             // Only poles without LampInfo are counted here. Groups are keyed by Mark and ordered
             // by ascending total Count.
-            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.LampInfo == null).GroupBy(pd => pd.Mark).OrderBy(pd => pd.Sum(pe => pe.LampInfo == null ? pe.Count : 0)))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pole => pole.LampInfo == null).GroupBy(pole => pole.Mark).OrderBy(group => group.Sum(pole => pole.LampInfo == null ? pole.Count : 0)))
             {
-                int count = poleGroup.Sum(pd => pd.LampInfo == null ? pd.Count : 0);
+                int count = poleGroup.Sum(pole => pole.LampInfo == null ? pole.Count : 0);
                 // A group whose Count values sum to zero adds no row.
                 if (count != 0)
                 {
@@ -33,9 +33,9 @@ namespace Ixdavel.Acad
             // One row per lamp-less pole with a series, for each pair of series marking and
             // height. The first record of the group supplies the series and size for the whole
             // row.
-            foreach (IGrouping<(string, double), EnPoleRecord> poleGroup in from pd in poles
-                where pd.LampInfo == null && pd.SeriesInfo != null
-                group pd by (pd.SeriesInfo.Marking, pd.SizeInfo.HeightM))
+            foreach (IGrouping<(string, double), EnPoleRecord> poleGroup in from pole in poles
+                where pole.LampInfo == null && pole.SeriesInfo != null
+                group pole by (pole.SeriesInfo.Marking, pole.SizeInfo.HeightM))
             {
                 EnPoleRecord first = poleGroup.First();
                 Ixdavel.Core.En.PoleSeries series = first.SeriesInfo;
@@ -50,7 +50,7 @@ namespace Ixdavel.Acad
                     size.MassKg,
                     $"шт.  СТО {series.Page}"));
             }
-            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.BracketInfo != null).GroupBy(pd => pd.Mark))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pole => pole.BracketInfo != null).GroupBy(pole => pole.Mark))
             {
                 EnPoleRecord first = poleGroup.First();
                 Ixdavel.Core.En.Bracket bracket = first.BracketInfo;
@@ -61,52 +61,52 @@ namespace Ixdavel.Acad
             // Groups are keyed by foundation Type, but the reference entry comes from the Id of
             // the group's first record. Any kind other than the three listed, or a missing entry,
             // falls to the last text.
-            foreach (IGrouping<string, EnPoleRecord> poleGroup in from pd in poles
-                where pd.FoundationInfo != null
-                group pd by pd.FoundationInfo.Type)
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in from pole in poles
+                where pole.FoundationInfo != null
+                group pole by pole.FoundationInfo.Type)
             {
                 EnPoleRecord first = poleGroup.First();
-                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(pi => pi.Id == first.FoundationInfo.Id);
+                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(entry => entry.Id == first.FoundationInfo.Id);
                 string kind = foundation?.Kind;
-                string item;
+                string name;
                 if (kind == "buronabivnoy")
                 {
-                    item = "фундамент буронабивной (грунты II-III кат.)";
+                    name = "фундамент буронабивной (грунты II-III кат.)";
                 }
                 else if (kind == "zhbzavorn")
                 {
-                    item = StringTable.aSf();
+                    name = StringTable.aSf();
                 }
                 else if (kind == "zhbroliki")
                 {
-                    item = StringTable.aSG();
+                    name = StringTable.aSG();
                 }
                 else
                 {
-                    item = StringTable.aSg();
+                    name = StringTable.aSg();
                 }
-                string item2 = ((foundation != null) && (foundation.Page > 0)) ? $"шт.  СТО {foundation.Page}" : "";
+                string note = ((foundation != null) && (foundation.Page > 0)) ? $"шт.  СТО {foundation.Page}" : "";
                 // The mass note is appended only when the mass is positive and the note is
                 // non-empty. It is joined to the page note with ". ".
                 if (foundation is { MassKg: > 0.0 } && !string.IsNullOrEmpty(foundation.MassNote))
                 {
-                    item2 = ((item2.Length > 0) ? (item2 + ". " + foundation.MassNote) : foundation.MassNote);
+                    note = ((note.Length > 0) ? (note + ". " + foundation.MassNote) : foundation.MassNote);
                 }
-                rows.Add(CreateInstallationRow(14, item, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), foundation?.MassKg, item2));
+                rows.Add(CreateInstallationRow(14, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), foundation?.MassKg, note));
             }
-            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pd => pd.PanelInfo != null).GroupBy(pd => pd.Mark))
+            foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pole => pole.PanelInfo != null).GroupBy(pole => pole.Mark))
             {
                 EnPoleRecord first = poleGroup.First();
                 // The panel is looked up in the reference by Mark. If it is missing, the name is
                 // just the prefix and the mass is null.
-                Ixdavel.Core.En.InletPanel panel = enRef.Panels.FirstOrDefault(pi => pi.Mark == first.PanelInfo.Mark);
+                Ixdavel.Core.En.InletPanel panel = enRef.Panels.FirstOrDefault(entry => entry.Mark == first.PanelInfo.Mark);
                 string panelText;
                 if (panel != null)
                 {
                     string protection = ((panel.Protection == "kalitka") ? "калитка" : "окно");
-                    double? ra = panel.RatedA;
-                    string ratingText = ra.HasValue
-                        ? StringTable.GetString53() + App.Num(ra.GetValueOrDefault(), StringTable.eX()) + " А"
+                    double? ratedA = panel.RatedA;
+                    string ratingText = ratedA.HasValue
+                        ? StringTable.GetString53() + App.Num(ratedA.GetValueOrDefault(), StringTable.eX()) + " А"
                         : "";
                     // The device count is shown only when there is more than one device.
                     string devicesText = (panel.Devices > 1) ? $"{StringTable.arp()}{panel.Devices}" : "";
@@ -116,13 +116,12 @@ namespace Ixdavel.Acad
                 {
                     panelText = "";
                 }
-                string item3 = panelText;
-                rows.Add(CreateInstallationRow(15, "Вводная панель " + item3, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), panel?.MassKg, ((panel != null) && (panel.Page > 0)) ? $"шт.  СТО {panel.Page}" : ""));
+                rows.Add(CreateInstallationRow(15, "Вводная панель " + panelText, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), panel?.MassKg, ((panel != null) && (panel.Page > 0)) ? $"шт.  СТО {panel.Page}" : ""));
             }
             // The total is zero when the reference has no pole wire mark, so no wire row is added.
             // The quantity is rounded to one decimal.
-            double num = SumPoleWireM(poles);
-            if (num > 0.0)
+            double wireM = SumPoleWireM(poles);
+            if (wireM > 0.0)
             {
                 rows.Add(new Ixdavel.Core.Reference.InstallationRow
                 {
@@ -130,7 +129,7 @@ namespace Ixdavel.Acad
                     Name = enRef.PoleWireName,
                     Designation = enRef.PoleWireMark + ((enRef.PoleWireStandard.Length > 0) ? (StringTable.GetString63() + enRef.PoleWireStandard) : ""),
                     Unit = "м",
-                    Qty = Math.Round(num, 1),
+                    Qty = Math.Round(wireM, 1),
                     Note = ReserveNote()
                 });
             }
@@ -140,7 +139,7 @@ namespace Ixdavel.Acad
         {
             // Sum of wire per record times Count. For example, 2.5 m times 4 poles plus 1.2 m
             // times 1 pole gives 11.2 m.
-            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? poles.Sum((EnPoleRecord pd) => pd.PoleWireM * (double)pd.Count) : 0.0;
+            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? poles.Sum((EnPoleRecord pole) => pole.PoleWireM * (double)pole.Count) : 0.0;
         }
         private static string ReserveNote()
         {
@@ -164,9 +163,9 @@ namespace Ixdavel.Acad
             // Groups are ordered naturally by marking. Heights under the same marking keep their
             // grouping order because OrderBy is stable.
             foreach (IGrouping<(string, double), EnPoleRecord> poleGroup in poles
-                .Where(pd => pd.SeriesInfo != null)
-                .GroupBy(pd => (pd.SeriesInfo.Marking, pd.SizeInfo.HeightM))
-                .OrderBy(pd => pd.Key.Marking, NaturalComparer.Instance))
+                .Where(pole => pole.SeriesInfo != null)
+                .GroupBy(pole => (pole.SeriesInfo.Marking, pole.SizeInfo.HeightM))
+                .OrderBy(group => group.Key.Marking, NaturalComparer.Instance))
             {
                 EnPoleRecord first = poleGroup.First();
                 Ixdavel.Core.En.PoleSeries series = first.SeriesInfo;
@@ -180,9 +179,9 @@ namespace Ixdavel.Acad
                 });
             }
             foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
-                .Where(pd => pd.BracketInfo != null)
-                .GroupBy(pd => pd.BracketInfo.Key)
-                .OrderBy(pd => pd.Key, NaturalComparer.Instance))
+                .Where(pole => pole.BracketInfo != null)
+                .GroupBy(pole => pole.BracketInfo.Key)
+                .OrderBy(group => group.Key, NaturalComparer.Instance))
             {
                 rows.Add(new string[]
                 {
@@ -194,7 +193,7 @@ namespace Ixdavel.Acad
                 });
             }
             // Reuses the installation rows of rank 15. A null Qty is written as 0.
-            foreach (Ixdavel.Core.Reference.InstallationRow row in BuildInstallationRows(poles).Where(pd => pd.Rank == 15))
+            foreach (Ixdavel.Core.Reference.InstallationRow row in BuildInstallationRows(poles).Where(installationRow => installationRow.Rank == 15))
             {
                 rows.Add(new string[]
                 {
@@ -206,37 +205,37 @@ namespace Ixdavel.Acad
                 });
             }
             foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
-                .Where(pd => pd.FoundationInfo != null)
-                .GroupBy(pd => pd.FoundationInfo.Type)
-                .OrderBy(pd => pd.Key, NaturalComparer.Instance))
+                .Where(pole => pole.FoundationInfo != null)
+                .GroupBy(pole => pole.FoundationInfo.Type)
+                .OrderBy(group => group.Key, NaturalComparer.Instance))
             {
                 // As in the installation list, the reference entry is found by the Id of the
                 // group's first record.
-                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(pi => pi.Id == poleGroup.First().FoundationInfo.Id);
+                Ixdavel.Core.En.FoundationItem foundation = enRef.Foundations.FirstOrDefault(entry => entry.Id == poleGroup.First().FoundationInfo.Id);
                 string kind = foundation?.Kind;
-                string item;
+                string name;
                 if (kind == "buronabivnoy")
                 {
-                    item = StringTable.aSO() + poleGroup.Key + StringTable.aSo();
+                    name = StringTable.aSO() + poleGroup.Key + StringTable.aSo();
                 }
                 else if (kind == "zhbzavorn")
                 {
-                    item = StringTable.aSP() + poleGroup.Key + StringTable.aSp();
+                    name = StringTable.aSP() + poleGroup.Key + StringTable.aSp();
                 }
                 else if (kind == "zhbroliki")
                 {
-                    item = StringTable.aSQ() + poleGroup.Key;
+                    name = StringTable.aSQ() + poleGroup.Key;
                 }
                 else
                 {
-                    item = StringTable.aSq() + poleGroup.Key;
+                    name = StringTable.aSq() + poleGroup.Key;
                 }
                 string massNote = (foundation is { MassKg: > 0.0 } && !string.IsNullOrEmpty(foundation.MassNote))
                     ? StringTable.Text710() + foundation.MassNote + "."
                     : "";
                 rows.Add(new string[]
                 {
-                    item,
+                    name,
                     "шт.",
                     FormatDefault(poleGroup.Count()),
                     "",
@@ -244,9 +243,9 @@ namespace Ixdavel.Acad
                 });
             }
             foreach (IGrouping<string, EnPoleRecord> poleGroup in poles
-                .Where(pd => pd.PanelInfo != null)
-                .GroupBy(pd => pd.PanelInfo.Mark)
-                .OrderBy(pd => pd.Key, NaturalComparer.Instance))
+                .Where(pole => pole.PanelInfo != null)
+                .GroupBy(pole => pole.PanelInfo.Mark)
+                .OrderBy(group => group.Key, NaturalComparer.Instance))
             {
                 rows.Add(new string[]
                 {
@@ -257,56 +256,56 @@ namespace Ixdavel.Acad
                     ""
                 });
             }
-            double num = SumPoleWireM(poles);
-            if (num > 0.0)
+            double wireM = SumPoleWireM(poles);
+            if (wireM > 0.0)
             {
                 rows.Add(new string[]
                 {
                     "Электрический (бронзовый) провод (считан по опорам)",
                     "м",
-                    App.Num(Math.Round(num, 1), StringTable.eX()),
+                    App.Num(Math.Round(wireM, 1), StringTable.eX()),
                     enRef.PoleWireMark,
                     ReserveNote()
                 });
             }
-            // num2 goes into the quantity. num3 collects starts of lines that have neither a From
-            // pole nor a FromPole mark, and it appears only in the note.
-            double num2 = 0.0;
-            double num3 = 0.0;
+            // riseM goes into the quantity. localEarthingM collects starts of lines that have neither a
+            // From pole nor a FromPole mark, and it appears only in the note.
+            double riseM = 0.0;
+            double localEarthingM = 0.0;
             foreach (KlLineRecord line in Ixdavel.Acad.PoleLayout.AllLines(db, tr))
             {
-                EnLineData pd = Ixdavel.Acad.PoleLayout.Data(line);
-                foreach (Ixdavel.Acad.PoleLayout.Segment na2 in Ixdavel.Acad.PoleLayout.Segments(tr, line, poles, settings))
+                EnLineData lineData = Ixdavel.Acad.PoleLayout.Data(line);
+                foreach (Ixdavel.Acad.PoleLayout.Segment segment in Ixdavel.Acad.PoleLayout.Segments(tr, line, poles, settings))
                 {
                     // Each segment start adds one rise: the From pole's own, else the line's start
                     // rise when a start pole is named, else it is counted as a local-earthing
                     // span.
-                    if (na2.From != null)
+                    if (segment.From != null)
                     {
-                        num2 += na2.From.RiseM;
+                        riseM += segment.From.RiseM;
                     }
-                    else if (pd.FromPole.Length > 0)
+                    else if (lineData.FromPole.Length > 0)
                     {
-                        num2 += pd.RiseStartM;
+                        riseM += lineData.RiseStartM;
                     }
                     else
                     {
-                        num3 += pd.RiseStartM;
+                        localEarthingM += lineData.RiseStartM;
                     }
                     // The end rise is added for every segment, and 0 is used when there is no To
                     // pole. For example, From 1.5 m and To 2.0 m add 3.5 m.
-                    num2 += na2.To?.RiseM ?? 0.0;
+                    riseM += segment.To?.RiseM ?? 0.0;
                 }
             }
-            if (num2 > 0.0)
+            if (riseM > 0.0)
             {
                 rows.Add(new string[]
                 {
                     "Временный заземляющий проводник (приближник по эстакадам/зданиям)",
                     "м",
-                    App.Num(num2, StringTable.eX()),
+                    App.Num(riseM, StringTable.eX()),
                     "",
-                    "нормативный запас по эстакадам и входам в оборудование " + ((num3 > 0.0) ? ("; пролёт от местного заземлителя КТП " + App.Num(num3, StringTable.eX()) + " м (в подвале/эстакадах)") : "")
+                    "нормативный запас по эстакадам и входам в оборудование " + ((localEarthingM > 0.0) ? ("; пролёт от местного заземлителя КТП " + App.Num(localEarthingM, StringTable.eX()) + " м (в подвале/эстакадах)") : "")
                 });
             }
             return rows;
@@ -330,13 +329,13 @@ namespace Ixdavel.Acad
             double slackPercent = Ixdavel.Core.Kl.CableLinePlanner.SlackPercent(klRef.Norms, line.SlackPercent);
             int joints = 0;
             double? constructionM = null;
-            foreach (Ixdavel.Acad.PoleLayout.Segment item in segments)
+            foreach (Ixdavel.Acad.PoleLayout.Segment segment in segments)
             {
-                Ixdavel.Core.Kl.CableSize ne2 = cable?.Size(item.Section, line.Cores);
+                Ixdavel.Core.Kl.CableSize size = cable?.Size(segment.Section, line.Cores);
                 // The construction length shown in the note comes from the first segment whose
                 // size is found. Later segments do not replace it.
-                constructionM ??= ne2?.ConstructionLengthM;
-                joints += Ixdavel.Core.Kl.CableLinePlanner.Joints(item.PlanM, slackPercent, ne2?.ConstructionLengthM, out string _).Count;
+                constructionM ??= size?.ConstructionLengthM;
+                joints += Ixdavel.Core.Kl.CableLinePlanner.Joints(segment.PlanM, slackPercent, size?.ConstructionLengthM, out string _).Count;
             }
             // The row count before appending marks where the new rows start, so only they get
             // re-ranked.
