@@ -54,21 +54,21 @@ namespace Ixdavel.Acad
                 report.log.AppendLine("Файл: " + Path.GetFileName(db.Filename) + "  МСК=" + s.MetersPerUnit + StringTable.SU());
                 // This open-close transaction is only read from, so it is disposed without a
                 // commit.
-                using (var st0 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
-                    foreach (var ln in new[] { StringTable.Qy(), StringTable.Pe(), StringTable.bMU(), StringTable.bMu(), StringTable.bMV() })
+                    foreach (var layerName in new[] { StringTable.Qy(), StringTable.Pe(), StringTable.bMU(), StringTable.bMu(), StringTable.bMV() })
                     {
                         // Current returns null for a layer that does not exist. The log then notes
                         // it instead of failing.
-                        var lc = Obvovio.Acad.Drawing.LayerLook.Current(st0, db, ln);
-                        report.log.AppendLine("  слой " + ln + ": " + (lc != null ? "цв " + lc.Value.Item1 + ", вес " + lc.Value.Item2 : "не найден"));
+                        var look = Obvovio.Acad.Drawing.LayerLook.Current(tr, db, layerName);
+                        report.log.AppendLine("  слой " + layerName + ": " + (look != null ? "цв " + look.Value.Item1 + ", вес " + look.Value.Item2 : "не найден"));
                     }
-                    foreach (var rid2 in Drawing.AllRoutes(db, st0))
+                    foreach (var routeId in Drawing.AllRoutes(db, tr))
                     {
-                        var ln2 = (Polyline)st0.GetObject(rid2, OpenMode.ForRead);
-                        var r2 = Drawing.ReadRoute(st0, rid2, s);
-                        double l2 = ln2.Length;
-                        report.log.AppendLine("  МШ " + ln2.Handle + " '" + r2.LineName + "' слой " + ln2.Layer + " цв " + (ln2.Color.IsByLayer ? "bylayer" : ln2.Color.ColorIndex.ToString(CultureInfo.InvariantCulture)) + " вес " + (int)ln2.LineWeight + " длина " + l2.ToString(StringTable.eY()) + " секц " + r2.Section + " статус " + r2.Status + " дуг=" + (ln2.HasBulges ? "да" : "нет"));
+                        var polyline = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
+                        var route = Drawing.ReadRoute(tr, routeId, s);
+                        double length = polyline.Length;
+                        report.log.AppendLine("  МШ " + polyline.Handle + " '" + route.LineName + "' слой " + polyline.Layer + " цв " + (polyline.Color.IsByLayer ? "bylayer" : polyline.Color.ColorIndex.ToString(CultureInfo.InvariantCulture)) + " вес " + (int)polyline.LineWeight + " длина " + length.ToString(StringTable.eY()) + " секц " + route.Section + " статус " + route.Status + " дуг=" + (polyline.HasBulges ? "да" : "нет"));
                     }
                 }
                 report.log.AppendLine(new string('-', 60));
@@ -85,37 +85,37 @@ namespace Ixdavel.Acad
                 // Invariant formatting keeps a dot as the decimal separator, whatever the user's
                 // culture.
                 report.log.AppendLine(FormattableString.Invariant($"линия1: x0={coords.x0} y0={coords.y0} maxSpan={s.ToUnits(300d)} maxStaggerDev={s.ToUnits(82d)}"));
-                using (var st = db.TransactionManager.StartTransaction())
+                using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    var ms = (BlockTableRecord)st.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+                    var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
                     var anc = ctx.OffsetPoint(0d, 0d, ref coords);
-                    var opId = FeedChecks.Insert(db, st, ms, anc, "Анкерная", s, false);
-                    var op = FeedChecks.Read(st, opId);
+                    var opId = FeedChecks.Insert(db, tr, ms, anc, "Анкерная", s, false);
+                    var op = FeedChecks.Read(tr, opId);
                     string message;
-                    ctx.lineA = FeedChecks.CreateLine(db, st, op, new[] { ctx.OffsetPoint(4d, 0d, ref coords), ctx.OffsetPoint(204d, 0d, ref coords), ctx.OffsetPoint(300d, 70d, ref coords) }, s, out message,
+                    ctx.lineA = FeedChecks.CreateLine(db, tr, op, new[] { ctx.OffsetPoint(4d, 0d, ref coords), ctx.OffsetPoint(204d, 0d, ref coords), ctx.OffsetPoint(300d, 70d, ref coords) }, s, out message,
                         new[] { ("Монолитная опора СВ105-3", 50) });
                     Ixdavel.Core.Reference.SpanLookup spans;
-                    Drawing.PlacePoles(db, st, ctx.lineA, s, true, 1, out spans, out message, false, null, null, null, null, null);
-                    ctx.lineB = FeedChecks.CreateLine(db, st, op, new[] { ctx.OffsetPoint(0d, -4d, ref coords), ctx.OffsetPoint(0d, -150d, ref coords) }, s, out message,
+                    Drawing.PlacePoles(db, tr, ctx.lineA, s, true, 1, out spans, out message, false, null, null, null, null, null);
+                    ctx.lineB = FeedChecks.CreateLine(db, tr, op, new[] { ctx.OffsetPoint(0d, -4d, ref coords), ctx.OffsetPoint(0d, -150d, ref coords) }, s, out message,
                         new[] { ("Деревянная опора ПД11", 35) });
-                    Drawing.PlacePoles(db, st, ctx.lineB, s, true, 1, out spans, out message, false, null, null, null, null, null);
-                    var lp = Drawing.OwnPolesOnRoute(db, st, (Polyline)st.GetObject(ctx.lineA, OpenMode.ForRead), s);
+                    Drawing.PlacePoles(db, tr, ctx.lineB, s, true, 1, out spans, out message, false, null, null, null, null, null);
+                    var ownPoles = Drawing.OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(ctx.lineA, OpenMode.ForRead), s);
                     // Index 2 needs at least three own poles on lineA. Below that, the
                     // IndexOutOfRange goes to the outer catch and ends the run.
-                    var poleBr = lp[2].Item1;
-                    ctx.branch = Network.CreateBranch(db, st, Drawing.ReadPole(st, poleBr.Id), new[] { new Point3d(poleBr.Position.X, poleBr.Position.Y + s.ToUnits(60d), 0) }, s, out message, null, 4, false, false);
-                    Drawing.PlacePoles(db, st, ctx.branch, s, true, 1, out spans, out message, false, null, null, null, null, null);
+                    var poleBr = ownPoles[2].Item1;
+                    ctx.branch = Network.CreateBranch(db, tr, Drawing.ReadPole(tr, poleBr.Id), new[] { new Point3d(poleBr.Position.X, poleBr.Position.Y + s.ToUnits(60d), 0) }, s, out message, null, 4, false, false);
+                    Drawing.PlacePoles(db, tr, ctx.branch, s, true, 1, out spans, out message, false, null, null, null, null, null);
                     var bare = new Polyline();
-                    bare.LayerId = Drawing.EnsureLayer(db, st, StringTable.bmD(), 3); bare.ColorIndex = 3; bare.LineWeight = LineWeight.LineWeight050;
+                    bare.LayerId = Drawing.EnsureLayer(db, tr, StringTable.bmD(), 3); bare.ColorIndex = 3; bare.LineWeight = LineWeight.LineWeight050;
                     bare.AddVertexAt(0, new Point2d(ctx.OffsetPoint(40d, -60d, ref coords).X, ctx.OffsetPoint(40d, -60d, ref coords).Y), 0, 1, 1);
                     bare.AddVertexAt(1, new Point2d(ctx.OffsetPoint(200d, -60d, ref coords).X, ctx.OffsetPoint(200d, -60d, ref coords).Y), 0, 1, 1);
                     ctx.bare = ms.AppendEntity(bare);
-                    st.AddNewlyCreatedDBObject(bare, true);
-                    Drawing.MarkRoute(st, bare, 0, false, default(ObjectId), 4);
-                    Drawing.UpdateRouteData(st, bare, d => d["Статус линии"] = LineStatus.Title(LineStatus.Rebuilt));
-                    Labels.Sync(db, st, s);
+                    tr.AddNewlyCreatedDBObject(bare, true);
+                    Drawing.MarkRoute(tr, bare, 0, false, default(ObjectId), 4);
+                    Drawing.UpdateRouteData(tr, bare, data => data["Статус линии"] = LineStatus.Title(LineStatus.Rebuilt));
+                    Labels.Sync(db, tr, s);
                     // Index 4 needs at least five poles on lineA.
-                    var poleV = lp[4].Item1;
+                    var poleV = ownPoles[4].Item1;
                     var vru = new VruRecord
                     {
                         Position = new Point3d(poleV.Position.X + s.ToUnits(15d), poleV.Position.Y - s.ToUnits(CoaxialDupM), 0),
@@ -124,13 +124,13 @@ namespace Ixdavel.Acad
                         End = StringTable.Wn(),
                     };
                     vru.Consumers.Add(new Ixdavel.Core.Loads.Consumer { Kind = Ixdavel.Core.Loads.ConsumerKind.House, Name = "Тестовое ВРУ", Count = 1, SpRow = StringTable.aDp(), StpRow = StringTable.aDQ(), HeatingKw = 10 });
-                    DistributionBoard.Insert(db, st, ms, vru, s);
-                    DistributionBoard.SyncLines(db, st, s);
-                    Labels.Sync(db, st, s);
-                    Drawing.DrawSpanDimensions(db, st, ctx.lineA, s, s.ToUnits(6d));
+                    DistributionBoard.Insert(db, tr, ms, vru, s);
+                    DistributionBoard.SyncLines(db, tr, s);
+                    Labels.Sync(db, tr, s);
+                    Drawing.DrawSpanDimensions(db, tr, ctx.lineA, s, s.ToUnits(6d));
                     // Everything since line 77 is one transaction. If anything throws before this
                     // commit, disposing the transaction aborts the whole sample network.
-                    st.Commit();
+                    tr.Commit();
                 }
                 // Topology is synced once the sample objects are committed, so the stage checks
                 // that follow see them.
@@ -158,11 +158,11 @@ namespace Ixdavel.Acad
                 BuildRoute(db, report.LogRow);
                 HighlightRouteAndSync(db, report.LogRow);
 
-                using (var st1 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
                     report.LogRow(StringTable.bmE(), StringTable.bme(), StringTable.bmF(), FindRowByPart(Props.DescribeRoute(ctx.lineA), StringTable.bmf()));
                     report.LogRow(StringTable.bmG(), StringTable.bme(), StringTable.bmF(), FindRowByPart(Props.DescribeRoute(ctx.bare), StringTable.bmf()));
-                    var pole1 = Drawing.OwnPolesOnRoute(db, st1, (Polyline)st1.GetObject(ctx.lineA, OpenMode.ForRead), s)[1].Item1;
+                    var pole1 = Drawing.OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(ctx.lineA, OpenMode.ForRead), s)[1].Item1;
                     report.LogRow(StringTable.bmg(), StringTable.bme(), StringTable.bmH(), FindRowByPart(Props.DescribePole(pole1.Id), StringTable.bmh()));
                 }
                 WriteRouteSummaries(db, s, StringTable.bmI(), report.LogRow, new[] { ctx.lineA, ctx.lineB, ctx.branch });
@@ -190,21 +190,21 @@ namespace Ixdavel.Acad
                     color += 10;
                     if (color > 240) color = 11;
                 }
-                using (var st2 = db.TransactionManager.StartTransaction())
+                using (var tr = db.TransactionManager.StartTransaction())
                 {
                     // lineB gets an explicit colour and weight while the layer looks change. The
                     // style scan at the end reports any non-ByLayer values per kind.
-                    var plB = (Polyline)st2.GetObject(ctx.lineB, OpenMode.ForWrite);
+                    var plB = (Polyline)tr.GetObject(ctx.lineB, OpenMode.ForWrite);
                     plB.ColorIndex = 3;
                     plB.LineWeight = LineWeight.LineWeight050;
-                    st2.Commit();
+                    tr.Commit();
                 }
                 Obvovio.Acad.Drawing.LayerLook.Apply(db, looks);
-                using (var st3 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
                     foreach (var kv in looks)
                     {
-                        var current = Obvovio.Acad.Drawing.LayerLook.Current(st3, db, kv.Key);
+                        var current = Obvovio.Acad.Drawing.LayerLook.Current(tr, db, kv.Key);
                         report.LogRow(StringTable.Text966() + kv.Key, StringTable.bmJ(),
                             $"{kv.Value.Item1}{StringTable.Text775()}{kv.Value.Item2}",
                             current.HasValue ? $"{current.Value.Item1}{StringTable.Text775()}{current.Value.Item2}" : StringTable.bmj());
@@ -227,33 +227,33 @@ namespace Ixdavel.Acad
                     ctx.SyncTopology();
                     WriteRouteSummaries(db, s, StringTable.bmm() + LineStatus.Title(status), report.LogRow, new[] { ctx.branch });
                 }
-                using (var st4 = db.TransactionManager.StartTransaction())
+                using (var tr = db.TransactionManager.StartTransaction())
                 {
                     // Two span ranges get different statuses before the widths are reapplied.
                     // ApplyWidths therefore runs on a line with mixed span states.
-                    States.SetSpans(db, st4, ctx.lineA, 0, 1, StringTable.aDr(), s);
-                    States.SetSpans(db, st4, ctx.lineA, 3, 3, StringTable.aJm(), s);
-                    Drawing.ApplyWidths(db, st4, ctx.lineA, s);
-                    st4.Commit();
+                    States.SetSpans(db, tr, ctx.lineA, 0, 1, StringTable.aDr(), s);
+                    States.SetSpans(db, tr, ctx.lineA, 3, 3, StringTable.aJm(), s);
+                    Drawing.ApplyWidths(db, tr, ctx.lineA, s);
+                    tr.Commit();
                 }
                 ctx.SyncTopology();
                 WriteRouteSummaries(db, s, StringTable.bmN(), report.LogRow, new[] { ctx.lineA });
                 ObjectId pole6;
-                using (var st5 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
                     // Index 6 needs at least seven poles on lineA.
-                    pole6 = Drawing.OwnPolesOnRoute(db, st5, (Polyline)st5.GetObject(ctx.lineA, OpenMode.ForRead), s)[6].Item1.Id;
+                    pole6 = Drawing.OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(ctx.lineA, OpenMode.ForRead), s)[6].Item1.Id;
                 }
                 InvokeRowFormatter(Props.DescribePole(pole6), pole6, StringTable.bmh(), LineStatus.Title(StringTable.aJm()));
                 ctx.SyncTopology();
                 WriteRouteSummaries(db, s, StringTable.bmn(), report.LogRow, new[] { ctx.lineA });
-                using (var st6 = db.TransactionManager.StartTransaction())
+                using (var tr = db.TransactionManager.StartTransaction())
                 {
                     // The span count is read in the same transaction, so the section covers spans
                     // 0 to the last one. With no spans the end index becomes -1.
-                    int spanCount = Drawing.Spans(db, st6, ctx.lineA, s).Count;
-                    Network.AssignSection(db, st6, ctx.lineA, 0, spanCount - 1, 70, s, true);
-                    st6.Commit();
+                    int spanCount = Drawing.Spans(db, tr, ctx.lineA, s).Count;
+                    Network.AssignSection(db, tr, ctx.lineA, 0, spanCount - 1, 70, s, true);
+                    tr.Commit();
                 }
                 ctx.SyncTopology();
                 WriteRouteSummaries(db, s, StringTable.bmO(), report.LogRow, new[] { ctx.lineA });
@@ -261,10 +261,10 @@ namespace Ixdavel.Acad
                 {
                     // Circuit failures are caught here. They log one row and the remaining checks
                     // still run, whereas the outer catch stops everything.
-                    using (var st7 = db.TransactionManager.StartTransaction())
+                    using (var tr = db.TransactionManager.StartTransaction())
                     {
-                        AddCircuit(db, st7, ctx.lineA, StringTable.bmo(), 50, Ui.CircuitPoleAction.Keep, s);
-                        st7.Commit();
+                        AddCircuit(db, tr, ctx.lineA, StringTable.bmo(), 50, Ui.CircuitPoleAction.Keep, s);
+                        tr.Commit();
                     }
                     ctx.SyncTopology();
                     WriteRouteSummaries(db, s, StringTable.bmP(), report.LogRow, new[] { ctx.lineA });
@@ -273,9 +273,9 @@ namespace Ixdavel.Acad
                 {
                     report.LogRow(StringTable.bmp(), StringTable.bmQ(), StringTable.bmq(), StringTable.bmR() + circuitError.Message);
                 }
-                using (var st8 = db.TransactionManager.StartTransaction())
+                using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    var pl = (Polyline)st8.GetObject(ctx.lineA, OpenMode.ForWrite);
+                    var pl = (Polyline)tr.GetObject(ctx.lineA, OpenMode.ForWrite);
                     // This finds the interior vertex with the largest turn angle. A strict > keeps
                     // the first vertex on ties. With fewer than three vertices the loop does not
                     // run and vertex 0 is moved.
@@ -297,7 +297,7 @@ namespace Ixdavel.Acad
                     }
                     var moved = pl.GetPoint2dAt(sharpest);
                     pl.SetPointAt(sharpest, new Point2d(moved.X, moved.Y + s.ToUnits(GeoCorridorM)));
-                    st8.Commit();
+                    tr.Commit();
                 }
                 ctx.SyncTopology();
                 WriteRouteSummaries(db, s, StringTable.bmr(), report.LogRow, new[] { ctx.lineA });
@@ -305,11 +305,11 @@ namespace Ixdavel.Acad
                 // are logged, because Current has no value for the others.
                 var defaults = LayerColors.All.ToDictionary<LayerColors.Entry, string, (short, int)>(DelegateCache.Instance.GetEntryLayerName, DelegateCache.Instance.GetDefaultAndWeight);
                 Obvovio.Acad.Drawing.LayerLook.Apply(db, defaults);
-                using (var st9 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
                     foreach (var kv in defaults)
                     {
-                        var current = Obvovio.Acad.Drawing.LayerLook.Current(st9, db, kv.Key);
+                        var current = Obvovio.Acad.Drawing.LayerLook.Current(tr, db, kv.Key);
                         if (current.HasValue)
                         {
                             report.LogRow(StringTable.Text966() + kv.Key, StringTable.bmS(),
@@ -320,9 +320,9 @@ namespace Ixdavel.Acad
                 }
                 WriteRouteSummaries(db, s, StringTable.bmS(), report.LogRow, new[] { ctx.lineA, ctx.lineB, ctx.branch, ctx.bare });
                 List<ObjectId> otherRoutes;
-                using (var st10 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
-                    otherRoutes = Drawing.AllRoutes(db, st10).Where(ctx.IsOtherLine).ToList();
+                    otherRoutes = Drawing.AllRoutes(db, tr).Where(ctx.IsOtherLine).ToList();
                 }
                 // Other lines are capped at 25 to bound the run time on large drawings.
                 foreach (var rid in otherRoutes.Take(25))
@@ -336,18 +336,18 @@ namespace Ixdavel.Acad
                     InvokeRowFormatter(Props.DescribeRoute(rid), rid, StringTable.bmf(), before.Length > 0 ? before : LineStatus.Title(StringTable.ajD()));
                     ctx.SyncTopology();
                 }
-                using (var st11 = db.TransactionManager.StartOpenCloseTransaction())
+                using (var tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
-                    var modelSpace = (BlockTableRecord)st11.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
+                    var modelSpace = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
                     var byKind = new SortedDictionary<string, (int, List<string>)>();
                     foreach (ObjectId id in modelSpace)
                     {
                         // Erased objects, non-entities and objects without a kind are skipped. Two
                         // further kinds are excluded from the style scan.
                         if (id.IsErased) continue;
-                        var ent = st11.GetObject(id, OpenMode.ForRead) as Entity;
+                        var ent = tr.GetObject(id, OpenMode.ForRead) as Entity;
                         if (ent == null) continue;
-                        string kind = NzStore.Kind(st11, ent);
+                        string kind = NzStore.Kind(tr, ent);
                         if (kind == null || kind == StringTable.lI() || kind == StringTable.bmT()) continue;
                         if (!byKind.TryGetValue(kind, out var entry))
                             entry = (0, new List<string>());
@@ -359,12 +359,12 @@ namespace Ixdavel.Acad
                         // when its stored data flags it and the entity uses that exact linetype or
                         // weight 000. Missing data yields null, so no exemption applies.
                         bool dashedByData = kind == StringTable.Text1033()
-                            && NzStore.Read(st11, ent)?.GetValueOrDefault(StringTable.bmt()) == StringTable.GetString13()
+                            && NzStore.Read(tr, ent)?.GetValueOrDefault(StringTable.bmt()) == StringTable.GetString13()
                             && ent.Linetype == StringTable.aJp();
                         if (ent.LinetypeId != db.ByLayerLinetype && !dashedByData)
                             issues.Add(StringTable.bmU() + ent.Linetype);
                         bool thinByData = kind == StringTable.Text1033()
-                            && NzStore.Read(st11, ent)?.GetValueOrDefault(StringTable.bmu()) == StringTable.GetString13()
+                            && NzStore.Read(tr, ent)?.GetValueOrDefault(StringTable.bmu()) == StringTable.GetString13()
                             && ent.LineWeight == LineWeight.LineWeight000;
                         if (ent.LineWeight != LineWeight.ByLayer && !thinByData)
                             issues.Add(StringTable.bmV() + ((int)ent.LineWeight).ToString());
@@ -399,10 +399,10 @@ namespace Ixdavel.Acad
             report.log.AppendLine("ПРОВЕРОК: " + report.rows + "    НАРУШЕНИЙ: " + report.badCount);
             report.log.AppendLine(report.badCount == 0 && report.rows > 0 ? "РЕГРЕССИЯ СТАДИЙ 1-14: ВСЕ ПРОВЕРКИ ПРОЙДЕНЫ" : "ЕСТЬ НАРУШЕНИЯ");
             // If the environment variable is unset, the system temp folder is used.
-            var rp = Path.Combine(Environment.GetEnvironmentVariable(StringTable.UE()) ?? Path.GetTempPath(), StringTable.bmz());
+            var reportPath = Path.Combine(Environment.GetEnvironmentVariable(StringTable.UE()) ?? Path.GetTempPath(), StringTable.bmz());
             // UTF8Encoding(true) writes a BOM, so editors detect the encoding of the Cyrillic
             // text.
-            File.WriteAllText(rp, report.log.ToString(), new UTF8Encoding(true));
+            File.WriteAllText(reportPath, report.log.ToString(), new UTF8Encoding(true));
             doc.Editor.WriteMessage(StringTable.bNA() + (report.badCount == 0 ? StringTable.GetString337() : StringTable.aKv()) + StringTable.GetString63());
         }
     }
