@@ -28,21 +28,21 @@ public static class KlSection
 
     public static SectionRules Rules(TrenchSettings settings)
     {
-        var n = CableLayout.Reference.Norms;
+        var norms = CableLayout.Reference.Norms;
         var rules = new SectionRules
         {
-            SandLayerMm = n.BeddingM * 1000,
-            SandSource = n.SectionSandSource,
-            DepthTo = n.SectionDepthTo,
-            DepthSource = n.SectionDepthSource,
+            SandLayerMm = norms.BeddingM * 1000,
+            SandSource = norms.SectionSandSource,
+            DepthTo = norms.SectionDepthTo,
+            DepthSource = norms.SectionDepthSource,
             ClearMm = settings.ClearMm,
-            ClearSource = n.CableClearMinMm > 0 && settings.ClearMm != n.CableClearMinMm
+            ClearSource = norms.CableClearMinMm > 0 && settings.ClearMm != norms.CableClearMinMm
                 ? "ПУЭ 1.4.13/1.4.14: просвет между кабелями LS50 — " +
-                  $"{n.CableClearMinMm} мм, {n.SectionClearSource}" + dd()
-                : n.SectionClearSource,
-            TapeAboveMm = n.TapeAboveCablesM * 1000,
-            TapeOverhangMm = n.TapeOverhangM * 1000,
-            TapeSource = n.TapeSource,
+                  $"{norms.CableClearMinMm} мм, {norms.SectionClearSource}" + dd()
+                : norms.SectionClearSource,
+            TapeAboveMm = norms.TapeAboveCablesM * 1000,
+            TapeOverhangMm = norms.TapeOverhangM * 1000,
+            TapeSource = norms.TapeSource,
         };
         return rules;
     }
@@ -113,10 +113,10 @@ public static class KlSection
         {
             var self = seg;
             var alt = plan.Segments
-                .Where(z => z.TrenchId == self.TrenchId && z.Slot == self.Slot &&
-                            z.Section == self.Section && !z.AtCrossing && z.WidthMm > 0)
-                .OrderBy(z => self.FromM > z.ToM ? self.FromM - z.ToM
-                           : z.FromM > self.ToM ? z.FromM - self.ToM : 0)
+                .Where(candidate => candidate.TrenchId == self.TrenchId && candidate.Slot == self.Slot &&
+                            candidate.Section == self.Section && !candidate.AtCrossing && candidate.WidthMm > 0)
+                .OrderBy(candidate => self.FromM > candidate.ToM ? self.FromM - candidate.ToM
+                           : candidate.FromM > self.ToM ? candidate.FromM - self.ToM : 0)
                 .FirstOrDefault();
             if (alt != null)
             {
@@ -207,7 +207,7 @@ public static class KlSection
         if (c.ReserveOfLineId.Length == 0) return (PairPlace.No, "");
         // When the partner line lies in this same segment, the side cannot be judged from plan
         // geometry, so it is returned as Undecided.
-        if (seg.Cables.Any(o => o.LineId == c.ReserveOfLineId)) return (PairPlace.Undecided, c.ReserveOfLineId);
+        if (seg.Cables.Any(other => other.LineId == c.ReserveOfLineId)) return (PairPlace.Undecided, c.ReserveOfLineId);
         if (at == null || plan.Db == null) return (PairPlace.No, "");
         var pair = CableLayout.HandleToId(plan.Db, c.ReserveOfLineId);
         var thisLine = !viewLine.IsNull
@@ -224,13 +224,13 @@ public static class KlSection
         // Partner lines more than 5 m away at the cut are not treated as lying beside this one.
         if (new Point2d(p1.X, p1.Y).GetDistanceTo(new Point2d(p2.X, p2.Y)) * mpu > 5.0)
             return (PairPlace.No, "");
-        Vector3d d1;
-        try { d1 = thisPl.GetFirstDerivative(thisPl.GetParameterAtPoint(p1)); }
-        catch { d1 = thisPl.EndPoint - thisPl.StartPoint; }
+        Vector3d dir;
+        try { dir = thisPl.GetFirstDerivative(thisPl.GetParameterAtPoint(p1)); }
+        catch { dir = thisPl.EndPoint - thisPl.StartPoint; }
         var dv = p2 - p1;
         // The sign of the z cross product of the line direction and the offset to the partner
         // decides the side: positive means the partner is to the left of the direction of travel.
-        double cross = d1.X * dv.Y - d1.Y * dv.X;
+        double cross = dir.X * dv.Y - dir.Y * dv.X;
         return (cross > 0 ? PairPlace.Left : PairPlace.Right, c.ReserveOfLineId);
     }
 
@@ -258,10 +258,10 @@ public static class KlSection
         var partner = plan.Line(lineId)?.ReserveId is { IsNull: false } rid ? CableLayout.HandleOf(rid) : "";
         var main = Build(tr, plan, seg, sh.Trench.Settings, cut, s, lineId);
         foreach (var other in plan.Segments
-            .Where(z => z.TrenchId == seg.TrenchId && z.Slot != seg.Slot &&
-                        z.CableCount > 0 &&
-                        z.FromM - 1e-6 <= at && at <= z.ToM + 1e-6)
-            .GroupBy(z => z.Slot)
+            .Where(candidate => candidate.TrenchId == seg.TrenchId && candidate.Slot != seg.Slot &&
+                        candidate.CableCount > 0 &&
+                        candidate.FromM - 1e-6 <= at && at <= candidate.ToM + 1e-6)
+            .GroupBy(candidate => candidate.Slot)
             .Select(g => g.First()))
         {
             // Layers with no width or depth cannot be drawn; the reason goes to the warnings
@@ -335,8 +335,8 @@ public static class KlSection
             return list;
         double mpu = s.MetersPerUnit ?? 1.0;
         var p0 = main.GetClosestPointTo(new Point3d(cut.X, cut.Y, main.Elevation), false);
-        var tm = TangentAt(main, p0);
-        var tangentLen = new Vector3d(tm.X, tm.Y, 0);
+        var mainTangent = TangentAt(main, p0);
+        var tangentLen = new Vector3d(mainTangent.X, mainTangent.Y, 0);
         if (tangentLen.Length < 1e-12) return list;
         var tangent = tangentLen.GetNormal();
 
@@ -346,10 +346,10 @@ public static class KlSection
         if (pair?.TrenchId is { Length: > 0 } pid) others.Add(pid);
         var cable = new HashSet<string>(seg.Cables.Select(c => c.LineId)) { CableLayout.HandleOf(lineId) };
         var cands = new List<(double, ObjectId, Point3d)>();
-        foreach (var li in plan.Lines)
+        foreach (var line in plan.Lines)
         {
-            if (cable.Contains(CableLayout.HandleOf(li.Id))) continue;
-            if (tr.GetObject(li.Id, OpenMode.ForRead) is not Polyline pl || pl.Length <= 0)
+            if (cable.Contains(CableLayout.HandleOf(line.Id))) continue;
+            if (tr.GetObject(line.Id, OpenMode.ForRead) is not Polyline pl || pl.Length <= 0)
                 continue;
             var p1 = pl.GetClosestPointTo(new Point3d(p0.X, p0.Y, pl.Elevation), false);
             var dvec = new Vector3d(p1.X - p0.X, p1.Y - p0.Y, 0);
@@ -357,17 +357,17 @@ public static class KlSection
             // Candidates under 0.05 m away are taken to be the same route and skipped. Candidates
             // beyond maxM are also skipped.
             if (dm < 0.05 || dm > maxM) continue;
-            var tl = TangentAt(pl, p1);
-            var pt = new Vector3d(tl.X, tl.Y, 0);
-            if (pt.Length < 1e-12) continue;
-            pt = pt.GetNormal();
+            var lineTangent = TangentAt(pl, p1);
+            var lineDir = new Vector3d(lineTangent.X, lineTangent.Y, 0);
+            if (lineDir.Length < 1e-12) continue;
+            lineDir = lineDir.GetNormal();
             // The sine of the angle between the two tangents must be at most 0.5, so the lines are
             // parallel within 30°.
-            if (Math.Abs(tangent.X * pt.Y - tangent.Y * pt.X) > 0.5) continue;
+            if (Math.Abs(tangent.X * lineDir.Y - tangent.Y * lineDir.X) > 0.5) continue;
             // The offset must be mostly across the line (cosine at most 0.5). This rejects lines
             // that merely continue ahead or behind.
             if (Math.Abs(tangent.DotProduct(dvec.GetNormal())) > 0.5) continue;
-            cands.Add((dm, li.Id, p1));
+            cands.Add((dm, line.Id, p1));
         }
         // Candidates are processed nearest first, so when several lines share one trench, the
         // closest line's point is the one drawn.
@@ -436,10 +436,10 @@ public static class KlSection
                   $"{CableLayout.ReserveBasis(false)}";
             return null;
         }
-        var psettings = SegmentAt(plan, pair.Id, CableLayout.DistAt(pl, new Point2d(p1.X, p1.Y)) * mpu,
-            out var psettings2, out var pwhy);
-        if (psettings == null || psettings.WidthMm <= 0) return null;
-        var psec = Build(tr, plan, psettings, psettings2, p1, s, lineId);
+        var pairSeg = SegmentAt(plan, pair.Id, CableLayout.DistAt(pl, new Point2d(p1.X, p1.Y)) * mpu,
+            out var pairSettings, out var pwhy);
+        if (pairSeg == null || pairSeg.WidthMm <= 0) return null;
+        var psec = Build(tr, plan, pairSeg, pairSettings, p1, s, lineId);
 
         Vector3d dir;
         try { dir = main.GetFirstDerivative(main.GetParameterAtPoint(p0)); }
@@ -453,26 +453,26 @@ public static class KlSection
             PairLine = pair.Name,
             AxisMm = dist * 1000,
             Left = dir.X * off.Y - dir.Y * off.X > 0,
-            TrenchId = psettings.TrenchId,
+            TrenchId = pairSeg.TrenchId,
         };
-        double dist3 = dist;
+        double cableDist = dist;
         var cutSeg = SegmentAt(plan, lineId, CableLayout.DistAt(main, new Point2d(p0.X, p0.Y)) * mpu,
-            out var settings2, out _);
+            out var cutSettings, out _);
         // The main section is rebuilt at the projected point p0 so the cable-to-cable distance
         // matches where the pair was measured; if this fails, the axis distance stays in use.
         if (cutSeg != null && cutSeg.WidthMm > 0 &&
-            CableDistanceMm(Build(tr, plan, cutSeg, settings2, p0, s, lineId), pr) is { } cdist)
+            CableDistanceMm(Build(tr, plan, cutSeg, cutSettings, p0, s, lineId), pr) is { } cdist)
         {
             pr.CableMm = cdist;
-            dist3 = cdist / 1000;
+            cableDist = cdist / 1000;
         }
-        string grade = dist3 >= norms.ReserveBetweenTrenchesM - 1e-6 ? "уже не резерв"
+        string grade = cableDist >= norms.ReserveBetweenTrenchesM - 1e-6 ? "уже не резерв"
             : !cat ? CYT()
-            : dist3 < norms.ReserveBetweenTrenchesCrampedM - 1e-6 ? "впритык" : "без запаса";
-        if (cat && dist3 < norms.ReserveBetweenTrenchesM - 1e-6)
-            warn = $"На траншее линии {line.Name} написал резерв в другую траншею линии {pair.Name}, а встретились они в {App.Num(dist3, tl())} м: " +
+            : cableDist < norms.ReserveBetweenTrenchesCrampedM - 1e-6 ? "впритык" : "без запаса";
+        if (cat && cableDist < norms.ReserveBetweenTrenchesM - 1e-6)
+            warn = $"На траншее линии {line.Name} написал резерв в другую траншею линии {pair.Name}, а встретились они в {App.Num(cableDist, tl())} м: " +
                    $"{grade} — {CableLayout.ReserveBasis(true)}.";
-        pr.Caption = $"{line.Name} и {pair.Name} в одной траншее, {psettings.Title}, кабелями {App.Num(dist3, tl())} м, оси {App.Num(dist, tl())} м — {grade}, {CableLayout.ReserveBasis(cat)}.";
+        pr.Caption = $"{line.Name} и {pair.Name} в одной траншее, {pairSeg.Title}, кабелями {App.Num(cableDist, tl())} м, оси {App.Num(dist, tl())} м — {grade}, {CableLayout.ReserveBasis(cat)}.";
         return pr;
     }
 
@@ -1100,15 +1100,15 @@ public static class KlSection
                 }
             }
             if (samples.Count == 0) return new List<Point3d>();
-            var good = samples.Where(z => z.Clear >= hMm - 1e-6).ToList();
+            var good = samples.Where(sample => sample.Clear >= hMm - 1e-6).ToList();
             // When no sample has a full text height of clearance, the samples with the best
             // clearance found are used instead.
             if (good.Count == 0)
             {
-                double best = samples.Max(z => z.Clear);
-                good = samples.Where(z => z.Clear >= best - 1e-6).ToList();
+                double best = samples.Max(sample => sample.Clear);
+                good = samples.Where(sample => sample.Clear >= best - 1e-6).ToList();
             }
-            return good.Select(z => Pt(lox + z.X, z.Y)).ToList();
+            return good.Select(sample => Pt(lox + sample.X, sample.Y)).ToList();
         }
 
         double OverlapAlong(Point3d a, Point3d b, double limit = double.MaxValue)
@@ -1379,44 +1379,44 @@ public static class KlSection
         {
             if (id.IsErased || id.ObjectClass.DxfName != fn()) continue;
             if (tr.GetObject(id, OpenMode.ForRead) is not BlockReference src) continue;
-            var x = NzStore.Read(tr, src);
-            if (x == null || x.GetValueOrDefault(Nw()) != aPH()) continue;
-            var ps = new PlacedSection { Id = id, Title = x.GetValueOrDefault(Ev()) ?? "" };
+            var data = NzStore.Read(tr, src);
+            if (data == null || data.GetValueOrDefault(Nw()) != aPH()) continue;
+            var ps = new PlacedSection { Id = id, Title = data.GetValueOrDefault(Ev()) ?? "" };
             list.Add(ps);
-            var lid = CableLayout.HandleToId(db, x.GetValueOrDefault(aHz()));
-            if (lid.IsNull || lid.IsErased) continue;
-            if (tr.GetObject(lid, OpenMode.ForRead) is not Polyline main ||
-                plan.Line(lid) == null) continue;
-            if (!double.TryParse(x.GetValueOrDefault(ahA()), System.Globalization.NumberStyles.Float,
+            var lineId = CableLayout.HandleToId(db, data.GetValueOrDefault(aHz()));
+            if (lineId.IsNull || lineId.IsErased) continue;
+            if (tr.GetObject(lineId, OpenMode.ForRead) is not Polyline main ||
+                plan.Line(lineId) == null) continue;
+            if (!double.TryParse(data.GetValueOrDefault(ahA()), System.Globalization.NumberStyles.Float,
                     Inv, out var st)) continue;
-            var seg = SegmentAt(plan, lid, st, out var settings, out _);
+            var seg = SegmentAt(plan, lineId, st, out var settings, out _);
             if (seg == null || seg.WidthMm <= 0 || seg.TrenchDepthMm <= 0) continue;
-            var cut = double.TryParse(x.GetValueOrDefault(apu()),
+            var cut = double.TryParse(data.GetValueOrDefault(apu()),
                     System.Globalization.NumberStyles.Float, Inv, out var cx) &&
-                      double.TryParse(x.GetValueOrDefault(apV()),
+                      double.TryParse(data.GetValueOrDefault(apV()),
                     System.Globalization.NumberStyles.Float, Inv, out var cy)
                 ? new Point3d(cx, cy, main.Elevation)
                 : main.GetPointAtDist(Math.Min(main.Length, st / mpu));
-            var main2 = Build(tr, plan, seg, settings, cut, s);
+            var current = Build(tr, plan, seg, settings, cut, s);
             ps.Placed = true;
-            ps.Now = main2.Title;
-            ps.Legend.AddRange(main2.Legend);
+            ps.Now = current.Title;
+            ps.Legend.AddRange(current.Legend);
             var shown = new StringBuilder();
             foreach (ObjectId eid in (BlockTableRecord)tr.GetObject(src.BlockTableRecord, OpenMode.ForRead))
             {
                 var obj = tr.GetObject(eid, OpenMode.ForRead);
                 // MText is stripped of formatting codes and its separators are normalised so that
                 // legend entries can be found by plain substring search.
-                if (obj is MText m1) { shown.Append(StripFormatCodes(m1.Contents).Replace("; ", GetString63())).Append('\n'); continue; }
-                if (obj is DBText t1) shown.Append(t1.TextString).Append('\n');
+                if (obj is MText mtext) { shown.Append(StripFormatCodes(mtext.Contents).Replace("; ", GetString63())).Append('\n'); continue; }
+                if (obj is DBText dbText) shown.Append(dbText.TextString).Append('\n');
             }
             var contents = shown.ToString();
-            ps.Lost.AddRange(main2.Legend.Where(e => !contents.Contains(e)));
+            ps.Lost.AddRange(current.Legend.Where(entry => !contents.Contains(entry)));
             // The title test needs parentheses to read correctly: && binds tighter than ||, so the
             // section is stale when the title no longer matches, or when any current legend line
             // is missing from the drawn text.
-            ps.Stale = ps.Title != main2.Title &&
-                !ps.Title.StartsWith(main2.Title + ' ', StringComparison.Ordinal) ||
+            ps.Stale = ps.Title != current.Title &&
+                !ps.Title.StartsWith(current.Title + ' ', StringComparison.Ordinal) ||
                 ps.Lost.Count > 0;
         }
         return list;
@@ -1473,13 +1473,13 @@ public static class KlSection
             others.AddRange(NeighboursAt(tr, plan, lineId, cut, seg, s, 3, pair, sec.Warnings));
             // NumberStyles.None accepts plain digits only, so a sign or a blank value falls back
             // to scale 20.
-            int scale = int.TryParse(data.GetValueOrDefault(CyO()), NumberStyles.None, Inv, out var sc) && sc > 0
-                ? sc : 20;
+            int scale = int.TryParse(data.GetValueOrDefault(CyO()), NumberStyles.None, Inv, out var storedScale) && storedScale > 0
+                ? storedScale : 20;
             // When no usable factor was stored, k is recomputed as units per mm times the ratio of
             // plan scale to section scale. For example, 0.001 m per unit, plan scale 1000 and
             // section scale 20 give k = 1 * 1000 / 20 = 50.
-            double k = double.TryParse(data.GetValueOrDefault(CyP()), NumberStyles.Float, Inv, out var kk) && kk > 0
-                ? kk : s.ToUnits(0.001) * PlanScale(s) / scale;
+            double k = double.TryParse(data.GetValueOrDefault(CyP()), NumberStyles.Float, Inv, out var storedK) && storedK > 0
+                ? storedK : s.ToUnits(0.001) * PlanScale(s) / scale;
             var newId = Insert(db, tr, sec, old.Position, k, scale, s, seg.TrenchId,
                 data.GetValueOrDefault(EG()) != GetString342(), pair, cut, lineId, others);
             var fresh = (BlockReference)tr.GetObject(newId, OpenMode.ForWrite);
