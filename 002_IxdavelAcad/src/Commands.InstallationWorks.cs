@@ -26,8 +26,8 @@ namespace Ixdavel.Acad
                 {
                     Ixdavel.Core.Lighting.LampMark lamp = poleGroup.First().LampInfo;
                     rows.Add(lamp == null
-                        ? CreateInstallationRow(13, StringTable.arX(), "", "", count, null, "Опора для оттяжки/службы")
-                        : CreateInstallationRow(13, StringTable.arX() + (lamp.PowerW > 0.0 ? " " + App.Num(lamp.PowerW, StringTable.eX()) + StringTable.arY() : ""), lamp.Mark, lamp.Maker, count, null, ""));
+                        ? CreateInstallationRow(SpecBuilder.RankEnLamp, StringTable.arX(), "", "", count, null, "Опора для оттяжки/службы")
+                        : CreateInstallationRow(SpecBuilder.RankEnLamp, StringTable.arX() + (lamp.PowerW > 0.0 ? " " + App.Num(lamp.PowerW, StringTable.eX()) + StringTable.arY() : ""), lamp.Mark, lamp.Maker, count, null, ""));
                 }
             }
             // One row per lamp-less pole with a series, for each pair of series marking and
@@ -56,7 +56,7 @@ namespace Ixdavel.Acad
                 Ixdavel.Core.En.Bracket bracket = first.BracketInfo;
                 string name = (bracket == null) ? "Строительство без кронштейна" : $"Кронштейн {((bracket.Arms == 1) ? "одинарный" : bracket.Arms + "-х рожковый")} для консоли {App.Num(bracket.ReachM, StringTable.eW())} м";
                 string note = (bracket == null || bracket.Page <= 0) ? "" : $"шт.  СТО {bracket.Page}";
-                rows.Add(CreateInstallationRow(12, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), bracket?.MassKg, note));
+                rows.Add(CreateInstallationRow(SpecBuilder.RankEnBracket, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), bracket?.MassKg, note));
             }
             // Groups are keyed by foundation Type, but the reference entry comes from the Id of
             // the group's first record. Any kind other than the three listed, or a missing entry,
@@ -92,7 +92,7 @@ namespace Ixdavel.Acad
                 {
                     note = ((note.Length > 0) ? (note + ". " + foundation.MassNote) : foundation.MassNote);
                 }
-                rows.Add(CreateInstallationRow(14, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), foundation?.MassKg, note));
+                rows.Add(CreateInstallationRow(SpecBuilder.RankEnFoundation, name, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), foundation?.MassKg, note));
             }
             foreach (IGrouping<string, EnPoleRecord> poleGroup in poles.Where(pole => pole.PanelInfo != null).GroupBy(pole => pole.Mark))
             {
@@ -116,7 +116,7 @@ namespace Ixdavel.Acad
                 {
                     panelText = "";
                 }
-                rows.Add(CreateInstallationRow(15, "Вводная панель " + panelText, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), panel?.MassKg, ((panel != null) && (panel.Page > 0)) ? $"шт.  СТО {panel.Page}" : ""));
+                rows.Add(CreateInstallationRow(SpecBuilder.RankEnPanel, "Вводная панель " + panelText, poleGroup.Key, first.SeriesInfo?.Manufacturer ?? "", poleGroup.Count(), panel?.MassKg, ((panel != null) && (panel.Page > 0)) ? $"шт.  СТО {panel.Page}" : ""));
             }
             // The total is zero when the reference has no pole wire mark, so no wire row is added.
             // The quantity is rounded to one decimal.
@@ -125,7 +125,7 @@ namespace Ixdavel.Acad
             {
                 rows.Add(new Ixdavel.Core.Reference.InstallationRow
                 {
-                    Rank = 16,
+                    Rank = SpecBuilder.RankEnWire,
                     Name = enRef.PoleWireName,
                     Designation = enRef.PoleWireMark + ((enRef.PoleWireStandard.Length > 0) ? (StringTable.GetString63() + enRef.PoleWireStandard) : ""),
                     Unit = "м",
@@ -193,7 +193,7 @@ namespace Ixdavel.Acad
                 });
             }
             // Reuses the installation rows of rank 15. A null Qty is written as 0.
-            foreach (Ixdavel.Core.Reference.InstallationRow row in BuildInstallationRows(poles).Where(installationRow => installationRow.Rank == 15))
+            foreach (Ixdavel.Core.Reference.InstallationRow row in BuildInstallationRows(poles).Where(installationRow => installationRow.Rank == SpecBuilder.RankEnPanel))
             {
                 rows.Add(new string[]
                 {
@@ -344,19 +344,19 @@ namespace Ixdavel.Acad
             if (joints > 0 && cable != null && constructionM.HasValue)
             {
                 Ixdavel.Acad.CableLayout.AddCableRows(info, klRef, line, cable, "Кабель.2", "", joints, $"с.д. {App.Num(constructionM.Value, StringTable.GetString342())} м  те{cable.ConstructionLengthSource}.", settings.JointMaker, "");
-                // Every row added by the joint call is given rank 26.
-                for (; rowIndex < info.Rows.Count; info.Rows[rowIndex].Rank = 26, rowIndex++)
+                // Every row added by the joint call is given the joint rank.
+                for (; rowIndex < info.Rows.Count; info.Rows[rowIndex].Rank = SpecBuilder.RankEnJoint, rowIndex++)
                 {
                 }
             }
             // Two end terminations per segment, so 3 segments give 6. These rows are added even
             // when the cable mark is unknown.
             Ixdavel.Acad.CableLayout.AddCableRows(info, klRef, line, cable, "Болты и зажимы", Ixdavel.Acad.PoleLayout.Reference.EndJointPlace, 2 * segments.Count, "", settings.JointMaker, Ixdavel.Acad.PoleLayout.Reference.EndJointNote);
-            // rowIndex continues from the end of the joint rows, so only the termination rows get rank
-            // 25.
+            // rowIndex continues from the end of the joint rows, so only the termination rows get the
+            // end-joint rank.
             while (rowIndex < info.Rows.Count)
             {
-                info.Rows[rowIndex].Rank = 25;
+                info.Rows[rowIndex].Rank = SpecBuilder.RankEnEndJoint;
                 rowIndex++;
             }
         }
