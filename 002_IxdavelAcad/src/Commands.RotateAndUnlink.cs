@@ -34,53 +34,53 @@ public partial class Commands
         var texts = 0;
         // The ids are copied into a list first, so the loop walks a fixed set while entities are
         // opened for write and transformed.
-        System.Collections.Generic.IEnumerator<ObjectId> enumerator1 = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead) is BlockTableRecord cast1
-            ? cast1.Cast<ObjectId>().ToList().GetEnumerator()
+        System.Collections.Generic.IEnumerator<ObjectId> idEnumerator = tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead) is BlockTableRecord modelSpace
+            ? modelSpace.Cast<ObjectId>().ToList().GetEnumerator()
             : null;
         try {
-            while (enumerator1 != null && enumerator1.MoveNext())
+            while (idEnumerator != null && idEnumerator.MoveNext())
             {
-                var objectId = enumerator1.Current;
-                if (!objectId.IsErased && tr.GetObject(objectId, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                var objectId = idEnumerator.Current;
+                if (!objectId.IsErased && tr.GetObject(objectId, OpenMode.ForRead) is { ExtensionDictionary: var extDictId } dbObject && !extDictId.IsNull)
                 {
-                    var dictionary = NzStore.Read(tr, dbObject1);
+                    var dictionary = NzStore.Read(tr, dbObject);
                     if (dictionary != null)
                     {
                         // A missing type reads as GetString30 instead of null, so the comparisons
                         // below never meet null.
-                        var str1 = dictionary.GetValueOrDefault<string, string>(StringTable.Nw()) ?? StringTable.GetString30();
+                        var kind = dictionary.GetValueOrDefault<string, string>(StringTable.Nw()) ?? StringTable.GetString30();
                         // Objects tagged lI or aPg are never turned.
-                        if (!(str1 == StringTable.lI() || str1 == StringTable.aPg()))
+                        if (!(kind == StringTable.lI() || kind == StringTable.aPg()))
                         {
-                            var objectId1 = NzStore.ReadLink(tr, dbObject1);
+                            var linkId = NzStore.ReadLink(tr, dbObject);
                             // An object passes when nothing was chosen, when it or its linked
                             // object was chosen, or when it is tagged ph and its stored handle
                             // text names a chosen object.
-                            if (chosenSet == null || chosenSet.Contains(objectId) || chosenSet.Contains(objectId1) ||
-                                str1 == StringTable.ph() && chosenHandles.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30()))
+                            if (chosenSet == null || chosenSet.Contains(objectId) || chosenSet.Contains(linkId) ||
+                                kind == StringTable.ph() && chosenHandles.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30()))
                             {
-                                switch (dbObject1)
+                                switch (dbObject)
                                 {
-                                    case BlockReference blockReference1:
+                                    case BlockReference blockReference:
                                         // Leaders are handled whole by Labels.A and counted apart
                                         // from other blocks. Only a true result counts.
-                                        if (Labels.IsLeader(tr, blockReference1))
+                                        if (Labels.IsLeader(tr, blockReference))
                                         {
-                                            if (Labels.A(tr, blockReference1, state.thickness))
+                                            if (Labels.A(tr, blockReference, state.thickness))
                                                 ++leaders;
                                         }
                                         else
                                         {
-                                            var br = blockReference1;
-                                            if (str1 == StringTable.aiF())
+                                            var br = blockReference;
+                                            if (kind == StringTable.aiF())
                                             {
                                                 if (!IsAxisAligned(br.Rotation, state.thickness))
                                                 {
-                                                    TpRecord tpRecord1;
+                                                    TpRecord tpRecord;
                                                     // The block is turned only when a feed record exists
                                                     // and its rotation was not set by hand. The record
                                                     // is written back after the turn.
-                                                    if ((tpRecord1 = FeedChecks.Read(tr, objectId)) != null && !tpRecord1.ManualRotation)
+                                                    if ((tpRecord = FeedChecks.Read(tr, objectId)) != null && !tpRecord.ManualRotation)
                                                     {
                                                         br.UpgradeOpen();
                                                         // Rotating by the difference about the insertion
@@ -88,46 +88,46 @@ public partial class Commands
                                                         // moving it. Example: with rotation 0.3 and target
                                                         // 1.0, the block turns by 0.7.
                                                         br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
-                                                        FeedChecks.Write(db, tr, tpRecord1, settings);
+                                                        FeedChecks.Write(db, tr, tpRecord, settings);
                                                         ++blocks;
                                                     }
                                                 }
                                             }
-                                            else if (str1 == StringTable.aif())
+                                            else if (kind == StringTable.aif())
                                             {
                                                 var vruRecord = DistributionBoard.Read(tr, objectId);
                                                 if (vruRecord != null)
                                                 {
                                                     var viewAngle = vruRecord.ViewAngle;
                                                     var symbolRotation = vruRecord.SymbolRotation ?? 0.0;
-                                                    // pg means the stored view angle already points the
+                                                    // viewAligned means the stored view angle already points the
                                                     // same way as the target. Testing sin alone would
                                                     // also accept the opposite direction, so cos must be
                                                     // positive too.
-                                                    bool pg = Math.Abs(Math.Sin(viewAngle - state.thickness)) < 1e-09 && Math.Cos(viewAngle - state.thickness) > 0.0;
-                                                    // flag2 means the symbol follows its stored rotation
-                                                    // (parallel either way, not set by hand). flag3
+                                                    bool viewAligned = Math.Abs(Math.Sin(viewAngle - state.thickness)) < 1e-09 && Math.Cos(viewAngle - state.thickness) > 0.0;
+                                                    // followsRotation means the symbol follows its stored rotation
+                                                    // (parallel either way, not set by hand). parallelToTarget
                                                     // means the symbol is already parallel to the
                                                     // target, either way.
-                                                    var flag2 = !vruRecord.ManualRotation && Math.Abs(Math.Sin(br.Rotation - symbolRotation)) < 9.9999999999999995E-07;
-                                                    var flag3 = Math.Abs(Math.Sin(br.Rotation - state.thickness)) < 9.9999999999999995E-07;
+                                                    var followsRotation = !vruRecord.ManualRotation && Math.Abs(Math.Sin(br.Rotation - symbolRotation)) < 9.9999999999999995E-07;
+                                                    var parallelToTarget = Math.Abs(Math.Sin(br.Rotation - state.thickness)) < 9.9999999999999995E-07;
                                                     // Nothing is done when the view angle already
                                                     // matches and the symbol is either parallel or not
                                                     // following its stored rotation.
-                                                    if (!(pg && (flag3 || !flag2)))
+                                                    if (!(viewAligned && (parallelToTarget || !followsRotation)))
                                                     {
                                                         // Only a following symbol that is off the target is
                                                         // turned. A hand-set symbol keeps its rotation while
                                                         // the view angle is still updated.
-                                                        if (flag2 && !flag3)
+                                                        if (followsRotation && !parallelToTarget)
                                                         {
                                                             // A symbol flipped against its stored rotation stays
                                                             // flipped. Example: with target 0.5 and a rotation
                                                             // of SymbolRotation + π, the result is 0.5 + π,
                                                             // normalized.
-                                                            var flag4 = Math.Cos(br.Rotation - symbolRotation) < 0.0;
+                                                            var flippedSymbol = Math.Cos(br.Rotation - symbolRotation) < 0.0;
                                                             br.UpgradeOpen();
-                                                            br.Rotation = DrawingMath.NormalizeAngle(state.thickness + (flag4 ? Math.PI : 0.0));
+                                                            br.Rotation = DrawingMath.NormalizeAngle(state.thickness + (flippedSymbol ? Math.PI : 0.0));
                                                             vruRecord.SymbolRotation = state.thickness;
                                                         }
                                                         // The record is written and counted even when only
@@ -138,7 +138,7 @@ public partial class Commands
                                                     }
                                                 }
                                             }
-                                            else if (str1 == StringTable.aPH() || str1 == StringTable.aPh() || str1 == StringTable.aPI())
+                                            else if (kind == StringTable.aPH() || kind == StringTable.aPh() || kind == StringTable.aPI())
                                             {
                                                 if (!IsAxisAligned(br.Rotation, state.thickness))
                                                 {
@@ -147,21 +147,21 @@ public partial class Commands
                                                     ++blocks;
                                                 }
                                             }
-                                            else if ((str1 == StringTable.aoz() || str1 == StringTable.aPi()) && !IsAxisAligned(br.Rotation, state.thickness))
+                                            else if ((kind == StringTable.aoz() || kind == StringTable.aPi()) && !IsAxisAligned(br.Rotation, state.thickness))
                                             {
-                                                Point3d point3d;
+                                                Point3d pivot;
                                                 // These labels turn about the position of their
                                                 // linked block reference. Without a live linked
                                                 // block, they turn about their own position.
-                                                switch (objectId1.IsNull || objectId1.IsErased ? (DBObject)null : tr.GetObject(objectId1, OpenMode.ForRead)) {
+                                                switch (linkId.IsNull || linkId.IsErased ? (DBObject)null : tr.GetObject(linkId, OpenMode.ForRead)) {
                                                     case BlockReference linked:
-                                                        point3d = linked.Position;
+                                                        pivot = linked.Position;
                                                         break;
                                                     default:
-                                                        point3d = br.Position;
+                                                        pivot = br.Position;
                                                         break;
                                                 }
-                                                var position = point3d;
+                                                var position = pivot;
                                                 br.UpgradeOpen();
                                                 br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, position));
                                                 ++blocks;
@@ -169,7 +169,7 @@ public partial class Commands
                                         }
                                         break;
                                     case DBText dbText:
-                                        if (str1 == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, state.thickness))
+                                        if (kind == StringTable.aPJ() && !IsAxisAligned(dbText.Rotation, state.thickness))
                                         {
                                             dbText.UpgradeOpen();
                                             // The text is turned about its alignment point (its
@@ -201,63 +201,63 @@ public partial class Commands
                                             }
                                         }
                                         break;
-                                    case MText mtext1:
-                                        if (str1 == StringTable.aPj())
+                                    case MText mtext:
+                                        if (kind == StringTable.aPj())
                                         {
                                             // The cable polyline is the linked object. A missing,
                                             // erased or non-polyline link gives null, and the text
                                             // is then turned to the plain target.
-                                            var polyline = !objectId1.IsNull && !objectId1.IsErased ? tr.GetObject(objectId1, OpenMode.ForRead) as Polyline : null;
+                                            var polyline = !linkId.IsNull && !linkId.IsErased ? tr.GetObject(linkId, OpenMode.ForRead) as Polyline : null;
                                             Point3d location;
                                             // GeometricExtents can throw. The insertion point then
                                             // stands in as the centre.
                                             try
                                             {
-                                                var extents3d = ((Entity) mtext1).GeometricExtents;
-                                                location = extents3d.MinPoint + (extents3d.MaxPoint - extents3d.MinPoint) / 2.0;
+                                                var extents = ((Entity) mtext).GeometricExtents;
+                                                location = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
                                             }
                                             catch
                                             {
-                                                location = mtext1.Location;
+                                                location = mtext.Location;
                                             }
                                             // The centre is projected onto the polyline at the
                                             // polyline's own elevation, ignoring the text's Z.
                                             var pt = polyline == null
                                                 ? location
                                                 : ((Curve) polyline).GetClosestPointTo(new Point3d(location.X, location.Y, polyline.Elevation), false);
-                                            var th1 = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, settings) : state.thickness;
+                                            var textAngle = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, settings) : state.thickness;
                                             // Unlike IsAxisAligned, this test needs the same
-                                            // direction, so a text lying at th1 + π is still
+                                            // direction, so a text lying at textAngle + π is still
                                             // turned.
-                                            if (!(Math.Abs(Math.Sin(DrawingMath.GetTextAngle(mtext1) - th1)) < 9.9999999999999995E-07 && Math.Cos(DrawingMath.GetTextAngle(mtext1) - th1) > 0.0))
+                                            if (!(Math.Abs(Math.Sin(DrawingMath.GetTextAngle(mtext) - textAngle)) < 9.9999999999999995E-07 && Math.Cos(DrawingMath.GetTextAngle(mtext) - textAngle) > 0.0))
                                             {
-                                                ((Entity) mtext1).UpgradeOpen();
+                                                ((Entity) mtext).UpgradeOpen();
                                                 if (polyline != null)
                                                 {
                                                     // With a polyline, the text is anchored at its
-                                                    // middle and placed by TkPlace at angle th1.
-                                                    mtext1.Attachment = AttachmentPoint.MiddleCenter;
-                                                    mtext1.Location = CableLayout.TkPlace(polyline, pt, mtext1.Text, state.thickness, settings, mtext1.TextHeight, th1);
+                                                    // middle and placed by TkPlace at angle textAngle.
+                                                    mtext.Attachment = AttachmentPoint.MiddleCenter;
+                                                    mtext.Location = CableLayout.TkPlace(polyline, pt, mtext.Text, state.thickness, settings, mtext.TextHeight, textAngle);
                                                 }
-                                                DrawingMath.SetTextAngle(mtext1, th1);
+                                                DrawingMath.SetTextAngle(mtext, textAngle);
                                                 // The record is rewritten with the same tag and
                                                 // link. It keeps the GetString191 value and stores
-                                                // th1 in invariant culture, so it reads back the
+                                                // textAngle in invariant culture, so it reads back the
                                                 // same on any locale.
-                                                NzStore.Write(tr, (DBObject) mtext1, StringTable.aPj(),
+                                                NzStore.Write(tr, (DBObject) mtext, StringTable.aPj(),
                                                     new System.Collections.Generic.Dictionary<string, string>
                                                     {
                                                         [StringTable.GetString191()] = dictionary.GetValueOrDefault<string, string>(StringTable.GetString191()) ?? StringTable.GetString30(),
-                                                        [StringTable.aPK()] = th1.ToString(StringTable.Qm(), (IFormatProvider) CultureInfo.InvariantCulture)
-                                                    }, objectId1);
+                                                        [StringTable.aPK()] = textAngle.ToString(StringTable.Qm(), (IFormatProvider) CultureInfo.InvariantCulture)
+                                                    }, linkId);
                                                 ++texts;
                                             }
                                         }
-                                        else if (str1 == StringTable.ph())
+                                        else if (kind == StringTable.ph())
                                         {
                                             // d is brought into (−π, π]. Example: 5.0 becomes 5.0
                                             // − 2π ≈ −1.28.
-                                            var d = DrawingMath.GetTextAngle(mtext1) - state.thickness;
+                                            var d = DrawingMath.GetTextAngle(mtext) - state.thickness;
                                             while (d > Math.PI)
                                                 d -= 2.0 * Math.PI;
                                             while (d <= -Math.PI)
@@ -271,34 +271,34 @@ public partial class Commands
                                             // flipped.
                                             if (d > 1.5707963277948966 || d <= -1.5707963257948965)
                                             {
-                                                Point3d point3d;
+                                                Point3d center;
                                                 try
                                                 {
-                                                    var extents3d = ((Entity) mtext1).GeometricExtents;
-                                                    point3d = extents3d.MinPoint + (extents3d.MaxPoint - extents3d.MinPoint) / 2.0;
+                                                    var extents = ((Entity) mtext).GeometricExtents;
+                                                    center = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
                                                 }
                                                 catch
                                                 {
-                                                    point3d = mtext1.Location;
+                                                    center = mtext.Location;
                                                 }
-                                                ((Entity) mtext1).UpgradeOpen();
-                                                ((Entity) mtext1).TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, point3d));
+                                                ((Entity) mtext).UpgradeOpen();
+                                                ((Entity) mtext).TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, center));
                                                 ++flipped;
                                             }
                                         }
-                                        else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext1), state.thickness))
+                                        else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext), state.thickness))
                                         {
-                                            ((Entity) mtext1).UpgradeOpen();
+                                            ((Entity) mtext).UpgradeOpen();
                                             // Any other tagged MText is set straight to the target
                                             // angle.
-                                            DrawingMath.SetTextAngle(mtext1, state.thickness);
+                                            DrawingMath.SetTextAngle(mtext, state.thickness);
                                             ++texts;
                                         }
                                         break;
                                     case Dimension dimension:
                                         // Only ph-tagged line angular dimensions are touched, and
                                         // only their text rotation changes.
-                                        if (str1 == StringTable.ph() && dimension is LineAngularDimension2 && !IsAxisAligned(dimension.TextRotation, state.thickness))
+                                        if (kind == StringTable.ph() && dimension is LineAngularDimension2 && !IsAxisAligned(dimension.TextRotation, state.thickness))
                                         {
                                             dimension.UpgradeOpen();
                                             dimension.TextRotation = state.thickness;
@@ -314,8 +314,8 @@ public partial class Commands
         }
         finally {
             // The enumerator is disposed even when a transform throws.
-            if (enumerator1 != null)
-                enumerator1.Dispose();
+            if (idEnumerator != null)
+                idEnumerator.Dispose();
         }
         // The empty message differs between a selection and the whole drawing.
         if (leaders + blocks + flipped + texts == 0)
@@ -326,18 +326,18 @@ public partial class Commands
         }
         // Counts are listed as leaders, blocks, texts, then flipped texts. Zero counts are left
         // out.
-        var list = new System.Collections.Generic.List<string>();
-        string str2;
+        var parts = new System.Collections.Generic.List<string>();
+        string message;
         if (leaders > 0)
-            list.Add($"{StringTable.aPl()}{leaders}");
+            parts.Add($"{StringTable.aPl()}{leaders}");
         if (blocks > 0)
-            list.Add($"{StringTable.aPM()}{blocks}");
+            parts.Add($"{StringTable.aPM()}{blocks}");
         if (texts > 0)
-            list.Add($"{StringTable.aPm()}{texts}");
+            parts.Add($"{StringTable.aPm()}{texts}");
         if (flipped > 0)
-            list.Add($"{StringTable.aPN()}{flipped}");
-        str2 = StringTable.aPn() + string.Join(StringTable.GetString223(), (System.Collections.Generic.IEnumerable<string>)list) + StringTable.aPO();
-        return str2;
+            parts.Add($"{StringTable.aPN()}{flipped}");
+        message = StringTable.aPn() + string.Join(StringTable.GetString223(), (System.Collections.Generic.IEnumerable<string>)parts) + StringTable.aPO();
+        return message;
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ public partial class Commands
         var chosenHandles = new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
         var direct = 0;
         var linkedCount = 0;
-        var list = new System.Collections.Generic.List<ObjectId>();
+        var layouts = new System.Collections.Generic.List<ObjectId>();
         // Only layout records (model space and sheets) are scanned, so entities inside block
         // definitions keep their records.
         foreach (
@@ -365,55 +365,55 @@ public partial class Commands
         {
             var blockTableRecord = (BlockTableRecord) tr.GetObject(objectId, OpenMode.ForRead);
             if (blockTableRecord.IsLayout)
-                list.Add(objectId);
+                layouts.Add(objectId);
         }
         using (SymbolEdits.Program()) {
-            foreach (var current1 in list)
+            foreach (var layoutId in layouts)
             {
-                foreach (ObjectId current2 in (BlockTableRecord) tr.GetObject(current1, OpenMode.ForRead))
+                foreach (ObjectId entityId in (BlockTableRecord) tr.GetObject(layoutId, OpenMode.ForRead))
                 {
-                    if (!current2.IsErased && tr.GetObject(current2, OpenMode.ForRead) is { ExtensionDictionary: var nr1 } dbObject1 && !nr1.IsNull)
+                    if (!entityId.IsErased && tr.GetObject(entityId, OpenMode.ForRead) is { ExtensionDictionary: var extDictId } dbObject && !extDictId.IsNull)
                     {
-                        var dictionary1 = NzStore.Read(tr, dbObject1);
-                        if (dictionary1 != null)
+                        var dictionary = NzStore.Read(tr, dbObject);
+                        if (dictionary != null)
                         {
-                            // flag is set when the record goes for the object's own sake, either
+                            // chosenDirectly is set when the record goes for the object's own sake, either
                             // because all were asked for or because it was chosen.
-                            var flag = all || chosenSet.Contains(current2);
+                            var chosenDirectly = all || chosenSet.Contains(entityId);
                             var linked = false;
-                            if (!flag)
+                            if (!chosenDirectly)
                             {
                                 // A linked object qualifies only when its type is in this list.
                                 // Other types keep their records even when their link target is
                                 // chosen.
-                                linked = chosenSet.Contains(NzStore.ReadLink(tr, dbObject1));
+                                linked = chosenSet.Contains(NzStore.ReadLink(tr, dbObject));
                                 if (linked)
                                 {
-                                    var a = dictionary1.GetValueOrDefault<string, string>(StringTable.Nw());
-                                    linked = a != null &&
-                                             (a == StringTable.aoz() || a == StringTable.aoZ() || a == StringTable.GetString67() ||
-                                              a == StringTable.aPa() || a == StringTable.aPP() || a == StringTable.aPA() ||
-                                              a == StringTable.Wq() || a == StringTable.WQ());
+                                    var kind = dictionary.GetValueOrDefault<string, string>(StringTable.Nw());
+                                    linked = kind != null &&
+                                             (kind == StringTable.aoz() || kind == StringTable.aoZ() || kind == StringTable.GetString67() ||
+                                              kind == StringTable.aPa() || kind == StringTable.aPP() || kind == StringTable.aPA() ||
+                                              kind == StringTable.Wq() || kind == StringTable.WQ());
                                 }
                                 // As in RotateLabels, a ph-tagged object also qualifies when its
                                 // stored handle text names a chosen object.
                                 linked = linked ||
-                                         dictionary1.GetValueOrDefault<string, string>(StringTable.Nw()) == StringTable.ph() &&
-                                         chosenHandles.Contains(dictionary1.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30());
+                                         dictionary.GetValueOrDefault<string, string>(StringTable.Nw()) == StringTable.ph() &&
+                                         chosenHandles.Contains(dictionary.GetValueOrDefault<string, string>(StringTable.Text1033()) ?? StringTable.GetString30());
                             }
-                            if (flag || linked)
+                            if (chosenDirectly || linked)
                             {
-                                var str = (DBDictionary) tr.GetObject(dbObject1.ExtensionDictionary, OpenMode.ForWrite);
-                                if (str.Contains(StringTable.Qu()))
+                                var extDict = (DBDictionary) tr.GetObject(dbObject.ExtensionDictionary, OpenMode.ForWrite);
+                                if (extDict.Contains(StringTable.Qu()))
                                 {
                                     // The stored object is erased before its entry is removed from
                                     // the extension dictionary. An object with a record but no Qu
                                     // entry is not counted.
-                                    tr.GetObject(str.GetAt(StringTable.Qu()), OpenMode.ForWrite).Erase();
-                                    str.Remove(StringTable.Qu());
+                                    tr.GetObject(extDict.GetAt(StringTable.Qu()), OpenMode.ForWrite).Erase();
+                                    extDict.Remove(StringTable.Qu());
                                     // Direct and linked removals are counted separately for the
                                     // message.
-                                    if (flag)
+                                    if (chosenDirectly)
                                         ++direct;
                                     else
                                         ++linkedCount;
@@ -426,12 +426,12 @@ public partial class Commands
         }
         if (direct + linkedCount == 0)
             return StringTable.aPp();
-        var str1 = $"{StringTable.aPQ()}{direct + linkedCount}";
+        var totalText = $"{StringTable.aPQ()}{direct + linkedCount}";
         // The split is shown only when some linked records were removed.
-        var str3 = linkedCount <= 0
+        var splitText = linkedCount <= 0
             ? StringTable.GetString30()
             : $"{StringTable.aPq()}{direct}{StringTable.aPR()}{linkedCount}{StringTable.dd()}";
-        return str1 + str3 + StringTable.aPr();
+        return totalText + splitText + StringTable.aPr();
     }
 
     // Собирает тексты всех блоков чертежа: тексты, выноски, ячейки таблиц и атрибуты.
@@ -439,27 +439,27 @@ public partial class Commands
     {
         TextCollector collector;
         collector.list = new System.Collections.Generic.List<string>();
-        foreach (ObjectId objectId1 in (SymbolTable) tr.GetObject(db.BlockTableId, OpenMode.ForRead))
+        foreach (ObjectId btrId in (SymbolTable) tr.GetObject(db.BlockTableId, OpenMode.ForRead))
         {
-            var blockTableRecord = (BlockTableRecord) tr.GetObject(objectId1, OpenMode.ForRead);
+            var blockTableRecord = (BlockTableRecord) tr.GetObject(btrId, OpenMode.ForRead);
             // Xref blocks and their dependent records are skipped. All other blocks, layouts
             // included, are scanned, so text nested in a block definition is reached through the
             // definition itself.
             if (!blockTableRecord.IsFromExternalReference && !((SymbolTableRecord) blockTableRecord).IsDependent)
             {
-                foreach (ObjectId objectId2 in blockTableRecord)
+                foreach (ObjectId entityId in blockTableRecord)
                 {
-                    if (!objectId2.IsErased)
+                    if (!entityId.IsErased)
                     {
                         // The location is the block name, a separator, then the entity handle.
-                        var str = $"{((SymbolTableRecord) blockTableRecord).Name}{StringTable.Text775()}{objectId2.Handle}";
-                        switch (tr.GetObject(objectId2, OpenMode.ForRead))
+                        var location = $"{((SymbolTableRecord) blockTableRecord).Name}{StringTable.Text775()}{entityId.Handle}";
+                        switch (tr.GetObject(entityId, OpenMode.ForRead))
                         {
                             case MText mtext:
-                                AddUnsafeCharWarning(str, mtext.Text, collector.list);
+                                AddUnsafeCharWarning(location, mtext.Text, collector.list);
                                 continue;
                             case DBText dbText:
-                                AddUnsafeCharWarning(str, dbText.TextString, collector.list);
+                                AddUnsafeCharWarning(location, dbText.TextString, collector.list);
                                 continue;
                             case MLeader mleader:
                                 // Leaders with block content are skipped. A null MText passes null
@@ -468,7 +468,7 @@ public partial class Commands
                                     continue;
                                 using (var mtext = mleader.MText)
                                 {
-                                    AddUnsafeCharWarning(str, mtext?.Text, collector.list);
+                                    AddUnsafeCharWarning(location, mtext?.Text, collector.list);
                                     continue;
                                 }
                             case Table table:
@@ -478,7 +478,7 @@ public partial class Commands
                                     {
                                         // Each cell gets its own location with row and column,
                                         // both counted from 0.
-                                        AddUnsafeCharWarning($"{str}{StringTable.aPS()}{row}{StringTable.GetString149()}{column}",
+                                        AddUnsafeCharWarning($"{location}{StringTable.aPS()}{row}{StringTable.GetString149()}{column}",
                                             table.Cells[row, column].TextString, collector.list);
                                     }
                                 }
@@ -486,12 +486,12 @@ public partial class Commands
                             case BlockReference blockReference:
                                 foreach (ObjectId attId in blockReference.AttributeCollection)
                                 {
-                                    if (tr.GetObject(attId, OpenMode.ForRead) is AttributeReference attr0)
+                                    if (tr.GetObject(attId, OpenMode.ForRead) is AttributeReference attr)
                                     {
                                         // All attributes of one block reference share one location
                                         // string.
-                                        AddUnsafeCharWarning(str + StringTable.aPs(),
-                                            attr0.IsMTextAttribute ? attr0.MTextAttribute.Text : attr0.TextString, collector.list);
+                                        AddUnsafeCharWarning(location + StringTable.aPs(),
+                                            attr.IsMTextAttribute ? attr.MTextAttribute.Text : attr.TextString, collector.list);
                                     }
                                 }
                                 continue;
