@@ -120,9 +120,9 @@ public partial class Commands
             string.Join(StringTable.ListSeparator(), gaps));
         if (plan != null)
         {
-            VruRecord? v1 = DistributionBoard.Read(tr, line.EndId);
-            VruRecord? v2 = DistributionBoard.Read(tr, line.StartId);
-            int slots = v1 != null ? CableLayout.GetLinesAtVru(plan, v1.Id).Count : 0;
+            VruRecord? endVru = DistributionBoard.Read(tr, line.EndId);
+            VruRecord? startVru = DistributionBoard.Read(tr, line.StartId);
+            int slots = endVru != null ? CableLayout.GetLinesAtVru(plan, endVru.Id).Count : 0;
             int auto = 0;
             // The automatic slot matters only when two or more lines meet at the end board.
             // VruInput is zeroed so the slot is computed as if unassigned, then restored.
@@ -134,10 +134,10 @@ public partial class Commands
                 line.VruInput = keep;
             }
 
-            string other = v2 != null && CableLayout.GetLinesAtVru(plan, v2.Id).Count >= 2
-                ? CableLayout.DescribePhasing(plan, v2) : StringTable.GetString30();
-            wnd.AddVruRows(slots, auto, other, v1 != null ? DistributionBoard.Title(v1) : StringTable.GetString30(),
-                v2 != null ? DistributionBoard.Title(v2) : StringTable.GetString30());
+            string other = startVru != null && CableLayout.GetLinesAtVru(plan, startVru.Id).Count >= 2
+                ? CableLayout.DescribePhasing(plan, startVru) : StringTable.GetString30();
+            wnd.AddVruRows(slots, auto, other, endVru != null ? DistributionBoard.Title(endVru) : StringTable.GetString30(),
+                startVru != null ? DistributionBoard.Title(startVru) : StringTable.GetString30());
         }
 
         // The window edits the record in place, so the old values are captured before it opens.
@@ -154,10 +154,10 @@ public partial class Commands
         {
             // Warnings are collected only when the board input, its source or the cable text
             // changed.
-            string? vru = CollectWarnings(db, null, cableChanged);
-            if (vru != null)
+            string? warnings = CollectWarnings(db, null, cableChanged);
+            if (warnings != null)
             {
-                App.Message(vru);
+                App.Message(warnings);
             }
         }
 
@@ -195,20 +195,20 @@ public partial class Commands
     {
         using Transaction tr = db.TransactionManager.StartTransaction();
         KlPlan plan = CableLayout.Plan(db, tr, settings);
-        foreach (TrenchRecord n1 in CableLayout.AllTrenches(db, tr, settings).Where(t => t.Pins.ContainsKey(pinnedId)))
+        foreach (TrenchRecord trench in CableLayout.AllTrenches(db, tr, settings).Where(t => t.Pins.ContainsKey(pinnedId)))
         {
-            TrenchRecord? tp2 = CableLayout.ReadTrench(tr, n1.Id);
-            if (tp2 == null)
+            TrenchRecord? freshTrench = CableLayout.ReadTrench(tr, trench.Id);
+            if (freshTrench == null)
             {
                 continue;
             }
 
             // The slot comes from the freshly read trench. If it no longer pins pinnedId, the plan's
             // slot is used, and addedId gets the same slot as pinnedId.
-            int slot = tp2.Pins.TryGetValue(pinnedId, out int s) ? s : plan.SlotOf(CableLayout.HandleOf(n1.Id), CableLayout.HandleOf(pinnedId));
-            tp2.Pins[pinnedId] = slot;
-            tp2.Pins[addedId] = slot;
-            CableLayout.WriteTrench(tr, tp2, false);
+            int slot = freshTrench.Pins.TryGetValue(pinnedId, out int s) ? s : plan.SlotOf(CableLayout.HandleOf(trench.Id), CableLayout.HandleOf(pinnedId));
+            freshTrench.Pins[pinnedId] = slot;
+            freshTrench.Pins[addedId] = slot;
+            CableLayout.WriteTrench(tr, freshTrench, false);
         }
 
         tr.Commit();
@@ -231,14 +231,14 @@ public partial class Commands
         double f = settings.MetersPerUnit ?? 1;
         // Norm distances that are unset or non-positive fall back to 1 m and 0.5 m for cramped
         // conditions.
-        double hc = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
-        double hc2 = norms.ReserveBetweenTrenchesCrampedM > 0 ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
+        double normalDist = norms.ReserveBetweenTrenchesM > 0 ? norms.ReserveBetweenTrenchesM : 1;
+        double crampedDist = norms.ReserveBetweenTrenchesCrampedM > 0 ? norms.ReserveBetweenTrenchesCrampedM : 0.5;
         // Stretches of the line (drawing units along it) that run closer than m metres to its
         // reserve, sampled every 0.25 m; the 5 m at either end, where the pair meets anyway, are
         // skipped and stretches under 1 m are dropped.
         List<(double aLo, double aHi)> NearSamples(double m) =>
             KlStack.Near(pl, pp, settings.ToUnits(m), settings.ToUnits(0.25), settings.ToUnits(1), settings.ToUnits(5));
-        List<(double aLo, double aHi)> bespokeSegs = NearSamples(hc);
+        List<(double aLo, double aHi)> bespokeSegs = NearSamples(normalDist);
         // Obstacles are trenches that pin neither the line nor its reserve.
         List<TrenchRecord> obstacles = CableLayout.AllTrenches(db, tr, settings).Where(t => !t.Pins.ContainsKey(line.Id) && !t.Pins.ContainsKey(pair.Id)).ToList();
         if (bespokeSegs.Count == 0 && obstacles.Count == 0)
@@ -259,8 +259,8 @@ public partial class Commands
                 SyncDrawingLayers(db, settings);
             }
 
-            KlPlan p4 = CableLayout.Plan(db, tr, settings);
-            string label = CableLayout.BuildPairLabel(p4, p4.Line(line.Id) ?? line, p4.Line(pair.Id) ?? pair, settings)
+            KlPlan plan = CableLayout.Plan(db, tr, settings);
+            string label = CableLayout.BuildPairLabel(plan, plan.Line(line.Id) ?? line, plan.Line(pair.Id) ?? pair, settings)
                 ?? line.Name + StringTable.PairSeparator() + pair.Name + StringTable.PairFallbackSuffix();
             App.Message(StringTable.ReserveMessagePrefix()
                 + (fullStack ? line.Name + StringTable.StackBetween() + pair.Name + StringTable.StackSuffix() : StringTable.GetString30()) + label);
@@ -269,24 +269,24 @@ public partial class Commands
         }
 
         // Required length in metres: ranges (0,10) and (20,25) with f = 1 give 15.
-        double need2 = bespokeSegs.Sum(s => s.aHi - s.aLo) * f;
+        double nearLengthM = bespokeSegs.Sum(s => s.aHi - s.aLo) * f;
         double tightest = bespokeSegs.Count > 0
             ? KlStack.MinDistance(pl, pp, bespokeSegs, settings.ToUnits(0.25)) * f : 0;
         // Under 0.05 m the lines are reported as touching. A NaN distance fails the comparison and
         // takes the first branch.
-        string ws = bespokeSegs.Count == 0
+        string nearText = bespokeSegs.Count == 0
             ? StringTable.GetString30()
             : (!(tightest < 0.05)
-                ? StringTable.SegmentsPrefix() + App.Num(hc, StringTable.UnitSuffix()) + StringTable.SegmentsLength() + App.Num(need2, StringTable.GetString342())
+                ? StringTable.SegmentsPrefix() + App.Num(normalDist, StringTable.UnitSuffix()) + StringTable.SegmentsLength() + App.Num(nearLengthM, StringTable.GetString342())
                   + StringTable.SegmentsTightest() + App.Num(tightest, StringTable.TightUnit()) + StringTable.SegmentsSuffix()
                 : StringTable.TouchPrefix() + line.Name + StringTable.TouchBetween() + pair.Name + StringTable.TouchLength()
-                  + App.Num(need2, StringTable.GetString342()) + StringTable.CloseSuffix());
+                  + App.Num(nearLengthM, StringTable.GetString342()) + StringTable.CloseSuffix());
         string names = string.Join(StringTable.GetString223(), obstacles.Select(t => t.Name));
         string crossing = obstacles.Count == 0
             ? StringTable.GetString30()
             : StringTable.CrossingPrefix() + names;
         string question = StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name + StringTable.QuestionIntro()
-            + string.Join(StringTable.ListSeparator(), new[] { ws, crossing }.Where(x => x.Length > 0))
+            + string.Join(StringTable.ListSeparator(), new[] { nearText, crossing }.Where(x => x.Length > 0))
             + StringTable.LineBreak()
             + (CableLayout.PairCatI(line, pair) ? StringTable.CategoryOneNote() : StringTable.GetString30())
             + CableLayout.ReserveBasis(CableLayout.PairCatI(line, pair))
@@ -304,10 +304,10 @@ public partial class Commands
         List<(double d, KlLineRecord? l)> results = new();
         // The normal distance is tried first, then the cramped one; each found cable becomes its
         // own option.
-        foreach (double d in new[] { hc, hc2 })
+        foreach (double d in new[] { normalDist, crampedDist })
         {
             KlLineRecord? nearCable = FindBestMatchingLine(db, tr, line, pair, pl, pp,
-                bespokeSegs.Count > 0 ? bespokeSegs : NearSamples(hc + 0.5), d, settings);
+                bespokeSegs.Count > 0 ? bespokeSegs : NearSamples(normalDist + 0.5), d, settings);
             if (nearCable != null)
             {
                 results.Add((d, nearCable));
@@ -316,26 +316,26 @@ public partial class Commands
 
         // Option codes: 0 cancel, 1 move by the norm, 2 cramped distance, 3 keep together, 5
         // through the input, 10 + i the i-th found cable.
-        List<(string, int)> ms = new();
-        ms.Add((StringTable.KeepTogetherPrefix() + line.Name + StringTable.KeepTogetherBetween() + pair.Name + StringTable.KeepTogetherSuffix(), 3));
+        List<(string, int)> options = new();
+        options.Add((StringTable.KeepTogetherPrefix() + line.Name + StringTable.KeepTogetherBetween() + pair.Name + StringTable.KeepTogetherSuffix(), 3));
         for (int i = 0; i < results.Count; i++)
         {
-            ms.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveToCable() + results[i].l!.Name
+            options.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveToCable() + results[i].l!.Name
                 + DescribeTrenchForLine(db, tr, settings, results[i].l!.Id) + StringTable.AtDistance()
                 + App.Num(results[i].d, StringTable.UnitSuffix()) + StringTable.PartSeparator() + pair.Name, 10 + i));
         }
 
-        ms.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveApartBy() + App.Num(hc, StringTable.UnitSuffix())
+        options.Add((StringTable.MoveOptionPrefix() + line.Name + StringTable.MoveApartBy() + App.Num(normalDist, StringTable.UnitSuffix())
                 + StringTable.PartSeparator() + pair.Name, 1));
-        ms.Add((StringTable.CrampedPrefix() + App.Num(hc2, StringTable.UnitSuffix()) + StringTable.CrampedSuffix(), 2));
+        options.Add((StringTable.CrampedPrefix() + App.Num(crampedDist, StringTable.UnitSuffix()) + StringTable.CrampedSuffix(), 2));
         bool throughInputOffer =
             !CableLayout.PairCatI(line, pair) && obstacles.Count == 0;
         if (throughInputOffer)
         {
-            ms.Add((StringTable.ThroughInputPrefix() + pair.Name + StringTable.ThroughInputSuffix(), 5));
+            options.Add((StringTable.ThroughInputPrefix() + pair.Name + StringTable.ThroughInputSuffix(), 5));
         }
 
-        ms.Add((StringTable.CancelOption(), 0));
+        options.Add((StringTable.CancelOption(), 0));
         int? choice;
         // A preset choice bypasses the dialog. Console runs pick 0, which cancels.
         if (presetChoice != null)
@@ -349,7 +349,7 @@ public partial class Commands
         else
         {
             choice = ChooseOption(StringTable.ReserveTitle(),
-                question, StringTable.CancelLabel(), ms, null);
+                question, StringTable.CancelLabel(), options, null);
         }
 
         if (choice == 3)
@@ -357,8 +357,8 @@ public partial class Commands
             CableLayout.WriteLine(tr, line);
             string fence = DescribeLeadRun(db, settings, new List<ObjectId> { pair.Id, line.Id }, pair.Id);
             SyncDrawingLayers(db, settings);
-            KlPlan p5 = CableLayout.Plan(db, tr, settings);
-            string label = CableLayout.BuildPairLabel(p5, p5.Line(line.Id) ?? line, p5.Line(pair.Id) ?? pair, settings) ?? fence;
+            KlPlan plan = CableLayout.Plan(db, tr, settings);
+            string label = CableLayout.BuildPairLabel(plan, plan.Line(line.Id) ?? line, plan.Line(pair.Id) ?? pair, settings) ?? fence;
             App.Message(StringTable.ReserveMessagePrefix() + label);
             LastReserveNote = label;
             return true;
@@ -367,10 +367,10 @@ public partial class Commands
         // Code 5 is honoured only when it was offered.
         if (choice == 5 && throughInputOffer)
         {
-            string line5 = DescribeLineConnection(db, settings, pair.Id, line.Id, true, 1);
+            string connection = DescribeLineConnection(db, settings, pair.Id, line.Id, true, 1);
             ReassignTrenchPins(db, settings, line.Id, pair.Id);
             App.Message(StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name +
-                        StringTable.ThroughInputDone() + line5);
+                        StringTable.ThroughInputDone() + connection);
             return true;
         }
 
@@ -382,11 +382,11 @@ public partial class Commands
         }
 
         KlLineRecord? near = choice >= 10 ? results[choice.Value - 10].l : null;
-        double hcs = choice == 1 ? hc : choice == 2 ? hc2 : results[choice.Value - 10].d;
+        double chosenDist = choice == 1 ? normalDist : choice == 2 ? crampedDist : results[choice.Value - 10].d;
         // The last argument shrinks as the distance grows but never drops below 0.5 m: 1 m gives
         // 3.5 m, 4.5 m gives 0.5 m.
         List<(double aLo, double aHi)> nearSegs = KlStack.Near(pl, pp,
-            settings.ToUnits(hcs - 0.01), settings.ToUnits(0.25), settings.ToUnits(0.5), settings.ToUnits(Math.Max(0.5, 5 - hcs - 0.5)));
+            settings.ToUnits(chosenDist - 0.01), settings.ToUnits(0.25), settings.ToUnits(0.5), settings.ToUnits(Math.Max(0.5, 5 - chosenDist - 0.5)));
         Point3d? target = null;
         if (near != null && tr.GetObject(near.Id, OpenMode.ForRead) is Polyline npl)
         {
@@ -397,21 +397,21 @@ public partial class Commands
         }
 
         int moved = nearSegs.Count > 0
-            ? KlStack.MoveApart(db, tr, pl, pp, nearSegs, hcs, settings, out _, target)
+            ? KlStack.MoveApart(db, tr, pl, pp, nearSegs, chosenDist, settings, out _, target)
             : 0;
-        List<string> boundCat2 = new();
+        List<string> trenchNotes = new();
         foreach (TrenchRecord t in obstacles)
         {
             // The line leaves every obstacle trench first. Messages from that step and from the
             // rebuild are gathered into one report.
-            CableLayout.RemoveMembers(db, tr, t, new[] { line.Id }, boundCat2, null);
+            CableLayout.RemoveMembers(db, tr, t, new[] { line.Id }, trenchNotes, null);
         }
 
-        boundCat2.AddRange(CableLayout.RebuildTrenches(db, tr, settings, new HashSet<ObjectId> { line.Id, pair.Id }));
-        if (boundCat2.Count > 0)
+        trenchNotes.AddRange(CableLayout.RebuildTrenches(db, tr, settings, new HashSet<ObjectId> { line.Id, pair.Id }));
+        if (trenchNotes.Count > 0)
         {
             App.Message(StringTable.ReserveMessagePrefix()
-                + string.Join(StringTable.ListSeparator(), boundCat2) + StringTable.GetString203());
+                + string.Join(StringTable.ListSeparator(), trenchNotes) + StringTable.GetString203());
         }
 
         if (near != null)
@@ -426,13 +426,13 @@ public partial class Commands
         string reason = moved > 0
             ? StringTable.MovedPrefix() + moved + StringTable.GetString223() + line.Name + StringTable.MovedSide()
               + DescribeSide(pl, pp) + StringTable.MovedFrom() + pair.Name + StringTable.MovedBy()
-              + App.Num(hcs, StringTable.UnitSuffix()) + StringTable.CloseSuffix()
-            : StringTable.NotMovedPrefix() + App.Num(hcs, StringTable.UnitSuffix()) + StringTable.NotMovedSuffix();
-        string ans2 = StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name + StringTable.MessageSeparator() + reason;
-        string more2 = obstacles.Count > 0
+              + App.Num(chosenDist, StringTable.UnitSuffix()) + StringTable.CloseSuffix()
+            : StringTable.NotMovedPrefix() + App.Num(chosenDist, StringTable.UnitSuffix()) + StringTable.NotMovedSuffix();
+        string message = StringTable.ReservePrefix() + line.Name + StringTable.PairSeparator() + pair.Name + StringTable.MessageSeparator() + reason;
+        string obstaclesNote = obstacles.Count > 0
             ? StringTable.ListSeparator() + line.Name + StringTable.ObstaclesNote() + names + StringTable.GetString203()
             : StringTable.GetString203();
-        App.Message(ans2 + more2);
+        App.Message(message + obstaclesNote);
         // True when something was moved or when obstacle trenches were involved.
         return moved > 0 || obstacles.Count > 0;
     }
