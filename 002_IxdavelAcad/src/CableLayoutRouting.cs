@@ -51,16 +51,16 @@ public static partial class CableLayout
         var pipe = new ObjectIdCollection();
         foreach (ObjectId id in ms)
         {
-            var n = id.ObjectClass.DxfName;
-            if (n == StringTable.CrB())
+            var dxfName = id.ObjectClass.DxfName;
+            if (dxfName == StringTable.CrB())
             {
                 if (NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == StringTable.Crb()) trench.Add(id);
             }
-            else if (n == StringTable.fn())
+            else if (dxfName == StringTable.fn())
             {
                 if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br && Labels.IsLeader(tr, br)) branch.Add(id);
             }
-            else if (n == StringTable.awb()
+            else if (dxfName == StringTable.awb()
                 && NzStore.Kind(tr, tr.GetObject(id, OpenMode.ForRead)) == StringTable.aPj()) pipe.Add(id);
         }
         var dot = (DrawOrderTable)tr.GetObject(ms.DrawOrderTableId, OpenMode.ForWrite);
@@ -121,11 +121,11 @@ public static partial class CableLayout
             if (drawnLabels.Any(o => BoxesOverlap(o, box)))
             {
                 // Szukanie wolnego miejsca wzdłuż trasy, naprzemiennie w obie strony.
-                var sg = Math.Max(height * 0.5, 1e-6);
+                var step = Math.Max(height * 0.5, 1e-6);
                 // This is half of an estimated label width (0.75 of the height per character);
                 // candidates must keep half of it inside minX..maxX, so with height 2 and 8
                 // characters the centre stays 3 units from each limit.
-                var ham = 0.75 * height * Math.Max(1, label.Length) / 2.0;
+                var halfWidth = 0.75 * height * Math.Max(1, label.Length) / 2.0;
                 // Steps go out by half the height, first forward then back, so with height 2 the
                 // tries are dist+1, dist-1, dist+2 and so on, at most 200 each way.
                 for (var n = 1; n <= 200; n++)
@@ -133,8 +133,8 @@ public static partial class CableLayout
                     var done = false;
                     foreach (var sign in new[] { 1, -1 })
                     {
-                        var cand = dist + sign * n * sg;
-                        if (cand < minX + ham * 0.5 || cand > maxX - ham * 0.5) continue;
+                        var cand = dist + sign * n * step;
+                        if (cand < minX + halfWidth * 0.5 || cand > maxX - halfWidth * 0.5) continue;
                         var r = RouteBoxCorners(pl, cand, label, new Vector3d(), settings, height, viewAngle, segs);
                         if (drawnLabels.Any(o => BoxesOverlap(o, r))) continue;
                         firstAt = cand;
@@ -144,7 +144,7 @@ public static partial class CableLayout
                     }
                     // The search also stops once both directions have passed the allowed range,
                     // because no later step can be accepted.
-                    if (done || dist + n * sg > maxX && dist - n * sg < minX) break;
+                    if (done || dist + n * step > maxX && dist - n * step < minX) break;
                 }
                 if (drawnLabels.Any(o => BoxesOverlap(o, box)))
                 {
@@ -213,19 +213,19 @@ public static partial class CableLayout
         var len = pl.Length;
         var lo = Math.Max(0, Math.Min(len, Math.Min(d1, d2)));
         var hi = Math.Max(0, Math.Min(len, Math.Max(d1, d2)));
-        var v1 = ParameterAtDistance(pl, lo);
-        var v2 = ParameterAtDistance(pl, hi);
+        var loParam = ParameterAtDistance(pl, lo);
+        var hiParam = ParameterAtDistance(pl, hi);
         var n = pl.NumberOfVertices - 1;
         // The small epsilon keeps a distance that falls exactly on a vertex from being floored to
         // the segment before it.
-        var s1 = Math.Min((int)Math.Floor(v1 + 1e-9), n);
+        var loSeg = Math.Min((int)Math.Floor(loParam + 1e-9), n);
         var list = new List<(Point2d, double)>
         {
-            (PointAtDistance(pl, lo), s1 < n ? TaperedTangent(pl.GetBulgeAt(s1), Math.Min(s1 + 1, v2) - v1) : 0.0),
+            (PointAtDistance(pl, lo), loSeg < n ? TaperedTangent(pl.GetBulgeAt(loSeg), Math.Min(loSeg + 1, hiParam) - loParam) : 0.0),
         };
-        for (var i = s1 + 1; i < v2 - 1e-9 && i <= n; i++)
+        for (var i = loSeg + 1; i < hiParam - 1e-9 && i <= n; i++)
         {
-            list.Add((pl.GetPoint2dAt(i), i < n ? TaperedTangent(pl.GetBulgeAt(i), Math.Min(i + 1, v2) - i) : 0.0));
+            list.Add((pl.GetPoint2dAt(i), i < n ? TaperedTangent(pl.GetBulgeAt(i), Math.Min(i + 1, hiParam) - i) : 0.0));
         }
         list.Add((PointAtDistance(pl, hi), 0.0));
         if (d2 >= d1) return list;
@@ -304,17 +304,17 @@ public static partial class CableLayout
         var result = Ixdavel.Core.Kl.RouteGeometry.SnapToLead(SampleVertices(lead, mpu), SampleVertices(line, mpu), AxisTolM, SnapMergeM);
         if (result == null) return null;
         line.UpgradeOpen();
-        double fs = 0;
+        double savedWidth = 0;
         // ConstantWidth throws when widths vary, so the width then falls back to 0.
-        try { fs = line.ConstantWidth; } catch { }
-        var start0 = line.NumberOfVertices;
+        try { savedWidth = line.ConstantWidth; } catch { }
+        var oldCount = line.NumberOfVertices;
         // New vertices are added after the old ones and the old ones are removed next, because a
         // polyline cannot briefly have fewer than two vertices.
         for (var i = 0; i < result.Verts.Count; i++)
-            line.AddVertexAt(start0 + i,
+            line.AddVertexAt(oldCount + i,
                 new Point2d(result.Verts[i].Item1.X / mpu, result.Verts[i].Item1.Y / mpu),
-                result.Verts[i].Item2, fs, fs);
-        for (var j = 0; j < start0; j++) line.RemoveVertexAt(0);
+                result.Verts[i].Item2, savedWidth, savedWidth);
+        for (var j = 0; j < oldCount; j++) line.RemoveVertexAt(0);
         return result;
     }
 
