@@ -20,7 +20,7 @@ public static class KlTrenchErase
       Pending = new();
 
    public const string Title = "Стёрта траншея с кабелями";
-   internal static void TrackPendingObject(Database e, DBObject f, bool g)
+   internal static void TrackPendingObject(Database db, DBObject obj, bool erased)
    {
       // полилиния слоя траншей: стёртая встаёт в очередь, восстановленная из неё снимается
       try
@@ -28,11 +28,11 @@ public static class KlTrenchErase
          // Only polylines on the trench layer are tracked, and the layer name is compared
          // case-insensitively. Any exception is swallowed so that tracking never breaks the
          // caller.
-         if (f is Polyline ob && string.Equals(ob.Layer, StringTable.agj(), System.StringComparison.OrdinalIgnoreCase))
+         if (obj is Polyline pl && string.Equals(pl.Layer, StringTable.agj(), System.StringComparison.OrdinalIgnoreCase))
          {
             // Duplicate erase notifications for the same (db, id) pair add only one entry.
-            if (g) { if (!Pending.Exists(p => p.db == e && p.id == f.ObjectId)) Pending.Add((e, f.ObjectId)); }
-            else Pending.RemoveAll(p => p.db == e && p.id == f.ObjectId);
+            if (erased) { if (!Pending.Exists(p => p.db == db && p.id == obj.ObjectId)) Pending.Add((db, obj.ObjectId)); }
+            else Pending.RemoveAll(p => p.db == db && p.id == obj.ObjectId);
          }
       }
       catch
@@ -43,25 +43,25 @@ public static class KlTrenchErase
    /// <summary>
    /// Забирает из очереди стёртые траншеи этого чертежа
    /// </summary>
-   internal static System.Collections.Generic.List<ObjectId> TakePendingIds(Database e)
+   internal static System.Collections.Generic.List<ObjectId> TakePendingIds(Database db)
    {
       // Entries for other databases stay queued. Entries for this one are removed even if
       // processing them later fails.
-      System.Collections.Generic.List<ObjectId> ids = Pending.Where(p => p.db == e).Select(p => p.id).ToList();
-      Pending.RemoveAll(p => p.db == e);
+      System.Collections.Generic.List<ObjectId> ids = Pending.Where(p => p.db == db).Select(p => p.id).ToList();
+      Pending.RemoveAll(p => p.db == db);
       return ids;
    }
 
    // данные траншеи из её словаря расширения; объект читается и стёртым
-   private static System.Collections.Generic.Dictionary<string, string> ReadStoredData(Transaction e, ObjectId f)
+   private static System.Collections.Generic.Dictionary<string, string> ReadStoredData(Transaction tr, ObjectId id)
    {
       // Passing openErased true lets this read the data of a trench that is already erased. It
       // returns null when the extension dictionary or its record is missing.
-      DBObject dBObject = e.GetObject(f, OpenMode.ForRead, true);
+      DBObject dBObject = tr.GetObject(id, OpenMode.ForRead, true);
       if (dBObject.ExtensionDictionary.IsNull) return null;
-      DBDictionary dBDictionary = (DBDictionary)e.GetObject(dBObject.ExtensionDictionary, OpenMode.ForRead, true);
-      if (!dBDictionary.Contains(StringTable.Qu())) return null;
-      Xrecord xrecord = e.GetObject(dBDictionary.GetAt(StringTable.Qu()), OpenMode.ForRead, true) as Xrecord;
+      DBDictionary extDict = (DBDictionary)tr.GetObject(dBObject.ExtensionDictionary, OpenMode.ForRead, true);
+      if (!extDict.Contains(StringTable.Qu())) return null;
+      Xrecord xrecord = tr.GetObject(extDict.GetAt(StringTable.Qu()), OpenMode.ForRead, true) as Xrecord;
       if (xrecord == null) return null;
       return NzStore.Parse(xrecord);
    }
@@ -77,10 +77,10 @@ public static class KlTrenchErase
    /// </summary>
    public static System.Collections.Generic.List<(string Label, int Icon)> Actions =>
    [(StringTable.Cyv(), Return), (StringTable.CyW(), Keep)];
-   internal static int AskRestore(string e, string f)
+   internal static int AskRestore(string title, string text)
    {
       // Closing the dialog without a choice counts as Return, so the trench is restored.
-      return Ui.Dialogs.Buttons(e, f, Actions) ?? Return;
+      return Ui.Dialogs.Buttons(title, text, Actions) ?? Return;
    }
 
    /// <summary>
@@ -88,173 +88,173 @@ public static class KlTrenchErase
    /// иначе стирание пишется в журнал, а метки и надписи переносятся на кабели. Возвращает строки сообщений
    /// </summary>
    internal static System.Collections.Generic.List<string> RestoreErasedTrenches(
-      Database e, ProjectSettings f, System.Collections.Generic.IEnumerable<ObjectId> g, System.Func<string, string, int> h)
+      Database db, ProjectSettings settings, System.Collections.Generic.IEnumerable<ObjectId> ids, System.Func<string, string, int> ask)
    {
-      List<string> list = new List<string>();
-      foreach (ObjectId item in g)
+      List<string> messages = new List<string>();
+      foreach (ObjectId trenchId in ids)
       {
-         if (!item.IsNull && item.IsErased)
+         if (!trenchId.IsNull && trenchId.IsErased)
          {
-            string prefsDir;
+            string trenchName;
             // Takes the handle while the trench is erased. It names the trench in the log and
             // matches marks and labels to it.
-            string handle = CableLayout.HandleOf(item);
-            System.Collections.Generic.List<string> nums;
-            using (Transaction transaction = e.TransactionManager.StartTransaction())
+            string handle = CableLayout.HandleOf(trenchId);
+            System.Collections.Generic.List<string> cableNames;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-               System.Collections.Generic.Dictionary<string, string> dictionary = ReadStoredData(transaction, item);
+               System.Collections.Generic.Dictionary<string, string> dictionary = ReadStoredData(tr, trenchId);
                // Skips the trench when it has no stored data or is not the expected kind. The
                // transaction is still committed before moving on.
-               if (dictionary?.GetValueOrDefault(StringTable.Nw()) != StringTable.Bzr()) { transaction.Commit(); continue; }
-               prefsDir = dictionary.GetValueOrDefault(StringTable.lm()) ?? StringTable.GetString30();
+               if (dictionary?.GetValueOrDefault(StringTable.Nw()) != StringTable.Bzr()) { tr.Commit(); continue; }
+               trenchName = dictionary.GetValueOrDefault(StringTable.lm()) ?? StringTable.GetString30();
                // Keeps only cables that still resolve and are not erased, and sorts their names in
                // natural order. For example, 2 comes before 10.
-               nums = (dictionary.GetValueOrDefault(StringTable.Cpp()) ?? StringTable.GetString30()).Split(',',
-                  StringSplitOptions.RemoveEmptyEntries).Select(s => CableLayout.HandleToId(e, s)).Where(i => !i.IsNull && !i.IsErased)
-                  .Select(i => CableLayout.ReadLine(transaction, i)?.Name).Where(n => n != null).OrderBy(n => n, NaturalComparer.Instance).ToList();
-               transaction.Commit();
+               cableNames = (dictionary.GetValueOrDefault(StringTable.Cpp()) ?? StringTable.GetString30()).Split(',',
+                  StringSplitOptions.RemoveEmptyEntries).Select(s => CableLayout.HandleToId(db, s)).Where(i => !i.IsNull && !i.IsErased)
+                  .Select(i => CableLayout.ReadLine(tr, i)?.Name).Where(n => n != null).OrderBy(n => n, NaturalComparer.Instance).ToList();
+               tr.Commit();
             }
             // A trench with no live cables left is neither asked about nor logged.
-            if (nums.Count == 0) continue;
-            if (h(StringTable.Cyw(), Text(prefsDir, nums)) == Return)
+            if (cableNames.Count == 0) continue;
+            if (ask(StringTable.Cyw(), Text(trenchName, cableNames)) == Return)
             {
                // траншея возвращается из стёртых
-               using (Transaction transaction2 = e.TransactionManager.StartTransaction())
+               using (Transaction tr = db.TransactionManager.StartTransaction())
                {
                   // Passing false to Erase un-erases the object. The object must be opened with
                   // openErased true, or the erased trench could not be opened.
-                  transaction2.GetObject(item, OpenMode.ForWrite, true).Erase(false);
-                  transaction2.Commit();
-                  list.Add($"{StringTable.TY()}{prefsDir}{StringTable.CyX()}{string.Join(StringTable.GetString223(), nums)}{StringTable.dd()}");
+                  tr.GetObject(trenchId, OpenMode.ForWrite, true).Erase(false);
+                  tr.Commit();
+                  messages.Add($"{StringTable.TY()}{trenchName}{StringTable.CyX()}{string.Join(StringTable.GetString223(), cableNames)}{StringTable.dd()}");
                }
                continue;
             }
             // The log record is written before RebindMarks moves the marks. The record must
             // capture each mark's trench binding while it still points at this handle.
-            using (Transaction transaction3 = e.TransactionManager.StartTransaction())
+            using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                // The record and the rebinding share one transaction, so either both are saved or
                // neither is.
-               WriteErasedRecord(e, transaction3, handle, prefsDir, nums, f);
-               RebindMarks(e, transaction3, item, handle);
-               transaction3.Commit();
+               WriteErasedRecord(db, tr, handle, trenchName, cableNames, settings);
+               RebindMarks(db, tr, trenchId, handle);
+               tr.Commit();
             }
-            list.Add($"{StringTable.TY()}{prefsDir}{StringTable.Cyx()}{string.Join(StringTable.GetString223(), nums)}{StringTable.CyY()}");
+            messages.Add($"{StringTable.TY()}{trenchName}{StringTable.Cyx()}{string.Join(StringTable.GetString223(), cableNames)}{StringTable.CyY()}");
          }
       }
-      return list;
+      return messages;
    }
    // запись стёртой траншеи в журнал именованного словаря; дозапись — в конец
-   private static void WriteErasedRecord(Database e, Transaction f, string g, string h, System.Collections.Generic.List<string> i, ProjectSettings j)
+   private static void WriteErasedRecord(Database db, Transaction tr, string handle, string trenchName, System.Collections.Generic.List<string> cableNames, ProjectSettings settings)
    {
       // в записи — метки траншеи и её MText-надписи с положением и поворотом
-      System.Collections.Generic.IEnumerable<string> enumerable =
-         CableLayout.ReadTkMarks(e, f).Where(d => d.TrenchId == g).Select(d => $"{d.Number.ToString(CultureInfo.InvariantCulture)}{StringTable.alZ()}{d.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{d.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
-      System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-      foreach (ObjectId item in (BlockTableRecord)f.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(e), OpenMode.ForRead))
+      System.Collections.Generic.IEnumerable<string> markTexts =
+         CableLayout.ReadTkMarks(db, tr).Where(d => d.TrenchId == handle).Select(d => $"{d.Number.ToString(CultureInfo.InvariantCulture)}{StringTable.alZ()}{d.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{d.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
+      System.Collections.Generic.List<string> labelTexts = new System.Collections.Generic.List<string>();
+      foreach (ObjectId entityId in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
       {
          // Only live model-space MText is checked, with a cheap DXF-name filter before the object
          // is opened.
-         if (!item.IsErased && !(item.ObjectClass.DxfName != StringTable.awb()) && f.GetObject(item, OpenMode.ForRead) is MText mText)
+         if (!entityId.IsErased && !(entityId.ObjectClass.DxfName != StringTable.awb()) && tr.GetObject(entityId, OpenMode.ForRead) is MText mText)
          {
-            System.Collections.Generic.Dictionary<string, string> dictionary = NzStore.Read(f, mText);
+            System.Collections.Generic.Dictionary<string, string> dictionary = NzStore.Read(tr, mText);
             if (dictionary?.GetValueOrDefault(StringTable.Nw()) != StringTable.aPj()) continue;
             // A label belongs to this trench when its binding value starts with the handle
             // followed by the separator.
-            if (!(dictionary.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30()).StartsWith(g + StringTable.eu(), StringComparison.Ordinal)) continue;
-            list.Add($"{mText.Text.Trim()}{StringTable.alZ()}{mText.Location.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{mText.Location.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{mText.Rotation.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
+            if (!(dictionary.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30()).StartsWith(handle + StringTable.eu(), StringComparison.Ordinal)) continue;
+            labelTexts.Add($"{mText.Text.Trim()}{StringTable.alZ()}{mText.Location.X.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{mText.Location.Y.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}{StringTable.eu()}{mText.Rotation.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)}");
          }
       }
       // The entry joins the time, the handle, the trench name, the cable names, the marks and the
       // labels with fixed separators. Numbers use the invariant culture so the text reads the same
       // on any locale.
-      string value = string.Join(StringTable.GetString150(), [DateTime.Now.ToString(StringTable.GetString198(), CultureInfo.InvariantCulture), g, h, string.Join(StringTable.GetString149(), i), $"{StringTable.Cyy()}{string.Join(StringTable.GetString149(), enumerable)}", $"{StringTable.CyZ()}{string.Join(StringTable.GetString149(), list)}"]);
-      DBDictionary dBDictionary = (DBDictionary)f.GetObject(e.NamedObjectsDictionaryId, OpenMode.ForRead);
+      string entry = string.Join(StringTable.GetString150(), [DateTime.Now.ToString(StringTable.GetString198(), CultureInfo.InvariantCulture), handle, trenchName, string.Join(StringTable.GetString149(), cableNames), $"{StringTable.Cyy()}{string.Join(StringTable.GetString149(), markTexts)}", $"{StringTable.CyZ()}{string.Join(StringTable.GetString149(), labelTexts)}"]);
+      DBDictionary namedDict = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
       using ResultBuffer resultBuffer = new ResultBuffer();
       // из прежнего журнала остаются последние 49 записей
-      if (dBDictionary.Contains(StringTable.Cyz()) && f.GetObject(dBDictionary.GetAt(StringTable.Cyz()), OpenMode.ForRead) is Xrecord xrecord)
+      if (namedDict.Contains(StringTable.Cyz()) && tr.GetObject(namedDict.GetAt(StringTable.Cyz()), OpenMode.ForRead) is Xrecord xrecord)
       {
-         using (ResultBuffer resultBuffer2 = xrecord.Data)
+         using (ResultBuffer oldData = xrecord.Data)
          {
-            TypedValue[] array = resultBuffer2?.AsArray() ?? [];
+            TypedValue[] oldEntries = oldData?.AsArray() ?? [];
             // Keeps at most 49 old entries, so with the new one the log holds 50. For example, 60
             // stored entries give Skip(11), and entries 12 to 60 are kept.
-            foreach (TypedValue item in array.Skip(System.Math.Max(0, array.Length - 49)))
+            foreach (TypedValue oldEntry in oldEntries.Skip(System.Math.Max(0, oldEntries.Length - 49)))
             {
-               resultBuffer.Add(item);
+               resultBuffer.Add(oldEntry);
             }
          }
       }
-      resultBuffer.Add(new TypedValue(1, value));
+      resultBuffer.Add(new TypedValue(1, entry));
       // The existing record is overwritten in place. Otherwise the named dictionary is upgraded to
       // write and a new Xrecord is registered in this transaction.
-      if (dBDictionary.Contains(StringTable.Cyz()))
+      if (namedDict.Contains(StringTable.Cyz()))
       {
-         ((Xrecord)f.GetObject(dBDictionary.GetAt(StringTable.Cyz()), OpenMode.ForWrite)).Data = resultBuffer;
+         ((Xrecord)tr.GetObject(namedDict.GetAt(StringTable.Cyz()), OpenMode.ForWrite)).Data = resultBuffer;
          return;
       }
-      ((DBObject)dBDictionary).UpgradeOpen();
-      Xrecord xrecord2 = new Xrecord
+      ((DBObject)namedDict).UpgradeOpen();
+      Xrecord logRecord = new Xrecord
       {
          Data = resultBuffer
       };
-      dBDictionary.SetAt(StringTable.Cyz(), xrecord2);
-      f.AddNewlyCreatedDBObject(xrecord2, true);
+      namedDict.SetAt(StringTable.Cyz(), logRecord);
+      tr.AddNewlyCreatedDBObject(logRecord, true);
    }
-   private static void RebindMarks(Database e, Transaction f, ObjectId g, string h)
+   private static void RebindMarks(Database db, Transaction tr, ObjectId trenchId, string handle)
    {
       // метки стёртой траншеи переходят на ближайшую живую полилинию её кабелей
-      System.Collections.Generic.List<(ObjectId, Polyline)> lines = (ReadStoredData(f, g)?.GetValueOrDefault(StringTable.Cpp()) ?? StringTable.GetString30()).Split(',', StringSplitOptions.RemoveEmptyEntries)
-         .Select(i => CableLayout.HandleToId(e, i)).Where(i => !i.IsNull && !i.IsErased && f.GetObject(i, OpenMode.ForRead) is Polyline).Select(i => (i, (Polyline)f.GetObject(i, OpenMode.ForRead))).ToList();
+      System.Collections.Generic.List<(ObjectId, Polyline)> lines = (ReadStoredData(tr, trenchId)?.GetValueOrDefault(StringTable.Cpp()) ?? StringTable.GetString30()).Split(',', StringSplitOptions.RemoveEmptyEntries)
+         .Select(i => CableLayout.HandleToId(db, i)).Where(i => !i.IsNull && !i.IsErased && tr.GetObject(i, OpenMode.ForRead) is Polyline).Select(i => (i, (Polyline)tr.GetObject(i, OpenMode.ForRead))).ToList();
       if (lines.Count == 0) return;
       // Tolerance of half a meter in drawing units. With MetersPerUnit 0.001, tol is 500 units.
       // When the setting is absent, one unit counts as one meter.
-      double tol = 0.5 / (ProjectSettings.Load(e).MetersPerUnit ?? 1.0);
-      System.Collections.Generic.List<CableLayout.ExistingTkMark> fib = CableLayout.ReadTkMarks(e, f);
-      bool flag = false;
-      foreach (CableLayout.ExistingTkMark item in fib.Where(d => d.TrenchId == h))
+      double tol = 0.5 / (ProjectSettings.Load(db).MetersPerUnit ?? 1.0);
+      System.Collections.Generic.List<CableLayout.ExistingTkMark> marks = CableLayout.ReadTkMarks(db, tr);
+      bool anyMoved = false;
+      foreach (CableLayout.ExistingTkMark mark in marks.Where(d => d.TrenchId == handle))
       {
-         ObjectId? objectId = NearestPl(item.X, item.Y);
-         if (objectId.HasValue)
+         ObjectId? nearestLine = NearestPl(mark.X, mark.Y);
+         if (nearestLine.HasValue)
          {
-            ObjectId value = objectId.Value;
+            ObjectId lineId = nearestLine.Value;
             // The mark is rebound to the cable line's handle, and its slot resets to 0.
-            item.TrenchId = StringTable.Cfi() + CableLayout.HandleOf(value);
-            item.Slot = 0;
-            flag = true;
+            mark.TrenchId = StringTable.Cfi() + CableLayout.HandleOf(lineId);
+            mark.Slot = 0;
+            anyMoved = true;
          }
       }
       // Pin records are rewritten only when at least one mark was moved.
-      if (flag)
+      if (anyMoved)
       {
-         CableLayout.WritePinRecords(e, f, fib);
+         CableLayout.WritePinRecords(db, tr, marks);
       }
       // MText-надписи траншеи привязываются к ближайшей живой полилинии по позиции из Xdata, Xdata перезаписывается
-      double metersPerUnit = ProjectSettings.Load(e).MetersPerUnit ?? 1.0;
-      foreach (ObjectId item2 in (BlockTableRecord)f.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(e), OpenMode.ForRead))
+      double metersPerUnit = ProjectSettings.Load(db).MetersPerUnit ?? 1.0;
+      foreach (ObjectId entityId in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
       {
-         if (!item2.IsErased && !(item2.ObjectClass.DxfName != StringTable.awb()) && f.GetObject(item2, OpenMode.ForRead) is MText mText)
+         if (!entityId.IsErased && !(entityId.ObjectClass.DxfName != StringTable.awb()) && tr.GetObject(entityId, OpenMode.ForRead) is MText mText)
          {
-            System.Collections.Generic.Dictionary<string, string> dictionary = NzStore.Read(f, mText);
-            string text = dictionary?.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30();
-            if (dictionary?.GetValueOrDefault(StringTable.Nw()) != StringTable.aPj() || !text.StartsWith(string.Concat(h, StringTable.eu()), StringComparison.Ordinal)) continue;
+            System.Collections.Generic.Dictionary<string, string> dictionary = NzStore.Read(tr, mText);
+            string binding = dictionary?.GetValueOrDefault(StringTable.GetString191()) ?? StringTable.GetString30();
+            if (dictionary?.GetValueOrDefault(StringTable.Nw()) != StringTable.aPj() || !binding.StartsWith(string.Concat(handle, StringTable.eu()), StringComparison.Ordinal)) continue;
             // Rebinding needs exactly three fields: the owner, then X and Y. A label that fails to
             // parse is left unchanged.
-            string[] array = text.Split(';');
-            if (array.Length == 3 && double.TryParse(array[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double num) && double.TryParse(array[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double num2))
+            string[] fields = binding.Split(';');
+            if (fields.Length == 3 && double.TryParse(fields[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double xM) && double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double yM))
             {
                // Positions in the label's Xdata are stored in meters, so they are divided by
                // MetersPerUnit to get drawing coordinates before the search.
-               ObjectId? objectId = NearestPl(num / metersPerUnit, num2 / metersPerUnit);
-               if (objectId.HasValue)
+               ObjectId? nearestLine = NearestPl(xM / metersPerUnit, yM / metersPerUnit);
+               if (nearestLine.HasValue)
                {
-                  ObjectId value = objectId.Value;
+                  ObjectId lineId = nearestLine.Value;
                   // Two keys are dropped before writing, and the binding is rebuilt with the new
                   // handle while the original coordinate text is kept.
                   dictionary.Remove(StringTable.WR());
                   dictionary.Remove(StringTable.Nw());
-                  dictionary[StringTable.GetString191()] = $"{StringTable.Cfi()}{CableLayout.HandleOf(value)}{StringTable.eu()}{array[1]}{StringTable.eu()}{array[2]}";
-                  NzStore.Write(f, mText, StringTable.aPj(), dictionary, value);
+                  dictionary[StringTable.GetString191()] = $"{StringTable.Cfi()}{CableLayout.HandleOf(lineId)}{StringTable.eu()}{fields[1]}{StringTable.eu()}{fields[2]}";
+                  NzStore.Write(tr, mText, StringTable.aPj(), dictionary, lineId);
                }
             }
          }
@@ -265,22 +265,22 @@ public static class KlTrenchErase
       // through to null.
       ObjectId? NearestPl(double px, double py)
       {
-         (ObjectId objectId, double distance) valueTuple = (from c in lines
+         (ObjectId objectId, double distance) best = (from c in lines
                                                             select (objectId: c.Item1, distance: c.Item2.GetClosestPointTo(new Point3d(px, py, c.Item2.Elevation), false).DistanceTo(new Point3d(px, py, c.Item2.Elevation))) into c
                                                             where c.distance <= tol
                                                             orderby c.distance
                                                             select c).FirstOrDefault();
-         if (!valueTuple.objectId.IsNull)
+         if (!best.objectId.IsNull)
          {
-            return valueTuple.objectId;
+            return best.objectId;
          }
          return null;
       }
    }
-   internal static System.Collections.Generic.List<string> ReadTrenchLog(Database e, Transaction f)
+   internal static System.Collections.Generic.List<string> ReadTrenchLog(Database db, Transaction tr)
    {
-      DBDictionary dBDictionary = (DBDictionary)f.GetObject(e.NamedObjectsDictionaryId, OpenMode.ForRead);
-      if (dBDictionary.Contains(StringTable.Cyz()) && f.GetObject(dBDictionary.GetAt(StringTable.Cyz()), OpenMode.ForRead) is Xrecord xrecord)
+      DBDictionary namedDict = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
+      if (namedDict.Contains(StringTable.Cyz()) && tr.GetObject(namedDict.GetAt(StringTable.Cyz()), OpenMode.ForRead) is Xrecord xrecord)
       {
          using ResultBuffer resultBuffer = xrecord.Data;
          // Only string entries are returned. Entries of other types are ignored.
