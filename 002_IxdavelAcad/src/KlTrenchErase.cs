@@ -266,10 +266,10 @@ public static class KlTrenchErase
       ObjectId? NearestPl(double px, double py)
       {
          (ObjectId objectId, double distance) best = (from c in lines
-                                                            select (objectId: c.Item1, distance: c.Item2.GetClosestPointTo(new Point3d(px, py, c.Item2.Elevation), false).DistanceTo(new Point3d(px, py, c.Item2.Elevation))) into c
-                                                            where c.distance <= tol
-                                                            orderby c.distance
-                                                            select c).FirstOrDefault();
+                                                      select (objectId: c.Item1, distance: c.Item2.GetClosestPointTo(new Point3d(px, py, c.Item2.Elevation), false).DistanceTo(new Point3d(px, py, c.Item2.Elevation))) into c
+                                                      where c.distance <= tol
+                                                      orderby c.distance
+                                                      select c).FirstOrDefault();
          if (!best.objectId.IsNull)
          {
             return best.objectId;
