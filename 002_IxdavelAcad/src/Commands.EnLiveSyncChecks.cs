@@ -42,43 +42,43 @@ public partial class Commands
     double totalW;
     // The line is committed in its own transaction first, so PlaceAndAssignPhases and the later
     // transaction read it from the database.
-    using (Transaction na0 = db.TransactionManager.StartTransaction())
+    using (Transaction tr = db.TransactionManager.StartTransaction())
     {
-        VruRecord n09 = DistributionBoard.All(db, na0).First(DelegateCache.Instance.IsVruNamedB);
+        VruRecord vru = DistributionBoard.All(db, tr).First(DelegateCache.Instance.IsVruNamedB);
         // The offset is (-120, 40) m, so the line is sqrt(120² + 40²) = sqrt(16000) ≈ 126.49 m
         // long. The expected count at line 73 depends on this value.
-        lineId = CreateLine(db, na0, new[] { n09.Position, n09.Position + new Vector3d(-settings.ToUnits(120), settings.ToUnits(40), 0) }, settings, out Polyline _, out List<string> _).Id;
-        na0.Commit();
+        lineId = CreateLine(db, tr, new[] { vru.Position, vru.Position + new Vector3d(-settings.ToUnits(120), settings.ToUnits(40), 0) }, settings, out Polyline _, out List<string> _).Id;
+        tr.Commit();
     }
 
-    (int seq, double[] nft) = PlaceAndAssignPhases(db, settings, lineId, poleSpec, 30, false, false);
-    int poleCount = seq;
-    double[] placedW = nft;
-    using (Transaction na1 = db.TransactionManager.StartTransaction())
+    (int placedCount, double[] placedLoads) = PlaceAndAssignPhases(db, settings, lineId, poleSpec, 30, false, false);
+    int poleCount = placedCount;
+    double[] placedW = placedLoads;
+    using (Transaction tr2 = db.TransactionManager.StartTransaction())
     {
-        var n07 = PoleLayout.PolesOn(na1, CableLayout.ReadLine(na1, lineId), PoleLayout.AllPoles(db, na1), settings);
-        phases = string.Join("/", n07.Select(DelegateCache.Instance.FirstOfPair));
-        totalW = n07.Sum(DelegateCache.Instance.CountNonServiceChildren);
+        var polesOnLine = PoleLayout.PolesOn(tr2, CableLayout.ReadLine(tr2, lineId), PoleLayout.AllPoles(db, tr2), settings);
+        phases = string.Join("/", polesOnLine.Select(DelegateCache.Instance.FirstOfPair));
+        totalW = polesOnLine.Sum(DelegateCache.Instance.CountNonServiceChildren);
         // Indexing [1] needs at least two poles on the line; fewer throws.
-        EnPoleRecord pole = n07[1].Item1;
+        EnPoleRecord pole = polesOnLine[1].Item1;
         pole.Phase = "А";
         pole.PhaseLock = true;
-        PoleLayout.Update(db, na1, pole);
+        PoleLayout.Update(db, tr2, pole);
         // The line is read again after Update so assignment runs against the locked pole as
         // stored.
-        PoleLayout.AssignPhases(db, na1, CableLayout.ReadLine(na1, lineId), settings);
+        PoleLayout.AssignPhases(db, tr2, CableLayout.ReadLine(tr2, lineId), settings);
         // The pole is read back by id, so the check sees the stored phase rather than the
         // in-memory record.
-        phaseKept = PoleLayout.ReadPole(na1, pole.Id).Phase == "А";
+        phaseKept = PoleLayout.ReadPole(tr2, pole.Id).Phase == "А";
         // Poles and line are erased in the same committed transaction, so the drawing ends without
         // them.
-        foreach ((EnPoleRecord, double) n07x in n07)
+        foreach ((EnPoleRecord, double) entry in polesOnLine)
         {
-            na1.GetObject(n07x.Item1.Id, OpenMode.ForWrite).Erase();
+            tr2.GetObject(entry.Item1.Id, OpenMode.ForWrite).Erase();
         }
 
-        na1.GetObject(lineId, OpenMode.ForWrite).Erase();
-        na1.Commit();
+        tr2.GetObject(lineId, OpenMode.ForWrite).Erase();
+        tr2.Commit();
     }
 
     SyncProject(db, settings);
@@ -96,11 +96,11 @@ public partial class Commands
     {
     LinkedEntityFinder finder = new LinkedEntityFinder();
     finder.db = db;
-    ProjectSettings n04 = ProjectSettings.Load(finder.db);
+    ProjectSettings settings = ProjectSettings.Load(finder.db);
     finder.HasRun = false;
     bool busy;
     bool pending;
-    bool? n03 = SelectionWatch.CommandActiveOverride;
+    bool? savedOverride = SelectionWatch.CommandActiveOverride;
     try
     {
         // With the override cleared, IsCommandBusy reports the real state. The deferred action
@@ -117,76 +117,76 @@ public partial class Commands
     finally
     {
         // Restored in finally so a throw above cannot leave the shared override in its test value.
-        SelectionWatch.CommandActiveOverride = n03;
+        SelectionWatch.CommandActiveOverride = savedOverride;
     }
 
     check(busy && pending && finder.HasRun && !SelectionWatch.PendingKeys.Contains("!0NZ_DIAG"),
         $"scanning={busy} pending={pending} ran={finder.HasRun}");
     LiveSync.SyncImpliedSelection(Doc);
-    ObjectId n195;
-    ObjectId n191;
-    ObjectId n194;
-    ObjectId n198;
-    Point3d n193;
-    Point3d n197;
+    ObjectId lampId;
+    ObjectId poleId;
+    ObjectId lampLabelBefore;
+    ObjectId poleLabelBefore;
+    Point3d lampPos;
+    Point3d polePos;
     // Links are captured before the moves, so line 156 can check that sync kept the same linked
     // entities.
-    Transaction n01 = finder.db.TransactionManager.StartTransaction();
+    Transaction tr = finder.db.TransactionManager.StartTransaction();
     try
     {
-        EnOutLampRecord n196 = EnOut.All(finder.db, n01, null).First();
-        n195 = n196.Id;
-        n193 = n196.Position;
-        n194 = finder.FindLinkedEntity(n01, n195);
-        EnPoleRecord n192 = PoleLayout.AllPoles(finder.db, n01).First(DelegateCache.Instance.IsNumberMatch);
-        n191 = n192.Id;
-        n197 = n192.Position;
-        n198 = finder.FindLinkedEntity(n01, n191);
-        ((BlockReference)n01.GetObject(n195, OpenMode.ForWrite)).Position = n193 + new Vector3d(n04.ToUnits(3), 0, 0);
-        n196.Label = "PASS-0";
-        EnOut.Update(n01, n196);
-        ((BlockReference)n01.GetObject(n191, OpenMode.ForWrite)).Position = n197 + new Vector3d(n04.ToUnits(2), 0, 0);
-        n01.Commit();
+        EnOutLampRecord lamp = EnOut.All(finder.db, tr, null).First();
+        lampId = lamp.Id;
+        lampPos = lamp.Position;
+        lampLabelBefore = finder.FindLinkedEntity(tr, lampId);
+        EnPoleRecord pole = PoleLayout.AllPoles(finder.db, tr).First(DelegateCache.Instance.IsNumberMatch);
+        poleId = pole.Id;
+        polePos = pole.Position;
+        poleLabelBefore = finder.FindLinkedEntity(tr, poleId);
+        ((BlockReference)tr.GetObject(lampId, OpenMode.ForWrite)).Position = lampPos + new Vector3d(settings.ToUnits(3), 0, 0);
+        lamp.Label = "PASS-0";
+        EnOut.Update(tr, lamp);
+        ((BlockReference)tr.GetObject(poleId, OpenMode.ForWrite)).Position = polePos + new Vector3d(settings.ToUnits(2), 0, 0);
+        tr.Commit();
     }
     finally
     {
-        n01?.Dispose();
+        tr?.Dispose();
     }
 
     // The sync must run before the second read so the labels can follow the moved lamp and pole.
-    SyncProject(finder.db, n04);
-    using (Transaction n00 = finder.db.TransactionManager.StartTransaction())
+    SyncProject(finder.db, settings);
+    using (Transaction tr2 = finder.db.TransactionManager.StartTransaction())
     {
-        ObjectId n187 = finder.FindLinkedEntity(n00, n195);
-        ObjectId n188 = finder.FindLinkedEntity(n00, n191);
-        string n189 = "";
-        if (!n187.IsNull)
+        ObjectId lampLabelAfter = finder.FindLinkedEntity(tr2, lampId);
+        ObjectId poleLabelAfter = finder.FindLinkedEntity(tr2, poleId);
+        string labelText = "";
+        if (!lampLabelAfter.IsNull)
         {
-            foreach (ObjectId n19A in ((BlockReference)n00.GetObject(n187, OpenMode.ForRead)).AttributeCollection)
+            foreach (ObjectId attId in ((BlockReference)tr2.GetObject(lampLabelAfter, OpenMode.ForRead)).AttributeCollection)
             {
-                AttributeReference n19B =
-                    n00.GetObject(n19A, OpenMode.ForRead) as AttributeReference;
+                AttributeReference att =
+                    tr2.GetObject(attId, OpenMode.ForRead) as AttributeReference;
                 // The first attribute with non-blank text counts as the label text.
-                if (n19B != null && n19B.TextString.Trim().Length > 0)
+                if (att != null && att.TextString.Trim().Length > 0)
                 {
-                    n189 = n19B.TextString.Trim();
+                    labelText = att.TextString.Trim();
                     break;
                 }
             }
         }
 
-        Point3d? n19d = Labels.GetTipPoint((BlockReference)n00.GetObject(n187, OpenMode.ForRead));
-        Point3d n19f = ((BlockReference)n00.GetObject(n195, OpenMode.ForRead)).Position;
+        Point3d? tip = Labels.GetTipPoint((BlockReference)tr2.GetObject(lampLabelAfter, OpenMode.ForRead));
+        Point3d movedLampPos = ((BlockReference)tr2.GetObject(lampId, OpenMode.ForRead)).Position;
         // The label tip must lie within 1 m of the lamp's new position, measured in XY only; Z is
         // ignored.
-        bool n19e = !n194.IsNull && n187 == n194 && !n198.IsNull && n188 == n198 && n189 == "PASS-0" && n19d.HasValue &&
-                    new Point2d(n19d.Value.X, n19d.Value.Y).GetDistanceTo(new Point2d(n19f.X, n19f.Y)) < n04.ToUnits(1);
-        string n19h = n19d.HasValue
-            ? new Point2d(n19d.Value.X, n19d.Value.Y).GetDistanceTo(new Point2d(n19f.X, n19f.Y)).ToString("F2")
+        bool passed = !lampLabelBefore.IsNull && lampLabelAfter == lampLabelBefore && !poleLabelBefore.IsNull && poleLabelAfter == poleLabelBefore && labelText == "PASS-0" && tip.HasValue &&
+                    new Point2d(tip.Value.X, tip.Value.Y).GetDistanceTo(new Point2d(movedLampPos.X, movedLampPos.Y)) < settings.ToUnits(1);
+        string gapText = tip.HasValue
+            ? new Point2d(tip.Value.X, tip.Value.Y).GetDistanceTo(new Point2d(movedLampPos.X, movedLampPos.Y)).ToString("F2")
             : "?";
-        check(n19e,
-            $"выноска={CableLayout.HandleOf(n194)} выноска:Б3={CableLayout.HandleOf(n187)} Б3='{n189}' зазор={n19h} опора={CableLayout.HandleOf(n198)} опора:Б1='{CableLayout.HandleOf(n188)}'");
-        n00.Commit();
+        check(passed,
+            $"выноска={CableLayout.HandleOf(lampLabelBefore)} выноска:Б3={CableLayout.HandleOf(lampLabelAfter)} Б3='{labelText}' зазор={gapText} опора={CableLayout.HandleOf(poleLabelBefore)} опора:Б1='{CableLayout.HandleOf(poleLabelAfter)}'");
+        tr2.Commit();
     }
 
     report.AppendLine("- Старт команды через отложенную полевую точку, NZ_BALL с запуском в строке, PASS-0 после запуска, полевые фигуры 1:1, буллит загона БЕЗ 1.3, Б3, Б1 - подтверждено.");
@@ -195,95 +195,95 @@ public partial class Commands
     internal static void ReportInstallation(Database db, System.Text.StringBuilder report, Action<bool, string> check)
     {
         BomCategoryClassifier classifier = new BomCategoryClassifier();
-        ProjectSettings n17 = ProjectSettings.Load(db);
+        ProjectSettings settings = ProjectSettings.Load(db);
         classifier.Reference = PoleLayout.Reference;
         // Everything below, including the erasures, is discarded by Abort at the end, so the
         // drawing is left unchanged.
-        using (Transaction n07 = db.TransactionManager.StartTransaction())
+        using (Transaction tr = db.TransactionManager.StartTransaction())
         {
-            List<EnPoleRecord> k0061 = PoleLayout.AllPoles(db, n07);
-            double n16 = k0061.Sum(DelegateCache.Instance.ComputeHeightWithReach);
-            List<InstallationRow> n13 = BuildInstallationRows(k0061);
-            InstallationRow n14 = n13.FirstOrDefault(DelegateCache.Instance.IsRankSixteen);
-            InstallationRow n15 = n13.FirstOrDefault(DelegateCache.Instance.IsDesignationEqual);
+            List<EnPoleRecord> poles = PoleLayout.AllPoles(db, tr);
+            double heightSum = poles.Sum(DelegateCache.Instance.ComputeHeightWithReach);
+            List<InstallationRow> installRows = BuildInstallationRows(poles);
+            InstallationRow rank16Row = installRows.FirstOrDefault(DelegateCache.Instance.IsRankSixteen);
+            InstallationRow designationRow = installRows.FirstOrDefault(DelegateCache.Instance.IsDesignationEqual);
             // The expected quantity is the height total rounded to one decimal; the works table at
             // line 244 is checked against the same value.
-            check(n14 != null && Math.Abs(n14.Qty.GetValueOrDefault() - Math.Round(n16, 1)) < 1e-6 && n14.Unit == "шт" && n14.Designation == "ГОСТ 19926*" &&
-               n15 != null && n15.MassKg == 510 && n15.Note.Contains("сечен") && !n15.Note.Contains("Иового"),
-                $"{n14?.Qty}|{n14?.Unit}|{n14?.Designation?.Replace("\u00a0", "_")}|норма={App.Num(n16)} массаопоры={n15?.MassKg} примечание={n15?.Note}");
-            foreach (KlLineRecord v1 in CableLayout.Plan(db, n07, n17).Lines.Where(DelegateCache.Instance.IsNotLine))
+            check(rank16Row != null && Math.Abs(rank16Row.Qty.GetValueOrDefault() - Math.Round(heightSum, 1)) < 1e-6 && rank16Row.Unit == "шт" && rank16Row.Designation == "ГОСТ 19926*" &&
+               designationRow != null && designationRow.MassKg == 510 && designationRow.Note.Contains("сечен") && !designationRow.Note.Contains("Иового"),
+                $"{rank16Row?.Qty}|{rank16Row?.Unit}|{rank16Row?.Designation?.Replace("\u00a0", "_")}|норма={App.Num(heightSum)} массаопоры={designationRow?.MassKg} примечание={designationRow?.Note}");
+            foreach (KlLineRecord line in CableLayout.Plan(db, tr, settings).Lines.Where(DelegateCache.Instance.IsNotLine))
             {
-                n07.GetObject(v1.Id, OpenMode.ForWrite).Erase();
+                tr.GetObject(line.Id, OpenMode.ForWrite).Erase();
             }
 
-            string n19 = "";
+            string sectionLabels = "";
             // Both flag values must pass, and each produces its own check call.
-            foreach (bool v in new[] { false, true })
+            foreach (bool byPurpose in new[] { false, true })
             {
-                SectionNumberMatcher na0 = new SectionNumberMatcher();
-                List<BomRow> n0r =
-                    BuildBomRowsWithNotes(db, n07, new List<PoleRecord>(), n17, v, out List<string> _, null) ?? new List<BomRow>();
-                int n0s = n0r.FindIndex(DelegateCache.Instance.IsLevelOneNamed);
-                List<BomRow> n0t = n0s < 0
+                SectionNumberMatcher matcher = new SectionNumberMatcher();
+                List<BomRow> bomRows =
+                    BuildBomRowsWithNotes(db, tr, new List<PoleRecord>(), settings, byPurpose, out List<string> _, null) ?? new List<BomRow>();
+                int sectionIndex = bomRows.FindIndex(DelegateCache.Instance.IsLevelOneNamed);
+                List<BomRow> sectionRows = sectionIndex < 0
                     ? new List<BomRow>()
-                    : n0r.Skip(n0s + 1).TakeWhile(DelegateCache.Instance.IsLevelNotOne)
+                    : bomRows.Skip(sectionIndex + 1).TakeWhile(DelegateCache.Instance.IsLevelNotOne)
                         .ToList();
-                List<BomRow> n0u = n0t.Where(DelegateCache.Instance.IsLevelZeroA)
+                List<BomRow> levelZeroRows = sectionRows.Where(DelegateCache.Instance.IsLevelZeroA)
                     .ToList();
-                List<int> n0v = n0u.Select(classifier.CategoryCode).ToList();
-                int n0w = n0t.FindIndex(DelegateCache.Instance.IsLevelTwoNamedA);
-                int n0x = n0t.FindIndex(DelegateCache.Instance.IsLevelTwoNamedB);
+                List<int> categoryCodes = levelZeroRows.Select(classifier.CategoryCode).ToList();
+                int groupAIndex = sectionRows.FindIndex(DelegateCache.Instance.IsLevelTwoNamedA);
+                int groupBIndex = sectionRows.FindIndex(DelegateCache.Instance.IsLevelTwoNamedB);
                 // Adjacent-pair comparison; an empty or single-item list passes.
-                bool n0y = n0v.Zip(n0v.Skip(1), DelegateCache.Instance.IsLessOrEqual).All(DelegateCache.Instance.PassThroughFlagC);
-                bool n0z = new[] { 11, 12, 13, 14, 15, 16, 21, 23, 24, 25 }.All(n0v.Contains);
-                bool n18 = n0w == 0 && n0x > 0 &&
-                           n0t.Take(n0x).Where(DelegateCache.Instance.IsLevelZeroB).All(classifier.IsBelowTwenty) &&
-                           n0t.Skip(n0x).Where(DelegateCache.Instance.IsLevelZeroC).All(classifier.IsAboveTwenty);
-                na0.sec = n0s >= 0 ? n0r[n0s].Number : "";
-                bool n10 = n0u.Select(na0.MatchesSectionNumber).All(DelegateCache.Instance.PassThroughFlagD) &&
-                           n0t.Where(DelegateCache.Instance.IsLevelTwo).All(DelegateCache.Instance.IsNumberEmpty);
-                n19 = string.Join("/", n0t.Select(DelegateCache.Instance.FormatBomLabel));
-                check(n0s >= 0 && n0y && n0z && n18 && n10 && !n0v.Contains(99),
-                    $"{(v ? "опоры_и_провод" : "провод_в_BOM_статичен")}=ОК св.с.р.={(n0y ? "ОК" : "нет")} состав={n0z} аводы={n0w},{n0x} арматура_не_список={n18} список_незаполнен={n10} {n19}");
+                bool codesSorted = categoryCodes.Zip(categoryCodes.Skip(1), DelegateCache.Instance.IsLessOrEqual).All(DelegateCache.Instance.PassThroughFlagC);
+                bool allCategories = new[] { 11, 12, 13, 14, 15, 16, 21, 23, 24, 25 }.All(categoryCodes.Contains);
+                bool splitOk = groupAIndex == 0 && groupBIndex > 0 &&
+                           sectionRows.Take(groupBIndex).Where(DelegateCache.Instance.IsLevelZeroB).All(classifier.IsBelowTwenty) &&
+                           sectionRows.Skip(groupBIndex).Where(DelegateCache.Instance.IsLevelZeroC).All(classifier.IsAboveTwenty);
+                matcher.sec = sectionIndex >= 0 ? bomRows[sectionIndex].Number : "";
+                bool numbersOk = levelZeroRows.Select(matcher.MatchesSectionNumber).All(DelegateCache.Instance.PassThroughFlagD) &&
+                           sectionRows.Where(DelegateCache.Instance.IsLevelTwo).All(DelegateCache.Instance.IsNumberEmpty);
+                sectionLabels = string.Join("/", sectionRows.Select(DelegateCache.Instance.FormatBomLabel));
+                check(sectionIndex >= 0 && codesSorted && allCategories && splitOk && numbersOk && !categoryCodes.Contains(99),
+                    $"{(byPurpose ? "опоры_и_провод" : "провод_в_BOM_статичен")}=ОК св.с.р.={(codesSorted ? "ОК" : "нет")} состав={allCategories} аводы={groupAIndex},{groupBIndex} арматура_не_список={splitOk} список_незаполнен={numbersOk} {sectionLabels}");
             }
 
-            DocTable n20 = CrossingMarks.WorksAll(db, n07, n17);
-            int n22 = n20.Rows.FindIndex(DelegateCache.Instance.IsSecondFieldMatchB2);
+            DocTable works = CrossingMarks.WorksAll(db, tr, settings);
+            int headerRow = works.Rows.FindIndex(DelegateCache.Instance.IsSecondFieldMatchB2);
             classifier.Rows = new List<string[]>();
             // Collects the works rows after the matched row up to the next section start. It
             // collects nothing when no row matched.
-            for (int n23 = n22 + 1; n22 >= 0 && n23 < n20.Rows.Count && !n20.Sections.Contains(n23); n23++)
+            for (int row = headerRow + 1; headerRow >= 0 && row < works.Rows.Count && !works.Sections.Contains(row); row++)
             {
-                classifier.Rows.Add(n20.Rows[n23]);
+                classifier.Rows.Add(works.Rows[row]);
             }
 
             classifier.LowerBound = classifier.FindRowIndex("Опорно-стержн. стеклопластиковый изолятор ШТСз-10-2000");
             classifier.UpperBound = classifier.FindRowIndex("Линейный ограничитель перенапряжений ОПН-0,4 УХЛ1");
-            int[] n1h = new[]
+            int[] rowIndices = new[]
             {
                 classifier.FindRowIndex("Зажим натяжной предварительно собранный НА-3-2"),
                 classifier.FindRowIndex("Зажим прокалывающий ответвительный ЗПО-4"), classifier.FindRowIndex("Крюк У1-7-16 с цанговым зажимом"),
                 classifier.FindRowIndex("Крюк У3-7-16 с ушком на клин"), classifier.FindRowIndex("Серьга СР-7-16"), classifier.FindRowIndex("")
             };
-            int n1i = n1h[5];
-            bool n1j = classifier.LowerBound == 0 && classifier.UpperBound > 0;
+            int blankIndex = rowIndices[5];
+            bool boundsFound = classifier.LowerBound == 0 && classifier.UpperBound > 0;
             // Strictly increasing indices mean the listed rows appear in exactly this order, all
             // between the bounds, and before the switch row.
-            bool n1k = n1j && n1h.All(classifier.IsInRange) &&
-                       n1h.Zip(n1h.Skip(1), DelegateCache.Instance.IsLessThan).All(DelegateCache.Instance.PassThroughFlagE) &&
+            bool orderOk = boundsFound && rowIndices.All(classifier.IsInRange) &&
+                       rowIndices.Zip(rowIndices.Skip(1), DelegateCache.Instance.IsLessThan).All(DelegateCache.Instance.PassThroughFlagE) &&
                        classifier.UpperBound < classifier.FindRowIndex("Рубильник 400 А 1-полюсный 6 кВ");
-            bool n1l = n1j &&
+            bool flagsOk = boundsFound &&
                        classifier.Rows.Where(DelegateCache.Instance.IsFirstFieldNonEmpty)
                            .Select(DelegateCache.Instance.IsFirstFieldOrdinal).All(DelegateCache.Instance.PassThroughFlagF) &&
                        classifier.Rows[classifier.LowerBound][0].Length == 0 && classifier.Rows[classifier.UpperBound][0].Length == 0 &&
-                       n20.Bold.Contains(n22 + 1 + classifier.LowerBound) && n20.Bold.Contains(n22 + 1 + classifier.UpperBound);
-            bool n1m = n1i >= 0 && n1h[3] >= 0 && Math.Abs(double.Parse(classifier.Rows[n1i][3], App.Ru) - Math.Round(n16, 1)) <
-                       1e-6 && classifier.Rows[n1h[3]][5].Contains("болт М16");
-            check(n22 >= 0 && classifier.LowerBound >= 0 && classifier.UpperBound > 0 && n1k && n1l && n1m,
-                $"изолятор={classifier.LowerBound} ОПН={classifier.UpperBound} порядок={n1k} флаги={n1l} Мелочь={n1m} порядок_в_работах={string.Join("/", classifier.Rows.Select(DelegateCache.Instance.JoinFirstTwoFields))}");
+                       works.Bold.Contains(headerRow + 1 + classifier.LowerBound) && works.Bold.Contains(headerRow + 1 + classifier.UpperBound);
+            bool qtyOk = blankIndex >= 0 && rowIndices[3] >= 0 && Math.Abs(double.Parse(classifier.Rows[blankIndex][3], App.Ru) - Math.Round(heightSum, 1)) <
+                       1e-6 && classifier.Rows[rowIndices[3]][5].Contains("болт М16");
+            check(headerRow >= 0 && classifier.LowerBound >= 0 && classifier.UpperBound > 0 && orderOk && flagsOk && qtyOk,
+                $"изолятор={classifier.LowerBound} ОПН={classifier.UpperBound} порядок={orderOk} флаги={flagsOk} Мелочь={qtyOk} порядок_в_работах={string.Join("/", classifier.Rows.Select(DelegateCache.Instance.JoinFirstTwoFields))}");
             report.AppendLine(
-                $"- Норма линейной арматуры опор выделена отдельно вдоль цепи {App.Num(n16)} шт; {n19}; опорный стержневой стеклопластиковый изолятор стоит между сечеными проводами и арматурой; провод в ведомости статичен для магистрали; отчёт ведомости включает опоры и провод; большая выноска не выбрана, малые 1.3 и Т удалены, работы упорядочены выделениями без Мелочь, продуманных итогов и id - подтверждено.");
-            n07.Abort();
+                $"- Норма линейной арматуры опор выделена отдельно вдоль цепи {App.Num(heightSum)} шт; {sectionLabels}; опорный стержневой стеклопластиковый изолятор стоит между сечеными проводами и арматурой; провод в ведомости статичен для магистрали; отчёт ведомости включает опоры и провод; большая выноска не выбрана, малые 1.3 и Т удалены, работы упорядочены выделениями без Мелочь, продуманных итогов и id - подтверждено.");
+            tr.Abort();
         }
     }
 }
