@@ -55,13 +55,13 @@ public partial class Commands
                 lt, plan, id, point, seg, settings); lt.Commit(); }
             if (created.Count > 0 && !App.IsConsole)
             {
-                var lid = plan.Line(id)?.Name ?? StringTable.GetString30();
+                var lineName = plan.Line(id)?.Name ?? StringTable.GetString30();
                 var answer = ChooseOption(StringTable.ReserveQuestionTitle(),
-                    StringTable.ReserveQuestionLead() + lid + StringTable.ReserveQuestionMiddle() +
+                    StringTable.ReserveQuestionLead() + lineName + StringTable.ReserveQuestionMiddle() +
                     string.Join(StringTable.GetString223(), created.Select(r => r.Name)) +
                     StringTable.ReserveQuestionTail() + StringTable.ReserveQuestionEnd(),
                     StringTable.QuestionHint(),
-                    new List<(string, int)> { (StringTable.ReserveAnswerAdd(), 1), (StringTable.ReserveAnswerSkip() + lid, 0) },
+                    new List<(string, int)> { (StringTable.ReserveAnswerAdd(), 1), (StringTable.ReserveAnswerSkip() + lineName, 0) },
                     null);
                 // Closing the dialog cancels the command, but reserve lines already committed
                 // stay. Answer 0 keeps the segment found before they were added.
@@ -119,13 +119,13 @@ public partial class Commands
             var line = plan.Line(lineId);
             if (line is { ReserveId.IsNull: true })
             {
-                var otv = seg.Cables
+                var pairedMain = seg.Cables
                     .Select(c => plan.Lines.FirstOrDefault(l => CableLayout.HandleOf(l.Id) == c.LineId))
                     .Where(r => r != null && !r.ReserveId.IsNull
                                 && seg!.Cables.Any(c => c.LineId == CableLayout.HandleOf(r.ReserveId)))
                     .OrderBy(r => r!.Name, Ixdavel.Core.Spec.NaturalComparer.Instance)
                     .FirstOrDefault();
-                if (otv != null) lineId = otv.Id;
+                if (pairedMain != null) lineId = pairedMain.Id;
             }
         }
 
@@ -150,19 +150,19 @@ public partial class Commands
             if (!lineId.IsNull && pair != null)
             {
                 using var at = db.TransactionManager.StartTransaction();
-                var plane = (Polyline)at.GetObject(lineId, OpenMode.ForRead);
+                var pline = (Polyline)at.GetObject(lineId, OpenMode.ForRead);
                 var line = plan.Line(lineId);
                 if (line != null && at.GetObject(line.ReserveId, OpenMode.ForRead) is Polyline rsv)
                 {
-                    var d0 = CableLayout.DistAt(plane, new Point2d(lp.X, lp.Y));
+                    var d0 = CableLayout.DistAt(pline, new Point2d(lp.X, lp.Y));
                     // The station may move along the line to where it runs parallel to its
                     // reserve. The section is rebuilt there only if that segment has a positive
                     // width.
-                    var query = KlSection.ParallelStation(plane, rsv, d0, settings);
-                    if (query != null)
+                    var station = KlSection.ParallelStation(pline, rsv, d0, settings);
+                    if (station != null)
                     {
-                        var dq = query.Value;
-                        var pq = plane.GetPointAtDist(dq);
+                        var dq = station.Value;
+                        var pq = pline.GetPointAtDist(dq);
                         var seg2 = KlSection.SegmentAt(plan, lineId, dq *
                             (settings.MetersPerUnit ?? 1.0), out var chosen2, out var msg2);
                         if (seg2 != null && seg2.WidthMm > 0)
