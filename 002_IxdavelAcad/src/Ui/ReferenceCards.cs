@@ -50,66 +50,66 @@ public static class ReferenceCards
 
         // напряжение и нагрузки
         {
-            var g3 = AddGroup(StringTable.NormsGroupTitle());
-            AddCard(g3, StringTable.VoltageRule(), r.VoltageLabel, r.VoltageSource, StringTable.VoltageWhere());
-            AddCard(g3, StringTable.VoltageLossRule(), FormatNumber(r.VoltageLossLimitPercent, StringTable.NumberFormat()) + StringTable.Text1024(), r.VoltageLossSource, StringTable.VoltageLossWhere());
-            AddCard(g3, StringTable.LoadingRule(), FormatNumber(r.LoadingFrom, StringTable.NumberFormat()) + StringTable.RangeSeparator() + FormatNumber(r.LoadingTo, StringTable.NumberFormat()) + StringTable.Text1024(), r.LoadingSource, StringTable.LoadingWhere());
-            AddCard(g3, StringTable.GrowthRule(), FormatNumber(r.GrowthGeneralPercent, StringTable.NumberFormat()) + StringTable.GrowthHeatingLink() + FormatNumber(r.GrowthHeatingPercent, StringTable.NumberFormat()) + StringTable.Text1024(), r.GrowthSource, StringTable.GrowthWhere());
+            var normsGroup = AddGroup(StringTable.NormsGroupTitle());
+            AddCard(normsGroup, StringTable.VoltageRule(), r.VoltageLabel, r.VoltageSource, StringTable.VoltageWhere());
+            AddCard(normsGroup, StringTable.VoltageLossRule(), FormatNumber(r.VoltageLossLimitPercent, StringTable.NumberFormat()) + StringTable.Text1024(), r.VoltageLossSource, StringTable.VoltageLossWhere());
+            AddCard(normsGroup, StringTable.LoadingRule(), FormatNumber(r.LoadingFrom, StringTable.NumberFormat()) + StringTable.RangeSeparator() + FormatNumber(r.LoadingTo, StringTable.NumberFormat()) + StringTable.Text1024(), r.LoadingSource, StringTable.LoadingWhere());
+            AddCard(normsGroup, StringTable.GrowthRule(), FormatNumber(r.GrowthGeneralPercent, StringTable.NumberFormat()) + StringTable.GrowthHeatingLink() + FormatNumber(r.GrowthHeatingPercent, StringTable.NumberFormat()) + StringTable.Text1024(), r.GrowthSource, StringTable.GrowthWhere());
             // These optional cards appear only for a positive value or a non-empty source. Zero
             // means the reference data does not define the norm.
             if (r.MinHouseLoadKw > 0)
             {
-                AddCard(g3, StringTable.MinHouseLoadRule(), FormatNumber(r.MinHouseLoadKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.MinHouseLoadSource, StringTable.MinHouseLoadWhere());
+                AddCard(normsGroup, StringTable.MinHouseLoadRule(), FormatNumber(r.MinHouseLoadKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.MinHouseLoadSource, StringTable.MinHouseLoadWhere());
             }
 
             if (r.SinglePhaseInputMaxKw > 0)
             {
-                AddCard(g3, StringTable.SinglePhaseRule(), FormatNumber(r.SinglePhaseInputMaxKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.SinglePhaseInputSource, StringTable.SinglePhaseWhere());
+                AddCard(normsGroup, StringTable.SinglePhaseRule(), FormatNumber(r.SinglePhaseInputMaxKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.SinglePhaseInputSource, StringTable.SinglePhaseWhere());
             }
 
             if (r.KieEstateSource.Length > 0)
             {
-                AddCard(g3, StringTable.EstateRule(), StringTable.EstateValue(), r.KieEstateSource, StringTable.EstateWhere());
+                AddCard(normsGroup, StringTable.EstateRule(), StringTable.EstateValue(), r.KieEstateSource, StringTable.EstateWhere());
             }
 
             if (r.ThreePhaseInputStpKw > 0)
             {
-                AddCard(g3, StringTable.ThreePhaseRule(), FormatNumber(r.ThreePhaseInputStpKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.ThreePhaseInputStpSource + StringTable.ThreePhaseSourceNote(), StringTable.ThreePhaseWhere());
+                AddCard(normsGroup, StringTable.ThreePhaseRule(), FormatNumber(r.ThreePhaseInputStpKw, StringTable.NumberFormat()) + StringTable.KwUnit(), r.ThreePhaseInputStpSource + StringTable.ThreePhaseSourceNote(), StringTable.ThreePhaseWhere());
             }
 
-            AddCard(g3, StringTable.LoadMethodRule(), StringTable.LoadMethodValue(), StringTable.LoadMethodSource(), StringTable.LoadMethodWhere());
+            AddCard(normsGroup, StringTable.LoadMethodRule(), StringTable.LoadMethodValue(), StringTable.LoadMethodSource(), StringTable.LoadMethodWhere());
         }
 
         // сечения проводов
         {
-            var g4 = AddGroup(StringTable.SectionsGroupTitle());
-            AddCard(g4, StringTable.MinSectionRule(), r.MinSectionSettlement + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.MinSectionWhere());
-            AddCard(g4, StringTable.IceSectionRule(), StringTable.IceSectionPrefix() + r.MinSectionIceI + StringTable.IceSectionMiddle() + r.MinSectionIceII + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.IceSectionWhere());
+            var sectionsGroup = AddGroup(StringTable.SectionsGroupTitle());
+            AddCard(sectionsGroup, StringTable.MinSectionRule(), r.MinSectionSettlement + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.MinSectionWhere());
+            AddCard(sectionsGroup, StringTable.IceSectionRule(), StringTable.IceSectionPrefix() + r.MinSectionIceI + StringTable.IceSectionMiddle() + r.MinSectionIceII + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.IceSectionWhere());
             if (r.MinSectionServiceDrop > 0)
             {
-                AddCard(g4, StringTable.ServiceDropSectionRule(), r.MinSectionServiceDrop + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.ServiceDropSectionWhere());
+                AddCard(sectionsGroup, StringTable.ServiceDropSectionRule(), r.MinSectionServiceDrop + StringTable.Mm2Unit(), r.MinSectionSource, StringTable.ServiceDropSectionWhere());
             }
 
-            AddCard(g4, StringTable.MaxSectionsRule(), StringTable.MaxSectionsPrefix() + r.MaxSectionsPerSubstation, r.MinSectionSource, StringTable.MaxSectionsWhere());
+            AddCard(sectionsGroup, StringTable.MaxSectionsRule(), StringTable.MaxSectionsPrefix() + r.MaxSectionsPerSubstation, r.MinSectionSource, StringTable.MaxSectionsWhere());
             if (r.ServiceDropMaxSpanM > 0)
             {
-                AddCard(g4, StringTable.ServiceDropSpanRule(), FormatNumber(r.ServiceDropMaxSpanM, StringTable.NumberFormat()) + StringTable.MetersUnit(), r.ServiceDropMaxSpanSource, StringTable.ServiceDropSpanWhere());
+                AddCard(sectionsGroup, StringTable.ServiceDropSpanRule(), FormatNumber(r.ServiceDropMaxSpanM, StringTable.NumberFormat()) + StringTable.MetersUnit(), r.ServiceDropMaxSpanSource, StringTable.ServiceDropSpanWhere());
             }
         }
 
         // аппараты защиты
         {
-            var g5 = AddGroup(StringTable.ProtectionGroupTitle());
-            AddCard(g5, StringTable.ProtectionMultipleRule(), StringTable.AtLeastPrefix() + FormatNumber(r.ProtectionMultiple, StringTable.NumberFormat()), r.ProtectionSource, StringTable.ProtectionMultipleWhere());
-            AddCard(g5, StringTable.DisconnectionTimeRule(), FormatNumber(r.DisconnectionTimeS, StringTable.NumberFormat()) + StringTable.SecondsUnit(), r.DisconnectionTimeSource, StringTable.DisconnectionTimeWhere());
-            AddCard(g5, StringTable.InstantMarginRule(), FormatNumber(r.ProtectionInstantMargin, StringTable.NumberFormat()) + StringTable.InstantMarginMiddle() + FormatNumber(r.InstantSpreadDefaultUpTo100A, StringTable.NumberFormat()) + StringTable.InstantSpreadUpTo100Text() + FormatNumber(r.InstantSpreadDefaultOver100A, StringTable.NumberFormat()) + StringTable.InstantSpreadOver100Text(), r.ProtectionSource, StringTable.InstantMarginWhere());
+            var protectionGroup = AddGroup(StringTable.ProtectionGroupTitle());
+            AddCard(protectionGroup, StringTable.ProtectionMultipleRule(), StringTable.AtLeastPrefix() + FormatNumber(r.ProtectionMultiple, StringTable.NumberFormat()), r.ProtectionSource, StringTable.ProtectionMultipleWhere());
+            AddCard(protectionGroup, StringTable.DisconnectionTimeRule(), FormatNumber(r.DisconnectionTimeS, StringTable.NumberFormat()) + StringTable.SecondsUnit(), r.DisconnectionTimeSource, StringTable.DisconnectionTimeWhere());
+            AddCard(protectionGroup, StringTable.InstantMarginRule(), FormatNumber(r.ProtectionInstantMargin, StringTable.NumberFormat()) + StringTable.InstantMarginMiddle() + FormatNumber(r.InstantSpreadDefaultUpTo100A, StringTable.NumberFormat()) + StringTable.InstantSpreadUpTo100Text() + FormatNumber(r.InstantSpreadDefaultOver100A, StringTable.NumberFormat()) + StringTable.InstantSpreadOver100Text(), r.ProtectionSource, StringTable.InstantMarginWhere());
 
             // Разброс мгновенного срабатывания по типам аппаратов.
             foreach (var kv in r.InstantSpread)
             {
                 // A per-type source overrides the shared InstantSpreadSource.
                 var src = r.InstantSpreadSourceOf.TryGetValue(kv.Key, out var own) ? own : r.InstantSpreadSource;
-                AddCard(g5, StringTable.InstantSpreadRule() + kv.Key, FormatNumber(kv.Value, StringTable.NumberFormat()), src, StringTable.InstantSpreadWhere());
+                AddCard(protectionGroup, StringTable.InstantSpreadRule() + kv.Key, FormatNumber(kv.Value, StringTable.NumberFormat()), src, StringTable.InstantSpreadWhere());
             }
 
             var letters = r.CurveLetters.Select(FormatCurveLabel).ToList();
@@ -117,48 +117,48 @@ public static class ReferenceCards
             {
                 // This card is marked as an assumption; it appears only when at least one curve
                 // letter is defined.
-                AddCard(g5, StringTable.CurveMultipleRule(), string.Join(StringTable.ListSeparator(), letters), r.Multiple5sSource, StringTable.CurveMultipleWhere(), true);
+                AddCard(protectionGroup, StringTable.CurveMultipleRule(), string.Join(StringTable.ListSeparator(), letters), r.Multiple5sSource, StringTable.CurveMultipleWhere(), true);
             }
         }
 
         // повторное заземление
         {
-            var g6 = AddGroup(StringTable.GroundingGroupTitle());
+            var groundingGroup = AddGroup(StringTable.GroundingGroupTitle());
             // The whole grounding group depends only on the interval. With it zero or negative,
             // the other grounding values are not shown either, and the group stays empty.
             if (r.GroundingIntervalM > 0)
             {
-                AddCard(g6, StringTable.GroundingIntervalRule(), FormatNumber(r.GroundingIntervalM, StringTable.NumberFormat()) + StringTable.GroundingIntervalUnit(), GroundingNormText(StringTable.GroundingIntervalKey()), StringTable.GroundingIntervalWhere());
-                AddCard(g6, StringTable.GroundingEndRule(), FormatNumber(r.GroundingEndDistanceM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingEndKey()), StringTable.GroundingEndWhere());
-                AddCard(g6, StringTable.GroundingServicePoleRule(), FormatNumber(r.GroundingServicePoleDistanceM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingServicePoleKey()), StringTable.GroundingServicePoleWhere());
-                AddCard(g6, StringTable.GroundingBranchRule(), FormatNumber(r.GroundingBranchRepeatLengthM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingBranchKey()), StringTable.GroundingBranchWhere());
+                AddCard(groundingGroup, StringTable.GroundingIntervalRule(), FormatNumber(r.GroundingIntervalM, StringTable.NumberFormat()) + StringTable.GroundingIntervalUnit(), GroundingNormText(StringTable.GroundingIntervalKey()), StringTable.GroundingIntervalWhere());
+                AddCard(groundingGroup, StringTable.GroundingEndRule(), FormatNumber(r.GroundingEndDistanceM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingEndKey()), StringTable.GroundingEndWhere());
+                AddCard(groundingGroup, StringTable.GroundingServicePoleRule(), FormatNumber(r.GroundingServicePoleDistanceM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingServicePoleKey()), StringTable.GroundingServicePoleWhere());
+                AddCard(groundingGroup, StringTable.GroundingBranchRule(), FormatNumber(r.GroundingBranchRepeatLengthM, StringTable.NumberFormat()) + StringTable.MetersUnit(), GroundingNormText(StringTable.GroundingBranchKey()), StringTable.GroundingBranchWhere());
                 // The two resistance limits come from separate keys, so both sources are listed.
-                AddCard(g6, StringTable.GroundingResistanceRule(), StringTable.GroundingResistancePrefix() + FormatNumber(r.GroundingResistanceEachOhm, StringTable.NumberFormat()) + StringTable.GroundingResistanceMiddle() + FormatNumber(r.GroundingResistanceTotalOhm, StringTable.NumberFormat()) + StringTable.GroundingResistanceSuffix(), GroundingNormText(StringTable.GroundingResistanceEachKey()) + StringTable.ListSeparator() + GroundingNormText(StringTable.GroundingResistanceTotalKey()), StringTable.GroundingResistanceWhere());
+                AddCard(groundingGroup, StringTable.GroundingResistanceRule(), StringTable.GroundingResistancePrefix() + FormatNumber(r.GroundingResistanceEachOhm, StringTable.NumberFormat()) + StringTable.GroundingResistanceMiddle() + FormatNumber(r.GroundingResistanceTotalOhm, StringTable.NumberFormat()) + StringTable.GroundingResistanceSuffix(), GroundingNormText(StringTable.GroundingResistanceEachKey()) + StringTable.ListSeparator() + GroundingNormText(StringTable.GroundingResistanceTotalKey()), StringTable.GroundingResistanceWhere());
             }
         }
 
         // пролёты по району ветра и гололёда
         {
-            var g7 = AddGroup(StringTable.SpansGroupTitle());
+            var spansGroup = AddGroup(StringTable.SpansGroupTitle());
             // All three climate settings are required; s itself may be null. Without them the
             // group gets a single placeholder card instead of span cards.
             if (s?.Wind != null && s.Ice != null && s.BuiltUp.HasValue)
             {
-                foreach (var km in NetworkRules.SectionRow(d))
+                foreach (var section in NetworkRules.SectionRow(d))
                 {
                     // Each section is queried on its own with a one-element array, so each span
                     // card belongs to exactly one section. A null result means no span for this
                     // climate, and that section gets no card.
                     var span = d.MaxSpan(new[]
                     {
-                        km
+                        section
                     }, s.Wind, s.Ice, s.BuiltUp.Value);
                     if (span == null)
                     {
                         continue;
                     }
 
-                    AddCard(g7, StringTable.SpanRulePrefix() + km + StringTable.SpanRuleWind() + s.Wind + StringTable.SpanRuleIce() + s.Ice + StringTable.GetString223() + (s.BuiltUp.Value ? StringTable.BuiltUpText() : StringTable.OpenAreaText()) + StringTable.SpanRuleSuffix(), FormatNumber(span.SpanM, StringTable.NumberFormat()) + StringTable.MetersUnit(),
+                    AddCard(spansGroup, StringTable.SpanRulePrefix() + section + StringTable.SpanRuleWind() + s.Wind + StringTable.SpanRuleIce() + s.Ice + StringTable.GetString223() + (s.BuiltUp.Value ? StringTable.BuiltUpText() : StringTable.OpenAreaText()) + StringTable.SpanRuleSuffix(), FormatNumber(span.SpanM, StringTable.NumberFormat()) + StringTable.MetersUnit(),
                         span.Source, StringTable.SpanWhere());
                 }
 
@@ -177,18 +177,18 @@ public static class ReferenceCards
                     // no values, or too few for idx, the value part shows StringTable.NoValue()
                     // while the branch value is still shown.
                     var serv = t.ServiceWires.FirstOrDefault(x => x.Item1 == b.Item1 && x.Item2 == b.Item2);
-                    AddCard(g7, StringTable.BranchSpanPrefix() + b.Item1 + StringTable.BranchSpanCores() + b.Item2 + StringTable.BranchSpanRegion() + s.Ice + StringTable.BranchSpanSuffix(), FormatNumber(b.Item3[idx], StringTable.NumberFormat()) + StringTable.ServiceSpanSeparator() + (serv.Item3 != null && idx < serv.Item3.Length ? FormatNumber(serv.Item3[idx], StringTable.NumberFormat()) : StringTable.NoValue()) + StringTable.MetersUnit(), t.ServiceSource, StringTable.BranchSpanWhere());
+                    AddCard(spansGroup, StringTable.BranchSpanPrefix() + b.Item1 + StringTable.BranchSpanCores() + b.Item2 + StringTable.BranchSpanRegion() + s.Ice + StringTable.BranchSpanSuffix(), FormatNumber(b.Item3[idx], StringTable.NumberFormat()) + StringTable.ServiceSpanSeparator() + (serv.Item3 != null && idx < serv.Item3.Length ? FormatNumber(serv.Item3[idx], StringTable.NumberFormat()) : StringTable.NoValue()) + StringTable.MetersUnit(), t.ServiceSource, StringTable.BranchSpanWhere());
                 }
             }
             else
             {
-                AddCard(g7, StringTable.NoClimateRule(), StringTable.NoValue(), StringTable.GetString30(), StringTable.NoClimateWhere());
+                AddCard(spansGroup, StringTable.NoClimateRule(), StringTable.NoValue(), StringTable.GetString30(), StringTable.NoClimateWhere());
             }
         }
 
         // параметры проводов
         {
-            var g8 = AddGroup(StringTable.WiresGroupTitle());
+            var wiresGroup = AddGroup(StringTable.WiresGroupTitle());
             // Sorted by section so the card order does not depend on the dictionary order.
             foreach (var w in r.Wires.Values.OrderBy(x => x.Section))
             {
@@ -198,7 +198,7 @@ public static class ReferenceCards
                     ? StringTable.WireR90Prefix() + FormatNumber(r90, StringTable.ResistanceFormat())
                     : StringTable.GetString30();
                 // A per-wire allowable-current source wins over the shared wire source.
-                AddCard(g8, rule, StringTable.WireR20Prefix() + FormatNumber(w.R20, StringTable.ResistanceFormat()) + StringTable.WireR90Label() + hotText + StringTable.WireX0FourLabel() + FormatNumber(w.X0FourCore, StringTable.ReactanceFormat()) + StringTable.WireX0TwoLabel() + FormatNumber(w.X0TwoCore, StringTable.ReactanceFormat()) + StringTable.WireAllowableLabel() + FormatNumber(w.AllowableA, StringTable.NumberFormat()) + StringTable.AmpereUnit(), w.AllowableSource ?? r.WireSource, StringTable.WireWhere());
+                AddCard(wiresGroup, rule, StringTable.WireR20Prefix() + FormatNumber(w.R20, StringTable.ResistanceFormat()) + StringTable.WireR90Label() + hotText + StringTable.WireX0FourLabel() + FormatNumber(w.X0FourCore, StringTable.ReactanceFormat()) + StringTable.WireX0TwoLabel() + FormatNumber(w.X0TwoCore, StringTable.ReactanceFormat()) + StringTable.WireAllowableLabel() + FormatNumber(w.AllowableA, StringTable.NumberFormat()) + StringTable.AmpereUnit(), w.AllowableSource ?? r.WireSource, StringTable.WireWhere());
             }
 
             // Marks with AuxCores above zero go to the auxiliary list and marks with zero to the
@@ -206,15 +206,15 @@ public static class ReferenceCards
             var marks = (from m in d.SipMarks where m.AuxCores > 0 select m.Mark).ToList();
             if (d.SipMarks.Count > 0)
             {
-                AddCard(g8, StringTable.SipMarksRule(), d.SipMarks.Count + StringTable.SipMarksPlainLabel() + string.Join(StringTable.GetString223(), from m in d.SipMarks where m.AuxCores == 0 select m.Mark) + StringTable.SipMarksAuxLabel() + string.Join(StringTable.GetString223(), marks), StringTable.SipMarksSource(), StringTable.SipMarksWhere());
+                AddCard(wiresGroup, StringTable.SipMarksRule(), d.SipMarks.Count + StringTable.SipMarksPlainLabel() + string.Join(StringTable.GetString223(), from m in d.SipMarks where m.AuxCores == 0 select m.Mark) + StringTable.SipMarksAuxLabel() + string.Join(StringTable.GetString223(), marks), StringTable.SipMarksSource(), StringTable.SipMarksWhere());
             }
         }
 
         // каталоги опор и установок
         {
-            var g9 = AddGroup(StringTable.CatalogGroupTitle());
-            AddCard(g9, StringTable.SupportsRule(), d.Supports.Count + StringTable.SupportsUnit(), StringTable.SupportsSource(), StringTable.SupportsWhere());
-            AddCard(g9, StringTable.InstallationsRule(), d.Installations.Count + StringTable.InstallationsUnit(), StringTable.InstallationsSource(), StringTable.InstallationsWhere());
+            var catalogGroup = AddGroup(StringTable.CatalogGroupTitle());
+            AddCard(catalogGroup, StringTable.SupportsRule(), d.Supports.Count + StringTable.SupportsUnit(), StringTable.SupportsSource(), StringTable.SupportsWhere());
+            AddCard(catalogGroup, StringTable.InstallationsRule(), d.Installations.Count + StringTable.InstallationsUnit(), StringTable.InstallationsSource(), StringTable.InstallationsWhere());
         }
 
         // Groups are added to the shared list as they are built. If RulesGroup throws partway, the
