@@ -207,14 +207,14 @@ public partial class Commands
             {
                 foreach (RouteInfo route in FeedChecks.FedRoutes(db, tr, tp.Id, settings).Where(pickState.PassesFilter))
                 {
-                    string text = route.Circuits.Count > 1 ? StringTable.MultiCircuitRouteWord() : StringTable.RouteWord();
-                    text += StringTable.GetString53();
+                    string kindWord = route.Circuits.Count > 1 ? StringTable.MultiCircuitRouteWord() : StringTable.RouteWord();
+                    kindWord += StringTable.GetString53();
                     // Falls back to the drawn line title when the route has no line names.
-                    string text2 = text + ((route.LineNames.Length > 0) ? route.LineNames : Drawing.LineTitle(db, tr, route.Id, settings, out _, 0)) + StringTable.TpSeparator() + tp.Name;
+                    string label = kindWord + ((route.LineNames.Length > 0) ? route.LineNames : Drawing.LineTitle(db, tr, route.Id, settings, out _, 0)) + StringTable.TpSeparator() + tp.Name;
                     // Marks routes that have no source.
-                    text2 += (route.SourceId.IsNull ? StringTable.NoSourceMark() : StringTable.GetString30());
-                    text2 += StringTable.LengthPrefix() + App.Num(route.LengthM, StringTable.LengthFormat()) + StringTable.MetersSuffix();
-                    items.Add((route.Id, text2));
+                    label += (route.SourceId.IsNull ? StringTable.NoSourceMark() : StringTable.GetString30());
+                    label += StringTable.LengthPrefix() + App.Num(route.LengthM, StringTable.LengthFormat()) + StringTable.MetersSuffix();
+                    items.Add((route.Id, label));
                 }
             }
             tr.Commit();
@@ -256,15 +256,15 @@ public partial class Commands
     {
         // Precedence is feeder line name, then the circuit's own line name, then a numbered
         // fallback. Null and empty count as missing.
-        string text = FeedChecks.FeederLineOf(db, tr, route.Id, circuit, settings)?.Name;
-        if (text != null && text.Length > 0)
+        string feederLineName = FeedChecks.FeederLineOf(db, tr, route.Id, circuit, settings)?.Name;
+        if (feederLineName != null && feederLineName.Length > 0)
         {
-            return text;
+            return feederLineName;
         }
-        string text2 = route.Line(circuit).Circuit.LineName;
-        if (text2 != null && text2.Length > 0)
+        string circuitLineName = route.Line(circuit).Circuit.LineName;
+        if (circuitLineName != null && circuitLineName.Length > 0)
         {
-            return text2;
+            return circuitLineName;
         }
         return StringTable.CircuitFallbackPrefix() + circuit;
     }
@@ -342,15 +342,15 @@ public partial class Commands
         section = answer.GetValueOrDefault();
         try
         {
-            string text3;
+            string changeText;
             using (Transaction tr = namer.ActiveDb.TransactionManager.StartTransaction())
             {
-                text3 = DescribeSectionChange(namer.ActiveDb, tr, namer.routeId, namer.circuit, section, namer.Project);
+                changeText = DescribeSectionChange(namer.ActiveDb, tr, namer.routeId, namer.circuit, section, namer.Project);
                 tr.Commit();
             }
             // Sync runs only after the section change is committed.
             Topology.SyncAll(namer.ActiveDb, namer.Project, Confirm, Report, App.Message);
-            Report(namer.names[namer.circuit] + StringTable.ColonSeparator() + current.Section + StringTable.ArrowSeparator() + section + StringTable.SectionChangedSuffix() + text3);
+            Report(namer.names[namer.circuit] + StringTable.ColonSeparator() + current.Section + StringTable.ArrowSeparator() + section + StringTable.SectionChangedSuffix() + changeText);
         }
         catch (InvalidOperationException ex)
         {
