@@ -39,11 +39,11 @@ public partial class Commands
 				List<string> lines;
 				using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
 				{
-					Commands.PoleToPointContext kY = new Commands.PoleToPointContext();
-					kY.context = this;
-					kY.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+					Commands.PoleToPointContext pointMapper = new Commands.PoleToPointContext();
+					pointMapper.context = this;
+					pointMapper.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
 					placed = Drawing.PlacePoles(db, tr, routeId, s, true, first, out Ixdavel.Core.Reference.SpanLookup _, out string _, false, CollectAllKeptIds(), lockedNotes, avoidNotes, placeNotes, CollectKeptIds());
-					points = placed.Poles.Select(kY.ToPoint3d).ToList();
+					points = placed.Poles.Select(pointMapper.ToPoint3d).ToList();
 					// The placement transaction is always aborted, so PlacePoles never leaves
 					// changes in the drawing. Only the computed points survive. They must be built
 					// before this line because ToPoint3d reads the polyline opened in this
@@ -70,23 +70,23 @@ public partial class Commands
 						{
 						}
 					}
-					Autodesk.AutoCAD.DatabaseServices.BlockTableRecord blockTableRecord = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr2.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)1);
+					Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr2.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)1);
 					// The radius is the pole diameter in drawing units, scaled by CoaxialDupShare.
 					double radiusM = s.ToUnits(s.PoleDiameterM) * CoaxialDupShare;
-					foreach (Autodesk.AutoCAD.Geometry.Point3d item2 in points)
+					foreach (Autodesk.AutoCAD.Geometry.Point3d point in points)
 					{
-						Autodesk.AutoCAD.DatabaseServices.Circle entity = new Autodesk.AutoCAD.DatabaseServices.Circle(item2, Autodesk.AutoCAD.Geometry.Vector3d.ZAxis, radiusM)
+						Autodesk.AutoCAD.DatabaseServices.Circle circle = new Autodesk.AutoCAD.DatabaseServices.Circle(point, Autodesk.AutoCAD.Geometry.Vector3d.ZAxis, radiusM)
 						{
 							LayerId = layerId
 						};
 						if (linetypeTable.Has(StringTable.Clo()))
 						{
-							((Autodesk.AutoCAD.DatabaseServices.Entity)entity).Linetype = StringTable.Clo();
-							((Autodesk.AutoCAD.DatabaseServices.Entity)entity).LinetypeScale = radiusM / 2.0;
+							((Autodesk.AutoCAD.DatabaseServices.Entity)circle).Linetype = StringTable.Clo();
+							((Autodesk.AutoCAD.DatabaseServices.Entity)circle).LinetypeScale = radiusM / 2.0;
 						}
 						// The ids are kept so EraseTemps can remove exactly these circles later.
-						temps.Add(blockTableRecord.AppendEntity((Autodesk.AutoCAD.DatabaseServices.Entity)entity));
-						tr2.AddNewlyCreatedDBObject((Autodesk.AutoCAD.DatabaseServices.DBObject)entity, true);
+						temps.Add(modelSpace.AppendEntity((Autodesk.AutoCAD.DatabaseServices.Entity)circle));
+						tr2.AddNewlyCreatedDBObject((Autodesk.AutoCAD.DatabaseServices.DBObject)circle, true);
 					}
 					tr2.Commit();
 				}
@@ -297,8 +297,7 @@ public partial class Commands
 			}
 			catch (System.Exception ex)
 			{
-				int num = failed;
-				failed = num + 1;
+				failed = failed + 1;
 				log.AppendLine(StringTable.DsS() + watch.Elapsed.TotalSeconds.ToString(StringTable.qB()) + StringTable.Dss() + title + StringTable.Dst() + ex.GetType().Name + StringTable.mV() + ex.Message + StringTable.GetString63() + ex.StackTrace?.Split('\n').FirstOrDefault((string x) => DelegateCache.Instance.ContainsAnyMarker4(x))?.Trim());
 			}
 			SaveReport();
@@ -307,37 +306,37 @@ public partial class Commands
 		internal void WriteCounts()
 		{
 			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction = db.TransactionManager.StartOpenCloseTransaction();
-			Autodesk.AutoCAD.DatabaseServices.BlockTableRecord blockTableRecord = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
-			int num = 0;
+			Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+			int objectCount = 0;
 			// Block names are counted case-insensitively, so names that differ only in case share
 			// one entry.
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-			foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId item in blockTableRecord)
+			Dictionary<string, int> blockCounts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+			foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId id in modelSpace)
 			{
-				num++;
-				if (item.ObjectClass.DxfName == StringTable.fn())
+				objectCount++;
+				if (id.ObjectClass.DxfName == StringTable.fn())
 				{
-					if (transaction.GetObject(item, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0) is Autodesk.AutoCAD.DatabaseServices.BlockReference b)
+					if (transaction.GetObject(id, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0) is Autodesk.AutoCAD.DatabaseServices.BlockReference b)
 					{
 						string key = global::Obvovio.Acad.Sheets.SheetDrawing.BlockName(transaction, b);
-						dictionary[key] = (dictionary.TryGetValue(key, out var value) ? (value + 1) : 1);
+						blockCounts[key] = (blockCounts.TryGetValue(key, out var count) ? (count + 1) : 1);
 					}
 				}
 			}
 			// The layout dictionary also holds the Model layout, so one is subtracted to count
 			// paper sheets only.
-			int num2 = ((Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Count - 1;
-			StringBuilder stringBuilder2 = log;
-			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(52, 3, stringBuilder2);
+			int sheetCount = ((Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Count - 1;
+			StringBuilder sb = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(52, 3, sb);
 			handler.AppendLiteral(StringTable.DsU());
-			handler.AppendFormatted(num);
+			handler.AppendFormatted(objectCount);
 			handler.AppendLiteral(StringTable.Dsu());
-			handler.AppendFormatted(num2);
+			handler.AppendFormatted(sheetCount);
 			handler.AppendLiteral(StringTable.DsV());
-			handler.AppendFormatted(string.Join(StringTable.GetString223(), dictionary.Where((KeyValuePair<string, int> x) => DelegateCache.Instance.GetPairKey(x)).Select((KeyValuePair<string, int> x) => DelegateCache.Instance.FormatKeyCount(x))));
-			stringBuilder2.AppendLine(ref handler);
-			stringBuilder2 = log;
-			handler = new StringBuilder.AppendInterpolatedStringHandler(106, 8, stringBuilder2);
+			handler.AppendFormatted(string.Join(StringTable.GetString223(), blockCounts.Where((KeyValuePair<string, int> x) => DelegateCache.Instance.GetPairKey(x)).Select((KeyValuePair<string, int> x) => DelegateCache.Instance.FormatKeyCount(x))));
+			sb.AppendLine(ref handler);
+			sb = log;
+			handler = new StringBuilder.AppendInterpolatedStringHandler(106, 8, sb);
 			handler.AppendLiteral(StringTable.Dsv());
 			handler.AppendFormatted(Drawing.AllRoutes(db, transaction).Count);
 			handler.AppendLiteral(StringTable.DsW());
@@ -354,15 +353,15 @@ public partial class Commands
 			handler.AppendFormatted(CrossingMarks.All(db, transaction).Count);
 			handler.AppendLiteral(StringTable.DsZ());
 			handler.AppendFormatted(PoleLayout.AllPoles(db, (Autodesk.AutoCAD.DatabaseServices.Transaction)transaction).Count);
-			stringBuilder2.AppendLine(ref handler);
+			sb.AppendLine(ref handler);
 			log.AppendLine(StringTable.Dsz() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.TextStyleTableId)) + StringTable.DTA() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.DimStyleTableId)) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db)));
-			stringBuilder2 = log;
-			handler = new StringBuilder.AppendInterpolatedStringHandler(28, 2, stringBuilder2);
+			sb = log;
+			handler = new StringBuilder.AppendInterpolatedStringHandler(28, 2, sb);
 			handler.AppendLiteral(StringTable.DTB());
 			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord)(Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Name);
 			handler.AppendLiteral(StringTable.bea());
 			handler.AppendFormatted(db.Cecolor.ColorNameForDisplay);
-			stringBuilder2.AppendLine(ref handler);
+			sb.AppendLine(ref handler);
 			transaction.Commit();
 		}
 
@@ -373,22 +372,22 @@ public partial class Commands
 
 		internal void SyncTopology()
 		{
-			Commands.SanitizedWarnings kC = new Commands.SanitizedWarnings();
-			kC.warnings = new List<string>();
-			Topology.SyncAll(db, s, DelegateCache.Instance.AlwaysTrue, DelegateCache.Instance.DoNothing, kC.AddSanitizedWarning);
+			Commands.SanitizedWarnings collector = new Commands.SanitizedWarnings();
+			collector.warnings = new List<string>();
+			Topology.SyncAll(db, s, DelegateCache.Instance.AlwaysTrue, DelegateCache.Instance.DoNothing, collector.AddSanitizedWarning);
 			using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = db.TransactionManager.StartTransaction())
 			{
 				CableLayout.Sync(db, transaction, s);
 				Labels.Sync(db, transaction, s);
 				transaction.Commit();
 			}
-			StringBuilder stringBuilder = log;
-			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(25, 2, stringBuilder);
+			StringBuilder sb = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(25, 2, sb);
 			handler.AppendLiteral(StringTable.DTb());
-			handler.AppendFormatted(kC.warnings.Count);
+			handler.AppendFormatted(collector.warnings.Count);
 			// At most the first three warnings are written. The full count is shown before them.
-			handler.AppendFormatted((kC.warnings.Count > 0) ? (StringTable.mV() + string.Join(StringTable.Nm(), kC.warnings.Take(3))) : StringTable.GetString30());
-			stringBuilder.AppendLine(ref handler);
+			handler.AppendFormatted((collector.warnings.Count > 0) ? (StringTable.mV() + string.Join(StringTable.Nm(), collector.warnings.Take(3))) : StringTable.GetString30());
+			sb.AppendLine(ref handler);
 		}
 
 		internal void ScheduleSchemes()
@@ -397,40 +396,40 @@ public partial class Commands
 			// Extents are taken once before any scheme is drawn, so new schemes do not push the
 			// start point further out.
 			Extents3d ext = Commands.GetDrawingExtents(db);
-			int num = 0;
-			foreach (TpRecord item in FeedChecks.All(db, tr))
+			int drawnCount = 0;
+			foreach (TpRecord tp in FeedChecks.All(db, tr))
 			{
-				Ixdavel.Acad.Ui.OptimizeWindow.Setup setup = Commands.BuildOptimizeSetup(db, tr, s, item);
+				Ixdavel.Acad.Ui.OptimizeWindow.Setup setup = Commands.BuildOptimizeSetup(db, tr, s, tp);
 				if (setup.Lines.Count == 0)
 				{
 					continue;
 				}
 				// The variants are used only for the count and first title in the log line below.
-				List<OptimizedVariant> list = new SectionOptimizer(new NetworkCalculator(NetCalc.Reference), NetCalc.Reference).Variants(setup.Lines, setup.Options);
+				List<OptimizedVariant> variants = new SectionOptimizer(new NetworkCalculator(NetCalc.Reference), NetCalc.Reference).Variants(setup.Lines, setup.Options);
 				NetCalc.CalculateAll(db, tr, s);
 				// Each scheme is placed 200 units to the right of the drawing, stacked 400 units
 				// apart, both scaled by the unit scale. With a scale of 1, the third drawn scheme
 				// sits at MinPoint.Y - 800. Boards with no lines are skipped and take no slot.
-				int num2 = Scheme.Draw(db, tr, s, item, Commands.BuildSchemeLines(db, tr, s, item), false, new Autodesk.AutoCAD.Geometry.Point3d(ext.MaxPoint.X + 200.0 * Commands.GetUnitScale(s), ext.MinPoint.Y - 400.0 * Commands.GetUnitScale(s) * (double)num++, 0.0), false, null, null, null, null, false, StringTable.GetString30(), s.SchemeCompact);
-				StringBuilder stringBuilder = log;
-				StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(85, 6, stringBuilder);
+				int entityCount = Scheme.Draw(db, tr, s, tp, Commands.BuildSchemeLines(db, tr, s, tp), false, new Autodesk.AutoCAD.Geometry.Point3d(ext.MaxPoint.X + 200.0 * Commands.GetUnitScale(s), ext.MinPoint.Y - 400.0 * Commands.GetUnitScale(s) * (double)drawnCount++, 0.0), false, null, null, null, null, false, StringTable.GetString30(), s.SchemeCompact);
+				StringBuilder sb = log;
+				StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(85, 6, sb);
 				handler.AppendLiteral(StringTable.mu());
-				handler.AppendFormatted(item.Name);
+				handler.AppendFormatted(tp.Name);
 				handler.AppendLiteral(StringTable.DTC());
 				handler.AppendFormatted(setup.Lines.Count);
 				handler.AppendLiteral(StringTable.DTc());
-				handler.AppendFormatted(list.Count);
+				handler.AppendFormatted(variants.Count);
 				handler.AppendLiteral(StringTable.DTD());
-				handler.AppendFormatted(list.FirstOrDefault()?.Title ?? StringTable.XD());
+				handler.AppendFormatted(variants.FirstOrDefault()?.Title ?? StringTable.XD());
 				handler.AppendLiteral(StringTable.DTd());
-				handler.AppendFormatted(num2);
+				handler.AppendFormatted(entityCount);
 				handler.AppendLiteral(StringTable.DTE());
 				handler.AppendFormatted(Scheme.LastCrossings);
-				stringBuilder.AppendLine(ref handler);
+				sb.AppendLine(ref handler);
 			}
 			// When no board had lines, an explicit line is logged so the step does not look
 			// silent.
-			if (num == 0)
+			if (drawnCount == 0)
 			{
 				log.AppendLine(StringTable.DTe());
 			}
@@ -439,42 +438,42 @@ public partial class Commands
 
 		internal void ExportXlsx()
 		{
-			List<Ixdavel.Core.Export.XlsxSheet> list;
+			List<Ixdavel.Core.Export.XlsxSheet> sheets;
 			using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
 			{
-				list = Commands.BuildSheets(db, tr, s);
+				sheets = Commands.BuildSheets(db, tr, s);
 				tr.Commit();
 			}
 			// The workbook is written next to the drawing, with the same name and a changed
 			// extension. The sheets are built and the transaction committed before the file is
 			// written.
 			string xlsx = Path.ChangeExtension(doc.Name, StringTable.aAx());
-			Ixdavel.Core.Export.XlsxWriter.Write(xlsx, list, Commands.CreateWorkbook(db, s));
+			Ixdavel.Core.Export.XlsxWriter.Write(xlsx, sheets, Commands.CreateWorkbook(db, s));
 			// The file size is logged in whole kilobytes, rounded down by integer division.
-			log.AppendLine(StringTable.DTF() + list.Count + StringTable.mV() + string.Join(StringTable.GetString223(), list.Select((Ixdavel.Core.Export.XlsxSheet x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
-			List<string> list2 = (from x in list
+			log.AppendLine(StringTable.DTF() + sheets.Count + StringTable.mV() + string.Join(StringTable.GetString223(), sheets.Select((Ixdavel.Core.Export.XlsxSheet x) => DelegateCache.Instance.SheetSummary(x))) + StringTable.DTf() + new FileInfo(xlsx).Length / 1024 + StringTable.bdx());
+			List<string> emptySheetNames = (from x in sheets
 				where DelegateCache.Instance.IsSheetNearlyEmpty(x)
 				select DelegateCache.Instance.SheetName3(x)).ToList();
-			if (list2.Count > 0)
+			if (emptySheetNames.Count > 0)
 			{
-				log.AppendLine(StringTable.DTG() + string.Join(StringTable.GetString223(), list2));
+				log.AppendLine(StringTable.DTG() + string.Join(StringTable.GetString223(), emptySheetNames));
 			}
 		}
 
 		internal void UnifyTextStyles()
 		{
-			int count;
-			int count2;
+			int changed;
+			int skipped;
 			using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = db.TransactionManager.StartTransaction())
 			{
 				// Styles are surveyed before and after applying the change, so the log shows the
 				// state on both sides.
-				List<TextUnify.StyleUse> list = TextUnify.Survey(db, transaction);
-				log.AppendLine(StringTable.DTg() + string.Join(StringTable.GetString223(), from u in list
+				List<TextUnify.StyleUse> styleUses = TextUnify.Survey(db, transaction);
+				log.AppendLine(StringTable.DTg() + string.Join(StringTable.GetString223(), from u in styleUses
 					select DelegateCache.Instance.StyleUseSummary(u)));
-				count = TextUnify.Apply(db, transaction, (from x in list
+				changed = TextUnify.Apply(db, transaction, (from x in styleUses
 					where DelegateCache.Instance.IsNotTarget2(x)
-					select DelegateCache.Instance.StyleUseId(x)).ToList(), out count2);
+					select DelegateCache.Instance.StyleUseId(x)).ToList(), out skipped);
 				db.Textstyle = Labels.EnsureTextStyle(transaction, db);
 				Labels.EnsureDimStyle(transaction, db, s);
 				transaction.Commit();
@@ -483,7 +482,7 @@ public partial class Commands
 			// sees the committed styles.
 			OwnStyle.TableStyle(db);
 			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction2 = db.TransactionManager.StartOpenCloseTransaction();
-			log.AppendLine(StringTable.DTH() + count + StringTable.DTh() + count2 + StringTable.DTI() + string.Join(StringTable.GetString223(), TextUnify.Survey(db, transaction2).Select((TextUnify.StyleUse u) => DelegateCache.Instance.StyleUseDescription(u))) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction2, db)));
+			log.AppendLine(StringTable.DTH() + changed + StringTable.DTh() + skipped + StringTable.DTI() + string.Join(StringTable.GetString223(), TextUnify.Survey(db, transaction2).Select((TextUnify.StyleUse u) => DelegateCache.Instance.StyleUseDescription(u))) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction2, db)));
 			transaction2.Commit();
 		}
 
@@ -492,8 +491,8 @@ public partial class Commands
 			// Entity extents are preferred. Drawing extents are used only when those are not
 			// available.
 			Extents3d extents = (Commands.GetEntityExtents(db) ?? Commands.GetDrawingExtents(db));
-			StringBuilder stringBuilder = log;
-			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(27, 6, stringBuilder);
+			StringBuilder sb = log;
+			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(27, 6, sb);
 			handler.AppendLiteral(StringTable.DTi());
 			handler.AppendFormatted(extents.MinPoint.X, StringTable.GetString342());
 			handler.AppendLiteral(StringTable.GetString149());
@@ -507,21 +506,21 @@ public partial class Commands
 			handler.AppendLiteral(StringTable.GetString343());
 			handler.AppendFormatted((extents.MaxPoint.Y - extents.MinPoint.Y) / Commands.GetUnitScale(s), StringTable.GetString342());
 			handler.AppendLiteral(StringTable.aWg());
-			stringBuilder.AppendLine(ref handler);
+			sb.AppendLine(ref handler);
 			// Each scale is tried as a sheet layout. In the log, 0.5 is shown as 500 and 1.0 as
 			// 1000.
-			double[] array = new double[2] { 0.5, 1.0 };
-			foreach (double num in array)
+			double[] scales = new double[2] { 0.5, 1.0 };
+			foreach (double scale in scales)
 			{
-				global::Obvovio.Acad.Sheets.PlaceResult placeResult = global::Obvovio.Acad.Sheets.SheetLayouts.FromModel(db, extents.MinPoint, extents.MaxPoint, (num == 0.5) ? StringTable.DTj() : StringTable.DTJ(), num * Commands.GetUnitScale(s), 0.0);
-				stringBuilder = log;
-				handler = new StringBuilder.AppendInterpolatedStringHandler(6, 3, stringBuilder);
+				global::Obvovio.Acad.Sheets.PlaceResult placeResult = global::Obvovio.Acad.Sheets.SheetLayouts.FromModel(db, extents.MinPoint, extents.MaxPoint, (scale == 0.5) ? StringTable.DTj() : StringTable.DTJ(), scale * Commands.GetUnitScale(s), 0.0);
+				sb = log;
+				handler = new StringBuilder.AppendInterpolatedStringHandler(6, 3, sb);
 				handler.AppendLiteral(StringTable.DTK());
-				handler.AppendFormatted(num * 1000.0, StringTable.GetString342());
+				handler.AppendFormatted(scale * 1000.0, StringTable.GetString342());
 				handler.AppendLiteral(StringTable.mV());
 				handler.AppendFormatted(placeResult.Ok ? StringTable.GetString30() : StringTable.DTk());
 				handler.AppendFormatted(placeResult.Report);
-				stringBuilder.AppendLine(ref handler);
+				sb.AppendLine(ref handler);
 			}
 		}
 	}
