@@ -49,17 +49,17 @@ namespace Ixdavel.Acad
                     var table = Commands.GroupModelSpaceByKey(database, transaction);
                     // A missing key falls back to FB(), so the signature comparison below still
                     // runs and normally reports a mismatch.
-                    string str2 = table.TryGetValue(StringTable.kv(), out var item) ? item.Signature : StringTable.FB();
-                    // The flag is true only when no model-space key starts with the prefix. An
+                    string specSig = table.TryGetValue(StringTable.kv(), out var entry) ? entry.Signature : StringTable.FB();
+                    // noPrefixedKeys is true only when no model-space key starts with the prefix. An
                     // empty table also gives true.
-                    bool flag = !table.Keys.Any(HasPrefixFilter ??= Instance.KeyStartsWithPrefix);
+                    bool noPrefixedKeys = !table.Keys.Any(HasPrefixFilter ??= Instance.KeyStartsWithPrefix);
                     var placed = Commands.ScanPlacedTables(database, transaction);
                     var group = Commands.CollectGroup(transaction, placed[Commands._updLongKey].Item2, Commands._updLongKey);
                     int count = Commands.LoadExtraWorks(database, transaction).Count;
                     // Logged before the check, so the values stay visible in the log whether or
                     // not the check passes.
-                    Commands.UpdLog.AppendLine($"{StringTable.CachedString17793()}{((str2 != Commands._updSpecSig) ? StringTable.CachedString17794() : StringTable.CachedString17795())}{StringTable.CachedString17796()}{flag}{StringTable.CachedString17797()}{group.ReadTables(transaction).Count}{StringTable.CachedString17798()}{count}");
-                    if (str2 != Commands._updSpecSig || !flag || group.ReadTables(transaction).Count < 2 || count != 0)
+                    Commands.UpdLog.AppendLine($"{StringTable.CachedString17793()}{((specSig != Commands._updSpecSig) ? StringTable.CachedString17794() : StringTable.CachedString17795())}{StringTable.CachedString17796()}{noPrefixedKeys}{StringTable.CachedString17797()}{group.ReadTables(transaction).Count}{StringTable.CachedString17798()}{count}");
+                    if (specSig != Commands._updSpecSig || !noPrefixedKeys || group.ReadTables(transaction).Count < 2 || count != 0)
                     {
                         Commands.UpdProblems.Add(StringTable.CachedString17799());
                     }
@@ -118,35 +118,35 @@ namespace Ixdavel.Acad
             internal void ShowExtraWorks()
             {
                 Database database = Commands.Doc.Database;
-                List<string[]> list;
+                List<string[]> extraWorks;
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
                 {
-                    list = Commands.LoadExtraWorks(database, transaction);
+                    extraWorks = Commands.LoadExtraWorks(database, transaction);
                     transaction.Commit();
                 }
                 // In console mode only the count is reported and nothing is edited or saved.
                 if (App.IsConsole)
                 {
-                    string message = StringTable.CachedString17801() + list.Count + StringTable.GetString203();
+                    string message = StringTable.CachedString17801() + extraWorks.Count + StringTable.GetString203();
                     App.Message(message);
                     return;
                 }
-                Ixdavel.Acad.Ui.ExtraWorksWindow window = new Ixdavel.Acad.Ui.ExtraWorksWindow(list, StringTable.CachedString17802());
+                Ixdavel.Acad.Ui.ExtraWorksWindow window = new Ixdavel.Acad.Ui.ExtraWorksWindow(extraWorks, StringTable.CachedString17802());
                 // A null dialog result counts as a cancel, so nothing is saved.
                 if (!Modal.Show(window).GetValueOrDefault())
                 {
                     return;
                 }
-                bool flag;
+                bool hasDefaultKey;
                 using (Transaction transaction2 = database.TransactionManager.StartTransaction())
                 {
                     Commands.SaveExtraWorks(database, transaction2, window.Rows);
                     // Checked after saving, within the same transaction, so the report reflects
                     // the state just written.
-                    flag = Commands.GroupModelSpaceByKey(database, transaction2).Keys.Any(IsDefaultKeyFilter ??= Instance.IsDefaultKey);
+                    hasDefaultKey = Commands.GroupModelSpaceByKey(database, transaction2).Keys.Any(IsDefaultKeyFilter ??= Instance.IsDefaultKey);
                     transaction2.Commit();
                 }
-                Commands.Report(StringTable.CachedString17801() + window.Rows.Count + StringTable.CachedString17803() + StringTable.bXB() + StringTable.CachedString17804() + (flag ? StringTable.CachedString17805() : StringTable.GetString30()));
+                Commands.Report(StringTable.CachedString17801() + window.Rows.Count + StringTable.CachedString17803() + StringTable.bXB() + StringTable.CachedString17804() + (hasDefaultKey ? StringTable.CachedString17805() : StringTable.GetString30()));
             }
 
             internal bool IsDefaultKey(string key)
@@ -198,55 +198,55 @@ namespace Ixdavel.Acad
                 {
                     return;
                 }
-                PromptSelectionResult promptSelectionResult = editor.SelectImplied();
-                ObjectId[] selected = (promptSelectionResult != null && promptSelectionResult.Status == PromptStatus.OK) ? promptSelectionResult.Value.GetObjectIds() : Array.Empty<ObjectId>();
+                PromptSelectionResult implied = editor.SelectImplied();
+                ObjectId[] selected = (implied != null && implied.Status == PromptStatus.OK) ? implied.Value.GetObjectIds() : Array.Empty<ObjectId>();
                 // The implied selection is cleared after it is read, so it cannot leak into a
                 // later command.
                 editor.SetImpliedSelection(Array.Empty<ObjectId>());
                 context.Transaction = context.Database.TransactionManager.StartTransaction();
-                List<ObjectId> list2;
-                string text;
+                List<ObjectId> dupIds;
+                string dupList;
                 try
                 {
                     // Detection and formatting both happen while context.Transaction is open,
                     // because the context carries that transaction into Format.
                     context.dups = Drawing.DuplicateRoutes(context.Database, context.Transaction, context.Settings);
-                    list2 = selected.Where(context.dups.ContainsKey).ToList();
-                    if (list2.Count == 0)
+                    dupIds = selected.Where(context.dups.ContainsKey).ToList();
+                    if (dupIds.Count == 0)
                     {
-                        list2 = context.dups.Keys.ToList();
+                        dupIds = context.dups.Keys.ToList();
                     }
-                    text = string.Join(StringTable.GetString63(), list2.Select(context.Format));
+                    dupList = string.Join(StringTable.GetString63(), dupIds.Select(context.Format));
                     context.Transaction.Commit();
                 }
                 finally
                 {
                     ((IDisposable)context.Transaction)?.Dispose();
                 }
-                if (list2.Count == 0)
+                if (dupIds.Count == 0)
                 {
                     Commands.Report(StringTable.CachedString17807());
                     return;
                 }
                 // Confirmation is asked only when no preselected object is a duplicate. A
                 // preselection of duplicates is taken as the user's consent.
-                if (!selected.Any(context.dups.ContainsKey) && !Commands.Confirm(StringTable.CachedString17808() + text))
+                if (!selected.Any(context.dups.ContainsKey) && !Commands.Confirm(StringTable.CachedString17808() + dupList))
                 {
                     return;
                 }
                 // Erasing uses a second transaction, opened only after the user has confirmed.
                 using (Transaction transaction2 = context.Database.TransactionManager.StartTransaction())
                 {
-                    foreach (ObjectId item in list2)
+                    foreach (ObjectId id in dupIds)
                     {
-                        transaction2.GetObject(item, OpenMode.ForWrite).Erase();
+                        transaction2.GetObject(id, OpenMode.ForWrite).Erase();
                     }
                     transaction2.Commit();
                 }
                 // Topology is synced after the erase has been committed, so the sync works on the
                 // drawing without the removed routes.
                 Topology.SyncAll(context.Database, context.Settings, Commands.Confirm, Commands.Report, App.Message);
-                Commands.Report(StringTable.CachedString17809() + list2.Count + StringTable.dl() + text + StringTable.RO());
+                Commands.Report(StringTable.CachedString17809() + dupIds.Count + StringTable.dl() + dupList + StringTable.RO());
             }
 
             internal Point3d GetPoleTuplePosition((PoleRecord Pole, double Dist) x)
@@ -275,25 +275,25 @@ namespace Ixdavel.Acad
                 {
                     return;
                 }
-                List<PoleRecord> list = Commands.CollectPoles(doc, true);
-                if (list.Count == 0)
+                List<PoleRecord> poles = Commands.CollectPoles(doc, true);
+                if (poles.Count == 0)
                 {
                     // Falls back to a single interactive pick when no poles were collected.
                     // Cancelling the pick leaves the list empty and nothing is reported.
                     PoleRecord poleRecord = Commands.PickPole(doc, StringTable.aAy());
                     if (poleRecord != null)
                     {
-                        list.Add(poleRecord);
+                        poles.Add(poleRecord);
                     }
                 }
-                foreach (PoleRecord item in list)
+                foreach (PoleRecord pole in poles)
                 {
                     // Passes null where FlipStrut passes a computed angle.
-                    Commands.BuildLineReport(database, projectSettings, item.Id, null);
+                    Commands.BuildLineReport(database, projectSettings, pole.Id, null);
                 }
-                if (list.Count > 0)
+                if (poles.Count > 0)
                 {
-                    Commands.Report(StringTable.CachedString17812() + string.Join(StringTable.GetString223(), list.Select(PoleNumberSelector ??= Instance.GetPoleNumber)) + StringTable.GetString203());
+                    Commands.Report(StringTable.CachedString17812() + string.Join(StringTable.GetString223(), poles.Select(PoleNumberSelector ??= Instance.GetPoleNumber)) + StringTable.GetString203());
                 }
             }
 
@@ -315,7 +315,7 @@ namespace Ixdavel.Acad
                 // Stops when no pole was picked, when its mark is not in the support reference, or
                 // when the support's StrutPlacement equals the pp() value. Only a picked pole
                 // produces a message.
-                if (poleRecord == null || !Ixdavel.Acad.App.Reference.Supports.TryGetValue(poleRecord.Mark, out var value) || value.StrutPlacement == StringTable.pp())
+                if (poleRecord == null || !Ixdavel.Acad.App.Reference.Supports.TryGetValue(poleRecord.Mark, out var support) || support.StrutPlacement == StringTable.pp())
                 {
                     if (poleRecord != null)
                     {
@@ -323,14 +323,14 @@ namespace Ixdavel.Acad
                     }
                     return;
                 }
-                double line = Commands.ReadBlockRotation(database, projectSettings, poleRecord.Id);
+                double rotation = Commands.ReadBlockRotation(database, projectSettings, poleRecord.Id);
                 // Adds a half turn to flip the strut to the opposite side. For example, a rotation
                 // of 0.5 rad becomes about 3.642 rad before Normalize.
-                double num = StrutRules.Normalize(line + Math.PI);
-                Commands.BuildLineReport(database, projectSettings, poleRecord.Id, num);
+                double flipped = StrutRules.Normalize(rotation + Math.PI);
+                Commands.BuildLineReport(database, projectSettings, poleRecord.Id, flipped);
                 // Check returns null when it has nothing to report, and then the plain success
                 // text is shown.
-                Commands.Report(StrutRules.Check(num, line, value, poleRecord.Number) ?? (StringTable.qr() + poleRecord.Number + StringTable.CachedString17814()));
+                Commands.Report(StrutRules.Check(flipped, rotation, support, poleRecord.Number) ?? (StringTable.qr() + poleRecord.Number + StringTable.CachedString17814()));
             }
 
             internal bool AcceptAll(string text)
