@@ -177,7 +177,7 @@ namespace Ixdavel.Core.Calc
             for (int kTarget = 0; kTarget <= n && evaluated < budget; kTarget++)
             {
                 int[] kBest = null;
-                double kS2 = double.MaxValue;
+                double kBestScore = double.MaxValue;
                 var kP = (int[])cur0.Clone();
                 void Rec(int start, int remaining)
                 {
@@ -185,7 +185,7 @@ namespace Ixdavel.Core.Calc
                     if (remaining == 0)
                     {
                         double v = Eval(kP);
-                        if (v <= bound && v < kS2) { kBest = (int[])kP.Clone(); kS2 = v; }
+                        if (v <= bound && v < kBestScore) { kBest = (int[])kP.Clone(); kBestScore = v; }
                         return;
                     }
                     // Upper limit leaves enough later groups to place the remaining changes.
@@ -205,7 +205,7 @@ namespace Ixdavel.Core.Calc
                 Rec(0, kTarget);
                 // If the budget runs out before any level yields a result, the greedy best is
                 // kept.
-                if (kBest != null) { bestPair = (kBest, kS2); break; }
+                if (kBest != null) { bestPair = (kBest, kBestScore); break; }
             }
             var pickFinal = bestPair.c;
             double scoreFinal = bestPair.s;
