@@ -71,13 +71,13 @@ internal sealed partial class CableBalancer
                 for (var i = 0; i < own.Count; i++)
                     bs[own[i]] = (mask >> works.Count + i & 1) + 1;
 
-                var list1 = new System.Collections.Generic.List<Consumer>();
-                var list2 = new System.Collections.Generic.List<Consumer>();
+                var bus1 = new System.Collections.Generic.List<Consumer>();
+                var bus2 = new System.Collections.Generic.List<Consumer>();
                 // The consumers per cable depend only on the work inputs, so the bus assignment is
                 // applied afterwards without recalculating.
                 foreach (var (id, consumers) in chain.ByCombo[ComboKey(chain.Works.Select(i => wk[i]))])
-                    (bs[id] == 2 ? list2 : list1).AddRange(consumers);
-                g.Options.Add((list1, list2));
+                    (bs[id] == 2 ? bus2 : bus1).AddRange(consumers);
+                g.Options.Add((bus1, bus2));
                 compStore.Add((bs, wk));
                 // The option that matches the present state is marked as current for the solver.
                 if (chain.Works.All(i => wk[i] == work[i])
@@ -89,12 +89,12 @@ internal sealed partial class CableBalancer
         }
 
         var selection = Ixdavel.Core.Calc.BusBalance.Solve(this._fixed1, this._fixed2, groups,
-            (list1, list2) =>
+            (bus1, bus2) =>
             {
                 var span = this.BusLoads(
-                    list1, list2,
-                    list1.Count > 0 || this._fixedLines1,
-                    list2.Count > 0 || this._fixedLines2);
+                    bus1, bus2,
+                    bus1.Count > 0 || this._fixedLines1,
+                    bus2.Count > 0 || this._fixedLines2);
                 var t1 = span.Item1;
                 var t2 = span.Item2;
                 return this.ImbalancePercent(t1, t2);
