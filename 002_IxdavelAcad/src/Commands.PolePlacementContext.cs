@@ -134,10 +134,10 @@ public partial class Commands {
         public Commands.RouteLinkFilter Filter;
 
         internal bool IsNearPole(Polyline polyline) {
-            Point2d point2dAt = polyline.GetPoint2dAt(0);
+            Point2d start = polyline.GetPoint2dAt(0);
             // Only the polyline's start vertex is compared, in plan (Z ignored), against a strict
             // 0.05 tolerance converted by ToUnits.
-            return point2dAt.GetDistanceTo(new Point2d(pole.Position.X, pole.Position.Y)) < Filter.Lookup.Owner.Settings.ToUnits(0.05);
+            return start.GetDistanceTo(new Point2d(pole.Position.X, pole.Position.Y)) < Filter.Lookup.Owner.Settings.ToUnits(0.05);
         }
     }
 
@@ -167,14 +167,14 @@ public partial class Commands {
             reader.tr = db.TransactionManager.StartOpenCloseTransaction();
             try {
                 Polyline polyline = (Polyline)reader.tr.GetObject(routeId, OpenMode.ForRead);
-                List<DBObject> list = Drawing.SpanMarks(reader.tr, polyline.OwnerId, polyline.Handle.ToString())
+                List<DBObject> marks = Drawing.SpanMarks(reader.tr, polyline.OwnerId, polyline.Handle.ToString())
                     .Select(reader.GetEntity)
                     .ToList();
                 // Plain dimensions count as repeats. Text notes are counted separately below.
-                int num = list.Count(DelegateCache.Instance.IsPlainDimension);
-                int num2 = list.Count(reader.HasNote);
+                int repeatCount = marks.Count(DelegateCache.Instance.IsPlainDimension);
+                int noteCount = marks.Count(reader.HasNote);
 
-                return $"{num} повторів · {num2} знач";
+                return $"{repeatCount} повторів · {noteCount} знач";
             }
             finally {
                 // The transaction lives on the reader rather than in a using block, so it is
@@ -203,16 +203,16 @@ public partial class Commands {
         }
 
         internal bool HasNote(DBObject obj) {
-            bool flag;
+            bool isText;
             if (!(obj is MText)) {
-                flag = obj is DBText;
+                isText = obj is DBText;
             } else {
-                flag = true;
+                isText = true;
             }
 
             // MText or DBText with no stored data or no role still counts as a note. Only the
             // repeat role is excluded.
-            if (flag) {
+            if (isText) {
                 Dictionary<string, string> data = NzStore.Read(tr, obj);
                 string role = data?.GetValueOrDefault(NzKeys.Role);
                 return role != NzKeys.RoleRepeat;
