@@ -17,108 +17,108 @@ public static partial class CableLayout
     /// where the other members run together with it. Returns one log line per widened trench and
     /// skips trenches that are not extended.
     /// </summary>
-    internal static List<string> FindOverlapReports(Database d, Transaction f, ProjectSettings h, List<TrenchRecord> cj)
+    internal static List<string> FindOverlapReports(Database db, Transaction tr, ProjectSettings s, List<TrenchRecord> trenches)
     {
         var logs = new List<string>();
-        double num = h.ToUnits(AxisTolM);
-        double step = h.ToUnits(0.25);
-        double need = h.ToUnits(6.5);
-        double minGain = h.ToUnits(0.5);
+        double tol = s.ToUnits(AxisTolM);
+        double step = s.ToUnits(0.25);
+        double need = s.ToUnits(6.5);
+        double minGain = s.ToUnits(0.5);
         KlPlan plan = null;
-        foreach (TrenchRecord t in cj.Where((TrenchRecord r) => !r.IsKl))
+        foreach (TrenchRecord t in trenches.Where((TrenchRecord r) => !r.IsKl))
         {
             // Only live polylines count as members; with fewer than two there is nothing running
             // together to cover.
-            List<ObjectId> members = t.Members.Where((ObjectId o) => !o.IsNull && !o.IsErased && f.GetObject(o, OpenMode.ForRead) is Polyline).ToList();
+            List<ObjectId> members = t.Members.Where((ObjectId o) => !o.IsNull && !o.IsErased && tr.GetObject(o, OpenMode.ForRead) is Polyline).ToList();
             if (members.Count < 2) continue;
-            Polyline path = (Polyline)f.GetObject(members[0], OpenMode.ForRead);
-            Polyline axis = (Polyline)f.GetObject(t.Id, OpenMode.ForRead);
+            Polyline path = (Polyline)tr.GetObject(members[0], OpenMode.ForRead);
+            Polyline axis = (Polyline)tr.GetObject(t.Id, OpenMode.ForRead);
             if (axis.NumberOfVertices < 2 || path.Length <= 0.0) continue;
-            double num2 = DistAt(path, axis.GetPoint2dAt(0));
-            double num3 = DistAt(path, axis.GetPoint2dAt(axis.NumberOfVertices - 1));
+            double startDist = DistAt(path, axis.GetPoint2dAt(0));
+            double endDist = DistAt(path, axis.GetPoint2dAt(axis.NumberOfVertices - 1));
             // Both axis ends must lie on the first member route within the tolerance, otherwise
             // arc-distances along it would not describe the axis.
-            if (path.GetClosestPointTo(axis.StartPoint, false).DistanceTo(axis.StartPoint) > num) continue;
-            if (path.GetClosestPointTo(axis.EndPoint, false).DistanceTo(axis.EndPoint) > num) continue;
-            // The axis covers [num4, num5] along the route whatever its drawing direction.
-            double num4 = Math.Min(num2, num3);
-            double num5 = Math.Max(num2, num3);
-            double val = double.MinValue;
-            double val2 = double.MaxValue;
-            foreach (ObjectId item4 in members.Skip(1))
+            if (path.GetClosestPointTo(axis.StartPoint, false).DistanceTo(axis.StartPoint) > tol) continue;
+            if (path.GetClosestPointTo(axis.EndPoint, false).DistanceTo(axis.EndPoint) > tol) continue;
+            // The axis covers [axisLow, axisHigh] along the route whatever its drawing direction.
+            double axisLow = Math.Min(startDist, endDist);
+            double axisHigh = Math.Max(startDist, endDist);
+            double low = double.MinValue;
+            double high = double.MaxValue;
+            foreach (ObjectId member in members.Skip(1))
             {
                 // Start from an empty range, then narrow it to the span that every other member
                 // shares with the route around the axis.
-                var tuple3 = KlStack.Widen(path, (Polyline)f.GetObject(item4, OpenMode.ForRead), num, step, num4, num5);
-                double Item = tuple3.Item1;
-                double Item2 = tuple3.Item2;
-                val = Math.Max(val, Item);
-                val2 = Math.Min(val2, Item2);
+                var shared = KlStack.Widen(path, (Polyline)tr.GetObject(member, OpenMode.ForRead), tol, step, axisLow, axisHigh);
+                double sharedLow = shared.Item1;
+                double sharedHigh = shared.Item2;
+                low = Math.Max(low, sharedLow);
+                high = Math.Min(high, sharedHigh);
             }
             // Never extend more than 6.5 m past either end, in project units.
-            val = Math.Max(val, num4 - need);
-            val2 = Math.Min(val2, num5 + need);
+            low = Math.Max(low, axisLow - need);
+            high = Math.Min(high, axisHigh + need);
             // Trenches sharing any member cap the extension, so this axis stops where a neighbour
             // lying along the same route begins and does not run over it.
-            foreach (TrenchRecord item5 in cj.Where((TrenchRecord r) => r.Id != t.Id && r.Members.Any(members.Contains)))
+            foreach (TrenchRecord neighbour in trenches.Where((TrenchRecord r) => r.Id != t.Id && r.Members.Any(members.Contains)))
             {
                 // The neighbour search tolerance is 5 cm wider than the axis tolerance, so a
                 // neighbour sitting right on the limit is still found.
-                var enumerator3 = KlStack.Near(path, (Polyline)f.GetObject(item5.Id, OpenMode.ForRead), num + h.ToUnits(0.05), step, step, 0.0).GetEnumerator();
-                while (enumerator3.MoveNext())
+                var enumerator = KlStack.Near(path, (Polyline)tr.GetObject(neighbour.Id, OpenMode.ForRead), tol + s.ToUnits(0.05), step, step, 0.0).GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    var tuple4 = enumerator3.Current;
-                    double Item = tuple4.Item1;
-                    double Item2 = tuple4.Item2;
-                    if (Item < num4 - num && Item2 > val)
+                    var near = enumerator.Current;
+                    double nearLow = near.Item1;
+                    double nearHigh = near.Item2;
+                    if (nearLow < axisLow - tol && nearHigh > low)
                     {
-                        val = Math.Min(num4, Item2);
+                        low = Math.Min(axisLow, nearHigh);
                     }
-                    if (Item2 > num5 + num && Item < val2)
+                    if (nearHigh > axisHigh + tol && nearLow < high)
                     {
-                        val2 = Math.Max(num5, Item);
+                        high = Math.Max(axisHigh, nearLow);
                     }
                 }
             }
             // Extensions of 0.5 m or less are dropped as not worth the edit.
-            bool flag = num4 - val > minGain;
-            bool flag2 = val2 - num5 > minGain;
-            if (!flag && !flag2) continue;
+            bool extendLow = axisLow - low > minGain;
+            bool extendHigh = high - axisHigh > minGain;
+            if (!extendLow && !extendHigh) continue;
             // The plan is built only when some trench actually needs extending.
             if (plan == null)
             {
-                plan = Plan(d, f, h);
+                plan = Plan(db, tr, s);
             }
             double meters;
-            if (plan.Layout.TryGetValue(members[0], out var value))
+            if (plan.Layout.TryGetValue(members[0], out var layout))
             {
-                // Plan pieces are in metres; num6 turns them into drawing units. With
+                // Plan pieces are in metres; mpu turns them into drawing units. With
                 // MetersPerUnit 0.001, FromM 2.0 becomes 2000 units. Without a scale, units count
                 // as metres.
-                double num6 = h.MetersPerUnit ?? 1.0;
+                double mpu = s.MetersPerUnit ?? 1.0;
                 // Centre pieces of the member's planned layout limit the extension the same way
                 // neighbour trenches do. The range is clamped so it never shrinks past the
                 // original axis ends.
-                foreach (LinePiece item6 in value.Pieces.Where((LinePiece p) => p.Centre))
+                foreach (LinePiece piece in layout.Pieces.Where((LinePiece p) => p.Centre))
                 {
-                    double num7 = item6.FromM / num6;
-                    double num8 = item6.ToM / num6;
-                    if (num8 > val && num7 < num4)
+                    double pieceFrom = piece.FromM / mpu;
+                    double pieceTo = piece.ToM / mpu;
+                    if (pieceTo > low && pieceFrom < axisLow)
                     {
-                        val = Math.Min(num4, Math.Max(val, num8));
+                        low = Math.Min(axisLow, Math.Max(low, pieceTo));
                     }
-                    if (num7 < val2 && num8 > num5)
+                    if (pieceFrom < high && pieceTo > axisHigh)
                     {
-                        val2 = Math.Max(num5, Math.Min(val2, num7));
+                        high = Math.Max(axisHigh, Math.Min(high, pieceFrom));
                     }
                 }
-                flag = num4 - val > minGain;
-                flag2 = val2 - num5 > minGain;
+                extendLow = axisLow - low > minGain;
+                extendHigh = high - axisHigh > minGain;
                 // The gain is checked again because the plan may have cut it below the minimum.
-                if (!flag && !flag2) continue;
+                if (!extendLow && !extendHigh) continue;
             }
             // The label is read before the axis changes.
-            string text = TrenchShown(plan, t);
+            string label = TrenchShown(plan, t);
             axis.UpgradeOpen();
             // Adding vertices can change per-segment widths, so the constant width is saved first
             // and restored afterwards.
@@ -127,21 +127,21 @@ public static partial class CableLayout
             // When the axis runs against the route direction, the low-distance extension belongs
             // at the axis end and the high one at its start. StretchVerts is then called with its
             // bounds reversed.
-            if (num2 <= num3)
+            if (startDist <= endDist)
             {
-                if (flag) overlap.PrependVertices(StretchVerts(path, val, num4));
-                if (flag2) overlap.AppendVertices(StretchVerts(path, num5, val2));
+                if (extendLow) overlap.PrependVertices(StretchVerts(path, low, axisLow));
+                if (extendHigh) overlap.AppendVertices(StretchVerts(path, axisHigh, high));
             }
             else
             {
-                if (flag2) overlap.PrependVertices(StretchVerts(path, val2, num5));
-                if (flag) overlap.AppendVertices(StretchVerts(path, num4, val));
+                if (extendHigh) overlap.PrependVertices(StretchVerts(path, high, axisHigh));
+                if (extendLow) overlap.AppendVertices(StretchVerts(path, axisLow, low));
             }
             axis.ConstantWidth = constantWidth;
             // The log reports the gains in metres.
-            meters = h.MetersPerUnit ?? 1.0;
+            meters = s.MetersPerUnit ?? 1.0;
             double m = meters;
-            logs.Add(StringTable.TrenchLogPrefix() + text + StringTable.WidenedMembersLabel() + string.Join(StringTable.GetString223(), members.Select((ObjectId o) => App.HandleOf(f, o)).Where((string h2) => h2.Length > 0)) + StringTable.WidenedClose() + StringTable.WidenedByLabel() + (flag ? App.Num((num4 - val) * m, StringTable.MetersFormat()) + StringTable.MetersUnit() : StringTable.GetString30()) + ((flag && flag2) ? StringTable.SeparatorAnd() : StringTable.GetString30()) + (flag2 ? App.Num((val2 - num5) * m, StringTable.MetersFormat()) + StringTable.MetersUnit() : StringTable.GetString30()) + StringTable.WidenedEnd());
+            logs.Add(StringTable.TrenchLogPrefix() + label + StringTable.WidenedMembersLabel() + string.Join(StringTable.GetString223(), members.Select((ObjectId o) => App.HandleOf(tr, o)).Where((string h) => h.Length > 0)) + StringTable.WidenedClose() + StringTable.WidenedByLabel() + (extendLow ? App.Num((axisLow - low) * m, StringTable.MetersFormat()) + StringTable.MetersUnit() : StringTable.GetString30()) + ((extendLow && extendHigh) ? StringTable.SeparatorAnd() : StringTable.GetString30()) + (extendHigh ? App.Num((high - axisHigh) * m, StringTable.MetersFormat()) + StringTable.MetersUnit() : StringTable.GetString30()) + StringTable.WidenedEnd());
         }
         return logs;
     }
@@ -151,23 +151,23 @@ public static partial class CableLayout
     /// and each lies within tolerance of the other. Both directions are checked so that a route
     /// which only partly covers the other does not pass.
     /// </summary>
-    private static bool AreSameRoute(Polyline d, Polyline f, ProjectSettings h)
+    private static bool AreSameRoute(Polyline first, Polyline second, ProjectSettings s)
     {
-        if (d.Length <= 0.0 || f.Length <= 0.0 || Math.Abs(d.Length - f.Length) > AxisTolM * Math.Max(d.Length, f.Length))
+        if (first.Length <= 0.0 || second.Length <= 0.0 || Math.Abs(first.Length - second.Length) > AxisTolM * Math.Max(first.Length, second.Length))
         {
             return false;
         }
-        return PolylineWithinTolerance(d, f, h) && PolylineWithinTolerance(f, d, h);
+        return PolylineWithinTolerance(first, second, s) && PolylineWithinTolerance(second, first, s);
     }
 
     /// <summary>
     /// Erases non-KL trenches that have exactly the same member set and route as an earlier one.
     /// The trench with the lowest handle is kept, so the result does not depend on list order.
     /// </summary>
-    internal static List<string> MergeDuplicateTrenches(Database d, Transaction f, ProjectSettings h, List<TrenchRecord> cj)
+    internal static List<string> MergeDuplicateTrenches(Database db, Transaction tr, ProjectSettings s, List<TrenchRecord> trenches)
     {
-        var list = new List<string>();
-        List<TrenchRecord> source = (from t in cj
+        var logs = new List<string>();
+        List<TrenchRecord> source = (from t in trenches
             where !t.IsKl
             orderby t.Id.Handle.Value
             select t).ToList();
@@ -179,49 +179,49 @@ public static partial class CableLayout
             if (gone.Contains(keep.Id)) continue;
             HashSet<ObjectId> set = new HashSet<ObjectId>(keep.Members);
             // The matches are copied with ToList first, because gone changes inside the loop.
-            foreach (TrenchRecord item in source.Where((TrenchRecord t) => t.Id != keep.Id && !gone.Contains(t.Id) && set.SetEquals(t.Members)).ToList())
+            foreach (TrenchRecord duplicate in source.Where((TrenchRecord t) => t.Id != keep.Id && !gone.Contains(t.Id) && set.SetEquals(t.Members)).ToList())
             {
-                Polyline path = (Polyline)f.GetObject(keep.Id, OpenMode.ForRead);
-                Polyline deadAxis = (Polyline)f.GetObject(item.Id, OpenMode.ForRead);
-                if (!AreSameRoute(path, deadAxis, h)) continue;
+                Polyline path = (Polyline)tr.GetObject(keep.Id, OpenMode.ForRead);
+                Polyline deadAxis = (Polyline)tr.GetObject(duplicate.Id, OpenMode.ForRead);
+                if (!AreSameRoute(path, deadAxis, s)) continue;
                 if (plan == null)
                 {
-                    plan = Plan(d, f, h);
+                    plan = Plan(db, tr, s);
                 }
-                string text = TrenchShown(plan, item);
+                string deadLabel = TrenchShown(plan, duplicate);
                 string handle = TrenchShown(plan, keep);
-                string text2 = string.Join(StringTable.GetString223(), keep.Members.Select((ObjectId o) => App.HandleOf(f, o)).Where((string h2) => h2.Length > 0));
+                string memberHandles = string.Join(StringTable.GetString223(), keep.Members.Select((ObjectId o) => App.HandleOf(tr, o)).Where((string h) => h.Length > 0));
                 // If the kept trench has no type and no custom settings but the erased one has,
                 // those settings move to the survivor before the erase. This applies both to the
                 // stored record and to the in-memory copy, so later comparisons see them.
-                if (keep.Settings.TypeName.Length == 0 && !keep.Settings.Custom && (item.Settings.TypeName.Length > 0 || item.Settings.Custom))
+                if (keep.Settings.TypeName.Length == 0 && !keep.Settings.Custom && (duplicate.Settings.TypeName.Length > 0 || duplicate.Settings.Custom))
                 {
-                    TrenchRecord trenchRecord = ReadTrench(f, keep.Id);
-                    trenchRecord.Settings = item.Settings;
-                    WriteTrench(f, trenchRecord, false);
-                    keep.Settings = item.Settings;
+                    TrenchRecord trenchRecord = ReadTrench(tr, keep.Id);
+                    trenchRecord.Settings = duplicate.Settings;
+                    WriteTrench(tr, trenchRecord, false);
+                    keep.Settings = duplicate.Settings;
                 }
                 deadAxis.UpgradeOpen();
                 deadAxis.Erase();
-                gone.Add(item.Id);
-                list.Add(StringTable.TrenchLogPrefix() + text + StringTable.MergedIntoLabel() + handle + StringTable.MergedMembersLabel() + text2 + StringTable.MergedKeptLabel() + handle);
+                gone.Add(duplicate.Id);
+                logs.Add(StringTable.TrenchLogPrefix() + deadLabel + StringTable.MergedIntoLabel() + handle + StringTable.MergedMembersLabel() + memberHandles + StringTable.MergedKeptLabel() + handle);
             }
         }
-        return list;
+        return logs;
     }
 
     /// <summary>
-    /// Scales vertex coordinates by f; the Z and bulges are dropped.
+    /// Scales vertex coordinates by scale; the Z and bulges are dropped.
     /// </summary>
-    internal static List<RoutePoint> ToRoutePoints(Polyline d, double f)
+    internal static List<RoutePoint> ToRoutePoints(Polyline pl, double scale)
     {
-        List<RoutePoint> list = new List<RoutePoint>();
-        for (int i = 0; i < d.NumberOfVertices; i++)
+        List<RoutePoint> points = new List<RoutePoint>();
+        for (int i = 0; i < pl.NumberOfVertices; i++)
         {
-            Point2d point2dAt = d.GetPoint2dAt(i);
-            list.Add(new RoutePoint(point2dAt.X * f, point2dAt.Y * f));
+            Point2d point = pl.GetPoint2dAt(i);
+            points.Add(new RoutePoint(point.X * scale, point.Y * scale));
         }
-        return list;
+        return points;
     }
 
     // Axis arc-distance of the point on the pl nearest p.
@@ -284,13 +284,13 @@ public static partial class CableLayout
         return BuildPlan(db, tr, s);
     }
 
-    internal static IDisposable BeginSession(Database d, Transaction f, ProjectSettings h)
+    internal static IDisposable BeginSession(Database db, Transaction tr, ProjectSettings s)
     {
         // The old plan is cleared first, so that if BuildPlan throws, a plan from a previous
         // session is never served.
         SessionPlan = null;
-        SessionPlan = BuildPlan(d, f, h);
-        SessionDb = d;
+        SessionPlan = BuildPlan(db, tr, s);
+        SessionDb = db;
         return new SessionScope();
     }
 }
