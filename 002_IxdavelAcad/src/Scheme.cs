@@ -41,18 +41,18 @@ namespace Ixdavel.Acad
             }
             // From here there is exactly one child, so each check compares a property of the node
             // with its single continuation.
-            CalcNode calcNode = children[0];
-            if (calcNode.Section != node.Section)
+            CalcNode child = children[0];
+            if (child.Section != node.Section)
             {
                 return StringTable.StatusSectionChange();
             }
-            if (calcNode.Phases != node.Phases)
+            if (child.Phases != node.Phases)
             {
                 return StringTable.StatusPhaseChange();
             }
             // Also treats a change in whether the tag carries the node prefix as a wire change,
             // even when the wire text is identical.
-            if (!string.Equals(calcNode.WireText, node.WireText, StringComparison.Ordinal) || calcNode.Tag.StartsWith(StringTable.NodeTagPrefix(), StringComparison.Ordinal) != node.Tag.StartsWith(StringTable.NodeTagPrefix(), StringComparison.Ordinal))
+            if (!string.Equals(child.WireText, node.WireText, StringComparison.Ordinal) || child.Tag.StartsWith(StringTable.NodeTagPrefix(), StringComparison.Ordinal) != node.Tag.StartsWith(StringTable.NodeTagPrefix(), StringComparison.Ordinal))
             {
                 return StringTable.StatusWireChange();
             }
@@ -113,54 +113,54 @@ namespace Ixdavel.Acad
             {
                 return false;
             }
-            double num = ComputeTurnSide(node.Children[1], ref link);
-            double num2 = ComputeTurnSide(other, ref link);
+            double childSide = ComputeTurnSide(node.Children[1], ref link);
+            double otherSide = ComputeTurnSide(other, ref link);
             // Counts as a crossing only when the two branches turn to opposite non-zero sides of
             // the first child's line, and other is not the second child itself.
-            return (object)other != node.Children[1] && num != 0.0 && num2 != 0.0 && num2 != num;
+            return (object)other != node.Children[1] && childSide != 0.0 && otherSide != 0.0 && otherSide != childSide;
         }
 
 
         public static int LastCrossings { get; private set; }
         static int CountCrossings(LayoutNode root)
         {
-            List<LayoutNode> list = EnumerateChildren(root).Where((LayoutNode m) => m.Pole != null && m.Children.Count > 0).ToList();
+            List<LayoutNode> branching = EnumerateChildren(root).Where((LayoutNode m) => m.Pole != null && m.Children.Count > 0).ToList();
             // Two branching poles placed at the same X and row overlap, and each such place adds
             // one crossing.
-            int num = list.GroupBy((LayoutNode m) => (m.X, m.Row)).Count((IGrouping<(double X, int Row), LayoutNode> g) => g.Count() > 1);
-            List<(double XMin, double XMax, int Yr, LayoutNode OnX, LayoutNode On)> list2 = new List<(double, double, int, LayoutNode, LayoutNode)>();
-            List<(double Xmid, int YMin, int YMax, LayoutNode Up, LayoutNode Der)> list3 = new List<(double, int, int, LayoutNode, LayoutNode)>();
-            foreach (LayoutNode item in list)
+            int crossings = branching.GroupBy((LayoutNode m) => (m.X, m.Row)).Count((IGrouping<(double X, int Row), LayoutNode> g) => g.Count() > 1);
+            List<(double XMin, double XMax, int Yr, LayoutNode OnX, LayoutNode On)> spans = new List<(double, double, int, LayoutNode, LayoutNode)>();
+            List<(double Xmid, int YMin, int YMax, LayoutNode Up, LayoutNode Der)> drops = new List<(double, int, int, LayoutNode, LayoutNode)>();
+            foreach (LayoutNode node in branching)
             {
-                foreach (LayoutNode child in item.Children)
+                foreach (LayoutNode child in node.Children)
                 {
-                    list2.Add((Math.Min(item.X, child.X), Math.Max(item.X, child.X), child.Row, item, child));
-                    if (child.Row != item.Row)
+                    spans.Add((Math.Min(node.X, child.X), Math.Max(node.X, child.X), child.Row, node, child));
+                    if (child.Row != node.Row)
                     {
-                        list3.Add((item.X, Math.Min(item.Row, child.Row), Math.Max(item.Row, child.Row), item, child));
+                        drops.Add((node.X, Math.Min(node.Row, child.Row), Math.Max(node.Row, child.Row), node, child));
                     }
                 }
             }
-            foreach (var v in list3)
+            foreach (var drop in drops)
             {
                 // A vertical drop at Xmid crosses every branching pole that lies strictly between
                 // its rows and to its right.
-                num += list.Count((LayoutNode m) => m != v.Up && m != v.Der && m.X > v.Xmid && m.Row > v.YMin && m.Row < v.YMax && m.Pole != null);
+                crossings += branching.Count((LayoutNode m) => m != drop.Up && m != drop.Der && m.X > drop.Xmid && m.Row > drop.YMin && m.Row < drop.YMax && m.Pole != null);
                 // Also counts horizontal spans that straddle Xmid on a row strictly between the
                 // drop's end rows.
-                num += list2.Count(((double XMin, double XMax, int Yr, LayoutNode OnX, LayoutNode On) s) => s.On != v.Up && s.On != v.Der && s.XMax > v.Xmid && s.XMin < v.Xmid && s.Yr > v.YMin && s.Yr < v.YMax);
+                crossings += spans.Count(((double XMin, double XMax, int Yr, LayoutNode OnX, LayoutNode On) span) => span.On != drop.Up && span.On != drop.Der && span.XMax > drop.Xmid && span.XMin < drop.Xmid && span.Yr > drop.YMin && span.Yr < drop.YMax);
             }
-            return num;
+            return crossings;
         }
 
 
 
         static void ImportHeadBlocks(Database db, Transaction tr)
         {
-            string text = Path.Combine(App.RootDir, StringTable.BlocksFolder(), StringTable.HeadBlocksFile());
+            string libraryPath = Path.Combine(App.RootDir, StringTable.BlocksFolder(), StringTable.HeadBlocksFile());
             // A missing title-block library is not an error; the drawing is simply produced
             // without the imported blocks.
-            if (!File.Exists(text))
+            if (!File.Exists(libraryPath))
             {
                 return;
             }
@@ -174,32 +174,32 @@ namespace Ixdavel.Acad
             try
             {
                 using Database database = new Database(false, true);
-                database.ReadDwgFile(text, FileOpenMode.OpenForReadAndAllShare, true, null);
+                database.ReadDwgFile(libraryPath, FileOpenMode.OpenForReadAndAllShare, true, null);
                 // CloseInput reads the whole file into memory, which lets the side database be
                 // queried after the file handle is released.
                 database.CloseInput(true);
-                ObjectIdCollection objectIdCollection = new ObjectIdCollection();
+                ObjectIdCollection toClone = new ObjectIdCollection();
 
-                using (OpenCloseTransaction openCloseTransaction = database.TransactionManager.StartOpenCloseTransaction())
+                using (OpenCloseTransaction tr2 = database.TransactionManager.StartOpenCloseTransaction())
                 {
-                    BlockTable blockTable2 = (BlockTable)openCloseTransaction.GetObject(database.BlockTableId, OpenMode.ForRead);
+                    BlockTable libraryTable = (BlockTable)tr2.GetObject(database.BlockTableId, OpenMode.ForRead);
                     string[] headBlocks = HeadBlocks;
                     foreach (string name in headBlocks)
                     {
                         // Only blocks that are present in the library and absent from the drawing
                         // are cloned, so existing definitions in the drawing are left untouched.
-                        if (blockTable2.Has(name) && !blockTable.Has(name))
+                        if (libraryTable.Has(name) && !blockTable.Has(name))
                         {
-                            objectIdCollection.Add(blockTable2[name]);
+                            toClone.Add(libraryTable[name]);
                         }
                     }
-                    openCloseTransaction.Commit();
+                    tr2.Commit();
                 }
-                if (objectIdCollection.Count > 0)
+                if (toClone.Count > 0)
                 {
                     // DuplicateRecordCloning.Ignore keeps any same-named record already in the
                     // target, for example a nested block that both files define.
-                    database.WblockCloneObjects(objectIdCollection, db.BlockTableId, new IdMapping(), DuplicateRecordCloning.Ignore, false);
+                    database.WblockCloneObjects(toClone, db.BlockTableId, new IdMapping(), DuplicateRecordCloning.Ignore, false);
                 }
             }
             catch (System.Exception ex)
@@ -215,10 +215,10 @@ namespace Ixdavel.Acad
             {
                 return null;
             }
-            Extents3d? extents3d = null;
-            foreach (ObjectId item in (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead))[name], OpenMode.ForRead))
+            Extents3d? extents = null;
+            foreach (ObjectId id in (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead))[name], OpenMode.ForRead))
             {
-                Entity entity = tr.GetObject(item, OpenMode.ForRead) as Entity;
+                Entity entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
                 // Attribute definitions are skipped so that attribute placeholder text does not
                 // enlarge the measured block size.
                 if (entity == null || entity is AttributeDefinition)
@@ -227,18 +227,18 @@ namespace Ixdavel.Acad
                 }
                 try
                 {
-                    Extents3d extents3d2 = entity.GeometricExtents;
+                    Extents3d entityExtents = entity.GeometricExtents;
                     // Extents3d is a struct, so it is copied out, grown and stored back; calling
                     // AddExtents on the nullable's Value would change only a temporary copy.
-                    if (extents3d.HasValue)
+                    if (extents.HasValue)
                     {
-                        Extents3d value = extents3d.Value;
-                        value.AddExtents(extents3d2);
-                        extents3d = value;
+                        Extents3d merged = extents.Value;
+                        merged.AddExtents(entityExtents);
+                        extents = merged;
                     }                        
                     else
                     {
-                        extents3d = extents3d2;
+                        extents = entityExtents;
                     }
                 }
                 catch
@@ -247,29 +247,29 @@ namespace Ixdavel.Acad
             }
             // A block with no measurable extents or with zero height gives null, so callers never
             // divide by a zero height.
-            if (!extents3d.HasValue || !(extents3d.Value.MaxPoint.Y - extents3d.Value.MinPoint.Y > 1E-09))
+            if (!extents.HasValue || !(extents.Value.MaxPoint.Y - extents.Value.MinPoint.Y > 1E-09))
             {
                 return null;
             }
-            return extents3d;
+            return extents;
         }
 
         static BlockReference InsertBlockScaledToHeight(Database db, Transaction tr, string name, Point3d at, double height, out double scale)
         {
             scale = 0.0;
-            Extents3d? extents3d = GetBlockExtents(db, tr, name);
-            if (!extents3d.HasValue)
+            Extents3d? measured = GetBlockExtents(db, tr, name);
+            if (!measured.HasValue)
             {
                 return null;
             }
-            Extents3d value = extents3d.Value;
+            Extents3d extents = measured.Value;
             // Uniform scale chosen so that the block's height equals the requested height, e.g. a
             // block 20 units tall with height 5 gives scale 0.25.
-            scale = height / (value.MaxPoint.Y - value.MinPoint.Y);
+            scale = height / (extents.MaxPoint.Y - extents.MinPoint.Y);
             BlockTable blockTable = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
             // Shifts the insertion down by the scaled top edge so that the block's top lands on
             // at.Y and it hangs below that point.
-            return new BlockReference(new Point3d(at.X, at.Y - value.MaxPoint.Y * scale, at.Z), blockTable[name])
+            return new BlockReference(new Point3d(at.X, at.Y - extents.MaxPoint.Y * scale, at.Z), blockTable[name])
             {
                 ScaleFactors = new Scale3d(scale)
             };
@@ -278,21 +278,21 @@ namespace Ixdavel.Acad
         static BlockReference InsertBlockCentered(Database db, Transaction tr, string name, Point3d at, double height, out double width)
         {
             width = 0.0;
-            Extents3d? extents3d = GetBlockExtents(db, tr, name);
-            if (!extents3d.HasValue)
+            Extents3d? measured = GetBlockExtents(db, tr, name);
+            if (!measured.HasValue)
             {
                 return null;
             }
-            Extents3d value = extents3d.Value;
-            double num = height / (value.MaxPoint.Y - value.MinPoint.Y);
-            width = (value.MaxPoint.X - value.MinPoint.X) * num;
+            Extents3d extents = measured.Value;
+            double scale = height / (extents.MaxPoint.Y - extents.MinPoint.Y);
+            width = (extents.MaxPoint.X - extents.MinPoint.X) * scale;
             BlockTable blockTable = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
             // The left edge is placed at at.X and the vertical middle at at.Y: for MinY=0, MaxY=20
             // and scale 0.25 the base point drops by 2.5.
-            return new BlockReference(new Point3d(at.X - value.MinPoint.X * num, at.Y - (value.MinPoint.Y + value.MaxPoint.Y) / 2.0 * num, at.Z), 
+            return new BlockReference(new Point3d(at.X - extents.MinPoint.X * scale, at.Y - (extents.MinPoint.Y + extents.MaxPoint.Y) / 2.0 * scale, at.Z), 
                 blockTable[name])
             {
-                ScaleFactors = new Scale3d(num)
+                ScaleFactors = new Scale3d(scale)
             };
         }
 
@@ -307,24 +307,24 @@ namespace Ixdavel.Acad
 			string name = point.ToString();
 			// Splits the enum name into its row prefix and column suffix; a name that matches none
 			// of these anchors is returned unchanged.
-			string text = (name.StartsWith(StringTable.AnchorRow1()) ? StringTable.AnchorRow1() : (name.StartsWith(StringTable.AnchorRow2()) ? StringTable.AnchorRow2() : (name.StartsWith(StringTable.AnchorRow3()) ? StringTable.AnchorRow3() : StringTable.GetString28())));
-			string text2 = (name.EndsWith(StringTable.AnchorColumn1()) ? StringTable.AnchorColumn1() : (name.EndsWith(StringTable.AnchorColumn2()) ? StringTable.AnchorColumn2() : (name.EndsWith(StringTable.AnchorColumn3()) ? StringTable.AnchorColumn3() : StringTable.GetString28())));
-			if (text.Length == 0 || text2.Length == 0)
+			string row = (name.StartsWith(StringTable.AnchorRow1()) ? StringTable.AnchorRow1() : (name.StartsWith(StringTable.AnchorRow2()) ? StringTable.AnchorRow2() : (name.StartsWith(StringTable.AnchorRow3()) ? StringTable.AnchorRow3() : StringTable.GetString28())));
+			string column = (name.EndsWith(StringTable.AnchorColumn1()) ? StringTable.AnchorColumn1() : (name.EndsWith(StringTable.AnchorColumn2()) ? StringTable.AnchorColumn2() : (name.EndsWith(StringTable.AnchorColumn3()) ? StringTable.AnchorColumn3() : StringTable.GetString28())));
+			if (row.Length == 0 || column.Length == 0)
 			{
 				return point;
 			}
 			// Swaps roles by mirroring across the diagonal: the column picks the new row, and the
 			// row picks the new column in reverse order.
-			string value = ((text2 == StringTable.AnchorColumn1()) ? StringTable.AnchorRow1() : ((text2 == StringTable.AnchorColumn3()) ? StringTable.AnchorRow3() : StringTable.AnchorRow2()));
-			string value2 = ((text == StringTable.AnchorRow3()) ? StringTable.AnchorColumn1() : ((text == StringTable.AnchorRow1()) ? StringTable.AnchorColumn3() : StringTable.AnchorColumn2()));
-			AttachmentPoint attachmentPoint;
+			string newRow = ((column == StringTable.AnchorColumn1()) ? StringTable.AnchorRow1() : ((column == StringTable.AnchorColumn3()) ? StringTable.AnchorRow3() : StringTable.AnchorRow2()));
+			string newColumn = ((row == StringTable.AnchorRow3()) ? StringTable.AnchorColumn1() : ((row == StringTable.AnchorRow1()) ? StringTable.AnchorColumn3() : StringTable.AnchorColumn2()));
+			AttachmentPoint mirrored;
 			// Guards against a combined name that is not an AttachmentPoint member, keeping the
 			// original anchor in that case.
-			if (!Enum.TryParse<AttachmentPoint>(value + value2, out attachmentPoint))
+			if (!Enum.TryParse<AttachmentPoint>(newRow + newColumn, out mirrored))
 			{
 				return point;
 			}
-			return attachmentPoint;
+			return mirrored;
 		}
 
 
@@ -342,26 +342,26 @@ namespace Ixdavel.Acad
 		static string DescribeConsumer(Consumer consumer)
 		{
 			string kind = ConsumerText.KindName(consumer.Kind);
-			string text = NormalizeText(consumer.Name.Trim());
+			string name = NormalizeText(consumer.Name.Trim());
 			// A count is appended only for more than one item, so a count of 0 or 1 shows no
 			// number.
 			string count = consumer.Count <= 1 ? StringTable.GetString28() : StringTable.CountPrefix() + consumer.Count;
-			if (text.Length == 0)
+			if (name.Length == 0)
 			{
 				return kind + count;
 			}
 			// A purely numeric name is shown as a number after the kind, not as a standalone name.
-			if (text.All(char.IsNumber))
+			if (name.All(char.IsNumber))
 			{
-				return kind + count + StringTable.NumberSeparator() + text;
+				return kind + count + StringTable.NumberSeparator() + name;
 			}
 			// For a non-default kind the name alone is used; the default kind keeps its kind text
 			// in front of the name.
 			if (consumer.Kind != default(ConsumerKind))
 			{
-				return text + count;
+				return name + count;
 			}
-			return kind + count + StringTable.GetString53() + text;
+			return kind + count + StringTable.GetString53() + name;
 		}
 
 		public static int LastParts { get; private set; }
