@@ -27,12 +27,12 @@ public partial class Commands
         {
             return;
         }
-        List<PlaceVruJig.EndView> list = [];
+        List<PlaceVruJig.EndView> ends = [];
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-            foreach (KlLineRecord item in CableLayout.AllLines(database, transaction))
+            foreach (KlLineRecord line in CableLayout.AllLines(database, transaction))
             {
-                Polyline polyline = (Polyline)transaction.GetObject(item.Id, OpenMode.ForRead);
+                Polyline polyline = (Polyline)transaction.GetObject(line.Id, OpenMode.ForRead);
                 // A polyline with fewer than two vertices has no distinct ends to offer.
                 if (polyline.NumberOfVertices < 2)
                 {
@@ -40,20 +40,20 @@ public partial class Commands
                 }
                 // An end is offered only while no board is attached to it, so a line with both
                 // ends free contributes two entries.
-                if (item.EndId.IsNull)
+                if (line.EndId.IsNull)
                 {
-                    list.Add(new PlaceVruJig.EndView
+                    ends.Add(new PlaceVruJig.EndView
                     {
                         Point = polyline.EndPoint,
-                        Text = StringTable.BEK() + item.Name
+                        Text = StringTable.BEK() + line.Name
                     });
                 }
-                if (item.StartId.IsNull)
+                if (line.StartId.IsNull)
                 {
-                    list.Add(new PlaceVruJig.EndView
+                    ends.Add(new PlaceVruJig.EndView
                     {
                         Point = polyline.StartPoint,
-                        Text = StringTable.BEk() + item.Name
+                        Text = StringTable.BEk() + line.Name
                     });
                 }
             }
@@ -61,7 +61,7 @@ public partial class Commands
             transaction.Commit();
         }
 
-        PlaceVruJig placeVruJig = new PlaceVruJig(list, projectSettings);
+        PlaceVruJig placeVruJig = new PlaceVruJig(ends, projectSettings);
         // Cancelling the jig leaves the drawing untouched, because the writing transaction is
         // opened only after this point.
         if (editor.Drag(placeVruJig).Status != PromptStatus.OK)
@@ -69,10 +69,10 @@ public partial class Commands
             return;
         }
         VruRecord vruRecord;
-        List<string> list2;
-        using (Transaction vru = database.TransactionManager.StartTransaction())
+        List<string> messages;
+        using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-            BlockTableRecord btr = (BlockTableRecord)vru.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForWrite);
+            BlockTableRecord btr = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForWrite);
             vruRecord = new VruRecord
             {
                 Position = placeVruJig.Target,
@@ -80,16 +80,16 @@ public partial class Commands
                 Cable = true,
                 EntryGround = projectSettings.EntryGroundDefault
             };
-            DistributionBoard.Insert(database, vru, btr, vruRecord, projectSettings);
+            DistributionBoard.Insert(database, transaction, btr, vruRecord, projectSettings);
             // Sync runs in the same transaction as the insert, so the board and the synced lines
             // commit together or not at all.
-            list2 = CableLayout.Sync(database, vru, projectSettings);
+            messages = CableLayout.Sync(database, transaction, projectSettings);
             // The record is read again so that it reflects what Sync changed.
-            vruRecord = DistributionBoard.Read(vru, vruRecord.Id);
-            vru.Commit();
+            vruRecord = DistributionBoard.Read(transaction, vruRecord.Id);
+            transaction.Commit();
         }
         editor.UpdateScreen();
-        App.Message(StringTable.BEL() + ((list2.Count > 0) ? (StringTable.GetString53() + string.Join(StringTable.Fc(), list2) + StringTable.GetString203()) : StringTable.BEl()));
+        App.Message(StringTable.BEL() + ((messages.Count > 0) ? (StringTable.GetString53() + string.Join(StringTable.Fc(), messages) + StringTable.GetString203()) : StringTable.BEl()));
         // In console mode no window is shown, and a record that could not be read back skips it
         // too.
         if (!App.IsConsole && vruRecord != null)
@@ -117,27 +117,27 @@ public partial class Commands
         }
         // A null list means the prompt was cancelled and the command ends silently; fewer than two
         // points cannot form an axis and are reported.
-        List<Point3d> list = CollectRoutePoints(editor, projectSettings, null, null, StringTable.BEm(), null, null, 1, null, null);
-        if (list == null)
+        List<Point3d> points = CollectRoutePoints(editor, projectSettings, null, null, StringTable.BEm(), null, null, 1, null, null);
+        if (points == null)
         {
             return;
         }
-        if (list.Count < 2)
+        if (points.Count < 2)
         {
             Report(StringTable.BEN());
             return;
         }
 
         TrenchRecord t;
-        bool flag;
+        bool confirmed;
         ObjectId id;
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
             Polyline polyline = new Polyline();
             // Z is dropped and each bulge is 0, so the axis is a flat chain of straight segments.
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < points.Count; i++)
             {
-                polyline.AddVertexAt(i, new Point2d(list[i].X, list[i].Y), 0.0, 0.0, 0.0);
+                polyline.AddVertexAt(i, new Point2d(points[i].X, points[i].Y), 0.0, 0.0, 0.0);
             }
             polyline.LayerId = Drawing.EnsureLayer(database, transaction, StringTable.agj(), 4);
             polyline.ConstantWidth = projectSettings.ToUnits(SameAxisM);
@@ -154,15 +154,15 @@ public partial class Commands
                 Drawn = true
             };
             // Cancelling the window does not undo the trench: the polyline and its record are
-            // still written and committed, and the flag only changes the wording of the report.
-            flag = EditTrench(transaction, t, out bool _);
+            // still written and committed, and confirmed only changes the wording of the report.
+            confirmed = EditTrench(transaction, t, out bool _);
             CableLayout.WriteTrench(transaction, t, false);
             transaction.Commit();
         }
         // Layers are synced only after the commit, so they see the new trench.
         SyncDrawingLayers(database, projectSettings);
-        string text = (flag ? StringTable.GetString30() : StringTable.BEn());
-        Report(text + StringTable.BEO() + CableLayout.TrenchShown(database, projectSettings, t) + StringTable.BEo() + App.Num(t.LengthM, StringTable.qB()) + StringTable.BAk() + (t.Settings.Custom ? (StringTable.BEp() + t.Settings.CustomWidthMm + StringTable.GetString343() + t.Settings.CustomDepthMm + StringTable.tM()) : ((t.Settings.TypeName.Length > 0) ? t.Settings.TypeName : StringTable.BEP())) + StringTable.BEQ());
+        string prefix = (confirmed ? StringTable.GetString30() : StringTable.BEn());
+        Report(prefix + StringTable.BEO() + CableLayout.TrenchShown(database, projectSettings, t) + StringTable.BEo() + App.Num(t.LengthM, StringTable.qB()) + StringTable.BAk() + (t.Settings.Custom ? (StringTable.BEp() + t.Settings.CustomWidthMm + StringTable.GetString343() + t.Settings.CustomDepthMm + StringTable.tM()) : ((t.Settings.TypeName.Length > 0) ? t.Settings.TypeName : StringTable.BEP())) + StringTable.BEQ());
     }
 
     // Offers the fixes for a trench segment: a report on its lines, or the
@@ -267,7 +267,7 @@ public partial class Commands
             .Select(context.ToHandleName)
             .Where(DelegateCache.Instance.CalcResultOf)
             .ToList();
-        string text = (members.Count <= 0)
+        string note = (members.Count <= 0)
             ? (StringTable.BEV() + App.Num(trench.LengthM, StringTable.qB()) + StringTable.BEv())
             : (StringTable.BEW() + App.Num(trench.LengthM, StringTable.qB()) + StringTable.BEw() + CableLayout.Reference.Norms.Document + StringTable.BEX());
         Database database = trench.Id.Database;
@@ -275,9 +275,9 @@ public partial class Commands
         string shown = CableLayout.TrenchShown(database, context.tr, projectSettings, trench);
         if (projectSettings.TrenchSections)
         {
-            text += StringTable.BEx();
+            note += StringTable.BEx();
         }
-        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, text, trench.Name, trench.LengthM, members.Select(m => (m.Item1, m.Item2, 1)).ToList(), !projectSettings.TrenchSections);
+        context.Window = new TrenchWindow(trench.Settings, CableLayout.Reference.Norms, StringTable.TY() + shown, note, trench.Name, trench.LengthM, members.Select(m => (m.Item1, m.Item2, 1)).ToList(), !projectSettings.TrenchSections);
         if (!Modal.Show(context.Window).GetValueOrDefault())
         {
             return false;
@@ -314,18 +314,18 @@ public partial class Commands
             return;
         }
 
-        List<ObjectId> list = SelectObjectIds(editor, StringTable.BEy());
-        if (list.Count == 0)
+        List<ObjectId> ids = SelectObjectIds(editor, StringTable.BEy());
+        if (ids.Count == 0)
         {
             return;
         }
-        int num = 0;
-        int num2 = 0;
+        int converted = 0;
+        int locked = 0;
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-            foreach (ObjectId item in list)
+            foreach (ObjectId id in ids)
             {
-                Polyline polyline = (Polyline)transaction.GetObject(item, OpenMode.ForRead);
+                Polyline polyline = (Polyline)transaction.GetObject(id, OpenMode.ForRead);
                 // Polylines that already carry a record, or have fewer than two vertices, are
                 // skipped without being counted.
                 if (NzStore.Kind(transaction, polyline) != null || polyline.NumberOfVertices < 2)
@@ -336,7 +336,7 @@ public partial class Commands
                 // were left out.
                 if (((LayerTableRecord)transaction.GetObject(polyline.LayerId, OpenMode.ForRead)).IsLocked)
                 {
-                    num2++;
+                    locked++;
                     continue;
                 }
                 // Opened for write only after all checks, so skipped polylines stay read-only.
@@ -346,29 +346,29 @@ public partial class Commands
                 ResetEntityStyle(database, polyline);
                 TrenchRecord t = new TrenchRecord
                 {
-                    Id = item,
+                    Id = id,
                     Name = CableLayout.NextTrenchName(database, transaction, projectSettings),
                     Drawn = true
                 };
                 CableLayout.WriteTrench(transaction, t, false);
-                num++;
+                converted++;
             }
             transaction.Commit();
         }
-        string text = ((num2 > 0) ? (StringTable.ud() + num2 + StringTable.uE()) : StringTable.GetString30());
-        Report(((num != 0) ? (StringTable.BEZ() + num + StringTable.BEz() + text) : (StringTable.uG() + text)));
+        string lockedNote = ((locked > 0) ? (StringTable.ud() + locked + StringTable.uE()) : StringTable.GetString30());
+        Report(((converted != 0) ? (StringTable.BEZ() + converted + StringTable.BEz() + lockedNote) : (StringTable.uG() + lockedNote)));
     }
 
     private static (PromptStatus Status, ObjectId LineId, Point3d Target, double StationM) PickLineWithJig(Document document, ProjectSettings projectSettings, string statusMessage, string message, IEnumerable<ObjectId> only = null, bool allowEmpty = false, double? referencePoint = null)
     {
         Database database = document.Database;
-        List<KlPickJig.LineView> list;
+        List<KlPickJig.LineView> views;
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-            list = KlPickJig.Views(database, transaction, projectSettings, only);
+            views = KlPickJig.Views(database, transaction, projectSettings, only);
             transaction.Commit();
         }
-        if (list.Count == 0)
+        if (views.Count == 0)
         {
             Report(StringTable.BeA());
             return (PromptStatus.Cancel, ObjectId.Null, default, 0.0);
@@ -377,7 +377,7 @@ public partial class Commands
         {
             // A new jig is built on every pass, so each retry starts without state from the
             // previous one.
-            KlPickJig klPickJig = new KlPickJig(list, statusMessage, message, projectSettings, allowEmpty, referencePoint);
+            KlPickJig klPickJig = new KlPickJig(views, statusMessage, message, projectSettings, allowEmpty, referencePoint);
             PromptResult promptResult = document.Editor.Drag(klPickJig);
             // None counts as an accepted empty answer only when allowEmpty is set; otherwise it
             // falls through to Cancel.
@@ -410,19 +410,19 @@ public partial class Commands
         {
             return head;
         }
-        List<ObjectId> list = new List<ObjectId>();
-        List<(string Text, int Value)> list2 = new List<(string, int)>();
+        List<ObjectId> lineIds = new List<ObjectId>();
+        List<(string Text, int Value)> options = new List<(string, int)>();
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-            foreach (ObjectId item in CrossingMarks.LinesAt(database, transaction, point, projectSettings))
+            foreach (ObjectId id in CrossingMarks.LinesAt(database, transaction, point, projectSettings))
             {
-                KlLineRecord klLineRecord = CableLayout.ReadLine(transaction, item);
+                KlLineRecord klLineRecord = CableLayout.ReadLine(transaction, id);
                 if (klLineRecord != null)
                 {
-                    list.Add(item);
-                    // The value is the index into list, so the chosen option maps straight back to
+                    lineIds.Add(id);
+                    // The value is the index into lineIds, so the chosen option maps straight back to
                     // its ObjectId.
-                    list2.Add((klLineRecord.Name + StringTable.mW() + klLineRecord.CableText(CableLayout.Reference), list.Count - 1));
+                    options.Add((klLineRecord.Name + StringTable.mW() + klLineRecord.CableText(CableLayout.Reference), lineIds.Count - 1));
                 }
             }
 
@@ -430,16 +430,16 @@ public partial class Commands
         }
         // With fewer than two lines here the given line is returned, even when it is not among the
         // lines found.
-        if (list.Count < 2)
+        if (lineIds.Count < 2)
         {
             return head;
         }
-        int? num = ChooseOption(StringTable.Pd(), StringTable.BeB() + message, StringTable.Ss(), list2, (Func<int, string>)null);
-        if (!num.HasValue)
+        int? choice = ChooseOption(StringTable.Pd(), StringTable.BeB() + message, StringTable.Ss(), options, (Func<int, string>)null);
+        if (!choice.HasValue)
         {
             // Cancelling returns ObjectId.Null, which callers can tell apart from the given line.
             return ObjectId.Null;
         }
-        return list[num.Value];
+        return lineIds[choice.Value];
     }
 }
