@@ -17,7 +17,7 @@ public static partial class CableLayout
     /// <summary>Проверки общего плана — вкладка «Проверки».</summary>
     public static DocTable Checks(Database db, Transaction tr, ProjectSettings s)
     {
-        var f = Reference.Norms;
+        var norms = Reference.Norms;
         var t = new DocTable();
         t.Title = StringTable.CtR();
         t.Head = new[] { StringTable.aAr(), StringTable.aAi(), StringTable.Ctr(), StringTable.CtS() };
@@ -26,8 +26,8 @@ public static partial class CableLayout
         t.HeaderHeight = 10;
         var plan = Plan(db, tr, s);
         var k = 0;
-        var ctor = false;
-        string lpk = null!;
+        var assumption = false;
+        string limitSource = null!;
 
         foreach (var w in plan.Warnings.Distinct())
             AddRow(StringTable.BFf(), StringTable.aXS(), w);
@@ -46,23 +46,23 @@ public static partial class CableLayout
         // loop below already reports that whole trench once.
         foreach (var ids in plan.Unused.Where(u => !plan.Trenches.Any(x => x.Id == u.Item2 && !x.Needed)).Distinct())
         {
-            var l1 = plan.Line(ids.Item1);
-            if (l1 == null)
+            var line = plan.Line(ids.Item1);
+            if (line == null)
                 continue;
-            var trench = plan.Trenches.FirstOrDefault(br => br.Id == ids.Item2);
+            var trench = plan.Trenches.FirstOrDefault(x => x.Id == ids.Item2);
             if (trench != null)
                 AddRow(TrenchShown(plan, trench), StringTable.aXS(),
-                    $"{StringTable.Ta()}{l1.Name}{StringTable.CtV()}");
+                    $"{StringTable.Ta()}{line.Name}{StringTable.CtV()}");
         }
-        foreach (var br in plan.Trenches.Where(x => !x.Needed))
-            AddRow(TrenchShown(plan, br), StringTable.aXS(), StringTable.Ctv());
+        foreach (var trench in plan.Trenches.Where(x => !x.Needed))
+            AddRow(TrenchShown(plan, trench), StringTable.aXS(), StringTable.Ctv());
 
-        List<EnNetCalc>? ptk = null;
+        List<EnNetCalc>? networkCalcs = null;
         foreach (var c in plan.Lines)
         {
             var why = NoCalcReason(tr, plan, c);
-            var par = PoleLayout.IsLine(c);
-            if (par)
+            var isPoleLine = PoleLayout.IsLine(c);
+            if (isPoleLine)
             {
                 try
                 {
@@ -70,36 +70,36 @@ public static partial class CableLayout
                     // is reused for every later pole line. If it throws, an empty list is stored,
                     // so the failure is logged once and each pole line then falls into the
                     // no-result row instead of retrying.
-                    ptk ??= EnCalc.Calculate(db, tr, s, EnCalc.SupplyFromLast(tr));
+                    networkCalcs ??= EnCalc.Calculate(db, tr, s, EnCalc.SupplyFromLast(tr));
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.Note(ex, StringTable.CtW(), StringTable.CqV());
-                    ptk = new List<EnNetCalc>();
+                    networkCalcs = new List<EnNetCalc>();
                 }
-                var po = ptk.FirstOrDefault(x => x.Lines.Any(y => y.Id == c.Id));
-                // First cannot throw here: po was found by the same Id test, so a match is known
-                // to exist whenever po is not null.
-                var pl = po?.Lines.First(y => y.Id == c.Id);
-                if (po == null || pl == null)
+                var calc = networkCalcs.FirstOrDefault(x => x.Lines.Any(y => y.Id == c.Id));
+                // First cannot throw here: calc was found by the same Id test, so a match is known
+                // to exist whenever calc is not null.
+                var calcLine = calc?.Lines.First(y => y.Id == c.Id);
+                if (calc == null || calcLine == null)
                     AddRow(c.Name, StringTable.bjM(), StringTable.Ctw());
-                else if (po.Problems.Count > 0)
+                else if (calc.Problems.Count > 0)
                     AddRow(c.Name, StringTable.aMW(),
-                        $"{StringTable.CtX()}{string.Join(StringTable.Fc(), po.Problems)}");
+                        $"{StringTable.CtX()}{string.Join(StringTable.Fc(), calc.Problems)}");
                 else
                 {
                     // The row with the largest voltage drop from the start stands for the whole
                     // line; with no rows, the pole text is replaced and zero is printed as the
                     // drop.
-                    var peak = pl.Rows.OrderByDescending(r => r.DeltaUFromStartPercent).FirstOrDefault();
+                    var peak = calcLine.Rows.OrderByDescending(r => r.DeltaUFromStartPercent).FirstOrDefault();
                     AddRow(c.Name, StringTable.BgN(),
-                        StringTable.Ctx() + po.SupplyName +
+                        StringTable.Ctx() + calc.SupplyName +
                         StringTable.CjD() + (peak != null ? StringTable.CtY() + peak.Pole.Number : StringTable.CLk()) +
                         StringTable.mW() + App.Num(peak?.DeltaUFromStartPercent ?? 0, StringTable.tl()) +
-                        StringTable.Cty() + App.Num(po.LimitPercent, StringTable.eW()) +
+                        StringTable.Cty() + App.Num(calc.LimitPercent, StringTable.eW()) +
                         StringTable.Text1024() +
-                        (pl.EndIk1A is { } ik ? StringTable.Ctz() + App.Num(ik, StringTable.GetString342()) + StringTable.vF()
-                                      : StringTable.CtZ() + po.SupplyIkSource + StringTable.dd()));
+                        (calcLine.EndIk1A is { } ik ? StringTable.Ctz() + App.Num(ik, StringTable.GetString342()) + StringTable.vF()
+                                      : StringTable.CtZ() + calc.SupplyIkSource + StringTable.dd()));
                 }
             }
             else if (c.HighVoltage(Reference))
@@ -113,15 +113,15 @@ public static partial class CableLayout
                 if (amp is not null && amp.Worst?.AllowedA is null)
                     AddRow(c.Name, StringTable.aMW(), StringTable.CUb() + (amp.Worst?.NoData ?? StringTable.Cro()));
             }
-            if (!par)
+            if (!isPoleLine)
             {
                 var cab = Reference.Cable(c.Mark);
                 if (cab is not null && !cab.HasElectrical && !cab.HighVoltage)
                     AddRow(c.Name, StringTable.aMW(), StringTable.xA() + cab.Mark + StringTable.CTa());
-                var cab0 = Reference.Cable(c.Mark);
-                if (cab0 is not null)
+                var cable = Reference.Cable(c.Mark);
+                if (cable is not null)
                 {
-                    var de0 = Reference.JointMakers.TryGetValue(s.JointMaker, out var d0) ? d0.Name : s.JointMaker;
+                    var makerName = Reference.JointMakers.TryGetValue(s.JointMaker, out var maker) ? maker.Name : s.JointMaker;
                     var miss = new[]
                         {
                             (StringTable.aSv(), StringTable.CUC()),
@@ -131,19 +131,19 @@ public static partial class CableLayout
                         .Select(m => m.Item2).ToList();
                     if (miss.Count > 0)
                         AddRow(c.Name, StringTable.aMW(),
-                            $"{StringTable.CUc()}{c.CableOne(Reference)}{StringTable.CUD()}{de0}{StringTable.CUd()}{string.Join(StringTable.GetString223(), miss)}{StringTable.CUE()}");
-                    var cz = cab0.Size(c.Section, c.Cores);
-                    var jn = JointsOf(plan, c).Count;
+                            $"{StringTable.CUc()}{c.CableOne(Reference)}{StringTable.CUD()}{makerName}{StringTable.CUd()}{string.Join(StringTable.GetString223(), miss)}{StringTable.CUE()}");
+                    var size = cable.Size(c.Section, c.Cores);
+                    var jointCount = JointsOf(plan, c).Count;
                     var kmL = RouteLengthM(plan, c.Id) / 1000.0;
-                    // ctor and lpk are passed by ref and keep whatever the last call left in them,
+                    // assumption and limitSource are passed by ref and keep whatever the last call left in them,
                     // so the text below reflects the latest cable checked, not a fresh state per
                     // line. The limit is scaled by at least one kilometre, so a 400 m line with a
                     // limit of 2 per km may carry 2 joints; the 1e-9 keeps a count exactly on the
                     // limit from being flagged by rounding.
-                    if (jn > 0 && KlReference.JointsPerKmLimit(cab0, c.Cores, c.Section, ref ctor, ref lpk) is { } lim
-                        && jn > lim * Math.Max(1.0, kmL) + 1e-9)
+                    if (jointCount > 0 && KlReference.JointsPerKmLimit(cable, c.Cores, c.Section, ref assumption, ref limitSource) is { } lim
+                        && jointCount > lim * Math.Max(1.0, kmL) + 1e-9)
                         AddRow(c.Name, StringTable.aXr(),
-                            $"{StringTable.CUe()}{jn}{StringTable.aBq()}{App.Num(kmL * 1000, StringTable.GetString342())}{StringTable.tq()}{App.Num(jn / Math.Max(kmL, 1), StringTable.eX())}{StringTable.CUF()}{lim}{StringTable.CUf()}{lpk}{(ctor ? StringTable.CUG() + c.Cores + StringTable.CUg() : StringTable.GetString30())}{StringTable.CUH()}{App.Num(cz.ConstructionLengthM!.Value, StringTable.GetString342())}{StringTable.uO()}{cab0.ConstructionLengthSource}{StringTable.CUh()}");
+                            $"{StringTable.CUe()}{jointCount}{StringTable.aBq()}{App.Num(kmL * 1000, StringTable.GetString342())}{StringTable.tq()}{App.Num(jointCount / Math.Max(kmL, 1), StringTable.eX())}{StringTable.CUF()}{lim}{StringTable.CUf()}{limitSource}{(assumption ? StringTable.CUG() + c.Cores + StringTable.CUg() : StringTable.GetString30())}{StringTable.CUH()}{App.Num(size.ConstructionLengthM!.Value, StringTable.GetString342())}{StringTable.uO()}{cable.ConstructionLengthSource}{StringTable.CUh()}");
                 }
             }
         }
@@ -165,14 +165,14 @@ public static partial class CableLayout
 
         foreach (var end in plan.Lines.Where(l => !l.EndId.IsNull).GroupBy(l => l.EndId).Where(x => x.Count() > 1))
         {
-            var list = end.ToList();
+            var lines = end.ToList();
             // Several lines ending at one terminal are accepted only when every one of them is the
             // reserve of another line in the same group; a single stray line without such a
             // partner raises the row.
-            if (!list.All(l => list.Any(x => x.Id == l.ReserveId)))
-                AddRow(string.Join(StringTable.GetString223(), list.Select(l => l.Name)), StringTable.aXr(),
+            if (!lines.All(l => lines.Any(x => x.Id == l.ReserveId)))
+                AddRow(string.Join(StringTable.GetString223(), lines.Select(l => l.Name)), StringTable.aXr(),
                     Ixdavel.Core.Reference.Norms385.L(
-                        $"{StringTable.Bpd()}{TerminalText(tr, end.Key, StringTable.GetString30())}{StringTable.CUK()}{FirstLineAtVru(plan, end.Key)?.Name ?? list[0].Name}{StringTable.CUk()}"));
+                        $"{StringTable.Bpd()}{TerminalText(tr, end.Key, StringTable.GetString30())}{StringTable.CUK()}{FirstLineAtVru(plan, end.Key)?.Name ?? lines[0].Name}{StringTable.CUk()}"));
         }
 
         foreach (var (vru, have, need, what) in LoadScopeQuestions(tr, plan, s))
@@ -185,37 +185,37 @@ public static partial class CableLayout
             if (board == null)
                 continue;
             var ins = GetLinesAtVru(plan, vid);
-            var em = DistributionBoard.Title(board);
+            var title = DistributionBoard.Title(board);
             if (ins.Count >= 2)
             {
                 foreach (var same in ins.GroupBy(l => l.VruInput).Where(x => x.Count() > 1))
                     AddRow(string.Join(StringTable.GetString223(), same.Select(l => l.Name)), StringTable.aXr(),
-                        $"{em}{StringTable.BgA()}{string.Join(StringTable.GetString223(), same.Select(l => l.Name))}{StringTable.CUM()}{same.Key}{StringTable.CUm()}");
+                        $"{title}{StringTable.BgA()}{string.Join(StringTable.GetString223(), same.Select(l => l.Name))}{StringTable.CUM()}{same.Key}{StringTable.CUm()}");
                 if (board.BySections && !board.HasEm)
-                    AddRow(em, StringTable.aXr(),
-                        $"{em}{StringTable.CUN()}{DistributionBoard.EmSentence(DistributionBoard.EmGap(board))}{StringTable.CUn()}{(board.Split ? StringTable.GetString30() : StringTable.CUO())}{StringTable.CUo()}");
+                    AddRow(title, StringTable.aXr(),
+                        $"{title}{StringTable.CUN()}{DistributionBoard.EmSentence(DistributionBoard.EmGap(board))}{StringTable.CUn()}{(board.Split ? StringTable.GetString30() : StringTable.CUO())}{StringTable.CUo()}");
                 if (board.BySections)
                 {
                     var problem = DistributionBoard.EmProblem(board.Em1Kw, board.Em2Kw, board.Split ? null : board.EmTotalKw, !board.Split);
                     if (problem != null)
-                        AddRow(em, StringTable.aXr(), em + StringTable.mV() + problem + StringTable.CUP());
+                        AddRow(title, StringTable.aXr(), title + StringTable.mV() + problem + StringTable.CUP());
                 }
                 if (board.Split)
                 {
                     var catI = ins.Where(l => l.CategoryI).Select(l => l.Name).ToList();
-                    AddRow(em, catI.Count > 0 ? StringTable.aXr() : StringTable.bjM(),
-                        em + StringTable.CUp() + (catI.Count > 0 ? StringTable.VL() + string.Join(StringTable.GetString223(), catI) + StringTable.CUQ() : StringTable.GetString30()));
+                    AddRow(title, catI.Count > 0 ? StringTable.aXr() : StringTable.bjM(),
+                        title + StringTable.CUp() + (catI.Count > 0 ? StringTable.VL() + string.Join(StringTable.GetString223(), catI) + StringTable.CUQ() : StringTable.GetString30()));
                     var paired = ins.Where(l => ins.Any(x => x.Id != l.Id && x.Id == l.ReserveId))
                         .Select(l => l.Name).OrderBy(n => n, NaturalComparer.Instance).ToList();
                     if (paired.Count > 0)
                         AddRow(string.Join(StringTable.GetString223(), paired), StringTable.aXr(),
-                            $"{StringTable.tt()}{string.Join(StringTable.GetString223(), paired)}{StringTable.CUq()}{em}{StringTable.CUR()}");
+                            $"{StringTable.tt()}{string.Join(StringTable.GetString223(), paired)}{StringTable.CUq()}{title}{StringTable.CUR()}");
                 }
             }
             foreach (var o in plan.Lines.Where(l => l.StartId == vid && l.VruFrom is { Length: > 2 }))
                 if (!ins.Any(x => x.Name == o.VruFrom.Substring(2)))
                     AddRow(o.Name, StringTable.aXr(),
-                        $"{o.Name}{StringTable.CUr()}{em}{StringTable.CUS()}{o.VruFrom.Substring(2)}{StringTable.CUs()}");
+                        $"{o.Name}{StringTable.CUr()}{title}{StringTable.CUS()}{o.VruFrom.Substring(2)}{StringTable.CUs()}");
         }
 
         foreach (var line in plan.Lines)
@@ -235,7 +235,7 @@ public static partial class CableLayout
                 var slot = BuildSlotLabel(plan, trench, line, pair);
                 if (slot != null)
                     AddRow(names, StringTable.bjM(),
-                        $"{StringTable.CUu()}{line.Name}{StringTable.sh()}{pair.Name}{StringTable.CUV()}{TrenchShown(plan, trench)}{StringTable.CUv()}{slot}{StringTable.CUW()}{App.Num(f.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.BMK()}{ReserveBasis(catI)}");
+                        $"{StringTable.CUu()}{line.Name}{StringTable.sh()}{pair.Name}{StringTable.CUV()}{TrenchShown(plan, trench)}{StringTable.CUv()}{slot}{StringTable.CUW()}{App.Num(norms.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.BMK()}{ReserveBasis(catI)}");
                 else
                     AddRow(names, catI ? StringTable.aXS() : StringTable.bjM(),
                         catI
@@ -257,14 +257,14 @@ public static partial class CableLayout
             // split from its own point of view.
             var own = SplitRouteSegments(plan.Layout[line.Id], true, x => x.Shared?.Trench.Members.Contains(pair.Id) == true);
             var other = SplitRouteSegments(plan.Layout[pair.Id], false, x => x.Shared?.Trench.Members.Contains(line.Id) == true);
-            var gaps = KlChecks.ReserveDistance(line.Name, pair.Name, own, other, f);
+            var gaps = KlChecks.ReserveDistance(line.Name, pair.Name, own, other, norms);
             foreach (var gapText in gaps)
             {
                 var text = !catI
                     ? gapText.Replace(StringTable.Cub(), StringTable.GetString30()).Replace(StringTable.CuC(), StringTable.GetString30())
-                        .Replace(StringTable.afK() + f.ReserveSource + StringTable.dd(), StringTable.afK() + ReserveBasis(false) + StringTable.dd())
-                    : gapText.Replace($"{StringTable.Cuc()}{App.Num(f.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.LoadString11214()}{App.Num(f.ReserveBetweenTrenchesCrampedM, StringTable.eW())}{StringTable.tq()}{f.ReserveSource}{StringTable.dd()}", ReserveBasis(true))
-                        .Replace(f.ReserveSource, ReserveBasis(true));
+                        .Replace(StringTable.afK() + norms.ReserveSource + StringTable.dd(), StringTable.afK() + ReserveBasis(false) + StringTable.dd())
+                    : gapText.Replace($"{StringTable.Cuc()}{App.Num(norms.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.LoadString11214()}{App.Num(norms.ReserveBetweenTrenchesCrampedM, StringTable.eW())}{StringTable.tq()}{norms.ReserveSource}{StringTable.dd()}", ReserveBasis(true))
+                        .Replace(norms.ReserveSource, ReserveBasis(true));
                 AddRow(names,
                     !catI ? StringTable.bjM() : gapText.Contains(StringTable.CuB()) ? StringTable.aXS() : StringTable.aXr(),
                     text + StringTable.CuD() + App.Num(5, StringTable.eW()) + StringTable.Cud());
@@ -273,25 +273,25 @@ public static partial class CableLayout
             // reported as an info row rather than left silent.
             if (gaps.Count == 0)
                 AddRow(names, StringTable.bjM(),
-                    $"{StringTable.CuE()}{App.Num(f.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.tq()}{ReserveBasis(catI)}{StringTable.Cue()}");
+                    $"{StringTable.CuE()}{App.Num(norms.ReserveBetweenTrenchesM, StringTable.eW())}{StringTable.tq()}{ReserveBasis(catI)}{StringTable.Cue()}");
         }
 
-        foreach (var fk in plan.Lines.Where(l => l.CategoryI && plan.Line(l.ReserveId) == null))
-            AddRow(fk.Name, StringTable.aXr(),
+        foreach (var line in plan.Lines.Where(l => l.CategoryI && plan.Line(l.ReserveId) == null))
+            AddRow(line.Name, StringTable.aXr(),
                 StringTable.CuF()
-                + (fk.Parallel <= 1 ? StringTable.GetString30() : $"{StringTable.Cuf()}{fk.Parallel}{StringTable.CuG()}")
+                + (line.Parallel <= 1 ? StringTable.GetString30() : $"{StringTable.Cuf()}{line.Parallel}{StringTable.CuG()}")
                 + StringTable.Cug() + Ixdavel.Core.Reference.Norms385.L(StringTable.CuH()) + StringTable.Cuh());
 
         var seenBeside = new HashSet<ObjectId>();
         // Lines linked by Beside are gathered into connected groups by a breadth first walk; the
         // link counts in either direction, and seenBeside.Add inside the filter both tests and
         // marks, so each line joins exactly one group.
-        foreach (var fm in plan.Lines.Where(l => l.Beside.Any(id => plan.Line(id) != null)))
+        foreach (var first in plan.Lines.Where(l => l.Beside.Any(id => plan.Line(id) != null)))
         {
-            if (seenBeside.Contains(fm.Id)) continue;
+            if (seenBeside.Contains(first.Id)) continue;
             var group = new List<KlLineRecord>();
             var queue = new Queue<KlLineRecord>();
-            queue.Enqueue(fm); seenBeside.Add(fm.Id);
+            queue.Enqueue(first); seenBeside.Add(first.Id);
             while (queue.Count > 0)
             {
                 var cur = queue.Dequeue();
@@ -302,53 +302,53 @@ public static partial class CableLayout
             if (group.Count >= 2)
                 AddRow(string.Join(StringTable.GetString223(), group.Select(l => l.Name).OrderBy(n => n, NaturalComparer.Instance)),
                     StringTable.bjM(),
-                    $"{StringTable.CuI()}{group.Count}{StringTable.Cui()}{App.Num(f.BetweenParallelTrenchesM, StringTable.eW())}{StringTable.Ben()}{f.Document}{StringTable.CuJ()}");
+                    $"{StringTable.CuI()}{group.Count}{StringTable.Cui()}{App.Num(norms.BetweenParallelTrenchesM, StringTable.eW())}{StringTable.Ben()}{norms.Document}{StringTable.CuJ()}");
         }
 
-        foreach (var fs in plan.Lines)
+        foreach (var line in plan.Lines)
         {
-            var ft = Reference.Cable(fs.Mark);
-            var fu = ft?.Size(fs.Section, fs.Cores);
-            var fv = plan.Layout[fs.Id];
-            foreach (var note in CableNotes(tr, fs, ft, s))
-                AddRow(fs.Name, note.Contains(StringTable.Cuj()) ? StringTable.aXr() : StringTable.bjM(), note);
-            var fw = JointsOf(plan, fs);
-            foreach (var jointNote in plan.JointNotes.TryGetValue(fs.Id, out var jointNotes) ? jointNotes : new List<string>())
-                AddRow(fs.Name, StringTable.aXr(), jointNote);
-            var perKm = CableLinePlanner.JointsPerKmCheck(f, fw.Count, fv.LengthM, fs.Cores, fs.Section);
+            var cable = Reference.Cable(line.Mark);
+            var size = cable?.Size(line.Section, line.Cores);
+            var layout = plan.Layout[line.Id];
+            foreach (var note in CableNotes(tr, line, cable, s))
+                AddRow(line.Name, note.Contains(StringTable.Cuj()) ? StringTable.aXr() : StringTable.bjM(), note);
+            var joints = JointsOf(plan, line);
+            foreach (var jointNote in plan.JointNotes.TryGetValue(line.Id, out var jointNotes) ? jointNotes : new List<string>())
+                AddRow(line.Name, StringTable.aXr(), jointNote);
+            var perKm = CableLinePlanner.JointsPerKmCheck(norms, joints.Count, layout.LengthM, line.Cores, line.Section);
             if (perKm != null)
-                AddRow(fs.Name, StringTable.aXr(), perKm);
+                AddRow(line.Name, StringTable.aXr(), perKm);
             // Pole lines and lines without joints get no joint listing; the checks above still ran
             // for them.
-            if (fw.Count == 0 || PoleLayout.IsLine(fs))
+            if (joints.Count == 0 || PoleLayout.IsLine(line))
                 continue;
-            AddRow(fs.Name, StringTable.bjM(),
-                StringTable.CuK() + fw.Count +
+            AddRow(line.Name, StringTable.bjM(),
+                StringTable.CuK() + joints.Count +
                     $"{StringTable.BoN()}" +
-                    string.Join(StringTable.GetString223(), fw.Select(j => App.Num(j.AtM, StringTable.GetString342()))) + StringTable.Cuk() +
-                    $"{App.Num(fu!.ConstructionLengthM!.Value, StringTable.GetString342())}{StringTable.tq()}{ft!.ConstructionLengthSource}{StringTable.CuL()}"
-                    + App.Num(CableLengthM(plan, fs, s), StringTable.GetString342()) + StringTable.Cul());
+                    string.Join(StringTable.GetString223(), joints.Select(j => App.Num(j.AtM, StringTable.GetString342()))) + StringTable.Cuk() +
+                    $"{App.Num(size!.ConstructionLengthM!.Value, StringTable.GetString342())}{StringTable.tq()}{cable!.ConstructionLengthSource}{StringTable.CuL()}"
+                    + App.Num(CableLengthM(plan, line, s), StringTable.GetString342()) + StringTable.Cul());
             // Joint clearance is checked only when both norms are set and the cable clearance is
             // below the joint clearance given in millimetres, for example 100 mm against 0.25 m,
             // which is 250 mm; otherwise every joint would pass anyway.
-            if (f.JointClearanceM > 0 && f.CableClearMinMm > 0 && f.CableClearMinMm < f.JointClearanceM * 1000)
-                foreach (var jt in fw)
+            if (norms.JointClearanceM > 0 && norms.CableClearMinMm > 0 && norms.CableClearMinMm < norms.JointClearanceM * 1000)
+                foreach (var jt in joints)
                 {
-                    var pc = fv.Pieces.FirstOrDefault(x => x.FromM <= jt.AtM && jt.AtM <= x.ToM);
-                    if (pc?.Laying is null || pc.Laying.Kind != StringTable.auu())
+                    var piece = layout.Pieces.FirstOrDefault(x => x.FromM <= jt.AtM && jt.AtM <= x.ToM);
+                    if (piece?.Laying is null || piece.Laying.Kind != StringTable.auu())
                         continue;
-                    var tid = pc.Shared is { } sh ? HandleOf(sh.Trench.Id)
-                                                 : StringTable.Cfi() + HandleOf(fs.Id);
+                    var tid = piece.Shared is { } sh ? HandleOf(sh.Trench.Id)
+                                                 : StringTable.Cfi() + HandleOf(line.Id);
                     // Chainage along a shared trench differs from chainage along the line, so the
                     // joint position is converted before the trench segment is looked up.
-                    var at = pc.Shared?.TrenchAt(jt.AtM) ?? jt.AtM;
+                    var at = piece.Shared?.TrenchAt(jt.AtM) ?? jt.AtM;
                     var seg = plan.Segments.FirstOrDefault(z => z.TrenchId == tid && z.FromM <= at && at <= z.ToM);
                     // A joint in a segment holding only its own cable has nothing to keep clear
                     // of.
                     if (seg is null || seg.CableCount < 2)
                         continue;
-                    AddRow(fs.Name, StringTable.aXr(),
-                        $"{StringTable.CTe()}{App.Num(jt.AtM, StringTable.GetString342())}{StringTable.CuM()}{seg.Title}{StringTable.Cum()}{seg.CableCount - 1}{StringTable.CuN()}{f.CableClearMinMm}{StringTable.Cun()}{App.Num(f.JointClearanceM * 1000, StringTable.GetString342())}{StringTable.CuO()}");
+                    AddRow(line.Name, StringTable.aXr(),
+                        $"{StringTable.CTe()}{App.Num(jt.AtM, StringTable.GetString342())}{StringTable.CuM()}{seg.Title}{StringTable.Cum()}{seg.CableCount - 1}{StringTable.CuN()}{norms.CableClearMinMm}{StringTable.Cun()}{App.Num(norms.JointClearanceM * 1000, StringTable.GetString342())}{StringTable.CuO()}");
                 }
         }
 
@@ -408,10 +408,10 @@ public static partial class CableLayout
 
                 foreach (var id in KlProfile.Existing(db, tr, pd.Id))
                 {
-                    var (dw, dn) = KlProfile.Drawn(tr, id);
-                    if (dw is { } wl && (Math.Abs(wl - g.LengthM) > 0.05 || dn is { } nn && Math.Abs(nn - pr.LengthM) > 0.05))
+                    var (drawnLength, drawnEnds) = KlProfile.Drawn(tr, id);
+                    if (drawnLength is { } length && (Math.Abs(length - g.LengthM) > 0.05 || drawnEnds is { } ends && Math.Abs(ends - pr.LengthM) > 0.05))
                         AddRow(g.Title, StringTable.aXr(),
-                            $"{StringTable.Cux()}{App.Num(wl, StringTable.tl())}{StringTable.SU()}{(dn is { } bn ? StringTable.CuY() + App.Num(bn, StringTable.tl()) + StringTable.SU() : StringTable.GetString30())}{StringTable.Cuy()}{App.Num(g.LengthM, StringTable.tl())}{StringTable.BNh()}{App.Num(pr.LengthM, StringTable.tl())}{StringTable.CuZ()}{App.Num(g.DocLengthM, StringTable.tl())}{StringTable.Cuz()}");
+                            $"{StringTable.Cux()}{App.Num(length, StringTable.tl())}{StringTable.SU()}{(drawnEnds is { } shownEnds ? StringTable.CuY() + App.Num(shownEnds, StringTable.tl()) + StringTable.SU() : StringTable.GetString30())}{StringTable.Cuy()}{App.Num(g.LengthM, StringTable.tl())}{StringTable.BNh()}{App.Num(pr.LengthM, StringTable.tl())}{StringTable.CuZ()}{App.Num(g.DocLengthM, StringTable.tl())}{StringTable.Cuz()}");
                 }
 
                 if (KlProfile.PipeCheck(pd, g, pr) is { } pc)
@@ -437,8 +437,8 @@ public static partial class CableLayout
                     n.Contains(StringTable.CuB()) || n.Contains(StringTable.CVg()) || n.Contains(StringTable.CVH()) ? StringTable.aXS()
                     : n.Contains(StringTable.Cuo()) || n.Contains(StringTable.CVh()) ? StringTable.aMW() : StringTable.aXr(), n);
 
-        var vruR = DistributionBoard.All(db, tr);
-        foreach (var b in vruR.Where(v => !plan.Lines.Any(l => l.StartId == v.Id || l.EndId == v.Id))
+        var boards = DistributionBoard.All(db, tr);
+        foreach (var b in boards.Where(v => !plan.Lines.Any(l => l.StartId == v.Id || l.EndId == v.Id))
                      .OrderBy(v => DistributionBoard.Caption(v), NaturalComparer.Instance))
             AddRow(DistributionBoard.Caption(b), StringTable.bjM(), Ixdavel.Core.Reference.Norms385.L(StringTable.CVI()));
         var vruNoGround = DistributionBoard.All(db, tr);
@@ -459,11 +459,11 @@ public static partial class CableLayout
                 $"{StringTable.CVJ()}{string.Join(StringTable.Fc(), close.Select(x => $"{x.Item1}-{x.Item2}"))}{StringTable.CVj()}{spacing}{StringTable.CVK()}");
         }
 
-        var glub = plan.Segments.Where(z => !string.IsNullOrEmpty(z.SlopeSoil)).ToList();
-        if (glub.Count > 0)
-            AddRow(string.Join(StringTable.GetString223(), glub.Select(z => z.Title).Distinct().Take(8)) + (glub.Select(z => z.Title).Distinct().Count() > 8 ? StringTable.CVk() : StringTable.GetString30()),
+        var sloped = plan.Segments.Where(z => !string.IsNullOrEmpty(z.SlopeSoil)).ToList();
+        if (sloped.Count > 0)
+            AddRow(string.Join(StringTable.GetString223(), sloped.Select(z => z.Title).Distinct().Take(8)) + (sloped.Select(z => z.Title).Distinct().Count() > 8 ? StringTable.CVk() : StringTable.GetString30()),
                 StringTable.bjM(),
-                $"{StringTable.Cpi()}{string.Join(StringTable.GetString223(), glub.Select(z => z.SlopeSoil).Distinct())}{StringTable.CVL()}{glub[0].SlopeSoil.ToLower(App.Ru)}{StringTable.Text719()}{Regex.Replace(Reference.Norms.Slopes.Document, StringTable.CRi(), StringTable.GetString30())}{StringTable.GetString223()}{Reference.Norms.Slopes.SteepnessSource}{StringTable.CVl()}");
+                $"{StringTable.Cpi()}{string.Join(StringTable.GetString223(), sloped.Select(z => z.SlopeSoil).Distinct())}{StringTable.CVL()}{sloped[0].SlopeSoil.ToLower(App.Ru)}{StringTable.Text719()}{Regex.Replace(Reference.Norms.Slopes.Document, StringTable.CRi(), StringTable.GetString30())}{StringTable.GetString223()}{Reference.Norms.Slopes.SteepnessSource}{StringTable.CVl()}");
         foreach (var d in plan.Segments.Where(z => !string.IsNullOrEmpty(z.DeepWhy)))
             AddRow($"{d.Title}{StringTable.BeY()}{App.Num(d.FromM, StringTable.GetString342())}{StringTable.td()}{App.Num(d.ToM, StringTable.GetString342())}", StringTable.bjM(),
                 $"{StringTable.TY()}{d.BaseType.Name}{StringTable.CVM()}{d.TrenchDepthMm}{StringTable.CVm()}{App.Num(d.DepthM, StringTable.aSK())}{StringTable.UO()}{d.DeepWhy}{StringTable.CVN()}");
@@ -478,11 +478,11 @@ public static partial class CableLayout
                 // still lets the pair through.
                 if (p1.Beside.Contains(p2.Id) || p2.Beside.Contains(p1.Id) || p1.ReserveId == p2.Id)
                     continue;
-                var L1 = plan.Layout[p1.Id]; var L2 = plan.Layout[p2.Id];
-                foreach (var r in RouteGeometry.RunsNear(L1.Points, L2.Points, 1.0, 5.0, 1.0))
+                var layout1 = plan.Layout[p1.Id]; var layout2 = plan.Layout[p2.Id];
+                foreach (var r in RouteGeometry.RunsNear(layout1.Points, layout2.Points, 1.0, 5.0, 1.0))
                 {
                     var mid = (r.FromM + r.ToM) / 2;
-                    var p = L1.Pieces.FirstOrDefault(x => x.FromM <= mid && mid <= x.ToM);
+                    var p = layout1.Pieces.FirstOrDefault(x => x.FromM <= mid && mid <= x.ToM);
                     if (p is null || !LayingKinds.InEarth(p.Laying.Kind))
                         continue;
                     // Runs already sharing a trench with the other line are expected to lie close.
@@ -501,12 +501,12 @@ public static partial class CableLayout
         // Pairs from onAxis are joined into connected groups the same way as the Beside groups.
         // The gap range, pair count and longest length are taken from pairs whose first line is in
         // the group, which cannot be empty because the group's start line came from a.
-        foreach (var fu in onAxis)
+        foreach (var link in onAxis)
         {
-            if (seen.Contains(fu.a.Id)) continue;
+            if (seen.Contains(link.a.Id)) continue;
             var group = new List<KlLineRecord>();
             var queue = new Queue<KlLineRecord>();
-            queue.Enqueue(fu.a); seen.Add(fu.a.Id);
+            queue.Enqueue(link.a); seen.Add(link.a.Id);
             while (queue.Count > 0)
             {
                 var cur = queue.Dequeue();
@@ -528,9 +528,9 @@ public static partial class CableLayout
         // those rows instead of failing the whole check.
         try
         {
-            var mark = Protocol.ReadMarks(tr, db);
+            var marks = Protocol.ReadMarks(tr, db);
             foreach (var r in Commands.BuildRemarks(db, tr, s, false, out _, true, false))
-                AddRow(r.Where, mark.TryGetValue(r.Key, out var m) ? $"{StringTable.CVr()}{(m.Item1.Length > 0 ? StringTable.mV() + m.Item1 : StringTable.GetString30())}" : StringTable.CVR(),
+                AddRow(r.Where, marks.TryGetValue(r.Key, out var m) ? $"{StringTable.CVr()}{(m.Item1.Length > 0 ? StringTable.mV() + m.Item1 : StringTable.GetString30())}" : StringTable.CVR(),
                     r.Text);
         }
         catch (IOException) { }
