@@ -53,21 +53,21 @@ public static class Dialogs {
         win.Loaded += (_, _) => Obvovio.Ui.DialogFit.Fit(win);
         win.Resources.MergedDictionaries.Add(LoadResources());
         win.Background = (System.Windows.Media.Brush)win.Resources[StringTable.Text767()];
-        var text2 = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
+        var textBrush = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
 
         var stack = new System.Windows.Controls.StackPanel { Margin = new System.Windows.Thickness(16) };
         stack.Children.Add(new System.Windows.Controls.TextBlock {
             Text = title, FontSize = 15, FontWeight = System.Windows.FontWeights.SemiBold,
-            Foreground = text2, Margin = new System.Windows.Thickness(0, 0, 0, 10)
+            Foreground = textBrush, Margin = new System.Windows.Thickness(0, 0, 0, 10)
         });
         stack.Children.Add(new System.Windows.Controls.TextBlock {
-            Text = text, Foreground = text2, TextWrapping = System.Windows.TextWrapping.Wrap,
+            Text = text, Foreground = textBrush, TextWrapping = System.Windows.TextWrapping.Wrap,
             Margin = new System.Windows.Thickness(0, 0, 0, 14)
         });
 
         var row = new System.Windows.Controls.DockPanel { Margin = new System.Windows.Thickness(0, 0, 0, 16) };
         var lab = new System.Windows.Controls.TextBlock {
-            Text = label, Foreground = text2,
+            Text = label, Foreground = textBrush,
             VerticalAlignment = System.Windows.VerticalAlignment.Center,
             Margin = new System.Windows.Thickness(0, 0, 12, 0)
         };
@@ -135,15 +135,15 @@ public static class Dialogs {
         win.Loaded += (_, _) => Obvovio.Ui.DialogFit.Fit(win);
         win.Resources.MergedDictionaries.Add(LoadResources());
         win.Background = (System.Windows.Media.Brush)win.Resources[StringTable.Text767()];
-        var text2 = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
+        var textBrush = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
 
         var stack = new System.Windows.Controls.StackPanel { Margin = new System.Windows.Thickness(16), Background = win.Background };
         stack.Children.Add(new System.Windows.Controls.TextBlock {
             Text = title, FontSize = 15, FontWeight = System.Windows.FontWeights.SemiBold,
-            Foreground = text2, Margin = new System.Windows.Thickness(0, 0, 0, 10)
+            Foreground = textBrush, Margin = new System.Windows.Thickness(0, 0, 0, 10)
         });
         stack.Children.Add(new System.Windows.Controls.TextBlock {
-            Text = text, Foreground = text2, TextWrapping = System.Windows.TextWrapping.Wrap,
+            Text = text, Foreground = textBrush, TextWrapping = System.Windows.TextWrapping.Wrap,
             Margin = new System.Windows.Thickness(0, 0, 0, 16)
         });
 
@@ -200,7 +200,7 @@ public static class Dialogs {
         win.Loaded += (_, _) => Obvovio.Ui.DialogFit.Fit(win);
         win.Resources.MergedDictionaries.Add(LoadResources());
         win.Background = (System.Windows.Media.Brush)win.Resources[StringTable.Text767()];
-        var text2 = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
+        var textBrush = (System.Windows.Media.Brush)win.Resources[StringTable.Text768()];
 
         // The outer margin is zero, so each child carries its own 16-px side margins instead.
         var stack = new System.Windows.Controls.StackPanel { Margin = new System.Windows.Thickness(0) };
@@ -208,10 +208,10 @@ public static class Dialogs {
         var side = new System.Windows.Thickness(16, 0, 16, 0);
         stack.Children.Add(new System.Windows.Controls.TextBlock {
             Text = title, FontSize = 15, FontWeight = System.Windows.FontWeights.SemiBold,
-            Foreground = text2, Margin = new System.Windows.Thickness(16, 16, 16, 10)
+            Foreground = textBrush, Margin = new System.Windows.Thickness(16, 16, 16, 10)
         });
         stack.Children.Add(new System.Windows.Controls.TextBlock {
-            Text = text, Foreground = text2, TextWrapping = System.Windows.TextWrapping.Wrap,
+            Text = text, Foreground = textBrush, TextWrapping = System.Windows.TextWrapping.Wrap,
             Margin = new System.Windows.Thickness(16, 0, 16, 10)
         });
 
@@ -240,7 +240,7 @@ public static class Dialogs {
         foreach (var it in items.Select((x, k) => (x, k))) {
             var cb = new System.Windows.Controls.CheckBox {
                 Content = it.x, IsChecked = initial is null || it.k >= initial.Length || initial[it.k],
-                Foreground = text2, Margin = new System.Windows.Thickness(0, 3, 0, 3)
+                Foreground = textBrush, Margin = new System.Windows.Thickness(0, 3, 0, 3)
             };
             // IsChecked was set in the initializer before these handlers were attached, so the
             // initial state raises no events. The toggle() call at the end covers that.
@@ -332,11 +332,11 @@ public static class Dialogs {
             var style = new System.Windows.Style(typeof(System.Windows.Controls.TextBlock));
             style.Setters.Add(new System.Windows.Setter(System.Windows.Controls.TextBlock.TextWrappingProperty, System.Windows.TextWrapping.Wrap));
             style.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.MarginProperty, new System.Windows.Thickness(5, 3, 5, 3)));
-            var jirnit = new System.Windows.DataTrigger {
+            var boldTrigger = new System.Windows.DataTrigger {
                 Binding = new System.Windows.Data.Binding(StringTable.cyZ()), Value = true
             };
-            jirnit.Setters.Add(new System.Windows.Setter(System.Windows.Controls.TextBlock.FontWeightProperty, System.Windows.FontWeights.SemiBold));
-            style.Triggers.Add(jirnit);
+            boldTrigger.Setters.Add(new System.Windows.Setter(System.Windows.Controls.TextBlock.FontWeightProperty, System.Windows.FontWeights.SemiBold));
+            style.Triggers.Add(boldTrigger);
             col.ElementStyle = style;
             grid.Columns.Add(col);
         }
@@ -360,9 +360,9 @@ public static class Dialogs {
             // With notesTitle, the notes are numbered 1, 2, … and drawn in the muted brush at
             // 11.5. Without it, a default title is used, each line gets a prefix, and the text
             // uses the warning brush at 12.
-            var w = new System.Windows.Controls.TextBlock { Text = (notesTitle ?? StringTable.cZA()) + Environment.NewLine + string.Join(Environment.NewLine, warnings.Select((x, i) => notesTitle is not null ? (i + 1) + StringTable.FM() + x : StringTable.vc() + x)), Foreground = notesTitle is null ? warn : (System.Windows.Media.Brush)win.Resources[StringTable.Text834()], FontSize = notesTitle is null ? 12 : 11.5, TextWrapping = System.Windows.TextWrapping.Wrap, Margin = new System.Windows.Thickness(12, 8, 12, 0) };
-            System.Windows.Controls.DockPanel.SetDock(w, System.Windows.Controls.Dock.Bottom);
-            stack.Children.Add(w);
+            var notes = new System.Windows.Controls.TextBlock { Text = (notesTitle ?? StringTable.cZA()) + Environment.NewLine + string.Join(Environment.NewLine, warnings.Select((x, i) => notesTitle is not null ? (i + 1) + StringTable.FM() + x : StringTable.vc() + x)), Foreground = notesTitle is null ? warn : (System.Windows.Media.Brush)win.Resources[StringTable.Text834()], FontSize = notesTitle is null ? 12 : 11.5, TextWrapping = System.Windows.TextWrapping.Wrap, Margin = new System.Windows.Thickness(12, 8, 12, 0) };
+            System.Windows.Controls.DockPanel.SetDock(notes, System.Windows.Controls.Dock.Bottom);
+            stack.Children.Add(notes);
         }
         // The grid is added last so that the DockPanel's last child fills whatever space the
         // heading, buttons and notes leave.
@@ -653,37 +653,37 @@ public static class Dialogs {
                     max[i] = System.Math.Max(max[i], MaxLineLength(r[i]));
                 }
             }
-            var f = new TableLayout { Widths = new double[n] };
+            var layout = new TableLayout { Widths = new double[n] };
             // The widest column becomes Wide. Ties keep the earlier column, and with no columns
             // Wide stays 0.
             for (int i = 1; i < n; i++) {
-                if (max[i] > max[f.Wide]) {
-                    f.Wide = i;
+                if (max[i] > max[layout.Wide]) {
+                    layout.Wide = i;
                 }
             }
             for (int i = 0; i < n; i++) {
                 // The width is chars × 7.5 + 24, clamped to 34..640 for Wide and 34..300 for the
                 // others. Example: 20 characters give 174. 50 characters give 399, capped to 300
                 // unless the column is Wide.
-                f.Widths[i] = System.Math.Max(34, System.Math.Min(i == f.Wide ? WideMaxPx : OtherMaxPx, max[i] * CharPx + PadPx));
+                layout.Widths[i] = System.Math.Max(34, System.Math.Min(i == layout.Wide ? WideMaxPx : OtherMaxPx, max[i] * CharPx + PadPx));
             }
             // 4 px is added for the outer borders.
-            f.Width = f.Widths.Sum() + 4;
-            f.Height = 34;
+            layout.Width = layout.Widths.Sum() + 4;
+            layout.Height = 34;
             for (int i = 0; i < n; i++) {
                 // Header height is at least 34 px, otherwise the tallest wrapped header plus 14.
-                f.Height = System.Math.Max(f.Height, WrappedLineCount(head[i], f.Widths[i]) * LinePx + 14);
+                layout.Height = System.Math.Max(layout.Height, WrappedLineCount(head[i], layout.Widths[i]) * LinePx + 14);
             }
             foreach (var r in rows) {
                 double h = 1;
                 for (int i = 0; i < n && i < r.Length; i++) {
-                    h = System.Math.Max(h, WrappedLineCount(r[i], f.Widths[i]));
+                    h = System.Math.Max(h, WrappedLineCount(r[i], layout.Widths[i]));
                 }
                 // Each row takes its tallest cell in lines × 17.5 + 9. Example: a 3-line row adds
                 // 61.5.
-                f.Height += h * LinePx + RowPadPx;
+                layout.Height += h * LinePx + RowPadPx;
             }
-            return f;
+            return layout;
         }
 
         public static object CreateCell(string txt) =>
