@@ -116,8 +116,8 @@ public static class CrossingMarks
         // выноска: обновляются только её тексты
         if (r.Leader && Labels.IsLeader(tr, br))
         {
-            var (num, lines) = LeaderTexts(tr, r, s);
-            Labels.UpdateLeader(db, tr, br, r.Position, num, lines);
+            var (number, lines) = LeaderTexts(tr, r, s);
+            Labels.UpdateLeader(db, tr, br, r.Position, number, lines);
             return;
         }
         // кружок: масштаб блока равен радиусу
@@ -151,7 +151,7 @@ public static class CrossingMarks
         var rf = CableLayout.Reference;
         var cat = rf.Crossings;
         var variant = cat?.Find(r.VariantKey);
-        var num = Msg.Get("P.8") + r.Number.ToString(Inv) + " - " + (r.Title.Length > 0 ? r.Title : variant?.TableName ?? Msg.Get("P.23"));
+        var number = Msg.Get("P.8") + r.Number.ToString(Inv) + " - " + (r.Title.Length > 0 ? r.Title : variant?.TableName ?? Msg.Get("P.23"));
         var lines = new List<string>();
         // Brackets are stripped from the catalogue text so that it reads as one line in the
         // leader.
@@ -167,15 +167,15 @@ public static class CrossingMarks
             var pipe = r.PipeKey.Length > 0 ? r.PipeKey : rf.Pipes?.Default(1, false)?.Key ?? Msg.Get("P.22");
             lines.Add((total > 1 ? total.ToString(Inv) + Msg.Get("P.24") : "") + pipe + Msg.Get("P.25") + App.Num(m, Msg.Get("P.38")) + Msg.Get("P.39"));
         }
-        return (num, string.Join(Msg.Get("P.20"), lines));
+        return (number, string.Join(Msg.Get("P.20"), lines));
     }
 
     /// Обновить текст выноски, не трогая её форму.
     public static void RefreshLeader(Database db, Transaction tr, CrossingRecord r, ProjectSettings s)
     {
         if (!r.Leader || tr.GetObject(r.Id, OpenMode.ForRead) is not BlockReference br || !Labels.IsLeader(tr, br)) return;
-        var (num, lines) = LeaderTexts(tr, r, s);
-        Labels.UpdateLeader(db, tr, br, r.Position, num, lines);
+        var (number, lines) = LeaderTexts(tr, r, s);
+        Labels.UpdateLeader(db, tr, br, r.Position, number, lines);
     }
 
     public static ObjectId Insert(Database db, Transaction tr, CrossingRecord r, ProjectSettings s)
@@ -184,8 +184,8 @@ public static class CrossingMarks
         // выноска с многострочным текстом; кружок с атрибутом — запасной вариант
         if (Labels.BlockAvailable(db, tr))
         {
-            var (num, lines) = LeaderTexts(tr, r, s);
-            var leader = Labels.CreateLeader(db, tr, ms, r.Position, num, lines, s, false,
+            var (number, lines) = LeaderTexts(tr, r, s);
+            var leader = Labels.CreateLeader(db, tr, ms, r.Position, number, lines, s, false,
                 Layer, 1, 3.5, Labels.LeaderBoxes(db, tr), false, null, null, Msg.Get("P.147"));
             r.Id = leader.ObjectId;
             r.Leader = true;
@@ -379,9 +379,9 @@ public static class CrossingMarks
                 // Example with len 100, m 10: d=50 gives 45..55; d=0.5 gives 0..10; d=99.5 gives
                 // 90..100. A sleeve longer than the line is clamped to 0..len.
                 var from = d < edge ? 0 : len - d < edge ? Math.Max(0, len - m) : Math.Max(0, d - m / 2);
-                var to2 = d < edge ? Math.Min(len, m) : len - d < edge ? len : Math.Min(len, d + m / 2);
+                var end = d < edge ? Math.Min(len, m) : len - d < edge ? len : Math.Min(len, d + m / 2);
                 var p0 = pl.GetPointAtDist(from);
-                var p1 = pl.GetPointAtDist(to2);
+                var p1 = pl.GetPointAtDist(end);
                 ls.Laying.Add(new LayingMark { Start = new Point2d(p0.X, p0.Y), End = new Point2d(p1.X, p1.Y),
                     Kind = LayingKinds.Pipe, Pipe = r.PipeKey, Tag = tag, Reserve = r.Reserve });
                 CableLayout.WriteLine(tr, ls);
