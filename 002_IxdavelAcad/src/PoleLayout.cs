@@ -674,9 +674,9 @@ public static partial class PoleLayout
         var result = new List<Point2d>();
         // Vertices are stored as "x,y;x,y". Malformed items are skipped, so an empty string gives
         // an empty list.
-        foreach (var item in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+        foreach (var vertex in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
         {
-            var xy = item.Split(',');
+            var xy = vertex.Split(',');
             if (xy.Length == 2
                 && double.TryParse(xy[0], NumberStyles.Float, Inv, out var x)
                 && double.TryParse(xy[1], NumberStyles.Float, Inv, out var y))
@@ -1139,12 +1139,12 @@ public static partial class PoleLayout
     internal static Dictionary<string, string> ParseExtraMap(string text)
     {
         var result = new Dictionary<string, string>(StringComparer.Ordinal);
-        foreach (var item in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+        foreach (var pair in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
         {
-            var eq = item.IndexOf('=');
+            var eq = pair.IndexOf('=');
             // Items without '=', or with it at the start, are skipped; a key seen twice keeps its
             // last value.
-            if (eq > 0) result[item[..eq]] = item[(eq + 1)..];
+            if (eq > 0) result[pair[..eq]] = pair[(eq + 1)..];
         }
         return result;
     }
