@@ -138,8 +138,8 @@ public partial class Commands
         {
             // Linked handles are stored as hex strings separated by semicolons. Convert.ToInt64
             // throws FormatException on an entry that is not hex.
-            Dictionary<string, string> dictionary = NzStore.Read(filter.transaction, filter.transaction.GetObject(state.routeId, OpenMode.ForRead));
-            string text = ((dictionary != null) ? dictionary.GetValueOrDefault(StringTable.LinkedHandlesKey()) : null) ?? StringTable.GetString30();
+            Dictionary<string, string> data = NzStore.Read(filter.transaction, filter.transaction.GetObject(state.routeId, OpenMode.ForRead));
+            string text = ((data != null) ? data.GetValueOrDefault(StringTable.LinkedHandlesKey()) : null) ?? StringTable.GetString30();
             int styled = 0;
             int total = 0;
             string[] handles = text.Split(new char[]
@@ -148,14 +148,14 @@ public partial class Commands
             }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < handles.Length; i++)
             {
-                ObjectId objectId;
+                ObjectId id;
                 // Handles that no longer resolve or point to erased objects are skipped, and they
                 // are not counted in the total.
-                if (!state.db.TryGetObjectId(new Handle(Convert.ToInt64(handles[i], 16)), out objectId) || objectId.IsErased)
+                if (!state.db.TryGetObjectId(new Handle(Convert.ToInt64(handles[i], 16)), out id) || id.IsErased)
                 {
                     continue;
                 }
-                Entity entity = filter.transaction.GetObject(objectId, OpenMode.ForRead) as Entity;
+                Entity entity = filter.transaction.GetObject(id, OpenMode.ForRead) as Entity;
                 if (entity == null)
                 {
                     continue;
@@ -322,14 +322,14 @@ public partial class Commands
         // nothing is preselected, and a cancelled prompt skips the update.
         if (ids.Length == 0)
         {
-            PromptEntityResult promptEntityResult = Doc.Editor.GetEntity(new PromptEntityOptions(StringTable.SelectObjectPrompt()));
-            if (promptEntityResult.Status != PromptStatus.OK)
+            PromptEntityResult pick = Doc.Editor.GetEntity(new PromptEntityOptions(StringTable.SelectObjectPrompt()));
+            if (pick.Status != PromptStatus.OK)
             {
                 return;
             }
             ids = new ObjectId[]
             {
-                promptEntityResult.ObjectId
+                pick.ObjectId
             };
         }
         this.RunUpdate(ids);
