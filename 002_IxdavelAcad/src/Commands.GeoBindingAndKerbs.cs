@@ -312,26 +312,26 @@ public partial class Commands
                     secondPick.Value.TransformBy(ed.CurrentUserCoordinateSystem));
                 tr.Commit();
             }
-            double? xProject2 = check.X;
-            double? yProject2 = check.Y;
+            double? xCheck = check.X;
+            double? yCheck = check.Y;
             if (!App.IsConsole)
             {
-                GeoWindow input2 = new GeoWindow(
+                GeoWindow checkInput = new GeoWindow(
                     "Привязка координат — контроль", check, units, systemName, true);
-                if (Modal.Show(input2) is true)
+                if (Modal.Show(checkInput) is true)
                 {
-                    xProject2 = input2.X;
-                    yProject2 = input2.Y;
+                    xCheck = checkInput.X;
+                    yCheck = checkInput.Y;
                 }
                 else
                 {
-                    xProject2 = null;
-                    yProject2 = null;
+                    xCheck = null;
+                    yCheck = null;
                 }
             }
             // A cancelled control dialog only changes the status text; the first binding is still
             // saved below.
-            if (xProject2 is null || yProject2 is null)
+            if (xCheck is null || yCheck is null)
             {
                 status = "во 2-м кресте координаты не введены не введены";
             }
@@ -344,8 +344,8 @@ public partial class Commands
             {
                 // Residual between where the shift puts the second cross and its entered
                 // coordinates. Both axes must be within 5 cm for the binding to count as checked.
-                double errX = check.Point.Y * units + dx - xProject2.Value;
-                double errY = check.Point.X * units + dy - yProject2.Value;
+                double errX = check.Point.Y * units + dx - xCheck.Value;
+                double errY = check.Point.X * units + dy - yCheck.Value;
                 consistent = Math.Abs(errX) <= 0.05 && Math.Abs(errY) <= 0.05;
                 status = consistent
                     ? $"координаты верны — расхождение "
