@@ -176,13 +176,13 @@ namespace Ixdavel.Acad
                 DictionaryReader reader = new DictionaryReader();
                 reader.transaction = database.TransactionManager.StartOpenCloseTransaction();
                 try {
-                    List<Dictionary<string, string>> list = ((BlockTableRecord)reader.transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForRead)).Cast<ObjectId>()
+                    List<Dictionary<string, string>> entries = ((BlockTableRecord)reader.transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(database), OpenMode.ForRead)).Cast<ObjectId>()
                         .Select<ObjectId, DBObject>(reader.ReadObject)
                         .Select<DBObject, Dictionary<string, string>>(reader.ReadData)
                         .Where<Dictionary<string, string>>(DelegateCache.Instance.IsFlaggedEntry)
                         .ToList();
-                    distinctRoutes = list.Select<Dictionary<string, string>, string>(DelegateCache.Instance.GetRouteName).Distinct().Count();
-                    return list.Count;
+                    distinctRoutes = entries.Select<Dictionary<string, string>, string>(DelegateCache.Instance.GetRouteName).Distinct().Count();
+                    return entries.Count;
                 } finally {
                     if (reader.transaction != null) {
                         ((IDisposable)reader.transaction).Dispose();
