@@ -352,7 +352,7 @@ namespace Ixdavel.Acad
                 using (Transaction transaction = db.TransactionManager.StartTransaction())
                 {
                     KlLineRecord lineRecord = CableLayout.ReadLine(transaction, lineId);
-                    List<string> list = PoleLayout.PolesOn(transaction, lineRecord, PoleLayout.AllPoles(db, transaction), Settings).Select(((EnPoleRecord, double) entry) =>
+                    List<string> labels = PoleLayout.PolesOn(transaction, lineRecord, PoleLayout.AllPoles(db, transaction), Settings).Select(((EnPoleRecord, double) entry) =>
                     {
                         EnPoleRecord pole = entry.Item1;
                         string result = pole.Number;
@@ -362,7 +362,7 @@ namespace Ixdavel.Acad
                     }).ToList();
                     // The transaction is committed before the joined text is returned.
                     transaction.Commit();
-                    return string.Join(", ", list);
+                    return string.Join(", ", labels);
                 }
             }
             internal bool IsOnLine(EnPoleRecord pole) => pole.LineId == id;
