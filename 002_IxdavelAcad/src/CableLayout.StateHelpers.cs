@@ -22,7 +22,7 @@ namespace Ixdavel.Acad
         static readonly System.Text.RegularExpressions.Regex TRefRx =
             new(@"^(?:Т|T)-?\s*0*(\d+)(?:\D.*)?$", System.Text.RegularExpressions.RegexOptions.None);
 
-        static Point2d ProjectToCurve(Point2d p, ref LineGeometry C) { var c = C.polyline.GetClosestPointTo(new Point3d(p.X, p.Y, C.polyline.Elevation), false); return new Point2d(c.X, c.Y); }
+        static Point2d ProjectToCurve(Point2d p, ref LineGeometry geometry) { var c = geometry.polyline.GetClosestPointTo(new Point3d(p.X, p.Y, geometry.polyline.Elevation), false); return new Point2d(c.X, c.Y); }
         internal static double[] CumulativeLengths(List<RoutePoint> pts)
         { var c = new double[pts.Count]; for (int i = 1; i < pts.Count; i++) { double dx = pts[i].X - pts[i - 1].X, dy = pts[i].Y - pts[i - 1].Y; c[i] = c[i - 1] + Math.Sqrt(dx * dx + dy * dy); } return c; }
 
@@ -34,56 +34,56 @@ namespace Ixdavel.Acad
         /// 10, to 20 accepts 9.4..20.6; a mid-segment hit must lie strictly inside by more than
         /// SnapMergeM, so 10.005 is rejected.
         /// </summary>
-        internal static bool IsWithinNearRun((double d, bool end) h, (NearRun q, double from, double to, bool base_) tr)
-            => h.end ? h.d >= tr.from - NodeTolM && h.d <= tr.to + NodeTolM            // конец линии: допуск узла
-                     : h.d > tr.from + SnapMergeM && h.d < tr.to - SnapMergeM;         // на сегменте: строго внутри
+        internal static bool IsWithinNearRun((double d, bool end) hit, (NearRun q, double from, double to, bool base_) run)
+            => hit.end ? hit.d >= run.from - NodeTolM && hit.d <= run.to + NodeTolM            // конец линии: допуск узла
+                     : hit.d > run.from + SnapMergeM && hit.d < run.to - SnapMergeM;         // на сегменте: строго внутри
 
-        static bool NodesCoincide(int oi, int ci, ref PointPairContext C)
-            => Math.Abs(C.old[oi].X - C.cur[ci].X) <= C.ToleranceMeters && Math.Abs(C.old[oi].Y - C.cur[ci].Y) <= C.ToleranceMeters;
-        static double? ParsePositiveDouble(string k, ref DictionaryState A) { return double.TryParse(A.Values.GetValueOrDefault(k), NumberStyles.Float, Inv, out var v) && v > 0 ? v : (double?)null; }
-        static string LookupSetting(string key, ref DictionaryState A) { return A.Values.GetValueOrDefault(key) ?? ""; }
-        static OneLineDevice ReadOneLineDevice(string p, string def, ref DictionaryState A)
-            => new() { Kind = LookupSetting(p + StringTable.Cwk(), ref A) is var k && k.Length > 0 ? k : def,
-                       Type = LookupSetting(p + StringTable.Bku(), ref A), NominalA = ParsePositiveDouble(p + StringTable.BAc(), ref A) };
-        static void WriteText(string k, string v, ref DictionaryHolder A)
-        { if (v.Length > 0) A.Values[k] = v; }
+        static bool NodesCoincide(int oi, int ci, ref PointPairContext context)
+            => Math.Abs(context.old[oi].X - context.cur[ci].X) <= context.ToleranceMeters && Math.Abs(context.old[oi].Y - context.cur[ci].Y) <= context.ToleranceMeters;
+        static double? ParsePositiveDouble(string k, ref DictionaryState state) { return double.TryParse(state.Values.GetValueOrDefault(k), NumberStyles.Float, Inv, out var v) && v > 0 ? v : (double?)null; }
+        static string LookupSetting(string key, ref DictionaryState state) { return state.Values.GetValueOrDefault(key) ?? ""; }
+        static OneLineDevice ReadOneLineDevice(string p, string def, ref DictionaryState state)
+            => new() { Kind = LookupSetting(p + StringTable.Cwk(), ref state) is var k && k.Length > 0 ? k : def,
+                       Type = LookupSetting(p + StringTable.Bku(), ref state), NominalA = ParsePositiveDouble(p + StringTable.BAc(), ref state) };
+        static void WriteText(string k, string v, ref DictionaryHolder holder)
+        { if (v.Length > 0) holder.Values[k] = v; }
         // Запись необязательного размера: null/0 ⇒ «не задан».
-        static void WriteNumber(string k, double? v, ref DictionaryHolder A)
-        { if (v is > 0) A.Values[k] = v.Value.ToString(Inv); }
+        static void WriteNumber(string k, double? v, ref DictionaryHolder holder)
+        { if (v is > 0) holder.Values[k] = v.Value.ToString(Inv); }
         /// <summary>
         /// Kind is written only for a present device, while type and rating keep their own empty
         /// and zero checks.
         /// </summary>
-        static void WriteOneLineDevice(string p, OneLineDevice d, ref DictionaryHolder A)
-        { if (d.Present) A.Values[p + StringTable.Cwk()] = d.Kind; WriteText(p + StringTable.Bku(), d.Type, ref A); WriteNumber(p + StringTable.BAc(), d.NominalA, ref A); }
-        static Point3d GetPoint3dAt(int t, ref EndBinding C) { var q = C.polyline.GetPoint2dAt(t); return new Point3d(q.X, q.Y, 0); }
+        static void WriteOneLineDevice(string p, OneLineDevice d, ref DictionaryHolder holder)
+        { if (d.Present) holder.Values[p + StringTable.Cwk()] = d.Kind; WriteText(p + StringTable.Bku(), d.Type, ref holder); WriteNumber(p + StringTable.BAc(), d.NominalA, ref holder); }
+        static Point3d GetPoint3dAt(int index, ref EndBinding binding) { var q = binding.polyline.GetPoint2dAt(index); return new Point3d(q.X, q.Y, 0); }
         /// <summary>
         /// The start and end ids are swapped together with the reversal so each binding stays with
         /// its physical end.
         /// </summary>
-        static void ReverseCurveEnds(ref EndBinding A)
-        { if (!A.polyline.IsWriteEnabled) A.polyline.UpgradeOpen(); A.polyline.ReverseCurve(); (A.StartId, A.EndId) = (A.EndId, A.StartId); }
+        static void ReverseCurveEnds(ref EndBinding binding)
+        { if (!binding.polyline.IsWriteEnabled) binding.polyline.UpgradeOpen(); binding.polyline.ReverseCurve(); (binding.StartId, binding.EndId) = (binding.EndId, binding.StartId); }
 
         /// <summary>
         /// Returns the first free name from 1 up and reserves it in the set, e.g. prefix "K" with
         /// K1 and K2 taken yields K3.
         /// </summary>
-        internal static string UniqueName(HashSet<string> num, string prefix)
-        { for (int n = 1; ; n++) if (num.Add(prefix + n)) return prefix + n; }
+        internal static string UniqueName(HashSet<string> taken, string prefix)
+        { for (int n = 1; ; n++) if (taken.Add(prefix + n)) return prefix + n; }
         /// <summary>
         /// Samples 21 evenly spaced points including both ends; any point farther than U(2.5) from
         /// the other polyline fails the match, so the test is one-directional.
         /// </summary>
-        static bool PolylineWithinTolerance(Polyline a, Polyline b, ref RouteMatchContext C)
-        { for (int i = 0; i <= 20; i++) { var p = a.GetPointAtDist(a.Length * i / 20.0); if (b.GetClosestPointTo(p, false).DistanceTo(p) > C.settings.U(2.5)) return false; } return true; }
+        static bool PolylineWithinTolerance(Polyline a, Polyline b, ref RouteMatchContext context)
+        { for (int i = 0; i <= 20; i++) { var p = a.GetPointAtDist(a.Length * i / 20.0); if (b.GetClosestPointTo(p, false).DistanceTo(p) > context.settings.U(2.5)) return false; } return true; }
 
-        static double SnapToExact(double d, ref ExactValues C)
+        static double SnapToExact(double d, ref ExactValues values)
         {
-            double e = d, g = 0.3;
+            double nearest = d, nearestGap = 0.3;
             // Picks the nearest exact value closer than 0.3; if none is that close the input is
             // returned unchanged.
-            foreach (double f in C.exact) if (Math.Abs(f - d) < g) { g = Math.Abs(f - d); e = f; }
-            return e;
+            foreach (double f in values.exact) if (Math.Abs(f - d) < nearestGap) { nearestGap = Math.Abs(f - d); nearest = f; }
+            return nearest;
         }
 
         internal static CableOccupancy OccupancyOf(KlLineRecord line, double fromM, double toM, bool inPipe)
@@ -115,7 +115,7 @@ namespace Ixdavel.Acad
         internal static bool SectionsOverlapHalfAlt(TkSection a, TkSection b)
             => Math.Min(a.ToM, b.ToM) - Math.Max(a.FromM, b.FromM) >= 0.5 * Math.Min(a.LengthM, b.LengthM) - 1e-6;
 
-        static HashSet<int> CrossingSegmentIndices(Polyline pl, double at, ref CrossingContext C)
+        static HashSet<int> CrossingSegmentIndices(Polyline pl, double at, ref CrossingContext context)
         {
             var hits = new HashSet<int>();
             var p3 = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, at)));
@@ -125,9 +125,9 @@ namespace Ixdavel.Acad
             catch { return hits; }
             if (der.Length < 1e-12) return hits;
             var dir = new Vector2d(der.X, der.Y).GetNormal();
-            for (int i = 0; i < C.segs.Count; i++)
+            for (int i = 0; i < context.segs.Count; i++)
             {
-                var (owner, s0, s1) = C.segs[i];
+                var (owner, s0, s1) = context.segs[i];
                 var v = s1 - s0;
                 // Zero-length segments have no direction, so they are always counted as hits
                 // rather than tested.
@@ -139,21 +139,21 @@ namespace Ixdavel.Acad
                 if (Math.Abs(dir.X * u.Y - dir.Y * u.X) >= 0.2) continue;
                 // A parallel segment is a hit when the point lies within U(0.3) of its infinite
                 // line, or when it is the route's own segment and the point sits on it.
-                if (Math.Abs(u.X * (p.Y - s0.Y) - u.Y * (p.X - s0.X)) <= C.s.U(0.3)
+                if (Math.Abs(u.X * (p.Y - s0.Y) - u.Y * (p.X - s0.X)) <= context.s.U(0.3)
                     || owner == pl && new LineSegment2d(s0, s1).GetDistanceTo(p) < 1e-6)
                     hits.Add(i);
             }
             return hits;
         }
 
-        static int CountCrossedPolylines(Point2d[] box, HashSet<int> skip, ref CrossingContext C)
+        static int CountCrossedPolylines(Point2d[] box, HashSet<int> skip, ref CrossingContext context)
         {
             double minX = box.Min(p => p.X), maxX = box.Max(p => p.X);
             double minY = box.Min(p => p.Y), maxY = box.Max(p => p.Y);
             var hit = new HashSet<Polyline>();
-            for (int i = 0; i < C.segs.Count; i++)
+            for (int i = 0; i < context.segs.Count; i++)
             {
-                var (owner, s0, s1) = C.segs[i];
+                var (owner, s0, s1) = context.segs[i];
                 if (skip.Contains(i) || hit.Contains(owner)) continue;
                 if (Math.Max(s0.X, s1.X) < minX || Math.Min(s0.X, s1.X) > maxX
                     || Math.Max(s0.Y, s1.Y) < minY || Math.Min(s0.Y, s1.Y) > maxY) continue;
@@ -181,15 +181,15 @@ namespace Ixdavel.Acad
             return true;
         }
 
-        static Point2d[] RouteBoxCorners(Polyline pl, double at, string text, [System.Runtime.InteropServices.Optional] Vector3d shift, ref CrossingContext C)
+        static Point2d[] RouteBoxCorners(Polyline pl, double at, string text, [System.Runtime.InteropServices.Optional] Vector3d shift, ref CrossingContext context)
         {
             var p = pl.GetPointAtDist(Math.Max(0, Math.Min(pl.Length, at)));
-            double ang = TkAngle(pl, p, C.ThresholdValue, C.s);
-            var c = TkPlace(pl, p, text, C.ThresholdValue, C.s, C.Height, ang) + shift;
+            double ang = TkAngle(pl, p, context.ThresholdValue, context.s);
+            var c = TkPlace(pl, p, text, context.ThresholdValue, context.s, context.Height, ang) + shift;
             // Label box width assumes 0.75 of the text height per character plus 0.15 height
             // padding per side, e.g. height 2 and 5 characters gives halfW 4.05 and halfH 1.2.
-            double halfW = 0.75 * C.Height * Math.Max(1, text.Length) / 2.0 + 0.15 * C.Height;
-            double halfH = 0.6 * C.Height;
+            double halfW = 0.75 * context.Height * Math.Max(1, text.Length) / 2.0 + 0.15 * context.Height;
+            double halfH = 0.6 * context.Height;
             var u = new Vector2d(Math.Cos(ang), Math.Sin(ang));
             var n = new Vector2d(-u.Y, u.X);
             var o = new Point2d(c.X, c.Y);
@@ -213,7 +213,7 @@ namespace Ixdavel.Acad
             return true;
         }
 
-        static double RouteDistanceToCurve(Polyline pl, IReadOnlyList<RoutePoint> route, double totalM, double atM, ref DistanceScale C)
+        static double RouteDistanceToCurve(Polyline pl, IReadOnlyList<RoutePoint> route, double totalM, double atM, ref DistanceScale scale)
         {
             // Route ends map straight to the curve ends so rounding near 0 or the total length
             // cannot land a few millimetres off the polyline.
@@ -222,36 +222,36 @@ namespace Ixdavel.Acad
             var rp = RouteGeometry.PointAt(route, atM);
             // Route coordinates are divided by Margin to bring them into drawing units before
             // measuring along the polyline.
-            return DistAt(pl, new Point2d(rp.X / C.Margin, rp.Y / C.Margin));
+            return DistAt(pl, new Point2d(rp.X / scale.Margin, rp.Y / scale.Margin));
         }
 
-        static bool IsNearCurve(Point2d a, ref CurveProximity C)
+        static bool IsNearCurve(Point2d a, ref CurveProximity proximity)
         {
-            var d = C.Target.GetClosestPointTo(new Point3d(a.X, a.Y, C.Target.Elevation), false);
-            return new Point2d(d.X, d.Y).GetDistanceTo(a) <= C.Tolerance;
+            var d = proximity.Target.GetClosestPointTo(new Point3d(a.X, a.Y, proximity.Target.Elevation), false);
+            return new Point2d(d.X, d.Y).GetDistanceTo(a) <= proximity.Tolerance;
         }
-        static bool IsFreeNearbyPoint(Point2d c, Point2d p, ref CurveProximity C)
-        => !IsNearCurve(c, ref C) && IsNearCurve(p, ref C) && c.GetDistanceTo(p) <= C.max;
+        static bool IsFreeNearbyPoint(Point2d c, Point2d p, ref CurveProximity proximity)
+        => !IsNearCurve(c, ref proximity) && IsNearCurve(p, ref proximity) && c.GetDistanceTo(p) <= proximity.max;
 
-        static string FormatMeters(double v, ref MarginHolder C)
-            => (v * C.Margin).ToString(StringTable.tl(), Inv);
+        static string FormatMeters(double v, ref MarginHolder holder)
+            => (v * holder.Margin).ToString(StringTable.tl(), Inv);
 
-        static KlLineRecord ReadLineRecord(Transaction tr, ObjectId id, ref LineLookup C)
-            => C.plan?.Line(id) ?? ReadLine(tr, id);
+        static KlLineRecord ReadLineRecord(Transaction tr, ObjectId id, ref LineLookup lookup)
+            => lookup.plan?.Line(id) ?? ReadLine(tr, id);
 
         /// <summary>
         /// Adds the difference between the profile length and the plan span to the running extra,
         /// falling back to the plan span when no profile length exists, then clears the open span.
         /// </summary>
-        internal static void FlushSpanLength(ref ExtraLengthState C)
-        { if (C.cur != null) { double L = KlProfile.DocLength(C.plan, C.cur, C.to - C.from).Item1 is double d1 ? d1 : C.to - C.from; C.extra += L - (C.to - C.from); } C.cur = null; }
+        internal static void FlushSpanLength(ref ExtraLengthState state)
+        { if (state.cur != null) { double length = KlProfile.DocLength(state.plan, state.cur, state.to - state.from).Item1 is double docLength ? docLength : state.to - state.from; state.extra += length - (state.to - state.from); } state.cur = null; }
         /// <summary>
         /// Every row not yet ranked gets the same rank, and ranked advances so later calls do not
         /// overwrite them.
         /// </summary>
-        static void AssignRank(int runDays, ref InstallationRank C)
-        { while (C.ranked < C.inst.Rows.Count) C.inst.Rows[C.ranked++].Rank = runDays; }
-        internal static bool HasOpenFeeder(FeederCandidate C) => C.Open.Any(DelegateCache.Instance.ContainsAzdMarker);
+        static void AssignRank(int runDays, ref InstallationRank rank)
+        { while (rank.ranked < rank.inst.Rows.Count) rank.inst.Rows[rank.ranked++].Rank = runDays; }
+        internal static bool HasOpenFeeder(FeederCandidate candidate) => candidate.Open.Any(DelegateCache.Instance.ContainsAzdMarker);
 
         internal static string FormatPairLabel(int cores, int section)
             => $"{cores}{StringTable.GetString343()}{section}";
@@ -259,15 +259,15 @@ namespace Ixdavel.Acad
         internal static string FormatMassPick(MassPickRow r)
             => $"{r.Cores}{StringTable.GetString343()}{r.Section}" + (r.Parallel <= 1 ? "" : $"{StringTable.YV()}{r.Parallel}");
 
-        static KlLineRecord FollowLineChain(KlLineRecord l, ref ChainSearchState C, ref LinePlanContext T)
+        static KlLineRecord FollowLineChain(KlLineRecord l, ref ChainSearchState search, ref LinePlanContext planContext)
         {
-            var c = new ChainFollower { Line2 = l };
+            var follower = new ChainFollower { Line2 = l };
             // Walks back at most 20 links so a cyclic chain cannot loop forever; it stops early
             // when no predecessor is found.
-            for (int i = 0; i < 20 && c.Line2.StartId != C.tpId; i++)
-            { var p = T.plan.Lines.FirstOrDefault(c.Filter ??= c.EndsAtLineStart);
-                if (p == null) break; c.Line2 = p; }
-            return c.Line2;
+            for (int i = 0; i < 20 && follower.Line2.StartId != search.tpId; i++)
+            { var previous = planContext.plan.Lines.FirstOrDefault(follower.Filter ??= follower.EndsAtLineStart);
+                if (previous == null) break; follower.Line2 = previous; }
+            return follower.Line2;
         }
 
         internal sealed class CopiedEntityMap
