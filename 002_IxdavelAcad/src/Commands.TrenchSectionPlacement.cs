@@ -25,7 +25,7 @@ public partial class Commands
     {
         string target = spec;
         int split = target.IndexOfAny(new[] { '@', '*' });
-        KlLineRecord? line = state.plan.Lines.FirstOrDefault(_ => string.Equals(_.Name, target[..split], StringComparison.OrdinalIgnoreCase));
+        KlLineRecord? line = state.plan.Lines.FirstOrDefault(l => string.Equals(l.Name, target[..split], StringComparison.OrdinalIgnoreCase));
         if (line == null)
         {
             report.log.AppendLine($"{caption}: нет отрезка «{target}».");
@@ -123,7 +123,7 @@ public partial class Commands
     {
         // Drops every IsTv dim and every DepositRight dim, then spans the protection over the full
         // width at the sand top.
-        section.Dims.RemoveAll(_ => _.IsTv || _.Kind == SectionDimKind.DepositRight);
+        section.Dims.RemoveAll(d => d.IsTv || d.Kind == SectionDimKind.DepositRight);
         section.Protection = StringTable.ahy();
         section.ProtectionYMm = section.SandTopMm;
         section.ProtectionX1Mm = 0;
@@ -162,7 +162,7 @@ public partial class Commands
         double to = Math.Min(section.WidthMm, second.XMm + outer / 2 + 50);
         // If ApplyProtection ran before this, these dims are already gone. Calling it afterwards
         // would reset the span to the full width.
-        foreach (SectionDim dim in section.Dims.Where(_ => _.IsTv && _.Kind == SectionDimKind.DepositRight))
+        foreach (SectionDim dim in section.Dims.Where(d => d.IsTv && d.Kind == SectionDimKind.DepositRight))
         {
             dim.X1 = from;
             dim.X2 = from;
@@ -176,7 +176,7 @@ public partial class Commands
     internal static void ResetSandTop(TrenchSection section)
     {
         // With sand top equal to depth, the placement log reports no sand.
-        section.Dims.RemoveAll(_ => _.IsTd);
+        section.Dims.RemoveAll(d => d.IsTd);
         section.SandTopMm = section.DepthMm;
     }
 
@@ -196,8 +196,8 @@ public partial class Commands
         {
             KlPlan plan = CableLayout.Plan(state.Database2, context.Transaction2, settings);
             // Throws if two sections share a name, compared case-sensitively.
-            var cables = plan.Sections.ToDictionary(_ => _.Name, _ => _.CableName);
-            foreach (TkSection section in plan.Sections.Where(_ => _.CatKm > 2.0 + 1e-4))
+            var cables = plan.Sections.ToDictionary(s => s.Name, s => s.CableName);
+            foreach (TkSection section in plan.Sections.Where(s => s.CatKm > 2.0 + 1e-4))
             {
                 var filter = new SectionOverlapFilter { Section = section };
                 KlLineRecord? line = plan.Lines.FirstOrDefault(filter.IsLineInSection);
@@ -212,16 +212,16 @@ public partial class Commands
             }
             if (showSegments)
                 foreach (TkSection section in plan.Sections)
-                    foreach (TrenchSegment segment in section.Segments.Where(_ => _.Consumes))
+                    foreach (TrenchSegment segment in section.Segments.Where(seg => seg.Consumes))
                         state.Log.AppendLine(StringTable.Cgy() + section.Name + StringTable.mV() + segment.TrenchId + StringTable.GetString53() + $"{segment.FromM:F1}" + StringTable.td() + $"{segment.ToM:F1}");
-            return (cables, plan.Sections.Count(_ => _.CatKm > 2.0 + 1e-4), plan.Sections.Count);
+            return (cables, plan.Sections.Count(s => s.CatKm > 2.0 + 1e-4), plan.Sections.Count);
         }
         finally { CableLayout.P177Off = false; }
     }
 
     /// <summary>Сколько записей второго отчёта не совпадает с первым.</summary>
     internal static int CountMatchingReportEntries((Dictionary<string, string> Cables, int, int) first, (Dictionary<string, string> Cables, int, int) second)
-        => second.Item1.Count(_ => !(first.Cables.TryGetValue(_.Key, out string? value) && value == _.Value));
+        => second.Item1.Count(entry => !(first.Cables.TryGetValue(entry.Key, out string? value) && value == entry.Value));
 
     private static List<(ObjectId Id, string Text, Point3d Location, double Angle, string Sub)> FindTaggedTexts(ref DatabaseHolderIp holder)
     {
@@ -267,7 +267,7 @@ public partial class Commands
     /// Throws if two records share an Id.
     /// </summary>
     internal static Dictionary<ObjectId, int> ToObjectIdMap(IReadOnlyDictionary<KlLineRecord, int> map)
-        => map.ToDictionary(_ => _.Key.Id, _ => _.Value);
+        => map.ToDictionary(kv => kv.Key.Id, kv => kv.Value);
 
     private static Dictionary<string, Dictionary<string, (double km, double k)>> LoadNamedValues(ref Database db, ref string[] names)
     {
@@ -306,10 +306,10 @@ public partial class Commands
     /// boards.
     /// </summary>
     private static KlLineRecord FindLineByName(string name, ref Database db, ref Transaction tr)
-        => CableLayout.AllLines(db, tr).First(_ => string.Equals(_.Name, name, StringComparison.OrdinalIgnoreCase));
+        => CableLayout.AllLines(db, tr).First(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
 
     private static VruRecord FindVruByName(string name, ref Database db, ref Transaction tr)
-        => DistributionBoard.All(db, tr).First(_ => string.Equals(_.Name, name, StringComparison.Ordinal));
+        => DistributionBoard.All(db, tr).First(board => string.Equals(board.Name, name, StringComparison.Ordinal));
 
     private static string BuildBusSummary(int bus, SubstationResult result, AcadTools.CableBalancer balancer,
         IReadOnlyDictionary<ObjectId, int>? busOf, IReadOnlyList<int>? work)
@@ -336,7 +336,7 @@ public partial class Commands
     {
         // The label is matched case-insensitively, and a missing label throws. The row's setter is
         // invoked with RecordId.
-        Dictionary<string, object> row = DescribeHouseProps(ref context).FirstOrDefault(_ => string.Equals(_[StringTable.ajz()] as string, label, StringComparison.OrdinalIgnoreCase))
+        Dictionary<string, object> row = DescribeHouseProps(ref context).FirstOrDefault(r => string.Equals(r[StringTable.ajz()] as string, label, StringComparison.OrdinalIgnoreCase))
             ?? throw new InvalidOperationException(StringTable.CHA() + label + StringTable.GK());
         return ((Func<ObjectId, object, string>)row[StringTable.ajY()]).Invoke(context.RecordId, value);
     }
@@ -344,7 +344,7 @@ public partial class Commands
     /// <summary>
     /// Returns the first row whose flag is true. The cast throws if the flag is not a bool.
     /// </summary>
-    private static string GetFirstHouseName(ref HouseContext2 context) => DescribeHouseProps(ref context).FirstOrDefault(_ => (bool)_[StringTable.ajS()])?[StringTable.GetString68()] as string ?? StringTable.GetString30();
+    private static string GetFirstHouseName(ref HouseContext2 context) => DescribeHouseProps(ref context).FirstOrDefault(r => (bool)r[StringTable.ajS()])?[StringTable.GetString68()] as string ?? StringTable.GetString30();
 
     /// <summary>Число в формате отчётов.</summary>
     internal static string FormatNumber2(double value) => App.Num(value, StringTable.qB());
