@@ -89,7 +89,7 @@ public partial class Commands
 
         public void AddRemark(string where, string text, string basis, Pt at, Pt near, bool bad)
         {
-            var item = new Remark
+            var remark = new Remark
             {
                 Where = where,
                 Text = text,
@@ -98,8 +98,8 @@ public partial class Commands
             };
             // Places stay empty unless marking is on. Only then is the drawing touched.
             if (mark)
-                item.Places.AddRange(GeoScan.Mark(database, transaction, settings, at, near, bad));
-            remarks.Add(item);
+                remark.Places.AddRange(GeoScan.Mark(database, transaction, settings, at, near, bad));
+            remarks.Add(remark);
         }
 
         /// <summary>
