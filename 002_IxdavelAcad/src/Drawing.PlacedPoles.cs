@@ -193,13 +193,13 @@ public static partial class Drawing
     /// </summary>
     public static List<(PoleRecord rec, double at)> NumberingOrder(List<(PoleRecord rec, double at)> own)
     {
-        var o = own.OrderBy(t => t.at).ToList();
-        var dz = o.FindIndex(t => t.rec.FeedPoint);
+        var ordered = own.OrderBy(t => t.at).ToList();
+        var feedIndex = ordered.FindIndex(t => t.rec.FeedPoint);
         // -1 (no feed point) and 0 (already first) keep plain station order.
-        if (dz <= 0) return o;
+        if (feedIndex <= 0) return ordered;
         var res = new List<(PoleRecord, double)>();
-        for (var i = dz; i >= 0; i--) res.Add(o[i]);
-        for (var i = dz + 1; i < o.Count; i++) res.Add(o[i]);
+        for (var i = feedIndex; i >= 0; i--) res.Add(ordered[i]);
+        for (var i = feedIndex + 1; i < ordered.Count; i++) res.Add(ordered[i]);
         return res;
     }
 
@@ -210,9 +210,9 @@ public static partial class Drawing
         if (!StartPoleOf(tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead)).IsNull) return 0;
         var n = first; var changed = 0;
         foreach (var (p, _) in NumberingOrder(OwnPolesOnRoute(db, tr, (Polyline)tr.GetObject(routeId, OpenMode.ForRead), s))) {
-            var num = (n++).ToString(CultureInfo.InvariantCulture);
-            if (p.Number != num) {
-                p.Number = num;
+            var number = (n++).ToString(CultureInfo.InvariantCulture);
+            if (p.Number != number) {
+                p.Number = number;
                 UpdatePole(db, tr, p, s); changed++;
             }
             // Branches are renumbered even when this pole's number stayed the same.
@@ -263,9 +263,9 @@ public static partial class Drawing
             int j = 0;
             foreach (var (p, _) in OwnPolesOnRoute(db, tr, rl, s)) {
                 j++;
-                var num = cont ? (hn + j).ToString(CultureInfo.InvariantCulture) : pref + j.ToString(CultureInfo.InvariantCulture);
-                if (p.Number != num) {
-                    p.Number = num;
+                var number = cont ? (hn + j).ToString(CultureInfo.InvariantCulture) : pref + j.ToString(CultureInfo.InvariantCulture);
+                if (p.Number != number) {
+                    p.Number = number;
                     UpdatePole(db, tr, p, s);
                 }
                 RenumberFrom(db, tr, p, s, seen);
