@@ -15,13 +15,13 @@ namespace Ixdavel.Acad;
 public partial class Commands
 {
 
-    internal static void BuildReport(Database db, StringBuilder sb, Action<bool, string> sh)
+    internal static void BuildReport(Database db, StringBuilder sb, Action<bool, string> check)
     {
-        var j = new LampLink();
+        var link = new LampLink();
         ProjectSettings ps = ProjectSettings.Load(db);
         int eoAll, eoRows;
-        double pole, eoLen;
-        EnPoleRecord flag;
+        double riseTotal, eoLen;
+        EnPoleRecord firstPole;
         ObjectId twinId;
         double rot;
         using (var tr = db.TransactionManager.StartTransaction())
@@ -29,14 +29,14 @@ public partial class Commands
             // Only poles with RiseInstall equal to 1 count, sorted by natural number order; the
             // drawing needs at least two, or the indexing below throws.
             var anchored = PoleLayout.AllPoles(db, tr).Where(p => p.RiseInstall == 1).OrderBy(p => p.Number, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
-            flag = anchored[0];
-            j.Pole7 = anchored[1];
+            firstPole = anchored[0];
+            link.Pole7 = anchored[1];
             // These totals are taken before anything is inserted, so the first check can show that
             // the sync changed none of them.
             eoAll = PoleLayout.AllPoles(db, tr).Count;
             eoRows = BuildPoleTable(db, tr, ps).Rows.Count;
-            eoLen = BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
-            pole = PoleLayout.AllPoles(db, tr).Sum(PoleData => PoleData.RiseInstall ?? 0);
+            eoLen = BuildInstallationRows(PoleLayout.AllPoles(db, tr)).Where(row => row.Kind == "опора").Sum(row => row.MeasureLength);
+            riseTotal = PoleLayout.AllPoles(db, tr).Sum(p => p.RiseInstall ?? 0);
             tr.Commit();
         }
         // the lamp column stands beside the first pole, the line arm on the second
@@ -44,9 +44,9 @@ public partial class Commands
         EnOutLampRecord outRec, lineArm;
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            outRec = new EnOutLampRecord { Position = flag.Position + new Vector3d(0, CoaxialDupM, 0), Rotation = -Math.PI / 2, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceExisting, HeightM = 6.0, ArmM = 0.5, TiltDeg = 10 };
-            j.EntityId = EnOut.Insert(db, tr, outRec, ps);
-            lineArm = new EnOutLampRecord { Position = j.Pole7.Position, Rotation = rot, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceEo, HeightM = 0 };
+            outRec = new EnOutLampRecord { Position = firstPole.Position + new Vector3d(0, CoaxialDupM, 0), Rotation = -Math.PI / 2, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceExisting, HeightM = 6.0, ArmM = 0.5, TiltDeg = 10 };
+            link.EntityId = EnOut.Insert(db, tr, outRec, ps);
+            lineArm = new EnOutLampRecord { Position = link.Pole7.Position, Rotation = rot, Lamp = ps.Lamps[0].Key, Source = EnOut.SourceEo, HeightM = 0 };
             twinId = EnOut.Insert(db, tr, lineArm, ps);
             tr.Commit();
         }
@@ -55,39 +55,39 @@ public partial class Commands
 
         using (var tr = db.TransactionManager.StartTransaction())
         {
-            var match = new PoleLinkMatch { Parent = j, Transaction = tr };
+            var match = new PoleLinkMatch { Parent = link, Transaction = tr };
             var sums = new EnRowsSum();
             var poles = PoleLayout.AllPoles(db, tr);
-            double eLen = BuildInstallationRows(poles).Where(PoleData => PoleData.Kind == "опора").Sum(PoleData => PoleData.MeasureLength);
-            sh(poles.Count == eoAll && BuildPoleTable(db, tr, ps).Rows.Count == eoRows
+            double eLen = BuildInstallationRows(poles).Where(row => row.Kind == "опора").Sum(row => row.MeasureLength);
+            check(poles.Count == eoAll && BuildPoleTable(db, tr, ps).Rows.Count == eoRows
                 && Math.Abs(eLen - eoLen) < 1e-9
-                && Math.Abs(poles.Sum(PoleData => PoleData.RiseInstall ?? 0) - pole) < 1e-9,
-              $"poles {poles.Count}/{eoAll}, L07 {eLen}/{eoLen}, SUMIF {poles.Sum(PoleData => PoleData.RiseInstall ?? 0)}/{pole}");
+                && Math.Abs(poles.Sum(p => p.RiseInstall ?? 0) - riseTotal) < 1e-9,
+              $"poles {poles.Count}/{eoAll}, L07 {eLen}/{eoLen}, SUMIF {poles.Sum(p => p.RiseInstall ?? 0)}/{riseTotal}");
 
-            sh(Props.KindOf(tr, j.EntityId) == EnOut.Kind, $"kind {Props.KindOf(tr, j.EntityId)}");
+            check(Props.KindOf(tr, link.EntityId) == EnOut.Kind, $"kind {Props.KindOf(tr, link.EntityId)}");
             var works = new List<string>(); var ints = new List<string>();
             var cells = EnOut.Places(db, tr, ps, works, ints).ToList();
             // With no scale set, drawing units count as metres.
             var ppu = ps.MetersPerUnit ?? 1;
             bool cellOk = cells.Count == 1 && cells[0].Source == EnOut.SourceExisting && Math.Abs(cells[0].Z - 6) < 1e-9
                 && Math.Abs(cells[0].TiltDeg - 10) < 1e-9
-                && Math.Abs(cells[0].X - flag.Position.X * ppu) < 1e-6
-                && Math.Abs(cells[0].Y - (flag.Position.Y + CoaxialDupM) * ppu + 0.5) < 1e-6
+                && Math.Abs(cells[0].X - firstPole.Position.X * ppu) < 1e-6
+                && Math.Abs(cells[0].Y - (firstPole.Position.Y + CoaxialDupM) * ppu + 0.5) < 1e-6
                 && cells[0].Photo is not null && works.Any(w => w.StartsWith("Не запитанные цоколи"));
-            sh(cellOk, $"lamp col {cells.Count}: {string.Join(";", cells.Select(c => $"{c.Source} z={c.Z} tilt={c.TiltDeg} d=({c.X},{c.Y})"))} / unfed: {string.Join(",", works)}");
+            check(cellOk, $"lamp col {cells.Count}: {string.Join(";", cells.Select(c => $"{c.Source} z={c.Z} tilt={c.TiltDeg} d=({c.X},{c.Y})"))} / unfed: {string.Join(",", works)}");
 
             var labels = Kl.LabelCatalog(db, tr, ps);
             Kl.LabelItem tw, clone;
 
-            sh(labels.TryGetValue(j.EntityId, out tw) && tw.Top == "кл.0,4" && tw.Bottom == "6м-10° Я2-82"
+            check(labels.TryGetValue(link.EntityId, out tw) && tw.Top == "кл.0,4" && tw.Bottom == "6м-10° Я2-82"
                 && labels.TryGetValue(twinId, out clone) && clone.Top == "Л = 1212м",
-              $"clone header {(labels.TryGetValue(j.EntityId, out var t) ? t.Top : "-")}");
+              $"clone header {(labels.TryGetValue(link.EntityId, out var t) ? t.Top : "-")}");
 
             bool used = ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                 .Cast<ObjectId>().Any(match.IsLinkedEntity);
             // Passes when a linked entity is in model space, or when the block is absent from the
             // drawing.
-            sh(used || !Labels.BlockAvailable(db, tr), "koshtorys block or its labels are missing");
+            check(used || !Labels.BlockAvailable(db, tr), "koshtorys block or its labels are missing");
 
             var doc = CrossingMarks.WorksAll(db, tr, ps);
             sums.StartIndex = doc.Rows.FindIndex(r => r[0] == SyncMarkers.EnBerth);
@@ -108,7 +108,7 @@ public partial class Commands
                 var ls = PoleLayout.Segments(tr, line, poles, ps).FirstOrDefault();
                 if (ls is not null && ls.From == null) cableM -= PoleLayout.Data(line).RiseStartM;
             }
-            sh(sums.StartIndex >= 0
+            check(sums.StartIndex >= 0
                 && sums.SumRowsFrom(StringTable.aSN()) == eoLen
                 && sums.SumRowsFrom(StringTable.aSN()) == sums.SumByPrefix(StringTable.aFu())
                 && sums.SumRowsFrom(StringTable.bGX()) == sums.SumByPrefix(StringTable.bGx())
@@ -123,12 +123,12 @@ public partial class Commands
               + $", {sums.SumRowsFrom(StringTable.bGZ())}/{sums.SumByPrefix(StringTable.aSF())}"
               + $", geometry {sums.SumRowsFrom(StringTable.bGz())}/{cableM}");
             sb.AppendLine($"Вуличне освітлення: {sums.SumRowsFrom(StringTable.aSN())}; {sums.SumRowsFrom(StringTable.bGX())}/{sums.SumRowsFrom(StringTable.bGY())}/{sums.SumRowsFrom(StringTable.bGy())}/{sums.SumRowsFrom(StringTable.bGZ())}; Л = {App.Num(cableM, StringTable.eX())} м");
-            var qi = EnOut.Remarks(db, tr, ps, poles);
+            var remarks = EnOut.Remarks(db, tr, ps, poles);
             // The remark must name the pole but must not expose the lamp's entity handle.
-            sh(qi.Any(p => p.Contains(SyncMarkers.Q1ClipRu)) && qi.Any(j.ContainsPoleNumber) && !qi.Any(j.ContainsEntityHandle),
-              "remark: " + string.Join("; ", qi));
+            check(remarks.Any(p => p.Contains(SyncMarkers.Q1ClipRu)) && remarks.Any(link.ContainsPoleNumber) && !remarks.Any(link.ContainsEntityHandle),
+              "remark: " + string.Join("; ", remarks));
             tr.Commit();
         }
-        sb.AppendLine($"{j.Pole7.Number}: таблиця кошторису");
+        sb.AppendLine($"{link.Pole7.Number}: таблиця кошторису");
     }
 }
