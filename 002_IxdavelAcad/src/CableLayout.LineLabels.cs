@@ -18,33 +18,33 @@ public static partial class CableLayout {
             var xd = NzStore.Read(tr, br) ?? new Dictionary<string, string>();
             // A missing or unparsable stored tip falls back to the block position, so an untagged
             // block still snaps from where it stands.
-            double ox = double.TryParse(xd.GetValueOrDefault(StringTable.TipXKey()), NumberStyles.Float, Inv, out var poff) ? poff : br.Position.X;
-            double oy = double.TryParse(xd.GetValueOrDefault(StringTable.TipYKey()), NumberStyles.Float, Inv, out var yoff) ? yoff : br.Position.Y;
-            string rk = Labels.IsFlippedFlagSet(br) ? StringTable.GetString13() : StringTable.GetString342();
+            double ox = double.TryParse(xd.GetValueOrDefault(StringTable.TipXKey()), NumberStyles.Float, Inv, out var tipX) ? tipX : br.Position.X;
+            double oy = double.TryParse(xd.GetValueOrDefault(StringTable.TipYKey()), NumberStyles.Float, Inv, out var tipY) ? tipY : br.Position.Y;
+            string side = Labels.IsFlippedFlagSet(br) ? StringTable.GetString13() : StringTable.GetString342();
             // The block counts as placed by hand only if its position still equals the stored
             // block point, within a relative tolerance of 1e-7 of the coordinate size with a floor
             // of 1, and the flip side matches the stored side.
             bool manual = double.TryParse(xd.GetValueOrDefault(StringTable.BlockXKey()), NumberStyles.Float, Inv, out var bx) && double.TryParse(xd.GetValueOrDefault(StringTable.BlockYKey()), NumberStyles.Float, Inv, out var by)
                 && System.Math.Abs(br.Position.X - bx) + System.Math.Abs(br.Position.Y - by) <= 1e-7 * System.Math.Max(1, System.Math.Abs(bx) + System.Math.Abs(by))
-                && xd.GetValueOrDefault(StringTable.SideKey()) == rk;
+                && xd.GetValueOrDefault(StringTable.SideKey()) == side;
             Point3d tip = new Point3d(ox, oy, 0);
             // A hand-placed block whose own tip lies more than 2.5 block scale units from the
             // stored tip takes that tip as the new snap target, so dragging the leader end is
             // kept.
             if (manual && Labels.GetTipPoint(br) is { } anchor && System.Math.Sqrt(System.Math.Pow(anchor.X - ox, 2) + System.Math.Pow(anchor.Y - oy, 2)) > 2.5 * System.Math.Abs(br.ScaleFactors.X))
                 tip = new Point3d(anchor.X, anchor.Y, 0);
-            var t2 = NearestPointOnEntity(tr, dim, tip);
-            bool moved = System.Math.Abs(t2.X - ox) + System.Math.Abs(t2.Y - oy) > 1e-9;
-            bool leaderChanged = Labels.UpdateLeader(db, tr, br, t2, item.Top, item.Bottom);
+            var snapped = NearestPointOnEntity(tr, dim, tip);
+            bool moved = System.Math.Abs(snapped.X - ox) + System.Math.Abs(snapped.Y - oy) > 1e-9;
+            bool leaderChanged = Labels.UpdateLeader(db, tr, br, snapped, item.Top, item.Bottom);
             // Data is rewritten when the snapped tip moved or the label was not recognised as
             // hand-placed; a hand-placed label that did not move keeps its stored data untouched.
             if (moved || !manual) {
                 // An existing kind value is kept; the item's kind is only filled in when none was
                 // stored.
                 xd[StringTable.Text786()] = xd.GetValueOrDefault(StringTable.Text786()) ?? item.What;
-                xd[StringTable.TipXKey()] = t2.X.ToString(StringTable.CoordFormat(), Inv); xd[StringTable.TipYKey()] = t2.Y.ToString(StringTable.CoordFormat(), Inv);
+                xd[StringTable.TipXKey()] = snapped.X.ToString(StringTable.CoordFormat(), Inv); xd[StringTable.TipYKey()] = snapped.Y.ToString(StringTable.CoordFormat(), Inv);
                 xd[StringTable.BlockXKey()] = br.Position.X.ToString(StringTable.CoordFormat(), Inv); xd[StringTable.BlockYKey()] = br.Position.Y.ToString(StringTable.CoordFormat(), Inv);
-                xd[StringTable.SideKey()] = rk;
+                xd[StringTable.SideKey()] = side;
                 // Old link kind, point and parameter entries are dropped because the label is now
                 // tied to the link passed as the owner.
                 xd.Remove(StringTable.LinkKindKey()); xd.Remove(StringTable.LinkPointKey()); xd.Remove(StringTable.LinkParamKey());
@@ -58,11 +58,11 @@ public static partial class CableLayout {
         string txt = item.Bottom.Length > 0 ? item.Top + StringTable.LineBreak() + item.Bottom : item.Top;
         txt = FontSafe.Clean(txt);
         if (entObj is MLeader ml) {
-            var mt = ml.MText; bool ch = mt.Contents != txt;
-            if (ch) { ml.UpgradeOpen(); mt.Contents = txt; ml.MText = mt; }
+            var mt = ml.MText; bool changed = mt.Contents != txt;
+            if (changed) { ml.UpgradeOpen(); mt.Contents = txt; ml.MText = mt; }
             // The MText taken from the leader is disposed on both paths, after it has been written
             // back when changed.
-            mt.Dispose(); return ch;
+            mt.Dispose(); return changed;
         }
         if (entObj is MText mtext && mtext.Contents != txt) { mtext.UpgradeOpen(); mtext.Contents = txt; return true; }
         return false;
@@ -88,8 +88,8 @@ public static partial class CableLayout {
     }
 
     internal static bool IsGroupLabel(Transaction tr, ObjectId id) {
-        var ss = NzStore.Read(tr, tr.GetObject(id, OpenMode.ForRead));
-        return ss?.GetValueOrDefault(StringTable.Text786()) == StringTable.GetString41();
+        var data = NzStore.Read(tr, tr.GetObject(id, OpenMode.ForRead));
+        return data?.GetValueOrDefault(StringTable.Text786()) == StringTable.GetString41();
     }
 
     /// <summary>Label for a line group: same leader as a normal label, the text is the line list from
