@@ -92,14 +92,14 @@ namespace Ixdavel . Acad {
                     angular . RecomputeDimensionBlock ( true ) ;
                     DBObjectCollection exploded = new DBObjectCollection ( ) ;
                     angular . Explode ( exploded ) ;
-                    foreach ( DBObject item in exploded ) {
-                        if ( item is MText explodedMText )
+                    foreach ( DBObject piece in exploded ) {
+                        if ( piece is MText explodedMText )
                             report . AppendLine ( $"{StringTable . GetString16765 ( )}{Commands . GetVectorAngleDegrees ( explodedMText . Direction ) . ToString ( StringTable . eW ( ) )}{StringTable . ahK ( )}" ) ;
-                        else if ( item is DBText explodedText )
+                        else if ( piece is DBText explodedText )
                             report . AppendLine ( $"{StringTable . GetString16766 ( )}{( explodedText . Rotation * 180.0 / Math . PI ) . ToString ( StringTable . eW ( ) )}{StringTable . ahK ( )}" ) ;
                         // Exploded pieces are never added to the database, so each one is disposed
                         // here after it is read.
-                        item . Dispose ( ) ;
+                        piece . Dispose ( ) ;
                     }
 
                     // Aborting rolls back every entity and the block created above, so the drawing

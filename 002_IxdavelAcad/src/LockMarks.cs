@@ -70,17 +70,17 @@ public static class LockMarks
     public static int Sync(Database db, Transaction tr, ProjectSettings s)
     {
         Dictionary<ObjectId, ObjectId> marks = [];
-        foreach (ObjectId item in (BlockTableRecord)tr.GetObject(
+        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(
                      SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
         {
             // Only block references are examined; the DXF name is compared from the ObjectId to
             // avoid opening every model-space object.
-            if (item.ObjectClass.DxfName != StringTable.InsertDxfName())
+            if (id.ObjectClass.DxfName != StringTable.InsertDxfName())
             {
                 continue;
             }
 
-            DBObject mark = tr.GetObject(item, OpenMode.ForRead);
+            DBObject mark = tr.GetObject(id, OpenMode.ForRead);
             // Passes only for objects tagged as lock marks.
             if (!(NzStore.Kind(tr, mark) != StringTable.LockMarkKind()))
             {
@@ -96,7 +96,7 @@ public static class LockMarks
                 }
                 else
                 {
-                    marks[poleId] = item;
+                    marks[poleId] = id;
                 }
             }
         }
