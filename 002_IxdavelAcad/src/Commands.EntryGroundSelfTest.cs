@@ -70,10 +70,10 @@ public partial class Commands
             if (pl.GetPoint2dAt(1).GetDistanceTo(v1) > 1e-9 ||
                 pl.GetPoint2dAt(0).GetDistanceTo(p0) > 1e-9 || !dots.Any(session.IsAtEndVertex))
                 problems.Add(StringTable.StretchMovedAnchor());
-            var d0 = GroundDevice.Of(db, tr, settings, vru.Id);
+            var stretchedDevice = GroundDevice.Of(db, tr, settings, vru.Id);
             // The expected horizontal length is √29 ≈ 5.385 m.
-            if (System.Math.Abs(d0.HorizontalM - System.Math.Sqrt(29.0)) > 1e-6)
-                problems.Add(StringTable.HorizontalMismatch() + d0.HorizontalM.ToString(StringTable.NumberFormat()) + StringTable.ExpectedLabel() + System.Math.Sqrt(29.0).ToString(StringTable.NumberFormat()));
+            if (System.Math.Abs(stretchedDevice.HorizontalM - System.Math.Sqrt(29.0)) > 1e-6)
+                problems.Add(StringTable.HorizontalMismatch() + stretchedDevice.HorizontalM.ToString(StringTable.NumberFormat()) + StringTable.ExpectedLabel() + System.Math.Sqrt(29.0).ToString(StringTable.NumberFormat()));
             // The segment length is captured before rotation. Rotation must keep it and must not
             // move vertices 0 or 1.
             var seg = pl.GetPoint2dAt(1).GetDistanceTo(pl.GetPoint2dAt(2));
@@ -110,22 +110,22 @@ public partial class Commands
                 problems.Add(StringTable.LiveAngleMismatch() + session.AngleDegrees(liveAngle) + StringTable.LiveAngleMismatchEnd());
             if (dots.Count != 3 || Enumerable.Range(1, 3).Any(session.HasNoDotAtIndex))
                 problems.Add(StringTable.DotCountMismatch() + dots.Count + StringTable.DotCountMismatchEnd());
-            var d1 = GroundDevice.Of(db, tr, settings, vru.Id);
+            var extendedDevice = GroundDevice.Of(db, tr, settings, vru.Id);
             // The quantity counts only segments 1–2 and 2–3, converted by mpu; segment 0–1 is
             // excluded. One electrode is expected per vertex 1–3.
-            if (d1.Electrodes != 3 || System.Math.Abs(d1.HorizontalM - (seg1Before + seg2Before) * mpu) > 1e-6)
-                problems.Add(StringTable.QuantityMismatch() + d1.Electrodes + StringTable.QuantityHorizontalLabel() + d1.HorizontalM.ToString(StringTable.NumberFormat()) + StringTable.UnitSuffix());
-            report.AppendLine(StringTable.AddedVertexLabel() + session.AngleDegrees(liveAngle) + StringTable.DotsLabel() + dots.Count + StringTable.ElectrodesLabel() + d1.Electrodes + StringTable.HorizontalLabel() + d1.HorizontalM.ToString(StringTable.LengthFormat()) + StringTable.ConductorLabel() + d1.ConductorM.ToString(StringTable.LengthFormat()) + StringTable.UnitSuffix());
-            var d2 = dots.First(session.IsEndAligned);
-            if (GroundDevice.DeviceOfPoint(tr, d2.ObjectId) != pl.ObjectId)
+            if (extendedDevice.Electrodes != 3 || System.Math.Abs(extendedDevice.HorizontalM - (seg1Before + seg2Before) * mpu) > 1e-6)
+                problems.Add(StringTable.QuantityMismatch() + extendedDevice.Electrodes + StringTable.QuantityHorizontalLabel() + extendedDevice.HorizontalM.ToString(StringTable.NumberFormat()) + StringTable.UnitSuffix());
+            report.AppendLine(StringTable.AddedVertexLabel() + session.AngleDegrees(liveAngle) + StringTable.DotsLabel() + dots.Count + StringTable.ElectrodesLabel() + extendedDevice.Electrodes + StringTable.HorizontalLabel() + extendedDevice.HorizontalM.ToString(StringTable.LengthFormat()) + StringTable.ConductorLabel() + extendedDevice.ConductorM.ToString(StringTable.LengthFormat()) + StringTable.UnitSuffix());
+            var endDot = dots.First(session.IsEndAligned);
+            if (GroundDevice.DeviceOfPoint(tr, endDot.ObjectId) != pl.ObjectId)
                 problems.Add(StringTable.DotNotLinked());
             // Only markers are linked to the line; the line itself must not resolve to a device.
             if (GroundDevice.DeviceOfPoint(tr, pl.ObjectId) != ObjectId.Null)
                 problems.Add(StringTable.DeviceLinkedToItself());
-            var c = GetPolylineMidpoint(d2);
+            var c = GetPolylineMidpoint(endDot);
             // The label is searched 0.1 m right of the marker midpoint. A fallback string keeps
             // the tag non-null, so a missing label fails the check instead of throwing.
-            var tag = AcadTools.LabelIndex.FindNearestLabel(db, d2.ObjectId, new Point3d(c.X + settings.ToUnits(0.1), c.Y, 0.0)) ?? StringTable.GetString30();
+            var tag = AcadTools.LabelIndex.FindNearestLabel(db, endDot.ObjectId, new Point3d(c.X + settings.ToUnits(0.1), c.Y, 0.0)) ?? StringTable.GetString30();
             // The label length is segment 0–1 plus segment 1–2, measured before the rotation.
             double horizontal = (pl.GetPoint2dAt(0).GetDistanceTo(pl.GetPoint2dAt(1)) + seg1Before) * mpu;
             if (!tag.Contains(StringTable.TagFirstPart()) || !tag.Contains(StringTable.TagSecondPart()) || !tag.Contains(StringTable.TagLengthPrefix() + App.Num(horizontal, StringTable.LengthFormat()) + StringTable.UnitSuffix()))
@@ -141,18 +141,18 @@ public partial class Commands
             GroundDevice.Sync(db, tr, settings);
             if (session.FindLinkedPolylines(session.FindTargetPolyline()).Count != 1)
                 problems.Add(StringTable.DotsAfterTrim());
-            var ref0 = (BlockReference)tr.GetObject(vru.Id, OpenMode.ForWrite);
+            var boardRef = (BlockReference)tr.GetObject(vru.Id, OpenMode.ForWrite);
             // Vertex 1 is captured before the move. After the move, vertex 0 must follow the
             // board's position and vertex 1 must stay put.
-            var anchor0 = session.FindTargetPolyline().GetPoint2dAt(1);
-            ref0.TransformBy(Matrix3d.Displacement(new Vector3d(settings.ToUnits(3.0), 0.0, 0.0)));
+            var keptVertex = session.FindTargetPolyline().GetPoint2dAt(1);
+            boardRef.TransformBy(Matrix3d.Displacement(new Vector3d(settings.ToUnits(3.0), 0.0, 0.0)));
             GroundDevice.Sync(db, tr, settings);
             pl = session.TargetPolyline = session.FindTargetPolyline();
-            if (pl.GetPoint2dAt(0).GetDistanceTo(new Point2d(ref0.Position.X, ref0.Position.Y)) > 1e-9 ||
-                pl.GetPoint2dAt(1).GetDistanceTo(anchor0) > 1e-9)
+            if (pl.GetPoint2dAt(0).GetDistanceTo(new Point2d(boardRef.Position.X, boardRef.Position.Y)) > 1e-9 ||
+                pl.GetPoint2dAt(1).GetDistanceTo(keptVertex) > 1e-9)
                 problems.Add(StringTable.MoveDidNotFollow());
             // The board is moved back by the same 3 m before commit.
-            ref0.TransformBy(Matrix3d.Displacement(new Vector3d(-settings.ToUnits(3.0), 0.0, 0.0)));
+            boardRef.TransformBy(Matrix3d.Displacement(new Vector3d(-settings.ToUnits(3.0), 0.0, 0.0)));
             var rvBack = DistributionBoard.Read(tr, vru.Id);
             rvBack.EntryGround = entryGround;
             DistributionBoard.Write(db, tr, rvBack, settings);
