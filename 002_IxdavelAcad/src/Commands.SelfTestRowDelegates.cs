@@ -174,22 +174,22 @@ namespace Ixdavel.Acad
 
             internal bool HeadColumnsAllMatch((string, string, DocTable) p)
             {
-                Commands.HeadRangeCheck lT = new Commands.HeadRangeCheck();
-                lT.Data2 = p;
+                Commands.HeadRangeCheck headCheck = new Commands.HeadRangeCheck();
+                headCheck.Data2 = p;
                 // Column 0 is skipped: Range starts at 1 and covers Length - 1 columns. A
                 // one-column head gives an empty range, and All is then true. An empty head makes
                 // the count -1, and Range throws.
-                return System.Linq.Enumerable.All(System.Linq.Enumerable.Range(1, lT.Data2.Item3.Head.Length - 1), lT.HasDataRow);
+                return System.Linq.Enumerable.All(System.Linq.Enumerable.Range(1, headCheck.Data2.Item3.Head.Length - 1), headCheck.HasDataRow);
             }
 
             internal bool HasTagKindX((string, string, DocTable) p)
             {
-                Commands.RowDistinctCheck lU = new Commands.RowDistinctCheck();
-                lU.Data3 = p;
+                Commands.RowDistinctCheck distinctCheck = new Commands.RowDistinctCheck();
+                distinctCheck.Data3 = p;
                 // Passes when the head lacks the marker column. Otherwise the rows kept by
                 // IsOutsideSection must yield more than one distinct value from ReadHeadValue;
                 // zero or one distinct value fails.
-                return !System.Linq.Enumerable.Contains(lU.Data3.Item3.Head, StringTable.GetString2510()) || System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(lU.Data3.Item3.Rows, lU.IsOutsideSection), lU.ReadHeadValue))) > 1;
+                return !System.Linq.Enumerable.Contains(distinctCheck.Data3.Item3.Head, StringTable.GetString2510()) || System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(distinctCheck.Data3.Item3.Rows, distinctCheck.IsOutsideSection), distinctCheck.ReadHeadValue))) > 1;
             }
 
             internal bool GetTupleWeight((string, string, DocTable) p)
