@@ -533,9 +533,9 @@ public partial class Commands
             return true;
         }
 
-        internal bool PassThroughFlagA(bool flag)
+        internal bool PassThroughFlagA(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal string GetNumberOrMark(EnPoleRecord pole)
@@ -780,9 +780,9 @@ public partial class Commands
             return second.Ik1A < first.Ik1A;
         }
 
-        internal bool PassThroughFlagB(bool flag)
+        internal bool PassThroughFlagB(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal string FormatIk1A(EnCalcRow row)
@@ -972,9 +972,9 @@ public partial class Commands
             return left <= right;
         }
 
-        internal bool PassThroughFlagC(bool flag)
+        internal bool PassThroughFlagC(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal bool IsLevelZeroB(BomRow row)
@@ -987,9 +987,9 @@ public partial class Commands
             return row.Level == 0;
         }
 
-        internal bool PassThroughFlagD(bool flag)
+        internal bool PassThroughFlagD(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal bool IsLevelTwo(BomRow row)
@@ -1023,9 +1023,9 @@ public partial class Commands
             return left < right;
         }
 
-        internal bool PassThroughFlagE(bool flag)
+        internal bool PassThroughFlagE(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal bool IsFirstFieldNonEmpty(string[] fields)
@@ -1040,9 +1040,9 @@ public partial class Commands
             return fields[0] == (index + 1).ToString(App.Ru);
         }
 
-        internal bool PassThroughFlagF(bool flag)
+        internal bool PassThroughFlagF(bool value)
         {
-            return flag;
+            return value;
         }
 
         internal string JoinFirstTwoFields(string[] fields)
