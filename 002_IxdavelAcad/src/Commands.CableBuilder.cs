@@ -375,10 +375,10 @@ public partial class Commands
 
         internal KlLineRecord AddKlLine(string mark, int cores, int section, Point2d[] points)
         {
-            ObjectId objectId = AddPolylineEntity(StringTable.qJ(), 6, 0.15, points);
+            ObjectId lineId = AddPolylineEntity(StringTable.qJ(), 6, 0.15, points);
             KlLineRecord klLineRecord = new()
             {
-                Id = objectId,
+                Id = lineId,
                 Name = CableLayout.NextLineName(FilterContext.Parent.Owner.Database, FilterContext.OpenTransaction),
                 Mark = mark,
                 Cores = cores,
@@ -386,7 +386,7 @@ public partial class Commands
             };
             // BindLineEnds needs the entity already in the database to open it. It runs before
             // WriteLine, so whatever it sets on the record gets stored.
-            Commands.BindLineEnds(FilterContext.Parent.Owner.Database, FilterContext.OpenTransaction, (Polyline)FilterContext.OpenTransaction.GetObject(objectId, OpenMode.ForRead), klLineRecord, FilterContext.Parent.Settings);
+            Commands.BindLineEnds(FilterContext.Parent.Owner.Database, FilterContext.OpenTransaction, (Polyline)FilterContext.OpenTransaction.GetObject(lineId, OpenMode.ForRead), klLineRecord, FilterContext.Parent.Settings);
             CableLayout.WriteLine(FilterContext.OpenTransaction, klLineRecord);
             return klLineRecord;
         }
