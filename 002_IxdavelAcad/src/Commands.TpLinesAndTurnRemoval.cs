@@ -231,11 +231,11 @@ public partial class Commands
 
     internal static string ApplyTurnRemoval(Database db, ProjectSettings s, ObjectId poleId)
     {
-        string num;
+        string poleNumber;
         CableCheckResult o;
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
-            num = Drawing.ReadPole(tr, poleId)?.Number ?? StringTable.GetString30();
+            poleNumber = Drawing.ReadPole(tr, poleId)?.Number ?? StringTable.GetString30();
             // The preview and the apply each recompute from the current drawing in their own
             // transaction; nothing is carried over from the preview.
             o = ComputeTurnRemoval(db, tr, s, poleId, true);
@@ -251,7 +251,7 @@ public partial class Commands
         // Runs only after the commit, so the sync sees the shortened route and the moved pole.
         Topology.SyncAll(db, s, DelegateCache.Instance.AcceptAnyName, Report, App.Message);
         List<string> msg = new List<string>();
-        msg.Add(StringTable.TurnPolePrefix() + num + StringTable.TurnRemovedShift() + App.Num(o.ShiftM, StringTable.ShiftFormat()) + StringTable.MetersSuffix());
+        msg.Add(StringTable.TurnPolePrefix() + poleNumber + StringTable.TurnRemovedShift() + App.Num(o.ShiftM, StringTable.ShiftFormat()) + StringTable.MetersSuffix());
         List<string> parts = msg;
         parts.AddRange(o.Changes);
         if (o.Warnings.Count > 0)
