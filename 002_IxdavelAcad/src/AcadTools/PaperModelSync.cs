@@ -94,19 +94,19 @@ namespace AcadTools
         internal static bool RunSync(Document doc)
         {
             Database db = doc.Database;
-            List<SyncItem> num;
-            using (Transaction tr = db.TransactionManager.StartTransaction()) { num = CollectSyncItems(db, tr); tr.Commit(); }
+            List<SyncItem> items;
+            using (Transaction tr = db.TransactionManager.StartTransaction()) { items = CollectSyncItems(db, tr); tr.Commit(); }
             // Nothing found means no dialog and no topology sync.
-            if (num.Count == 0) return false;
-            var plan = num.Where(f => MainKinds.ContainsKey(f.Kind))
+            if (items.Count == 0) return false;
+            var plan = items.Where(f => MainKinds.ContainsKey(f.Kind))
                 .Select(f => StringTable.vc() + f.Title + (f.OnPaper ? StringTable.Dwb() + f.Layout + StringTable.GK() : StringTable.DwB()))
                 .ToList();
             // Others are counted but not listed; the plan shows at most 12 main items plus a
             // remainder count.
-            int others = num.Count - plan.Count;
+            int others = items.Count - plan.Count;
             // The move option is offered only when every item, main or other, has a matrix.
             // Otherwise only erase and cancel are shown.
-            bool all = num.All(f => f.ToModel is not null);
+            bool all = items.All(f => f.ToModel is not null);
             string msg = StringTable.cHp() + string.Join(StringTable.GetString63(), plan.Take(12))
                 + (plan.Count > 12 ? StringTable.UC() + (plan.Count - 12) : StringTable.GetString30())
                 + (others > 0 ? StringTable.cHQ() + others + StringTable.GetString203() : StringTable.GetString30())
@@ -122,8 +122,8 @@ namespace AcadTools
             {
                 // Items are collected again under the document lock because the drawing may have
                 // changed while the dialog was open. The first list is used only for the message.
-                using (Transaction read = db.TransactionManager.StartTransaction()) { num = CollectSyncItems(db, read); read.Commit(); }
-                int n = opts[pick.Value] == StringTable.cHS() ? EraseEntities(db, num) : ReplaceWithClones(db, num);
+                using (Transaction read = db.TransactionManager.StartTransaction()) { items = CollectSyncItems(db, read); read.Commit(); }
+                int n = opts[pick.Value] == StringTable.cHS() ? EraseEntities(db, items) : ReplaceWithClones(db, items);
                 Ixdavel.Acad.App.Message(StringTable.cHt() + (opts[pick.Value] == StringTable.cHS() ? StringTable.cHu() : StringTable.cHU())
                     + StringTable.mV() + n + StringTable.GetString203());
                 // The network is reconnected after either action, still under the document lock.
@@ -133,17 +133,17 @@ namespace AcadTools
         }
 
         // Стереть все найденные объекты.
-        internal static int EraseEntities(Database db, List<SyncItem> nums)
+        internal static int EraseEntities(Database db, List<SyncItem> items)
         {
             int n = 0;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                foreach (var num in nums)
+                foreach (var item in items)
                 {
                     // Items erased since collection, for example as clones' originals, are skipped
                     // and not counted.
-                    if (num.Id.IsErased) continue;
-                    var ent = tr.GetObject(num.Id, OpenMode.ForWrite) as Entity;
+                    if (item.Id.IsErased) continue;
+                    var ent = tr.GetObject(item.Id, OpenMode.ForWrite) as Entity;
                     if (ent is null) continue;
                     ent.Erase();
                     n++;
@@ -156,12 +156,12 @@ namespace AcadTools
         // Объекты с листов копируются в модель (по вкладкам, одной пачкой), оригиналы стираются,
         // копии переносятся по матрице вида; ссылки на старые объекты переписываются на копии.
         // Объекты модели с найденным видом переносятся на месте.
-        internal static int ReplaceWithClones(Database db, List<SyncItem> nums)
+        internal static int ReplaceWithClones(Database db, List<SyncItem> items)
         {
             int n = 0;
             ObjectId modelSpace = SymbolUtilityServices.GetBlockModelSpaceId(db);
             var relink = new Dictionary<ObjectId, ObjectId>();
-            foreach (var grp in nums.Where(f => f.OnPaper && f.ToModel is not null).GroupBy(f => f.Layout))
+            foreach (var grp in items.Where(f => f.OnPaper && f.ToModel is not null).GroupBy(f => f.Layout))
             {
                 var list = grp.ToList();
                 var map = new List<(SyncItem, ObjectId)>();
@@ -195,7 +195,7 @@ namespace AcadTools
             // Model-space items with a found viewport are transformed in place, with no cloning.
             // Items with a null matrix are skipped in both passes.
             using (Transaction tr = db.TransactionManager.StartTransaction())
-            { foreach (var f in nums.Where(f => !f.OnPaper && f.ToModel is not null))
+            { foreach (var f in items.Where(f => !f.OnPaper && f.ToModel is not null))
                 { MoveEntity(tr, (Entity)tr.GetObject(f.Id, OpenMode.ForWrite), f.ToModel!.Value); n++; }
               tr.Commit(); }
             return n;
