@@ -22,8 +22,8 @@ public partial class Commands {
   private static Ui.UpdateReport ProcessSpares(Database db, ProjectSettings settings, List<(string Name, ObjectId Ref)> spare, List<string> notes) {
     CableSlots slots = ClassifySheets(db, settings, spare);
     UpdateReport report = new UpdateReport { Title = "Aktualizacja przewodów" };
-    string spareNames = string.Join("; ", spare.Select(A => A.Name).Distinct());
-    string busyNames = string.Join(", ", slots.Busy.Select(A => A.Item2));
+    string spareNames = string.Join("; ", spare.Select(pole => pole.Name).Distinct());
+    string busyNames = string.Join(", ", slots.Busy.Select(pole => pole.Item2));
     bool delete = false;
     if (slots.Empty.Count > 0) {
       if (App.IsConsole) {
@@ -37,11 +37,11 @@ public partial class Commands {
         // Only the button with index 1 deletes. Any other button or closing the dialog keeps the
         // poles.
         delete = Dialogs.Buttons("Aktualizacja przewodów",
-          SpareText(spareNames, FormatSheetNumbers(slots.Empty.Select(A => A.Item2)), slots.Empty.Count, busyNames),
+          SpareText(spareNames, FormatSheetNumbers(slots.Empty.Select(pole => pole.Item2)), slots.Empty.Count, busyNames),
           SpareActions(slots.Empty.Count)) == 1;
       }
       if (delete) {
-        string emptyNumbers = FormatSheetNumbers(slots.Empty.Select(A => A.Item2));
+        string emptyNumbers = FormatSheetNumbers(slots.Empty.Select(pole => pole.Item2));
         using (Transaction tr = db.TransactionManager.StartTransaction()) {
           foreach (var pole in slots.Empty) {
             // GetObject on an erased object throws, so ids that are already erased are skipped and
@@ -63,8 +63,8 @@ public partial class Commands {
         report.Lines.Add(new UpdateLine { Text = $"Delete: {slots.Empty.Count} empty pole(s): {emptyNumbers}. Numbering question renumbered." });
         notes.Add($"deleted {slots.Empty.Count}");
       } else if (slots.Empty.Count > 0) {
-        report.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({slots.Empty.Count}): {FormatSheetNumbers(slots.Empty.Select(A => A.Item2))}; {spareNames} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
-        notes.Add($"{spareNames} -{FormatSheetNumbers(slots.Empty.Select(A => A.Item2))}- pusty (bez przewodu)");
+        report.Lines.Add(new UpdateLine { Text = $"Empty pole(s) ({slots.Empty.Count}): {FormatSheetNumbers(slots.Empty.Select(pole => pole.Item2))}; {spareNames} - no cable.\nDelete: Ixdavel.Acad.Entities.FindEmptyPoles + Database.Erase, or the pole in the drawing.", Warn = true });
+        notes.Add($"{spareNames} -{FormatSheetNumbers(slots.Empty.Select(pole => pole.Item2))}- pusty (bez przewodu)");
       }
     }
     if (slots.Busy.Count > 0) {
@@ -72,7 +72,7 @@ public partial class Commands {
         // Busy poles on N0_FLAGA, N0_ETYK or N0_OPIS are neither relayered nor listed. The others
         // get their recorded layer back, unless that layer is NrwLayer, and are always listed by
         // name.
-        List<string> listed = slots.Busy.Where(A => A.Item3 is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(A => { if (tr.GetObject(A.Item1, OpenMode.ForWrite) is Entity entity && A.Item3 != Entities.NrwLayer) entity.Layer = A.Item3; return A.Item2; }).ToList();
+        List<string> listed = slots.Busy.Where(pole => pole.Item3 is not ("N0_FLAGA" or "N0_ETYK" or "N0_OPIS")).Select(pole => { if (tr.GetObject(pole.Item1, OpenMode.ForWrite) is Entity entity && pole.Item3 != Entities.NrwLayer) entity.Layer = pole.Item3; return pole.Item2; }).ToList();
         tr.Commit();
         report.Lines.Add(new UpdateLine { Text = "Busy poles (cable): "+ string.Join(", ", listed), Warn = true });
         notes.Add("busy: "+ string.Join(", ", listed) +" - layer restored");
@@ -90,7 +90,7 @@ public partial class Commands {
   private static List<ObjectId> GetFrameIds(Database db, Transaction tr) {
     // A drawing without an "OPRY" group yields an empty list.
     if (!GroupModelSpaceByKey(db, tr).TryGetValue("OPRY", out DocGroup docGroup)) return [];
-    return docGroup.Frames.Where(A => !A.IsErased).ToList();
+    return docGroup.Frames.Where(frameId => !frameId.IsErased).ToList();
   }
 
   /// <summary>Empty-pole deletion: confirmation Yes.</summary>
@@ -103,7 +103,7 @@ public partial class Commands {
         Ui.UpdateReport report = ProcessSpares(Doc.Database, ProjectSettings.Load(Doc.Database),
           [("P_A", ObjectId.Null)], []);
         App.Message($"NZ_SELFTEST_EMPTY1: 1/0 (empty pole deleted)\r\rTab: {drawingName}\rLines:\r  "
-          + string.Join("\r  ", report.Lines.Select(A => A.Text)));
+          + string.Join("\r  ", report.Lines.Select(line => line.Text)));
       });
 
   /// <summary>Empty-pole deletion: Decline.</summary>
@@ -116,7 +116,7 @@ public partial class Commands {
           [("P_B", ObjectId.Null)], []);
         string emptyText = File.Exists(EmptyReportPath) ? File.ReadAllText(EmptyReportPath).Trim() : "(brak pliku)";
         App.Message($"NZ_SELFTEST_EMPTY2: 0/1 (empty pole left)\r\rEmpty: {emptyText}\rTab: {drawingName}\rLines:\r  "
-          + string.Join("\r  ", report.Lines.Select(A => A.Text)));
+          + string.Join("\r  ", report.Lines.Select(line => line.Text)));
       });
 
   /// <summary>Mixed empty+busy poles - warning only.</summary>
@@ -247,8 +247,8 @@ public partial class Commands {
           // The line counts as ending at a pole when the farthest pole's distance matches the line
           // length within 0.5 m. For example, 120 units at 1.0 m/unit gives 120 m, so a pole at
           // 119.7 m qualifies. A missing MetersPerUnit is taken as 1.0.
-          if (on.Count > 0 && Math.Abs(on.Max(A => A.Dist) - pl.Length * (projectSettings.MetersPerUnit ?? 1.0)) < 0.5) {
-            endName = on.OrderBy(A => A.Dist).Last().Pole.Number;
+          if (on.Count > 0 && Math.Abs(on.Max(entry => entry.Dist) - pl.Length * (projectSettings.MetersPerUnit ?? 1.0)) < 0.5) {
+            endName = on.OrderBy(entry => entry.Dist).Last().Pole.Number;
           }
 
           tr.Commit();
@@ -318,14 +318,14 @@ public partial class Commands {
     // line, decides the result.
     PromptSelectionResult promptSelectionResult = ed.SelectImplied();
     if (promptSelectionResult.Status == PromptStatus.OK) {
-      ObjectId[] objectIds = promptSelectionResult.Value.GetObjectIds();
-      foreach (ObjectId objectId in objectIds) {
-        KlLineRecord? klLineRecord = CableLayout.ReadLine(transaction, objectId);
+      ObjectId[] selectedIds = promptSelectionResult.Value.GetObjectIds();
+      foreach (ObjectId id in selectedIds) {
+        KlLineRecord? klLineRecord = CableLayout.ReadLine(transaction, id);
         if (klLineRecord != null && PoleLayout.IsLine(klLineRecord)) {
-          return objectId;
+          return id;
         }
 
-        EnPoleRecord enPoleRecord = PoleLayout.ReadPole(transaction, objectId);
+        EnPoleRecord enPoleRecord = PoleLayout.ReadPole(transaction, id);
         if (enPoleRecord != null) {
           if (!enPoleRecord.LineId.IsNull) {
             return enPoleRecord.LineId;
@@ -334,13 +334,13 @@ public partial class Commands {
       }
     }
 
-    List<KlLineRecord> list = PoleLayout.AllLines(db, transaction);
-    if (list.Count == 1) {
+    List<KlLineRecord> lines = PoleLayout.AllLines(db, transaction);
+    if (lines.Count == 1) {
       // When the drawing holds exactly one line, it is used without prompting.
-      return list[0].Id;
+      return lines[0].Id;
     }
 
-    if (list.Count == 0) {
+    if (lines.Count == 0) {
       // With no lines at all, the user is offered NZ_EN_LINIA and the result is Null.
       SendCommandToEditor("EN: brak linii", "W rysunku nie ma linii oświetlenia. Narysuj ją poleceniem NZ_EN_LINIA.", "NZ_EN_LINIA");
       return ObjectId.Null;
@@ -349,17 +349,17 @@ public partial class Commands {
     PromptEntityOptions promptEntityOptions = new(prompt);
     promptEntityOptions.SetRejectMessage("To nie line.");
     promptEntityOptions.AddAllowedClass(typeof(Polyline), exactMatch: true);
-    PromptEntityResult entity = ed.GetEntity(promptEntityOptions);
-    if (entity.Status != PromptStatus.OK) {
+    PromptEntityResult pickResult = ed.GetEntity(promptEntityOptions);
+    if (pickResult.Status != PromptStatus.OK) {
       return ObjectId.Null;
     }
-    KlLineRecord? klLineRecord2 = CableLayout.ReadLine(transaction, entity.ObjectId);
-    if (klLineRecord2 == null || !PoleLayout.IsLine(klLineRecord2)) {
+    KlLineRecord? pickedLine = CableLayout.ReadLine(transaction, pickResult.ObjectId);
+    if (pickedLine == null || !PoleLayout.IsLine(pickedLine)) {
       Report("\nWybrany obiekt nie jest linią EN. Ukaż linię kabla oświetlenia.");
       return ObjectId.Null;
     }
 
-    return entity.ObjectId;
+    return pickResult.ObjectId;
   }
 
   /// <summary>NZ_EN_LINIA_KARTA - line edit card (Mark/Cores/Section); a non-EN line can be converted to EN.</summary>
@@ -380,11 +380,11 @@ public partial class Commands {
       if (sel.Status == PromptStatus.OK) {
         // A selected line takes precedence over the line of a selected pole.
         selected = sel.Value.GetObjectIds().FirstOrDefault(
-          A => CableLayout.ReadLine(tran, A) is KlLineRecord l && PoleLayout.IsLine(l));
+          id => CableLayout.ReadLine(tran, id) is KlLineRecord l && PoleLayout.IsLine(l));
       }
       if (selected.IsNull && sel.Status == PromptStatus.OK)
-        selected = sel.Value.GetObjectIds().Select(A => PoleLayout.ReadPole(tran, A)?.LineId ?? ObjectId.Null)
-          .FirstOrDefault(A => !A.IsNull);
+        selected = sel.Value.GetObjectIds().Select(id => PoleLayout.ReadPole(tran, id)?.LineId ?? ObjectId.Null)
+          .FirstOrDefault(lineId => !lineId.IsNull);
       tran.Commit();
     }
 
