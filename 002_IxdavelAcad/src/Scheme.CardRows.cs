@@ -51,16 +51,16 @@ public static partial class Scheme
                 // A house with a count of zero or less still counts as one house.
                 row.Houses = row.House ? Math.Max(1, consumer.Count) : 0;
 
-                (string street, string num) = SplitStreetAddress(NormalizeText(consumer.Name.Trim()));
+                (string street, string number) = SplitStreetAddress(NormalizeText(consumer.Name.Trim()));
                 string tail = consumer.Count <= 1 ? StringTable.GetString30() : $"{StringTable.YV()}{consumer.Count}";
                 // A house keeps separate street, number and tail only when its name actually
                 // contains a house number; otherwise it is described like any other consumer.
                 if (row.House && DistributionBoard.SplitAddress(consumer.Name).Item2.Length > 0)
                 {
                     row.Street = street;
-                    row.Num = num;
+                    row.Num = number;
                     row.Tail = tail;
-                    row.Head = num + StringTable.DWJ() + tail;
+                    row.Head = number + StringTable.DWJ() + tail;
                 }
                 else
                 {
@@ -144,12 +144,12 @@ public static partial class Scheme
 
                 if (address.Length > 0)
                 {
-                    (string street, string num) = SplitStreetAddress(address);
+                    (string street, string number) = SplitStreetAddress(address);
                     row.Street = street;
-                    row.Head = num + StringTable.GetString53() + kind + more;
+                    row.Head = number + StringTable.GetString53() + kind + more;
                     if (row.House && DistributionBoard.SplitAddress(address).Item2.Length > 0)
                     {
-                        row.Num = num;
+                        row.Num = number;
                         row.Tail = more;
                     }
                 }
