@@ -166,9 +166,9 @@ public partial class Commands
         EnPoleRecord from;
         // The source was confirmed as a pole above, so the read is not null.
         using (var tr = db.TransactionManager.StartTransaction()) { from = PoleLayout.ReadPole(tr, source)!; tr.Commit(); }
-        var num = from.Number.Length > 0 ? from.Number : from.Mark;
-        var title = "Копировать характеристики столба ВЛИ № " + num;
-        var msg = $"Выберите не более одного характеристики для копирования из столба № {num} ({from.Mark}).";
+        var poleNumber = from.Number.Length > 0 ? from.Number : from.Mark;
+        var title = "Копировать характеристики столба ВЛИ № " + poleNumber;
+        var msg = $"Выберите не более одного характеристики для копирования из столба № {poleNumber} ({from.Mark}).";
         var flags = Ui.Dialogs.ChooseMany(title, msg, EnCopyItems.ToList(), EnCopyItems.Select(_ => true).ToArray());
         // A cancelled dialog or no ticked item leaves the drawing untouched.
         if (flags is null || !flags.Any(x => x)) { return; }
@@ -183,7 +183,7 @@ public partial class Commands
             while (true)
             {
                 // One pick per prompt; the loop ends on Enter or cancel.
-                var sel = ed.GetSelection(new PromptSelectionOptions { MessageForAdding = "\nВыберите целевые опоры / линии ВЛИ для копирования характеристик столба № " + num + " (Enter — завершить): ", SingleOnly = true }, filter);
+                var sel = ed.GetSelection(new PromptSelectionOptions { MessageForAdding = "\nВыберите целевые опоры / линии ВЛИ для копирования характеристик столба № " + poleNumber + " (Enter — завершить): ", SingleOnly = true }, filter);
                 if (sel.Status != PromptStatus.OK) { break; }
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
@@ -223,7 +223,7 @@ public partial class Commands
             cleanupTr.Commit();
         }
         if (targets.Count == 0) { App.Message("Подходящие целевые опоры или линии ВЛИ с выбранными характеристиками не выбраны."); return; }
-        App.Message(BuildReportItem(num, targets) + (messages.Count > 0 ? " " + string.Join(" ", messages) + "." : "."));
+        App.Message(BuildReportItem(poleNumber, targets) + (messages.Count > 0 ? " " + string.Join(" ", messages) + "." : "."));
     }
     internal static string BuildReportItem(string from, List<EnPoleRecord> targets)
     {
