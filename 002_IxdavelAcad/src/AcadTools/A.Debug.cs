@@ -188,8 +188,8 @@ internal static class TraceLog
                 return "?";
             if (p.Status != PromptStatus.OK)
                 return "статус=" + p.Status.ToString() + StringTable.dd();
-            int num = p.Value.Count;
-            return num.ToString();
+            int count = p.Value.Count;
+            return count.ToString();
         }
         catch (Exception ex)
         {
