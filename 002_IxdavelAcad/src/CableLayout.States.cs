@@ -34,17 +34,17 @@ public static partial class CableLayout
 
     // ReadLine and WriteLine pass their data dictionary straight in.
     static double? ParsePositiveDouble(string k, Dictionary<string, string> d)
-    { var a = new DictionaryState { Values = d }; return ParsePositiveDouble(k, ref a); }
+    { var state = new DictionaryState { Values = d }; return ParsePositiveDouble(k, ref state); }
     static string LookupSetting(string key, Dictionary<string, string> d)
-    { var a = new DictionaryState { Values = d }; return LookupSetting(key, ref a); }
+    { var state = new DictionaryState { Values = d }; return LookupSetting(key, ref state); }
     static Ixdavel.Core.Scheme.OneLineDevice ReadOneLineDevice(string p, string def, Dictionary<string, string> d)
-    { var a = new DictionaryState { Values = d }; return ReadOneLineDevice(p, def, ref a); }
+    { var state = new DictionaryState { Values = d }; return ReadOneLineDevice(p, def, ref state); }
     static void WriteText(string k, string v, Dictionary<string, string> d)
-    { var a = new DictionaryHolder { Values = d }; WriteText(k, v, ref a); }
+    { var holder = new DictionaryHolder { Values = d }; WriteText(k, v, ref holder); }
     static void WriteNumber(string k, double? v, Dictionary<string, string> d)
-    { var a = new DictionaryHolder { Values = d }; WriteNumber(k, v, ref a); }
+    { var holder = new DictionaryHolder { Values = d }; WriteNumber(k, v, ref holder); }
     static void WriteOneLineDevice(string p, Ixdavel.Core.Scheme.OneLineDevice dev, Dictionary<string, string> d)
-    { var a = new DictionaryHolder { Values = d }; WriteOneLineDevice(p, dev, ref a); }
+    { var holder = new DictionaryHolder { Values = d }; WriteOneLineDevice(p, dev, ref holder); }
 
     /// <summary>Key/value data being written for an object.</summary>
     private struct DictionaryHolder
@@ -182,12 +182,12 @@ public static partial class CableLayout
     /// <summary>Vertices of a polyline in metres, each with its bulge.</summary>
     static List<(RoutePoint p, double b)> SampleVertices(Polyline pl, double mpu)
     {
-        var list = new List<(RoutePoint p, double b)>(pl.NumberOfVertices);
+        var vertices = new List<(RoutePoint p, double b)>(pl.NumberOfVertices);
         for (int i = 0; i < pl.NumberOfVertices; i++)
         {
-            var q = pl.GetPoint2dAt(i);
-            list.Add((new RoutePoint(q.X * mpu, q.Y * mpu), pl.GetBulgeAt(i)));
+            var point = pl.GetPoint2dAt(i);
+            vertices.Add((new RoutePoint(point.X * mpu, point.Y * mpu), pl.GetBulgeAt(i)));
         }
-        return list;
+        return vertices;
     }
 }
