@@ -20,8 +20,8 @@ public partial class Commands
         ProjectSettings project = ProjectSettings.Load(db);
         // All lamp checks in the first transaction compare against the first lamp in the project.
         pole.Lamp = project.Lamps[0];
-        ObjectId id;
-        ObjectId id2;
+        ObjectId poleId;
+        ObjectId markerId;
         using (Transaction readTransaction = db.TransactionManager.StartTransaction())
         {
             List<EnPoleRecord> standardPoles = PoleLayout.AllPoles(db, readTransaction).Where(DelegateCache.Instance.IsStandardPole).ToList();
@@ -82,18 +82,18 @@ public partial class Commands
             }
         }
         add(path != null, "L: required sample items exist");
-        string[] array = LampList.ReadLines(path);
-        LampMark lamp = LampCatalog.FromFile(Photometry.Parse(array), array, path, "CAT-0");
+        string[] sampleLines = LampList.ReadLines(path);
+        LampMark lamp = LampCatalog.FromFile(Photometry.Parse(sampleLines), sampleLines, path, "CAT-0");
         project.Lamps.Add(lamp);
         List<string> parameters = new List<string>();
-        StringBuilder arg;
+        StringBuilder log;
         using (Transaction transaction = db.TransactionManager.StartTransaction())
         {
             MarkerBuilder marker = new MarkerBuilder();
             LampList.Save(db, transaction, project.Lamps);
             // First throws if no pole has a line. The natural ordering puts pole "2" before "10".
             EnPoleRecord enPoleRecord = PoleLayout.AllPoles(db, transaction, project.Lamps).Where(DelegateCache.Instance.PoleHasLine).OrderBy(DelegateCache.Instance.PoleNumber3, NaturalComparer.Instance).First();
-            id = enPoleRecord.Id;
+            poleId = enPoleRecord.Id;
             pole.poleNo = enPoleRecord.Number;
             // The value CAT-0 must match the mark given to the catalogue lamp added above.
             enPoleRecord.Lamp = "CAT-0";
@@ -102,7 +102,7 @@ public partial class Commands
             enPoleRecord.CosManual = false;
             PoleLayout.Resolve(enPoleRecord, project.Lamps);
             PoleLayout.Update(db, transaction, enPoleRecord);
-            BlockTableRecord obj = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+            BlockTableRecord modelSpace = (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
             // Draws a closed 30 by 30 square centred on the pole. A pole at (100, 200) gives
             // corners (85, 185), (115, 185), (115, 215) and (85, 215), in that order.
             marker.Line50 = new Polyline
@@ -115,7 +115,7 @@ public partial class Commands
             marker.Line50.AddVertexAt(2, new Point2d(position.X + 15.0, position.Y + 15.0), 0.0, 0.0, 0.0);
             marker.Line50.AddVertexAt(3, new Point2d(position.X - 15.0, position.Y + 15.0), 0.0, 0.0, 0.0);
             // The id of this square is where the result labels are written later.
-            id2 = obj.AppendEntity(marker.Line50);
+            markerId = modelSpace.AppendEntity(marker.Line50);
             transaction.AddNewlyCreatedDBObject(marker.Line50, true);
             // Reads back one point per vertex, so the count must stay 4 to match the square.
             List<Point3d> points = Enumerable.Range(0, 4).Select(marker.GetPoint).ToList();
@@ -125,23 +125,23 @@ public partial class Commands
             // transaction, instead of reusing the earlier copy.
             RoadLightResult roadLightResult = CalculateRoadLighting(db, transaction, ProjectSettings.Load(db), points, out photometry, out lampTotal, parameters);
             add(roadLightResult != null && roadLightResult.EAvg > 0.0 && parameters.Any(DelegateCache.Instance.IsFirstPrefixMatch), "D: light calculated result=" + ((roadLightResult == null) ? "none" : App.Num(roadLightResult.EAvg, StringTable.qB()) + ":lx") + StringTable.Fc() + string.Join(";", parameters));
-            WriteResultLabels(db, transaction, project, id2, roadLightResult);
+            WriteResultLabels(db, transaction, project, markerId, roadLightResult);
             add(!PoleLayout.LampRemarks(db, transaction, PoleLayout.AllPoles(db, transaction)).Any(DelegateCache.Instance.IsSecondPrefixMatch), "F: side remark prevented");
             transaction.Commit();
         }
-        using (Transaction transaction2 = db.TransactionManager.StartTransaction())
+        using (Transaction editTransaction = db.TransactionManager.StartTransaction())
         {
             // The pole is read again by the id kept from the previous transaction, because records
             // from that transaction are no longer usable.
-            EnPoleRecord enPoleRecord2 = PoleLayout.ReadPole(transaction2, id);
-            enPoleRecord2.Lamp = "1";
-            PoleLayout.Resolve(enPoleRecord2, project.Lamps);
-            PoleLayout.Update(db, transaction2, enPoleRecord2);
-            List<string> vs = PoleLayout.LampRemarks(db, transaction2, PoleLayout.AllPoles(db, transaction2));
-            add(vs.Any(pole.MatchesPoleRef), "G: manual edit prevented control:" + pole.poleNo + StringTable.bGO() + string.Join(";", vs));
-            transaction2.Commit();
+            EnPoleRecord editedPole = PoleLayout.ReadPole(editTransaction, poleId);
+            editedPole.Lamp = "1";
+            PoleLayout.Resolve(editedPole, project.Lamps);
+            PoleLayout.Update(db, editTransaction, editedPole);
+            List<string> remarks = PoleLayout.LampRemarks(db, editTransaction, PoleLayout.AllPoles(db, editTransaction));
+            add(remarks.Any(pole.MatchesPoleRef), "G: manual edit prevented control:" + pole.poleNo + StringTable.bGO() + string.Join(";", remarks));
+            editTransaction.Commit();
         }
-        arg = data;
-        arg.AppendLine("E: installed remark=" + string.Join(StringTable.Fc(), parameters.Where(DelegateCache.Instance.IsThirdPrefixMatch)) + ";Pole No=" + pole.poleNo + StringTable.bGp());
+        log = data;
+        log.AppendLine("E: installed remark=" + string.Join(StringTable.Fc(), parameters.Where(DelegateCache.Instance.IsThirdPrefixMatch)) + ";Pole No=" + pole.poleNo + StringTable.bGp());
     }
 }
