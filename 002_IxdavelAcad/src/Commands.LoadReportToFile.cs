@@ -39,8 +39,8 @@ public partial class Commands
         }
 
         // расчёт нагрузок и сечений
-        using var strob = db.TransactionManager.StartTransaction();
-        var calcs = NetCalc.CalculateAll(db, strob, ps);
+        using var calcTr = db.TransactionManager.StartTransaction();
+        var calcs = NetCalc.CalculateAll(db, calcTr, ps);
         foreach (CalcResult cr in calcs)
         {
             sb.AppendLine($"КЛ «{cr.LineName}», замечаний: {cr.Problems.Count}");
@@ -58,7 +58,7 @@ public partial class Commands
         }
         // Sorting by handle keeps board lines in the same order from run to run. Null values print
         // as a non-breaking hyphen.
-        foreach (VruRecord v in DistributionBoard.All(db, strob).OrderBy((VruRecord v) => v.Id.Handle.Value))
+        foreach (VruRecord v in DistributionBoard.All(db, calcTr).OrderBy((VruRecord v) => v.Id.Handle.Value))
             sb.AppendLine($"ОбщВРУ h{v.Id.Handle}: \u00AB{DistributionBoard.PlanCaption(v, ps)}\u00BB \u00AB{DistributionBoard.Title(v)}\u00BB режим={v.InputMode} {v.Em1Kw?.ToString() ?? "\u2011"}/{v.Em2Kw?.ToString() ?? "\u2011"}/{v.EmTotalKw?.ToString() ?? "\u2011"} sinφ={v.EmCos?.ToString() ?? "\u2011"} K={v.EmKu?.ToString() ?? "\u2011"}");
         sb.AppendLine($"РТМ pending={NetCalc.P263Pending}; hегн=" + string.Join("; ", NetCalc.P263Lines()));
         // Substations are listed first, then whole networks. Both are printed by the same loop,
@@ -72,7 +72,7 @@ public partial class Commands
             foreach (Ixdavel.Core.Loads.Consumer c in s.Consumers) sb.AppendLine($"   - {c.Name} {c.Kind}/{c.Category}x{c.Count} Pэ={c.PowerKw?.ToString("0.0") ?? "\u2011"} Pn={c.PowerDayKw?.ToString("0.0") ?? "\u2011"} sinφ={c.CosPhi?.ToString("0.0") ?? "\u2011"} P={c.ParticipationK?.ToString("0.0") ?? "\u2011"}");
             foreach (string v in s.Total.Steps) sb.AppendLine($"     * {v}");
         }
-        strob.Commit();
+        calcTr.Commit();
         string dir = Environment.GetEnvironmentVariable("TEMP");
         // When TEMP is unset or empty, the system temp path is used. The file is overwritten on
         // every run and written with a UTF-8 byte order mark.
@@ -132,15 +132,15 @@ public partial class Commands
                 }
                 // Table objects are skipped. For the rest, frameId and slot are dropped from
                 // stored data and locked is set to 1. Objects without data stay untouched.
-                foreach (ObjectId id2 in topSheets.Where((ObjectId add) => add.ObjectClass.DxfName != "ACAD_TABLE"))
+                foreach (ObjectId sheetId in topSheets.Where((ObjectId id) => id.ObjectClass.DxfName != "ACAD_TABLE"))
                 {
-                    DBObject dBObject = tr.GetObject(id2, OpenMode.ForRead);
-                    Dictionary<string, string> dictionary = NzStore.Read(tr, dBObject);
-                    if (dictionary != null)
+                    DBObject sheetObject = tr.GetObject(sheetId, OpenMode.ForRead);
+                    Dictionary<string, string> data = NzStore.Read(tr, sheetObject);
+                    if (data != null)
                     {
-                        Dictionary<string, string> sanitized = dictionary.Where((kv) => kv.Key != "frameId" && kv.Key != "slot").ToDictionary((KeyValuePair<string, string> kv) => kv.Key, (KeyValuePair<string, string> kv) => kv.Value);
+                        Dictionary<string, string> sanitized = data.Where((kv) => kv.Key != "frameId" && kv.Key != "slot").ToDictionary((KeyValuePair<string, string> kv) => kv.Key, (KeyValuePair<string, string> kv) => kv.Value);
                         sanitized["locked"] = "1";
-                        NzStore.Write(tr, tr.GetObject(id2, OpenMode.ForWrite), "СпецТаблица", sanitized, default(ObjectId));
+                        NzStore.Write(tr, tr.GetObject(sheetId, OpenMode.ForWrite), "СпецТаблица", sanitized, default(ObjectId));
                     }
                 }
                 tr.Commit();
