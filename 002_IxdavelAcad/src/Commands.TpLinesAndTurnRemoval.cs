@@ -18,9 +18,9 @@ public partial class Commands
 {
     private void ShowTpLines()
     {
-        Document a = Doc;
-        Editor b = a.Editor;
-        Database db = a.Database;
+        Document doc = Doc;
+        Editor ed = doc.Editor;
+        Database db = doc.Database;
         ProjectSettings s = ProjectSettings.Load(db);
         if (!EnsureMetersPerUnit(s))
         {
@@ -28,7 +28,7 @@ public partial class Commands
         }
         ObjectId id = ObjectId.Null;
         ObjectId lineId = ObjectId.Null;
-        PromptSelectionResult ss = b.SelectImplied();
+        PromptSelectionResult ss = ed.SelectImplied();
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             if (ss.Status == PromptStatus.OK)
@@ -79,7 +79,7 @@ public partial class Commands
         }
         if (id.IsNull)
         {
-            TpRecord t = PickTp(a, StringTable.TpPickPrompt());
+            TpRecord t = PickTp(doc, StringTable.TpPickPrompt());
             if (t == null)
             {
                 return;
@@ -98,15 +98,15 @@ public partial class Commands
             Report(StringTable.NoLinesPrefix() + tpName + StringTable.NoLinesSuffix());
             return;
         }
-        Dictionary<string, (List<CableLayout.TpLineRow>, List<string>)> d = Commands.TpLinesDraft.GetOrCreateValue(db);
+        Dictionary<string, (List<CableLayout.TpLineRow>, List<string>)> drafts = Commands.TpLinesDraft.GetOrCreateValue(db);
         string key = CableLayout.HandleOf(id);
         List<string> checks = new List<string>();
         // A saved draft is used once and always dropped. It replaces the fresh rows only if it has
         // the same row count and every current key. Otherwise the edits are lost and fresh rows
         // are shown.
-        if (d.TryGetValue(key, out (List<CableLayout.TpLineRow>, List<string>) draft))
+        if (drafts.TryGetValue(key, out (List<CableLayout.TpLineRow>, List<string>) draft))
         {
-            d.Remove(key);
+            drafts.Remove(key);
             if (draft.Item1.Count == rows.Count && rows.All(r => draft.Item1.Any(x => x.Key == r.Key)))
             {
                 rows = draft.Item1;
@@ -127,17 +127,17 @@ public partial class Commands
         else
         {
             MassPickContext pick = new MassPickContext { Database = db, Settings = s, TransformerId = id, Reference = rf, rows = rows };
-            Ixdavel.Acad.Ui.TpLinesWindow w = new Ixdavel.Acad.Ui.TpLinesWindow(sections, pick.CableAmpacityChoices, NetCalc.Reference.Breakers, rows, pick.EvaluateRows, pick.ApplyMassPick, NetCalc.Reference.StandardRatingsA,
+            Ixdavel.Acad.Ui.TpLinesWindow window = new Ixdavel.Acad.Ui.TpLinesWindow(sections, pick.CableAmpacityChoices, NetCalc.Reference.Breakers, rows, pick.EvaluateRows, pick.ApplyMassPick, NetCalc.Reference.StandardRatingsA,
                 NetCalc.Reference.InstantOptions);
-            bool? ok = Modal.Show(w);
+            bool? ok = Modal.Show(window);
             write = ok == true;
             // Asking to show a line closes the dialog without writing. The rows and checked keys
             // are parked as a draft so the next run can reopen them.
-            if (w.ShowKey.Length > 0)
+            if (window.ShowKey.Length > 0)
             {
-                d[key] = (rows, w.CheckedKeys.ToList());
-                HighlightEntity(b, db, CableLayout.HandleToId(db, w.ShowKey));
-                Report(StringTable.ShowLinePrefix() + rows.First(r => r.Key == w.ShowKey).Name + StringTable.ShowLineSuffix());
+                drafts[key] = (rows, window.CheckedKeys.ToList());
+                HighlightEntity(ed, db, CableLayout.HandleToId(db, window.ShowKey));
+                Report(StringTable.ShowLinePrefix() + rows.First(r => r.Key == window.ShowKey).Name + StringTable.ShowLineSuffix());
                 return;
             }
         }
@@ -201,14 +201,14 @@ public partial class Commands
         {
             return;
         }
-        CableCheckResult o = PreviewTurnRemoval(db, s, p.Id);
-        if (o.Refusal != null)
+        CableCheckResult result = PreviewTurnRemoval(db, s, p.Id);
+        if (result.Refusal != null)
         {
-            Report(o.Refusal);
+            Report(result.Refusal);
             return;
         }
         // In console mode the removal is applied without asking.
-        if (!App.IsConsole && (ChooseOption(StringTable.RemoveTurnCaption(), o.Question, StringTable.ApplyButton(), new List<(string, int)>
+        if (!App.IsConsole && (ChooseOption(StringTable.RemoveTurnCaption(), result.Question, StringTable.ApplyButton(), new List<(string, int)>
     {
       (StringTable.RemoveTurnCaption(), 1),
       (StringTable.CancelOption(), 0)
@@ -224,39 +224,39 @@ public partial class Commands
         using Transaction tr = db.TransactionManager.StartTransaction();
         // ComputeTurnRemoval edits the drawing even when apply is false (it removes the vertex and
         // moves the pole), so aborting is what makes this a preview.
-        CableCheckResult o = ComputeTurnRemoval(db, tr, s, poleId, false);
+        CableCheckResult result = ComputeTurnRemoval(db, tr, s, poleId, false);
         tr.Abort();
-        return o;
+        return result;
     }
 
     internal static string ApplyTurnRemoval(Database db, ProjectSettings s, ObjectId poleId)
     {
         string poleNumber;
-        CableCheckResult o;
+        CableCheckResult result;
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
             poleNumber = Drawing.ReadPole(tr, poleId)?.Number ?? StringTable.GetString30();
             // The preview and the apply each recompute from the current drawing in their own
             // transaction; nothing is carried over from the preview.
-            o = ComputeTurnRemoval(db, tr, s, poleId, true);
+            result = ComputeTurnRemoval(db, tr, s, poleId, true);
             // Some refusals come after the vertex was removed and the pole moved, so the
             // transaction must be aborted rather than committed here.
-            if (o.Refusal != null)
+            if (result.Refusal != null)
             {
                 tr.Abort();
-                return o.Refusal;
+                return result.Refusal;
             }
             tr.Commit();
         }
         // Runs only after the commit, so the sync sees the shortened route and the moved pole.
         Topology.SyncAll(db, s, DelegateCache.Instance.AcceptAnyName, Report, App.Message);
         List<string> msg = new List<string>();
-        msg.Add(StringTable.TurnPolePrefix() + poleNumber + StringTable.TurnRemovedShift() + App.Num(o.ShiftM, StringTable.ShiftFormat()) + StringTable.MetersSuffix());
+        msg.Add(StringTable.TurnPolePrefix() + poleNumber + StringTable.TurnRemovedShift() + App.Num(result.ShiftM, StringTable.ShiftFormat()) + StringTable.MetersSuffix());
         List<string> parts = msg;
-        parts.AddRange(o.Changes);
-        if (o.Warnings.Count > 0)
+        parts.AddRange(result.Changes);
+        if (result.Warnings.Count > 0)
         {
-            parts.Add(StringTable.WarningsPrefix() + string.Join(StringTable.GetString53(), o.Warnings));
+            parts.Add(StringTable.WarningsPrefix() + string.Join(StringTable.GetString53(), result.Warnings));
         }
         parts.Add(StringTable.RouteSyncedNote());
         return string.Join(StringTable.GetString63(), parts);
@@ -264,19 +264,19 @@ public partial class Commands
 
     private static CableCheckResult ComputeTurnRemoval(Database db, Transaction tr, ProjectSettings s, ObjectId poleId, bool apply)
     {
-        CableCheckResult o = new CableCheckResult();
+        CableCheckResult result = new CableCheckResult();
         double mpu = s.MetersPerUnit ?? 1.0;
         PoleRecord pole = Drawing.ReadPole(tr, poleId);
         if (pole == null)
         {
-            o.Refusal = StringTable.PoleNotRead();
-            return o;
+            result.Refusal = StringTable.PoleNotRead();
+            return result;
         }
         ObjectId routeId = FindRouteForPole(db, tr, pole, s);
         if (routeId.IsNull)
         {
-            o.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.NotOnRouteSuffix();
-            return o;
+            result.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.NotOnRouteSuffix();
+            return result;
         }
         List<Pt> verts = Drawing.VerticesM((Polyline)tr.GetObject(routeId, OpenMode.ForRead), mpu);
         Pt p = new Pt(pole.Position.X * mpu, pole.Position.Y * mpu);
@@ -285,39 +285,39 @@ public partial class Commands
         int vi = RouteEditPlanner.NearestVertex(verts, p, 0.2);
         if (vi < 0)
         {
-            o.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.NotOnVertexSuffix();
-            return o;
+            result.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.NotOnVertexSuffix();
+            return result;
         }
         // A turn can only be removed between two neighbours; the first and last vertices are route
         // ends.
         if (vi == 0 || vi == verts.Count - 1)
         {
-            o.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.RouteEndSuffix();
-            return o;
+            result.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.RouteEndSuffix();
+            return result;
         }
         RouteInfo ri = Drawing.ReadRoute(tr, routeId, s);
         // When the route has a source, the span from vertex 0 to 1 is the source span, so vertex 1
         // is kept.
         if (vi == 1 && ri != null && !ri.SourceId.IsNull)
         {
-            o.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.SourceSpanSuffix();
-            return o;
+            result.Refusal = StringTable.PolePrefix() + pole.Number + StringTable.SourceSpanSuffix();
+            return result;
         }
         foreach (ObjectId rid in Drawing.AllRoutes(db, tr))
         {
             // A pole where another route starts is a branch point and must stay where it is.
             if (rid != routeId && Drawing.StartPoleOf(tr, (Polyline)tr.GetObject(rid, OpenMode.ForRead)) == poleId)
             {
-                o.Refusal = StringTable.BranchPolePrefix() + pole.Number + StringTable.BranchStartSuffix();
-                return o;
+                result.Refusal = StringTable.BranchPolePrefix() + pole.Number + StringTable.BranchStartSuffix();
+                return result;
             }
         }
         Pt a = verts[vi - 1];
         Pt after = verts[vi + 1];
-        o.AngleDeg = RoutePlacer.TurnAngleDeg(a, verts[vi], after);
+        result.AngleDeg = RoutePlacer.TurnAngleDeg(a, verts[vi], after);
         (int, double, double) segHit = default;
         Pt pt = RouteEditPlanner.Project(new List<Pt> { a, after }, verts[vi], out segHit);
-        o.ShiftM = pt.DistanceTo(verts[vi]);
+        result.ShiftM = pt.DistanceTo(verts[vi]);
         string oldMark = pole.Mark;
         // The turn support is swapped for the plain kind with the same circuits and post code.
         // When there is none, or the mark is unknown, the old mark stays and a warning is added.
@@ -326,7 +326,7 @@ public partial class Commands
             SupportInfo plain = App.Reference.FindSupport(StringTable.PlainSupportKind(), sup.Circuits, sup.PostCode);
             if (plain == null)
             {
-                o.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.NoPlainSupportMid() + pole.Mark + StringTable.NoPlainSupportSuffix());
+                result.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.NoPlainSupportMid() + pole.Mark + StringTable.NoPlainSupportSuffix());
             }
             else
             {
@@ -335,7 +335,7 @@ public partial class Commands
         }
         else
         {
-            o.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.UnknownMarkMid() + pole.Mark + StringTable.UnknownMarkSuffix());
+            result.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.UnknownMarkMid() + pole.Mark + StringTable.UnknownMarkSuffix());
         }
         bool lockWas = pole.Locks.Remove(StringTable.TurnLockName());
         Polyline pl = (Polyline)tr.GetObject(routeId, OpenMode.ForWrite);
@@ -353,52 +353,52 @@ public partial class Commands
         Topology.RouteState ro = (from x in Topology.AnalyzeAll(db, tr, s) where x.RouteId == routeId select x).FirstOrDefault();
         if (ro == null)
         {
-            o.Refusal = StringTable.RouteNotAnalyzed();
-            return o;
+            result.Refusal = StringTable.RouteNotAnalyzed();
+            return result;
         }
         if (ro.Plan.Rejection != null)
         {
-            o.Refusal = StringTable.TurnPolePrefix() + pole.Number + StringTable.RejectedMid() + ro.Plan.Rejection;
-            return o;
+            result.Refusal = StringTable.TurnPolePrefix() + pole.Number + StringTable.RejectedMid() + ro.Plan.Rejection;
+            return result;
         }
         if (oldMark != pole.Mark)
         {
-            o.Changes.Add(StringTable.PolePrefix() + pole.Number + StringTable.MarkChangeMid() + oldMark + StringTable.MarkChangeArrow() + pole.Mark + StringTable.MarkChangeSuffix() + (lockWas ? StringTable.LockRemovedNote() : StringTable.GetString203()));
+            result.Changes.Add(StringTable.PolePrefix() + pole.Number + StringTable.MarkChangeMid() + oldMark + StringTable.MarkChangeArrow() + pole.Mark + StringTable.MarkChangeSuffix() + (lockWas ? StringTable.LockRemovedNote() : StringTable.GetString203()));
         }
         else if (lockWas)
         {
-            o.Changes.Add(StringTable.PolePrefix() + pole.Number + StringTable.LockRemovedSuffix());
+            result.Changes.Add(StringTable.PolePrefix() + pole.Number + StringTable.LockRemovedSuffix());
         }
-        o.Changes.AddRange(ro.Plan.TypeChanges);
-        o.Warnings.AddRange(ro.Plan.Warnings);
+        result.Changes.AddRange(ro.Plan.TypeChanges);
+        result.Warnings.AddRange(ro.Plan.Warnings);
         if (pole.PlaceLocked)
         {
-            o.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.PlaceLockedSuffix());
+            result.Warnings.Add(StringTable.PolePrefix() + pole.Number + StringTable.PlaceLockedSuffix());
         }
         if (apply)
         {
             Topology.Apply(db, tr, s, ro);
         }
         List<string> res = new List<string>();
-        res.Add(StringTable.PolePrefix() + pole.Number + StringTable.Text710() + oldMark + StringTable.TurnAngleMid() + App.Num(o.AngleDeg, StringTable.AngleFormat()) + StringTable.TurnAngleSuffix());
-        res.Add(StringTable.ShiftPrefix() + App.Num(o.ShiftM, StringTable.ShiftFormat()) + StringTable.ShiftSuffix());
+        res.Add(StringTable.PolePrefix() + pole.Number + StringTable.Text710() + oldMark + StringTable.TurnAngleMid() + App.Num(result.AngleDeg, StringTable.AngleFormat()) + StringTable.TurnAngleSuffix());
+        res.Add(StringTable.ShiftPrefix() + App.Num(result.ShiftM, StringTable.ShiftFormat()) + StringTable.ShiftSuffix());
         List<string> text = res;
-        if (o.Changes.Count > 0)
+        if (result.Changes.Count > 0)
         {
             text.Add(StringTable.GetString30());
             text.Add(StringTable.ChangesHeader());
-            text.AddRange(o.Changes.Select(DelegateCache.Instance.PrefixName));
+            text.AddRange(result.Changes.Select(DelegateCache.Instance.PrefixName));
         }
-        if (o.Warnings.Count > 0)
+        if (result.Warnings.Count > 0)
         {
             text.Add(StringTable.GetString30());
             text.Add(StringTable.WarningsHeader());
-            text.AddRange(o.Warnings.Select(DelegateCache.Instance.PrefixLabel));
+            text.AddRange(result.Warnings.Select(DelegateCache.Instance.PrefixLabel));
         }
         text.Add(StringTable.GetString30());
         text.Add(StringTable.ApplyQuestion());
-        o.Question = string.Join(StringTable.GetString63(), text);
-        return o;
+        result.Question = string.Join(StringTable.GetString63(), text);
+        return result;
     }
 
     /// <summary>
