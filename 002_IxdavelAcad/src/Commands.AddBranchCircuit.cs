@@ -124,11 +124,11 @@ public partial class Commands {
       //A station in the middle of the section gets an ordinary support of the style the section already carries.
       var (sec, exit) = Drawing.SupportClass(Drawing.ReadRoute(tr, start, s));
       var span = App.Reference.FindSupport("Ord.", sec, exit) ?? throw new InvalidOperationException("В условных обозначениях нет подходящей опоры Ord.");
-      foreach (var d in plan.ExtraStations)
+      foreach (var station in plan.ExtraStations)
       {
         // Stations are in meters and the polyline is in drawing units. With 0.5 m per unit, a
         // station at 120 m sits 240 units along the route.
-        var point = model.GetPointAtDist(d / perUnit);
+        var point = model.GetPointAtDist(station / perUnit);
         var tangent = model.GetFirstDerivative(point);
         // The pole's rotation is the route's tangent angle at that point, in radians.
         AddPole(db, tr, s, span.Mark, point, start, Math.Atan2(tangent.Y, tangent.X));
