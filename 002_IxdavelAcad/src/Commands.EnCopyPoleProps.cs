@@ -83,10 +83,10 @@ public partial class Commands
         using (var tr = db.TransactionManager.StartTransaction())
         {
             var marker = (Polyline)tr.GetObject(net0Id, OpenMode.ForWrite);
-            var vk = marker.GetPoint2dAt(1);
+            var vertex = marker.GetPoint2dAt(1);
             // Moving vertex 1 by 6 units must change the NET_0 report, as checked below.
-            marker.SetPointAt(1, new Point2d(vk.X + 6, vk.Y));
-            moveNote = $"маркер NET_0 сдвинут в полку {App.Coord(vk.X)};{App.Coord(vk.Y)} → {App.Coord(vk.X + 6)};{App.Coord(vk.Y)}.";
+            marker.SetPointAt(1, new Point2d(vertex.X + 6, vertex.Y));
+            moveNote = $"маркер NET_0 сдвинут в полку {App.Coord(vertex.X)};{App.Coord(vertex.Y)} → {App.Coord(vertex.X + 6)};{App.Coord(vertex.Y)}.";
             tr.Commit();
         }
         SyncProject(db, s);
