@@ -19,9 +19,9 @@ public static partial class CableLayout
         /// occurrence of each message text and skip exact duplicates, so an input computed both
         /// normally and post-emergency can add the same check only once per context string.
         /// </summary>
-        internal (double, List<string>, List<string>, List<string>) CollectCheckLines(FeederData d)
+        internal (double, List<string>, List<string>, List<string>) CollectCheckLines(FeederData feeder)
         {
-            line.Feeder = d;
+            line.Feeder = feeder;
             double iSc = 0d;
             var warns = new List<string>();
             var issues = new List<string>();
@@ -81,24 +81,24 @@ public static partial class CableLayout
             return (iSc, warns, issues, advices);
         }
 
-        internal bool HasTaggedNode(CalcInput d)
+        internal bool HasTaggedNode(CalcInput input)
         {
-            return d.Nodes.Any(CachedNodeTagPredicate ??= IsTagged);
+            return input.Nodes.Any(CachedNodeTagPredicate ??= IsTagged);
         }
 
-        internal bool IsTagged(CalcNode d)
+        internal bool IsTagged(CalcNode calcNode)
         {
-            return d.Tag == tag;
+            return calcNode.Tag == tag;
         }
 
-        internal bool IsTaggedNode(CalcNode d)
+        internal bool IsTaggedNode(CalcNode calcNode)
         {
-            return d.Tag == tag;
+            return calcNode.Tag == tag;
         }
 
-        internal bool PassesFilter(BreakerInfo d)
+        internal bool PassesFilter(BreakerInfo breaker)
         {
-            return only == null || only(d);
+            return only == null || only(breaker);
         }
     }
 
@@ -106,16 +106,16 @@ public static partial class CableLayout
     {
         public CalcNode node;
 
-        internal bool MatchesSegmentTo(SegmentResult d)
+        internal bool MatchesSegmentTo(SegmentResult segment)
         {
-            return d.ToId == node.Id;
+            return segment.ToId == node.Id;
         }
 
-        internal bool IsParentOf(CalcNode d)
+        internal bool IsParentOf(CalcNode calcNode)
         {
             // Same rule as ParentLinkContext.IsParentOf; the two must stay in step, or the parent
             // test differs between the two call paths.
-            return d.Id == node.ParentId && (d.ParentId == null || d.Tag.StartsWith(StringTable.CSp(), StringComparison.Ordinal));
+            return calcNode.Id == node.ParentId && (calcNode.ParentId == null || calcNode.Tag.StartsWith(StringTable.CSp(), StringComparison.Ordinal));
         }
     }
 
@@ -125,11 +125,11 @@ public static partial class CableLayout
         public CalcContext Owner;
         public Func<double, bool> CachedPredicate;
 
-        internal bool AtLeastCurrent(double d)
+        internal bool AtLeastCurrent(double ratingA)
         {
             // The 1e-9 tolerance lets a current equal to the bound pass despite floating-point
             // rounding.
-            return d >= current - 1e-09;
+            return ratingA >= current - 1e-09;
         }
     }
 
@@ -138,11 +138,11 @@ public static partial class CableLayout
         public BreakerInfo series;
         public CurrentBound Bound;
 
-        internal bool WithinLimits(double d)
+        internal bool WithinLimits(double ratingA)
         {
-            // Accepts d up to InMaxA. InMinA of zero or less means no lower limit, otherwise d
+            // Accepts ratingA up to InMaxA. InMinA of zero or less means no lower limit, otherwise ratingA
             // must also reach InMinA. Both ends allow 1e-9 slack.
-            return d <= series.InMaxA + 1e-09 && (series.InMinA <= 0d || d >= series.InMinA - 1e-09);
+            return ratingA <= series.InMaxA + 1e-09 && (series.InMinA <= 0d || ratingA >= series.InMinA - 1e-09);
         }
 
         /// <summary>
@@ -181,26 +181,26 @@ public static partial class CableLayout
         public Func<CalcNode, bool> CachedNodeTagPredicate;
         public Func<string, bool> CachedNamePredicate;
 
-        internal bool HasTaggedNode(CalcInput d)
+        internal bool HasTaggedNode(CalcInput input)
         {
-            return d.Nodes.Any(CachedNodePredicate ??= IsTagged);
+            return input.Nodes.Any(CachedNodePredicate ??= IsTagged);
         }
 
-        internal bool IsTagged(CalcNode d)
+        internal bool IsTagged(CalcNode calcNode)
         {
-            return d.Tag == tag;
+            return calcNode.Tag == tag;
         }
 
-        internal bool IsTaggedNode(CalcNode d)
+        internal bool IsTaggedNode(CalcNode calcNode)
         {
-            return d.Tag == tag;
+            return calcNode.Tag == tag;
         }
 
-        internal bool IsLineCheckName(string d)
+        internal bool IsLineCheckName(string checkName)
         {
             // Matches names that begin with the line name followed by the vH separator and also
             // contain the DVz marker anywhere.
-            return d.StartsWith(line.Name + StringTable.vH(), StringComparison.Ordinal) && d.Contains(StringTable.DVz());
+            return checkName.StartsWith(line.Name + StringTable.vH(), StringComparison.Ordinal) && checkName.Contains(StringTable.DVz());
         }
     }
 
@@ -208,14 +208,14 @@ public static partial class CableLayout
     {
         public CalcNode node;
 
-        internal bool MatchesSegmentTo(SegmentResult d)
+        internal bool MatchesSegmentTo(SegmentResult segment)
         {
-            return d.ToId == node.Id;
+            return segment.ToId == node.Id;
         }
 
-        internal bool IsParentOf(CalcNode d)
+        internal bool IsParentOf(CalcNode calcNode)
         {
-            return d.Id == node.ParentId && (d.ParentId == null || d.Tag.StartsWith(StringTable.CSp(), StringComparison.Ordinal));
+            return calcNode.Id == node.ParentId && (calcNode.ParentId == null || calcNode.Tag.StartsWith(StringTable.CSp(), StringComparison.Ordinal));
         }
     }
 
@@ -225,20 +225,20 @@ public static partial class CableLayout
         public double Margin;
         public PipeCatalog Catalog;
 
-        internal string RunKey(PipeRun d)
+        internal string RunKey(PipeRun pipeRun)
         {
             // Runs that format to the same span key are grouped into one pipe place, so Margin
             // decides which nearby runs merge.
-            return FormatPipeRunSpan(Transaction, d, Margin);
+            return FormatPipeRunSpan(Transaction, pipeRun, Margin);
         }
 
-        internal PipePlace BuildPlace(IGrouping<string, PipeRun> d)
+        internal PipePlace BuildPlace(IGrouping<string, PipeRun> group)
         {
             var place = new PipePlace
             {
-                Runs = d.ToList(),
-                Cables = d.Sum(new Func<PipeRun, int>(DelegateCache.Instance.RunCount2)),
-                Reserve = d.Max(new Func<PipeRun, int>(DelegateCache.Instance.RunReserve2))
+                Runs = group.ToList(),
+                Cables = group.Sum(new Func<PipeRun, int>(DelegateCache.Instance.RunCount2)),
+                Reserve = group.Max(new Func<PipeRun, int>(DelegateCache.Instance.RunReserve2))
             };
             // With no catalog the needed reserve is 0, so no place can fall short of it.
             place.Need = Catalog?.ReserveFor(place.Cables) ?? 0;
@@ -251,10 +251,10 @@ public static partial class CableLayout
         public KlLineRecord line;
         public Func<PipeRun, bool> CachedPredicate;
 
-        internal bool IsOnLine(PipeRun d)
+        internal bool IsOnLine(PipeRun pipeRun)
         {
             // Compares by reference, so a copy of the same line record would not match.
-            return ReferenceEquals(d.Line, line);
+            return ReferenceEquals(pipeRun.Line, line);
         }
     }
 
@@ -275,9 +275,9 @@ public static partial class CableLayout
     {
         public PipeRun run;
 
-        internal bool MatchesTransport((string, string, double) t)
+        internal bool MatchesTransport((string, string, double) entry)
         {
-            return t.Item1 == run.Transport;
+            return entry.Item1 == run.Transport;
         }
     }
 
@@ -285,9 +285,9 @@ public static partial class CableLayout
     {
         public (string, double, string) hit;
 
-        internal bool MatchesHitKey((string, string, double) t)
+        internal bool MatchesHitKey((string, string, double) entry)
         {
-            return t.Item1 == hit.Item1;
+            return entry.Item1 == hit.Item1;
         }
     }
 
@@ -295,9 +295,9 @@ public static partial class CableLayout
     {
         public ObjectId lineId;
 
-        internal bool HasProfileLength(PipeRun d)
+        internal bool HasProfileLength(PipeRun pipeRun)
         {
-            return d.Line.Id == lineId && d.ProfileLengthM.HasValue;
+            return pipeRun.Line.Id == lineId && pipeRun.ProfileLengthM.HasValue;
         }
     }
 
@@ -328,18 +328,18 @@ public static partial class CableLayout
             return c.Item1 == line.Id;
         }
 
-        internal RoutePoint PointAt(double d)
+        internal RoutePoint PointAt(double distance)
         {
-            // d is a distance along the line; Scale converts it into the units of the layout
+            // distance is a distance along the line; Scale converts it into the units of the layout
             // points before sampling.
-            return RouteGeometry.PointAt(Layout.Points, d * Scale);
+            return RouteGeometry.PointAt(Layout.Points, distance * Scale);
         }
 
-        internal bool IsFreeSlot(double d)
+        internal bool IsFreeSlot(double distance)
         {
             var candidate = new SlotCandidate();
             candidate.Search = this;
-            candidate.Distance = d;
+            candidate.Distance = distance;
             // Checked before computing the point, so blocked distances never reach the geometry
             // lookup.
             if (candidate.Distance < 1d || candidate.Distance > Layout.LengthM - 1d || BlockedSpans.Any(candidate.IsInsideSpan))
@@ -357,19 +357,19 @@ public static partial class CableLayout
         public RoutePoint Point;
         public LineJointContext Search;
 
-        internal bool IsInsideSpan((double, double) z)
+        internal bool IsInsideSpan((double, double) span)
         {
             // Strict comparisons leave the span ends usable, so a joint may sit exactly shift
             // metres from a crossing.
-            return Distance > z.Item1 && Distance < z.Item2;
+            return Distance > span.Item1 && Distance < span.Item2;
         }
 
-        internal bool IsClearOfPlaced((ObjectId, RoutePoint) o)
+        internal bool IsClearOfPlaced((ObjectId, RoutePoint) placedJoint)
         {
             // Joints on the same line are ignored here; only joints of other lines must keep the
             // distance. The 1e-6 slack lets a point exactly shift away pass.
-            return o.Item1 == Search.line.Id
-                || Math.Sqrt((o.Item2.X - Point.X) * (o.Item2.X - Point.X) + (o.Item2.Y - Point.Y) * (o.Item2.Y - Point.Y)) >= Search.Shift.shift - 1e-06;
+            return placedJoint.Item1 == Search.line.Id
+                || Math.Sqrt((placedJoint.Item2.X - Point.X) * (placedJoint.Item2.X - Point.X) + (placedJoint.Item2.Y - Point.Y) * (placedJoint.Item2.Y - Point.Y)) >= Search.Shift.shift - 1e-06;
         }
     }
 
@@ -377,9 +377,9 @@ public static partial class CableLayout
     {
         public PipeRun Run3;
 
-        internal bool ContainsRun(ClosedGroup d)
+        internal bool ContainsRun(ClosedGroup group)
         {
-            return d.Has(Run3);
+            return group.Has(Run3);
         }
     }
 
@@ -387,14 +387,14 @@ public static partial class CableLayout
     {
         public string key;
 
-        internal bool MatchesPipeKey(PipeRun d)
+        internal bool MatchesPipeKey(PipeRun pipeRun)
         {
-            return d.Choice.Pipe?.Key == key;
+            return pipeRun.Choice.Pipe?.Key == key;
         }
 
-        internal bool MatchesKeyEntry((string, int, double, string) r)
+        internal bool MatchesKeyEntry((string, int, double, string) entry)
         {
-            return r.Item1 == key;
+            return entry.Item1 == key;
         }
     }
 
@@ -402,11 +402,11 @@ public static partial class CableLayout
     {
         public List<string> head;
 
-        internal bool IsBodyIndex(int d)
+        internal bool IsBodyIndex(int index)
         {
             // Drops header positions 1, 2 and the last index; position 0 and the rest count as
             // body.
-            return d != 1 && d != 2 && d != head.Count - 1;
+            return index != 1 && index != 2 && index != head.Count - 1;
         }
     }
 
@@ -440,16 +440,16 @@ public static partial class CableLayout
             res.Add((key.mark, key.diameter, length));
         }
 
-        internal bool IsOnLine(PipeRun d)
+        internal bool IsOnLine(PipeRun pipeRun)
         {
-            return d.Line.Id == line.Id;
+            return pipeRun.Line.Id == line.Id;
         }
 
-        internal double OverlapLength(LinePiece d)
+        internal double OverlapLength(LinePiece piece)
         {
             // Overlap of [fromM, ToM2] with the piece, clamped at 0, e.g. 10..30 against a piece
             // at 25..50 gives 5.
-            return Math.Max(0d, Math.Min(ToM2, d.ToM) - Math.Max(fromM, d.FromM));
+            return Math.Max(0d, Math.Min(ToM2, piece.ToM) - Math.Max(fromM, piece.FromM));
         }
     }
 
@@ -458,9 +458,9 @@ public static partial class CableLayout
         public string mark;
         public string diameter;
 
-        internal bool MatchesMarkDiameter((string, string, double) x)
+        internal bool MatchesMarkDiameter((string, string, double) entry)
         {
-            return x.Item1 == mark && x.Item2 == diameter;
+            return entry.Item1 == mark && entry.Item2 == diameter;
         }
     }
 
@@ -469,9 +469,9 @@ public static partial class CableLayout
         public double ToM3;
         public double fromM;
 
-        internal double OverlapLength(LinePiece d)
+        internal double OverlapLength(LinePiece piece)
         {
-            return Math.Max(0d, Math.Min(ToM3, d.ToM) - Math.Max(fromM, d.FromM));
+            return Math.Max(0d, Math.Min(ToM3, piece.ToM) - Math.Max(fromM, piece.FromM));
         }
     }
 
@@ -479,25 +479,25 @@ public static partial class CableLayout
     {
         public Dictionary<string, string> legend;
 
-        internal string LegendName(string d)
+        internal string LegendName(string original)
         {
             // These two names are kept as they are and get no numbered legend entry.
-            if (d == StringTable.CTT() || d == StringTable.Text878())
+            if (original == StringTable.CTT() || original == StringTable.Text878())
             {
-                return d;
+                return original;
             }
-            if (!legend.TryGetValue(d, out string name))
+            if (!legend.TryGetValue(original, out string name))
             {
                 // Numbers follow first appearance: the first new name gets suffix 1, the next 2,
                 // and a repeated name keeps its number.
-                legend[d] = name = StringTable.wW() + (legend.Count + 1).ToString(App.Ru);
+                legend[original] = name = StringTable.wW() + (legend.Count + 1).ToString(App.Ru);
             }
             return name;
         }
 
-        internal string LegendNameOfEntry((string, string, double) p)
+        internal string LegendNameOfEntry((string, string, double) entry)
         {
-            return LegendName(p.Item1);
+            return LegendName(entry.Item1);
         }
     }
 
@@ -505,9 +505,9 @@ public static partial class CableLayout
     {
         public KlPlan plan;
 
-        internal bool HasExtraProfile(KlLineRecord d)
+        internal bool HasExtraProfile(KlLineRecord lineRecord)
         {
-            return !PoleLayout.IsLine(d) && ProfileExtraM(plan, d.Id) > 0.005;
+            return !PoleLayout.IsLine(lineRecord) && ProfileExtraM(plan, lineRecord.Id) > 0.005;
         }
     }
 
@@ -516,10 +516,10 @@ public static partial class CableLayout
         public KlPlan plan;
         public Func<TrenchSegment, int> CachedSectionPredicate;
 
-        internal int SectionOrder(TrenchSegment d)
+        internal int SectionOrder(TrenchSegment segment)
         {
             var match = new SectionMatch();
-            match.Segment = d;
+            match.Segment = segment;
             // Sorts segments that lie in their section's own trench first (0), all others after
             // (1), including segments whose section name is not found.
             return plan.Sections.FirstOrDefault(match.MatchesSectionName)?.TrenchId == match.Segment.TrenchId ? 0 : 1;
@@ -530,9 +530,9 @@ public static partial class CableLayout
     {
         public TrenchSegment Segment;
 
-        internal bool MatchesSectionName(TkSection d)
+        internal bool MatchesSectionName(TkSection section)
         {
-            return d.Name == Segment.Section;
+            return section.Name == Segment.Section;
         }
     }
 
@@ -568,54 +568,54 @@ public static partial class CableLayout
             });
         }
 
-        internal bool IsUndoubled((ObjectId, ObjectId) u)
+        internal bool IsUndoubled((ObjectId, ObjectId) pair)
         {
-            return !plan.Doubled.Contains(u);
+            return !plan.Doubled.Contains(pair);
         }
 
-        internal int LineIndex(KlLineRecord d)
+        internal int LineIndex(KlLineRecord lineRecord)
         {
-            return GetLineSlot(plan, d);
+            return GetLineSlot(plan, lineRecord);
         }
 
-        internal bool HasFreeReserve(KlLineRecord d)
+        internal bool HasFreeReserve(KlLineRecord lineRecord)
         {
-            if (d.CategoryI)
+            if (lineRecord.CategoryI)
             {
-                return d.ReserveId.IsNull || plan.Line(d.ReserveId) == null;
+                return lineRecord.ReserveId.IsNull || plan.Line(lineRecord.ReserveId) == null;
             }
             return false;
         }
 
-        internal bool HasBesideOnPlan(KlLineRecord d)
+        internal bool HasBesideOnPlan(KlLineRecord lineRecord)
         {
-            return d.Beside.Any(OnPlanPredicate ??= IsOnPlan);
+            return lineRecord.Beside.Any(OnPlanPredicate ??= IsOnPlan);
         }
 
-        internal bool IsOnPlan(ObjectId d)
+        internal bool IsOnPlan(ObjectId id)
         {
-            return plan.Line(d) != null;
+            return plan.Line(id) != null;
         }
 
-        internal bool ReserveShortfall(ClosedGroup d)
+        internal bool ReserveShortfall(ClosedGroup group)
         {
             // Groups without runs are skipped; the rest need at least the catalog reserve for
             // their cable count.
-            return d.Runs.Count > 0 && d.Data.Reserve < pcat.ReserveFor(d.Cables);
+            return group.Runs.Count > 0 && group.Data.Reserve < pcat.ReserveFor(group.Cables);
         }
 
-        internal bool IsLoneVru(VruRecord d)
+        internal bool IsLoneVru(VruRecord vru)
         {
             var filter = new VruEndFilter();
-            filter.Vru = d;
+            filter.Vru = vru;
             // A VRU with no pole and no entry ground is reported only if some line ends at it.
             return filter.Vru.PoleId.IsNull && filter.Vru.EntryGround.Length == 0 && plan.Lines.Any(filter.EndsAtVru);
         }
 
-        internal bool HasGroundedVruLine(VruRecord d)
+        internal bool HasGroundedVruLine(VruRecord vru)
         {
             var match = new VruEndMatch();
-            match.Vru = d;
+            match.Vru = vru;
             return DistributionBoard.HasEntryGround(match.Vru) && plan.Lines.Any(match.EndsAtVruAgain);
         }
     }
@@ -624,9 +624,9 @@ public static partial class CableLayout
     {
         public (ObjectId, ObjectId) Pair;
 
-        internal bool MatchesSecondId(TrenchRecord d)
+        internal bool MatchesSecondId(TrenchRecord trench)
         {
-            return d.Id == Pair.Item2;
+            return trench.Id == Pair.Item2;
         }
     }
 
@@ -637,32 +637,32 @@ public static partial class CableLayout
         public CheckContext Owner;
         public Func<TrenchRecord, bool> CachedTrenchPredicate;
 
-        internal bool HasBothLines(TrenchRecord d)
+        internal bool HasBothLines(TrenchRecord trench)
         {
-            return d.Members.Contains(line.Id) && d.Members.Contains(pair.Id);
+            return trench.Members.Contains(line.Id) && trench.Members.Contains(pair.Id);
         }
 
-        internal bool HasBothLinesAgain(TrenchRecord d)
+        internal bool HasBothLinesAgain(TrenchRecord trench)
         {
-            return d.Members.Contains(line.Id) && d.Members.Contains(pair.Id);
+            return trench.Members.Contains(line.Id) && trench.Members.Contains(pair.Id);
         }
 
-        internal bool SharesTrenchWith(LinePiece d, KlLineRecord other)
+        internal bool SharesTrenchWith(LinePiece piece, KlLineRecord other)
         {
-            SharedSpan shared = d.Shared;
+            SharedSpan shared = piece.Shared;
             // The piece must share a trench with the other line, and a slot label must exist for
             // the pair in that trench.
             return shared != null && shared.Trench.Members.Contains(other.Id) && BuildSlotLabel(Owner.plan, shared.Trench, line, pair) != null;
         }
 
-        internal bool SharesPair(LinePiece d)
+        internal bool SharesPair(LinePiece piece)
         {
-            return SharesTrenchWith(d, pair);
+            return SharesTrenchWith(piece, pair);
         }
 
-        internal bool SharesLine(LinePiece d)
+        internal bool SharesLine(LinePiece piece)
         {
-            return SharesTrenchWith(d, line);
+            return SharesTrenchWith(piece, line);
         }
     }
 
@@ -677,11 +677,11 @@ public static partial class CableLayout
         public BesideSeenSet Seen;
         public Func<KlLineRecord, bool> CachedPredicate;
 
-        internal bool IsNewBesideLine(KlLineRecord d)
+        internal bool IsNewBesideLine(KlLineRecord lineRecord)
         {
             // HashSet.Add returns false for an id already seen, so each beside line passes once
             // even when both lines list each other.
-            return (Line9.Beside.Contains(d.Id) || d.Beside.Contains(Line9.Id)) && Seen.seenBeside.Add(d.Id);
+            return (Line9.Beside.Contains(lineRecord.Id) || lineRecord.Beside.Contains(Line9.Id)) && Seen.seenBeside.Add(lineRecord.Id);
         }
     }
 
@@ -689,11 +689,11 @@ public static partial class CableLayout
     {
         public JointPlan Joint;
 
-        internal bool ContainsJoint(LinePiece d)
+        internal bool ContainsJoint(LinePiece piece)
         {
             // Both ends are inclusive, so a joint exactly on a piece boundary matches both
             // neighbouring pieces.
-            return Joint.AtM >= d.FromM && Joint.AtM <= d.ToM;
+            return Joint.AtM >= piece.FromM && Joint.AtM <= piece.ToM;
         }
     }
 
@@ -702,13 +702,13 @@ public static partial class CableLayout
         public string TrenchId7;
         public double At;
 
-        internal bool ContainsPoint(TrenchSegment d)
+        internal bool ContainsPoint(TrenchSegment segment)
         {
             // FromM and ToM may come in either order; the range is normalised and widened by
             // SnapMergeM.
-            return d.TrenchId == TrenchId7
-                && At >= Math.Min(d.FromM, d.ToM) - SnapMergeM
-                && At <= Math.Max(d.FromM, d.ToM) + SnapMergeM;
+            return segment.TrenchId == TrenchId7
+                && At >= Math.Min(segment.FromM, segment.ToM) - SnapMergeM
+                && At <= Math.Max(segment.FromM, segment.ToM) + SnapMergeM;
         }
     }
 
@@ -716,9 +716,9 @@ public static partial class CableLayout
     {
         public VruRecord Vru;
 
-        internal bool EndsAtVru(KlLineRecord d)
+        internal bool EndsAtVru(KlLineRecord lineRecord)
         {
-            return d.EndId == Vru.Id;
+            return lineRecord.EndId == Vru.Id;
         }
     }
 
@@ -726,9 +726,9 @@ public static partial class CableLayout
     {
         public VruRecord Vru;
 
-        internal bool EndsAtVruAgain(KlLineRecord d)
+        internal bool EndsAtVruAgain(KlLineRecord lineRecord)
         {
-            return d.EndId == Vru.Id;
+            return lineRecord.EndId == Vru.Id;
         }
     }
 
@@ -736,9 +736,9 @@ public static partial class CableLayout
     {
         public double mid;
 
-        internal bool ContainsMidpoint(LinePiece d)
+        internal bool ContainsMidpoint(LinePiece piece)
         {
-            return d.FromM <= mid && mid <= d.ToM;
+            return piece.FromM <= mid && mid <= piece.ToM;
         }
     }
 
@@ -746,9 +746,9 @@ public static partial class CableLayout
     {
         public HashSet<ObjectId> ids;
 
-        internal bool HasIdInPair((KlLineRecord, KlLineRecord, double, double, double) h)
+        internal bool HasIdInPair((KlLineRecord, KlLineRecord, double, double, double) pair)
         {
-            return ids.Contains(h.Item1.Id);
+            return ids.Contains(pair.Item1.Id);
         }
     }
 
@@ -757,9 +757,9 @@ public static partial class CableLayout
         public KlLineRecord Line6;
         public Func<(KlLineRecord, KlLineRecord, double, double, double), bool> CachedPairPredicate;
 
-        internal bool PairTouchesLine((KlLineRecord, KlLineRecord, double, double, double) h)
+        internal bool PairTouchesLine((KlLineRecord, KlLineRecord, double, double, double) pair)
         {
-            return h.Item1.Id == Line6.Id || h.Item2.Id == Line6.Id;
+            return pair.Item1.Id == Line6.Id || pair.Item2.Id == Line6.Id;
         }
     }
 
@@ -769,19 +769,19 @@ public static partial class CableLayout
         public CheckContext Owner;
         public Func<EnLineCalc, bool> CachedLinePredicate;
 
-        internal bool HasCalcLine(EnNetCalc d)
+        internal bool HasCalcLine(EnNetCalc calc)
         {
-            return d.Lines.Any(CachedLinePredicate ??= IsSameLine);
+            return calc.Lines.Any(CachedLinePredicate ??= IsSameLine);
         }
 
-        internal bool IsSameLine(EnLineCalc d)
+        internal bool IsSameLine(EnLineCalc calc)
         {
-            return d.Line.Id == line.Id;
+            return calc.Line.Id == line.Id;
         }
 
-        internal bool IsSameLineAgain(EnLineCalc d)
+        internal bool IsSameLineAgain(EnLineCalc calc)
         {
-            return d.Line.Id == line.Id;
+            return calc.Line.Id == line.Id;
         }
     }
 
@@ -790,12 +790,12 @@ public static partial class CableLayout
         public CableMark CableMark;
         public LineCalcFilter Owner;
 
-        internal bool IsMissingJoint((string, string) d)
+        internal bool IsMissingJoint((string, string) joint)
         {
             // A joint of kind bhr is required only when the line rises a pole (PoleRiseM above 0);
             // other kinds are always checked against the reference.
-            return (d.Item2 != StringTable.bhr() || Owner.line.PoleRiseM > 0d)
-                && Owner.Owner.Reference3.JointFor(CableMark, Owner.line.Cores, Owner.line.Section, d.Item1, d.Item2, Owner.Owner.Settings.JointMaker) is null;
+            return (joint.Item2 != StringTable.bhr() || Owner.line.PoleRiseM > 0d)
+                && Owner.Owner.Reference3.JointFor(CableMark, Owner.line.Cores, Owner.line.Section, joint.Item1, joint.Item2, Owner.Owner.Settings.JointMaker) is null;
         }
     }
 
@@ -803,10 +803,10 @@ public static partial class CableLayout
     {
         public List<KlLineRecord> list;
 
-        internal bool HasListedReserve(KlLineRecord d)
+        internal bool HasListedReserve(KlLineRecord lineRecord)
         {
             var match = new ReserveIdMatch();
-            match.Line7 = d;
+            match.Line7 = lineRecord;
             return !match.Line7.ReserveId.IsNull && list.Any(match.IsReserveLine);
         }
     }
@@ -815,9 +815,9 @@ public static partial class CableLayout
     {
         public KlLineRecord Line7;
 
-        internal bool IsReserveLine(KlLineRecord d)
+        internal bool IsReserveLine(KlLineRecord lineRecord)
         {
-            return d.Id == Line7.ReserveId;
+            return lineRecord.Id == Line7.ReserveId;
         }
     }
 
@@ -827,12 +827,12 @@ public static partial class CableLayout
         public CheckContext Owner;
         public Func<KlLineRecord, bool> CachedLinePredicate;
 
-        internal bool StartsAtGroundedVru(KlLineRecord d)
+        internal bool StartsAtGroundedVru(KlLineRecord lineRecord)
         {
-            bool result = d.StartId == VruId;
+            bool result = lineRecord.StartId == VruId;
             if (result)
             {
-                string from = d.VruFrom;
+                string from = lineRecord.VruFrom;
                 result = from == StringTable.BYh() || from == StringTable.BYI();
             }
             return result;
@@ -844,10 +844,10 @@ public static partial class CableLayout
         public List<KlLineRecord> Inserts;
         public StartVruFilter Owner;
 
-        internal bool HasListedInsert(KlLineRecord d)
+        internal bool HasListedInsert(KlLineRecord lineRecord)
         {
             var match = new InsertReserveMatch();
-            match.Insert = d;
+            match.Insert = lineRecord;
             return !match.Insert.ReserveId.IsNull && Inserts.Any(match.IsInsertReserve);
         }
     }
@@ -856,9 +856,9 @@ public static partial class CableLayout
     {
         public KlLineRecord Insert;
 
-        internal bool IsInsertReserve(KlLineRecord d)
+        internal bool IsInsertReserve(KlLineRecord lineRecord)
         {
-            return d.Id == Insert.ReserveId;
+            return lineRecord.Id == Insert.ReserveId;
         }
     }
 
@@ -867,11 +867,11 @@ public static partial class CableLayout
         public KlLineRecord Line8;
         public InsertFilter Owner;
 
-        internal bool MatchesVruFrom(KlLineRecord d)
+        internal bool MatchesVruFrom(KlLineRecord lineRecord)
         {
             // Compares with VruFrom from its third character on; Substring throws when VruFrom is
             // shorter than 2 characters.
-            return GetLineSlot(Owner.Owner.Owner.plan, d).ToString(Inv) == Line8.VruFrom.Substring(2);
+            return GetLineSlot(Owner.Owner.Owner.plan, lineRecord).ToString(Inv) == Line8.VruFrom.Substring(2);
         }
     }
 
