@@ -50,25 +50,25 @@ namespace Ixdavel.Acad
     /// </summary>
     public static List<ObjectId> Ordered(Database db, Transaction tr, out Dictionary<ObjectId, List<ObjectId>> heads)
     {
-      List<ObjectId> i = Drawing.AllRoutes(db, tr);
+      List<ObjectId> routes = Drawing.AllRoutes(db, tr);
       Dictionary<ObjectId, ObjectId> parent = new Dictionary<ObjectId, ObjectId>();
       heads = new Dictionary<ObjectId, List<ObjectId>>();
-      foreach (ObjectId routeId in i)
+      foreach (ObjectId routeId in routes)
       {
         ObjectId start = Drawing.StartPoleOf(tr, (Polyline) tr.GetObject(routeId, OpenMode.ForRead));
         if (!start.IsNull)
         {
-          PoleRecord poleRecord = Drawing.ReadPole(tr, start);
-          if (poleRecord != null)
+          PoleRecord startPole = Drawing.ReadPole(tr, start);
+          if (startPole != null)
           {
-            List<ObjectId> objectIdList;
-            if (!heads.TryGetValue(start, out objectIdList))
-              heads[start] = objectIdList = new List<ObjectId>();
-            objectIdList.Add(routeId);
+            List<ObjectId> startingRoutes;
+            if (!heads.TryGetValue(start, out startingRoutes))
+              heads[start] = startingRoutes = new List<ObjectId>();
+            startingRoutes.Add(routeId);
             // A route's parent is the route that owns its start pole. Links to itself or to routes
             // outside the list are ignored, so such a route counts as a root with depth 0.
-            if (!poleRecord.RouteId.IsNull && i.Contains(poleRecord.RouteId) && poleRecord.RouteId != routeId)
-              parent[routeId] = poleRecord.RouteId;
+            if (!startPole.RouteId.IsNull && routes.Contains(startPole.RouteId) && startPole.RouteId != routeId)
+              parent[routeId] = startPole.RouteId;
           }
         }
       }
@@ -76,15 +76,15 @@ namespace Ixdavel.Acad
       // and edited before the routes that start on its poles. The seen set stops the walk if
       // parent links form a loop. OrderBy is stable, so routes at the same depth keep the order
       // AllRoutes gave them.
-      return i.OrderBy(h =>
+      return routes.OrderBy(routeId =>
       {
         int depth = 0;
         HashSet<ObjectId> seen = new HashSet<ObjectId>();
-        ObjectId key;
-        while (parent.TryGetValue(h, out key) && seen.Add(h))
+        ObjectId parentId;
+        while (parent.TryGetValue(routeId, out parentId) && seen.Add(routeId))
         {
           ++depth;
-          h = key;
+          routeId = parentId;
         }
         return depth;
       }).ToList();
@@ -92,38 +92,38 @@ namespace Ixdavel.Acad
 
     public static RouteState Analyze(Database db, Transaction tr, ProjectSettings s, ObjectId routeId, Dictionary<ObjectId, List<ObjectId>> heads, List<PoleRecord> allPoles = null, ICollection<ObjectId> allRoutes = null)
     {
-      double num1 = s.MetersPerUnit ?? 1.0;
+      double scale = s.MetersPerUnit ?? 1.0;
       Polyline polyline = (Polyline) tr.GetObject(routeId, OpenMode.ForRead);
       // Routes with arcs or fewer than two vertices give null. AnalyzeAll drops them, and SyncAll
       // skips them.
       if (polyline.HasBulges || polyline.NumberOfVertices < 2)
         return null;
       List<PoleRecord> poles = allPoles ?? Drawing.ReadPoles(db, tr, null);
-      ICollection<ObjectId> objectIds = allRoutes ?? Drawing.AllRoutes(db, tr);
-      Dictionary<string, string> dictionary = NzStore.Read(tr, polyline);
-      RouteState state1 = new RouteState()
+      ICollection<ObjectId> knownRoutes = allRoutes ?? Drawing.AllRoutes(db, tr);
+      Dictionary<string, string> routeData = NzStore.Read(tr, polyline);
+      RouteState state = new RouteState()
       {
         RouteId = routeId,
-        Cur = Drawing.VerticesM(polyline, num1),
-        Old = ParseVerts(dictionary.GetValueOrDefault<string, string>(StringTable.Text11889()), num1),
+        Cur = Drawing.VerticesM(polyline, scale),
+        Old = ParseVerts(routeData.GetValueOrDefault<string, string>(StringTable.Text11889()), scale),
       };
-      double result;
-      if (double.TryParse(dictionary.GetValueOrDefault<string, string>(StringTable.Text4025()), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
-        state1.DimOffset = new double?(result);
+      double dimOffset;
+      if (double.TryParse(routeData.GetValueOrDefault<string, string>(StringTable.Text4025()), NumberStyles.Float, CultureInfo.InvariantCulture, out dimOffset))
+        state.DimOffset = new double?(dimOffset);
       RouteInfo route = Drawing.ReadRoute(tr, routeId, s);
       Core.Placement.RouteLinks routeLinks = new Core.Placement.RouteLinks()
       {
         Section = new int?(route.Section),
-        MaxSpanForSection = h => Drawing.MaxSpanForRoute(route, h, s)?.SpanM,
+        MaxSpanForSection = section => Drawing.MaxSpanForRoute(route, section, s)?.SpanM,
         Circuits = route.Circuits.Count,
         MaxSlackM = new double?(s.SlackMaxM)
       };
-      PoleRecord poleRecord1 = !route.StartPoleId.IsNull ? poles.FirstOrDefault(h => h.Id == route.StartPoleId) : null;
-      if (poleRecord1 != null)
+      PoleRecord startPole = !route.StartPoleId.IsNull ? poles.FirstOrDefault(pole => pole.Id == route.StartPoleId) : null;
+      if (startPole != null)
       {
-        Point3d position = poleRecord1.Position;
-        state1.Start = routeLinks.Start = new Core.Placement.Pt?(new Core.Placement.Pt(position.X * num1, position.Y * num1));
-        routeLinks.StartNumber = poleRecord1.Number;
+        Point3d position = startPole.Position;
+        state.Start = routeLinks.Start = new Core.Placement.Pt?(new Core.Placement.Pt(position.X * scale, position.Y * scale));
+        routeLinks.StartNumber = startPole.Number;
         if (route.SlackStart)
         {
           routeLinks.StartSlack = true;
@@ -136,7 +136,7 @@ namespace Ixdavel.Acad
         if (tpRecord != null)
         {
           Point3d position = tpRecord.Position;
-          state1.Start = routeLinks.Start = new Core.Placement.Pt?(new Core.Placement.Pt(position.X * num1, position.Y * num1));
+          state.Start = routeLinks.Start = new Core.Placement.Pt?(new Core.Placement.Pt(position.X * scale, position.Y * scale));
           routeLinks.StartNumber = tpRecord.Name;
           routeLinks.StartIsSource = true;
           Core.Reference.KtpOutletLimits reference = App.Reference.KtpOutlet;
@@ -147,119 +147,119 @@ namespace Ixdavel.Acad
           }
         }
       }
-      Dictionary<ObjectId, List<ObjectId>> dictionary1 = heads;
-      foreach (PoleRecord poleRecord2 in poles)
+      Dictionary<ObjectId, List<ObjectId>> routeHeads = heads;
+      foreach (PoleRecord candidate in poles)
       {
-        PoleRecord pole = poleRecord2;
+        PoleRecord pole = candidate;
         // The start pole is never put in Poles. It is passed separately through RouteLinks.Start.
-        if (poleRecord1 == null || pole.Id != poleRecord1.Id)
+        if (startPole == null || pole.Id != startPole.Id)
         {
-          bool flag1 = pole.RouteId == routeId;
-          int num2;
+          bool onThisRoute = pole.RouteId == routeId;
+          int freeCode;
           if (!pole.RouteId.IsNull)
           {
-            ObjectId objectId = pole.RouteId;
+            ObjectId poleRouteId = pole.RouteId;
             // A pole counts as free if it has no route, or its route is erased, or its route is
             // not among the known routes.
-            num2 = !objectId.IsErased ? (!objectIds.Contains(pole.RouteId) ? 1 : 0) : 1;
+            freeCode = !poleRouteId.IsErased ? (!knownRoutes.Contains(pole.RouteId) ? 1 : 0) : 1;
           }
           else
-            num2 = 1;
-          bool flag2 = num2 != 0;
-          Point3d point3d;
-          if (!flag1 & flag2)
+            freeCode = 1;
+          bool isFree = freeCode != 0;
+          Point3d polePoint;
+          if (!onThisRoute & isFree)
           {
-            Point3d pole2 = pole.Position;
-            point3d = new Point3d(pole2.X, pole2.Y, polyline.Elevation);
+            Point3d position = pole.Position;
+            polePoint = new Point3d(position.X, position.Y, polyline.Elevation);
             // The gap is in drawing units times MetersPerUnit, so the 0.2 limit is in meters. For
             // example, at 0.001 m per unit a free pole up to 200 units off the polyline is taken
             // in.
-            if (polyline.GetClosestPointTo(point3d, false).DistanceTo(point3d) * num1 <= 0.2)
+            if (polyline.GetClosestPointTo(polePoint, false).DistanceTo(polePoint) * scale <= 0.2)
             {
               // A taken-in pole is copied rather than changed in place, because the shared pole
               // list is reused for later routes. Synced is cleared so NeedsWork treats the pole as
               // not yet synced.
-              PoleRecord poleRecord3 = pole.Copy();
-              poleRecord3.RouteId = routeId;
-              poleRecord3.Synced = null;
-              state1.Poles.Add(poleRecord3);
+              PoleRecord takenIn = pole.Copy();
+              takenIn.RouteId = routeId;
+              takenIn.Synced = null;
+              state.Poles.Add(takenIn);
             }
           }
-          else if (flag1)
-            state1.Poles.Add(pole);
+          else if (onThisRoute)
+            state.Poles.Add(pole);
         }
       }
-      List<Core.Placement.PoleState> poleStateList1 = new List<Core.Placement.PoleState>();
+      List<Core.Placement.PoleState> poleStates = new List<Core.Placement.PoleState>();
       HashSet<ObjectId> cableEnds = null;
 
       // The set of cable end ids is built only the first time a slack case needs it, and then
       // reused for the other poles of this route.
-      bool IsCableEndPole(PoleRecord h)
+      bool IsCableEndPole(PoleRecord pole)
       {
-        if (h.FeedPoint)
+        if (pole.FeedPoint)
           return true;
-        if (h.SlackAfter || state1.Poles.Any(p => p.SlackAfter) || route.SlackStart)
-          return (cableEnds ?? (cableEnds = new HashSet<ObjectId>(CableLayout.AllLines(db, tr).SelectMany(l => new ObjectId[] { l.StartId, l.EndId })))).Contains(h.Id);
+        if (pole.SlackAfter || state.Poles.Any(p => p.SlackAfter) || route.SlackStart)
+          return (cableEnds ?? (cableEnds = new HashSet<ObjectId>(CableLayout.AllLines(db, tr).SelectMany(l => new ObjectId[] { l.StartId, l.EndId })))).Contains(pole.Id);
         return false;
       }
 
-      foreach (PoleRecord poleRecord5 in state1.Poles)
+      foreach (PoleRecord pole in state.Poles)
       {
-        Core.Placement.PoleState sx = new Core.Placement.PoleState();
-        sx.Id = poleRecord5.Id.Handle.ToString();
-        sx.Number = poleRecord5.Number;
-        sx.Mark = poleRecord5.Mark;
-        sx.SectionAfter = poleRecord5.SectionAfter;
-        sx.MarkLocked = poleRecord5.MarkLocked;
+        Core.Placement.PoleState newState = new Core.Placement.PoleState();
+        newState.Id = pole.Id.Handle.ToString();
+        newState.Number = pole.Number;
+        newState.Mark = pole.Mark;
+        newState.SectionAfter = pole.SectionAfter;
+        newState.MarkLocked = pole.MarkLocked;
         // An id in MoveAllowed lifts the place lock on that pole for this analysis.
-        sx.PlaceLocked = poleRecord5.PlaceLocked && !MoveAllowed.Contains(poleRecord5.Id);
-        sx.StrutManualRad = poleRecord5.StrutManual;
-        sx.SlackAfter = poleRecord5.SlackAfter;
-        sx.Muff = IsCableEndPole(poleRecord5);
-        Point3d position2 = poleRecord5.Position;
-        sx.Cur = new Core.Placement.Pt(position2.X * num1, position2.Y * num1);
-        Point3d? nullable5 = poleRecord5.Synced;
-        if (nullable5.HasValue)
+        newState.PlaceLocked = pole.PlaceLocked && !MoveAllowed.Contains(pole.Id);
+        newState.StrutManualRad = pole.StrutManual;
+        newState.SlackAfter = pole.SlackAfter;
+        newState.Muff = IsCableEndPole(pole);
+        Point3d position = pole.Position;
+        newState.Cur = new Core.Placement.Pt(position.X * scale, position.Y * scale);
+        Point3d? synced = pole.Synced;
+        if (synced.HasValue)
         {
-          Point3d point3d1 = nullable5.GetValueOrDefault();
-          sx.Old = new Core.Placement.Pt(point3d1.X * num1, point3d1.Y * num1);
+          Point3d syncedPosition = synced.GetValueOrDefault();
+          newState.Old = new Core.Placement.Pt(syncedPosition.X * scale, syncedPosition.Y * scale);
         }
         else
-          sx.Old = new Core.Placement.Pt(position2.X * num1, position2.Y * num1);
-        Core.Placement.PoleState poleState1 = sx;
-        poleStateList1.Add(poleState1);
-        List<ObjectId> objectIdList;
-        if (dictionary1.TryGetValue(poleRecord5.Id, out objectIdList))
+          newState.Old = new Core.Placement.Pt(position.X * scale, position.Y * scale);
+        Core.Placement.PoleState poleState = newState;
+        poleStates.Add(poleState);
+        List<ObjectId> startingRoutes;
+        if (routeHeads.TryGetValue(pole.Id, out startingRoutes))
         {
-          List<Core.Placement.Pt> cur = state1.Cur;
-          bool flag2;
+          List<Core.Placement.Pt> cur = state.Cur;
+          bool atRouteEnd;
           // A pole that sits within 0.2 m of the route's last vertex, now or in the stored old
           // shape, is the route's end. The first other route starting there is treated as the
           // continuation beyond the end. Every later route starting there is treated as a branch.
-          if (!(poleState1.Cur.DistanceTo(cur[cur.Count - 1]) <= 0.2))
+          if (!(poleState.Cur.DistanceTo(cur[cur.Count - 1]) <= 0.2))
           {
-            if (state1.Old.Count > 1)
+            if (state.Old.Count > 1)
             {
-              List<Core.Placement.Pt> old = state1.Old;
-              flag2 = poleState1.Old.DistanceTo(old[old.Count - 1]) <= 0.2;
+              List<Core.Placement.Pt> old = state.Old;
+              atRouteEnd = poleState.Old.DistanceTo(old[old.Count - 1]) <= 0.2;
             }
             else
-              flag2 = false;
+              atRouteEnd = false;
           }
           else
-            flag2 = true;
-          foreach (ObjectId objectId2 in objectIdList)
+            atRouteEnd = true;
+          foreach (ObjectId otherRouteId in startingRoutes)
           {
-            if (objectId2 != routeId)
+            if (otherRouteId != routeId)
             {
-              Polyline local10 = tr.GetObject(objectId2, OpenMode.ForRead) as Polyline;
-              if (local10 != null && local10.NumberOfVertices >= 2)
+              Polyline otherLine = tr.GetObject(otherRouteId, OpenMode.ForRead) as Polyline;
+              if (otherLine != null && otherLine.NumberOfVertices >= 2)
               {
-                List<Core.Placement.Pt> cookedCur = Drawing.VerticesM(local10, num1);
-                Dictionary<string, string> odd = NzStore.Read(tr, local10);
-                string text = odd != null ? odd.GetValueOrDefault<string, string>(StringTable.Text11889()) : null;
-                List<Core.Placement.Pt> cookedOld = ParseVerts(text, num1);
-                if (flag2)
+                List<Core.Placement.Pt> cookedCur = Drawing.VerticesM(otherLine, scale);
+                Dictionary<string, string> otherData = NzStore.Read(tr, otherLine);
+                string text = otherData != null ? otherData.GetValueOrDefault<string, string>(StringTable.Text11889()) : null;
+                List<Core.Placement.Pt> cookedOld = ParseVerts(text, scale);
+                if (atRouteEnd)
                 {
                   if (!routeLinks.BeyondCur.HasValue)
                   {
@@ -268,17 +268,17 @@ namespace Ixdavel.Acad
                     // current second vertex is used for both the current and the old direction.
                     routeLinks.BeyondOld = new Core.Placement.Pt?(cookedOld.Count <= 1 ? cookedCur[1] : cookedOld[1]);
                     routeLinks.SectionFrom = new int?(route.Section);
-                    routeLinks.SectionTo = Drawing.ReadRoute(tr, objectId2, s)?.Section;
+                    routeLinks.SectionTo = Drawing.ReadRoute(tr, otherRouteId, s)?.Section;
                     continue;
                   }
                 }
-                RouteInfo routeInfo = Drawing.ReadRoute(tr, objectId2, s);
+                RouteInfo routeInfo = Drawing.ReadRoute(tr, otherRouteId, s);
                 // Routes that start with slack, and service branches, are not counted as branches.
                 // Only the first route that qualifies sets BranchTo.
                 if (routeInfo != null && !routeInfo.SlackStart && !routeInfo.ServiceBranch)
                 {
-                  if (!poleState1.BranchTo.HasValue)
-                    poleState1.BranchTo = new Core.Placement.Pt?(cookedCur[1]);
+                  if (!poleState.BranchTo.HasValue)
+                    poleState.BranchTo = new Core.Placement.Pt?(cookedCur[1]);
                 }
               }
             }
@@ -287,14 +287,14 @@ namespace Ixdavel.Acad
       }
       // 0.2 and 1.0 are tolerances in meters, because all points passed here are already scaled by
       // MetersPerUnit.
-      state1.Plan = Core.Placement.RouteEditPlanner.Plan(state1.Old, state1.Cur, poleStateList1, App.Reference, 0.2, 1.0, Drawing.MaxSpanFor(route, s)?.SpanM, routeLinks);
-      return state1;
+      state.Plan = Core.Placement.RouteEditPlanner.Plan(state.Old, state.Cur, poleStates, App.Reference, 0.2, 1.0, Drawing.MaxSpanFor(route, s)?.SpanM, routeLinks);
+      return state;
     }
 
     public static List<RouteState> AnalyzeAll(Database db, Transaction tr, ProjectSettings s)
     {
       Dictionary<ObjectId, List<ObjectId>> heads;
-      return Ordered(db, tr, out heads).Select(h => Analyze(db, tr, s, h, heads, null, null)).Where(h => h != null).Select(h => h).ToList();
+      return Ordered(db, tr, out heads).Select(routeId => Analyze(db, tr, s, routeId, heads, null, null)).Where(state => state != null).Select(state => state).ToList();
     }
 
     /// <summary>
@@ -308,10 +308,10 @@ namespace Ixdavel.Acad
     /// Gives the smaller angle between two directions, from 0 to π. For example, 0.1 and 2π−0.1
     /// give 0.2, not 2π−0.2.
     /// </summary>
-    private static double AngleDiff(double h, double i)
+    private static double AngleDiff(double angleA, double angleB)
     {
-      double num = Math.Abs(h - i) % (2.0 * Math.PI);
-      return Math.Min(num, 2.0 * Math.PI - num);
+      double diff = Math.Abs(angleA - angleB) % (2.0 * Math.PI);
+      return Math.Min(diff, 2.0 * Math.PI - diff);
     }
 
     /// <summary>
@@ -322,23 +322,23 @@ namespace Ixdavel.Acad
     /// </summary>
     public static bool NeedsWork(RouteState st)
     {
-      if (st.Plan.Rejection == null && !st.Plan.AnyChange && st.Old.Count == st.Cur.Count && !st.Poles.Any(h =>
+      if (st.Plan.Rejection == null && !st.Plan.AnyChange && st.Old.Count == st.Cur.Count && !st.Poles.Any(pole =>
       {
-        Point3d? synced = h.Synced;
-        return !synced.HasValue || synced.GetValueOrDefault().DistanceTo(h.Position) > 1E-09;
-      }) && !st.Plan.Poles.Any(h =>
+        Point3d? synced = pole.Synced;
+        return !synced.HasValue || synced.GetValueOrDefault().DistanceTo(pole.Position) > 1E-09;
+      }) && !st.Plan.Poles.Any(change =>
       {
-        double? directionRad = h.StrutDirectionRad;
-        return directionRad.HasValue && AngleDiff(directionRad.GetValueOrDefault(), st.Poles.First(f => f.Id.Handle.ToString() == h.Id).Rotation) > 1E-06;
+        double? directionRad = change.StrutDirectionRad;
+        return directionRad.HasValue && AngleDiff(directionRad.GetValueOrDefault(), st.Poles.First(pole => pole.Id.Handle.ToString() == change.Id).Rotation) > 1E-06;
       }))
-        return Enumerable.Range(0, st.Cur.Count).Any(h => st.Old[h].DistanceTo(st.Cur[h]) > 1E-06);
+        return Enumerable.Range(0, st.Cur.Count).Any(index => st.Old[index].DistanceTo(st.Cur[index]) > 1E-06);
       return true;
     }
 
     public static void Apply(Database db, Transaction tr, ProjectSettings s, RouteState st)
     {
       double? metersPerUnit = s.MetersPerUnit;
-      double num1 = metersPerUnit ?? 1.0;
+      double scale = metersPerUnit ?? 1.0;
       Polyline polyline = (Polyline) tr.GetObject(st.RouteId, OpenMode.ForWrite);
       Core.Placement.EditPlan plan = st.Plan;
       if (plan.VerticesChanged)
@@ -350,28 +350,28 @@ namespace Ixdavel.Acad
         if (plan.Vertices.Count == polyline.NumberOfVertices)
         {
           for (int index = 0; index < plan.Vertices.Count; ++index)
-            polyline.SetPointAt(index, new Point2d(plan.Vertices[index].X / num1, plan.Vertices[index].Y / num1));
+            polyline.SetPointAt(index, new Point2d(plan.Vertices[index].X / scale, plan.Vertices[index].Y / scale));
         }
       }
       bool anyChange = plan.AnyChange;
       foreach (Core.Placement.PoleChange change in plan.Poles)
       {
-        PoleRecord poleRecord = st.Poles.First(h => h.Id.Handle.ToString() == change.Id);
+        PoleRecord poleRecord = st.Poles.First(pole => pole.Id.Handle.ToString() == change.Id);
         BlockReference blockReference = (BlockReference) tr.GetObject(poleRecord.Id, OpenMode.ForWrite);
-        Point3d point3d = new Point3d(change.Point.X / num1, change.Point.Y / num1, blockReference.Position.Z);
-        if (blockReference.Position.DistanceTo(point3d) > 1E-09)
-          blockReference.Position = point3d;
+        Point3d newPosition = new Point3d(change.Point.X / scale, change.Point.Y / scale, blockReference.Position.Z);
+        if (blockReference.Position.DistanceTo(newPosition) > 1E-09)
+          blockReference.Position = newPosition;
         metersPerUnit = change.StrutDirectionRad;
         if (metersPerUnit.HasValue)
         {
-          double num2 = metersPerUnit.GetValueOrDefault();
-          if (AngleDiff(blockReference.Rotation, num2) > 1E-09)
-            blockReference.Rotation = num2;
+          double direction = metersPerUnit.GetValueOrDefault();
+          if (AngleDiff(blockReference.Rotation, direction) > 1E-09)
+            blockReference.Rotation = direction;
         }
         // Synced is set to the applied position, so the next NeedsWork pass sees this pole as in
         // sync.
-        poleRecord.Position = point3d;
-        poleRecord.Synced = new Point3d?(point3d);
+        poleRecord.Position = newPosition;
+        poleRecord.Synced = new Point3d?(newPosition);
         poleRecord.RouteId = st.RouteId;
         poleRecord.Mark = change.Mark;
         if (change.MarkChanged)
@@ -381,7 +381,7 @@ namespace Ixdavel.Acad
       }
       // The current vertices are saved as the new stored old shape. Later edits are measured
       // against it.
-      Drawing.UpdateRouteData(tr, polyline, h => h[StringTable.Text11889()] = Drawing.VertsText(polyline));
+      Drawing.UpdateRouteData(tr, polyline, data => data[StringTable.Text11889()] = Drawing.VertsText(polyline));
       Drawing.ApplyWidths(db, tr, st.RouteId, s);
       double? dimOffset = st.DimOffset;
       // Span dimensions are redrawn only if the route already had a stored dimension offset and
@@ -393,7 +393,7 @@ namespace Ixdavel.Acad
     public static void Revert(Database db, Transaction tr, ProjectSettings s, RouteState st)
     {
       double? metersPerUnit = s.MetersPerUnit;
-      double num1 = metersPerUnit ?? 1.0;
+      double scale = metersPerUnit ?? 1.0;
       Polyline polyline = (Polyline) tr.GetObject(st.RouteId, OpenMode.ForWrite);
       // Old vertices are restored only if the count still matches. Otherwise the shape is left as
       // it is, apart from the start vertex set below.
@@ -401,13 +401,13 @@ namespace Ixdavel.Acad
       {
         for (int i = 0; i < st.Old.Count; ++i)
         {
-          Polyline polyline1 = polyline;
-          int num2 = i;
+          Polyline line = polyline;
+          int index = i;
           Core.Placement.Pt pt = st.Old[i];
-          double num3 = pt.X / num1;
+          double x = pt.X / scale;
           pt = st.Old[i];
-          double num4 = pt.Y / num1;
-          polyline1.SetPointAt(num2, new Point2d(num3, num4));
+          double y = pt.Y / scale;
+          line.SetPointAt(index, new Point2d(x, y));
         }
       }
       Core.Placement.Pt? start = st.Start;
@@ -416,40 +416,40 @@ namespace Ixdavel.Acad
       if (start.HasValue)
       {
         Core.Placement.Pt pt = start.GetValueOrDefault();
-        polyline.SetPointAt(0, new Point2d(pt.X / num1, pt.Y / num1));
+        polyline.SetPointAt(0, new Point2d(pt.X / scale, pt.Y / scale));
       }
       foreach (PoleRecord poleRecord in st.Poles)
       {
-        Point3d point3d;
+        Point3d syncedPosition;
         Point3d? synced = poleRecord.Synced;
         // Poles that were never synced have no stored position, so they stay where they are.
         if (synced.HasValue)
         {
-          point3d = synced.GetValueOrDefault();
+          syncedPosition = synced.GetValueOrDefault();
           BlockReference blockReference = (BlockReference) tr.GetObject(poleRecord.Id, OpenMode.ForWrite);
-          if (blockReference.Position.DistanceTo(point3d) > 1E-09)
-            blockReference.Position = point3d;
+          if (blockReference.Position.DistanceTo(syncedPosition) > 1E-09)
+            blockReference.Position = syncedPosition;
         }
       }
       // The stored shape is rewritten from the polyline as it stands after the revert.
-      Drawing.UpdateRouteData(tr, polyline, h => h[StringTable.Text11889()] = Drawing.VertsText(polyline));
+      Drawing.UpdateRouteData(tr, polyline, data => data[StringTable.Text11889()] = Drawing.VertsText(polyline));
     }
 
     private static bool DisconnectOrphans(Database db, ProjectSettings s, Func<string, bool> ask, Action<string> warn)
     {
       using (Transaction tr = db.TransactionManager.StartTransaction())
       {
-        List<ObjectId> objectIdList = FeedChecks.OrphanRoutes(db, tr);
-        if (objectIdList.Count == 0)
+        List<ObjectId> orphans = FeedChecks.OrphanRoutes(db, tr);
+        if (orphans.Count == 0)
           return false;
-        string text = string.Join(StringTable.GetString223(), objectIdList.Select(id => Drawing.ReadRoute(tr, id, s)?.LineNames ?? StringTable.GetString30()));
+        string names = string.Join(StringTable.GetString223(), orphans.Select(id => Drawing.ReadRoute(tr, id, s)?.LineNames ?? StringTable.GetString30()));
         // With no ask callback the disconnect goes ahead as if the user had confirmed it. The
         // answer is passed on to Disconnect.
-        bool flag = ask == null || ask(StringTable.Text14417() + text + StringTable.Text14418());
-        foreach (ObjectId notionRouteId in objectIdList)
-          FeedChecks.Disconnect(db, tr, notionRouteId, s, flag);
+        bool confirmed = ask == null || ask(StringTable.Text14417() + names + StringTable.Text14418());
+        foreach (ObjectId notionRouteId in orphans)
+          FeedChecks.Disconnect(db, tr, notionRouteId, s, confirmed);
         tr.Commit();
-        warn?.Invoke(StringTable.Text2630() + text + StringTable.Text14419());
+        warn?.Invoke(StringTable.Text2630() + names + StringTable.Text14419());
         return true;
       }
     }
@@ -505,7 +505,7 @@ namespace Ixdavel.Acad
             if (rearList == null || rearList.Count <= 0)
               return;
             changed = true;
-            warn?.Invoke(string.Join(StringTable.GetString63(), rearList.Select(h => StringTable.Text2241() + h)) + StringTable.GetString203());
+            warn?.Invoke(string.Join(StringTable.GetString63(), rearList.Select(note => StringTable.Text2241() + note)) + StringTable.GetString203());
           });
           IDisposable editScope = TraceLog.MeasureScope(StringTable.Text14429());
           List<PoleRecord> poles = null;
@@ -558,7 +558,7 @@ namespace Ixdavel.Acad
                   }
                 }
                 else if (plan.Warnings.Count > 0 && plan.AnyChange)
-                  warn?.Invoke(string.Join(StringTable.GetString63(), plan.Warnings.Select(h => StringTable.Text2241() + h)));
+                  warn?.Invoke(string.Join(StringTable.GetString63(), plan.Warnings.Select(warning => StringTable.Text2241() + warning)));
                 LayerGuard.TryRunTransaction(tr, risky, Title, t => Apply(db, t, s, st));
                 changed = true;
               }
@@ -571,7 +571,7 @@ namespace Ixdavel.Acad
             if (offList == null || offList.Count <= 0)
               return;
             changed = true;
-            warn?.Invoke(string.Join(StringTable.GetString63(), offList.Select(h => StringTable.Text2241() + h)) + StringTable.GetString203());
+            warn?.Invoke(string.Join(StringTable.GetString63(), offList.Select(note => StringTable.Text2241() + note)) + StringTable.GetString203());
           });
           RunStep(StringTable.Text14434(), tr =>
           {
@@ -579,7 +579,7 @@ namespace Ixdavel.Acad
             if (crossList == null || crossList.Count <= 0)
               return;
             changed = true;
-            warn?.Invoke(string.Join(StringTable.GetString63(), crossList.Select(h => StringTable.Text2241() + h)) + StringTable.GetString203());
+            warn?.Invoke(string.Join(StringTable.GetString63(), crossList.Select(note => StringTable.Text2241() + note)) + StringTable.GetString203());
           });
           IDisposable poleCache = Drawing.BeginPoleCache();
           try
@@ -590,7 +590,7 @@ namespace Ixdavel.Acad
             if (phased.Count > 0)
             {
               changed = true;
-              warn?.Invoke(StringTable.Text14437() + string.Join(StringTable.GetString63(), phased.Select(h => StringTable.Text2241() + h)));
+              warn?.Invoke(StringTable.Text14437() + string.Join(StringTable.GetString63(), phased.Select(note => StringTable.Text2241() + note)));
             }
             // Labels are synced only if some earlier step changed something. LabelsSynced tells
             // callers whether this happened in this run.
@@ -638,18 +638,18 @@ namespace Ixdavel.Acad
                 HouseLabels.FitNew(db);
                 return false;
               });
-            List<string> stringList = HouseLabels.TakeNotes();
-            if (stringList != null && stringList.Count > 0)
-              warn?.Invoke(string.Join(StringTable.GetString63(), stringList.Select(h => StringTable.Text2241() + h)) + StringTable.GetString203());
-            List<string> text1 = Drawing.TakeSpanLabelNotes();
-            if (text1 != null && text1.Count > 0)
-              warn?.Invoke(string.Join(StringTable.GetString63(), text1.Select(h => StringTable.Text2241() + h)) + StringTable.GetString203());
+            List<string> houseNotes = HouseLabels.TakeNotes();
+            if (houseNotes != null && houseNotes.Count > 0)
+              warn?.Invoke(string.Join(StringTable.GetString63(), houseNotes.Select(note => StringTable.Text2241() + note)) + StringTable.GetString203());
+            List<string> spanNotes = Drawing.TakeSpanLabelNotes();
+            if (spanNotes != null && spanNotes.Count > 0)
+              warn?.Invoke(string.Join(StringTable.GetString63(), spanNotes.Select(note => StringTable.Text2241() + note)) + StringTable.GetString203());
             List<string> notes = SymbolEdits.TakeNotes();
             if (notes != null && notes.Count > 0)
               warn?.Invoke(StringTable.Text2789() + string.Join(StringTable.Text525(), notes) + StringTable.GetString203());
-            List<string> notes1 = Drawing.TakeOwnLookNotes();
-            if (notes1 != null && notes1.Count > 0)
-              warn?.Invoke(StringTable.Text2789() + string.Join(StringTable.Text525(), notes1) + StringTable.GetString203());
+            List<string> ownLookNotes = Drawing.TakeOwnLookNotes();
+            if (ownLookNotes != null && ownLookNotes.Count > 0)
+              warn?.Invoke(StringTable.Text2789() + string.Join(StringTable.Text525(), ownLookNotes) + StringTable.GetString203());
             return changed;
           }
           finally
