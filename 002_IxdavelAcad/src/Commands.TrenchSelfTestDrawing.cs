@@ -40,11 +40,11 @@ public partial class Commands
 
         internal bool IsMatchingRow(string[] row)
         {
-            Commands.RowColumnFilter ep = new Commands.RowColumnFilter();
-            ep.Row2 = row;
+            Commands.RowColumnFilter filter = new Commands.RowColumnFilter();
+            filter.Row2 = row;
             // The row must have at least three columns. It matches when column 2 equals "В" and
             // column 1 contains any of the suffixes in mine.
-            return ep.Row2[2] == "В" && Enumerable.Any(this.mine, new Func<string, bool>(ep.ColumnContains));
+            return filter.Row2[2] == "В" && Enumerable.Any(this.mine, new Func<string, bool>(filter.ColumnContains));
         }
 
         internal bool MatchesSection(Ixdavel.Core.Kl.TkSection section)
@@ -124,17 +124,17 @@ public partial class Commands
             {
                 return null;
             }
-            Autodesk.AutoCAD.Geometry.Point3d point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
-            double item = point3d.X;
-            point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.End.X, layingMark.End.Y, 0.0), false);
-            double item2 = point3d.X;
-            point3d = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
+            Autodesk.AutoCAD.Geometry.Point3d closest = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
+            double startX = closest.X;
+            closest = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.End.X, layingMark.End.Y, 0.0), false);
+            double endX = closest.X;
+            closest = polyline.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0), false);
             // The projection of Start must land on the polyline within 1e-6, or the result is
             // null. The range is in drawing X, not in length along the line, and it is sorted so
             // that a mark drawn end-to-start gives the same pair.
-            if (point3d.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0)) < 1E-06)
+            if (closest.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(layingMark.Start.X, layingMark.Start.Y, 0.0)) < 1E-06)
             {
-                return (System.Math.Min(item, item2), System.Math.Max(item, item2));
+                return (System.Math.Min(startX, endX), System.Math.Max(startX, endX));
             }
             return null;
         }
@@ -240,13 +240,13 @@ public partial class Commands
             // This is true only when the trench holding the main trench also lists the pair
             // trench.
             sharedTrench = trenchRecord != null && trenchRecord.Members.Contains(PairTrenchId);
-            List<string> list = Enumerable.ToList<string>(Enumerable.Select<string[], string>(Enumerable.Where(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings).Rows, (string[] row) => row[2] == "В" || row[2] == "В"), (string[] row) => row[0]));
-            rowCount = list.Count;
+            List<string> rowNames = Enumerable.ToList<string>(Enumerable.Select<string[], string>(Enumerable.Where(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings).Rows, (string[] row) => row[2] == "В" || row[2] == "В"), (string[] row) => row[0]));
+            rowCount = rowNames.Count;
             // "Т-" marks that no trench holds the main trench. Members unknown to the plan give a
             // null name, which string.Join writes as empty.
-            string text = $"К={lengthM:F}{Environment.NewLine}" + (trenchRecord == null ? "Т-" : string.Join("|", Enumerable.Select<Autodesk.AutoCAD.DatabaseServices.ObjectId, string>(trenchRecord.Members, (Autodesk.AutoCAD.DatabaseServices.ObjectId id) => plan.Line(id)?.Name))) + $"{Environment.NewLine}" + string.Join(Environment.NewLine, list);
+            string summary = $"К={lengthM:F}{Environment.NewLine}" + (trenchRecord == null ? "Т-" : string.Join("|", Enumerable.Select<Autodesk.AutoCAD.DatabaseServices.ObjectId, string>(trenchRecord.Members, (Autodesk.AutoCAD.DatabaseServices.ObjectId id) => plan.Line(id)?.Name))) + $"{Environment.NewLine}" + string.Join(Environment.NewLine, rowNames);
             transaction.Commit();
-            return text;
+            return summary;
         }
 
         internal bool ContainsMainTrench(TrenchRecord trench)
@@ -261,28 +261,28 @@ public partial class Commands
         /// </summary>
         internal string BuildSectionReport(out int layoutCount, out int axisCount, out int rowCount, out bool pairedTest, out string segmentText)
         {
-            Commands.TrenchSegmentFilter2 ep = new Commands.TrenchSegmentFilter2();
+            Commands.TrenchSegmentFilter2 filter = new Commands.TrenchSegmentFilter2();
             using (Autodesk.AutoCAD.DatabaseServices.Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
             {
                 ProjectSettings projectSettings = ProjectSettings.Load(Owner.Parent.Context.Context.db);
                 KlPlan plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, projectSettings);
                 // First throws if no trench contains CableLineOne.
                 TrenchRecord trenchRecord = Enumerable.First(plan.Trenches, HasLineOne);
-                ep.TrenchKey = CableLayout.HandleOf(trenchRecord.Id);
+                filter.TrenchKey = CableLayout.HandleOf(trenchRecord.Id);
                 // Here too, a missing layout entry counts as one fragment.
-                layoutCount = (plan.Layouts.TryGetValue(ep.TrenchKey, out Ixdavel.Core.Kl.LayoutResult value) ? value.Count : 1);
+                layoutCount = (plan.Layouts.TryGetValue(filter.TrenchKey, out Ixdavel.Core.Kl.LayoutResult layout) ? layout.Count : 1);
                 // Only segments of this trench that carry at least one cable count, and each axis
                 // index is counted once.
-                axisCount = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, ep.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisOffsetMm)));
+                axisCount = Enumerable.Count(Enumerable.Distinct(Enumerable.Select(Enumerable.Where(plan.Segments, filter.MatchesTrench), (Ixdavel.Core.Kl.TrenchSegment seg) => seg.AxisOffsetMm)));
                 // mine must be assigned before IsMatchingRow runs on the next line. TrenchKey is
                 // already set above for MatchesTrench and MatchesSection.
-                ep.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
-                rowCount = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, ep.IsMatchingRow);
+                filter.mine = new string[4] { "/2", "/2pn", "/4", "/4pn" };
+                rowCount = Enumerable.Count(CableLayout.Checks(Owner.Parent.Context.Context.db, transaction, projectSettings).Rows, filter.IsMatchingRow);
                 pairedTest = Enumerable.Any(Commands.CollectPairedLineIds(Owner.Parent.Context.Context.db, transaction, projectSettings), this.IsCableLine);
                 // The segment lookup is at station 50 on CableLineOne. Slot is shown one-based.
                 Ixdavel.Core.Kl.TrenchSegment trenchSegment = KlSection.SegmentAt(plan, CableLineOne, 50.0, out TrenchSettings trenchSettings, out string error);
                 segmentText = ((trenchSegment != null) ? $"{trenchSegment.Title} {trenchSegment.Slot + 1}/{trenchSegment.Slots} ос={trenchSegment.AxisOffsetMm:F1} {trenchSegment.CableCount}" : "-");
-                string result = $"Z-12_В_2слоя={layoutCount}  фрагментов={axisCount}  планИК/анал={rowCount} планИК_ос50_споростомС={pairedTest}  сечEdit={segmentText} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, ep.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Name))}";
+                string result = $"Z-12_В_2слоя={layoutCount}  фрагментов={axisCount}  планИК/анал={rowCount} планИК_ос50_споростомС={pairedTest}  сечEdit={segmentText} {string.Join(Environment.NewLine, Enumerable.Select(Enumerable.Where(plan.Sections, filter.MatchesSection), (Ixdavel.Core.Kl.TkSection sec) => sec.Name))}";
                 transaction.Commit();
                 return result;
             }
@@ -329,8 +329,8 @@ public partial class Commands
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             // Projecting along Y from a point at X = station reads the curve's height at that X. The
             // result is that height minus BaseElevation.
-            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(lineId, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(station, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
-            double result = point3d.Y - this.BaseElevation;
+            Autodesk.AutoCAD.Geometry.Point3d closest = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(lineId, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(station, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            double result = closest.Y - this.BaseElevation;
             transaction.Commit();
             return result;
         }
@@ -374,73 +374,73 @@ public partial class Commands
             {
                 CableLayout.FollowTrenchEdits = false;
             }
-            List<string> list = new List<string>();
-            double num;
-            ObjectId item;
-            string item2;
-            foreach (double item3 in stations)
+            List<string> failures = new List<string>();
+            double axisOffset;
+            ObjectId lineId;
+            string lineName;
+            foreach (double station in stations)
             {
-                num = this.MeasureOffset(axisT, item3);
-                string text = "Z-12аСтСвлой";
-                item = this.CableLineOne;
-                item2 = text;
+                axisOffset = this.MeasureOffset(axisT, station);
+                string name = "Z-12аСтСвлой";
+                lineId = this.CableLineOne;
+                lineName = name;
                 // Each cable must sit at the axis height at every station, within 0.05 drawing
                 // units.
-                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                if (Math.Abs(this.MeasureOffset(lineId, station) - axisOffset) > 0.05)
                 {
-                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                    failures.Add($"{lineName}@{station}={this.MeasureOffset(lineId, station):F1} (ось {axisOffset:F1})");
                 }
-                text = "Z-12аВнСн2";
-                item = this.CableLineTwo;
-                item2 = text;
-                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                name = "Z-12аВнСн2";
+                lineId = this.CableLineTwo;
+                lineName = name;
+                if (Math.Abs(this.MeasureOffset(lineId, station) - axisOffset) > 0.05)
                 {
-                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                    failures.Add($"{lineName}@{station}={this.MeasureOffset(lineId, station):F1} (ось {axisOffset:F1})");
                 }
-                text = "Z-12бСтСвлой";
-                item = this.CableLineThree;
-                item2 = text;
-                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                name = "Z-12бСтСвлой";
+                lineId = this.CableLineThree;
+                lineName = name;
+                if (Math.Abs(this.MeasureOffset(lineId, station) - axisOffset) > 0.05)
                 {
-                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                    failures.Add($"{lineName}@{station}={this.MeasureOffset(lineId, station):F1} (ось {axisOffset:F1})");
                 }
-                text = "Z-12бВнСн2";
-                item = this.CableLineFour;
-                item2 = text;
-                if (Math.Abs(this.MeasureOffset(item, item3) - num) > 0.05)
+                name = "Z-12бВнСн2";
+                lineId = this.CableLineFour;
+                lineName = name;
+                if (Math.Abs(this.MeasureOffset(lineId, station) - axisOffset) > 0.05)
                 {
-                    list.Add($"{item2}@{item3}={this.MeasureOffset(item, item3):F1} (ось {num:F1})");
+                    failures.Add($"{lineName}@{station}={this.MeasureOffset(lineId, station):F1} (ось {axisOffset:F1})");
                 }
             }
-            string text2 = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
-            int num2;
-            bool item4;
+            string analytics = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            int fragmentCount;
+            bool reserveConflict;
             using (Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction())
             {
                 KlPlan plan = CableLayout.Plan(Owner.Parent.Context.Context.db, transaction, Owner.Parent.Context.Settings);
                 // A trench with no layout entry counts as one fragment.
-                num2 = ((!plan.Layouts.TryGetValue(CableLayout.HandleOf(axisT), out Ixdavel.Core.Kl.LayoutResult value)) ? 1 : value.Count);
-                item4 = plan.Warnings.Any((string w) => w.Contains("конфликт") && w.Contains("дальше"));
+                fragmentCount = ((!plan.Layouts.TryGetValue(CableLayout.HandleOf(axisT), out Ixdavel.Core.Kl.LayoutResult layout)) ? 1 : layout.Count);
+                reserveConflict = plan.Warnings.Any((string w) => w.Contains("конфликт") && w.Contains("дальше"));
                 transaction.Commit();
             }
-            string text3 = $"{label}: {((list.Count == 0) ? "OK" : string.Join("; ", list))} аналитика={text2} фрагментов={num2} (норма=2) осталось=не_вписывается_в_запас:{item4}";
+            string report = $"{label}: {((failures.Count == 0) ? "OK" : string.Join("; ", failures))} аналитика={analytics} фрагментов={fragmentCount} (норма=2) осталось=не_вписывается_в_запас:{reserveConflict}";
             // A clean run needs four things: no cable off the axis, an empty analytics text,
             // exactly two layout fragments, and no warning containing both "конфликт" and
             // "дальше".
-            Commands.Require(list.Count == 0 && text2.Length == 0 && num2 == 2 && !item4, "ждал чистый прогон: " + text3);
-            return text3;
+            Commands.Require(failures.Count == 0 && analytics.Length == 0 && fragmentCount == 2 && !reserveConflict, "ждал чистый прогон: " + report);
+            return report;
         }
 
         internal void AddVertexAtOffset(Autodesk.AutoCAD.DatabaseServices.Polyline pl, double x, double dy)
         {
-            Autodesk.AutoCAD.Geometry.Point3d point3d = ((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(x, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            Autodesk.AutoCAD.Geometry.Point3d onCurve = ((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(x, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
             // GetClosestPointTo with a Y direction finds the curve at drawing X = x. Taking the
             // floor of its parameter plus one inserts the vertex after the segment holding that
             // point. For example, parameter 1.4 gives index 2, between vertices 1 and 2.
-            int num = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetParameterAtPoint(point3d)) + 1;
+            int index = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetParameterAtPoint(onCurve)) + 1;
             // The new vertex is shifted dy in Y from the curve, so it puts a kink of that height
             // into the polyline.
-            pl.AddVertexAt(num, new Autodesk.AutoCAD.Geometry.Point2d(point3d.X, point3d.Y + dy), 0.0, 0.0, 0.0);
+            pl.AddVertexAt(index, new Autodesk.AutoCAD.Geometry.Point2d(onCurve.X, onCurve.Y + dy), 0.0, 0.0, 0.0);
         }
 
         internal void AddStandardVertex(Autodesk.AutoCAD.DatabaseServices.Polyline pl)
@@ -477,53 +477,53 @@ public partial class Commands
             {
                 CableLayout.FollowTrenchEdits = false;
             }
-            List<string> obj = CableLayout.FollowLog;
+            List<string> followLog = CableLayout.FollowLog;
             CableLayout.FollowLog = null;
-            List<string> list = new List<string>();
-            double num = MeasureOffset(axisT, station);
+            List<string> failures = new List<string>();
+            double axisOffset = MeasureOffset(axisT, station);
             // The axis at station must have moved by shift from OffsetReference, within 0.05.
-            if (Math.Abs(num - OffsetReference - shift) > 0.05)
+            if (Math.Abs(axisOffset - OffsetReference - shift) > 0.05)
             {
-                list.Add($"осьНиз@{station}={num - OffsetReference:F1} (отдаю {shift:F1}");
+                failures.Add($"осьНиз@{station}={axisOffset - OffsetReference:F1} (отдаю {shift:F1}");
             }
             // Every cable is compared with the axis 5 units before, at, and 5 units after the
             // edited station.
-            double[] array = new[] { station - 5.0, station, station + 5.0 };
-            foreach (double num2 in array)
+            double[] checkStations = new[] { station - 5.0, station, station + 5.0 };
+            foreach (double checkStation in checkStations)
             {
-                string text = "Z-12аСтСвлой";
-                ObjectId item = CableLineOne;
-                string item2 = text;
-                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                string name = "Z-12аСтСвлой";
+                ObjectId lineId = CableLineOne;
+                string lineName = name;
+                if (Math.Abs(MeasureOffset(lineId, checkStation) - MeasureOffset(axisT, checkStation)) > 0.05)
                 {
-                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                    failures.Add($"{lineName}@{checkStation}={MeasureOffset(lineId, checkStation):F1} (ось {MeasureOffset(axisT, checkStation):F1})");
                 }
-                text = "Z-12аВнСн2";
-                item = CableLineTwo;
-                item2 = text;
-                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                name = "Z-12аВнСн2";
+                lineId = CableLineTwo;
+                lineName = name;
+                if (Math.Abs(MeasureOffset(lineId, checkStation) - MeasureOffset(axisT, checkStation)) > 0.05)
                 {
-                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                    failures.Add($"{lineName}@{checkStation}={MeasureOffset(lineId, checkStation):F1} (ось {MeasureOffset(axisT, checkStation):F1})");
                 }
-                text = "Z-12бСтСвлой";
-                item = CableLineThree;
-                item2 = text;
-                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                name = "Z-12бСтСвлой";
+                lineId = CableLineThree;
+                lineName = name;
+                if (Math.Abs(MeasureOffset(lineId, checkStation) - MeasureOffset(axisT, checkStation)) > 0.05)
                 {
-                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                    failures.Add($"{lineName}@{checkStation}={MeasureOffset(lineId, checkStation):F1} (ось {MeasureOffset(axisT, checkStation):F1})");
                 }
-                text = "Z-12бВнСн2";
-                item = CableLineFour;
-                item2 = text;
-                if (Math.Abs(MeasureOffset(item, num2) - MeasureOffset(axisT, num2)) > 0.05)
+                name = "Z-12бВнСн2";
+                lineId = CableLineFour;
+                lineName = name;
+                if (Math.Abs(MeasureOffset(lineId, checkStation) - MeasureOffset(axisT, checkStation)) > 0.05)
                 {
-                    list.Add($"{item2}@{num2}={MeasureOffset(item, num2):F1} (ось {MeasureOffset(axisT, num2):F1})");
+                    failures.Add($"{lineName}@{checkStation}={MeasureOffset(lineId, checkStation):F1} (ось {MeasureOffset(axisT, checkStation):F1})");
                 }
             }
-            string text2 = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
-            string text3 = $"{label}: {((list.Count == 0) ? "полка=В_осемьИзмен /2" : string.Join("; ", list))} аналитика={text2}";
-            Commands.Require(list.Count == 0 && text2.Length == 0, "полка≈4 см ждалась при спуске конца осьНиз+5: " + text3 + $" журнал={this.DescribeVertices(CableLineFour)};{this.DescribeVertices(axisT)} журнал=" + string.Join("|", Enumerable.Where(obj, (string s) => s.Contains("инсты"))));
-            return text3;
+            string analytics = Commands.ListUnusedItems(Owner.Parent.Context.Context.db, Owner.Parent.Context.Settings);
+            string report = $"{label}: {((failures.Count == 0) ? "полка=В_осемьИзмен /2" : string.Join("; ", failures))} аналитика={analytics}";
+            Commands.Require(failures.Count == 0 && analytics.Length == 0, "полка≈4 см ждалась при спуске конца осьНиз+5: " + report + $" журнал={this.DescribeVertices(CableLineFour)};{this.DescribeVertices(axisT)} журнал=" + string.Join("|", Enumerable.Where(followLog, (string s) => s.Contains("инсты"))));
+            return report;
         }
 
 
