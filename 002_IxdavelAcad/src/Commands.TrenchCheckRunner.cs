@@ -205,8 +205,8 @@ public partial class Commands
                 {
                     // A null AllowedA prints the no-data text. If Worst itself is null, only the
                     // prefix is printed.
-                    var allowed = ampacity.Worst?.AllowedA is double a
-                        ? App.Num(a, StringTable.AmpacityFormat()) + StringTable.UnitSuffixText()
+                    var allowed = ampacity.Worst?.AllowedA is double allowedA
+                        ? App.Num(allowedA, StringTable.AmpacityFormat()) + StringTable.UnitSuffixText()
                         : StringTable.NoDataPrefixText() + ampacity.Worst?.NoData;
                     context.log.AppendLine(
                         $"{StringTable.AmpacityPrefixText()}{allowed}{StringTable.WorstAtText()}{ampacity.WorstAt?.Where}" +
