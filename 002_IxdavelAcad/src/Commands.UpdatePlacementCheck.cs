@@ -47,10 +47,10 @@ public partial class Commands {
         ProjectSettings projectSettings = ProjectSettings.Load(token.db);
         sb.AppendLine($"{StringTable.CachedString17768()}{token.db.Cecolor}{StringTable.CachedString17769()}{projectSettings.UnitsPerPaperMm}");
         Stopwatch stopwatch = Stopwatch.StartNew();
-        List<ReportItem> list = Commands.BuildItems(token.db, projectSettings);
-        sb.AppendLine($"{StringTable.CachedString17770()}{list.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
-        foreach (ReportItem item2 in list) {
-          sb.AppendLine($"{StringTable.RowPrefix()}{(item2.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item2.Group}{StringTable.FieldSeparator()}{item2.Key}{StringTable.FieldSeparator()}{item2.State}{StringTable.FieldSeparator()}{item2.Title}{StringTable.GetString313()}{item2.Where}{StringTable.FieldSeparator()}{item2.Status}");
+        List<ReportItem> items = Commands.BuildItems(token.db, projectSettings);
+        sb.AppendLine($"{StringTable.CachedString17770()}{items.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
+        foreach (ReportItem item in items) {
+          sb.AppendLine($"{StringTable.RowPrefix()}{(item.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item.Group}{StringTable.FieldSeparator()}{item.Key}{StringTable.FieldSeparator()}{item.State}{StringTable.FieldSeparator()}{item.Title}{StringTable.GetString313()}{item.Where}{StringTable.FieldSeparator()}{item.Status}");
         }
         writer.place = new Dictionary<string, (Point3d, double, List<ObjectId>, List<string>)>();
         {
@@ -61,9 +61,9 @@ public partial class Commands {
             writer.PlaceAllGroups(lookup.transaction, ref token);
             // Only keys with this prefix are placed. Tables are taken from non-erased ids, and the
             // second list keeps ids whose DXF class is the table class.
-            foreach (ReportItem item3 in list.Where(KeyPrefixFilter ?? (KeyPrefixFilter = new Func<ReportItem, bool>(Instance.KeyStartsWithPrefix))))
-              writer.PlaceTableGroup(lookup.transaction, item3.Key, item3.Ids.Where(NotErasedIdFilter ?? (NotErasedIdFilter = new Func<ObjectId, bool>(Instance.IsNotErased5))).Select(lookup.objectSelector ?? (lookup.objectSelector = new Func<ObjectId, DBObject>(lookup.LookupDbObject))).OfType<Table>().ToList(), item3.Ids.Where(DxfClassIdFilter ?? (DxfClassIdFilter = new Func<ObjectId, bool>(Instance.IsOfDxfClass))).ToList());
-            // Committed before the snapshot is taken, so place0 holds the state after the first
+            foreach (ReportItem item in items.Where(KeyPrefixFilter ?? (KeyPrefixFilter = new Func<ReportItem, bool>(Instance.KeyStartsWithPrefix))))
+              writer.PlaceTableGroup(lookup.transaction, item.Key, item.Ids.Where(NotErasedIdFilter ?? (NotErasedIdFilter = new Func<ObjectId, bool>(Instance.IsNotErased5))).Select(lookup.objectSelector ?? (lookup.objectSelector = new Func<ObjectId, DBObject>(lookup.LookupDbObject))).OfType<Table>().ToList(), item.Ids.Where(DxfClassIdFilter ?? (DxfClassIdFilter = new Func<ObjectId, bool>(Instance.IsOfDxfClass))).ToList());
+            // Committed before the snapshot is taken, so placeBefore holds the state after the first
             // placement.
             lookup.transaction.Commit();
           }
@@ -75,17 +75,17 @@ public partial class Commands {
           // Snapshot of the first placement pass. The dictionary is copied so the Clear below does
           // not empty it, but the Ids and Issues lists inside the tuples are still shared with the
           // entries they came from.
-          var place0 = new Dictionary<string, (Point3d, double, List<ObjectId>, List<string>)>(writer.place);
+          var placeBefore = new Dictionary<string, (Point3d, double, List<ObjectId>, List<string>)>(writer.place);
           writer.name = Environment.GetEnvironmentVariable(StringTable.TargetLineEnvVar()) ?? StringTable.DefaultTargetLine();
           using (Transaction transaction = token.db.TransactionManager.StartTransaction())
           {
-            KlLineRecord klLineRecord = CableLayout.AllLines(token.db, transaction).FirstOrDefault(new Func<KlLineRecord, bool>(writer.MatchesLineName));
-            if (klLineRecord != null) {
+            KlLineRecord line = CableLayout.AllLines(token.db, transaction).FirstOrDefault(new Func<KlLineRecord, bool>(writer.MatchesLineName));
+            if (line != null) {
               // Counts below 1 are treated as 1 before the increment, so 0 becomes 2 and 3 becomes
               // 4.
-              klLineRecord.Parallel = Math.Max(1, klLineRecord.Parallel) + 1;
-              CableLayout.WriteLine(transaction, klLineRecord);
-              sb.AppendLine($"{StringTable.CachedString17772()}{writer.name}{StringTable.CachedString17773()}{klLineRecord.Parallel}");
+              line.Parallel = Math.Max(1, line.Parallel) + 1;
+              CableLayout.WriteLine(transaction, line);
+              sb.AppendLine($"{StringTable.CachedString17772()}{writer.name}{StringTable.CachedString17773()}{line.Parallel}");
             }
             else {
               sb.AppendLine($"{StringTable.CachedString17774()}{writer.name}{StringTable.NotFoundSuffix()}");
@@ -101,27 +101,27 @@ public partial class Commands {
           stopwatch.Restart();
           // Rebuilt after the line and layer edits so the list and the applied updates reflect
           // them.
-          list = Commands.BuildItems(token.db, projectSettings);
-          sb.AppendLine($"{StringTable.CachedString17776()}{list.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
-          foreach (ReportItem item4 in list) {
-            sb.AppendLine($"{StringTable.RowPrefix()}{(item4.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item4.Group}{StringTable.FieldSeparator()}{item4.Key}{StringTable.FieldSeparator()}{item4.State}{StringTable.FieldSeparator()}{item4.Title}{StringTable.GetString313()}{item4.Where}{StringTable.FieldSeparator()}{item4.Status}");
+          items = Commands.BuildItems(token.db, projectSettings);
+          sb.AppendLine($"{StringTable.CachedString17776()}{items.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
+          foreach (ReportItem item in items) {
+            sb.AppendLine($"{StringTable.RowPrefix()}{(item.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item.Group}{StringTable.FieldSeparator()}{item.Key}{StringTable.FieldSeparator()}{item.State}{StringTable.FieldSeparator()}{item.Title}{StringTable.GetString313()}{item.Where}{StringTable.FieldSeparator()}{item.Status}");
           }
-          List<Ui.UpdateReport> list2 = new List<Ui.UpdateReport>();
-          List<string> list3 = new List<string>();
+          List<Ui.UpdateReport> reports = new List<Ui.UpdateReport>();
+          List<string> warnings = new List<string>();
           stopwatch.Restart();
           // Keys with the first-order prefix get rank 0 and are applied before all others. OrderBy
           // is stable, so the rest keep their list order.
-          foreach (ReportItem item5 in list.Where(ActionableFilter ?? (ActionableFilter = new Func<ReportItem, bool>(Instance.IsActionable))).OrderBy(SortRankSelector ?? (SortRankSelector = new Func<ReportItem, int>(Instance.GetSortRank)))) {
+          foreach (ReportItem item in items.Where(ActionableFilter ?? (ActionableFilter = new Func<ReportItem, bool>(Instance.IsActionable))).OrderBy(SortRankSelector ?? (SortRankSelector = new Func<ReportItem, int>(Instance.GetSortRank)))) {
             // Each update is caught on its own, so one failing key is logged and the remaining
             // updates still run.
-            try { item5.Apply(token.db, projectSettings, list2, list3); }
-            catch (System.Exception ex) { sb.AppendLine($"{StringTable.CachedString17777()}{item5.Key}{StringTable.ErrorSeparator()}{ex}"); }
+            try { item.Apply(token.db, projectSettings, reports, warnings); }
+            catch (System.Exception ex) { sb.AppendLine($"{StringTable.CachedString17777()}{item.Key}{StringTable.ErrorSeparator()}{ex}"); }
           }
-          sb.AppendLine($"{StringTable.CachedString17778()}{stopwatch.ElapsedMilliseconds}{StringTable.CachedString17779()}{(list3.Count == 0 ? StringTable.NoneText() : string.Join(StringTable.FieldSeparator(), list3))}");
-          foreach (Ui.UpdateReport item6 in list2)
-            sb.AppendLine(item6.Text());
+          sb.AppendLine($"{StringTable.CachedString17778()}{stopwatch.ElapsedMilliseconds}{StringTable.CachedString17779()}{(warnings.Count == 0 ? StringTable.NoneText() : string.Join(StringTable.FieldSeparator(), warnings))}");
+          foreach (Ui.UpdateReport report in reports)
+            sb.AppendLine(report.Text());
           // Emptied so that the second placement pass fills it from scratch for comparison with
-          // place0.
+          // placeBefore.
           writer.place.Clear();
           SpecLabelBuilder builder = new SpecLabelBuilder();
           builder.transaction = token.db.TransactionManager.StartTransaction();
@@ -140,36 +140,36 @@ public partial class Commands {
             {
               DistanceSorter sorter = new DistanceSorter();
               sorter.Anchor = kvp;
-              string keyn = sorter.Anchor.Key;
+              string key = sorter.Anchor.Key;
               // When the key has no exact entry in the snapshot, the nearest snapshot entry with
               // the same prefix (by distance from this group's centre) stands in. The key is then
               // rewritten to name that match, after ident has already been computed from the plain
               // key.
-              bool flag = place0.TryGetValue(keyn, out (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues) prev);
+              bool found = placeBefore.TryGetValue(key, out (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues) prev);
               // Both this and the next line take Substring(5), so every placed key needs at least
               // five characters. A shorter key throws, and the outer catch then ends the whole
               // run.
-              DocGroup specified = (keyn.StartsWith(StringTable.GetString10698(), StringComparison.Ordinal) ? Commands.GroupModelSpaceByKey(token.db, builder.transaction).GetValueOrDefault(keyn.Substring(5)) : null);
+              DocGroup specGroup = (key.StartsWith(StringTable.GetString10698(), StringComparison.Ordinal) ? Commands.GroupModelSpaceByKey(token.db, builder.transaction).GetValueOrDefault(key.Substring(5)) : null);
               // A missing key gives a default tuple whose Item2 is null, which falls back to an
               // empty list.
-              string ident = ((specified != null) ? Commands.JoinDistinctLayers(builder.transaction, specified.Parts.Concat(specified.Frames)) : Commands.JoinDistinctLayers(builder.transaction, Commands.ScanPlacedTables(token.db, builder.transaction).GetValueOrDefault(keyn.Substring(5)).Item2 ?? new List<ObjectId>()));
-              if (!flag)
+              string ident = ((specGroup != null) ? Commands.JoinDistinctLayers(builder.transaction, specGroup.Parts.Concat(specGroup.Frames)) : Commands.JoinDistinctLayers(builder.transaction, Commands.ScanPlacedTables(token.db, builder.transaction).GetValueOrDefault(key.Substring(5)).Item2 ?? new List<ObjectId>()));
+              if (!found)
               {
-                var match0 = place0.Where(PrefixedPlaceFilter ?? (PrefixedPlaceFilter = new Func<KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)>, bool>(Instance.EntryKey))).OrderBy(new Func<KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)>, double>(sorter.DistanceFromAnchor)).FirstOrDefault();
+                var nearest = placeBefore.Where(PrefixedPlaceFilter ?? (PrefixedPlaceFilter = new Func<KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)>, bool>(Instance.EntryKey))).OrderBy(new Func<KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)>, double>(sorter.DistanceFromAnchor)).FirstOrDefault();
                 // FirstOrDefault on an empty sequence yields a default pair whose Key is null,
                 // which is how "no candidate" shows up here.
-                if (match0.Key != null)
+                if (nearest.Key != null)
                 {
-                  flag = true;
-                  prev = match0.Value;
-                  keyn = keyn + StringTable.CachedString17782() + match0.Key + StringTable.ClosingSuffix();
+                  found = true;
+                  prev = nearest.Value;
+                  key = key + StringTable.CachedString17782() + nearest.Key + StringTable.ClosingSuffix();
                 }
               }
               // Rotations are stored in radians and logged in degrees, for example π/2 becomes 90.
               // The id check means equal counts with every previous id still present.
-              sb.AppendLine(flag
-                ? $"{StringTable.PlacePrefix()}{keyn}{StringTable.CachedString17784()}{sorter.Anchor.Value.Cen.DistanceTo(prev.Cen).ToString(StringTable.DistanceFormat())}{StringTable.CachedString17785()}{(sorter.Anchor.Value.Rot * 180.0 / Math.PI).ToString(StringTable.AngleFormat())}{StringTable.CachedString17786()}{(prev.Rot * 180.0 / Math.PI).ToString(StringTable.AngleFormat())}{StringTable.CachedString17787()}{prev.Ids.All(sorter.Anchor.Value.Ids.Contains) && prev.Ids.Count == sorter.Anchor.Value.Ids.Count}{StringTable.IssuesLabel()}{string.Join(StringTable.GetString149(), sorter.Anchor.Value.Issues)}{StringTable.CachedString17736()}{string.Join(StringTable.GetString149(), prev.Issues)}{StringTable.CachedString17788()}{ident}"
-                : $"{StringTable.PlacePrefix()}{keyn}{StringTable.CachedString17783()}{string.Join(StringTable.GetString149(), sorter.Anchor.Value.Issues)}{StringTable.IdentLabel()}{ident}");
+              sb.AppendLine(found
+                ? $"{StringTable.PlacePrefix()}{key}{StringTable.CachedString17784()}{sorter.Anchor.Value.Cen.DistanceTo(prev.Cen).ToString(StringTable.DistanceFormat())}{StringTable.CachedString17785()}{(sorter.Anchor.Value.Rot * 180.0 / Math.PI).ToString(StringTable.AngleFormat())}{StringTable.CachedString17786()}{(prev.Rot * 180.0 / Math.PI).ToString(StringTable.AngleFormat())}{StringTable.CachedString17787()}{prev.Ids.All(sorter.Anchor.Value.Ids.Contains) && prev.Ids.Count == sorter.Anchor.Value.Ids.Count}{StringTable.IssuesLabel()}{string.Join(StringTable.GetString149(), sorter.Anchor.Value.Issues)}{StringTable.CachedString17736()}{string.Join(StringTable.GetString149(), prev.Issues)}{StringTable.CachedString17788()}{ident}"
+                : $"{StringTable.PlacePrefix()}{key}{StringTable.CachedString17783()}{string.Join(StringTable.GetString149(), sorter.Anchor.Value.Issues)}{StringTable.IdentLabel()}{ident}");
             }
             builder.transaction.Commit();
           }
@@ -229,14 +229,14 @@ public partial class Commands {
       return $"{row[0]}{StringTable.SpecRowSeparator()}{row[4]}{StringTable.GetString53()}{row[3]}";
     }
 
-    internal string BuildSummaryRow(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> k)
+    internal string BuildSummaryRow(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> entry)
     {
-      return k.Key;
+      return entry.Key;
     }
 
-    internal bool EntryKey(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> w)
+    internal bool EntryKey(KeyValuePair<string, (Point3d Cen, double Rot, List<ObjectId> Ids, List<string> Issues)> entry)
     {
-      return w.Key.StartsWith(StringTable.GetString10711(), StringComparison.Ordinal);
+      return entry.Key.StartsWith(StringTable.GetString10711(), StringComparison.Ordinal);
     }
 
     internal void CountTableEntities()
@@ -246,29 +246,29 @@ public partial class Commands {
       try
       {
         Stopwatch stopwatch = Stopwatch.StartNew();
-        List<ReportItem> list = Commands.BuildItems(db, ProjectSettings.Load(db));
-        sb.AppendLine($"{list.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
-        foreach (ReportItem item in list) {
+        List<ReportItem> items = Commands.BuildItems(db, ProjectSettings.Load(db));
+        sb.AppendLine($"{items.Count}{StringTable.CachedString17719()}{stopwatch.ElapsedMilliseconds}{StringTable.MillisecondsSuffix()}");
+        foreach (ReportItem item in items) {
           sb.AppendLine($"{StringTable.RowPrefix()}{(item.Checked ? StringTable.CheckedMark() : StringTable.GetString53())}{StringTable.MarkSeparator()}{item.Group}{StringTable.FieldSeparator()}{item.Key}{StringTable.FieldSeparator()}{item.State}{StringTable.FieldSeparator()}{item.Title}{StringTable.GetString313()}{item.Where}{StringTable.FieldSeparator()}{item.Status}");
         }
         using (Transaction transaction = db.TransactionManager.StartTransaction())
         {
-          int num = 0;
-          int num2 = 0;
-          foreach (ObjectId item2 in (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
+          int knownCount = 0;
+          int changedCount = 0;
+          foreach (ObjectId id in (BlockTableRecord)transaction.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
           {
-            Nullable<bool> nullable;
-            // Entities for which HasTextChanged returns null are not counted at all. num counts
-            // entities with a known answer, and num2 counts those whose text changed.
-            if (!item2.IsErased && (transaction.GetObject(item2, OpenMode.ForRead) is Table || transaction.GetObject(item2, OpenMode.ForRead) is MText || transaction.GetObject(item2, OpenMode.ForRead) is BlockReference) && (nullable = global::AcadTools.EntityTextHashing.HasTextChanged(transaction, transaction.GetObject(item2, OpenMode.ForRead))).HasValue)
+            Nullable<bool> textChanged;
+            // Entities for which HasTextChanged returns null are not counted at all. knownCount counts
+            // entities with a known answer, and changedCount counts those whose text changed.
+            if (!id.IsErased && (transaction.GetObject(id, OpenMode.ForRead) is Table || transaction.GetObject(id, OpenMode.ForRead) is MText || transaction.GetObject(id, OpenMode.ForRead) is BlockReference) && (textChanged = global::AcadTools.EntityTextHashing.HasTextChanged(transaction, transaction.GetObject(id, OpenMode.ForRead))).HasValue)
             {
-              bool flag = nullable.GetValueOrDefault();
-              num++;
-              if (flag)
-                num2++;
+              bool changed = textChanged.GetValueOrDefault();
+              knownCount++;
+              if (changed)
+                changedCount++;
             }
           }
-          sb.AppendLine($"{StringTable.CachedString17790()}{num}{StringTable.CachedString17791()}{num2}");
+          sb.AppendLine($"{StringTable.CachedString17790()}{knownCount}{StringTable.CachedString17791()}{changedCount}");
           transaction.Commit();
         }
       }
