@@ -275,13 +275,13 @@ namespace Ixdavel.Acad
 
         public static List<KlLineRecord> AllLines(Database db, Transaction tr)
         {
-            var list = new List<KlLineRecord>();
+            var lines = new List<KlLineRecord>();
             // Only model space is scanned, and only polylines that read back as cable lines are
             // listed, sorted by natural name order.
             foreach (ObjectId id in (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead))
                 if (id.ObjectClass.DxfName == ThrenSchema.Acdbpl)
-                    if (ReadLine(tr, id) is { } line) list.Add(line);
-            return list.OrderBy(x => x.Name, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
+                    if (ReadLine(tr, id) is { } line) lines.Add(line);
+            return lines.OrderBy(x => x.Name, Ixdavel.Core.Spec.NaturalComparer.Instance).ToList();
         }
 
         public static string NextTrenchName(Database db, Transaction tr, ProjectSettings s)
