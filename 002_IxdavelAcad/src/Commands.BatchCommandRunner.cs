@@ -41,7 +41,7 @@ public partial class Commands
 				{
 					Commands.PoleToPointContext pointMapper = new Commands.PoleToPointContext();
 					pointMapper.context = this;
-					pointMapper.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+					pointMapper.polyline = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(routeId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
 					placed = Drawing.PlacePoles(db, tr, routeId, s, true, first, out Ixdavel.Core.Reference.SpanLookup _, out string _, false, CollectAllKeptIds(), lockedNotes, avoidNotes, placeNotes, CollectKeptIds());
 					points = placed.Poles.Select(pointMapper.ToPoint3d).ToList();
 					// The placement transaction is always aborted, so PlacePoles never leaves
@@ -56,8 +56,8 @@ public partial class Commands
 				using (Autodesk.AutoCAD.DatabaseServices.Transaction tr2 = db.TransactionManager.StartTransaction())
 				{
 					Autodesk.AutoCAD.DatabaseServices.ObjectId layerId = Drawing.EnsureLayer(db, tr2, StringTable.Dsq(), 2);
-					((Autodesk.AutoCAD.DatabaseServices.LayerTableRecord)tr2.GetObject(layerId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)1)).IsPlottable = false;
-					Autodesk.AutoCAD.DatabaseServices.LinetypeTable linetypeTable = (Autodesk.AutoCAD.DatabaseServices.LinetypeTable)tr2.GetObject(db.LinetypeTableId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+					((Autodesk.AutoCAD.DatabaseServices.LayerTableRecord)tr2.GetObject(layerId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)).IsPlottable = false;
+					Autodesk.AutoCAD.DatabaseServices.LinetypeTable linetypeTable = (Autodesk.AutoCAD.DatabaseServices.LinetypeTable)tr2.GetObject(db.LinetypeTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
 					if (!linetypeTable.Has(StringTable.Clo()))
 					{
 						// A failure to load the linetype is ignored. The check inside the loop
@@ -70,7 +70,7 @@ public partial class Commands
 						{
 						}
 					}
-					Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr2.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)1);
+					Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr2.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
 					// The radius is the pole diameter in drawing units, scaled by CoaxialDupShare.
 					double radiusM = s.ToUnits(s.PoleDiameterM) * CoaxialDupShare;
 					foreach (Autodesk.AutoCAD.Geometry.Point3d point in points)
@@ -306,7 +306,7 @@ public partial class Commands
 		internal void WriteCounts()
 		{
 			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction = db.TransactionManager.StartOpenCloseTransaction();
-			Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), (Autodesk.AutoCAD.DatabaseServices.OpenMode)0);
+			Autodesk.AutoCAD.DatabaseServices.BlockTableRecord modelSpace = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)transaction.GetObject(Autodesk.AutoCAD.DatabaseServices.SymbolUtilityServices.GetBlockModelSpaceId(db), Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
 			int objectCount = 0;
 			// Block names are counted case-insensitively, so names that differ only in case share
 			// one entry.
@@ -316,7 +316,7 @@ public partial class Commands
 				objectCount++;
 				if (id.ObjectClass.DxfName == StringTable.fn())
 				{
-					if (transaction.GetObject(id, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0) is Autodesk.AutoCAD.DatabaseServices.BlockReference b)
+					if (transaction.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.BlockReference b)
 					{
 						string key = global::Obvovio.Acad.Sheets.SheetDrawing.BlockName(transaction, b);
 						blockCounts[key] = (blockCounts.TryGetValue(key, out var count) ? (count + 1) : 1);
@@ -325,7 +325,7 @@ public partial class Commands
 			}
 			// The layout dictionary also holds the Model layout, so one is subtracted to count
 			// paper sheets only.
-			int sheetCount = ((Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Count - 1;
+			int sheetCount = ((Autodesk.AutoCAD.DatabaseServices.DBDictionary)transaction.GetObject(db.LayoutDictionaryId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).Count - 1;
 			StringBuilder sb = log;
 			StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(52, 3, sb);
 			handler.AppendLiteral(StringTable.DsU());
@@ -358,7 +358,7 @@ public partial class Commands
 			sb = log;
 			handler = new StringBuilder.AppendInterpolatedStringHandler(28, 2, sb);
 			handler.AppendLiteral(StringTable.DTB());
-			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord)(Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, (Autodesk.AutoCAD.DatabaseServices.OpenMode)0)).Name);
+			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord)(Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).Name);
 			handler.AppendLiteral(StringTable.bea());
 			handler.AppendFormatted(db.Cecolor.ColorNameForDisplay);
 			sb.AppendLine(ref handler);
