@@ -78,7 +78,7 @@ namespace Ixdavel.Core.Calc {
                         result.WithoutService.Add(new ServiceResult() {
                             NodeId = node.Id, NodeName = node.Name, Consumer = ((consumer.Name.Length > 0) ? consumer.Name : ConsumerText.KindName(consumer.Kind)), Count = consumer.Count, Phases = (consumer.Phases == 3 ? 3 : 1), Kw = this.Load(new Consumer[1] {
                                 single
-                            }, input.Method, input.GrowthPercent).Kw, DeltaUFromSourcePercent = dropFromSource, SeparateProject = consumer.SeparateProject, Ik1A = (sourceZ.HasValue && !double.IsNaN(loop.Cold)) ? new double?(this.UPhase * 1000D / (sourceZ.Value + loop.Cold)) : ((double?)null)
+                            }, input.Method, input.GrowthPercent).Kw, DeltaUFromSourcePercent = dropFromSource, SeparateProject = consumer.SeparateProject, Ik1A = (sourceZ.HasValue && !double.IsNaN(loop.Cold)) ? new double?(this.UPhase * 1000D / (sourceZ.Value + loop.Cold)) : null
                         });
                         continue;
                     }

@@ -164,7 +164,7 @@ public sealed partial class NetworkCalculator
         }
         // A positive power from the technical conditions takes precedence over the computed load.
         // If neither is positive, no rule is produced.
-        double? loadKw = tuKw is > 0 ? tuKw : (base_ > 0 ? (double?)base_ : null);
+        double? loadKw = tuKw is > 0 ? tuKw : (base_ > 0 ? base_ : null);
         if (loadKw == null) return null;
         // The 1e-9 margin keeps a load exactly at the limit on a single-phase input. With a 10 kW
         // limit, 10 kW gives 1 phase and 10.01 kW gives 3.

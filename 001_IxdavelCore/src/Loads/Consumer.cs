@@ -65,7 +65,7 @@ namespace Ixdavel.Core.Loads
         /// </summary>
         public double? MotorInputKw => MotorKw is > 0 and { } kw && MotorEff is > 0 and { } eff && eff <= 1
             ? kw / eff
-            : (double?)null;
+            : null;
 
         public bool SeparateProject { get; set; }
 
@@ -257,7 +257,7 @@ namespace Ixdavel.Core.Loads
                 else if (key == CoreStringTable.nN()) c.StartRatio = D(v);
                 else if (key == CoreStringTable.nr()) c.HeavyStart = v == CoreStringTable.W();
                 else if (key == CoreStringTable.FL()) c.Meter = v;
-                else if (key == CoreStringTable.nS()) c.ServiceSection = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var s) ? s : (int?)null;
+                else if (key == CoreStringTable.nS()) c.ServiceSection = int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var s) ? s : null;
             }
 
             // Non-house entries read without a degree keep it empty instead of the constructor
@@ -272,7 +272,7 @@ namespace Ixdavel.Core.Loads
         /// </summary>
         private static double? D(string v)
         {
-            return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : (double?)null;
+            return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
         }
     }
 }

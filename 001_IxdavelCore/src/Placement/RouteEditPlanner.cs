@@ -117,7 +117,7 @@ namespace Ixdavel.Core.Placement
                     // The neighbour the strut refers to: the vertex before, the second vertex for the
                     // first pole, the start of its segment for a pole between vertices.
                     Pt prev = v > 0 ? verts[v - 1] : v == 0 ? verts[1] : verts[hit.Segment];
-                    Pt? next = interior ? verts[v + 1] : (Pt?)null;
+                    Pt? next = interior ? verts[v + 1] : null;
                     change.StrutDirectionRad = RoutePlacer.StrutDirection(support.StrutPlacement, at, prev, next);
                 }
                 if (support != null && !p.MarkLocked && interior && change.TurnAngleDeg > straightToleranceDeg

@@ -507,7 +507,7 @@ namespace Ixdavel.Core.Scheme
         /// </summary>
         private static double? Parse(IDictionary<string, string> d, string key) =>
             d.TryGetValue(key, out var v) && double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var x) && x > 0
-                ? x : (double?)null;
+                ? x : null;
 
         private static string Get(IDictionary<string, string> d, string key) =>
             d.TryGetValue(key, out var v) ? v : string.Empty;

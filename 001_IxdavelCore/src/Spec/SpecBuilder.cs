@@ -220,7 +220,7 @@ namespace Ixdavel.Core.Spec
                     Designation = row?.Designation ?? line.Designation,
                     Unit = line.Unit,
                     Qty = qty,
-                    MassKg = variant.MassKg ?? (row == null ? (double?)null : ParseMass(row.MassText)),
+                    MassKg = variant.MassKg ?? (row == null ? null : ParseMass(row.MassText)),
                     Note = row?.Note ?? "",
                     Source = line.Source,
                     ClampNote = string.Format(
@@ -745,6 +745,6 @@ namespace Ixdavel.Core.Spec
         /// A comma decimal separator is accepted; text that is not a number gives a null mass.
         /// </summary>
         private static double? ParseMass(string text) => double.TryParse(text.Replace(',', '.'),
-            NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : (double?)null;
+            NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : null;
     }
 }
