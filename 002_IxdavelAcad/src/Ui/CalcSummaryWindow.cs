@@ -349,7 +349,7 @@ namespace Ixdavel.Acad.Ui
             // constructor), then the previously selected result compared by reference, then the
             // first visible row. The result is null only when the filter leaves no rows.
             _grid.SelectedItem = items.FirstOrDefault(r => focus is not null && r.Result.LineName == focus)
-                                 ?? items.FirstOrDefault(r => (object)r.Result == (object?)was)
+                                 ?? items.FirstOrDefault(r => r.Result == was)
                                  ?? items.FirstOrDefault();
             if (_grid.SelectedItem is not null) _grid.ScrollIntoView(_grid.SelectedItem);
             Show();

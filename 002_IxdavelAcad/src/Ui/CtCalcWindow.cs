@@ -263,7 +263,7 @@ public sealed class CtCalcWindow : Window
         {
             // The Text of an editable combo box is not yet updated when SelectionChanged fires, so
             // the recalculation is queued on the dispatcher and reads the new text afterwards.
-            combo.SelectionChanged += (_, _) => Dispatcher.BeginInvoke((Action)Recalc);
+            combo.SelectionChanged += (_, _) => Dispatcher.BeginInvoke(Recalc);
             // Typing into an editable combo box raises TextChanged from its inner TextBox, and
             // that event bubbles up to the combo box; this handler covers manual entry, which
             // SelectionChanged does not.

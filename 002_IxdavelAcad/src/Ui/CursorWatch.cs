@@ -204,6 +204,6 @@ public static class CursorWatch
         return c != null && c.Value.Db == db
             && (DateTime.UtcNow - c.Value.At2).TotalSeconds < 10
                 ? c.Value.At
-                : (Point3d?)null;
+                : null;
     }
 }

@@ -462,7 +462,7 @@ public static class Dialogs {
     public static System.Windows.Window ReportWindow(string title, List<ReportBlock> blocks) {
         // Text-only blocks, those with a null Head, get a null entry so that fits stays
         // index-aligned with blocks.
-        var fits = blocks.Select(b => b.Head is null ? (TableLayout?)null : TableLayout.Measure(b.Head, b.Rows)).ToList();
+        var fits = blocks.Select(b => b.Head is null ? null : TableLayout.Measure(b.Head, b.Rows)).ToList();
         // With no tables, DefaultIfEmpty gives 700 + 70 = 770, which is above the 760 floor. A
         // table 900 px wide gives 970.
         double contentW = System.Math.Max(760, fits.Where(f => f is not null).Select(f => f!.Width).DefaultIfEmpty(700).Max() + 70);

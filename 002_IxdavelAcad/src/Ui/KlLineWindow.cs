@@ -143,12 +143,12 @@ public sealed class KlLineWindow : KlWindowBase
         if (startMode.Length > 0)
         {
             Choice[] choices = startMode == TrenchChain.StartTp
-                ? new[] { new Choice(TrenchChain.StartVru, (object)TrenchChain.StartVru),
+                ? new[] { new Choice(TrenchChain.StartVru, TrenchChain.StartVru),
                           new Choice("не относится", ""),
-                          new Choice(TrenchChain.StartTp, (object)TrenchChain.StartTp),
+                          new Choice(TrenchChain.StartTp, TrenchChain.StartTp),
                           new Choice("не работаем", TrenchChain.Skip) }
                 : new[] { new Choice("не относится", ""),
-                          new Choice(TrenchChain.StartTp, (object)TrenchChain.StartTp),
+                          new Choice(TrenchChain.StartTp, TrenchChain.StartTp),
                           new Choice("не работаем", TrenchChain.Skip) };
             _vfrom = new ComboBox { Height = 24, ItemsSource = choices };
             Select(_vfrom, startMode == TrenchChain.StartTp && _r.VruFrom.Length == 0
@@ -177,7 +177,7 @@ public sealed class KlLineWindow : KlWindowBase
         // selection; an empty or zero pick falls back to the value stored in the record.
         int wantCores = Value<int>(_cores) is var x0 and > 0 ? x0 : _r.Cores;
         int wantSection = Value<int>(_section) is var y0 and > 0 ? y0 : _r.Section;
-        _cores.ItemsSource = (c?.CoresOptions ?? new[] { 4 }).Select(d => new Choice(d.ToString(CultureInfo.InvariantCulture), (object)d)).ToArray();
+        _cores.ItemsSource = (c?.CoresOptions ?? new[] { 4 }).Select(d => new Choice(d.ToString(CultureInfo.InvariantCulture), d)).ToArray();
         // Fallback order: the wanted core count, then the mark's default (4 without a mark), then
         // the first entry, so a list that lacks both values still shows a selection.
         _cores.SelectedItem = _cores.Items.Cast<Choice>().FirstOrDefault(d => Equals(d.Value, wantCores))
@@ -186,7 +186,7 @@ public sealed class KlLineWindow : KlWindowBase
         // Without a mark the section list is only 95, which matches the single 4 in the cores
         // list.
         _section.ItemsSource = (c?.Sizes.Select(d => d.SectionMm2) ?? new[] { 95 })
-            .Select(d => new Choice(d.ToString(CultureInfo.InvariantCulture), (object)d)).ToArray();
+            .Select(d => new Choice(d.ToString(CultureInfo.InvariantCulture), d)).ToArray();
         _section.SelectedItem = _section.Items.Cast<Choice>().FirstOrDefault(d => Equals(d.Value, wantSection)) ?? _section.Items[0];
         _loading = loading;
         // Runs after _loading is restored so the data sheet always reflects the final core and

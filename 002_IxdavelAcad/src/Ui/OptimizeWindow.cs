@@ -78,7 +78,7 @@ public sealed class OptimizeWindow : Window
         System.Windows.SystemParameters.WorkArea;
 
     /// <summary>Высота верхней части (условия и сводка).</summary>
-    private double TopHeight => ((FrameworkElement)_top).ActualHeight;
+    private double TopHeight => _top.ActualHeight;
 
     /// <summary>Населённый пункт.</summary>
     public bool InSettlement => _settlement.IsChecked == true;
@@ -361,7 +361,7 @@ public sealed class OptimizeWindow : Window
         _main.Children.Add(_detailsScroll);
         root.Children.Add(_main);
         Content = root;
-        ((FrameworkElement)_main).SizeChanged += (_, _) => ApplyHeights();
+        _main.SizeChanged += (_, _) => ApplyHeights();
         // ScrollIntoView during construction can run before the grid is laid out, so it is
         // repeated once the window has loaded.
         Loaded += (_, _) =>
@@ -376,7 +376,7 @@ public sealed class OptimizeWindow : Window
     /// <summary>Ограничивает высоту замечаний и таблицы по доступному месту.</summary>
     private void ApplyHeights()
     {
-        double total = ((FrameworkElement)_main).ActualHeight;
+        double total = _main.ActualHeight;
         // Before the first layout ActualHeight is 0, and nothing is changed until a real size is
         // known.
         if (total <= 0) return;
@@ -386,8 +386,8 @@ public sealed class OptimizeWindow : Window
         double available = Math.Max(0, total - TopHeight);
         double dialogHeight = Content is FrameworkElement content && content.ActualHeight > 0
             ? content.ActualHeight
-            : ((System.Windows.Window)this).ActualHeight;
-        ((FrameworkElement)_messagesScroll).MaxHeight = Math.Max(60, Math.Min(dialogHeight * 0.4, available * 0.4));
+            : this.ActualHeight;
+        _messagesScroll.MaxHeight = Math.Max(60, Math.Min(dialogHeight * 0.4, available * 0.4));
         _grid.MaxHeight = Math.Max(96, Math.Min(230, available * 0.4));
     }
 

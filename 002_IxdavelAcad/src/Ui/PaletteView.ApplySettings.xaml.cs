@@ -19,19 +19,19 @@ public partial class PaletteView : UserControl
     {
         var f = new ProjectSettings
         {
-            MetersPerUnit = (((Selector)Settings2.Units).SelectedItem as CircuitChoice)?.Value as double?,
-            Wind = (((Selector)Settings2.Wind).SelectedItem as CircuitChoice)?.Value as string,
-            Ice = (((Selector)Settings2.Ice).SelectedItem as CircuitChoice)?.Value as string,
-            BuiltUp = (((Selector)Settings2.Terrain).SelectedItem as CircuitChoice)?.Value as bool?,
-            Section = (((Selector)Settings2.Section).SelectedItem as CircuitChoice)?.Value as int?,
-            Lighting = ((ToggleButton)Settings2.Lighting).IsChecked == true,
-            ManualStep = (((Selector)Settings2.Step).SelectedItem as CircuitChoice)?.Value is string,
-            StepSection = (((Selector)Settings2.Step).SelectedItem as CircuitChoice)?.Value as int?,
-            LoadMethod = (((Selector)Settings2.LoadMethodBox).SelectedItem as CircuitChoice)?.Value as string,
+            MetersPerUnit = (Settings2.Units.SelectedItem as CircuitChoice)?.Value as double?,
+            Wind = (Settings2.Wind.SelectedItem as CircuitChoice)?.Value as string,
+            Ice = (Settings2.Ice.SelectedItem as CircuitChoice)?.Value as string,
+            BuiltUp = (Settings2.Terrain.SelectedItem as CircuitChoice)?.Value as bool?,
+            Section = (Settings2.Section.SelectedItem as CircuitChoice)?.Value as int?,
+            Lighting = Settings2.Lighting.IsChecked == true,
+            ManualStep = (Settings2.Step.SelectedItem as CircuitChoice)?.Value is string,
+            StepSection = (Settings2.Step.SelectedItem as CircuitChoice)?.Value as int?,
+            LoadMethod = (Settings2.LoadMethodBox.SelectedItem as CircuitChoice)?.Value as string,
         };
         // Light wire items look like "4х16": exactly two integer parts split on 'х'. Anything else
         // leaves LightCores and LightSection unchanged.
-        if ((((Selector)Settings2.LightWire).SelectedItem as CircuitChoice)?.Value as string is { } lw &&
+        if ((Settings2.LightWire.SelectedItem as CircuitChoice)?.Value as string is { } lw &&
             lw.Split('х') is { Length: 2 } lwParts
                 && int.TryParse(lwParts[0], out var lc)
                 && int.TryParse(lwParts[1], out var ls))
@@ -45,9 +45,9 @@ public partial class PaletteView : UserControl
         f.GroundSymbolScale = TryParsePositive(Settings2.GndScale.Text, out var gsc)
             ? Math.Max(1, Math.Min(2.5, gsc))
             : _hidden!.GroundSymbolScale;
-        f.RouteLtNew = (((Selector)Settings2.RouteLtNew).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
-        f.RouteLtExisting = (((Selector)Settings2.RouteLtEx).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
-        f.RouteLtDismantle = (((Selector)Settings2.RouteLtDem).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        f.RouteLtNew = (Settings2.RouteLtNew.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        f.RouteLtExisting = (Settings2.RouteLtEx.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        f.RouteLtDismantle = (Settings2.RouteLtDem.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
         // The route linetype scale is clamped to 0.1–10. Text that is not a positive number keeps
         // the previous value.
         f.RouteLtScale = TryParsePositive(Settings2.RouteLtScale.Text, out var ls2) ? Math.Max(0.1, Math.Min(10, ls2)) : _hidden!.RouteLtScale;
@@ -60,23 +60,23 @@ public partial class PaletteView : UserControl
         f.TkTextHeightM = TryParsePositive(Settings2.TkHeight.Text, out var tkh) && tkh >= 0.2 && tkh <= 10 ? tkh : double.NaN;
         // Any TkMode index except 1, including -1 when nothing is selected, means text along the
         // trench.
-        f.TkAlong = ((Selector)Settings2.TkMode).SelectedIndex != 1;
-        f.PairsCat2Apart = ((Selector)Settings2.Cat2Mode).SelectedIndex == 1;
+        f.TkAlong = Settings2.TkMode.SelectedIndex != 1;
+        f.PairsCat2Apart = Settings2.Cat2Mode.SelectedIndex == 1;
         if (TryParsePositive(Settings2.ManualStep.Text, out var mstp)) f.ManualStepM = mstp;
         // The sgm > 0 test repeats TryParsePositive; the real limit is the 100 m ceiling.
         if (TryParsePositive(Settings2.SlackMax.Text, out var sgm) && sgm > 0 && sgm <= 100) f.SlackMaxM = sgm;
         // The short-circuit temperature is clamped to 20–90 °C, so 120 becomes 90. Text that is
         // not a positive number leaves the default.
         if (TryParsePositive(Settings2.KzTemp.Text, out var ktp)) f.ShortCircuitTempC = Math.Min(90, Math.Max(20, ktp));
-        f.GrowthPercent = ((((Selector)Settings2.Growth).SelectedItem as CircuitChoice)?.Value as double?) ?? 0;
-        f.HeatingThreePhase = ((ToggleButton)Settings2.Heat3).IsChecked == true;
-        f.ExitCableStepUp = ((ToggleButton)Settings2.ExitUp).IsChecked == true;
-        if ((((Selector)Settings2.ExitMark).SelectedItem as CircuitChoice)?.Value as string is { } em)
+        f.GrowthPercent = ((Settings2.Growth.SelectedItem as CircuitChoice)?.Value as double?) ?? 0;
+        f.HeatingThreePhase = Settings2.Heat3.IsChecked == true;
+        f.ExitCableStepUp = Settings2.ExitUp.IsChecked == true;
+        if ((Settings2.ExitMark.SelectedItem as CircuitChoice)?.Value as string is { } em)
             f.ExitCableMark = em == new KlLineRecord().Mark ? StringTable.GetString30() : em;
-        f.AmpacityDoc = (((Selector)Settings2.Ampacity).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.AmpacityDocDefault();
-        f.JointMaker = (((Selector)Settings2.JointMaker).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.JointMakerDefault();
-        f.SchemePairLinks = ((ToggleButton)Settings2.SchemePairs).IsChecked == true;
-        f.KtpFactoryBlocks = ((ToggleButton)Settings2.KtpFactory).IsChecked == true;
+        f.AmpacityDoc = (Settings2.Ampacity.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.AmpacityDocDefault();
+        f.JointMaker = (Settings2.JointMaker.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.JointMakerDefault();
+        f.SchemePairLinks = Settings2.SchemePairs.IsChecked == true;
+        f.KtpFactoryBlocks = Settings2.KtpFactory.IsChecked == true;
         if (TryParsePositive(Settings2.DuTemp.Text, out var dut))
             f.DeltaUTempC = Math.Min(90, Math.Max(20, dut));
         // Unlike TryParsePositive, this accepts 0. Negative or unreadable text gives 0, and values
@@ -87,37 +87,37 @@ public partial class PaletteView : UserControl
         f.KlNamePrefix = Settings2.KlNames.Text.Trim().Length > 0 ? Settings2.KlNames.Text.Trim() : null;
         // The "no slope" toggle wins over the slope list and forces 0; otherwise the value may be
         // null when nothing is selected.
-        f.TrenchSlopeM = ((ToggleButton)Settings2.NoSlope).IsChecked == true
+        f.TrenchSlopeM = Settings2.NoSlope.IsChecked == true
             ? 0
-            : (((Selector)Settings2.TrenchSlope).SelectedItem as CircuitChoice)?.Value as double?;
-        f.CrossingPipeFirst = ((ToggleButton)Settings2.CrossPipe).IsChecked == true;
-        f.CrossingNumberOnly = ((ToggleButton)Settings2.CrossNumber).IsChecked == true;
-        f.TapeEverywhere = ((ToggleButton)Settings2.TapeAll).IsChecked == true;
-        f.LabelMasks = ((ToggleButton)Settings2.Masks).IsChecked == true;
-        f.TrenchSections = ((ToggleButton)Settings2.TkSections).IsChecked == true;
-        f.PipeCompaction = (((Selector)Settings2.PipeCompaction).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
-        f.SpecByPurpose = ((ToggleButton)Settings2.SpecPurpose).IsChecked == true;
-        f.SpanLabels = ((((Selector)Settings2.SpanLook).SelectedItem as CircuitChoice)?.Value as bool?) ?? true;
-        f.SpanLabelMeters = ((ToggleButton)Settings2.SpanMeters).IsChecked == true;
-        f.HouseCaption = ((ToggleButton)Settings2.HouseCap).IsChecked == true;
-        f.HouseLabelStyle = (((Selector)Settings2.HouseLabel).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.HouseLabelStyleDefault();
-        f.KlLabelNamesOnly = ((((Selector)Settings2.KlLabel).SelectedItem as CircuitChoice)?.Value as bool?) ?? true;
-        f.LineNameSpans = (((Selector)Settings2.LineNames).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.LineNameSpansDefault();
-        f.InstallLabels = ((ToggleButton)Settings2.InstLabels).IsChecked == true;
+            : (Settings2.TrenchSlope.SelectedItem as CircuitChoice)?.Value as double?;
+        f.CrossingPipeFirst = Settings2.CrossPipe.IsChecked == true;
+        f.CrossingNumberOnly = Settings2.CrossNumber.IsChecked == true;
+        f.TapeEverywhere = Settings2.TapeAll.IsChecked == true;
+        f.LabelMasks = Settings2.Masks.IsChecked == true;
+        f.TrenchSections = Settings2.TkSections.IsChecked == true;
+        f.PipeCompaction = (Settings2.PipeCompaction.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        f.SpecByPurpose = Settings2.SpecPurpose.IsChecked == true;
+        f.SpanLabels = ((Settings2.SpanLook.SelectedItem as CircuitChoice)?.Value as bool?) ?? true;
+        f.SpanLabelMeters = Settings2.SpanMeters.IsChecked == true;
+        f.HouseCaption = Settings2.HouseCap.IsChecked == true;
+        f.HouseLabelStyle = (Settings2.HouseLabel.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.HouseLabelStyleDefault();
+        f.KlLabelNamesOnly = ((Settings2.KlLabel.SelectedItem as CircuitChoice)?.Value as bool?) ?? true;
+        f.LineNameSpans = (Settings2.LineNames.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.LineNameSpansDefault();
+        f.InstallLabels = Settings2.InstLabels.IsChecked == true;
         // The checkboxes left unticked are stored as their Tag strings joined into one string;
         // ApplySettings compares this string to decide whether to resync.
         f.InstallLabelsOff = string.Join(StringTable.GetString150(),
-            ((Panel)Settings2.InstKinds).Children.OfType<CheckBox>().Where(cb => cb.IsChecked == false).Select(cb => (string)cb.Tag));
-        f.ProximityFromAxis = ((ToggleButton)Settings2.ProxAxis).IsChecked == true;
-        f.Rural = ((ToggleButton)Settings2.Rural).IsChecked == true;
+            Settings2.InstKinds.Children.OfType<CheckBox>().Where(cb => cb.IsChecked == false).Select(cb => (string)cb.Tag));
+        f.ProximityFromAxis = Settings2.ProxAxis.IsChecked == true;
+        f.Rural = Settings2.Rural.IsChecked == true;
         // The pattern match takes only an int value; any other value type gives null.
-        f.SoilGroup = ((((Selector)Settings2.SoilGroup).SelectedItem as CircuitChoice)?.Value) switch { int i => i, _ => null };
-        f.GroundElectrode = (((Selector)Settings2.GroundKind).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
-        f.EntryGroundDefault = (((Selector)Settings2.EntryGroundDefault).SelectedItem as CircuitChoice)?.Value as string ?? f.EntryGroundDefault;
-        f.GroundElectrodes = ((((Selector)Settings2.GroundCount).SelectedItem as CircuitChoice)?.Value as int?) ?? 2;
+        f.SoilGroup = ((Settings2.SoilGroup.SelectedItem as CircuitChoice)?.Value) switch { int i => i, _ => null };
+        f.GroundElectrode = (Settings2.GroundKind.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        f.EntryGroundDefault = (Settings2.EntryGroundDefault.SelectedItem as CircuitChoice)?.Value as string ?? f.EntryGroundDefault;
+        f.GroundElectrodes = ((Settings2.GroundCount.SelectedItem as CircuitChoice)?.Value as int?) ?? 2;
         // One combo serves both load methods, so only the row for the current method is updated
         // and the other keeps its value from _hidden.
-        var row = (((Selector)Settings2.HouseRowBox).SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
+        var row = (Settings2.HouseRowBox.SelectedItem as CircuitChoice)?.Value as string ?? StringTable.GetString30();
         f.DefaultHouseStp = _hidden!.DefaultHouseStp;
         f.DefaultHouseSp = _hidden.DefaultHouseSp;
         if (f.LoadMethod == StringTable.LoadMethodSp()) f.DefaultHouseSp = row;
@@ -134,7 +134,7 @@ public partial class PaletteView : UserControl
         var isSp = method == StringTable.LoadMethodSp();
         // With no reference tables loaded, only the default entry is offered.
         var rows = App.Tables is null ? [] : (isSp ? App.Tables.SpRows(StringTable.SpRowsKey()) : App.Tables.StpRows).ToList();
-        ((ItemsControl)Settings2.HouseRowBox).ItemsSource = new[] { new CircuitChoice(StringTable.HouseRowDefaultCaption(), StringTable.GetString30()) }
+        Settings2.HouseRowBox.ItemsSource = new[] { new CircuitChoice(StringTable.HouseRowDefaultCaption(), StringTable.GetString30()) }
             .Concat(rows.Select(t => new CircuitChoice(t.Label, t.Key))).ToArray();
         // If the stored row is null, the empty-choice item is selected.
         SelectComboItem(Settings2.HouseRowBox, (isSp ? s?.DefaultHouseSp : s?.DefaultHouseStp) ?? StringTable.GetString30());
@@ -272,7 +272,7 @@ public partial class PaletteView : UserControl
                 SelectComboItem(Settings2.LoadMethodBox, f.LoadMethod);
                 Settings2.KlWidth.Text = App.Num(f.KlLineWidthMm, StringTable.NumberFormat());
                 Settings2.TkHeight.Text = App.Num(f.TkTextHeightM, StringTable.NumberFormat());
-                ((Selector)Settings2.TkMode).SelectedIndex = f.TkAlong ? 0 : 1;
+                Settings2.TkMode.SelectedIndex = f.TkAlong ? 0 : 1;
                 CalcNote.Text = StringTable.CalcNotePrefix() + (f.LoadMethod ?? StringTable.LoadMethodNotSet()) + StringTable.CalcNoteGrowthPrefix()
                     + (f.GrowthPercent > 0 ? App.Num(f.GrowthPercent, StringTable.NumberFormat()) + StringTable.Text1024() : StringTable.CalcNoteNoGrowth()) + StringTable.CalcNoteSuffix();
                 RenderSpanDetails(f);

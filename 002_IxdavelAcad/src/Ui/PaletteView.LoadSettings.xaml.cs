@@ -141,7 +141,7 @@ public partial class PaletteView
     /// <summary>Выбор комбо по значению: совпавший пункт, иначе первый.</summary>
     private static void SelectComboItem(ComboBox o, object? value)
         => o.SelectedItem = o.Items.Cast<CircuitChoice>().FirstOrDefault(i => Equals(i.Value, value))
-                            ?? (o.Items.Count > 0 ? (object)o.Items[0]! : null);
+                            ?? (o.Items.Count > 0 ? o.Items[0]! : null);
 
     public void LoadFromDocument()
     {

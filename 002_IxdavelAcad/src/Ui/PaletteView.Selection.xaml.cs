@@ -51,7 +51,7 @@ public partial class PaletteView
         Settings2.Step.ItemsSource = steps;
         // Manual mode selects the manual entry by its string value, and otherwise by the stored
         // section number, matching the values given to the choices above.
-        SelectComboItem(Settings2.Step, ps.ManualStep ? (object)StringTable.lq() : ps.StepSection);
+        SelectComboItem(Settings2.Step, ps.ManualStep ? StringTable.lq() : ps.StepSection);
         Settings2.ManualStepRow.Visibility = ps.ManualStep ? Visibility.Visible : Visibility.Collapsed;
         // Incomplete settings stop here, after the step list is built, so the combo still offers
         // the manual choice.

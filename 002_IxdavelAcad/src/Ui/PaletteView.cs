@@ -196,7 +196,7 @@ public partial class PaletteView
         if (_loading) return;
         // When NoSlope is checked the slope box is disabled. A null check state counts as
         // unchecked.
-        S.TrenchSlope.IsEnabled = !((ToggleButton)S.NoSlope).IsChecked.GetValueOrDefault();
+        S.TrenchSlope.IsEnabled = !S.NoSlope.IsChecked.GetValueOrDefault();
         ApplySettings();
     }
 
@@ -427,7 +427,7 @@ public partial class PaletteView
     {
         // This runs before the _loading check, so the kinds box follows the labels toggle during
         // loading too, even though settings are not reapplied then.
-        S.InstKinds.IsEnabled = ((ToggleButton)S.InstLabels).IsChecked.GetValueOrDefault();
+        S.InstKinds.IsEnabled = S.InstLabels.IsChecked.GetValueOrDefault();
         if (_loading) return;
         ApplySettings();
     }

@@ -311,7 +311,7 @@ public sealed class TpLinesWindow : KlWindowBase
                         var insts = TpLineTools.Instants(series, v, _inst);
                         x.Feeder = TpLineTools.MakeFeeder(x.Feeder, series, v, x.Feeder.Curve,
                             insts.Contains(x.Feeder.InstantaneousA ?? -1) ? x.Feeder.InstantaneousA
-                            : insts.FirstOrDefault() is var iv && iv > 0 ? (double?)iv : null);
+                            : insts.FirstOrDefault() is var iv && iv > 0 ? iv : null);
                     }));
                     if (series.Modular)
                     {

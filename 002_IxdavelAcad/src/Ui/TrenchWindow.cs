@@ -56,7 +56,7 @@ public sealed class TrenchWindow : KlWindowBase
         // With no slope from the object, the slope comes from the active drawing's project
         // settings, if a drawing is open.
         _objectSlope = objectSlope ?? ProjectSlope();
-        _members = members.Select(m => (m.Text, (CheckBox)Cb($"{m.Text} — {m.Layer}: {m.Count}", true))).ToList();
+        _members = members.Select(m => (m.Text, Cb($"{m.Text} — {m.Layer}: {m.Count}", true))).ToList();
         _name = Text(StringTable.Hx(), "");
         _depth = Combo([new Choice(StringTable.dkC(), 0), .. new[] { 700, 900, 1100, 1300 }.Select(d => new Choice($"{d}{StringTable.tM()}", d))], t.CableDepthMm);
         _type = Combo([]);
@@ -80,7 +80,7 @@ public sealed class TrenchWindow : KlWindowBase
         _volumes = new TextBlock { Foreground = System.Windows.Media.Brushes.DimGray, Margin = new Thickness(0, 8, 0, 4) };
         _lay = new CheckBox();
         // Checked when the saved slope equals the value of the no-slope entry.
-        _noSlope = (CheckBox)Cb(StringTable.dkZ(), t.Slope == StringTable.GetString342());
+        _noSlope = Cb(StringTable.dkZ(), t.Slope == StringTable.GetString342());
         _noSlope.Click += (_, _) =>
         {
             Select(_slope, _noSlope.IsChecked == true ? StringTable.GetString342() : StringTable.GetString30());
