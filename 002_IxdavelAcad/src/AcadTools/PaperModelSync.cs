@@ -224,13 +224,13 @@ namespace AcadTools
                 foreach (TypedValue tv in xr.Data)
                 {
                     if (tv.TypeCode == (int)DxfCode.SoftPointerId && tv.Value is ObjectId oi && map.TryGetValue(oi, out ObjectId newId))
-                    { buf.Add(new TypedValue((int)tv.TypeCode, newId)); changed = true; continue; }
+                    { buf.Add(new TypedValue(tv.TypeCode, newId)); changed = true; continue; }
                     // Only text of the form "key=value" with a non-empty key is relinked.
                     // Everything after the first '=' must match a handle exactly, ignoring case;
                     // otherwise the entry is copied unchanged.
                     if (tv.TypeCode == (int)DxfCode.Text && tv.Value is string s && s.IndexOf('=') is int k and > 0
                         && emap.TryGetValue(s.Substring(k + 1), out string? newHandle))
-                    { buf.Add(new TypedValue((int)tv.TypeCode, s.Substring(0, k + 1) + newHandle)); changed = true; continue; }
+                    { buf.Add(new TypedValue(tv.TypeCode, s.Substring(0, k + 1) + newHandle)); changed = true; continue; }
                     buf.Add(tv);
                 }
                 // The xrecord is opened for write only when something actually changed, so

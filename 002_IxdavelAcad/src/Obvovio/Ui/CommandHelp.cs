@@ -96,7 +96,7 @@ public static class CommandHelp {
     /// <summary>Шаги для вывода: номер цифрой + сам шаг.
     /// Единственный шаг выводится без номера.</summary>
     public static IEnumerable<string> StepLines(HelpEntry e) =>
-        e.Steps.Length == 1 ? (IEnumerable<string>)e.Steps
+        e.Steps.Length == 1 ? e.Steps
             : e.Steps.Select((x, i) => (i + 1) + ". " + x);
 
     /// <summary>Короткий ярлык: в режиме обучения к нему добавляется «перед запуском»</summary>
