@@ -131,7 +131,7 @@ public partial class Commands
             // Stations are in metres and GetPointAtDist takes drawing units, so the station is
             // divided by MetersPerUnit; a null value counts as 1. For example, at 0.001 m per
             // unit, 5 m becomes 5000 units.
-            var atX = ((Curve)plX).GetPointAtDist((runX.FromM + runX.ToM) / 2.0 / (s.MetersPerUnit ?? 1.0));
+            var atX = plX.GetPointAtDist((runX.FromM + runX.ToM) / 2.0 / (s.MetersPerUnit ?? 1.0));
             var closedGroup = new CrossingRecord { Position = atX, Number = CrossingMarks.NextNumber(db, tr), VariantKey = StringTable.aIH(), Title = StringTable.Blv(), WidthM = 0.11, Pipe = true };
             closedGroup.Lines.AddRange(groupX.Runs.Select(c => c.Line.Id).Distinct());
             CrossingMarks.Insert(db, tr, closedGroup, s);
@@ -141,8 +141,8 @@ public partial class Commands
             if (!CrossingMarks.InClosed(tr, closedGroup) || CableLayout.ReadLine(tr, runX.Line.Id).Laying.Any(o => o.Tag != null && o.Tag.Contains(CableLayout.HandleOf(closedGroup.Id))))
                 throw new InvalidOperationException(StringTable.BlW());
             var linePiece = CableLayout.ReadLine(tr, runX.Line.Id);
-            var pA = ((Curve)plX).GetPointAtDist(((runX.FromM + runX.ToM) / 2.0 - 2.0) / (s.MetersPerUnit ?? 1.0));
-            var pB = ((Curve)plX).GetPointAtDist(((runX.FromM + runX.ToM) / 2.0 + 2.0) / (s.MetersPerUnit ?? 1.0));
+            var pA = plX.GetPointAtDist(((runX.FromM + runX.ToM) / 2.0 - 2.0) / (s.MetersPerUnit ?? 1.0));
+            var pB = plX.GetPointAtDist(((runX.FromM + runX.ToM) / 2.0 + 2.0) / (s.MetersPerUnit ?? 1.0));
             // This adds a 4 m marked piece, 2 m either side of the run midpoint, tagged with the
             // crossing's handle. The checks below require it to leave the group length and the
             // pipe run count unchanged.
@@ -170,7 +170,7 @@ public partial class Commands
             var lineR = longest.Layout.Line;
             var stR = (longest.Piece.FromM + longest.Piece.ToM) / 2.0;
             var plR = (Polyline)tr.GetObject(lineR.Id, OpenMode.ForRead);
-            var ppos = ((Curve)plR).GetPointAtDist(stR / (s.MetersPerUnit ?? 1.0));
+            var ppos = plR.GetPointAtDist(stR / (s.MetersPerUnit ?? 1.0));
             var pipeDrawing = new CrossingRecord { Position = ppos, Number = CrossingMarks.NextNumber(db, tr), VariantKey = StringTable.BlZ(), Title = StringTable.Blz(), WidthM = 6, Pipe = true };
             pipeDrawing.Lines.AddRange(CrossingMarks.LinesAt(db, tr, ppos, s));
             // LinesAt may miss the line the point was taken from, so it is added explicitly.
@@ -192,8 +192,8 @@ public partial class Commands
             report.AppendLine($"{StringTable.BMd()}{choicePipe.Choice.Pipe.Key}{StringTable.Text710()}{choicePipe.LengthM.ToString(StringTable.qB())}{StringTable.BME()}{choicePipeHigh.Choice.Pipe.Key}{StringTable.Fc()}{choicePipe.Choice.Stiffness}");
 
             var roadLine = CableLayout.ReadLine(tr, lineR.Id);
-            var rA = ((Curve)plR).GetPointAtDist((stR - 7.5) / (s.MetersPerUnit ?? 1.0));
-            var rB = ((Curve)plR).GetPointAtDist((stR - 5.5) / (s.MetersPerUnit ?? 1.0));
+            var rA = plR.GetPointAtDist((stR - 7.5) / (s.MetersPerUnit ?? 1.0));
+            var rB = plR.GetPointAtDist((stR - 5.5) / (s.MetersPerUnit ?? 1.0));
             // The street mark runs from 7.5 m to 5.5 m before the crossing centre, so a 2 m street
             // segment is expected. It ends 2.5 m short of the 6 m wide crossing, which spans ±3 m
             // around the centre.
@@ -454,7 +454,7 @@ public partial class Commands
 
             var run0 = gp.Runs[0];
             var plP = (Polyline)tr.GetObject(run0.Line.Id, OpenMode.ForRead);
-            var atP = ((Curve)plP).GetPointAtDist((run0.FromM + run0.ToM) / 2.0 / (s.MetersPerUnit ?? 1.0));
+            var atP = plP.GetPointAtDist((run0.FromM + run0.ToM) / 2.0 / (s.MetersPerUnit ?? 1.0));
             var obstacle = new Autodesk.AutoCAD.DatabaseServices.Line(atP + new Vector3d(0, -5, 0), atP + new Vector3d(0, 5, 0)) { LayerId = Drawing.EnsureLayer(db, tr, StringTable.avP(), 5) };
             ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite)).AppendEntity(obstacle);
             tr.AddNewlyCreatedDBObject(obstacle, true);

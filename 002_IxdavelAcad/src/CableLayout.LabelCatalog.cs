@@ -140,7 +140,7 @@ public static partial class CableLayout
             if (!createNew || (what != null ? !what.Contains(item.What) : !item.Auto)) continue;
             // Without a stored tip, a block owner uses its insertion point; other owners with no
             // tip get no label.
-            var tip = item.Tip ?? (tr.GetObject(owner, OpenMode.ForRead) is BlockReference br ? br.Position : (Point3d?)null);
+            var tip = item.Tip ?? (tr.GetObject(owner, OpenMode.ForRead) is BlockReference br ? br.Position : null);
             if (tip is not { } tp) continue;
             CreateLabel(db, tr, s, owner, tp, item, keepOut, false, false);
             created++;

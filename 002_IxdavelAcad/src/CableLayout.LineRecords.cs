@@ -34,7 +34,7 @@ namespace Ixdavel.Acad
                 Overload = data.GetValueOrDefault(ThrenSchema.Overload) == ThrenSchema.Yes,
                 SectionManual = data.GetValueOrDefault(ThrenSchema.SectionManual) == ThrenSchema.Yes,
                 FeederManual = data.GetValueOrDefault(ThrenSchema.FeederManual) == ThrenSchema.Yes,
-                SlackPercent = double.TryParse(data.GetValueOrDefault(ThrenSchema.Slack), NumberStyles.Float, Inv, out var slack) ? slack : (double?)null,
+                SlackPercent = double.TryParse(data.GetValueOrDefault(ThrenSchema.Slack), NumberStyles.Float, Inv, out var slack) ? slack : null,
                 EndsExtraM = double.TryParse(data.GetValueOrDefault(ThrenSchema.EndsExtra), NumberStyles.Float, Inv, out var extraM) && extraM > 0 ? extraM : 0,
                 StartId = copied ? ObjectId.Null : HandleToId(db, data.GetValueOrDefault(ThrenSchema.CutStart) ?? data.GetValueOrDefault(ThrenSchema.PaStart)),
                 EndId = copied ? ObjectId.Null : HandleToId(db, data.GetValueOrDefault(ThrenSchema.CutEnd) ?? data.GetValueOrDefault(ThrenSchema.PaEnd)),
@@ -178,7 +178,7 @@ namespace Ixdavel.Acad
             return parts.Length == 2
                 && double.TryParse(parts[0], NumberStyles.Float, Inv, out var x)
                 && double.TryParse(parts[1], NumberStyles.Float, Inv, out var y)
-                ? new Autodesk.AutoCAD.Geometry.Point2d(x, y) : (Autodesk.AutoCAD.Geometry.Point2d?)null;
+                ? new Autodesk.AutoCAD.Geometry.Point2d(x, y) : null;
         }
 
         public static void WriteLine(Transaction tr, KlLineRecord line)

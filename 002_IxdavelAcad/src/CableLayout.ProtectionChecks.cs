@@ -187,9 +187,9 @@ public static partial class CableLayout
                     // as NoData.
                     double? overloadPercent = !fuse && !fh.TripA.HasValue ? amp.OverloadFixedInversePercent
                         : !fuse ? (paper || xlpe ? amp.OverloadAdjustablePaperXlpePercent
-                            : pvc ? amp.OverloadAdjustablePvcPercent : (double?)null)
+                            : pvc ? amp.OverloadAdjustablePvcPercent : null)
                         : paper ? amp.OverloadFusePaperPercent
-                        : pvc ? amp.OverloadFusePvcPercent : (double?)null;
+                        : pvc ? amp.OverloadFusePvcPercent : null;
                     result.Checks.Add(new CheckLine { Name = string.Concat(rec.Name, StringTable.OverloadCheckSuffix(), dev.WireText),
                         Value = ratioText,
                         Limit = overloadPercent is double norm

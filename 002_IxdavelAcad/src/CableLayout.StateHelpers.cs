@@ -40,7 +40,7 @@ namespace Ixdavel.Acad
 
         static bool NodesCoincide(int oi, int ci, ref PointPairContext context)
             => Math.Abs(context.old[oi].X - context.cur[ci].X) <= context.ToleranceMeters && Math.Abs(context.old[oi].Y - context.cur[ci].Y) <= context.ToleranceMeters;
-        static double? ParsePositiveDouble(string k, ref DictionaryState state) { return double.TryParse(state.Values.GetValueOrDefault(k), NumberStyles.Float, Inv, out var v) && v > 0 ? v : (double?)null; }
+        static double? ParsePositiveDouble(string k, ref DictionaryState state) { return double.TryParse(state.Values.GetValueOrDefault(k), NumberStyles.Float, Inv, out var v) && v > 0 ? v : null; }
         static string LookupSetting(string key, ref DictionaryState state) { return state.Values.GetValueOrDefault(key) ?? ""; }
         static OneLineDevice ReadOneLineDevice(string p, string def, ref DictionaryState state)
             => new() { Kind = LookupSetting(p + StringTable.Cwk(), ref state) is var k && k.Length > 0 ? k : def,

@@ -241,7 +241,7 @@ public static partial class CableLayout
     {
         // The id prefix decides whether the id is looked up among lines or among trenches.
         var id = (!trenchId.StartsWith(StringTable.Cfi(), StringComparison.Ordinal)
-            ? (ObjectId?)plan.Trenches.FirstOrDefault(t => t.TrenchId == trenchId)?.Id
+            ? (plan.Trenches.FirstOrDefault(t => t.TrenchId == trenchId)?.Id)
             : plan.Lines.FirstOrDefault(l => l.TrenchId == trenchId)?.Id) ?? ObjectId.Null;
         // Erased or zero-length polylines are treated as missing, so later GetPointAtDist and
         // distance calls get a usable curve.

@@ -186,7 +186,7 @@ public static partial class CableLayout
         List<int>? lockedIdx = null;
         // Lines are handled in natural name order, so for example "КЛ2" comes before "КЛ10".
         // lockedIdx is passed by ref to every call, so it carries over from line to line.
-        foreach (var lay in d.Layout.Values.OrderBy(v => v.Line.Name, (IComparer<string>)NaturalComparer.Instance))
+        foreach (var lay in d.Layout.Values.OrderBy(v => v.Line.Name, NaturalComparer.Instance))
         {
             var name = lay.Line;
             var notes = d.JointNotes[name.Id] = [];

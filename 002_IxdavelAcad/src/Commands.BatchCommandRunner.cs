@@ -81,12 +81,12 @@ public partial class Commands
 						};
 						if (linetypeTable.Has(StringTable.Clo()))
 						{
-							((Autodesk.AutoCAD.DatabaseServices.Entity)circle).Linetype = StringTable.Clo();
-							((Autodesk.AutoCAD.DatabaseServices.Entity)circle).LinetypeScale = radiusM / 2.0;
+                            circle.Linetype = StringTable.Clo();
+                            circle.LinetypeScale = radiusM / 2.0;
 						}
 						// The ids are kept so EraseTemps can remove exactly these circles later.
-						temps.Add(modelSpace.AppendEntity((Autodesk.AutoCAD.DatabaseServices.Entity)circle));
-						tr2.AddNewlyCreatedDBObject((Autodesk.AutoCAD.DatabaseServices.DBObject)circle, true);
+						temps.Add(modelSpace.AppendEntity(circle));
+						tr2.AddNewlyCreatedDBObject(circle, true);
 					}
 					tr2.Commit();
 				}
@@ -352,13 +352,13 @@ public partial class Commands
 			handler.AppendLiteral(StringTable.Dsy());
 			handler.AppendFormatted(CrossingMarks.All(db, transaction).Count);
 			handler.AppendLiteral(StringTable.DsZ());
-			handler.AppendFormatted(PoleLayout.AllPoles(db, (Autodesk.AutoCAD.DatabaseServices.Transaction)transaction).Count);
+			handler.AppendFormatted(PoleLayout.AllPoles(db, transaction).Count);
 			sb.AppendLine(ref handler);
-			log.AppendLine(StringTable.Dsz() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.TextStyleTableId)) + StringTable.DTA() + string.Join(StringTable.GetString223(), Commands.SymbolNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db.DimStyleTableId)) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction, db)));
+			log.AppendLine(StringTable.Dsz() + string.Join(StringTable.GetString223(), Commands.SymbolNames(transaction, db.TextStyleTableId)) + StringTable.DTA() + string.Join(StringTable.GetString223(), Commands.SymbolNames(transaction, db.DimStyleTableId)) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames(transaction, db)));
 			sb = log;
 			handler = new StringBuilder.AppendInterpolatedStringHandler(28, 2, sb);
 			handler.AppendLiteral(StringTable.DTB());
-			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord)(Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).Name);
+			handler.AppendFormatted(((Autodesk.AutoCAD.DatabaseServices.LinetypeTableRecord)transaction.GetObject(db.Celtype, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).Name);
 			handler.AppendLiteral(StringTable.bea());
 			handler.AppendFormatted(db.Cecolor.ColorNameForDisplay);
 			sb.AppendLine(ref handler);
@@ -410,7 +410,7 @@ public partial class Commands
 				// Each scheme is placed 200 units to the right of the drawing, stacked 400 units
 				// apart, both scaled by the unit scale. With a scale of 1, the third drawn scheme
 				// sits at MinPoint.Y - 800. Boards with no lines are skipped and take no slot.
-				int entityCount = Scheme.Draw(db, tr, s, tp, Commands.BuildSchemeLines(db, tr, s, tp), false, new Autodesk.AutoCAD.Geometry.Point3d(ext.MaxPoint.X + 200.0 * Commands.GetUnitScale(s), ext.MinPoint.Y - 400.0 * Commands.GetUnitScale(s) * (double)drawnCount++, 0.0), false, null, null, null, null, false, StringTable.GetString30(), s.SchemeCompact);
+				int entityCount = Scheme.Draw(db, tr, s, tp, Commands.BuildSchemeLines(db, tr, s, tp), false, new Autodesk.AutoCAD.Geometry.Point3d(ext.MaxPoint.X + 200.0 * Commands.GetUnitScale(s), ext.MinPoint.Y - 400.0 * Commands.GetUnitScale(s) * drawnCount++, 0.0), false, null, null, null, null, false, StringTable.GetString30(), s.SchemeCompact);
 				StringBuilder sb = log;
 				StringBuilder.AppendInterpolatedStringHandler handler = new StringBuilder.AppendInterpolatedStringHandler(85, 6, sb);
 				handler.AppendLiteral(StringTable.mu());
@@ -482,7 +482,7 @@ public partial class Commands
 			// sees the committed styles.
 			OwnStyle.TableStyle(db);
 			using Autodesk.AutoCAD.DatabaseServices.OpenCloseTransaction transaction2 = db.TransactionManager.StartOpenCloseTransaction();
-			log.AppendLine(StringTable.DTH() + changed + StringTable.DTh() + skipped + StringTable.DTI() + string.Join(StringTable.GetString223(), TextUnify.Survey(db, transaction2).Select((TextUnify.StyleUse u) => DelegateCache.Instance.StyleUseDescription(u))) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames((Autodesk.AutoCAD.DatabaseServices.Transaction)transaction2, db)));
+			log.AppendLine(StringTable.DTH() + changed + StringTable.DTh() + skipped + StringTable.DTI() + string.Join(StringTable.GetString223(), TextUnify.Survey(db, transaction2).Select((TextUnify.StyleUse u) => DelegateCache.Instance.StyleUseDescription(u))) + StringTable.DTa() + string.Join(StringTable.GetString223(), Commands.TableStyleNames(transaction2, db)));
 			transaction2.Commit();
 		}
 

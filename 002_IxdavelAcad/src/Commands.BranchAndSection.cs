@@ -181,7 +181,7 @@ public partial class Commands
                 // CreateBranch may throw InvalidOperationException. The transaction is then
                 // disposed uncommitted, so the partial branch is rolled back and only the message
                 // is shown.
-                ObjectId branchId = Network.CreateBranch(db, tr, pole, points.Skip(1).ToList(), settings, out message, (int?)null, 4, slack, false);
+                ObjectId branchId = Network.CreateBranch(db, tr, pole, points.Skip(1).ToList(), settings, out message, null, 4, slack, false);
                 if (slack) message += StringTable.GetString2580();
                 if (fromCircuit > 0)
                 {

@@ -404,7 +404,7 @@ namespace Ixdavel.Acad {
       internal double TotalTrenchLength() {
         using var tr = Context.db.TransactionManager.StartTransaction();
         double total = CableLayout.Plan(Context.db, tr, Settings).Segments
-          .Sum((Func<Ixdavel.Core.Kl.TrenchSegment, double>)DelegateCache.Instance.TrenchDigM3);
+          .Sum(DelegateCache.Instance.TrenchDigM3);
         tr.Commit();
         return total;
       }

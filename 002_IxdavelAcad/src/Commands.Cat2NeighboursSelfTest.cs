@@ -196,7 +196,7 @@ public partial class Commands
                 var nameOfTrench = CableLayout.ExpandHiddenReferences(planx, "Канава: " + CableLayout.TrenchMemberText(planx, trench));
                 // With no plan, the hidden references are expected to stay unexpanded. The text
                 // should then still begin with the temporary "ТР" name.
-                var nameWithoutChange = CableLayout.ExpandHiddenReferences((KlPlan)null, "Канава: " + CableLayout.TrenchMemberText(planx, trench));
+                var nameWithoutChange = CableLayout.ExpandHiddenReferences(null, "Канава: " + CableLayout.TrenchMemberText(planx, trench));
                 report.AppendLine($"Все предупреждения после синхронизации (обычные {planx.Warnings.Count}, общие {warnings2.Count - planx.Warnings.Count}, скрытые метки {hidden.Count}, невидимые разделители {separators}); назва: {nameOfTrench}; без переключения: {nameWithoutChange}.");
                 if (hidden.Count > 0 || separators > 0)
                 {

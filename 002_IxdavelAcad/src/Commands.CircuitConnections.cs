@@ -507,7 +507,7 @@ namespace Ixdavel.Acad
 
             if (items.Count == 0)
             {
-                Report("В " + (loader.line != null ? (object)loader.line : loader.tpName != null ? (object)("линии " + loader.tpName) : (object)"чертеже") +
+                Report("В " + (loader.line != null ? loader.line : loader.tpName != null ? "линии " + loader.tpName : (object)"чертеже") +
                   " нет линий сетей, снабжения и пунктов учета. Перевязь перевязи, полоски, выводы ТП и коммерческие щиты в список не входят.");
                 return;
             }

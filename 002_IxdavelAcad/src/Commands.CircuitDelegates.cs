@@ -363,7 +363,7 @@ namespace Ixdavel.Acad
 
             internal ValueTuple<string, IReadOnlyList<int>> CableSeriesPair(Ixdavel.Core.Kl.CableMark mark)
             {
-                return (mark.Mark, (IReadOnlyList<int>)Ixdavel.Core.Kl.ExitCable.Series(mark));
+                return (mark.Mark, Ixdavel.Core.Kl.ExitCable.Series(mark));
             }
 
             internal bool HasSpans(ValueTuple<string, IReadOnlyList<int>> series)

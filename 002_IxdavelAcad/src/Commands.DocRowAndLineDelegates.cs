@@ -533,7 +533,7 @@ public partial class Commands
         public CoreLabels.Ampacity1kV Ampacity;
         public CoreLabels.CableMark CableMark;
 
-        internal bool HasAmpacityAt(int section) => Ampacity.R20(CableMark.Material, (double)section).HasValue;
+        internal bool HasAmpacityAt(int section) => Ampacity.R20(CableMark.Material, section).HasValue;
     }
 
     private sealed class RootFilter

@@ -34,7 +34,7 @@ namespace Ixdavel.Acad
           if (dp.PropertyName != rule[0]) continue;
           // The allowed value object itself is assigned, matched by its text ignoring case, so the
           // property keeps its own value type.
-          var v = ((object[])dp.GetAllowedValues()).FirstOrDefault(x => string.Equals(x.ToString(), rule[1], StringComparison.OrdinalIgnoreCase));
+          var v = dp.GetAllowedValues().FirstOrDefault(x => string.Equals(x.ToString(), rule[1], StringComparison.OrdinalIgnoreCase));
           if (v != null)
           {
             dp.Value = v;

@@ -166,14 +166,14 @@ public partial class Commands
         /// This assumes a valid table with the role exists. A null result makes the Position access
         /// throw.
         /// </summary>
-        internal Point3d GetPosition(string role) => ((BlockReference)this.FindTableByRole(role)).Position;
+        internal Point3d GetPosition(string role) => this.FindTableByRole(role).Position;
 
         internal bool IsChanged(string role)
         {
             var d = this.FindTableByRole(role);
             // A missing table, or a move of more than 1e-6 from the stored position, counts as a
             // change. The role must be a key in OriginalPositions, or the lookup throws.
-            if (d == null || ((BlockReference)d).Position.DistanceTo(OriginalPositions[role]) > 1e-6) { return true; }
+            if (d == null || d.Position.DistanceTo(OriginalPositions[role]) > 1e-6) { return true; }
             // The rotation is read from the table's direction vector and normalised before it is
             // compared with the owner's angle, using the same 1e-6 tolerance.
             return Math.Abs(global::AcadTools.DrawingMath.NormalizeAngle(Math.Atan2(d.Direction.Y, d.Direction.X)) - LinePlanFilter.TableResolver.Owner.Angle2) > 1e-6;
@@ -623,7 +623,7 @@ public partial class Commands
 
         internal string ReadLabel(ObjectId id)
         {
-            var label = Commands.GetAttributeValue((Transaction)this.Transaction, (BlockReference)((Transaction)this.Transaction).GetObject(id, OpenMode.ForRead));
+            var label = Commands.GetAttributeValue(Transaction, (BlockReference)Transaction.GetObject(id, OpenMode.ForRead));
             // An empty attribute value is replaced by a fixed fallback label.
             if (label.Length <= 0)
             {

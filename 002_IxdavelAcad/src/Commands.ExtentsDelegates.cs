@@ -38,7 +38,7 @@ public partial class Commands
 
         internal int CountOfGroup(IGrouping<string, Entity> group)
         {
-            return Enumerable.Count<Entity>((IEnumerable<Entity>)group);
+            return Enumerable.Count<Entity>(group);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ public partial class Commands
 
         internal double GetHatchTopY(Hatch hatch)
         {
-            return ((Entity)hatch).GeometricExtents.MaxPoint.Y;
+            return hatch.GeometricExtents.MaxPoint.Y;
         }
 
         internal Extents3d GetExtents(Entity entity)
@@ -163,25 +163,25 @@ public partial class Commands
             // A line counts as having a horizontal span only when its ends differ by more than 0.5
             // units in X. Start X 10.0 and end X 10.4 gives false, so the line is treated as
             // having no X span.
-            return Math.Abs(((Curve)line).StartPoint.X - ((Curve)line).EndPoint.X) > 0.5;
+            return Math.Abs(line.StartPoint.X - line.EndPoint.X) > 0.5;
         }
 
         internal double GetYDelta(Line line)
         {
             // The absolute value makes the result independent of which end the line was drawn
             // from.
-            return Math.Abs(((Curve)line).EndPoint.Y - ((Curve)line).StartPoint.Y);
+            return Math.Abs(line.EndPoint.Y - line.StartPoint.Y);
         }
 
         internal string GetTypeName(Entity entity)
         {
-            return ((object)entity).GetType().Name;
+            return entity.GetType().Name;
         }
 
         internal string GroupKeyText(IGrouping<string, Entity> group)
         {
             // Produces the group key, a separator and the member count as one line.
-            return group.Key + StringTable.GetString343() + Enumerable.Count<Entity>((IEnumerable<Entity>)group).ToString();
+            return group.Key + StringTable.GetString343() + Enumerable.Count<Entity>(group).ToString();
         }
 
         internal string GetTextString(DBText text)
@@ -264,7 +264,7 @@ public partial class Commands
             // Takes the value part of the last array in the group, so when a key repeats, the last
             // occurrence wins. Index 1 exists only for arrays that passed HasTwoParts; a
             // one-element array would throw here.
-            return Enumerable.Last<string[]>((IEnumerable<string[]>)group)[1];
+            return Enumerable.Last<string[]>(group)[1];
         }
 
         internal ObjectId GetLineId(KlLineRecord line)
@@ -326,7 +326,7 @@ public partial class Commands
 
         internal string GetGroupKey(IGrouping<Photometry, LampPlace> group)
         {
-            return $"{group.Key.Name}{StringTable.mW()}{Enumerable.Count<LampPlace>((IEnumerable<LampPlace>)group)}";
+            return $"{group.Key.Name}{StringTable.mW()}{Enumerable.Count<LampPlace>(group)}";
         }
 
         /// <summary>
@@ -475,7 +475,7 @@ public partial class Commands
         {
             // Builds the key, a separator and the member count, so each group turns into one
             // summary line.
-            return $"{group.Key}{StringTable.GetString53()}{Enumerable.Count<KeyValuePair<string, ValueTuple<bool, string>>>((IEnumerable<KeyValuePair<string, ValueTuple<bool, string>>>)group)}";
+            return $"{group.Key}{StringTable.GetString53()}{Enumerable.Count<KeyValuePair<string, ValueTuple<bool, string>>>(group)}";
         }
 
         internal ObjectId GetRouteId(Topology.RouteState state)
@@ -560,7 +560,7 @@ public partial class Commands
         {
             // The selector delegate is created once and cached in SectionSelector2. The Select is
             // deferred, so sizes are read only when the result is enumerated.
-            return Enumerable.Select<Core.Kl.CableSize, int>((IEnumerable<Core.Kl.CableSize>)mark.Sizes, SectionSelector2 ?? (SectionSelector2 = new Func<Core.Kl.CableSize, int>(Instance.GetSectionMm22)));
+            return Enumerable.Select<Core.Kl.CableSize, int>(mark.Sizes, SectionSelector2 ?? (SectionSelector2 = new Func<Core.Kl.CableSize, int>(Instance.GetSectionMm22)));
         }
 
         internal int GetSectionMm22(Core.Kl.CableSize size)
@@ -682,7 +682,7 @@ public partial class Commands
             builder.Pole6 = pole;
             // The builder holds the pole so BuildLabel can refer to it for each warning. The
             // Select is lazy, so labels are built only when the result is enumerated.
-            return Enumerable.Select<string, string>((IEnumerable<string>)builder.Pole6.Warnings, new Func<string, string>(builder.BuildLabel));
+            return Enumerable.Select<string, string>(builder.Pole6.Warnings, new Func<string, string>(builder.BuildLabel));
         }
 
         internal string GetPoleMark(PlacedPole pole)
@@ -692,7 +692,7 @@ public partial class Commands
 
         internal string CountOfGroup(IGrouping<string, PlacedPole> group)
         {
-            return $"{group.Key}{StringTable.mW()}{Enumerable.Count<PlacedPole>((IEnumerable<PlacedPole>)group)}";
+            return $"{group.Key}{StringTable.mW()}{Enumerable.Count<PlacedPole>(group)}";
         }
 
         internal int? SelectOption(string title, string prompt, List<ValueTuple<string, int>> options, Func<int, string> describe)
@@ -1067,7 +1067,7 @@ public partial class Commands
         internal bool GetGroupKey(IGrouping<string, ValueTuple<ObjectId, string, Point3d, double, string>> group)
         {
             // True for groups with more than one member, that is, keys shared by several entries.
-            return Enumerable.Count<ValueTuple<ObjectId, string, Point3d, double, string>>((IEnumerable<ValueTuple<ObjectId, string, Point3d, double, string>>)group) > 1;
+            return Enumerable.Count<ValueTuple<ObjectId, string, Point3d, double, string>>(group) > 1;
         }
 
         internal string CountOfGroup(IGrouping<string, ValueTuple<ObjectId, string, Point3d, double, string>> group)

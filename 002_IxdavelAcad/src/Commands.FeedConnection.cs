@@ -491,7 +491,7 @@ public partial class Commands
                     null,
                     Str.Rh() + cables[i].Name + Str.RJ() + hm + Str.mV(),
                     Str.Rj() + cables[i].Name,
-                    (short)6,
+                    6,
                     null,
                     null);
                 if (pp is null)

@@ -312,7 +312,7 @@ public partial class Commands
 
     private void ClearSelection()
     {
-        this.RunUpdate((ObjectId[])null);
+        this.RunUpdate(null);
     }
 
     private void PickEntities()

@@ -139,7 +139,7 @@ namespace Ixdavel.Acad
         {
             // Sum of wire per record times Count. For example, 2.5 m times 4 poles plus 1.2 m
             // times 1 pole gives 11.2 m.
-            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? poles.Sum((EnPoleRecord pole) => pole.PoleWireM * (double)pole.Count) : 0.0;
+            return (Ixdavel.Acad.PoleLayout.Reference.PoleWireMark.Length != 0) ? poles.Sum((EnPoleRecord pole) => pole.PoleWireM * pole.Count) : 0.0;
         }
         private static string ReserveNote()
         {

@@ -107,7 +107,7 @@ public partial class Commands
         // changed.
         var chosen = choice
             ?? (App.IsConsole
-                ? (int?)0
+                ? 0
                 : ChooseOption(
                     "Додаткова пара",
                     text

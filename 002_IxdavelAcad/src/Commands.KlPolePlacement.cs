@@ -144,7 +144,7 @@ public partial class Commands
             all.AddRange(laneAways);
             var lay = BuildJointLayingInfo(CableLayout.Plan(db, tr, s), all, leadTrench, distance, "", s, null, "");
             // An explicit rise is passed only when the lead lies in no trench.
-            rise = leadTrench == null ? lay.ClearMm : (int?)null;
+            rise = leadTrench == null ? lay.ClearMm : null;
             clear = $"{lay.ClearMm}мм{(lay.ClearSource.Length > 0 ? lay.ClearSource : lay.ClearHint)}";
             tr.Commit();
         }

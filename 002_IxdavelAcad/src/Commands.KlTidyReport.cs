@@ -361,7 +361,7 @@ public partial class Commands
                         start.Origin = free;
                         start.Terminal = tp;
                         // Lines are ordered by name with natural ordering.
-                        foreach (KlLineRecord kl in start.Origin.Plan.Lines.Where(start.StartsAtTerminal).OrderBy(DelegateCache.Instance.GetLineName2, (IComparer<string>)Ixdavel.Core.Spec.NaturalComparer.Instance))
+                        foreach (KlLineRecord kl in start.Origin.Plan.Lines.Where(start.StartsAtTerminal).OrderBy(DelegateCache.Instance.GetLineName2, Core.Spec.NaturalComparer.Instance))
                         {
                             LineScope scope = new LineScope();
                             scope.Context = start;

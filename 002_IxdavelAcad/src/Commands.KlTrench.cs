@@ -201,7 +201,7 @@ public partial class Commands
         }
         // With no options the choice stays null and reads as 0, so neither branch runs and the
         // final else reports the title; cancelling while options exist ends with no message.
-        int? choice = (options.Count != 0) ? ChooseOption(StringTable.BET(), title, StringTable.Sd(), options, (Func<int, string>)null) : null;
+        int? choice = (options.Count != 0) ? ChooseOption(StringTable.BET(), title, StringTable.Sd(), options, null) : null;
         if (choice.GetValueOrDefault() == 1)
         {
             string report = BuildLeadReport(database, projectSettings, lineIds, null, null, out string warning);
@@ -434,7 +434,7 @@ public partial class Commands
         {
             return head;
         }
-        int? choice = ChooseOption(StringTable.Pd(), StringTable.BeB() + message, StringTable.Ss(), options, (Func<int, string>)null);
+        int? choice = ChooseOption(StringTable.Pd(), StringTable.BeB() + message, StringTable.Ss(), options, null);
         if (!choice.HasValue)
         {
             // Cancelling returns ObjectId.Null, which callers can tell apart from the given line.

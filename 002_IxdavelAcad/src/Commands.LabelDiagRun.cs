@@ -66,10 +66,10 @@ public partial class Commands
             MText mtext;
             // Block references take priority, and MText is tried only when the object is not a
             // block. Any other kind gives the GetString30 text.
-            if ((object)block == null)
+            if (block == null)
             {
                 mtext = Transaction.GetObject(id, OpenMode.ForRead) as MText;
-                if ((object)mtext == null)
+                if (mtext == null)
                 {
                     return StringTable.GetString30();
                 }
@@ -400,7 +400,7 @@ public partial class Commands
                             select a.Key + StringTable.YV() + a.First().LinetypeScale.ToString(StringTable.bjg()))
                         + StringTable.Fc() + StringTable.BGQ() + nb.Count + StringTable.bwm()
                         + string.Join(StringTable.GetString223(),
-                            from a in nb.GroupBy((Polyline pl) => ((Entity)pl).LinetypeScale)
+                            from a in nb.GroupBy((Polyline pl) => pl.LinetypeScale)
                             select a.Key.ToString(StringTable.bjg()) + StringTable.YV() + a.First().Linetype)
                         + StringTable.Fc() + StringTable.DSc() +
                         string.Join(StringTable.GetString53(), na.Select(DescribeLength).Take(30))
@@ -438,15 +438,15 @@ public partial class Commands
         internal string LinetypeName(Polyline pl)
         {
             // ByLayer polylines get the bMx text without opening a linetype record.
-            return ((Entity)pl).LinetypeId == this.Owner.Database.ByLayerLinetype
+            return pl.LinetypeId == this.Owner.Database.ByLayerLinetype
                 ? StringTable.bMx()
-                : ((LinetypeTableRecord)this.Transaction.GetObject(((Entity)pl).LinetypeId, OpenMode.ForRead)).Name;
+                : ((LinetypeTableRecord)this.Transaction.GetObject(pl.LinetypeId, OpenMode.ForRead)).Name;
         }
 
         internal string DescribeStyle(Polyline pl)
         {
             return
-                $"{this.LinetypeName(pl)}{StringTable.YV()}{((Entity)pl).LinetypeScale.ToString(StringTable.bjg())}{StringTable.DSd()}{pl.Plinegen}";
+                $"{this.LinetypeName(pl)}{StringTable.YV()}{pl.LinetypeScale.ToString(StringTable.bjg())}{StringTable.DSd()}{pl.Plinegen}";
         }
     }
 

@@ -85,7 +85,7 @@ public partial class Commands
         public OpenCloseTransaction Transaction;
 
         internal DBObject OpenObject(ObjectId id) =>
-            ((Transaction)Transaction).GetObject(id, OpenMode.ForRead);
+            Transaction.GetObject(id, OpenMode.ForRead);
     }
 
     private sealed class LayerKeyFilter

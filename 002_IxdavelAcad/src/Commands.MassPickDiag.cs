@@ -100,7 +100,7 @@ public partial class Commands
                     // The first passing candidate is expected to equal the section already picked.
                     // If nothing passes, the first candidate is reported instead.
                     var chosen = CableLayout.SectionCandidates(dbm, tr, s, r.LineId, out var firstS).FirstOrDefault(c => c.Passes)?.Section;
-                    var auto = CableLayout.FeederCandidates(dbm, tr, s, r.LineId, out var firstF, out _, maker.Length > 0 ? (Func<BreakerInfo, bool>)(c => CableLayout.MatchesBreakerMaker(c, maker)) : null, null, null)
+                    var auto = CableLayout.FeederCandidates(dbm, tr, s, r.LineId, out var firstF, out _, maker.Length > 0 ? (c => CableLayout.MatchesBreakerMaker(c, maker)) : null, null, null)
                         .FirstOrDefault(c => c.Passes);
                     // the feeder is checked independently of the section: an oversized section must not hide a wrong feeder pick
                     bool okS = chosen == r.Section, okF = auto != null && CableLayout.SameFeeder(auto.Feeder, r.Feeder);

@@ -293,7 +293,7 @@ public partial class Commands
             {
                 // Both filters are passed as null. The natural comparer orders numbers by value,
                 // so "2" sorts before "10".
-                List<Ui.ConnectionsWindow.Item> items = Commands.BuildConnectionItems(db, tr, Settings, (string)null, (string)null)
+                List<Ui.ConnectionsWindow.Item> items = Commands.BuildConnectionItems(db, tr, Settings, null, null)
                     .Where(DelegateCache.Instance.IsOnStreet)
                     .OrderBy(DelegateCache.Instance.GetItemNumber, Ixdavel.Core.Spec.NaturalComparer.Instance)
                     .ToList();

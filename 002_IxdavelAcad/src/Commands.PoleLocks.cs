@@ -44,13 +44,13 @@ namespace Ixdavel.Acad
                     foreach (ObjectId attId in br.AttributeCollection)
                     {
                         if (tr.GetObject(attId, OpenMode.ForRead) is AttributeReference attr)
-                            attrs += $"{StringTable.AttributePrefix()}{attr.Tag}{StringTable.AttributeValueOpen()}{((DBText)attr).TextString}{StringTable.AttributeValueClose()}";
+                            attrs += $"{StringTable.AttributePrefix()}{attr.Tag}{StringTable.AttributeValueOpen()}{attr.TextString}{StringTable.AttributeValueClose()}";
                     }
                 }
                 // Keyed by handle text, so each entity has one entry.
-                result[id.Handle.ToString()] = (locked, $"{((object)ent).GetType().Name}{StringTable.GetString53()}{id.Handle}{StringTable.GetString53()}{ent.Layer}{StringTable.GetString53()}{extents}{attrs}");
+                result[id.Handle.ToString()] = (locked, $"{ent.GetType().Name}{StringTable.GetString53()}{id.Handle}{StringTable.GetString53()}{ent.Layer}{StringTable.GetString53()}{extents}{attrs}");
             }
-            ((Transaction)tr).Commit();
+            tr.Commit();
             return result;
         }
 

@@ -151,7 +151,7 @@ namespace Ixdavel.Acad {
       // The closest-point query runs at the polyline's elevation, so the pole's own Z does not
       // skew the result.
       var onLine = new Point3d(pole.Position.X, pole.Position.Y, turn.Polyline.Elevation);
-      var near = ((Curve)turn.Polyline).GetClosestPointTo(onLine, false);
+      var near = turn.Polyline.GetClosestPointTo(onLine, false);
       var plN = new Core.Placement.Pt(near.X * mpu, near.Y * mpu);
       // If a vertex already lies within 0.2 m of the foot point, the pole is already at a bend,
       // and nothing is changed.
@@ -161,7 +161,7 @@ namespace Ixdavel.Acad {
       }
       // The integer part of the curve parameter is the segment index. Example: parameter 2.4 lies
       // on segment 2, so the new vertex goes in at index 3.
-      int segment = (int)Math.Floor(((Curve)turn.Polyline).GetParameterAtPoint(near));
+      int segment = (int)Math.Floor(turn.Polyline.GetParameterAtPoint(near));
       turn.Polyline.AddVertexAt(segment + 1, new Point2d(near.X, near.Y), 0, 0, 0);
       Drawing.UpdateRouteData(tr, turn.Polyline, turn.FillVertsText);
       var br2 = (BlockReference)tr.GetObject(pole.Id, OpenMode.ForWrite);

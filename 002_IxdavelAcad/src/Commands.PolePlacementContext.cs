@@ -302,7 +302,7 @@ public partial class Commands {
         public ObjectId lErased;
 
         internal void Start() {
-            LiveSync.SyncDatabase(Database, DelegateCache.Instance.AcceptAll4, DelegateCache.Instance.IgnoreText4, AddNote, (HashSet<string>)null);
+            LiveSync.SyncDatabase(Database, DelegateCache.Instance.AcceptAll4, DelegateCache.Instance.IgnoreText4, AddNote, null);
         }
 
         internal void AddNote(string note) {

@@ -461,7 +461,7 @@ public partial class Commands
                 lines = new List<KlLineRecord> { CableLayout.ReadLine(tr, FirstLineId), CableLayout.ReadLine(tr, SecondLineId) };
                 tr.Commit();
             }
-            return Commands.DescribeLayout(Context.Context.db, Context.Settings, lines, lines[0], 0d, Context.Settings.ToUnits(100d), 100d, true, (TrenchRecord)null, out bool _, 5d, (ICollection<ObjectId>)null, default(int?), false, false);
+            return Commands.DescribeLayout(Context.Context.db, Context.Settings, lines, lines[0], 0d, Context.Settings.ToUnits(100d), 100d, true, null, out bool _, 5d, null, default(int?), false, false);
         }
 
         internal int CountMatchingTrenches()

@@ -56,7 +56,7 @@ namespace Ixdavel.Acad {
                 // -1 means no interval is open.
                 double from = -1;
                 // A trailing null closes any open interval at the line's full length.
-                foreach (var piece in ((IEnumerable<LinePiece>)ll.Pieces.OrderBy(p => p.FromM)).Append(null)) {
+                foreach (var piece in ll.Pieces.OrderBy(p => p.FromM).Append(null)) {
                     bool own = piece != null && plan.IncludesLine(piece.Shared);
                     // Consecutive pieces not included in the plan merge into one interval that
                     // starts at the first of them.

@@ -24,10 +24,10 @@ public partial class Commands
         state.thickness = angle;
         // With no selection both sets stay null and the filter lets every object through. chosenHandles is
         // only read when chosenSet is not null.
-        var chosenSet = chosen == null ? null : new System.Collections.Generic.HashSet<ObjectId>((System.Collections.Generic.IEnumerable<ObjectId>)chosen);
+        var chosenSet = chosen == null ? null : new System.Collections.Generic.HashSet<ObjectId>(chosen);
         // Handles are held as text to match annotations that store the handle of a chosen object
         // instead of a link.
-        var chosenHandles = chosenSet == null ? null : new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
+        var chosenHandles = chosenSet == null ? null : new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((id) => id.Handle.ToString()));
         var leaders = 0;
         var blocks = 0;
         var flipped = 0;
@@ -143,7 +143,7 @@ public partial class Commands
                                                 if (!IsAxisAligned(br.Rotation, state.thickness))
                                                 {
                                                     br.UpgradeOpen();
-                                                    ((Entity) br).TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
+                                                    br.TransformBy(Matrix3d.Rotation(state.thickness - br.Rotation, Vector3d.ZAxis, br.Position));
                                                     ++blocks;
                                                 }
                                             }
@@ -153,7 +153,7 @@ public partial class Commands
                                                 // These labels turn about the position of their
                                                 // linked block reference. Without a live linked
                                                 // block, they turn about their own position.
-                                                switch (linkId.IsNull || linkId.IsErased ? (DBObject)null : tr.GetObject(linkId, OpenMode.ForRead)) {
+                                                switch (linkId.IsNull || linkId.IsErased ? null : tr.GetObject(linkId, OpenMode.ForRead)) {
                                                     case BlockReference linked:
                                                         pivot = linked.Position;
                                                         break;
@@ -213,7 +213,7 @@ public partial class Commands
                                             // stands in as the centre.
                                             try
                                             {
-                                                var extents = ((Entity) mtext).GeometricExtents;
+                                                var extents = mtext.GeometricExtents;
                                                 location = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
                                             }
                                             catch
@@ -224,14 +224,14 @@ public partial class Commands
                                             // polyline's own elevation, ignoring the text's Z.
                                             var pt = polyline == null
                                                 ? location
-                                                : ((Curve) polyline).GetClosestPointTo(new Point3d(location.X, location.Y, polyline.Elevation), false);
+                                                : polyline.GetClosestPointTo(new Point3d(location.X, location.Y, polyline.Elevation), false);
                                             var textAngle = polyline != null ? CableLayout.TkAngle(polyline, pt, state.thickness, settings) : state.thickness;
                                             // Unlike IsAxisAligned, this test needs the same
                                             // direction, so a text lying at textAngle + π is still
                                             // turned.
                                             if (!(Math.Abs(Math.Sin(DrawingMath.GetTextAngle(mtext) - textAngle)) < 9.9999999999999995E-07 && Math.Cos(DrawingMath.GetTextAngle(mtext) - textAngle) > 0.0))
                                             {
-                                                ((Entity) mtext).UpgradeOpen();
+                                                mtext.UpgradeOpen();
                                                 if (polyline != null)
                                                 {
                                                     // With a polyline, the text is anchored at its
@@ -244,11 +244,11 @@ public partial class Commands
                                                 // link. It keeps the GetString191 value and stores
                                                 // textAngle in invariant culture, so it reads back the
                                                 // same on any locale.
-                                                NzStore.Write(tr, (DBObject) mtext, StringTable.aPj(),
+                                                NzStore.Write(tr, mtext, StringTable.aPj(),
                                                     new System.Collections.Generic.Dictionary<string, string>
                                                     {
                                                         [StringTable.GetString191()] = dictionary.GetValueOrDefault<string, string>(StringTable.GetString191()) ?? StringTable.GetString30(),
-                                                        [StringTable.aPK()] = textAngle.ToString(StringTable.Qm(), (IFormatProvider) CultureInfo.InvariantCulture)
+                                                        [StringTable.aPK()] = textAngle.ToString(StringTable.Qm(), CultureInfo.InvariantCulture)
                                                     }, linkId);
                                                 ++texts;
                                             }
@@ -274,21 +274,21 @@ public partial class Commands
                                                 Point3d center;
                                                 try
                                                 {
-                                                    var extents = ((Entity) mtext).GeometricExtents;
+                                                    var extents = mtext.GeometricExtents;
                                                     center = extents.MinPoint + (extents.MaxPoint - extents.MinPoint) / 2.0;
                                                 }
                                                 catch
                                                 {
                                                     center = mtext.Location;
                                                 }
-                                                ((Entity) mtext).UpgradeOpen();
-                                                ((Entity) mtext).TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, center));
+                                                mtext.UpgradeOpen();
+                                                mtext.TransformBy(Matrix3d.Rotation(Math.PI, Vector3d.ZAxis, center));
                                                 ++flipped;
                                             }
                                         }
                                         else if (!IsAxisAligned(DrawingMath.GetTextAngle(mtext), state.thickness))
                                         {
-                                            ((Entity) mtext).UpgradeOpen();
+                                            mtext.UpgradeOpen();
                                             // Any other tagged MText is set straight to the target
                                             // angle.
                                             DrawingMath.SetTextAngle(mtext, state.thickness);
@@ -353,8 +353,8 @@ public partial class Commands
         System.Collections.Generic.IEnumerable<ObjectId> ids, bool all)
     {
         // Erased ids are dropped, and duplicates collapse in the set.
-        var chosenSet = new System.Collections.Generic.HashSet<ObjectId>(ids.Where<ObjectId>((Func<ObjectId, bool>)((id) => !id.IsErased)));
-        var chosenHandles = new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((Func<ObjectId, string>)((id) => id.Handle.ToString())));
+        var chosenSet = new System.Collections.Generic.HashSet<ObjectId>(ids.Where<ObjectId>((id) => !id.IsErased));
+        var chosenHandles = new System.Collections.Generic.HashSet<string>(chosenSet.Select<ObjectId, string>((id) => id.Handle.ToString()));
         var direct = 0;
         var linkedCount = 0;
         var layouts = new System.Collections.Generic.List<ObjectId>();
@@ -445,14 +445,14 @@ public partial class Commands
             // Xref blocks and their dependent records are skipped. All other blocks, layouts
             // included, are scanned, so text nested in a block definition is reached through the
             // definition itself.
-            if (!blockTableRecord.IsFromExternalReference && !((SymbolTableRecord) blockTableRecord).IsDependent)
+            if (!blockTableRecord.IsFromExternalReference && !blockTableRecord.IsDependent)
             {
                 foreach (ObjectId entityId in blockTableRecord)
                 {
                     if (!entityId.IsErased)
                     {
                         // The location is the block name, a separator, then the entity handle.
-                        var location = $"{((SymbolTableRecord) blockTableRecord).Name}{StringTable.Text775()}{entityId.Handle}";
+                        var location = $"{blockTableRecord.Name}{StringTable.Text775()}{entityId.Handle}";
                         switch (tr.GetObject(entityId, OpenMode.ForRead))
                         {
                             case MText mtext:

@@ -397,7 +397,7 @@ namespace Ixdavel.Acad
                 matcher.Line32 = line;
                 PoleRecord endPole = CableLayout.PoleEnd(transaction, matcher.Line32.EndId);
                 RouteInfo routeInfo = endPole == null ? null : Drawing.ReadRoute(transaction, endPole.RouteId, s);
-                int? circuitSection = routeInfo == null ? (int?)null : routeInfo.Circuits.FirstOrDefault(matcher.MatchesLineCircuit)?.Section;
+                int? circuitSection = routeInfo == null ? null : routeInfo.Circuits.FirstOrDefault(matcher.MatchesLineCircuit)?.Section;
                 // Example: a matching circuit with section 2 gives 2; no matching circuit on a
                 // section 5 route gives 5.
                 int section = circuitSection.HasValue ? circuitSection.GetValueOrDefault() : routeInfo?.Section ?? 0;

@@ -139,7 +139,7 @@ public partial class Commands
             PoleRecord start = Drawing.ReadPole(tr, route.StartPoleId);
             if (start != null && !Drawing.IsRouteEnd(tr, start, settings))
             {
-                string prefixB = Drawing.BranchPrefix(db, tr, ((DBObject)pl).ObjectId, start);
+                string prefixB = Drawing.BranchPrefix(db, tr, pl.ObjectId, start);
                 return (prefixB, Drawing.NextBranchNumber(own.Select(o => o.Item1), prefixB));
             }
         }

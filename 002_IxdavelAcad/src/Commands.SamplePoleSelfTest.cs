@@ -144,7 +144,7 @@ public partial class Commands
                     tp.Existing1 = new ExistingLoad();
                     // Adds 34 existing households, the same count the row check below adds to the
                     // table value.
-                    tp.Existing1.Composition.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Household, Count = 34, Stage = StringTable.aDr() }, (string)null, (string)null));
+                    tp.Existing1.Composition.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Household, Count = 34, Stage = StringTable.aDr() }, null, null));
                     FeedChecks.Write(run.db, tr, tp, calcSettings);
                     // Recalculating rebuilds Substations, so the substation is looked up again
                     // instead of reusing match.sub.
@@ -240,7 +240,7 @@ public partial class Commands
             rec.Name = StringTable.bsc();
             rec.PoleId = run.pole.Id;
             rec.End = StringTable.Wn();
-            rec.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Household, Count = 1, Phases = 1 }, (string)null, (string)null));
+            rec.Consumers.Add(App.Tables.HouseDefaults(new Consumer { Kind = ConsumerKind.Household, Count = 1, Phases = 1 }, null, null));
             DistributionBoard.Insert(run.db, tr, space, rec, run.Settings);
             DistributionBoard.SyncLines(run.db, tr, run.Settings);
             bool farRemark = Protocol.Collect(run.db, tr, run.Settings, out count).Any(run.IsRemarkPrefixMatchC);

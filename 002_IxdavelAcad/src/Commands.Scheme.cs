@@ -46,7 +46,7 @@ namespace Ixdavel.Acad
                     Polyline pl = (Polyline)tr.GetObject(lineId, OpenMode.ForRead);
                     var jig = new SpanDimJig(pl,
                         spans.Select(sp => (sp.StartPoint, sp.EndPoint)).ToList(),
-                        s.SpanLabels ? text => text + " м" : (Func<double, string>)null,
+                        s.SpanLabels ? text => text + " м" : null,
                         s.U(s.TextHeightM), Drawing.SpanLabelOffset(s, AcadTools.PolylineMath.MaxWidth(pl)));
                     // On Esc the transaction is disposed without Commit, so no dimension is drawn
                     // or unhidden.

@@ -203,7 +203,7 @@ public partial class Commands
             // Measures from the midpoint of the sink polyline to the closest point on the source,
             // without extending the source. The message scales by MetersPerUnit (default 1), so 30
             // units at 0.001 reads "0.03 м".
-            var dropDist = ((Curve)(Polyline)tr.GetObject(dropSource.Id, OpenMode.ForRead))
+            var dropDist = ((Polyline)tr.GetObject(dropSource.Id, OpenMode.ForRead))
                 .GetClosestPointTo(dropPl.GetPointAtDist(dropPl.Length / 2), false).DistanceTo(dropPl.GetPointAtDist(dropPl.Length / 2));
             if (dropDist > s.ToUnits(0.05) || p175.FindTrench(dropSource.Id, dropSink.Id, ref p175Db) == null)
                 errs.Add($"P175 red-удлинитель не ограничен обычной линией: dist={dropDist * s.MetersPerUnit.GetValueOrDefault(1):F2} м, путь={(p175.FindTrench(dropSource.Id, dropSink.Id, ref p175Db) != null ? "найден" : "не нужен")}");

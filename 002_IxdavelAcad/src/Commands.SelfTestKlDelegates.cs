@@ -87,17 +87,17 @@ public partial class Commands
         {
             // AttributeReference derives from DBText, so this cast always succeeds. It only
             // exposes the base-class text members. TextY and TextValue2 below work the same way.
-            return ((DBText)attribute).TextString.Length > 0;
+            return attribute.TextString.Length > 0;
         }
 
         internal double TextY(Autodesk.AutoCAD.DatabaseServices.AttributeReference attribute)
         {
-            return ((DBText)attribute).Position.Y;
+            return attribute.Position.Y;
         }
 
         internal string TextValue2(Autodesk.AutoCAD.DatabaseServices.AttributeReference attribute)
         {
-            return ((DBText)attribute).TextString;
+            return attribute.TextString;
         }
 
         internal System.Collections.Generic.IEnumerable<(int Apt, int Floor, int Total, Ixdavel.Core.Loads.Consumer C)> ConsumerSlots(Ixdavel.Core.Loads.Consumer consumer, int index)
@@ -151,7 +151,7 @@ public partial class Commands
         {
             // An IGrouping always holds at least one element, so the summed length is never the
             // sum of an empty set. The title comes from the group key, which is the laying kind.
-            return Ixdavel.Core.Kl.LayingKinds.Title(group.Key) + StringTable.GetString53() + App.Num(((IEnumerable<LinePiece>)group).Sum(LengthSelector ??= new Func<LinePiece, double>(Instance.PieceLength)), StringTable.GetString1718()) + StringTable.GetString1912();
+            return Ixdavel.Core.Kl.LayingKinds.Title(group.Key) + StringTable.GetString53() + App.Num(group.Sum(LengthSelector ??= new Func<LinePiece, double>(Instance.PieceLength)), StringTable.GetString1718()) + StringTable.GetString1912();
         }
 
         internal double PieceLength(LinePiece piece)

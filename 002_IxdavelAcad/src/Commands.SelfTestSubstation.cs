@@ -39,7 +39,7 @@ namespace Ixdavel.Acad
                     Kw = 40, CosPhi = CoaxialDupShare, Source = "существующий, рассчитан по замеру"
                 };
                 tp.Existing1.Composition.Add(App.Tables.HouseDefaults(
-                    new Consumer { Kind = ConsumerKind.House, Count = 34, Stage = StringTable.ExistingStage() }, (string)null, (string)null));
+                    new Consumer { Kind = ConsumerKind.House, Count = 34, Stage = StringTable.ExistingStage() }, null, null));
                 FeedChecks.Write(db, tr, tp, settings);
                 // Committed so the next transaction reads the stored substation back rather than
                 // the object built here.

@@ -149,7 +149,7 @@ public partial class Commands
         // or non-numeric text gives null.
         return double.TryParse(s.Trim().Replace(LL.Get("minus"), LL.Get("empty")).Replace(',', '.'),
             System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v)
-            ? v : (double?)null;
+            ? v : null;
     }
 
     /// <summary>Доп. работы документа — последним разделом ведомости.</summary>
@@ -333,7 +333,7 @@ public partial class Commands
         // A snapped angle within 1e-6 rad of the series angle is stored as null, so "no override"
         // is kept rather than an override equal to the default. The negated form also treats a NaN
         // deviation as an override.
-        BuildLineReport(db, s, rec.Id, !(StrutRules.Deviation(snapped, raw) <= 1e-6) ? snapped : (double?)null);
+        BuildLineReport(db, s, rec.Id, !(StrutRules.Deviation(snapped, raw) <= 1e-6) ? snapped : null);
         string r = StrutRules.Check(snapped, raw, info, rec.Number);
         Report(r is null ? LL.Get("strut.cond1") + rec.Number + LL.Get("strut.cond2") : r + LL.Get("strut.check"));
     }

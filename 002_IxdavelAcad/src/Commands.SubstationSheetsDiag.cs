@@ -31,7 +31,7 @@ namespace Ixdavel.Acad
                 // Only 1 or 2 overrides the model's section count. Anything else, or an unset
                 // variable, leaves the model value untouched.
                 int? forcedSections = int.TryParse(Environment.GetEnvironmentVariable(StringTable.bCe()), out int fs)
-                    && (fs == 1 || fs == 2) ? fs : (int?)null;
+                    && (fs == 1 || fs == 2) ? fs : null;
                 // Extents are read once, before any insert, so every sheet shares one X column.
                 // With totalPad 2, X = ex.X + 120.
                 var ex = db.Extmax;

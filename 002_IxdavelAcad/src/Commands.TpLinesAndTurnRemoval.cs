@@ -518,7 +518,7 @@ public partial class Commands
     private static IEnumerable<Point3d> GetPolePoints(Transaction tr, IEnumerable<ObjectId> ids)
     {
         return (from id in ids.Where((ObjectId i) => !i.IsErased)
-                select (DBObject)tr.GetObject(id, OpenMode.ForRead) into e
+                select (tr.GetObject(id, OpenMode.ForRead)) into e
                 select Preview.ReadAnchor(e) into p
                 where p.HasValue
                 select p.Value).Take(400);

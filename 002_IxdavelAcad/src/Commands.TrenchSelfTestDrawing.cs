@@ -329,7 +329,7 @@ public partial class Commands
             using Transaction transaction = Owner.Parent.Context.Context.db.TransactionManager.StartTransaction();
             // Projecting along Y from a point at X = station reads the curve's height at that X. The
             // result is that height minus BaseElevation.
-            Autodesk.AutoCAD.Geometry.Point3d closest = ((Autodesk.AutoCAD.DatabaseServices.Curve)(Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(lineId, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(station, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            Autodesk.AutoCAD.Geometry.Point3d closest = ((Autodesk.AutoCAD.DatabaseServices.Polyline)transaction.GetObject(lineId, OpenMode.ForRead)).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(station, this.BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
             double result = closest.Y - this.BaseElevation;
             transaction.Commit();
             return result;
@@ -433,11 +433,11 @@ public partial class Commands
 
         internal void AddVertexAtOffset(Autodesk.AutoCAD.DatabaseServices.Polyline pl, double x, double dy)
         {
-            Autodesk.AutoCAD.Geometry.Point3d onCurve = ((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(x, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
+            Autodesk.AutoCAD.Geometry.Point3d onCurve = pl.GetClosestPointTo(new Autodesk.AutoCAD.Geometry.Point3d(x, BaseElevation + 50.0, 0.0), new Autodesk.AutoCAD.Geometry.Vector3d(0.0, 1.0, 0.0), false);
             // GetClosestPointTo with a Y direction finds the curve at drawing X = x. Taking the
             // floor of its parameter plus one inserts the vertex after the segment holding that
             // point. For example, parameter 1.4 gives index 2, between vertices 1 and 2.
-            int index = (int)Math.Floor(((Autodesk.AutoCAD.DatabaseServices.Curve)pl).GetParameterAtPoint(onCurve)) + 1;
+            int index = (int)Math.Floor(pl.GetParameterAtPoint(onCurve)) + 1;
             // The new vertex is shifted dy in Y from the curve, so it puts a kink of that height
             // into the polyline.
             pl.AddVertexAt(index, new Autodesk.AutoCAD.Geometry.Point2d(onCurve.X, onCurve.Y + dy), 0.0, 0.0, 0.0);

@@ -209,7 +209,7 @@ public partial class Commands
             // own, which the next report checks.
             cableLineId = DrawLineRouteCore(ctx.db, tr, tpRecord, modelSpace,
                 new List<Point3d> { tpRecord.Position, ctx.MakePoint(150d, -30d), ctx.MakePoint(297d, -3d) },
-                ctx.Settings, StringTable.Text10112(), (FeederData)null, out cableLine, 1, null);
+                ctx.Settings, StringTable.Text10112(), null, out cableLine, 1, null);
             tr.Commit();
         }
         ctx.sync();

@@ -296,7 +296,7 @@ public partial class Commands
             foreach((PoleRecord rec, double _) in Drawing.OwnPolesOnRoute(
                         database, tr, (Polyline) tr.GetObject(routeId, ForRead), settings))
             {
-                ((DBObject) tr.GetObject(rec.Id, ForWrite)).Erase();
+                tr.GetObject(rec.Id, ForWrite).Erase();
             }
 
             ((Polyline) tr.GetObject(routeId, ForWrite)).Erase();

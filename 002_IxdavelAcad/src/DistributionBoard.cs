@@ -772,15 +772,15 @@ public static class DistributionBoard
         v.HeatSection = int.TryParse(d.GetValueOrDefault(StringTable.GetString14606()), NumberStyles.None, CultureInfo.InvariantCulture, out int heatSection) && heatSection > 0 ? heatSection : 16;
         v.PhasesManual = d.GetValueOrDefault(StringTable.GetString14607()) == StringTable.GetString13();
         v.Estate = d.GetValueOrDefault(StringTable.GetString14608()) == StringTable.GetString13();
-        v.TuKw = double.TryParse(d.GetValueOrDefault(StringTable.GetString14609()), NumberStyles.Float, CultureInfo.InvariantCulture, out double tuKw) && tuKw > 0.0 ? tuKw : (double?)null;
+        v.TuKw = double.TryParse(d.GetValueOrDefault(StringTable.GetString14609()), NumberStyles.Float, CultureInfo.InvariantCulture, out double tuKw) && tuKw > 0.0 ? tuKw : null;
         v.ViewAngle = double.TryParse(d.GetValueOrDefault(StringTable.GetString14610()), NumberStyles.Float, CultureInfo.InvariantCulture, out double viewAngle) ? viewAngle : 0.0;
-        v.SymbolRotation = double.TryParse(d.GetValueOrDefault(StringTable.GetString14611()), NumberStyles.Float, CultureInfo.InvariantCulture, out double symbolRotation) ? symbolRotation : (double?)null;
+        v.SymbolRotation = double.TryParse(d.GetValueOrDefault(StringTable.GetString14611()), NumberStyles.Float, CultureInfo.InvariantCulture, out double symbolRotation) ? symbolRotation : null;
         v.ManualRotation = d.GetValueOrDefault(StringTable.GetString14462()) == StringTable.GetString13();
         v.Building = d.GetValueOrDefault(StringTable.GetString14612()) ?? StringTable.GetString30();
         v.GpNumber = d.GetValueOrDefault(StringTable.GetString14613()) ?? StringTable.GetString30();
         v.Board = d.GetValueOrDefault(StringTable.GetString14614()) ?? StringTable.GetString30();
         // A group coefficient outside (0, 1] is dropped as if absent.
-        v.GroupKo = double.TryParse(d.GetValueOrDefault(StringTable.GetString14615()), NumberStyles.Float, CultureInfo.InvariantCulture, out double groupKo) && groupKo > 0.0 && groupKo <= 1.0 ? groupKo : (double?)null;
+        v.GroupKo = double.TryParse(d.GetValueOrDefault(StringTable.GetString14615()), NumberStyles.Float, CultureInfo.InvariantCulture, out double groupKo) && groupKo > 0.0 && groupKo <= 1.0 ? groupKo : null;
         v.GroupKoSource = d.GetValueOrDefault(StringTable.GetString14616()) ?? StringTable.GetString30();
         string scope = d.GetValueOrDefault(StringTable.GetString14617());
         v.LoadScope = scope == StringTable.GetString5200() || scope == StringTable.GetString5231() ? d[StringTable.GetString14617()] : StringTable.GetString30();

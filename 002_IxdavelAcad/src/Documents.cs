@@ -398,7 +398,7 @@ public static partial class Documents
         {
             App.Reference.Supports.TryGetValue(pole.Mark, out var support);
             var key = support?.TypeCode == StringTable.QZ()
-                ? support.Circuits switch { 1 => StringTable.aoC(), 2 => StringTable.CJp(), 3 => StringTable.CJQ(), _ => (string?)null }
+                ? support.Circuits switch { 1 => StringTable.aoC(), 2 => StringTable.CJp(), 3 => StringTable.CJQ(), _ => null }
                 : null;
             if (key != null && App.Reference.Installations.ContainsKey(key))
             {
@@ -1126,7 +1126,7 @@ public static partial class Documents
     public static void Append(XlsxSheet sheet, DocTable t, string tabColor = "", bool filter = false)
     {
         var cols = t.Head.Length;
-        var rows = (List<object[]>)sheet.Rows;
+        var rows = sheet.Rows;
         var first = rows.Count == 0;
         // A blank row separates each table after the first on the same sheet.
         if (!first) sheet.Add(Array.Empty<object>());

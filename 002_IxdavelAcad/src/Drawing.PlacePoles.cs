@@ -275,7 +275,7 @@ public static partial class Drawing
 
         placeNotes?.AddRange(parked);
 
-        ((DBObject)pl).UpgradeOpen();
+        pl.UpgradeOpen();
         if (placeNotes != null)
         {
             DescribePlacement(result, placeNotes);

@@ -84,7 +84,7 @@ public static class EnCalc
             SupplyName = PoleLayout.StartText(tr, root, PoleLayout.Data(root)),
         };
         double uPhaseV = NetCalc.Reference.UPhaseKv * 1000.0;
-        var (ik, source) = supply != null ? supply(root.Id) : ((double?)null, "");
+        var (ik, source) = supply != null ? supply(root.Id) : (null, "");
         net.SupplyIk1A = ik;
         net.SupplyIkSource = source ?? "";
         double zSource = uPhaseV / (ik is double a && a > 0 ? a : DefaultSupplyIkA);

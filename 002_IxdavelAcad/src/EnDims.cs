@@ -192,9 +192,9 @@ public static class EnDims
                 var ds = Labels.EnsureDimStyle(tr, db, s);
                 var d = new AlignedDimension(
                     sp.StartPoint, sp.EndPoint, sp.StartPoint + v * 0.5 + Drawing.LeftNormal(v) * off, "", ds);
-                ((Entity)d).SetDatabaseDefaults(db);
+                d.SetDatabaseDefaults(db);
                 d.DimensionStyle = ds;
-                ((Entity)d).LayerId = layer;
+                d.LayerId = layer;
                 d.Dimtfill = 1;     // 0 f<>: фон БЕЗ заливки — линии пролёта под цифрой обрывались
                 e = d;
             }

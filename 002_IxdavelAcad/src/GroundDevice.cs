@@ -492,7 +492,7 @@ public static class GroundDevice
             {
                 // With a single electrode there is no horizontal conductor, so its quantity is
                 // left empty instead of 0.
-                qty = q.Electrodes > 1 ? Math.Round(q.HorizontalM, 1) : (double?)null;
+                qty = q.Electrodes > 1 ? Math.Round(q.HorizontalM, 1) : null;
                 note = GroundDeviceDistributedNote;
             }
             assembly.Rows.Add(new InstallationRow

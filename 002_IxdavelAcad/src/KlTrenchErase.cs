@@ -193,7 +193,7 @@ public static class KlTrenchErase
          ((Xrecord)tr.GetObject(namedDict.GetAt(StringTable.Cyz()), OpenMode.ForWrite)).Data = resultBuffer;
          return;
       }
-      ((DBObject)namedDict).UpgradeOpen();
+        namedDict.UpgradeOpen();
       Xrecord logRecord = new Xrecord
       {
          Data = resultBuffer

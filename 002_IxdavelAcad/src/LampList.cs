@@ -39,7 +39,7 @@ public static class LampList
 
                 Dictionary<string, string> d = NzStore.Parse(xr);
                 double? Dbl(string key)
-                    => double.TryParse(d.GetValueOrDefault(key), NumberStyles.Float, Inv, out double v) && v > 0 ? v : (double?)null;
+                    => double.TryParse(d.GetValueOrDefault(key), NumberStyles.Float, Inv, out double v) && v > 0 ? v : null;
                 var m = new LampMark
                 {
                     Key = entry.Key,

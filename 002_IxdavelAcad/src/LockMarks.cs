@@ -22,17 +22,17 @@ public static class LockMarks
         LockBlockContext context = default(LockBlockContext);
         context.Tx = transaction;
         BlockTable blockTable = (BlockTable)context.Tx.GetObject(database.BlockTableId, OpenMode.ForRead);
-        if (((SymbolTable)blockTable).Has(StringTable.LockBlockName()))
+        if (blockTable.Has(StringTable.LockBlockName()))
         {
             return (((SymbolTable)blockTable)[StringTable.LockBlockName()]);
         }
 
-        ((DBObject)blockTable).UpgradeOpen();
+        blockTable.UpgradeOpen();
         context.BlockRecord = new BlockTableRecord();
-        ((SymbolTableRecord)context.BlockRecord).Name = StringTable.LockBlockName();
+        context.BlockRecord.Name = StringTable.LockBlockName();
         context.BlockRecord.Origin = Point3d.Origin;
-        ObjectId result = ((SymbolTable)blockTable).Add((SymbolTableRecord)context.BlockRecord);
-        context.Tx.AddNewlyCreatedDBObject((DBObject)context.BlockRecord, true);
+        ObjectId result = blockTable.Add(context.BlockRecord);
+        context.Tx.AddNewlyCreatedDBObject(context.BlockRecord, true);
         Polyline body = new Polyline
         {
             Closed = true
@@ -41,9 +41,9 @@ public static class LockMarks
         body.AddVertexAt(1, new Point2d(0.5, -0.45), 0.0, 0.0, 0.0);
         body.AddVertexAt(2, new Point2d(0.5, 0.25), 0.0, 0.0, 0.0);
         body.AddVertexAt(3, new Point2d(-0.5, 0.25), 0.0, 0.0, 0.0);
-        AddToBlock((Entity)body, ref context);
+        AddToBlock(body, ref context);
         Arc arc = new Arc(new Point3d(0.0, 0.25, 0.0), 0.32, 0.0, Math.PI);
-        AddToBlock((Entity)arc, ref context);
+        AddToBlock(arc, ref context);
         return result;
     }
 
@@ -55,7 +55,7 @@ public static class LockMarks
         LayerTableRecord layerTableRecord = (LayerTableRecord)tr.GetObject(result, OpenMode.ForRead);
         if (layerTableRecord.IsPlottable)
         {
-            ((DBObject)layerTableRecord).UpgradeOpen();
+            layerTableRecord.UpgradeOpen();
             layerTableRecord.IsPlottable = false;
         }
 
@@ -138,16 +138,16 @@ public static class LockMarks
             {
                 BlockReference poleReference = (BlockReference)tr.GetObject(pole.Id, OpenMode.ForRead);
                 BlockTableRecord owner =
-                    (BlockTableRecord)tr.GetObject(((DBObject)poleReference).OwnerId, OpenMode.ForWrite);
+                    (BlockTableRecord)tr.GetObject(poleReference.OwnerId, OpenMode.ForWrite);
                 BlockReference markReference = new BlockReference(position, blockId)
                 {
                     ScaleFactors = new Scale3d(scale),
                     Rotation = rotation,
                     LayerId = layerId
                 };
-                owner.AppendEntity((Entity)markReference);
-                tr.AddNewlyCreatedDBObject((DBObject)markReference, true);
-                NzStore.Write(tr, (DBObject)markReference, StringTable.LockMarkKind(),
+                owner.AppendEntity(markReference);
+                tr.AddNewlyCreatedDBObject(markReference, true);
+                NzStore.Write(tr, markReference, StringTable.LockMarkKind(),
                     new Dictionary<string, string>(), pole.Id);
             }
             else
@@ -178,7 +178,7 @@ public static class LockMarks
         entity.Layer = StringTable.GetString342();
         entity.ColorIndex = 0;
         context.BlockRecord.AppendEntity(entity);
-        context.Tx.AddNewlyCreatedDBObject((DBObject)entity, true);
+        context.Tx.AddNewlyCreatedDBObject(entity, true);
     }
 
     [global::System.Runtime.InteropServices.StructLayout(

@@ -68,7 +68,7 @@ namespace Ixdavel.Acad
             var j = new PlaceJig(prompt, draw, from);
             // Focus goes to the drawing first so the drag gets cursor input straight away.
             Modal.FocusDrawing();
-            return ed.Drag(j).Status == PromptStatus.OK ? j.Target : (Point3d?)null;
+            return ed.Drag(j).Status == PromptStatus.OK ? j.Target : null;
         }
 
         /// <summary>

@@ -302,16 +302,16 @@ public static partial class Props
         string value, string description = "", bool feature = false)
     {
         return Row(category, name, StringTable.GetString269(), value, StringTable.GetString30(), description, false, null,
-            (System.Func<Autodesk.AutoCAD.DatabaseServices.ObjectId, object, string>)null,
-            (System.Action<Autodesk.AutoCAD.DatabaseServices.ObjectId[]>)null, feature);
+            null,
+            null, feature);
     }
 
     /// <summary>Карточка-команда: запускает команду на объекте.</summary>
     private static System.Collections.Generic.Dictionary<string, object> CommandRow(string category, string name,
         string command, string description = "")
         => Row(category, name, StringTable.cCv(), null, StringTable.GetString30(), description, false, null,
-            (System.Func<Autodesk.AutoCAD.DatabaseServices.ObjectId, object, string>)null,
-            (System.Action<Autodesk.AutoCAD.DatabaseServices.ObjectId[]>)(ids => RunOn(ids, command)), false);
+            null,
+            ids => RunOn(ids, command), false);
 
     /// <summary>Выделяет объекты и запускает на них команду.</summary>
     public static void RunOn(Autodesk.AutoCAD.DatabaseServices.ObjectId[] ids, string command)
@@ -1573,7 +1573,7 @@ public static partial class Props
         => EditHouse(id, rec =>
         {
             foreach (var consumer in rec.Consumers.Where(c => c.Kind == Ixdavel.Core.Loads.ConsumerKind.Electricity))
-                put(consumer, x is double d && d > 0 ? (double?)d : null);
+                put(consumer, x is double d && d > 0 ? d : null);
         });
 
     /// <summary>Правка ВРУ; если изменились данные потребителей, пересчёт питания.</summary>
@@ -1593,7 +1593,7 @@ public static partial class Props
         var res = WriteHouse(id, set);
         if (Refresh() == text)
             return res;
-        var after = Commands.CollectWarnings(id.Database, (TpRecord)null, false);
+        var after = Commands.CollectWarnings(id.Database, null, false);
         if (after is null)
             return res;
         // The write message and the recalculation message are joined when both exist.

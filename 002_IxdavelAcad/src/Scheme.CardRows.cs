@@ -42,7 +42,7 @@ public static partial class Scheme
 
                 CardRow row = new CardRow
                 {
-                    PowerKw = service != null ? service.Kw : load.Problems.Count != 0 ? null : (double?)load.Kw,
+                    PowerKw = service != null ? service.Kw : load.Problems.Count != 0 ? null : load.Kw,
                     Kinds = KwByKind(load),
                     VoltageDrop = service != null ? service.DeltaUFromSourcePercent : fallback?.DeltaUFromSourcePercent,
                     ShortCircuitCurrent = service?.Ik1A ?? fallback?.Ik1A,

@@ -147,7 +147,7 @@ public static partial class Scheme
                     // A pole's kW is stored as null when the load calculation reports any problem,
                     // so a wrong figure is never shown. The consumers are cloned before the
                     // calculation.
-                    c.poleKw[node] = load.Problems.Count != 0 ? (double?)null : load.Kw;
+                    c.poleKw[node] = load.Problems.Count != 0 ? null : load.Kw;
                 }
             }
         }

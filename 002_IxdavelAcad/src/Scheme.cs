@@ -117,7 +117,7 @@ namespace Ixdavel.Acad
             double otherSide = ComputeTurnSide(other, ref link);
             // Counts as a crossing only when the two branches turn to opposite non-zero sides of
             // the first child's line, and other is not the second child itself.
-            return (object)other != node.Children[1] && childSide != 0.0 && otherSide != 0.0 && otherSide != childSide;
+            return other != node.Children[1] && childSide != 0.0 && otherSide != 0.0 && otherSide != childSide;
         }
 
 

@@ -123,7 +123,7 @@ public static class States
         foreach (string hx in old.Split(';', StringSplitOptions.RemoveEmptyEntries))
             if (long.TryParse(hx, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out long v)
                 && db.TryGetObjectId(new Handle(v), out ObjectId p) && !p.IsErased)
-                ((DBObject)tr.GetObject(p, OpenMode.ForWrite)).Erase();
+                tr.GetObject(p, OpenMode.ForWrite).Erase();
 
         // участки состояния по дуге: до первого пролёта — общее состояние трассы, после последнего — его состояние
         var raw = new List<(double A, double B, string Status)>();
@@ -341,10 +341,10 @@ public static class States
             if (tr.GetObject(id, OpenMode.ForRead) is not BlockReference mark) continue;
             string layer = st == StringTable.aDr() ? StringTable.aJQ()
                           : st == StringTable.aJm() ? StringTable.aJq() : StringTable.bMu();
-            if (((Entity)mark).Layer != layer)
+            if (mark.Layer != layer)
             {
                 if (!mark.IsWriteEnabled) mark.UpgradeOpen();
-                ((Entity)mark).LayerId = Drawing.EnsureLayer(db, tr, layer, LayerColors.DefaultOf(layer, 7));
+                mark.LayerId = Drawing.EnsureLayer(db, tr, layer, LayerColors.DefaultOf(layer, 7));
             }
             if (st == StringTable.aJm())
                 AddRouteEntity(new BlockReference(mark.Position, EnsureCrossBlock(db, tr))
@@ -472,7 +472,7 @@ public static class States
         _ when choice == StringTable.CkR() => db.ContinuousLinetype,
         _ when choice == StringTable.chW() => DashLinetypeId(db, tr),
         _ when choice == StringTable.chw() => DashDotLinetypeId(db, tr),
-        _ => ((LinetypeTable)tr.GetObject(db.LinetypeTableId, OpenMode.ForRead)).Has(choice) ? ((LinetypeTable)tr.GetObject(db.LinetypeTableId, OpenMode.ForRead))[choice] : (ObjectId?)null
+        _ => ((LinetypeTable)tr.GetObject(db.LinetypeTableId, OpenMode.ForRead)).Has(choice) ? ((LinetypeTable)tr.GetObject(db.LinetypeTableId, OpenMode.ForRead))[choice] : null
     };
 
     /// <summary>Назначает слоям трасс выбранные типы линий; если выбор не найден, слой сохраняет свой тип.</summary>

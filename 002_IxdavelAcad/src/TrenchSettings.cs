@@ -48,7 +48,7 @@ public sealed class TrenchSettings
     /// <summary>Уклон траншеи — свой или уклон проекта.</summary>
     public double? SlopeFor(ProjectSettings s) =>
         Slope.Length > 0
-            ? Slope == StringTable.NoneValue() ? (double?)0
+            ? Slope == StringTable.NoneValue() ? 0
             : double.TryParse(Slope, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) && v >= 0
                 ? v
                 : null
