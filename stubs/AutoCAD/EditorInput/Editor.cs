@@ -364,7 +364,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 case 2: return entity is BlockReference reference ? reference.Name : null;
                 case 6: return entity.Linetype;
                 case 8: return entity.Layer;
-                case 62: return (short)entity.ColorIndex;
+                case 62: return entity.ColorIndex;
                 default: return null;
             }
         }
