@@ -5,9 +5,10 @@ using Xunit;
 
 namespace Ixdavel.Tests.Plugin;
 
-/// <summary>Commands that came into the build later, run behind the licence guard as the host runs them.</summary>
+/// <summary>Frame renaming, checks that write a report file and the label block set-up, run behind the
+/// licence guard as the host runs them.</summary>
 [Collection(nameof(ConsoleCollection))]
-public class CommandTests2
+public class DrawingSetupCommandTests
 {
     [Fact]
     public void DiagFrames3_RenamesOldFrameBlocksOfAKnownFormat_AndSkipsTheRest()
