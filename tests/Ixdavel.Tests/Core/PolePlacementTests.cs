@@ -5,7 +5,7 @@ using Ixdavel.Core.Placement;
 using Ixdavel.Core.Reference;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Poles placed along a route, their supports, the circuits of a route, and route edits.</summary>
     public class PolePlacementTests

@@ -6,7 +6,7 @@ using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
 using Xunit;
 
-namespace Ixdavel.Tests.Core1
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Split of a multi-circuit line's load over its circuits: suggestion, moving items, errors.</summary>
     public class LineSplitTests

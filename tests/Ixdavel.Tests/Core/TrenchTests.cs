@@ -2,7 +2,7 @@ using System.Linq;
 using Ixdavel.Core.Kl;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Trench layout: segments, type choice and volumes, protection, TK sections.</summary>
     public class TrenchTests

@@ -2,7 +2,7 @@ using System.Linq;
 using Ixdavel.Core.Scheme;
 using Xunit;
 
-namespace Ixdavel.Tests.Core1
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Single-line scheme and switchgear sheet layout.</summary>
     public class SchemeTests

@@ -1,7 +1,7 @@
 using Ixdavel.Core.Placement;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Circuits of a route.</summary>
     public class RouteCircuitTests

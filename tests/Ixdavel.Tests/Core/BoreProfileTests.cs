@@ -1,7 +1,7 @@
 using Ixdavel.Core.Kl;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Checks of a bore (HDD) profile: input rejections, bundle size, the bottom level the obstacles need.</summary>
     public class BoreProfileTests

@@ -3,7 +3,7 @@ using System.Linq;
 using Ixdavel.Core.Kl;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Laying spans of a line and the permissible current with its corrections.</summary>
     public class LayingAmpacityTests

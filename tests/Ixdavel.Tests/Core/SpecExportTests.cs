@@ -10,7 +10,7 @@ using Ixdavel.Core.Scheme;
 using Ixdavel.Core.Spec;
 using Xunit;
 
-namespace Ixdavel.Tests.Core1
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Specification rows, xlsx export read back, switchgear configuration stored in drawing properties.</summary>
     public class SpecExportTests

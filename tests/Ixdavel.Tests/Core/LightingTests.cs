@@ -4,7 +4,7 @@ using Ixdavel.Core.En;
 using Ixdavel.Core.Lighting;
 using Xunit;
 
-namespace Ixdavel.Tests.Core2
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Lamp calculations: illuminance from a luminaire, a lit area against its norm; pole catalogue choices.</summary>
     public class LightingTests

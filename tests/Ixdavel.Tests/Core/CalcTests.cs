@@ -6,7 +6,7 @@ using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
 using Xunit;
 
-namespace Ixdavel.Tests.Core1
+namespace Ixdavel.Tests.Core
 {
     /// <summary>Network calculation: load aggregation, voltage drop, single-phase fault current, protection and loading checks, section choice.</summary>
     public class CalcTests
