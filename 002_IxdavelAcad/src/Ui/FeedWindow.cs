@@ -131,7 +131,7 @@ public sealed class FeedWindow : KlWindowBase
       _gap.TextChanged += (_, _) => UpdateTp();
       UpdateTp();
 
-      Finish(Br.Disconnect, Ok, [Control(Br.Disconnect, (_, _) =>
+      Finish(Br.Apply, Ok, [Control(Br.Disconnect, (_, _) =>
       {
          // Disconnecting closes the dialog without Ok, so its validation is skipped; only
          // Disconnect and Keep are set.
