@@ -494,8 +494,8 @@ public sealed class OptimizeWindow : Window
             {
                 v.Title,
                 ok ? string.Join(", ", v.DistinctSections.Select(s => "S" + s)) : "—",
-                ok ? App.Num(v.MaxLossPercent, "F1") : "—",
                 v.MinIk1A is { } ik ? App.Num(ik, "F0") : "—",
+                ok ? App.Num(v.MaxLossPercent, "F1") : "—",
                 ok ? App.Num(v.VolumeDm3, "F1") : "—",
                 ok && v.Mode != null ? v.AnchorPoles.ToString(App.Ru) : "—",
                 ok ? v.SpansOverMax.ToString(App.Ru) : "—",
