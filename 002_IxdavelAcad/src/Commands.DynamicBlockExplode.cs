@@ -221,7 +221,7 @@ namespace Ixdavel.Acad
       RuSource feeder = null;
       if (role.StartsWith("Q.", StringComparison.Ordinal) && role.EndsWith(".", StringComparison.Ordinal))
       {
-        feeder = state.ru.Sources.FirstOrDefault(s => s.Id == role.Substring(2, role.Length - 4));
+        feeder = state.ru.Sources.FirstOrDefault(s => s.Id == role.Substring(2, role.Length - 3));
         a = feeder?.Apparatus;
       }
       else if (role.StartsWith(StringTable.CgP(), StringComparison.Ordinal) &&
