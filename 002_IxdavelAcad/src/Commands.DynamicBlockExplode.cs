@@ -265,7 +265,7 @@ namespace Ixdavel.Acad
       if (name == "livingblockmonitor" && (value == "ON" || value == "OFF") &&
           role.StartsWith("BLVS", StringComparison.Ordinal) && role.EndsWith("PO", StringComparison.Ordinal))
       {
-        string kl = role.Substring(2, role.Length - 5);
+        string kl = role.Substring(4, role.Length - 6);
         ObjectId lineId = Kl.HandleToId(state.db, kl);
         if (!lineId.IsNull)
         {
