@@ -154,13 +154,15 @@ public partial class Commands
             RouteInfo route = Drawing.ReadRoute(tr, routeId, settings);
             TpRecord tp = route == null ? null : FeedChecks.Read(tr, route.SourceId);
             Polyline polyline = (Polyline)tr.GetObject(routeId, OpenMode.ForRead);
+            // The polyline is read before Commit closes it.
+            int vertices = polyline.NumberOfVertices;
+            Point3d second = vertices > 1 ? polyline.GetPoint3dAt(1) : Point3d.Origin;
             tr.Commit();
             // The route is redrawn point by point only for a single circuit, more than two
             // vertices and an interactive session. Otherwise points stays null and a straight exit
             // is drawn.
-            if (tp != null && route.Circuits.Count <= 1 && polyline.NumberOfVertices > 2 && !App.IsConsole)
+            if (tp != null && route.Circuits.Count <= 1 && vertices > 2 && !App.IsConsole)
             {
-                Point3d second = polyline.GetPoint3dAt(1);
                 string prompt = StringTable.Rh() + route.LineName + StringTable.Qv() + tp.Name + StringTable.RP();
                 points = CollectRoutePoints(editor, settings, tp.Position, prompt, null,
                     StringTable.Rp(), StringTable.RQ(), 6, null, null);
