@@ -84,11 +84,11 @@ namespace Ixdavel.Acad
                     {
                         if (moved)
                         {
-                            // The shift is the largest distance of any vertex from the other
-                            // line's first vertex, taken both ways. Below 1 it is printed in mm,
-                            // so 0.0123 gives 12 mm; 2.5 gives 2.50 m.
-                            double maxd = Math.Max(a.Points.Count == 0 ? 0 : a.Points.Max(p => p.GetDistanceTo(b.Points[0])),
-                                b.Points.Count == 0 ? 0 : b.Points.Max(p => p.GetDistanceTo(a.Points[0])));
+                            // The shift is the largest distance of any vertex from the nearest
+                            // vertex of the other line, taken both ways. Below 1 it is printed in
+                            // mm, so 0.0123 gives 12 mm; 2.5 gives 2.50 m.
+                            double maxd = Math.Max(a.Points.Count == 0 ? 0 : a.Points.Max(p => b.Points.Min(q => p.GetDistanceTo(q))),
+                                b.Points.Count == 0 ? 0 : b.Points.Max(p => a.Points.Min(q => p.GetDistanceTo(q))));
                             lines.Add(maxd < 0.0005
                                 ? $"{b.Name}: вершин {b.Points.Count} → {a.Points.Count}."
                                 : $"{b.Name} змінена (зсув {(maxd < 1 ? App.Num(maxd * 1000, "0") + "мм" : App.Num(maxd, "0.00") + "м")}); вершин {b.Points.Count} → {a.Points.Count}.");

@@ -69,6 +69,18 @@ public class CableLayoutTests
         Assert.Equal(ms.ObjectId, t.GetObject(link, OpenMode.ForRead).OwnerId);
     }
 
+    [Fact]
+    public void DescribeChanges_ReportsTheShiftOfAMovedLine()
+    {
+        var pts = new[] { new Point2d(0, 0), new Point2d(50, 0), new Point2d(100, 0) };
+        var before = new Dictionary<string, Commands.CandidateGroup> { ["1A"] = new() { Name = "L1", Points = pts.ToList() } };
+        var after = new Dictionary<string, Commands.CandidateGroup> { ["1A"] = new() { Name = "L1", Points = pts.Select(p => new Point2d(p.X, p.Y + 0.012)).ToList() } };
+
+        var change = Assert.Single(Commands.DescribeChanges(before, after));
+
+        Assert.Contains("зсув 12мм", change);
+    }
+
     static ObjectId AddLine(Database db, Transaction tr, string sheet, ObjectId? link)
     {
         var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
