@@ -105,8 +105,8 @@ namespace Ixdavel.Acad
                             info.Add("змінена траса");
                         // Members resolve by name, so a renamed or deleted member line
                         // shows up as an added or removed name.
-                        var bm = b.Members.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                        var am = a.Members.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        var bm = b.Members.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                        var am = a.Members.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                         // Except is a set difference, so a name that appears more or fewer times
                         // is not reported.
                         if (am.Except(bm).Any()) info.Add("додано " + string.Join(", ", am.Except(bm)));

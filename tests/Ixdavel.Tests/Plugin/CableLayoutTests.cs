@@ -81,6 +81,16 @@ public class CableLayoutTests
         Assert.Contains("зсув 12мм", change);
     }
 
+    [Fact]
+    public void DescribeChanges_NamesOnlyTheAddedTrenchMember()
+    {
+        var pts = new List<Point2d> { new(0, 0), new(10, 0) };
+        var before = new Dictionary<string, Commands.CandidateGroup> { ["2B"] = new() { Trench = true, Name = "T1", Points = pts, LengthM = 10, Members = "B, C" } };
+        var after = new Dictionary<string, Commands.CandidateGroup> { ["2B"] = new() { Trench = true, Name = "T1", Points = pts, LengthM = 10, Members = "A, B, C" } };
+
+        Assert.Equal("«T1»: додано A", Assert.Single(Commands.DescribeChanges(before, after)));
+    }
+
     static ObjectId AddLine(Database db, Transaction tr, string sheet, ObjectId? link)
     {
         var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
