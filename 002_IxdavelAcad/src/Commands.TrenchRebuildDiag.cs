@@ -41,11 +41,10 @@ namespace Ixdavel.Acad
                         tr.Commit();
                     }
                     log.AppendLine(ctx.BuildLayerSummary("[ПАРИТЕТ С ПРОДОМ] плагин включён — GroundDevice.Sync создал СС по картам"));
-                    // Both values are doubled from what was loaded and then saved into the
-                    // drawing, so each run with the variable set doubles them again, e.g. a text
-                    // height of 2.5 becomes 5 and then 10 on the next run.
-                    ctx.Settings.TextHeightM *= 2;
-                    ctx.Settings.PoleDiameterM *= 2;
+                    // Both values are set to twice their defaults and saved into the drawing, so
+                    // a repeated run with the variable set leaves them as they are.
+                    ctx.Settings.TextHeightM = new ProjectSettings().TextHeightM * 2;
+                    ctx.Settings.PoleDiameterM = new ProjectSettings().PoleDiameterM * 2;
                     ctx.Settings.Save(ctx.Database);
                     log.AppendLine("[ПАРИТЕТ С ПРОДОМ] размеры установлены как у продовского");
                 }
