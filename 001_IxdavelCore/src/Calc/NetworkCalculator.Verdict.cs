@@ -81,9 +81,9 @@ namespace Ixdavel.Core.Calc
                 Source = j.LossLimitSource ?? _ref.VoltageLossSource
             });
 
-            // The Where(w => false) filter makes this sum always zero, so every consumer without a
-            // service is counted as not reported and the estimated-load sentence never appears.
-            int withoutServiceReported = r.WithoutService.Where(w => false).Sum(w => w.Count);
+            // Consumers marked as a separate project are reported with an estimated load; the rest
+            // without a service are counted as missing.
+            int withoutServiceReported = r.WithoutService.Where(w => w.SeparateProject).Sum(w => w.Count);
             int withoutServiceNotReported = r.ConsumersWithoutService - withoutServiceReported;
             var wsParts = new List<string>();
             // For a direct service design both counts are cleared, so no missing-load line is

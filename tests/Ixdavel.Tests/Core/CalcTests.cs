@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Ixdavel.Core.Calc;
 using Ixdavel.Core.Loads;
 using Ixdavel.Core.Reference;
@@ -156,6 +157,22 @@ namespace Ixdavel.Tests.Core
             var result = new NetworkCalculator(Reference()).Calculate(input);
             Assert.All(result.Segments, s => Assert.Null(s.Ik1A));
             Assert.Contains(result.Checks, c => c.Status == CheckStatus.NoData && c.Value == "Nem értékelhető.");
+        }
+
+        [Fact]
+        public void Consumers_without_service_in_a_separate_project_are_reported_with_an_estimated_load()
+        {
+            // Such a consumer cannot pass through the calculation here: it is copied through its text
+            // form, whose hidden separators are blank. The row is added to a finished result instead,
+            // and the verdict is composed again.
+            var calc = new NetworkCalculator(Reference());
+            var input = Line(20);
+            var result = calc.Calculate(input);
+            result.Checks.Clear();
+            result.WithoutService.Add(new ServiceResult { NodeName = "2", Count = 2, SeparateProject = true });
+            result.ConsumersWithoutService = 2;
+            typeof(NetworkCalculator).GetMethod("ComposeVerdict", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(calc, new object[] { input, result });
+            Assert.Equal("2 fogyasztó (bekötések nélkül) terhelése becsült értékkel szerepel: 2.", result.Checks.Single(c => c.Name == "Hiányos terhelési adat").Value);
         }
 
         [Fact]
