@@ -96,8 +96,8 @@ namespace Ixdavel.Core.Loads
         /// <summary>Заполнение строки из планировки — только для жилого объекта.</summary>
         public Consumer HouseDefaults(Consumer c, string stpRow = null, string spRow = null)
         {
-            // Only apartment buildings get defaults; any other consumer is returned untouched.
-            if (c.Kind != ConsumerKind.ApartmentBuilding)
+            // Only houses and apartment buildings get defaults; any other consumer is returned untouched.
+            if (c.Kind != ConsumerKind.House && c.Kind != ConsumerKind.ApartmentBuilding)
                 return c;
             bool filled = false;
             // StpRow and SpRow must be non-null here; an empty string means the row has not been

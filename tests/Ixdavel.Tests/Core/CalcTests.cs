@@ -176,6 +176,16 @@ namespace Ixdavel.Tests.Core
         }
 
         [Fact]
+        public void House_gets_the_first_layout_row_by_default()
+        {
+            var tables = new ReferenceTables();
+            tables.StpRows.Add(new TableRow { Key = "A" });
+            var house = tables.HouseDefaults(new Consumer { Kind = ConsumerKind.House, Count = 1 });
+            Assert.Equal("A", house.StpRow);
+            Assert.True(house.RowDefault);
+        }
+
+        [Fact]
         public void Count_table_takes_a_column_value_inside_its_range_and_interpolates_between_columns()
         {
             var t = new CountTable();
