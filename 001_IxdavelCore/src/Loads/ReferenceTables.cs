@@ -96,7 +96,8 @@ namespace Ixdavel.Core.Loads
         /// <summary>Заполнение строки из планировки — только для жилого объекта.</summary>
         public Consumer HouseDefaults(Consumer c, string stpRow = null, string spRow = null)
         {
-            // Only houses and apartment buildings get defaults; any other consumer is returned untouched.
+            // Only houses and apartment buildings get defaults; any other consumer is returned
+            // untouched.
             if (c.Kind != ConsumerKind.House && c.Kind != ConsumerKind.ApartmentBuilding)
                 return c;
             bool filled = false;
